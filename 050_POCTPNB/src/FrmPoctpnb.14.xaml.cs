@@ -1,0 +1,6 @@
+namespace POCTPNB
+{
+    public partial class FrmPoctpnb : SmVcLib4.FormTrans
+    {
+    }
+}

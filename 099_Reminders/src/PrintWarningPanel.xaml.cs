@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using ControlLibrary;
+
+namespace Reminders
+{
+    /// <summary>
+    /// Interaction logic for PrintWarningPanel.xaml
+    /// </summary>
+    public partial class PrintWarningPanel : StackPanel
+    {
+        /// <summary>
+        /// Defines no CheckValid, so nothing here checks the expiry day box.
+        /// </summary>
+        public PrintWarningPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SysLib
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using SysReport;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Subscribers run in order; one that throws stops later ones running.
+    /// </summary>
+    public delegate void ReportHandler(ReportArgs args);
+}

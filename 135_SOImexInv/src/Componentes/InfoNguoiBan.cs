@@ -1,0 +1,42 @@
+using System.Data;
+using System.Windows;
+using System.Windows.Controls;
+
+using SeldaVia;
+using DalnoLio;
+
+namespace SOImexInv.Componentes
+{
+    /// <summary>
+    /// Interaction logic for InfoNguoiBan.xaml
+    /// </summary>
+    public partial class InfoNguoiBan : GridLayout
+    {
+        FrmMain _owner = null;
+        /// <summary>
+        /// The owning FrmMain is found once from the hosting window, then cached.
+        /// </summary>
+        new FrmMain Owner
+        {
+            get
+            {
+                if (_owner == null)
+                    _owner = (FrmMain)Window.GetWindow(this);
+
+                return _owner;
+            }
+        }
+
+        /// <summary>
+        /// DataContext must be a DataView. Only its first row is used.
+        /// </summary>
+        DataRowView Data { get { DataView dr = DataContext as DataView; return dr[0]; } }
+
+        public InfoNguoiBan()
+        {
+            InitializeComponent();
+        }
+
+
+    }
+}

@@ -1,0 +1,73 @@
+using Newtonsoft.Json;
+
+namespace FA11Einvoice
+{
+    public class ZipFileResponse
+    {
+        private string varerrorCode;
+        private string vardescription;
+        private string varfileName;
+        private byte[] varfileToBytes;
+        private bool varfileSuccess;
+
+        public string errorCode
+        {
+            get
+            {
+                return varerrorCode;
+            }
+            set
+            {
+                varerrorCode = value;
+            }
+        }
+
+        public string description
+        {
+            get
+            {
+                return vardescription;
+            }
+            set
+            {
+                vardescription = value;
+            }
+        }
+
+        public string fileName
+        {
+            get
+            {
+                return varfileName;
+            }
+            set
+            {
+                varfileName = value;
+            }
+        }
+
+        public byte[] fileToBytes
+        {
+            get
+            {
+                return varfileToBytes;
+            }
+            set
+            {
+                varfileToBytes = value;
+            }
+        }
+
+        public bool paymentStatus
+        {
+            get
+            {
+                return varfileSuccess;
+            }
+            set
+            {
+                varfileSuccess = value;
+            }
+        }
+    }
+}

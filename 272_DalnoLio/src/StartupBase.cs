@@ -1,0 +1,92 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Infragistics.Windows.Controls;
+using Microsoft.Win32;
+using Sys = ZalsaNex.SysLib;
+
+namespace DalnoLio
+{
+    public class StartupBase
+    {
+        public StartupBase()
+        {
+            // The language can only come from a SysObj kept from an earlier FastLoader; otherwise
+            // M_LAN keeps its current value.
+            if (SysObj != null) M_LAN = Sys.Option["M_LAN"].ToString();
+            Sys.Reset();
+
+            // The ID depends on the application path, so copies run from different folders get
+            // different taskbar identities.
+            string appName = string.Format("{0}.{1}", "FA11_R09", Sys.Env.AppPath);
+            appName = Sys.Data.GetMd5Hash(appName);
+            Win32.SetCurrentProcessExplicitAppUserModelID(appName);
+        }
+
+        public static string M_LAN = "V"; //Ngon ngu nhap 
+        public static string Menu_Id;
+        public static string Ma_ct = string.Empty;//Tranf loai GD (Ma_ct)
+        private static string _ma_nt0 = "";
+
+        public static SysLib.SysObject SysObj;
+        public static string Namespace;
+
+        public object[] Parameters;
+        public static string M_MA_NT0
+        {
+            get
+            {
+                // An empty cache means the option has not been loaded yet, so an empty option is
+                // read again on every call.
+                if (_ma_nt0 != "") return _ma_nt0;
+                if (SysObj != null) _ma_nt0 = Sys.Option["M_MA_NT0"].ToString();
+                return _ma_nt0;
+            }
+        }
+
+        public int RunState
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// Only the exact code "V" counts as Vietnamese.
+        /// </summary>
+        public static bool IsVie { get { return M_LAN == "V"; } }
+
+        public static bool IsDoWaiting = true;
+
+
+        public virtual void Run()
+        {
+            Namespace = "DalnoLio";
+
+        }
+        public virtual void FastLoader(object[] parameters, SysLib.SysObject SysO)
+        {
+
+            try
+            {
+                SysObj = SysO;
+                Parameters = parameters;
+                // An empty parameter array leaves Menu_Id empty. Any exception, including one from
+                // a null array, is logged and not rethrown.
+                Menu_Id = parameters.Length > 0 ? parameters[0].ToString() : "";
+                RunState = 2016;
+                if (SysObj != null)
+                {
+                    M_LAN = Sys.Option["M_LAN"].ToString();
+                    Run();
+                }
+            }
+            catch (Exception ex)
+            {
+                SmErrorLib.ErrorLog.CatchMessage(ex);
+            }
+        }
+
+
+
+
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Windows;
+using SmErrorLib;
+using JalroTra;
+using System.Runtime.Remoting;
+
+namespace ZalnoVel86
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        Startup oStart = new Startup();
+        public static IntPtr handleMain;
+        public static Window1 win = null;
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            try
+            {
+                if (e.Args.Length == 2)
+                {
+                    handleMain = new IntPtr(Convert.ToInt32(e.Args[1].ToString()));
+                    win = new Window1(false);
+                    win.Visibility = Visibility.Hidden;
+                    win.WindowStartupLocation = WindowStartupLocation.Manual;
+                    win.Title = e.Args[0];
+                    win.Left = -200;
+                    win.Top = -200;
+                    win.Width = 1;
+                    win.Height = 1;
+                    oStart.Run();
+                }
+                if (e.Args.Length == 3)
+                {
+                    handleMain = new IntPtr(Convert.ToInt32(e.Args[1].ToString()));
+                    win = new Window1(true);
+                    win.Visibility = Visibility.Hidden;
+                    win.WindowStartupLocation = WindowStartupLocation.Manual;
+                    win.Title = e.Args[0];
+                    win.Left = -200;
+                    win.Top = -200;
+                    win.Width = 1;
+                    win.Height = 1;
+                    oStart.Run();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+            ErrorLog.CatchMessage(e.Exception);
+        }
+    }
+}

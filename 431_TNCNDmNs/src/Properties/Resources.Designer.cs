@@ -1,0 +1,50 @@
+namespace TNCNDmNs.Properties {
+    /// <summary>
+    ///   Lớp tài nguyên kiểu mạnh dùng để tra cứu các chuỗi đã bản địa hóa, v.v...
+    /// </summary>
+    // Lớp này được tự động tạo ra bởi lớp StronglyTypedResourceBuilder
+    // thông qua một công cụ như ResGen hoặc Visual Studio.
+    // Để thêm hoặc loại bỏ thành viên, hãy chỉnh sửa tệp .ResX rồi chạy lại ResGen
+    // với tùy chọn /str hoặc xây dựng lại dự án VS của bạn.
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   Trả về thực thể ResourceManager được lưu vào bộ nhớ đệm bởi lớp này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("TNCNDmNs.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   Ghi đè thuộc tính CurrentUICulture của luồng hiện hành cho tất cả
+        ///   tra cứu tài nguyên bằng lớp Strongly Typed Resource này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,52 @@
+namespace FABCKHTH4.Properties {
+    /// <summary>
+    ///   Lớp tài nguyên chuỗi được gõ mạnh, dùng để tra cứu các chuỗi được bản địa hóa, v.v.
+    /// </summary>
+    // Lớp này được Lớp Công cụ ResGen tạo ra tự động
+    // với Công cụ Phân tích Cú pháp StronglyTypedResourceBuilder
+    // thông qua một công cụ như ResGen hoặc Visual Studio.
+    // Để thêm hoặc bớt thành viên, hãy chỉnh sửa tệp .ResX, sau đó chạy lại ResGen
+    // với tùy chọn /str, hoặc xây dựng lại dự án VS của bạn.
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   Trả về thể hiện ResourceManager đã được lưu vào bộ nhớ đệm bởi lớp này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FABCKHTH4.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   Ghi đè thuộc tính CurrentUICulture của chuỗi hiện tại,
+        ///   cho tất cả các tra cứu tài nguyên bằng lớp Độ phân giải Tài nguyên
+        ///   được gõ mạnh này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,52 @@
+namespace DataAnalysis.Properties {
+    
+    
+    /// <summary>
+    ///   Lớp resource strongly-typed để tra cứu các chuỗi đã bản địa hóa, v.v.
+    /// </summary>
+    // Lớp này được lớp công cụ tự động tạo ra thông qua một công cụ như ResGen
+    // hoặc Visual Studio.
+    // Để thêm hoặc gỡ bỏ một thành viên, hãy chỉnh sửa tệp .ResX của bạn và sau đó chạy lại ResGen
+    // với tùy chọn /str hoặc xây dựng lại dự án VS của bạn.
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   Trả về thực thể ResourceManager được lưu trong bộ nhớ đệm bởi lớp này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DataAnalysis.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   Ghi đè thuộc tính CurrentUICulture của luồng hiện tại cho tất cả
+        ///   các tra cứu tài nguyên bằng lớp Resource được gõ mạnh này.
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}

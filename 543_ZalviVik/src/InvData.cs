@@ -1,0 +1,9 @@
+namespace ZalviVik
+{
+    class InvData
+    {
+        public InvData()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Forms;
+namespace SmDefine
+{
+		/// <summary>
+		/// None is 0, the value of an unassigned ActionTask.
+		/// </summary>
+		public enum ActionTask
+		{
+			None,
+			View,
+			Add,
+			Edit,
+			Copy,
+			Delete,
+			Change,
+			Print
+		}
+}

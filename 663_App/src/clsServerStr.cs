@@ -1,0 +1,12 @@
+using System.Windows;
+
+using System.Windows.Controls;
+
+
+using JalroTra;
+
+
+namespace App
+
+{
+}
