@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+
+namespace SmErrorLib
+{
+    /// <summary>
+    /// Shows an exception to the user.
+    /// </summary>
+    public static class Global
+    {
+        public static void viewMessage(Exception ex)
+        {
+            System.Windows.MessageBox.Show(new ErrorInformation(ex, false).Message, "Error",
+                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+        }
+    }
+
+    /// <summary>
+    /// Writes a plain line to the log file.
+    /// </summary>
+    public static class clsErrLog
+    {
+        public static void LogFile_Write(string text)
+        {
+            File.AppendAllText(ErrorLog.LogFile, text + Environment.NewLine);
+        }
+    }
+
+    /// <summary>
+    /// Logs and shows an error caused by the user's data.
+    /// </summary>
+    public static class ErrorLib
+    {
+        public static void ReportUserError(Exception ex)
+        {
+            ErrorLog.CatchMessage(ex);
+        }
+    }
+
+    /// <summary>
+    /// Logs and shows an exception, as the shell calls it.
+    /// </summary>
+    public static class SmSys
+    {
+        public static void ShowMessage(Exception ex)
+        {
+            ErrorLog.CatchMessage(ex);
+        }
+    }
+}
