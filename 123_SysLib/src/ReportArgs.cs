@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace SysLib
 {
-    public class ReportArgs
+    public partial class ReportArgs
     {
         public ReportArgs()
         {

@@ -1,8 +1,5 @@
 namespace SysLib
 {
-    using Newtonsoft.Json;
-    using Newtonsoft.Json.Linq;
-    using SysReport;
     using System.Runtime.CompilerServices;
 
     /// <summary>

@@ -2,13 +2,11 @@ using System;
 using System.Diagnostics;
 using System.Data;
 using System.Data.SqlClient;
-using Newtonsoft.Json.Linq;
 using App;
-using static iTalk.iTalk;
 
 namespace SysLib
 {
-    internal class SysEnv
+    internal partial class SysEnv
     {
         internal const byte AccessLevelRead = 1;
         internal const byte AccessLevelWrite = 2;

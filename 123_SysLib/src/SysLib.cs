@@ -13,22 +13,6 @@ using App;
 namespace SysLib
 {
     /// <summary>
-    /// SysReport的Report Object
-    /// </summary>
-    public class ReportObject : SysReport.ClsReport
-    {
-        #region 建構元
-        /// <summary>
-        /// 建構元
-        /// </summary>
-        /// <param name="form">目前Form</param>
-        /// <param name="SysObj">Middle Sevevr給的SysObject</param>
-        public ReportObject(Window form, SysObject SysObj) : base(form, SysObj)
-        {
-        }
-        #endregion
-    }
-    /// <summary>
     /// 與Middle Server溝通Client端Class
     /// </summary>
     public class RemotingClient
@@ -115,7 +99,7 @@ namespace SysLib
         /// 與Middle Server連線
         /// </summary>
         /// <param name="ReportObj">回傳的ReportObject物件</param>
-        public static void InitClientRemoteReportObject(ref ReportObject ReportObj)
+        public static void InitClientRemoteReportObject<T>(ref T ReportObj) where T : MarshalByRefObject // T is SysReport's ReportObject; SysLib names no SysReport type
         {
             InitClientRemoteReportObject(ref ReportObj, string.Empty);
         }
@@ -124,15 +108,15 @@ namespace SysLib
         /// </summary>
         /// <param name="ReportObj">回傳的ReportObject物件</param>
         /// <param name="StartUp_Path">Xml檔案位置</param>
-        public static void InitClientRemoteReportObject(ref ReportObject ReportObj, string StartUp_Path)
+        public static void InitClientRemoteReportObject<T>(ref T ReportObj, string StartUp_Path) where T : MarshalByRefObject
         {
             Read_ServerPathXML(StartUp_Path);
             try
             {
                 if (string.IsNullOrEmpty(MMP_WCFPort))
-                    ReportObj = (ReportObject)Activator.GetObject(typeof(ReportObject), string.Format(StringTable.ReadString(715), Host, MMP_IP));
+                    ReportObj = (T)Activator.GetObject(typeof(T), string.Format(StringTable.ReadString(715), Host, MMP_IP));
                 else
-                    ReportObj = (ReportObject)Activator.GetObject(typeof(ReportObject), string.Format(StringTable.ReadString(762) + MMP_WCFPort + StringTable.ReadString(775), Host, MMP_IP));
+                    ReportObj = (T)Activator.GetObject(typeof(T), string.Format(StringTable.ReadString(762) + MMP_WCFPort + StringTable.ReadString(775), Host, MMP_IP));
             }
             catch
             {

@@ -3,7 +3,6 @@ using System.Windows;
 
 using System.Net.NetworkInformation;
 
-using Newtonsoft.Json;
 using System.Collections.Concurrent;
 using System.Xml; using System.CodeDom;
 using System.CodeDom.Compiler;
@@ -54,8 +53,8 @@ namespace SysLib
                                 + getSqlDebugMessage(this, theC);
 
                 SqlConnection theCo = QConnection[n];
-                // An empty slot is filled from SysEnv.cn and kept for later calls.
-                if (theCo == null) QConnection[n] = theCo = SysEnv.cn;
+                // An empty slot is filled with a new connection on M_ConnectString and kept for later calls.
+                if (theCo == null) QConnection[n] = theCo = new SqlConnection(M_ConnectString);
 
                 theC.Connection = theCo;
                 // Opened only when Closed; any other state is used as is.
@@ -107,7 +106,7 @@ namespace SysLib
                     theC.Parameters.Add(p.ParameterName, p.SqlDbType).Value = p.Value;
 
                 SqlConnection theCo = QConnection[n];
-                if (theCo == null) QConnection[n] = theCo = SysEnv.cn;
+                if (theCo == null) QConnection[n] = theCo = new SqlConnection(M_ConnectString);
 
                 theC.Connection = theCo;
 
@@ -170,7 +169,7 @@ namespace SysLib
                     theC.Parameters.Add(p.ParameterName, p.SqlDbType).Value = p.Value;
 
                 SqlConnection theCo = QConnection[n];
-                if (theCo == null) QConnection[n] = theCo = SysEnv.cn;
+                if (theCo == null) QConnection[n] = theCo = new SqlConnection(M_ConnectString);
 
                 theC.Connection = theCo;
 
@@ -219,7 +218,7 @@ namespace SysLib
             QConnectStatus[n] = 1;
 
             SqlConnection theCo = (SqlConnection)QConnection[n];
-            if (theCo == null) QConnection[n] = theCo = SysEnv.cn;
+            if (theCo == null) QConnection[n] = theCo = new SqlConnection(M_ConnectString);
 
             SqlBulkCopy bulkCopy = new SqlBulkCopy(theCo);
 
@@ -253,9 +252,9 @@ namespace SysLib
             {
                 theCo.Close();
                 if (theCo != null) theCo.Dispose();
-                // After any failure the slot gets a newly opened SysEnv.cn, so the next call finds
+                // After any failure the slot gets a newly opened connection on M_ConnectString, so the next call finds
                 // a usable connection. The return value is -1 for failure and 0 for success.
-                QConnection[n] = theCo = SysEnv.cn;
+                QConnection[n] = theCo = new SqlConnection(M_ConnectString);
                 theCo.Open();
                 QConnectStatus[n] = 0;
                 result = -1;
@@ -265,7 +264,7 @@ namespace SysLib
             {
                 theCo.Close();
                 if (theCo != null) theCo.Dispose();
-                QConnection[n] = theCo = SysEnv.cn;
+                QConnection[n] = theCo = new SqlConnection(M_ConnectString);
                 theCo.Open();
                 QConnectStatus[n] = 0;
                 result = -1;
@@ -304,7 +303,7 @@ namespace SysLib
                     foreach (SqlParameter p in sqlcmd.Parameters)
                         work.Command.Parameters.Add(p.ParameterName, p.SqlDbType).Value = p.Value;
 
-                    if (work.Connection == null) QConnection[work.Context.Index] = work.Connection = SysEnv.cn;
+                    if (work.Connection == null) QConnection[work.Context.Index] = work.Connection = new SqlConnection(M_ConnectString);
 
                     work.Command.Connection = work.Connection;
                     if (work.Connection.State == ConnectionState.Closed) work.Connection.Open();

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Runtime.Remoting.Metadata.W3cXsd2001;
-using SysReport;
 
 namespace SysLib
 {

@@ -9,9 +9,7 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 
-using SM = SysLib.SmForm;
 
-using ReportS = SysReport.Report;
 
 using System.Data.Common;
 using System.Security.Claims;

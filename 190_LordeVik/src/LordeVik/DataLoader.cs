@@ -1,5 +1,4 @@
 using Sm;
-using Sm.SmData.Lib.SqlAccess;
 using Sm.SmMisc.Error;
 using System;
 using System.Data;

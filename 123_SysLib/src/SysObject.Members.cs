@@ -1,0 +1,460 @@
+// The SysObject members that the modules and shells call but that no piece of SysObject defined, and
+// the private helpers the other pieces call. Written from their callers; each works on the object's own
+// options, variables, tables and connection pool, as the members beside it do. Several shell names
+// (530_Launcher, 663_App, 646_xStartup are decompiled copies with renamed members) are other names of a
+// member that exists; those forward to it.
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using SmErrorLib;
+
+namespace SysLib
+{
+    public partial class SysObject : MarshalByRefObject, IDisposable
+    {
+        #region Current unit (company)
+
+        /// <summary>
+        /// The code of the unit the session works in, as ChangeDmdvcs last set it ("" before that).
+        /// </summary>
+        public string M_ma_dvcs
+        {
+            get { return UnitCode; }
+        }
+
+        public void ChangeDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
+        {
+            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
+        }
+
+        public void SetMaDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
+        {
+            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
+        }
+
+        #endregion
+
+        #region Options and system variables
+
+        public object GetSysvar(string SysName)
+        {
+            return GetSysVar(SysName);
+        }
+
+        // A variable's value goes to the first table (GetSysVar), its remark or default to the
+        // second (GetSysVar2); a name already set is overwritten.
+        public void SetParameter(string SysName, object value) { SetSysvar(SysName, value); }
+        public void SetSystemValue(string SysName, object value) { SetSysvar(SysName, value); }
+        public void SetSessionValue(string SysName, object value) { SetSysvar(SysName, value); }
+        public void SetValue(string SysName, object value) { SetSysvar(SysName, value); }
+        public void SetEnv(string SysName, object value) { SetSysvar(SysName, value); }
+        public void SetParameterText(string SysName, object value) { SetSysvar2(SysName, value); }
+        public void SetSystemRemark(string SysName, object value) { SetSysvar2(SysName, value); }
+        public void SetDefaultParameter(string SysName, object value) { SetSysvar2(SysName, value); }
+        public void SetDefaultValue(string SysName, object value) { SetSysvar2(SysName, value); }
+
+        /// <summary>
+        /// Sets names[i] to values[i]; the two arrays must be the same length.
+        /// </summary>
+        public void SetParameters(string[] names, object[] values)
+        {
+            if (names.Length != values.Length) throw new ArgumentException("names and values differ in length");
+            for (int i = 0; i < names.Length; i++) SetSysvar(names[i], values[i]);
+        }
+
+        /// <summary>
+        /// Adding to Options stores the option as AddOption does (name lowercased, so GetOption finds
+        /// it in any case); a name already stored throws.
+        /// </summary>
+        public ValueList Options
+        {
+            get { return new ValueList(AddOption); }
+        }
+
+        public ValueList Sysvars
+        {
+            get { return new ValueList(AddSysvar); }
+        }
+
+        public ValueList Sysvars2
+        {
+            get { return new ValueList(AddSysvar2); }
+        }
+
+        /// <summary>
+        /// Option["name"].Str is the option's text.
+        /// </summary>
+        public OptionIndex Option
+        {
+            get { return new OptionIndex(this); }
+        }
+
+        public sealed class ValueList : MarshalByRefObject
+        {
+            readonly Action<string, object> add;
+
+            internal ValueList(Action<string, object> add)
+            {
+                this.add = add;
+            }
+
+            public void Add(string name, object value)
+            {
+                add(name, value);
+            }
+        }
+
+        public sealed class OptionIndex : MarshalByRefObject
+        {
+            readonly SysObject owner;
+
+            internal OptionIndex(SysObject owner)
+            {
+                this.owner = owner;
+            }
+
+            public OptionValue this[string name]
+            {
+                get { return new OptionValue(owner.GetOption(name)); }
+            }
+        }
+
+        [Serializable]
+        public sealed class OptionValue
+        {
+            readonly object value;
+
+            public OptionValue(object value)
+            {
+                this.value = value;
+            }
+
+            public object Value
+            {
+                get { return value; }
+            }
+
+            /// <summary>
+            /// The value as text; null and DBNull read as "".
+            /// </summary>
+            public string Str
+            {
+                get { return value.Str(); }
+            }
+        }
+
+        /// <summary>
+        /// A value the shell sets for the modules (the upload key).
+        /// </summary>
+        public string M_enc_upload { get; set; }
+
+        /// <summary>
+        /// 2 when another copy of the shell was already running, else 0; set by the shell.
+        /// </summary>
+        public int RunMode { get; set; }
+
+        #endregion
+
+        #region Connection pool and SQL log
+
+        public string ConnectionString
+        {
+            get { return M_ConnectString; }
+        }
+
+        public string ConStr
+        {
+            get { return M_ConnectString; }
+        }
+
+        public uint QConnectionCount
+        {
+            get { return nQConnection; }
+        }
+
+        /// <summary>
+        /// Sets the size of the connection pool from its configured text, e.g. "5".
+        /// </summary>
+        public void SetConnState(string count)
+        {
+            nQConnection = uint.Parse(count.Trim());
+        }
+
+        public void pattern(object count)
+        {
+            nQConnection = Convert.ToUInt32(count);
+        }
+
+        public void SetConnectionCount(uint count)
+        {
+            nQConnection = count;
+        }
+
+        /// <summary>
+        /// The SQL log switch (isEnableSqlLog).
+        /// </summary>
+        public bool RecordSql
+        {
+            get { return isEnableSqlLog; }
+            set { isEnableSqlLog = value; }
+        }
+
+        public bool DevMode
+        {
+            get { return isEnableSqlLog; }
+            set { isEnableSqlLog = value; }
+        }
+
+        #endregion
+
+        #region Queries
+
+        /// <summary>
+        /// The first result of the query, or an empty table when it gave none.
+        /// </summary>
+        public DataTable GetDataTable(string sql)
+        {
+            DataSet ds = ExcuteReader(new SqlCommand(sql));
+            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+        }
+
+        public int Execute_Query(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
+        public int Save(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
+        public DataSet CurDBQuery(SqlCommand sqlcmd) { return ExcuteReader(sqlcmd); }
+        public string nSqlExecute(SqlCommand sqlcmd) { return ExcuteNonQueryErr(sqlcmd); }
+
+        // These let an SqlException reach the caller, which handles it (LordeVik's ListFunc,
+        // DataLoader and FrameBrowseProvider catch SqlException around them).
+        public DataSet SelectDelegate(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, false); }
+        public DataSet ReturnDataSet(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, false); }
+        public DataSet GetSqlDataSet(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, false); }
+        public DataSet ExecuteSqlProcedure(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, true); }
+        public int ExecSqlCommand(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
+        public int ExecuteCommandSql(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
+
+        /// <summary>
+        /// Logs the SQL error and shows it.
+        /// </summary>
+        public static void ErrorReportSqlExeption(SqlException e)
+        {
+            ErrorLog.CatchMessage(e);
+        }
+
+        /// <summary>
+        /// Runs the command on a free pooled connection and returns its results; the slot is freed
+        /// whatever happens and any exception goes to the caller.
+        /// </summary>
+        private DataSet FillOrThrow(SqlCommand sqlcmd, bool storedProcedure)
+        {
+            int n = AvailableConnectionNo();
+            QConnectStatus[n] = 1;
+            try
+            {
+                SqlCommand cmm = CopyOnSlot(sqlcmd, n);
+                if (storedProcedure) cmm.CommandType = CommandType.StoredProcedure;
+                if (cmm.Connection.State != ConnectionState.Open) cmm.Connection.Open();
+                DataSet ds = new DataSet();
+                ds.RemotingFormat = SerializationFormat.Xml;
+                new SqlDataAdapter(cmm).Fill(ds);
+                return ds;
+            }
+            finally
+            {
+                QConnectStatus[n] = 0;
+            }
+        }
+
+        /// <summary>
+        /// Runs the command on a free pooled connection and returns the rows affected; the
+        /// connection is closed and the slot freed whatever happens.
+        /// </summary>
+        private int NonQueryOrThrow(SqlCommand sqlcmd)
+        {
+            int n = AvailableConnectionNo();
+            QConnectStatus[n] = 1;
+            try
+            {
+                SqlCommand cmm = CopyOnSlot(sqlcmd, n);
+                if (cmm.Connection.State == ConnectionState.Closed) cmm.Connection.Open();
+                return cmm.ExecuteNonQuery();
+            }
+            finally
+            {
+                if (QConnection[n] != null) QConnection[n].Close();
+                QConnectStatus[n] = 0;
+            }
+        }
+
+        /// <summary>
+        /// A copy of the caller's command (text, type, parameter names, types and values) bound to
+        /// slot n's connection, logged when the SQL log is on.
+        /// </summary>
+        private SqlCommand CopyOnSlot(SqlCommand sqlcmd, int n)
+        {
+            SqlCommand cmm = new SqlCommand(sqlcmd.CommandText);
+            cmm.CommandType = sqlcmd.CommandType;
+            cmm.CommandTimeout = nTimeOutExecute;
+            foreach (SqlParameter p in sqlcmd.Parameters)
+                cmm.Parameters.Add(p.ParameterName, p.SqlDbType).Value = p.Value;
+            if (isEnableSqlLog) SqlLog += (SqlLog == "" ? "" : "\r\n") + SqlString(cmm);
+            if (QConnection[n] == null) QConnection[n] = new SqlConnection(M_ConnectString);
+            cmm.Connection = QConnection[n];
+            return cmm;
+        }
+
+        #endregion
+
+        #region User, commands and files
+
+        /// <summary>
+        /// The signed-in user's id (UserInfo's user_id), or null before a user is loaded.
+        /// </summary>
+        public string GetUserId()
+        {
+            if (UserInfo == null || UserInfo.Rows.Count == 0) return null;
+            return UserInfo.Rows[0]["user_id"].ToString().Trim();
+        }
+
+        /// <summary>
+        /// Loads the units, commands and rights of the user set in UserInfo.
+        /// </summary>
+        public void LoadUserInfo()
+        {
+            UpdateInfo();
+        }
+
+        public void Attach(IntPtr handle)
+        {
+            SetMainWindowHandle(handle);
+        }
+
+        public void LoadMenu(string Language)
+        {
+            UpdateCommand(Language);
+        }
+
+        public void ChangeLanguage(string Language, int UpdateMode)
+        {
+            UpdateCommand(Language, UpdateMode);
+        }
+
+        /// <summary>
+        /// Starts a program (path and its arguments) for the shell whose main window is owner; the
+        /// handle is kept as MainWindowHandle, where the started module looks for the shell.
+        /// </summary>
+        public void StartProcess(IntPtr owner, string path, string arguments)
+        {
+            if (owner != IntPtr.Zero) SetMainWindowHandle(owner);
+            System.Diagnostics.Process.Start(path, arguments);
+        }
+
+        /// <summary>
+        /// True when the local file's MD5 matches the stored hash (see IsLatestVersion).
+        /// </summary>
+        public bool CheckFileVersion(string sPath, string sFileName, string HashCode)
+        {
+            return IsLatestVersion(sPath, sFileName, HashCode);
+        }
+
+        public bool IsImageCached(string sPath, string sFileName, string HashCode)
+        {
+            return IsLatestVersion(sPath, sFileName, HashCode);
+        }
+
+        public string[] GetPathList()
+        {
+            return GetId();
+        }
+
+        public string[] GetLanData
+        {
+            get { return GetId(); }
+        }
+
+        /// <summary>
+        /// Writes one entry (time, title, text) to the program's log file.
+        /// </summary>
+        public void WriteLog(string title, string text)
+        {
+            ErrorLog.AddMsg(text, title);
+        }
+
+        public void SetAppHistory(string title, string text) { WriteLog(title, text); }
+        public void SetCommandAdd(string title, string text) { WriteLog(title, text); }
+        public void System_Log_Save(string title, string text) { WriteLog(title, text); }
+
+        #endregion
+
+        #region Registration data
+
+        // The shells read the registration table under these names (rows 12, 14, 16, 20). Each is
+        // GetRegInfo(): decoded and checked as it is, null when it does not verify.
+        public DataTable MENU_DATA_TABLE { get { return GetRegInfo(); } }
+        public DataTable SystemMessage { get { return GetRegInfo(); } }
+        public DataTable SettingTable { get { return GetRegInfo(); } }
+        public DataTable ProductInfo { get { return GetRegInfo(); } }
+        public DataTable Theme { get { return GetRegInfo(); } }
+        public DataTable GetLicenseTable() { return GetRegInfo(); }
+        public DataTable GetConfigTable() { return GetRegInfo(); }
+
+        #endregion
+
+        #region Helpers the other pieces call
+
+        private static int MGetIndexConnect(SysObject owner) { return owner.AvailableConnectionNo(); }
+        private int GetConnectIndex() { return AvailableConnectionNo(); }
+        private string GetConnectString() { return M_ConnectString; }
+        private static bool bSqlLog(SysObject owner) { return owner.isEnableSqlLog; }
+        private bool IsSQL { get { return isEnableSqlLog; } }
+        private static string getSqlDebugMessage(SysObject owner, SqlCommand cmd) { return owner.SqlString(cmd); }
+        private string CreationStringFormat(SqlCommand cmd) { return SqlString(cmd); }
+        internal string ReplaceSqlCommand(SqlCommand cmd) { return SqlString(cmd); }
+        private string GetSqlBulkCopyLog(DataTable table, SqlBulkCopy bulkCopy) { return SqlString(table, bulkCopy); }
+        private static string xGetSqlError(SqlException e) { return SqlErrMsg.GetMessage(e); }
+
+        private SqlCommand CreateSqlCommand(string sql) { return new SqlCommand(sql); }
+        private DataSet ExecuteDataset(SqlCommand cmd) { return ExcuteReader(cmd); }
+        private DataSet ExecSql(SqlCommand cmd) { return ExcuteReader(cmd); }
+        private DataSet ExecSqlDataSet(SqlCommand cmd) { return ExcuteReader(cmd); }
+        private object ExecFileScalar(SqlCommand cmd) { return ExcuteScalar(cmd); }
+        internal DataSet Run(SqlCommand cmd) { return ExcuteReader(cmd); }
+        internal int RC(SqlCommand cmd) { return ExcuteNonQuery(cmd); }
+
+        /// <summary>
+        /// A command whose text is a single name (such as "st_DataInfo") runs as that stored
+        /// procedure, so its parameters reach it; any other text runs as written.
+        /// </summary>
+        private DataSet GetDataSet(SqlCommand cmd)
+        {
+            string text = cmd.CommandText.Trim();
+            if (cmd.CommandType == CommandType.Text && text.Length > 0 && text.IndexOfAny(new char[] { ' ', '\t', '\r', '\n' }) < 0)
+                cmd.CommandType = CommandType.StoredProcedure;
+            return ExcuteReader(cmd);
+        }
+
+        /// <summary>
+        /// Brings the file down from the server when the local copy does not match the hash.
+        /// </summary>
+        private void DownFile(string sPath, string sFileName, string HashCode)
+        {
+            SynchroFile(sPath, sFileName, HashCode);
+        }
+
+        /// <summary>
+        /// The folder documents are viewed from (the M_docview option).
+        /// </summary>
+        private string viewPath = "";
+
+        private void Set_ViewPath(string path)
+        {
+            viewPath = path;
+        }
+
+        /// <summary>
+        /// 1 when unit notifications are on; GetInfoByUnit answers only then. Nothing switches it on.
+        /// </summary>
+        private int ReadyToNotification = 0;
+
+        #endregion
+    }
+}
