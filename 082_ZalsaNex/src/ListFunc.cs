@@ -1,5 +1,4 @@
 using DalnoLio;
-using GarviDor;
 using System;
 using System.Data;
 using System.Data.SqlClient;

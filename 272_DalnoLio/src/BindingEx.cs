@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows;
 using System.Windows.Controls;
 using SmErrorLib;
-using DalnoLio.MessageBase;
 
 namespace DalnoLio
 {

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Windows;
-using Smdmdoc4.Base;
-using Smdmdoc4.Class;
 
 namespace DalnoLio
 {

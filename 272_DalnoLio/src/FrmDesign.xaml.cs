@@ -14,9 +14,6 @@ using System.Xml.Linq;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio.ControlLib;
-using Smdmdoc4;
-using TalraLix.LanguageAccess;
-using TalraLix.LanguageBLL;
 
 namespace DalnoLio
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Data;
 using System.Collections;
 using System.IO;
-using ZalsaNex;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Data.OleDb;

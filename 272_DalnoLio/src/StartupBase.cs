@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Infragistics.Windows.Controls;
 using Microsoft.Win32;
-using Sys = ZalsaNex.SysLib;
 
 namespace DalnoLio
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Infragistics.Windows.DataPresenter;
-using Sys = ZalsaNex.SysLib;
 using System.Windows;
  
 

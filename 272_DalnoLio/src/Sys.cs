@@ -1705,6 +1705,11 @@ namespace DalnoLio {
                 if (value == null || value == DBNull.Value) return defval;
                 return Convert.ToInt32(value);
             }
+            public static long ToLong(object value) { return ToLong(value, 0); }
+            public static long ToLong(object value, long defval) {
+                if (value == null || value == DBNull.Value) return defval;
+                return Convert.ToInt64(value);
+            }
             public static int TryToInt(object value) { return TryToInt(value, 0); }
             public static int TryToInt(object value, int defval){
                 if(value == null || value == DBNull.Value) return defval;
@@ -1901,32 +1906,6 @@ namespace DalnoLio {
             }
 		}
         #endregion 
-
-        public sealed class Rpt
-        {
-            static SysLib.ReportObject _rptobj = null;
-
-            public static SysLib.ReportObject GetReportObject()
-            {
-                try
-                {
-                    if (_rptobj != null) return _rptobj;
-                    if (Application.Current != null && Application.Current.MainWindow != null)
-                    {
-                        Form frm = Application.Current.MainWindow as Form;
-                        if (frm != null)
-                        {
-                            _rptobj = new SysLib.ReportObject(frm, StartupBase.SysObj);
-                            return _rptobj;
-                        }
-                    }
-                    SysLib.RemotingClient.InitClientRemoteReportObject(ref _rptobj);
-                    return _rptobj;
-                }
-                catch (Exception) { }
-                return null;
-            }
-        }
 
         #region Env
         /// <summary>

@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data.SqlClient;
-using StartUp;
 
 
 namespace DalnoLio

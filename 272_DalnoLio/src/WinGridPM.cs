@@ -1,19 +1,14 @@
-using ImageShow;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Controls;
 using System.Collections.Specialized;
-using Britevex.ModelImageShow;
 using SmDefine;
 using System.Windows;
 using System.Data;
-using Britevex.Model;
 using Infragistics.Windows.Controls;
 using SmWinMessage;
-using Britevex.SqlParameter;
-using SmErrorHandler;
 
 namespace DalnoLio
 {

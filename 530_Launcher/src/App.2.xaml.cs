@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Threading;
 using Sm;
-using Sm.Diagnostics;
 using Sm.Net;
 using JalroTra;
 

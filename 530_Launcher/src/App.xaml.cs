@@ -6,10 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Windows;
-using SmSqlLib;
-using SmClassLib;
-using SmSysLib;
-using SmTranslatorsLib;
 
 namespace Launcher
 {

@@ -1,11 +1,5 @@
 using SysLib;
-using SmData;
 using SmDefine;
-using Britevex.Windows;
-using SmDefine.Frm;
-using SmDefine.Frm.Tables;
-using SmDefine.Frm.Controls;
-using SmData.Defined.ReceiveOr;
 
 #if DeviceToServer
 using ConnectorIntegrator;

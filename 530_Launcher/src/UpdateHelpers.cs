@@ -16,7 +16,6 @@ namespace Launcher
     using System.Text;
     using System.Xml.XPath;
 
-    using SmWindowsConstants;
     using System.Windows.Media.Animation;
 
     internal class UpdateHelpers

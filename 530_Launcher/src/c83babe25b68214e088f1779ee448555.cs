@@ -2,8 +2,6 @@ using System.Xml.Serialization;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using Sm;
-using Sm.QmApiReference6;
-using Sm.Server;
 using System.Windows;
 using JalroTra;
 namespace Launcher {

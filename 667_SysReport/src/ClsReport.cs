@@ -143,7 +143,7 @@ namespace SysReport
                 // from. They sit under the password security options of the export.
                 pdfOptions.PasswordSecurityOptions.PermissionsOptions.PrintingPermissions = PrintingPermissions.None;
                 pdfOptions.PasswordSecurityOptions.PermissionsOptions.ChangingPermissions = ChangingPermissions.None;
-                pdfOptions.PasswordSecurityOptions.PermissionsOptions.EnableCoping = false;
+                pdfOptions.PasswordSecurityOptions.PermissionsOptions.EnableCopying = false;
                 pdfOptions.DocumentOptions.Application = "Andrology";
                 // The PDF author is taken from the first row of the current user's info, so that
                 // table needs at least one row with a staff.FullName column.
@@ -331,7 +331,7 @@ namespace SysReport
                                 // multilevel reports.
                                 if (form.IDReport.Length < 15 && (!form.IDReport.Contains("axMultilevel")))
                                 {
-                                    SysObject.DelDataCache(form.IDReport);
+                                    SystemHost.DelDataCache(form.IDReport);
                                 }
                             }
                             return;

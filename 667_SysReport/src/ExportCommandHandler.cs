@@ -389,7 +389,7 @@ namespace SysReport
                             while (parentCtrl.Parent != null && !parentCtrl.GetType().Name.Contains("Band"))
                                 parentCtrl = parentCtrl.Parent;
 
-                            foreach (XRControl element in parentCtrl.Controls)
+                            foreach (XRControl below in parentCtrl.Controls)
                             {
                                 XRControl checkControl = control;
 
@@ -398,10 +398,10 @@ namespace SysReport
 
                                 // Every element below the hidden control is moved up to the hidden
                                 // control's top, and its script references are rewritten as well.
-                                if (element.TopF > checkControl.TopF)
+                                if (below.TopF > checkControl.TopF)
                                 {
-                                    element.TopF -= (element.TopF - checkControl.TopF);
-                                    report.ScriptsSource = report.ScriptsSource.Replace(element.Name + ".", "this." + element.Name + ".");
+                                    below.TopF -= (below.TopF - checkControl.TopF);
+                                    report.ScriptsSource = report.ScriptsSource.Replace(below.Name + ".", "this." + below.Name + ".");
                                 }                                
                             }
 
