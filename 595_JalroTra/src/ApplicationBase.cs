@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using SysLib;
-using JalroTra.Localization;
 using System.Diagnostics;
 
 namespace JalroTra

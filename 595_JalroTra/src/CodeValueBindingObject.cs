@@ -1,5 +1,4 @@
 using System.Windows;
-using Britevex.Windows.SmControls;
 
 namespace JalroTra
 {

@@ -8,8 +8,6 @@ using SmErrorLib;
 using LordeVik;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using LordeVik.ControlLib;
-using SmLanguages;
 using SmDefine;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Data;
-using JalroTra.Localization;
 
 namespace JalroTra
 {

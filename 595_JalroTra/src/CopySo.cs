@@ -316,7 +316,7 @@ namespace JalroTra
             }
             else
             {
-                p = Controls.ControlLib.ControlFunction.GetParentControl(System.Windows.Input.Keyboard.FocusedElement as DependencyObject, typeof(CellValuePresenter));
+                p = ControlLib.ControlFunction.GetParentControl(System.Windows.Input.Keyboard.FocusedElement as DependencyObject, typeof(CellValuePresenter));
                 if (p != null)
                 {
                     obj = p as CellValuePresenter;

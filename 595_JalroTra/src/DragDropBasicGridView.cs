@@ -10,7 +10,6 @@ using System.Windows.Shapes;
 using System.Windows.Media.Effects;
 using System.Windows.Media;
 using System.Data;
-using JalroTra.Helper;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Britevex;

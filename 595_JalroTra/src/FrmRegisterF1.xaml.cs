@@ -5,8 +5,6 @@ using SmErrorLib;
 using LordeVik;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using LordeVik.ControlLib;
-using SmLanguages;
 using SmDefine;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
@@ -14,7 +12,6 @@ using System.Data;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using Smdmdoc;
 namespace JalroTra
 {
     public partial class FrmRegisterF1 : Form

@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using JalroTra.ControlLib;
-using LordeVik.XamExpCmd;
 using SmErrorLib;
 
 namespace JalroTra

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
 using System.Windows;
-using Sys;
+using static JalroTra.Sys;
 
 
 namespace JalroTra

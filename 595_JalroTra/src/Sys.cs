@@ -17,7 +17,7 @@ namespace JalroTra
     /// <summary>
     /// Global system class
     /// </summary>
-    public sealed class Sys
+    public sealed partial class Sys
     {
         private static UserInfo _userinfo = new UserInfo();
         /// <summary>
@@ -163,7 +163,7 @@ namespace JalroTra
         /// <summary>
         /// Global system variables (sysvar)
         /// </summary>
-        public class Sysvar
+        public partial class Sysvar
         {
             internal Sysvar()
             {
@@ -1510,7 +1510,7 @@ namespace JalroTra
         /// <summary>
         /// Define data conversion and encoding
         /// </summary>
-        public class Data
+        public partial class Data
         {
             public static bool IsNullOrEmpty(object value)
             {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Data;
 using System.Data.SqlClient;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace Smdmdoc
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Diagnostics;
 using Microsoft.Win32;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.Windows;
 using System.Data.SqlClient;
 

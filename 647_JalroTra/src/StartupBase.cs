@@ -7,7 +7,7 @@ namespace JalroTra
     /// Static state shared by every control in the module: the menu id, the SysObject, the language
     /// and the namespace.
     /// </summary>
-    public class StartupBase
+    public partial class StartupBase
     {
         public static string Menu_Id;
         public static SysObject SysObj;

@@ -12,7 +12,7 @@ namespace JalroTra
 	/// context-help bit goes under GWL_EXSTYLE, while the minimize and maximize bits go under
 	/// GWL_STYLE, so the two kinds of bits are read and written separately.
 	/// </summary>
-	public sealed class Win32
+	public sealed partial class Win32
 	{
 		// Gets information about the specified window. The function also retrieves 
 		// the 32-bit (DWORD) value at the specified offset into the extra window memory.

@@ -20,11 +20,9 @@ using System.Collections;
 using System.Windows.Input;
 using System.Windows.Threading;
 using LordeVik;
-using SmLanguages;
 using Infragistics.Windows;
 using System.Data;
 using System.Security.Cryptography;
-using SmWinMessage.Class;
 using System.IO;
 namespace JalroTra.ControlLib
 {
@@ -32,7 +30,7 @@ namespace JalroTra.ControlLib
     /// Static helpers for walking WPF element trees, refreshing bindings, hashing and reading
     /// files, and translating text.
     /// </summary>
-    public class ControlFunction
+    public static class ControlFunction
     {
         /// <summary>
         /// Row 0 holds the plain letters. Row i (i &gt;= 1) lists the accented forms of character
@@ -90,7 +88,7 @@ namespace JalroTra.ControlLib
         /// Loaded entries are added only under keys the control does not already hold, so existing
         /// local resources are kept. Load failures are logged, not thrown.
         /// </summary>
-        public static void AddResource(FrameworkElement control, string resource)
+        public static void AddResource(this FrameworkElement control, string resource)
         {
             try
             {
@@ -126,7 +124,7 @@ namespace JalroTra.ControlLib
         /// Grid, its third child Border, then a ContentPresenter, then that presenter's child. If
         /// the template changes, a cast fails and the method returns null.
         /// </summary>
-        public static AutoCompleteTextBox GetAutoCompleteControl(ControlHostEditor e)
+        public static AutoCompleteTextBox GetAutoCompleteControl(this ControlHostEditor e)
         {
             try
             {
