@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using Infragistics.Windows.Editors.Events;
 
 namespace Infragistics.Windows.Editors
@@ -215,8 +216,10 @@ namespace Infragistics.Windows.Editors
         protected override void OnPreviewLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnPreviewLostKeyboardFocus(e);
-            DependencyObject next = e.NewFocus as DependencyObject;
-            bool leaving = next == null || (next != this && !IsAncestorOf(next));
+            bool leaving = true;
+            for (DependencyObject p = e.NewFocus as DependencyObject; p != null && leaving;
+                 p = p is Visual ? VisualTreeHelper.GetParent(p) : LogicalTreeHelper.GetParent(p))
+                leaving = p != this;
             if (!e.Handled && leaving && IsInEditMode)
             {
                 EndEditMode(true, false);

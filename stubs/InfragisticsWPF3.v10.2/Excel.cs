@@ -1,6 +1,7 @@
 // Stand-in for the Infragistics WPF 10.2 core assembly, written for this project because the library is not available here.
-// In-memory Excel workbook model (namespace Infragistics.Excel). ExcelDocuments.cs holds the same model for the newer
-// namespace Infragistics.Documents.Excel: keep the two files in step.
+// In-memory Excel workbook model (namespace Infragistics.Excel, colours are System.Drawing.Color). ExcelDocuments.cs
+// holds the same model for the newer namespace Infragistics.Documents.Excel, whose colours are WPF colours
+// (System.Windows.Media.Color), as the project's callers use them: keep the two files in step.
 // Workbooks, sheets, rows, cells and formats are held in memory; reading and writing .xls/.xlsx files is not part
 // of the stand-in, so Workbook.Load and Workbook.Save throw NotSupportedException.
 using System;
@@ -293,7 +294,7 @@ namespace Infragistics.Excel
 
     public class WorkbookFont : IWorkbookFont
     {
-        public WorkbookFont() { Height = -1; Color = Color.Empty; }
+        public WorkbookFont() { Height = -1; Color = default(Color); }
         public ExcelDefaultableBoolean Bold { get; set; }
         public ExcelDefaultableBoolean Italic { get; set; }
         public ExcelDefaultableBoolean Strikeout { get; set; }
@@ -321,7 +322,7 @@ namespace Infragistics.Excel
     {
         private readonly WorkbookFont font = new WorkbookFont();
 
-        public WorksheetCellFormat() { FillPatternForegroundColor = LeftBorderColor = BottomBorderColor = Color.Empty; }
+        public WorksheetCellFormat() { FillPatternForegroundColor = LeftBorderColor = BottomBorderColor = default(Color); }
 
         public HorizontalCellAlignment Alignment { get; set; }
         public VerticalCellAlignment VerticalAlignment { get; set; }

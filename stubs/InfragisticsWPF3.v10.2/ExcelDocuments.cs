@@ -1,12 +1,14 @@
 // Stand-in for the Infragistics WPF 10.2 core assembly, written for this project because the library is not available here.
 // Copy of Excel.cs for the namespace Infragistics.Documents.Excel (the project uses both namespaces, which hold the same
-// types). Keep the two files in step; only the namespace line differs.
+// types). Keep the two files in step; only the namespace and the Color alias differ: this namespace's colours are WPF
+// colours (System.Windows.Media.Color), as its callers assign Colors.LightGray and the like.
 // Workbooks, sheets, rows, cells and formats are held in memory; reading and writing .xls/.xlsx files is not part
 // of the stand-in, so Workbook.Load and Workbook.Save throw NotSupportedException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Windows.Media.Color;
 using System.IO;
 using System.Text;
 
@@ -293,7 +295,7 @@ namespace Infragistics.Documents.Excel
 
     public class WorkbookFont : IWorkbookFont
     {
-        public WorkbookFont() { Height = -1; Color = Color.Empty; }
+        public WorkbookFont() { Height = -1; Color = default(Color); }
         public ExcelDefaultableBoolean Bold { get; set; }
         public ExcelDefaultableBoolean Italic { get; set; }
         public ExcelDefaultableBoolean Strikeout { get; set; }
@@ -321,7 +323,7 @@ namespace Infragistics.Documents.Excel
     {
         private readonly WorkbookFont font = new WorkbookFont();
 
-        public WorksheetCellFormat() { FillPatternForegroundColor = LeftBorderColor = BottomBorderColor = Color.Empty; }
+        public WorksheetCellFormat() { FillPatternForegroundColor = LeftBorderColor = BottomBorderColor = default(Color); }
 
         public HorizontalCellAlignment Alignment { get; set; }
         public VerticalCellAlignment VerticalAlignment { get; set; }
