@@ -914,6 +914,15 @@ namespace FA11Einvoice
                 }
             }
         }
+        // Cancels several invoices, those of the Master table, one portal request each (the
+        // certificate is not used: a cancel is not signed). Results of all requests are merged.
+        public static DataSet EIDestroy(DataSet data, X509Certificate2 chung_thuc)
+        {
+            DataSet ret = InvoiceFunc.DataResStruct(new DataSet());
+            foreach (DataRow row in data.Tables["Master"].Rows)
+                ret.Merge(EIDestroy(row["stt_rec"].ToString().Trim()));
+            return ret;
+        }
         //Hủy hóa đơn vnpt
         public static DataSet EIDestroy(string stt_rec)
         {

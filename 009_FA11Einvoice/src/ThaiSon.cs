@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Web;
-using EvreDex.EInvoice.Util;
+using static EvreDex.EInvoice.Util;
 using JalroTra;
 using System.Linq;
 

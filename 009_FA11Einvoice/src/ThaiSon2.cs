@@ -1,4 +1,3 @@
-using FastEInvoiceFunc;
 using System;
 using System.Linq;
 using System.IO;
@@ -316,7 +315,7 @@ namespace FA11Einvoice
         /// id. The HTML is written to the temp folder and opened with the system's default handler.
         /// The return value is always the empty string, and errors go only into the local dsRes.
         /// </summary>
-        public static string DownHoaDon(string url, string ma_hddt, DataSet ds0)
+        public static string DownHoaDon(string url, string ma_hddt, DataSet ds0 = null)
         {
             string res = string.Empty;
             DataSet dsRes = new DataSet();

@@ -433,54 +433,6 @@ namespace FA11Einvoice
             return dsRes;
         }
 
-        public static DataSet ImportInvWithPattern(string proxyServer, string url, string username, string password, string xmlInvData, int convert, string pattern, string serial)
-        {
-            DataSet dsRes = new DataSet();
-            dsRes = InvoiceFunc.DataResStruct(dsRes);
-
-            string service_name = "PublishService";
-            string func_name = "ImportInvWithPattern";
-
-            try
-            {
-                object[] param = new object[] { xmlInvData, username, password, pattern, serial, convert };
-                object strRes = EvreDex.EInvoice.Util.Invoke(proxyServer, url, service_name, func_name, param);
-                if (strRes != null && !string.IsNullOrEmpty(strRes.ToString().Trim()))
-                {
-                    if (!strRes.ToString().Substring(0, 3).ToUpper().Equals("ERR"))
-                    {
-                        // Same reply shape as ImportInv, "OK:pattern;serial-key".
-                        string soHDDT = strRes.ToString().Split(':')[1];
-                        string mauHDDT = soHDDT.Split(';')[0];
-                        string seriHDDT = soHDDT.Split(';')[1].Split('-')[0];
-                        string invID = soHDDT.Split(';')[1].Split('-')[1];
-                        DataRow drRes = dsRes.Tables[1].NewRow();
-                        drRes["mau_hddt"] = mauHDDT;
-                        drRes["so_seri_hddt"] = seriHDDT;
-                        drRes["so_ct_hddt"] = string.Empty;
-                        drRes["key"] = invID;
-                        dsRes.Tables[1].Rows.Add(drRes);
-                    }
-                    else
-                    {
-                        tbError(ref dsRes, strRes);
-                    }
-                }
-                else
-                {
-                    tbError(ref dsRes, strRes);
-                }
-            }
-            catch (Exception ex)
-            {
-                DataRow drError = dsRes.Tables[0].NewRow();
-                drError["error_code"] = "-200";
-                drError["mess_text"] = ex.Message;
-                dsRes.Tables[0].Rows.Add(drError);
-            }
-            return dsRes;
-        }
-
         /// <summary>
         /// Returns "OK", a readable error or an exception message, and saves the PDF through a
         /// dialog. A reply that is neither a listed error nor Base64 leaves the result empty.
@@ -886,53 +838,6 @@ namespace FA11Einvoice
             object[] param = new object[] { Account, ACpass, id, username, pass, pattern};
             object strRes = EvreDex.EInvoice.Util.Invoke(proxyServer, url, service_name, func_name, param);
             return strRes == null ? string.Empty : strRes.ToString();
-        }
-
-        /// <summary>
-        /// Adds one error row. The code is the text after the first ':', for example "ERR:20" gives
-        /// "20". A part longer than three characters is cut to its first two, so "ERR:2012" gives
-        /// "20". That code is looked up in dmloi_hddt for a message in the UI language.
-        /// </summary>
-        private static void tbError(ref DataSet dsRes, object strRes)
-        {
-            DataRow drError = dsRes.Tables[0].NewRow();
-
-            if (strRes != null && strRes.ToString().Trim() != string.Empty)
-            {
-                string[] mesErr = strRes.ToString().Split(':');
-                // A non-empty reply with no ':' throws IndexOutOfRange here, and the caller's
-                // catch records it.
-                string code = strRes.ToString().Split(':')[1];
-                if (strRes.ToString().Split(':')[1].Length > 3)
-                {
-                    code = strRes.ToString().Split(':')[1].Substring(0, 2).Trim();
-                }
-                SqlCommand cmd = new SqlCommand("select * from dmloi_hddt where ma_loi = @ma_loi");
-                cmd.Parameters.AddWithValue("@ma_loi", code);
-                DataSet ds = JalroTra.StartupBase.SysObj.ExcuteReader(cmd);
-
-                if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
-                {
-                    drError["error_code"] = ds.Tables[0].Rows[0]["ma_loi"].ToString();
-                    drError["mess_text"] = string.Format("(VNPT) - {0}",
-                        JalroTra.StartupBase.M_LAN.Equals("V") ?
-                        ds.Tables[0].Rows[0]["noi_dung"] + "!" :
-                        ds.Tables[0].Rows[0]["noi_dung2"] + "!");
-                }
-                else
-                {
-                    // Codes missing from dmloi_hddt keep the raw reply text under code -100.
-                    drError["error_code"] = "-100";
-                    drError["mess_text"] = string.Format("{0}!", strRes);
-                }
-            }
-            else
-            {
-                // A null or blank reply is recorded as -200 with an invalid-input message.
-                drError["error_code"] = "-200";
-                drError["mess_text"] = "Dữ liệu đầu vào không hợp lệ!";
-            }
-            dsRes.Tables[0].Rows.Add(drError);
         }
 
         /// <summary>

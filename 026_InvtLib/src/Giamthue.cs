@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace InvtLib
 {

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace InvtLib {
     public class InFuncLib {

@@ -74,7 +74,7 @@ namespace SmReport
             _frm = new FrmManageReport();
             try
             {
-                SysLib.RemotingClient.InitClientRemoteReportObject(out ReportObj);
+                SysLib.RemotingClient.InitClientRemoteReportObject(ref ReportObj);
                 bool ischeck = true;
 
                 // _mau_ttqd is static. The first part is assigned, not appended, so the filter is
@@ -237,7 +237,7 @@ namespace SmReport
             _frm = new FrmManageReport();
             try
             {
-                SysLib.RemotingClient.InitClientRemoteReportObject(out ReportObj);
+                SysLib.RemotingClient.InitClientRemoteReportObject(ref ReportObj);
                 bool ischeck = true;
                 string[] arrMattqd = StartupBase.SysObj.GetOption("M_MAU_TT_QD").ToString().Split(';');
 
@@ -367,7 +367,7 @@ namespace SmReport
             try
             {
                 bool ischeck = true;
-                SysLib.RemotingClient.InitClientRemoteReportObject(out ReportObj);
+                SysLib.RemotingClient.InitClientRemoteReportObject(ref ReportObj);
 
                 // nh_bc is static, so the last manager built with a group name sets it for all
                 // callers.
@@ -500,7 +500,7 @@ namespace SmReport
             try
             {
                 bool ischeck = true;
-                SysLib.RemotingClient.InitClientRemoteReportObject(out ReportObj);
+                SysLib.RemotingClient.InitClientRemoteReportObject(ref ReportObj);
 
                 SqlTableObjectMa_File = ReportGroupName;
                 string mctte = SmVoucherLib.StartUpTrans.Ma_ct;

@@ -1,4 +1,5 @@
 using DalnoLio;
+using SmErrorLib;
 using System;
 using System.Data;
 using System.Data.SqlClient;

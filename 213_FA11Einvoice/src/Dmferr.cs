@@ -6,7 +6,6 @@ using System.Linq;
 
 using JalroTra;
 using System.Data;
-using FastEInvoiceFunc;
 
 #endregion
 namespace FA11Einvoice

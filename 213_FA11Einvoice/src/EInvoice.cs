@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using EvleRia;
 
 namespace FA11Einvoice
 {
@@ -490,7 +491,7 @@ namespace FA11Einvoice
                             {
                                 if (EInfo.IsPreview != 1)
                                 {
-                                    dsResult = VNPT_HSM_TT78.AdjustInvoiceAction(data, proxyServer, url3, Account, ACpass, username, pass, pattern, serial, fkey, type, convert);
+                                    dsResult = VNPT_HSM_TT78.AdjustInvoiceAction(data, proxyServer, url3, Account, ACpass, username, pass, pattern, serial, fkey, type, convert, Type_HD);
                                 }
                             }
                         }
@@ -699,6 +700,104 @@ namespace FA11Einvoice
             InvoiceFunc.GetXml(xml_inv, ref dsResult);
             return dsResult;
         }
+        public static DataSet EIReplace(int Partner, string proxyServer, string url, string url2, string url3, string Account, string ACpass, string username, string pass, string pattern, string serial, string invNo,
+            X509Certificate2 chung_thuc, DataSet data, int type, int convert, bool IsToken, string urlFastService, string CustomerID, string networkKey, string language, string fkey, string so_ct_tt)
+        {
+            DataSet _dsResult = new DataSet();
+            var xmlValue = string.Empty;
+            var key = data.Tables[0].Rows[0]["stt_rec"].ToString().Trim();
+            _dsResult = InvoiceFunc.DataResStruct(_dsResult);
+            if (!Partner.Equals(4))
+                if (Partner.Equals(1) && !IsToken)
+                    _dsResult = CheckPass(_dsResult, ACpass, pass, networkKey);
+                else
+                    _dsResult = CheckPass(_dsResult, ref ACpass, ref pass);
+            if (_dsResult.Tables[0].Rows.Count > 0)
+                return _dsResult;
+            switch (Partner)
+            {
+                case 2://ThaiSon
+                    ThaiSon.Password = ACpass;
+                    ThaiSon.UserName = Account;
+                    break;
+                case 6://ĐÁ
+                    ThaiSon2.Password = ACpass;
+                    ThaiSon2.UserName = Account;
+                    break;
+            }
+            try
+            {
+                if(Partner == 4 || Partner == 1 && IsToken == false) { }
+                else xmlValue = InvoiceFunc.GenerateInvoicesXML(Partner, data, true, type, "");
+
+                switch (Partner)
+                {
+                    case 1://VNPT
+                        if (IsToken)
+                            _dsResult = VNPT.AdjustReplaceInvWithToken(proxyServer, url, Account, ACpass, username, pass, pattern, serial, invNo, chung_thuc, xmlValue, type, convert, key);
+                        else
+                        {
+                            DataSet _dsAPI = CheckDup(Partner, Account, ACpass, username, pass, key, proxyServer, url3, pattern, serial);
+                            if (_dsAPI.Tables[0].Rows.Count > 0)
+                                _dsResult = _dsAPI;
+                            else
+                            {
+                                if (_dsAPI.Tables[1].Rows.Count > 0)
+                                {
+                                    DataRow _dr1 = _dsResult.Tables[0].NewRow();
+                                    _dr1["error_code"] = -10;
+                                    _dr1["mess_text"] = "Key " + key + " của hóa đơn đã sử dụng!";
+                                    _dsResult.Tables[0].Rows.Add(_dr1);
+                                }
+                                else
+                                {
+                                    _dsResult = FastEInvoiceService.FastEInvoiceCall.EIReplace(urlFastService, CustomerID, networkKey, Partner, Account, ACpass, username, pass, url2, data, fkey, pattern, serial, convert, language, "");
+                                }
+                            }
+                        }
+                        break;
+                    case 2://ThaiSon
+                        _dsResult = ThaiSon.ThayTheHoaDon(url, Account, ACpass, xmlValue, key);
+                        break;
+                    case 3://Minvoice
+                        _dsResult = MInvoice.UpdateIssuingInvoices(proxyServer, url, Account, ACpass, xmlValue, username, pass, string.Empty, type, pattern, serial, invNo, key);
+                        break;
+                    case 4://FPT
+                        if (IsToken)
+                            _dsResult = FInvoice.EIReplace(data, chung_thuc);
+                        else
+                            _dsResult = FInvoice.EIReplaceHsm(data);
+                        break;
+                    case 5://MInvoice2
+                        DataSet res_so_id = new DataSet();
+                        var id_inv = string.Empty;
+                        // Looks up the provider id of the invoice being replaced by so_ct_tt and
+                        // fkey. If nothing is found, id_inv stays empty and SubstituteInvoice is
+                        // still called with it.
+                        res_so_id = MInvoice2.GetInvoice(proxyServer, url, Account, ACpass, pattern, serial, so_ct_tt, fkey);
+                        if(res_so_id.Tables[1].Rows.Count > 0)
+                        {
+                            id_inv = res_so_id.Tables[1].Rows[0]["id"].ToString().Trim();
+                        }
+                        _dsResult = MInvoice2.SubstituteInvoice(proxyServer, url, Account, ACpass, pattern, serial, id_inv, xmlValue, key);
+                        break;
+                    case 6://ĐÁ
+                        _dsResult = ThaiSon2.ThayTheHoaDon(url, Account, ACpass, xmlValue, key);
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                DataRow _drow = _dsResult.Tables[0].NewRow();
+                _drow["error_code"] = -10;
+                _drow["mess_text"] = ex.Message;
+                _dsResult.Tables[0].Rows.Add(_drow);
+            }
+            InvoiceFunc.GetXml(xmlValue, ref _dsResult);
+            return _dsResult;
+        }
         public static DataSet EIDestroy(int Partner, String proxyServer, String url, String url2, String url3, String Account,
                                               String ACpass/*Pass cho tất cả*/,
                                               String username,
@@ -829,7 +928,7 @@ namespace FA11Einvoice
                         if (Type_HD == "INVOICES" && Data.Tables["Master"].Rows.Count > 1)
                             dsResult = FInvoice.EIDestroy(Data, chung_thuc);//2 hóa đơn
                         else
-                            dsResult = FInvoice.EIDestroy(fkey, chung_thuc);//1 hóa đơn 
+                            dsResult = FInvoice.EIDestroy(fkey);//1 hóa đơn 
                         break;
                     case (int)enumNhaCungCap.Minvoice:
                         string mau = string.Empty;
@@ -981,6 +1080,91 @@ namespace FA11Einvoice
             }
             InvoiceFunc.GetXml(xml_inv, ref dsResult);
             return dsResult;
+        }
+        public static DataSet EIImportInv(int Partner, string proxyServer, string url, string Account, string ACpass, DataSet data, int convert, bool isToken, string _type_hd)
+        {
+            DataSet _dsResult = new DataSet();
+            var xmlValue = string.Empty;
+            var key = data.Tables[0].Rows[0]["stt_rec"].ToString().Trim();
+            var pattern = string.Empty;
+            var serial = string.Empty;
+            _dsResult = InvoiceFunc.DataResStruct(_dsResult);
+            // EIImportInv takes no user password, so only ACpass is decrypted. The empty pass is
+            // skipped by CheckPass.
+            string pass = string.Empty;
+            if (!Partner.Equals(4))
+            {
+                _dsResult = CheckPass(_dsResult, ref ACpass, ref pass);
+            }
+            if (_dsResult.Tables[0].Rows.Count > 0)
+            {
+                return _dsResult;
+            }
+            switch (Partner)
+            {
+                case 2://ThaiSon
+                    ThaiSon.Password = ACpass;
+                    ThaiSon.UserName = Account;
+                    break;
+                case 6://ĐÁ
+                    ThaiSon2.Password = ACpass;
+                    ThaiSon2.UserName = Account;
+                    break;
+            }
+            try
+            {
+
+                // Pre-upload XML uses type 10, and isToken is passed where the other methods pass
+                // true.
+                xmlValue = InvoiceFunc.GenerateInvoicesXML(Partner, data, isToken, 10, "");
+                switch (Partner)
+                {
+                    case 1://VNPT
+                        pattern = data.Tables[0].Rows[0]["mau_hddt"].ToString().Trim();
+                        serial  = data.Tables[0].Rows[0]["so_seri_hddt"].ToString().Trim();
+                        // The system option M_PATTERN_VNPT set to "1" selects the upload variant
+                        // that also sends pattern and serial from the first row.
+                        if (JalroTra.StartupBase.SysObj.GetOption("M_PATTERN_VNPT").ToString().Trim().Equals("1"))
+                            _dsResult = VNPT.ImportInvWithPattern(proxyServer, url, Account, ACpass, xmlValue, convert, pattern, serial);
+                        else
+                            _dsResult = VNPT.ImportInv(proxyServer, url, Account, ACpass, xmlValue, convert);
+                        break;
+                    case 2://ThaiSon
+                        _dsResult = ThaiSon.ImportThongTinHoaDon(url, Account, ACpass, xmlValue, key);
+                        break;
+                    case 3://Minvoice
+                        DataRow _drow = _dsResult.Tables[0].NewRow();
+                        _drow["error_code"] = -10;
+                        _drow["mess_text"] = "Nhà cung cấp Minvoice không hỗ trợ import hóa đơn lên trước!";
+                        _dsResult.Tables[0].Rows.Add(_drow);
+                        break;
+                    case 4://FPT
+                        break;
+                    case 5://Minvoice2
+                        DataRow _drow2 = _dsResult.Tables[0].NewRow();
+                        _drow2["error_code"] = -10;
+                        _drow2["mess_text"] = "Nhà cung cấp Minvoice không hỗ trợ import hóa đơn lên trước!";
+                        _dsResult.Tables[0].Rows.Add(_drow2);
+                        break;
+                    case 6://ĐÁ
+                        // This provider regenerates the XML with type 0 and the invoice type, and
+                        // publishes it instead of pre-uploading.
+                        xmlValue = InvoiceFunc.GenerateInvoicesXML(Partner, data, isToken, 0, _type_hd);
+                        _dsResult = ThaiSon2.XuatHoaDonDienTu(url, Account, ACpass, xmlValue, key);
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                DataRow _drow = _dsResult.Tables[0].NewRow();
+                _drow["error_code"] = -10;
+                _drow["mess_text"] = ex.Message;
+                _dsResult.Tables[0].Rows.Add(_drow);
+            }
+            InvoiceFunc.GetXml(xmlValue, ref _dsResult);
+            return _dsResult;
         }
         /// <summary>
         /// Delegates with empty so_ct_hddt, pattern and so_seri_hddt. The VNPT_HSM_TT78 and

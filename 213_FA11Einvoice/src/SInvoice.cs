@@ -1,5 +1,3 @@
-using EvreDex.EInvoiceIntf.EInvoice;
-using EvreDex.EInvoiceIntf.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

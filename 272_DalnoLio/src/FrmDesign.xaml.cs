@@ -1750,6 +1750,20 @@ namespace DalnoLio
             }
         }
 
+        /// <summary>
+        /// A column header of a designed grid is a button (styleField); clicking it selects that
+        /// grid in the property panel, as a click selects the other controls.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            XamDataGrid grid = ControlFunction.GetParentControl(sender as DependencyObject, typeof(XamDataGrid)) as XamDataGrid;
+            if (grid == null || _dsCurrent == null) return;
+            _dsCurrent.Tables[0].DefaultView.RowFilter = "Name LIKE '" + grid.Name + "'";
+            GrdProperty.DataContext = null;
+            GrdProperty.DataContext = _dsCurrent.Tables[0].DefaultView;
+            e.Handled = true;
+        }
+
         private void frmDesign_Closing(object sender, CancelEventArgs e)
         {
 			Save(true);

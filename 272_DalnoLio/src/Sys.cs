@@ -53,6 +53,13 @@ namespace DalnoLio {
         }
 
         /// <summary>
+        /// Text of a value; "" for null or DBNull.
+        /// </summary>
+        internal static string GetStr(object value) {
+            return value == null || value == DBNull.Value ? "" : value.ToString();
+        }
+
+        /// <summary>
         /// Khởi tạo lại đầu diễn lại thông tin
         /// </summary>
         public static void Reset() {
@@ -1906,6 +1913,32 @@ namespace DalnoLio {
             }
 		}
         #endregion 
+
+        public sealed class Rpt
+        {
+            static SysLib.ReportObject _rptobj = null;
+
+            public static SysLib.ReportObject GetReportObject()
+            {
+                try
+                {
+                    if (_rptobj != null) return _rptobj;
+                    if (Application.Current != null && Application.Current.MainWindow != null)
+                    {
+                        Form frm = Application.Current.MainWindow as Form;
+                        if (frm != null)
+                        {
+                            _rptobj = new SysLib.ReportObject(frm, StartupBase.SysObj);
+                            return _rptobj;
+                        }
+                    }
+                    SysLib.RemotingClient.InitClientRemoteReportObject(ref _rptobj);
+                    return _rptobj;
+                }
+                catch (Exception) { }
+                return null;
+            }
+        }
 
         #region Env
         /// <summary>

@@ -6,6 +6,7 @@ using SmErrorLib;
 using SysLib;
 using System.Data;
 using System.Data.SqlClient;
+using Sql = JalroTra.Sql;
 
 namespace ArapLib
 {

@@ -11,7 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Shapes;
 using System.Diagnostics.Eventing.Reader;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.Runtime.Remoting;
 
 namespace ZalnoVel86

@@ -160,7 +160,7 @@ namespace Launcher
                 // CachedTable is assigned here only after a full successful check.
                 if (!IsClientTableValid(CachedTable))
                 {
-                    ClientCheckWindow _CheckWindow = new ClientCheckWindow();
+                    App.CountdownWindow _CheckWindow = new App.CountdownWindow();
                     _CheckWindow.ShowDialog();
                     Application.Current.Shutdown();
                     return false;

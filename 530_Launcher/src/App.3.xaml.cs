@@ -68,7 +68,7 @@ namespace Launcher
                 if (IsClientTableValid(CachedTable) == false)
                 {
                     IsSessionValid = false;
-                    ClientCheckWindow checkWindow = new ClientCheckWindow();
+                    App.CountdownWindow checkWindow = new App.CountdownWindow();
                     checkWindow.ShowDialog();
                     Application.Current.Shutdown();
                 }
@@ -169,7 +169,7 @@ namespace Launcher
             catch (Exception ex)
             {
                 // Load and launch failures are logged here and not passed on to the caller.
-                SysLib.cLog.SaveLog(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
         }
 
@@ -249,7 +249,7 @@ namespace Launcher
         {
             // An empty file name allows every path. Otherwise the match is a case-sensitive
             // substring test.
-            if (SysLib.ValueTypes.StringIsEmpty(checkFileName)) return true;
+            if (string.IsNullOrEmpty(checkFileName)) return true;
             return checkFileName.Contains(logName);
         }
 
@@ -286,7 +286,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                SysLib.cLog.SaveLog(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
         }
 
@@ -307,7 +307,7 @@ namespace Launcher
             }
             catch (System.Exception ex)
             {
-                SysLib.cLog.SaveLog(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
         }
 

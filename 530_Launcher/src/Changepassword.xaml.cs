@@ -5,6 +5,7 @@ using System.Windows.Markup;
 using JalroTra;
 using SmDefine;
 using System.Data;
+using Sm;
 
 namespace Launcher
 {
@@ -28,7 +29,7 @@ namespace Launcher
             // In Save mode a new row is added, filled with a copy of the row currently bound to
             // the grid, and the grid is rebound to it so edits go to the copy and the source row
             // keeps its values.
-            if (this.CurrentStatus == ActionTask.Save)
+            if (this.CurrentStatus == ActionTask.Add)
             {
                 dr = this.Model.Table.DefaultView.AddNew();
                 DataRowView drMain = this.DetailGrid.DataContext as DataRowView;
@@ -46,13 +47,13 @@ namespace Launcher
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            this.Model.OKClick();
+            this.Model.Save();
             this.Close();
         }
 
         private void ConfirmGridView_OnCancel(object sender, RoutedEventArgs e)
         {
-            if (this.CurrentStatus == ActionTask.Save)
+            if (this.CurrentStatus == ActionTask.Add)
             {
                 // dr is set only in Save mode; cancelling removes the copied row again.
                 this.dr.Delete();

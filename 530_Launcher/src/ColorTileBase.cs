@@ -3,7 +3,7 @@ namespace Launcher
     /// <summary>
     /// Base for a tinted image tile built from two frames. Drawing is left to DrawAt in subclasses.
     /// </summary>
-    public abstract class ColorTileBase
+    public abstract partial class ColorTileBase
     {
         protected ImageFrame firstFrame;
         protected ImageFrame secondFrame;

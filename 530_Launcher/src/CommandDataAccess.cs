@@ -54,15 +54,15 @@ namespace Launcher
                     oCmdItem = new Command();
 
                     // A missing column throws. DBNull turns into an empty string.
-                    oCmdItem.Key = dr["PLCTYPE"].ToString().Trim();
-                    oCmdItem.Mode = dr["ADDRMODE"].ToString().Trim();
+                    oCmdItem.menu_id = dr["PLCTYPE"].ToString().Trim();
+                    oCmdItem.short_bar = dr["ADDRMODE"].ToString().Trim();
 
-                    oCmdItem.Value = dr["RESULT_TYPE"].ToString().Trim(); //轉換碼(RESULT_TYPE)
-                    oCmdItem.Status = dr["COLLOFFSET"].ToString().Trim();//狀態位址
-                    oCmdItem.NormalStatus = dr["NORMAL"].ToString().Trim();
-                    oCmdItem.Text = dr["ABNORMAL"].ToString().Trim();
-                    oCmdItem.Owner = dr["DELAY"].ToString().Trim(); //遙控後歷經時間
-                    oCmdItem.Timeout = dr["TIMEOUT"].ToString().Trim();//超時
+                    oCmdItem.short_bar2 = dr["RESULT_TYPE"].ToString().Trim(); //轉換碼(RESULT_TYPE)
+                    oCmdItem.picture = dr["COLLOFFSET"].ToString().Trim();//狀態位址
+                    oCmdItem.Process_Pic = dr["NORMAL"].ToString().Trim();
+                    oCmdItem.Process_Pic2 = dr["ABNORMAL"].ToString().Trim();
+                    oCmdItem.Process_Pic3 = dr["DELAY"].ToString().Trim(); //遙控後歷經時間
+                    oCmdItem.Process_Pic4 = dr["TIMEOUT"].ToString().Trim();//超時
 
                     oCmds.Add(oCmdItem);
                 }
@@ -86,8 +86,8 @@ namespace Launcher
                 // key or prefix shorter than two characters, or a null key, throws and ends the
                 // whole filter; records added before that are still returned.
                 foreach (Command gItem in poCmdList
-                    .Where(x => x.Key.Substring(0, 2) == pcPrefix.Substring(0, 2)
-                        && !string.IsNullOrEmpty(x.Link)))
+                    .Where(x => x.menu_id.Substring(0, 2) == pcPrefix.Substring(0, 2)
+                        && !string.IsNullOrEmpty(x.Color_Menu)))
                 {
                     CommandRecord oRecord = new CommandRecord();
                     // Starts from -1 so indexes run 0, 1, 2 over matched commands only and serve
@@ -102,15 +102,15 @@ namespace Launcher
                         // Rgb is read as one signed 32-bit ARGB value; -16777216 (0xFF000000)
                         // gives opaque black. Text that does not parse keeps Color.Empty, which
                         // becomes transparent black below.
-                        oColor = Color.FromArgb(Convert.ToInt32(gItem.Rgb.ToString()));
+                        oColor = Color.FromArgb(Convert.ToInt32(gItem.Color.ToString()));
                     }
                     catch (Exception)
                     {
                         // 顏色格式錯誤時維持空白色
                     }
                     oRecord.Color = System.Windows.Media.Color.FromArgb(oColor.A, oColor.R, oColor.G, oColor.B);
-                    oRecord.GroupKey = gItem.Group.ToString();
-                    oRecord.GroupName = gItem.Group.ToString();
+                    oRecord.GroupKey = gItem.bar.ToString();
+                    oRecord.GroupName = gItem.bar.ToString();
 
                     oCmds.Add(nIndex, oRecord);
                 }
@@ -125,23 +125,23 @@ namespace Launcher
         /// <summary>複製指令設定</summary>
         public static void CopyCommandFields(Command poSource, Command poTarget)
         {
-            poTarget.Key = poSource.Key;
+            poTarget.menu_id = poSource.menu_id;
             poTarget.Color = poSource.Color;
-            poTarget.Group = poSource.Group;
-            poTarget.Level = poSource.Level;
-            poTarget.Mode = poSource.Mode;
-            poTarget.Value = poSource.Value;
-            poTarget.UnitNo = poSource.UnitNo;
-            poTarget.Theme = poSource.Theme;
-            poTarget.Location = poSource.Location;
-            poTarget.Status = poSource.Status;
-            poTarget.NormalStatus = poSource.NormalStatus;
-            poTarget.Text = poSource.Text;
-            poTarget.Owner = poSource.Owner;
-            poTarget.Timeout = poSource.Timeout;
-            poTarget.Link = poSource.Link;
-            poTarget.Rgb = poSource.Rgb;
-            poTarget.Hint = poSource.Hint;
+            poTarget.bar = poSource.bar;
+            poTarget.bar2 = poSource.bar2;
+            poTarget.short_bar = poSource.short_bar;
+            poTarget.short_bar2 = poSource.short_bar2;
+            poTarget.nh_menu = poSource.nh_menu;
+            poTarget.left_menu = poSource.left_menu;
+            poTarget.procedure = poSource.procedure;
+            poTarget.picture = poSource.picture;
+            poTarget.Process_Pic = poSource.Process_Pic;
+            poTarget.Process_Pic2 = poSource.Process_Pic2;
+            poTarget.Process_Pic3 = poSource.Process_Pic3;
+            poTarget.Process_Pic4 = poSource.Process_Pic4;
+            poTarget.Color_Menu = poSource.Color_Menu;
+            poTarget.Color = poSource.Color;
+            poTarget.Stt = poSource.Stt;
         }
         #endregion
     }

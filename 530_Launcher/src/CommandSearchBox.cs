@@ -135,7 +135,7 @@ namespace Launcher
                 // away starts no search.
                 if (e.Key == System.Windows.Input.Key.Tab) return;
 
-                if (txtCommand.TextLength == 0) txtCommand.Clear();
+                if (txtCommand.Text.Length == 0) txtCommand.Text = "";
                 // Key.D0 through Key.Z is one contiguous run of the enum, digits then letters, so
                 // only those keys and numpad digits request a search. Backspace, Delete and the
                 // arrows still reach IsSearchER.
@@ -277,7 +277,7 @@ namespace Launcher
                     ((JalroTra.AutoCompleteTextBox)(target)).btnSearchChonaClick +=
                         new JalroTra.AutoCompleteTextBox.Button_Click(this.txtCommand_btnSearchChonaClick);
 
-                    ((JalroTra.AutoCompleteTextBox)(target)).mouseDoubleClick +=
+                    ((JalroTra.AutoCompleteTextBox)(target)).DoubleClick +=
                         new JalroTra.AutoCompleteTextBox.GridSearchMouseDoubleClick(this.txtCommand_DoubleClick);
 
                     ((JalroTra.AutoCompleteTextBox)(target)).GotFocus +=

@@ -5,6 +5,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using Sm;
 
 using Application = System.Windows.Application;
 

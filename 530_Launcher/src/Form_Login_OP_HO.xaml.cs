@@ -53,9 +53,9 @@ namespace Launcher
         {
             warningText.Text = "";
 
-            if (dvcsBox.SelectedItem == null) return;
+            if (dvcsBox.RowResult == null) return;
 
-            warningText.Text = StartupBase.M_LAN == StringResources.GetString(1268) ? ((System.Data.DataRow)dvcsBox.SelectedItem)[StringResources.GetString(3415)].ToString() : ((System.Data.DataRow)dvcsBox.SelectedItem)[StringResources.GetString(3432)].ToString();
+            warningText.Text = StartupBase.M_LAN == StringResources.GetString(1268) ? dvcsBox.RowResult[StringResources.GetString(3415)].ToString() : dvcsBox.RowResult[StringResources.GetString(3432)].ToString();
         }
 
 
@@ -70,7 +70,7 @@ namespace Launcher
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (dvcsBox.SelectedItem == null)
+            if (dvcsBox.RowResult == null)
             {
                 MessageBoxResult Result = Msg.Show(152, StringResources.GetString(22658), StringResources.GetString(22735), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;

@@ -97,16 +97,16 @@ namespace Launcher
             /// </summary>
             public void Run()
             {
-                this.Owner.Context.Editor.Focus();
+                this.Owner.Context.txtCommand.Focus();
                 if (StartupBase.M_LAN == "1")
                 {
-                    this.Owner.Context.CommandSource.Content = string.Format("{0} ({1})", this.Rows[0]["NAME"], this.Rows[0]["LAN"]);
+                    this.Owner.Context.btnOpen.Content = string.Format("{0} ({1})", this.Rows[0]["NAME"], this.Rows[0]["LAN"]);
                 }
                 else
                 {
-                    this.Owner.Context.CommandSource.Content = string.Format("{0} ({1})", this.Rows[0]["NAME"], this.Rows[0]["VPN"]);
+                    this.Owner.Context.btnOpen.Content = string.Format("{0} ({1})", this.Rows[0]["NAME"], this.Rows[0]["VPN"]);
                 }
-                this.Owner.Context.CommandText.Text = this.Owner.GetCommandText(this.Rows[0]);
+                this.Owner.Context.txtDisplayBox.Text = this.Owner.GetCommandText(this.Rows[0]);
             }
         }
     }

@@ -13,6 +13,7 @@ namespace Launcher
     using System.Windows.Threading;
     using JalroTra;
     using System.Diagnostics;
+    using Sm;
 
     public partial class MainWindow : System.Windows.Window
     {
@@ -32,12 +33,12 @@ namespace Launcher
                 if (JalroTra.StartupBase.M_LAN == StringResources.Get(1268))
                 {
                     StatusText.Text = StringResources.Get(9235);
-                    Context.Header.Text = StringResources.Get(9252);
+                    Context.txtDisplayBox.ToolTip = StringResources.Get(9252);
                 }
                 else
                 {
                     StatusText.Text = StringResources.Get(9275);
-                    Context.Header.Text = StringResources.Get(9288);
+                    Context.txtDisplayBox.ToolTip = StringResources.Get(9288);
                 }
 
                 DataTable dtSystemMessage = JalroTra.StartupBase.SysObj.SystemMessage;
@@ -65,7 +66,7 @@ namespace Launcher
                 ConfigureGraphicMenu();
                 LoadConnectionSettings();
 
-                Context.SearchBox.IsEnabled = true;
+                Context.txtCommand.IsEnabled = true;
                 // The handle is read in Loaded, after the window's HWND exists.
                 JalroTra.StartupBase.SysObj.MainWindowHandle = new WindowInteropHelper(this).Handle;
 

@@ -20,20 +20,20 @@ namespace Launcher
             if (JalroTra.StartupBase.M_LAN == JalroTra.StartupBase.t("휴대시스템"))
             {
                 StatusText.Text = JalroTra.StartupBase.t("com_Sync");
-                Context.HintBlock.Text = JalroTra.StartupBase.t("uri");
+                Context.txtDisplayBox.ToolTip = JalroTra.StartupBase.t("uri");
             }
             else
             {
                 StatusText.Text = JalroTra.StartupBase.t("com_Nsync");
-                Context.HintBlock.Text = JalroTra.StartupBase.t("uri_123");
+                Context.txtDisplayBox.ToolTip = JalroTra.StartupBase.t("uri_123");
             }
 
-            Context.CommandBox.Focus();
+            Context.txtCommand.Focus();
             // A box of exactly 8 characters is left as is; only longer text is cut to 8.
-            if (Context.CommandBox.Text.Length >= 8)
-                Context.CommandBox.Text = Context.CommandBox.Text.Substring(0, 8);
-            Context.CommandBox.SelectAll();
-            Context.InfoBox.Text = GetCommandText(Context.CommandBox.SelectedRow);
+            if (Context.txtCommand.Text.Length >= 8)
+                Context.txtCommand.Text = Context.txtCommand.Text.Substring(0, 8);
+            Context.txtCommand.SelectAll();
+            Context.txtDisplayBox.Text = GetCommandText(Context.txtCommand.RowResult);
 
             dvcsLink.Inlines.Clear();
             if (JalroTra.StartupBase.SysObj.DmdvcsInfo.Rows.Count > 0)
@@ -46,14 +46,14 @@ namespace Launcher
             Context.IsSearchPending = false;
             // A null row keeps the current info text, but the pending-search flag has already been
             // cleared.
-            if (R == null) return Context.InfoBox.Text;
-            Context.InfoBox.DataContext = R;
+            if (R == null) return Context.txtDisplayBox.Text;
+            Context.txtDisplayBox.DataContext = R;
             // Without BInfo, or when the root name is not found in it, only the plain title is
             // shown.
-            if (BInfo == null) return R[JalroTra.StartupBase.t("title")].ToString();
+            if (TablePhanHe == null) return R[JalroTra.StartupBase.t("title")].ToString();
             DataRow root = FindRootRow(R);
             matcher.expectedName = root[JalroTra.StartupBase.t("co_Open")].ToString().Trim();
-            DataRow tr = BInfo.Rows.Cast<DataRow>().FirstOrDefault(matcher.MatchesRowName);
+            DataRow tr = TablePhanHe.Rows.Cast<DataRow>().FirstOrDefault(matcher.MatchesRowName);
             if (tr == null) return R[JalroTra.StartupBase.t("title")].ToString();
             if (JalroTra.StartupBase.M_LAN == JalroTra.StartupBase.t("휴대시스템"))
                 return string.Format(JalroTra.StartupBase.t("com_LayFilDir"), R[JalroTra.StartupBase.t("title")], tr[JalroTra.StartupBase.t("AppName")]);
@@ -83,7 +83,7 @@ namespace Launcher
         public void RunCommandLine(string arg)
         {
             ColumnValueFilter argFilter = new ColumnValueFilter();
-            IEnumerable<DataRow> CmdInfo = BInfo.Rows.Cast<DataRow>();
+            IEnumerable<DataRow> CmdInfo = TablePhanHe.Rows.Cast<DataRow>();
             argFilter.columnA = "";
             // Splitting on both brackets turns "name (arg)" into "name ", "arg" and "", so the
             // trailing empty part is tried first and found no command.
@@ -114,7 +114,7 @@ namespace Launcher
             if (sExArgv == "")
                 argFilter.expectedValue = arg.Trim().ToLower();
 
-            argFilter.columns = Context.CommandBox.ActiveRow[JalroTra.StartupBase.t("com_Cols")].ToString().Split(';');
+            argFilter.columns = Context.txtCommand.RowResult[JalroTra.StartupBase.t("com_Cols")].ToString().Split(';');
             IEnumerable<DataRow> commandRows = JalroTra.StartupBase.SysObj.CommandInfo.Rows.Cast<DataRow>();
             // Matches on the active row's listed columns first; the value search is only a
             // fallback, and with no match at all the box is left untouched.
@@ -143,18 +143,18 @@ namespace Launcher
 
                         if (sExArgv == argFilter.columnA)
                         {
-                            Context.CommandBox.Text = rin[JalroTra.StartupBase.t("AppDir")].ToString();
+                            Context.txtCommand.Text = rin[JalroTra.StartupBase.t("AppDir")].ToString();
                             UpdateCommandState();
-                            Context.CommandBox.IsDropDownOpen = false;
+                            Context.txtCommand.IsDropDownOpen = false;
                             return;
                         }
                     }
                 }
             }
 
-            Context.CommandBox.Text = hfData[0][JalroTra.StartupBase.t("AppDir")].ToString();
+            Context.txtCommand.Text = hfData[0][JalroTra.StartupBase.t("AppDir")].ToString();
             UpdateCommandState();
-            Context.CommandBox.IsDropDownOpen = false;
+            Context.txtCommand.IsDropDownOpen = false;
         }
 
         private void ResetHelper()
@@ -165,7 +165,7 @@ namespace Launcher
         private void KillRunningProcesses()
         {
             ProcessChecker checker = new ProcessChecker();
-            checker.ExcludedNames = System.Diagnostics.Process.GetCurrentProcess();
+            checker.ExcludedNames = new[] { System.Diagnostics.Process.GetCurrentProcess().ProcessName };
             // The list is copied first, and a process that cannot be killed is skipped so the rest
             // are still tried.
             foreach (Process p in System.Diagnostics.Process.GetProcesses().Where(checker.IsAllowed).ToArray())

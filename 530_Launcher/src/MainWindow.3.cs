@@ -47,30 +47,30 @@ namespace Launcher {
         }
 
         void IMGraphicMenu_HotSpotClicked(object sender, HotSpotEventArgs e) {
-            if (Context.InputBox.IsFocused)
+            if (Context.txtCommand.IsFocused)
                 CommandList.Focus();
 
             // A hotspot with a menu code opens it directly. Without one, it shows a pop-up of the
             // commands on its desktop.
-            if (!string.IsNullOrEmpty(e.Item.Content.MenuCode))
-                Open(e.Item.Content.MenuCode, e.Item.Content.CommandCode);
+            if (!string.IsNullOrEmpty(e.Item.Command.procedure))
+                Open(e.Item.Command.procedure, e.Item.Command.menu_id);
             else {
                 ApplyHighlight();
 
-                var lstCmd = commandSource.Where(obj => obj.Desktop == e.Item.Content.Desktop);
+                var lstCmd = commandSource.Where(obj => obj.menu_id0.Trim() == e.Item.Command.menu_id);
 
                 foreach (var item in lstCmd) {
                     // Commands missing from CommandInfo are left out of the pop-up.
-                    var rows = JalroTra.StartupBase.SysObj.CommandInfo.Select(ColumnTag.CommandCode + "=" + item.CommandCode);
+                    var rows = JalroTra.StartupBase.SysObj.CommandInfo.Select(ColumnTag.CommandCode + "=" + item.menu_id);
                     if (rows.Length > 0) {
                         var o = new MenuItem();
                         // Chinese names are used only for "CHS"; every other language gets the
                         // English name.
-                        o.Header = StartupBase.M_LAN == "CHS" ? item.CommandNameChs : item.CommandNameEng;
+                        o.Header = StartupBase.M_LAN == "CHS" ? item.bar : item.bar2;
 
                         o.Tag = item;
                         activeSession.Items.Add(o);
-                        AddCommandItems(ref o, item.CommandCode);
+                        AddCommandItems(ref o, item.menu_id);
                     }
                 }
 
@@ -158,12 +158,12 @@ namespace Launcher {
         /// 按输入的命令代码执行命令
         /// </summary>
         public void UpdateCommandState() {
-            if (Context.InputBox.Text.Length < 8)
+            if (Context.txtCommand.Text.Length < 8)
                 return;
 
             // Only the first 8 characters are matched as the command code. For example,
             // "12345678AB" looks up 12345678.
-            var rows = JalroTra.StartupBase.SysObj.CommandInfo.Select(ColumnTag.CommandCode + "=" + Context.InputBox.Text.Substring(0, 8));
+            var rows = JalroTra.StartupBase.SysObj.CommandInfo.Select(ColumnTag.CommandCode + "=" + Context.txtCommand.Text.Substring(0, 8));
             if (rows.Length <= 0)
                 return;
 
@@ -172,8 +172,8 @@ namespace Launcher {
                 return;
 
             CommandList.Focus();
-            Context.PopupList.Focus();
-            Context.CaptionBox.Text = GetCommandText(rows[0]);
+            Context.txtCommand.Focus();
+            Context.txtDisplayBox.Text = GetCommandText(rows[0]);
             Open(rows[0][StringResources.GetString(9546)].ToString(), rows[0][StringResources.GetString(1861)].ToString(), true);
         }
 
@@ -186,10 +186,10 @@ namespace Launcher {
             ListBox _lstb = sender as ListBox;
 
 
-            if (_lstb.SelectedItem == null || (_lstb.SelectedItem as Command).MenuCode == null)
+            if (_lstb.SelectedItem == null || (_lstb.SelectedItem as Command).procedure == null)
                 return;
 
-            Open((_lstb.SelectedItem as Command).MenuCode, (_lstb.SelectedItem as Command).CommandCode);
+            Open((_lstb.SelectedItem as Command).procedure, (_lstb.SelectedItem as Command).menu_id);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
 using JalroTra;
+using Sm;
 using Command = SmDefine.Command;
 namespace Launcher
 {
@@ -158,14 +159,14 @@ namespace Launcher
             /// <summary>
             /// Only the command name is trimmed; the hot spot key is compared as given.
             /// </summary>
-            public bool IsAllowedCommand(Command command) => command.Name.Trim() == commandSource.HotSpot.Item.Key;
+            public bool IsAllowedCommand(Command command) => command.menu_id0.Trim() == commandSource.HotSpot.Item.Command.menu_id;
         }
 
         private sealed class CommandFilter2
         {
             public string commandName;
 
-            public bool MatchesCommand(Command command) => command.Name.Trim() == commandName;
+            public bool MatchesCommand(Command command) => command.menu_id0.Trim() == commandName;
         }
 
         private sealed class GroupFilter
@@ -216,7 +217,7 @@ namespace Launcher
         {
             public HotSpotEventArgs commandSource;
 
-            public bool IsValid(Command command) => command.Name.Trim() == commandSource.HotSpot.Item.Key;
+            public bool IsValid(Command command) => command.menu_id0.Trim() == commandSource.HotSpot.Item.Command.menu_id;
         }
 
         private sealed class RowMatcher

@@ -209,7 +209,7 @@ namespace Launcher
 			currentHotSpot = e.HotSpot;
 
 			//팝업 메뉴가 있을때 처리
-			if (!string.IsNullOrEmpty(e.Entry.Command.PopupMenuID))
+			if (string.IsNullOrEmpty(e.Entry.Command.procedure))
 			{
 				ApplyHighlight();
 
@@ -217,11 +217,11 @@ namespace Launcher
 				foreach (SmDefine.Command aMenu in lstMenu)
 				{
 					MenuItem pMenu = new MenuItem();
-					pMenu.Header = ((JalroTra.StartupBase.M_LAN == StringResources.Get(1268)) ? aMenu.KorName : aMenu.EngName);
+					pMenu.Header = ((JalroTra.StartupBase.M_LAN == StringResources.Get(1268)) ? aMenu.bar : aMenu.bar2);
 					pMenu.Tag = aMenu;
 
-					if (string.IsNullOrEmpty(aMenu.PopupMenuID) == false)
-						AddCommandItems(ref pMenu, aMenu.MenuId);
+					if (string.IsNullOrEmpty(aMenu.procedure))
+						AddCommandItems(ref pMenu, aMenu.menu_id);
 
 					activeSession.Items.Add(pMenu);
 				}

@@ -27,9 +27,9 @@ namespace Launcher
             {
                 if (CommandList.SelectedItem == null) return;
                 Command command = CommandList.SelectedItem as Command;
-                string name = command.Code;
+                string name = command.menu_id;
 
-                if (!string.IsNullOrEmpty(command.Image))
+                if (!string.IsNullOrEmpty(command.Process_Pic))
                 {
                     Uri uri = null;
                     BitmapImage image = new BitmapImage();
@@ -44,14 +44,14 @@ namespace Launcher
                     else
                         sFormat = StringResources.GetString(12053);
 
-                    uri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Image), UriKind.Absolute);
+                    uri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Process_Pic), UriKind.Absolute);
                     image.UriSource = uri;
                     image.EndInit();
 
-                    GraphicMenu.Source = imageHelper.LoadImage(new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Image)));
-                    GraphicMenu.OwnerUri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Owner));
-                    GraphicMenu.TitleUri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Title));
-                    GraphicMenu.CaptionImage.Source = imageHelper.LoadImage(new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Text)));
+                    GraphicMenu.Source = imageHelper.LoadImage(new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Process_Pic)));
+                    GraphicMenu.OwnerUri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Process_Pic3));
+                    GraphicMenu.TitleUri = new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Process_Pic4));
+                    GraphicMenu.CaptionImage.Source = imageHelper.LoadImage(new Uri(string.Format(sFormat, StartupApplication.ApplicationFolder, command.Process_Pic2)));
 
                     // The hot spots are reset against the new bitmap, then refreshed once Items
                     // holds the commands filtered by the selected Code.
@@ -112,21 +112,21 @@ namespace Launcher
             if (blnResult == true)
             {
                 StartupBase.SysObj.ChangeDvcs(
-                    dvcsFrm.dvcsBox.SelectedRow[StringResources.GetString(3400)].ToString(),
-                    dvcsFrm.dvcsBox.SelectedRow[StringResources.GetString(3415)].ToString(),
-                    dvcsFrm.dvcsBox.SelectedRow[StringResources.GetString(3432)].ToString());
+                    dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3400)].ToString(),
+                    dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3415)].ToString(),
+                    dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3432)].ToString());
                 SmAction.WriteErrorLog(StartupBase.SysObj, StringResources.GetString(3451), StartupBase.SysObj.M_ma_dvcs);
 
                 dvcsLink.Inlines.Clear();
                 dvcsLink.Inlines.Add(dvcsFrm.dvcsBox.Text.Trim());
-                StartupApplication.SetConfigValue(StringResources.GetString(3400), dvcsFrm.dvcsBox.SelectedRow[StringResources.GetString(3400)].ToString());
+                StartupApplication.SetConfigValue(StringResources.GetString(3400), dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3400)].ToString());
                 StartupApplication.SaveConfigTable();
 
                 // Permissions are loaded for the user in the first UserInfo row and the newly
                 // chosen division. The same selected key is also written to the config above.
                 SqlCommand com = SmAction.CreateCommand(StringResources.GetString(12234));
                 com.Parameters.Add(StringResources.GetString(4802), SqlDbType.Int).Value = StartupBase.SysObj.UserInfo.Rows[0][StringResources.GetString(1695)];
-                com.Parameters.Add(StringResources.GetString(4819), SqlDbType.VarChar).Value = dvcsFrm.dvcsBox.SelectedRow[StringResources.GetString(3400)].ToString();
+                com.Parameters.Add(StringResources.GetString(4819), SqlDbType.VarChar).Value = dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3400)].ToString();
                 DataTable dtPer = SmAction.SqlCmdText(com).Tables[0];
                 DataRow[] rows = dtPer.Select(StringResources.GetString(12303));
 

@@ -166,7 +166,7 @@ namespace Launcher
             mainTabs = new Infragistics.Windows.Controls.XamTabControl();
             scanTab = new Infragistics.Windows.Controls.TabItemEx();
             GraphicMenu = new AppOptions();
-            Context = new MenuTree();
+            Context = new CommandSearchBox();
             var tabContent = new StackPanel();
             tabContent.Children.Add(new ContentControl { Content = GraphicMenu });
             tabContent.Children.Add(new ContentControl { Content = Context });
@@ -209,7 +209,7 @@ namespace Launcher
             {
                 // If reading RegInfo throws, RegInfo is cleared and isScanning keeps its previous
                 // value.
-                isScanning = StartupBase.SysObj.RegInfo.CompanyId == 2016;
+                isScanning = StartupBase.SysObj.RegInfo.Columns.Contains("CompanyId") && Convert.ToInt32(StartupBase.SysObj.RegInfo.Rows[0]["CompanyId"]) == 2016;
             }
             catch (Exception)
             {
@@ -230,16 +230,16 @@ namespace Launcher
         private static SmDefine.Command CreateCommand(DataRow row)
         {
             var command = new SmDefine.Command();
-            command.Code = row.Field<string>(StringResources.Get(1861));
-            command.Name = row.Field<string>(StringResources.Get(12401));
-            command.Group = row.Field<string>(StringResources.Get(10481));
-            command.Level = row.Field<string>(StringResources.Get(10488));
-            command.Path = row.Field<string>(StringResources.Get(10206));
-            command.Parameter = row.Field<string>(StringResources.Get(9546));
-            command.Link = row.Field<string>(StringResources.Get(12741));
-            command.SortOrder = row.Field<int?>(StringResources.Get(12762));
-            command.Hint = row.Field<decimal?>(StringResources.Get(12734));
-            command.Status = row.Field<int?>(StringResources.Get(12773));
+            command.menu_id = row.Field<string>(StringResources.Get(1861));
+            command.menu_id0 = row.Field<string>(StringResources.Get(12401));
+            command.bar = row.Field<string>(StringResources.Get(10481));
+            command.bar2 = row.Field<string>(StringResources.Get(10488));
+            command.picture = row.Field<string>(StringResources.Get(10206));
+            command.procedure = row.Field<string>(StringResources.Get(9546));
+            command.Color_Menu = row.Field<string>(StringResources.Get(12741));
+            command.Is_Default = row.Field<int?>(StringResources.Get(12762));
+            command.Stt = row.Field<decimal?>(StringResources.Get(12734));
+            command.Color = row.Field<int?>(StringResources.Get(12773));
             return command;
         }
 

@@ -18,6 +18,7 @@ using System.Windows.Threading;
 
 using DevExpress.XtraReports;
 using DevExpress.XtraReports.UI;
+using Sm;
 
 namespace Launcher
 {

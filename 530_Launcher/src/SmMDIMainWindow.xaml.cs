@@ -2,6 +2,7 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using SmDefine;
 using SmErrorLib;
+using SmPropertyMdiChild;
 using SysLib;
 using System;
 using System.Collections.Generic;

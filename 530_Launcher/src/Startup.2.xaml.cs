@@ -31,7 +31,7 @@ namespace Launcher
             this.IsShuttingDown = true;
             base.Startup += new StartupEventHandler(this.Application_Startup);
             base.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(this.Application_DispatcherUnhandledException);
-            Uri uri = new Uri("/ServicesMoniter;component/startup.xaml", UriKind.Relative);
+            Uri uri = new Uri("/Launcher;component/startup.xaml", UriKind.Relative);
             base.StartupUri = uri;
         }
 
@@ -47,15 +47,15 @@ namespace Launcher
 
         private void ApplyConfig()
         {
-            this.RunLoginFlow(this.SplashView.PasswordInput.Password);
+            RunLoginFlow(this.SplashView.PasswordInput.Password);
         }
 
         /// <summary>
         /// Exact, case-sensitive match on the element value.
         /// </summary>
-        private static bool IsValidElement(XElement element) => string.Equals((string)element.Element("ExecutableFilename"), "ServicesMoniter");
+        private static bool IsValidElement(XElement element) => string.Equals((string)element.Element("ExecutableFilename"), "Launcher");
 
-        private static bool IsEligibleType(Type type) => string.Equals(type.Name, "ServicesMoniter");
+        private static bool IsEligibleType(Type type) => string.Equals(type.Name, "StartUp");
 
         /// <summary>
         /// Shared by all workers. rows and doneEvents are parallel arrays, so both must have the

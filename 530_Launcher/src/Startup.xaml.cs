@@ -18,6 +18,7 @@ using JalroTra;
 
 using SysLib;
 using SmErrorLib;
+using Sm;
 
 
 namespace Launcher
@@ -146,10 +147,11 @@ namespace Launcher
             {
                 BinaryClientFormatterSinkProvider clientProv = null;
                 BinaryServerFormatterSinkProvider serverProv = new BinaryServerFormatterSinkProvider();
-                serverProv.TypeFilterLevel = TypeFilterLevel.Low;
+                serverProv.TypeFilterLevel = TypeFilterLevel.Full;
                 System.Collections.IDictionary dictip = new System.Collections.Hashtable();
                 dictip.Add("port", int.Parse(DisplayName));
-                dictip.Add("typeFilterLevel", TypeFilterLevel.Low);
+                dictip.Add("typeFilterLevel", TypeFilterLevel.Full);
+                dictip.Add("rejectRemoteRequests", true);
                 if (!string.IsNullOrEmpty(PortName))
                 {
                     dictip.Add("useIpAddress", true);

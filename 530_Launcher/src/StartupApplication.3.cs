@@ -22,9 +22,10 @@ namespace Launcher
             {
                 if (Step == 1)
                 {
+                    Sm.CurVar.SysObj = StartupBase.SysObj;
                     StartupBase.SysObj.SysConn = new SqlConnection(ConnectionString);
                     StartupBase.SysObj.DEFAULT_CONNECTION_STRING = ConnectionString;
-                    StartupBase.SysObj.SetConnState(Sm.mStr(ConfigValue));
+                    StartupBase.SysObj.SetConnState(Sm.StateTools.mStr(ConfigValue));
 
                     // Every slot up to QConnectionCount gets its own connection, all built on the
                     // same connection string.
@@ -37,15 +38,15 @@ namespace Launcher
                     StartupBase.SysObj.VersionInfo = LicenseTable;
                 }
 
-                SqlCommand cmdsys = Sm.StateTools.CommandSql(SysLib.CmdOthSys("80", Step.ToString().Trim()));
+                SqlCommand cmdsys = Sm.StateTools.CommandSql(CmdOthSys("80", Step.ToString().Trim()));
                 // Only the SysComCode 80 query takes these parameters. The SysComCode 85 command
                 // runs without any.
                 cmdsys.Parameters.Add("QuickAccessSyscomCode", SqlDbType.Int).Value = ConfigTable2.Rows[0]["SysComCode"];
                 cmdsys.Parameters.Add("AppConnectionString", SqlDbType.VarChar).Value = SplashView.DatabaseList.SelectedValue;
 
-                SqlCommand cmd = Sm.StateTools.CommandSql(SysLib.CmdOthSys("85", Step.ToString().Trim()));
-                DataTable dtS = Sm.mDataSet(cmdsys).Tables[0];
-                DataTable dtC = Sm.mDataSet(cmd).Tables[0];
+                SqlCommand cmd = Sm.StateTools.CommandSql(CmdOthSys("85", Step.ToString().Trim()));
+                DataTable dtS = Sm.StateTools.mDataSet(cmdsys).Tables[0];
+                DataTable dtC = Sm.StateTools.mDataSet(cmd).Tables[0];
 
                 DataRow[] drVal = dtS.Select(Def.SelectExpression("SysComCode", "13"));
                 // An empty ParVal throws here and ends the whole initialisation through the outer
@@ -165,11 +166,11 @@ namespace Launcher
             }
             catch (SqlException SqlEx)
             {
-                SysLib.Error(SqlEx);
+                SmErrorLib.ErrorLog.CatchMessage(SqlEx);
             }
             catch (Exception ex)
             {
-                SysLib.Error(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
             }
         }
 
@@ -229,7 +230,7 @@ namespace Launcher
                     return SupportEmail == "Y";
 
                 SqlCommand cmd = Sm.StateTools.CommandSql("Select DB_NAME();");
-                DataTable dt = Sm.mDataSet(cmd).Tables[0];
+                DataTable dt = Sm.StateTools.mDataSet(cmd).Tables[0];
 
                 if (dt.Rows.Count > 0)
                 {

@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Data;
+using Sm;
 
 namespace Launcher {
     public partial class StartupApplication : Application {

@@ -5,7 +5,7 @@ using SmDefine;
 using System;
 namespace Launcher
 {
-    class SystemContextMenu : ContextMenu
+    partial class SystemContextMenu : ContextMenu
     {
         private MainWindow EventReceiver = null;
         public SystemContextMenu(MainWindow receiver)
@@ -22,8 +22,8 @@ namespace Launcher
             // swallowed.
             try
             {
-                if (!String.IsNullOrEmpty((menu.Tag as Command).Target))
-                    EventReceiver.Open((menu.Tag as Command).Target, (menu.Tag as Command).Key);
+                if (!String.IsNullOrEmpty((menu.Tag as Command).procedure))
+                    EventReceiver.Open((menu.Tag as Command).procedure, (menu.Tag as Command).menu_id);
             }
             catch (Exception)
             {

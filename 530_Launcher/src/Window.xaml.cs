@@ -15,16 +15,16 @@ namespace Launcher
         void AddCommandItems(ref MenuItem parentItem, string menuID)
         {
             foreach (Command item in commandSource.Where(
-                                (row) => row.ParentID == menuID))
+                                (row) => row.menu_id0 == menuID))
             {
                 MenuItem menuItem = new MenuItem();
 
-                menuItem.Header = StartupBase.M_LAN == DB.KOR ? item.MenuName : item.MenuName_eng;
+                menuItem.Header = StartupBase.M_LAN == DB.KOR ? item.bar : item.bar2;
                 menuItem.Tag = item;
 
                 // If this command is the item with submenu.
-                if (string.IsNullOrEmpty(item.Url))
-                    AddCommandItems(ref menuItem, item.MenuID);
+                if (string.IsNullOrEmpty(item.procedure))
+                    AddCommandItems(ref menuItem, item.menu_id);
 
                 parentItem.Items.Add(menuItem);
             }

@@ -53,7 +53,7 @@ namespace Launcher
             // Form sửa thông tin
             detailDialog = new DetailDialog();
             detailDialog.Model = model;
-            detailDialog.ActionTask = SmDefine.ActionTask.Edit;
+            detailDialog.CurrentStatus = SmDefine.ActionTask.Edit;
 
             detailDialog.DetailGrid.DataContext = (UserGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItem;
 
@@ -65,7 +65,7 @@ namespace Launcher
             // Form thêm thong tin
             detailDialog = new DetailDialog();
             detailDialog.Model = model;
-            detailDialog.ActionTask = SmDefine.ActionTask.Add;
+            detailDialog.CurrentStatus = SmDefine.ActionTask.Add;
 
             // Adding also starts from the active row as the dialog's data context, which is why
             // the Add button needs an active record.

@@ -29,8 +29,8 @@ namespace Launcher
         {
             InitializeComponent();
             StandardFormTheme vTheme = new StandardFormTheme();
-            FontFamily = new FontFamily(vTheme.MainFont);
-            Background = vTheme.BackgroundColor;
+            FontFamily = new FontFamily(vTheme.FontName);
+            Background = vTheme.Background;
             LocaleApplier.Invoke(this);
         }
 

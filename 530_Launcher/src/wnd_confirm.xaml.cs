@@ -28,7 +28,7 @@ namespace Launcher {
         internal ActivationWindow() {
             this.InitializeComponent();
             JalroTra.StandardFormTheme theme = new JalroTra.StandardFormTheme();
-            this.FontFamily = new System.Windows.Media.FontFamily(theme.FontFamily);
+            this.FontFamily = new System.Windows.Media.FontFamily(theme.FontName);
             this.FontSize = theme.FontSize;
         }
 

@@ -13,6 +13,8 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
+using FA11Einvoice;
+using Sql = JalroTra.Sql;
 
 namespace EvleRia
 {

@@ -5,7 +5,6 @@ using JalroTra;
 using Sm;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DataPresenter;
-using Excel = Microsoft.Office.Interop.Excel;
 using Infragistics.Documents.Excel;
 using System.Data.SqlClient;
 using System.Xml.XPath;

@@ -280,5 +280,4 @@ namespace ElreMex
         }
 
     }
-    public delegate void QuickReportHandler(object sender, QuickReportArgs e);
 }

@@ -11,7 +11,7 @@ namespace CalbeVan.vn.com.fast.active {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="UpdateLookupBinding", Namespace="http://activation.example/soap/UpdateLookup")]
-    public class UpdateLookup : System.Web.Services.Protocols.SoapHttpClientProtocol {
+    public partial class UpdateLookup : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         private System.Threading.SendOrPostCallback InsertFALogsOperationCompleted;
         

@@ -8,7 +8,7 @@ namespace CalbeVan.vn.com.fast.upgrade {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="UpdateLookupBinding", Namespace="http://upgrade.vendor.example/soap/UpdateLookup")]
     [System.Xml.Serialization.SoapIncludeAttribute(typeof(UpdateInfo))]
-    public class UpdateLookup : System.Web.Services.Protocols.SoapHttpClientProtocol {
+    public partial class UpdateLookup : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         private System.Threading.SendOrPostCallback GetAllUpdateInfoOperationCompleted;
         
