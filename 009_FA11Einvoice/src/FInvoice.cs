@@ -914,8 +914,8 @@ namespace FA11Einvoice
                 }
             }
         }
-        // Cancels several invoices, those of the Master table, one portal request each (the
-        // certificate is not used: a cancel is not signed). Results of all requests are merged.
+        // Cancels several invoices, those of the Master table, one portal request each through the
+        // cancel below, which takes no certificate. The results of all requests are merged.
         public static DataSet EIDestroy(DataSet data, X509Certificate2 chung_thuc)
         {
             DataSet ret = InvoiceFunc.DataResStruct(new DataSet());

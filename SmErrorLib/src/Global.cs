@@ -20,9 +20,11 @@ namespace SmErrorLib
     /// </summary>
     public static class clsErrLog
     {
+        private static readonly object writing = new object();
+
         public static void LogFile_Write(string text)
         {
-            File.AppendAllText(ErrorLog.LogFile, text + Environment.NewLine);
+            lock (writing) File.AppendAllText(ErrorLog.LogFile, text + Environment.NewLine);
         }
     }
 
