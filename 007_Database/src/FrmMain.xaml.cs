@@ -931,7 +931,7 @@ namespace Database
                 foreach (DataTable table in data.Tables)
                 {
                     isCallback = false;
-                    FrmShowQuery frm = new FrmShowQuery();
+                    FrmQuery frm = new FrmQuery();
                     frm.Tb = table;
                     frm.Show();
                 }

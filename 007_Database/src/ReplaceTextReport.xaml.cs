@@ -17,7 +17,6 @@ using System.Resources;
 using System.Collections;
 using System.Drawing;
 using System.Data;
-using Database.FormEditDuLieu;
 
 namespace Database
 {
