@@ -27,7 +27,7 @@ namespace DalnoLio
             filename = filename.ToLower().Trim();
             switch (mode)
             {
-                case ActionTask.Append:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     if (!dic_add.ContainsKey(filename))
                         dic_add.Add(filename, CheckPermissionByExe(mode, filename));
@@ -36,7 +36,7 @@ namespace DalnoLio
                     if (!dic_edit.ContainsKey(filename))
                         dic_edit.Add(filename, CheckPermissionByExe(mode, filename));
                     return dic_edit[filename];
-                case ActionTask.Browse:
+                case ActionTask.View:
                     if (!dic_read.ContainsKey(filename))
                         dic_read.Add(filename, CheckPermissionByExe(mode, filename));
                     return dic_read[filename];
@@ -84,12 +84,12 @@ namespace DalnoLio
         {
             switch (currActionTask)
             {
-                case ActionTask.Append:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     return R_add.Contains(menu_id);
                 case ActionTask.Edit:
                     return R_edit.Contains(menu_id);
-                case ActionTask.Browse:
+                case ActionTask.View:
                     return R_read.Contains(menu_id);
                 default:return false;
             }

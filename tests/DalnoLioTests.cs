@@ -1,0 +1,40 @@
+using System;
+using System.Data;
+using DalnoLio;
+using DalnoLio.ControlLib;
+using ZalsaNex;
+using Xunit;
+
+namespace Tests
+{
+    public class DalnoLioTests
+    {
+        [Fact]
+        public void ToLongReadsBigIntegersAndGivesTheDefaultForNull()
+        {
+            Assert.Equal(9000000000L, Sys.Data.ToLong("9000000000"));
+            Assert.Equal(42L, Sys.Data.ToLong(42));
+            Assert.Equal(0L, Sys.Data.ToLong(DBNull.Value));
+            Assert.Equal(7L, Sys.Data.ToLong(null, 7));
+        }
+
+        [Fact]
+        public void SqlLiteralsAreQuotedAndEscapedByType()
+        {
+            Assert.Equal("N'O''Brien'", SqlHelper.Scripts.ToStr(SqlDbType.NVarChar, "O'Brien"));
+            Assert.Equal("'a''b'", SqlHelper.Scripts.ToStr(SqlDbType.VarChar, "a'b"));
+            Assert.Equal("'20240131'", SqlHelper.Scripts.ToStr(SqlDbType.SmallDateTime, new DateTime(2024, 1, 31, 15, 30, 0)));
+            Assert.Equal("1", SqlHelper.Scripts.ToStr(SqlDbType.Bit, true));
+            Assert.Equal("NULL", SqlHelper.Scripts.ToStr(SqlDbType.Int, DBNull.Value));
+            Assert.Equal("N'x'", SqlHelper.Scripts.ToStr(typeof(string), "x"));
+            Assert.Equal(SqlDbType.BigInt, SqlHelper.GetDbType(typeof(long)));
+        }
+
+        [Fact]
+        public void CatDauStripsVietnameseMarks()
+        {
+            Assert.Equal("Duong so 1 Ha Noi", ControlFunction.Cat_Dau("Đường số 1 Hà Nội"));
+            Assert.Equal("", ControlFunction.Cat_Dau(""));
+        }
+    }
+}
