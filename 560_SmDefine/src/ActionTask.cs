@@ -13,6 +13,10 @@ namespace SmDefine
 			Copy,
 			Delete,
 			Change,
-			Print
+			Print,
+			Save,
+			StoreNew,
+			Config,
+			ViewLog
 		}
 }
