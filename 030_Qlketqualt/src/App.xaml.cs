@@ -25,9 +25,9 @@ namespace Qlketqualt
         public static string strBrowse = String.Empty;
         public static System.Data.DataTable dt = new System.Data.DataTable();
         public static System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.none;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
-        public static SmLib4.SM.FormBrowse1.FormBrowse1 oBrowse;
+        public static LorlaNor.SM.FormBrowse1.FormBrowse1 oBrowse;
 
         public static string sqlTableUpdateName = "ketqualt";
 
@@ -42,7 +42,7 @@ namespace Qlketqualt
             Namespace = "Qlketqualt";
             try
             {
-                CommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, Menu_Id);
+                CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 if (CommandInfo == null)
                     System.Windows.Application.Current.Shutdown();
 
@@ -66,17 +66,17 @@ namespace Qlketqualt
                     " ORDER BY b.ma_hoc_phan, b.ma_chu_de, b.ma_bac, a.ma_nsd, a.ma_cau_hoi";
                 cmd = new System.Data.SqlClient.SqlCommand(sqlSelect);
                 dt = SysObj.ExcuteReader(cmd).Tables[0];
-                oBrowse = new SmLib4.SM.FormBrowse1.FormBrowse1(SysObj, dt.DefaultView, strBrowse);
+                oBrowse = new LorlaNor.SM.FormBrowse1.FormBrowse1(SysObj, dt.DefaultView, strBrowse);
 
-                oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
 
-                oBrowse.F8 += new SmLib4.SM.FormBrowse1.FormBrowse1.GridKeyUp_F8(oBrowse_F8);
-                oBrowse.frmBrw.ToolBar.Cm_Xoa += new SmLib4.ListToolBar.Execute(v_Xoa);
-                oBrowse.Esc += new SmLib4.SM.FormBrowse1.FormBrowse1.GridKeyUp_Esc(oBrowse_Esc);
+                oBrowse.F8 += new LorlaNor.SM.FormBrowse1.FormBrowse1.GridKeyUp_F8(oBrowse_F8);
+                oBrowse.frmBrw.ToolBar.Cm_Xoa += new LorlaNor.ListToolBar.Execute(v_Xoa);
+                oBrowse.Esc += new LorlaNor.SM.FormBrowse1.FormBrowse1.GridKeyUp_Esc(oBrowse_Esc);
                 oBrowse.frmBrw.oBrowse.PreviewKeyDown += oBrowse_PreviewKeyDown;
                 oBrowse.frmBrw.PreviewKeyDown += frmBrw_PreviewKeyDown;
                 if (M_LAN != "V")
-                    oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
+                    oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 oBrowse.frmBrw.LanguageID = "Qlketqualt_3";
 
@@ -194,7 +194,7 @@ namespace Qlketqualt
             }
 
             currActionTask = SmDefine.ActionTask.Delete;
-            if (SmLib4.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
+            if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 try
                 {
@@ -228,7 +228,7 @@ namespace Qlketqualt
 
             // Runs whether the user confirmed, declined or lacked permission. The reload rebuilds
             // the list, which also clears every tick.
-            currActionTask = SmDefine.ActionTask.none;
+            currActionTask = SmDefine.ActionTask.None;
             reload();
         }
 

@@ -5,7 +5,7 @@ using DalnoLio;
 using ZalsaNex;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using System.Data.SqlClient;
 
 namespace Sothue
@@ -32,7 +32,7 @@ namespace Sothue
         /// </summary>
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
-        static public SmLib4.SM.FrameBrowse.FrameBrowse oBrowse;
+        static public LorlaNor.SM.FrameBrowse.FrameBrowse oBrowse;
         public static bool IsLoadFromLookUp = false;
         public static DataRow LastEditRow = null;
         public static DataRow CommandInfo;
@@ -47,20 +47,20 @@ namespace Sothue
                 if (!StartupBase.M_LAN.Equals("V")) TableName = "tax rate";
                 CommandInfo = SysFunc.GetCommandInfo(StartupBase.Menu_Id);
 
-                oBrowse = new SmLib4.SM.FrameBrowse.FrameBrowse(sqlTableName);
+                oBrowse = new LorlaNor.SM.FrameBrowse.FrameBrowse(sqlTableName);
                 oBrowse.frmBrw.Title = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
-                oBrowse.F2 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_F2(oBrowse_F2);
-                oBrowse.F3 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_F3(oBrowse_F3);
-                oBrowse.F4 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_F4(oBrowse_F4);
-                oBrowse.Ctrl_F4 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
-                oBrowse.F7 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_F7(oBrowse_F7);
-                oBrowse.F8 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_F8(oBrowse_F8);
+                oBrowse.F2 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_F2(oBrowse_F2);
+                oBrowse.F3 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_F3(oBrowse_F3);
+                oBrowse.F4 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_F4(oBrowse_F4);
+                oBrowse.Ctrl_F4 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
+                oBrowse.F7 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_F7(oBrowse_F7);
+                oBrowse.F8 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_F8(oBrowse_F8);
 
-                oBrowse.frmBrw.ToolBar.Cm_Moi += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Moi);
-                oBrowse.frmBrw.ToolBar.Cm_Sua += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Sua);
-                oBrowse.frmBrw.ToolBar.Cm_Xoa += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Xoa);
-                oBrowse.frmBrw.ToolBar.Cm_In += new SmLib4.ListToolBar.Execute(ToolBar_Cm_In);
-                oBrowse.frmBrw.ToolBar.Cm_Copy += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Copy);
+                oBrowse.frmBrw.ToolBar.Cm_Moi += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Moi);
+                oBrowse.frmBrw.ToolBar.Cm_Sua += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Sua);
+                oBrowse.frmBrw.ToolBar.Cm_Xoa += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Xoa);
+                oBrowse.frmBrw.ToolBar.Cm_In += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_In);
+                oBrowse.frmBrw.ToolBar.Cm_Copy += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Copy);
 
                 oBrowse.frmBrw.LanguageID = "Sothue_brw";
                 oBrowse.ShowDialog();

@@ -9,7 +9,7 @@ using ZalsaNex;
 using SmDefine;
 using SmErrorLib;
 using System.Data.SqlClient;
-using SmLib4;
+using LorlaNor;
 
 namespace Sothue
 {

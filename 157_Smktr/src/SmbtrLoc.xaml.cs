@@ -51,7 +51,7 @@ namespace Smktr
                 return;
             }
 
-            if (nam < SmLib4.NgayTC.GetYearOfDate(DalnoLio.Sys.Var.M_NGAY_KY1))
+            if (nam < LorlaNor.NgayTC.GetYearOfDate(DalnoLio.Sys.Var.M_NGAY_KY1))
             {
                 DalnoLio.ExMessageBox.Show(430, "Năm phải lớn hơn hoặc bằng kỳ mở sổ!", MessageBoxButton.OK,
                     MessageBoxImage.Asterisk);
@@ -61,8 +61,8 @@ namespace Smktr
             // Any exception while building the dates is reported as an invalid period.
             try
             {
-                _ngay_ct1 = SmLib4.NgayTC.StartOfPeriod(nam, ky1);
-                _ngay_ct2 = SmLib4.NgayTC.EndOfPeriod(nam, ky2);
+                _ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nam, ky1);
+                _ngay_ct2 = LorlaNor.NgayTC.EndOfPeriod(nam, ky2);
             }
             catch (Exception)
             {
@@ -71,10 +71,10 @@ namespace Smktr
                 return;
             }
 
-            if (_ngay_ct1 < SmLib4.NgayTC.GetStartDate(DalnoLio.Sys.Var.M_NGAY_KY1))
+            if (_ngay_ct1 < LorlaNor.NgayTC.GetStartDate(DalnoLio.Sys.Var.M_NGAY_KY1))
             {
                 DalnoLio.ExMessageBox.Show(440,
-                    $"Kỳ phải lớn hơn kỳ [{SmLib4.NgayTC.GetPeriodOfDate(DalnoLio.Sys.Var.M_NGAY_KY1)}] năm [{SmLib4.NgayTC.GetYearOfDate(DalnoLio.Sys.Var.M_NGAY_KY1)}]!",
+                    $"Kỳ phải lớn hơn kỳ [{LorlaNor.NgayTC.GetPeriodOfDate(DalnoLio.Sys.Var.M_NGAY_KY1)}] năm [{LorlaNor.NgayTC.GetYearOfDate(DalnoLio.Sys.Var.M_NGAY_KY1)}]!",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtPeriod1.Focus();
                 return;
@@ -88,7 +88,7 @@ namespace Smktr
             #region "Lay so du"
 
             
-            if (_ngay_ct1 < SmLib4.NgayTC.GetStartDate(DalnoLio.Sys.Var.M_NGAY_KY1))
+            if (_ngay_ct1 < LorlaNor.NgayTC.GetStartDate(DalnoLio.Sys.Var.M_NGAY_KY1))
             {
                 DalnoLio.ExMessageBox.Show(370, "Kỳ kiểm tra số liệu phải sau ngày của kỳ mở sổ!", MessageBoxButton.OK,
                     MessageBoxImage.Asterisk);
@@ -98,7 +98,7 @@ namespace Smktr
             {
                 // The start date must not fall before the start of the period that holds the
                 // closing date.
-                if (_ngay_ct1 < SmLib4.NgayTC.GetStartDate(StartUp.M_NGAY_KS))
+                if (_ngay_ct1 < LorlaNor.NgayTC.GetStartDate(StartUp.M_NGAY_KS))
                 {
                     DalnoLio.ExMessageBox.Show(375, "Kỳ kiểm tra số liệu phải sau ngày khóa sổ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     this.txtPeriod1.Focus();
@@ -150,8 +150,8 @@ namespace Smktr
             if (ky1 <= 0 || ky1 > 12 || ky2 <= 0 || ky2 > 12 || nam < 1900) return;
             try
             {
-                _ngay_ct1 = SmLib4.NgayTC.StartOfPeriod(nam, ky1);
-                _ngay_ct2 = SmLib4.NgayTC.EndOfPeriod(nam, ky2);
+                _ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nam, ky1);
+                _ngay_ct2 = LorlaNor.NgayTC.EndOfPeriod(nam, ky2);
             }
             catch (Exception)
             {

@@ -2,7 +2,7 @@ using System.Data;
 using System.Diagnostics;
 using DalnoLio;
 using System;
-using SmLib4;
+using LorlaNor;
 
 namespace Smktr
 {

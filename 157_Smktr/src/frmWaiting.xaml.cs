@@ -14,9 +14,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Smktr;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
-using DalnoLio.CusInterface;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 namespace Smktr
 {
     /// <summary>

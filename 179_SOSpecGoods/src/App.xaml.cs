@@ -1,4 +1,4 @@
-using SmLib4;
+using LorlaNor;
 using System.Linq;
 using System.Windows;
 using DalnoLio;

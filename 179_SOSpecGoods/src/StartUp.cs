@@ -1,17 +1,18 @@
 using System;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using SmDefine;
 using SmErrorLib;
 using ZalsaNex;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor.SM.FrameBrowse;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 
@@ -42,7 +43,7 @@ namespace SOSpecGoods
         /// </summary>
         public static string currSqlTableKey = string.Empty;
 
-        public static SmLib4.SM.FrameBrowse.FrameBrowse oBrowse;
+        public static LorlaNor.SM.FrameBrowse.FrameBrowse oBrowse;
 
         public static string titleWindow = string.Empty;
         #endregion
@@ -54,7 +55,7 @@ namespace SOSpecGoods
             try
             {
                 CommandInfo = SysFunc.GetCommandInfo(StartupBase.Menu_Id);
-                oBrowse = new SmLib4.SM.FrameBrowse.FrameBrowse(sqlTableName);
+                oBrowse = new LorlaNor.SM.FrameBrowse.FrameBrowse(sqlTableName);
                 // Language "V" takes the title from the bar column, any other language from bar2.
                 oBrowse.frmBrw.Title = (M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()).Cat_Dau();
                 oBrowse.frmBrw.LanguageID = Namespace + "_1";
@@ -78,7 +79,7 @@ namespace SOSpecGoods
             foreach (string btnName in VisibleButtons)
             {
                 // get toolbar button
-                var btn = ToolBar.FindName(btnName) as DalnoLio.ToolBarButton;
+                var btn = ToolBar.FindName(btnName) as JalroTra.ToolBarButton;
                 if (btn == null) continue;
 
                 if (btn.Name != "btnGetChrErr")
@@ -100,11 +101,11 @@ namespace SOSpecGoods
             }
 
             // thêm nút làm mới và nút lưu
-            DalnoLio.ToolBarButton btn_refresh = new DalnoLio.ToolBarButton() { BorderBrush = System.Windows.Media.Brushes.Transparent, Name = "btn_refresh", Text = "Làm mới", Text2 = "Refresh", ImagePath = "Images\\Refresh.png" };
+            JalroTra.ToolBarButton btn_refresh = new JalroTra.ToolBarButton() { BorderBrush = System.Windows.Media.Brushes.Transparent, Name = "btn_refresh", Text = "Làm mới", Text2 = "Refresh", ImagePath = "Images\\Refresh.png" };
             btn_refresh.Click += new RoutedEventHandler(this.oBrowse_CTRL_R);
             System.Windows.Controls.ToolBar tbList = ToolBar.FindName(name: "tbList") as System.Windows.Controls.ToolBar;
 
-            DalnoLio.ToolBarButton btn_save = new DalnoLio.ToolBarButton() { BorderBrush = System.Windows.Media.Brushes.Transparent, Name = "btn_save", Text = "Lưu", Text2 = "Save", ImagePath = "Images\\Save.png" };
+            JalroTra.ToolBarButton btn_save = new JalroTra.ToolBarButton() { BorderBrush = System.Windows.Media.Brushes.Transparent, Name = "btn_save", Text = "Lưu", Text2 = "Save", ImagePath = "Images\\Save.png" };
             btn_save.Click += new RoutedEventHandler(this.oBrowse_Save);
             if (tbList != null)
             {

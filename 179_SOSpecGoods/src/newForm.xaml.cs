@@ -9,8 +9,8 @@ using ZalsaNex;
 using SmErrorLib;
 using System.Windows.Threading;
 using System.Data.SqlClient;
-using SmLib4.SM.FrameBrowse;
-using SmLib4;
+using LorlaNor.SM.FrameBrowse;
+using LorlaNor;
 using System.Runtime.Remoting.Contexts;
 using Infragistics.Windows.DataPresenter.Events;
 

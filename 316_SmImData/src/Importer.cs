@@ -1,7 +1,7 @@
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Collections.Generic;
 using System.Data;

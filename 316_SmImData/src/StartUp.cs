@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Resources;
 using System.Data;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using System.Data.SqlClient;
 using System.Windows.Shell;
 
@@ -62,7 +62,7 @@ namespace SmImData
             
             StartupBase.SysObj.SynchroFile(".;.;.;.;".Split(';'), "7z.dll;7z.exe;7-zip.dll;rar.exe".Split(';'));
 
-            drCommandInfo = SmLib4.SysFunc.GetCommandInfo(id);
+            drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(id);
 
             // Without command info, Show ends before any window opens.
             if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0) return;
@@ -74,7 +74,7 @@ namespace SmImData
             MainWindow = frmMainWin;
 
             SmImDataLoc frmLoc = new SmImDataLoc();
-            frmLoc.Title = frmMainWin.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
+            frmLoc.Title = frmMainWin.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
             frmLoc.SelectedPath = "";
             // The import window opens only if the folder dialog is confirmed. The process exits
             // either way.
@@ -84,7 +84,7 @@ namespace SmImData
         }
         public static void CalSd11()
         {
-            DataRow dr = SmLib4.SysFunc.GetCommandInfo(Para);
+            DataRow dr = LorlaNor.SysFunc.GetCommandInfo(Para);
             if (dr == null) return;
 
             SqlCommand com = new SqlCommand(" Select stt_rec,ngay_dn,ngay_ky1,ngay_ks_ky from dmstt");

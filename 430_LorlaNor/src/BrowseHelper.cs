@@ -15,7 +15,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Smdmlog;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmReport;
 using SmErrorLib;
 using System.Diagnostics;
@@ -39,6 +39,24 @@ namespace LorlaNor
         /// Filter captions written by SetTitle. InitQuickReportArgs uses them when Dkloc and Dkloc2
         /// are blank.
         /// </summary>
+        /// <summary>The field names of a browse string ("ma_vt:100:h=...;ten_vt:200").</summary>
+        public static string[] GetFieldList(string strBrowse)
+        {
+            return SysFunc.BrowseEntries(strBrowse).Select(e => e[0]).ToArray();
+        }
+
+        /// <summary>The field names of a browse string joined by commas, for a SELECT list.</summary>
+        public static string GetFields(string strBrowse)
+        {
+            return SysFunc.GetFieldFromStrBrowse(strBrowse);
+        }
+
+        /// <summary>The browse string without the columns named.</summary>
+        public static string RemoveFields(string strBrowse, string[] fields)
+        {
+            return string.Join(";", (strBrowse ?? "").Split(';').Where(e => !fields.Contains(e.Split(':')[0].Trim())));
+        }
+
         public static string DKL_VIE = "";
 
         public static string DKL_ENG = "";
@@ -766,8 +784,8 @@ namespace LorlaNor
                         e.SetBrowser((frm as FrmBrowse).oBrowse);
                     if (frm is FrmBrowse1)
                         e.SetBrowser((frm as FrmBrowse1).oBrowse);
-                    if (frm is FrmBrowse3)
-                        e.SetBrowser((frm as FrmBrowse3).oBrowse);
+                    if (frm is FrmBrowse)
+                        e.SetBrowser((frm as FrmBrowse).oBrowse);
                     if (frm is SM.FormBrowseDynamic.FrmBrowse)
                         e.SetBrowser((frm as SM.FormBrowseDynamic.FrmBrowse).oBrowse);
                     if (frm is FrmBrowseHDDT)
@@ -800,8 +818,8 @@ namespace LorlaNor
                         (frm as FrmBrowse).oBrowse.Focus();
                     if (frm is FrmBrowse1)
                         (frm as FrmBrowse1).oBrowse.Focus();
-                    if (frm is FrmBrowse3)
-                        (frm as FrmBrowse3).oBrowse.Focus();
+                    if (frm is FrmBrowse)
+                        (frm as FrmBrowse).oBrowse.Focus();
                     if (frm is SM.FormBrowseDynamic.FrmBrowse)
                         (frm as SM.FormBrowseDynamic.FrmBrowse).oBrowse.Focus();
                     if (frm is FrmBrowseHDDT)

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
 using SysLib;
+using Sql = JalroTra.Sql;
 using Smdmlog;
 using LordeVik;
 

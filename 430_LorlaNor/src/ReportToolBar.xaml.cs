@@ -15,7 +15,7 @@ namespace LorlaNor
                 (
                    "DisableOpacity",
                    typeof(double),
-                   typeof(JalroTra.VoucherToolBar),
+                   typeof(ReportToolBar),
                    new UIPropertyMetadata(0.3)
                 );
         public static readonly DependencyProperty IsInEditModeProperty =
@@ -23,7 +23,7 @@ namespace LorlaNor
                 (
                     "IsInEditMode",
                     typeof(bool),
-                    typeof(JalroTra.VoucherToolBar),
+                    typeof(ReportToolBar),
                     new UIPropertyMetadata(false, OnEditModeChanged)
                 );
 

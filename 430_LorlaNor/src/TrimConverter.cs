@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ComboBox = Infragistics.Windows.Editors.ComboBox;
 using System.Globalization;
 
 namespace LorlaNor

@@ -18,7 +18,7 @@ namespace Smctntxt
         private static Int32 KindStyleReport = -1;
         private System.Data.DataSet dsSmctntxt = null;
         System.Data.DataRow drCommandInfo = null;
-        private SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        private LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private String[] sFieldArrays;
         public static String Ma_nt0 = "VND", ReportID = "", ReportGroup = "";
         System.Data.SqlClient.SqlCommand cmdQuery = null;
@@ -32,7 +32,7 @@ namespace Smctntxt
 
         private void Show(String id)
         {
-            drCommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, id);
+            drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, id);
             ReportID = drCommandInfo["rep_file"].ToString();
             if (drCommandInfo != null && drCommandInfo.ItemArray.Length != 0)
             {
@@ -62,13 +62,13 @@ namespace Smctntxt
                     // The first entry of the pipe-separated field list is the initial sort column.
                     var sortMemberPath = this.sFieldArrays[0];
                   
-                    oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(SysObj, this.dsSmctntxt.Tables[0].DefaultView, sortMemberPath);
-                    oBrowse.CTRL_R += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
+                    oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, this.dsSmctntxt.Tables[0].DefaultView, sortMemberPath);
+                    oBrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     this.oBrowse.DataGrid.RecordActivated += new EventHandler<RecordActivatedEventArgs>(this.DataGrid_RecordActivated);
                     this.oBrowse.DataGrid.RecordDeactivating += new EventHandler<RecordDeactivatingEventArgs>(this.DataGrid_RecordDeactivating);
                     this.oBrowse.DataGrid.FieldLayoutInitialized += new EventHandler<FieldLayoutInitializedEventArgs>(this.DataGrid_FieldLayoutInitialized);
                     // Language
-                    this.oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
+                    this.oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
                     oBrowse.frmBrw.LanguageID = "Smctntxt_0";
                     oBrowse.ShowDialog();
                 }
@@ -80,7 +80,7 @@ namespace Smctntxt
             var grid = sender as Infragistics.Windows.DataPresenter.XamDataGrid;
             // The decimal count comes from the M_IP_TIEN option. If it gives 2, the mask reads
             // "{double:-2.2}".
-            String mask = "{" + String.Format("double:-2.{0}", SmLib4.SysFunc.GetFormatDecimal((String)DalnoLio.StartupBase.SysObj.GetOption("M_IP_TIEN"))) + "}";
+            String mask = "{" + String.Format("double:-2.{0}", LorlaNor.SysFunc.GetFormatDecimal((String)DalnoLio.StartupBase.SysObj.GetOption("M_IP_TIEN"))) + "}";
             
             var editorStyle = new Style(typeof(XamNumericEditor));
             var setterMask = new Setter(XamMaskedEditor.MaskProperty, mask);

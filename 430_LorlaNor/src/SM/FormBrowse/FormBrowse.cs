@@ -1,15 +1,15 @@
 namespace LorlaNor.SM.FormBrowse
 {
 	using LorlaNor.SM.SMFormBrowse;
-	using HtmlAgilityPack;
 	using Infragistics.Windows.DataPresenter;
 	using Infragistics.Windows.DataPresenter.Events;
 	using Infragistics.Windows.Editors;
 	using Microsoft.Win32;
 	using JalroTra;
 	using SmErrorLib;
-	using SmReport.Report;
+	using static SmReport.Report;
 	using SysLib;
+	using Sql = JalroTra.Sql;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
@@ -301,6 +301,8 @@ namespace LorlaNor.SM.FormBrowse
 			this.frmBrw.Loaded += new RoutedEventHandler(this.frmBrw_Loaded);
 			this.frmBrw.GrdBrowse.DataSourceChanged += GrdBrowse_DataSourceChanged;
 		}
+
+		public FormBrowse(DataView dv, string strBrowse) : this(StartupBase.SysObj, dv, strBrowse) { }
 
 		public FormBrowse(SysLib.SysObject SysObj, string strBrowse)
 		{
@@ -976,7 +978,7 @@ namespace LorlaNor.SM.FormBrowse
 		private void ExportToExcel()
 		{
 			// Any non-null result denies the export.
-			object objCheck = Call.Method("WELTALOR.WELTALOR", "ExportPermission", null, StartupBase.Menu_Id);
+			object objCheck = Call.Method("WELTALOR.WELTALOR", "ExportPermission", null, new object[] { StartupBase.Menu_Id });
 			if (objCheck != null)
 			{
 				return;

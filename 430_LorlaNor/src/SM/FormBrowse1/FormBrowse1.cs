@@ -64,6 +64,9 @@ namespace LorlaNor.SM.FormBrowse1
         public delegate void GridKeyUp_F12(object sender, System.EventArgs e);
         public event GridKeyUp_F12 F12;
 
+        public delegate void GridKeyUp_Ctrl_F4(object sender, System.EventArgs e);
+        public event GridKeyUp_Ctrl_F4 Ctrl_F4;
+
         public DataView ObrowseView;
 
         /// <summary>
@@ -107,6 +110,8 @@ namespace LorlaNor.SM.FormBrowse1
         {
             frmBrw.Loaded += new RoutedEventHandler(frmBrw_Loaded);
         }
+
+        public FormBrowse1(DataView dv, string strBrowse) : this(JalroTra.StartupBase.SysObj, dv, strBrowse) { }
 
         public FormBrowse1(SysObject SysObj, DataView dv, string strBrowse)
         {
@@ -281,7 +286,10 @@ namespace LorlaNor.SM.FormBrowse1
                 case Key.F4:
                     // On key down F4 fires only with Ctrl held (Ctrl+F4). The KeyUp path raises F4
                     // for a plain F4, and Ctrl+N below also raises F4.
-                    if (this.F4 != null && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
+                    // Ctrl+F4 (copy) goes to Ctrl_F4 when someone listens to it.
+                    if (this.Ctrl_F4 != null && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
+                        this.Ctrl_F4.Invoke(this, e1);
+                    else if (this.F4 != null && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
                         this.F4.Invoke(this, e1);
                     break;
                 case Key.F5:

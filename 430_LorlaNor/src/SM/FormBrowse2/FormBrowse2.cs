@@ -130,6 +130,37 @@ namespace LorlaNor.SM.FormBrowse2
         /// FieldLayouts[0]. dv and dvCt must not be null. Data sources are bound only when the
         /// window loads.
         /// </summary>
+        /// <summary>The option M_EXVIEW_OPTION as the module read it, kept for the export.</summary>
+        public string M_EXVIEW_OPTION = "";
+
+        /// <summary>Raised before the two grids are written to Excel, so the lines can be loaded first.</summary>
+        public event EventHandler PrepareExportExcel;
+
+        /// <summary>Raised after a master row became active and its lines were filtered.</summary>
+        public event EventHandler<Infragistics.Windows.DataPresenter.Events.RecordActivatedEventArgs> RecordActivated;
+
+        /// <summary>Builds no layout; InitFormBrowse(views, browse strings, key) gives it one.</summary>
+        public FormBrowse2()
+        {
+            VisibleMaNt0 = false;
+            frmBrw.Loaded += new RoutedEventHandler(frmBrw_Loaded);
+            frmBrw.GrdBrowse.RecordActivated += new EventHandler<Infragistics.Windows.DataPresenter.Events.RecordActivatedEventArgs>(GrdBrowse_RecordActivated);
+        }
+
+        public FormBrowse2(DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey)
+            : this(StartupBase.SysObj, dv, dvCt, strBrowse, strBrowseCt, sFieldKey) { }
+
+        /// <summary>Gives a browse made empty its views, browse strings and relation key.</summary>
+        public void InitFormBrowse(DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey)
+        {
+            ObrowseView = dv;
+            ObrowseViewCt = dvCt;
+            sRelationKey = sFieldKey;
+            BrowseFields = strBrowse;
+            BrowseFieldsCt = strBrowseCt;
+            InitFormBrowse(ref frmBrw, dv, dvCt, strBrowse, strBrowseCt, sFieldKey);
+        }
+
         public FormBrowse2(SysLib.SysObject SysObj, DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey)
         {
             VisibleMaNt0 = false;
@@ -310,6 +341,7 @@ namespace LorlaNor.SM.FormBrowse2
                         dvCt.RowFilter = rowFilter;
                     }
                 }
+                if (RecordActivated != null) RecordActivated(this, e);
             }
             catch (Exception ex) { ErrorLog.CatchMessage(ex); }
         }
@@ -741,8 +773,9 @@ namespace LorlaNor.SM.FormBrowse2
         /// </summary>
         private void ExportToExcel()
         {
-            var isDenyExport = Call.Method("WELTALOR.WELTALOR", "ExportPermission", null, StartupBase.Menu_Id);
+            var isDenyExport = Call.Method("WELTALOR.WELTALOR", "ExportPermission", null, new object[] { StartupBase.Menu_Id });
             if (isDenyExport != null) return;
+            if (PrepareExportExcel != null) PrepareExportExcel(this, EventArgs.Empty);
 
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             string strSheetName = SysFunc.Cat_Dau(frmBrw.Title.Trim()).Replace(':', '_').Replace('/', '_');

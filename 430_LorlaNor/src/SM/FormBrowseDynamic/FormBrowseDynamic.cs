@@ -19,6 +19,7 @@ using SmErrorLib;
 using LorlaNor;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace LorlaNor.SM.FormBrowseDynamic
 {
@@ -830,6 +831,56 @@ namespace LorlaNor.SM.FormBrowseDynamic
 
 		private Button _btnDetail = null;
 
+		/// <summary>The template read at start is a VND one (dynamicreport.mau 0), not a foreign-currency one.</summary>
+		public bool IsMauVND = true;
+
+		/// <summary>
+		/// Builds no layout and reads no template: the caller sets ObrowseView and BrowseFields
+		/// and calls InitFormBrowse.
+		/// </summary>
+		public FormBrowseDynamic()
+		{
+			this.VisibleMaNt0 = false;
+			this.frmBrw.Loaded += new RoutedEventHandler(this.frmBrw_Loaded);
+			this.frmBrw.GrdBrowse.DataSourceChanged += new BasicGridView.ExEvent(this.GrdBrowse_DataSourceChanged);
+			this.frmBrw.KeyUp += new KeyEventHandler(this.GrdBrowse_KeyUp);
+		}
+
+		public FormBrowseDynamic(string _procedure, string _ten_bang) : this(StartupBase.SysObj, _procedure, _ten_bang) { }
+
+		/// <summary>
+		/// The column list with the least columns added when missing: "a.ma_vt, b.ten_vt" and
+		/// {"stt_rec"} give "a.ma_vt, b.ten_vt,stt_rec". A column counts as present by its name
+		/// after any table prefix or alias.
+		/// </summary>
+		public static string AddIfNotExist(string selectedFields, string[] least)
+		{
+			string result = selectedFields ?? "";
+			var present = result.Split(',').Select(x => x.Trim()).Where(x => x != "").Select(x =>
+			{
+				string name = x;
+				int asAt = name.ToLower().LastIndexOf(" as ");
+				if (asAt >= 0) name = name.Substring(asAt + 4);
+				name = name.Substring(name.LastIndexOf('.') + 1);
+				return name.Trim().Trim('[', ']').ToLower();
+			}).ToList();
+			foreach (string field in least ?? new string[0])
+				if (field.Trim() != "" && !present.Contains(field.Trim().ToLower()))
+				{
+					result = result.Trim() == "" ? field.Trim() : result + "," + field.Trim();
+					present.Add(field.Trim().ToLower());
+				}
+			return result;
+		}
+
+		/// <summary>Shows or hides a column of the grid.</summary>
+		public void SetFieldVisibility(string fieldName, bool visible)
+		{
+			if (this.DataGrid.FieldLayouts.Count == 0) return;
+			Field field = this.DataGrid.FieldLayouts[0].Fields.FirstOrDefault(f => f.Name == fieldName);
+			if (field != null) field.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+		}
+
 		public FormBrowseDynamic(SysObject SysObj, string _procedure, string _ten_bang)
 		{
 			// procedure and ten_bang are static, so creating another browse replaces them for
@@ -868,6 +919,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
 				this.SelectedFields = row["select_cols"].ToString();
 				this.JoinClause = row["join_clauses"].ToString();
 				this.BrowseFields = row["browse"].ToString();
+				if (row.Table.Columns.Contains("mau")) this.IsMauVND = row["mau"].ToString().Trim() == "0";
 			}
 			ToolBar toolBar = this.frmBrw.ToolBar.FindName("tbReport") as ToolBar;
 			if (toolBar != null)
@@ -899,14 +951,14 @@ namespace LorlaNor.SM.FormBrowseDynamic
 		{
 			string browseFields = this.BrowseFields;
 			string[] chrArray = new string[] { ";" };
-			string[] strArrays = browseFields.Split(chrArray);
+			string[] strArrays = browseFields.Split(chrArray, StringSplitOptions.None);
 			for (int i = 0; i < (int)strArrays.Length; i++)
 			{
 				string str = strArrays[i];
 				string str1 = str;
 				string[] strArrays1 = new string[1];
 				strArrays1[0] = ":";
-				string[] strArrays2 = str1.Split(strArrays1);
+				string[] strArrays2 = str1.Split(strArrays1, StringSplitOptions.None);
 				for (int j = 0; j < (int)strArrays2.Length; j++)
 				{
 					if (decimal.TryParse(strArrays2[j], out decimal num))

@@ -51,6 +51,10 @@ namespace LorlaNor.SM.FormBrowseDynamic
         public string _join;
         public string _vbrowse;
         public string _id;
+        /// <summary>The user saved the current columns as a template (btnEdit).</summary>
+        public bool isSave;
+        /// <summary>The user chose a template (btnLoad).</summary>
+        public bool isSelectFunction;
         public FormManageTemplateColumns()
         {
             InitializeComponent();
@@ -134,6 +138,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
                 _select = _temFocus["select_cols"].ToString() ;
                 _join = _temFocus["join_clauses"].ToString();
                 _id = _temFocus["id"].ToString();
+                isSelectFunction = true;
                 ExMessageBox.Show(-3000, StartupBase.SysObj, "Chương trình đã thực hiện xong!", "", MessageBoxButton.OK, MessageBoxImage.Information);
                 this.Close();
             }
@@ -157,7 +162,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
                 frmSmaveListColumns.cboxLoai.SelectedIndex = int.Parse(temp.Cells["mau"].Value.ToString());
                 frmSmaveListColumns.txtMa_mau.Text = temp.Cells["ma_mau"].Value.ToString();
             }
-            frmSmaveListColumns.ShowDialog();
+            if (frmSmaveListColumns.ShowDialog() == true) isSave = true;
             // Reloads after the editor closes, because it may have added or changed rows; this
             // also resets the active row.
             Load();

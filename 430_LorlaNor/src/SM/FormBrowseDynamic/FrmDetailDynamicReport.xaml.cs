@@ -38,7 +38,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
         {
             // Only Update prefills the grid from the saved lists; a new detail waits for a table
             // name to be entered.
-            if (_action == ActionTask.Update)
+            if (_action == ActionTask.Edit)
             {
                 //Tra cứu tên các cột cần cho việc tạo báo cáo động
                 SqlCommand select = new SqlCommand("select column_name, 0 as IsChecked, cast('' as nvarchar(max)) as vformat, cast('' as nvarchar(max)) as eformat from information_schema.columns where table_name like @table_name");
@@ -153,7 +153,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
             switch (_action)
             {
 
-                case ActionTask.Update:
+                case ActionTask.Edit:
 
                     // In Update the table-name box is disabled, so ten_bang still names the row
                     // that was loaded.

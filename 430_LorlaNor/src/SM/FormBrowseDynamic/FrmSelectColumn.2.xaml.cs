@@ -551,7 +551,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
         private void _browse_F4(object sender, EventArgs e)
         {
             FrmDetailDynamicReport frm = new FrmDetailDynamicReport(null);
-            frm._action = ActionTask.Insert;
+            frm._action = ActionTask.Add;
             if (frm.ShowDialog() == true)
             {
                 if (!string.IsNullOrEmpty(frm.table_name))
@@ -574,7 +574,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
             {
                 var drv = _lst.ActiveRecord.DataItem as DataRowView;
                 FrmDetailDynamicReport frm = new FrmDetailDynamicReport(drv);
-                frm._action = ActionTask.Update;
+                frm._action = ActionTask.Edit;
                 frm.ShowDialog();
                 // Values are copied back even when the dialog is closed without confirming.
                 drv["vbrowse"] = frm.vbrowse;

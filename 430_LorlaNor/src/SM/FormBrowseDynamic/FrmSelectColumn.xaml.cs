@@ -1,5 +1,4 @@
 using JalroTra;
-using JalroTra.ReportEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -601,7 +600,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
         void _browse_F4(object sender, EventArgs e)
         {
             FrmDetailDynamicReport _frm = new FrmDetailDynamicReport(null);
-            _frm._action = ActionTask.Insert;
+            _frm._action = ActionTask.Add;
             if (_frm.ShowDialog() == true)
             {
                 if (!string.IsNullOrEmpty(_frm.table_name))
@@ -622,7 +621,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
             {
                 DataRowView dr = (_browse.ActiveRecord.DataItem as DataRowView);
                 FrmDetailDynamicReport _frm = new FrmDetailDynamicReport(dr);
-                _frm._action = ActionTask.Update;
+                _frm._action = ActionTask.Edit;
                 _frm.ShowDialog();
                 dr["vbrowse"] = _frm.vbrowse;
                 dr["ebrowse"] = _frm.ebrowse;

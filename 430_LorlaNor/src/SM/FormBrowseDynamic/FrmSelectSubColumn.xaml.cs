@@ -6,6 +6,7 @@ using System.Windows;
 using LordeVik;
 using JalroTra;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 
 namespace LorlaNor.SM.FormBrowseDynamic

@@ -24,7 +24,7 @@ using LordeVik;
 using SmDefine; 
 
 using SmErrorLib; 
-using SmReport.Report; 
+using static SmReport.Report; 
 using LorlaNor.SM.SMFormBrowseHDDT; 
 
 namespace LorlaNor.SM.FormBrowseHDDT
@@ -564,7 +564,7 @@ namespace LorlaNor.SM.FormBrowseHDDT
 		{
 			// Export goes ahead only when the permission call returns null. Any non-null result
 			// stops it silently.
-			object objExpOk = Call.Method("WELTALOR.WELTALOR","ExportPermission", null, JalroTra.StartupBase.Menu_Id );
+			object objExpOk = Call.Method("WELTALOR.WELTALOR","ExportPermission", null, new object[] { JalroTra.StartupBase.Menu_Id });
 			if (objExpOk != null) return;
 
 			Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();

@@ -19,8 +19,7 @@ using System.Threading;
 using System.Windows.Threading;
 using LorlaNor;
 using JalroTra;
-using JalroTra.Converter;
-using SmReport.Report;
+using static SmReport.Report;
 
 namespace LorlaNor.SM.FormBrowseHDDT2
 {

@@ -11,6 +11,7 @@ using LordeVik;
 using SmDefine;
 using LorlaNor.SM.SMFrameBrowse;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 #endregion
 
@@ -100,6 +101,7 @@ namespace LorlaNor.SM.FrameBrowse
         #region Construction Of Function
 
         public FrameBrowse(SysObject SysObj, string SqlTable):this(SysObj,SqlTable,"") {}
+        public FrameBrowse(string SqlTable) : this(StartupBase.SysObj, SqlTable, "") { }
         public FrameBrowse(SysObject SysObj, string SqlTable, string filter)
         {
             // Listinfo is the dmdm row whose ma_dm equals SqlTable. When no row is found, frmBrw

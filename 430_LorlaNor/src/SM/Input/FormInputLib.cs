@@ -8,7 +8,6 @@ using Sm;
 using JalroTra;
 using LordeVik;
 using Infragistics.Windows.Editors;
-using Sm.StringKit;
 
 namespace LorlaNor.SM.Input
 {

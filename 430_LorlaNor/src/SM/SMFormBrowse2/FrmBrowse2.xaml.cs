@@ -6,12 +6,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.ComponentModel;
 using System.Windows.Input;
-using Britevex.Windows;
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
 using SmDefine;
 using SmErrorLib;
-using LorlaNor.SM.SMFormObject;
 using Infragistics.Windows.Editors;
 
 namespace LorlaNor.SM.SMFormBrowse2

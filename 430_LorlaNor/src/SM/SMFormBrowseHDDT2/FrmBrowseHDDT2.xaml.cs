@@ -6,11 +6,9 @@ using System.Windows.Media.Effects;
 using System.Windows.Data;
 using System.ComponentModel;
 using System.Windows.Input;
-using Britevex.Windows;
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
 using SmDefine;
-using LorlaNor.SM.SMFormObject;
 using Infragistics.Windows.Editors;
 
 namespace LorlaNor.SM.SMFormBrowseHDDT2

@@ -1,0 +1,4 @@
+namespace ElreMex
+{
+    public delegate void QuickReportHandler(object sender, SmReport.QuickReportArgs e);
+}
