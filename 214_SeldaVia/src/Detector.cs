@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows;
 using DalnoLio;
-using Ult;
+using static SeldaVia.Ult;
 
 namespace SeldaVia
 {

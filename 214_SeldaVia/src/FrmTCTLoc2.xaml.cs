@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
 using DalnoLio;
-using Smdmdoc4.Form;
 
 namespace SeldaVia
 {

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using ZalsaNex.SqlHelper;
+using static ZalsaNex.SqlHelper;
 
 namespace SeldaVia
 {
@@ -46,7 +46,7 @@ namespace SeldaVia
 			var recs = GetSelectedRecords();
 			if (recs.Length == 0)
 			{
-				Ult.Msg.Show(Ult.Msg.MsgType.Error, "Chưa chọn hóa đơn!");
+				Ult.Msg.Show(MsgBoxEx.MsgType.Error, "Chưa chọn hóa đơn!");
 			}
 			else
 			{

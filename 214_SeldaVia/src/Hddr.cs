@@ -6,8 +6,8 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using DalnoLio;
-using DalnoLio.Sys;
-using ZalsaNex.SqlHelper;
+using static DalnoLio.Sys;
+using static ZalsaNex.SqlHelper;
 
 namespace SeldaVia
 {
@@ -250,11 +250,11 @@ namespace SeldaVia
 			{
 				// Nothing is written when ph93ht does not exist.
 				if (!Sql.Schema.IsExist("ph93ht")) return;
-				string cmd = tblph.GetUpdateStringCommand("ph93ht", "stt_rec", "ma_ct;ma_qs;ngay_ct;so_ct;status;ma_kh");
+				string cmd = Scripts.GetUpdateStringCommand(tblph, "ph93ht", "stt_rec", "ma_ct;ma_qs;ngay_ct;so_ct;status;ma_kh");
 				Sql.ExcuteNonQuery(cmd);
 				if (ma_ct_not_ct93ht.Any(a => a == ma_ct)) return;
 				// Errors from either update are swallowed and never reach the caller.
-				cmd = tblct.GetUpdateStringCommand("ct93ht", "stt_rec;stt_rec0", "ma_vt;dvt");
+				cmd = Scripts.GetUpdateStringCommand(tblct, "ct93ht", "stt_rec;stt_rec0", "ma_vt;dvt");
 				Sql.ExcuteNonQuery(cmd);
 			} // ReSharper disable EmptyGeneralCatchClause
 			catch (Exception)

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 
 namespace SeldaVia
 {

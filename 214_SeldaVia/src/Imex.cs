@@ -6,7 +6,6 @@ using Infragistics.Windows.DataPresenter;
 using System.Data;
 using DalnoLio;
 using DalnoLio.Lib;
-using DalnoLio.Lib.Smdmdoc4;
 using static DalnoLio.Sys.Env;
 
 namespace  SeldaVia

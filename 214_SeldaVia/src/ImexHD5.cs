@@ -5,8 +5,8 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using DalnoLio;
-using SmLib4;
-using Smdmdoc4;
+using LorlaNor;
+using Smdmdoc;
 
 namespace SeldaVia;
 

@@ -1,6 +1,6 @@
 using DalnoLio;
-using SmLib4;
-using Smdmdoc4;
+using LorlaNor;
+using Smdmdoc;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using static DalnoLio.Sys.Var;
 using static DalnoLio.Sys.Data;
 namespace SeldaVia
 {
@@ -94,7 +93,7 @@ namespace SeldaVia
 					{
 						r1["stt_rec"] = stt_rec;
 						r1["stt_rec0"] = stt_rec;
-						string stt_rec0 = String.Format(M_FORMAT_STT_REC0, i++);
+						string stt_rec0 = String.Format(Sys.Var.M_FORMAT_STT_REC0, i++);
 						r1["ma_ct"] = Imex.Ma_ct;
 					}
 
@@ -222,11 +221,11 @@ namespace SeldaVia
 					if (sl != 0)
 					{
 						if (ma_nt == StartupBase.M_MA_NT0)
-							r3["gia_nt2"] = r3["gia2"] = SysFunc.Round(tien2 / sl, M_ROUND_GIA);
+							r3["gia_nt2"] = r3["gia2"] = SysFunc.Round(tien2 / sl, Sys.Var.M_ROUND_GIA);
 						else
 						{
-							r3["gia_nt2"] = SysFunc.Round(tien_nt2 / sl, M_ROUND_GIA_NT);
-							r3["gia2"] = SysFunc.Round(tien2 / sl, M_ROUND_GIA);
+							r3["gia_nt2"] = SysFunc.Round(tien_nt2 / sl, Sys.Var.M_ROUND_GIA_NT);
+							r3["gia2"] = SysFunc.Round(tien2 / sl, Sys.Var.M_ROUND_GIA);
 						}
 					}
 				}
@@ -239,7 +238,7 @@ namespace SeldaVia
 
 			// filenames still includes the .html files skipped above, so they are attached too.
 			string[] Files = Hddv.GetShortFileName(filenames);
-			Smdmdoc4.Doc doc = Smdmdoc4.Doc.UploadFiles(stt_rec, ma_ct, filenames, Files);
+			Smdmdoc.Doc doc = Smdmdoc.Doc.UploadFiles(stt_rec, ma_ct, filenames, Files);
 			if (doc != null)
 			{
 				r["doc_ids"] = doc.Doc_Ids;
@@ -352,7 +351,7 @@ namespace SeldaVia
 
 			r0["ty_gia"] = tyGia;
 
-			int mRound = (ma_nt == StartupBase.M_MA_NT0 ? M_ROUND : M_ROUND_NT);
+			int mRound = (ma_nt == StartupBase.M_MA_NT0 ? Sys.Var.M_ROUND : Sys.Var.M_ROUND_NT);
 
 			foreach (DataRow r in d.Rows)
 			{
@@ -371,15 +370,15 @@ namespace SeldaVia
 					r["t_thue_nt"] = r["t_thue"];
 					r["t_ck_nt"] = r["t_ck"];
 
-					r["t_tien2"] = SysFunc.Round(t_tien_nt2 * tyGia, M_ROUND);
-					r["t_thue"] = SysFunc.Round(t_thue_nt * tyGia, M_ROUND);
-					r["t_ck"] = SysFunc.Round(t_ck_nt * tyGia, M_ROUND);
+					r["t_tien2"] = SysFunc.Round(t_tien_nt2 * tyGia, Sys.Var.M_ROUND);
+					r["t_thue"] = SysFunc.Round(t_thue_nt * tyGia, Sys.Var.M_ROUND);
+					r["t_ck"] = SysFunc.Round(t_ck_nt * tyGia, Sys.Var.M_ROUND);
 				}
 				else
 				{
-					r["t_tien_nt2"] = r["t_tien2"] = SysFunc.Round(t_tien_nt2, M_ROUND);
-					r["t_thue_nt"] = r["t_thue"] = SysFunc.Round(t_thue_nt, M_ROUND);
-					r["t_ck_nt"] = r["t_ck"] = SysFunc.Round(t_ck_nt, M_ROUND);
+					r["t_tien_nt2"] = r["t_tien2"] = SysFunc.Round(t_tien_nt2, Sys.Var.M_ROUND);
+					r["t_thue_nt"] = r["t_thue"] = SysFunc.Round(t_thue_nt, Sys.Var.M_ROUND);
+					r["t_ck_nt"] = r["t_ck"] = SysFunc.Round(t_ck_nt, Sys.Var.M_ROUND);
 				}
 			}
 
@@ -446,9 +445,9 @@ namespace SeldaVia
 
 				if (ma_nt == StartupBase.M_MA_NT0)
 				{
-					r["tien2"] = tien2 = SysFunc.Round(tien2, M_ROUND);
-					r["thue"] = thue = SysFunc.Round(thue, M_ROUND);
-					r["ck"] = ck = SysFunc.Round(ck, M_ROUND);
+					r["tien2"] = tien2 = SysFunc.Round(tien2, Sys.Var.M_ROUND);
+					r["thue"] = thue = SysFunc.Round(thue, Sys.Var.M_ROUND);
+					r["ck"] = ck = SysFunc.Round(ck, Sys.Var.M_ROUND);
 				}
 
 				if (thue_suati < 0)
@@ -474,16 +473,16 @@ namespace SeldaVia
 				// rounded tien minus the rounded ck.
 				if (ma_nt == StartupBase.M_MA_NT0)
 				{
-					thue2 = thue = SysFunc.Round(thue, M_ROUND);
+					thue2 = thue = SysFunc.Round(thue, Sys.Var.M_ROUND);
 				}
 				else
 				{
-					thue2 = SysFunc.Round(thue, M_ROUND_NT);
-					tien2 = SysFunc.Round(tien22 * tyGia, M_ROUND);
-					thue = SysFunc.Round(thue2 * tyGia, M_ROUND);
-					gia2 = SysFunc.Round(gia22 * tyGia, M_ROUND);
+					thue2 = SysFunc.Round(thue, Sys.Var.M_ROUND_NT);
+					tien2 = SysFunc.Round(tien22 * tyGia, Sys.Var.M_ROUND);
+					thue = SysFunc.Round(thue2 * tyGia, Sys.Var.M_ROUND);
+					gia2 = SysFunc.Round(gia22 * tyGia, Sys.Var.M_ROUND);
 
-					ck = SysFunc.Round(ck2 * tyGia, M_ROUND);
+					ck = SysFunc.Round(ck2 * tyGia, Sys.Var.M_ROUND);
 					tien_sau_ck = tien2 - ck;
 				}
 

@@ -11,9 +11,9 @@ using Ds = System.Data.DataSet;
 using Db = DalnoLio.Sql;
 using Obj = System.Object;
 using Sys = DalnoLio.Sys;
-using Var = DalnoLio.Sys.Var;
+using static DalnoLio.Sys;
 using M = DalnoLio.Sys.Data;
-using SmLib4;
+using LorlaNor;
 
 namespace SeldaVia
 {
@@ -284,7 +284,7 @@ namespace SeldaVia
             // The full filenames list is uploaded, so .html files skipped for import are still
             // attached.
             string[] names = Hddv.GetShortFileName(filenames);
-            Smdmdoc4.Doc doc = Smdmdoc4.Doc.UploadFiles(stt_rec, ma_ct, filenames, names);
+            Smdmdoc.Doc doc = Smdmdoc.Doc.UploadFiles(stt_rec, ma_ct, filenames, names);
             if (doc != null) { r1["doc_ids"] = doc.Doc_Ids; r1["doc_files"] = doc.Doc_FileNames; }
 
             return ds;

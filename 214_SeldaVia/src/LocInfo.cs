@@ -1,4 +1,3 @@
-using DalnoLio.Classes;
 using System;
 
 namespace SeldaVia

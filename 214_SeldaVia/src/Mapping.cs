@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using DalnoLio;
-using DalnoLio.Lib.Smdmdoc4;
 using System.Linq;
 using static DalnoLio.Sys.Env;
 

@@ -10,8 +10,8 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Win32;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using static DalnoLio.StartupBase;
 
 namespace SeldaVia

@@ -200,5 +200,12 @@ namespace LandeVia
                 return ds.Tables[0].Rows[0];
             return null;
         }
+        /// <summary>
+        /// Chuỗi của một giá trị đã bỏ khoảng trắng hai đầu (null, DBNull: "")
+        /// </summary>
+        public static string Trim(object value)
+        {
+            return Convert.ToString(value).Trim();
+        }
     }
 }

@@ -1,4 +1,4 @@
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using SmDefine;
 using System;
@@ -12,7 +12,7 @@ namespace Smdmlog4
 {
     /// <summary>
     /// Static entry points that turn a master-data change into a row in the list's history table.
-    /// WriteF3 maps to Edit, WriteF4 to Add, WriteF6 to ChangeCode and WriteF8 to Delete.
+    /// WriteF3 maps to Edit, WriteF4 to Add, WriteF6 to Change and WriteF8 to Delete.
     /// </summary>
     public class Dmlog
     {
@@ -70,7 +70,7 @@ namespace Smdmlog4
         /// <param name="newRow"></param>
         public static void WriteF6(string listid, DataRow oldRow, DataRow newRow)
         {
-            Write(LogInfo.GetItem(listid), oldRow, newRow, ActionTask.ChangeCode);
+            Write(LogInfo.GetItem(listid), oldRow, newRow, ActionTask.Change);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Smdmlog4
         /// <param name="newRow"></param>
         public static void WriteF6(LogInfo info, DataRow oldRow, DataRow newRow)
         {
-            Write(info, oldRow, newRow, ActionTask.ChangeCode);
+            Write(info, oldRow, newRow, ActionTask.Change);
         }
 
         /// <summary>
@@ -123,18 +123,18 @@ namespace Smdmlog4
                 if (info == null) return;
                 if (string.IsNullOrEmpty(info.WritLogFields)) return;
                 if (string.IsNullOrEmpty(info.CodeField)) return;
-                // Only Edit and ChangeCode go on to an insert; the other modes end here.
+                // Only Edit and Change go on to an insert; the other modes end here.
                 switch (mode)
                 {
                     case ActionTask.Add:
-                    case ActionTask.Browse:
+                    case ActionTask.View:
                         break;
                     case ActionTask.Edit:
                         WriteEdit(info, oldRow, newRow);
                         break;
                     case ActionTask.Delete:
                         break;
-                    case ActionTask.ChangeCode:
+                    case ActionTask.Change:
                         WriteChangeCode(info, oldRow, newRow);
                         break;
                 }
@@ -284,7 +284,7 @@ namespace Smdmlog4
                 var ds = DalnoLio.Sql.ExcuteReader(new SqlCommand(sql));
                 dt = ds.Tables[0];
 
-                SmLib4.SM.FormBrowse.FormBrowse f = new SmLib4.SM.FormBrowse.FormBrowse(StartupBase.SysObj, dt.DefaultView, browse);
+                LorlaNor.SM.FormBrowse.FormBrowse f = new LorlaNor.SM.FormBrowse.FormBrowse(StartupBase.SysObj, dt.DefaultView, browse);
                 f.frmBrw.LanguageID = "Smdmlog4_Brw";
                 if (StartupBase.M_LAN == "V") f.frmBrw.Title = SysFunc.Cat_Dau("Xem lịch sử sửa đổi");
                 else f.frmBrw.Title = SysFunc.Cat_Dau("View edit history");

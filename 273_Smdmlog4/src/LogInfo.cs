@@ -1,6 +1,6 @@
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM;
+using LorlaNor;
+using LorlaNor.SM;
 using System;
 using System.Collections.Generic;
 using System.Data;

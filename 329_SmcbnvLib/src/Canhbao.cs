@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 
 
 namespace SmcbnvLib

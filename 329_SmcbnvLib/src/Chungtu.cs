@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 
 namespace SmcbnvLib
 {
@@ -128,7 +128,7 @@ namespace SmcbnvLib
                 // Arguments are the menu id, the record id, then the fixed "Tabnv".
                 string[] prs = new string[] { menu_id, stt_rec, "Tabnv" };
 
-                SmLib4.SysFunc.CallModule(procedure, prs, Sys.Env.AppPath, mod);
+                LorlaNor.SysFunc.CallModule(procedure, prs, Sys.Env.AppPath, mod);
             }
             catch (Exception)
             {

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 
 namespace SmcbnvLib

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 
 using SmcbnvLib.Components;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace SmcbnvLib
 {

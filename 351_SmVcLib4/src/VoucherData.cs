@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
 using LandeVia;
 namespace SmVcLib4
 {

@@ -317,8 +317,10 @@ namespace LorlaNor
             switch (currActionTask)
             {
                 case ActionTask.Add:
+                case ActionTask.AddNew:
                 case ActionTask.Copy: column = "r_add"; break;
                 case ActionTask.Edit:
+                case ActionTask.AddOrDelete:
                 case ActionTask.Change: column = "r_edit"; break;
                 case ActionTask.Delete: column = "r_del"; break;
                 case ActionTask.View:

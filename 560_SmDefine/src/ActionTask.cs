@@ -17,6 +17,8 @@ namespace SmDefine
 			Save,
 			StoreNew,
 			Config,
-			ViewLog
+			ViewLog,
+			AddNew,
+			AddOrDelete
 		}
 }

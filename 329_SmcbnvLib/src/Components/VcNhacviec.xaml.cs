@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
 
-using Notify;
+using static SmcbnvLib.Notify;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmVcLib4;
@@ -102,14 +102,14 @@ namespace SmcbnvLib.Components
 
             if (!txtNhacNgay.IsValueValid)
             {
-                Msg.Show(Msg.TypeMsg.Warning_Ok, "Ngày nhắc việc không hợp lệ!");
+                Msg.Show(MsgBoxEx.TypeMsg.Warning_Ok, "Ngày nhắc việc không hợp lệ!");
                 return false;
             }
 
             // A date without a repeat period is an error, but a period without a date passes.
             if (txtNhacNgay.Value != null && txtNhacNgay.Value != DBNull.Value && cboCount.SelectedIndex < 0)
             {
-                Msg.Show(Msg.TypeMsg.Error_Ok, "Chưa nhập số ngày nhắc việc!");
+                Msg.Show(MsgBoxEx.TypeMsg.Error_Ok, "Chưa nhập số ngày nhắc việc!");
                 return false;
             }
 
