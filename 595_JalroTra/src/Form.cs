@@ -23,7 +23,7 @@ namespace JalroTra
     /// Enter, closes with Escape when EscToClose is set, and lets a window decide which lookup
     /// boxes and grid cells take focus and how a lookup list is filtered.
     /// </summary>
-    public class Form : Window
+    public partial class Form : Window
     {
         private LanguageProvider _languageProvider;
         private List<AutoCompleteTextBox> _pendingDmFix;
