@@ -33,7 +33,7 @@ namespace COSXLT.COHSQD
         public static string TableName = "[cosxlt-dmhssp]";
         public static DataTable dt = new DataTable();
         public static FormBrowse1 oBrowse;
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Select;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -140,7 +140,7 @@ namespace COSXLT.COHSQD
         void oBrowse_F10(object sender, EventArgs e)
         {
             // Blocked while an add, edit or delete is in progress.
-            if (currActionTask != ActionTask.Select) return;
+            if (currActionTask != ActionTask.None) return;
 
             KetSyvario kc = new KetSyvario();
             kc.sysObj = SysObj;
@@ -196,7 +196,7 @@ namespace COSXLT.COHSQD
             {
                 // Checked only after a row is known to be selected, so pressing F3 on an empty
                 // grid leaves the mode unchanged.
-                if (currActionTask != ActionTask.Select) return;
+                if (currActionTask != ActionTask.None) return;
 
                 currActionTask = ActionTask.Edit;
 
@@ -218,7 +218,7 @@ namespace COSXLT.COHSQD
 
         void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Select) return;
+            if (currActionTask != ActionTask.None) return;
 
             currActionTask = ActionTask.Add;
 
@@ -240,7 +240,7 @@ namespace COSXLT.COHSQD
             if (ExMessageBox.Show(2965, SysObj, "Có chắc chắn xóa không?", SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 if (oBrowse.ActiveRecord != null)
                 {
-                    if (currActionTask != ActionTask.Select) return;
+                    if (currActionTask != ActionTask.None) return;
 
                     currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                     currActionTask = ActionTask.Delete;
@@ -252,12 +252,12 @@ namespace COSXLT.COHSQD
                         dt = dt.DefaultView.ToTable();
                         deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
 
-                        currActionTask = ActionTask.Select;
+                        currActionTask = ActionTask.None;
                     }
                     else
                     {
                         ExMessageBox.Show(2684, SysObj, "Không có quyền xóa!", SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning);
-                        currActionTask = ActionTask.Select;
+                        currActionTask = ActionTask.None;
                     }
                 }
         }
@@ -337,7 +337,7 @@ namespace COSXLT.COHSQD
 
                             showWindow();
 
-                            currActionTask = ActionTask.Select;
+                            currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
                         {
@@ -360,7 +360,7 @@ namespace COSXLT.COHSQD
 
                             showWindow();
 
-                            currActionTask = ActionTask.Select;
+                            currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
                         {
@@ -383,7 +383,7 @@ namespace COSXLT.COHSQD
                         break;
                 }
 
-                currActionTask = ActionTask.Select;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -468,14 +468,14 @@ namespace COSXLT.COHSQD
             else
             {
                 ExMessageBox.Show(3000, SysObj, "Không có quyền [" + NotifyStr.ToLower() + "]", SysObj.GetSysVar("M_FAST_VER").ToString());
-                currActionTask = ActionTask.Select;
+                currActionTask = ActionTask.None;
             }
             oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Select;
+            currActionTask = ActionTask.None;
         }
         private string strBrowse = "";
         private string NotifyStr = string.Empty;

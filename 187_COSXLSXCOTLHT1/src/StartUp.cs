@@ -148,8 +148,8 @@ namespace COSXLSX.COTLHT1
             {
                 // Only one action runs at a time. currActionTask goes back to NONE in
                 // window_Closed, after a delete, or when permission is refused.
-                if (currActionTask != ActionTask.NONE) return;
-                currActionTask = ActionTask.COPY;
+                if (currActionTask != ActionTask.None) return;
+                currActionTask = ActionTask.Copy;
                 titleWindow = M_LAN.Equals("V") ? "Thêm số lượng spdd cuối kỳ" : "Add closing WIP product quantity";
                 showWindow();
                 e.Handled = true;
@@ -158,8 +158,8 @@ namespace COSXLSX.COTLHT1
 
         private void btnCopy_Click(object sender, RoutedEventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return;
-            currActionTask = ActionTask.COPY;
+            if (currActionTask != ActionTask.None) return;
+            currActionTask = ActionTask.Copy;
             titleWindow = M_LAN.Equals("V") ? "Thêm số lượng spdd cuối kỳ" : "Add closing WIP product quantity";
             showWindow();
         }
@@ -169,8 +169,8 @@ namespace COSXLSX.COTLHT1
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null)
             {
-                if (currActionTask != ActionTask.NONE) return;
-                currActionTask = ActionTask.VIEW;
+                if (currActionTask != ActionTask.None) return;
+                currActionTask = ActionTask.View;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = M_LAN.Equals("V") ? "Xem số lượng spdd cuối kỳ" : "View closing WIP product quantity";
                 showWindow();
@@ -187,12 +187,12 @@ namespace COSXLSX.COTLHT1
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null)
             {
-                if (currActionTask != ActionTask.NONE) return;
+                if (currActionTask != ActionTask.None) return;
                 // The period check runs before the task is set, so a refused period leaves the
                 // task at NONE. View (F2) skips this check, so locked periods can still be opened
                 // read-only.
                 if (!checkValid()) return;
-                currActionTask = ActionTask.EDIT;
+                currActionTask = ActionTask.Edit;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = M_LAN.Equals("V") ? "Sửa số lượng spdd cuối kỳ" : "Edit closing WIP product quantity";
                 showWindow();
@@ -208,9 +208,9 @@ namespace COSXLSX.COTLHT1
 
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return;
+            if (currActionTask != ActionTask.None) return;
             if (!checkValid()) return;
-            currActionTask = ActionTask.NEW;
+            currActionTask = ActionTask.Add;
             titleWindow = M_LAN.Equals("V") ? "Thêm số lượng spdd cuối kỳ" : "Add closing WIP product quantity";
             showWindow();
         }
@@ -267,12 +267,12 @@ namespace COSXLSX.COTLHT1
                                                         , MessageBoxButton.YesNo, MessageBoxImage.Question
                                                         , MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
-                    if (currActionTask != ActionTask.NONE) return;
+                    if (currActionTask != ActionTask.None) return;
                     if (!checkValid()) return;
                     currSqlTableKeyValue = GetCurrKeyValueToString(r, SqlTableKey);
                     // The task is set before the permission check because CheckPermission is asked
                     // about this action.
-                    currActionTask = ActionTask.DELETE;
+                    currActionTask = ActionTask.Delete;
                     if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                     {
                         // The procedure picks the row by workshop, order, product and cost
@@ -320,13 +320,13 @@ namespace COSXLSX.COTLHT1
                             }));
                             SetEnableButtonCopy();
                         }
-                        currActionTask = ActionTask.NONE;
+                        currActionTask = ActionTask.None;
                     }
                     else
                     {
                         ExMessageBox.Show(2210, SysObj, "Không có quyền xóa [" + TableName.ToString() + "]", SysObj.GetSysVar("M_FAST_VER").ToString()
                             , MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                        currActionTask = ActionTask.NONE;
+                        currActionTask = ActionTask.None;
                     }
                 }
             }
@@ -373,7 +373,7 @@ namespace COSXLSX.COTLHT1
 
 
         public static System.Data.DataTable dt = new System.Data.DataTable();
-        public static SmDefine.ActionTask currActionTask = ActionTask.NONE;
+        public static SmDefine.ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -404,16 +404,16 @@ namespace COSXLSX.COTLHT1
                 // Switch case add, edit, delete
                 switch (currActionTask)
                 {
-                    case ActionTask.VIEW:
+                    case ActionTask.View:
                         window.EnableEditMode(false);
                         break;
-                    case ActionTask.EDIT:
+                    case ActionTask.Edit:
                         window.EnableEditMode(true);
                         break;
-                    case ActionTask.COPY:
+                    case ActionTask.Copy:
                         window.EnableEditMode(true);
                         break;
-                    case ActionTask.NEW:
+                    case ActionTask.Add:
                         window.EnableEditMode(true);
                         break;
                 }
@@ -457,7 +457,7 @@ namespace COSXLSX.COTLHT1
             else
             {
                 ExMessageBox.Show(2215, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", SysObj.GetSysVar("M_FAST_VER").ToString());
-                currActionTask = ActionTask.NONE;
+                currActionTask = ActionTask.None;
             }
             // Focus goes back to the browse after the dialog closes or after a refusal.
             oBrowse.frmBrw.Focus();
@@ -465,7 +465,7 @@ namespace COSXLSX.COTLHT1
 
         private void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.NONE;
+            currActionTask = ActionTask.None;
         }
 
 

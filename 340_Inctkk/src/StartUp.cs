@@ -7,13 +7,12 @@ using SmDefine;
 using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM;
+using FormBrowse1 = LorlaNor.SM.FormBrowse1;
 using LordeVik;
-using JalroTra.OpenDatabase;
 using System;
 using System.Data;
 using System.Linq;
 
-using Inctkk.SM_REC;
 using Infragistics.Windows.DataPresenter;
 
 namespace Inctkk

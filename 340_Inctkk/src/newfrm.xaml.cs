@@ -78,12 +78,12 @@ namespace Inctkk
 			{
 			switch (StartUp.currActionTask)
 			{
-				case ActionTask.Insert:
+				case ActionTask.Add:
                     txtMaKho.Text = StartUp.ma_kho;
 
 					txtMaKho.IsFocus=true;
 					break;
-				case ActionTask.EditAll:
+				case ActionTask.Edit:
                     if ((currRecord != null) && (currRecord.DataItem != null) && (currRecord.RecordType == RecordType.DataRecord))
 					{
 						txtMaKho.Text = ma_kho_old = ((object)currRecord.Cells["ma_kho"].Value).ToString();
@@ -267,7 +267,7 @@ namespace Inctkk
 							break;
 
 						#region update a Table
-						case ActionTask.EditAll:
+						case ActionTask.Edit:
 							#region sql delete update
 							if (no_duplicate_update)
 							{
@@ -401,7 +401,7 @@ namespace Inctkk
 							}
 						#endregion
 						#region sql update insert
-						case ActionTask.Insert:
+						case ActionTask.Add:
 							sqlFilter = StartUp.CreateSqlfilter(StartUp.SqlTableKey, keyEx);
 
 							sqlselect = "Select * from " + StartUp.sqlTableName + " WHERE ";

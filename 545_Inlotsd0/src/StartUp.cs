@@ -31,7 +31,7 @@ namespace Inlotsd0
         public static DataTable dt = new DataTable();
 
         public static FormBrowse1 oBrowse;
-        public static ActionTask currActionTask = ActionTask.Nothing;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty;
 
@@ -120,7 +120,7 @@ namespace Inlotsd0
             {
                 // currActionTask acts as a busy flag: while another action is open, this one is
                 // ignored.
-                if (currActionTask != ActionTask.Nothing) return;
+                if (currActionTask != ActionTask.None) return;
                 currActionTask = ActionTask.View;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 showWindow();
@@ -171,7 +171,7 @@ namespace Inlotsd0
                         else
                         {
 
-                            if (currActionTask != ActionTask.Nothing) return;
+                            if (currActionTask != ActionTask.None) return;
                             currActionTask = ActionTask.Edit;
                             currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                             showWindow();
@@ -194,8 +194,8 @@ namespace Inlotsd0
         {
             if (M_NGAY_KS < M_NGAY_KY1)
             {
-                if (currActionTask != ActionTask.Nothing) return;
-                currActionTask = ActionTask.Insert;
+                if (currActionTask != ActionTask.None) return;
+                currActionTask = ActionTask.Add;
                 showWindow();
             }
             else
@@ -237,7 +237,7 @@ namespace Inlotsd0
                             {
                                 // The busy check comes after the confirmation, so answering No
                                 // leaves the flag untouched.
-                                if (currActionTask != ActionTask.Nothing) return;
+                                if (currActionTask != ActionTask.None) return;
 
                                 currSqlTableKeyValue = GetCurrKeyValueToString(r, SqlTableKey);
                                 currActionTask = ActionTask.Delete;
@@ -251,12 +251,12 @@ namespace Inlotsd0
                                     dt = dt.DefaultView.ToTable();
                                     deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
                                     UpdateStt();
-                                    currActionTask = ActionTask.Nothing;
+                                    currActionTask = ActionTask.None;
                                 }
                                 else
                                 {
                                     ExMessageBox.Show(1755, SysObj, "Không có quyền xóa [" + TableName + "]", SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.OK, MessageBoxImage.Warning);
-                                    currActionTask = ActionTask.Nothing;
+                                    currActionTask = ActionTask.None;
                                 }
                             }
                         }
@@ -415,7 +415,7 @@ namespace Inlotsd0
                         f.Title = M_LAN.Equals("V") ? "Sua so du, ton kho theo lo" : "Edit balance of item";
                         f.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         f.Title = M_LAN.Equals("V") ? "Them so du, ton kho theo lo" : "Add balance of item";
                         f.EnableEditMode(true);
                         break;
@@ -436,14 +436,14 @@ namespace Inlotsd0
             else
             {
                 ExMessageBox.Show(1775, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", SysObj.GetSysVar("M_FAST_VER").ToString());
-                currActionTask = ActionTask.Nothing;
+                currActionTask = ActionTask.None;
             }
             oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Nothing;
+            currActionTask = ActionTask.None;
         }
 
         private void UpdateStt()

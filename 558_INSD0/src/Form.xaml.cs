@@ -82,7 +82,7 @@ namespace INSD0
             {
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaKho.Text = currRecord.Cells["ma_kho"].Value.ToString();
@@ -306,7 +306,7 @@ namespace INSD0
                                 return;
                             }
                             break;
-                        case ActionTask.New:
+                        case ActionTask.Add:
 
                             string where = StartUp.CreateSqlfilter(StartUp.SqlTableKey, sWhere);
                             string sqlCheck = "Select * from " + StartUp.sqlTableName + " WHERE ";

@@ -27,6 +27,7 @@ namespace INSD0
         public static string TableName = "cdvtvv";
         public static DataTable dt = new DataTable();
         public static string M_2DVT_CK = "0";
+        public static string M_GIA_TB_NT { get { return Convert.ToString(SysObj.GetOption("M_GIA_TB_NT")).Trim(); } }
 
         public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None; //Default
         public static string currSqlTableKeyValue = string.Empty;

@@ -5,7 +5,6 @@ using System.Windows.Resources;
 using System.Windows.Input;
 using JalroTra;
 using SmDefine;
-using SmError;
 
 namespace INSD0
 {
