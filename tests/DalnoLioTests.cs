@@ -36,5 +36,16 @@ namespace Tests
             Assert.Equal("Duong so 1 Ha Noi", ControlFunction.Cat_Dau("Đường số 1 Hà Nội"));
             Assert.Equal("", ControlFunction.Cat_Dau(""));
         }
+
+        [Fact]
+        public void ExtensionRoundGoesHalfAwayFromZeroAndToDecTakesNullAsZero()
+        {
+            Assert.Equal(2.35m, 2.345m.Round(2));
+            Assert.Equal(-3m, (-2.5m).Round(0));
+            Assert.Equal(1300m, 1250m.Round(-2));
+            Assert.Equal(0m, DBNull.Value.ToDec());
+            Assert.Equal(12.5m, ((object)12.5m).ToDec());
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".GetMd5Hash());
+        }
     }
 }

@@ -450,6 +450,12 @@ namespace DalnoLio
             if (full == null) rowResult = row;
         }
 
+        /// <summary>Puts the keyboard focus in the inner text box.</summary>
+        public void SetFocus()
+        {
+            TextInOutput.Focus();
+        }
+
         private void MoveActiveRow(int step)
         {
             if (schGrid.Records.Count == 0) return;

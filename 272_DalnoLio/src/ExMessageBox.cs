@@ -91,7 +91,7 @@ namespace DalnoLio
             return Show(id, text, caption, buttons, icon, defaultButton);
         }
 
-        private static MessageBoxResult Display(string text, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultButton)
+        internal static MessageBoxResult Display(string text, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultButton)
         {
             // An open lookup list would stay above the box; it is closed first and its text box
             // gets the focus back afterwards.

@@ -51,6 +51,11 @@ namespace DalnoLio
         /// closes.
         /// </summary>
         public bool ActiveMainForm { get; set; }
+
+        protected static bool IsVie
+        {
+            get { return StartupBase.IsVie; }
+        }
         #endregion
 
         #region Icon, language
@@ -257,6 +262,30 @@ namespace DalnoLio
             ExMessageBox.Show(text, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
         #endregion
+
+        /// <summary>
+        /// The nearest ancestor of type T in the visual tree (or the logical tree where the visual
+        /// one ends).
+        /// </summary>
+        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            DependencyObject current = child == null ? null : GetParent(child);
+            while (current != null)
+            {
+                T found = current as T;
+                if (found != null) return found;
+                current = GetParent(current);
+            }
+            return null;
+        }
+
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            DependencyObject parent = null;
+            if (element is Visual || element is System.Windows.Media.Media3D.Visual3D)
+                parent = VisualTreeHelper.GetParent(element);
+            return parent ?? LogicalTreeHelper.GetParent(element);
+        }
 
         /// <summary>
         /// The nearest ancestor of type T, going up the visual tree and through template parents

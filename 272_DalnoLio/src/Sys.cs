@@ -189,6 +189,18 @@ namespace DalnoLio {
                 set {SetValue(name,value);}
             }
             /// <summary>
+            /// True when the settings hold a row with that name.
+            /// </summary>
+            public bool IsHas(string name)
+            {
+                try {
+                    DataTable tbl = OpenTable() ;
+                    return tbl != null && tbl.DefaultView.FindRows(name).Length > 0 ;
+                }
+                catch (Exception) {}
+                return false ;
+            }
+            /// <summary>
             /// Đọc giá trị hiện tại cho ứng dụng 
             /// </summary>
             /// <param name="name">Tên của giá trị cục bộ</param>

@@ -20,9 +20,9 @@ namespace SmReport4
     using Infragistics.Windows.DataPresenter.Events;
     using Infragistics.Windows.Editors;
     using DalnoLio;
-    using DalnoLio.Sys;
-    using SmLib4;
-    using SmQuickReport4;
+    using Sql = DalnoLio.Sql;
+    using static DalnoLio.Sys;
+    using LorlaNor;
     using SysLib;
     using SysReport;
 
@@ -322,13 +322,13 @@ namespace SmReport4
                     return this.btnIn;
                 }
 
-                var win = SmLib4.SysFunc.FindParent<Window>(this);
+                var win = LorlaNor.SysFunc.FindParent<Window>(this);
                 if (win == null)
                 {
                     return null;
                 }
 
-                this.btnIn = SmLib4.SysFunc.FindChild<Button>(win, "btnIn");
+                this.btnIn = LorlaNor.SysFunc.FindChild<Button>(win, "btnIn");
                 return this.btnIn;
             }
         }
@@ -809,7 +809,7 @@ namespace SmReport4
             // Ma_ct is static, so the last loaded control sets it for every instance. A non-empty
             // value switches the grid labels, the window title and the template dialog to voucher
             // wording.
-            DataRow localCommand = SmLib4.SysFunc.GetLocalCommandInfo(StartupBase.Menu_Id);
+            DataRow localCommand = LorlaNor.SysFunc.GetLocalCommandInfo(StartupBase.Menu_Id);
             if (localCommand != null)
             {
                 Ma_ct = localCommand["ma_ct"].ToString().Trim();
@@ -818,7 +818,7 @@ namespace SmReport4
                     this.DGridReport.FieldLayouts[0].Fields["caption"].Label = "Mẫu chứng từ";
                     this.DGridReport.FieldLayouts[0].Fields["caption2"].Label = "Mẫu chứng từ";
 
-                    var win = SmLib4.SysFunc.FindParent<Window>(this);
+                    var win = LorlaNor.SysFunc.FindParent<Window>(this);
                     if (win != null) win.Title = "Danh sách mẫu chứng từ";
 
                     if (StartupBase.M_LAN != "V")
@@ -1294,12 +1294,12 @@ namespace SmReport4
                                 // The default name is the title plus today's short date, with '/'
                                 // turned into '-' because '/' cannot appear in a file name. A
                                 // dd/MM/yyyy date becomes dd-MM-yyyy.
-                                fullPath = SmLib4.SysFunc.Cat_Dau(dataRow["title"].ToString() + " (" + DateTime.Now.Date.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern).Replace("/", "-") + ")");
+                                fullPath = LorlaNor.SysFunc.Cat_Dau(dataRow["title"].ToString() + " (" + DateTime.Now.Date.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern).Replace("/", "-") + ")");
                             }
                             else
                                 fullPath = filename;
 
-                            fullPath = SmLib4.SysFunc.RemoveSpecialCharacter(fullPath);
+                            fullPath = LorlaNor.SysFunc.RemoveSpecialCharacter(fullPath);
 
                             saveFile.FileName = fullPath;
                             saveFile.Filter = "Acrobat files (*.pdf)|*.pdf";
@@ -1542,12 +1542,12 @@ namespace SmReport4
                             string fullPath = string.Empty;
                             if (string.IsNullOrEmpty(filename))
                             {
-                                fullPath = SmLib4.SysFunc.Cat_Dau(dataRow["title"].ToString() + " (" + DateTime.Now.Date.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern) + ")");
+                                fullPath = LorlaNor.SysFunc.Cat_Dau(dataRow["title"].ToString() + " (" + DateTime.Now.Date.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern) + ")");
                             }
                             else
                                 fullPath = filename;
 
-                            fullPath = SmLib4.SysFunc.RemoveSpecialCharacter(fullPath);
+                            fullPath = LorlaNor.SysFunc.RemoveSpecialCharacter(fullPath);
                             fullPath = string.Format("{0}\\{1}.pdf", folderPath, fullPath);
 
                             string thumprint = StartupBase.SysObj.GetSysVar("M_CERTIFICATE").ToString();

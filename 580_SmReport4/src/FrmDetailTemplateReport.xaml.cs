@@ -6,13 +6,11 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SysReport;
-using SmLib4;
 using SmErrorLib;
 using System.IO;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Controls;
-using SmQuickReport4;
 
 namespace SmReport4
 {
