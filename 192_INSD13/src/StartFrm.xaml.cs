@@ -10,7 +10,7 @@ using System.Windows.Markup;
 using JalroTra;
 using Infragistics.Windows.Editors;
 using LorlaNor;
-using JalroTra;
+using static JalroTra.StartupBase;
 
 namespace INSD13
 {

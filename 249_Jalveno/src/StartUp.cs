@@ -5,13 +5,11 @@ using System.Windows.Controls;
 using System.Data.SqlClient;
 using JalroTra;
 using System.Data;
-using System.Windows.Controls.DataVisualization;
 using Britevex.Windows;
 using SmErrorLib;
 using SmDefine;
 using LordeVik;
 using System.Windows;
-using SmSysLookupLib;
 using System.Diagnostics;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Controls;
@@ -25,7 +23,6 @@ using Infragistics.Windows.Editors;
 using FA11Einvoice;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse3;
-using Britevex.Windows.Forms;
 using SysLib;
 
 namespace Jalveno

@@ -46,7 +46,7 @@ namespace Jalveno
             this.FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
             // In View mode, closing counts as not cancelled, since nothing can be saved.
             this.IsCancel = (StartUp.currActionTask == SmDefine.ActionTask.View) ? false : true;
-            if (StartUp.currActionTask == SmDefine.ActionTask.View) this.GrdDetail.ButtonType = PubObj.ButtonType.OkOnly;
+            if (StartUp.currActionTask == SmDefine.ActionTask.View) this.GrdDetail.ButtonType = 1; // 1: the close-only button
             string version_sql = "SELECT RIGHT(LEFT(VALUE,5),2) version FROM sysvar WHERE NAME = 'M_DATABASE_VERSION'";
             // Requires the sysvar row to exist; with no row, Rows[0] throws and the form cannot be
             // built.
@@ -56,7 +56,7 @@ namespace Jalveno
         private void LoadForm()
         {
             DataTable sysVarData = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableView);
-            this.Title = StartUp.titleWindow.Cat_Dau();
+            this.Title = SysFunc.Cat_Dau(StartUp.titleWindow);
         }
 
         private void frmDsKH_Loaded(object sender, RoutedEventArgs e)

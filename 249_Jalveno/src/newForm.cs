@@ -40,7 +40,7 @@ namespace Jalveno
             // clears the flag.
             IsCancel = !(StartUp.currActionTask == SmDefine.ActionTask.View);
             if (StartUp.currActionTask == SmDefine.ActionTask.View)
-                this.ConfirmGV.ButtonType = ConfirmGridView.ButtonOptions.Cancel;
+                this.ConfirmGV.ButtonType = 1; // 1: the close-only button
         }
         #region Private Methods
         private void LoadForm()
@@ -144,7 +144,7 @@ namespace Jalveno
                     {
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        this.ConfirmGV.ButtonType = ConfirmGridView.ButtonOptions.Cancel;
+                        this.ConfirmGV.ButtonType = 1; // 1: the close-only button
                     }
                     catch (Exception ex)
                     {

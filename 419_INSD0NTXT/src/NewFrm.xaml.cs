@@ -91,7 +91,7 @@ namespace INSD0NTXT
             {
                 switch ((ActionTask)StartUp.currActionTask)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         // New with a current record copies its values as a starting template;
                         // without one, only the default date and currency are filled.
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
@@ -304,7 +304,7 @@ namespace INSD0NTXT
                             break;
                         #endregion
                         #region New
-                        case ActionTask.New:
+                        case ActionTask.Add:
                             string new_stt_rec_nt = string.Empty;
                             cmd = new SqlCommand();
                             // A new stt_rec_nt is requested from GetSttRec for this document type

@@ -10,7 +10,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
 using System.Diagnostics;
-using Britevex.Windows.Extensions;
 using LorlaNor;
 using SmErrorLib;
 using Microsoft.Win32;

@@ -125,7 +125,7 @@ namespace SMDMGD
                     case ActionTask.Copy:
                         newWindow.EnableEditMode(true);
                         break;
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         newWindow.EnableEditMode(true);
                         break;
                 }
@@ -153,7 +153,7 @@ namespace SMDMGD
             try
             {
                 string Sql = "select * from " + sqlTableName + " where ";
-                if (StartUp.currActionTask == ActionTask.New)
+                if (StartUp.currActionTask == ActionTask.Add)
                 {
                     Sql += "1=0";
                 }

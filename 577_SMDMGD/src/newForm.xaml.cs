@@ -23,7 +23,7 @@ namespace SMDMGD
             // Edit starts as cancelled and only a validated OK clears it; View starts as not
             // cancelled.
             base.IsCancel = (StartUp.currActionTask != ActionTask.View);
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmGridView.VisibleButton.OkControl;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1; // 1: the close-only button
         }
 
         private void LoadForm()

@@ -29,7 +29,7 @@ namespace SMBPHT
         /// <summary>
         /// These statics are shared by all instances, and GetRow and Getbphtct read them directly.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.Unknow;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -98,7 +98,7 @@ namespace SMBPHT
         private void copy()
         {
             // Acts as a guard: a new action starts only while no other action is in progress.
-            if (currActionTask == ActionTask.Unknow)
+            if (currActionTask == ActionTask.None)
             {
 
                 currActionTask = ActionTask.Copy;
@@ -132,7 +132,7 @@ namespace SMBPHT
 
         private void ToolBar_Cm_Xem()
         {
-            if ((currActionTask == ActionTask.Unknow) && (oBrowse.ActiveRecord != null))
+            if ((currActionTask == ActionTask.None) && (oBrowse.ActiveRecord != null))
             {
                 currActionTask = ActionTask.View;
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -144,7 +144,7 @@ namespace SMBPHT
         }
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if ((currActionTask == ActionTask.Unknow) && (oBrowse.ActiveRecord != null))
+            if ((currActionTask == ActionTask.None) && (oBrowse.ActiveRecord != null))
             {
                 currActionTask = ActionTask.View;
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -160,7 +160,7 @@ namespace SMBPHT
         }
         private void Sua()
         {
-            if ((currActionTask == ActionTask.Unknow) && (oBrowse.ActiveRecord != null))
+            if ((currActionTask == ActionTask.None) && (oBrowse.ActiveRecord != null))
             {
                 currActionTask = ActionTask.Edit;
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -176,7 +176,7 @@ namespace SMBPHT
         }
         private void Them()
         {
-            if (currActionTask == ActionTask.Unknow)
+            if (currActionTask == ActionTask.None)
             {
                 currActionTask = ActionTask.Add;
 
@@ -203,7 +203,7 @@ namespace SMBPHT
             SqlCommand SqlCmd;
             int SqlCount;
 
-            if ((currActionTask == ActionTask.Unknow) && (oBrowse.ActiveRecord != null))
+            if ((currActionTask == ActionTask.None) && (oBrowse.ActiveRecord != null))
             {
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
 
@@ -246,7 +246,7 @@ namespace SMBPHT
                     ExMessageBox.Show(85, SysObj, "Không có quyền xóa [" + TableName + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
 
-                { currActionTask = ActionTask.Unknow; }
+                { currActionTask = ActionTask.None; }
 
                 oBrowse.frmBrw.ReloadData();
             }
@@ -305,7 +305,7 @@ namespace SMBPHT
             else
             {
                 ExMessageBox.Show(90, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Unknow;
+                currActionTask = ActionTask.None;
             }
             // Returns whatever LastEditTable holds, which may be null.
             return LastEditTable;
@@ -338,7 +338,7 @@ namespace SMBPHT
             else
             {
                 ExMessageBox.Show(95, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Unknow;
+                currActionTask = ActionTask.None;
             }
         }
 

@@ -44,7 +44,7 @@ namespace SMBPHT
             // In delete mode the form starts with IsCancel false and offers only the delete
             // button.
             IsCancel = (StartUp.currActionTask != ActionTask.Delete);
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = ConfirmGridView.ButtonStyle.DeleteOnly;
+            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 1; // 1: the one-button style
         }   
         #region Helper Method
 
@@ -80,7 +80,7 @@ namespace SMBPHT
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -133,7 +133,7 @@ namespace SMBPHT
 
                     break;
 
-                case ActionTask.Modify:
+                case ActionTask.Edit:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -177,7 +177,7 @@ namespace SMBPHT
                         // A delete never saves here, so LastEditTable stays null for this mode.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ConfirmGridView.ButtonStyle.DeleteOnly;
+                        ConfirmGV.ButtonType = 1; // 1: the one-button style
                     }
                     catch (Exception ex)
                     {
@@ -185,7 +185,7 @@ namespace SMBPHT
                     }
                     break;
 
-                case ActionTask.Duplicate:
+                case ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -243,7 +243,7 @@ namespace SMBPHT
             string user_name = StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString();
             if (newDataTable.Columns.Contains("search"))
                 SysFunc.SetStrSearch(StartupBase.SysObj, StartUp.sqlTableName, ref newDataTable);
-            if (StartUp.currActionTask == ActionTask.Modify)
+            if (StartUp.currActionTask == ActionTask.Edit)
             {
                 // Modify stamps only the last-change fields, leaving date0, time0, user_id0 and
                 // user_name0 as stored. date gets midnight of today and time a 24-hour string such
@@ -319,7 +319,7 @@ namespace SMBPHT
                         // On Modify the duplicate and nesting checks count only when the code was
                         // changed; an unchanged code would match its own record.
                         bool checkCode = true;
-                        if (StartUp.currActionTask == ActionTask.Modify && result)
+                        if (StartUp.currActionTask == ActionTask.Edit && result)
                         {
                             checkCode = false;
                             if (OldRow.Rows[0][StartUp.SqlTableKey].ToString().Trim() !=
@@ -347,7 +347,7 @@ namespace SMBPHT
                             // oldCode stays empty except on Modify, where it carries the stored
                             // code.
                             string oldCode = "";
-                            if (StartUp.currActionTask == ActionTask.Modify)
+                            if (StartUp.currActionTask == ActionTask.Edit)
                                 oldCode = OldRow.Rows[0][StartUp.SqlTableKey].ToString().Trim();
                             if (SysFunc.CheckStringContain(StartupBase.SysObj, StartUp.sqlTableName,
                                                            StartUp.SqlTableKey, txtma_bpht.Text.Trim(), oldCode))
@@ -426,7 +426,7 @@ namespace SMBPHT
                 saveCustomer();
                 // Must be Blank before Close so FormList_Closed does not roll back a code that was
                 // just saved.
-                StartUp.currActionTask = ActionTask.Blank;
+                StartUp.currActionTask = ActionTask.None;
                 IsCancel = false;
                 this.Close();
             }
@@ -471,9 +471,9 @@ namespace SMBPHT
         /// </summary>
         private void FormList_Closed(object sender, EventArgs e)
         {
-            if (StartUp.currActionTask != ActionTask.Blank)
+            if (StartUp.currActionTask != ActionTask.None)
                 SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
-            StartUp.currActionTask = ActionTask.Blank;
+            StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)

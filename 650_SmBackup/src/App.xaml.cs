@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Linq;
-using SmBackup.ApplicationPages;
 using JalroTra;
 using SysLib;
 using Process = System.Diagnostics.Process;
