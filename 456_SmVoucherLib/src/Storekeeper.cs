@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using JalroTra;
 using System.Data;
 using System.Data.SqlClient;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 namespace SmVoucherLib
 {
     /// <summary>

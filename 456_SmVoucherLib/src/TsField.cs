@@ -4,10 +4,9 @@ using System.Linq;
 using System.Data;
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
 using System.Windows;
-using LorlaNor;
 using Infragistics.Windows.Editors;
 namespace SmVoucherLib
 {
@@ -66,7 +65,7 @@ namespace SmVoucherLib
                     IsReadOnly = true;
                 }
                 ctvp.Editor.IsReadOnly = IsReadOnly;
-                autoctls.SetIsCanFocus(!IsReadOnly);
+                autoctls.IsSkipFocus = IsReadOnly;
             }
             catch (Exception ex)
             {
