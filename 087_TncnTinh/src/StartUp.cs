@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace TncnTinh
 {

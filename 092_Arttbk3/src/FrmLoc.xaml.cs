@@ -6,8 +6,8 @@ using System.Windows;
 using System.Windows.Input;
 
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using Sys = DalnoLio.Sys;
 using SmReport4;
 using Sql = DalnoLio.Sql;

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using DalnoLio;
 using SmReport4;
 using SysLib;
-using SmLib4;
+using LorlaNor;
 using System.Data.SqlClient;
 namespace ARSD13
 {

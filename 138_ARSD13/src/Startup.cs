@@ -3,7 +3,7 @@ using System.Windows;
 
 using DalnoLio;
 using SysLib;
-using SmLib4;
+using LorlaNor;
 
 namespace ARSD13
 {
@@ -20,7 +20,7 @@ namespace ARSD13
         public override void Run()
         {
             Namespace = "ARSD13";
-            commandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, Menu_Id);
+            commandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
             // Para must be set before StartFrm is constructed, because its constructor reads it to
             // pick the language set.
             Para = commandInfo["parameter"].ToString().Trim();
@@ -28,7 +28,7 @@ namespace ARSD13
             // "ARSD13_LocMH" language set.
             if (Para == "" && Menu_Id.StartsWith("05")) Para = "MH";
             StartFrm frm = new StartFrm();
-            frm.Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
+            frm.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
             frm.ShowDialog();
         }
     }

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.Windows;
 using SysLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using DalnoLio;
 
 namespace COSXLSX.COSLSPNK

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 
 namespace COSXLSX.COSLSPNK

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Diagnostics;
 using SmErrorLib;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 

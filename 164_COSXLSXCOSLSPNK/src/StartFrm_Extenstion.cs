@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using Infragistics.Windows.Editors;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SysLib;
 using SmErrorLib;

@@ -6,8 +6,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using DalnoLio;
-using SmLib4.SM.FormBrowse;
-using SmLib4;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor;
 using SmErrorLib;
 using COSXLSX.COSLSPNK.Properties;
 
@@ -44,7 +44,7 @@ namespace COSXLSX.COSLSPNK
         {
             StartupBase.Namespace = "COSXLSX.COSLSPNK";
 
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
            
             // No command for this menu id means nothing to run.
             if (CommandInfo == null)
@@ -160,8 +160,8 @@ namespace COSXLSX.COSLSPNK
                     }
                 }
 
-                StartDate = SmLib4.NgayTC.StartOfPeriod(nam, ky);
-                EndDate = SmLib4.NgayTC.EndOfPeriod(nam, ky);
+                StartDate = LorlaNor.NgayTC.StartOfPeriod(nam, ky);
+                EndDate = LorlaNor.NgayTC.EndOfPeriod(nam, ky);
 
                 DateTime M_NGAY_KY1 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
                 if (nam < NgayTC.GetYearOfDate(M_NGAY_KY1))
@@ -171,7 +171,7 @@ namespace COSXLSX.COSLSPNK
                 if (EndDate <= (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_DONG_SO"))
                     return StartupBase.M_LAN.Equals("V") ? "Số liệu đã khóa sổ không thể tính số lượng sản phẩm nhập kho!" : "Closed data cannot calculate the number of products in stock!";
 
-                string store = SmLib4.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id)["store_proc"].ToString().Trim();
+                string store = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id)["store_proc"].ToString().Trim();
                 ExecStore(store, ma_dvcs);
             }
             catch (Exception ex)

@@ -9,8 +9,8 @@ using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using SmLib4;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor;
+using LorlaNor.SM.FormBrowseDynamic;
 using SmReport4;
 using SmErrorLib;
 
@@ -32,7 +32,7 @@ namespace ELDELOR12_2dvt
         /// only change parameters that CallGridVouchers already added.
         /// </summary>
         private static System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
-        private static SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse;
+        private static LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse;
         public static DataRow CommandInfo;
         private static FormLoc _frmLoc;
         public static bool isgop_ct = false;
@@ -74,7 +74,7 @@ namespace ELDELOR12_2dvt
             try
             {
                 
-                oBrowse = new SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic("ELDELOR12_2dvt.exe", "v_ELDELOR12_2dvt");
+                oBrowse = new LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic("ELDELOR12_2dvt.exe", "v_ELDELOR12_2dvt");
                 string proc = CommandInfo["store_proc"].ToString().Trim();
                 cmd = new System.Data.SqlClient.SqlCommand();
                 // The procedure name comes from command info. Its parameters are passed by

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using DalnoLio;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using System.Data;
 using Infragistics.Windows.DataPresenter;
 using SmDefine;
@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Linq;
 using SmcbnvLib;
+using ToolBarButton = JalroTra.ToolBarButton;
 using System.Data.SqlClient;
 
 namespace Smbknv
@@ -33,12 +34,12 @@ namespace Smbknv
 			
 			try
 			{
-				CommandInfo = SmLib4.SysFunc.GetCommandInfo(Menu_Id);
+				CommandInfo = LorlaNor.SysFunc.GetCommandInfo(Menu_Id);
 				if (CommandInfo == null)
 					return;
 
 				_frmLoc = new FrmLoc();
-				_frmLoc.Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+				_frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 				_frmLoc.ShowDialog();
 			}
 			catch (Exception e)
@@ -100,10 +101,10 @@ namespace Smbknv
 			if (menuid == "")
 				return;
 
-			if (!SmLib4.SysFunc.CheckPermission(ActionTask.Menu, menuid))
+			if (!LorlaNor.SysFunc.CheckPermission(ActionTask.View, menuid))
 				return;
 
-			DataRow commandInfo = SmLib4.SysFunc.GetCommandInfo(menuid);
+			DataRow commandInfo = LorlaNor.SysFunc.GetCommandInfo(menuid);
 			if (commandInfo == null)
 				return;
 
@@ -125,7 +126,7 @@ namespace Smbknv
 			if (x86)
 				assemblyName = "ZalnoVel86";
 
-			SmLib4.SysFunc.CallModule(procedure, parameters, Sys.Env.AppPath, assemblyName);
+			LorlaNor.SysFunc.CallModule(procedure, parameters, Sys.Env.AppPath, assemblyName);
 		}
 		
 		public static void QueryData(bool isFirstLoad)
@@ -173,7 +174,7 @@ namespace Smbknv
 					oBrowse.CTRL_R += oBrowse_CTRL_R;
 					oBrowse.CTRL_L += oBrowse_CTRL_L;
 					oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
-					oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+					oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
 					oBrowse.frmBrw.ToolBar.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(ToolBarButton_Click));
 					oBrowse.DataGrid.FieldLayoutInitialized += new EventHandler<FieldLayoutInitializedEventArgs>(DataGrid_FieldLayoutInitialized);

@@ -4,9 +4,11 @@ using System.Linq;
 using System.Windows;
 using SmReport4;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM;
+using LorlaNor;
+using FormBrowse = LorlaNor.SM.FormBrowse;
+using ToolBarButton = JalroTra.ToolBarButton;
 using SysLib;
+using Sql = DalnoLio.Sql;
 using SmErrorLib;
 using Infragistics.Windows.Editors;
 using System.Data.SqlClient;
@@ -59,7 +61,7 @@ namespace Inbchsd
                 _FrmLoc.Title = StartupBase.M_LAN.Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                 // A second parameter names a saved preset in dmcbnv, and the report then runs
                 // straight away without showing the filter form.
-                if (StartupBase.Parameters != null && StartupBase.Parameters.Length > 1)
+                if (Parameters != null && Parameters.Length > 1)
                 {
                     ShowBc();
                 }
@@ -79,7 +81,7 @@ namespace Inbchsd
         /// </summary>
         void ShowBc()
         {
-            string name = StartupBase.Parameters[1].ToString();
+            string name = Parameters[1].ToString();
             SqlCommand cmd = new SqlCommand("SELECT content FROM dmcbnv WHERE name = @Name");
             cmd.Parameters.Add("@Name", SqlDbType.VarChar).Value = name;
             object content = Sql.ExcuteScalar(cmd, true);

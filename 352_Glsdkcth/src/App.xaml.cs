@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 using DalnoLio;
 using Obj = DalnoLio.StartupBase;

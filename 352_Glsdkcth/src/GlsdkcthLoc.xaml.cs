@@ -5,7 +5,7 @@ using System.Diagnostics;
 using DalnoLio;
 using SmReport4;
 
-using SmLib4;
+using LorlaNor;
 
 using Obj = DalnoLio.StartupBase;
 

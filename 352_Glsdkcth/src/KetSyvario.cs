@@ -3,7 +3,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-using SmLib4;
+using LorlaNor;
 
 using DalnoLio;
 

@@ -5,7 +5,7 @@ using System;
 
 using DalnoLio;
 
-using SmLib4;
+using LorlaNor;
 
 using Obj = DalnoLio.StartupBase;
 

@@ -9,13 +9,15 @@ using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Linq;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Smdelvcs
 {

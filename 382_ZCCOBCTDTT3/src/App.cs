@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using SmDefine;
 using System.Linq;

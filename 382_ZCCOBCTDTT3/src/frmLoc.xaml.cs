@@ -4,11 +4,11 @@ using System.Windows;
 using System.Windows.Input;
 
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using SmDefine;
 using System.Linq;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor.SM.FrameBrowse;
 using System.Data.SqlClient;
 
 
@@ -47,7 +47,7 @@ namespace ZCCOBCTDTT3
         public FrmLoc()
         {
             InitializeComponent();
-            SmLib4.SysFunc.LoadIcon(this);
+            LorlaNor.SysFunc.LoadIcon(this);
 
             base.BindingSysObj = StartupBase.SysObj;
         }
@@ -281,8 +281,8 @@ namespace ZCCOBCTDTT3
             {
                    
                 frame_Browse = new FrameBrowse(StartupBase.SysObj, sqlTableName);
-                frame_Browse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? "Điều chỉnh các tài khoản ghi Nợ/Có cần in ra" : "Điều chỉnh các tài khoản ghi Nợ/Có cần in ra");
-                SmLib4.SysFunc.LoadIcon(frame_Browse.frmBrw);
+                frame_Browse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? "Điều chỉnh các tài khoản ghi Nợ/Có cần in ra" : "Điều chỉnh các tài khoản ghi Nợ/Có cần in ra");
+                LorlaNor.SysFunc.LoadIcon(frame_Browse.frmBrw);
                 frame_Browse.F2 += oBrowse_F2;
                 frame_Browse.F3 += oBrowse_F3;
                 frame_Browse.frmBrw.ToolBar.Cm_Sua += ToolBar_Cm_Sua;

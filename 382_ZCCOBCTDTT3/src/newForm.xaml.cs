@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Input;
 using ZalsaNex;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using SmErrorLib;
 using System.Diagnostics;
@@ -34,7 +34,7 @@ namespace ZCCOBCTDTT3
             InitializeComponent();
             BindingSysObj = StartupBase.SysObj;
             DisplayLanguage = StartupBase.M_LAN;
-            SmLib4.SysFunc.LoadIcon(this);
+            LorlaNor.SysFunc.LoadIcon(this);
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
             // In view mode only an Ok button is shown, set before loading.
             if(FrmLoc.currActionTask==SmDefine.ActionTask.View)
@@ -51,7 +51,7 @@ namespace ZCCOBCTDTT3
             txtTen.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "ten");
             txttkNo.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "tk_no");
             txtTkCo.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "tk_co");
-            this.Title = SmLib4.SysFunc.Cat_Dau(FrmLoc.titleWindow);
+            this.Title = LorlaNor.SysFunc.Cat_Dau(FrmLoc.titleWindow);
         }
         private void newForm_Loaded(object sender, RoutedEventArgs e)
         {
@@ -59,7 +59,7 @@ namespace ZCCOBCTDTT3
             LoadForm();
             // The box is looked up by the name "txt" plus the key column. If none is found,
             // nothing gets focus and only a debug line is written.
-            TextBox firstTextBox = SmLib4.SysFunc.FindChild<TextBox>(this, "txt" + FrmLoc.SqlTableKey);
+            TextBox firstTextBox = LorlaNor.SysFunc.FindChild<TextBox>(this, "txt" + FrmLoc.SqlTableKey);
             if (firstTextBox != null)
             {
                 firstTextBox.SelectAll();
@@ -86,12 +86,12 @@ namespace ZCCOBCTDTT3
                         {
                             if (StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + FrmLoc.sqlTableName + "' and  increase_type = 2").Length != 0)
                             {
-                                string newMadm = SmLib4.SysFunc.IncreaseCode(StartupBase.SysObj, FrmLoc.currSqlTableKey, FrmLoc.SqlTableKey, FrmLoc.sqlTableUpdateName);
+                                string newMadm = LorlaNor.SysFunc.IncreaseCode(StartupBase.SysObj, FrmLoc.currSqlTableKey, FrmLoc.SqlTableKey, FrmLoc.sqlTableUpdateName);
                                 if (!string.IsNullOrEmpty(newMadm) && newMadm.Length <= txtTen.MaxLength)
                                     newRow[FrmLoc.SqlTableKey] = newMadm;
                             }
                             if (string.IsNullOrEmpty(newRow[FrmLoc.SqlTableKey].ToString().Trim()))
-                                newRow[FrmLoc.SqlTableKey] = SmLib4.SysFunc.GetNewMadm(StartupBase.SysObj, FrmLoc.sqlTableName);
+                                newRow[FrmLoc.SqlTableKey] = LorlaNor.SysFunc.GetNewMadm(StartupBase.SysObj, FrmLoc.sqlTableName);
                         }
                         // New rows are always saved with status "1".
                         newRow["status"] = "1";
@@ -155,7 +155,7 @@ namespace ZCCOBCTDTT3
             int userId = int.Parse(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
             string userName = StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString().Trim();
             if (newDataTable.Columns.Contains("search"))
-                SmLib4.SysFunc.SetStrSearch(StartupBase.SysObj, "dmkh", ref newDataTable);
+                LorlaNor.SysFunc.SetStrSearch(StartupBase.SysObj, "dmkh", ref newDataTable);
             // An edit updates the row by key and runs only when OldRow was captured. Any other
             // action inserts a row.
             if (FrmLoc.currActionTask==ActionTask.Edit)

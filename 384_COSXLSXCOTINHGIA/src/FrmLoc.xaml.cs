@@ -54,7 +54,7 @@ namespace COSXLSX.COTINH_GIA
         public bool checkValid()
         {
             DateTime n1 = (DateTime)DalnoLio.StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
-            if (nam < SmLib4.NgayTC.GetYearOfDate(n1))
+            if (nam < LorlaNor.NgayTC.GetYearOfDate(n1))
             {
                 DalnoLio.ExMessageBox.Show(2105, DalnoLio.StartupBase.SysObj, "Năm phải lớn hơn hoặc bằng năm của kỳ mở sổ!", "", MessageBoxButton.OK,
                    MessageBoxImage.Asterisk); txtNam.Focus(); return false;
@@ -65,7 +65,7 @@ namespace COSXLSX.COTINH_GIA
                 DalnoLio.ExMessageBox.Show(2110, DalnoLio.StartupBase.SysObj, "Kỳ từ 1 đến 12!", "", MessageBoxButton.OK,
                   MessageBoxImage.Asterisk); txtKy.Focus();  return false;
             }
-            DateTime n2 = SmLib4.NgayTC.StartOfPeriod(nam, k);
+            DateTime n2 = LorlaNor.NgayTC.StartOfPeriod(nam, k);
             if (n2 < (DateTime)DalnoLio.StartupBase.SysObj.GetSysVar("M_NGAY_DONG_SO"))
             {
                 DalnoLio.ExMessageBox.Show(2113, DalnoLio.StartupBase.SysObj, "Số liệu đã khóa sổ không thể tính giá!", "", MessageBoxButton.OK,
@@ -139,8 +139,8 @@ namespace COSXLSX.COTINH_GIA
                     && Convert.ToInt32(txtNam.Text.Trim()) >= 1900 && Convert.ToInt32(txtNam.Text.Trim()) <= 2079
                     && (Convert.ToInt32(txtKy.Text.Trim()) >= 1)
                     && !(Convert.ToInt32(txtKy.Text.Trim()) > 12))
-                    lblKyDes.Text = string.Format("{0:dd-MM-yyyy}", SmLib4.NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim())))
-                            + " -> " + string.Format("{0:dd-MM-yyyy}", SmLib4.NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim())));
+                    lblKyDes.Text = string.Format("{0:dd-MM-yyyy}", LorlaNor.NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim())))
+                            + " -> " + string.Format("{0:dd-MM-yyyy}", LorlaNor.NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim())));
             }
             catch (Exception ex)
             {

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SmLib4.SM.FormBrowse;
-using SmLib4;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -40,14 +40,14 @@ namespace COSXLSX.COTINH_GIA
             StartupBase.Namespace = "COSXLSX.COTINH_GIA";
             try
             {
-                CommandInfo = SmLib4.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
+                CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
                 DateTime.TryParse(StartupBase.SysObj.GetSysVar("M_NGAY_CT1").ToString(), out StartDate);
                 StartDate = DateTime.Today;
 
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
-                    _frmLoc.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+                    _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
             }
@@ -96,7 +96,7 @@ namespace COSXLSX.COTINH_GIA
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
 
-                    oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+                    oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 }
                 else
                 {
@@ -192,18 +192,18 @@ namespace COSXLSX.COTINH_GIA
                     }
                 }
                 DateTime n1 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
-                if (nam < SmLib4.NgayTC.GetYearOfDate(n1))
+                if (nam < LorlaNor.NgayTC.GetYearOfDate(n1))
                 {
                     return StartupBase.M_LAN.Equals("V") ? "Năm phải lớn hơn hoặc bằng năm của kỳ mở sổ!" : "Year must be greater than or equal to year of opening period!";
                 }
 
-                DateTime n2 = SmLib4.NgayTC.StartOfPeriod(nam, ky);
+                DateTime n2 = LorlaNor.NgayTC.StartOfPeriod(nam, ky);
                 if (n2 < (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_DONG_SO"))
                 {
                     return StartupBase.M_LAN.Equals("V") ? "Số liệu đã khóa sổ không thể tính giá!" : "Data is locked, function cannot be execute!";
                 }
 
-                string store = SmLib4.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id)["store_proc"].ToString().Trim();
+                string store = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id)["store_proc"].ToString().Trim();
                 // Workshop, product, order and flag come from the last CallGridVouchers. Before
                 // any call they are empty strings and 0.
                 ExecStore(store, nam, ky, g_ma_px, g_ma_sp, g_so_lsx, ma_dvcs, g_tinhgia_dc);

@@ -1,7 +1,7 @@
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -9,7 +9,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Threading;
 using System.Windows;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor.SM.FormBrowseDynamic;
+using SM = LorlaNor.SM;
 using SmReport4;
 
 namespace GLSO2COL
@@ -72,7 +73,7 @@ namespace GLSO2COL
             if (isFirstLoad)
             {
                 oBrowse = new SM.FormBrowseDynamic.FormBrowseDynamic("GLSO2COL.exe", "v_GLSO2COL");
-                string SelectCol = SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(oBrowse.SelectedFields, LeastFields);
+                string SelectCol = LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(oBrowse.SelectedFields, LeastFields);
                 // The procedure name comes from the command row; the procedure must take these six
                 // arguments in this order.
                 cmd.CommandText= "Exec " + commandInfo["store_proc"]?.ToString() + " @StartDate, @EndDate, @LoaiBC, @LoaiBoCT, @ma_dvcs, @SelectCol";
@@ -113,7 +114,7 @@ namespace GLSO2COL
             }
             else
             {
-                string SelectCol = SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(oBrowse.SelectedFields, LeastFields);
+                string SelectCol = LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(oBrowse.SelectedFields, LeastFields);
                 //LoadTable
                 cmd.Parameters.Clear();
                 // The command is shared and static; its parameters are cleared first so the six
@@ -185,7 +186,7 @@ namespace GLSO2COL
            
             // Only the column list changes on the shared command; the filter parameters keep their
             // last values.
-            cmd.Parameters["@SelectCol"].Value =  SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(strUpperCase, LeastFields);
+            cmd.Parameters["@SelectCol"].Value =  LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic.AddIfNotExist(strUpperCase, LeastFields);
 
 
             if ((tbview != null && lstFields.Any(a => !tbview.Table.Columns.Contains(a))))
