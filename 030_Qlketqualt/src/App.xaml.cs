@@ -293,7 +293,7 @@ namespace Qlketqualt
             var tableData = GetRow(tableName);
             // Only the first row matching the key is passed on for deletion.
             if (tableData.Rows.Count > 0)
-                ZalsaNex.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tableData.Rows[0], SysObj);
+                LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tableData.Rows[0], SysObj);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Qlketqualt
             try
             {
                 string query_cmd = "select * from " + sqlTableName + " where ";
-                System.Data.DataTable oTable = ZalsaNex.ListFunc.GetSqlTableFieldList(SysObj, sqlTableName);
+                System.Data.DataTable oTable = LordeVik.ListFunc.GetSqlTableFieldList(SysObj, sqlTableName);
                 // Values and field names are paired by position. The key string must therefore
                 // list values in the same order as SqlTableKey, which GetCurrKeyValueToString
                 // produces.

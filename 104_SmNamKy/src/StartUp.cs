@@ -5,7 +5,7 @@ using DalnoLio;
 using System.Diagnostics;
 using System.Windows;
 using SmErrorLib;
-using static SmLib4.SysFunc;
+using static LorlaNor.SysFunc;
 
 namespace SmNamKy
 {
@@ -51,7 +51,7 @@ namespace SmNamKy
                 {
                     currTime = Convert.ToDateTime(dt.Rows[0]["ngay_ky1"]);
                     // The title comes from bar when M_LAN is "V", otherwise from bar2.
-                    FrmKyMoSo frm = new FrmKyMoSo { Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()) };
+                    FrmKyMoSo frm = new FrmKyMoSo { Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()) };
                     frm.ShowDialog();
                 }
 

@@ -1,6 +1,7 @@
 using JalroTra;
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;

@@ -12,7 +12,6 @@ using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor.SM;
-using LorlaNor.SM.FormFilter;
 using Microsoft.Win32;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Threading;
@@ -259,7 +258,7 @@ namespace SmPermissionQs
             if (currActionTask != ActionTask.None)
                 return;
 
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = M_LAN.Equals("V") ? "Them quyen su dung quyen c.tu" : "Add permission";
             showWindow();
         }
@@ -369,7 +368,7 @@ namespace SmPermissionQs
                     case ActionTask.Copy:
                         frmPermission.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frmPermission.EnableEditMode(true);
                         break;
                     default:

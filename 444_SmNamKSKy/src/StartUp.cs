@@ -8,6 +8,7 @@ using System.Windows.Input;
 using JalroTra;
 using System.Data.SqlClient;
 using LorlaNor.SM.FormBrowse;
+using LordeVik;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;

@@ -621,7 +621,7 @@ namespace DataAnalysis
 
         private string GetRTBString(RichTextBox rtb) {
             
-            TextRange range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
+            System.Windows.Documents.TextRange range = new System.Windows.Documents.TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
             return range.Text;
         }
 

@@ -1,5 +1,6 @@
 using DalnoLio;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
 using SmDefine;
 using SmErrorLib;
 using LorlaNor;
