@@ -7,12 +7,13 @@ using System.Windows;
 using SmDefine;
 using DalnoLio;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
+using Sql = DalnoLio.Sql;
 using SmErrorLib;
-using SmLib4.SM.FrameBrowse;
-using SmLib4;
+using LorlaNor.SM.FrameBrowse;
+using LorlaNor;
 using SmReport4;
 using SysLib;
-using Number = SysLib.Number;
 
 namespace FAPLTS
 {
@@ -332,7 +333,7 @@ namespace FAPLTS
             {
                 ExMessageBox.Show(855, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu",
                                   MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Empty;
+                currActionTask = ActionTask.None;
             }
 
             return LastEditTable;
@@ -385,7 +386,7 @@ namespace FAPLTS
             {
                 ExMessageBox.Show(860, "Không có quyền [" + titleWindow.ToLower() + "]!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // The mode is reset so the browse handlers are not blocked after a denial.
-                currActionTask = ActionTask.Empty;
+                currActionTask = ActionTask.None;
             }
         }
 

@@ -6,8 +6,10 @@ using System.Windows.Threading;
 using Infragistics.Windows.Controls;
 using DalnoLio;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
+using Sql = DalnoLio.Sql;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 using System.Data.SqlClient;
 using SmDefine;
@@ -34,7 +36,7 @@ namespace FAPLTS
             // false there.
             this.IsCancel = StartUp.currActionTask != ActionTask.View;
 
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmGridView.EButtonType.Close;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1;
         }
 
         /// <summary>
@@ -142,7 +144,7 @@ namespace FAPLTS
                             // nothing.
                             StartUp.LastEditTable = null;
                             newDataTable = StartUp.GetRow(StartUp.sqlTableName);
-                            ConfirmGV.ButtonType = ConfirmGridView.EButtonType.Close;
+                            ConfirmGV.ButtonType = 1;
                         }
                         catch (Exception oe)
                         {

@@ -5,8 +5,8 @@ using Infragistics.Windows.DataPresenter;
 
 using DalnoLio;
 using SmReport4;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using System.Windows.Threading;
 
 

@@ -1,14 +1,15 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using DalnoLio;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using SmReport4;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace GLTHUETK5TT80
 {
@@ -17,7 +18,7 @@ namespace GLTHUETK5TT80
         static DataSet dsGLTHUETK5TT80;
         static DataRow drCommandInfo;
 
-        private SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        private LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         static DataTable dtInfo;
         static DataTable dtFilter = new DataTable("Filter");
         public static DataTable dtGLTHUETK5TT80;
@@ -99,13 +100,13 @@ namespace GLTHUETK5TT80
 
             string s = GetStringBrowse(indx);
 
-            oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(dtGLTHUETK5TT80.DefaultView, s);
+            oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(dtGLTHUETK5TT80.DefaultView, s);
         
-            oBrowse.F4 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F4(oBrowse_F4);
-            oBrowse.F7 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
-            oBrowse.CTRL_R += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
+            oBrowse.F4 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F4(oBrowse_F4);
+            oBrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
+            oBrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
             // Ctrl+L reuses the Ctrl+R delegate type and reopens the filter window.
-            oBrowse.CTRL_L += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
+            oBrowse.CTRL_L += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
             InitToolbar();
 
             oBrowse.frmBrw.Title = SysFunc.Cat_Dau(drCommandInfo["Bar"].ToString().Trim());

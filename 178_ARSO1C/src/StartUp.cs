@@ -3,10 +3,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.DataPresenter;
 using SmErrorLib;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using ARSO1C.Properties;
 using System.Windows.Threading;
 using Infragistics.Windows.Editors;
@@ -267,10 +267,10 @@ namespace ARSO1C
             // tbtong rows are emptied before preview, so summaries and CreateTableInfo can only
             // read it right after a fresh fetch in CallGridReport.
             dsReport.Tables[0].Clear();
-            SmLib4.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
+            LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
             oReportViewer.Preview(dsReport);
 
-            SmLib4.SysFunc.ResetFilter(ref dsReport, "tbDetail");
+            LorlaNor.SysFunc.ResetFilter(ref dsReport, "tbDetail");
         }
 
         /// <summary>

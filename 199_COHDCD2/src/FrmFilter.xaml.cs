@@ -1,6 +1,6 @@
 using System;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using System.Windows;
 using System.Windows.Controls;

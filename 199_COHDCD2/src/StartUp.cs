@@ -7,9 +7,8 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4.SM.FormBrowse;
-using SmLib4;
-using SmLib4.SM.Report;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor;
 using System.Data;
 using System.Data.SqlClient;
 using SmReport4;
@@ -189,7 +188,7 @@ namespace COHDCD2
                                 // The detail layout uses StartUp.mau_bc. Only CTRL_R assigns it;
                                 // the mau_bc argument of CallReport does not.
                                 FormBrowse _form = new FormBrowse(SysObj, tblDetail.DefaultView, GetTableShow(StartUp.mau_bc, true));
-                                (_form.frmBrw as Form).EscToClose = true;
+                                (_form.frmBrw as JalroTra.Form).EscToClose = true;
                                 SysFunc.LoadIcon(_form.frmBrw);
                                 string NameTitle = "Chi tiet phat sinh cua don hang: ";
                                 if (M_LAN == "E")
@@ -377,7 +376,7 @@ namespace COHDCD2
 
         static void oBrowse_Esc(object sender, EventArgs e)
         {
-            ((sender as FormBrowse).frmBrw as Form).Close();
+            ((sender as FormBrowse).frmBrw as JalroTra.Form).Close();
         }
 
         static void oBrowse_F7(object sender, EventArgs e)

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using DalnoLio;
 using SmReport4;
 using System.Windows.Markup;
-using SmLib4;
+using LorlaNor;
 
 namespace Caso1col
 {

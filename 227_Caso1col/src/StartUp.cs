@@ -3,10 +3,10 @@ namespace Caso1col
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.Editors;
     using DalnoLio;
-    using DalnoLio.Sys;
+    using static DalnoLio.Sys;
     using SmErrorLib;
-    using SmLib4;
-    using SmLib4.SM.FormBrowseDynamic;
+    using LorlaNor;
+    using LorlaNor.SM.FormBrowseDynamic;
     using SmReport4;
     using System;
     using System.ComponentModel;
@@ -440,7 +440,7 @@ namespace Caso1col
 
                 if (isFirstLoad)
                 {
-                    ((Form)oBrowse.frmBrw).LanguageID = "Caso1colBrw";
+                    ((JalroTra.Form)oBrowse.frmBrw).LanguageID = "Caso1colBrw";
                     // ShowDialog blocks until the browse is closed; only then is the filter form
                     // closed.
                     oBrowse.ShowDialog();

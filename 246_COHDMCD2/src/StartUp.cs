@@ -21,7 +21,7 @@ namespace COHDMCD2
         public static String M_MA_NT0;
         public static String Title = "";
         public static String TableList = "v_COHDMCD2";
-        private static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static int mau_bc = 0;
         public static string hdTuNgay_= "  -  -  ";
         public static string hdDenNgay_ = "  -  -  ";
@@ -46,16 +46,16 @@ namespace COHDMCD2
         public override void Run()
         {
             Namespace = "COHDMCD2";
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, Menu_Id);
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
             M_MA_NT0 = SysObj.GetOption("M_MA_NT0").ToString();
             M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
             M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString();
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
 
-            Title = SmLib4.SysFunc.Cat_Dau((M_LAN.Equals("V")) ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+            Title = LorlaNor.SysFunc.Cat_Dau((M_LAN.Equals("V")) ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
             _Form = new FrmFilter();
-            SmLib4.SysFunc.LoadIcon(_Form);
+            LorlaNor.SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
         }
@@ -129,9 +129,9 @@ namespace COHDMCD2
                     dsglso1.Tables.Add(tableDetail.Copy());
 
 
-                    oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(SysObj, tbDetail.DefaultView, strBrowse);
+                    oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, tbDetail.DefaultView, strBrowse);
 
-                    oBrowse.F7 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                    oBrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
                     oBrowse.frmBrw.PreviewKeyDown += frmBrw_PreviewKeyDown;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;
                     oBrowse.F5 += delegate
@@ -164,17 +164,17 @@ namespace COHDMCD2
 
                             if (table.Rows.Count == 0) table.Clear();
 
-                            SmLib4.SM.FormBrowse.FormBrowse _oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(SysObj, table.DefaultView,
+                            LorlaNor.SM.FormBrowse.FormBrowse _oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, table.DefaultView,
                                 GetTableShow(StartUp.mau_bc,true));
 
-                            _oBrowse.Esc += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_Esc(oBrowse_Esc);
+                            _oBrowse.Esc += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_Esc(oBrowse_Esc);
 
 
                             string str = "Chi tiet phat sinh cua don hang: ";
                             if (StartupBase.M_LAN == "E") str = "Details of the contract arising: ";
 
                             // The title takes the value of the active record's second cell.
-                            _oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(str + oBrowse.ActiveRecord.Cells[1].Value.ToString().Trim());
+                            _oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(str + oBrowse.ActiveRecord.Cells[1].Value.ToString().Trim());
 
 
                             decimal no_dk, co_dk, ps_no, ps_co, no_ck, co_ck;
@@ -229,7 +229,7 @@ namespace COHDMCD2
                         }
                     };
 
-                    oBrowse.CTRL_R += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
+                    oBrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.frmBrw.Title = Title + (StartupBase.M_LAN.Equals("V") ? ": Tk " : ": Account ") + tk;
                 }
                 else
@@ -265,11 +265,11 @@ namespace COHDMCD2
                     oBrowse.DataGrid.FieldLayouts.Clear();
                     Infragistics.Windows.DataPresenter.FieldLayout fieldLayout;
 
-                    fieldLayout = SmLib4.SysFunc.CreateFieldLayout(SysObj, oBrowse.DataGrid as DalnoLio.BasicGridView,
+                    fieldLayout = LorlaNor.SysFunc.CreateFieldLayout(SysObj, oBrowse.DataGrid as DalnoLio.BasicGridView,
                         strBrowse, tbDetail);
 
                     oBrowse.DataGrid.FieldLayouts.Add(fieldLayout);
-                    SmLib4.SysFunc.CreateSumFieldList(SysObj, oBrowse.DataGrid as DalnoLio.BasicGridView, strBrowse);
+                    LorlaNor.SysFunc.CreateSumFieldList(SysObj, oBrowse.DataGrid as DalnoLio.BasicGridView, strBrowse);
 
                     oBrowse.frmBrw.oBrowse.DataSource = tbDetail.DefaultView;
 
@@ -388,7 +388,7 @@ namespace COHDMCD2
         }
         private static void oBrowse_Esc(object sender, EventArgs e)
         {
-            ((sender as SmLib4.SM.FormBrowse.FormBrowse).frmBrw as DalnoLio.Form).Close();
+            ((sender as LorlaNor.SM.FormBrowse.FormBrowse).frmBrw as JalroTra.Form).Close();
         }
 
         private static void oBrowse_F7(object sender, EventArgs e)
@@ -396,10 +396,10 @@ namespace COHDMCD2
             SmReport4.ReportManager _rp = new SmReport4.ReportManager(StartUp.SysObj, CommandInfo["rep_file"].ToString());
 
             // The grid's current filter is applied to tbDetail only for this preview, then reset.
-            SmLib4.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsglso1, "tbDetail");
+            LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsglso1, "tbDetail");
             _rp.Preview(dsglso1);
 
-            SmLib4.SysFunc.ResetFilter(ref dsglso1, "tbDetail");
+            LorlaNor.SysFunc.ResetFilter(ref dsglso1, "tbDetail");
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace ARCTBH1
                 return false;
             }
 
-            if (txtTuNgay.Value > txtDenNgay.Value)
+            if (txtTuNgay.dValue > txtDenNgay.dValue)
             {
                 ExMessageBox.Show(200, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtTuNgay.Focus();
@@ -89,7 +89,7 @@ namespace ARCTBH1
                 return false;
             }
 
-            if ((this.txtTuNgay.Value.Year < 1900 || this.txtTuNgay.Value.Year > 2078))
+            if ((this.txtTuNgay.dValue.Year < 1900 || this.txtTuNgay.dValue.Year > 2078))
             {
                 ExMessageBox.Show(210, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtTuNgay.Focus();
@@ -106,7 +106,7 @@ namespace ARCTBH1
                     return false;
                 }
 
-                if ((this.txtNgayMoSo.Value.Year < 1900 || this.txtTuNgay.Value.Year > 2078))
+                if ((this.txtNgayMoSo.dValue.Year < 1900 || this.txtNgayMoSo.dValue.Year > 2078))
                 {
                     ExMessageBox.Show(220, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     this.txtNgayMoSo.Focus();

@@ -4,8 +4,8 @@ using System.Data;
 using DalnoLio;
 
 using System.Windows;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using SmErrorLib;
 using Infragistics.Windows.DataPresenter;

@@ -1,8 +1,4 @@
-using SmErrorObj;
-using SmLib4;
-using SmLib4.Elements;
-using SmReport4.Reports;
-using SmStructure;
+using LorlaNor;
 using System;
 using System.Linq;
 using System.Windows;

@@ -2,11 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SmLib4;
-using SmLib4.Elements;
-using SmReport4.Reports;
+using LorlaNor;
 using DalnoLio;
-using SmErrorObj;
 
 namespace COHDMBK2
 {

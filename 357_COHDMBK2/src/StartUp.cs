@@ -7,12 +7,10 @@ using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
-using SmErrorLib.Properties;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor.SM.FormBrowse2;
 using SmReport4;
-using DalnoLio.SM;
 using System.Data.SqlClient;
 
 namespace COHDMBK2

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SysLib;
 

@@ -1,8 +1,8 @@
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor;
+using LorlaNor.SM.FormBrowseDynamic;
 using SmReport4;
 using System;
 using System.Collections.Generic;
@@ -739,7 +739,7 @@ namespace Glso1Dcol
                 // values stay for the next Ctrl+R.
                 ee.Cancel = true;
 
-                SmLib4.SysFunc.SetControl(_Form);// save control
+                LorlaNor.SysFunc.SetControl(_Form);// save control
 
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -1,8 +1,8 @@
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System;
 using System.Data;

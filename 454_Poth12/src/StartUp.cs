@@ -2,9 +2,9 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor.SM.FormBrowseDynamic;
 using SmReport4;
 using System;
 using System.Data;
@@ -47,7 +47,7 @@ namespace Poth1_2
                 M_MA_NT0 = SysObj.GetOption("M_MA_NT0").ToString();
 
                 // Get CommandInfo
-                CommandInfo = SysFunc.GetCommandInfo(SysObj, this.Menu_Id);
+                CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 //Tạo bảng lưu thông số

@@ -1,13 +1,11 @@
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.Browse;
-using SmLib4.Edit;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using static LorlaNor.Browse;
+using LorlaNor.SM.FormBrowse2;
 using SmReport4;
-using SysLib.FuncLib;
 using System;
 using System.Data;
 using System.Data.SqlClient;
