@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Infragistics.Windows.Editors;
 using System.Windows.Media.Animation;
 using DalnoLio;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor.SM.FormBrowseDynamic;
 using SmReport4;
 
 namespace GLSO1Col

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor.SM.FormBrowseDynamic;
 using System.Windows;
 using DalnoLio;
 using SmReport4;
@@ -9,7 +9,7 @@ using GLSO1Col;
 using System.Windows.Controls;
 using System.Data;
 using System.Data.SqlClient;
-using SmLib4;
+using LorlaNor;
 
 namespace GLSO1Col
 {
@@ -25,7 +25,7 @@ namespace GLSO1Col
         public static DataSet dsGLSO1Col = new DataSet();
         public static string Title = "";
         public static string Parameter { get; set; }
-        private static SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = null;
+        private static LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = null;
         private static SqlCommand cmd = new SqlCommand();
         private static DataSet dstmp = new DataSet();
 
@@ -39,8 +39,8 @@ namespace GLSO1Col
         public override void Run()
         {
             Namespace = "GLSO1Col";
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(Menu_Id);
-            Title = CommandInfo[(IsVie) ? "bar" : "bar2"].ToString().Cat_Dau();
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(Menu_Id);
+            Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo[(IsVie) ? "bar" : "bar2"].ToString());
             _Form = new FrmFilter();
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -113,7 +113,7 @@ namespace GLSO1Col
                 DataTable tbDetail = null, tbDKTkState = null;
                 if (isFirstLoad)
                 {
-                    oBrowse = new SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic("GLSO1Col.exe", "V_GLSO1Col");
+                    oBrowse = new LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic("GLSO1Col.exe", "V_GLSO1Col");
                     cmd = new SqlCommand("EXEC " + proc + " @tk, @ngay_ct1, @ngay_ct2, @gop_tk, @Ma_dvcs,@add_sohd_ngay_hd, @SelectCol");
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     // Dates are sent as eight-digit yyyyMMdd strings, year first, and as an empty
@@ -313,7 +313,7 @@ namespace GLSO1Col
                     "ps_no_nt", "ps_co_nt" }, new string[] { title_1, no_dk.ToString(Sys.Option.M_IP_TIEN), co_dk.ToString(Sys.Option.M_IP_TIEN),
                         no_dk_nt.ToString(Sys.Option.M_IP_TIEN_NT), co_dk_nt.ToString(Sys.Option.M_IP_TIEN_NT)});
                 // Added between the opening and closing rows, so the summaries read in that order.
-                SmLib4.SysFunc.oBrowseAddSummary(oBrowse.DataGrid, new string[] { "dien_giai;dien_giai", "Tổng phát sinh trong kỳ:;Total arising amount:" }
+                LorlaNor.SysFunc.oBrowseAddSummary(oBrowse.DataGrid, new string[] { "dien_giai;dien_giai", "Tổng phát sinh trong kỳ:;Total arising amount:" }
                   , new string[] { "ps_no;M_IP_TIEN", "ps_co;M_IP_TIEN", "ps_no_nt;M_IP_TIEN_NT", "ps_co_nt;M_IP_TIEN_NT" });
                 oBrowse.AddValueSummary(new string[] { "dien_giai", "ps_no", "ps_co",
                     "ps_no_nt", "ps_co_nt" }, new string[] { title_2, no_ck.ToString(Sys.Option.M_IP_TIEN), co_ck.ToString(Sys.Option.M_IP_TIEN),

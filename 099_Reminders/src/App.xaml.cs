@@ -1,7 +1,6 @@
-using ControlLibrary;
-using SmLib4;
+using JalroTra;
+using LorlaNor;
 using SmReport4;
-using SmReport4.Utils;
 using SysLib;
 using System;
 using System.Windows;

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using SmReport4;
-using SmReport4.Utils;
-using ControlLibrary;
-using SmCbnvLib;
-using SmLib4;
+using JalroTra;
+using LorlaNor;
 
 namespace Reminders
 {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Data;
-using ControlLibrary;
+using JalroTra;
 using SmcbnvLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace Reminders

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ControlLibrary;
+using JalroTra;
 
 namespace Reminders
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Data;
-using ControlLibrary;
+using JalroTra;
 using System.Collections.Generic;
 using SmcbnvLib;
 using System.Linq;
-using SmLib4;
+using LorlaNor;
 
 namespace Reminders
 {

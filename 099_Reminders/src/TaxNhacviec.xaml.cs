@@ -1,7 +1,7 @@
-using SmLib4;
+using LorlaNor;
 using System.Windows;
 using System.Windows.Controls;
-using ControlLibrary;
+using JalroTra;
 
 namespace Reminders
 {

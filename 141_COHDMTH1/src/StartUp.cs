@@ -6,8 +6,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 
 namespace COHDMTH1
 {

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 
 namespace COHDMTH1

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Data;
 using Infragistics.Windows.DataPresenter;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor.SM.FormBrowse2;
 using System.Diagnostics;
 using SmReport4;
 using System.Windows.Threading;
@@ -21,7 +21,7 @@ namespace POBKTK1
 
         public static DataTable dtInfo;
         public static DataSet DataSourceReport = new DataSet();
-        private static SmLib4.SM.FormBrowse2.FormBrowse2 oBrowse;
+        private static LorlaNor.SM.FormBrowse2.FormBrowse2 oBrowse;
         private static DataRow CommandInfo;
         private static SqlCommand cmd1 = new SqlCommand();
         private static SqlCommand cmd = new SqlCommand();
@@ -37,7 +37,7 @@ namespace POBKTK1
             try
             {             
                 M_MA_NT0 = SysObj.GetOption("M_MA_NT0").ToString();
-                CommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, Menu_Id);
+                CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 dtInfo = new DataTable();
@@ -50,7 +50,7 @@ namespace POBKTK1
 
                 // When the menu_copy command row is found, its browse layouts replace this
                 // command's own.
-                DataRow dr = SmLib4.SysFunc.GetCommandInfo(SysObj, CommandInfo["menu_copy"].ToString().Trim());
+                DataRow dr = LorlaNor.SysFunc.GetCommandInfo(SysObj, CommandInfo["menu_copy"].ToString().Trim());
 
                 if (dr != null)
                 {
@@ -64,8 +64,8 @@ namespace POBKTK1
 
                 _frmLoc = new FormLoc();
 
-                _frmLoc.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
-                if (M_LAN != "V") _frmLoc.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
+                _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                if (M_LAN != "V") _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 _frmLoc.ShowDialog();
 
@@ -159,11 +159,11 @@ namespace POBKTK1
 
 
 
-                oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
 
                 oBrowse.DataGrid.Loaded += DataGrid_Loaded;
 
-                if (M_LAN != "V") oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
+                if (M_LAN != "V") oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 oBrowse.frmBrw.LanguageID = "POBKTK1Browse";
                 oBrowse.ShowDialog();
 
@@ -274,15 +274,15 @@ namespace POBKTK1
                     DataSourceReport.Relations.Add(relation);
 
                     oBrowse.frmBrw.oBrowse.FieldLayouts.Clear();
-                    FieldLayout fl = SmLib4.SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowse, sortKey, tableVoucher);
+                    FieldLayout fl = LorlaNor.SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowse, sortKey, tableVoucher);
                     oBrowse.frmBrw.oBrowse.FieldLayouts.Add(fl);
-                    SmLib4.SysFunc.CreateSumFieldList(SysObj, oBrowse.frmBrw.oBrowse, sortKey);
+                    LorlaNor.SysFunc.CreateSumFieldList(SysObj, oBrowse.frmBrw.oBrowse, sortKey);
                     oBrowse.frmBrw.oBrowse.DataSource = tableVoucher.DefaultView;
 
                     oBrowse.frmBrw.oBrowseCt.FieldLayouts.Clear();
-                    FieldLayout fl1 = SmLib4.SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowseCt, lstCol, tableDetail);
+                    FieldLayout fl1 = LorlaNor.SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowseCt, lstCol, tableDetail);
                     oBrowse.frmBrw.oBrowseCt.FieldLayouts.Add(fl1);
-                    SmLib4.SysFunc.CreateSumFieldList(SysObj, oBrowse.frmBrw.oBrowseCt, lstCol);
+                    LorlaNor.SysFunc.CreateSumFieldList(SysObj, oBrowse.frmBrw.oBrowseCt, lstCol);
                     oBrowse.frmBrw.oBrowseCt.DataSource = tableDetail.DefaultView;
 
                     oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
@@ -356,7 +356,7 @@ namespace POBKTK1
             SmReport4.ReportManager RptMan = new SmReport4.ReportManager(SysObj, CommandInfo["rep_file"].ToString());
             // DataSourceReport is passed by ref, so this call can replace the data set that the
             // preview then reads.
-            SmLib4.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref DataSourceReport, "tbPh");
+            LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref DataSourceReport, "tbPh");
             RptMan.Preview(DataSourceReport);
         }
     }

@@ -161,7 +161,7 @@ namespace COHDTH1
                 // The order check runs only when both dates are set and no earlier date check
                 // failed.
                 if (txtngay_ct1.dValue != DateTime.MinValue && txtngay_ct2.dValue != DateTime.MinValue)
-                    if (isValid && txtngay_ct1.Value > txtngay_ct2.Value)
+                    if (isValid && txtngay_ct1.dValue > txtngay_ct2.dValue)
                     {
                         ExMessageBox.Show(685, "Ngày lọc chứng từ không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         isValid = false;

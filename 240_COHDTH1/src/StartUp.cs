@@ -1,6 +1,6 @@
 using Infragistics.Windows.DataPresenter;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System;
 using System.Data;
@@ -20,7 +20,7 @@ namespace COHDTH1
         static string Condition = String.Empty;
         static int KindStyleReport = -1;
         static string Noco = "*";
-        static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         static FrmFilter _Form;
         public static DataRow CommandInfo;
         public static String Title = "";
@@ -33,11 +33,11 @@ namespace COHDTH1
         public override void Run()
         {
             DalnoLio.StartupBase.Namespace = "COHDTH1";
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(DalnoLio.StartupBase.Menu_Id);
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(DalnoLio.StartupBase.Menu_Id);
             if (CommandInfo == null)
                 return;
             // The "V" language uses the "bar" caption. Every other language uses "bar2".
-            Title = SmLib4.SysFunc.Cat_Dau(DalnoLio.StartupBase.M_LAN != "V" ? CommandInfo["bar2"].ToString() : CommandInfo["bar"].ToString());
+            Title = LorlaNor.SysFunc.Cat_Dau(DalnoLio.StartupBase.M_LAN != "V" ? CommandInfo["bar2"].ToString() : CommandInfo["bar"].ToString());
             _Form = new FrmFilter();
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -124,7 +124,7 @@ namespace COHDTH1
                 // The layout and sum fields are rebuilt from the new table before it is bound to
                 // the grid.
                 oBrowse.DataGrid.FieldLayouts.Clear();
-                FieldLayout fl = SmLib4.SysFunc.CreateFieldLayout(oBrowse.DataGrid as DalnoLio.BasicGridView, TableShow, oTable);
+                FieldLayout fl = LorlaNor.SysFunc.CreateFieldLayout(oBrowse.DataGrid as DalnoLio.BasicGridView, TableShow, oTable);
                 oBrowse.DataGrid.FieldLayouts.Add(fl);
                 SysFunc.CreateSumFieldList(oBrowse.DataGrid as DalnoLio.BasicGridView, TableShow);
                 oBrowse.DataGrid.DataSource = oTable.DefaultView;
@@ -171,14 +171,14 @@ namespace COHDTH1
         {
             _Form.isFirstLoad = false;
             _Form.Visibility = System.Windows.Visibility.Visible;
-            SmLib4.SysFunc.GetControl(_Form);
+            LorlaNor.SysFunc.GetControl(_Form);
             // Background priority defers the focus change until the now-visible form has been
             // processed.
             _Form.Dispatcher.BeginInvoke(new Action(() => { _Form.txttk.IsFocus = true; }), DispatcherPriority.Background);
             _Form.Closing += delegate (object ss, System.ComponentModel.CancelEventArgs ee)
             {
                 ee.Cancel = true;
-                SmLib4.SysFunc.SetControl(_Form);
+                LorlaNor.SysFunc.SetControl(_Form);
                 _Form.Visibility = System.Windows.Visibility.Hidden;
             };
         }

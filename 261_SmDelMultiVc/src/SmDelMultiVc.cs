@@ -5,22 +5,23 @@ namespace SmDelMultiVc
 	using System.Data.SqlClient;
 	using DalnoLio;
 	using Infragistics.Windows.Editors;
-	using SmLib4;
+	using LorlaNor;
 	using System.Collections;
 	using System.Windows;
 	using System.Linq;
 	using Infragistics.Windows.DataPresenter;
 	using SmErrorLib;
 	using System.Collections.Generic;
-	using DalnoLio.Sys;
+	using static DalnoLio.Sys;
 	using System.Windows.Input;
 	using System.ComponentModel;
 	using Microsoft.Win32;
+	using ToolBarButton = JalroTra.ToolBarButton;
 
 	internal class StartUp : StartupBase
     {
 		#region Declarations
-		static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+		static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
 		static DataRow CommandInfo;
 		static FormLoc _frmLoc;
 		#endregion
@@ -38,7 +39,7 @@ namespace SmDelMultiVc
                 if (CommandInfo != null)
 				{
                     _frmLoc = new FormLoc();
-                    _frmLoc.Title = M_LAN.Equals("V") ? CommandInfo["bar"].ToString().Cat_Dau(): CommandInfo["bar2"].ToString().Cat_Dau();
+                    _frmLoc.Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()): SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
 			}
@@ -85,13 +86,13 @@ namespace SmDelMultiVc
                 if (isFirstLoad)
                 {
                     string VBrowse = CommandInfo[IsVie ? "VBrowse1" : "EBrowse1"].ToString();
-                    oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(ds.DefaultView, VBrowse);
+                    oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(ds.DefaultView, VBrowse);
 
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;
 
                     oBrowse.frmBrw.PreviewKeyDown += FrmBrw_PreviewKeyDown;
-                    oBrowse.frmBrw.Title = M_LAN.Equals("V") ? CommandInfo["bar"].ToString().Cat_Dau() : CommandInfo["bar2"].ToString().Cat_Dau();
+                    oBrowse.frmBrw.Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                     //thêm button xóa
                     var btnHolder = (System.Windows.Controls.ToolBar)oBrowse.frmBrw.ToolBar.FindName("tbReport");

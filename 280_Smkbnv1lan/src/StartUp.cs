@@ -1,8 +1,9 @@
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
+using ToolBarButton = JalroTra.ToolBarButton;
 using SmcbnvLib;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using DalnoLio;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SysLib;
 using Infragistics.Windows.Editors;

@@ -9,10 +9,10 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Input;
 
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmReport4;
 using SysLib;
-using SmLib4;
+using LorlaNor;
 
 namespace AccountingPeriodFilters
 {

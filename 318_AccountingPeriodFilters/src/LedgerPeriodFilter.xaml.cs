@@ -4,8 +4,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using SysLib;
 using System.Data.SqlClient;
 using System;
@@ -136,7 +136,7 @@ namespace AccountingPeriodFilters
             }));
 
             // tag starts false for every asset; F11 marks the selected ones.
-            dtMa_ts = Sql.ExcuteReader(new SqlCommand("SELECT CAST(0 as BIT) as tag, so_the_ts, ten_ts, ten_ts2, ma_dvcs FROM dmts ORDER BY so_the_ts")).Tables[0];
+            dtMa_ts = DalnoLio.Sql.ExcuteReader(new SqlCommand("SELECT CAST(0 as BIT) as tag, so_the_ts, ten_ts, ten_ts2, ma_dvcs FROM dmts ORDER BY so_the_ts")).Tables[0];
             txtMaTs.Text = "";
         }
         protected override bool IsEnterToPassObject(object sender)

@@ -17,7 +17,7 @@ namespace AccountingPeriodFilters
     {
         DataSet dsFaXoakh;
         DataRow drCommandInfo;
-        SmLib4.SM.FormBrowse1.FormBrowse1 oBrowse;
+        LorlaNor.SM.FormBrowse1.FormBrowse1 oBrowse;
         DataTable dtInfo;
         SqlCommand cmdQuery;
         DataTable dtFilter = new DataTable("Filter");
@@ -37,7 +37,7 @@ namespace AccountingPeriodFilters
 
         private void Show(string menu_Id)
         {
-            drCommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, menu_Id);
+            drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, menu_Id);
 
             dtInfo = new DataTable("tblInfo");
             dtInfo.Columns.Add(new DataColumn("ngay_ct1", typeof(DateTime)));
@@ -45,7 +45,7 @@ namespace AccountingPeriodFilters
             dtInfo.Rows.Add(dtInfo.NewRow());
 
             //  Tạo giao diện lọc            
-            var frmLoc1 = new LedgerPeriodFilter { DataContext = dtFilter, Title = SmLib4.SysFunc.Cat_Dau(drCommandInfo[IsVie ? "bar" : "bar2"].ToString()) };            
+            var frmLoc1 = new LedgerPeriodFilter { DataContext = dtFilter, Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo[IsVie ? "bar" : "bar2"].ToString()) };            
             // Cancelling the filter closes the module without querying.
             if (frmLoc1.ShowDialog() != true) return;
             nMonth1 = Sys.Data.ToInt(frmLoc1.txtPeriod1.Value);
@@ -66,13 +66,13 @@ namespace AccountingPeriodFilters
             if (dsFaXoakh == null || dsFaXoakh.Tables.Count == 0) return;
 
             var browse_grid_id = drCommandInfo[IsVie ? "Vbrowse1" : "Ebrowse1"].ToString();
-            oBrowse = new SmLib4.SM.FormBrowse1.FormBrowse1(SysObj, dsFaXoakh.Tables[0].DefaultView, browse_grid_id);
+            oBrowse = new LorlaNor.SM.FormBrowse1.FormBrowse1(SysObj, dsFaXoakh.Tables[0].DefaultView, browse_grid_id);
             oBrowse.F8 += oBrowse_F8;
             oBrowse.frmBrw.ToolBar.Cm_Xoa += ToolBar_Cm_Xoa;
             oBrowse.frmBrw.PreviewKeyUp += frmBrw_PreviewKeyUp;
             
             oBrowse.frmBrw.Title = drCommandInfo[IsVie ? "bar" : "bar2"].ToString().Trim();
-            oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(oBrowse.frmBrw.Title);
+            oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(oBrowse.frmBrw.Title);
 
             // Move the delete button to the front of the list toolbar.
             var tbList = oBrowse.frmBrw.ToolBar.FindName("tbList") as ToolBar;

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using SmErrorLib;
 using DalnoLio;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 
 namespace SOBKDCHDDRSoThue
 {

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace INSOLOTSD3

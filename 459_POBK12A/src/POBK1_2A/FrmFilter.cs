@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DalnoLio;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -5,8 +5,8 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -217,9 +217,9 @@ namespace POBK1_2A
             // The grid's filtered rows are copied into tbDetail for the preview, and the filter is
             // reset only after the preview returns. A Noco of "*" is passed as "0".
             SmReport4.ReportManager report = new ReportManager(StartupBase.SysObj, CommandInfo["rep_file"].ToString(), KindStyleReport, Noco.Equals("*") ? "0" : Noco);
-            SmLib4.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
+            LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
             report.Preview(dsReport);
-            SmLib4.SysFunc.ResetFilter(ref dsReport, "tbDetail");
+            LorlaNor.SysFunc.ResetFilter(ref dsReport, "tbDetail");
         }
         /// <summary>
         /// mau_bc must be 0 or 1. Language "V" reads the Vbrowse columns, any other language the
