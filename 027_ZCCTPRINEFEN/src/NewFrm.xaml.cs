@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace ZCCT_PRINEFEN

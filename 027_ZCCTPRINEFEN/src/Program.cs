@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System.Data.SqlClient;
 

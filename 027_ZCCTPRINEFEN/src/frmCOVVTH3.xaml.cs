@@ -12,9 +12,9 @@ using SysLib;
 using System.Windows.Input;
 using DalnoLio;
 using Infragistics.Windows.Controls;
-using SmLib4.SM.FormBrowse1;
-using SmReport4.webserviceSM;
+using LorlaNor.SM.FormBrowse1;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
 
 namespace ZCCT_PRINEFEN
 {
@@ -243,11 +243,11 @@ namespace ZCCT_PRINEFEN
                 // F3 and the Sua button edit, F4 and Moi add, F8 and Xoa delete; each pair calls
                 // the same method.
                 oBrowseF3.F3 += oBrowseF3_F3;
-                oBrowseF3.frmBrw.ToolBar.Cm_Sua += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Sua);
+                oBrowseF3.frmBrw.ToolBar.Cm_Sua += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Sua);
                 oBrowseF3.F4 += oBrowseF3_F4;
-                oBrowseF3.frmBrw.ToolBar.Cm_Moi += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Moi);
+                oBrowseF3.frmBrw.ToolBar.Cm_Moi += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Moi);
                 oBrowseF3.F8 += oBrowseF3_F8;
-                oBrowseF3.frmBrw.ToolBar.Cm_Xoa += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Xoa);
+                oBrowseF3.frmBrw.ToolBar.Cm_Xoa += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Xoa);
                 // The grid is read-only; changes go through NewFrm.
                 oBrowseF3.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
                 oBrowseF3.frmBrw.Title = "Sua cach tinh";

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using Infragistics.Windows.Helpers;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 
 namespace ZCCT_TP

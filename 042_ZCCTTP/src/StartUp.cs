@@ -11,8 +11,8 @@ namespace ZCCT_TP
     using Infragistics.Windows.Controls;
     using Infragistics.Windows.Editors.Events;
     using DalnoLio;
-    using SmLib4;
-    using SmLib4.SM.FormBrowse;
+    using LorlaNor;
+    using LorlaNor.SM.FormBrowse;
     using SmReport4;
     using SmErrorLib;
 

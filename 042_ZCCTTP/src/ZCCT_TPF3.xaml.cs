@@ -5,7 +5,7 @@ using System.Data;
 using SmDefine;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using SysLib;
 using SmReport4;
@@ -24,7 +24,7 @@ namespace ZCCT_TP
         {
             InitializeComponent();
             this.mode = mode;
-            if (mode == ActionTask.Update)
+            if (mode == ActionTask.Edit)
                 grdConfirm.ButtonType = 1;
         }
 

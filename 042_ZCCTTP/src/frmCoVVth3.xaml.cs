@@ -13,8 +13,8 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse1;
 using SmReport4;
 
 namespace ZCCT_TP

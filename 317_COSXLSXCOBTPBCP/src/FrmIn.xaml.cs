@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace COSXLSX.COBTPBCP

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace COSXLSX.COBTPBCP
 {

@@ -13,8 +13,8 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse2;
 using Sql = DalnoLio.Sql;
 
 #endregion

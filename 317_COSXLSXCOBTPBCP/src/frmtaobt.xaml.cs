@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Data;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace COSXLSX.COBTPBCP
 {

@@ -8,13 +8,14 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor;
+using LorlaNor.SM.FrameBrowse;
 
 using SmDefine;
 using SmErrorLib;
 using SmReport4;
 using ZalsaNex;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Innhvt
 {
@@ -75,7 +76,7 @@ namespace Innhvt
 
                 // The browse is limited to the chosen level. Single quotes are doubled so the
                 // value stays one SQL string literal.
-                oBrowse = new FrameBrowse(SqlTableName, "loai_nh = '" + loai_nh.Replace("'", "''") + "'");
+                oBrowse = new FrameBrowse(SysObj, SqlTableName, "loai_nh = '" + loai_nh.Replace("'", "''") + "'");
 
                 TableName = M_LAN.Equals("V") ? "nhóm vật tư" : "item group";
 

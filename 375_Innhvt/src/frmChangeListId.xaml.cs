@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using DalnoLio;
 using ZalsaNex;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 
 namespace Innhvt
 {

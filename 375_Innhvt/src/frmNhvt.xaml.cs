@@ -1,5 +1,5 @@
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmDefine;
 using ZalsaNex;
 using SmErrorLib;
@@ -78,7 +78,7 @@ namespace Innhvt {
 
             DataRow first_row = null;
             switch(StartUp.currActionTask) {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                     try {
                         // lấy giá trị mẫu
                         newDataTable = StartUp.GetRow(StartUp.SqlTableName);
@@ -99,7 +99,7 @@ namespace Innhvt {
                         if(StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.SqlTableName + "' and (increase_type = 2 or increase_type = 1)").Length > 0) {
                             #region Lien tiep
                             if(!StartUp.currSqlTableKey.IsEmpty() && StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.SqlTableName + "' and  increase_type = 2").Length > 0) {
-                                string strTemp = SysFunc.IncreaseCode(loai_nh, "ma_nh", StartUp.SqlTableName, string.Format("loai_nh='{0}'", StartUp.loai_nh));
+                                string strTemp = SysFunc.IncreaseCode(StartupBase.SysObj, loai_nh, "ma_nh", StartUp.SqlTableName, string.Format("loai_nh='{0}'", StartUp.loai_nh));
                                 // A generated code longer than the field is dropped, so the
                                 // GetNewMadm fallback is used instead.
                                 if(!strTemp.IsEmpty() && strTemp.Length > txtma_nh.MaxLength) strTemp = string.Empty;
@@ -166,7 +166,7 @@ namespace Innhvt {
                         if(StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.SqlTableName + "' and (increase_type = 2 or increase_type = 1)").Length > 0) {
                             #region Lien tiep
                             if(!StartUp.currSqlTableKey.IsEmpty() && StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.SqlTableName + "' and  increase_type = 2").Length > 0) {
-                                string strTemp = SysFunc.IncreaseCode(loai_nh, "ma_nh", StartUp.SqlTableName, string.Format("loai_nh='{0}'", StartUp.loai_nh));
+                                string strTemp = SysFunc.IncreaseCode(StartupBase.SysObj, loai_nh, "ma_nh", StartUp.SqlTableName, string.Format("loai_nh='{0}'", StartUp.loai_nh));
                                 if(!strTemp.IsEmpty() && strTemp.Length > txtma_nh.MaxLength) strTemp = string.Empty;
                                 if(!strTemp.IsEmpty()) first_row["ma_nh"] = strTemp;
                             }
@@ -272,7 +272,7 @@ namespace Innhvt {
             //	Kiểm tra trùng mã
 
             #region Kiểm tra trùng mã
-            if((StartUp.currActionTask == ActionTask.Insert || StartUp.currActionTask == ActionTask.Copy)
+            if((StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
                 || StartUp.currActionTask == ActionTask.Edit) {
                 try {
                     // The duplicate check is the last step, so returning here skips nothing else.
@@ -390,7 +390,7 @@ namespace Innhvt {
 			// The name label is cleared when the lookup matched no row. Otherwise it shows the
 			// name in the current language.
 			if(txtMa_nh_me.RowResult == null) tbTen_nh_me.Text = "";
-			else tbTen_nh_me.Text = txtMa_nh_me.RowResult[this.IsVie ? "ten_nh" : "ten_nh2"].ToString();
+			else tbTen_nh_me.Text = txtMa_nh_me.RowResult[IsVie ? "ten_nh" : "ten_nh2"].ToString();
 		}
 	}
 }

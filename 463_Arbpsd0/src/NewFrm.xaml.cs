@@ -28,7 +28,7 @@ namespace Arbpsd0
             // The start-of-year columns are shown, and kept in step with the current balances,
             // only when the period of M_NGAY_KY1 is 1. The LostFocus handlers below check the same
             // condition themselves rather than reading this flag.
-            this.IsDNMode.Value = SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1;
+            this.IsDNMode.Value = LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1;
            
             // IsCancel starts true for Add and Save, and false for Delete. The OK handler sets it
             // false before closing.
@@ -121,7 +121,7 @@ namespace Arbpsd0
                         }
                         break;
 
-                    case ActionTask.Save:
+                    case ActionTask.Edit:
                         // Fields are filled only from a real data record. A group or header row,
                         // or a missing record, leaves the form empty.
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord)
@@ -313,7 +313,7 @@ namespace Arbpsd0
                         this.IsCancel = false;
                         this.Close();
                         break;
-                    case ActionTask.Save:
+                    case ActionTask.Edit:
                         // A Save is rejected when the edited key collides with another row. The
                         // row's own id is excluded from the check.
                         if (CheckTrung())
@@ -445,7 +445,7 @@ namespace Arbpsd0
                         cmd1.CommandText = sSQL1;
 
                         // The year is stored as text taken from the year of M_NGAY_KY1.
-                        cmd1.Parameters.Add("@nam", SqlDbType.Char).Value =SmLib4.NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1).ToString();
+                        cmd1.Parameters.Add("@nam", SqlDbType.Char).Value =LorlaNor.NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1).ToString();
                         cmd1.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = this.txtMa_dvcs.Text.Trim();
 
                         cmd1.Parameters.Add("@ma_nt", SqlDbType.Char).Value = this.txtMa_nt.Text.Trim();
@@ -505,7 +505,7 @@ namespace Arbpsd0
         {
             
             int i = -1;
-            if (StartUp.currActionTask == ActionTask.Save)
+            if (StartUp.currActionTask == ActionTask.Edit)
             {
                 DataRowView dr = null;
                 if (currRecord != null)
@@ -520,7 +520,7 @@ namespace Arbpsd0
             cmd.Parameters.Add("@Id", SqlDbType.Int).Value = i;
             // The year is taken from M_NGAY_KY1 in the same way as in the insert, so the check and
             // the new row use the same year.
-            cmd.Parameters.Add("@nam", SqlDbType.Char).Value = SmLib4.NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1).ToString();
+            cmd.Parameters.Add("@nam", SqlDbType.Char).Value = LorlaNor.NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1).ToString();
             cmd.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = this.txtMa_dvcs.Text.Trim();
             cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = this.txtTk.Text.Trim();
             cmd.Parameters.Add("@ma_bp", SqlDbType.VarChar).Value = this.txtMa_bp.Text.Trim();
@@ -538,14 +538,14 @@ namespace Arbpsd0
             if (ve != 0)
             {
                 txtDuCoVND.Value = 0;
-                if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+                if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
                     txtDuCoDNVND.Value = 0;
             }
 
             // Only in period 1, and only once focus has left the whole debit box, is the current
             // debit copied into the start-of-year debit. A zero is copied too. Example: typing 500
             // in debit sets credit and start-of-year credit to 0 and start-of-year debit to 500.
-            if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+            if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
             if (!txtDuNoVND.IsFocusWithin)
                     txtDuNoDNVND.Value = ve;
         }
@@ -558,12 +558,12 @@ namespace Arbpsd0
             if (ve != 0)
             {
                 txtDuNoVND.Value = 0;
-                if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+                if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
                     txtDuNoDNVND.Value = 0;
             }
             // This mirrors the debit rule. In period 1 the current credit is copied into the
             // start-of-year credit once focus has left the box, and a zero is copied too.
-            if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+            if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
             if (!txtDuCoVND.IsFocusWithin)
                     txtDuCoDNVND.Value = ve;
         }
@@ -703,12 +703,12 @@ namespace Arbpsd0
             if ((sender as NumericTextBox).nValue != 0)
             {
                 txtDuCoNT.Value = 0;
-                if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+                if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
                     txtDuCoDNNT.Value = 0;
             }
             // This is the foreign-currency form of the mirroring. In period 1 the debit in foreign
             // currency is copied into its start-of-year field after focus leaves the box.
-            if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+            if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
             if (!txtDuNoNT.IsFocusWithin)
                     txtDuNoDNNT.Value = ((sender as NumericTextBox)).nValue;
         }
@@ -727,12 +727,12 @@ namespace Arbpsd0
             if ((sender as NumericTextBox).nValue != 0)
             {
                 txtDuNoNT.Value = 0;
-                if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+                if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
                     txtDuNoDNNT.Value = 0;
             }
             // In period 1 the credit in foreign currency is copied into its start-of-year field
             // after focus leaves the box.
-            if (SmLib4.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
+            if (LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1)
             if (!txtDuCoNT.IsFocusWithin)
                     txtDuCoDNNT.Value = (sender as NumericTextBox).nValue;
         }

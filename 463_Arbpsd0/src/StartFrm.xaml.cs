@@ -6,7 +6,7 @@ using Arbpsd0.Properties;
 using SmErrorLib;
 using SmReport4;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 using System.Data.SqlClient;
 

@@ -4,8 +4,8 @@ using System.Windows.Threading;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse1;
 using SmReport4;
 using System.Data;
 using System.Data.SqlClient;
@@ -168,7 +168,7 @@ namespace Arbpsd0
 
                 if (currActionTask != ActionTask.None) return;
 
-                currActionTask = ActionTask.Update;
+                currActionTask = ActionTask.Edit;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = "Sửa thông tin " + TableName;
                 showWindow();
@@ -194,7 +194,7 @@ namespace Arbpsd0
             {
                 if (currActionTask != ActionTask.None) return;
 
-                currActionTask = ActionTask.Insert;
+                currActionTask = ActionTask.Add;
                 titleWindow = "Thêm mới " + TableName;
                 showWindow();
 
@@ -220,7 +220,7 @@ namespace Arbpsd0
             if (oBrowse.ActiveRecord == null || oBrowse.ActiveRecord.RecordType != Infragistics.Windows.DataPresenter.RecordType.DataRecord) return;
             if (ExMessageBox.Show(4045, "Có chắc chắn xóa không ?", MessageBoxButton.YesNo,
                                          MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes) return;
-            if (!SmLib4.SysFunc.CheckPermission(currActionTask, Menu_Id))
+            if (!LorlaNor.SysFunc.CheckPermission(ActionTask.Delete, Menu_Id))
             {
                 ExMessageBox.Show(4050, "Không có quyền xóa [" + TableName + "]",
                                                               MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -311,17 +311,17 @@ namespace Arbpsd0
                         if (M_LAN != "V") frm.Title = @"View salesman openning balance";
                         frm.EnableEditMode(false);
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         frm.Title = "Sua so du ban dau cua nvbh";
                         if (M_LAN != "V") frm.Title = @"Edit salesman openning balance";
                         frm.EnableEditMode(true);
                         break;
-                    case ActionTask.Duplicate:
+                    case ActionTask.Copy:
                         frm.Title = "Them so du ban dau cua nvbh";
                         if (M_LAN != "V") frm.Title = @"Add new salesman openning balance";
                         frm.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frm.Title = "Them so du ban dau cua nvbh";
                         if (M_LAN != "V") frm.Title = @"Add new salesman openning balance";
                         frm.EnableEditMode(true);

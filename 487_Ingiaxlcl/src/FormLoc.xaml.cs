@@ -44,8 +44,8 @@ namespace Ingiaxlcl
             {
                 // StartUp.Ngay_ct1 and Ngay_ct2 are overwritten here even if a later check rejects
                 // the input.
-                StartUp.Ngay_ct1 = SmLib4.NgayTC.StartOfPeriod(nYear, nPeriod);
-                StartUp.Ngay_ct2 = SmLib4.NgayTC.EndOfPeriod(nYear, nPeriod);
+                StartUp.Ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nYear, nPeriod);
+                StartUp.Ngay_ct2 = LorlaNor.NgayTC.EndOfPeriod(nYear, nPeriod);
             }
             catch (Exception)
             {
@@ -57,7 +57,7 @@ namespace Ingiaxlcl
             }
 
             // Periods starting before the start date derived from M_ngay_ct0 are rejected.
-            if (StartUp.Ngay_ct1 < SmLib4.NgayTC.GetStartDate(StartUp.M_ngay_ct0)) {
+            if (StartUp.Ngay_ct1 < LorlaNor.NgayTC.GetStartDate(StartUp.M_ngay_ct0)) {
                 DalnoLio.ExMessageBox.Show(1525, "Kỳ số liệu không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtYear1.Focus();
                 return;
@@ -128,8 +128,8 @@ namespace Ingiaxlcl
 
             try
             {
-                StartUp.Ngay_ct1 = SmLib4.NgayTC.StartOfPeriod(nYear, nPeriod);
-                StartUp.Ngay_ct2 = SmLib4.NgayTC.EndOfPeriod(nYear, nPeriod);
+                StartUp.Ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nYear, nPeriod);
+                StartUp.Ngay_ct2 = LorlaNor.NgayTC.EndOfPeriod(nYear, nPeriod);
             }
             catch
             {

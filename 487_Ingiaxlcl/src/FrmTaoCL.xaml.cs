@@ -3,7 +3,7 @@ using System.Windows;
 using System.Data;
 using System.Windows.Input;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace Ingiaxlcl
@@ -88,7 +88,7 @@ namespace Ingiaxlcl
         /// </summary>
         public string GetNewSoct(string ma_qs)
         {
-            var dt = SmLib4.SysFunc.GetNewSoct(ma_qs);
+            var dt = LorlaNor.SysFunc.GetNewSoct(ma_qs);
             if (dt.Rows.Count > 0)
             {
                 DataRow r = dt.Rows[0];

@@ -14,9 +14,10 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse2;
 using SmReport4;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Ingiaxlcl
 {

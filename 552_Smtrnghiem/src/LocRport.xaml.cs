@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace Smtrnghiem
 {

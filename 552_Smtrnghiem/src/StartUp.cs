@@ -3,8 +3,8 @@ using System.Data;
 using System.Collections.Generic;
 using System.Linq;
 using DalnoLio;
-using SmLib4.SM.FormBrowseDynamic;
-using SmLib4;
+using LorlaNor.SM.FormBrowseDynamic;
+using LorlaNor;
 using System.Windows.Controls;
 using System.Windows;
 using System.Data.SqlClient;
@@ -29,7 +29,7 @@ namespace Smtrnghiem
         public static frmKq frmkq;
         public static string Title = "";
         private static DataTable loccontext;
-        private static SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic();
+        private static LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic();
         private static SqlCommand cmd = new SqlCommand();
         public static string M_User_name = string.Empty;
 
@@ -39,9 +39,9 @@ namespace Smtrnghiem
         /// </summary>
         private void show()
         {
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(SysObj, Menu_Id);
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
             if (CommandInfo == null || CommandInfo.ItemArray.Length == 0) return;
-            Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+            Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
             loccontext = new DataTable("Filter");
             loccontext.Columns.Add("ma_phan_he", typeof(String));
             loccontext.Columns.Add("ten_phan_he", typeof(String));

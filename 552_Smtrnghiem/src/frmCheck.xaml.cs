@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 
 namespace Smtrnghiem

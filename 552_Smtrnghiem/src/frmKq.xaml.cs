@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Threading;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 
 namespace Smtrnghiem

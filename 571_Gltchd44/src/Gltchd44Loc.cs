@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
-using SmLib4.SM.FormBrowse;
-using SmLib4;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor;
 using DalnoLio;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
@@ -11,7 +11,6 @@ using Infragistics.Windows.Helpers;
 using System.Windows.Controls;
 using System.Windows;
 using SmReport4;
-using DalnoLio.Localization;
 
 namespace Gltchd44
 {

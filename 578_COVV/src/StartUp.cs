@@ -8,11 +8,13 @@ using System.Data.SqlClient;
 using SmErrorLib;
 using DalnoLio;
 using ZalsaNex;
+using Sql = DalnoLio.Sql;
+using ListFunc = LordeVik.ListFunc;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
-using SmLib4.SM.FrameBrowse;
+using LorlaNor.SM.FrameBrowse;
 
 namespace COVV
 {
@@ -74,9 +76,9 @@ namespace COVV
 
                 oBrowse = new FrameBrowse(SysObj, "dmvv0");
 
-                (oBrowse.frmBrw as Window).Title = CommandInfo["bar"].ToString().Cat_Dau();
+                (oBrowse.frmBrw as Window).Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (M_LAN != "V")
-                    (oBrowse.frmBrw as Window).Title = CommandInfo["bar2"].ToString().Cat_Dau();
+                    (oBrowse.frmBrw as Window).Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 oBrowse.F2 += new FrameBrowse.GridKeyUp_F2(oBrowse_F2);
                 oBrowse.F3 += new FrameBrowse.GridKeyUp_F3(oBrowse_F3);
@@ -98,7 +100,7 @@ namespace COVV
                 oBrowse.frmBrw.ToolBar.Cm_Copy += ToolBar_Cm_Copy;
                 oBrowse.frmBrw.ToolBar.Cm_DoiMa += ToolBar_Cm_DoiMa;
 
-                (oBrowse.frmBrw as Form).LanguageID = "COVVBrowse";
+                (oBrowse.frmBrw as JalroTra.Form).LanguageID = "COVVBrowse";
 
                 oBrowse.ShowDialog();
 
@@ -280,7 +282,7 @@ namespace COVV
             {
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
                 currActionTask = ActionTask.Delete;
-                if ((SmLib4.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id)))
+                if ((LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id)))
                 {
                     try
                     {
@@ -346,7 +348,7 @@ namespace COVV
             // LastEditTable is static and not cleared here, so the caller receives whatever the
             // last form left in it.
             currActionTask = Mode;
-            if ((SmLib4.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id)))
+            if ((LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id)))
             {
                 // Set only when permission is granted; it stays true afterwards.
                 IsLoadFromLookUp = true;
@@ -388,7 +390,7 @@ namespace COVV
         private void showWindow()
         {            
             //Kiểm tra cách gọi có hợp lệ từ quyền Menu là ai(Admin) 
-            if ((SmLib4.SysFunc.CheckPermission(SysObj,currActionTask, Menu_Id)))
+            if ((LorlaNor.SysFunc.CheckPermission(SysObj,currActionTask, Menu_Id)))
             {
                 newForm newForm = new newForm();
                 switch (currActionTask)
@@ -525,7 +527,7 @@ namespace COVV
         {
             if (oBrowse.ActiveRecord == null)
                 return false;
-            else if ((SmLib4.SysFunc.CheckPermission(StartupBase.SysObj,ActionTask.Edit, Menu_Id)))
+            else if ((LorlaNor.SysFunc.CheckPermission(StartupBase.SysObj,ActionTask.Edit, Menu_Id)))
             {
                 string currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
                 // The name lookup happens only when a column name was passed.

@@ -5,9 +5,10 @@ using System.Data.SqlClient;
 using System.Windows;
 using DalnoLio;
 using Smdmlog4;
-using SmLib4.SM.FrameBrowse;
-using SmLib4;
+using LorlaNor.SM.FrameBrowse;
+using LorlaNor;
 using ZalsaNex;
+using ListFunc = LordeVik.ListFunc;
 
 namespace COVV
 {

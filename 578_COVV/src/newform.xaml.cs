@@ -8,8 +8,9 @@ namespace COVV
     using System.Data;
     using System.Data.SqlClient;
     using DalnoLio;
-    using SmLib4;
+    using LorlaNor;
     using ZalsaNex;
+    using ListFunc = LordeVik.ListFunc;
     using SmErrorLib;
     using SmDefine;
     using Smdmlog4;
@@ -42,7 +43,7 @@ namespace COVV
         void LoadForm()
         {
             // form load
-            DataTable dt = ZalsaNex.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableName);
+            DataTable dt = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableName);
             string ip_tien = StartupBase.SysObj.GetOption("M_IP_TIEN").ToString();
             string ip_sl = StartupBase.SysObj.GetOption("M_IP_SL").ToString();
             
@@ -61,14 +62,14 @@ namespace COVV
             txtsl_td3.Format = ip_sl;
 
             txtghi_chu.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ghi_chu");
-            this.Title = SmLib4.SysFunc.Cat_Dau(StartUp.titleWindow);
+            this.Title = LorlaNor.SysFunc.Cat_Dau(StartUp.titleWindow);
         }
 
         private void newForm_Loaded(object sender, RoutedEventArgs e)
         {
             LoadForm();
             // focus text box đầu tiên
-            TextBox txt0 = SmLib4.SysFunc.FindChild<TextBox>(this, "txt" + StartUp.SqlTableKey);
+            TextBox txt0 = LorlaNor.SysFunc.FindChild<TextBox>(this, "txt" + StartUp.SqlTableKey);
             if (txt0 != null)
             {
                 txt0.SelectAll();
@@ -110,14 +111,14 @@ namespace COVV
                             // the next code from GetNewMadm fills the key.
                             if (!String.IsNullOrEmpty(StartUp.currSqlTableKey) && StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.sqlTableName + "' and  increase_type = 2").Length > 0)
                             {
-                                string tempStr = SmLib4.SysFunc.IncreaseCode(StartupBase.SysObj, StartUp.currSqlTableKey, StartUp.SqlTableKey, StartUp.sqlTableName);
+                                string tempStr = LorlaNor.SysFunc.IncreaseCode(StartupBase.SysObj, StartUp.currSqlTableKey, StartUp.SqlTableKey, StartUp.sqlTableName);
                                 if (!string.IsNullOrEmpty(tempStr) && tempStr.Length <= txtma_vv.MaxLength)
                                 {
                                     currRow[StartUp.SqlTableKey] = tempStr;
                                 }
                             }
                             if (string.IsNullOrEmpty(currRow[StartUp.SqlTableKey].ToString().Trim()))
-                                currRow[StartUp.SqlTableKey] = SmLib4.SysFunc.GetNewMadm(StartupBase.SysObj, StartUp.sqlTableName);
+                                currRow[StartUp.SqlTableKey] = LorlaNor.SysFunc.GetNewMadm(StartupBase.SysObj, StartUp.sqlTableName);
                         }
                         newDataTable.Rows.Add(currRow);
                     }
@@ -146,7 +147,7 @@ namespace COVV
                         if (number <= 0)
                         {
                             if (txt0 != null) txt0.IsReadOnly = true;
-                            TextBox txt = SmLib4.SysFunc.FindChild<TextBox>(this, "txt" + StartUp.SqlTableObjectName);
+                            TextBox txt = LorlaNor.SysFunc.FindChild<TextBox>(this, "txt" + StartUp.SqlTableObjectName);
                             if (txt != null)
                             {
                                 txt.SelectAll();
@@ -187,14 +188,14 @@ namespace COVV
                         {
                             if (!String.IsNullOrEmpty(StartUp.currSqlTableKey) && StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + StartUp.sqlTableName + "' and  increase_type = 2").Length > 0)
                             {
-                                string tempStr = SmLib4.SysFunc.IncreaseCode(StartupBase.SysObj, StartUp.currSqlTableKey, StartUp.SqlTableKey, StartUp.sqlTableName);
+                                string tempStr = LorlaNor.SysFunc.IncreaseCode(StartupBase.SysObj, StartUp.currSqlTableKey, StartUp.SqlTableKey, StartUp.sqlTableName);
                                 if (!string.IsNullOrEmpty(tempStr) && tempStr.Length <= txtma_vv.MaxLength)
                                 {
                                     newDataTable.Rows[0][StartUp.SqlTableKey] = tempStr;
                                 }
                             }
                             if (string.IsNullOrEmpty(newDataTable.Rows[0][StartUp.SqlTableKey].ToString().Trim()))
-                                newDataTable.Rows[0][StartUp.SqlTableKey] = SmLib4.SysFunc.GetNewMadm(StartupBase.SysObj, StartUp.sqlTableName);
+                                newDataTable.Rows[0][StartUp.SqlTableKey] = LorlaNor.SysFunc.GetNewMadm(StartupBase.SysObj, StartUp.sqlTableName);
                         }
                     }
                     catch (Exception ex)
@@ -636,14 +637,14 @@ namespace COVV
             // A form closed in any way other than a saved OK, including Escape, returns any
             // reserved code.
             if (StartUp.currActionTask != ActionTask.None)
-                SmLib4.SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
+                LorlaNor.SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
             StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)
         {
             // Close also raises FormList_Closed, which rolls back again when the task is not None.
-            SmLib4.SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
+            LorlaNor.SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
             StartUp.LastEditTable = null;
             this.Close();
         }
@@ -683,7 +684,7 @@ namespace COVV
         private void btnDsDvcs_Click(object sender, RoutedEventArgs e)
         {
             // GetUnits starts from the current unit list, and its result replaces it.
-            txtma_dvcs.Text = SmLib4.SysFunc.GetUnits(txtma_dvcs.Text);
+            txtma_dvcs.Text = LorlaNor.SysFunc.GetUnits(txtma_dvcs.Text);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using NorvaVia4;
 using System.Data.SqlClient;
@@ -131,7 +131,7 @@ namespace GltcdT
         public string Mau_bc { get; set; }
         void manager_CommandView(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Load);
+            EditMau(drv, ActionTask.View);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace GltcdT
 
         void manager_CommandCopy(DataRowView drv)
         {
-            EditMau(drv, ActionTask.CopyNew);
+            EditMau(drv, ActionTask.Copy);
         }
         void manager_CommandExit(object sender, EventArgs e)
         {
@@ -286,7 +286,7 @@ namespace GltcdT
         void manager_CommandInsert(DataRowView drv)
         {
 
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
             
         }
         
@@ -314,7 +314,7 @@ namespace GltcdT
             {
                 if (StartupBase.M_LAN == "V") s += " - Sửa"; else s += " - Edit";
             }
-            else if (mode == ActionTask.Load)
+            else if (mode == ActionTask.View)
             {
                 if (StartupBase.M_LAN == "V") s += " - Xem"; else s += " - View";
             isReader = true;
@@ -322,7 +322,7 @@ namespace GltcdT
             else
             {
                 if (StartupBase.M_LAN == "V") s += " - Thêm"; else s += " - New";
-                if (manager.FormDetail.ActiveRecord != null && manager.FormDetail.ActiveRecord.DataItem != null && mode == ActionTask.CopyNew)
+                if (manager.FormDetail.ActiveRecord != null && manager.FormDetail.ActiveRecord.DataItem != null && mode == ActionTask.Copy)
                 {
                     // A copy takes every value of the active detail row but keeps this row's own
                     // id.
@@ -346,7 +346,7 @@ namespace GltcdT
             {
                 // A cancelled insert or copy removes the new row, while a cancelled edit or view
                 // restores the snapshot.
-                if (mode == ActionTask.Insert || mode == ActionTask.CopyNew)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     drv.Delete();
                     drv.EndEdit();

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DalnoLio;
 using SysLib;
-using SmLib4;
+using LorlaNor;
 
 namespace Smtrcnghct
 {

@@ -11,8 +11,8 @@ namespace Smtrcnghct
     using Infragistics.Windows.DataPresenter;
     using DalnoLio;
     using SmErrorLib;
-    using SmLib4;
-    using SmLib4.SM.FormBrowse;
+    using LorlaNor;
+    using LorlaNor.SM.FormBrowse;
     using SmReport4;
     using System.Windows.Controls;
     using System.Windows.Media;
@@ -211,7 +211,7 @@ namespace Smtrcnghct
                         oBrowse = new FormBrowse(dsSmtrcnghct.Tables["table1"].DefaultView, strBrowse);
 
                         oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(this.oBrowse_CTRL_R);
-                        oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(this.oBrowse_CTRL_L);
+                        oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
 
                         // Rows whose ftag is "1" get the tag colour.
                         oBrowse.SetRowColorByTag("ftag", "1");
@@ -660,7 +660,7 @@ namespace Smtrcnghct
                 DataSet ds = DalnoLio.Sql.ExcuteReader(cmd);
                 if (null != ds && ds.Tables.Count > 0)
                 {
-                    detailF5 = new SmLib4.SM.FormBrowse.FormBrowse(ds.Tables[0].DefaultView, strBrowse);
+                    detailF5 = new LorlaNor.SM.FormBrowse.FormBrowse(ds.Tables[0].DefaultView, strBrowse);
                     detailF5.frmBrw.EscToClose = true;
                     detailF5.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
                     string _titleVn = "Tong ps theo tk doi ung ngay: {0}";

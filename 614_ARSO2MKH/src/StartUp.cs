@@ -11,8 +11,8 @@ using DalnoLio;
 
 using SmErrorLib;
 
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 
 namespace ARSO2MKH
 {
