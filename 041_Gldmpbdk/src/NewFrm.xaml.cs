@@ -6,10 +6,10 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using ZalsaNex;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 
 namespace Gldmpbdk
 {

@@ -6,7 +6,7 @@ using System.Windows.Automation;
 using System.Windows.Threading;
 using DalnoLio;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 

@@ -4,8 +4,8 @@ using System.Data.SqlClient;
 using DalnoLio;
 using ZalsaNex;
 using SmDefine;
-using SmLib4;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse1;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using System.Windows;
@@ -29,7 +29,7 @@ namespace Gldmpbdk
         /// biến thao tác lưu: Xem,Thêm,Xóa,Sửa
         /// </summary>
         /// 
-        public static ActionTask currActionTask = ActionTask.NONE;
+        public static ActionTask currActionTask = ActionTask.None;
 
         /// <summary>       
         /// Tên form
@@ -99,18 +99,18 @@ namespace Gldmpbdk
             //***************************************************
             // Form Browse
             oBrowse.F3 += new FormBrowse1.GridKeyUp_F3(oBrowse_F3);
-            oBrowse.frmBrw.ToolBar.Cm_Sua += new SmLib4.ListToolBar.Execute(v_Sua);
+            oBrowse.frmBrw.ToolBar.Cm_Sua += new LorlaNor.ListToolBar.Execute(v_Sua);
             //sự kiện thêm 
             oBrowse.F4 += new FormBrowse1.GridKeyUp_F4(oBrowse_F4);
-            oBrowse.frmBrw.ToolBar.Cm_Moi += new SmLib4.ListToolBar.Execute(v_Them);
+            oBrowse.frmBrw.ToolBar.Cm_Moi += new LorlaNor.ListToolBar.Execute(v_Them);
 
             //sự kiện copy 
             oBrowse.Ctrl_F4 += new FormBrowse1.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
-            oBrowse.frmBrw.ToolBar.Cm_Copy += new SmLib4.ListToolBar.Execute(v_Copy);
+            oBrowse.frmBrw.ToolBar.Cm_Copy += new LorlaNor.ListToolBar.Execute(v_Copy);
 
             //sự kiện xóa 
             oBrowse.F8 += new FormBrowse1.GridKeyUp_F8(oBrowse_F8);
-            oBrowse.frmBrw.ToolBar.Cm_Xoa += new SmLib4.ListToolBar.Execute(v_Xoa);
+            oBrowse.frmBrw.ToolBar.Cm_Xoa += new LorlaNor.ListToolBar.Execute(v_Xoa);
 
             //sự kiện xem 
             oBrowse.F2 += new FormBrowse1.GridKeyUp_F2(oBrowse_F2);
@@ -138,8 +138,8 @@ namespace Gldmpbdk
                 // currActionTask lets only one action run at a time. A key or toolbar press while
                 // a form is open is ignored until window_Closed or a refusal path sets it back to
                 // NONE.
-                if (currActionTask != ActionTask.NONE) return; //neu loi thoat ra nhe
-                currActionTask = ActionTask.VIEW;
+                if (currActionTask != ActionTask.None) return; //neu loi thoat ra nhe
+                currActionTask = ActionTask.View;
                 showWindow();
             }
         }
@@ -151,8 +151,8 @@ namespace Gldmpbdk
         }
         private void oBrowse_Ctrl_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return; //neu loi thoat ra nhe 
-            currActionTask = ActionTask.COPY;
+            if (currActionTask != ActionTask.None) return; //neu loi thoat ra nhe 
+            currActionTask = ActionTask.Copy;
             showWindow();
         }
         //Sửa
@@ -165,8 +165,8 @@ namespace Gldmpbdk
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null)
             {
-                if (currActionTask != ActionTask.NONE) return; //neu loi thoat ra nhe 
-                currActionTask = ActionTask.EDIT;
+                if (currActionTask != ActionTask.None) return; //neu loi thoat ra nhe 
+                currActionTask = ActionTask.Edit;
                 showWindow();
             }
         }
@@ -177,8 +177,8 @@ namespace Gldmpbdk
         }
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return; //neu loi thoat ra nhe           
-            currActionTask = ActionTask.NEW;
+            if (currActionTask != ActionTask.None) return; //neu loi thoat ra nhe           
+            currActionTask = ActionTask.Add;
             showWindow();
         }
 
@@ -189,7 +189,7 @@ namespace Gldmpbdk
         }
         private void oBrowse_F8(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return; //neu loi thoat ra nhe
+            if (currActionTask != ActionTask.None) return; //neu loi thoat ra nhe
             if (oBrowse.ActiveRecord == null || oBrowse.ActiveRecord.Index == -1) return;
             DataRecord dr = oBrowse.ActiveRecord;
             DataRowView drv = dr.DataItem as DataRowView;
@@ -203,7 +203,7 @@ namespace Gldmpbdk
             {
                 ExMessageBox.Show(1926,"Đã có phát sinh, không được xóa!", MessageBoxButton.OK, MessageBoxImage.Warning);
                 // The state is reset here, or every later action would be ignored.
-                currActionTask = ActionTask.NONE;
+                currActionTask = ActionTask.None;
                 return;
             }
 
@@ -213,7 +213,7 @@ namespace Gldmpbdk
             {
                 // The state is set to DELETE before the check, because CheckPermission is keyed on
                 // the action.
-                currActionTask = ActionTask.DELETE;
+                currActionTask = ActionTask.Delete;
                 if (SysFunc.CheckPermission(currActionTask, Menu_Id))//kiem tra lai trong file DataLib
                 {
                     //delete master
@@ -224,13 +224,13 @@ namespace Gldmpbdk
                     Sql.ExcuteNonQuery(cmd);
                     //xóa trong dataview
                     drv.Delete();
-                    currActionTask = ActionTask.NONE;
+                    currActionTask = ActionTask.None;
 
                 }
                 else
                 {
                     ExMessageBox.Show(1925,"Không có quyền xóa [" + TableName + "]", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    currActionTask = ActionTask.NONE;
+                    currActionTask = ActionTask.None;
                 }
             }
         }
@@ -273,14 +273,14 @@ namespace Gldmpbdk
                 NewFrm sFrm = new NewFrm();
                 switch (currActionTask)
                 {
-                    case ActionTask.VIEW:
+                    case ActionTask.View:
                         sFrm.Title = M_LAN.Equals("V") ? "Xem but toan phan bo dinh ky" : "View periodic allocation transaction definition"; sFrm.EnableEditMode(false); break;
-                    case ActionTask.EDIT:
+                    case ActionTask.Edit:
                         sFrm.Title = M_LAN.Equals("V") ? "Sua but toan phan bo dinh ky" : "Edit periodic allocation transaction definition"; sFrm.EnableEditMode(true); break;
-                    case ActionTask.COPY:
+                    case ActionTask.Copy:
                         // Copy and New share the "Add" title and both open the form in edit mode.
                         sFrm.Title = M_LAN.Equals("V") ? "Them but toan phan bo dinh ky" : "Add periodic allocation transaction definition"; sFrm.EnableEditMode(true); break;
-                    case ActionTask.NEW:
+                    case ActionTask.Add:
                         sFrm.Title = M_LAN.Equals("V") ? "Them but toan phan bo dinh ky" : "Add periodic allocation transaction definition"; sFrm.EnableEditMode(true); break;
 
                 }
@@ -293,7 +293,7 @@ namespace Gldmpbdk
             else
             {
                 ExMessageBox.Show(1945,"Không có quyền [" + titleWindow.ToLower() + "]");
-                currActionTask = ActionTask.NONE;
+                currActionTask = ActionTask.None;
             }
             // Focus goes back to the browse form whether or not the detail form was shown.
             oBrowse.frmBrw.Focus();//set lai focus cho form browse sau khi tac dung voi form Newform
@@ -301,7 +301,7 @@ namespace Gldmpbdk
 
         private void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.NONE;
+            currActionTask = ActionTask.None;
         }
 
         //rule cửa vào

@@ -314,7 +314,7 @@ namespace COSXLSX.WELMEBEX
                 insert["user_id0"] = Sys.User.M_User_Id;
                 // Each item becomes its own row, and duplicate codes in the list are inserted as
                 // they come.
-                ZalsaNex.ListFunc.inserRowInDataBase("[cosxlsx-dmpbytcp]", insert, StartupBase.SysObj);
+                LordeVik.ListFunc.inserRowInDataBase("[cosxlsx-dmpbytcp]", insert, StartupBase.SysObj);
             }
         }
 
@@ -338,7 +338,7 @@ namespace COSXLSX.WELMEBEX
                 insert["date0"] = date;
                 insert["time0"] = time;
                 insert["user_id0"] = Sys.User.M_User_Id;
-                ZalsaNex.ListFunc.inserRowInDataBase("[cosxlsx-dmytcp-bppb]", insert, StartupBase.SysObj);
+                LordeVik.ListFunc.inserRowInDataBase("[cosxlsx-dmytcp-bppb]", insert, StartupBase.SysObj);
             }
         }
 
@@ -362,7 +362,7 @@ namespace COSXLSX.WELMEBEX
                 insert["date0"] = date;
                 insert["time0"] = time;
                 insert["user_id0"] = Sys.User.M_User_Id;
-                ZalsaNex.ListFunc.inserRowInDataBase("[cosxlsx-dmytcp-tkpb]", insert, StartupBase.SysObj);
+                LordeVik.ListFunc.inserRowInDataBase("[cosxlsx-dmytcp-tkpb]", insert, StartupBase.SysObj);
             }
         }
 

@@ -9,14 +9,15 @@ using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FrameBrowse;
-using SmLib4.SM.Lookup.Browses;
+using LorlaNor;
+using LorlaNor.SM.FrameBrowse;
 using SysLib;
 using ZalsaNex;
 using SmReport4;
 using System.Windows.Markup;
 using System.Dynamic;
+using Sql = DalnoLio.Sql;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 
 namespace COSXLSX.WELMEBEX
@@ -282,7 +283,7 @@ namespace COSXLSX.WELMEBEX
             if (oBrowse.ActiveRecord == null) return;
             // Kept untrimmed here. deleteRowByKey trims it before use.
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
-            currActionTask = ActionTask.Del;
+            currActionTask = ActionTask.Delete;
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
@@ -431,7 +432,7 @@ namespace COSXLSX.WELMEBEX
                 }
                 else
                 {
-                    DataTable tb = ListFunc.GetSqlTableFieldList(SysObj, sqlTableName);
+                    DataTable tb = LordeVik.ListFunc.GetSqlTableFieldList(SysObj, sqlTableName);
                     // Key names and key values are split on ';' in step, so a composite key "a;b"
                     // with value "X;Y" gives "where a=@a and b=@b". The value must have at least
                     // as many parts as SqlTableKey, or ss[k] throws.

@@ -36,19 +36,19 @@ namespace COSXLSX.WELMEBEX
             // any other close discards LastEditTable.
             IsCancel = StartUp.currActionTask != SmDefine.ActionTask.View ? true : false;
             if (StartUp.currActionTask == SmDefine.ActionTask.View)
-                this.ConfirmGV.ButtonType = DalnoLio.ConfirmGridView.Type.View;
+                this.ConfirmGV.ButtonType = 1; // Type.View: the close button only
         }
 
 
         private void LoadForm()
         {
             // Input lengths come from the table's column sizes, so typed values fit their columns.
-            DataTable dt = ZalsaNex.ListFunc.GetSqlTableFieldList(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
+            DataTable dt = LordeVik.ListFunc.GetSqlTableFieldList(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
             txtma_ytcp.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ma_ytcp");
             txtten_ytcp.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ten_ytcp");
             txtten_ytcp2.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ten_ytcp2");
             txtghi_chu.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ghi_chu");
-            Title = SmLib4.SysFunc.Cat_Dau(StartUp.titleWindow);
+            Title = LorlaNor.SysFunc.Cat_Dau(StartUp.titleWindow);
         }
 
         private void newForm_Loaded(object sender, RoutedEventArgs e)
@@ -56,7 +56,7 @@ namespace COSXLSX.WELMEBEX
             LoadForm();
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.Insert:
+                case SmDefine.ActionTask.Add:
                     try
                     {
                         selectYtcp.Clear();
@@ -112,7 +112,7 @@ namespace COSXLSX.WELMEBEX
                         SmErrorLib.ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case SmDefine.ActionTask.NewCopy:
+                case SmDefine.ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -141,7 +141,7 @@ namespace COSXLSX.WELMEBEX
 
             // The search column is refreshed only when the view has one.
             if (newDataTable.Columns.Contains("search"))
-                SmLib4.SysFunc.SetStrSearch(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName, ref newDataTable);
+                LorlaNor.SysFunc.SetStrSearch(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName, ref newDataTable);
             DataRow newRow = newDataTable.Rows[0];
             newRow["ten_lcp"] = StartUp.GetTen_lcp(txtloai_cp.Text.Trim());
             newRow["ten_lcp2"] = StartUp.GetTen_lcp2(txtloai_cp.Text.Trim());
@@ -163,7 +163,7 @@ namespace COSXLSX.WELMEBEX
                 {
                     // With no snapshot (no row loaded on Edit), nothing is written to the table or
                     // the log.
-                    ZalsaNex.ListFunc.updateRowInDatabaseByKey(StartUp.sqlTableName, StartUp.SqlTableKey, OldRow.Rows[0], newRow, DalnoLio.StartupBase.SysObj);
+                    LordeVik.ListFunc.updateRowInDatabaseByKey(StartUp.sqlTableName, StartUp.SqlTableKey, OldRow.Rows[0], newRow, DalnoLio.StartupBase.SysObj);
                     DataHelper.Delete(OldRow.Rows[0]["ma_ytcp"].ToString().Trim());
                     Dmlog.WriteF3(StartUp.sqlMaDM, OldRow.Rows[0], newDataTable.Rows[0]);
                 }
@@ -178,7 +178,7 @@ namespace COSXLSX.WELMEBEX
                 newRow["time0"] = DalnoLio.Sys.User.Time;
                 newRow["user_id0"] = DalnoLio.Sys.User.M_User_Id;
                 newRow["user_name0"] = DalnoLio.Sys.User.M_User_Name;
-                ZalsaNex.ListFunc.inserRowInDataBase(StartUp.sqlTableName, newRow, DalnoLio.StartupBase.SysObj);
+                LordeVik.ListFunc.inserRowInDataBase(StartUp.sqlTableName, newRow, DalnoLio.StartupBase.SysObj);
             }
 
             // Set only after the database write, so it stays null if the write throws. The caller
@@ -201,7 +201,7 @@ namespace COSXLSX.WELMEBEX
 
             if (txtma_ytcp.Text.Trim() != "")
             {
-                string invalidCode = SmLib4.SysFunc.CheckInValidCode(DalnoLio.StartupBase.SysObj, txtma_ytcp.Text.Trim());
+                string invalidCode = LorlaNor.SysFunc.CheckInValidCode(DalnoLio.StartupBase.SysObj, txtma_ytcp.Text.Trim());
                 if (invalidCode != "")
                 {
                     TabInfor.SelectedIndex = 0;
@@ -245,7 +245,7 @@ namespace COSXLSX.WELMEBEX
                             oldField = OldRow.Rows[0][StartUp.SqlTableKey].ToString().Trim();
 
                         //Check mã lồng nhau
-                        if (SmLib4.SysFunc.CheckStringContain(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName, StartUp.SqlTableKey,
+                        if (LorlaNor.SysFunc.CheckStringContain(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName, StartUp.SqlTableKey,
                                     txtma_ytcp.Text.Trim(), oldField))
                         {
                             TabInfor.SelectedIndex = 0;
@@ -397,7 +397,7 @@ namespace COSXLSX.WELMEBEX
             // Any close that did not pass through a successful save still has a task set, so the
             // reserved code is rolled back.
             if (StartUp.currActionTask != SmDefine.ActionTask.None)
-                SmLib4.SysFunc.RollbackMadm(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
+                LorlaNor.SysFunc.RollbackMadm(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
 
             if (IsCancel)
                 StartUp.LastEditTable = null;
@@ -408,7 +408,7 @@ namespace COSXLSX.WELMEBEX
         {
             // FormList_Closed runs after this and also sees a task set, so the rollback is
             // requested again there.
-            SmLib4.SysFunc.RollbackMadm(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
+            LorlaNor.SysFunc.RollbackMadm(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
 
             StartUp.LastEditTable = null;
             this.Close();
@@ -619,8 +619,8 @@ namespace COSXLSX.WELMEBEX
 
             // On Insert and NewCopy every change to tk_co resets the code to the debit account
             // text, even one the user typed.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Insert ||
-                StartUp.currActionTask == SmDefine.ActionTask.NewCopy)
+            if (StartUp.currActionTask == SmDefine.ActionTask.Add ||
+                StartUp.currActionTask == SmDefine.ActionTask.Copy)
                 txtma_ytcp.Text = txttk_no.Text;
         }
 

@@ -9,16 +9,17 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmcbnvLib;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Selmetra
 {
-    internal class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         internal static string title = "";
-        private static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static NotifyList lstnv = null;
         private static DataRow CommandInfo;
         internal static string Loai = "1";
@@ -82,7 +83,7 @@ namespace Selmetra
 
                 if (isFirstLoad)
                 {
-                    oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(tbDetail.DefaultView, vBrowseId) { VisibleMaNt0 = true };
+                    oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(tbDetail.DefaultView, vBrowseId) { VisibleMaNt0 = true };
                     oBrowse.CTRL_L += OBrowse_CTRL_L;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.frmBrw.PreviewKeyDown += FrmBrw_PreviewKeyDown;
@@ -306,7 +307,7 @@ namespace Selmetra
 
         private static void btnMoi_Click(object sender, RoutedEventArgs e)
         {
-            ShowForm(ActionTask.New);
+            ShowForm(ActionTask.Add);
         }
 
         private static void btnSua_Click(object sender, RoutedEventArgs e)
@@ -368,14 +369,14 @@ namespace Selmetra
         {
             var activeRecord = oBrowse.DataGrid.ActiveRecord as DataRecord;
             DataRowView activeRow = null;
-            if (mode != ActionTask.New && (activeRecord == null || activeRecord.DataItem == null))
+            if (mode != ActionTask.Add && (activeRecord == null || activeRecord.DataItem == null))
                 return;
 
             var dv = oBrowse.DataGrid.DataSource as DataView;
             // The form edits a one-row clone, so cancelling the dialog leaves the grid's own row
             // untouched.
             var tb = dv.Table.Clone();
-            if (mode != ActionTask.New)
+            if (mode != ActionTask.Add)
             {
                 activeRow = activeRecord.DataItem as DataRowView;
                 tb.Rows.Add(activeRow.Row.ItemArray);
@@ -406,7 +407,7 @@ namespace Selmetra
             if (structId <= 0) return;
             switch (mode)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     dv.Table.Rows.Add(result.Row.ItemArray);
                     break;

@@ -43,7 +43,7 @@ namespace Selmetra
             r = DataContext as DataRowView;
             switch (Mode)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     Title = IsVie ? "Them hoa don" : "Add invoice";
                     // Id -1 marks an unsaved row. Save sends it to the procedure, and IsExist

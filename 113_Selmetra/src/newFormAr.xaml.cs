@@ -7,7 +7,7 @@ using Infragistics.Windows.DataPresenter;
 using System.Windows.Threading;
 using System;
 using System.Linq;
-using SmLib4;
+using LorlaNor;
 using System.Windows.Input;
 
 

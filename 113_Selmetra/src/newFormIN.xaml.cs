@@ -34,7 +34,7 @@ namespace Selmetra
             r = DataContext as DataRowView;
             switch (Mode)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     // Id -1 marks an unsaved row for Save and IsExist.
                     r["id"] = -1;

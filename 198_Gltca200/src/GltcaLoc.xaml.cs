@@ -21,7 +21,7 @@ using Infragistics.Windows.Editors.Events;
 
 using SmDefine;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 
@@ -366,7 +366,7 @@ namespace Gltca200
 
         void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
         }
 
         void manager_CommandCopy(DataRowView drv)
@@ -376,7 +376,7 @@ namespace Gltca200
 
         void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Modify);
+            EditMau(drv, ActionTask.Edit);
         }      
         
         private void EditMau(DataRowView drv, ActionTask mode)
@@ -393,7 +393,7 @@ namespace Gltca200
 
             caption = caption + " - "+ ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString().Trim();
 
-            if (mode == ActionTask.Modify)
+            if (mode == ActionTask.Edit)
             {
                 if (StartupBase.M_LAN == "V") caption += " - Sửa";
                 else caption += " - Edit";
@@ -436,7 +436,7 @@ namespace Gltca200
             {
                 // On cancel, Insert and Copy remove the provisional row, while View and Modify
                 // roll back to the snapshot.
-                if (mode == ActionTask.Insert || mode == ActionTask.Copy)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     drv.Delete();
                     drv.EndEdit();

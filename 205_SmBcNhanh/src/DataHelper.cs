@@ -5,7 +5,7 @@ namespace SmBcNhanh
     using DalnoLio;
     using SmReport4;
     using SmErrorLib;
-    using SmLib4;
+    using LorlaNor;
 
     class DataHelper
     {

@@ -3,7 +3,7 @@ namespace SmBcNhanh
     using System;
     using DalnoLio;
     using System.Data;
-    using SmLib4;
+    using LorlaNor;
     using SmErrorLib;
     using System.Windows.Controls;
 

@@ -3,7 +3,7 @@ using SmDefine;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using SmReport4;
 using System.Windows.Controls.Primitives;
@@ -40,7 +40,7 @@ namespace Gltcd200
             // the duplicate check when the code is unchanged.
             DataRow dr = (DataContext as DataTable).Rows[0];
             OldCode = dr["ma_so"].ToString();
-            if (this.Mode == SmDefine.ActionTask.Insert)
+            if (this.Mode == SmDefine.ActionTask.Add)
             {
                 txtStt.Text = "";
                 txtMa_so.Text = "";
@@ -111,7 +111,7 @@ namespace Gltcd200
 
             // The && binds before the ||, so the check runs on any insert, or on an update whose
             // code changed.
-            if ((Mode == SmDefine.ActionTask.Insert || (Mode == SmDefine.ActionTask.Update) && OldCode != txtMa_so.Text) && CodeIsExisted != null)
+            if ((Mode == SmDefine.ActionTask.Add || (Mode == SmDefine.ActionTask.Edit) && OldCode != txtMa_so.Text) && CodeIsExisted != null)
                 if (CodeIsExisted(txtMa_so.Text)) 
                     return;
 
@@ -159,7 +159,7 @@ namespace Gltcd200
             // rewritten on every save. user_id must parse as an int or this throws.
             if (mode != SmDefine.ActionTask.View)
             {
-                if (mode == SmDefine.ActionTask.Insert|| mode ==SmDefine.ActionTask.Copy)
+                if (mode == SmDefine.ActionTask.Add|| mode ==SmDefine.ActionTask.Copy)
                 {
                     tRow["date0"] = System.DateTime.Now.Date;
                     // Time is kept as text, for example "14:05:09". Date and time each read the

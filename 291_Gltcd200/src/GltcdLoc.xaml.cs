@@ -15,11 +15,10 @@ using System.Windows.Threading;
 using DataTable = System.Data.DataTable;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
-using Util = SmDefine.Util;
+using LorlaNor;
 using DataRowList = System.Collections.Generic.IEnumerable<System.Data.DataRow>;
 using DataRowDict = System.Collections.Generic.Dictionary<string, System.Data.DataRow>;
-using DataRowGp = System.Collections.Generic.IGrouping<string, System.Data.DataRow>;
+using DataRowGp = System.Linq.IGrouping<string, System.Data.DataRow>;
 using NorvaVia4;
 
 
@@ -379,7 +378,7 @@ namespace Gltcd200
 
             GltcdF frm = new GltcdF(mode);
             frm.DataContext = dtemp;
-            frm.Title = SmLib4.SysFunc.Cat_Dau(title);
+            frm.Title = LorlaNor.SysFunc.Cat_Dau(title);
             frm.Mode = mode;
             frm.ReportDataTemplate = ReportDataTemplate;
             frm.CodeIsExisted = new GltcdF.ValidateCode(this.CheckCode);

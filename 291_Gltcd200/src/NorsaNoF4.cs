@@ -15,7 +15,7 @@ using NorvaVia4;
 using SmReport4;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 
 #endregion
 

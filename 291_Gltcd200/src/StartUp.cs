@@ -1,8 +1,8 @@
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using System;
 using System.Data;
@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Data;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Gltcd200
 {
@@ -315,9 +316,9 @@ namespace Gltcd200
 			AddStyleVND(grid);
 
 			// tk_no, tk_co
-			grid.FieldLayouts[0].Fields["tk_no"].Settings.EditorStyle = SmLib4.LinkEditor.LinkCellStyle;
+			grid.FieldLayouts[0].Fields["tk_no"].Settings.EditorStyle = LorlaNor.LinkEditor.LinkCellStyle;
 			grid.FieldLayouts[0].Fields["tk_no"].Settings.AllowEdit = false;
-			grid.FieldLayouts[0].Fields["tk_co"].Settings.EditorStyle = SmLib4.LinkEditor.LinkCellStyle;
+			grid.FieldLayouts[0].Fields["tk_co"].Settings.EditorStyle = LorlaNor.LinkEditor.LinkCellStyle;
 			grid.FieldLayouts[0].Fields["tk_co"].Settings.AllowEdit = false;
 
 		}

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using System.Windows.Input;
 using SmErrorLib;
 using SmReport4;

@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
@@ -23,10 +23,11 @@ using System.Windows.Threading;
 using SysLib.SysUtil;
 using Microsoft.Win32;
 using System.IO;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Glthuebk3TT80
 {
-    class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
 
         public static DataSet dsReport = new DataSet();
@@ -34,7 +35,7 @@ namespace Glthuebk3TT80
         static SqlCommand cmd = new SqlCommand();
         static string title = "";
         public static DataTable dtInfo;
-        public static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static PeriodFilterForm _frmGlthuebk3TT80;
         public static string tableList = "v_Glthuebk3TT80";
         public static DataRow commandInfo;
@@ -75,9 +76,9 @@ namespace Glthuebk3TT80
 
                 if (commandInfo != null)
                 {
-                    title = commandInfo["bar"].ToString().Cat_Dau();
+                    title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar"].ToString());
                     if (M_LAN != "V")
-                        title = commandInfo["bar2"].ToString().Cat_Dau();
+                        title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
 
                     _frmGlthuebk3TT80 = new PeriodFilterForm();
                     _frmGlthuebk3TT80.Title = title;
@@ -129,11 +130,11 @@ namespace Glthuebk3TT80
                 if (!string.IsNullOrEmpty(Ma_tc.Trim()))
                     dsReport.Tables[1].DefaultView.RowFilter = "ma_ms IN(" + Ma_tc + ")";
 
-                oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(dsReport.Tables[1].DefaultView, strListCol);
-                oBrowse.F7 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
-                oBrowse.CTRL_R += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
-                oBrowse.CTRL_L += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
-                oBrowse.F11 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F11(oBrowse_F11);
+                oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(dsReport.Tables[1].DefaultView, strListCol);
+                oBrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                oBrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
+                oBrowse.CTRL_L += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
+                oBrowse.F11 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F11(oBrowse_F11);
                 oBrowse.frmBrw.Title = title;
                 oBrowse.frmBrw.oBrowse.FieldLayoutInitialized += oBrowse_FieldLayoutInitialized;
                 var tb = oBrowse.frmBrw.ToolBar.FindName("tbReport");
@@ -523,8 +524,8 @@ namespace Glthuebk3TT80
         public static void ShowBrowseMST(DataTable data, string fields, string title)
         {
 
-            SmLib4.SM.FormBrowse.FormBrowse oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(data.DefaultView, fields);
-            oBrowse.frmBrw.Title = title.Cat_Dau();
+            LorlaNor.SM.FormBrowse.FormBrowse oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(data.DefaultView, fields);
+            oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(title);
             oBrowse.frmBrw.LanguageID = "Glthuebk3TT80_MST";
             oBrowse.frmBrw.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {

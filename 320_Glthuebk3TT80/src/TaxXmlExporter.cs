@@ -6,7 +6,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using SmLib4;
+using LorlaNor;
 using System.Globalization;
 using System.Threading;
 

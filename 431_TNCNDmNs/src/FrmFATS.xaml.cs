@@ -7,7 +7,7 @@ namespace TNCNDmNs
     using DalnoLio;
     using SmDefine;
     using SmErrorLib;
-    using SmLib4;
+    using LorlaNor;
     using SmReport4;
     using SmVcLib4;
     using System;
@@ -392,7 +392,7 @@ namespace TNCNDmNs
                                         // gives 80. A Tag that does not parse leaves that column
                                         // unchanged.
                                         e.Cell.Record.Cells[arrGt[i].Trim()].Value =
-                                            SmLib4.SysFunc.Round(luong_nt * tl_gt / 100, StartUpTrans.M_ROUND_NT);
+                                            LorlaNor.SysFunc.Round(luong_nt * tl_gt / 100, StartUpTrans.M_ROUND_NT);
                                     }
                                 }
                             }
@@ -411,7 +411,7 @@ namespace TNCNDmNs
                                         // luong and rounding to M_ROUND digits. For example,
                                         // 20,000,000 at a rate of 1.5 gives 300,000.
                                         e.Cell.Record.Cells[arrGt[i].Trim()].Value =
-                                            SmLib4.SysFunc.Round(luong * tl_gt / 100, StartUpTrans.M_ROUND);
+                                            LorlaNor.SysFunc.Round(luong * tl_gt / 100, StartUpTrans.M_ROUND);
                                     }
                                 }
                             }
@@ -477,7 +477,7 @@ namespace TNCNDmNs
                     // existing code pass the duplicate check. In Add and Copy mode every existing
                     // code counts as a clash.
                     if (!(FormTrans.currActionTask == ActionTask.Edit)) StartUp.ma_ns_old = "";
-                    if (SmLib4.SysFunc.CheckStringContain(StartUp.sqlTableName, StartUp.SqlTableKey, txtma_ns.Text.Trim(), StartUp.ma_ns_old.Trim()))
+                    if (LorlaNor.SysFunc.CheckStringContain(StartUp.sqlTableName, StartUp.SqlTableKey, txtma_ns.Text.Trim(), StartUp.ma_ns_old.Trim()))
                     {
                         ExMessageBox.Show(1190, "Mã đã có hoặc lồng nhau!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         TabInfo.SelectedIndex = 0;
@@ -661,7 +661,7 @@ namespace TNCNDmNs
                         if (StartUp.DsNS.Tables[0].Columns.Contains("search"))
                         {
                             DataTable tmp = StartUp.DsNS.Tables[0].DefaultView.ToTable();
-                            SmLib4.SysFunc.SetStrSearch(StartUp.sqlTableName, ref tmp);
+                            LorlaNor.SysFunc.SetStrSearch(StartUp.sqlTableName, ref tmp);
                             StartUp.DsNS.Tables[0].DefaultView[0]["search"] = tmp.Rows[0]["search"].ToString().Trim();
                         }
 

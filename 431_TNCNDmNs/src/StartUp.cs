@@ -1,7 +1,7 @@
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor;
+using LorlaNor.SM.FrameBrowse;
 using SmVcLib4;
 using System;
 using System.Data;
@@ -78,12 +78,12 @@ namespace TNCNDmNs
                 oBrowse.F6 += new FrameBrowse.GridKeyUp_F6(oBrowse_F6);
                 oBrowse.F7 += new FrameBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.F8 += new FrameBrowse.GridKeyUp_F8(oBrowse_F8);
-                oBrowse.frmBrw.ToolBar.Cm_Moi += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Moi);
-                oBrowse.frmBrw.ToolBar.Cm_Sua += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Sua);
-                oBrowse.frmBrw.ToolBar.Cm_Xoa += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Xoa);
-                oBrowse.frmBrw.ToolBar.Cm_Copy += new SmLib4.ListToolBar.Execute(ToolBar_Cm_Copy);
-                oBrowse.frmBrw.ToolBar.Cm_In += new SmLib4.ListToolBar.Execute(ToolBar_Cm_In);
-                oBrowse.frmBrw.ToolBar.Cm_DoiMa += new SmLib4.ListToolBar.Execute(ToolBar_Cm_DoiMa);
+                oBrowse.frmBrw.ToolBar.Cm_Moi += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Moi);
+                oBrowse.frmBrw.ToolBar.Cm_Sua += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Sua);
+                oBrowse.frmBrw.ToolBar.Cm_Xoa += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Xoa);
+                oBrowse.frmBrw.ToolBar.Cm_Copy += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Copy);
+                oBrowse.frmBrw.ToolBar.Cm_In += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_In);
+                oBrowse.frmBrw.ToolBar.Cm_DoiMa += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_DoiMa);
 
                 oBrowse.frmBrw.LanguageID = "TNCNDmNs_2";
                 oBrowse.ShowDialog();
@@ -436,7 +436,7 @@ namespace TNCNDmNs
                 DsNS = DataProvider.FillCommand(cmd);
 
                 if (currActionTask == SmDefine.ActionTask.Modify)
-                    titleWindow = DalnoLio.StartupBase.M_LAN.Equals("V") ? SmLib4.SysFunc.Cat_Dau("Thông tin nhân viên") : "Asset information";
+                    titleWindow = DalnoLio.StartupBase.M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau("Thông tin nhân viên") : "Asset information";
                 if (currActionTask == SmDefine.ActionTask.Copy)
                 {
                     // A copy always belongs to the user's own unit, whichever unit the source came
@@ -451,7 +451,7 @@ namespace TNCNDmNs
                         // Nếu khóa nhất tại dmdm = 2: cho phép tự tăng mã ns 
                         if (DalnoLio.StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + sqlTableName + "' and  increase_type = 2").Length > 0)
                         {
-                            string increaseMaNs = SmLib4.SysFunc.IncreaseCode(currSqlTableKey, SqlTableKey, "dmns");
+                            string increaseMaNs = LorlaNor.SysFunc.IncreaseCode(currSqlTableKey, SqlTableKey, "dmns");
 
                             if (!String.IsNullOrEmpty(increaseMaNs) && increaseMaNs.Length <= DalnoLio.StartupBase.SysObj.GetDatabaseFieldLength("ma_ns"))
                                 DsNS.Tables[0].Rows[0][SqlTableKey] = increaseMaNs;

@@ -9,8 +9,8 @@ using System.Data;
 using System.Data.SqlClient;
 using SmDefine;
 using Infragistics.Windows.DataPresenter;
-using SmLib4;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor;
+using LorlaNor.SM.FrameBrowse;
 using ZalsaNex;
 using DalnoLio;
 

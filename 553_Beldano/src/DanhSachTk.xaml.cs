@@ -2,7 +2,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SysLib;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -44,6 +44,41 @@ namespace Beldano
                   }
                   catch (System.Exception) { }
               }));
+        }
+
+        private void DanhSachTk_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (strAccounts.Trim() != string.Empty)
+            {
+                // Preselects the codes passed in before the form shows; each code is matched after
+                // trimming, so "111, 112" works, and a code with no matching account is ignored.
+                arrAccount = strAccounts.Trim().Split(',');
+                for (int i = 0; i < arrAccount.Count(); i++)
+                {
+                    bool check = false;
+                    for (int id = 0; id < Accounts.Count && !check; id++)
+                    {
+                        if (Accounts[id].tk.Trim() == arrAccount[i].Trim())
+                        {
+                            Accounts[id].IsChecked = true;
+                            // Ticks the whole subtree first, then walks up so every ancestor is
+                            // recomputed as checked, unchecked or partial.
+                            IsChecked_Tk_con(Accounts[id].tk, true);
+                            IsChecked_Tk_me(Accounts[id].tk_me);
+                            check = true;
+                        }
+                    }
+                }
+            }
+            if (GrdDsTk.Records.Count > 0)
+            {
+                GrdDsTk.ActiveRecord = GrdDsTk.Records[0] as DataRecord;
+                GrdDsTk.Focus();
+            }
+
+            // Only one name column is shown: when the language is "V" the second name is hidden,
+            // otherwise the first.
+            GrdDsTk.FieldLayouts[0].Fields[StartupBase.M_LAN.Equals("V") ? "ten_tk2" : "ten_tk"].Visibility = System.Windows.Visibility.Collapsed;
         }
 
         /// <summary>

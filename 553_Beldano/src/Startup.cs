@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System.Data;
 using System.Data.SqlClient;
 using SmErrorLib;
@@ -26,7 +26,7 @@ namespace Beldano
         public static FrmFilter _Form;
         public static frmCheck _Formcheck;
         private static DataTable loccontext;
-        private static SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic();
+        private static LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic();
 
         private void show()
         {

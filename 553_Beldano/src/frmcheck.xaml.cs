@@ -10,9 +10,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xaml;
 using System.Collections;
-using CDTLib;
 using System.Data.Common;
-using SmLib4;
+using LorlaNor;
 using System.Windows.Markup;
 using System.Data.SqlClient;
 

@@ -10,7 +10,7 @@ using System.Windows.Threading;
 using DalnoLio;
 using SysLib;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 
 namespace Beldano
 {

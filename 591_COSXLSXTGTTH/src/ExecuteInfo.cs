@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace COSXLSX.TGTTH
 {

@@ -1,6 +1,6 @@
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Linq;
 using System.Windows;
@@ -709,7 +709,7 @@ namespace COSXLSX.TGTTH
 
         public string GetNewSoct(string ma_qs)
         {
-            DataTable dt = SmLib4.SysFunc.GetNewSoct(ma_qs);
+            DataTable dt = LorlaNor.SysFunc.GetNewSoct(ma_qs);
             if (dt.Rows.Count > 0)
             {
                 DataRow row = dt.Rows[0];

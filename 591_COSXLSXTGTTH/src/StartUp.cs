@@ -7,12 +7,13 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 
-using SmLib4;
+using LorlaNor;
 using SmDefine;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor.SM.FormBrowse1;
 using DalnoLio;
 using COSXLSX.TGTTH;
 using System.Windows.Controls;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace COSXLSX.TGTTH
 {
@@ -21,7 +22,7 @@ namespace COSXLSX.TGTTH
     /// setup, then opens the grid and wires the view, edit, add, copy, delete and execute keys. All
     /// shared state lives in static fields.
     /// </summary>
-    class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         public static string TableName = "cosxlsx-dmtgthct";
         public static ActionTask currActionTask = ActionTask.None;

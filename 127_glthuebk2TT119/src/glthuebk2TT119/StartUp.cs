@@ -11,12 +11,13 @@ using Infragistics.Windows.Editors;
 using Microsoft.Win32;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmReport4;
 using SysLib.SysUtil;
-using Ex = SmLib4.SysFunc;
+using Ex = LorlaNor.SysFunc;
 using Sys = DalnoLio.Sys;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace glthuebk2TT119
 {
@@ -234,9 +235,9 @@ namespace glthuebk2TT119
                 // rebuilt from it before rebinding.
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                 oBrowse.DataGrid.FieldLayouts.Clear();
-                var fl = (oBrowse.DataGrid as BasicGridView).CreateFieldLayout(fieldbrowse, data);
+                var fl = Ex.CreateFieldLayout(oBrowse.DataGrid as BasicGridView, fieldbrowse, data);
                 oBrowse.DataGrid.FieldLayouts.Add(fl);
-                (oBrowse.DataGrid as BasicGridView).CreateSumFieldList(fieldbrowse);
+                Ex.CreateSumFieldList(oBrowse.DataGrid as BasicGridView, fieldbrowse);
                 data.DefaultView.RowFilter = "thong_tu LIKE '%119%'";
                 oBrowse.frmBrw.oBrowse.DataSource = data.DefaultView;
                 oBrowse.SetActiveRecord();

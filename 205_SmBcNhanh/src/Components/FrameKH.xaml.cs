@@ -6,10 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DalnoLio;
-using DalnoLio.Commands;
-using DalnoLio.Converter;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 #endregion
@@ -131,7 +129,7 @@ namespace SmBcNhanh.Components
         {
             // Both combos share this handler. It shows one date when the period starts and ends on
             // the same day, otherwise both ends, as dd-MM-yyyy.
-            var date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
+            (DateTime beginDate, DateTime endDate) date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
             if (date.beginDate == date.endDate)
                 txtNgay.Text = $"({date.beginDate:dd-MM-yyyy})";
             else
@@ -184,7 +182,7 @@ namespace SmBcNhanh.Components
             // typed here.
             if (ph == null) return;
 
-            var date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
+            (DateTime beginDate, DateTime endDate) date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
 
             string ma_kh = ph["ma_kh"].ToString().Trim();
             string ten = Info[StartupBase.IsVie ? "ten" : "ten2"].ToString().Trim();
@@ -192,7 +190,7 @@ namespace SmBcNhanh.Components
             switch (Filter.Baocao)
             {
                 case "ELDELOR1_2":
-                    var f1 = new Dkloc.FrmELDELOR1Loc { Title = ten.Cat_Dau() };
+                    var f1 = new Dkloc.FrmELDELOR1Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f1.txtNgay_ct1.Value = date.beginDate;
                     f1.txtNgay_ct2.Value = date.endDate;
                     f1.txtMa_kh.Text = ma_kh;
@@ -201,7 +199,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "SOHD11":
-                    var f2 = new Dkloc.FrmSOHD11Loc { Title = ten.Cat_Dau() };
+                    var f2 = new Dkloc.FrmSOHD11Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f2.txtNgay_ct1.Value = date.beginDate;
                     f2.txtNgay_ct2.Value = date.endDate;
                     // SOHD11 and COHDTH43 also take the period end as TxtHan_gd, while ARTTBK1 and
@@ -213,7 +211,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "COHDTH43":
-                    var f2A = new Dkloc.FrmCOHDTH43Loc { Title = ten.Cat_Dau() };
+                    var f2A = new Dkloc.FrmCOHDTH43Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f2A.txtNgay_ct1.Value = date.beginDate;
                     f2A.txtNgay_ct2.Value = date.endDate;
                     f2A.TxtHan_gd.Value = date.endDate;
@@ -223,7 +221,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "ARTTBK1":
-                    var f3 = new Dkloc.FrmARTTBK1Loc { Title = ten.Cat_Dau() };
+                    var f3 = new Dkloc.FrmARTTBK1Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f3.txtNgay_ct1.Value = date.beginDate;
                     f3.txtNgay_ct2.Value = date.endDate;
                     f3.txtNgay_bc.Value = date.endDate;
@@ -233,7 +231,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "ARTTBK2":
-                    var f4 = new Dkloc.FrmARTTBK2Loc { Title = ten.Cat_Dau() };
+                    var f4 = new Dkloc.FrmARTTBK2Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f4.txtNgay_ct1.Value = date.beginDate;
                     f4.txtNgay_ct2.Value = date.endDate;
                     f4.txtNgay_bc.Value = date.endDate;
@@ -249,7 +247,7 @@ namespace SmBcNhanh.Components
             DataRowView ph = Owner.PhItem;
             if (ph == null) return;
 
-            var date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
+            (DateTime beginDate, DateTime endDate) date = DataHelper.GetDkNgay(Filter.Baocao, Filter.Ngay);
 
             // Same rules as ViewDkLocDmkh. The partner code still comes from the ma_kh column.
             string ma_kh = ph["ma_kh"].ToString().Trim();
@@ -258,7 +256,7 @@ namespace SmBcNhanh.Components
             switch (Filter.Baocao)
             {
                 case "POBK1_2":
-                    var f1 = new Dkloc.FrmPOBK1Loc { Title = ten.Cat_Dau() };
+                    var f1 = new Dkloc.FrmPOBK1Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f1.txtNgay_ct1.Value = date.beginDate;
                     f1.txtNgay_ct2.Value = date.endDate;
                     f1.txtMa_kh.Text = ma_kh;
@@ -267,7 +265,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "POBKHDM":
-                    var f2 = new Dkloc.FrmPOBKHDMLoc { Title = ten.Cat_Dau() };
+                    var f2 = new Dkloc.FrmPOBKHDMLoc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f2.txtNgay_ct1.Value = date.beginDate;
                     f2.txtNgay_ct2.Value = date.endDate;
                     f2.TxtHan_gd.Value = date.endDate;
@@ -277,7 +275,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "COHDMTH43":
-                    var f2A = new Dkloc.FrmCOHDMTH43Loc { Title = ten.Cat_Dau() };
+                    var f2A = new Dkloc.FrmCOHDMTH43Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     // This dialog takes the period in txtNgay_dh1 and txtNgay_dh2 instead of the
                     // txtNgay_ct pair.
                     f2A.txtNgay_dh1.Value = date.beginDate;
@@ -289,7 +287,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "APTTBK1":
-                    var f3 = new Dkloc.FrmAPTTBK1Loc { Title = ten.Cat_Dau() };
+                    var f3 = new Dkloc.FrmAPTTBK1Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f3.txtNgay_ct1.Value = date.beginDate;
                     f3.txtNgay_ct2.Value = date.endDate;
                     f3.txtMa_kh.Text = ma_kh;
@@ -298,7 +296,7 @@ namespace SmBcNhanh.Components
                     break;
 
                 case "APTTBK2":
-                    var f4 = new Dkloc.FrmAPTTBK2Loc { Title = ten.Cat_Dau() };
+                    var f4 = new Dkloc.FrmAPTTBK2Loc { Title = LorlaNor.SysFunc.Cat_Dau(ten) };
                     f4.txtNgay_ct1.Value = date.beginDate;
                     f4.txtNgay_ct2.Value = date.endDate;
                     f4.txtMa_kh.Text = ma_kh;

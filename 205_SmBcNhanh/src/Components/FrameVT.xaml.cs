@@ -8,7 +8,7 @@ namespace SmBcNhanh.Components
     using Infragistics.Windows.DataPresenter;
     using System.Windows.Input;
     using Dkloc = SmBcNhanh.Dkloc;
-    using SmLib4;
+    using LorlaNor;
     using SmErrorLib;
 
     public partial class FrameVT : GridLayout, IFrameComponent
@@ -74,9 +74,9 @@ namespace SmBcNhanh.Components
                 if (brwCt.FieldLayouts.Count == 0 || brwCt.FieldLayouts[0].Fields.Count == 0)
                 {
                     var vBrowse = Info[StartupBase.IsVie ? "vbrowse" : "ebrowse"].ToString().Trim();
-                    var fl = SmLib4.SysFunc.CreateFieldLayout(brwCt, vBrowse, tbl);
+                    var fl = LorlaNor.SysFunc.CreateFieldLayout(brwCt, vBrowse, tbl);
                     brwCt.FieldLayouts.Add(fl);
-                    SmLib4.SysFunc.CreateSumFieldList(brwCt, vBrowse);
+                    LorlaNor.SysFunc.CreateSumFieldList(brwCt, vBrowse);
                 }
                 brwCt.DataSource = tbl.DefaultView;
 

@@ -13,9 +13,10 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Microsoft.Win32;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace SmBcNhanh.Components
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using SmLib4.Context;
 using SmReport4;
 using SmErrorLib;
 using DalnoLio;

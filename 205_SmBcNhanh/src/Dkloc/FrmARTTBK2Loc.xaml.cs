@@ -72,7 +72,7 @@ namespace SmBcNhanh.Dkloc
             // already in the box. A null RowResult sets the label to empty instead of keeping old
             // text. IsVie picks ten_kh or ten_kh2.
             this.txtMa_kh.SearchInit();
-            this.lblNameCustomer.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[base.IsVie ? "ten_kh" : "ten_kh2"].ToString();
+            this.lblNameCustomer.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[IsVie ? "ten_kh" : "ten_kh2"].ToString();
             // Reset to "0" on every load, so whatever this box held before is not kept.
             this.txtInHDdatattoan.Value = "0";
             // The report date starts equal to the end of the date range. It is copied only here,

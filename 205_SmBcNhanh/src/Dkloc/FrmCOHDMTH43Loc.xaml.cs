@@ -1,6 +1,5 @@
 using System.Windows;
-using SmLib4;
-using SmLib4.Context;
+using LorlaNor;
 using SmReport4;
 using DalnoLio;
 using SmErrorLib;

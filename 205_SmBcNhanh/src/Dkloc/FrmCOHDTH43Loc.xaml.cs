@@ -96,9 +96,9 @@ namespace SmBcNhanh.Dkloc
             this.txtMa_vt.SearchInit();
             // A null RowResult clears the label. IsVie picks the name column: ten_kh, ten_kho or
             // ten_vt, or the same name ending in 2.
-            this.lblTenKhach.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[base.IsVie ? "ten_kh" : "ten_kh2"].ToString();
-            this.lblTenKho.Text = (this.txtMa_kho.RowResult == null) ? "" : this.txtMa_kho.RowResult[base.IsVie ? "ten_kho" : "ten_kho2"].ToString();
-            this.lblTenvt.Text = (this.txtMa_vt.RowResult == null) ? "" : this.txtMa_vt.RowResult[base.IsVie ? "ten_vt" : "ten_vt2"].ToString();
+            this.lblTenKhach.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[IsVie ? "ten_kh" : "ten_kh2"].ToString();
+            this.lblTenKho.Text = (this.txtMa_kho.RowResult == null) ? "" : this.txtMa_kho.RowResult[IsVie ? "ten_kho" : "ten_kho2"].ToString();
+            this.lblTenvt.Text = (this.txtMa_vt.RowResult == null) ? "" : this.txtMa_vt.RowResult[IsVie ? "ten_vt" : "ten_vt2"].ToString();
             // Focus opens on the first date so the range can be typed straight away.
             this.txtNgay_ct1.Focus();
             // GridSearch is made read-only on every load.

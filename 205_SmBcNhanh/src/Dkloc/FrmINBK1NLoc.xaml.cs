@@ -1,7 +1,6 @@
 using System.Windows;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.Context;
+using LorlaNor;
 using SmReport4;
 using DalnoLio;
 

@@ -86,9 +86,9 @@ namespace SmBcNhanh.Dkloc
             this.txtMa_vt.SearchInit();
             // A null RowResult gives an empty name instead of throwing. IsVie chooses between the
             // ten_kh, ten_kho and ten_vt columns and their "2" counterparts.
-            this.lblTenKhach.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[base.IsVie ? "ten_kh" : "ten_kh2"].ToString();
-            this.lblTenKho.Text = (this.txtMa_kho.RowResult == null) ? "" : this.txtMa_kho.RowResult[base.IsVie ? "ten_kho" : "ten_kho2"].ToString();
-            this.lblTenVT.Text = (this.txtMa_vt.RowResult == null) ? "" : this.txtMa_vt.RowResult[base.IsVie ? "ten_vt" : "ten_vt2"].ToString();
+            this.lblTenKhach.Text = (this.txtMa_kh.RowResult == null) ? "" : this.txtMa_kh.RowResult[IsVie ? "ten_kh" : "ten_kh2"].ToString();
+            this.lblTenKho.Text = (this.txtMa_kho.RowResult == null) ? "" : this.txtMa_kho.RowResult[IsVie ? "ten_kho" : "ten_kho2"].ToString();
+            this.lblTenVT.Text = (this.txtMa_vt.RowResult == null) ? "" : this.txtMa_vt.RowResult[IsVie ? "ten_vt" : "ten_vt2"].ToString();
             // Focus starts on the first date of the range.
             this.txtNgay_ct1.Focus();
             this.GridSearch.SetReadonly(true);
