@@ -26,6 +26,12 @@ namespace DalnoLio
             return Math.Round(value / factor, MidpointRounding.AwayFromZero) * factor;
         }
 
+        /// <summary>The value as a bool, as Sys.Data.ToBool reads it.</summary>
+        public static bool ToBool(this object value)
+        {
+            return Sys.Data.ToBool(value);
+        }
+
         /// <summary>The MD5 of the text's UTF-8 bytes, in lower-case hex.</summary>
         public static string GetMd5Hash(this string str)
         {

@@ -47,6 +47,11 @@ namespace DalnoLio
         public bool IsCancel { get; set; }
 
         /// <summary>
+        /// Set by the caller when the window only shows its data.
+        /// </summary>
+        public bool IsReadOnly { get; set; }
+
+        /// <summary>
         /// When true, the application's main window is brought back to the front after this one
         /// closes.
         /// </summary>

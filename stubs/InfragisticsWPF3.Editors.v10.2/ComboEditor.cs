@@ -95,6 +95,7 @@ namespace Infragistics.Windows.Editors
     }
 
     // A list for one or more combo editors: Items, or ItemsSource when it is set.
+    [System.Windows.Markup.ContentProperty("Items")]
     public class ComboBoxItemsProvider : DependencyObject
     {
         private readonly ObservableCollection<object> items = new ObservableCollection<object>();

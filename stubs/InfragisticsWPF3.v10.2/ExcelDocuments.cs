@@ -41,8 +41,10 @@ namespace Infragistics.Documents.Excel
 
         public static Workbook Load(string fileName) { throw NoFileIO(); }
         public static Workbook Load(Stream stream) { throw NoFileIO(); }
+        public static Workbook Load(string fileName, object loadOptions) { throw NoFileIO(); }
         public void Save(string fileName) { throw NoFileIO(); }
         public void Save(Stream stream) { throw NoFileIO(); }
+        public void Save(string fileName, object saveOptions) { throw NoFileIO(); }
 
         private static Exception NoFileIO()
         {
