@@ -242,5 +242,19 @@ namespace Tests
             Assert.Null(StartupBase.SysObj);
             Assert.Equal("", Sys.Var.M_EXPORT_SIGN);
         }
+
+        [Fact]
+        public void XmlTransTakesTheFirstChildAsTheRowShapeAndSkipsOtherChildren()
+        {
+            DataTable t = XmlTrans.DataTableDeserialize(System.Xml.Linq.XElement.Parse(
+                "<AppCode><Data><Id>1</Id><Name>a</Name></Data><CertNo>AppCode</CertNo><Data><Id>2</Id></Data></AppCode>"));
+            Assert.Equal(2, t.Columns.Count);
+            Assert.Equal(typeof(string), t.Columns["Id"].DataType);
+            Assert.Equal(2, t.Rows.Count);
+            Assert.Equal("a", t.Rows[0]["Name"]);
+            Assert.Equal("2", t.Rows[1]["Id"]);
+            Assert.Equal(DBNull.Value, t.Rows[1]["Name"]);
+            Assert.Equal(0, XmlTrans.DataTableDeserialize(System.Xml.Linq.XElement.Parse("<AppCode/>")).Columns.Count);
+        }
     }
 }

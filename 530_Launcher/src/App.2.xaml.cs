@@ -46,7 +46,7 @@ namespace Launcher
                         _StopRun = Convert.ToString(r[StringResources.Get(2245)]).Trim();
                 }
                 _TimeTable = null;
-                if (StartupBase.IsSqlServer)
+                if (IsDbAzure)
                     _Cmd.CommandText = string.Format(StringResources.Get(5568), DateTime.Now, StringResources.Get(1858));
                 else
                     _Cmd.CommandText = StringResources.Get(5655);
@@ -57,7 +57,7 @@ namespace Launcher
                     // branch is inverted relative to the one above.
                     if (_Ds.Tables.Count == 0)
                     {
-                        if (!StartupBase.IsSqlServer)
+                        if (!IsDbAzure)
                             _Cmd.CommandText = string.Format(StringResources.Get(5568), DateTime.Now, StringResources.Get(1858));
                         else
                             _Cmd.CommandText = StringResources.Get(5655);
@@ -147,8 +147,8 @@ namespace Launcher
                             ClientName = Convert.ToString(_RegInfo.Rows[0][StringResources.Get(5987)]);
                             ClientCode = Convert.ToString(_RegInfo.Rows[2][StringResources.Get(5987)]);
                             CachedTable = _RegInfo;
-                            StartupBase.Properties[StringResources.Get(6109)] = Convert.ToString(_RegInfo.Rows[1][StringResources.Get(5987)]);
-                            StartupBase.Properties[StringResources.Get(6128)] = Convert.ToString(_RegInfo.Rows[5][StringResources.Get(5987)]);
+                            Sys.App.Properties[StringResources.Get(6109)] = Convert.ToString(_RegInfo.Rows[1][StringResources.Get(5987)]);
+                            Sys.App.Properties[StringResources.Get(6128)] = Convert.ToString(_RegInfo.Rows[5][StringResources.Get(5987)]);
                         }
                         else StartupBase.SysObj.RegInfo = null;
                     }

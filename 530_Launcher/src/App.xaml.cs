@@ -157,7 +157,7 @@ namespace Launcher
             {
                 if (SplashView.Databases.Rows.Count > 0)
                 {
-                    JalroTra.StartupBase.SysObj.ModuleInfo((SplashView.DatabaseList.SelectedItem as DataRowView)["mahang"].ToString(), (SplashView.DatabaseList.SelectedItem as DataRowView)["maphienban"].ToString(), (SplashView.DatabaseList.SelectedItem as DataRowView)["malop"].ToString());
+                    JalroTra.StartupBase.SysObj.ChangeDmdvcs((SplashView.DatabaseList.SelectedItem as DataRowView)["mahang"].ToString(), (SplashView.DatabaseList.SelectedItem as DataRowView)["maphienban"].ToString(), (SplashView.DatabaseList.SelectedItem as DataRowView)["malop"].ToString());
                     Global.DataClassLib(Global.Path(), "\\SmConfig\\SmSavePrtScr.Sm", JalroTra.StartupBase.SysObj.M_ma_dvcs);
                 }
                 Launcher.MainWindow.CheckPath("");

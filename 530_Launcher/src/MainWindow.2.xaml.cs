@@ -145,7 +145,7 @@ namespace Launcher
                         {
                             Context.txtCommand.Text = rin[JalroTra.StartupBase.t("AppDir")].ToString();
                             UpdateCommandState();
-                            Context.txtCommand.IsDropDownOpen = false;
+                            Context.txtCommand.IsShowGrid = false;
                             return;
                         }
                     }
@@ -154,7 +154,7 @@ namespace Launcher
 
             Context.txtCommand.Text = hfData[0][JalroTra.StartupBase.t("AppDir")].ToString();
             UpdateCommandState();
-            Context.txtCommand.IsDropDownOpen = false;
+            Context.txtCommand.IsShowGrid = false;
         }
 
         private void ResetHelper()
@@ -210,9 +210,9 @@ namespace Launcher
 
         public void LaunchApp(string appName)
         {
-            // The setting must be read before SettingTable is checked, because the check uses that
-            // table.
-            JalroTra.StartupBase.SysObj.ReadSetting(JalroTra.StartupBase.t("com_Section"), JalroTra.StartupBase.t("com_LaunchExe"));
+            // The launch is logged (title, program) as every other program start is; 663's copy of
+            // this method logs the same pair before the same check.
+            JalroTra.StartupBase.SysObj.WriteLog(JalroTra.StartupBase.t("com_Section"), JalroTra.StartupBase.t("com_LaunchExe"));
             DataTable settings = JalroTra.StartupBase.SysObj.SettingTable;
             if (settings != null && settings.Rows[12][1].ToString().ToLower() == JalroTra.StartupBase.t("com_Yes"))
             {
@@ -223,7 +223,7 @@ namespace Launcher
             }
             else
             {
-                System.Windows.MessageBoxResult result = JalroTra.StartupBase.M_AlertWin(-501, JalroTra.StartupBase.t("com_NotUse"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                System.Windows.MessageBoxResult result = JalroTra.ExMessageBox.Show(-501, JalroTra.StartupBase.t("com_NotUse"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
     }

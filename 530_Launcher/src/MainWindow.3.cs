@@ -110,9 +110,10 @@ namespace Launcher {
                 case Key.F2:
                     break;
                 case Key.F3:
-                    // Plain F3 logs the entry and starts the login program. Ctrl+F3 exits the
-                    // system first, then launches the login skip. Any other modifier launches the
-                    // login skip without exiting.
+                    // Plain F3 logs the entry and starts the login program. Ctrl+F3 first reloads
+                    // the session's units, commands and rights (UpdateInfo, as 646's Ctrl+F3 does),
+                    // then launches the login skip. Any other modifier launches the login skip
+                    // without reloading.
                     if (Keyboard.Modifiers == ModifierKeys.None)
                     {
                         JalroTra.StartupBase.SysObj.WriteLog("Login", "Sm.Windows.Login.exe");
@@ -121,7 +122,7 @@ namespace Launcher {
                     else
                     {
                         if (Keyboard.Modifiers == ModifierKeys.Control)
-                            JalroTra.StartupBase.SysObj.ExitSystem();
+                            JalroTra.StartupBase.SysObj.UpdateInfo();
                         C3Launch.Current.LauncLoginSkip("SmLogin.exe", JalroTra.StartupBase.M_LAN);
                     }
                     break;
@@ -180,7 +181,7 @@ namespace Launcher {
         private void ListBox_MouseDoubleClick_1(object sender, MouseButtonEventArgs e) {
             // A double-click on empty space or the scrollbar is ignored, so a previously selected
             // item is not reopened.
-            if ((e.OriginalSource as DependencyObject).FindParent(typeof(ListBoxItem), true) == null)
+            if (Infragistics.Windows.Utilities.GetAncestorFromType(e.OriginalSource as DependencyObject, typeof(ListBoxItem), true) == null)
                 return;
 
             ListBox _lstb = sender as ListBox;

@@ -37,7 +37,7 @@ namespace Launcher
             {
                 return;
             }
-            StartupBase.SysObj.ShowSplash(argLabelName, argLabelVer);
+            StartupBase.SysObj.StartProcess(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, argLabelName, argLabelVer);
         }
 
         private void RefreshView()

@@ -123,7 +123,7 @@ namespace Launcher
 
         public Menu BuildMenu()
         {
-            DataTable _dt = StartupBase.SysObj.SysMenu;
+            DataTable _dt = StartupBase.SysObj.GetRegInfo();
 
             Title = StartupBase.M_LAN == DB.KOR ?
                 StartupApplication.ClientName
