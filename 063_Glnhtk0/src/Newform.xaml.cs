@@ -105,7 +105,7 @@ namespace Glnhtk0
             if (CheckValid())
             {
                 saveNewForm();
-                StartUp.currActionTask = ActionTask.Undefined;
+                StartUp.currActionTask = ActionTask.None;
                 this.Close();
             }
         }
@@ -187,7 +187,7 @@ namespace Glnhtk0
         /// </summary>
         private void FormList_Closed(object sender, EventArgs e)
         {
-            StartUp.currActionTask = ActionTask.Undefined;
+            StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)

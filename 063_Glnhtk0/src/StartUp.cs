@@ -44,7 +44,7 @@ namespace Glnhtk0
         /// Xem and Sua act only while this is Undefined, so a second entry form cannot open.
         /// newForm sets it back to Undefined when it closes.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.Undefined;
+        public static ActionTask currActionTask = ActionTask.None;
 
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
@@ -113,7 +113,7 @@ namespace Glnhtk0
         private void Xem()
         {
             // Needs a selected row and no entry form already open.
-            if (!(currActionTask == ActionTask.Undefined && oBrowse.ActiveRecord != null)) return;
+            if (!(currActionTask == ActionTask.None && oBrowse.ActiveRecord != null)) return;
 
             currActionTask = ActionTask.View;
 
@@ -138,9 +138,9 @@ namespace Glnhtk0
 
         private void Sua()
         {
-            if (!(currActionTask == ActionTask.Undefined && oBrowse.ActiveRecord != null)) return;
+            if (!(currActionTask == ActionTask.None && oBrowse.ActiveRecord != null)) return;
 
-            currActionTask = ActionTask.Update;
+            currActionTask = ActionTask.Edit;
 
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
 
@@ -191,7 +191,7 @@ namespace Glnhtk0
 
                 switch (Mode)
                 {
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         {
                             try
                             {
@@ -224,7 +224,7 @@ namespace Glnhtk0
                     MessageBoxButton.OK, 
                     MessageBoxImage.Asterisk);
 
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
             }
 
             // After a successful save, LastEditRow is the first row of newDataTable, so this
@@ -265,7 +265,7 @@ namespace Glnhtk0
                     MessageBoxImage.Asterisk);
 
                 // Reset so that the next F2 or F3 is not blocked.
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
             }
         }
 

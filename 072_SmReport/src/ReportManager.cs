@@ -13,7 +13,7 @@ using SysLib;
 using SmErrorLib;
 using SmVoucherLib;
 using JalroTra;
-using SmReport.Properties;
+using Sql = JalroTra.Sql;
 using System.Security;
 using System.Data.SqlClient;
 

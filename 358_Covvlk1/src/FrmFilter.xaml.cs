@@ -9,9 +9,7 @@ using System.Windows.Controls;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using SmReport;
-using SmReport.SimpleReport;
 using SmErrorLib;
-using JalroTra.Report;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor;
 

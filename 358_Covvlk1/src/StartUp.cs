@@ -12,8 +12,6 @@ using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using SysLib;
 using SmErrorLib;
-using JalroTra.Control;
-using JalroTra.Report;
 using System.Windows.Controls;
 
 using SmReport;

@@ -11,7 +11,6 @@ namespace Cophibk1
     using LorlaNor;
     using JalroTra;
     using SmReport;
-    using SYS.WCF;
 
     public partial class FrmFilter
     {

@@ -14,7 +14,6 @@ namespace Cophibk1
     using LorlaNor;
     using LorlaNor.SM.FormBrowse;
     using SmReport;
-    using SYS.WCF;
     
     public class StartUp : StartupBase
     {

@@ -9,8 +9,6 @@ using JalroTra;
 using LorlaNor;
 using Infragistics.Windows.DataPresenter.Events;
 using LorlaNor.SM.FormBrowse;
-using JalroTra.PrintGrid;
-using JalroTra.PrintGrid.Helpers;
 using SmErrorLib;
 
 namespace INTH2N

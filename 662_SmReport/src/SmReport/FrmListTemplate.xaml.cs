@@ -208,7 +208,7 @@ namespace SmReport
                     // path are not opened.
                     if (string.IsNullOrEmpty(_row.id))
                         return;
-                    DataTable rs = ReportLib.GetTemplateBC(JalroTra.StartupBase.SysObj, _row.id, _row.value);
+                    ReportLib.GetTemplateBC(JalroTra.StartupBase.SysObj, _row.id, _row.value);
                     if (File.Exists(_row.value))
                         ((ClsReport)ReportManager.ReportObj).ViewDesignReport(_row.value, _row.id, ReportManager.DataSetReport, false, true, _row._l);
                     else
@@ -392,7 +392,7 @@ namespace SmReport
                         {
                             if (!string.IsNullOrEmpty(_row.id))
                             {
-                                DataTable rs = ReportLib.GetTemplateBC(JalroTra.StartupBase.SysObj, _row.id, _row.value);
+                                ReportLib.GetTemplateBC(JalroTra.StartupBase.SysObj, _row.id, _row.value);
                             }
                         }
 

@@ -12,6 +12,7 @@ using DevExpress.XtraReports.UI;
 using StartupBase = JalroTra.StartupBase;
 using LorlaNor;
 using SysLib;
+using Sql = JalroTra.Sql;
 using SmErrorLib;
 using System.Security.Cryptography;
 using DevExpress.Data.Filtering;

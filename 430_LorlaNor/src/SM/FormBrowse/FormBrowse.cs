@@ -122,6 +122,11 @@ namespace LorlaNor.SM.FormBrowse
 
 		public bool VisibleMaNt0 { get => visibleMaNt0; set => visibleMaNt0 = value; }
 
+		/// <summary>
+		/// The SysObject a report hands to its browse list.
+		/// </summary>
+		public SysLib.SysObject SysObject { get; set; }
+
 		public event Form_Loaded FormBrowse_Loaded;
 
 		public event GridKeyUp_Esc Esc;
