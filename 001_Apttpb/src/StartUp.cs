@@ -7,7 +7,6 @@ using System.Windows;
 
 using Infragistics.Windows.DataPresenter;
 
-using Sm.Reports.Data;
 using JalroTra;
 using LorlaNor;
 using SysLib;
@@ -125,6 +124,40 @@ namespace Apttpb
 
                 Pb_tt("", loc);
             }
+        }
+
+        /// <summary>
+        /// The allocation procedures (load, check, F3, F8, auto, delete) that a caller giving no
+        /// list of its own uses; 441_Inctpng and 506_Poctpn3 set the same list.
+        /// </summary>
+        private static readonly string[] DefaultProcedure = "Apttpb;ApttpbModify;ApttpbF3;ApttpbF8;ApttpbAuto;ApttpbDel".Split(';');
+
+        /// <summary>
+        /// Allocates one saved voucher to the invoices, for the modules that name the voucher by
+        /// Arttpb's LocPhanbo (its stt_rec, unit, supplier, account, currency and date range) and
+        /// set no procedure list: the standard list is used, the currency is the voucher's, and the
+        /// view opens as a dialog as for Pb_tt.
+        /// </summary>
+        public static void Pb_hd(Arttpb.LocPhanbo loc)
+        {
+            Procedure = DefaultProcedure;
+            Ma_nt = loc.Ma_nt ?? "";
+            new StartUp().Pb_tt(loc.Stt_rec, new LocInfo(loc));
+        }
+
+        /// <summary>
+        /// A LocPhanbo read as the IPhanbo filter of Pb_tt.
+        /// </summary>
+        private sealed class LocInfo : IPhanbo
+        {
+            private readonly Arttpb.LocPhanbo loc;
+            public LocInfo(Arttpb.LocPhanbo loc) { this.loc = loc; }
+            public object M_NGAY_CT1 { get { return loc.Ngay_ct1; } set { loc.Ngay_ct1 = (DateTime)value; } }
+            public object M_NGAY_CT2 { get { return loc.Ngay_ct2; } set { loc.Ngay_ct2 = (DateTime)value; } }
+            public object M_TK { get { return loc.Tk; } set { loc.Tk = value; } }
+            public string Ma_kh { get { return loc.Ma_kh; } set { loc.Ma_kh = value; } }
+            public string Ma_Dvcs { get { return loc.Ma_dvcs; } set { loc.Ma_dvcs = value; } }
+            public string TitleView { get { return loc.TitleView; } set { loc.TitleView = value; } }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Microsoft.Win32;
-using Sm.Report;
 using JalroTra;
 using SmErrorLib;
 using LorlaNor;

@@ -30,12 +30,14 @@ namespace Arttpb
 
 
     /// <summary>
-    /// How payments are allocated: by invoice or by due date.
+    /// How payments are allocated: by invoice or by due date. HoaDon and ThanhToan, the names
+    /// ArttpbView uses, are the same two values.
     /// </summary>
     public enum LoaiPb
     {
         Hoa_don,
-        Han_tt
+        Han_tt,
+        HoaDon = Hoa_don, ThanhToan = Han_tt
     }
 
 }

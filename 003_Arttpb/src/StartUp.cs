@@ -97,6 +97,25 @@ namespace Arttpb
             Pb_tt("", loc);
 		}
 
+        /// <summary>
+        /// The allocation procedures (load, check, F3, F8, auto, delete) that a caller giving no
+        /// list of its own uses; 398_INSocthda sets the same list.
+        /// </summary>
+        private static readonly string[] DefaultProcedure = "Arttpb;ArttpbModify;ArttpbF3;ArttpbF8;ArttpbAuto;ArttpbDel".Split(';');
+
+        /// <summary>
+        /// Allocates the payment of one saved voucher, for the modules that name the voucher by a
+        /// LocPhanbo (its stt_rec, unit, customer, account, currency and date range) and set no
+        /// procedure list: the standard list is used, the currency is the voucher's, and the view
+        /// opens as a dialog as for the instance Pb_tt.
+        /// </summary>
+        public static void Pb_tt(LocPhanbo loc)
+        {
+            Procedure = DefaultProcedure;
+            Ma_nt = loc.Ma_nt ?? "";
+            new StartUp().Pb_tt(loc.Stt_rec, loc);
+        }
+
         private ArttpbView view = null;
         /// <summary>
         /// An empty stt_rec means a filter run from ArttpbLoc, which supplies the payment account;

@@ -2,7 +2,11 @@ using System;
 
 namespace Arttpb
 {
-	public class LocPhanbo
+	/// <summary>
+	/// The voucher whose payment another module allocates through StartUp.Pb_tt(LocPhanbo). It is
+	/// the IPhanbo filter of that call: the dates, account, customer and unit below.
+	/// </summary>
+	public class LocPhanbo : IPhanbo
 	{
 		public DateTime Ngay_ct1 { get; set; }
 		public DateTime Ngay_ct2 { get; set; }
@@ -11,6 +15,12 @@ namespace Arttpb
 		public string Ma_kh { get; set; }
 		public string Ma_dvcs { get; set; }
 		public string Ma_nt { get; set; }
+		public string TitleView { get; set; }
+
+		object IPhanbo.M_NGAY_CT1 { get { return Ngay_ct1; } set { Ngay_ct1 = (DateTime)value; } }
+		object IPhanbo.M_NGAY_CT2 { get { return Ngay_ct2; } set { Ngay_ct2 = (DateTime)value; } }
+		object IPhanbo.M_TK { get { return Tk; } set { Tk = value; } }
+		string IPhanbo.Ma_Dvcs { get { return Ma_dvcs; } set { Ma_dvcs = value; } }
 
 
 		/// <summary>

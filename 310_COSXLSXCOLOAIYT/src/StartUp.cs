@@ -198,7 +198,7 @@ namespace COSXLSX.COLOAIYT
 
         private void DoiMa()
         {
-            currActionTask = ActionTask.ChangeListID;
+            currActionTask = ActionTask.Change;
             if (oBrowse.ActiveRecord == null) return;
 
             // The stored key is trimmed first so ChangeListID works on the bare code.
@@ -229,7 +229,7 @@ namespace COSXLSX.COLOAIYT
 
         private void Xoa()
         {
-            currActionTask = ActionTask.Remove;
+            currActionTask = ActionTask.Delete;
             if (oBrowse.ActiveRecord == null) return;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
 

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 
 namespace TordaZo
 {

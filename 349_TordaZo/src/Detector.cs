@@ -41,7 +41,7 @@ namespace TordaZo
             var cmd = new SqlCommand("EXEC [CheckInvHash] @Hash; ");
             cmd.Parameters.Add("@Hash", SqlDbType.VarChar).Value = string.Join(";", ds_hash_inv);
 
-            var dsInv = Sql.ExcuteReader(cmd, useOldConnection: true);
+            var dsInv = Sql.ExcuteReader(cmd, true);
             if (dsInv == null || dsInv.Tables.Count == 0 || dsInv.Tables[0].Rows.Count == 0)
             {
                 return true;
@@ -186,7 +186,7 @@ namespace TordaZo
             string mst = dr["mst_inv"].ToString().Trim();
             var cmd = new SqlCommand("SELECT ma_kh, ten_kh, ten_kh2 FROM dmkh WHERE ma_so_thue = @Mst and status = 1");
             cmd.Parameters.Add("@Mst", SqlDbType.VarChar).Value = mst;
-            var ds = Sql.ExcuteReader(cmd, useOldConnection: true);
+            var ds = Sql.ExcuteReader(cmd, true);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 DataRow dr1 = ds.Tables[0].Rows[0];

@@ -6,6 +6,7 @@ using System.Data;
 using System.IO;
 using SmVoucherLib;
 using LorlaNor;
+using static DalnoLio.DataExtensions;
 
 namespace TordaZo
 {

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor;
 using System.Data.SqlClient;
+using static DalnoLio.DataExtensions;
 
 namespace TordaZo
 {

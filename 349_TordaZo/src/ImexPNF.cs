@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.IO;
 using JalroTra;
 using LorlaNor;
-using JalroTra.Sys;
+using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 
 namespace TordaZo
 {

@@ -7,7 +7,7 @@ using System.Data;
 using System.IO;
 using System.Data.SqlClient;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor;
 using SmVoucherLib;
 

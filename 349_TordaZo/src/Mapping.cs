@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.Data.SqlClient;
 using System.Data;
 using System.Globalization;

@@ -1,5 +1,5 @@
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using JalroTra;
 using System.Windows.Controls;
 using LorlaNor.SM.FormBrowse2;
 using SysLib;
-using LorlaNor.SM.FormFilter;
 using SmReport;
 using SmErrorLib;
 using Infragistics.Windows.Editors;
@@ -107,7 +106,7 @@ namespace ELDELOR1F
                 cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = filter;
                 cmd.Parameters.Add("@pListVoucher", SqlDbType.NVarChar).Value = pListVoucher;
-                DataSet ds = Sql.ExcuteReader(cmd);
+                DataSet ds = JalroTra.Sql.ExcuteReader(cmd);
                 var dt_Bds = ds.Tables[1];
                 var temp = ds.Tables[0];
                 // Both tables are detached from the result set. The grid binds to these originals

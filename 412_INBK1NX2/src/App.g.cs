@@ -35,13 +35,8 @@ namespace INBK1NX_2 {
             }
             _contentLoaded = true;
             this.Startup += new System.Windows.StartupEventHandler(this.Application_Startup);
-            System.Uri resourceLocater = new System.Uri("/INBK1NX_2;component/app.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\App.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
+            // The app.xaml this code was generated from is not in the source; its Startup hook is
+            // wired above, so no markup is loaded.
         }
         
         /// <summary>

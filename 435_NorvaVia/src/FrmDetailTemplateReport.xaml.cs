@@ -34,7 +34,7 @@ namespace NorvaVia
 
             currActionTask = action;
 
-            if (currActionTask == ActionTask.Insert)
+            if (currActionTask == ActionTask.Add)
             {
                 // Status is bound to txtIdFile.IsEnabled, so the id prefix is editable only when
                 // inserting.
@@ -64,7 +64,7 @@ namespace NorvaVia
             // IsCancel stays true unless a save finished. An Escape, a window close or a caught
             // exception therefore drops a new row or reverts an edit.
             if (IsCancel)
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     formInfo.Delete();
                     formInfo.EndEdit();
@@ -108,7 +108,7 @@ namespace NorvaVia
                 bindExpression = txtNh_bc.GetBindingExpression(TextBox.TextProperty);
                 bindExpression.UpdateSource();
 
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     var sFile = (txtIdFile.Text + txtFile.Text).Trim();
                     // The file name is the id prefix plus the masked name. Single quotes are

@@ -7,7 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using FA11Einvoice;
-using static CALMEVIA.InvoiceIssuer;
+using static CALMEVIA.CALMEVIA;
 
 namespace CALMEVIA
 {

@@ -10,6 +10,7 @@ using FastEInvoiceService;
 using SmErrorLib;
 using System.Data.SqlClient;
 using SysData = JalroTra.Sys.Data;
+using InvoiceIssuer = CALMEVIA.CALMEVIA;
 
 namespace CALMEVIA
 {

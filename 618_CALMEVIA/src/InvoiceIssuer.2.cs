@@ -12,7 +12,7 @@ using System.Windows;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         #region Function
 

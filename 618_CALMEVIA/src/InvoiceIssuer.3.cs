@@ -15,7 +15,7 @@ using Microsoft.Win32;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : JalroTra.StartupBase
+    public partial class CALMEVIA : JalroTra.StartupBase
     {
         /// <summary>
         /// Sends one voucher to the configured provider according to st: 2 issues a new invoice, 3

@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         private static void HDDT2(DataTable daFastSource, int st, X509Certificate2 chung_thuc)
         {

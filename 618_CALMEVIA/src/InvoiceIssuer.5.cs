@@ -12,7 +12,7 @@ using FA11Einvoice;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         #region Đẩy hóa đơn điện tử*
 

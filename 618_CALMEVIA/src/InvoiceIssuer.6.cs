@@ -9,7 +9,7 @@ using SmErrorLib;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         /// <summary>
         /// Maps tchat for the current partner. Partners 4 and 5 get it unchanged, and partner 1

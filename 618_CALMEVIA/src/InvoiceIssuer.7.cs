@@ -12,11 +12,10 @@ using FA11Einvoice;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using vn.ehoadon;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         public static DataSet PrepareDataMInvoice2(DataSet ds)
         {

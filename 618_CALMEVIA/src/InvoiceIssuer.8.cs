@@ -10,9 +10,9 @@ using SmErrorLib;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : JalroTra.StartupBase
+    public partial class CALMEVIA : JalroTra.StartupBase
     {
-        static InvoiceIssuer()
+        static CALMEVIA()
         {
             cmd = new SqlCommand();
             chekacc = true;

@@ -6,10 +6,12 @@ using JalroTra;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         private sealed partial class DocumentTypeLookup
         {
+            public string HeaderVoucherType;
+
             public bool MatchesHeaderType(KeyValuePair<string, string> x) => x.Key == HeaderVoucherType;
         }
 
@@ -121,6 +123,20 @@ namespace CALMEVIA
             /// here.
             /// </summary>
             public bool IsOtherKind(DataRow x) => x["key"].ToString() == stt_rec && x["ma_loai"].ToString().Trim() != "90";
+        }
+
+        private sealed class DateFilter
+        {
+            public string date;
+
+            public bool MatchesDate(string x) => x == date;
+        }
+
+        private sealed class DateKeyFilter
+        {
+            public string date;
+
+            public bool MatchesDateKey(string x) => x == date;
         }
 
         private sealed class TaxRateContext

@@ -11,7 +11,7 @@ using FA11Einvoice;
 
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         /// <summary>
         /// Runs one release action on the tagged rows of dsSource: st 2 issues, 3 adjusts, 4

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 using FA11Einvoice;
 namespace CALMEVIA
 {
-    public partial class InvoiceIssuer : StartupBase
+    public partial class CALMEVIA : StartupBase
     {
         #region Properties
         private static SqlCommand cmd;
@@ -251,7 +251,7 @@ namespace CALMEVIA
         public static string M_TT_AD_HDDT;
         public static string M_NGAY_KY_HD;
         public static int reUpdateNgayHT = 0;
-        public static readonly MsgBoxEx Msg = new MsgBoxEx();
+        public static readonly MsgBoxEx Msg = new MsgBoxEx("CALMEVIA");
         public static int M_EDIT_DC_TT = 0;
         public static bool isWarringLT;
         public static int M_CANCEL_ACTION_HDDT;
@@ -360,6 +360,5 @@ namespace CALMEVIA
         private static string ip_tien_nt = "";
         private static string _dien_giai_loai_thue90;
 
-        public static string[] ds_ma_ct_dc_giam;
     }
 }

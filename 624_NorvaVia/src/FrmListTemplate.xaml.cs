@@ -84,7 +84,7 @@ namespace NorvaVia {
                 rowInfo["ten_maubc"] = ((XGTemplateReport.ActiveRecord as DataRecord).DataItem as DataRowView)["ten_maubc"];
             }
 
-            FrmDetailTemplateReport frm = new FrmDetailTemplateReport(rowInfo, SmDefine.ActionTask.Insert, XGTemplateReport.ActiveRecord != null ? (XGTemplateReport.ActiveRecord as DataRecord).Cells["file_maubc"].Value.ToString() : "");
+            FrmDetailTemplateReport frm = new FrmDetailTemplateReport(rowInfo, SmDefine.ActionTask.Add, XGTemplateReport.ActiveRecord != null ? (XGTemplateReport.ActiveRecord as DataRecord).Cells["file_maubc"].Value.ToString() : "");
             if (Manager.M_LAN != "V") frm.Title = "New";
             frm.ShowDialog();
             
@@ -112,7 +112,7 @@ namespace NorvaVia {
                 rowInfo = (XGTemplateReport.ActiveRecord as DataRecord).DataItem as DataRowView;
                 // Same rule as delete: only loai_maubc "1" templates open for editing.
                 if (rowInfo["loai_maubc"].ToString().Equals("1")) {
-                    FrmDetailTemplateReport frm = new FrmDetailTemplateReport(rowInfo, SmDefine.ActionTask.Update, ""); frm.currActionTask = SmDefine.ActionTask.Update;
+                    FrmDetailTemplateReport frm = new FrmDetailTemplateReport(rowInfo, SmDefine.ActionTask.Edit, ""); frm.currActionTask = SmDefine.ActionTask.Edit;
                     if (Manager.M_LAN != "V") frm.Title = "Edit";
                     frm.ShowDialog();
                     }

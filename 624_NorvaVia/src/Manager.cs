@@ -6,7 +6,6 @@ using System.Data;
 using JalroTra;
 using System.Windows.Controls;
 using System.Windows;
-using LorlaNor.SM.FormEdit1;
 
 using Infragistics.Windows.DataPresenter;
 
@@ -59,6 +58,13 @@ namespace NorvaVia
         public event Command CommandCopy;
         public event Command CommandImport;
         public event Command2 CommandExit;
+
+        /// <summary>
+        /// Raised by ShowDetail with the chosen template row before the detail grid is built, so
+        /// the caller can set StrFormBrowse for that template (075_Gltcb picks the browse layout by
+        /// the template's nh_bc).
+        /// </summary>
+        public static event RowEventHandler PrepairTemplateFields;
         #endregion
 
 
@@ -78,6 +84,11 @@ namespace NorvaVia
         /// Dòng hiện tại trong form List
         /// </summary>
         public Record ActiveRecordFrmListTemplate { get { return _frm.XGTemplateReport.ActiveRecord; } }
+
+        /// <summary>
+        /// The browse layout of the detail grid (the static layout ShowDetail uses; see strFormBrowse).
+        /// </summary>
+        public string StrFormBrowse { get { return strFormBrowse; } set { strFormBrowse = value; } }
         
         public Manager(SysLib.SysObject LocalSysObj, string ReportGroupName)
         {
@@ -179,6 +190,8 @@ namespace NorvaVia
                 cmd.Parameters.Add("@mau_bc", SqlDbType.VarChar, 12).Value = drv["file_maubc"].ToString().Trim();
 
                 dtDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
+
+                if (PrepairTemplateFields != null) PrepairTemplateFields(new RowEventArgs(drv));
 
                 _form = new LorlaNor.SM.FormBrowse1.FormBrowse1(SysObj, dtDetail.DefaultView
                 , strFormBrowse
