@@ -18,7 +18,7 @@ namespace POBKDNRuiRo
     {
         internal static FormBrowse obrowse = null;
         // Selected Task
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.InsertNew;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.AddNew;
         public static DateTime? Ngay_ct1, Ngay_ct2;
         private DataRow CommandInfo;
         private static string Title = string.Empty;

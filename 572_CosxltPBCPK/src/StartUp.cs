@@ -145,7 +145,7 @@ namespace Cosxlt.PBCPK
 
                 // {1:00} pads the period, so period 3 shows as "03".
                 frmBrw.frmBrw.Title = (SysObj.GetOption("M_LAN")).ToString() == "V" ? string.Format("{0} : Ky {1:00}/{2}", SysFunc.Cat_Dau(drCommandInfo["bar"].ToString()), kyt1, namt1) : string.Format("{0} : Period {1:00}/{2}", drCommandInfo["bar2"], kyt1, namt1);
-                frmBrw.LanguageID = "Cosxlt.PBCPK_1";	// phai la duy nhat trong moi chuong trinh
+                frmBrw.frmBrw.LanguageID = "Cosxlt.PBCPK_1";	// phai la duy nhat trong moi chuong trinh
                 frmBrw.ShowDialog();
             }
             // The dialog only hid itself, so it is closed here whether or not OK was chosen.
