@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Data;
 
-using Sysobj;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using Infragistics.Windows.DataPresenter;
