@@ -22,8 +22,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using SysLib;
 using Infragistics.Windows.Controls.Events;
-using JalroTra.Shortcut;
-namespace ElreMex
+namespace SmReport
 {
     /// <summary>
     /// Interaction logic for ControlDetailFilter3.xaml
@@ -679,6 +678,186 @@ namespace ElreMex
                 }
             }
 
+        }
+
+        // Tao cau lenh where tu filter
+        public string[] GetFilter()
+        {
+            #region
+            string phepToan = "", tableName = "", columnId = "", dataType = "", sVal1 = "", sVal2 = "";
+            #endregion
+
+            arrStrTable = tableList.Split(';');
+            int count = arrStrTable.Length;
+            string[] arrStr = new string[count];
+            
+
+            for (int i = 0; i < xamDataGrid1.Records.Count; i++)
+            {
+                DataRecord record = xamDataGrid1.Records[i] as DataRecord;
+                CellCollection cells = record.Cells;
+                DataRowView drview = record.DataItem as DataRowView;
+                string ptName = drview["pheptoan"].ToString().Trim().ToLower();
+                
+                columnId = drview["column_id"].ToString().Trim();
+                dataType = drview["data_type"].ToString();
+                phepToan = drview["ma_pt"].ToString().Trim().ToLower();
+                sVal1 = drview["giatri1"].ToString().Trim().Replace("'", "''");
+                int ptIndex = GetTableIndex(drview["table_name"].ToString().Trim().ToLower());
+                if (ptIndex == -1 || phepToan == "") continue;
+
+                if (sVal1 == "" && phepToan != "is emptied") continue;
+
+                if (columnId == "ma_vv_me")
+                {
+                    arrStr[ptIndex] += " ma_vv IN (SELECT ma_vv FROM GetChildrenProjectsOf('" + sVal1 + "')) AND ";
+                    continue;
+                }
+                columnId = tableName = drview["column_id"].ToString().Trim();
+
+                if (!string.IsNullOrEmpty(TableAlias))
+                    tableName = TableAlias + "." + tableName;
+                switch (phepToan)
+                {
+                    case "between":
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        sVal2 = ConvertDataToSql(drview["giatri2"], dataType, cells["giatri2"]);
+
+                        switch (dataType)
+                        {
+                            case "datetime":
+                            case "numeric":
+                                arrStr[ptIndex] += string.Format(" {0} BETWEEN {1} AND {2} AND ", tableName, sVal1, sVal2);
+                                break;
+                            default:
+                                arrStr[ptIndex] += string.Format(" {0} >= {1} AND {0} <= {2} AND ", tableName, sVal1, sVal2);
+                                break;
+                        }
+                        break;
+                    case ">=":
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        switch (dataType)
+                        {
+                            default:
+                                if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                                arrStr[ptIndex] += string.Format("{0} >= {1} AND ", tableName, sVal1);
+                                break;
+                        }
+                        break;
+                    case "<=":
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        switch (dataType)
+                        {
+                            default:
+                                if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                                arrStr[ptIndex] += string.Format("{0} <= {1} AND ", tableName, sVal1);
+                                break;
+                        }
+                        break;
+                    case "in":
+                        if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                        switch (dataType)
+                        {
+                            case "datetime":
+                                break;
+                            case "numeric":
+                                sVal1 = KeepNumericListChars(sVal1);
+                                arrStr[ptIndex] += string.Format(" {0} IN ({1}) AND ", tableName, sVal1);
+                                break;
+                            case "text":
+                                sVal1 = sVal1.Replace(",", "', '");
+                                arrStr[ptIndex] += string.Format(" {0} IN ('{1}') AND ", tableName, sVal1);                                
+                                break;                                
+                        }
+                        break;
+                    case "is emptied":
+                        switch (dataType)
+                        {
+                            case "datetime":
+                                arrStr[ptIndex] += string.Format(" {0} IS NULL AND ", tableName);
+                                break;
+                            case "numeric":
+                                arrStr[ptIndex] += string.Format(" ISNULL({0}, 0) = 0 AND ", tableName);
+                                break;
+                            case "text":
+                                arrStr[ptIndex] += string.Format(" ISNULL({0}, '') = '' AND ", tableName);
+                                break;
+                            default:
+                                arrStr[ptIndex] += string.Format(" ({0} IS NULL OR datalength(rtrim({0}))=0) AND ", tableName);
+                                break;
+                        }
+                        break;
+                    case "startswith":
+                    case "starts with":
+                        arrStr[ptIndex] += string.Format(" {0} LIKE N'{1}%' AND ", tableName, sVal1);
+                        break;
+                    case "endswith":
+                    case "ends with":
+                        arrStr[ptIndex] += string.Format(" {0} LIKE N'%{1}' AND ", tableName, sVal1);
+                        break;
+                    case "like":
+                        arrStr[ptIndex] += string.Format(" {0} LIKE N'%{1}%' AND ", tableName, sVal1);
+                        break;
+                    case "not like":
+                    case "notlike":
+                        arrStr[ptIndex] += string.Format(" {0} NOT LIKE N'%{1}%' AND ", tableName, sVal1);
+                        break;
+                    case "=":
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                        arrStr[ptIndex] += string.Format("{0} = {1} AND ", tableName, sVal1);
+                        break;
+                    case "#":
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                        arrStr[ptIndex] += string.Format("{0} != {1} AND ", tableName, sVal1);
+                        break;
+                    case "notin":
+                    case "not in":
+                        if (columnId.StartsWith("so_ct")) tableName = string.Format("LTRIM(RTRIM({0})) ", tableName);
+                        switch (dataType)
+                        {
+                            case "datetime":
+                                break;
+                            case "numeric":
+                                sVal1 = KeepNumericListChars(sVal1);
+                                arrStr[ptIndex] += string.Format(" {0} NOT IN ({1}) AND ", tableName, sVal1);
+                                break;
+                            case "text":
+                                sVal1 = sVal1.Replace(",", "', '");
+                                arrStr[ptIndex] += string.Format(" {0} NOT IN ('{1}') AND ", tableName, sVal1);
+                                break;
+                        }
+                        break;
+                    default:
+                        sVal1 = ConvertDataToSql(drview["giatri1"], dataType, cells["giatri1"]);
+                        if (columnId.StartsWith("so_ct"))
+                            arrStr[ptIndex] += string.Format(" LTRIM(RTRIM({0})) = {1} AND ", tableName, sVal1);
+                        else arrStr[ptIndex] += string.Format(" {0} = {1} AND ", tableName, sVal1);
+                        break;
+                }
+            }
+
+            for (int i = 0; i < count; i++)
+            {
+                int ctindex = GetTableIndex(arrStrTable[i].ToLower().Trim());                
+                if (arrStr[ctindex] != null)
+                {
+                    if (arrStr[ctindex].Length > 4)
+                    {
+                        if (arrStr[ctindex].Substring(arrStr[ctindex].Length - 4, 4).Contains("AND"))
+                            arrStr[ctindex] = arrStr[ctindex].Substring(0, arrStr[ctindex].Length - 4);
+                    }
+                }
+                else
+                    arrStr[ctindex] = null;
+            }
+            return arrStr;
+        }
+
+        private static string KeepNumericListChars(string value)
+        {
+            return new string(value.Where(ch => char.IsDigit(ch) || ch == '.' || ch == ',' || ch == '-').ToArray());
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Helpers;
 using Infragistics.Windows.Licensing;
 using JalroTra;
+using Sql = JalroTra.Sql;
 using SysLib;
 using Form = JalroTra.Form;
 using GroupBox = System.Windows.Controls.GroupBox;
