@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using LorlaNor;
 using JalroTra;
-using LorlaNor.SM.Import;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor.SM.FormBrowse;
 using Infragistics.Windows.Editors;

@@ -9,10 +9,8 @@ using Infragistics.Windows.Editors;
 using System.Windows;
 using System.Windows.Input;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.Import;
 using System.Windows.Markup;
 using System.Windows.Controls;
-using Britevex.Windows.Extensions;
 using SmErrorLib;
 using SmReport;
 

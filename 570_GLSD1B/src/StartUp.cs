@@ -5,8 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
 using System.Windows.Controls;
-using Sm.Grid;
-using Sm.Grid.Controlling;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor;
 using SmReport;
