@@ -1638,6 +1638,18 @@ namespace FA11Einvoice
             return ret.ToString().Trim();
         }
 
+        // Element 0 is true when the book carries its own form (mau_hd) and serial (so_seri),
+        // returned as elements 2 and 3; otherwise element 1 is the e-invoice book code of GetQs.
+        public static object[] GetQsEx(string ma_qs)
+        {
+            SqlCommand cmd = new SqlCommand("SELECT mau_hd, so_seri FROM dmqs WHERE ma_qs = @ma_qs AND ISNULL(from_dmqs,0) = 0 AND ISNULL(mau_hd,'') <> ''");
+            cmd.Parameters.Add("@ma_qs", SqlDbType.VarChar).Value = ma_qs ?? "";
+            DataTable dt = StartupBase.SysObj.ExcuteReader(cmd).Tables[0];
+            if (dt.Rows.Count > 0)
+                return new object[] { true, "", dt.Rows[0]["mau_hd"].ToString().Trim(), dt.Rows[0]["so_seri"].ToString().Trim() };
+            return new object[] { false, GetQs(ma_qs), "", "" };
+        }
+
         public static string GetErrMessage(string code, string msg)
         {
             return GetErrMessage(code, msg, "");

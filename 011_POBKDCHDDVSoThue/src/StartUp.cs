@@ -12,7 +12,7 @@ namespace POBKDCHDDVSoThue
     /// </summary>
     public class StartUp : DalnoLio.StartupBase
     {
-        internal static SmLib4.SM.FormBrowse.FormBrowse obrowse = null;
+        internal static LorlaNor.SM.FormBrowse.FormBrowse obrowse = null;
         public static SmDefine.ActionTask currActionTask = default(SmDefine.ActionTask);
         private static string Title = string.Empty;
         public static System.Data.DataRow CommandInfo = null;
@@ -40,7 +40,7 @@ namespace POBKDCHDDVSoThue
                 Namespace = "POBKDCHDDVSoThue";
                 CommandInfo = SmLib4.SysFunc.GetCommandInfo(Menu_Id);
                 Ma_Dvcs = SysObj.M_ma_dvcs.Trim();
-                obrowse = new SmLib4.SM.FormBrowse.FormBrowse();
+                obrowse = new LorlaNor.SM.FormBrowse.FormBrowse();
 
                 FrmLoc frm = new FrmLoc();
 
@@ -74,9 +74,9 @@ namespace POBKDCHDDVSoThue
                 obrowse.InitFormBrowse();
 
                 obrowse.frmBrw.Title = Title;
-                obrowse.CTRL_R += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(Obrowse_CTRL_R);
-                obrowse.CTRL_L += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(btnFilter_Click);
-                obrowse.F7 += new SmLib4.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                obrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(Obrowse_CTRL_R);
+                obrowse.CTRL_L += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(btnFilter_Click);
+                obrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
 
                 obrowse.DataGrid.GroupByAreaLocation = Infragistics.Windows.DataPresenter.GroupByAreaLocation.None;
                 SmLib4.DrillDownFunc.Registry(DrillDown);
@@ -175,7 +175,7 @@ namespace POBKDCHDDVSoThue
             return ds;
         }
 
-        private static void DrillDown(object sender, SmLib4.DrillDownArgs e)
+        private static void DrillDown(object sender, LorlaNor.DrillDownArgs e)
         {
             switch (e.Field.Name)
             {

@@ -34,7 +34,6 @@ using ToolBar = System.Windows.Controls.ToolBar;
 using ToolBarButton = JalroTra.ToolBarButton;
 using Visibility = System.Windows.Visibility;
 using Brushes = System.Windows.Media.Brushes;
-using ColumnExplorerView = JalroTra.ColumnExplorerView;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
@@ -910,7 +909,7 @@ namespace GlqtttnTT156
 
         }
 
-        public string Gia_han { set { } }
+        public string Gia_han { get { return ""; } set { } }
     }
 
 }

@@ -6,7 +6,7 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 
 using JalroTra;
-using SmError;
+using SmErrorLib;
 using System.Data.SqlClient;
 using LorlaNor;
 

@@ -35,11 +35,11 @@ namespace CATGNTCL
         public static LorlaNor.SM.FrameBrowse.FrameBrowse oBrowse;
 
         /// <summary>
-        /// Shared action state. Khac means idle, and every command returns early unless idle, so
+        /// Shared action state. None means idle, and every command returns early unless idle, so
         /// only one add, edit, copy, view or delete runs at a time. Every path must set it back to
-        /// Khac.
+        /// None.
         /// </summary>
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Khac;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -135,7 +135,7 @@ namespace CATGNTCL
         /// </summary>
         void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Khac)
+            if (currActionTask != ActionTask.None)
                 return;
             if (oBrowse.ActiveRecord == null)
                 return;
@@ -171,7 +171,7 @@ namespace CATGNTCL
 
         void Them()
         {
-            if (currActionTask != ActionTask.Khac)
+            if (currActionTask != ActionTask.None)
                 return;
             currActionTask = ActionTask.Add;
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName2;
@@ -180,7 +180,7 @@ namespace CATGNTCL
 
         void Sua()
         {
-            if (currActionTask != ActionTask.Khac)
+            if (currActionTask != ActionTask.None)
                 return;
             if (oBrowse.ActiveRecord == null)
                 return;
@@ -192,7 +192,7 @@ namespace CATGNTCL
 
         void Xoa()
         {
-            if (currActionTask != ActionTask.Khac)
+            if (currActionTask != ActionTask.None)
                 return;
             if (oBrowse.ActiveRecord == null)
                 return;
@@ -226,12 +226,12 @@ namespace CATGNTCL
             }
             // Delete opens no form, so frm_Closed never runs. The idle state is restored here on
             // every path.
-            currActionTask = ActionTask.Khac;
+            currActionTask = ActionTask.None;
         }
 
         void Copy()
         {
-            if (currActionTask != ActionTask.Khac)
+            if (currActionTask != ActionTask.None)
                 return;
             if (oBrowse.ActiveRecord == null)
                 return;
@@ -313,7 +313,7 @@ namespace CATGNTCL
                                 titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName2;
                                 showWindow();
 
-                                currActionTask = ActionTask.Khac;
+                                currActionTask = ActionTask.None;
                             }
                             catch (Exception ex)
                             {
@@ -332,7 +332,7 @@ namespace CATGNTCL
                                 titleWindow = StartupBase.M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName2 + " information";
                                 showWindow();
 
-                                currActionTask = ActionTask.Khac;
+                                currActionTask = ActionTask.None;
                             }
                             catch (Exception ex)
                             {
@@ -351,7 +351,7 @@ namespace CATGNTCL
                                 titleWindow = StartupBase.M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName2 + " information";
                                 showWindow();
 
-                                currActionTask = ActionTask.Khac;
+                                currActionTask = ActionTask.None;
                             }
                             catch (Exception ex)
                             {
@@ -364,7 +364,7 @@ namespace CATGNTCL
             else
             {
                 ExMessageBox.Show(1195, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Khac;
+                currActionTask = ActionTask.None;
             }
             return LastEditTable;
         }
@@ -408,7 +408,7 @@ namespace CATGNTCL
             else
             {
                 ExMessageBox.Show(1200, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Accounting 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Khac;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -487,7 +487,7 @@ namespace CATGNTCL
         public void frm_Closed(object sender, EventArgs e)
         {
             // Closing any form ends the current action, so the browse accepts the next command.
-            currActionTask = ActionTask.Khac;
+            currActionTask = ActionTask.None;
         }
 
     }

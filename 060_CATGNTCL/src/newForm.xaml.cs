@@ -28,8 +28,8 @@ namespace CATGNTCL
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
             SysFunc.LoadIcon(this);
-            // In Close mode the confirm bar offers only a Close button.
-            if (StartUp.currActionTask == ActionTask.Close) ConfirmGV.ButtonType = ButtonTypeEnum.Close;
+            // In View mode the confirm bar offers only a Close button (ButtonType 1).
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1;
             // The rate is displayed in the format stored under the M_IP_TY_GIA option.
             txtty_gia.Format = BindingSysObj.GetOption("M_IP_TY_GIA").ToString();
         }
@@ -60,7 +60,7 @@ namespace CATGNTCL
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
 
                     try
                     {
@@ -105,14 +105,14 @@ namespace CATGNTCL
                     break;
 
 
-                case ActionTask.Close:
+                case ActionTask.View:
 
-                    // Close mode is view-only; clearing this means nothing is reported back as
+                    // View mode is read-only; clearing this means nothing is reported back as
                     // edited.
                     StartUp.LastEditTable = null;
 
                     tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
-                    ConfirmGV.ButtonType = ButtonTypeEnum.Close;
+                    ConfirmGV.ButtonType = 1;
                     break;
 
                 case ActionTask.Copy:
@@ -247,7 +247,7 @@ namespace CATGNTCL
                 // back.
                 StartUp.LastEditTable = null;
 
-                if (StartUp.currActionTask == ActionTask.Close)
+                if (StartUp.currActionTask == ActionTask.View)
                 {
                     return;
                 }
@@ -299,7 +299,7 @@ namespace CATGNTCL
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Close)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
                 return;
@@ -328,8 +328,8 @@ namespace CATGNTCL
             // M_LAN "V" shows ten_nt, any other language shows ten_nt2.
             txtten_nt.Text = StartupBase.M_LAN.Equals("V") ? txtma_nt.RowResult["ten_nt"].ToString() : txtma_nt.RowResult["ten_nt2"].ToString();
 
-            // In Close mode only the name is filled in; the rate is not touched.
-            if (StartUp.currActionTask == ActionTask.Close) return;
+            // In View mode only the name is filled in; the rate is not touched.
+            if (StartUp.currActionTask == ActionTask.View) return;
             // For the M_MA_NT0 currency, the rate is forced to 1 and locked.
             if (txtma_nt.Text.Equals(StartupBase.M_MA_NT0))  {  txtty_gia.Value = 1;  txtty_gia.IsReadOnly = true; }
             else txtty_gia.IsReadOnly = false;

@@ -21,6 +21,7 @@ using LorlaNor;
 using SmErrorLib;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace Glthuebk4
 {

@@ -224,6 +224,22 @@ namespace SmReport
             }
         }
 
+        /// <summary>
+        /// True when the selected layout is a continuous one (is_rptlt is 1). False with no active
+        /// record.
+        /// </summary>
+        public bool IsSelectedInlt
+        {
+            get
+            {
+                if (this.XGReport.ActiveRecord == null)
+                    return false;
+
+                var dataRow = (this.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
+                return JalroTra.Sys.Data.ToInt(dataRow["is_rptlt"]) == 1;
+            }
+        }
+
         #endregion
 
         #region Method

@@ -7,8 +7,9 @@ namespace SmReport
     /// <summary>
     /// Base window of the report filter dialogs (written from its callers; no copy of it is in the
     /// tree). It is a JalroTra.Form and adds the filter values the dialogs bind to the window itself
-    /// (ElementName=..., Path=M_NGAY_CT1, TwoWay) and read back after OK. Each value starts as the
-    /// session variable of the same name (SysObject.GetSysVar, "" when the session has none).
+    /// (ElementName=..., Path=M_NGAY_CT1, TwoWay) and read back after OK. Each value but
+    /// M_MAU_BC_NT starts as the session variable of the same name (SysObject.GetSysVar, "" when
+    /// the session has none).
     /// </summary>
     public class FormFilter : Form
     {
@@ -20,6 +21,8 @@ namespace SmReport
         public static readonly DependencyProperty M_TKProperty = Register("M_TK");
         public static readonly DependencyProperty M_MA_KHProperty = Register("M_MA_KH");
         public static readonly DependencyProperty M_MA_DVCSProperty = Register("M_MA_DVCS");
+        public static readonly DependencyProperty M_MAU_BC_NTProperty = DependencyProperty.Register("M_MAU_BC_NT",
+            typeof(object), typeof(FormFilter), new PropertyMetadata(0));
 
         public FormFilter()
         {
@@ -84,6 +87,17 @@ namespace SmReport
         {
             get { return GetValue(M_MA_DVCSProperty); }
             set { SetValue(M_MA_DVCSProperty, value); }
+        }
+
+        /// <summary>
+        /// Report form of the filter (boxed int, 0 by default; callers cast it to int): 0 the
+        /// first browse layout of the report, any other value the second. It is no session
+        /// variable, so it is not seeded from the session.
+        /// </summary>
+        public object M_MAU_BC_NT
+        {
+            get { return GetValue(M_MAU_BC_NTProperty); }
+            set { SetValue(M_MAU_BC_NTProperty, value); }
         }
 
         private static DependencyProperty Register(string name)

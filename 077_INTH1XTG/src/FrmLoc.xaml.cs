@@ -15,7 +15,7 @@ namespace INTH1XTG
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                 SysFunc.LoadIcon(this); 
                 this.BindingSysObj = StartupBase.SysObj; 

@@ -128,7 +128,7 @@ namespace Glbtpb
             }), System.Windows.Threading.DispatcherPriority.Background);
 
             // Add-next chooses the book itself when the date filter leaves exactly one.
-            if(StartUp.currActionTask == ActionTask.AddNext) Auto_MaQs();
+            if(StartUp.currActionTask == ActionTask.AddNew) Auto_MaQs();
         }
         private void SetFilterQs()
         {

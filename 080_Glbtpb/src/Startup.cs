@@ -10,7 +10,7 @@ using System.Windows.Data;
 using JalroTra;
 using LorlaNor;
 using LorlaNor.SM;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter.Events;
 using LorlaNor.SM.FormBrowse2;
 using SmDefine;
@@ -633,7 +633,7 @@ namespace Glbtpb
 
             DataView tblfilterCt = oBrowse.frmBrw.oBrowseCt.DataSource as DataView;
             var tblfilterCt0 = tblfilterCt.Table.Clone();
-            currActionTask = ActionTask.Append;
+            currActionTask = ActionTask.Add;
 
             FrmCapNhat frm = new FrmCapNhat();
             frm.Title = M_LAN.Equals("V") ? "Them but toan" : "Add new entry";

@@ -41,9 +41,9 @@ namespace Cacntg
                 ExMessageBox.Show(10, StartupBase.SysObj, "Kỳ tính giá không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 if (_ky == 0) txtPeriod.Focus(); else txtYear.Focus();
             }
-            else if (_nam < StartUp.M_ngay_ct0.GetYearOfDate())
+            else if (_nam < NgayTC.GetYearOfDate(StartUp.M_ngay_ct0))
             {
-                ExMessageBox.Show(15, StartupBase.SysObj, string.Format("Năm phải lớn hơn hoặc bằng năm của kỳ mở sổ!", StartUp.M_ngay_ct0.GetYearOfDate()), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                ExMessageBox.Show(15, StartupBase.SysObj, string.Format("Năm phải lớn hơn hoặc bằng năm của kỳ mở sổ!", NgayTC.GetYearOfDate(StartUp.M_ngay_ct0)), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtYear.Focus();
             }
             else
@@ -52,8 +52,8 @@ namespace Cacntg
                 {
                     // Any exception from the period-to-date conversion is reported as an invalid
                     // period and stops validation here.
-                    StartUp.Ngay_ct1 = _nam.StartOfPeriod(_ky);
-                    StartUp.Ngay_ct2 = _nam.EndOfPeriod(_ky);
+                    StartUp.Ngay_ct1 = NgayTC.StartOfPeriod(_nam, _ky);
+                    StartUp.Ngay_ct2 = NgayTC.EndOfPeriod(_nam, _ky);
                 }
                 catch (Exception)
                 {
@@ -66,12 +66,12 @@ namespace Cacntg
                 // date is refused even if it ends after it.
                 if (StartUp.Ngay_ct1 < StartUp.M_ngay_ct0)
                 {
-                    ExMessageBox.Show(25, StartupBase.SysObj, string.Format("Kỳ phải lớn hơn kỳ [{0}] năm [{1}]!", StartUp.M_ngay_ct0.GetPeriodOfDate(), StartUp.M_ngay_ct0.GetYearOfDate()), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    ExMessageBox.Show(25, StartupBase.SysObj, string.Format("Kỳ phải lớn hơn kỳ [{0}] năm [{1}]!", NgayTC.GetPeriodOfDate(StartUp.M_ngay_ct0), NgayTC.GetYearOfDate(StartUp.M_ngay_ct0)), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtYear.Focus();
                 }
                 else if (StartUp.Ngay_ct1 < StartUp.M_ngay_ks)
                 {
-                    ExMessageBox.Show(30, StartupBase.SysObj, string.Format("Không thể cập nhật phiếu thuộc kỳ khoá sổ!", StartUp.M_ngay_ct0.GetPeriodOfDate(), StartUp.M_ngay_ct0.GetYearOfDate()), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    ExMessageBox.Show(30, StartupBase.SysObj, string.Format("Không thể cập nhật phiếu thuộc kỳ khoá sổ!", NgayTC.GetPeriodOfDate(StartUp.M_ngay_ct0), NgayTC.GetYearOfDate(StartUp.M_ngay_ct0)), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtYear.Focus();
                 }
                 else
@@ -134,6 +134,11 @@ namespace Cacntg
             return base.IsEnterToPassObject(sender);
         }
 
+        private void txt_GotFocus(object sender, RoutedEventArgs e)
+        {
+            (sender as TextEditorBase).SelectAll();
+        }
+
         private void txt_LostFocus(object sender, RoutedEventArgs e)
         {
             DateChanged();
@@ -157,8 +162,8 @@ namespace Cacntg
             }
             try
             {
-                StartUp.Ngay_ct1 = _nam.StartOfPeriod(_ky);
-                StartUp.Ngay_ct2 = _nam.EndOfPeriod(_ky);
+                StartUp.Ngay_ct1 = NgayTC.StartOfPeriod(_nam, _ky);
+                StartUp.Ngay_ct2 = NgayTC.EndOfPeriod(_nam, _ky);
             }
             catch (Exception)
             {

@@ -158,6 +158,11 @@ namespace Cacntg
             return base.IsEnterToPassObject(sender);
         }
 
+        private void txt_GotFocus(object sender, RoutedEventArgs e)
+        {
+            (sender as Infragistics.Windows.Editors.TextEditorBase).SelectAll();
+        }
+
         private void txt_LostFocus(object sender, RoutedEventArgs e)
         {
             DateChanged();

@@ -173,6 +173,11 @@ namespace Cacntg
             return base.IsEnterToPassObject(sender);
         }
 
+        private void txt_GotFocus(object sender, RoutedEventArgs e)
+        {
+            (sender as TextEditorBase).SelectAll();
+        }
+
         private void txt_LostFocus(object sender, RoutedEventArgs e)
         {
             DateChanged();

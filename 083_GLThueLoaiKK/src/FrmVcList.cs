@@ -12,9 +12,6 @@ using System.ComponentModel;
 using System.Windows.Media.Effects;
 using Infragistics.Windows.Editors;
 using System.Security.AccessControl;
-using JalroTra.EventArguments;
-using SmReportLib;
-using SmReportLib.TemplateReport.Grid;
 using Infragistics.Windows.Helpers;
 using System.Windows.Media.Animation;
 using SmReport;
@@ -23,7 +20,7 @@ using SmErrorLib;
 using System.Data.SqlClient;
 using SysLib;
 using LordeVik;
-using JalroTra.TransactionLib;
+using Sql = JalroTra.Sql;
 using Infragistics.Windows.DataPresenter.Events;
     
 namespace GLThueLoaiKK      

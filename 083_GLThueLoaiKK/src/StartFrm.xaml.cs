@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SmReport;
-using SmErrConst;
 using System.Windows.Threading;
 using LorlaNor;
 namespace GLThueLoaiKK
@@ -17,8 +16,8 @@ namespace GLThueLoaiKK
         /// <summary>
         /// Static, so the dates outlive this window and are restored the next time the form opens.
         /// </summary>
-        static object loc_ngay1;
-        static object loc_ngay2;
+        internal static object loc_ngay1;
+        internal static object loc_ngay2;
         public bool isClosed = true;
         public StartFrm()
         {
@@ -198,7 +197,7 @@ namespace GLThueLoaiKK
 
         private void btnma_cts_Click(object sender, RoutedEventArgs e)
         {
-            SmReport.FrmVcList f = new SmReport.FrmVcList(txtma_cts.Text);
+            FrmVcList f = new FrmVcList(txtma_cts.Text);
             f.strVouchers = txtma_cts.Text;
             // On cancel the voucher list keeps its previous text.
             if (f.ShowDialog() != true) return;

@@ -4,12 +4,9 @@ using System.Windows.Controls;
 using JalroTra;
 using SysLib;
 using SmErrorLib;
-using JalroTra.TransactionLib;
 using LordeVik;
-using JalroTra.EventArguments;
 using System.Data.SqlClient;
 using Infragistics.Windows.Editors;
-using JalroTra.FormListLib;
 namespace GLThueLoaiKK
 {
     /// <summary>

@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Excel;
 using JalroTra;
-using Sm.Report;
 using LordeVik;
 using SysLib;
 using SmVoucherLib;

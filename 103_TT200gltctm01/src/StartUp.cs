@@ -22,7 +22,7 @@ namespace TT200gltctm01
         public static string M_LAN = "V";
         public static DataView source = null;
         public static DataRowView currentItem = null;
-        public static ActionTask editMode = ActionTask.Default;
+        public static ActionTask editMode = ActionTask.None;
 
         /// <summary>
         /// The separators are set so that GetSqlValue writes numbers such as 1234.5 with a point,
@@ -119,7 +119,7 @@ namespace TT200gltctm01
             SysFunc.LoadIcon(f);
             f.Title = ((M_LAN == "V") ? "Them chi tieu" : "Add item");
             // The defaults apply only to Insert; a Copy keeps the values it was given.
-            if (mode == ActionTask.Insert)
+            if (mode == ActionTask.Add)
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;
@@ -189,7 +189,7 @@ namespace TT200gltctm01
                     decimal acc = ToDec(item["stt"]);
                     if (acc == stt)
                     {
-                        if (editMode == ActionTask.Insert || editMode == ActionTask.Copy) return true;
+                        if (editMode == ActionTask.Add || editMode == ActionTask.Copy) return true;
                         if (editMode == ActionTask.Edit && item != currentItem) return true;
                     }
                 }
@@ -212,7 +212,7 @@ namespace TT200gltctm01
             decimal oldStt = stt;
             switch (editMode)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                     foreach (DataRowView item in source)
                     {
                         ret = ToDec(item["stt"]);

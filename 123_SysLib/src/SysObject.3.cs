@@ -34,6 +34,7 @@ namespace SysLib
             {
                 if (cnn == null)
                     QConnection[_index] = cnn = new SqlConnection(GetConnectString());
+                if (cnn.State == ConnectionState.Closed) cnn.Open();
                 transaction = cnn.BeginTransaction("UpdateTable2SQL");
                 bulkCopy = new SqlBulkCopy(cnn, SqlBulkCopyOptions.Default, transaction);
                 // The delete must run before WriteToServer. Otherwise the old rows for this
@@ -55,11 +56,10 @@ namespace SysLib
                 }
                 if (IsSQL)
                 {
-                    // The log is built before the connection opens, so the attempted copy is
-                    // recorded even when execution later fails.
+                    // The log is built before the copy runs, so the attempted copy is recorded
+                    // even when execution later fails.
                     SqlLog += (SqlLog == "" ? "" : GApp.CrLf) + GetSqlBulkCopyLog(tbCopy, bulkCopy);
                 }
-                if (cnn.State == ConnectionState.Closed) cnn.Open();
                 _cm.ExecuteNonQuery();
                 bulkCopy.WriteToServer(tbCopy);
                 transaction.Commit();
@@ -109,6 +109,7 @@ namespace SysLib
             if (GApp.IsNull(strWhere)) strWhere = "1=2";
             SqlConnection cnn = QConnection[_index];
             if (cnn == null) QConnection[_index] = cnn = new SqlConnection(GetConnectString());
+            if (cnn.State == ConnectionState.Closed) cnn.Open();
             SqlTransaction transaction = cnn.BeginTransaction("UpdateTable2SQL");
             SqlBulkCopy bulkCopy = new SqlBulkCopy(cnn, SqlBulkCopyOptions.Default, transaction);
             SqlCommand _cm = new SqlCommand("delete " + sqlTable + " where " + strWhere, cnn, transaction);
@@ -124,7 +125,6 @@ namespace SysLib
                     string[] columns = mapColumn.Split(new Char[] { '=' });
                     SqlBulkCopyColumnMapping mapID = bulkCopy.ColumnMappings.Add(columns[1].Trim(), columns[0].Trim());
                 }
-                if (cnn.State == ConnectionState.Closed) cnn.Open();
                 _cm.ExecuteNonQuery();
                 bulkCopy.WriteToServer(tbCopy);
                 transaction.Commit();

@@ -218,7 +218,7 @@ namespace GLDMCLTG
         {
             if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.New;
+            currActionTask = ActionTask.Add;
             titleWindow = "Thêm bút toán CLTG cuối kỳ";
             if (M_LAN != "V")
                 titleWindow = "New";
@@ -406,10 +406,8 @@ namespace GLDMCLTG
                     case ActionTask.Edit:
                         newFrm.EnableEditMode(true);
                         break;
-                    case ActionTask.Repair:
-                        newFrm.EnableEditMode(true);
-                        break;
-                    case ActionTask.New:
+                    // Repair, the older name of Edit, was a second label with the same body as the Edit case above.
+                    case ActionTask.Add:
                         newFrm.EnableEditMode(true);
                         break;
                 }

@@ -1,4 +1,4 @@
-using Sm.Linq;
+using System.Linq;
 using JalroTra;
 using SmReport;
 using System;

@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
-using Britevex.Windows.Core;
 using SysLib;
 using SmReport;
 

@@ -57,7 +57,7 @@ namespace SOSpecGoods
                 CommandInfo = SysFunc.GetCommandInfo(StartupBase.Menu_Id);
                 oBrowse = new LorlaNor.SM.FrameBrowse.FrameBrowse(sqlTableName);
                 // Language "V" takes the title from the bar column, any other language from bar2.
-                oBrowse.frmBrw.Title = (M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()).Cat_Dau();
+                oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 oBrowse.frmBrw.LanguageID = Namespace + "_1";
                 // The toolbar is changed before ShowDialog, which blocks until the browse window
                 // closes.

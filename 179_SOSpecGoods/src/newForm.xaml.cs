@@ -54,7 +54,7 @@ namespace SOSpecGoods
             this.txtten_loai.MaxLength = ListFunc.GetLengthColumn(TableStruct, "ten_loai");
             this.txtten_loai2.MaxLength = ListFunc.GetLengthColumn(TableStruct, "ten_loai2");
 
-            this.Title = StartUp.titleWindow.Cat_Dau();
+            this.Title = LorlaNor.SysFunc.Cat_Dau(StartUp.titleWindow);
         }
 
         private void newForm_Loaded(object sender, RoutedEventArgs e)

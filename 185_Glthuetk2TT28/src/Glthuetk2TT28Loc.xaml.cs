@@ -17,7 +17,6 @@ using System.Threading;
 using System.Globalization;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter.Events;
-using LorlaNor.SM.Messages;
 using System.Diagnostics;
 
 namespace Glthuetk2TT28

@@ -2,7 +2,6 @@ using JalroTra;
 using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.MyActiveReport;
 using SmReport;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
-using SmReport.SM;
 using Infragistics.Windows.DataPresenter;
 
 namespace GLTH1A 

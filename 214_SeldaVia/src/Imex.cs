@@ -5,7 +5,7 @@ using System.Windows;
 using Infragistics.Windows.DataPresenter;
 using System.Data;
 using DalnoLio;
-using DalnoLio.Lib;
+using TordaZo;
 using static DalnoLio.Sys.Env;
 
 namespace  SeldaVia

@@ -7,6 +7,7 @@ using System.Linq;
 using DalnoLio;
 using LorlaNor;
 using Smdmdoc;
+using TordaZo;
 
 namespace SeldaVia;
 

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using ZalsaNex;
+using TordaZo;
 using Tbl = System.Data.DataTable;
 using Ds = System.Data.DataSet;
 using Db = DalnoLio.Sql;

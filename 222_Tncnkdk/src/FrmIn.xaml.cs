@@ -9,7 +9,7 @@ using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using SmErrorLib;
 using LorlaNor;
-using SmReport.Report;
+using static SmReport.Report;
 using SmVoucherLib;
 
 namespace Tncnkdk

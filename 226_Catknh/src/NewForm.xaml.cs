@@ -30,7 +30,7 @@ namespace Catknh
             // Delete starts with IsCancel false. Every other mode stays cancelled unless a save
             // succeeds in ConfirmGridView_OnOk.
             this.IsCancel = !(StartUp.currActionTask == ActionTask.Delete);
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = ButtonType.OkCancel;
+            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 0; // 0: OK and Cancel
         }
 
         private void LoadForm()
@@ -106,14 +106,14 @@ namespace Catknh
                     {
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ButtonType.OkCancel;
+                        ConfirmGV.ButtonType = 0; // 0: OK and Cancel
                     }
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.New: // them
+                case ActionTask.Add: // them
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);                       

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using SmReport;
 using System.Windows.Controls;
 using JalroTra;
+using LorlaNor;
 using System.Data.SqlClient;
 using Infragistics.Windows.Editors;
 namespace ELDELOR1FTK

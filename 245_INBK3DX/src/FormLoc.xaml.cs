@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using LorlaNor;
-using SmLib.Verweb;
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;

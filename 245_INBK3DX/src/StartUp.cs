@@ -8,7 +8,6 @@ using JalroTra;
 using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
-using SmLib.Verweb;
 using SmReport;
 using SmErrorLib;
 using System.Data.Common;

@@ -7,6 +7,7 @@ using System.Collections;
 using SysLib;
 using SmVoucherLib;
 using System.Linq;
+using Sql = JalroTra.Sql;
 
 namespace GLCTCLTG
 {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using JalroTra;
 using System.Windows.Threading;
 using SmReport;
-using JalroTra.Events;
 
 namespace POTH2TK
 {

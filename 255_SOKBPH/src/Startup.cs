@@ -33,7 +33,7 @@ namespace SOKBPH
         /// Instance means no command is running. Each browse command returns early unless this is
         /// Instance, so only one command can run at a time.
         /// </summary>
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Instance;  //ActionTask
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;  //ActionTask
         /// <summary>
         /// Key of the row the current command works on. A composite key is joined with ';' in the
         /// same order as SqlTableKey.
@@ -99,7 +99,7 @@ namespace SOKBPH
         {
             // Copy needs a selected source row. Its key is passed on so the dialog can start from
             // that row, and the window title reads as an Add.
-            if (currActionTask != ActionTask.Instance ||
+            if (currActionTask != ActionTask.None ||
                 oBrowse.ActiveRecord == null) return;
 
             currActionTask = ActionTask.Copy;
@@ -144,7 +144,7 @@ namespace SOKBPH
 
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Instance ||
+            if (currActionTask != ActionTask.None ||
                 oBrowse.ActiveRecord == null) return;
 
             // Non-data records, such as group-by rows, are skipped before their key cell is read.
@@ -164,7 +164,7 @@ namespace SOKBPH
 
         private void Sua()
         {
-            if (currActionTask != ActionTask.Instance ||
+            if (currActionTask != ActionTask.None ||
                 oBrowse.ActiveRecord == null) return;
 
             if (oBrowse.ActiveRecord.RecordType != RecordType.DataRecord) return;
@@ -201,7 +201,7 @@ namespace SOKBPH
 
         private void Them()
         {
-            if (currActionTask != ActionTask.Instance) return;
+            if (currActionTask != ActionTask.None) return;
             IsCancel = true;
             currActionTask = ActionTask.Add;
             // Add does not need a selected row. It passes the active row's key when there is one,
@@ -218,7 +218,7 @@ namespace SOKBPH
 
          private void DoiMa()
          {
-             if (currActionTask != ActionTask.Instance ||
+             if (currActionTask != ActionTask.None ||
                  oBrowse.ActiveRecord == null) return;
 
              SysFunc.ChangeListID(SysObj, sqlTableName, oBrowse, SqlTableKey);
@@ -249,7 +249,7 @@ namespace SOKBPH
 
         private void Xoa()
         {
-            if (currActionTask != ActionTask.Instance ||
+            if (currActionTask != ActionTask.None ||
                  oBrowse.ActiveRecord == null) return;
              if (oBrowse.ActiveRecord.RecordType != RecordType.DataRecord) return;
              
@@ -301,7 +301,7 @@ namespace SOKBPH
 
             // Reset on every path, including a denied permission or a failed check, so later
             // browse commands are not blocked.
-            currActionTask = ActionTask.Instance;
+            currActionTask = ActionTask.None;
             if(mber)     oBrowse.frmBrw.ReloadData();
         }
 
@@ -435,7 +435,7 @@ namespace SOKBPH
             else
             {
                 ExMessageBox.Show(755, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Instance;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -482,7 +482,7 @@ namespace SOKBPH
 
                 ExMessageBox.Show(760, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // Resets the task so browse commands can run again after a denied request.
-                currActionTask = ActionTask.Instance;
+                currActionTask = ActionTask.None;
             }
         }
 

@@ -99,19 +99,19 @@ namespace INSO1T
                 // still open.
                 if (string.IsNullOrEmpty(txtKho.Text.Trim()))
                 {
-                    ExMessageBox.Show(2020, StartupBase.SysObj, "Chưa nhập mã kho!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2020, StartupBase.SysObj, "Chưa nhập mã kho!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     txtKho.IsFocus = true;
                     return;
                 }
                 if (!TxtStartDateTime.IsValueValid)
                 {
-                    ExMessageBox.Show(2025, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2025, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     TxtStartDateTime.Focus();
                     return;
                 }
                 if (!TxtEndDateTime.IsValueValid)
                 {
-                    ExMessageBox.Show(2030, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2030, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     TxtEndDateTime.Focus();
                     return;
                 }
@@ -119,20 +119,20 @@ namespace INSO1T
                 // would throw on either.
                 if ((TxtStartDateTime.Value == DBNull.Value) || (TxtStartDateTime.Value == null))
                 {
-                    ExMessageBox.Show(2035, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2035, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     TxtStartDateTime.Focus();
                     return;
                 }
                 if ((TxtEndDateTime.Value == DBNull.Value) || (TxtEndDateTime.Value == null))
                 {
-                    ExMessageBox.Show(2040, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2040, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     TxtEndDateTime.Focus();
                     return;
                 }
                 // Equal start and end dates are accepted.
                 if ((DateTime)TxtStartDateTime.Value > (DateTime)TxtEndDateTime.Value)
                 {
-                    ExMessageBox.Show(2050, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", icon: MessageBoxImage.Information);
+                    ExMessageBox.Show(2050, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", MessageBoxButton.OK, icon: MessageBoxImage.Information);
                     TxtEndDateTime.Focus();
                     return;
                 }

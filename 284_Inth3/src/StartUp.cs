@@ -8,7 +8,6 @@ using Infragistics;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.FormBrowse.EditObj;
 using System.Data.SqlClient;
 
 namespace Inth3

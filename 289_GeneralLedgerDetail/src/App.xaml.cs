@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using SysLib;
+using JalroTra;
 
 namespace GeneralLedgerDetail
 {

@@ -10,7 +10,7 @@ using Infragistics.Windows.Controls;
 using JalroTra;
 using SmReport;
 using FormBrowse = LorlaNor.SM.FormBrowse.FormBrowse;
-using Option = JalroTra.Sys.Option;
+using static JalroTra.Sys;
 
 namespace GeneralLedgerDetail
 {

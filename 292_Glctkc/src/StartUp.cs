@@ -19,6 +19,7 @@ using LorlaNor.SM.FormBrowse2;
 using LordeVik;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace Glctkc
 {

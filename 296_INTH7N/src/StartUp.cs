@@ -6,11 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using SmErrorLib;
-using SmErrorLib.ErrorMessage;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.FormDT;
-using SmLib.SysClass.Menu;
 using JalroTra;
 using SmReport;
 

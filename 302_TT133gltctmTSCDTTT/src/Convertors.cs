@@ -6,7 +6,6 @@ using System.Windows;
 using SmDefine;
 using LorlaNor;
 using SysLib;
-using JalroTra.SubForm;
 
 namespace TT133gltctmTSCDTTT
 {

@@ -5,7 +5,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using SmDefine;
-using SmLib.SysExt;
 using MessageBox = System.Windows.MessageBox;
 
 namespace TT133gltctmTSCDTTT

@@ -201,7 +201,7 @@ namespace Gltctm200
             // Insert mode.
             item1.Row.ItemArray = item.Row.ItemArray;
 
-            Call(ActionTask.Insert, item1, F4Pro);
+            Call(ActionTask.Add, item1, F4Pro);
         }
 
         private void f2Button_Click(object sender, RoutedEventArgs e)
@@ -255,7 +255,7 @@ namespace Gltctm200
             // column stamps host_name in the database and in memory. Values are compared as text,
             // so DBNull against "" counts as unchanged.
             object[] row = item.Row.ItemArray;
-            Call(ActionTask.Update, item, F3Pro);
+            Call(ActionTask.Edit, item, F3Pro);
             object[] row1 = item.Row.ItemArray;
             for (int i = 0; i < row.Length; i++)
                 if (row[i].ToString() != row1[i].ToString())

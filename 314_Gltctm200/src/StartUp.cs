@@ -22,7 +22,6 @@ using SmReport;
 using SysLib;
 
 using JalroTra.ControlLib;
-using SmLanguages;
 using LorlaNor;
 
 namespace Gltctm200
@@ -178,9 +177,9 @@ namespace Gltctm200
         loc.DataContext = dtFilter;
         loc.BindingSysObj = SysObj;
 
-        loc.Title = drCommandInfo["Title"].ToString().Cat_Dau();
-        loc.LoadIcon();
-        if(M_LAN!="V") loc.Title = drCommandInfo["Title2"].ToString().Cat_Dau();
+        loc.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
+        LorlaNor.SysFunc.LoadIcon(loc);
+        if(M_LAN!="V") loc.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title2"].ToString());
         // Cancelling the filter shuts the application down, unless it runs inside ZalnoVel.
         if (!loc.ShowDialog())
         {
@@ -250,13 +249,13 @@ namespace Gltctm200
       if (IsFirstLoad)
       {
         view = new Gltctm15X();
-        view.LoadIcon();
-        view.Title = drCommandInfo["Title"].ToString().Cat_Dau();
+        LorlaNor.SysFunc.LoadIcon(view);
+        view.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
         if (M_BRW_MAXIMIZE == "1")
           view.WindowState = WindowState.Maximized;
       }
       if (M_LAN != "V")
-        view.Title = drCommandInfo["Title2"].ToString().Cat_Dau();
+        view.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title2"].ToString());
 
       try
       {
@@ -525,10 +524,10 @@ namespace Gltctm200
       string hiddentFields = sFieldArrays[1];
       FormBrowse brw = new FormBrowse(SysObj, dSet.Tables[0].DefaultView, hiddentFields);
 
-      brw.frmBrw.LoadIcon();
+      LorlaNor.SysFunc.LoadIcon(brw.frmBrw);
    
-      if(M_LAN=="V")brw.frmBrw.Title = ("Chi tiết các Tk: " + tk_no + "," + tk_co).Cat_Dau();
-      else brw.frmBrw.Title = ("Detail of account: " + tk_no + "," + tk_co).Cat_Dau();
+      if(M_LAN=="V")brw.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau("Chi tiết các Tk: " + tk_no + "," + tk_co);
+      else brw.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau("Detail of account: " + tk_no + "," + tk_co);
 
       DataTable dtColumn = dsGltctm15.Tables[1];
       brw.DataGrid.FieldLayouts[0].SummaryDefinitions.Add(new SummaryDefinition

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using Infragistics.Windows.Editors;
-using SmReport.DataAccess;
 namespace SOTH7
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using JalroTra.Converters;
 using System.Windows.Data;
 using System.Globalization;
 

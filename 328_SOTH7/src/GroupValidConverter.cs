@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using JalroTra.Converters;
 using System.Globalization;
 
 namespace SOTH7

@@ -9,7 +9,6 @@ using LorlaNor;
 using LorlaNor.SM.FormBrowseDynamic;
 using SmReport;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.StandardFn;
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;

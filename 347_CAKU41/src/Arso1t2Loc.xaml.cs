@@ -170,7 +170,7 @@ namespace CAKU41
         {
             // Enter on a combo editor passes focus to the next control.
             if (sender is XamComboEditor) return true;
-            return base.IsEnterToPassObject(sender);
+            return base.IsEnterToPassObject((object)sender);
         }
 
         private void txtTk_LostFocus(object sender, RoutedEventArgs e)

@@ -129,8 +129,8 @@ namespace CAKU41
 
             if (IsFirst)
             {
-                ngay_ct1 = loc.M_NGAY_CT1;
-                ngay_ct2 = loc.M_NGAY_CT2;
+                ngay_ct1 = (DateTime)loc.M_NGAY_CT1;
+                ngay_ct2 = (DateTime)loc.M_NGAY_CT2;
                 string ngay_mat_sp = "";
 
                 // ngay_ms is a string column. An empty filter date gives "", and a set date gives
@@ -256,8 +256,8 @@ namespace CAKU41
             }
             else
             {
-                ngay_ct1 = loc.M_NGAY_CT1;
-                ngay_ct2 = loc.M_NGAY_CT2;
+                ngay_ct1 = (DateTime)loc.M_NGAY_CT1;
+                ngay_ct2 = (DateTime)loc.M_NGAY_CT2;
 
                 // The command is reused. Without clearing it first, the Adds would create
                 // duplicate parameter names.

@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace Poctpna

@@ -128,7 +128,7 @@ namespace GLSO4
                     cmd.Parameters.Add("@ma_bpht", SqlDbType.VarChar).Value = ma_bpht;
                     cmd.Parameters.Add("@ma_sp", SqlDbType.VarChar).Value = ma_sp;
                     cmd.Parameters.Add("@condition", SqlDbType.VarChar).Value = condition;
-                    dsReport = Sql.ExcuteReader(cmd);
+                    dsReport = JalroTra.Sql.ExcuteReader(cmd);
                     // The procedure's result sets are read by position: set 0 holds the detail
                     // column list in its first cell, set 1 fills the grid, set 2 feeds the footer
                     // and set 3 is kept for IsEmpty and printing. Changing their order on the
@@ -200,7 +200,7 @@ namespace GLSO4
                     cmd.Parameters.Add("@ma_bpht", SqlDbType.VarChar).Value = ma_bpht;
                     cmd.Parameters.Add("@ma_sp", SqlDbType.VarChar).Value = ma_sp;
                     cmd.Parameters.Add("@condition", SqlDbType.VarChar).Value = condition;
-                    dsReport = Sql.ExcuteReader(cmd);
+                    dsReport = JalroTra.Sql.ExcuteReader(cmd);
                     _detailBrowse = dsReport.Tables[0].Rows[0][0].ToString();
                     DataTable tbIn = dsReport.Tables[1].Copy();
                     dsReport.Tables[3].TableName = "tbDetail";

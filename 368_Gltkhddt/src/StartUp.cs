@@ -18,7 +18,6 @@ using System.IO.Compression;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Security.Cryptography;
-using FastEInvoice4Form;
 using System.Linq;
 using SmReport;
 

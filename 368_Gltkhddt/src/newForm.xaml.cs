@@ -40,7 +40,7 @@ namespace Gltk_hddt
             FormInEditMode = (EditModeBindingObject) FindResource("IsInEditMode");
             // View mode shows the OkEx button set from construction. The Loaded handler sets it
             // again.
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = DefineEnum.EConfirmButtonType.OkEx;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1; // was DefineEnum.EConfirmButtonType.OkEx (one button)
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Gltk_hddt
 
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = DefineEnum.EConfirmButtonType.OkEx;
+                        ConfirmGV.ButtonType = 1; // was DefineEnum.EConfirmButtonType.OkEx (one button)
                     }
                     catch (Exception ex)
                     {
@@ -329,7 +329,7 @@ namespace Gltk_hddt
                 {
                     if (StartUp.M_SD_TOKEN.Equals("0") && StartupBase.SysObj.GetOption("M_TT_AD_HDDT").ToString().Trim().Equals("1"))
                     {
-                        var dataInfo = FastEInvoice4Form.EInvoice.Info(txtma_kn.Text.Trim(), txtmk_tk.Password.Trim(), txtmk_tk_hddt.Password.Trim(), txtpass_hddt.Password.Trim());
+                        var dataInfo = FA11Einvoice.EInvoice.Info(txtma_kn.Text.Trim(), txtmk_tk.Password.Trim(), txtmk_tk_hddt.Password.Trim(), txtpass_hddt.Password.Trim());
                         StartupBase.SysObj.ExcuteNonQuery(new SqlCommand(dataInfo));
                     }
                 }

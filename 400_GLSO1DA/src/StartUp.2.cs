@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows;
 
 using JalroTra;
-using Britevex.Windows.Docking;
 
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;

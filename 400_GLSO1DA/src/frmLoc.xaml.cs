@@ -6,7 +6,6 @@ using SmReport;
 using JalroTra;
 using SmErrorLib;
 using LorlaNor;
-using SmReport.Classes;
 
 namespace GLSO1DA
 {

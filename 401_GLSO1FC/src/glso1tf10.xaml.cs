@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Windows.Interop;
 using JalroTra;
 using System.Windows.Threading;
-using SmBaoCao;
 using SmReport;
 
 namespace GLSO1FC

@@ -1,5 +1,4 @@
 using System;
-using LorlaNor.SM.ControlBase;
 using System.Collections.Generic;
 using System.Linq;
 using JalroTra;

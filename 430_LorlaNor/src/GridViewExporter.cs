@@ -258,22 +258,22 @@ namespace LorlaNor
             }
         }
 
-        public void ExportImage(DevExpress.Wpf.Charts.ChartControl chart, String filename)
+        public void ExportImage(FrameworkElement element, String filename)
         {
 
-            // The chart is painted through a brush at the origin, so its position in the parent
-            // does not shift the image.
-            VisualBrush V = new VisualBrush(chart);
+            // The element (a chart, a grid ...) is painted through a brush at the origin, so its
+            // position in the parent does not shift the image.
+            VisualBrush V = new VisualBrush(element);
 
             DrawingVisual d = new DrawingVisual();
             DrawingContext c = d.RenderOpen();
 
-            c.DrawRectangle(V, null, new Rect(0, 0, chart.ActualWidth, chart.ActualHeight));
+            c.DrawRectangle(V, null, new Rect(0, 0, element.ActualWidth, element.ActualHeight));
             c.Close();
 
             // At 96 DPI one pixel equals one device-independent unit. The sizes are truncated to
             // whole pixels.
-            RenderTargetBitmap rtb = new RenderTargetBitmap((int)chart.ActualWidth, (int)chart.ActualHeight, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap rtb = new RenderTargetBitmap((int)element.ActualWidth, (int)element.ActualHeight, 96, 96, PixelFormats.Pbgra32);
 
             rtb.Render(d);
             PngBitmapEncoder png = new PngBitmapEncoder();

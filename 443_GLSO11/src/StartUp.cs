@@ -7,8 +7,6 @@ using SmReport;
 using System.Data;
 using LorlaNor.SM;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.ReportModel;
-using LorlaNor.SM.Reports;
 using JalroTra;
 using System.Windows.Controls;
 using System.Windows.Ink;

@@ -19,7 +19,7 @@ namespace Glctpb
         {
             base.OnStartup(e);
 
-            JalroTra.StartupBase.SysObj = SysLib.RemotingClient.InitClientRemoteObject();
+            SysLib.RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
             // The first command-line argument is the menu id. With no arguments it defaults to
             // "02.01.04".
             JalroTra.StartupBase.Menu_Id = (e.Args.Count() > 0 ? e.Args[0].ToString() : "02.01.04");

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using JalroTra;
 using Infragistics.Windows.Editors;
 using NumericTextBox=JalroTra.NumericTextBox;
-using Db=SmLib.SqlDb;
-using Sp=SmLib.SqlSp;
 using System;
 using SmReport;
 using SmErrorLib;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using JalroTra;
 using Infragistics.Windows.Editors;
 using NumericTextBox=JalroTra.NumericTextBox;
-using Db=SmLib.SqlDb;
-using Sp=SmLib.SqlSp;
 using SmReport;
 
 namespace Glctpb

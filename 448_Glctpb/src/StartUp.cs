@@ -65,7 +65,7 @@ namespace Glctpb
             if (!Utl.Verify(dp.Ph, Cmd.Fields[0]) || !Utl.Verify(dp.Ct, Cmd.Fields[1])) return;
             // "stt_rec" links each header row to its detail rows.
             oBrowse = new FormBrowse2(SysObj, dp.Ph.DefaultView, dp.Ct.DefaultView, Cmd.Fields[0], Cmd.Fields[1], "stt_rec"); 
-            oBrowse.frmBrw.Title = Cmd.Bar.Cat_Dau();
+            oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(Cmd.Bar);
             //EventHandler
             oBrowse.CTRL_R += oBrowse_CTRL_R;
             oBrowse.frmBrw.PreviewKeyUp += frmBrw_PreviewKeyUp;
@@ -354,8 +354,8 @@ namespace Glctpb
                 GlctpbF3 win = new GlctpbF3();
                 win.DisplayLanguage = M_LAN;
                 win.BindingSysObj = SysObj;
-                win.Title = "Tiền phân bổ".Cat_Dau();
-                win.LoadIcon();
+                win.Title = LorlaNor.SysFunc.Cat_Dau("Tiền phân bổ");
+                JalroTra.Form.LoadIcon(win);
                 win.Tien = row["tien"];
                 win.Tien_nt = row["tien_nt"];
                 if (win.ShowDialog() != true) return;
@@ -500,8 +500,8 @@ namespace Glctpb
             win.Title = Cmd.Bar;
             win.DisplayLanguage = M_LAN;
             win.BindingSysObj = SysObj;
-            win.Title = Cmd.Bar.Cat_Dau();
-            win.LoadIcon();
+            win.Title = LorlaNor.SysFunc.Cat_Dau(Cmd.Bar);
+            JalroTra.Form.LoadIcon(win);
             return win;
         }
 

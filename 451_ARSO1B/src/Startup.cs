@@ -6,7 +6,6 @@ using System.ComponentModel;
 using Infragistics.Windows.DataPresenter;
 using System.Data.SqlClient;
 using System.Data;
-using SysLib.Client;
 
 using LorlaNor.SM.FormBrowse;
 

@@ -4,7 +4,7 @@ using System.Windows;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 
 namespace GLSO2
@@ -85,12 +85,12 @@ namespace GLSO2
                     dtInfo.Columns.Add("in_stt_dong");
 
                     // Read back by the Ctrl+L handler to prefill the next filter form.
-                    App.Properties["Loaibc"] = txtLoaibc.Text;
-                    App.Properties["Bo_nkcd"] = (bool)chkBo_nkcd.IsChecked;
-                    App.Properties["trangdong"] = (bool)chkBo_trangdong.IsChecked;   
+                    Sys.App.Properties["Loaibc"] = txtLoaibc.Text;
+                    Sys.App.Properties["Bo_nkcd"] = (bool)chkBo_nkcd.IsChecked;
+                    Sys.App.Properties["trangdong"] = (bool)chkBo_trangdong.IsChecked;   
 
 
-                    dtInfo.Rows.Add(txtStartDateTime.Text, txtEndDateTime.Text, txtNgayMoSo.Text, M_MA_NT0, SysObj.GetOption("M_IP_TIEN_NT").ToString(),
+                    dtInfo.Rows.Add(txtStartDateTime.Text, txtEndDateTime.Text, txtNgayMoSo.Text, StartupBase.M_MA_NT0, SysObj.GetOption("M_IP_TIEN_NT").ToString(),
                         SysObj.GetOption("M_IP_TIEN").ToString(), StartUp.in_stt_dong.ToString());
 
                     StartUp.dsReport.Tables.Add(dtInfo);

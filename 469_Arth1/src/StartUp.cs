@@ -11,7 +11,6 @@ using System.Data;
 using LorlaNor;
 using System.Data.SqlClient;
 using SmReport;
-using LorlaNor.SM.DAL;
 using LorlaNor.SM.FormBrowse;
 
 namespace Arth1

@@ -38,7 +38,7 @@ using JalroTra;
         /// <summary>
         /// Hanh dong hien tai la them moi, sua doi, ...
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.NONE;
+        public static ActionTask currActionTask = ActionTask.None;
 
         /// <summary>
         /// View cua SQL Server
@@ -262,7 +262,7 @@ using JalroTra;
             {
                 // currActionTask acts as a single-action guard. While a view, edit, add or delete
                 // is in progress, other actions return without doing anything.
-                if (currActionTask != ActionTask.NONE) return;
+                if (currActionTask != ActionTask.None) return;
 
                 currActionTask = ActionTask.View;
 
@@ -323,7 +323,7 @@ using JalroTra;
             DataRecord activeRecord = oBrowse.ActiveRecord;
             if (activeRecord != null && activeRecord.RecordType == RecordType.DataRecord)
             {
-                if (currActionTask != ActionTask.NONE) return;
+                if (currActionTask != ActionTask.None) return;
 
                 string id = GetCurrKeyValueToString(activeRecord, SqlTableKey);
                 // Keeps the first key part for reload() to re-select after the edit dialog closes.
@@ -367,7 +367,7 @@ using JalroTra;
 
         void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NONE) return;
+            if (currActionTask != ActionTask.None) return;
 
             currActionTask = ActionTask.Add;
             titleWindow = "Thêm mới một " + TableName;
@@ -425,7 +425,7 @@ using JalroTra;
                 {
                     // The guard is checked only after the user confirms, so an answer of Yes can
                     // still do nothing.
-                    if (currActionTask != ActionTask.NONE) return;
+                    if (currActionTask != ActionTask.None) return;
 
                     currActionTask = ActionTask.Delete;
 
@@ -439,12 +439,12 @@ using JalroTra;
                         dt = dt.DefaultView.ToTable();
                         deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
 
-                        currActionTask = ActionTask.NONE;
+                        currActionTask = ActionTask.None;
                     }
                     else
                     {
                         ExMessageBox.Show(4050, "Không có quyền xóa [" + TableName + "]", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        currActionTask = ActionTask.NONE;
+                        currActionTask = ActionTask.None;
                     }
                 }
                 // This runs whether the user answered No, was refused, or deleted the row.
@@ -596,7 +596,7 @@ using JalroTra;
             else
             {
                 ExMessageBox.Show(4070, "Không có quyền [" + titleWindow.ToLower() + "]", MessageBoxButton.OK, MessageBoxImage.Information);
-                currActionTask = ActionTask.NONE;
+                currActionTask = ActionTask.None;
             }
 
             oBrowse.frmBrw.Focus();
@@ -658,7 +658,7 @@ using JalroTra;
         /// </summary>
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.NONE;
+            currActionTask = ActionTask.None;
         }
 
         #endregion

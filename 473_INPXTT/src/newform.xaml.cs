@@ -105,7 +105,7 @@ namespace INPXTT
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                         // The new row takes its unit and document code from the values set by the
                         // filter dialog.
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -133,7 +133,7 @@ namespace INPXTT
                 MessageBox.Show(ex.Message);
             }
 
-            if (StartUp.currActionTask == SmDefine.ActionTask.Insert || StartUp.currActionTask == SmDefine.ActionTask.Edit)
+            if (StartUp.currActionTask == SmDefine.ActionTask.Add || StartUp.currActionTask == SmDefine.ActionTask.Edit)
                 btnChonCt.Focus();
 
         }
@@ -150,7 +150,7 @@ namespace INPXTT
             if (CheckValid())
             {
                 saveData();
-                StartUp.currActionTask = SmDefine.ActionTask.Nothing;
+                StartUp.currActionTask = SmDefine.ActionTask.None;
                 Close();
             }
 
@@ -170,7 +170,7 @@ namespace INPXTT
                         
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.Insert:
+                case SmDefine.ActionTask.Add:
                     StartUp._valrec = newDataTable.Rows[0][StartUp.SqlTableKey].ToString();
                     StartUp._rec0 = newDataTable.Rows[0]["stt_rec0"].ToString().Trim();
                     StartUp._rec1 = newDataTable.Rows[0]["stt_rec1"].ToString().Trim();
@@ -233,11 +233,11 @@ namespace INPXTT
             // The 00 and 01 parameters carry the saved keys (empty on insert). The 0 and 1
             // parameters carry the chosen keys, or the saved keys when that side was not
             // re-picked.
-            cmd.Parameters.Add("@stt_rec_hd00", SqlDbType.Char).Value = StartUp.currActionTask == SmDefine.ActionTask.Insert ? string.Empty : (string)OldRow.Rows[0]["stt_rec0"];
+            cmd.Parameters.Add("@stt_rec_hd00", SqlDbType.Char).Value = StartUp.currActionTask == SmDefine.ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec0"];
             cmd.Parameters.Add("@stt_rec_hd0", SqlDbType.Char).Value = drHd0 != null ? (string)drHd0["stt_rec"] : (string)OldRow.Rows[0]["stt_rec0"];
-            cmd.Parameters.Add("@stt_rec_hd01", SqlDbType.Char).Value = StartUp.currActionTask == SmDefine.ActionTask.Insert ? string.Empty : (string)OldRow.Rows[0]["stt_rec1"];
+            cmd.Parameters.Add("@stt_rec_hd01", SqlDbType.Char).Value = StartUp.currActionTask == SmDefine.ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec1"];
             cmd.Parameters.Add("@stt_rec_hd1", SqlDbType.Char).Value = drHd1 != null ? (string)drHd1["stt_rec"] : (string)OldRow.Rows[0]["stt_rec1"] ;
-            cmd.Parameters.Add("@add", SqlDbType.TinyInt).Value = StartUp.currActionTask == SmDefine.ActionTask.Insert ? 1 : 0;
+            cmd.Parameters.Add("@add", SqlDbType.TinyInt).Value = StartUp.currActionTask == SmDefine.ActionTask.Add ? 1 : 0;
             cmd.Parameters.Add("@ma_ct", SqlDbType.Char).Value = StartUp.MA_CT;
 
             DataTable dt = Sql.ExcuteReader(cmd).Tables[0];

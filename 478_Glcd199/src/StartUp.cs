@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor.SM.FormBrowse;
 using SmReport;
 using LorlaNor;

@@ -1,6 +1,4 @@
 using JalroTra;
-using JalroTra.Grid;
-using JalroTra.Helpers;
 using Sm;
 using System;
 using System.Windows;

@@ -3,8 +3,6 @@ using LorlaNor;
 using System.Windows;
 using System.Windows.Controls;
 using SmErrorLib;
-using Delegates;
-using SmLib.Properties;
 using System.Data.SqlClient;
 using System.Data;
 using JalroTra;

@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using JalroTra;
 using SmErrorLib;
 using LorlaNor;
-using SmLib.ImagePump;
 using LorlaNor.SM.FormBrowse1;
 using SmDefine;
 using SysLib;

@@ -11,7 +11,6 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter.Events;
 using LorlaNor;
-using SmLib.ImagePump;
 using SmDefine;
 using SysLib;
 using JalroTra;

@@ -21,7 +21,6 @@ using SmErrorLib;
 using JalroTra;
 using Infragistics.Controls.Editors;
 using Infragistics.Documents.Report;
-using JalroTra.GridLayoutException;
 using SmReport;
 using Infragistics.Windows.Themes;
 using JalroTra.ControlLib;

@@ -14,7 +14,6 @@ using Infragistics.Windows.Editors;
 using LorlaNor;
 using SmDefine;
 using LordeVik;
-using JalroTra.Core;
 using SysLib;
 using SmErrorLib;
 using Microsoft.Win32;
@@ -37,7 +36,7 @@ namespace SOHDTT
 
         public static SqlCommand cmd = new SqlCommand();
         public static System.Data.DataTable dt = new System.Data.DataTable();
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Nothing;				//Biến dùng để xác định trạng thái của ứng dụng			
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;				//Biến dùng để xác định trạng thái của ứng dụng			
 
         //Các biến theo mô hình chung, có thể không sử dựng đến nhưng KHONG DUOC XOA BO
         public static string sqlTableView = "v_dmhdtt";			//Biến dùng để hiển thị dòng dữ liệu trên bảng
@@ -132,7 +131,7 @@ namespace SOHDTT
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null && r.RecordType == RecordType.DataRecord)
             {
-                if (currActionTask != SmDefine.ActionTask.Nothing) return;
+                if (currActionTask != SmDefine.ActionTask.None) return;
                 currActionTask = ActionTask.View;
                 currSqlTableKeyValue = StartUp.GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = "Xem thông tin " + TableName;
@@ -201,7 +200,7 @@ namespace SOHDTT
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null && r.RecordType == RecordType.DataRecord)
             {
-                if (currActionTask != SmDefine.ActionTask.Nothing) return;
+                if (currActionTask != SmDefine.ActionTask.None) return;
                 string a = StartUp.GetCurrKeyValueToString(r, SqlTableKey);
                 _valrec = a.Split(';')[0];
                 if (checkDeleteUpdate(a) == false)
@@ -238,7 +237,7 @@ namespace SOHDTT
 
         void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != SmDefine.ActionTask.Nothing) return;
+            if (currActionTask != SmDefine.ActionTask.None) return;
             currActionTask = ActionTask.Add;
             titleWindow = "Thêm mới một " + TableName;
             showWindow();
@@ -284,18 +283,18 @@ namespace SOHDTT
                 }
                 if (ExMessageBox.Show(4045, SysObj,"Có chắc chắn xóa không?", SysObj.GetSysVar("M_FAST_VER").ToString(),MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)== MessageBoxResult.Yes)
                 {
-                    if (currActionTask != SmDefine.ActionTask.Nothing) return;
+                    if (currActionTask != SmDefine.ActionTask.None) return;
                     currActionTask = ActionTask.Delete;
                     if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                     {
                         dt=dt.DefaultView.ToTable();
                         deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
-                        currActionTask = SmDefine.ActionTask.Nothing;
+                        currActionTask = SmDefine.ActionTask.None;
                     }
                     else
                     {
                         ExMessageBox.Show(4050, SysObj, "Không có quyền xóa [" + TableName + "]", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        currActionTask = SmDefine.ActionTask.Nothing;
+                        currActionTask = SmDefine.ActionTask.None;
                     }
                 }
                 reload();
@@ -415,7 +414,7 @@ namespace SOHDTT
             else
             {
                 ExMessageBox.Show(4070, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Information);
-                currActionTask = ActionTask.Nothing; 
+                currActionTask = ActionTask.None; 
             }
             oBrowse.frmBrw.Focus();
 
@@ -459,7 +458,7 @@ namespace SOHDTT
 
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = SmDefine.ActionTask.Nothing;
+            currActionTask = SmDefine.ActionTask.None;
         }
 
         public static string ConvertDataToSql(object value, Type ValueType)

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using JalroTra;
 using LorlaNor;
-using Britevex.Windows.Class;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using SmReport;
@@ -22,7 +21,7 @@ namespace SOHDTT
         public frmLoc()
         {
             InitializeComponent();
-            this.LoadIcon();
+            LoadIcon(this);
             BindingSysObj = StartupBase.SysObj;
         }
 

@@ -79,7 +79,7 @@ namespace SOHDTT
             {
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         this.newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         // Insert works on a single new row holding the unit and voucher code. All
                         // later code addresses Rows[0].
@@ -89,7 +89,7 @@ namespace SOHDTT
                         newDataTable.Rows.Add(dr);
                         break;
 
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         this.newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         if (this.newDataTable.Rows.Count > 0)
                         {
@@ -119,7 +119,7 @@ namespace SOHDTT
             }
 
             // Placed outside the try so focus is still set when loading failed.
-            if (StartUp.currActionTask == ActionTask.Insert || StartUp.currActionTask == ActionTask.Update) btnChonCt.Focus();
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Edit) btnChonCt.Focus();
         }
 
         private void GrdDetail_OnOk(object sender, RoutedEventArgs e)
@@ -154,7 +154,7 @@ namespace SOHDTT
                   
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                     // Key and both stt_rec values are kept in StartUp before the insert, while the
                     // id column is still present.
                     StartUp._valrec = newDataTable.Rows[0][StartUp.SqlTableKey].ToString();
@@ -175,7 +175,7 @@ namespace SOHDTT
                     StartUp.dt = this.BindingSysObj.ExcuteReader(StartUp.cmd).Tables[0];
                     StartUp.oBrowse.DataGrid.DataSource = StartUp.dt.DefaultView;
                     break;
-                case ActionTask.Update:
+                case ActionTask.Edit:
                     newDataTable.AcceptChanges();
 
                     // Removing id drops it from newDataTable itself, so it is absent from the row
@@ -223,15 +223,15 @@ namespace SOHDTT
                 cmdCheck.CommandType = CommandType.StoredProcedure;
                 // On Insert the stored pair is sent as empty strings; on Update the procedure
                 // receives the pair saved before this edit next to the pair now chosen.
-                cmdCheck.Parameters.Add("@stt_rec_hd00", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Insert ? string.Empty : (string)OldRow.Rows[0]["stt_rec0"];
+                cmdCheck.Parameters.Add("@stt_rec_hd00", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec0"];
                 // With no new pick the stored stt_rec0 is used. On Insert OldRow stays null, so
                 // this needs drHd0 to be set; the empty-text check above relies on the number
                 // being filled only by a pick.
                 cmdCheck.Parameters.Add("@stt_rec_hd0", SqlDbType.Char).Value = drHd0 != null ? (string)drHd0["stt_rec"] : (string)OldRow.Rows[0]["stt_rec0"];
-                cmdCheck.Parameters.Add("@stt_rec_hd01", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Insert ? string.Empty : (string)OldRow.Rows[0]["stt_rec1"];
+                cmdCheck.Parameters.Add("@stt_rec_hd01", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec1"];
                 cmdCheck.Parameters.Add("@stt_rec_hd1", SqlDbType.Char).Value = drHd1 != null ? (string)drHd1["stt_rec"] : (string)OldRow.Rows[0]["stt_rec1"];
                 // @add is 1 for Insert and 0 otherwise.
-                cmdCheck.Parameters.Add("@add", SqlDbType.TinyInt).Value = StartUp.currActionTask == ActionTask.Insert ? 1 : 0;
+                cmdCheck.Parameters.Add("@add", SqlDbType.TinyInt).Value = StartUp.currActionTask == ActionTask.Add ? 1 : 0;
                 cmdCheck.Parameters.Add("@ma_ct", SqlDbType.Char).Value = StartUp.MA_CT;
                 DataTable dt = StartUp.SysObj.ExcuteReader(cmdCheck).Tables[0];
                 if (dt.Rows.Count > 0)

@@ -6,7 +6,6 @@ using JalroTra;
 using System.Windows;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using JalroTra.XAML;
 
 namespace GLSO1B
 {

@@ -9,7 +9,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using FA11Einvoice;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using Sys = DalnoLio.Sys;
 using Sql = DalnoLio.Sql;

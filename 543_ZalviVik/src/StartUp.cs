@@ -1,10 +1,8 @@
 using FA11Einvoice;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowseHDDT2;
-using SmLib4.SM.FormInputHDDT;
-using SmReport4.SmErrorLog;
+using LorlaNor;
+using LorlaNor.SM.FormBrowseHDDT2;
 using CALMEVIA;
 using System;
 using System.Collections.Generic;
@@ -22,8 +20,8 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using System.Security;
-using DalnoLio.Sys;
-using DalnoLio.Sys.Security;
+using ToolBarButton = JalroTra.ToolBarButton;
+using static DalnoLio.Sys;
 
 namespace ZalviVik
 { 
@@ -509,7 +507,7 @@ namespace ZalviVik
                 {
                     // The first load builds the form and wires its events. Later calls only rebind
                     // the data through reload.
-                    oBrowse = new FormBrowseHDDT2(DataSource.Tables["packages"].DefaultView, DataSource.Tables["pksdetail"].DefaultView, frmCaption, frmCaption2, "stt_package");
+                    oBrowse = new FormBrowseHDDT2(SysObj, DataSource.Tables["packages"].DefaultView, DataSource.Tables["pksdetail"].DefaultView, frmCaption, frmCaption2, "stt_package");
                     oBrowse.SetHiddenCt(true);
                     oBrowse.DataGrid.RecordActivated += DataGrid_RecordActivated;
                     oBrowse.DataGrid.FieldLayoutInitialized += DataGrid_FieldLayoutInitialized;

@@ -19,6 +19,17 @@ namespace SmDefine
 			Config,
 			ViewLog,
 			AddNew,
-			AddOrDelete
+			AddOrDelete,
+			Other,
+			Load,
+			Lock,
+			Import,
+			Search,
+			SaveEdit,
+			WinSave,
+			EditSDD,
+			Confirm,
+			Duyet,
+			Input
 		}
 }

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Data;
 using JalroTra;
+using LorlaNor;
 using Infragistics.Windows.Editors;
 
 namespace ELDELOR1TK_TH

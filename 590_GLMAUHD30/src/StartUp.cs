@@ -11,6 +11,7 @@ using LorlaNor.SM.FrameBrowse;
 using LordeVik;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace GLMAUHD30
 {

@@ -37,7 +37,7 @@ namespace Glgsctctgs
             // by that work.
             Dispatcher.BeginInvoke(new Action(() => 
             {
-                if (Mode == ActionTask.View) grdMain.ButtonType = GridViewButtonType.Close;
+                if (Mode == ActionTask.View) grdMain.ButtonType = 1; // GridViewButtonType.Close: one Close button
                 txtDien_giai.IsReadOnly = (Mode == ActionTask.View);
             }), System.Windows.Threading.DispatcherPriority.Background);
         }
@@ -258,14 +258,9 @@ namespace Glgsctctgs
 
         private void btnSelectVoucherID_Click(object sender, RoutedEventArgs e)
         {
-            FrmVoucherList dlg = new FrmVoucherList();
-            // The codes go to the list dialog as one string. When it closes, the text is replaced
-            // with whatever strVouchers then holds.
-            dlg.strVouchers = txtMa_ct_gs.Text.Trim();
-            if (StartupBase.M_LAN != "V")
-                dlg.Title = "Select vouchers";
-            dlg.ShowDialog();
-            txtMa_ct_gs.Text = dlg.strVouchers;
+            // The codes go to the module's voucher picker (VoucherListSelector) as one string; the
+            // text is replaced with the codes ticked when it closes.
+            txtMa_ct_gs.Text = new VoucherListSelector().Show(txtMa_ct_gs.Text.Trim());
             txtTk.IsFocus = true;
         }
 

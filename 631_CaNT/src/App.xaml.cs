@@ -13,7 +13,7 @@ namespace CaNT
         {
             // Connects to the server's remote objects before the startup shell runs.
             SysLib.RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
-            LorlaNor.StartUp startUp = new StartUp();
+            StartUp startUp = new StartUp();
             // Only the first argument is read; with no arguments the fixed default entry is used.
             JalroTra.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "01.20.50";
             startUp.Run();

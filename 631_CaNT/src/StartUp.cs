@@ -27,7 +27,7 @@ namespace CaNT
         public static string SqlTableObjectName = "ten_nt";
         public static string TableName = "ngoại tệ";
         public static double M_So = 123.45;
-        public static ActionTask currActionTask = ActionTask.Browse;
+        public static ActionTask currActionTask = ActionTask.View;
         public static string currSqlTableKey = String.Empty;
         public static string titleWindow = String.Empty;
         public static DataRow CommandInfo;
@@ -93,7 +93,7 @@ namespace CaNT
         {
             // Actions start only from Browse, so a repeated key while a form is open is ignored;
             // currActionTask is static state shared by the grid and the form.
-            if (StartUp.currActionTask == ActionTask.Browse && oBrowse.ActiveRecord != null)
+            if (StartUp.currActionTask == ActionTask.View && oBrowse.ActiveRecord != null)
             {
                 StartUp.currActionTask = ActionTask.Copy;
                 StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
@@ -123,7 +123,7 @@ namespace CaNT
 
         void oBrowse_F2(object sender, EventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Browse && oBrowse.ActiveRecord != null)
+            if (StartUp.currActionTask == ActionTask.View && oBrowse.ActiveRecord != null)
             {
                 StartUp.currActionTask = ActionTask.View;
                 StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
@@ -139,7 +139,7 @@ namespace CaNT
         }
         void Sua()
         {
-            if (StartUp.currActionTask == ActionTask.Browse && oBrowse.ActiveRecord != null)
+            if (StartUp.currActionTask == ActionTask.View && oBrowse.ActiveRecord != null)
             {
                 StartUp.currActionTask = ActionTask.Edit;
                 StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
@@ -155,9 +155,9 @@ namespace CaNT
         void Them()
         {
             // Adding needs no selected record, unlike view, copy, edit and delete.
-            if (StartUp.currActionTask == ActionTask.Browse)
+            if (StartUp.currActionTask == ActionTask.View)
             {
-                StartUp.currActionTask = ActionTask.Addnew;
+                StartUp.currActionTask = ActionTask.Add;
                 StartUp.titleWindow = M_LAN.Equals("V") ? "Thêm thông tin ngoại tệ" : "Add new information exchange";
                 showWindow();
             }
@@ -186,7 +186,7 @@ namespace CaNT
         }
         void Xoa()
         {
-            if (StartUp.currActionTask == ActionTask.Browse && oBrowse.ActiveRecord != null)
+            if (StartUp.currActionTask == ActionTask.View && oBrowse.ActiveRecord != null)
             {
                 StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
                 // Delete must be set before the permission check, because CheckPermission reads
@@ -228,7 +228,7 @@ namespace CaNT
                 }
                 // The task always returns to Browse and the grid reloads, whether the delete ran,
                 // was declined or was refused.
-                StartUp.currActionTask = ActionTask.Browse;
+                StartUp.currActionTask = ActionTask.View;
                 oBrowse.frmBrw.ReloadData();
             }
         }
@@ -259,7 +259,7 @@ namespace CaNT
                 StartUp.IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.Addnew:
+                    case ActionTask.Add:
                         {
                             try
                             {
@@ -311,7 +311,7 @@ namespace CaNT
             else 
             {
                 ExMessageBox.Show(1075, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                StartUp.currActionTask = ActionTask.Browse;
+                StartUp.currActionTask = ActionTask.View;
             }
         }
         private void showWindow()
@@ -326,7 +326,7 @@ namespace CaNT
                     case ActionTask.View: f.EnableEditMode(false); break;
                     case ActionTask.Edit: f.EnableEditMode(true); break;
                     case ActionTask.Copy: f.EnableEditMode(true); break;
-                    case ActionTask.Addnew: f.EnableEditMode(true); break;
+                    case ActionTask.Add: f.EnableEditMode(true); break;
 
                 }
                 f.ShowDialog();
@@ -340,7 +340,7 @@ namespace CaNT
             else
             {
                 ExMessageBox.Show(1080, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                StartUp.currActionTask = ActionTask.Browse;
+                StartUp.currActionTask = ActionTask.View;
             }
 
         }
@@ -361,7 +361,7 @@ namespace CaNT
                 string strCommand = "select *,@ma_nt0 as ma_nt0, @Type as read_num_type from " + sqlTableName + " where ";
 
 
-                if (StartUp.currActionTask == ActionTask.Addnew)
+                if (StartUp.currActionTask == ActionTask.Add)
                 {
                     // A new record needs no existing row; "1=0" returns an empty table that still
                     // has every column for the form to bind to.

@@ -642,7 +642,7 @@ namespace GLBK1_2
         private void _browse_F4(object sender, EventArgs e)
         {
             var frmDetail = new FrmDetailDynamicReport(null);
-            frmDetail._action = ActionTask.Insert;
+            frmDetail._action = ActionTask.Add;
             frmDetail.ShowDialog();
 
             // The row is added only to the table shown in the browse, and this method issues no

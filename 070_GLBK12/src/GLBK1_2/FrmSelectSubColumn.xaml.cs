@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Data;
-using Sm.Lib.CRUD;
 using System.Data.SqlClient;
 
 namespace GLBK1_2

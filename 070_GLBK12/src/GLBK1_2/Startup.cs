@@ -14,7 +14,6 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using System.Collections.Generic;
 using JalroTra;
-using Britevex.Windows.Util;
 using LorlaNor.SM.FormBrowseDynamic;
 
 namespace GLBK1_2
@@ -359,15 +358,15 @@ namespace GLBK1_2
             FormManageTemplateColumns manageForm = new FormManageTemplateColumns();
             manageForm._select = _Select;
             manageForm._join = _Join;
-            manageForm._browse = arrStrBrowse1;
+            manageForm._vbrowse = arrStrBrowse1;
             manageForm.ShowDialog();
             idtemplate = manageForm._id;
             
             // The template is reloaded only when one was chosen and its browse string differs from
             // the current one.
-            if (!string.IsNullOrEmpty(manageForm._browse) && !arrStrBrowse1.Equals(manageForm._browse))
+            if (!string.IsNullOrEmpty(manageForm._vbrowse) && !arrStrBrowse1.Equals(manageForm._vbrowse))
             {
-                LoadTemplate(manageForm._browse, manageForm._select, manageForm._join);
+                LoadTemplate(manageForm._vbrowse, manageForm._select, manageForm._join);
             }
         }
         private static void btnF11_Click(object sender, RoutedEventArgs e)

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor.SM.FormBrowseDynamic;
 using JalroTra;
-using Britevex.Windows.Util;
 using SmDefine;
 namespace GLBK1_2
 {

@@ -10,7 +10,6 @@ using Infragistics.Windows.DataPresenter;
 using System.Windows;
 using Infragistics.Windows.Editors;
 using SmReport;
-using SmLib.Common.Dictionary;
 using Infragistics.Windows.Controls;
 
 namespace Glso1x

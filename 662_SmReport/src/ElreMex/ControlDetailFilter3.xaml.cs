@@ -91,6 +91,15 @@ namespace SmReport
         public string sqlString;
         public string[] arrStrFilter;
         public string[] arrStrTable;
+
+        /// <summary>
+        /// Index of the main find clause in arrStrFilter: GetFilter gives one clause per table of
+        /// tableList, in its order, so the first table's clause is the main one.
+        /// </summary>
+        public int STR_FIND_CLAUSE_IDX
+        {
+            get { return 0; }
+        }
         #endregion
         #region "private member"
         public bool IsChangeListFieldSearch = false;

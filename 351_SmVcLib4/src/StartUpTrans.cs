@@ -1,0 +1,152 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using DalnoLio;
+using SysObject = SysLib.SysObject;
+
+namespace SmVcLib4
+{
+    /// <summary>
+    /// Startup of a v4 voucher entry module (the twin of SmVoucherLib.StartUpTrans, on DalnoLio).
+    /// The module's StartUp derives from it and fills, in Run, the shared state every window of
+    /// the module reads: the voucher code (Ma_ct, from StartupBase), the loaded vouchers (DsTrans:
+    /// table 0 the headers, table 1 the details), the dmct row (DmctInfo), the command row
+    /// (CommandInfo) and the posting statuses (tbStatus). The options below start from the system
+    /// values as soon as a SysObject is known, so a module that does not set them still gets the
+    /// company's settings.
+    /// </summary>
+    public partial class StartUpTrans : StartupBase
+    {
+        public static DataSet DsTrans;
+        public static DataRow DmctInfo;
+        public static DataRow CommandInfo;
+        public static DataTable tbStatus;
+
+        // Filter id and views ("v_phdbf;v_ctdbf") of the voucher search window.
+        public static string filterId = string.Empty;
+        public static string filterView = string.Empty;
+        // stt_rec of the single voucher opened from another module; empty opens the list.
+        public static string Editing_Stt_Rec = string.Empty;
+        public static string Ws_Id = string.Empty;
+        // dmct flags m_ong_ba and m_ngay_lct, set by the module from DmctInfo.
+        public static string M_ong_ba = string.Empty;
+        public static string M_ngay_lct = string.Empty;
+        public static string M_MST_CHECK = string.Empty;
+        public static string M_trung_so = string.Empty;
+        public static string M_QL_LOT_CK = string.Empty;
+        public static string Loai_ngay_ky = "0";
+
+        public static int M_ROUND;
+        public static int M_ROUND_NT;
+        public static int M_ROUND_GIA;
+        public static int M_ROUND_GIA_NT;
+        public static int M_User_Id;
+        public static int M_IN_HOI_CK;
+        public static int M_CHK_HD_VAO;
+        public static int M_sl_ct0;
+
+        // Procedure names from dmct, '|'-separated; callers pick them by position.
+        public static string[] Check_Valid_Store = new string[0];
+        public static string[] Post_store = new string[0];
+        public static string[] Process_Store = new string[0];
+
+        public StartUpTrans()
+        {
+            if (SysObj != null)
+                LoadOptions();
+        }
+
+        public override void FastLoader(object[] parameters, SysObject SysO)
+        {
+            if (SysO != null)
+            {
+                SysObj = SysO;
+                LoadOptions();
+            }
+            base.FastLoader(parameters, SysO);
+        }
+
+        /// <summary>
+        /// Reads the rounding digits, the user and the voucher options from the SysObject. A value
+        /// the system does not hold keeps what the field had.
+        /// </summary>
+        private static void LoadOptions()
+        {
+            try
+            {
+                M_ROUND = ToInt(SysObj.GetSysVar("M_ROUND"), M_ROUND);
+                M_ROUND_NT = ToInt(SysObj.GetSysVar("M_ROUND_NT"), M_ROUND_NT);
+                M_ROUND_GIA = ToInt(SysObj.GetSysVar("M_ROUND_GIA"), M_ROUND_GIA);
+                M_ROUND_GIA_NT = ToInt(SysObj.GetSysVar("M_ROUND_GIA_NT"), M_ROUND_GIA_NT);
+                Ws_Id = SysObj.GetOption("M_WS_ID").ToString().Trim();
+                M_MST_CHECK = SysObj.GetOption("M_MST_CHECK").ToString().Trim();
+                M_IN_HOI_CK = ToInt(SysObj.GetOption("M_IN_HOI_CK"), M_IN_HOI_CK);
+                M_CHK_HD_VAO = ToInt(SysObj.GetOption("M_CHK_HD_VAO"), M_CHK_HD_VAO);
+                M_trung_so = SysObj.GetOption("M_TRUNG_SO").ToString().Trim();
+                M_QL_LOT_CK = SysObj.GetOption("M_QL_LOT_CK").ToString().Trim();
+                string ky = SysObj.GetOption("M_LOAI_NGAY_KY").ToString().Trim();
+                Loai_ngay_ky = ky == "" ? "0" : ky;
+                if (SysObj.UserInfo != null && SysObj.UserInfo.Rows.Count > 0)
+                    M_User_Id = ToInt(SysObj.UserInfo.Rows[0]["user_id"], M_User_Id);
+            }
+            catch (Exception ex)
+            {
+                SmErrorLib.ErrorLog.Write(ex);
+            }
+        }
+
+        internal static int ToInt(object value, int defaultValue)
+        {
+            int i;
+            if (value == null || value == DBNull.Value) return defaultValue;
+            return int.TryParse(value.ToString().Trim(), out i) ? i : defaultValue;
+        }
+
+        /// <summary>
+        /// Name of the storekeeper of a warehouse; the company's M_THU_KHO when the warehouse has
+        /// none.
+        /// </summary>
+        public static string GetThu_kho(string ma_kho)
+        {
+            return Storekeeper.List.GetKeeper(ma_kho);
+        }
+
+        /// <summary>
+        /// The indicator (ma_td4) set for an item within a job (ma_vv) in dmtd4, or "FALSE" when the
+        /// line has no job or the job has none for the item, so the caller keeps its value.
+        /// </summary>
+        public static string get_matd4(string ma_ct, string ma_vt, string ma_vv)
+        {
+            if (string.IsNullOrEmpty(ma_vv) || string.IsNullOrEmpty(ma_vt)) return "FALSE";
+            SqlCommand cmd = new SqlCommand("SELECT TOP 1 ma_td4 FROM dmtd4 WHERE ma_vv = @ma_vv AND ma_vt = @ma_vt");
+            cmd.Parameters.Add("@ma_vv", SqlDbType.VarChar).Value = ma_vv.Trim();
+            cmd.Parameters.Add("@ma_vt", SqlDbType.VarChar).Value = ma_vt.Trim();
+            object o = Sql.ExcuteScalar(cmd);
+            if (o == null || o == DBNull.Value) return "FALSE";
+            return o.ToString().Trim();
+        }
+
+        /// <summary>
+        /// Recomputes the balances (sd13) touched by the current voucher: called with kieu 1 before
+        /// the voucher is deleted or reposted, and with 0 after it is posted.
+        /// </summary>
+        public static void UpdateTkSd13(int kieu, int luu)
+        {
+            if (DsTrans == null || DsTrans.Tables.Count == 0 || DsTrans.Tables[0].DefaultView.Count == 0) return;
+            SqlCommand cmd = new SqlCommand("exec [dbo].[UpdateTkSd13] @ma_ct, @stt_rec, @kieu, @luu");
+            cmd.Parameters.Add("@ma_ct", SqlDbType.Char, 3).Value = Ma_ct ?? string.Empty;
+            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            cmd.Parameters.Add("@kieu", SqlDbType.Int).Value = kieu;
+            cmd.Parameters.Add("@luu", SqlDbType.Int).Value = luu;
+            Sql.ExcuteNonQuery(cmd);
+        }
+
+        /// <summary>
+        /// True when the text is one e-mail address, or several separated by ';' or ','.
+        /// </summary>
+        public static bool IsValidEmail(string email)
+        {
+            return VoucherText.IsValidEmail(email);
+        }
+    }
+}
