@@ -27,7 +27,7 @@ namespace Inkho
         /// Static, and therefore shared by the browse, the form and external callers within the
         /// process.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.Nothing;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static string TableName;
@@ -124,7 +124,7 @@ namespace Inkho
         {
             // currActionTask works as a busy flag. While any task is open, the key handlers do
             // nothing, which keeps two forms from sharing the static state.
-            if (currActionTask != ActionTask.Nothing || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             StartUp.currActionTask = ActionTask.View;
             StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[StartUp.SqlTableKey].Value.ToString();
             titleWindow = M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information";
@@ -139,7 +139,7 @@ namespace Inkho
 
         private void Sua()
         {
-            if (currActionTask != ActionTask.Nothing || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             StartUp.currActionTask = ActionTask.Edit;
             StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[StartUp.SqlTableKey].Value.ToString();
             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
@@ -153,7 +153,7 @@ namespace Inkho
 
         private void Them()
         {
-            if (currActionTask != ActionTask.Nothing) return;
+            if (currActionTask != ActionTask.None) return;
             StartUp.currActionTask = ActionTask.Add;
             // The key is taken only from a real data record. Group or summary rows leave
             // currSqlTableKey unchanged.
@@ -167,10 +167,10 @@ namespace Inkho
 
         private void Copy()
         {
-            if (currActionTask != ActionTask.Nothing || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             // A copy opens the same form in Duplicate mode, seeded from the active row, and uses
             // the add title.
-            StartUp.currActionTask = ActionTask.Duplicate;
+            StartUp.currActionTask = ActionTask.Copy;
             StartUp.currSqlTableKey = oBrowse.ActiveRecord.Cells[StartUp.SqlTableKey].Value.ToString().Trim();
             titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
             showWindow();
@@ -183,7 +183,7 @@ namespace Inkho
 
         private void DoiMa()
         {
-            if (currActionTask == ActionTask.Nothing && oBrowse.ActiveRecord != null)
+            if (currActionTask == ActionTask.None && oBrowse.ActiveRecord != null)
             {
                 // Only warehouses of the user's own unit may be renamed.
                 if (!(oBrowse.ActiveRecord.DataItem as DataRowView)["ma_dvcs"].ToString().Trim().Equals(StartupBase.SysObj.M_ma_dvcs.Trim()))
@@ -235,7 +235,7 @@ namespace Inkho
         {
             // A warehouse of another unit is rejected before the permission and transaction checks
             // are made.
-            if (currActionTask != ActionTask.Nothing || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             if (!(oBrowse.ActiveRecord.DataItem as DataRowView)["ma_dvcs"].ToString().Trim().Equals(StartupBase.SysObj.M_ma_dvcs.Trim()))
             {
                 ExMessageBox.Show(1625, StartupBase.SysObj, "Không thể xóa kho của đơn vị khác!", "Ledger Pro 11", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -277,7 +277,7 @@ namespace Inkho
             }
             // The busy flag is cleared and the grid reloaded whatever the outcome, including a
             // caught SqlException.
-            StartUp.currActionTask = ActionTask.Nothing;
+            StartUp.currActionTask = ActionTask.None;
             oBrowse.frmBrw.ReloadData();
         }
         private void deleteRowByKey(string tableName)
@@ -320,7 +320,7 @@ namespace Inkho
                             ErrorLog.CatchMessage(ex);
                         }
                         break;
-                    case ActionTask.Duplicate:
+                    case ActionTask.Copy:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -373,7 +373,7 @@ namespace Inkho
             else
             {
                 ExMessageBox.Show(1645, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                StartUp.currActionTask = ActionTask.Nothing;
+                StartUp.currActionTask = ActionTask.None;
             }
          
             // Callers get the table of the row the form last saved, or null when nothing was saved
@@ -396,7 +396,7 @@ namespace Inkho
                     case ActionTask.Edit:
                         frmNew.EnableEditMode(true);
                         break;
-                    case ActionTask.Duplicate:
+                    case ActionTask.Copy:
                         frmNew.EnableEditMode(true);
                         break;
                     case ActionTask.Add:
@@ -417,7 +417,7 @@ namespace Inkho
             else
             {
                 ExMessageBox.Show(1650, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                StartUp.currActionTask = ActionTask.Nothing;
+                StartUp.currActionTask = ActionTask.None;
             }
         }
 

@@ -33,7 +33,7 @@ namespace Inkho
 
             // True for every task except View. Only a successful OK clears it.
             IsCancel = StartUp.currActionTask != ActionTask.View; //Neu form dang View thi khong can confirm hoac rollback..
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmButtonType.OkCancel;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 0; // was ConfirmButtonType.OkCancel (OK + Cancel)
         }
 
         private void txtstatus_LostFocus(object sender, RoutedEventArgs e)
@@ -219,7 +219,7 @@ namespace Inkho
                         txtma_dvcs.SearchInit();
                         txtma_dvcs_PreviewLostFocus(null, null);
 
-                        if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmButtonType.OkCancel;
+                        if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 0; // was ConfirmButtonType.OkCancel (OK + Cancel)
                     }));
             }
         }

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Data;
 
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace Pelmetro
 {

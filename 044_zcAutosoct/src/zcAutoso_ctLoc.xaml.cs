@@ -181,7 +181,7 @@ namespace zcAutoso_ct
         private void txtMa_dvcs_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             // Language "V" shows ten_dvcs; every other language shows ten_dvcs2.
-            txten_dvcs.Text = txtMa_dvcs.RowResult == null ? "" : txtMa_dvcs.RowResult[StartupBase.M_LAN.Equals("V") ? "ten_dvcs" : "ten_dvcs2"].ToString();
+            txtten_dvcs.Text = txtMa_dvcs.RowResult == null ? "" : txtMa_dvcs.RowResult[StartupBase.M_LAN.Equals("V") ? "ten_dvcs" : "ten_dvcs2"].ToString();
         }
 
         private void txtMa_qs_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)

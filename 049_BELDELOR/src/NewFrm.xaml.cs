@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Data.SqlClient;
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
-using SmPublic;
 using LorlaNor;
-using SmErrors;
 using System.Resources;
 
 
@@ -198,7 +196,7 @@ namespace BELDELOR
 					// shows just an Ok button.
 					this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Action(() =>
                         {
-                            this._confirmGridview.ButtonType = JalroTra.ConfirmButton.Ok;
+                            this._confirmGridview.ButtonType = 1; // was JalroTra.ConfirmButton.Ok (one button)
                         }));
                     
 						

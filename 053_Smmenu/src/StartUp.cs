@@ -9,8 +9,8 @@ using DalnoLio;
 using ZalsaNex;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FrameBrowse;
+using LorlaNor;
+using LorlaNor.SM.FrameBrowse;
 using SmReport4;
 using SysLib;
 

@@ -143,7 +143,7 @@ namespace ZCCOKLVV
         {
             if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add ") + TableName;
             showWindow();
         }
@@ -239,7 +239,7 @@ namespace ZCCOKLVV
                     switch (Mode)
                     {
                         case ActionTask.Copy:
-                        case ActionTask.Insert:
+                        case ActionTask.Add:
                             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
                             break;
                         case ActionTask.Edit:
@@ -300,7 +300,7 @@ namespace ZCCOKLVV
             try
             {
                 string Query = "select * from " + sqlTableName + " where ";
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     Query += "1=0";
                     return SysObj.ExcuteReader(new SqlCommand(Query)).Tables[0];

@@ -31,7 +31,7 @@ namespace ZCCOKLVV
             SysFunc.LoadIcon(this);
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
             if (StartUp.currActionTask == ActionTask.Delete)
-                ConfirmGV.ButtonType = ConfirmButtonType.Close;
+                ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close
         }
 
         private void LoadForm()
@@ -90,7 +90,7 @@ namespace ZCCOKLVV
                     case ActionTask.Delete:
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ConfirmButtonType.Close;
+                        ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close
                         break;
                     case ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

@@ -179,7 +179,7 @@ namespace ARNHTHUE
                 // declined, refused, in use or SqlException), the state is reset and the grid
                 // reloaded at the end.
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
-                currActionTask = ActionTask.Del;
+                currActionTask = ActionTask.Delete;
 
                 if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                 {

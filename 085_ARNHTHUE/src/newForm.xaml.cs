@@ -43,7 +43,7 @@ namespace ARNHTHUE
          LorlaNor.SysFunc.LoadIcon(this);
          FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
          // View gets OK/Cancel buttons, and OK only closes the form.
-         if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmGridView.myButtonType.OkCancel;
+         if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 0; // was ConfirmGridView.myButtonType.OkCancel (OK + Cancel)
 
          TableFields = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableName);
       }
@@ -93,7 +93,7 @@ namespace ARNHTHUE
                   // Cleared here so a View opened by another module returns null.
                   StartUp.LastEditRow = null;
                   newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                  ConfirmGV.ButtonType = ConfirmGridView.myButtonType.OkCancel;
+                  ConfirmGV.ButtonType = 0; // was ConfirmGridView.myButtonType.OkCancel (OK + Cancel)
                }
                catch (Exception ex)
                {

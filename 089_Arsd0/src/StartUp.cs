@@ -216,7 +216,7 @@ namespace Arsd0
 
                 // Nếu task hiện tại đang làm khác none thì bỏ qua (xử lý chống double click)
                 if (currActionTask != ActionTask.None) return;
-                currActionTask = ActionTask.New;
+                currActionTask = ActionTask.Add;
 
                 showWindow();
             }
@@ -360,7 +360,7 @@ namespace Arsd0
 
                 switch (Mode)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         try
                         {
 
@@ -414,7 +414,7 @@ namespace Arsd0
                 //--- Nếu không đủ quyền thì thông báo
                 switch (currActionTask)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         ExMessageBox.Show(1935, SysObj, "Không có quyền thêm mới [" + TableName + "]",
                                           SysObj.GetOption("M_FAST_VER").ToString());
                         break;
@@ -486,7 +486,7 @@ namespace Arsd0
 
                         uf.Title = M_LAN.Equals("V") ? "Xem so du ban dau cua cac khach hang" : "View " + CommandInfo["bar2"].ToString().ToLower();
                         uf.EnableEditMode(false);
-                        (uf._confirmGridview as SmConfirmGridview).ButtonType = SmConfirmGridview.ButtonTypeEnum.None;
+                        (uf._confirmGridview as ConfirmGridView).ButtonType = 0; // was ConfirmGridView.ButtonTypeEnum.None (OK + Cancel)
                         break;
 
                     case ActionTask.Edit:
@@ -499,7 +499,7 @@ namespace Arsd0
                         uf.EnableEditMode(true);
                         break;
 
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         uf.Title = M_LAN.Equals("V") ? "Them so du ban dau cua cac khach hang" : "Add " + CommandInfo["bar2"].ToString().ToLower();
                         uf.EnableEditMode(true);
                         break;

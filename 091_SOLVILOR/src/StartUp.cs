@@ -10,6 +10,7 @@ using LorlaNor;
 using LorlaNor.SM.FrameBrowse;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace SOLVILOR
 {
@@ -138,7 +139,7 @@ namespace SOLVILOR
             if (currActionTask == ActionTask.None && oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord)
             {
                 IsCancel = true;
-                currActionTask = ActionTask.Update;
+                currActionTask = ActionTask.Edit;
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
                 titleWindow =  JalroTra.StartupBase.M_LAN.Equals("V") ? "Sửa thông tin quyển chứng từ" : "Edit voucher book info";
                 showWindow();
@@ -173,7 +174,7 @@ namespace SOLVILOR
             if (currActionTask == ActionTask.None)
             {
                 IsCancel = true;
-                currActionTask = ActionTask.Insert;
+                currActionTask = ActionTask.Add;
                 // With no active row the key is empty. Insert mode does not use it in GetRow.
                 currSqlTableKey = (oBrowse.ActiveRecord == null ? "" : oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim());
                 titleWindow = JalroTra.StartupBase.M_LAN.Equals("V") ? "Thêm quyển chứng từ" : "Add new voucher book ";
@@ -389,7 +390,7 @@ namespace SOLVILOR
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, JalroTra.StartupBase.Menu_Id))
             {
                 DataTable dt;
-                if (Mode == ActionTask.Update || Mode == ActionTask.View)
+                if (Mode == ActionTask.Edit || Mode == ActionTask.View)
                 {
                     currSqlTableKey = Current_Ma_qs;
                     dt = GetRow(sqlTableView);
@@ -400,7 +401,7 @@ namespace SOLVILOR
                     }
                     // Only Update is blocked here. View still opens books that have an invoice
                     // template.
-                    if (!String.IsNullOrEmpty(dt.Rows[0]["mau_hd"].ToString().Trim()) && Mode == ActionTask.Update && !dt.Rows[0]["from_dmqs"].ToString().Trim().Equals("1"))
+                    if (!String.IsNullOrEmpty(dt.Rows[0]["mau_hd"].ToString().Trim()) && Mode == ActionTask.Edit && !dt.Rows[0]["from_dmqs"].ToString().Trim().Equals("1"))
                     {
                         ExMessageBox.Show(695, "Ký hiệu thuộc quản lý hóa đơn, không xem hoặc sửa được!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                         return;
@@ -410,7 +411,7 @@ namespace SOLVILOR
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         try
                         {
                             // showWindow checks permission against StartupBase.SysObj and GetRow
@@ -439,7 +440,7 @@ namespace SOLVILOR
                             ErrorLog.CatchMessage(xcp);
                         }
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         try
                         {
                             JalroTra.StartupBase.SysObj = SysObj;
@@ -491,7 +492,7 @@ namespace SOLVILOR
                         _newForm.EnableEditMode(false);
                         break;
 
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         _newForm.EnableEditMode(true);
                         break;
 
@@ -499,7 +500,7 @@ namespace SOLVILOR
                         _newForm.EnableEditMode(true);
                         break;
 
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         _newForm.EnableEditMode(true);
                         break;
                 }
@@ -530,7 +531,7 @@ namespace SOLVILOR
 
                 // In Insert mode the key is ignored and "1=0" returns an empty table that still
                 // has the table's columns.
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                     sqlText += "1=0";
                 else
                 {

@@ -15,7 +15,7 @@ using LorlaNor;
 using SmErrorLib;
 using LordeVik;
 
-using SysFunc = SmLib.SysFunc;
+using SysFunc = LorlaNor.SysFunc;
 using Sql = JalroTra.Sql;
 using ExMessageBox = JalroTra.ExMessageBox;
 
@@ -29,11 +29,11 @@ namespace SOLVILOR
             this.InitializeComponent();
             this.FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             // IsCancel starts true except in view-only mode.
-            this.IsCancel = !(StartUp.currActionTask == ActionTask.CancelEdit);
+            this.IsCancel = !(StartUp.currActionTask == ActionTask.View);
 
             // Queued at background priority, so the button type is set after the window has
             // finished loading.
-            if (StartUp.currActionTask == ActionTask.CancelEdit)
+            if (StartUp.currActionTask == ActionTask.View)
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate()
                 {
                     ConfirmGV.ButtonType = 1;
@@ -225,7 +225,7 @@ namespace SOLVILOR
                         }
                         break;
                     }
-                case ActionTask.CancelEdit:
+                case ActionTask.View:
                     {
                         try
                         {
@@ -325,7 +325,7 @@ namespace SOLVILOR
         private void SaveNewForm()
         {
             StartUp.LastEditRow = null;
-            if (StartUp.currActionTask == ActionTask.CancelEdit)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             newDataTable.AcceptChanges();
             int user_id = int.Parse(StartUp.SysObj.UserInfo.Rows[0]["user_id"].ToString());
@@ -1058,7 +1058,7 @@ namespace SOLVILOR
         /// </summary>
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.CancelEdit)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 StartUp.IsCancel = this.IsCancel = false;
                 this.Close();
@@ -1449,7 +1449,7 @@ namespace SOLVILOR
                 if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy ||
                 !loai_hd_thue.Equals(loai_hd_thue_old) || string.IsNullOrEmpty(txtmau_so_hd.Text.Trim()))
                 {
-                    if (StartUp.currActionTask != ActionTask.CancelEdit)
+                    if (StartUp.currActionTask != ActionTask.View)
                     {
                         newDataTable.Rows[0]["mau_hd"] = txtloai_hd_thue.Text.Trim() + "0/001";
                     }
@@ -1465,7 +1465,7 @@ namespace SOLVILOR
                 if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy ||
                 (!loai_hd_thue.Equals(loai_hd_thue_old)||string.IsNullOrEmpty(txtmau_so_hd.Text.Trim())))
                 {
-                    if (StartUp.currActionTask != ActionTask.CancelEdit)
+                    if (StartUp.currActionTask != ActionTask.View)
                     {
                         newDataTable.Rows[0]["mau_hd"] = txtloai_hd_thue.RowResult["loai_hd_thue"];
                         newDataTable.Rows[0]["so_seri"] = string.Format("{0}{1}{2}{3}",

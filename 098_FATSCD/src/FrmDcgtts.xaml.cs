@@ -144,7 +144,7 @@ namespace FATSCD
                     txtso_ct.Text = txtso_ct.Text.Trim();
                     if (Mode == SmDefine.ActionTask.View)
                     {
-                        grdOk.ButtonType = ConfirmGridView.enumButtonType.OK;
+                        grdOk.ButtonType = 0; // enumButtonType.OK
                         grdOk.pnlButton.btnOk.Focus();
                     }
                     txtma_tg_ts.SetFocus();

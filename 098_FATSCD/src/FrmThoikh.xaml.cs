@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using JalroTra;
-using JalroTra.FormBrowse;
 using LorlaNor.SM.FrameBrowse;
-using LorlaNor.SM.Menu.menu;
 using SmDefine;
 using System.Windows.Threading;
 

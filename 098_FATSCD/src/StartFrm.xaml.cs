@@ -2,12 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using SmErrorLib;
 using LorlaNor;
-using NgayTC = SmLib.NgayTC;
+using NgayTC = LorlaNor.NgayTC;
 using LordeVik;
 
 namespace FATSCD

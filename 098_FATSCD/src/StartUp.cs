@@ -38,7 +38,7 @@ namespace FATSCD
         /// <summary>
         /// NONE means no delete or rename is in progress; Xoa and DoiMa refuse to start otherwise.
         /// </summary>
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.NONE;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
 
         public static string titleWindow = string.Empty;
@@ -370,22 +370,22 @@ namespace FATSCD
 
         private void btnSua_Click(Object sender, RoutedEventArgs e)
         {
-            this.showWindow(SmDefine.ActionTask.EDIT);
+            this.showWindow(SmDefine.ActionTask.Edit);
         }
 
         private void btnCopy_Click(Object sender, RoutedEventArgs e)
         {
-            this.showWindow(SmDefine.ActionTask.COPY);
+            this.showWindow(SmDefine.ActionTask.Copy);
         }
 
         private void btnView_Click(Object sender, RoutedEventArgs e)
         {
-            this.showWindow(SmDefine.ActionTask.VIEW);
+            this.showWindow(SmDefine.ActionTask.View);
         }
 
         private void btnMoi_Click(Object sender, RoutedEventArgs e)
         {
-            this.showWindow(SmDefine.ActionTask.ADD);
+            this.showWindow(SmDefine.ActionTask.Add);
         }
 
         private void btnXoa_Click(Object sender, RoutedEventArgs e)
@@ -422,7 +422,7 @@ namespace FATSCD
             // called. It gets EDIT and "id;ListId".
             JalroTra.StartupBase.SysObj.SynchroFile(new string[] { @".", @".\Lang\Message" }, new string[] { "SMDM.exe", "SMDM.xml" });
             DataRow dmofo = JalroTra.StartupBase.SysObj.GetDmdmInfo("dmdm").Rows[0];
-            Object[] args = new Object[] { JalroTra.StartupBase.SysObj, SmDefine.ActionTask.EDIT, StartUp.ListInfo["id"].ToString().Trim() + ";" + StartUp.ListId };
+            Object[] args = new Object[] { JalroTra.StartupBase.SysObj, SmDefine.ActionTask.Edit, StartUp.ListInfo["id"].ToString().Trim() + ";" + StartUp.ListId };
             LorlaNor.SysFunc.CallModule(dmofo["f3"].ToString(), args);
         }
 
@@ -551,9 +551,9 @@ namespace FATSCD
         private void DoiMa()
         {
             var record = StartUp.obrowse.ActiveRecord;
-            if (StartUp.currActionTask != SmDefine.ActionTask.NONE || record == null) return;
+            if (StartUp.currActionTask != SmDefine.ActionTask.None || record == null) return;
 
-            if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.EDIT, JalroTra.StartupBase.Menu_Id))
+            if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.Edit, JalroTra.StartupBase.Menu_Id))
             {
                 JalroTra.ExMessageBox.Show(1213, "Không có quyền đổi mã!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
@@ -608,7 +608,7 @@ namespace FATSCD
         {
             var record = StartUp.obrowse.ActiveRecord;
             DataRowView closed = record == null ? null : record.DataItem as DataRowView;
-            if (StartUp.currActionTask != SmDefine.ActionTask.NONE || record == null) return;
+            if (StartUp.currActionTask != SmDefine.ActionTask.None || record == null) return;
 
             // Rows of another unit are rejected before the permission check. Both sides are
             // trimmed because codes may be space-padded.
@@ -622,7 +622,7 @@ namespace FATSCD
             StartUp.currSqlTableKey = record.Cells[StartUp.SqlTableKey].Value.ToString();
             // Setting DELETE before any prompt makes further Xoa/DoiMa calls return early until
             // the reset to NONE below.
-            StartUp.currActionTask = SmDefine.ActionTask.DELETE;
+            StartUp.currActionTask = SmDefine.ActionTask.Delete;
 
             if (LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, StartUp.currActionTask, JalroTra.StartupBase.Menu_Id))
             {
@@ -651,7 +651,7 @@ namespace FATSCD
             }
             else
                 JalroTra.ExMessageBox.Show(1330, "Không có quyền xóa!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            StartUp.currActionTask = SmDefine.ActionTask.NONE;
+            StartUp.currActionTask = SmDefine.ActionTask.None;
         }
 
         /// <summary>
@@ -705,9 +705,9 @@ namespace FATSCD
             {
                 // The EDIT and ADD texts are stored unaccented. The default text goes through
                 // Cat_Dau, so all three match the window title style.
-                case SmDefine.ActionTask.EDIT:
+                case SmDefine.ActionTask.Edit:
                     return JalroTra.StartupBase.IsVie ? @"Sua tai san co dinh" : "Edit fixed asset";
-                case SmDefine.ActionTask.ADD:
+                case SmDefine.ActionTask.Add:
                     return JalroTra.StartupBase.IsVie ? @"Them tai san co dinh" : "Add fixed asset";
                 default:
                     return JalroTra.StartupBase.IsVie ? LorlaNor.SysFunc.Cat_Dau(@"Thông tin tài sản") : "Asset information";
@@ -737,7 +737,7 @@ namespace FATSCD
         private void showWindow(SmDefine.ActionTask mode, string so_the_ts, DataManager dataManager)
         {
             // Every mode except ADD needs a key; with no active record, nothing opens.
-            if (mode != SmDefine.ActionTask.ADD && string.IsNullOrEmpty(so_the_ts))
+            if (mode != SmDefine.ActionTask.Add && string.IsNullOrEmpty(so_the_ts))
                 return;
 
             FrmMain FormMain = new FrmMain(dataManager, mode);
@@ -749,7 +749,7 @@ namespace FATSCD
             DataTable tbOldLog = null;
             // obrowse is null when this runs from Extend_oBrowse_Command without Run, so no edit
             // log is kept there.
-            if (obrowse != null && mode == SmDefine.ActionTask.EDIT)
+            if (obrowse != null && mode == SmDefine.ActionTask.Edit)
             {
                 DataRecord r = obrowse.ActiveRecord;
                 DataRowView closed = r.DataItem as DataRowView;
@@ -769,12 +769,12 @@ namespace FATSCD
             // The second row starts as a copy of the pre-edit snapshot. Only so_the_ts and ten_ts
             // are taken from the form, so the log compares just those two fields. It is written
             // whenever the form is closed after EDIT, changed or not.
-            if (mode == SmDefine.ActionTask.EDIT && tbOldLog != null && tbOldLog.Rows.Count > 0)
+            if (mode == SmDefine.ActionTask.Edit && tbOldLog != null && tbOldLog.Rows.Count > 0)
             {
                 tbOldLog.Rows.Add(tbOldLog.Rows[0].ItemArray);
                 tbOldLog.Rows[1]["so_the_ts"] = FormMain.maininfo.txtma_ts.Text.Trim();
                 tbOldLog.Rows[1]["ten_ts"] = FormMain.maininfo.txtten_ts.Text.Trim();
-                Dmlog.WriteF3(sqlTableName, tbOldLog.Rows[0], tbOldLog.Rows[1]);
+                Dmlog.WriteF3(LogInfo.GetItem(sqlTableName), tbOldLog.Rows[0], tbOldLog.Rows[1]);
             }
         }
 

@@ -10,11 +10,8 @@ using Infragistics.Windows.Helpers;
 using Smdmlog;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor.SM.FrameBrowse;
-using LorlaNor.SM.Menu.menu;
-using LorlaNor.SM.MainInterface;
 using JalroTra;
-using JalroTra.FormBrowse;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LordeVik;
 using System.Data.SqlClient;
 

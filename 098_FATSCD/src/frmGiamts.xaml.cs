@@ -3,14 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Sm.Core.Util;
-using Sm.Lib;
 using JalroTra;
 using System.Data;
 using System.Data.SqlClient;
-using SmLib.Ax;
 using LorlaNor.SM;
-using LordeVik.SM;
 using SmDefine;
 using Infragistics.Windows.Editors;
 
@@ -70,7 +66,7 @@ namespace FATSCD
             txtso_ct.Text = txtso_ct.Text.Trim();
             if (Mode == ActionTask.View)
             {
-                grdOk.ButtonType = JalroTra.ButtonType.CancelOnly;
+                grdOk.ButtonType = 1; // ButtonType.CancelOnly
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (Mode == SmDefine.ActionTask.View) grdOk.pnlButton.btnOk.Focus();

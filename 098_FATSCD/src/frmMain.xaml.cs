@@ -796,10 +796,10 @@ namespace FATSCD
                 // ngay_mua must be set, because a DBNull value throws on this cast. The year and
                 // period for the history rows come from this date.
                 var ngay_mua = (DateTime)drDmts["ngay_mua"];
-                var nguyen_gia = drDmts["nguyen_gia"].ToDec();
-                var gt_da_kh = drDmts["gt_da_kh"].ToDec();
-                var gt_cl = drDmts["gt_cl"].ToDec();
-                var gt_kh_ky = drDmts["gt_kh_ky"].ToDec();
+                var nguyen_gia = JalroTra.Sys.Data.ToDec(drDmts["nguyen_gia"]);
+                var gt_da_kh = JalroTra.Sys.Data.ToDec(drDmts["gt_da_kh"]);
+                var gt_cl = JalroTra.Sys.Data.ToDec(drDmts["gt_cl"]);
+                var gt_kh_ky = JalroTra.Sys.Data.ToDec(drDmts["gt_kh_ky"]);
 
                 var nam = LorlaNor.NgayTC.GetYearOfDate(ngay_mua);
                 var ky = LorlaNor.NgayTC.GetPeriodOfDate(ngay_mua);
@@ -828,7 +828,7 @@ namespace FATSCD
 
                     drCtdmts["id"] = Sql.ExcuteScalar(com);
                 }
-                if (Mode != ActionTask.Edit || drCtdmts["id"].ToInt() == 0)
+                if (Mode != ActionTask.Edit || JalroTra.Sys.Data.ToInt(drCtdmts["id"]) == 0)
                     drCtdmts["id"] = Func.GetCtdmtsID(drDmts["so_the_ts"].ToString().Trim());
 
                 drCtdmts["ma_nv"] = "";
@@ -867,7 +867,7 @@ namespace FATSCD
                 // kieu_kh 1 depreciates by period count and 2 by total quantity. For example,
                 // kieu_kh 1 with so_ky_kh 36 gives tinh_kh 1, and kieu_kh 2 with tong_sl 0 gives
                 // tinh_kh 0.
-                var kieu_kh = (int)drDmts["kieu_kh"].ToDec();
+                var kieu_kh = (int)JalroTra.Sys.Data.ToDec(drDmts["kieu_kh"]);
 
                 if ((kieu_kh == 1 && maininfo.txtso_ky_kh.nValue > 0) || (kieu_kh == 2 && maininfo.txttong_sl.nValue > 0))
                     drDmts["tinh_kh"] = 1;
@@ -905,14 +905,14 @@ namespace FATSCD
                     ExMessageBox.Show(1265, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
-                var r3 = DataProvider.UpLoadDataTable(StartUp.SysObj, StartUp.sqlTableCTName, dtCtdmts);
+                var r3 = NorvaVia.Manager.UpLoadDataTable(StartUp.SysObj, StartUp.sqlTableCTName, dtCtdmts);
                 if (!r3)
                 {
                     ExMessageBox.Show(1265, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
 
-                var r4 = DataProvider.UpLoadDataTable(StartUp.SysObj, StartUp.sqlTableCTCTName, dtCtctts);
+                var r4 = NorvaVia.Manager.UpLoadDataTable(StartUp.SysObj, StartUp.sqlTableCTCTName, dtCtctts);
                 if (!r4)
                 {
                     ExMessageBox.Show(1270, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);

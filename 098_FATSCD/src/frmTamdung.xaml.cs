@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Sm.Core.Util;
 using JalroTra;
 using System.Data;
 
@@ -10,12 +9,10 @@ using System.Data;
 using System.Windows.Threading;
 
 
-using Sm.Lib;
  
 using System.Data.SqlClient;
  
  
-using SmLib.Ax;
 using SmDefine;
 
 namespace FATSCD
@@ -103,7 +100,7 @@ namespace FATSCD
             if (Mode == ActionTask.View)
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = JalroTra.ButtonType.CancelOnly;
+                    grdOk.ButtonType = 1; // ButtonType.CancelOnly
                     grdOk.pnlButton.btnOk.Focus();
                 }), DispatcherPriority.Background);
         }

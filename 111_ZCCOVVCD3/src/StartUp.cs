@@ -8,7 +8,7 @@ using System.Data.SqlClient;
 
 using SmErrorLib;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.FormInput;
+using JalroTra;
 using Infragistics.Windows.DataPresenter;
 
 namespace ZCCOVVCD3
@@ -77,6 +77,7 @@ namespace ZCCOVVCD3
         private static string EndDate = string.Empty;
         private static string Conditions = string.Empty;
         public static string Conditions2 = string.Empty;
+        public static string SortBy = string.Empty; // sort order kept by FrmF10 (read on open, saved on OK)
         private static int KindStyleReport = -1; //Kh loc dc mau in nao. Default = -1
         /// <summary>
         /// The first load builds the parameters, the query and the browse; later calls from Ctrl+R

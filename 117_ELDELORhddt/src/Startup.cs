@@ -10,10 +10,6 @@ using System.Data.SqlClient;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using LorlaNor;
-using IconButton = JalroTra.IconButton;
-using Label = JalroTra.Label;
-using MenuItem = JalroTra.MenuItem;
-using ProgressBar = JalroTra.ProgressBar;
 using ToolBarButton = JalroTra.ToolBarButton;
 using ExMessageBox = JalroTra.ExMessageBox;
 
@@ -1908,7 +1904,7 @@ namespace ELDELOR_hddt
                                 try
                                 {
                                     ShowWaiting(true);
-                                    dsOut = FA11Einvoice.EInvoice.EIImportInv(dich_vu_hddt, proxy_server, url_base1, taikhoan, matkhau, dsEnd, flag, M_SD_TOKEN.Equals(1));
+                                    dsOut = FA11Einvoice.EInvoice.EIImportInv(dich_vu_hddt, proxy_server, url_base1, taikhoan, matkhau, dsEnd, flag, M_SD_TOKEN.Equals(1), Type_HD);
                                 }
                                 catch (Exception SynEx)
                                 {

@@ -7,7 +7,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 
 namespace COHDMSD0
 {
@@ -98,7 +98,7 @@ namespace COHDMSD0
                         txtMaDonVi.IsReadOnly = true;
                         txtMa_qs.IsFocus = true;
                         break;
-                    case ActionTask.Modify:
+                    case ActionTask.Edit:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaTk.Text = currRecord.Cells["tk"].Value.ToString();
@@ -209,7 +209,7 @@ namespace COHDMSD0
                 bool kiemTra = KiemTraSoDuDaCo(stt);
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Modify:
+                    case ActionTask.Edit:
                         IsCancel = false;
                         Close();
                         break;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmDefine;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;

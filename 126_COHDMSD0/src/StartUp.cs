@@ -10,8 +10,8 @@ using System.Windows;
 using System.Windows.Threading;
 using DalnoLio;
 using SmDefine;
-using SmLib4.SM.FormBrowse1;
-using SmLib4;
+using LorlaNor.SM.FormBrowse1;
+using LorlaNor;
 using SmErrorLib;
 using ZalsaNex;
 
@@ -66,7 +66,7 @@ namespace COHDMSD0
         {
 
             StartupBase.Namespace = "COHDMSD0";
-            CommandInfo = SmLib4.SysFunc.GetCommandInfo(DalnoLio.StartupBase.SysObj, DalnoLio.StartupBase.Menu_Id);
+            CommandInfo = LorlaNor.SysFunc.GetCommandInfo(DalnoLio.StartupBase.SysObj, DalnoLio.StartupBase.Menu_Id);
             //---Khởi tạo systemvar---//
             M_MA_NT0 = StartupBase.SysObj.GetOption("M_MA_NT0").ToString();
             // With no unit rows, M_MA_DVCS stays "" until the start form sets it.
@@ -399,7 +399,7 @@ namespace COHDMSD0
                 int index = r.Index;
                 int dataItemIndex = oBrowse.ActiveRecord.DataItemIndex;
                 int lastVisibleIndex = r.VisibleIndex;
-                int retid = ListFunc.deleteRowInDatabaseByKey(tableName, strKey, dt.Rows[dataItemIndex], SysObj);
+                int retid = LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, strKey, dt.Rows[dataItemIndex], SysObj);
                 if (retid < 1)
                     return;
                 dt.Rows[dataItemIndex].Delete();
@@ -436,7 +436,7 @@ namespace COHDMSD0
         /// </summary>
         private void showWindow()
         {
-            if (SmLib4.SysFunc.CheckPermission(DalnoLio.StartupBase.SysObj, StartUp.currActionTask, DalnoLio.StartupBase.Menu_Id))
+            if (LorlaNor.SysFunc.CheckPermission(DalnoLio.StartupBase.SysObj, StartUp.currActionTask, DalnoLio.StartupBase.Menu_Id))
             {
                 NewFrm maintananceForm = new NewFrm();
 
@@ -445,13 +445,13 @@ namespace COHDMSD0
                     case ActionTask.View:
                         maintananceForm.Title = StartupBase.M_LAN.Equals("V") ? "Xem so du ban dau cua cac don hang" : "View the balance of the contract";
                         maintananceForm.EnableEditMode(false);
-                        maintananceForm._confirmGridview.ButtonType = CtrlButtonType.Close;
+                        maintananceForm._confirmGridview.ButtonType = 1; // was CtrlButtonType.Close
                         break;
                     case ActionTask.Edit:
                         maintananceForm.Title = StartupBase.M_LAN.Equals("V") ? "Sua so du ban dau cua cac don hang" : "Edit the balance of the contract";
                         maintananceForm.EnableEditMode(true);
                         break;
-                    case ActionTask.View_Report:
+                    case ActionTask.AddNew: // was View_Report (an add path: nothing here sets it)
                         maintananceForm.Title = StartupBase.M_LAN.Equals("V") ? "Them so du ban dau cua cac don hang" : "Add the balance of the contract";
                         maintananceForm.EnableEditMode(true);
                         break;

@@ -9,7 +9,6 @@ using LorlaNor;
 using SmReport;
 using Infragistics.Windows.DataPresenter;
 using System.Windows;
-using JalroTra.Helper;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Threading;

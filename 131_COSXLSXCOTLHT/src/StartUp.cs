@@ -35,7 +35,7 @@ namespace COSXLSX.COTLHT
 
         public static DataTable dt = new DataTable();
 
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.none;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty; //tiêu đề của cửa sổ add or edit
         public static bool IsLoadFromLookUp = false;
@@ -180,10 +180,10 @@ namespace COSXLSX.COTLHT
             {
                 // Only one action runs at a time. The task is set back to none when the form's
                 // Closed event fires, when permission is refused, or when a delete finishes.
-                if (currActionTask != SmDefine.ActionTask.none)
+                if (currActionTask != SmDefine.ActionTask.None)
                     return;
 
-                currActionTask = SmDefine.ActionTask.add;
+                currActionTask = SmDefine.ActionTask.Copy;
                 titleWindow = M_LAN.Equals("V") ? "Thêm số lượng dở dang ban đầu" : "Add opening WIP product quantity";
                 showWindow();
 
@@ -198,10 +198,10 @@ namespace COSXLSX.COTLHT
             DataRecord row = oBrowse.ActiveRecord;
             if (row != null)
             {
-                if (currActionTask != SmDefine.ActionTask.none)
+                if (currActionTask != SmDefine.ActionTask.None)
                     return;
 
-                currActionTask = SmDefine.ActionTask.view;
+                currActionTask = SmDefine.ActionTask.View;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = M_LAN.Equals("V") ? "Xem số lượng dở dang ban đầu" : "View opening WIP product quantity";
                 showWindow();
@@ -223,10 +223,10 @@ namespace COSXLSX.COTLHT
             DataRecord row = oBrowse.ActiveRecord; ;
             if (row != null)
             {
-                if (currActionTask != SmDefine.ActionTask.none)
+                if (currActionTask != SmDefine.ActionTask.None)
                     return;
 
-                currActionTask = SmDefine.ActionTask.edit;
+                currActionTask = SmDefine.ActionTask.Edit;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = M_LAN.Equals("V") ? "Sửa số lượng dở dang ban đầu" : "Edit opening WIP product quantity";
                 showWindow();
@@ -235,13 +235,13 @@ namespace COSXLSX.COTLHT
 
         void btnCopy_Click(object sender, RoutedEventArgs e)
         {
-            if (currActionTask != SmDefine.ActionTask.none)
+            if (currActionTask != SmDefine.ActionTask.None)
                 return;
 
             // Copy opens the form with ActionTask.add, while F4 uses ActionTask.insert. showWindow
             // makes the form editable for both, so the task value alone tells the form which one
             // was asked for.
-            currActionTask = SmDefine.ActionTask.add;
+            currActionTask = SmDefine.ActionTask.Copy;
             titleWindow = M_LAN.Equals("V") ? "Thêm số lượng dở dang ban đầu" : "Add opening WIP product quantity";
             showWindow();
         }
@@ -253,10 +253,10 @@ namespace COSXLSX.COTLHT
 
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != SmDefine.ActionTask.none)
+            if (currActionTask != SmDefine.ActionTask.None)
                 return;
 
-            currActionTask = SmDefine.ActionTask.insert; 
+            currActionTask = SmDefine.ActionTask.AddNew; 
             titleWindow = M_LAN.Equals("V") ? "Thêm số lượng dở dang ban đầu" : "Add opening WIP product quantity";
             showWindow();
         }
@@ -278,12 +278,12 @@ namespace COSXLSX.COTLHT
                 {
                     // The guard is checked only after the user confirms, so a confirmation can be
                     // shown even while another action is running. That delete then does nothing.
-                    if (currActionTask != SmDefine.ActionTask.none)
+                    if (currActionTask != SmDefine.ActionTask.None)
                         return;
 
                     currSqlTableKeyValue = GetCurrKeyValueToString(activeRecord, SqlTableKey);
 
-                    currActionTask = SmDefine.ActionTask.delete;
+                    currActionTask = SmDefine.ActionTask.Delete;
                     if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                     {
                         string ma_bpht = activeRecord.Cells["ma_bpht"].Value.ToString().Trim();
@@ -327,14 +327,14 @@ namespace COSXLSX.COTLHT
                             SetEnableButtonCopy();
                         }
 
-                        currActionTask = SmDefine.ActionTask.none;
+                        currActionTask = SmDefine.ActionTask.None;
                     }
                     else
                     {
                         ExMessageBox.Show(2150, SysObj, "Không có quyền xóa [" + TableName + "]",
                             SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.OK,
                             MessageBoxImage.Exclamation);
-                        currActionTask = SmDefine.ActionTask.none;
+                        currActionTask = SmDefine.ActionTask.None;
                     }
 
                 }
@@ -438,16 +438,16 @@ namespace COSXLSX.COTLHT
                 fr.Title = SysFunc.Cat_Dau(titleWindow);
                 switch (currActionTask)
                 {
-                    case SmDefine.ActionTask.view:
+                    case SmDefine.ActionTask.View:
                         fr.EnableEditMode(false);
                         break;
-                    case SmDefine.ActionTask.edit:
+                    case SmDefine.ActionTask.Edit:
                         fr.EnableEditMode(true);
                         break;
-                    case SmDefine.ActionTask.add:
+                    case SmDefine.ActionTask.Copy:
                         fr.EnableEditMode(true);
                         break;
-                    case SmDefine.ActionTask.insert:
+                    case SmDefine.ActionTask.AddNew:
                         fr.EnableEditMode(true);
                         break;
                 }
@@ -496,7 +496,7 @@ namespace COSXLSX.COTLHT
                 // event would clear it.
                 ExMessageBox.Show(2155, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]",
                     SysObj.GetSysVar("M_FAST_VER").ToString());
-                currActionTask = SmDefine.ActionTask.none;
+                currActionTask = SmDefine.ActionTask.None;
             }
             // Focus goes back to the browse window whether the form was shown or permission was
             // refused.
@@ -505,7 +505,7 @@ namespace COSXLSX.COTLHT
 
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = SmDefine.ActionTask.none;
+            currActionTask = SmDefine.ActionTask.None;
         }
 
         #endregion ---------- BUTTON  F2, F3, F4, F8 ----------

@@ -1,18 +1,17 @@
 using DalnoLio;
 using System;
 using System.Windows;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.IO;
 using System.Diagnostics;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Documents.Excel;
 using System.Windows.Media;
-using SmExcel;
 using SmErrorLib;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor.SM.FormBrowse1;
 
 namespace NorsaNo
 {
@@ -139,7 +138,7 @@ namespace NorsaNo
                     // The waiting window is closed first so it does not stay over the modal list.
                     // The duplicate list gets an extra "lan" column with the caption given here.
                     FormBrowse frmBrw = new FormBrowse(dsResult.Tables[0].DefaultView, (fields_trung + ";lan:H=Số dòng bị trùng"));
-                    frmBrw.frmBrw.Title = DalnoLio.StartupBase.M_LAN.Equals("V") ? SmLib4.SysFunc.Cat_Dau("Danh sách mã trùng từ dữ liệu Excel") : "The same code excel data";
+                    frmBrw.frmBrw.Title = DalnoLio.StartupBase.M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau("Danh sách mã trùng từ dữ liệu Excel") : "The same code excel data";
                     frmBrw.frmBrw.LanguageID = "NorsaNo_5";
                     frmBrw.ShowDialog();
                     isValid++;
@@ -241,7 +240,7 @@ namespace NorsaNo
                 {
                     if (StartUp.waiting != null) StartUp.waiting.Close();
                     FormBrowse frmBrw = new FormBrowse(dsResult.Tables[1].DefaultView, fields_long);
-                    frmBrw.frmBrw.Title = DalnoLio.StartupBase.M_LAN.Equals("V") ? SmLib4.SysFunc.Cat_Dau("Danh sách mã lồng nhau") : "The nested code";
+                    frmBrw.frmBrw.Title = DalnoLio.StartupBase.M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau("Danh sách mã lồng nhau") : "The nested code";
                     frmBrw.frmBrw.LanguageID = "NorsaNo_6";
                     frmBrw.ShowDialog();
                     isValid++;
@@ -640,7 +639,7 @@ namespace NorsaNo
                 // immediately.
                 if (StartUp.waiting != null) StartUp.waiting.Close();
                 FormBrowse1 frmBrw = new FormBrowse1(data.DefaultView, fields);
-                frmBrw.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(title);
+                frmBrw.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(title);
                 frmBrw.frmBrw.LanguageID = "NorsaNo_4";
                 frmBrw.ShowDialog();
             }

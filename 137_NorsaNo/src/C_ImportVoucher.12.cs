@@ -11,8 +11,7 @@ using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmErrorLib;
 using System.Windows.Input;
-using SmExcel.Excel;
-using SmLib4;
+using LorlaNor;
 
 namespace NorsaNo
 {
@@ -131,8 +130,8 @@ namespace NorsaNo
 
             if (!string.IsNullOrEmpty(fields))
             {
-                SmLib4.SM.FormBrowse.FormBrowse oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(data.DefaultView, fields);
-                oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(title);
+                LorlaNor.SM.FormBrowse.FormBrowse oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(data.DefaultView, fields);
+                oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(title);
 
                ToolBar toolbar = oBrowse.frmBrw.ToolBar.FindName("tbReport") as ToolBar;
                 if (toolbar != null)

@@ -1,15 +1,11 @@
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using SmExcel;
-using static NorsaNo.C_Integration2;
 using DalnoLio;
-using DalnoLio.Forms.Imex;
-using static SmReport4.C_Report;
 
 namespace NorsaNo
 {

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using SmReport4;
 

@@ -1,7 +1,6 @@
 using DalnoLio;
 using SmErrorLib;
-using SmExcelLib;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -14,7 +14,7 @@ using Infragistics.Windows.Editors.Events;
 using SmErrorLib;
 
 using NorsaNo;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using System.Data.Sql;
 

@@ -12,8 +12,8 @@ using System.Windows.Shapes;
 using SmErrorLib;
 using NorsaNo;
 using DalnoLio;
-using SmLib4.SM.FormBrowse;
-using SmLib4;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor;
 
 namespace NorsaNo
 {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Data;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;

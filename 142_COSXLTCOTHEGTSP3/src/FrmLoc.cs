@@ -18,7 +18,7 @@ namespace COSXLT.COTHE_GTSP3
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                
                 // These are defaults only. Form_Loaded then replaces the period with M_THANG2.

@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using JalroTra;
 using SmErrorLib;
-using SmLib.Lib;
 using SmReport;
-using SmWinControl;
 using LorlaNor;
 
 namespace ZCCOVVCD3_2

@@ -37,7 +37,7 @@ namespace NorroRo
         private void GlctpbF3_Loaded(object sender, RoutedEventArgs e)
         {
       
-            string s = StartupBase.SysObj.DmdvcsInfo;
+            var s = StartupBase.SysObj.DmdvcsInfo;
 
             txtTien.Focus();
         }

@@ -147,7 +147,7 @@ namespace Zcdmslts
             txtSo_the_ts.FilterAdd = string.Format("kieu_kh = '2'");
             if (!InEditMode.IsEditMode)
             {
-                _confirmGridview.ButtonType = EnumButtonType.OK;
+                _confirmGridview.ButtonType = 0; // was EnumButtonType.OK
                 // Focus is deferred to Background priority so the OK button can take it once
                 // loading has finished.
                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,

@@ -194,7 +194,7 @@ namespace Zcdmslts
 
         void oBrowse_F4(object sender, EventArgs e)
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Insert, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
             {
                 ExMessageBox.Show(0020, SysObj, "Không có quyền thêm mới sản lượng tài sản!", SysObj.GetSysVar("M_FAST_VER").ToString());
                 return;
@@ -231,7 +231,7 @@ namespace Zcdmslts
 
         void oBrowse_F3(object sender, EventArgs e)
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Update, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Edit, Menu_Id))
             {
                 ExMessageBox.Show(0021, SysObj, "Không có quyền sửa sản lượng tài sản!", SysObj.GetSysVar("M_FAST_VER").ToString());
                 return;

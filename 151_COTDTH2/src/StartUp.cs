@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 //  SmLib    
 using LorlaNor;
-using SmLib.SysFunc;
+using static LorlaNor.SysFunc;
 using LorlaNor.SM.FormBrowse;
 
 //  SmControls   

@@ -40,7 +40,7 @@ namespace Zccovvkcgv {
             // limited to PK7 books with status 1 that started on or before Ngay_ct1 and that this
             // user may use: either the user has no book assignments, the book is assigned to the
             // user, or the book is assigned to no one.
-            if (StartUp.currActionTask == SmDefine.ActionTask.View) GrdOkCancel.ButtonType = JalroTra.ConfirmGridView.enButtonType.CloseButton;
+            if (StartUp.currActionTask == SmDefine.ActionTask.View) GrdOkCancel.ButtonType = 1; // was ConfirmGridView.enButtonType.CloseButton
             else txtMa_qs.Filter = "(ma_cts like '%PK7%' and status = 1 AND (((EXISTS (SELECT * FROM dmuserqs WHERE [user_id] = " + StartUp.M_User_Id + ")" +
                                         "AND EXISTS (SELECT * FROM dmuserqs WHERE v_dmqs.ma_qs = dmuserqs.ma_qs AND [user_id] = " + StartUp.M_User_Id + "))" +
                                         "OR NOT EXISTS (SELECT * FROM dmuserqs WHERE [user_id] =  " + StartUp.M_User_Id + ") OR NOT EXISTS(SELECT 1 FROM dmuserqs WHERE v_dmqs.ma_qs = ma_qs)) "+
@@ -58,7 +58,7 @@ namespace Zccovvkcgv {
                 txttk_co.SearchInit(); txttk_co_PreviewLostFocus(txttk_co, null);
                 txttk_dt.SearchInit(); txttk_dt_PreviewLostFocus(txttk_dt, null);
             }), System.Windows.Threading.DispatcherPriority.Background);
-            if (StartUp.currActionTask == SmDefine.ActionTask.Copy || StartUp.currActionTask == SmDefine.ActionTask.Update) txtNgay_ct.Focus();
+            if (StartUp.currActionTask == SmDefine.ActionTask.Copy || StartUp.currActionTask == SmDefine.ActionTask.Edit) txtNgay_ct.Focus();
             // This runs synchronously, before the deferred block above, so on Add Auto_MaQs can
             // run twice.
             if ((txtMa_qs.RowResult == null)) {
@@ -168,7 +168,7 @@ namespace Zccovvkcgv {
 
                 // On Update, a match is accepted only when it is the record being edited, which is
                 // the browse's active record. Add and Copy reject any match.
-                if (StartUp.currActionTask != SmDefine.ActionTask.Update || !currRows.Any(x => x == item)) {
+                if (StartUp.currActionTask != SmDefine.ActionTask.Edit || !currRows.Any(x => x == item)) {
                     JalroTra.ExMessageBox.Show(16, "Bút toán này đã có!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     txttk_no.IsFocus = true;
                     return false;

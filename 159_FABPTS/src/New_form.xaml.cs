@@ -83,7 +83,7 @@ namespace FABPTS
             // open with whatever table it holds.
             switch (StartUp.currActionTask)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

@@ -27,7 +27,7 @@ namespace COSXLSX.COKTSLKT
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                 GridSearch.tableList = "ct00";
                 // Defaults to the current year. The period defaults to 1 in the XAML.

@@ -167,7 +167,7 @@ namespace smHDDT
             if (currActionTask != SmDefine.ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
 
-            currActionTask = SmDefine.ActionTask.Check;
+            currActionTask = SmDefine.ActionTask.View;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Xem " + TableName_CatDau : "View " + TableName_CatDau2;
             showWindow();
@@ -232,7 +232,7 @@ namespace smHDDT
             if (currActionTask != SmDefine.ActionTask.None)
                 return;
 
-            currActionTask = SmDefine.ActionTask.Insert;
+            currActionTask = SmDefine.ActionTask.Add;
 
             if (oBrowse.ActiveRecord != null)
             {
@@ -374,7 +374,7 @@ namespace smHDDT
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -417,7 +417,7 @@ namespace smHDDT
                         }
 
                         break;
-                    case SmDefine.ActionTask.Check:
+                    case SmDefine.ActionTask.View:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -455,7 +455,7 @@ namespace smHDDT
 
                 switch (currActionTask)
                 {
-                    case SmDefine.ActionTask.Check:
+                    case SmDefine.ActionTask.View:
                         frmdetail.EnableEditMode(false);
 
                         break;
@@ -467,7 +467,7 @@ namespace smHDDT
                         frmdetail.EnableEditMode(true);
 
                         break;
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                         frmdetail.EnableEditMode(true);
 
                         break;
@@ -476,7 +476,7 @@ namespace smHDDT
                 frmdetail.ShowDialog();
 
                 // View returns before the reload.
-                if (currActionTask == SmDefine.ActionTask.Check) return;
+                if (currActionTask == SmDefine.ActionTask.View) return;
 
                 // Rows[0] requires LastEditTable to have at least one row.
                 if (LastEditTable != null && oBrowse != null)
@@ -506,7 +506,7 @@ namespace smHDDT
 
                 // "1=0" returns the table's columns with no rows, which gives an empty shape for a
                 // new record.
-                if (currActionTask == SmDefine.ActionTask.Insert)
+                if (currActionTask == SmDefine.ActionTask.Add)
                 {
                     cmdText += "1=0";
                 }

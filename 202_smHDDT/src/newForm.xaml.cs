@@ -28,7 +28,7 @@ namespace smHDDT
 
             SysFunc.LoadIcon(this);
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            if (StartUp.currActionTask == ActionTask.View) GrdDetail.ButtonType = ConfirmGridView.ButtonTypes.Delete;
+            if (StartUp.currActionTask == ActionTask.View) GrdDetail.ButtonType = 0; // was ConfirmGridView.ButtonTypes.Delete (OK + Cancel)
         }
 
         private void LoadForm()
@@ -113,7 +113,7 @@ namespace smHDDT
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         txtMa_dvcs.Text = newDataTable.DefaultView[0]["ma_dvcs"].ToString();
 
-                        GrdDetail.ButtonType = ConfirmGridView.ButtonTypes.Delete;
+                        GrdDetail.ButtonType = 0; // was ConfirmGridView.ButtonTypes.Delete (OK + Cancel)
 
                     }
                     catch (Exception ex)

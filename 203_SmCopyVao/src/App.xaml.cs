@@ -4,7 +4,6 @@ using System.Windows;
 using LorlaNor;
 using SmReport;
 using System.Data.SqlClient;
-using SmLib.Localization;
 using JalroTra;
 using SmCopyVao;
 

@@ -13,10 +13,6 @@ using Sm;
 using System.Data;
 using SmReport;
 using System.Windows.Markup;
-using SmLib.Localization;
-using SmReport.Classes;
-using SmReport.FilterForms;
-using SmReport.Interface;
 using SmCopyVao.Properties;
 namespace SmCopyVao
 {

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Data;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using SmLib.Localization;
 using System.Data.SqlClient;
 using SmReport;
 using System.Windows.Markup;

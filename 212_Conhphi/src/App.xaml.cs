@@ -15,7 +15,7 @@ namespace Conhphi
         {
             // Fills StartupBase.SysObj, which every form reads in its constructor.
             RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
-            JalroTra.StartUp startUp = new JalroTra.StartUp();
+            StartUp startUp = new StartUp();
             // The first command-line argument, when present, replaces the default menu id.
             StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "09.02.22";
             startUp.Run();

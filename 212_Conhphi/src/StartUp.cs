@@ -13,6 +13,7 @@ using LorlaNor;
 using SmErrorLib;
 using LordeVik;
 using SmReport;
+using JalroTra;
 
 using System.Data.SqlClient;
 using System.Data;
@@ -36,7 +37,7 @@ namespace Conhphi
         public static string SqlTableKey = "loai_nh;ma_nh";
         public static string TableName = "nhóm phí";
 
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Display;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
 
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
@@ -168,7 +169,7 @@ namespace Conhphi
 
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if ((currActionTask != ActionTask.Display) || (oBrowse.ActiveRecord == null))
+            if ((currActionTask != ActionTask.None) || (oBrowse.ActiveRecord == null))
                 return;
             currActionTask = ActionTask.View;
             currSqlTableKey = strKeyValue();
@@ -214,9 +215,9 @@ namespace Conhphi
         {
             // Adding needs no selected row. The other actions require both Display mode and an
             // active record.
-            if (currActionTask != ActionTask.Display)
+            if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
 
             titleWindow = (M_LAN.Equals("V") ? "Them " : "Add ") + TableName;
             showWindow();
@@ -224,7 +225,7 @@ namespace Conhphi
 
         private void Sua()
         {
-            if ((currActionTask != ActionTask.Display) || (oBrowse.ActiveRecord == null))
+            if ((currActionTask != ActionTask.None) || (oBrowse.ActiveRecord == null))
                 return;
             currActionTask = ActionTask.Edit;
             currSqlTableKey = strKeyValue();
@@ -237,7 +238,7 @@ namespace Conhphi
         {
 
 
-            if ((currActionTask != ActionTask.Display) || (oBrowse.ActiveRecord == null))
+            if ((currActionTask != ActionTask.None) || (oBrowse.ActiveRecord == null))
                 return;
 
 
@@ -253,7 +254,7 @@ namespace Conhphi
             {
                 ExMessageBox.Show(1065, SysObj, "Đã có phát sinh không được xóa!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
               
-                    currActionTask = ActionTask.Display;
+                    currActionTask = ActionTask.None;
                     return;
             }
             
@@ -283,12 +284,12 @@ namespace Conhphi
             }
             else
                 ExMessageBox.Show(1075, SysObj, "Không có quyền xóa", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            currActionTask = ActionTask.Display;
+            currActionTask = ActionTask.None;
         }
 
         private void Copy()
         {
-            if ((currActionTask != ActionTask.Display) || (oBrowse.ActiveRecord == null))
+            if ((currActionTask != ActionTask.None) || (oBrowse.ActiveRecord == null))
                 return;
             currActionTask = ActionTask.Copy;
             currSqlTableKey = strKeyValue();
@@ -422,14 +423,14 @@ namespace Conhphi
                     switch (Mode)
                     {
 
-                        case ActionTask.Insert: titleWindow = (M_LAN.Equals("V") ? "Them " : "Add new ") + TableName; break;
+                        case ActionTask.Add: titleWindow = (M_LAN.Equals("V") ? "Them " : "Add new ") + TableName; break;
                         case ActionTask.Copy: titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName; break;
                         case ActionTask.Edit: titleWindow = M_LAN.Equals("V") ? "Sua thong tin " + TableName : "Edit " + TableName + " information"; break;
                         case ActionTask.View: titleWindow = M_LAN.Equals("V") ? "Xem thong tin " + TableName : "View " + TableName + " information"; break;
                     }
 
                     showWindow();
-                    currActionTask = ActionTask.Display;
+                    currActionTask = ActionTask.None;
 
                 }
                 catch (Exception ex)
@@ -441,7 +442,7 @@ namespace Conhphi
             else
             {
                 ExMessageBox.Show(1080, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
 
 
@@ -497,7 +498,7 @@ namespace Conhphi
                         }
                     case ActionTask.Edit: frm.EnableEditMode(true); break;
                     case ActionTask.Copy: frm.EnableEditMode(true); break;
-                    case ActionTask.Insert: frm.EnableEditMode(true); break; // Them moi
+                    case ActionTask.Add: frm.EnableEditMode(true); break; // Them moi
                 }
 
                 // frm_Closed puts the mode back to Display when the edit window closes, which
@@ -513,14 +514,14 @@ namespace Conhphi
             else
             {
                 ExMessageBox.Show(1085, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
         }
         #endregion "[showWindow]"
 
         #region "[Get SQL return Datatable]"
         /// <summary>
-        /// Get record from SQL using the current primary key, depend in current Key and Mode. If it is ActionTask.Insert -> return blank recordset
+        /// Get record from SQL using the current primary key, depend in current Key and Mode. If it is ActionTask.Add -> return blank recordset
         /// </summary>
         /// <param name="sqlTableName">Name of table in SQL</param>
         /// <returns>Datatable of the result. On SQL error, returns null.</returns>
@@ -533,7 +534,7 @@ namespace Conhphi
                 // In Insert mode the condition 1=0 returns an empty table that still carries the
                 // columns. In other modes the table is found by the current key.
                 string sqlGetRow = "select * from " + sqlTableName + " where ";
-                if (currActionTask == ActionTask.Insert) 
+                if (currActionTask == ActionTask.Add) 
                 {
                     // if insert task, dont find anything
                     sqlGetRow += "1=0";
@@ -604,7 +605,7 @@ namespace Conhphi
 
         public void frm_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Display;
+            currActionTask = ActionTask.None;
         }
 
         #endregion "[Event Handlers]"

@@ -48,7 +48,7 @@ namespace Conhphi
             // In View mode only a Close button is offered, and saveCustomer returns without
             // writing.
             if (StartUp.currActionTask == ActionTask.View)
-                ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.Close;
+                ConfirmGV.ButtonType = 1; // was ConfirmGridView.ButtonTypes.Close
         }
 
         public void EnableEditMode(Boolean isEditMode)
@@ -305,7 +305,7 @@ namespace Conhphi
             {
                 saveCustomer();
                 // Reset so the next opening of the form does not inherit this action.
-                StartUp.currActionTask = ActionTask.Default;
+                StartUp.currActionTask = ActionTask.None;
                 Close();
             }
         }

@@ -35,7 +35,7 @@ namespace ARCD2TG
         {
             try
             {
-                JalroTra.BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
 
                 InitializeComponent();
                 LorlaNor.SysFunc.LoadIcon(this);

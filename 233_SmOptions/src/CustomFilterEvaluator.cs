@@ -6,7 +6,7 @@ using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Helpers;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.Controls.Events;
 using DalnoLio;
 using System.Windows;

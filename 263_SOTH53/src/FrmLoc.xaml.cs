@@ -23,7 +23,7 @@ namespace SOTH5_3
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                 SysFunc.LoadIcon(this);
                 

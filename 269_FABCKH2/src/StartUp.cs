@@ -150,7 +150,7 @@ namespace FABCKH2
 
                     DataSourceReport.Tables.Add(dt_);
 
-                    ((SummaryDefinitionsCollection)oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions).Clear();
+                    ((SummaryDefinitionCollection)oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions).Clear();
 
                     // Summaries are cleared and rebuilt so totals match the new rows.
                     oBrowse.UpdateSumaryFields();

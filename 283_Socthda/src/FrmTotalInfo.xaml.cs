@@ -25,7 +25,7 @@ namespace Socthda
         public FrmTotalInfo()
         {
             InitializeComponent();
-            ConfirmGV.ButtonType = ButtonType.OkOnly;
+            ConfirmGV.ButtonType = 1; // was ButtonType.OkOnly (one button)
         }
 
 

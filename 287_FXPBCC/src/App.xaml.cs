@@ -19,7 +19,6 @@ using System.Resources;
 using System.Data.SqlClient;
 using System.Windows.Controls.Primitives;
 using FXPBCC.Properties;
-using SmMessageTranslate;
 
 namespace FXPBCC
 {

@@ -6,12 +6,9 @@ using Infragistics.Windows.DataPresenter;
 using System.Data.SqlClient;
 using Infragistics.Windows.Editors;
 using SmReport;
-using SmMessageTranslate;
-using SmLib.MLanguage;
 using SmErrorLib;
 using Infragistics.Windows.DataPresenter.Events;
 
-using SmLib.Packages.StartUp;
 
 namespace FXPBCC
 {

@@ -12,7 +12,7 @@ using SmReport;
 using BasicGridView = JalroTra.BasicGridView;
 using ExMessageBox = JalroTra.ExMessageBox;
 using Report = SmReport.Report;
-using SysFunc = SmLib.SysFunc;
+using SysFunc = LorlaNor.SysFunc;
 
 namespace FXBCNV
 {

@@ -80,7 +80,7 @@ namespace COVVKBBTPB
                         txtStt.Focus();
                         break;
 
-                    case SmDefine.ActionTask.Update:
+                    case SmDefine.ActionTask.Edit:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView, currRecord);
                         // An unchanged copy is kept as the before-image for the keyed update on
                         // save.
@@ -177,7 +177,7 @@ namespace COVVKBBTPB
                 String user_name = StartUp.SysObj.UserInfo.Rows[0]["user_name"].ToString();
                 // Edit stamps only the last-change fields; the creation fields ending in 0 keep
                 // their values.
-                if (StartUp.currActionTask == SmDefine.ActionTask.Update)
+                if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
                 {
                     newDataTable.Rows[0]["date"] = DateTime.Now.Date;
                     newDataTable.Rows[0]["time"] = DateTime.Now.ToString("HH:mm:ss");

@@ -275,8 +275,8 @@ namespace COVVKBBTPB
                         if (StartupBase.M_LAN != "V") f.Title = "Edit COGS allocation entry definition";
                         f.EnableEditMode(true);
                         break;
-                    // AddNewFromCurrent shares the Add title; no handler in this file sets it.
-                    case ActionTask.AddNewFromCurrent:
+                    // AddNewFromCurrent (now Copy: a new record from the current one) shares the Add title; no handler in this file sets it.
+                    case ActionTask.Copy:
                         f.Title = LorlaNor.SysFunc.Cat_Dau("Thêm khai báo bút toán phân bổ của các dự án");
                         if (StartupBase.M_LAN != "V") f.Title = "Add new COGS allocation entry definition";
                         f.EnableEditMode(true);

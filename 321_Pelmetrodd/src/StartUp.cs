@@ -1,5 +1,3 @@
-extern alias SmLib;
-
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,7 +9,7 @@ using System.Threading;
 using Pelmetrodd;
 using JalroTra;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.Report;
+using LorlaNor;
 
 namespace Pelmetrodd
 {
@@ -88,7 +86,7 @@ namespace Pelmetrodd
                     }
                 }
                 
-                _ngay_ct1 = SmLib.NgayTC.StartOfPeriod(nam, ky);
+                _ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nam, ky);
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 M_NGAY_DONG_SO = (DateTime)SysObj.GetSysVar("M_NGAY_DONG_SO");
                 if (!string.IsNullOrEmpty(value.ToString()))
@@ -121,13 +119,13 @@ namespace Pelmetrodd
 
                 // The period start must not be earlier than the date GetStartDate returns for
                 // M_NGAY_KY1.
-                if (_ngay_ct1 < SmLib.NgayTC.GetStartDate(M_ngay_ct0))
+                if (_ngay_ct1 < LorlaNor.NgayTC.GetStartDate(M_ngay_ct0))
                     return M_LAN.Equals("V") ? "Kỳ tính giá không hợp lệ!" : "Pricing period is invalid!";
                 // A period starting exactly on the lock date is still allowed; only earlier starts
                 // are refused.
                 if (_ngay_ct1 < M_NGAY_DONG_SO)
                     return M_LAN.Equals("V") ? "Số liệu đã khóa sổ không thể tính giá!" : "Data is locked, function cannot be execute!";
-                string store = SmLib.SysFunc.GetCommandInfo(SysObj, Menu_Id)["store_proc"].ToString().Trim();
+                string store = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id)["store_proc"].ToString().Trim();
                 // Fixed options here are nh_sc 0, dk_cl 1 and tinh_giatb 2. The tk_ht_cl value is
                 // passed in the tk_cl_vt position without a trailing %, as is ma_dvcs.
                 DataSet ds = GetDs(store, nam, ky, _ma_kho + "%", "%", _tk_vt + "%"
@@ -257,7 +255,7 @@ namespace Pelmetrodd
         /// </summary>
         private void Show(string id)
         {
-            drCommandInfo = SmLib.SysFunc.GetCommandInfo(SysObj, id);
+            drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, id);
             if (drCommandInfo == null)
             {
                 Application.Current.Shutdown();
@@ -310,7 +308,7 @@ namespace Pelmetrodd
             PelmetroddLoc frmLoc = new PelmetroddLoc { DataContext = dt };
 
             frmLoc.Procedure = drCommandInfo["store_proc"].ToString();
-            frmLoc.Title = M_LAN.Equals("V") ? SmLib.SysFunc.Cat_Dau(drCommandInfo["bar"].ToString()) : SmLib.SysFunc.Cat_Dau(drCommandInfo["bar2"].ToString());
+            frmLoc.Title = M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau(drCommandInfo["bar"].ToString()) : LorlaNor.SysFunc.Cat_Dau(drCommandInfo["bar2"].ToString());
             if (frmLoc.ShowDialog())
             {
                 period1 = Convert.ToInt32(frmLoc.txtPeriod1.Value);
@@ -360,7 +358,7 @@ namespace Pelmetrodd
                 if (tinh_giatb == 2)
                 {
                     DataTable PostList = ds.Tables[ds.Tables.Count - 1];
-                    frWating.SetMax(PostList.Rows.Count);
+                    frWating.pgValue = PostList.Rows.Count; // was SetMax(...): pgValue sets the bar maximum
                     frWating.pgValue = PostList.Rows.Count;
                     frWating.Set(PostList.Rows.Count / 4);
 
@@ -467,7 +465,7 @@ namespace Pelmetrodd
                         }
 
                         FormBrowse frmBrw = new FormBrowse(SysObj, dtChenhLech.DefaultView, _browse_temp);
-                        frmBrw.frmBrw.Title = SmLib.SysFunc.Cat_Dau("Phiếu xuất chênh lệch thiếu tài khoản");
+                        frmBrw.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau("Phiếu xuất chênh lệch thiếu tài khoản");
                         frmBrw.frmBrw.ActiveMainForm = false;
                         frmBrw.frmBrw.LanguageID = "Pelmetrodd_2";
                         frmBrw.ShowDialog();
@@ -487,7 +485,7 @@ namespace Pelmetrodd
                         }
 
                         FormBrowse frmBrw = new FormBrowse(SysObj, dtXuatDieuChinh.DefaultView, _browse_temp);
-                        frmBrw.frmBrw.Title = SmLib.SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
+                        frmBrw.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
                         frmBrw.frmBrw.ActiveMainForm = false;
                         frmBrw.frmBrw.LanguageID = "Pelmetrodd_1";
                         frmBrw.ShowDialog();

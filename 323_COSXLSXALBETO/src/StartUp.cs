@@ -52,7 +52,7 @@ namespace COSXLSX.ALBETO
         /// <summary>
         /// Biến khai báo nhằm mục đích xác định action nào ta đang làm
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.NOACTION;
+        public static ActionTask currActionTask = ActionTask.None;
 
         /// <summary>
         /// Biến khai báo nhằm mục đích xác định việc ta click đúp mẫu tin đang cập nhật
@@ -165,9 +165,9 @@ namespace COSXLSX.ALBETO
         private void oBrowse_F2(object sender, EventArgs e)
         {
             // Kiểm tra có active record không
-            if (currActionTask != ActionTask.NOACTION || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
-            currActionTask = ActionTask.VIEW;
+            currActionTask = ActionTask.View;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
             titleWindow = M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information";
             showWindow();
@@ -183,9 +183,9 @@ namespace COSXLSX.ALBETO
         private void Sua()
         {
             // Kiểm tra có active record không
-            if (currActionTask != ActionTask.NOACTION || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
-            currActionTask = ActionTask.EDIT;
+            currActionTask = ActionTask.Edit;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
             showWindow();
@@ -198,9 +198,9 @@ namespace COSXLSX.ALBETO
 
         private void Them()
         {
-            if (currActionTask != ActionTask.NOACTION) return;
+            if (currActionTask != ActionTask.None) return;
 
-            currActionTask = ActionTask.ADD;
+            currActionTask = ActionTask.Add;
             // Only a data record carries the key cell; with any other record type, or no active
             // record, the key is empty.
             currSqlTableKey = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord ? oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim() : "";
@@ -210,9 +210,9 @@ namespace COSXLSX.ALBETO
         private void Copy()
         {
             // Kiểm tra có active record không
-            if (currActionTask != ActionTask.NOACTION || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
-            currActionTask = ActionTask.COPY;
+            currActionTask = ActionTask.Copy;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add ") + TableName;
             showWindow();
@@ -225,7 +225,7 @@ namespace COSXLSX.ALBETO
         private void DoiMa()
         {
             // Kiểm tra có active record không
-            if (currActionTask != ActionTask.NOACTION || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             // sqlTableName is stored with brackets; they are stripped so the bare table name is
             // passed.
             LorlaNor.SysFunc.ChangeListID(SysObj, sqlTableName.Replace("[", "").Replace("]", ""), oBrowse, SqlTableKey);
@@ -254,11 +254,11 @@ namespace COSXLSX.ALBETO
         private void Xoa()
         {
             // Kiểm tra có active record không
-            if (currActionTask != ActionTask.NOACTION || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             // DELETE is set before the permission check because CheckPermission is passed this
             // mode; GetRow also needs a mode other than ADD to build a keyed query.
-            currActionTask = ActionTask.DELETE;
+            currActionTask = ActionTask.Delete;
 
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
@@ -295,7 +295,7 @@ namespace COSXLSX.ALBETO
             }
             // Reached after a delete, a refusal, a denied permission or a logged SqlException, so
             // the screen does not stay in DELETE mode; the grid is then reloaded.
-            currActionTask = ActionTask.NOACTION;
+            currActionTask = ActionTask.None;
             oBrowse.frmBrw.ReloadData();
         }
         private void deleteRowByKey(string tableName)
@@ -344,16 +344,16 @@ namespace COSXLSX.ALBETO
                     //Xác định biến titleWindow
                     switch (Mode)
                     {
-                        case ActionTask.ADD:
+                        case ActionTask.Add:
                             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
                             break;
-                        case ActionTask.COPY:
+                        case ActionTask.Copy:
                             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
                             break;
-                        case ActionTask.EDIT:
+                        case ActionTask.Edit:
                             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
                             break;
-                        case ActionTask.VIEW:
+                        case ActionTask.View:
                             titleWindow = M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information";
                             break;
                     }
@@ -369,7 +369,7 @@ namespace COSXLSX.ALBETO
             else
             {
                 ExMessageBox.Show(2000, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.NOACTION;
+                currActionTask = ActionTask.None;
             }
             return LastEditTable;
         }
@@ -382,22 +382,22 @@ namespace COSXLSX.ALBETO
                 newForm wfrm = new newForm();
                 switch (currActionTask)
                 {
-                    case ActionTask.VIEW:
+                    case ActionTask.View:
                         wfrm.EnableEditMode(false);
                         break;
-                    case ActionTask.EDIT:
+                    case ActionTask.Edit:
                         wfrm.EnableEditMode(true);
                         break;
-                    case ActionTask.COPY:
+                    case ActionTask.Copy:
                         wfrm.EnableEditMode(true);
                         break;
-                    case ActionTask.ADD:
+                    case ActionTask.Add:
                         wfrm.EnableEditMode(true);
                         break;
                 }
                 wfrm.ShowDialog();
                 // Viewing changes nothing, so there is no reload.
-                if (currActionTask == ActionTask.VIEW) return;
+                if (currActionTask == ActionTask.View) return;
                 // The grid moves to the edited row only when the editor was not cancelled and
                 // LastEditTable is set. oBrowse is assigned only in Run, so it is null when
                 // another screen opened the editor without the browse.
@@ -406,7 +406,7 @@ namespace COSXLSX.ALBETO
             else
             {
                 ExMessageBox.Show(2005, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.NOACTION;
+                currActionTask = ActionTask.None;
             }
         }
         #endregion
@@ -427,7 +427,7 @@ namespace COSXLSX.ALBETO
                 string strSQL = "select * from " + sqlTableName + " where ";
                 // In ADD mode "1=0" matches no row, so the result is an empty table that still
                 // carries the table's columns.
-                if (currActionTask == ActionTask.ADD)
+                if (currActionTask == ActionTask.Add)
                 {
                     strSQL += "1=0";
                 }

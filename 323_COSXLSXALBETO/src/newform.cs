@@ -37,7 +37,7 @@ namespace COSXLSX.ALBETO
             // Only View closes without cancel semantics; its single button just closes.
             this.IsCancel = (StartUp.currActionTask != ActionTask.View);
             if (StartUp.currActionTask == ActionTask.View)
-                ConfirmGV.ButtonType = ConfirmGridView.ButtonsType.Cancel;
+                ConfirmGV.ButtonType = 1; // was ButtonsType.Cancel: one button
 
         }
 
@@ -177,7 +177,7 @@ namespace COSXLSX.ALBETO
                         {
                             StartUp.LastEditTable = null;
                             newDataTable = StartUp.GetRow(StartUp.sqlTableName);
-                            ConfirmGV.ButtonType = ConfirmGridView.ButtonsType.Cancel;
+                            ConfirmGV.ButtonType = 1; // was ButtonsType.Cancel: one button
                         }
                         catch (Exception ex)
                         {
@@ -187,7 +187,7 @@ namespace COSXLSX.ALBETO
                     }
 
 
-                case ActionTask.FastEdit:
+                case ActionTask.Copy:
                     {
                         try
                         {

@@ -19,7 +19,7 @@ namespace SOTH5
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
 
                 InitializeComponent();
                 SysFunc.LoadIcon(this);

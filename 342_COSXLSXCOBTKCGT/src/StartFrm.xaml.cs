@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using SmReport;
 using JalroTra;
-using SmLib.Student;
 using LorlaNor;
 
 namespace COSXLSX.COBTKCGT

@@ -21,6 +21,7 @@ namespace Innhlot
         private string strOldMa_nh = string.Empty;
         private DataTable newDataTable = new DataTable();
         private DataTable OldRow = null;
+        private EditModeBindingObject FormInEditMode;
         #endregion
 
         public FrmNhlot()
@@ -29,7 +30,7 @@ namespace Innhlot
             Loaded += FrmNhlot_Loaded;
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
             IsCancel = StartUp.currActionTask != ActionTask.Delete;
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = ButtonTypes.Delete;
+            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 0; // was ButtonTypes.Delete (OK + Cancel)
         }
 
         public void EnableEditMode(bool isEditMode)
@@ -90,14 +91,14 @@ namespace Innhlot
                         // A delete leaves no edited row behind.
                         StartUp.LastEditRow = null;
                         newDataTable = StartUp.GetRow(StartUp.SqlTableName);
-                        ConfirmGV.ButtonType = ButtonTypes.Delete;
+                        ConfirmGV.ButtonType = 0; // was ButtonTypes.Delete (OK + Cancel)
                     }
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Duplicate:
+                case ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.SqlTableName);
@@ -170,7 +171,7 @@ namespace Innhlot
                     return false;
                 }
 
-                if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Duplicate ||
+                if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy ||
                         (StartUp.currActionTask == ActionTask.Edit))
                 {
                     try

@@ -52,7 +52,7 @@ namespace COVVDMTKLKVV
                         SmErrorLib.ErrorLog.CatchMessage(sys);
                     }
                     break;
-                case SmDefine.ActionTask.Update:
+                case SmDefine.ActionTask.Edit:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -136,7 +136,7 @@ namespace COVVDMTKLKVV
             // is not numeric.
             int user_id = int.Parse(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
             if (newDataTable.Columns.Contains("search")) LorlaNor.SysFunc.SetStrSearch(StartupBase.SysObj, StartUp.sqlTableName, ref newDataTable);
-            if (StartUp.currActionTask == SmDefine.ActionTask.Update)
+            if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
                 // Update stamps only the last-change fields. Add and Copy also stamp
                 // date0/time0/user_id0. Time is stored as a 24-hour string, for example
@@ -196,7 +196,7 @@ namespace COVVDMTKLKVV
                         // StartUp.SqlTableKey (a ';'-separated list of column names) differs from
                         // the copy taken at load. Values are compared after trimming, so "131 "
                         // and "131" count as unchanged.
-                        if (StartUp.currActionTask == SmDefine.ActionTask.Update && bret)
+                        if (StartUp.currActionTask == SmDefine.ActionTask.Edit && bret)
                         {
                             CheckPresentInvoice = false;
                             string[] split = StartUp.SqlTableKey.Split(';');
@@ -257,7 +257,7 @@ namespace COVVDMTKLKVV
                 saveCustomer();
                 // The task is reset before Close. FormList_Closed resets it again on every close
                 // path.
-                StartUp.currActionTask = SmDefine.ActionTask.Undefined;
+                StartUp.currActionTask = SmDefine.ActionTask.None;
                 IsCancel = false;
                 this.Close();
             }
@@ -287,7 +287,7 @@ namespace COVVDMTKLKVV
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-            StartUp.currActionTask = SmDefine.ActionTask.Undefined;
+            StartUp.currActionTask = SmDefine.ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)

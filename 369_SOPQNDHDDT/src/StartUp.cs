@@ -293,7 +293,7 @@ namespace SOPQND_HDDT
                             ErrorLog.CatchMessage(ex);
                         }
                         break;
-                    case ActionTask.copy:
+                    case ActionTask.Copy:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -354,7 +354,7 @@ namespace SOPQND_HDDT
                     case ActionTask.Edit:
                          frm.EnableEditMode(true);
                         break;
-                    case ActionTask.copy:
+                    case ActionTask.Copy:
                          frm.EnableEditMode(true);
                         break;
                     case ActionTask.Add:

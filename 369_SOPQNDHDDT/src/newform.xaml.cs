@@ -43,9 +43,9 @@ namespace SOPQND_HDDT
 
             // View mode leaves IsCancel false and offers only a Cancel button, so the form can
             // only be closed from it.
-            this.IsCancel = StartUp.currActionTask != ActionTask.Lock;
+            this.IsCancel = StartUp.currActionTask != ActionTask.View;
 
-            if (StartUp.currActionTask == ActionTask.Lock) this.GrdDetail.ButtonType = ConfirmButtonType.Cancel;
+            if (StartUp.currActionTask == ActionTask.View) this.GrdDetail.ButtonType = 1; // was ConfirmButtonType.Cancel (one button)
 		}
 
         #region Sub & Fun
@@ -79,8 +79,8 @@ namespace SOPQND_HDDT
                     }
                     break;
                     #endregion case ActionTask.Add:
-                    #region case ActionTask.Repair:
-                case ActionTask.Repair:
+                    #region case ActionTask.Edit:
+                case ActionTask.Edit:
                     try
                     {
                         this.txtMa_nsd.IsReadOnly = true;
@@ -104,9 +104,9 @@ namespace SOPQND_HDDT
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                    #endregion case ActionTask.Repair:
-                    #region case ActionTask.Lock:
-                case ActionTask.Lock:
+                    #endregion case ActionTask.Edit:
+                    #region case ActionTask.View:
+                case ActionTask.View:
                     try
                     {
                         // The password box stays disabled in view mode, and saveData returns
@@ -119,14 +119,14 @@ namespace SOPQND_HDDT
 
                         this.txtMa_nsd.Text = newDataTable.DefaultView[0]["ma_nsd"].ToString();
                   
-                        this.GrdDetail.ButtonType = ConfirmButtonType.Cancel;
+                        this.GrdDetail.ButtonType = 1; // was ConfirmButtonType.Cancel (one button)
                     }
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                    #endregion case ActionTask.Lock:
+                    #endregion case ActionTask.View:
                     #region case ActionTask.Delete:
                 case ActionTask.Delete:
                     try
@@ -168,7 +168,7 @@ namespace SOPQND_HDDT
             // and when the insert or update throws.
             StartUp.LastEditTable = null;
 
-            if (StartUp.currActionTask == ActionTask.Lock) return;
+            if (StartUp.currActionTask == ActionTask.View) return;
 
             newDataTable.AcceptChanges();
             
@@ -188,7 +188,7 @@ namespace SOPQND_HDDT
 
             // Edits stamp only the last-change fields; the date0/user_id0 creation fields are
             // written only on insert.
-            if (StartUp.currActionTask == ActionTask.Repair)
+            if (StartUp.currActionTask == ActionTask.Edit)
             {
                 newDataTable.Rows[0]["date"] = System.DateTime.Now;
                 newDataTable.Rows[0]["time"] = System.DateTime.Now.ToString("HH:mm:ss");
@@ -242,7 +242,7 @@ namespace SOPQND_HDDT
 
                 // In edit mode the row being edited matches its own ma_nsd, so one match is
                 // allowed and only a second one counts as a duplicate. Adding allows none.
-                if ((StartUp.currActionTask != ActionTask.Repair && aTable.Rows.Count > 0) || (StartUp.currActionTask == ActionTask.Repair && aTable.Rows.Count > 1))
+                if ((StartUp.currActionTask != ActionTask.Edit && aTable.Rows.Count > 0) || (StartUp.currActionTask == ActionTask.Edit && aTable.Rows.Count > 1))
                 {
                     this.TabInfor.SelectedIndex = 0;
                     ExMessageBox.Show(3010, StartUp.SysObj, "Mã người dùng này đã có!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -271,7 +271,7 @@ namespace SOPQND_HDDT
                 DataTable aTable = StartUp.SysObj.ExcuteReader(aCmd).Tables[0];
 
                 // The same one-row allowance applies to the user and connection pair in edit mode.
-                if ((StartUp.currActionTask != ActionTask.Repair && aTable.Rows.Count > 0) || (StartUp.currActionTask == ActionTask.Repair && aTable.Rows.Count > 1))
+                if ((StartUp.currActionTask != ActionTask.Edit && aTable.Rows.Count > 0) || (StartUp.currActionTask == ActionTask.Edit && aTable.Rows.Count > 1))
                 {
                     this.TabInfor.SelectedIndex = 0;
                     ExMessageBox.Show(3030, StartUp.SysObj, "Mã kết nối này đã có!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -300,7 +300,7 @@ namespace SOPQND_HDDT
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Lock)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.IsCancel = false;
                 this.Close();

@@ -135,7 +135,7 @@ namespace FAHSPB
 					oBrowse.F4 += new LorlaNor.SM.FormBrowse2.FormBrowse2.GridKeyUp_F4(oBrowse_F4);
 					oBrowse.F8 += new LorlaNor.SM.FormBrowse2.FormBrowse2.GridKeyUp_F8(oBrowse_F8);
 
-					SmVoucherLib.ToolBarButton btnNew = new SmVoucherLib.ToolBarButton();
+					JalroTra.ToolBarButton btnNew = new JalroTra.ToolBarButton();
 					btnNew.Name = "tbNew";
 					btnNew.Text = M_LAN.Equals("V") ? "Mới" : "New";
 					btnNew.ToolTip = "F4, Ctrl+N";
@@ -143,7 +143,7 @@ namespace FAHSPB
 					btnNew.Click += new RoutedEventHandler(oBrowse_F4);
 					btnNew.BorderBrush = null;
 
-					SmVoucherLib.ToolBarButton btnDelete= new SmVoucherLib.ToolBarButton();
+					JalroTra.ToolBarButton btnDelete= new JalroTra.ToolBarButton();
 					btnDelete.Name = "btnDelete";
 					btnDelete.Text = M_LAN.Equals("V") ? "Xóa" : "Delete";
 					btnDelete.ToolTip = "F8";
@@ -151,7 +151,7 @@ namespace FAHSPB
 					btnDelete.Click += new RoutedEventHandler(oBrowse_F8);
 					btnDelete.BorderBrush = null;
 
-					SmVoucherLib.ToolBarButton btEdit= new SmVoucherLib.ToolBarButton();
+					JalroTra.ToolBarButton btEdit= new JalroTra.ToolBarButton();
 					btEdit.Name = "btEdit";
 					btEdit.Text = M_LAN.Equals("V") ? "Sửa" : "Edit";
 					btEdit.ToolTip = "F3";

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.DataPresenter;
    
 

@@ -6,7 +6,7 @@ using System.ComponentModel.Design;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using Infragistics.Windows.Editors;
-using SmLib4;
+using LorlaNor;
 using Microsoft.Win32;
 
 
@@ -44,7 +44,7 @@ namespace FenveDor
             if (c == null) return;
             // Set before the control joins the visual tree.
             c.Ma_dvcs = Ma_dvcs;
-            this.Title = SmLib4.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drInfo["ten"].ToString().Trim() : drInfo["ten2"].ToString().Trim());
+            this.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? drInfo["ten"].ToString().Trim() : drInfo["ten2"].ToString().Trim());
             grdFormBrowse.Children.Add(bc);
         }
 
@@ -86,7 +86,7 @@ namespace FenveDor
                 if (!string.IsNullOrEmpty(dialog.FileName))
                 {
                     var exporter = new GridViewExporter();
-                    exporter.Export(dg, dialog.FileName, isShowAll);
+                    exporter.Export(dg, dialog.FileName, isShowAll, StartupBase.SysObj);
 
                 }
             }

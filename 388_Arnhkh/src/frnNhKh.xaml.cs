@@ -35,7 +35,7 @@ namespace Arnhkh
 			// Delete shows Delete/Cancel buttons from construction on. Loaded sets the same style
 			// again.
 			if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
-				ConfirmGV.ButtonType = ButtonStyle.DeleteCancelButton;
+				ConfirmGV.ButtonType = 0; // was ButtonStyle.DeleteCancelButton (OK + Cancel)
 		}
 		public void EnableEditMode(bool isEditMode)
 		{
@@ -71,7 +71,7 @@ namespace Arnhkh
 
 			switch (StartUp.currActionTask)
 			{
-				case SmDefine.ActionTask.New:
+				case SmDefine.ActionTask.Add:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -85,7 +85,7 @@ namespace Arnhkh
                     }
 					cdcIndex = 0;
 					break;
-				case SmDefine.ActionTask.Modify:
+				case SmDefine.ActionTask.Edit:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -128,7 +128,7 @@ namespace Arnhkh
                     {
                         StartUp.LastEditTable = null;
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ButtonStyle.DeleteCancelButton;
+                        ConfirmGV.ButtonType = 0; // was ButtonStyle.DeleteCancelButton (OK + Cancel)
                     }
                     catch (Exception deEx)
                     {
@@ -216,16 +216,16 @@ namespace Arnhkh
 
             
 
-			if (StartUp.currActionTask == SmDefine.ActionTask.New ||
+			if (StartUp.currActionTask == SmDefine.ActionTask.Add ||
                 StartUp.currActionTask == SmDefine.ActionTask.Copy ||
-				StartUp.currActionTask == SmDefine.ActionTask.Modify)
+				StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
                 try
                 {
 					// On Modify, an unchanged code would match its own row, so the duplicate query
 					// is skipped. Copy keeps the old code but still runs the check, so a copy must
 					// be given a new code.
-					if (txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim() && StartUp.currActionTask == SmDefine.ActionTask.Modify)
+					if (txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim() && StartUp.currActionTask == SmDefine.ActionTask.Edit)
 					{
 						return true;
 					}
@@ -277,7 +277,7 @@ namespace Arnhkh
                 if (tempDatatable.Columns.Contains("search"))
                     SysFunc.SetStrSearch(JalroTra.StartupBase.SysObj, StartUp.SqlTableName, ref tempDatatable);
 
-                if (StartUp.currActionTask == SmDefine.ActionTask.Modify)
+                if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
                 {
 					// Modify stamps only the last-change fields, so date0, time0, user_id0 and
 					// user_name0 keep their creation values. The date has no time part, and the

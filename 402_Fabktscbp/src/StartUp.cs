@@ -197,9 +197,9 @@ namespace Fabktscbp
         {
             ReportManager repMan = new ReportManager(SysObj, CommandInfo["rep_file"].ToString(), KindStyleReport);
             // The copy runs before Preview and ResetFilter after it, both on tbDetail.
-            SysLib.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref DataSourceReport, "tbDetail");
+            LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref DataSourceReport, "tbDetail");
             repMan.Preview(DataSourceReport);
-            SysLib.SysFunc.ResetFilter(ref DataSourceReport, "tbDetail");
+            LorlaNor.SysFunc.ResetFilter(ref DataSourceReport, "tbDetail");
         }
         #endregion
         #endregion

@@ -239,12 +239,12 @@ namespace Inlot
 
                 if (window is SmVoucherLib.FormTrans)
                 {
-                    UIElement container = (UIElement)LorlaNor.SysFunc.FindChild<System.Windows.Controls.TabControl>(((UIElement)window.Content));
+                    UIElement container = (UIElement)LorlaNor.SysFunc.FindChild<System.Windows.Controls.TabControl>(((UIElement)window.Content), null);
                     if (container != null)
                     {
                         foreach (System.Windows.Controls.TabItem tabItem in (container as System.Windows.Controls.TabControl).Items)
                         {
-                            XamDataGrid grid = (XamDataGrid)LorlaNor.SysFunc.FindChild<XamDataGrid>((UIElement)tabItem.Content);
+                            XamDataGrid grid = (XamDataGrid)LorlaNor.SysFunc.FindChild<XamDataGrid>((UIElement)tabItem.Content, null);
                             if (grid != null && grid.FieldLayouts[0].Fields.Any(x => x.Name == "ma_vt"))
                             {
                                 if (grid.ActiveRecord != null)

@@ -36,7 +36,7 @@ namespace Inlot
             // flag.
             IsCancel = StartUp.currActionTask != ActionTask.View;
             if (StartUp.currActionTask == ActionTask.View)
-                ConfirmGV.ButtonType = ButtonConfirmType.ClosePopup;
+                ConfirmGV.ButtonType = 1; // was ButtonConfirmType.ClosePopup (one button)
         }
         #endregion
         private void LoadForm()
@@ -153,7 +153,7 @@ namespace Inlot
                         // Viewing clears LastEditTable so the caller sees no edit.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ButtonConfirmType.ClosePopup;
+                        ConfirmGV.ButtonType = 1; // was ButtonConfirmType.ClosePopup (one button)
                     }
                     catch (Exception ex)
                     {

@@ -1,5 +1,4 @@
 using JalroTra;
-using JalroTra.Grid;
 using System;
 using System.Windows;
 using System.Windows.Controls;

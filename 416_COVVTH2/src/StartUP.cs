@@ -11,10 +11,8 @@ using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.FormBrowseDynamic;
 using SmReport;
-using SmReport.Datasource.V_RPT;
 using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
-using Sm.Media;
 using Infragistics.Windows.DataPresenter;
 
 namespace COVVTH2

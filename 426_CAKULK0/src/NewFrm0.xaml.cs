@@ -166,7 +166,7 @@ namespace CAKULK0
                         //giấu nút ok
                         Dispatcher.BeginInvoke((Action)(() =>
                         {
-                            _confirmGridview.ButtonType = ConfirmGridView.Button.Add;
+                            _confirmGridview.ButtonType = 0; // was ConfirmGridView.Button.Add (OK + Cancel)
                         }), System.Windows.Threading.DispatcherPriority.Background);
                         break;
                         

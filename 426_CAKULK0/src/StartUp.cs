@@ -115,7 +115,7 @@ namespace CAKULK0
         }
         private void oBrowse_Esc(object sender, EventArgs e)
         {
-            this.oBrowse.frmBrw.Close();
+            oBrowse.frmBrw.Close();
         }
 
         private void v_Sua()
@@ -132,7 +132,7 @@ namespace CAKULK0
             {
                 if (currActionTask != ActionTask.None)
                     return;
-                currActionTask = ActionTask.Update;
+                currActionTask = ActionTask.Edit;
                 // Stores the active record's key as "ma_dvcs;tk;ma_ku" values.
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? "Sửa số phát sinh lũy kế" : "Edit loan accumulative amounts");
@@ -149,7 +149,7 @@ namespace CAKULK0
             if (!KiemTraNgayChungTu()) return; // Kiểm tra xem có phải là thao tác trên ngày khóa sổ không
             if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? "Thêm số phát sinh lũy kế" : "Add loan accumulative amounts");
             showWindow();
         }
@@ -294,7 +294,7 @@ namespace CAKULK0
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -307,7 +307,7 @@ namespace CAKULK0
                         }
                         catch (Exception exc) { SmErrorLib.ErrorLog.CatchMessage(exc); }
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -327,10 +327,10 @@ namespace CAKULK0
             {
                 switch (currActionTask)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         ExMessageBox.Show(3890, SysObj, "Không có quyền thêm mới [" + TableName + "]", SysObj.GetOption("M_FAST_VER").ToString());
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         ExMessageBox.Show(3895, SysObj, "Không có quyền sửa thông tin [" + TableName + "]", SysObj.GetOption("M_FAST_VER").ToString());
                         break;
                 }
@@ -391,11 +391,11 @@ namespace CAKULK0
                 {
                     case ActionTask.View:
                         f.EnableEditMode(false); break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         f.EnableEditMode(true); break;
                     case ActionTask.Copy:
                         f.EnableEditMode(true); break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         f.EnableEditMode(true); break;
                 }
                 f.Title = titleWindow;

@@ -128,7 +128,7 @@ namespace TNCNDmNs
             // business unit.
             if (currActionTask == SmDefine.ActionTask.None && oBrowse.ActiveRecord != null)
             {
-                currActionTask = SmDefine.ActionTask.Modify;
+                currActionTask = SmDefine.ActionTask.View;
                 currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
 
                 showWindow(0);
@@ -171,7 +171,7 @@ namespace TNCNDmNs
         {
             if (currActionTask == SmDefine.ActionTask.None)
             {
-                currActionTask = SmDefine.ActionTask.Insert;
+                currActionTask = SmDefine.ActionTask.Add;
 
                 currSqlTableKey = "";
                 titleWindow = DalnoLio.StartupBase.M_LAN.Equals("V") ? "Them nhan vien" : "Add fixed asset";
@@ -294,7 +294,7 @@ namespace TNCNDmNs
 
                     // Set before the permission check because CheckPermission is checked against
                     // this action.
-                    currActionTask = SmDefine.ActionTask.Xoa;
+                    currActionTask = SmDefine.ActionTask.Delete;
                     if (SysFunc.CheckPermission(currActionTask, DalnoLio.StartupBase.Menu_Id))
                     {
                         try
@@ -353,7 +353,7 @@ namespace TNCNDmNs
                 switch (Mode)
                 {
                     //Them                                
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                         try
                         {
                             currSqlTableKey = "";
@@ -397,7 +397,7 @@ namespace TNCNDmNs
                         }
                         break;
                     //F2
-                    case SmDefine.ActionTask.Modify:
+                    case SmDefine.ActionTask.View:
                         try
                         {
                             currSqlTableKey = Current_Ma_tk;
@@ -435,7 +435,7 @@ namespace TNCNDmNs
 
                 DsNS = DataProvider.FillCommand(cmd);
 
-                if (currActionTask == SmDefine.ActionTask.Modify)
+                if (currActionTask == SmDefine.ActionTask.View)
                     titleWindow = DalnoLio.StartupBase.M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau("Thông tin nhân viên") : "Asset information";
                 if (currActionTask == SmDefine.ActionTask.Copy)
                 {
@@ -489,7 +489,7 @@ namespace TNCNDmNs
                 frmFATS.ShowDialog();
 
                 // Viewing changes nothing, so no log or reload follows.
-                if (currActionTask == SmDefine.ActionTask.Modify)
+                if (currActionTask == SmDefine.ActionTask.View)
                 {
                     currActionTask = SmDefine.ActionTask.None;
                 }

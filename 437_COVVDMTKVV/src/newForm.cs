@@ -107,7 +107,7 @@ namespace COVVDMTKVV
                         // Cleared so that closing a viewed entry reports no save to the caller.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = SmDefine.ConfirmType.ButtonCancel;
+                        ConfirmGV.ButtonType = 1; // was SmDefine.ConfirmType.ButtonCancel: one button
                         if (StartUp.currActionTask == SmDefine.ActionTask.View)
                         {
                             // Deferred to Background priority so focus moves to the button after

@@ -30,12 +30,14 @@ namespace CODMPBVV
         public static String SqlTableObjectName = "ten_vv";
         
         /// <summary>
-        /// UnUsed means no action window is open. Every handler returns early unless it is UnUsed,
+        /// None (formerly UnUsed) means no action window is open. Every handler returns early unless it is None,
         /// so only one action runs at a time.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.UnUsed;
+        public static ActionTask currActionTask = ActionTask.None;
         public static String currSqlTableKey = String.Empty;
         public static String titleWindow = String.Empty;
+        // Caption of the form message boxes; the same text this StartUp gives its own.
+        public static String AppCaption = "Xac nhan nhap lieu";
         public static Boolean IsLoadFromLookUp = false;
 
         public static DataTable tbMain;
@@ -280,9 +282,9 @@ namespace CODMPBVV
             // than e.Key, and marks the key handled so no other handler acts on it.
             if (Keyboard.IsKeyDown(Key.F4) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
             {
-                if (currActionTask != ActionTask.UnUsed) return;
+                if (currActionTask != ActionTask.None) return;
                 if (oBrowse.ActiveRecord == null) return;
-                currActionTask = ActionTask.NoNewInput;
+                currActionTask = ActionTask.Copy;
                 currSqlTableKey = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord ? oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim() : "";
                 titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
                 showWindow();
@@ -292,10 +294,10 @@ namespace CODMPBVV
 
         private void btnCopy_Click(object sender, RoutedEventArgs e)
         {
-            if (currActionTask != ActionTask.UnUsed) return;
+            if (currActionTask != ActionTask.None) return;
             if (oBrowse.ActiveRecord == null) return;
-            currActionTask = ActionTask.NoNewInput;
-            // Copy runs as NoNewInput: it opens the add window with the active record's key.
+            currActionTask = ActionTask.Copy;
+            // Copy (formerly NoNewInput) opens the add window with the active record's key.
             // Records that are not data rows give an empty key.
             currSqlTableKey = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord ? oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim() : "";
             titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
@@ -328,7 +330,7 @@ namespace CODMPBVV
         // public sub-routine
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.UnUsed) return;
+            if (currActionTask != ActionTask.None) return;
             if (oBrowse.ActiveRecord == null) return;
             currActionTask = ActionTask.View;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -343,7 +345,7 @@ namespace CODMPBVV
 
         private void Sua()
         {
-            if (currActionTask != ActionTask.UnUsed) return;
+            if (currActionTask != ActionTask.None) return;
             if (oBrowse.ActiveRecord == null) return;
             currActionTask = ActionTask.Edit;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -357,8 +359,8 @@ namespace CODMPBVV
         }
         private void Them()
         {
-            if (currActionTask != ActionTask.UnUsed) return;
-            currActionTask = ActionTask.Insert;
+            if (currActionTask != ActionTask.None) return;
+            currActionTask = ActionTask.AddNew;
             currSqlTableKey = (oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord) ? oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim() : "";
             titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add " + TableName;
             showWindow();
@@ -370,7 +372,7 @@ namespace CODMPBVV
         }
         private void Xoa()
         {
-            if (currActionTask != ActionTask.UnUsed) return;
+            if (currActionTask != ActionTask.None) return;
             if (oBrowse.ActiveRecord == null) return;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             // currActionTask is set before the permission check because CheckPermission reads it.
@@ -378,7 +380,7 @@ namespace CODMPBVV
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 ExMessageBox.Show(85, SysObj, "Không có quyền xóa [" + TableName + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.UnUsed;
+                currActionTask = ActionTask.None;
                 return;
             }
 
@@ -386,7 +388,7 @@ namespace CODMPBVV
             {
                 if (ExMessageBox.Show(75, SysObj, "Có chắc chắn xóa không?", "Xac nhan nhap lieu", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes)
                 {
-                    currActionTask = ActionTask.UnUsed;
+                    currActionTask = ActionTask.None;
                     return;
                 }
 
@@ -435,7 +437,7 @@ namespace CODMPBVV
                 ErrorLog.CatchMessage(exSql);
             }
             // Also reached after a logged SQL error, so the next action is not blocked.
-            currActionTask = ActionTask.UnUsed;
+            currActionTask = ActionTask.None;
         }
 
         // Xoa keys now and lineno
@@ -447,7 +449,7 @@ namespace CODMPBVV
         }
 
         // Functions
-        public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, String Current_Ma_kh)
+        public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, ActionTask Mode, String Current_Ma_kh)
         {
             // Entry point used from a lookup. It returns whatever LastEditTable holds after the
             // window closes, or returns it unchanged when permission is denied.
@@ -455,7 +457,7 @@ namespace CODMPBVV
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 ExMessageBox.Show(90, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.UnUsed;
+                currActionTask = ActionTask.None;
                 return LastEditTable;
             }
 
@@ -466,8 +468,8 @@ namespace CODMPBVV
                 currSqlTableKey = Current_Ma_kh.Trim();
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
-                    case ActionTask.NoNewInput:
+                    case ActionTask.AddNew:
+                    case ActionTask.Copy:
                         titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add " + TableName;
                         break;
                     case ActionTask.Edit:
@@ -491,7 +493,7 @@ namespace CODMPBVV
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 ExMessageBox.Show(95, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.UnUsed;
+                currActionTask = ActionTask.None;
                 return;
             }
             
@@ -508,10 +510,10 @@ namespace CODMPBVV
                 case ActionTask.Edit:
                     frmMaterialUnit.EnableEditMode(true);
                     break;
-                case ActionTask.NoNewInput:
+                case ActionTask.Copy:
                     frmMaterialUnit.EnableEditMode(true);
                     break;
-                case ActionTask.Insert:
+                case ActionTask.AddNew:
                     frmMaterialUnit.EnableEditMode(true);
                     break;
             }
@@ -567,7 +569,7 @@ namespace CODMPBVV
             {
                 // In Insert mode, "1=0" returns an empty table that still has the columns.
                 String cmd = "select * from " + sqlTableName + " where ";
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.AddNew)
                     cmd += "1=0";
                 else
                 {
@@ -623,7 +625,7 @@ namespace CODMPBVV
                 // dmvv is joined twice. ten_vv and ten_vv2 belong to the indirect project
                 // (ma_vv_gt), and ten_vv_2 and ten_vv_22 belong to the direct project (ma_vv).
                 String cmd = "select dmvvvv.*, dmvv.ten_vv, dmvv.ten_vv2, b.ten_vv as ten_vv_2, b.ten_vv2 as ten_vv_22 from dmvvvv LEFT JOIN dmvv ON dmvvvv.ma_vv_gt = dmvv.ma_vv LEFT JOIN dmvv b ON dmvvvv.ma_vv = b.ma_vv where ";
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.AddNew)
                     cmd += "1=0";
                 else
                 {

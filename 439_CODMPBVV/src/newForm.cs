@@ -34,7 +34,7 @@ namespace CODMPBVV
             // The button type is set here and again after load, so the Delete layout shows OK and
             // Cancel from the start.
             if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
-                ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.OkCancel;
+                ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OkCancel
         }
 
         void LoadForm()
@@ -110,7 +110,7 @@ namespace CODMPBVV
                         Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                                new System.Action(() =>
                                                {
-                                                   ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.OkCancel;
+                                                   ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OkCancel
                                                    ConfirmGV.pnlButton.btnOk.Focus();
                                                }));
                     }
@@ -120,7 +120,7 @@ namespace CODMPBVV
                     }
                     #endregion
                     break;
-                case SmDefine.ActionTask.History:
+                case SmDefine.ActionTask.Copy:
                     #region History
                     try
                     {
@@ -254,7 +254,7 @@ namespace CODMPBVV
 
             // The check for an existing indirect code runs only when creating. On Edit the code
             // box is read-only, so the code cannot change.
-            if (StartUp.currActionTask == SmDefine.ActionTask.AddNew || StartUp.currActionTask == SmDefine.ActionTask.History)
+            if (StartUp.currActionTask == SmDefine.ActionTask.AddNew || StartUp.currActionTask == SmDefine.ActionTask.Copy)
             {
                 var com = new SqlCommand();
                 com.CommandText = "EXEC [CODMPBVV_check] @Nam, @Ky, @ma_vv_gt";

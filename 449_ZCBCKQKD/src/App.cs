@@ -1,6 +1,5 @@
 using System.Windows;
 using JalroTra;
-using Britevex.Windows.SMTemplate;
 using SysLib;
 using JalroTra;
 using LorlaNor;

@@ -8,15 +8,12 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using JalroTra;
 using LorlaNor;
-using Britevex.Windows.TreeListView.Resources.Icons;
 using LordeVik;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
 using SmDefine;
 using LorlaNor.SM.FrameBrowse;
-using LorlaNor.SM.BorderBase;
 using SmErrorLib;
-using Britevex.Windows.TreeListView;
 using System.Windows.Threading;
 using System.Data.SqlClient;
 using SmReport;
@@ -227,7 +224,7 @@ namespace ZCBCKQKD
                         frm.EnableEditMode(true);
                         break;
 
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frm.EnableEditMode(true);
                         break;
                 }
@@ -262,7 +259,7 @@ namespace ZCBCKQKD
             {
                 string sqlCommandText = @"select * from " + sqlTableName + " where ";
 
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     // The false condition returns no rows but still gives the table's columns for
                     // a new record.
@@ -434,7 +431,7 @@ namespace ZCBCKQKD
 
         private void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
         }
 
         private void manager_CommandModify(DataRowView drv)
@@ -493,7 +490,7 @@ namespace ZCBCKQKD
             // values are copied back.
             if (rs != t)
             {
-                if (mode == ActionTask.Insert)
+                if (mode == ActionTask.Add)
                 {
                     drv.Delete(); drv.EndEdit();
 

@@ -35,7 +35,7 @@ namespace ZCBCKQKD
             //thêm EditMode cho form, chú ý cái này phải nằm sau initcomponent và gán bindingsysobj
             FormInEditMode = FindResource("IsInEditMode") as EditModeBindingObject;
             // In delete mode the confirm bar gets ButtonType 1, and Loaded sets it again.
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Del)                
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)                
                 ConfirmGV.ButtonType = 1;            
         }
 
@@ -50,7 +50,7 @@ namespace ZCBCKQKD
         private void newForm_Loaded(object sender, RoutedEventArgs e)
         {
            LoadForm();
-           if (FrmLoc.currActionTask == SmDefine.ActionTask.Del)
+           if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)
                 ConfirmGV.ButtonType = 1;
            else
                 txtStt.Focus();
@@ -64,7 +64,7 @@ namespace ZCBCKQKD
         {
             FrmLoc.LastEditTable = null;
 
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Del) //xóa thành công thì return null
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete) //xóa thành công thì return null
                 return;
 
             // Marks the pending rows as unchanged before they are written.
@@ -113,7 +113,7 @@ namespace ZCBCKQKD
         /// </summary>
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Del)
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)
             {
                 this.Close();
                 return;

@@ -61,7 +61,7 @@ namespace ZCBCKQKD
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 if (CommandInfo == null)
                 {
-                    ExMessageBox.Show(145, SysObj, "Chưa khai báo command hoặc command ngầm định sai!", ma_so: "", button: System.Windows.MessageBoxButton.OK, icon: MessageBoxImage.Asterisk);
+                    ExMessageBox.Show(145, SysObj, "Chưa khai báo command hoặc command ngầm định sai!", "", System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
                         Application.Current.Shutdown();
                     return;

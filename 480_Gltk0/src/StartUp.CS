@@ -306,7 +306,7 @@ namespace Gltk0		/* Gltk0 */
             if ((currActionTask == ActionTask.None) && (oBrowse.ActiveRecord != null))
             {
                 currSqlTableKey = (oBrowse.ActiveRecord.Cells[SqlTableKey].Value).ToString();
-                currActionTask = ActionTask.Del;
+                currActionTask = ActionTask.Delete;
                 if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                 {
                     try

@@ -56,7 +56,7 @@ namespace SMPBBPHT
         /// <summary>
         /// Mode Edit có giá trị nào trong 5 giá trị của kiểu EditMode
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.Return;
+        public static ActionTask currActionTask = ActionTask.None;
 
         /// <summary>
         /// Giá trị của SqlTableKey để làm việc (Xem/Sửa/Xóa)
@@ -261,7 +261,7 @@ namespace SMPBBPHT
             {
                 // Return means no form is open; any other value blocks a second action. Copy needs
                 // an active row because its code is the source.
-                if (currActionTask != ActionTask.Return || oBrowse.ActiveRecord == null) return;
+                if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
                 currActionTask = ActionTask.Copy;
 
@@ -281,7 +281,7 @@ namespace SMPBBPHT
         private void btnCopy_Click(object sender, RoutedEventArgs e)
         {
             // Same guard and key rule as the Ctrl+F4 shortcut.
-            if (currActionTask != ActionTask.Return || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = ActionTask.Copy;
 
@@ -318,7 +318,7 @@ namespace SMPBBPHT
 
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Return || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = ActionTask.View;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -334,7 +334,7 @@ namespace SMPBBPHT
 
         void Sua()
         {
-            if (currActionTask != ActionTask.Return || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = ActionTask.Edit;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -350,9 +350,9 @@ namespace SMPBBPHT
 
         void Them()
         {
-            if (currActionTask != ActionTask.Return) return;
+            if (currActionTask != ActionTask.None) return;
 
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
 
             currSqlTableKey = "";
             // Insert still carries the active row's code when there is one, and an empty code
@@ -372,7 +372,7 @@ namespace SMPBBPHT
 
         void Xoa()
         {
-            if (currActionTask != ActionTask.Return || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             // Every path below ends with the mode back at Return, whether the delete was
             // confirmed, refused or denied.
@@ -388,7 +388,7 @@ namespace SMPBBPHT
             else
                 ExMessageBox.Show(85, SysObj, "Không có quyền xóa [" + TableName + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
-            currActionTask = ActionTask.Return;
+            currActionTask = ActionTask.None;
         }
 
         void deleteRowByKey()
@@ -456,7 +456,7 @@ namespace SMPBBPHT
                     switch (Mode)
                     {
                         case ActionTask.Copy:
-                        case ActionTask.Insert:
+                        case ActionTask.Add:
                             titleWindow = (M_LAN.Equals("V") ? "Thêm " + TableName : "Add " + TableName);
 
                             break;
@@ -479,7 +479,7 @@ namespace SMPBBPHT
             else
             {
                 ExMessageBox.Show(90, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Return;
+                currActionTask = ActionTask.None;
             }
 
             return LastEditTable;
@@ -505,7 +505,7 @@ namespace SMPBBPHT
                     case ActionTask.Copy:
                         frm.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frm.EnableEditMode(true);
                         break;
 
@@ -563,7 +563,7 @@ namespace SMPBBPHT
             else
             {
                 ExMessageBox.Show(95, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Return;
+                currActionTask = ActionTask.None;
             }
 
         }
@@ -578,7 +578,7 @@ namespace SMPBBPHT
                 // For Insert, "1=0" returns no rows but keeps the full column set, so the detail
                 // grid still gets its schema. A null code is sent as an empty string. On
                 // SqlException the result is null.
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                     strSQL += "1=0";
                 else
                 {

@@ -18,7 +18,7 @@ using LordeVik;
 using SmDefine;
 using LorlaNor;
 using Infragistics.Windows.Editors;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace SMPBBPHT
 {
@@ -43,7 +43,7 @@ namespace SMPBBPHT
             FormCtInEditMode = (EditModeBindingObject)FindResource("IsEditCtMode");
             // Stays true until a successful save or a View close sets it false.
             IsCancel = (StartUp.currActionTask != ActionTask.View);
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmButtonType.Close;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close (one button)
         }
         #endregion
 
@@ -82,7 +82,7 @@ namespace SMPBBPHT
             DataSet ds = StartUp.GetData(StartUp.currSqlTableKey);
             switch (StartUp.currActionTask)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                     try
                     {
                         ds.Tables[0].Clear();
@@ -122,7 +122,7 @@ namespace SMPBBPHT
                         {
                             chkAll.IsEnabled = false;
                             FormCtInEditMode.IsEditMode = false;
-                            ConfirmGV.ButtonType = ConfirmButtonType.Close;
+                            ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close (one button)
                             ConfirmGV.pnlButton.btnOk.Focus();
                         }));
                     }
@@ -361,7 +361,7 @@ namespace SMPBBPHT
             #region Kiểm tra tồn tại mã Header khi thêm
 
             // For New and Delete, an existing header with the same code fails validation.
-            if (StartUp.currActionTask == ActionTask.New || StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Delete)
             {
                 SqlCommand CommandCekHeader = new SqlCommand();
                 CommandCekHeader.CommandText = "Select * from [dmbppxph] where ma_bpht = @ma_bpht";

@@ -1,7 +1,7 @@
 #region Using
 
 using System.Windows;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.Editors;
 using JalroTra;
 

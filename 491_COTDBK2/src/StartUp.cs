@@ -127,7 +127,7 @@ namespace COTDBK2
 
                 if (isFirstLoad) /*Lần đầu tiên*/
                 {
-                    DataSet dsLocal = Sql.ExcuteReader(cmd); //Hàm này trả về nhiều table, nếu procedure có nhiều table
+                    DataSet dsLocal = JalroTra.Sql.ExcuteReader(cmd); //Hàm này trả về nhiều table, nếu procedure có nhiều table
                     dt = dsLocal.Tables[0];
                     dsLocal.Tables.Remove(dt);
                     dt.TableName = "tbDetail";
@@ -153,7 +153,7 @@ namespace COTDBK2
                     if (DataSourceReport.Tables.Contains("tbDetail"))
                         DataSourceReport.Tables.Remove("tbDetail");
 
-                    DataSet dsLocal = Sql.ExcuteReader(cmd);
+                    DataSet dsLocal = JalroTra.Sql.ExcuteReader(cmd);
                     dt = dsLocal.Tables[0];
                     dsLocal.Tables.Remove(dt);
                     dt.TableName = "tbDetail";

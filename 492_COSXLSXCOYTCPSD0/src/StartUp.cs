@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Windows;
 using JalroTra;
 using SmDefine;
-using SmLib.ListFunc;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse1;
 

@@ -30,7 +30,7 @@ namespace COPHITH2
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                 SysFunc.LoadIcon(this);
                 this.BindingSysObj = StartupBase.SysObj;

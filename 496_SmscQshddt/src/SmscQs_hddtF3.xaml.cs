@@ -48,7 +48,7 @@ namespace SmscQs_hddt
         bool
             bIsOK = false;
 
-        public ActionTask currActionTask = ActionTask.NoAction;
+        public ActionTask currActionTask = ActionTask.None;
 
         public SmscQs_hddtF3()
         {

@@ -718,7 +718,7 @@ namespace SmscQs_hddt
             {
                 return;
             }
-            Mode = ActionTask.Modify;
+            Mode = ActionTask.Edit;
             OnEdit();
             Mode = ActionTask.None;
             ExQshddt.AcceptChanges();
@@ -733,7 +733,7 @@ namespace SmscQs_hddt
                 return;
             }
             
-            Mode = ActionTask.Insert;
+            Mode = ActionTask.Add;
             OnNew();
             Mode = ActionTask.None;
             ExQshddt.AcceptChanges();
@@ -746,7 +746,7 @@ namespace SmscQs_hddt
                 return;
             }
 
-            Mode = ActionTask.Insert;
+            Mode = ActionTask.Add;
             Mode = ActionTask.None;
             ExQshddt.AcceptChanges();
         }
@@ -808,7 +808,7 @@ namespace SmscQs_hddt
             frmEdit.IsEditMode = true;
             frmEdit.Title = LorlaNor.SysFunc.Cat_Dau("Sửa khai báo quyển hóa đơn điện tử cho năm sau");
             frmEdit.DataContext = tbl;
-            frmEdit.currActionTask = ActionTask.Modify;
+            frmEdit.currActionTask = ActionTask.Edit;
             if (M_LAN != "V")
                 frmEdit.Title = "Edit record information";
 
@@ -881,7 +881,7 @@ namespace SmscQs_hddt
             frmEdit.IsEditMode = true;
             frmEdit.Title = LorlaNor.SysFunc.Cat_Dau("Thêm khai báo quyển hóa đơn điện tử cho năm sau");
             frmEdit.DataContext = tbl;
-            frmEdit.currActionTask = ActionTask.Insert;
+            frmEdit.currActionTask = ActionTask.Add;
             if (M_LAN != "V")
                 frmEdit.Title = "Add record";
 

@@ -258,7 +258,7 @@ namespace Ardc
         void oBrowse_F4(object sender, EventArgs e)
         {
             if (currActionTask != ActionTask.None) return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = M_LAN.Equals("V") ? "Thêm " + CommandInfo["bar"].ToString().Substring(CommandInfo["bar"].ToString().IndexOf(' ')).Trim().ToLower() : "Add " + CommandInfo["bar2"].ToString().Trim().ToLower();
             System.Data.DataTable _dt = dt.Clone();
             _dt.Rows.Add(_dt.NewRow());
@@ -352,7 +352,7 @@ namespace Ardc
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 NewFrm frmNew = new NewFrm();
-                if (currActionTask == ActionTask.View) frmNew._confirmGridview.ButtonType = ConfirmGridview.EnumButtonType.Close;
+                if (currActionTask == ActionTask.View) frmNew._confirmGridview.ButtonType = 1; // was ConfirmGridView.EnumButtonType.Close (one button)
                 frmNew.BindingSysObj = SysObj;
                 if (dtSource.Rows.Count > 0)
                 {

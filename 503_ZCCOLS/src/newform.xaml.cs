@@ -28,7 +28,7 @@ namespace ZCCOLS
 
             if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
             {
-                ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.OK;
+                ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OK
             }
         }
 
@@ -97,7 +97,7 @@ namespace ZCCOLS
                         break;
                     case SmDefine.ActionTask.Delete:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.OK;
+                        ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OK
                         break;
                     case SmDefine.ActionTask.Copy:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

@@ -8,7 +8,7 @@ using Infragistics.Windows.DataPresenter;
 using System.Data.SqlClient;
 using System.Data;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor.SM.FormBrowse;
 using SmReport;
 using LorlaNor;

@@ -24,6 +24,8 @@ namespace COVVGDSD1
         string ma_gd_old = string.Empty;
         string vv_old = string.Empty;
         string ma_dvcs_old = string.Empty;
+        // SQL text that the save builds for the update and the insert.
+        string CommandSQL = string.Empty;
         public bool IsChanged = false;
         public NewFrm()
         {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 
 using LorlaNor;
 using LorlaNor.SM.FormBrowse1;
-using LorlaNor.SM.Reports;
 
 
 using JalroTra;

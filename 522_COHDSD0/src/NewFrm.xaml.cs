@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using SmDefine;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Windows;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse1;
 using DalnoLio;
 using ZalsaNex;
 using SysObject = SysLib.SysObject;

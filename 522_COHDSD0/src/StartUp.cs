@@ -8,8 +8,8 @@ using System.Windows;
 using System.Windows.Threading;
 using COHDSD0;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse1;
 using DalnoLio;
 using SmDefine;
 using ZalsaNex;
@@ -33,7 +33,7 @@ namespace COHDSD0
         public static string SqlTableKey = "tk;ma_hd";
         public static string TableName = "cdhd";
         public static DataTable dt = new DataTable();
-        public static ActionTask currActionTask = ActionTask.Display;
+        public static ActionTask currActionTask = ActionTask.None; // None is the idle state the comments call Display
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -45,7 +45,7 @@ namespace COHDSD0
         public static string M_IP_TIEN_NT = "";
         public static string M_IP_TIEN = "";
         public static string M_MA_DVCS = "";
-        public static SmLib4.SM.FormBrowse1.FormBrowse1 oBrowse;
+        public static LorlaNor.SM.FormBrowse1.FormBrowse1 oBrowse;
         public static System.DateTime M_NGAY_KY1;
         public static System.DateTime M_NGAY_KS;
         static DataRow CommandInfo;
@@ -110,7 +110,7 @@ namespace COHDSD0
             else strBrowse = CommandInfo["EBrowse1"].ToString().Trim();
             
             //
-            oBrowse = new SmLib4.SM.FormBrowse1.FormBrowse1(StartupBase.SysObj
+            oBrowse = new LorlaNor.SM.FormBrowse1.FormBrowse1(StartupBase.SysObj
                 , dt.DefaultView, strBrowse);
             oBrowse.frmBrw.Title = titleName;
             //
@@ -147,7 +147,7 @@ namespace COHDSD0
             {
                 // Acts only from Display. This keeps a second form from opening while one is
                 // active; window_Closed resets the state.
-                if (currActionTask != ActionTask.Display)
+                if (currActionTask != ActionTask.None)
                     return;
                 currActionTask = ActionTask.View;
                 // Key string is "tk;ma_hd", for example "131;HD01".
@@ -178,7 +178,7 @@ namespace COHDSD0
             DataRecord dr = oBrowse.ActiveRecord;
             if (dr != null)
             {
-                if (currActionTask != ActionTask.Display)
+                if (currActionTask != ActionTask.None)
                     return;
 
                 currActionTask = ActionTask.Edit;
@@ -200,7 +200,7 @@ namespace COHDSD0
             {
                 return;
             };
-            if (currActionTask != ActionTask.Display)
+            if (currActionTask != ActionTask.None)
                 return;
             currActionTask = ActionTask.Add;
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm hóa đơn đầu kỳ " : "Add the first month bill";
@@ -229,7 +229,7 @@ namespace COHDSD0
                             MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
                         == MessageBoxResult.Yes)
                     {
-                        if (currActionTask != ActionTask.Display)
+                        if (currActionTask != ActionTask.None)
                             return;
                         currSqlTableKeyValue = GetCurrKeyValueToString(dr, SqlTableKey);
                         currActionTask = ActionTask.Delete;
@@ -271,13 +271,13 @@ namespace COHDSD0
                             }
 
                                 // Returns to Display whether or not a row was deleted.
-                                currActionTask = ActionTask.Display;
+                                currActionTask = ActionTask.None;
                         }
                         else
                         {
                             ExMessageBox.Show(510, StartupBase.SysObj, "Không có quyền xóa [" + StartUp.TableName + "]",
                                 StartupBase.SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                            currActionTask = ActionTask.Display;
+                            currActionTask = ActionTask.None;
                         }
                     }
                 }
@@ -393,7 +393,7 @@ namespace COHDSD0
                             showWindow();
                             // showWindow blocks until the form closes, so the state is reset only
                             // after input ends.
-                            currActionTask = ActionTask.Display;
+                            currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
                         {
@@ -413,7 +413,7 @@ namespace COHDSD0
                             //
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "sửa thông tin" : "edit ";
                             showWindow();
-                            currActionTask = ActionTask.Display;
+                            currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
                         {
@@ -438,7 +438,7 @@ namespace COHDSD0
                         break;
                 }
                 // Any denied mode returns to Display so later keys are accepted.
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
         }
         #endregion
@@ -456,7 +456,7 @@ namespace COHDSD0
                         newFrm.Title = StartupBase.M_LAN.Equals("V") ? "Xem so du don hang" : "View the balance of the contract";
                         newFrm.EnableEditMode(false);
                         // View shows only an OK button.
-                        newFrm._confirmGridview.ButtonType = ButtonType.Ok;
+                        newFrm._confirmGridview.ButtonType = 1; // was ButtonType.Ok: one button
                         break;
                     case ActionTask.Edit:
                         newFrm.Title = StartupBase.M_LAN.Equals("V") ? "Sua so du don hang" : "Edit the balance of the contract";
@@ -480,14 +480,14 @@ namespace COHDSD0
                 ExMessageBox.Show(525, StartupBase.SysObj,
                         "Không có quyền [" + titleWindow.ToLower() + "]"
                         , StartupBase.SysObj.GetSysVar("M_FAST_VER").ToString());
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
-            (oBrowse.frmBrw as Form).Focus();
+            (oBrowse.frmBrw as JalroTra.Form).Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Display;
+            currActionTask = ActionTask.None;
         }
         #endregion
 

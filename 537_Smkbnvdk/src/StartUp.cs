@@ -7,14 +7,15 @@ using System.Windows.Threading;
 using System.Windows.Input;
 using System.Data.SqlClient;
 using DalnoLio;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
 using SmDialogs;
 using SmDefine;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 using SmcbnvLib;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace Smkbnvdk
 {
@@ -82,7 +83,7 @@ namespace Smkbnvdk
                     oBrowse = new FormBrowse(sourcetable.DefaultView, strQuery);
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.frmBrw.PreviewKeyDown += FrmBrw_PreviewKeyDown;
-                    oBrowse.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+                    oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     InitToolbar();
 
                     //languge 
@@ -258,7 +259,7 @@ namespace Smkbnvdk
 
         private static void btnView_Click(object sender, RoutedEventArgs e)
         {
-            ShowForm(ActionTask.Readonly);
+            ShowForm(ActionTask.View);
         }
 
         private static void btnXoa_Click(object sender, RoutedEventArgs e)

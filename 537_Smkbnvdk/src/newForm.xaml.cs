@@ -1,5 +1,5 @@
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmDefine;
 using SmDialogs;
 using TalraLix;
@@ -10,7 +10,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DalnoLio.AttachInPut;
 using Infragistics.Windows.Editors;
 
 namespace Smkbnvdk
@@ -33,7 +32,7 @@ namespace Smkbnvdk
             FormInEditMode.IsEditMode = !(Mode == ActionTask.View);
 
             IsCancel = !(Mode == ActionTask.View);
-            if (Mode == ActionTask.View) ConfirmGV.ButtonType = ConfirmGridView.Button_Type.Ok;
+            if (Mode == ActionTask.View) ConfirmGV.ButtonType = 1; // was ConfirmGridView.Button_Type.Ok (one button)
             // Check makes these four boxes mutually exclusive; only the boxes listed here take
             // part.
             lstBox = new CheckBox[] { chkTuan, chkThang, chkQuy, chkNam };
@@ -126,9 +125,9 @@ namespace Smkbnvdk
             if (chk == null) return;
             // Out-of-range stored values become 1 and are written back to the row; for example,
             // thu_ngay 0 selects the first item.
-            int thu_ngay = r["thu_ngay"].ToInt(); if (thu_ngay <= 0 || thu_ngay > 31) r["thu_ngay"] = thu_ngay = 1;
-            int so_ngay = r["so_ngay"].ToInt(); if (so_ngay <= 0 || so_ngay > 31) r["so_ngay"] = so_ngay = 1;
-            int trong_thang = r["trong_thang"].ToInt(); if (trong_thang <= 0 || trong_thang > 12) r["trong_thang"] = trong_thang = 1;
+            int thu_ngay = Sys.Data.ToInt(r["thu_ngay"]); if (thu_ngay <= 0 || thu_ngay > 31) r["thu_ngay"] = thu_ngay = 1;
+            int so_ngay = Sys.Data.ToInt(r["so_ngay"]); if (so_ngay <= 0 || so_ngay > 31) r["so_ngay"] = so_ngay = 1;
+            int trong_thang = Sys.Data.ToInt(r["trong_thang"]); if (trong_thang <= 0 || trong_thang > 12) r["trong_thang"] = trong_thang = 1;
             // This matches on the control's Name, so renaming a checkbox in XAML stops its combos
             // from being filled.
             switch (chk.Name)
@@ -185,7 +184,7 @@ namespace Smkbnvdk
                 return false;
             }
             // This reads the value stored in the row, not the current combo selection.
-            int thu_ngay = r["thu_ngay"].ToInt();
+            int thu_ngay = Sys.Data.ToInt(r["thu_ngay"]);
             if (thu_ngay <= 0)
             {
                 foreach (var box in lstBox)
@@ -227,10 +226,10 @@ namespace Smkbnvdk
             // The first checked box wins. The weekday comes from the combo's Value, and the other
             // fields come from SelectedIndex + 1, so an empty combo yields 0. For example, weekly
             // with "Thứ tư" and the third day count gives (3, 3, 0).
-            if (chkTuan.IsChecked.GetValueOrDefault()) return (cboThungayTuan.Value.TryToInt(), cboSongayTuan.SelectedIndex + 1,0);
-            if (chkThang.IsChecked.GetValueOrDefault()) return (cboThungayThang.Value.TryToInt(), cboSongayThang.SelectedIndex + 1,0);
-            if (chkQuy.IsChecked.GetValueOrDefault()) return (cboThungayQuy.Value.TryToInt(), cboSongayQuy.SelectedIndex + 1, cboThangQuy.SelectedIndex + 1);
-            if (chkNam.IsChecked.GetValueOrDefault())return (cboThungayNam.Value.TryToInt(), cboSongayNam.SelectedIndex + 1,cboThangNam.SelectedIndex + 1);
+            if (chkTuan.IsChecked.GetValueOrDefault()) return (Sys.Data.TryToInt(cboThungayTuan.Value), cboSongayTuan.SelectedIndex + 1,0);
+            if (chkThang.IsChecked.GetValueOrDefault()) return (Sys.Data.TryToInt(cboThungayThang.Value), cboSongayThang.SelectedIndex + 1,0);
+            if (chkQuy.IsChecked.GetValueOrDefault()) return (Sys.Data.TryToInt(cboThungayQuy.Value), cboSongayQuy.SelectedIndex + 1, cboThangQuy.SelectedIndex + 1);
+            if (chkNam.IsChecked.GetValueOrDefault())return (Sys.Data.TryToInt(cboThungayNam.Value), cboSongayNam.SelectedIndex + 1,cboThangNam.SelectedIndex + 1);
             // This is reached only when no box is checked, which CheckValid rejects beforehand.
             return (1,1,1);
         }

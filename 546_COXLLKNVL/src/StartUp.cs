@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Controls;
-using LorlaNor.SM.Form;
 using SmDefine;
 using SmErrorLib;
 using JalroTra;
@@ -352,7 +351,7 @@ namespace COXLLKNVL
                         _FrmView.Title = "View";
                     // View mode locks the fields and leaves only a Close button.
                     _FrmView.FormInEditMode.IsEditMode = false;
-                    _FrmView.GridOkCancel.ButtonType = ButtonTypes.Close;
+                    _FrmView.GridOkCancel.ButtonType = 1; // was ButtonTypes.Close
                     _FrmView.ShowDialog();
                 }
             }

@@ -30,7 +30,7 @@ namespace COXLLKNVL
         #endregion
 
         #region Form Action Control Bind
-        public ActionTask FormAction = ActionTask.Display;
+        public ActionTask FormAction = ActionTask.View;
         public EditModeBindingObject FormInEditMode;
         #endregion
 
@@ -106,7 +106,7 @@ namespace COXLLKNVL
                     txtMaSp_PreviewLostFocus(txtMaDVCS, null);
                 }
 
-                if (this.FormAction == ActionTask.Display)
+                if (this.FormAction == ActionTask.View)
                 {
                     this.GrdCt.DefaultFieldLayout.FieldSettings.AllowEdit = false;
                     Action act = null;
@@ -114,7 +114,7 @@ namespace COXLLKNVL
                     // buttons.
                     this.Dispatcher.BeginInvoke(act = new Action(delegate
                     {
-                        this.GridOkCancel.ButtonType = AddOk_Type.Close;
+                        this.GridOkCancel.ButtonType = 1; // was AddOk_Type.Close
                     }), System.Windows.Threading.DispatcherPriority.Background);
                 }
 
@@ -161,7 +161,7 @@ namespace COXLLKNVL
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             // In display mode OK only closes the form and nothing is written.
-            if (FormAction == ActionTask.Display)
+            if (FormAction == ActionTask.View)
             {
                 this.Close();
             }

@@ -4,7 +4,6 @@ using Inf = Infragistics.Windows;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
-using JalroTra.Grid;
 using System.Data;
 using System.Data.SqlClient;
 using LorlaNor.SM.FormBrowse;

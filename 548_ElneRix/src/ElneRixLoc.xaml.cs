@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using Microsoft.Win32;
 using System.IO;
 using SmReport;
-using JalroTra.Grid;
 
 namespace ElneRix
 {

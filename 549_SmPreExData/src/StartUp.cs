@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Input;
-using Sm.SmDataFormat;
 using LorlaNor.SM.FormBrowse2;
 
 namespace SmPreExData

@@ -8,7 +8,6 @@ using Infragistics.Windows.Editors;
 using SmErrorLib;
 using LorlaNor;
 using SmReport;
-using SmReport.Resource;
 using JalroTra;
 
 namespace Cotdsd1dk

@@ -4,13 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.IO;
-using Sm.Server;
-using Sm.Lib;
-using Sm.Lib.Sys;
 using JalroTra;
-using Sm.Report;
-using Sm.Report.Report70;
-using JalroTra.Dialog;
 using Excel = Infragistics.Excel;
 
 namespace GLTHUEBK6NQ142

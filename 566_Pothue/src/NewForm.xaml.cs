@@ -34,7 +34,7 @@ namespace Pothue
             if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdMain.ButtonType = JalroTra.ConfirmGridView.ButtonTypeTable.OnlyOkButtonVisible;
+                    grdMain.ButtonType = 1; // was ButtonTypeTable.OnlyOkButtonVisible: one button
                 }), System.Windows.Threading.DispatcherPriority.Background);
 
             // This is the field list of the base table, not the view, and is used for column
@@ -61,7 +61,7 @@ namespace Pothue
 
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.Create://Them
+                case SmDefine.ActionTask.Add://Them
                     try
                     {
                         // Create gets the empty, schema-only table from GetRow. The id -1 marks an
@@ -153,7 +153,7 @@ namespace Pothue
 
             // Reset before closing. showWindow then sees Undefined, treats it as not View, and
             // reloads the browse at LastEditRow.
-            StartUp.currActionTask = SmDefine.ActionTask.Undefined;
+            StartUp.currActionTask = SmDefine.ActionTask.None;
 
             this.IsCancel = false;
             this.Close();

@@ -23,7 +23,7 @@ namespace Pothue
         public static string SqlTableKey = "ma_thue";
         public static string SqlTableObjectName = "ten_thue";
         public static string TableName = "thuế";
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.Undefined;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -113,7 +113,7 @@ namespace Pothue
 
         void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != SmDefine.ActionTask.Undefined || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != SmDefine.ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = SmDefine.ActionTask.View;
             
@@ -133,7 +133,7 @@ namespace Pothue
 
         void Sua()
         {
-           if (currActionTask != SmDefine.ActionTask.Undefined || oBrowse.ActiveRecord == null) return;
+           if (currActionTask != SmDefine.ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = SmDefine.ActionTask.Edit;
 
@@ -152,9 +152,9 @@ namespace Pothue
         void Them()
         {
             // No selected row is needed, because Create reads no existing record.
-            if (currActionTask != SmDefine.ActionTask.Undefined) return;
+            if (currActionTask != SmDefine.ActionTask.None) return;
 
-            currActionTask = SmDefine.ActionTask.Create;
+            currActionTask = SmDefine.ActionTask.Add;
 
             titleWindow = JalroTra.StartupBase.M_LAN.Equals("V") ? $"Thêm {TableName}" : $"Add new {TableName}";
 
@@ -163,7 +163,7 @@ namespace Pothue
 
         void Copy()
         {
-            if (currActionTask != SmDefine.ActionTask.Undefined || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != SmDefine.ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             currActionTask = SmDefine.ActionTask.Copy;
 
@@ -201,7 +201,7 @@ namespace Pothue
 
         void Xoa()
         {
-            if (currActionTask != SmDefine.ActionTask.Undefined || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != SmDefine.ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             // The key is set first so GetRow in deleteRowByKey filters by it. With the task set to
             // Delete, GetRow does not take the empty-result path used for Create.
@@ -218,7 +218,7 @@ namespace Pothue
                 JalroTra.ExMessageBox.Show(1045, "Không có quyền xóa [" + TableName + "]!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             // Reset and reload happen whether the delete ran, was declined or was refused.
-            currActionTask = SmDefine.ActionTask.Undefined;
+            currActionTask = SmDefine.ActionTask.None;
             oBrowse.frmBrw.ReloadData();
         }
 
@@ -245,7 +245,7 @@ namespace Pothue
 
                 switch (Mode)
                 {
-                    case SmDefine.ActionTask.Create://Them
+                    case SmDefine.ActionTask.Add://Them
                         try
                         {
                             // Later permission checks and field lookups read StartupBase.SysObj,
@@ -306,7 +306,7 @@ namespace Pothue
             else
             {
                 JalroTra.ExMessageBox.Show(1050, "Không có quyền [" + titleWindow.ToLower() + "]!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = SmDefine.ActionTask.Undefined;
+                currActionTask = SmDefine.ActionTask.None;
             }
             return LastEditRow == null ? null : LastEditRow.Table;
         }
@@ -323,7 +323,7 @@ namespace Pothue
 
                 switch (currActionTask)
                 {
-                    case SmDefine.ActionTask.Create:
+                    case SmDefine.ActionTask.Add:
                         frm.EnableEditMode(true);
                         break;
 
@@ -353,7 +353,7 @@ namespace Pothue
                 JalroTra.ExMessageBox.Show(1055, "Không có quyền [" + titleWindow.ToLower() + "]!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             // Always reset, even after a refusal, so the next action can start.
-            currActionTask = SmDefine.ActionTask.Undefined;
+            currActionTask = SmDefine.ActionTask.None;
         }
 
         public static DataTable GetRow(string sqlTableName)
@@ -366,7 +366,7 @@ namespace Pothue
             {
                 string sqlCommandText = "select * from " + sqlTableName + " where ";
 
-                if (currActionTask == SmDefine.ActionTask.Create)
+                if (currActionTask == SmDefine.ActionTask.Add)
                 {
                     sqlCommandText += "1=0";
                 }

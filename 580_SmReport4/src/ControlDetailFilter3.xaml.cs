@@ -181,6 +181,13 @@ namespace SmReport4
             xamDataGrid1.DataSource = tb.DefaultView;
         }
 
+        // A read-only filter shows its conditions but lets no cell be edited and no field be added.
+        public void SetReadonly(bool readOnly)
+        {
+            xamDataGrid1.FieldSettings.AllowEdit = !readOnly;
+            btnChonTruong.IsEnabled = !readOnly;
+        }
+
         public void _GenerateSQLString()
         {
             DataView dv = xamDataGrid1.DataSource as DataView;

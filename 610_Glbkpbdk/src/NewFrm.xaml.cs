@@ -51,7 +51,7 @@ namespace Glbkpbdk
             // Closing without saving counts as a cancel in Add and Edit. View closes as not
             // cancelled and offers only a Close button.
             this.IsCancel = !(StartUp.currActionTask == ActionTask.View);
-            if (StartUp.currActionTask == ActionTask.View) _confirmGridview.ButtonType = ConfirmGridView.ButtonTypes.Close;
+            if (StartUp.currActionTask == ActionTask.View) _confirmGridview.ButtonType = 1; // was ConfirmGridView.ButtonTypes.Close (one button)
         }
 
         private void Form_Loaded(object sender, RoutedEventArgs e)

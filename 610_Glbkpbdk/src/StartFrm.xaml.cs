@@ -6,7 +6,7 @@ using System.Windows.Input;
 using LorlaNor;
 using SmReport;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 
 namespace Glbkpbdk

@@ -6,7 +6,7 @@ using LorlaNor;
 using SmReport;
 using LorlaNor.SM.FormBrowse;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -401,7 +401,7 @@ namespace Glbkpbdk
                             frm_New.EnableEditMode(true);
                             break;
                         }
-                    case ActionTask.AddNewRecord:
+                    case ActionTask.Add: // was AddNewRecord
                         {
                             frm_New.Title = M_LAN.Equals("V") ? "Them but toan phan bo dinh ky" : "Add periodic allocation transaction definition";
                             frm_New.EnableEditMode(true);

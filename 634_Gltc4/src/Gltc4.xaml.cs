@@ -282,12 +282,12 @@ namespace Gltc4
 
         void manager_CommandInsert(DataRowView drv)
         {
-            this.EditMau(drv, SmDefine.ActionTask.Insert);
+            this.EditMau(drv, SmDefine.ActionTask.Add);
         }
 
         void manager_CommandModify(DataRowView drv)
         {
-            this.EditMau(drv, SmDefine.ActionTask.Modify);
+            this.EditMau(drv, SmDefine.ActionTask.Edit);
         }
 
         private void EditMau(DataRowView drv, SmDefine.ActionTask mode)
@@ -299,7 +299,7 @@ namespace Gltc4
                 title = (this.manager.ActiveRecordFrmListTemplate as DataRecord).Cells[1].Value.ToString().Trim();
             title = title + " - " + (((this.manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView))["file_maubc"].ToString().Trim();
 
-            if (mode == SmDefine.ActionTask.Modify)
+            if (mode == SmDefine.ActionTask.Edit)
             {
                 if (StartupBase.M_LAN == "V")
                     title += " - Sửa";
@@ -342,7 +342,7 @@ namespace Gltc4
             {
                 // On Cancel, a row that was inserted is removed, and a modified row gets back the
                 // values saved at entry.
-                if (mode == SmDefine.ActionTask.Insert)
+                if (mode == SmDefine.ActionTask.Add)
                 {
                     drv.Delete();
                     drv.EndEdit();

@@ -16,7 +16,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Helpers;
 using Infragistics.Windows.DataPresenter.Commanding;
 using Infragistics.Windows.Controls;
-using JalroTra.XmlEditor;
+using static JalroTra.XmlEditor;
 using System.Diagnostics;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Linq;
@@ -372,10 +372,10 @@ namespace Gltc4
 
         void _browser_F5(object sender, EventArgs e)
         {
-            if (oBrowse.ActiveRecord == null)
+            if (this.oBrowse.ActiveRecord == null)
                 return;
 
-            CellCollection cells = oBrowse.ActiveRecord.Cells;
+            CellCollection cells = this.oBrowse.ActiveRecord.Cells;
             // Lines that carry a calculation formula, and lines of kind "2", have no account list
             // to drill into, so nothing opens for them.
             if (cells["cach_tinh"].Value.ToString().Trim().Length > 0)

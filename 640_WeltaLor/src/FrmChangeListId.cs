@@ -1,7 +1,6 @@
 using System.Data;
 using System.Windows;
 using JalroTra;
-using JalroTra.Enum;
 
 namespace WeltaLor // SmLib
 {

@@ -13,7 +13,6 @@ using SmErrorLib;
 using JalroTra;
 using LorlaNor;
 using SmReport;
-using SmErrorLib.ErrorControl;
 using System.Data.SqlClient;
 namespace CytaVel
 {

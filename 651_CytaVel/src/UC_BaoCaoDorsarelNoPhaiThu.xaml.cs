@@ -9,7 +9,6 @@ using JalroTra;
 using System;
 using Infragistics.Windows.Editors;
 using SmErrorLib;
-using CytaVel.Windows;
 
 namespace CytaVel
 {

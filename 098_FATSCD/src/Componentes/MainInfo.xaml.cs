@@ -18,7 +18,7 @@ namespace FATSCD.Componentes
     using SmErrorLib;
     using LorlaNor;
     using SmVoucherLib;
-    using JalroTra.Sys;
+    using static JalroTra.Sys;
 
     /// <summary>
     /// Interaction logic for MainInfo.xaml
@@ -510,7 +510,7 @@ namespace FATSCD.Componentes
             }
 
             // Format 6 số
-            txtSo_ct_mua.Text = Func.PadLeftSo_ct(txtSo_ct_mua.Text);
+            txtSo_ct_mua.Text = FATSCD.Func.PadLeftSo_ct(txtSo_ct_mua.Text);
 
             return true;
         }
@@ -606,7 +606,7 @@ namespace FATSCD.Componentes
             {
                 // In Edit mode, the depreciation type is unlocked only when CheckKHTS returns 0
                 // for the old code.
-                if (Func.CheckKHTS(ma_ts_old) == 0)
+                if (FATSCD.Func.CheckKHTS(ma_ts_old) == 0)
                     txtkieu_kh.IsReadOnly = false;
             }
         }
@@ -631,7 +631,7 @@ namespace FATSCD.Componentes
 
         private void txtSo_ct_mua_LostFocus(object sender, RoutedEventArgs e)
         {
-            txtSo_ct_mua.Text = Func.PadLeftSo_ct(txtSo_ct_mua.Text);
+            txtSo_ct_mua.Text = FATSCD.Func.PadLeftSo_ct(txtSo_ct_mua.Text);
         }
 
         private void chkSua_kh_ky_Unchecked(object sender, RoutedEventArgs e)

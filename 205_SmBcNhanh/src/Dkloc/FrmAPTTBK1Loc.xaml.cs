@@ -15,7 +15,7 @@ namespace SmBcNhanh.Dkloc
         {
             InitializeComponent();
             IsCancel = true;
-            grdMain.ButtonType = ConfirmGridView.ButType.Ok;
+            grdMain.ButtonType = 1; // was ConfirmGridView.ButType.Ok (one button)
         }
 
         private void Form_Loaded(object sender, RoutedEventArgs e)

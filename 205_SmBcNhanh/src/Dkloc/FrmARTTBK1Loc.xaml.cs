@@ -11,7 +11,7 @@ namespace SmBcNhanh.Dkloc
         {
             InitializeComponent();
             IsCancel = true;
-            grdMain.ButtonType = ButtonTypes.QueryCancel;
+            grdMain.ButtonType = 0; // was ButtonTypes.QueryCancel (OK + Cancel)
         }
 
         void Form_Loaded(object sender, RoutedEventArgs e)

@@ -10,7 +10,7 @@ namespace SmBcNhanh.Dkloc
         {
             InitializeComponent();
             IsCancel = true;
-            grdMain.ButtonType = ButtonTypes.QueryCancel;
+            grdMain.ButtonType = 0; // was ButtonTypes.QueryCancel (OK + Cancel)
         }
 
         void TransactionFrm_Loaded(object sender, RoutedEventArgs e)

@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using Infragistics.Collections;
 using Infragistics.Windows.Controls;
 using System.Windows.Interop;
-using Ict.Ultils;
 using DalnoLio;
 
 namespace FenveDor.Components
@@ -77,10 +76,10 @@ namespace FenveDor.Components
             GrdBrowse.FieldLayouts.Clear();
             // Language "V" uses the vbrowse1 captions; any other language uses ebrowse1.
             var captions = DalnoLio.StartupBase.M_LAN.Equals("V") ? drInfo["vbrowse1"].ToString() : drInfo["ebrowse1"].ToString();
-            FieldLayout fl = SmLib4.SysFunc.CreateFieldLayout(GrdBrowse, captions, dsReport.Tables[0]);
+            FieldLayout fl = LorlaNor.SysFunc.CreateFieldLayout(GrdBrowse, captions, dsReport.Tables[0]);
             GrdBrowse.FieldLayouts.Add(fl);
             GrdBrowse.DataSource = dsReport.Tables[0].DefaultView;
-            SmLib4.SysFunc.CreateSumFieldList(GrdBrowse, captions);
+            LorlaNor.SysFunc.CreateSumFieldList(GrdBrowse, captions);
             Update(IsDashboard);
         }
         private void txtMDVCS_ValueChanged()

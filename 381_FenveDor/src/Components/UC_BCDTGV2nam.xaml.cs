@@ -9,12 +9,12 @@ using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using static Infragistics.Windows.DataPresenter.AllowFieldFixing;
 using static Infragistics.Windows.DataPresenter.FixedFieldLocation;
 using static DalnoLio.Sql;
 using static DalnoLio.Sys;
-using static SmLib4.SysFunc;
+using static LorlaNor.SysFunc;
 
 
 namespace FenveDor.Components

@@ -1,5 +1,5 @@
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -9,9 +9,9 @@ using Infragistics.Windows.DataPresenter;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DalnoLio.Sys;
-using FenveDor.Res;
-using static FenveDor.Components.DkLoc;
+using static DalnoLio.Sys;
+using static FenveDor.Res;
+using static FenveDor.DkLoc;
 
 namespace FenveDor.Components
 {

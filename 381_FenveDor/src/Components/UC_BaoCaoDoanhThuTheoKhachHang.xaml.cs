@@ -1,6 +1,5 @@
-using FenveDor.Class;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 using System;
 using System.ComponentModel;

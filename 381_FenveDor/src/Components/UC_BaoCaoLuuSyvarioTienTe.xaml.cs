@@ -9,10 +9,9 @@ namespace FenveDor.Components
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.Editors;
     using DalnoLio;
-    using SmLib4;
+    using LorlaNor;
     using System.Data;
     using System.Data.SqlClient;
-    using DalnoLio.Sys;
 
     /// <summary>
     /// Interaction logic for UC_BaoCaoLuuSyvarioTienTe.xaml
@@ -80,7 +79,7 @@ namespace FenveDor.Components
 			// An empty unit code is sent as "%" alone.
 			cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar).Value = ma_dvcs.Trim() + "%";
 			cmd.Parameters.Add("@Mau", SqlDbType.VarChar).Value = mau;
-			cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = User.M_User_Id;
+			cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = DalnoLio.Sys.User.M_User_Id;
 			cmd.Parameters.Add("@Id", SqlDbType.Int).Value = Id;
 
 			dsReport = DalnoLio.Sql.ExcuteReader(cmd);

@@ -1,5 +1,5 @@
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.ComponentModel;
 using System.Data;

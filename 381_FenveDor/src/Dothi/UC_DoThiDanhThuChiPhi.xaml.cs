@@ -1,7 +1,7 @@
 using DevExpress.Xpf.Charts;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
-using User = DalnoLio.Sys.User;
 
 namespace FenveDor.Dothi
 {

@@ -160,7 +160,7 @@ namespace ZCCDLS
                         this.txtso_ct.IsReadOnly = true;
                         // Background priority defers the button switch until the higher-priority
                         // loading work queued for the control has run.
-                        this.Dispatcher.BeginInvoke((Action)(() => _confirmGridview.ButtonType = ConfirmGridView.ButtonTypes.Delete), DispatcherPriority.Background);
+                        this.Dispatcher.BeginInvoke((Action)(() => _confirmGridview.ButtonType = 0 /* ButtonTypes.Delete */), DispatcherPriority.Background);
 
                         #endregion
                         break;

@@ -6,6 +6,7 @@ using LordeVik;
 using System.Data;
 using LorlaNor;
 using LorlaNor.SM;
+using FormBrowse1 = LorlaNor.SM.FormBrowse1;
 using JalroTra;
 using SmDefine;
 using SysLib;
@@ -232,7 +233,7 @@ namespace ZCCDLS
                         // reset it.
                         if (currActionTask != ActionTask.None) return;
                         currSqlTableKeyValue = GetCurrKeyValueToString(r, SqlTableKey);
-                        currActionTask = ActionTask.Del;
+                        currActionTask = ActionTask.Delete;
                         if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
                         {
                             // The grid's DataItemIndex points into the view it shows, not into the

@@ -15,7 +15,6 @@ using SmErrorLib;
 using Infragistics.Windows.Editors;
 using System.Windows.Input;
 using System.ComponentModel;
-using LorlaNor.SM.FormBrowse1.FormFind;
 using System.Windows.Threading;
 
 namespace SOQS_HDDT
@@ -26,7 +25,7 @@ namespace SOQS_HDDT
         public static FormBrowse1 oBrowse;
         public static SqlCommand cmd = new SqlCommand();
         public static DataTable dt = new DataTable();
-        public static ActionTask currActionTask = ActionTask.Browse;
+        public static ActionTask currActionTask = ActionTask.View;
         public static string sqlTableView = "dmqs_einvoice";
         public static string sqlTableName = "dmqs_einvoice";
         public static string TableName = "quyển sổ hóa đơn điện tử";
@@ -52,7 +51,7 @@ namespace SOQS_HDDT
                 tbncc = SysObj.ExcuteReader(new System.Data.SqlClient.SqlCommand("SELECT * FROM v_dmncc where [status] = 1 and is_qshddt = 1")).Tables[0];
                 if (CommandInfo == null) Application.Current.Shutdown();
                 frmLoc frm = new frmLoc();
-                titleall = M_LAN != "V" ? CommandInfo["bar2"].ToString().Cat_Dau() : CommandInfo["bar"].ToString().Cat_Dau();
+                titleall = M_LAN != "V" ? LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()) : LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
 
                 frm.Title = titleall;
                 frm.ShowDialog();
@@ -65,7 +64,7 @@ namespace SOQS_HDDT
 
                 oBrowse = new FormBrowse1(SysObj, dt.DefaultView, strBrowse);
 
-                oBrowse.frmBrw.Title = CommandInfo["bar"].ToString().Cat_Dau();
+                oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 oBrowse.F2 += new FormBrowse1.GridKeyUp_F2(oBrowse_F2);
                 oBrowse.frmBrw.ToolBar.Cm_Xem += new ListToolBar.Execute(ToolBar_Cm_Xem);
 
@@ -84,7 +83,7 @@ namespace SOQS_HDDT
 
                 if (M_LAN != "V")
                 {
-                    oBrowse.frmBrw.Title = CommandInfo["bar2"].ToString().Cat_Dau();
+                    oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 }
                 oBrowse.frmBrw.LanguageID = Namespace + "_" + "1";
                 oBrowse.ShowDialog();
@@ -116,7 +115,7 @@ namespace SOQS_HDDT
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null && r.RecordType == RecordType.DataRecord)
             {
-                if (currActionTask != ActionTask.Browse)
+                if (currActionTask != ActionTask.View)
                    
                     return;
 
@@ -162,7 +161,7 @@ namespace SOQS_HDDT
 
             if (r != null && r.RecordType == RecordType.DataRecord)
             {
-                if (currActionTask != ActionTask.Browse)
+                if (currActionTask != ActionTask.View)
                    
                     return;
                 var ten_qs = GetCurrKeyValueToString(r, "ten_qs");
@@ -187,11 +186,11 @@ namespace SOQS_HDDT
         }
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Browse)
+            if (currActionTask != ActionTask.View)
 
                 return;
 
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = "Thêm mới một " + TableName;
             showWindow();
         }
@@ -216,7 +215,7 @@ namespace SOQS_HDDT
                     }
                     if (ExMessageBox.Show(4045, SysObj, "Có chắc chắn xóa không?", SysObj.GetSysVar("M_FAST_VER").ToString(), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
-                        if (currActionTask != ActionTask.Browse)
+                        if (currActionTask != ActionTask.View)
                             
                             return;
 
@@ -225,14 +224,14 @@ namespace SOQS_HDDT
                         dt = dt.DefaultView.ToTable();
                         deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
 
-                        currActionTask = ActionTask.Browse;
+                        currActionTask = ActionTask.View;
                         reload();
                     }
                 }
                 else
                 {
                     ExMessageBox.Show(4050, SysObj, "Không có quyền xóa [" + TableName + "]", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    currActionTask = ActionTask.Browse;
+                    currActionTask = ActionTask.View;
                 }
             }
         }
@@ -334,36 +333,36 @@ namespace SOQS_HDDT
                 switch (currActionTask)
                 {
                     case ActionTask.View:
-                        frmN.Title = "Xem " + TableName.Cat_Dau();
+                        frmN.Title = "Xem " + LorlaNor.SysFunc.Cat_Dau(TableName);
                         if (M_LAN != "V")
                         {
-                            frmN.Title = "View " + TableName2.Cat_Dau();
+                            frmN.Title = "View " + LorlaNor.SysFunc.Cat_Dau(TableName2);
                         }
                         frmN.EnableEditMode(false);
                         break;
                     case ActionTask.Edit:
-                        frmN.Title = "Sua " + TableName.Cat_Dau();
+                        frmN.Title = "Sua " + LorlaNor.SysFunc.Cat_Dau(TableName);
                         if (M_LAN != "V")
                         {
-                            frmN.Title = "Edit " + TableName2.Cat_Dau();
+                            frmN.Title = "Edit " + LorlaNor.SysFunc.Cat_Dau(TableName2);
                         }
-                        frmN.EnableEditMode();
+                        frmN.EnableEditMode(true);
                         break;
                     case ActionTask.WinSave:
-                        frmN.Title = "Them " + TableName.Cat_Dau();
+                        frmN.Title = "Them " + LorlaNor.SysFunc.Cat_Dau(TableName);
                         if (M_LAN != "V")
                         {
-                            frmN.Title = "Add " + TableName2.Cat_Dau();
+                            frmN.Title = "Add " + LorlaNor.SysFunc.Cat_Dau(TableName2);
                         }
-                        frmN.EnableEditMode();
+                        frmN.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
-                        frmN.Title = "Them " + TableName.Cat_Dau();
+                    case ActionTask.Add:
+                        frmN.Title = "Them " + LorlaNor.SysFunc.Cat_Dau(TableName);
                         if (M_LAN != "V")
                         {
-                            frmN.Title = "Add " + TableName2.Cat_Dau();
+                            frmN.Title = "Add " + LorlaNor.SysFunc.Cat_Dau(TableName2);
                         }
-                        frmN.EnableEditMode();
+                        frmN.EnableEditMode(true);
                         break;
                     default:
                         break;
@@ -375,7 +374,7 @@ namespace SOQS_HDDT
             else
             {
                 ExMessageBox.Show(4070, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
             }
             oBrowse.frmBrw.Focus();
         }
@@ -388,7 +387,7 @@ namespace SOQS_HDDT
             {
                 string sql = "select * from " + sqlTableName + " where ";
 
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     sql += "1=0";
                 }
@@ -422,7 +421,7 @@ namespace SOQS_HDDT
 
         void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Browse;
+            currActionTask = ActionTask.View;
         }
         public static string ConvertDataToSql(object value, Type ValueType)
         {

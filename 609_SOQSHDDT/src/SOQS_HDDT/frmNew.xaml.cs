@@ -133,7 +133,7 @@ namespace SOQS_HDDT
             }
 
             // Both codes must be unique per ma_ncc. The queries compare trimmed text.
-            if (StartUp.currActionTask == ActionTask.New)
+            if (StartUp.currActionTask == ActionTask.Add)
             {
                 SqlCommand cmd = new SqlCommand(string.Format("SELECT 1 from {0} where ma_ncc = @ma_ncc and ma_qs_hddt = @ma_qs_hddt", StartUp.sqlTableName));
                 cmd.Parameters.AddWithValue("@ma_ncc", StartUp.ma_ncc);
@@ -160,7 +160,7 @@ namespace SOQS_HDDT
                     return false;
                 }
             }
-            if (StartUp.currActionTask == ActionTask.New || StartUp.currActionTask == ActionTask.Copy || StartUp.currActionTask == ActionTask.Edit)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy || StartUp.currActionTask == ActionTask.Edit)
             {
                 // An unchanged book code on edit ends validation as valid, skipping its uniqueness
                 // query.
@@ -190,7 +190,7 @@ namespace SOQS_HDDT
             {
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         {
                             // GetRow supplies the table shape, and a single empty row is added for
                             // the new record.
@@ -220,7 +220,7 @@ namespace SOQS_HDDT
                             break;
                         }
                 }
-                if (StartUp.currActionTask == ActionTask.New || StartUp.currActionTask == ActionTask.Delete)
+                if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Delete)
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { txtma_qs.IsFocus = true; }));
                 // The DataContext is set last so the bindings see the table prepared above.
                 GrdDetail.DataContext = newDataTable;

@@ -120,7 +120,7 @@ namespace COSXLT.COYTCPSD0
                         // loading has finished.
                         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                         {
-                            _confirmGridview.ButtonType = ButtonTypeOption.Ok;
+                            _confirmGridview.ButtonType = 1; // was ButtonTypeOption.Ok: one button
                         }));
                         break;
                 }

@@ -44,7 +44,7 @@ namespace COSXLT.COYTCPSD0
         /// Works as a single-action lock: handlers return early unless it is Undefined, and it is
         /// reset when the entry window closes or an action ends.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.Undefined;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKeyValue = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -128,7 +128,7 @@ namespace COSXLT.COYTCPSD0
         {
             DataRecord r = oBrowse.ActiveRecord as DataRecord;
             if(r != null) {
-                if (currActionTask != ActionTask.Undefined) return;
+                if (currActionTask != ActionTask.None) return;
 
                 currActionTask = ActionTask.View;
                 // The key is captured before the window opens so the form can locate the row.
@@ -154,7 +154,7 @@ namespace COSXLT.COYTCPSD0
         {
             DataRecord r = oBrowse.ActiveRecord as DataRecord;
             if (r != null) {
-                if (currActionTask != ActionTask.Undefined) return;
+                if (currActionTask != ActionTask.None) return;
 
                 currActionTask = ActionTask.Edit;
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
@@ -176,7 +176,7 @@ namespace COSXLT.COYTCPSD0
         /// </summary>
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Undefined) return;
+            if (currActionTask != ActionTask.None) return;
             
             currActionTask = ActionTask.Add;
             titleWindow =StartupBase.M_LAN.Equals("V") ?  "Thêm số dư yếu tố chi phí" : "Add cost factor balance";
@@ -208,7 +208,7 @@ namespace COSXLT.COYTCPSD0
                 return;
             }
 
-            if (currActionTask != ActionTask.Undefined) return;
+            if (currActionTask != ActionTask.None) return;
 
             currSqlTableKeyValue = GetCurrKeyValueToString(r, SqlTableKey);
             currActionTask = ActionTask.Delete;
@@ -252,13 +252,13 @@ namespace COSXLT.COYTCPSD0
                     }
                 }
                 // The lock is released whether or not a row was deleted.
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
                 
             } else
             {
                 ExMessageBox.Show(3325, SysObj, "Không có quyền xóa [" + TableName +  "]", SysObj.GetSysVar("M_FAST_VER").ToString(),
                     MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -348,7 +348,7 @@ namespace COSXLT.COYTCPSD0
                                 showWindow();
 
                                 // ShowDialog blocks, so this reset runs after the form has closed.
-                                currActionTask = ActionTask.Undefined;
+                                currActionTask = ActionTask.None;
                             } catch (Exception ex) {
                                 ErrorLog.CatchMessage(ex);
                             }
@@ -372,7 +372,7 @@ namespace COSXLT.COYTCPSD0
 
                                 showWindow();
 
-                                currActionTask = ActionTask.Undefined;
+                                currActionTask = ActionTask.None;
                             } catch (Exception ex) {
                                 ErrorLog.CatchMessage(ex);
                             }
@@ -393,7 +393,7 @@ namespace COSXLT.COYTCPSD0
                         break;
                 }
 
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -496,7 +496,7 @@ namespace COSXLT.COYTCPSD0
                    "Không có quyền [" + titleWindow.ToLower() + "]",
                     SysObj.GetSysVar("M_FAST_VER").ToString());
 
-                currActionTask = ActionTask.Undefined;
+                currActionTask = ActionTask.None;
             }
             // Focus returns to the list whether or not the form was shown.
             oBrowse.frmBrw.Focus();
@@ -504,7 +504,7 @@ namespace COSXLT.COYTCPSD0
 
         private void window_Closed(object sender, EventArgs e)
         {
-            currActionTask = ActionTask.Undefined;
+            currActionTask = ActionTask.None;
         }
         #endregion
 
