@@ -4,7 +4,6 @@ using JalroTra;
 using Infragistics.Windows.Editors;
 using System;
 using System.Data;
-using Sm.CommFunc;
 namespace COLSXTH2
 {
     /// <summary>

@@ -107,6 +107,15 @@ namespace DalnoLio
         private void Form_Loaded(object sender, RoutedEventArgs e)
         {
             LoadIcon(this);
+            ChangeLanguage();
+        }
+
+        /// <summary>
+        /// Translates the window again in its DisplayLanguage, as it is when it loads (the modules call it
+        /// after changing captions in code).
+        /// </summary>
+        public void ChangeLanguage()
+        {
             if (string.IsNullOrEmpty(LanguageID) || DesignerProperties.GetIsInDesignMode(this)) return;
             try
             {

@@ -30,6 +30,12 @@ namespace DalnoLio
         public static SysLib.SysObject SysObj;
         public static string Namespace;
 
+        /// <summary>
+        /// Text of the save-failed message, shown when the module's message file has no row for
+        /// the id the window passes with it.
+        /// </summary>
+        public static string MesSave = "Lưu không thành công, kiểm tra lại dữ liệu!";
+
         public object[] Parameters;
         public static string M_MA_NT0
         {

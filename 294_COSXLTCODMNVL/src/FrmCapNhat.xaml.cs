@@ -102,7 +102,7 @@ namespace COSXLT.CODMNVL
                 {
                     GrdCt.DefaultFieldLayout.FieldSettings.AllowEdit = false;
                     GrdCt.DefaultFieldLayout.Fields["ma_vt"].Settings.AllowEdit = false;
-                    GridOkCancel.ButtonType = ButtonType.Cancel;
+                    GridOkCancel.ButtonType = 1; // was ButtonType.Cancel (one button)
                 }
             }));
             txtMaPx.IsFocus = true;
@@ -389,7 +389,7 @@ namespace COSXLT.CODMNVL
         /// After a material code is edited, the material names are copied from the autocomplete
         /// lookup result. Names are left unchanged when there is no result.
         /// </summary>
-        private void GrdCt_EditModeEnded(object sender, EditModeEndedEventArgs e)
+        private void GrdCt_EditModeEnded(object sender, Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs e)
         {
             if (this.GrdCt.ActiveCell == null)
                 return;
@@ -412,7 +412,7 @@ namespace COSXLT.CODMNVL
 
         }
 
-        private bool GrdCt_AddNewRecord(object sender, EditModeEndedEventArgs e)
+        private bool GrdCt_AddNewRecord(object sender, Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs e)
         {
             NewRowCt();
             return true;

@@ -2,7 +2,6 @@ using JalroTra;
 using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse2;
-using LorlaNor.SM.FormCatalog;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -226,7 +225,7 @@ namespace COSXLT.CODMNVL
         }
         public static void V_Moi()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Insert, StartupBase.Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, StartupBase.Menu_Id))
             {
                 ExMessageBox.Show(6679, SysObj, "Không có quyền thêm định mức nguyên vật liệu!", "", 
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -275,7 +274,7 @@ namespace COSXLT.CODMNVL
 
         public static void V_Copy()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Insert, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
             {
                 ExMessageBox.Show(6679, SysObj, "Không có quyền thêm định mức nguyên vật liệu!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -328,7 +327,7 @@ namespace COSXLT.CODMNVL
 
         public static void V_Sua()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Insert, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
             {
                 ExMessageBox.Show(6678, SysObj, "Không có quyền sửa định mức nguyên vật liệu!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -402,7 +401,7 @@ namespace COSXLT.CODMNVL
 
         public static void V_Xoa()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Insert, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
             {
                 ExMessageBox.Show(6699, SysObj, "Không có quyền xóa định mức nguyên vật liệu!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -111,7 +111,7 @@ namespace COSXLT.COTLHT
                         // gets a single close button, and OK only closes the window.
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() =>
                         {
-                            this._confirmGridview.ButtonType = ConfirmButtonType.Close;
+                            this._confirmGridview.ButtonType = 1; // was ConfirmButtonType.Close (one button)
                         }));
                         break;
                 }
@@ -195,7 +195,7 @@ namespace COSXLT.COTLHT
                             currRecord.Cells["sl_qd"].Value = txtSoLuongQD.Value;
                             // Only the name column for the current language is updated. The other
                             // one keeps its old value.
-                            if (LorlaNor.StartupBase.M_LAN == "V")
+                            if (JalroTra.StartupBase.M_LAN == "V")
                                 currRecord.Cells["ten_sp"].Value = lblTenSP.Text;
                             else
                                 currRecord.Cells["ten_sp2"].Value = lblTenSP.Text;

@@ -172,7 +172,7 @@ namespace COSXLT.COTLHT
             {
                 if (currActionTask != ActionTask.None)
                     return;
-                currActionTask = ActionTask.Update;
+                currActionTask = ActionTask.Edit;
 
                 currSqlTableKeyValue = GetCurrKeyValueToString(oBrowse.ActiveRecord, SqlTableKey);
                 titleWindow = StartupBase.M_LAN.Equals("V") ? "Sửa số lượng spdd ban đầu" : "Fix the number of unfinish begin period";
@@ -192,7 +192,7 @@ namespace COSXLT.COTLHT
         {
             if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm số lượng spdd ban đầu" : "Add the number of unfinish begin period";
             showWindow();
         }
@@ -366,13 +366,13 @@ namespace COSXLT.COTLHT
                     case ActionTask.View:
                         frmNew.EnableEditMode(false);
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         frmNew.EnableEditMode(true);
                         break;
                     case ActionTask.UpdateList:
                         frmNew.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frmNew.EnableEditMode(true);
                         break;
                 }

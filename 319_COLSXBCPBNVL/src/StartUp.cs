@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using JalroTra;
 using LorlaNor.SM.FormBrowse;
-using Britevex.Windows.Forms;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Controls;

@@ -30,6 +30,7 @@ namespace SmDefine
 			EditSDD,
 			Confirm,
 			Duyet,
-			Input
+			Input,
+			UpdateList
 		}
 }
