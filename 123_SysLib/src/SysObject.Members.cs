@@ -36,11 +36,6 @@ namespace SysLib
 
         #region Options and system variables
 
-        public object GetSysvar(string SysName)
-        {
-            return GetSysVar(SysName);
-        }
-
         // A variable's value goes to the first table (GetSysVar), its remark or default to the
         // second (GetSysVar2); a name already set is overwritten.
         public void SetParameter(string SysName, object value) { SetSysvar(SysName, value); }

@@ -50,8 +50,8 @@ namespace Glso32
             {
                 cm = new SqlCommand("Exec @store @user_id, @ma_ct, @ngay_ct1, @ngay_ct2");
                 cm.Parameters.Add("@store", SqlDbType.VarChar).Value = storeProc + "_CALL";
-                cm.Parameters.Add("@user_id", SqlDbType.Int).Value = StartupBase.SysObj.GetSysvar("M_UID_USER");
-                cm.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysvar("M_MA_CT");
+                cm.Parameters.Add("@user_id", SqlDbType.Int).Value = StartupBase.SysObj.GetSysVar("M_UID_USER");
+                cm.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysVar("M_MA_CT");
                 // SmallDateTime holds only 1900-01-01 to 2079-06-06; dates outside that range fail
                 // when sent.
                 cm.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = ngay1;
@@ -61,7 +61,7 @@ namespace Glso32
             {
                 cm = new SqlCommand("Exec @store @user_id, @ngay_ct1, @ngay_ct2, @mau_bc");
                 cm.Parameters.Add("@store", SqlDbType.VarChar).Value = storeProc + "_FILTER";
-                cm.Parameters.Add("@user_id", SqlDbType.Int).Value = StartupBase.SysObj.GetSysvar("M_UID_USER");
+                cm.Parameters.Add("@user_id", SqlDbType.Int).Value = StartupBase.SysObj.GetSysVar("M_UID_USER");
                 cm.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = ngay1;
                 cm.Parameters.Add("@ngay_ct2", SqlDbType.SmallDateTime).Value = ngay2;
                 // TinyInt holds 0 to 255, and the templates are 1 to 3.
@@ -84,12 +84,12 @@ namespace Glso32
             // type '0' rows share a voucher code.
             dtTmp.PrimaryKey = new DataColumn[] { dtTmp.Columns["Ma_ct"] };
 
-            DataRow foundRow = dtTmp.Rows.Find(StartupBase.SysObj.GetSysvar("M_MA_CT"));
+            DataRow foundRow = dtTmp.Rows.Find(StartupBase.SysObj.GetSysVar("M_MA_CT"));
             if (foundRow != null)
             {
                 strSQL = "update glso32_tk set tk_no=@tk, tk_co=@tk2 where ma_ct=@type_id and type_tk='0' ";
                 SqlCommand cm = new SqlCommand(strSQL);
-                cm.Parameters.Add("@type_id", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysvar("M_MA_CT");
+                cm.Parameters.Add("@type_id", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysVar("M_MA_CT");
                 // Text parameters are used because account lists have no fixed length.
                 cm.Parameters.Add("@tk", SqlDbType.Text).Value = tk_no;
                 cm.Parameters.Add("@tk2", SqlDbType.Text).Value = tk_co;
@@ -99,7 +99,7 @@ namespace Glso32
             {
                 strSQL = "insert into glso32_tk (ma_ct, tk_no, tk_co, type_tk) values (@type_id, @tk, @tk2, '0') ";
                 SqlCommand cm = new SqlCommand(strSQL);
-                cm.Parameters.Add("@type_id", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysvar("M_MA_CT");
+                cm.Parameters.Add("@type_id", SqlDbType.VarChar).Value = StartupBase.SysObj.GetSysVar("M_MA_CT");
                 cm.Parameters.Add("@tk", SqlDbType.Text).Value = tk_no;
                 cm.Parameters.Add("@tk2", SqlDbType.Text).Value = tk_co;
                 StartupBase.SysObj.ExcuteNonQuery(cm);
