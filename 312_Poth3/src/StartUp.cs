@@ -12,7 +12,6 @@ using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.SMTran;
 using SmReport;
 using StartupBase = JalroTra.StartupBase;
 using Infragistics.Windows.Editors;
