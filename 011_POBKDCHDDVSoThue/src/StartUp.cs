@@ -1,4 +1,5 @@
 using System;
+using SmLib4 = LorlaNor;
 using System.Data;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
@@ -214,7 +215,7 @@ namespace POBKDCHDDVSoThue
             // Copies the grid's current filter into the report table so the preview prints only
             // the visible rows. The filter is reset afterwards so it does not carry into the next
             // print.
-            StartUp.obrowse.frmBrw.oBrowse.DSCopyWithFilter(ref DataSourceReport, "tbDetail");
+            SmLib4.SysFunc.DSCopyWithFilter(StartUp.obrowse.frmBrw.oBrowse, ref DataSourceReport, "tbDetail");
             objRpt.Preview(DataSourceReport);
             SmLib4.SysFunc.ResetFilter(ref DataSourceReport, "tbDetail");
         }
