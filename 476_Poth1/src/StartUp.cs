@@ -9,7 +9,6 @@ using SmReport;
 using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
 using JalroTra;
-using LorlaNor.SM.FormViewer;
 
 
 namespace Poth1
