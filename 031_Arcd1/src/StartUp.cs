@@ -15,6 +15,7 @@ using LorlaNor.SM.FormBrowse;
 using LorlaNor;
 using SmReport;
 using JalroTra;
+using Current = JalroTra.StartupBase;
 namespace Arcd1
 {
     public class  StartUp : StartupBase 
@@ -48,7 +49,7 @@ namespace Arcd1
         void Show(string id)
         {
 
-            _drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(base.SysObj, id);
+            _drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, id);
             if (_drCommandInfo == null || _drCommandInfo.ItemArray.Length == 0)
             {
                 if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
@@ -193,7 +194,7 @@ namespace Arcd1
 
             #region Hiển thị form duyệt
             _browse = new FormBrowse(
-                                base.SysObj,
+                                SysObj,
                                _dsArcd1.Tables[0].DefaultView/*bảng dữ liệu*/,
                                sCols/*tên cột cho hiển thị lên luới theo từng tình huống*/);
 
@@ -349,9 +350,9 @@ namespace Arcd1
             cmdDetail.Parameters.Add("@Ngay_ct1", System.Data.SqlDbType.Char).Value = String.Format("{0:yyyyMMdd}", _ngay_ct1);
             cmdDetail.Parameters.Add("@Ngay_ct2", System.Data.SqlDbType.Char).Value = String.Format("{0:yyyyMMdd}", _ngay_ct2);
             cmdDetail.Parameters.Add("@Advance", System.Data.SqlDbType.NVarChar).Value = _advanceF5;
-            DataSet dtInfo = base.SysObj.ExcuteReader(cmdDetail);
+            DataSet dtInfo = SysObj.ExcuteReader(cmdDetail);
             dt = dtInfo.Tables[0];
-            FormBrowse _browser = new FormBrowse(base.SysObj,
+            FormBrowse _browser = new FormBrowse(SysObj,
                                 dt.DefaultView/*bảng dữ liệu*/,
                                 sCols/*tên cột cho hiển thị lên luới theo từng tình huống*/);
             _browser.frmBrw.ShowInTaskbar = false;
@@ -429,7 +430,7 @@ namespace Arcd1
             dsReport.Tables.Add(_dsArcd1.Tables[4].Copy());
             dsReport.Tables[dsReport.Tables.Count - 1].TableName = "Total";
 
-            _browse.frmBrw.oBrowse.DSCopyWithFilter(ref dsReport, "Table");
+            LorlaNor.SysFunc.DSCopyWithFilter(_browse.frmBrw.oBrowse, ref dsReport, "Table");
             rm.Preview(dsReport);
         }
 
