@@ -8,7 +8,7 @@ namespace JalroTra
     /// be set before size lists, because sizes apply only to definitions that already exist and are
     /// not reapplied when a count changes later.
     /// </summary>
-    public class GridLayout : Grid
+    public partial class GridLayout : Grid
     {
         public GridLayout()
         {
