@@ -3396,7 +3396,7 @@ namespace JalroTra
             if (OldValue == null || TextInOutput.Text.Trim().Equals(OldValue.Trim()))
                 return;
 
-            if (!TextInOutput.Text.Trim().Equals("") && IsFocus && !IsReadOnly)
+            if (!TextInOutput.Text.Trim().Equals("") && TextInOutput.Text.Trim().Length >= MinimalCharacter && IsFocus && !IsReadOnly)
                 EditLookupMode(true);
         }
 

@@ -12,7 +12,7 @@ namespace JalroTra
     /// A two-row layout: content goes in the star-height first row and an OkCancelButton sits in
     /// the fixed 49-pixel second row. The button events are re-raised as OnOk and OnCancel.
     /// </summary>
-    public class ConfirmGridView : GridLayout
+    public partial class ConfirmGridView : GridLayout
     {
         private OkHandler _OnOk;
         private CancelHandler _OnCancel;

@@ -9,7 +9,7 @@ namespace JalroTra
     /// A text editor limited to InputMask characters. In Format, "!" upper-cases the text. "M"
     /// makes Space cycle through the allowed characters and swallows Backspace and Delete.
     /// </summary>
-    public class MaskedTextBox : XamTextEditor
+    public partial class MaskedTextBox : XamTextEditor
     {
         public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(string), 
             typeof(MaskedTextBox), new UIPropertyMetadata(""));

@@ -13,7 +13,7 @@ namespace JalroTra
     /// Date editor that completes a missing year, can refuse to be left empty, and moves the
     /// selection between date segments while digits are typed.
     /// </summary>
-    public class DateTextBox : XamDateTimeEditor
+    public partial class DateTextBox : XamDateTimeEditor
     {
         public static readonly DependencyProperty AllowEmptyProperty = DependencyProperty.Register(
             "AllowEmpty", typeof(bool),
