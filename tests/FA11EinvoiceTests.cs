@@ -185,5 +185,35 @@ namespace Tests
 
             Assert.Equal("", item.GetValue("a"));
         }
+
+        [Fact]
+        public void ReplaceActionHandsBackTheInvoiceXmlItSent()
+        {
+            var data = new DataSet();
+            var master = data.Tables.Add("Master");
+            master.Columns.Add("stt_rec");
+            master.Columns.Add("ten_kh");
+            master.Columns.Add("t_tt", typeof(decimal));
+            master.Rows.Add("A0001", "Công ty <A&B>", 1250.5m);
+            var detail = data.Tables.Add("Detail");
+            detail.Columns.Add("stt_rec");
+            detail.Columns.Add("ten_vt");
+            detail.Rows.Add("A0001", "pen");
+            detail.Rows.Add("B0002", "ink");
+
+            // ThaiSon (2) at an address nothing answers: the call fails, and the result still
+            // carries the XML the action built.
+            DataSet result = EInvoice.EIReplace(2, "", "http://127.0.0.1:9/", "", "", "acc", "", "user", "", "1/001", "AA/22E", "1",
+                null, data, 0, 0, false, "", "", "", "V", "", "");
+
+            Assert.NotEmpty(result.Tables[0].Rows);
+            var xml = System.Xml.Linq.XElement.Parse(result.Tables[0].Rows[0]["xml_inv"].ToString());
+            var inv = xml.Element("Inv");
+            Assert.Equal("Invoices", xml.Name.LocalName);
+            Assert.Equal("A0001", inv.Element("key").Value);
+            Assert.Equal("Công ty <A&B>", inv.Element("Invoice").Element("ten_kh").Value);
+            Assert.Equal("1250.5", inv.Element("Invoice").Element("t_tt").Value);
+            Assert.Equal(new[] { "pen" }, inv.Element("Invoice").Element("Products").Elements("Product").Select(p => p.Element("ten_vt").Value));
+        }
     }
 }
