@@ -1068,6 +1068,34 @@ namespace FA11Einvoice
             }
         }
 
+        // Asks the portal to bring the tax authority's answers up to date for the invoices the
+        // filter row names (invoiceDateFrom/To as yyyyMMdd, invoiceNumberFrom/To, voucherBook,
+        // invoiceType 1 invoices / 2 issue slips). "" means done, otherwise the portal's message.
+        // The portal's code for this request is not shown by any other call: 800 for invoices and
+        // 809 for issue slips, after the x00/x09 pairs of the other requests.
+        public static string EIUpdateTAResponse(DataTable data, string type_hd)
+        {
+            EInvoice.Type_HD = type_hd;
+            if (string.IsNullOrEmpty(EInvoice.Type_HD)) EInvoice.Type_HD = "INVOICES";
+
+            String network_key = GetNetworkKey();
+            if (network_key == "" || network_key.StartsWith("ERR"))
+            {
+                return "(HDDT) - " + (StartupBase.M_LAN.Equals("V") ? "Vui lòng kiểm tra lại khai báo tài khoản hóa đơn điện tử!" : "Please check your account connect electric invoice!");
+            }
+            string json_data = DataTableToJSONWithStringBuilder(data);
+            string hashstr = CryptoDES.GetHashCode(json_data);
+            string data_publish = Crypto.AESEncrypt(json_data, network_key);
+            int action = 800;
+            if (EInvoice.Type_HD == "ISSUE") action = 809;
+            ResultSet result1 = ExcuteCommand(0, action, data_publish, hashstr);
+
+            if (result1.Success == "0")
+                return GetErrMessage(result1.Code, result1.Message);
+            else
+                return "";
+        }
+
         public static String ToJSon(DataSet ds)
         {
             return JsonConvert.SerializeObject(ds, Newtonsoft.Json.Formatting.None);

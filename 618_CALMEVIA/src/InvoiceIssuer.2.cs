@@ -185,6 +185,7 @@ namespace CALMEVIA
         {
             bool isSucceed;
             ProcessInvoice(stt_rec, st, chung_thuc, out isSucceed);
+            if (isSucceed) releasedCount++;
             // The failed status is written only for partner 4, and only when reUpdateNgayHT is 1.
             if (!isSucceed && FA11Einvoice.EInfo.Partner == 4 && reUpdateNgayHT == 1)
             {

@@ -19,6 +19,7 @@ namespace CALMEVIA
         {
             bool success;
             ProcessEInvoice(daFastSource, st, chung_thuc, out success);
+            if (success) releasedCount += daFastSource.Rows.Count;
             // Write-back only runs when sending failed, the provider is 4 and the posting date
             // must be refreshed.
             if (success || EInfo.Partner != 4 || reUpdateNgayHT != 1)

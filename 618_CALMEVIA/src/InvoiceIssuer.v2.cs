@@ -301,6 +301,29 @@ namespace CALMEVIA
         public static void ProcessEI(int st, DataSet dsSource, string _type_hd)
         { ProcessEI(st, dsSource, _type_hd, false); }
 
+        // Vouchers released by the current run (counted where ProcessInvoice and ProcessEInvoice
+        // report success), read by the package run below.
+        private static int releasedCount = 0;
+
+        /// <summary>
+        /// One package of a batch run (543_ZalviVik): the release action st on the tagged rows of
+        /// dsSource, as ProcessEI does. kind comes back true when the package failed, that is when
+        /// fewer vouchers were released than were tagged. kind_data is shared by the packages of
+        /// one batch: with isPackage set it keeps the running counts "tagged" and "released".
+        /// </summary>
+        public static void ProcessEI(int st, DataSet dsSource, string _type_hd, bool IsPreview, bool isPackage, ref Dictionary<string, object> kind_data, ref bool kind)
+        {
+            releasedCount = 0;
+            int tagged = dsSource.Tables[0].AsEnumerable().Count(r => r["tag"] != DBNull.Value && Convert.ToBoolean(r["tag"]));
+            ProcessEI(st, dsSource, _type_hd, IsPreview);
+            kind = releasedCount < tagged;
+            if (isPackage && kind_data != null)
+            {
+                kind_data["tagged"] = (kind_data.ContainsKey("tagged") ? (int)kind_data["tagged"] : 0) + tagged;
+                kind_data["released"] = (kind_data.ContainsKey("released") ? (int)kind_data["released"] : 0) + releasedCount;
+            }
+        }
+
         public static DataTable daDmPostHDDT;
         private static bool isCancelEInvoice = false;
         public static string JoinMail(string e_mail1, string e_mail2)

@@ -15,5 +15,14 @@ namespace FastEInvoiceService
         {
             throw new NotSupportedException("The e-invoice service's cipher is not part of the FastEInvoiceService stand-in built for this project, so the stored value cannot be decrypted here.");
         }
+
+        /// <summary>
+        /// The other direction of the same cipher, which stores a password or key in the form
+        /// DecryptString reads: not part of the source either, so nothing can be encrypted here.
+        /// </summary>
+        public static string EncryptString(string plain)
+        {
+            throw new NotSupportedException("The e-invoice service's cipher is not part of the FastEInvoiceService stand-in built for this project, so the value cannot be encrypted here.");
+        }
     }
 }
