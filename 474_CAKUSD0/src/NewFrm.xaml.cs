@@ -121,7 +121,7 @@ namespace CAKUSD0
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Insert: // Thêm mới
+                    case SmDefine.ActionTask.Add: // Thêm mới
                         {
                             if (currRecord != null)
                             {
@@ -464,7 +464,7 @@ namespace CAKUSD0
                             break;
                         }
 
-                    case SmDefine.ActionTask.Insert: // Them moi
+                    case SmDefine.ActionTask.Add: // Them moi
                         {
                             SqlCommand cmdSelect = new SqlCommand();
                             string strSelect = "Select * from " + StartUp.sqlTableName + " WHERE ";
