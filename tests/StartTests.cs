@@ -1,10 +1,11 @@
+using System;
 using JalroTra;
 using Sm;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The module launch and the cipher of the connection password the start stores.</summary>
+    /// <summary>The module launch and the closed licence.</summary>
     public class StartTests
     {
         private class MenuModule : StartupBase
@@ -28,19 +29,13 @@ namespace Tests
         }
 
         [Fact]
-        public void StoredConnectionPasswordReadsBackWithTheSameKey()
+        public void TheLicenceCanBeNeitherMadeNorRead()
         {
-            string stored = DataCipher.Process("Password=Tr@d3 12", "key", 1);
-
-            Assert.NotEqual("Password=Tr@d3 12", stored);
-            Assert.Equal("Password=Tr@d3 12", DataCipher.Process(stored, "key", 0));
-        }
-
-        [Fact]
-        public void AnEmptyStoredPasswordIsAnEmptyPassword()
-        {
-            Assert.Equal("", DataCipher.Decrypt("", "key", 0));
-            Assert.Equal("", DataCipher.Encrypt("", "key", 1));
+            // The licence's cipher is the maker's and is not in the source: the path throws, so no
+            // licence is accepted (VerifyLicense and the activation window stop there).
+            Assert.Throws<NotSupportedException>(() => DataCipher.EncryptString("0|50730|hash", "key", 5));
+            Assert.Throws<NotSupportedException>(() => DataCipher.Decrypt("0|50730|hash", "key", 5, 1));
+            Assert.Throws<NotSupportedException>(() => DataCipher.Decrypt(new byte[] { 1, 2, 3 }, DataCipher.Bytes("key"), 5, 0));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Tests
             try
             {
                 ReportArgs args = new ReportArgs();
-                args.Set("ReportGroupName", "GL");
+                args.SetValue("ReportGroupName", "GL");
 
                 ReportAdapter.Post("SysLibTests.A", args);
 
@@ -37,7 +37,7 @@ namespace Tests
         {
             ReportArgs args = new ReportArgs();
 
-            args.Set("StyleReport", "1");
+            args.SetValue("StyleReport", "1");
             args.Add("StyleReport", "2");
             args["NhomBC"] = "X";
 

@@ -20,7 +20,7 @@ namespace SysLib
                 NotifyArgs e = new NotifyArgs();
                 int count = 1;
                 int start = 0;
-                if (sqlcmd.Connection == null) sqlcmd.Connection = new SqlConnection(SysObj.ConnectionString);
+                if (sqlcmd.Connection == null) sqlcmd.Connection = new SqlConnection(SysObj.M_ConnectString);
                 while (count > 0)
                 {
                     // The same NotifyArgs goes to every notify call. Setting Cancel there stops

@@ -111,11 +111,15 @@ namespace SysLib
         }
 
         /// <summary>
-        /// What this step did after the tables were loaded is not in the source tree.
+        /// Gives the tables UpdateInfo2 loaded the sort their lookups find rows by: the documents by
+        /// DMDM_SORT and the posting rows by POSTINFO_SORT (as UpdateDmdm and UpdatePostInfo do), the
+        /// template options by template and option name (UpdateTemplateInfo).
         /// </summary>
         internal static void UpdateZWindows(SysObject owner)
         {
-            throw new NotSupportedException("UpdateZWindows is not part of the source");
+            owner.DmdmInfo.DefaultView.Sort = "DMDM_SORT";
+            owner.DmPostInfo.DefaultView.Sort = "POSTINFO_SORT";
+            System_CommonMethods.UpdateTemplateInfo(owner);
         }
     }
 
@@ -203,11 +207,14 @@ namespace SysLib
     internal static class System_CommonMethods
     {
         /// <summary>
-        /// How the template options were refreshed is not in the source tree.
+        /// Sorts the template options on their first two columns, the template and the option name,
+        /// so GetOption(Template, OptionName) finds a template's own value.
         /// </summary>
         internal static void UpdateTemplateInfo(SysObject owner)
         {
-            throw new NotSupportedException("UpdateTemplateInfo is not part of the source");
+            DataTable options = owner.TemplateOptions;
+            if (options != null && options.Columns.Count >= 2)
+                options.DefaultView.Sort = options.Columns[0].ColumnName + ", " + options.Columns[1].ColumnName;
         }
     }
 
@@ -225,17 +232,6 @@ namespace SysLib
         internal static void ShowReport(string id, ReportArgs args)
         {
             ReportAdapter.Post(id, args);
-        }
-    }
-
-    public partial class ReportArgs
-    {
-        /// <summary>
-        /// Sets a parameter, as SetValue does (SysObject.Preview calls it Set).
-        /// </summary>
-        public void Set(string name, string value)
-        {
-            SetValue(name, value);
         }
     }
 

@@ -24,9 +24,9 @@ namespace SysLib
         {
             var reportArgs = SmReport.Args();
             reportArgs.DataSource = ds;
-            reportArgs.Set("ReportGroupName", ReportGroupName);
-            reportArgs.Set("StyleReport", KindStyleReport.ToString());
-			reportArgs.Set("NhomBC", nhom_bc);
+            reportArgs.SetValue("ReportGroupName", ReportGroupName);
+            reportArgs.SetValue("StyleReport", KindStyleReport.ToString());
+			reportArgs.SetValue("NhomBC", nhom_bc);
             SmReport.ShowReport("SysReport", reportArgs);
         }
         private static string GetReportKey()
@@ -73,8 +73,8 @@ namespace SysLib
 		
 		private DataTable QueryInfoByUnit(string p_ma_dvcs)
 		{
-			// Unless notifications are enabled, null is returned and no query runs.
-			if (ReadyToNotification != 1) return null;
+			// Unless the licence is held by unit, null is returned and no query runs.
+			if (GetLicState() != 1) return null;
 			SqlCommand query = SqlHelper.CreateSqlCommand("Sp_Get_Info_By_UnitCode");
 			query.Parameters.Add(new SqlParameter("@ma_dvcs", SqlDbType.VarChar)).Value=p_ma_dvcs;
 			var ds = ReadDataSetSilent(query,"GetInfoMenu",true);

@@ -6,6 +6,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Windows;
+using System.Windows.Threading;
 using SmErrorLib;
 
 namespace SysLib
@@ -22,39 +24,18 @@ namespace SysLib
             get { return UnitCode; }
         }
 
-        public void ChangeDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
-        {
-            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
-        }
-
-        public void SetMaDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
-        {
-            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
-        }
-
         #endregion
 
         #region Options and system variables
 
-        // A variable's value goes to the first table (GetSysVar), its remark or default to the
-        // second (GetSysVar2); a name already set is overwritten.
-        public void SetParameter(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetSystemValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetSessionValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetEnv(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetParameterText(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetSystemRemark(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetDefaultParameter(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetDefaultValue(string SysName, object value) { SetSysvar2(SysName, value); }
-
         /// <summary>
-        /// Sets names[i] to values[i]; the two arrays must be the same length.
+        /// Forgets the system variables (both tables) that the shell loads per session, before it
+        /// loads them again for the chosen database (InitializeSession(2)).
         /// </summary>
-        public void SetParameters(string[] names, object[] values)
+        public void ClearSysData()
         {
-            if (names.Length != values.Length) throw new ArgumentException("names and values differ in length");
-            for (int i = 0; i < names.Length; i++) SetSysvar(names[i], values[i]);
+            sessionFlags.Clear();
+            sessionCache.Clear();
         }
 
         /// <summary>
@@ -152,52 +133,16 @@ namespace SysLib
 
         #region Connection pool and SQL log
 
-        public string ConnectionString
-        {
-            get { return M_ConnectString; }
-        }
-
-        public string ConStr
-        {
-            get { return M_ConnectString; }
-        }
-
-        public uint QConnectionCount
-        {
-            get { return nQConnection; }
-        }
-
         /// <summary>
-        /// Sets the size of the connection pool from its configured text, e.g. "5".
+        /// Ends the session's use of the database: the shell's connection and every pooled one are
+        /// closed (the pool opens them again on the next command).
         /// </summary>
-        public void SetConnState(string count)
+        public void ExitSystem()
         {
-            nQConnection = uint.Parse(count.Trim());
-        }
-
-        public void pattern(object count)
-        {
-            nQConnection = Convert.ToUInt32(count);
-        }
-
-        public void SetConnectionCount(uint count)
-        {
-            nQConnection = count;
-        }
-
-        /// <summary>
-        /// The SQL log switch (isEnableSqlLog).
-        /// </summary>
-        public bool RecordSql
-        {
-            get { return isEnableSqlLog; }
-            set { isEnableSqlLog = value; }
-        }
-
-        public bool DevMode
-        {
-            get { return isEnableSqlLog; }
-            set { isEnableSqlLog = value; }
+            if (SysConn != null) SysConn.Close();
+            if (QConnection != null)
+                foreach (SqlConnection connection in QConnection)
+                    if (connection != null) connection.Close();
         }
 
         #endregion
@@ -212,11 +157,6 @@ namespace SysLib
             DataSet ds = ExcuteReader(new SqlCommand(sql));
             return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
-
-        public int Execute_Query(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
-        public int Save(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
-        public DataSet CurDBQuery(SqlCommand sqlcmd) { return ExcuteReader(sqlcmd); }
-        public string nSqlExecute(SqlCommand sqlcmd) { return ExcuteNonQueryErr(sqlcmd); }
 
         // These let an SqlException reach the caller, which handles it (LordeVik's ListFunc,
         // DataLoader and FrameBrowseProvider catch SqlException around them).
@@ -311,59 +251,25 @@ namespace SysLib
         }
 
         /// <summary>
-        /// Loads the units, commands and rights of the user set in UserInfo.
+        /// Shows the splash of a program over the main window for two seconds: its label and the
+        /// version that the option versionKey holds ("" when there is none).
         /// </summary>
-        public void LoadUserInfo()
+        public void ShowSplash(string name, string versionKey)
         {
-            UpdateInfo();
-        }
-
-        public void Attach(IntPtr handle)
-        {
-            SetMainWindowHandle(handle);
-        }
-
-        public void LoadMenu(string Language)
-        {
-            UpdateCommand(Language);
-        }
-
-        public void ChangeLanguage(string Language, int UpdateMode)
-        {
-            UpdateCommand(Language, UpdateMode);
-        }
-
-        /// <summary>
-        /// Starts a program (path and its arguments) for the shell whose main window is owner; the
-        /// handle is kept as MainWindowHandle, where the started module looks for the shell.
-        /// </summary>
-        public void StartProcess(IntPtr owner, string path, string arguments)
-        {
-            if (owner != IntPtr.Zero) SetMainWindowHandle(owner);
-            System.Diagnostics.Process.Start(path, arguments);
-        }
-
-        /// <summary>
-        /// True when the local file's MD5 matches the stored hash (see IsLatestVersion).
-        /// </summary>
-        public bool CheckFileVersion(string sPath, string sFileName, string HashCode)
-        {
-            return IsLatestVersion(sPath, sFileName, HashCode);
-        }
-
-        public bool IsImageCached(string sPath, string sFileName, string HashCode)
-        {
-            return IsLatestVersion(sPath, sFileName, HashCode);
-        }
-
-        public string[] GetPathList()
-        {
-            return GetId();
-        }
-
-        public string[] GetLanData
-        {
-            get { return GetId(); }
+            if (MainForm == null) return;
+            MainForm.Dispatcher.BeginInvoke(new Action(delegate
+            {
+                Window splash = new Window
+                {
+                    Owner = MainForm, WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, ShowInTaskbar = false,
+                    SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Content = new System.Windows.Controls.TextBlock { Margin = new Thickness(30, 20, 30, 20), Text = (name + " " + GetOption(versionKey).Str()).Trim() }
+                };
+                DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+                timer.Tick += delegate { timer.Stop(); splash.Close(); };
+                splash.Show();
+                timer.Start();
+            }));
         }
 
         /// <summary>
@@ -373,24 +279,6 @@ namespace SysLib
         {
             ErrorLog.AddMsg(text, title);
         }
-
-        public void SetAppHistory(string title, string text) { WriteLog(title, text); }
-        public void SetCommandAdd(string title, string text) { WriteLog(title, text); }
-        public void System_Log_Save(string title, string text) { WriteLog(title, text); }
-
-        #endregion
-
-        #region Registration data
-
-        // The shells read the registration table under these names (rows 12, 14, 16, 20). Each is
-        // GetRegInfo(): decoded and checked as it is, null when it does not verify.
-        public DataTable MENU_DATA_TABLE { get { return GetRegInfo(); } }
-        public DataTable SystemMessage { get { return GetRegInfo(); } }
-        public DataTable SettingTable { get { return GetRegInfo(); } }
-        public DataTable ProductInfo { get { return GetRegInfo(); } }
-        public DataTable Theme { get { return GetRegInfo(); } }
-        public DataTable GetLicenseTable() { return GetRegInfo(); }
-        public DataTable GetConfigTable() { return GetRegInfo(); }
 
         #endregion
 
@@ -444,11 +332,6 @@ namespace SysLib
         {
             viewPath = path;
         }
-
-        /// <summary>
-        /// 1 when unit notifications are on; GetInfoByUnit answers only then. Nothing switches it on.
-        /// </summary>
-        private int ReadyToNotification = 0;
 
         #endregion
     }

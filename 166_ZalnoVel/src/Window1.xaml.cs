@@ -147,7 +147,7 @@ namespace ZalnoVel
                 PreStart = false;
                 PreEnd = false;
             }
-            if (ch.Equals(StartString[0].ToString()) || ch.Equals(EndString[0].ToString()) || Started)
+            if (!ch.Equals(StartString[0].ToString()) && !ch.Equals(EndString[0].ToString()) && Started)
                 ReceivedMess += ch;
             return IntPtr.Zero;
         }

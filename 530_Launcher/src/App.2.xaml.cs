@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Threading;
 using Sm;
-using Sm.Net;
 using JalroTra;
 
 namespace Launcher
@@ -30,11 +29,11 @@ namespace Launcher
                 _Rdt = new DataTable();
                 _KeyA = null;
                 _Ba_DecryptKey = null;
-                _Rdt = Sm.Net.SmClient.WebGet_SqlExec(_Cmd_ReadReg).Tables[0];
+                _Rdt = StartupBase.SysObj.ExcuteReader(_Cmd_ReadReg).Tables[0];
                 // When no registration row exists, the hash is computed over an empty array.
                 _KeyA = (_Rdt.Rows.Count <= 0 ? new byte[0] : (byte[])_Rdt.Rows[0][StringResources.Get(5523)]);
                 ExpectedHash = DataCipher.ComputeHash(_KeyA);
-                _SrcTable = Sm.Net.SmClient.WebGet_SqlExec(_Cmd).Tables[0];
+                _SrcTable = StartupBase.SysObj.ExcuteReader(_Cmd).Tables[0];
                 foreach (DataRow r in _SrcTable.Rows)
                 {
                     // Names are trimmed and upper-cased, so matching ignores case and surrounding
@@ -52,7 +51,7 @@ namespace Launcher
                     _Cmd.CommandText = StringResources.Get(5655);
                 try
                 {
-                    DataSet _Ds = Sm.Net.SmClient.WebGet_SqlExec(_Cmd);
+                    DataSet _Ds = StartupBase.SysObj.ExcuteReader(_Cmd);
                     // If the first query returns no tables, the other query form is tried. The
                     // branch is inverted relative to the one above.
                     if (_Ds.Tables.Count == 0)
@@ -61,7 +60,7 @@ namespace Launcher
                             _Cmd.CommandText = string.Format(StringResources.Get(5568), DateTime.Now, StringResources.Get(1858));
                         else
                             _Cmd.CommandText = StringResources.Get(5655);
-                        _TimeTable = Sm.Net.SmClient.WebGet_SqlExec(_Cmd).Tables[0];
+                        _TimeTable = StartupBase.SysObj.ExcuteReader(_Cmd).Tables[0];
                     }
                     else _TimeTable = _Ds.Tables[0];
                 }
@@ -76,7 +75,7 @@ namespace Launcher
                 // 5*60 + 30 = 50730. It must equal _CheckSeconds exactly, with no tolerance.
                 _ScSecs = _ServerTime.Hour * 3600 + _ServerTime.Minute * 60 + _ServerTime.Second;
                 _Cmd.CommandText = StringResources.Get(5785);
-                _ScalarValue = Convert.ToString(_Cmd.ExecuteScalar()) ?? "";
+                _ScalarValue = Convert.ToString(StartupBase.SysObj.ExcuteScalar(_Cmd)) ?? "";
                 string _KeepOnText = DataCipher.Decrypt(_KeepOn, Culture, KeySize, 1);
                 string _StopRunText = DataCipher.Decrypt(_StopRun, Culture, KeySize, 1);
                 string[] _SplitMsg = FieldPattern.Split(_KeepOnText);
@@ -86,10 +85,10 @@ namespace Launcher
                 if (_KeepOnText == _StopRunText && _SplitMsg.Length >= 3)
                 {
                     string _OriMsg = _SplitMsg[1];
-                    _Ba_DecryptKey = DataCipher.Decrypt(_KeyA, DataCipher.DeriveKey(GetStartupNamespace()), GetRetryLimit(), 0);
+                    _Ba_DecryptKey = DataCipher.Decrypt(_KeyA, DataCipher.Bytes(GetStartupNamespace()), GetRetryLimit(), 0);
                     StartupBase.SysObj.RegInfo = DataCipher.ToDataTable(DataCipher.Unpack(_Ba_DecryptKey));
                     _Cmd.CommandText = StringResources.Get(5824);
-                    DateTime _ScInsertTime = (DateTime)_Cmd.ExecuteScalar();
+                    DateTime _ScInsertTime = (DateTime)StartupBase.SysObj.ExcuteScalar(_Cmd);
                     // These defaults stay in place unless a later check succeeds.
                     ClientName = StringResources.Get(5857);
                     ClientCode = StringResources.Get(5946);
@@ -173,7 +172,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                SmExceptionUtils.HandleShowDialogException(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
                 return false;
             }
             return true;

@@ -183,7 +183,7 @@ namespace Launcher
                 fileNames,
                 fileNames.ToUpper().Replace(StringResources.GetString(7661), StringResources.GetString(7670))
             };
-            sysObj.SetParameters(keys, values);
+            for (int i = 0; i < keys.Length; i++) sysObj.SetSysvar(keys[i], values[i]);
 
             // Loading from a byte array leaves the file on disk unlocked. The parameters set above
             // stay on the shared SysObj even if this load throws.

@@ -19,9 +19,9 @@ namespace Launcher
                 if (Global.ReadIni().ChangePassAfter == 0 && Global.ReadIni().ChangePassLogin == 0) return;
                 string sProgram = "SmDomain.exe";
                 SqlCommand sqlcommand = new SqlCommand("" + ConfigTable2.Rows[0][""].ToString());
-                DataSet ds = ClassLib.ClassLocal.SQLExecuteDataset(sqlcommand);
+                DataSet ds = JalroTra.StartupBase.SysObj.ExcuteReader(sqlcommand);
                 if (ds.Tables[0].Rows.Count == 0) return;
-                DataTable dt = ClassLib.ClassLocal.SQLExecuteDataset(new SqlCommand("" + sProgram + "")).Tables[0];
+                DataTable dt = JalroTra.StartupBase.SysObj.ExcuteReader(new SqlCommand("" + sProgram + "")).Tables[0];
                 if (dt.Rows.Count == 0) return;
                 string sHashPassword = dt.Rows[0][""].ToString().Trim();
                 if (sHashPassword == "") return;
@@ -37,7 +37,7 @@ namespace Launcher
                         MessageBox.Show(ResourceLib.LoadString("1204"), string.Format("{0} TH√ÅNG", Global.ReadIni().ChangePassAfter), MessageBoxButton.OK, MessageBoxImage.Information);
                     else return;
                 }
-                JalroTra.StartupBase.SysObj.System_Log_Save("200101", sProgram);
+                JalroTra.StartupBase.SysObj.WriteLog("200101", sProgram);
                 Process Pro = new Process();
                 Pro.StartInfo.FileName = sProgram;
                 Pro.StartInfo.Arguments = string.Format("", sHashPassword, pPassword);
@@ -67,7 +67,7 @@ namespace Launcher
             }
             if (sPassword != sPass) return false;
             SqlCommand L_Sql = new SqlCommand("" + ConfigTable2.Rows[0][""].ToString());
-            DataSet ds = ClassLib.ClassLocal.SQLExecuteDataset(L_Sql);
+            DataSet ds = JalroTra.StartupBase.SysObj.ExcuteReader(L_Sql);
             return ds.Tables[0].Rows.Count != 0;
         }
 
@@ -139,7 +139,7 @@ namespace Launcher
             {
                 if (DmdmInfo.Exists()) return;
                 SqlCommand L_Sql = new SqlCommand("");
-                if (ClassLib.ClassLocal.SQLExecuteDataset(L_Sql).Tables[0].Rows.Count == 0)
+                if (JalroTra.StartupBase.SysObj.ExcuteReader(L_Sql).Tables[0].Rows.Count == 0)
                 {
                     MessageBox.Show(ResourceLib.LoadString("602"), "200101", MessageBoxButton.OK, MessageBoxImage.Hand);
                     Current.Shutdown();
@@ -147,7 +147,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                Log.DaltatixLogError(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
         }
 

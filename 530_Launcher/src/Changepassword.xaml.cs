@@ -72,7 +72,7 @@ namespace Launcher
 
             // Each change re-encodes the whole password into the bound row's PassWord column, so
             // only the encoded form is ever stored.
-            drMain["PassWord"] = DataCipher.Encrypt((this.PasswordInput as PasswordBox).Password, StartupApplication.DefaultFormat, 1);
+            drMain["PassWord"] = DataCipher.EncryptString((this.PasswordInput as PasswordBox).Password, StartupApplication.DefaultFormat, 1);
         }
 
         /// <summary>

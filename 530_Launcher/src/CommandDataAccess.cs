@@ -24,8 +24,8 @@ namespace Launcher
             olSqlCmd.Parameters.Add("@FunctID", SqlDbType.VarChar).Value = Convert.ToString((int)EnumIEVMfunctID.Sorter_ReadMode);
             olSqlCmd.Parameters.Add("@iLNET_Port_FLAG", SqlDbType.VarChar).Value = i_sStation;
 
-            string m_sTrxType = StartupBase.SysObj.nSqlExecute(olSqlCmd);
-            DataSet mDsResult = SmDataConnect.mDsGetDataSet(olSqlCmd);
+            string m_sTrxType = StartupBase.SysObj.ExcuteNonQueryErr(olSqlCmd);
+            DataSet mDsResult = StartupBase.SysObj.ExcuteReader(olSqlCmd);
             if (mDsResult.Tables.Count > 0)
                 return mDsResult.Tables[0];
             else
@@ -69,7 +69,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                SmLog.Log(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
             return oCmds;
         }
@@ -117,7 +117,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                SmLog.Log(ex);
+                SmErrorLib.ErrorLog.Write(ex);
             }
             return oCmds;
         }

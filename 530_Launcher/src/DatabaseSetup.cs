@@ -24,7 +24,7 @@ namespace Launcher
             if (StringEmptyChecker.IsNullOrEmpty(strDBName)) return nRet; //-1
 
             var strAuthorizedDB = GetAuthorizedDatabases();
-            var dbs = DataCipher.Process(strAuthorizedDB, StartupApplication.DefaultFormat, 0).Split(';');
+            var dbs = DataCipher.Decrypt(strAuthorizedDB, StartupApplication.DefaultFormat, 0).Split(';');
             if (dbs.Length > 1)
             {
                 if (SingletonHolder130.AreEqual(dbs[0], strDBName, StringComparison.OrdinalIgnoreCase) ||
@@ -179,7 +179,7 @@ namespace Launcher
 
         internal static void ApplyConnectionSettings(string server, string userId, string password, DetailModel userData)
         {
-            var strPW = DataCipher.Process(password, StartupApplication.DefaultFormat, 1);
+            var strPW = DataCipher.EncryptString(password, StartupApplication.DefaultFormat, 1);
             foreach (DataRow row in InstanceHolder112.GetRows(userData.Table))
                 if (SingletonHolder130.AreEqual(InstanceHolder1012.ToText(ItemAccessor.GetItem(row, StringResources.Get(4510))), server, StringComparison.OrdinalIgnoreCase) &&
                     SingletonHolder130.AreEqual(InstanceHolder1012.ToText(ItemAccessor.GetItem(row, StringResources.Get(4531))), userId, StringComparison.OrdinalIgnoreCase)) RowValueSetter.SetItem(row, StringResources.Get(4544), strPW);

@@ -72,7 +72,7 @@ namespace Launcher
         {
             if (dvcsBox.RowResult == null)
             {
-                MessageBoxResult Result = Msg.Show(152, StringResources.GetString(22658), StringResources.GetString(22735), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBoxResult Result = Sm.SmMessageBox.Show(152, StringResources.GetString(22658), StringResources.GetString(22735), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace Launcher
                 if (!string.IsNullOrEmpty(dmdHo) && dmdHo != dvcsBox.Text.Trim())
                 {
                     // error
-                    MessageBoxResult Result = Msg.Show(4421, StringResources.GetString(20324), StringResources.GetString(19244), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    MessageBoxResult Result = Sm.SmMessageBox.Show(4421, StringResources.GetString(20324), StringResources.GetString(19244), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
                 }
             }

@@ -83,7 +83,7 @@ namespace Launcher
         {
             try
             {
-                string conStr = StartupBase.SysObj.ConStr;
+                string conStr = StartupBase.SysObj.M_ConnectString;
 
                 if (!conStr.ToUpper().Equals("DATA SOURCE"))
                 {
@@ -103,7 +103,7 @@ namespace Launcher
             }
             catch (Exception e)
             {
-                Sm.Error.Logger.Error(e.Message);
+                SmErrorLib.ErrorLog.AddMsg(e.Message, "Error");
             }
 
             try

@@ -41,7 +41,7 @@ namespace Launcher
                     Context.txtDisplayBox.ToolTip = StringResources.Get(9288);
                 }
 
-                DataTable dtSystemMessage = JalroTra.StartupBase.SysObj.SystemMessage;
+                DataTable dtSystemMessage = JalroTra.StartupBase.SysObj.GetRegInfo();
                 // The Count check guards the fixed row index. If the row is missing, ConfigEntries
                 // is left unchanged.
                 if (dtSystemMessage != null && dtSystemMessage.Rows.Count > 16)
@@ -85,7 +85,7 @@ namespace Launcher
             catch (Exception ex)
             {
                 // Any exception skips all remaining load steps.
-                EventManager.ExceptionHandle(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
             }
         }
 
@@ -124,14 +124,14 @@ namespace Launcher
                 }
                 else
                 {
-                    SmMessageBox.showMessageBox(532, string.Format(StringResources.Get(9565), Environment.NewLine, dr[StringResources.Get(1861)], dr[StringResources.Get(9546)]), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                    SmMessageBox.Show(532, string.Format(StringResources.Get(9565), Environment.NewLine, dr[StringResources.Get(1861)], dr[StringResources.Get(9546)]), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 }
             }
 
             // Database and settings are reloaded only after every tool has exited, so changes the
             // tools made are picked up.
-            JalroTra.StartupBase.SysObj.ReloadDatabase();
-            JalroTra.StartupBase.SysObj.ReloadSettings();
+            JalroTra.StartupBase.SysObj.UpdateInfo2();
+            JalroTra.StartupBase.SysObj.ReloadSystemInfo();
 
             this.Left = dblLeft;
         }

@@ -213,7 +213,7 @@ namespace Launcher
             // The launch is logged (title, program) as every other program start is; 663's copy of
             // this method logs the same pair before the same check.
             JalroTra.StartupBase.SysObj.WriteLog(JalroTra.StartupBase.t("com_Section"), JalroTra.StartupBase.t("com_LaunchExe"));
-            DataTable settings = JalroTra.StartupBase.SysObj.SettingTable;
+            DataTable settings = JalroTra.StartupBase.SysObj.GetRegInfo();
             if (settings != null && settings.Rows[12][1].ToString().ToLower() == JalroTra.StartupBase.t("com_Yes"))
             {
                 // The path is joined by plain concatenation, so the start-up path must already end

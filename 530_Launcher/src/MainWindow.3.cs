@@ -23,7 +23,7 @@ namespace Launcher {
                 if (modulesTable != null)
                     return modulesTable;
 
-                var objPh = Procedure.ExecuteDataSet(new SqlCommand(StringResources.GetString(10843)));
+                var objPh = JalroTra.StartupBase.SysObj.ExcuteReader(new SqlCommand(StringResources.GetString(10843)));
                 if (objPh.Tables.Count == 0)
                     return null;
 
@@ -40,7 +40,7 @@ namespace Launcher {
                 var cmd = new SqlCommand(StringResources.GetString(10884));
                 cmd.Parameters.Add(StringResources.GetString(10603), SqlDbType.VarChar).Value = processName;
                 cmd.Parameters.Add(StringResources.GetString(10614), SqlDbType.NVarChar).Value = message;
-                Procedure.ExecuteNonQuery(cmd);
+                JalroTra.StartupBase.SysObj.ExcuteNonQuery(cmd);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }
@@ -88,7 +88,7 @@ namespace Launcher {
                 case Key.D2:
                     // Ctrl+2 toggles SQL recording; Ctrl+3 copies the SQL log as Unicode text.
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
-                        JalroTra.StartupBase.SysObj.RecordSql = !JalroTra.StartupBase.SysObj.RecordSql;
+                        JalroTra.StartupBase.SysObj.isEnableSqlLog = !JalroTra.StartupBase.SysObj.isEnableSqlLog;
                     break;
                 case Key.D3:
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
@@ -110,10 +110,9 @@ namespace Launcher {
                 case Key.F2:
                     break;
                 case Key.F3:
-                    // Plain F3 logs the entry and starts the login program. Ctrl+F3 first reloads
-                    // the session's units, commands and rights (UpdateInfo, as 646's Ctrl+F3 does),
-                    // then launches the login skip. Any other modifier launches the login skip
-                    // without reloading.
+                    // Plain F3 logs the entry and starts the login program. Ctrl+F3 exits the
+                    // system first, then launches the login skip. Any other modifier launches the
+                    // login skip without exiting.
                     if (Keyboard.Modifiers == ModifierKeys.None)
                     {
                         JalroTra.StartupBase.SysObj.WriteLog("Login", "Sm.Windows.Login.exe");
@@ -122,7 +121,7 @@ namespace Launcher {
                     else
                     {
                         if (Keyboard.Modifiers == ModifierKeys.Control)
-                            JalroTra.StartupBase.SysObj.UpdateInfo();
+                            JalroTra.StartupBase.SysObj.ExitSystem();
                         C3Launch.Current.LauncLoginSkip("SmLogin.exe", JalroTra.StartupBase.M_LAN);
                     }
                     break;
@@ -132,7 +131,7 @@ namespace Launcher {
                     if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
                     {
                         var DebugFile = StringResources.GetString(11138);
-                        Procedure.Execute(DebugFile);
+                        System.Diagnostics.Process.Start(DebugFile);
                         AppDomain.CurrentDomain.SetData(StringResources.GetString(6190), StringResources.GetString(1368));
                     }
                     break;

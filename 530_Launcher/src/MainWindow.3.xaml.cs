@@ -32,7 +32,7 @@ namespace Launcher
                                 // The selection is read before the menu and command list are
                                 // reloaded, because repopulating the list drops it.
                                 int selectedIndex = mainWindow.CommandList.SelectedIndex;
-                                StartupBase.SysObj.LoadMenu(StartupBase.M_LAN);
+                                StartupBase.SysObj.UpdateCommand(StartupBase.M_LAN);
                                 mainWindow.LoadCommands();
 
                                 // The reloaded list may be shorter, so the old index is restored

@@ -43,7 +43,7 @@ namespace Launcher
             }
 
             int limit = 3;
-            DataTable menuTable = JalroTra.StartupBase.SysObj.MENU_DATA_TABLE;
+            DataTable menuTable = JalroTra.StartupBase.SysObj.GetRegInfo();
             // Row 14 is read only when at least 15 rows exist. A failed TryParse sets limit to 0,
             // not 3.
             if (menuTable != null && menuTable.Rows.Count > 14)

@@ -69,7 +69,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                ExceptionUtility.NotifyException(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
             }          
         }
 
@@ -99,7 +99,7 @@ namespace Launcher
 
             if (bHasInstance == true)
             {
-                ComUtil.ShowMSBox(150, StringResources.GetString(12102), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Sm.SmMessageBox.Show(150, StringResources.GetString(12102), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
 
@@ -111,11 +111,11 @@ namespace Launcher
             // null) keeps the current division.
             if (blnResult == true)
             {
-                StartupBase.SysObj.ChangeDvcs(
+                StartupBase.SysObj.ChangeDmdvcs(
                     dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3400)].ToString(),
                     dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3415)].ToString(),
                     dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3432)].ToString());
-                SmAction.WriteErrorLog(StartupBase.SysObj, StringResources.GetString(3451), StartupBase.SysObj.M_ma_dvcs);
+                StartupBase.SysObj.WriteLog(StringResources.GetString(3451), StartupBase.SysObj.UnitCode);
 
                 dvcsLink.Inlines.Clear();
                 dvcsLink.Inlines.Add(dvcsFrm.dvcsBox.Text.Trim());
@@ -124,10 +124,10 @@ namespace Launcher
 
                 // Permissions are loaded for the user in the first UserInfo row and the newly
                 // chosen division. The same selected key is also written to the config above.
-                SqlCommand com = SmAction.CreateCommand(StringResources.GetString(12234));
+                SqlCommand com = new SqlCommand(StringResources.GetString(12234));
                 com.Parameters.Add(StringResources.GetString(4802), SqlDbType.Int).Value = StartupBase.SysObj.UserInfo.Rows[0][StringResources.GetString(1695)];
                 com.Parameters.Add(StringResources.GetString(4819), SqlDbType.VarChar).Value = dvcsFrm.dvcsBox.RowResult[StringResources.GetString(3400)].ToString();
-                DataTable dtPer = SmAction.SqlCmdText(com).Tables[0];
+                DataTable dtPer = StartupBase.SysObj.ExcuteReader(com).Tables[0];
                 DataRow[] rows = dtPer.Select(StringResources.GetString(12303));
 
                 foreach (DataRow dr in rows)

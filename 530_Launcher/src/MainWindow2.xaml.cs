@@ -37,7 +37,7 @@ namespace Launcher
             {
                 return;
             }
-            StartupBase.SysObj.StartProcess(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, argLabelName, argLabelVer);
+            StartupBase.SysObj.ShowSplash(argLabelName, argLabelVer);
         }
 
         private void RefreshView()
@@ -259,7 +259,7 @@ namespace Launcher
             try
             {
                 ClearSysObjIfUnmatched();
-                string[] paths = StartupBase.SysObj.GetPathList();
+                string[] paths = StartupBase.SysObj.GetId();
                 string[] normalized = paths.Select(NormalizePath).ToArray();
                 foreach (string path in normalized)
                 {

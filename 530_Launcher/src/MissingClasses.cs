@@ -327,67 +327,12 @@ namespace Launcher
         }
     }
 
-    /// <summary>Queries on the shell's SysObject.</summary>
-    internal static class ClassLib
-    {
-        public static class ClassLocal
-        {
-            public static DataSet SQLExecuteDataset(System.Data.SqlClient.SqlCommand command)
-            {
-                return JalroTra.StartupBase.SysObj.ExcuteReader(command);
-            }
-        }
-    }
-
-    internal static class Procedure
-    {
-        public static DataSet ExecuteDataSet(System.Data.SqlClient.SqlCommand command)
-        {
-            return JalroTra.StartupBase.SysObj.ExcuteReader(command);
-        }
-
-        public static int ExecuteNonQuery(System.Data.SqlClient.SqlCommand command)
-        {
-            return JalroTra.StartupBase.SysObj.ExcuteNonQuery(command);
-        }
-
-        /// <summary>Opens the file with its program.</summary>
-        public static void Execute(string file)
-        {
-            System.Diagnostics.Process.Start(file);
-        }
-    }
-
-    internal static class SmAction
-    {
-        /// <summary>Writes an entry to the shell's log.</summary>
-        public static void WriteErrorLog(SysLib.SysObject sysObj, string title, string text)
-        {
-            sysObj.WriteLog(title, text);
-        }
-
-        public static System.Data.SqlClient.SqlCommand CreateCommand(string text)
-        {
-            return new System.Data.SqlClient.SqlCommand(text);
-        }
-
-        public static DataSet SqlCmdText(System.Data.SqlClient.SqlCommand command)
-        {
-            return JalroTra.StartupBase.SysObj.ExcuteReader(command);
-        }
-    }
-
     internal static class SmDataConnect
     {
         /// <summary>A call of the stored procedure.</summary>
         public static System.Data.SqlClient.SqlCommand GetSqlCommand(string procedure)
         {
             return new System.Data.SqlClient.SqlCommand(procedure) { CommandType = CommandType.StoredProcedure };
-        }
-
-        public static DataSet mDsGetDataSet(System.Data.SqlClient.SqlCommand command)
-        {
-            return JalroTra.StartupBase.SysObj.ExcuteReader(command);
         }
     }
 
@@ -405,70 +350,10 @@ namespace Launcher
         }
     }
 
-    /// <summary>Error reporting of the shell: logged and shown (SmErrorLib).</summary>
-    internal static class ErrorCatch
-    {
-        public static void Show(Exception ex)
-        {
-            SmErrorLib.ErrorLog.CatchMessage(ex);
-        }
-
-        public static void Show(string message)
-        {
-            SmErrorLib.ErrorLog.AddMsg(message, "Error");
-            MessageBox.Show(message);
-        }
-    }
-
-    internal static class EventManager
-    {
-        public static void ExceptionHandle(Exception ex)
-        {
-            SmErrorLib.ErrorLog.CatchMessage(ex);
-        }
-    }
-
-    internal static class ExceptionUtility
-    {
-        public static void NotifyException(Exception ex)
-        {
-            SmErrorLib.ErrorLog.CatchMessage(ex);
-        }
-    }
-
-    internal static class SmLog
-    {
-        public static void Log(Exception ex)
-        {
-            SmErrorLib.ErrorLog.Write(ex);
-        }
-    }
-
-    internal static class Log
-    {
-        public static void DaltatixLogError(Exception ex)
-        {
-            SmErrorLib.ErrorLog.Write(ex);
-        }
-    }
-
-    internal static class Msg
-    {
-        public static MessageBoxResult Show(int id, string message, string caption, MessageBoxButton button, MessageBoxImage icon)
-        {
-            return Sm.SmMessageBox.Show(id, message, caption, button, icon);
-        }
-    }
-
     internal static class ComUtil
     {
         /// <summary>The rights of the user in the chosen unit, by right number.</summary>
         public static readonly Dictionary<int, object> Permissions = new Dictionary<int, object>();
-
-        public static MessageBoxResult ShowMSBox(int id, string message, MessageBoxButton button, MessageBoxImage icon)
-        {
-            return Sm.SmMessageBox.Show(id, message, button, icon);
-        }
     }
 
     /// <summary>Starts the login program, skipping its own start screen.</summary>
@@ -532,10 +417,15 @@ namespace Launcher
 
     public partial class StartupApplication
     {
-        /// <summary>The query that reads the system settings of one step; its text is not in the source.</summary>
+        /// <summary>
+        /// The procedure that reads the system settings of a step: code 80 the settings (it takes the
+        /// caller's parameters), 85 the parameters. The other copy of this program names the same two
+        /// for its step (663_App App.2.xaml.cs: LoadSystemData, "sys_version_select" and
+        /// "sys_version_bno_select" followed by the step).
+        /// </summary>
         private static string CmdOthSys(string sysComCode, string step)
         {
-            throw new NotSupportedException("the query of the system settings (CmdOthSys) is not part of the source");
+            return (sysComCode == "80" ? "sys_version_select" : "sys_version_bno_select") + step;
         }
     }
 

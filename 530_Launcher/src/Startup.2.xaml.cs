@@ -95,13 +95,13 @@ namespace Launcher
                 // rooted "\bin\a.dll" unchanged and ignore the folder.
                 string localPath = Path.Combine(folder, relativePath.TrimStart(new char[] { '\\' }));
 
-                if (!StartupBase.SysObj.CheckFileVersion(localPath, row[FileNameColumn].ToString(), row[FileIdColumn].ToString()))
+                if (!StartupBase.SysObj.IsLatestVersion(row[FilePathColumn].ToString(), row[FileNameColumn].ToString()))
                 {
                     try
                     {
                         SqlCommand command = new SqlCommand(FileDataQuery);
                         command.Parameters.AddWithValue("@FileId", row[FileIdColumn].ToString());
-                        object data = command.ExecuteScalar();
+                        object data = StartupBase.SysObj.ExcuteScalar(command);
                         if (data == null || data == DBNull.Value)
                         {
                             MessageBox.Show(FileNotFoundMessage + row[FileNameColumn].ToString());

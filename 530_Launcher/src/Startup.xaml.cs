@@ -119,7 +119,7 @@ namespace Launcher
             }
             catch (Exception CloseE)
             {
-                ErrorCatch.Show(CloseE);
+                ErrorLog.CatchMessage(CloseE);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Launcher
             }
             catch (Exception CloseE)
             {
-                ErrorCatch.Show(CloseE.Message);
+                ErrorLog.CatchMessage(CloseE);
             }
         }
 

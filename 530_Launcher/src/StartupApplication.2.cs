@@ -39,7 +39,7 @@ namespace Launcher
             SessionTable = JalroTra.StartupBase.SysObj.DmfileInfo.Clone();
             SessionTable.Columns.Add(StringResources.GetString(3575), typeof(byte[]));
 
-            JalroTra.StartupBase.SysObj.SetValue(StringResources.GetString(2142), StringResources.GetString(3600));
+            JalroTra.StartupBase.SysObj.SetSysvar(StringResources.GetString(2142), StringResources.GetString(3600));
 
             #region Unzip 쓰레드
 
@@ -84,7 +84,7 @@ namespace Launcher
                     // program throws below.
                     Result = true;
 
-                    JalroTra.StartupBase.SysObj.SetValue(StringResources.GetString(2142), StringResources.GetString(3756));
+                    JalroTra.StartupBase.SysObj.SetSysvar(StringResources.GetString(2142), StringResources.GetString(3756));
 
                     // Now.Ticks gives each launch its own temp file name.
                     filePath = string.Format(StringResources.GetString(3797), Path.GetTempPath(), DateTime.Now.Ticks);

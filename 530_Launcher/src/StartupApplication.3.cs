@@ -25,11 +25,11 @@ namespace Launcher
                     Sm.CurVar.SysObj = StartupBase.SysObj;
                     StartupBase.SysObj.SysConn = new SqlConnection(ConnectionString);
                     StartupBase.SysObj.DEFAULT_CONNECTION_STRING = ConnectionString;
-                    StartupBase.SysObj.SetConnState(Sm.StateTools.mStr(ConfigValue));
+                    StartupBase.SysObj.nQConnection = uint.Parse(Sm.StateTools.mStr(ConfigValue));
 
                     // Every slot up to QConnectionCount gets its own connection, all built on the
                     // same connection string.
-                    for (int i = 0; i < StartupBase.SysObj.QConnectionCount; i++)
+                    for (int i = 0; i < StartupBase.SysObj.nQConnection; i++)
                     {
                         StartupBase.SysObj.QConnection[i] = new SqlConnection(ConnectionString);
                     }
@@ -45,8 +45,8 @@ namespace Launcher
                 cmdsys.Parameters.Add("AppConnectionString", SqlDbType.VarChar).Value = SplashView.DatabaseList.SelectedValue;
 
                 SqlCommand cmd = Sm.StateTools.CommandSql(CmdOthSys("85", Step.ToString().Trim()));
-                DataTable dtS = Sm.StateTools.mDataSet(cmdsys).Tables[0];
-                DataTable dtC = Sm.StateTools.mDataSet(cmd).Tables[0];
+                DataTable dtS = StartupBase.SysObj.ExcuteReader(cmdsys).Tables[0];
+                DataTable dtC = StartupBase.SysObj.ExcuteReader(cmd).Tables[0];
 
                 DataRow[] drVal = dtS.Select(Def.SelectExpression("SysComCode", "13"));
                 // An empty ParVal throws here and ends the whole initialisation through the outer
@@ -134,12 +134,12 @@ namespace Launcher
                                 ? DateTime.MinValue
                                 : DateTime.Parse(dw["ParVal"].ToString(), StartupBase.SysObj.SysCultureInfo);
                             // Date rows store no description text.
-                            StartupBase.SysObj.SetParameter(ParCode, (object)dVal);
+                            StartupBase.SysObj.SetSysvar(ParCode, (object)dVal);
                         }
                         else
                         {
-                            StartupBase.SysObj.SetParameter(ParCode, dw["ParVal"]);
-                            StartupBase.SysObj.SetParameterText(ParCode, dw["ParDesc"]);
+                            StartupBase.SysObj.SetSysvar(ParCode, dw["ParVal"]);
+                            StartupBase.SysObj.SetSysvar2(ParCode, dw["ParDesc"]);
                         }
                     }
                     catch (Exception)
@@ -150,14 +150,14 @@ namespace Launcher
                 // Any step other than 2 writes a marker config entry instead of the counts.
                 if (Step == 2)
                 {
-                    StartupBase.SysObj.SetSessionValue("OthSysTotal", (object)iOthSysTotal);
-                    StartupBase.SysObj.SetSessionValue("OthSysCount", (object)iOthSysCount);
-                    StartupBase.SysObj.SetSessionValue("QADistinctSysCodeCount", (object)iQADistinctSysCodeCount);
-                    StartupBase.SysObj.SetSessionValue("QASysCodeCount", (object)iQASysCodeCount);
-                    StartupBase.SysObj.SetDefaultValue("OthSysTotal", (object)iOthSysTotal);
-                    StartupBase.SysObj.SetDefaultValue("OthSysCount", (object)iOthSysCount);
-                    StartupBase.SysObj.SetDefaultValue("QADistinctSysCodeCount", (object)iQADistinctSysCodeCount);
-                    StartupBase.SysObj.SetDefaultValue("QASysCodeCount", (object)iQASysCodeCount);
+                    StartupBase.SysObj.SetSysvar("OthSysTotal", (object)iOthSysTotal);
+                    StartupBase.SysObj.SetSysvar("OthSysCount", (object)iOthSysCount);
+                    StartupBase.SysObj.SetSysvar("QADistinctSysCodeCount", (object)iQADistinctSysCodeCount);
+                    StartupBase.SysObj.SetSysvar("QASysCodeCount", (object)iQASysCodeCount);
+                    StartupBase.SysObj.SetSysvar2("OthSysTotal", (object)iOthSysTotal);
+                    StartupBase.SysObj.SetSysvar2("OthSysCount", (object)iOthSysCount);
+                    StartupBase.SysObj.SetSysvar2("QADistinctSysCodeCount", (object)iQADistinctSysCodeCount);
+                    StartupBase.SysObj.SetSysvar2("QASysCodeCount", (object)iQASysCodeCount);
                 }
                 else
                 {
@@ -230,11 +230,11 @@ namespace Launcher
                     return SupportEmail == "Y";
 
                 SqlCommand cmd = Sm.StateTools.CommandSql("Select DB_NAME();");
-                DataTable dt = Sm.StateTools.mDataSet(cmd).Tables[0];
+                DataTable dt = StartupBase.SysObj.ExcuteReader(cmd).Tables[0];
 
                 if (dt.Rows.Count > 0)
                 {
-                    SupportEmail = dt.Rows[0]["ParVal"].ToString().Trim();
+                    SupportEmail = dt.Rows[0][0].ToString().Trim();
                 }
                 // An empty result is stored as "Y", so later calls skip the query.
                 if (SupportEmail == "")

@@ -210,6 +210,7 @@ namespace Launcher {
                 RegisterRemotingChannel();
 
                 JalroTra.StartupBase.SysObj.UserInfo = ConfigTable2;
+                JalroTra.StartupBase.SysObj.UpdateDmFile();
                 SharedInstanceHolder69.Call(JalroTra.StartupBase.SysObj, StringResources.Get(1541), StringResources.Get(1570));
 
                 // The activation switch is only honoured after a successful login and after the

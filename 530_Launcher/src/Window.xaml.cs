@@ -51,7 +51,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                Sm.StartUp.StartupProject.callErrMsg(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Launcher
 
         public Menu BuildMenu()
         {
-            DataTable _dt = StartupBase.SysObj.GetRegInfo();
+            DataTable _dt = StartupBase.SysObj.CommandInfo;
 
             Title = StartupBase.M_LAN == DB.KOR ?
                 StartupApplication.ClientName
@@ -165,7 +165,7 @@ namespace Launcher
             }
             catch (Exception ex)
             {
-                Sm.StartUp.StartupProject.callErrMsg(ex);
+                SmErrorLib.ErrorLog.CatchMessage(ex);
             }
 
             return fileMenu;
@@ -180,7 +180,7 @@ namespace Launcher
                 command.Parameters.Add("@UserID", System.Data.SqlDbType.VarChar).Value = Convert.ToString(StartupBase.SysObj.UserInfo.Rows[0][StringResources.GetString(10002)]);
                 command.Parameters.Add("@Lan", SqlDbType.VarChar).Value = StartupBase.M_LAN;
 
-                System.Data.DataSet dsResult = StartupBase.SysObj.CurDBQuery(command);
+                System.Data.DataSet dsResult = StartupBase.SysObj.ExcuteReader(command);
 
                 DataTable dtResult = dsResult.Tables[0];
                 DataRow[] rows = dtResult.Rows.Cast<DataRow>().ToArray();

@@ -195,7 +195,7 @@ namespace Launcher
             // A false or null dialog result leaves every row unchanged.
             if (fChangePass.ShowDialog() != true) return;
 
-            string _PasswordNew = DataCipher.Encrypt(fChangePass.NewPassBox.Text, StartupApplication.DefaultFormat, 1);
+            string _PasswordNew = DataCipher.EncryptString(fChangePass.NewPassBox.Text, StartupApplication.DefaultFormat, 1);
 
             // Every row with the same unit and login gets the new password; nothing is saved here.
             foreach (DataRowView MyRowView in MyRow.DataView)

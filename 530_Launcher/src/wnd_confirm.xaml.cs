@@ -48,8 +48,8 @@ namespace Launcher {
         private void ConfirmGridView_OnOk(object sender, System.Windows.RoutedEventArgs e) {
             string fname = DataCipher.toString(PathTextBox.Text);
             string connmsg = "";
-            byte[] w_loadfile = DataCipher.ConvertStringToBytes(PathTextBox.Text);
-            string w_loadstr = DataCipher.toString(w_loadfile);
+            byte[] w_loadfile = File.ReadAllBytes(PathTextBox.Text);
+            string w_loadstr = DataCipher.ComputeHash(w_loadfile);
             DataTable w_confirmdata;
             int err;
             try {
@@ -85,7 +85,7 @@ namespace Launcher {
                     } else {
                         inSqlcmd.CommandText = "SET NOCOUNT ON; select GETDATE()";
                     }
-                    DataTable w_sqldt_G000_2 = DataBaseOperator.GetDataSet(inSqlcmd).Tables[0];
+                    DataTable w_sqldt_G000_2 = StartupBase.SysObj.ExcuteReader(inSqlcmd).Tables[0];
                     DateTime dt_loaddate = (DateTime)w_sqldt_G000_2.Rows[0][""];
                     double dbsttime = dt_loaddate.Hour * 3600 + dt_loaddate.Minute * 60 + dt_loaddate.Second;
 
@@ -200,17 +200,17 @@ namespace Launcher {
             byte[] w_loaddata = null;
             if (StartupBase.SysObj.RegInfo == null) StartupBase.SysObj.RegInfo = DBFunc.GetSysSetting();
             DataBaseOperator.DebugTableData(StartupBase.SysObj.RegInfo);
-            w_loaddata = DataCipher.DecryptFile(loaddata, DataCipher.Bytes(CipherKey), CipherIndex, 1);
-            StartupBase.SysObj.RegInfo = DataCipher.BinaryToDataTable(DataCipher.Decompress(w_loaddata));
-            DataTable dtx = SqlFunc.GetAllData(StartupBase.SysObj);
+            w_loaddata = DataCipher.Decrypt(loaddata, DataCipher.Bytes(CipherKey), CipherIndex, 1);
+            StartupBase.SysObj.RegInfo = DataCipher.ToDataTable(DataCipher.Unpack(w_loaddata));
+            DataTable dtx = StartupBase.SysObj.GetRegInfo();
         }
 
         internal static DataTable LoadRegistration(byte[] loaddata) {
             byte[] w_loaddata = null;
             DataTable old = StartupBase.SysObj.RegInfo;
-            w_loaddata = DataCipher.DecryptFile(loaddata, DataCipher.Bytes(CipherKey), CipherIndex, 1);
-            StartupBase.SysObj.RegInfo = DataCipher.BinaryToDataTable(DataCipher.Decompress(w_loaddata));
-            DataTable newdata = SqlFunc.GetAllData(StartupBase.SysObj);
+            w_loaddata = DataCipher.Decrypt(loaddata, DataCipher.Bytes(CipherKey), CipherIndex, 1);
+            StartupBase.SysObj.RegInfo = DataCipher.ToDataTable(DataCipher.Unpack(w_loaddata));
+            DataTable newdata = StartupBase.SysObj.GetRegInfo();
             StartupBase.SysObj.RegInfo = old;
             return newdata;
         }

@@ -16,30 +16,12 @@ namespace Sm
         public static SysObject SysObj;
     }
 
-    /// <summary>Shows an exception that broke a dialog: it is logged and shown.</summary>
-    public static class SmExceptionUtils
-    {
-        public static void HandleShowDialogException(Exception ex)
-        {
-            ErrorLog.CatchMessage(ex);
-        }
-    }
-
     public static class DBFunc
     {
         /// <summary>A new, empty table for the registration rows.</summary>
         public static DataTable GetSysSetting()
         {
             return new DataTable("RegInfo");
-        }
-    }
-
-    public static class SqlFunc
-    {
-        /// <summary>The registration rows the SysObject holds, read through its tamper check (null when they fail it).</summary>
-        public static DataTable GetAllData(SysObject sysObj)
-        {
-            return sysObj.GetRegInfo();
         }
     }
 
@@ -71,11 +53,6 @@ namespace Sm
             return false;
         }
 
-        public static DataSet GetDataSet(SqlCommand command)
-        {
-            return CurVar.SysObj.ExcuteReader(command);
-        }
-
         /// <summary>Writes the table's rows to the debug output.</summary>
         public static void DebugTableData(DataTable table)
         {
@@ -87,20 +64,18 @@ namespace Sm
 
     public static class StateTools
     {
+        /// <summary>A command of the text; a text that is a single name runs as that stored procedure, so its parameters reach it.</summary>
         public static SqlCommand CommandSql(string text)
         {
-            return new SqlCommand(text);
+            SqlCommand command = new SqlCommand(text);
+            if (text.Trim().Length > 0 && text.Trim().IndexOfAny(new char[] { ' ', '\t', '\r', '\n', ';' }) < 0) command.CommandType = CommandType.StoredProcedure;
+            return command;
         }
 
         /// <summary>The text trimmed, "" for null.</summary>
         public static string mStr(string text)
         {
             return (text ?? "").Trim();
-        }
-
-        public static DataSet mDataSet(SqlCommand command)
-        {
-            return CurVar.SysObj.ExcuteReader(command);
         }
     }
 
@@ -127,31 +102,14 @@ namespace Sm
         {
             return MessageBox.Show(message, caption, button, icon);
         }
-
-        public static MessageBoxResult showMessageBox(int visibleTime, string message, MessageBoxButton button, MessageBoxImage icon)
-        {
-            return Show(visibleTime, message, "", button, icon);
-        }
     }
 
-    /// <summary>The activation messages.</summary>
+    /// <summary>The activation messages: the texts the program's activation window shows (646_xStartup FrmActive.xaml.cs:50,61,95).</summary>
     public static class SMMsg
     {
-        public const string MSG0030 = "Invalid license key!";
-        public const string MSG0040 = "The licence period of your company has expired. To activate it, please send the activation file to the supplier.";
-        public const string MSG0050 = "Your company has been activated and can use the software.";
-    }
-}
-
-namespace Sm.Net
-{
-    public static class SmClient
-    {
-        /// <summary>Runs the query on the shell's SysObject.</summary>
-        public static DataSet WebGet_SqlExec(SqlCommand command)
-        {
-            return Sm.CurVar.SysObj.ExcuteReader(command);
-        }
+        public const string MSG0030 = "Invalid license key!!!";
+        public const string MSG0040 = "Dorsarel ty cua quy khach da het thoi han su dung phan mem. De kich hoat cua ban hop le, vui long inh va gui file kich hoat cho dorsarel ty Fast. Neu tiep tuc su dung phan mem, toan su quyen loi cua ban se bi thu hoi";
+        public const string MSG0050 = "Dorsarel ty cua quy khach da duoc kich hoat va co the su dung phan mem. Rat hoan hao khi duoc ban ung ho.";
     }
 }
 
@@ -163,28 +121,6 @@ namespace Sm.Driver
         public static string GetExecutablePath()
         {
             return AppDomain.CurrentDomain.BaseDirectory;
-        }
-    }
-}
-
-namespace Sm.Error
-{
-    public static class Logger
-    {
-        public static void Error(string message)
-        {
-            ErrorLog.AddMsg(message, "Error");
-        }
-    }
-}
-
-namespace Sm.StartUp
-{
-    public static class StartupProject
-    {
-        public static void callErrMsg(Exception ex)
-        {
-            ErrorLog.CatchMessage(ex);
         }
     }
 }

@@ -27,26 +27,4 @@ namespace SmErrorLib
             lock (writing) File.AppendAllText(ErrorLog.LogFile, text + Environment.NewLine);
         }
     }
-
-    /// <summary>
-    /// Logs and shows an error caused by the user's data.
-    /// </summary>
-    public static class ErrorLib
-    {
-        public static void ReportUserError(Exception ex)
-        {
-            ErrorLog.CatchMessage(ex);
-        }
-    }
-
-    /// <summary>
-    /// Logs and shows an exception, as the shell calls it.
-    /// </summary>
-    public static class SmSys
-    {
-        public static void ShowMessage(Exception ex)
-        {
-            ErrorLog.CatchMessage(ex);
-        }
-    }
 }

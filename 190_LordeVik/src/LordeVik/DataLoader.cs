@@ -1,5 +1,4 @@
 using Sm;
-using Sm.SmMisc.Error;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -113,7 +112,7 @@ namespace LordeVik
 
             catch (SqlException e)
             {
-                ErrorHandler.SqlError(e);
+                SmErrorLib.ErrorLog.CatchMessage(e);
             }
 
             // If a SqlException was caught, dt is still the empty table made above, so a failed
