@@ -1,8 +1,8 @@
 // The SysObject members that the modules and shells call but that no piece of SysObject defined, and
 // the private helpers the other pieces call. Written from their callers; each works on the object's own
-// options, variables, tables and connection pool, as the members beside it do. Several shell names
-// (530_Launcher, 663_App, 646_xStartup are decompiled copies with renamed members) are other names of a
-// member that exists; those forward to it.
+// options, variables, tables and connection pool, as the members beside it do. The shells' other names
+// of an existing member (530_Launcher, 663_App and 646_xStartup are decompiled copies with renamed
+// members) are not repeated here: their callers call the existing member.
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -39,45 +39,11 @@ namespace SysLib
         }
 
         /// <summary>
-        /// Adding to Options stores the option as AddOption does (name lowercased, so GetOption finds
-        /// it in any case); a name already stored throws.
-        /// </summary>
-        public ValueList Options
-        {
-            get { return new ValueList(AddOption); }
-        }
-
-        public ValueList Sysvars
-        {
-            get { return new ValueList(AddSysvar); }
-        }
-
-        public ValueList Sysvars2
-        {
-            get { return new ValueList(AddSysvar2); }
-        }
-
-        /// <summary>
         /// Option["name"].Str is the option's text.
         /// </summary>
         public OptionIndex Option
         {
             get { return new OptionIndex(this); }
-        }
-
-        public sealed class ValueList : MarshalByRefObject
-        {
-            readonly Action<string, object> add;
-
-            internal ValueList(Action<string, object> add)
-            {
-                this.add = add;
-            }
-
-            public void Add(string name, object value)
-            {
-                add(name, value);
-            }
         }
 
         public sealed class OptionIndex : MarshalByRefObject
@@ -118,11 +84,6 @@ namespace SysLib
                 get { return value.Str(); }
             }
         }
-
-        /// <summary>
-        /// A value the shell sets for the modules (the upload key).
-        /// </summary>
-        public string M_enc_upload { get; set; }
 
         /// <summary>
         /// 2 when another copy of the shell was already running, else 0; set by the shell.
@@ -166,14 +127,6 @@ namespace SysLib
         public DataSet ExecuteSqlProcedure(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, true); }
         public int ExecSqlCommand(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
         public int ExecuteCommandSql(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
-
-        /// <summary>
-        /// Logs the SQL error and shows it.
-        /// </summary>
-        public static void ErrorReportSqlExeption(SqlException e)
-        {
-            ErrorLog.CatchMessage(e);
-        }
 
         /// <summary>
         /// Runs the command on a free pooled connection and returns its results; the slot is freed
@@ -240,15 +193,6 @@ namespace SysLib
         #endregion
 
         #region User, commands and files
-
-        /// <summary>
-        /// The signed-in user's id (UserInfo's user_id), or null before a user is loaded.
-        /// </summary>
-        public string GetUserId()
-        {
-            if (UserInfo == null || UserInfo.Rows.Count == 0) return null;
-            return UserInfo.Rows[0]["user_id"].ToString().Trim();
-        }
 
         /// <summary>
         /// Shows the splash of a program over the main window for two seconds: its label and the

@@ -42,8 +42,8 @@ namespace LordeVik
 
 			DataTable dt = new DataTable();
 			try{ dt = SysObj.SelectDelegate(SqlCmd).Tables[0]; }
-			catch	(SqlException ex)	{			ExpProvider.DbException(ex); }
-			catch	(Exception			ex)	{			ExceptionProvider.DbException(ex); }
+			catch	(SqlException ex)	{			SmErrorLib.ErrorLog.CatchMessage(ex); }
+			catch	(Exception			ex)	{			SmErrorLib.ErrorLog.CatchMessage(ex); }
 
 			return dt;
 		}
@@ -62,8 +62,8 @@ namespace LordeVik
 			
 			DataTable dt = new DataTable();
 			try{ dt = SysObj.SelectDelegate(CurCmd).Tables[0]; }
-			catch	(SqlException ex)	{			ExpProvider.DbException(ex); }
-			catch	(Exception			ex)	{			ExceptionProvider.DbException(ex); }
+			catch	(SqlException ex)	{			SmErrorLib.ErrorLog.CatchMessage(ex); }
+			catch	(Exception			ex)	{			SmErrorLib.ErrorLog.CatchMessage(ex); }
 
 			if (dt.Rows.Count > 0) return dt.Rows[0];
 			return null;
@@ -115,7 +115,7 @@ namespace LordeVik
 				dt = SysObj.SelectDelegate(CurCmd).Tables[0];
 				RowCount = Convert.ToDouble(dt.Rows[0][0].ToString());
 			}
-			catch	(SqlException ex)	{ExpProvider.DbException(ex);}
+			catch	(SqlException ex)	{SmErrorLib.ErrorLog.CatchMessage(ex);}
 
 			return RowCount;
 		}

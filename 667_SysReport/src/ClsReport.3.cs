@@ -11,7 +11,6 @@ using System.Threading;
 using System.Drawing;
 using DevExpress.XtraPrinting.Preview;
 using DevExpress.XtraBars;
-using App.Windows;
 
 namespace SysReport
 {
@@ -63,9 +62,9 @@ namespace SysReport
 
                         report.DataSource = dsPassIn;
                         ReportPrintTool printTool = new ReportPrintTool(report);
-                        FormRegistry.Register("PreviewForm", printTool.PreviewForm);
+                        Act.Register("PreviewForm", printTool.PreviewForm);
 
-                        FormRegistry.ActivateAll();
+                        Act.Activate();
                         (printTool.PreviewForm as Form).FormClosed += (sender, e) =>
                         {
                             var form = sender as Form;

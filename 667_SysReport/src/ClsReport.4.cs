@@ -19,7 +19,6 @@ using System.Threading;
 
 using System.Data.SqlTypes;
 using System.IO;
-using App.Windows;
 
 
 
@@ -78,8 +77,8 @@ namespace SysReport
 
 
               ReportPrintTool printTool = new ReportPrintTool(report);
-              FormRegistry.Register(Resources.Str(6994), printTool.PreviewForm);
-              FormRegistry.ActivateAll();
+              Act.Register(Resources.Str(6994), printTool.PreviewForm);
+              Act.Activate();
               // On close, detach the key handler and release the form, tool and report, then force
               // a full collection so finalizers run before the second collect.
               printTool.PreviewForm.FormClosed +=

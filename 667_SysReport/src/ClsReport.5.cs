@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
-using App.Windows;
 using DevExpress.XtraBars;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraPrinting.Drawing;
@@ -76,8 +75,8 @@ namespace SysReport
 
                 ReportPrintTool printTool = new ReportPrintTool(handlers.Report);
 
-                FormRegistry.Register("Preview Screen", printTool.PreviewForm);
-                FormRegistry.ActivateAll();
+                Act.Register("Preview Screen", printTool.PreviewForm);
+                Act.Activate();
 
                 printTool.PrintingSystem.StartPrint +=
         new PrintDocumentEventHandler(handlers.ApplyPrinterName);

@@ -534,7 +534,7 @@ namespace LordeVik
       {
         // Any exception, such as assigning "" to a non-string DataColumn, is reported here. It
         // ends the loop, leaving the cells before it already changed.
-        SmErrorLib.ErrorLog.CatchMessage(e);
+        SmErrorLib.ErrorLib.ReportUserError(e);
       }
     }
     /// <summary>
