@@ -1,11 +1,13 @@
 // The SysObject members that the modules and shells call but that no piece of SysObject defined, and
 // the private helpers the other pieces call. Written from their callers; each works on the object's own
-// options, variables, tables and connection pool, as the members beside it do. Several shell names
-// (530_Launcher, 663_App, 646_xStartup are decompiled copies with renamed members) are other names of a
-// member that exists; those forward to it.
+// options, variables, tables and connection pool, as the members beside it do. The shells' other names
+// of an existing member (530_Launcher, 663_App and 646_xStartup are decompiled copies with renamed
+// members) are not repeated here: their callers call the existing member.
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Windows;
+using System.Windows.Threading;
 using SmErrorLib;
 
 namespace SysLib
@@ -22,58 +24,18 @@ namespace SysLib
             get { return UnitCode; }
         }
 
-        public void ChangeDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
-        {
-            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
-        }
-
-        public void SetMaDvcs(string ma_dvcs, string ten_dvcs, string ten_dvcs2)
-        {
-            ChangeDmdvcs(ma_dvcs, ten_dvcs, ten_dvcs2);
-        }
-
         #endregion
 
         #region Options and system variables
 
-        // A variable's value goes to the first table (GetSysVar), its remark or default to the
-        // second (GetSysVar2); a name already set is overwritten.
-        public void SetParameter(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetSystemValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetSessionValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetValue(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetEnv(string SysName, object value) { SetSysvar(SysName, value); }
-        public void SetParameterText(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetSystemRemark(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetDefaultParameter(string SysName, object value) { SetSysvar2(SysName, value); }
-        public void SetDefaultValue(string SysName, object value) { SetSysvar2(SysName, value); }
-
         /// <summary>
-        /// Sets names[i] to values[i]; the two arrays must be the same length.
+        /// Forgets the system variables (both tables) that the shell loads per session, before it
+        /// loads them again for the chosen database (InitializeSession(2)).
         /// </summary>
-        public void SetParameters(string[] names, object[] values)
+        public void ClearSysData()
         {
-            if (names.Length != values.Length) throw new ArgumentException("names and values differ in length");
-            for (int i = 0; i < names.Length; i++) SetSysvar(names[i], values[i]);
-        }
-
-        /// <summary>
-        /// Adding to Options stores the option as AddOption does (name lowercased, so GetOption finds
-        /// it in any case); a name already stored throws.
-        /// </summary>
-        public ValueList Options
-        {
-            get { return new ValueList(AddOption); }
-        }
-
-        public ValueList Sysvars
-        {
-            get { return new ValueList(AddSysvar); }
-        }
-
-        public ValueList Sysvars2
-        {
-            get { return new ValueList(AddSysvar2); }
+            sessionFlags.Clear();
+            sessionCache.Clear();
         }
 
         /// <summary>
@@ -82,21 +44,6 @@ namespace SysLib
         public OptionIndex Option
         {
             get { return new OptionIndex(this); }
-        }
-
-        public sealed class ValueList : MarshalByRefObject
-        {
-            readonly Action<string, object> add;
-
-            internal ValueList(Action<string, object> add)
-            {
-                this.add = add;
-            }
-
-            public void Add(string name, object value)
-            {
-                add(name, value);
-            }
         }
 
         public sealed class OptionIndex : MarshalByRefObject
@@ -139,11 +86,6 @@ namespace SysLib
         }
 
         /// <summary>
-        /// A value the shell sets for the modules (the upload key).
-        /// </summary>
-        public string M_enc_upload { get; set; }
-
-        /// <summary>
         /// 2 when another copy of the shell was already running, else 0; set by the shell.
         /// </summary>
         public int RunMode { get; set; }
@@ -152,52 +94,16 @@ namespace SysLib
 
         #region Connection pool and SQL log
 
-        public string ConnectionString
-        {
-            get { return M_ConnectString; }
-        }
-
-        public string ConStr
-        {
-            get { return M_ConnectString; }
-        }
-
-        public uint QConnectionCount
-        {
-            get { return nQConnection; }
-        }
-
         /// <summary>
-        /// Sets the size of the connection pool from its configured text, e.g. "5".
+        /// Ends the session's use of the database: the shell's connection and every pooled one are
+        /// closed (the pool opens them again on the next command).
         /// </summary>
-        public void SetConnState(string count)
+        public void ExitSystem()
         {
-            nQConnection = uint.Parse(count.Trim());
-        }
-
-        public void pattern(object count)
-        {
-            nQConnection = Convert.ToUInt32(count);
-        }
-
-        public void SetConnectionCount(uint count)
-        {
-            nQConnection = count;
-        }
-
-        /// <summary>
-        /// The SQL log switch (isEnableSqlLog).
-        /// </summary>
-        public bool RecordSql
-        {
-            get { return isEnableSqlLog; }
-            set { isEnableSqlLog = value; }
-        }
-
-        public bool DevMode
-        {
-            get { return isEnableSqlLog; }
-            set { isEnableSqlLog = value; }
+            if (SysConn != null) SysConn.Close();
+            if (QConnection != null)
+                foreach (SqlConnection connection in QConnection)
+                    if (connection != null) connection.Close();
         }
 
         #endregion
@@ -213,11 +119,6 @@ namespace SysLib
             return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
         }
 
-        public int Execute_Query(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
-        public int Save(SqlCommand sqlcmd) { return ExcuteNonQuery(sqlcmd); }
-        public DataSet CurDBQuery(SqlCommand sqlcmd) { return ExcuteReader(sqlcmd); }
-        public string nSqlExecute(SqlCommand sqlcmd) { return ExcuteNonQueryErr(sqlcmd); }
-
         // These let an SqlException reach the caller, which handles it (LordeVik's ListFunc,
         // DataLoader and FrameBrowseProvider catch SqlException around them).
         public DataSet SelectDelegate(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, false); }
@@ -226,14 +127,6 @@ namespace SysLib
         public DataSet ExecuteSqlProcedure(SqlCommand sqlcmd) { return FillOrThrow(sqlcmd, true); }
         public int ExecSqlCommand(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
         public int ExecuteCommandSql(SqlCommand sqlcmd) { return NonQueryOrThrow(sqlcmd); }
-
-        /// <summary>
-        /// Logs the SQL error and shows it.
-        /// </summary>
-        public static void ErrorReportSqlExeption(SqlException e)
-        {
-            ErrorLog.CatchMessage(e);
-        }
 
         /// <summary>
         /// Runs the command on a free pooled connection and returns its results; the slot is freed
@@ -302,68 +195,25 @@ namespace SysLib
         #region User, commands and files
 
         /// <summary>
-        /// The signed-in user's id (UserInfo's user_id), or null before a user is loaded.
+        /// Shows the splash of a program over the main window for two seconds: its label and the
+        /// version that the option versionKey holds ("" when there is none).
         /// </summary>
-        public string GetUserId()
+        public void ShowSplash(string name, string versionKey)
         {
-            if (UserInfo == null || UserInfo.Rows.Count == 0) return null;
-            return UserInfo.Rows[0]["user_id"].ToString().Trim();
-        }
-
-        /// <summary>
-        /// Loads the units, commands and rights of the user set in UserInfo.
-        /// </summary>
-        public void LoadUserInfo()
-        {
-            UpdateInfo();
-        }
-
-        public void Attach(IntPtr handle)
-        {
-            SetMainWindowHandle(handle);
-        }
-
-        public void LoadMenu(string Language)
-        {
-            UpdateCommand(Language);
-        }
-
-        public void ChangeLanguage(string Language, int UpdateMode)
-        {
-            UpdateCommand(Language, UpdateMode);
-        }
-
-        /// <summary>
-        /// Starts a program (path and its arguments) for the shell whose main window is owner; the
-        /// handle is kept as MainWindowHandle, where the started module looks for the shell.
-        /// </summary>
-        public void StartProcess(IntPtr owner, string path, string arguments)
-        {
-            if (owner != IntPtr.Zero) SetMainWindowHandle(owner);
-            System.Diagnostics.Process.Start(path, arguments);
-        }
-
-        /// <summary>
-        /// True when the local file's MD5 matches the stored hash (see IsLatestVersion).
-        /// </summary>
-        public bool CheckFileVersion(string sPath, string sFileName, string HashCode)
-        {
-            return IsLatestVersion(sPath, sFileName, HashCode);
-        }
-
-        public bool IsImageCached(string sPath, string sFileName, string HashCode)
-        {
-            return IsLatestVersion(sPath, sFileName, HashCode);
-        }
-
-        public string[] GetPathList()
-        {
-            return GetId();
-        }
-
-        public string[] GetLanData
-        {
-            get { return GetId(); }
+            if (MainForm == null) return;
+            MainForm.Dispatcher.BeginInvoke(new Action(delegate
+            {
+                Window splash = new Window
+                {
+                    Owner = MainForm, WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, ShowInTaskbar = false,
+                    SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Content = new System.Windows.Controls.TextBlock { Margin = new Thickness(30, 20, 30, 20), Text = (name + " " + GetOption(versionKey).Str()).Trim() }
+                };
+                DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+                timer.Tick += delegate { timer.Stop(); splash.Close(); };
+                splash.Show();
+                timer.Start();
+            }));
         }
 
         /// <summary>
@@ -373,24 +223,6 @@ namespace SysLib
         {
             ErrorLog.AddMsg(text, title);
         }
-
-        public void SetAppHistory(string title, string text) { WriteLog(title, text); }
-        public void SetCommandAdd(string title, string text) { WriteLog(title, text); }
-        public void System_Log_Save(string title, string text) { WriteLog(title, text); }
-
-        #endregion
-
-        #region Registration data
-
-        // The shells read the registration table under these names (rows 12, 14, 16, 20). Each is
-        // GetRegInfo(): decoded and checked as it is, null when it does not verify.
-        public DataTable MENU_DATA_TABLE { get { return GetRegInfo(); } }
-        public DataTable SystemMessage { get { return GetRegInfo(); } }
-        public DataTable SettingTable { get { return GetRegInfo(); } }
-        public DataTable ProductInfo { get { return GetRegInfo(); } }
-        public DataTable Theme { get { return GetRegInfo(); } }
-        public DataTable GetLicenseTable() { return GetRegInfo(); }
-        public DataTable GetConfigTable() { return GetRegInfo(); }
 
         #endregion
 
@@ -444,11 +276,6 @@ namespace SysLib
         {
             viewPath = path;
         }
-
-        /// <summary>
-        /// 1 when unit notifications are on; GetInfoByUnit answers only then. Nothing switches it on.
-        /// </summary>
-        private int ReadyToNotification = 0;
 
         #endregion
     }
