@@ -45,7 +45,7 @@ namespace Tests
             Assert.Equal(1300m, 1250m.Round(-2));
             Assert.Equal(0m, DBNull.Value.ToDec());
             Assert.Equal(12.5m, ((object)12.5m).ToDec());
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".GetMd5Hash());
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Sys.Data.GetMd5Hash("abc"));
         }
     }
 }

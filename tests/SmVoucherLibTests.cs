@@ -51,9 +51,9 @@ namespace Tests
         [Fact]
         public void EmailListAcceptsOnlyWellFormedAddresses()
         {
-            Assert.True(VoucherText.IsValidEmail("ke.toan@cty.com.vn; mua.hang@cty.vn"));
-            Assert.False(VoucherText.IsValidEmail("ke.toan@cty"));
-            Assert.False(VoucherText.IsValidEmail(" "));
+            Assert.True(StartUpTrans.IsValidEmail("ke.toan@cty.com.vn; mua.hang@cty.vn"));
+            Assert.False(StartUpTrans.IsValidEmail("ke.toan@cty"));
+            Assert.False(StartUpTrans.IsValidEmail(" "));
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace Gldmpbdk
                             txtMa_td.Text = currentRow["ma_td"].ToString();
                             txtMa_td2.Text = currentRow["ma_td2"].ToString();
                             txtMa_td3.Text = currentRow["ma_td3"].ToString();
-                            chkCp_khl_yn.IsChecked = currentRow["cp_khl_yn"].ToBool();
+                            chkCp_khl_yn.IsChecked = Sys.Data.ToBool(currentRow["cp_khl_yn"]);
                             txtTrang_thai.Text = currentRow["status2"].ToString();
                         }
                         break;
@@ -224,7 +224,7 @@ namespace Gldmpbdk
                             txtMa_td.Text = currentRow["ma_td"].ToString();
                             txtMa_td2.Text = currentRow["ma_td2"].ToString();
                             txtMa_td3.Text = currentRow["ma_td3"].ToString();
-                            chkCp_khl_yn.IsChecked = currentRow["cp_khl_yn"].ToBool();
+                            chkCp_khl_yn.IsChecked = Sys.Data.ToBool(currentRow["cp_khl_yn"]);
                             txtTrang_thai.Text = currentRow["status2"].ToString();
 
                             // Only whether a row exists matters here, so TOP 1 is enough.
@@ -292,7 +292,7 @@ namespace Gldmpbdk
                             txtMa_td.Text = currentRow["ma_td"].ToString();
                             txtMa_td2.Text = currentRow["ma_td2"].ToString();
                             txtMa_td3.Text = currentRow["ma_td3"].ToString();
-                            chkCp_khl_yn.IsChecked = currentRow["cp_khl_yn"].ToBool();
+                            chkCp_khl_yn.IsChecked = Sys.Data.ToBool(currentRow["cp_khl_yn"]);
                             txtTrang_thai.Text = currentRow["status2"].ToString();
                         }
                         break;

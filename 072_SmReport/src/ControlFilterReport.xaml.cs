@@ -217,7 +217,7 @@ namespace SmReport
             get
             {
                 if (btnIn != null) return btnIn;
-                Window win = LorlaNor.SysFunc.FindParent<Window>(this);
+                Window win = JalroTra.Form.FindParent<Window>(this);
                 if (win == null) return null; ;
                 btnIn = LorlaNor.SysFunc.FindChild<Button>(win, "btnIn");
                 return btnIn;
@@ -661,7 +661,7 @@ namespace SmReport
                 {
                     DGridReport.FieldLayouts[0].Fields["caption"].Label = "Mẫu chứng từ";
                     DGridReport.FieldLayouts[0].Fields["caption2"].Label = "Mẫu chứng từ";
-                    Window win = LorlaNor.SysFunc.FindParent<Window>(this);
+                    Window win = JalroTra.Form.FindParent<Window>(this);
                     if (win != null) win.Title = "Danh sách mẫu chứng từ";
 
                     if (StartupBase.M_LAN != "V")

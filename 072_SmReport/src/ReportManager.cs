@@ -1228,6 +1228,16 @@ namespace SmReport
             return -1;
         }
 
+        /// <summary>
+        /// Has the template list this manager opens next take its language and currency from the
+        /// user's report choice (setActiveReportUNC, read once when the list loads) instead of the
+        /// defaults.
+        /// </summary>
+        public void SetActiveReport()
+        {
+            isActiveReportUNC = true;
+        }
+
         public static string _idreport_v = string.Empty;
         public static string _idreport_e = string.Empty;
         public static string _idreport_b = string.Empty;

@@ -420,7 +420,7 @@ namespace SeldaVia
         public static string GetInvHash(string fileName)
         {
             if (string.IsNullOrEmpty(fileName)) return "";
-            if (!File.Exists(fileName)) return fileName.GetMd5Hash();
+            if (!File.Exists(fileName)) return Sys.Data.GetMd5Hash(fileName);
 
             using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {

@@ -3,8 +3,8 @@ using System;
 namespace DalnoLio
 {
     /// <summary>
-    /// The extension forms of Sys.Data's conversions, used by the v4 modules
-    /// (row["t_tien"].ToDec(), (tien * ty_gia).Round(Sys.Var.M_ROUND), name.GetMd5Hash()).
+    /// The extension forms the v4 modules call (row["t_tien"].ToDec(),
+    /// (tien * ty_gia).Round(Sys.Var.M_ROUND)).
     /// </summary>
     public static class DataExtensions
     {
@@ -24,18 +24,6 @@ namespace DalnoLio
             decimal factor = 1;
             for (int i = 0; i < -digits; i++) factor *= 10;
             return Math.Round(value / factor, MidpointRounding.AwayFromZero) * factor;
-        }
-
-        /// <summary>The value as a bool, as Sys.Data.ToBool reads it.</summary>
-        public static bool ToBool(this object value)
-        {
-            return Sys.Data.ToBool(value);
-        }
-
-        /// <summary>The MD5 of the text's UTF-8 bytes, in lower-case hex.</summary>
-        public static string GetMd5Hash(this string str)
-        {
-            return Sys.Data.GetMd5Hash(str);
         }
     }
 }

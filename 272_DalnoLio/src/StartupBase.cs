@@ -13,6 +13,7 @@ namespace DalnoLio
             // The language can only come from a SysObj kept from an earlier FastLoader; otherwise
             // M_LAN keeps its current value.
             if (SysObj != null) M_LAN = Sys.Option["M_LAN"].ToString();
+            JoinJalroTra();
             Sys.Reset();
 
             // The ID depends on the application path, so copies run from different folders get
@@ -23,7 +24,8 @@ namespace DalnoLio
         }
 
         public static string M_LAN = "V"; //Ngon ngu nhap 
-        public static string Menu_Id;
+        // One menu id for both bases: the stand-alone start sets it after the StartUp is made.
+        public static string Menu_Id { get { return JalroTra.StartupBase.Menu_Id; } set { JalroTra.StartupBase.Menu_Id = value; } }
         public static string Ma_ct = string.Empty;//Tranf loai GD (Ma_ct)
         private static string _ma_nt0 = "";
 
@@ -67,6 +69,18 @@ namespace DalnoLio
             Namespace = "DalnoLio";
 
         }
+        /// <summary>
+        /// LorlaNor's SysFunc and browse windows read JalroTra's StartupBase: the SysObject and
+        /// language a v4 start set here are handed on to it. Without a SysObject (the ZalnoVel
+        /// host makes the StartUp before FastLoader) JalroTra's is left as it is.
+        /// </summary>
+        private static void JoinJalroTra()
+        {
+            if (SysObj == null) return;
+            JalroTra.StartupBase.SysObj = SysObj;
+            JalroTra.StartupBase.M_LAN = M_LAN;
+        }
+
         public virtual void FastLoader(object[] parameters, SysLib.SysObject SysO)
         {
 
@@ -81,6 +95,7 @@ namespace DalnoLio
                 if (SysObj != null)
                 {
                     M_LAN = Sys.Option["M_LAN"].ToString();
+                    JoinJalroTra();
                     Run();
                 }
             }

@@ -24,13 +24,15 @@ namespace SmVcLib4
         }
 
         /// <summary>
-        /// Replaces the lines of voucher stt_rec in sqlTable by the rows of table (delete and bulk
-        /// insert in one transaction, the columns both have), through DalnoLio.Sql, because
-        /// SysObject.UpdateCtTable begins its transaction before opening its connection.
+        /// Replaces the lines of voucher stt_rec in sqlTable by the rows of table: SysObject's
+        /// delete and bulk insert in one transaction, of the writable columns both have.
         /// </summary>
         public static bool UpdateCtTable(string sqlTable, DataTable table, string stt_rec)
         {
-            return Sql.UpdateCtTable(sqlTable.Trim(), table, stt_rec) == 0;
+            SysLib.SysObject sysObj = StartupBase.SysObj;
+            sqlTable = sqlTable.Trim();
+            string mapping = string.Join(";", WritableColumns(sysObj, sqlTable).Where(c => table.Columns.Contains(c)).Select(c => c + "=" + c).ToArray());
+            return sysObj.UpdateCtTable(sqlTable, table, mapping, stt_rec) == 0;
         }
 
         /// <summary>

@@ -45,12 +45,6 @@ namespace LorlaNor
             return SysFunc.BrowseEntries(strBrowse).Select(e => e[0]).ToArray();
         }
 
-        /// <summary>The field names of a browse string joined by commas, for a SELECT list.</summary>
-        public static string GetFields(string strBrowse)
-        {
-            return SysFunc.GetFieldFromStrBrowse(strBrowse);
-        }
-
         /// <summary>The browse string without the columns named.</summary>
         public static string RemoveFields(string strBrowse, string[] fields)
         {
@@ -784,8 +778,8 @@ namespace LorlaNor
                         e.SetBrowser((frm as FrmBrowse).oBrowse);
                     if (frm is FrmBrowse1)
                         e.SetBrowser((frm as FrmBrowse1).oBrowse);
-                    if (frm is FrmBrowse)
-                        e.SetBrowser((frm as FrmBrowse).oBrowse);
+                    if (frm is FrmBrowse3)
+                        e.SetBrowser((frm as FrmBrowse3).oBrowse);
                     if (frm is SM.FormBrowseDynamic.FrmBrowse)
                         e.SetBrowser((frm as SM.FormBrowseDynamic.FrmBrowse).oBrowse);
                     if (frm is FrmBrowseHDDT)
@@ -818,8 +812,8 @@ namespace LorlaNor
                         (frm as FrmBrowse).oBrowse.Focus();
                     if (frm is FrmBrowse1)
                         (frm as FrmBrowse1).oBrowse.Focus();
-                    if (frm is FrmBrowse)
-                        (frm as FrmBrowse).oBrowse.Focus();
+                    if (frm is FrmBrowse3)
+                        (frm as FrmBrowse3).oBrowse.Focus();
                     if (frm is SM.FormBrowseDynamic.FrmBrowse)
                         (frm as SM.FormBrowseDynamic.FrmBrowse).oBrowse.Focus();
                     if (frm is FrmBrowseHDDT)

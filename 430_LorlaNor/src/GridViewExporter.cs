@@ -43,6 +43,19 @@ namespace LorlaNor
 		#endregion
 
 		#region -- METHODS --
+        /// <summary>
+        /// The export with the module's SysObject. isOpenFile false leaves the saved file closed,
+        /// for a caller that works on it further (merges two exports) and opens the result itself.
+        /// </summary>
+        public void Export(XamDataGrid xamDataGrid, String FileName, bool isShowAll, bool isOpenFile)
+        {
+            openAfterSave = isOpenFile;
+            try { Export(xamDataGrid, FileName, isShowAll, JalroTra.StartupBase.SysObj); }
+            finally { openAfterSave = true; }
+        }
+
+        private bool openAfterSave = true;
+
         public void Export(XamDataGrid xamDataGrid, String FileName, bool isShowAll, SysLib.SysObject sysObject)
 		{
             try
@@ -136,7 +149,7 @@ namespace LorlaNor
                 #endregion
 
                 excelWorkbook.Save(FileName);
-                if (File.Exists(FileName))
+                if (openAfterSave && File.Exists(FileName))
                 {
                     System.Diagnostics.Process.Start(FileName);
                 }

@@ -241,6 +241,17 @@ namespace LorlaNor
             ReplaceRows(datasetreport.Tables[indextable], tablereport.Rows.Cast<DataRow>().ToList());
         }
 
+        /// <summary>
+        /// Puts every data row of the grid into the report table, in the grid's order and whatever
+        /// record filter the user set on the grid; ResetFilter gives the table its rows back.
+        /// </summary>
+        public static void CopyDataWithoutFilter(this XamDataGrid GrdBrowse, ref DataSet datasetreport, string tablename)
+        {
+            if (GrdBrowse == null || datasetreport == null || !datasetreport.Tables.Contains(tablename)) return;
+            ReplaceRows(datasetreport.Tables[tablename], GrdBrowse.Records.OfType<DataRecord>()
+                .Select(r => r.DataItem as DataRowView).Where(v => v != null).Select(v => v.Row).ToList());
+        }
+
         public static void ResetFilter(ref DataSet datasetreport, string tablename)
         {
             if (datasetreport != null && datasetreport.Tables.Contains(tablename)) RestoreRows(datasetreport.Tables[tablename]);

@@ -263,12 +263,18 @@ namespace LorlaNor
         }
 
         /// <summary>
-        /// A code may be renamed freely when no period is closed (M_NGAY_KS unset); otherwise its
-        /// postings may lie in the closed period and the caller asks the user to confirm.
+        /// A code may be renamed (F6) freely when no period is closed (M_NGAY_KS unset) or when it
+        /// has no postings: dbo.CheckDeleteListId, the catalogues' check before a delete, gives a
+        /// positive count for a code that has none. Otherwise its postings may lie in the closed
+        /// period and the caller asks the user to confirm.
         /// </summary>
         public static bool CheckCanF6(string sqlTableName, string code)
         {
-            return !SysDate(StartupBase.SysObj, "M_NGAY_KS").HasValue;
+            if (!SysDate(StartupBase.SysObj, "M_NGAY_KS").HasValue) return true;
+            var cmd = new SqlCommand("exec dbo.CheckDeleteListId @ma_dm, @value");
+            cmd.Parameters.Add("@ma_dm", SqlDbType.Char).Value = sqlTableName;
+            cmd.Parameters.Add("@value", SqlDbType.Char).Value = code;
+            return Convert.ToInt32(StartupBase.SysObj.ExcuteScalar(cmd)) > 0;
         }
         #endregion
 
@@ -282,11 +288,6 @@ namespace LorlaNor
         }
 
         public static DataRow GetCommandInfo(string Menu_id)
-        {
-            return GetCommandInfo(StartupBase.SysObj, Menu_id);
-        }
-
-        public static DataRow GetLocalCommandInfo(string Menu_id)
         {
             return GetCommandInfo(StartupBase.SysObj, Menu_id);
         }
@@ -549,16 +550,6 @@ namespace LorlaNor
         public static T FindChild<T>(DependencyObject parent, string name) where T : DependencyObject
         {
             return JalroTra.Form.FindChild<T>(parent, name);
-        }
-
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
-        {
-            return JalroTra.Form.FindParent<T>(child);
-        }
-
-        public static AutoCompleteTextBox GetAutoCompleteControl(ControlHostEditor editor)
-        {
-            return JalroTra.ControlLib.ControlFunction.GetAutoCompleteControl(editor);
         }
 
         /// <summary>The mouse position on the screen, in pixels.</summary>

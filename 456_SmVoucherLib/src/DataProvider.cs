@@ -44,18 +44,18 @@ namespace SmVoucherLib
 
         public static bool UpdateCtTable(string sqlTable, DataTable table, string stt_rec)
         {
-            return Sql.UpdateCtTable(sqlTable.Trim(), table, stt_rec) == 0;
+            return UpdateCtTable(StartupBase.SysObj, sqlTable, table, stt_rec);
         }
 
         /// <summary>
-        /// Replaces the lines of voucher stt_rec in sqlTable by the rows of table (delete and bulk
-        /// insert in one transaction, the columns both have). It runs on the module's connection
-        /// (StartupBase.SysObj, the SysObject every caller passes) through JalroTra.Sql, because
-        /// SysObject.UpdateCtTable begins its transaction before opening its connection.
+        /// Replaces the lines of voucher stt_rec in sqlTable by the rows of table: SysObject's
+        /// delete and bulk insert in one transaction, of the writable columns both have.
         /// </summary>
         public static bool UpdateCtTable(SysObject sysObj, string sqlTable, DataTable table, string stt_rec)
         {
-            return UpdateCtTable(sqlTable, table, stt_rec);
+            sqlTable = sqlTable.Trim();
+            string mapping = string.Join(";", WritableColumns(sysObj, sqlTable).Where(c => table.Columns.Contains(c)).Select(c => c + "=" + c).ToArray());
+            return sysObj.UpdateCtTable(sqlTable, table, mapping, stt_rec) == 0;
         }
 
         public static bool UpdateDataTable(string sqlTable, string keyFields, DataTable table, string nonUpdateFields)

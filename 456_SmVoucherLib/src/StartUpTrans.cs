@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
+using System.Text.RegularExpressions;
 using JalroTra;
 using SysObject = SysLib.SysObject;
 
@@ -202,7 +204,11 @@ namespace SmVoucherLib
         /// </summary>
         public static bool IsValidEmail(string email)
         {
-            return VoucherText.IsValidEmail(email);
+            if (string.IsNullOrEmpty(email) || email.Trim() == "") return false;
+            string[] parts = email.Split(';', ',').Select(x => x.Trim()).Where(x => x != "").ToArray();
+            return parts.Length > 0 && parts.All(x => emailRegex.IsMatch(x));
         }
+
+        private static readonly Regex emailRegex = new Regex(@"^[A-Za-z0-9._%+\-]+@[A-Za-z0-9\-]+(\.[A-Za-z0-9\-]+)*\.[A-Za-z]{2,}$");
     }
 }

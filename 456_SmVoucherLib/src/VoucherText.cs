@@ -3,25 +3,15 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace SmVoucherLib
 {
     /// <summary>
     /// The text rules of vouchers that need no window: voucher numbers of an invoice series, the
-    /// list position of a voucher, e-mail addresses and export file names.
+    /// list position of a voucher and export file names.
     /// </summary>
     internal static class VoucherText
     {
-        private static readonly Regex emailRegex = new Regex(@"^[A-Za-z0-9._%+\-]+@[A-Za-z0-9\-]+(\.[A-Za-z0-9\-]+)*\.[A-Za-z]{2,}$");
-
-        public static bool IsValidEmail(string email)
-        {
-            if (string.IsNullOrEmpty(email) || email.Trim() == "") return false;
-            string[] parts = email.Split(';', ',').Select(x => x.Trim()).Where(x => x != "").ToArray();
-            return parts.Length > 0 && parts.All(x => emailRegex.IsMatch(x));
-        }
-
         /// <summary>
         /// Writes a series number with the series format: "PK{0:0000}" and 12 give "PK0012",
         /// left-padded with spaces to width (no padding when width is 0).

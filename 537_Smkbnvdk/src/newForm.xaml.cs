@@ -93,10 +93,10 @@ namespace Smkbnvdk
                     break;
             }
 
-            bool theo_tuan   = r["theo_tuan"].ToBool();
-            bool theo_thang  = r["theo_thang"].ToBool();
-            bool theo_quy    = r["theo_quy"].ToBool();
-            bool theo_nam    = r["theo_nam"].ToBool();
+            bool theo_tuan   = Sys.Data.ToBool(r["theo_tuan"]);
+            bool theo_thang  = Sys.Data.ToBool(r["theo_thang"]);
+            bool theo_quy    = Sys.Data.ToBool(r["theo_quy"]);
+            bool theo_nam    = Sys.Data.ToBool(r["theo_nam"]);
 
             // Several flags may be set in the row; the later Check calls uncheck the earlier
             // boxes, so yearly wins over quarterly, then monthly, then weekly.

@@ -157,7 +157,7 @@ namespace SmReport4
         {
             if (DesignerProperties.GetIsInDesignMode(this)) return;
 
-            DataRow r = SysFunc.GetLocalCommandInfo(StartupBase.Menu_Id);
+            DataRow r = SysFunc.GetCommandInfo(StartupBase.Menu_Id);
             IsEnableSelectField = (r["has_advfilter3"].ToString() == "1");
 
             DataSet ds = LoadDataSource();

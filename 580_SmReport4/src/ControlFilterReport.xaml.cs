@@ -322,7 +322,7 @@ namespace SmReport4
                     return this.btnIn;
                 }
 
-                var win = LorlaNor.SysFunc.FindParent<Window>(this);
+                var win = DalnoLio.Form.FindParent<Window>(this);
                 if (win == null)
                 {
                     return null;
@@ -809,7 +809,7 @@ namespace SmReport4
             // Ma_ct is static, so the last loaded control sets it for every instance. A non-empty
             // value switches the grid labels, the window title and the template dialog to voucher
             // wording.
-            DataRow localCommand = LorlaNor.SysFunc.GetLocalCommandInfo(StartupBase.Menu_Id);
+            DataRow localCommand = LorlaNor.SysFunc.GetCommandInfo(StartupBase.Menu_Id);
             if (localCommand != null)
             {
                 Ma_ct = localCommand["ma_ct"].ToString().Trim();
@@ -818,7 +818,7 @@ namespace SmReport4
                     this.DGridReport.FieldLayouts[0].Fields["caption"].Label = "Mẫu chứng từ";
                     this.DGridReport.FieldLayouts[0].Fields["caption2"].Label = "Mẫu chứng từ";
 
-                    var win = LorlaNor.SysFunc.FindParent<Window>(this);
+                    var win = DalnoLio.Form.FindParent<Window>(this);
                     if (win != null) win.Title = "Danh sách mẫu chứng từ";
 
                     if (StartupBase.M_LAN != "V")

@@ -483,7 +483,7 @@ namespace Smtrcnghct
                 {
                     // This relies on the Grid found above the data grid being the wrapper built in
                     // OBrowse_FormBrowse_Loaded.
-                    var _grid1 = SysFunc.FindParent<Grid>(_grid);
+                    var _grid1 = DalnoLio.Form.FindParent<Grid>(_grid);
                     GridLayout _tb = (_grid1.Children[1] as GroupBox).Content as GridLayout;
                     DataRowView _dr = (_grid.ActiveRecord as DataRecord).DataItem as DataRowView;
 

@@ -136,6 +136,13 @@ namespace LorlaNor.SM.FormBrowse2
         /// <summary>Raised before the two grids are written to Excel, so the lines can be loaded first.</summary>
         public event EventHandler PrepareExportExcel;
 
+        public delegate void CustomizeExportExcelHandler(object sender, CusExcelEventArgs e);
+        /// <summary>
+        /// When a module handles it, the export writes nothing itself: the handler gets both
+        /// grids, the relation key and the save dialog with the file the user chose.
+        /// </summary>
+        public event CustomizeExportExcelHandler CustomizeExportExcel;
+
         /// <summary>Raised after a master row became active and its lines were filtered.</summary>
         public event EventHandler<Infragistics.Windows.DataPresenter.Events.RecordActivatedEventArgs> RecordActivated;
 
@@ -798,7 +805,9 @@ namespace LorlaNor.SM.FormBrowse2
             if (!saveFileDialog.ValidateNames) saveFileDialog.FileName = "";
             if (saveFileDialog.ShowDialog() == true)
             {
-                if (!string.IsNullOrEmpty(saveFileDialog.FileName))
+                if (!string.IsNullOrEmpty(saveFileDialog.FileName) && CustomizeExportExcel != null)
+                    CustomizeExportExcel(this, new CusExcelEventArgs(frmBrw.oBrowse, frmBrw.oBrowseCt, sRelationKey, saveFileDialog));
+                else if (!string.IsNullOrEmpty(saveFileDialog.FileName))
                 {
                     GridViewExporter2 _excelFormat = new GridViewExporter2();
                     // sRelationKey is passed to the exporter so that detail lines can be matched

@@ -26,7 +26,7 @@ namespace LorlaNor.SM.FormBrowse3
 {
     public class FormBrowse3 
     {
-        public FrmBrowse frmBrw = new FrmBrowse();
+        public FrmBrowse3 frmBrw = new FrmBrowse3();
 
         public DataView ObrowseView;
 
@@ -665,7 +665,7 @@ namespace LorlaNor.SM.FormBrowse3
             if (ObrowseView != null)
                 this.InitFormBrowse3(ref frmBrw, BrowseFields, this.ObrowseView.Table);
         }
-        private void InitFormBrowse3(ref FrmBrowse oForm, string strBrowse, DataTable dt)
+        private void InitFormBrowse3(ref FrmBrowse3 oForm, string strBrowse, DataTable dt)
         {
             // WPF bindings format with en-US unless Language is set, so this makes numbers and
             // dates in the grid follow the thread culture.
