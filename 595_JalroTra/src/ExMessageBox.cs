@@ -341,7 +341,7 @@ namespace JalroTra
             return Show(id, null, text, caption, buttons, icon, MessageBoxResult.None);
         }
 
-        public static MessageBoxResult Show(int id, SysLib.SysObject SysObj, string text, string caption, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultButton)
+        public static MessageBoxResult Show(int id, SysLib.SysObject SysObj, string text, string caption = null, MessageBoxButton buttons = MessageBoxButton.OK, MessageBoxImage icon = MessageBoxImage.None, MessageBoxResult defaultButton = MessageBoxResult.None)
         {
             caption = Sys.Var.M_FAST_VER;
 

@@ -4,6 +4,12 @@ namespace JalroTra
 {
     public partial class Form
     {
+        /// <summary>Gives this window the main window's icon, or else the program's (LoadIcon(Window)).</summary>
+        public void LoadIcon()
+        {
+            LoadIcon(this);
+        }
+
         /// <summary>
         /// The window's caption, set on the window or on any element inside it: the window that
         /// holds the element takes it as its Title once the element is loaded.
