@@ -8,7 +8,6 @@ using System.Windows;
 using LorlaNor;
 using SmReport;
 using Infragistics.Windows.DataPresenter;
-using JalroTra.EditorVGrid;
 using Infragistics.Windows.Editors;
 
 namespace Fxbkcccsd
