@@ -66,7 +66,7 @@ namespace Cotkbk2
        
         public string GetStringAdvance()
         {
-              string so_ctlength = BindingSysObj.GetDatabaseFieldLength("so_ct");
+              string so_ctlength = BindingSysObj.GetDatabaseFieldLength("so_ct").ToString();
             string advanceStr = "1=1";
 
             if (txtGhi_no_co.Text.Trim().Equals("1"))
