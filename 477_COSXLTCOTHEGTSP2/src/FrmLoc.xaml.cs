@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Data;
 using LorlaNor;
 using SmErrorLib;
+using BindingErrorTraceListener = DalnoLio.BindingErrorTraceListener;
 
 #endregion namespace
 
