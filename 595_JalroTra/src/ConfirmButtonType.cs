@@ -1,0 +1,11 @@
+namespace JalroTra
+{
+    /// <summary>
+    /// Values for ConfirmGridView.ButtonType.
+    /// </summary>
+    public static class ConfirmButtonType
+    {
+        /// <summary>A single Close button: the OK button is relabelled and Cancel is hidden.</summary>
+        public const int Ok = 1;
+    }
+}
