@@ -64,7 +64,7 @@ namespace INBKSDHD
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 // The user id must fit in Int16, or Convert throws OverflowException.
                 M_USER_ID = Convert.ToInt16(SysObj.UserInfo.Rows[0]["user_id"].ToString());
-                CommandInfo = SysFunc.GetCommandInfo(SysObj, this.Menu_Id);
+                CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 strLan = SysObj.GetOption("M_LAN").ToString().ToUpper();
                 // Takes the text after the first ';'. For example, "a;b" gives "b". A value with
