@@ -12,8 +12,9 @@ namespace Glcd1133
     /// <summary>
     /// Display options dialog. On OK it only stores the txtSc text in StartUp.LoaiSc.
     /// </summary>
-    public class Glcd1F10 : SmReport.FormFilter, IComponentConnector
+    public partial class Glcd1F10 : SmReport.FormFilter
     {
+#if PASTED_GENERATED_CODE // the fields the markup compiler generates from glcd1f10.xaml
         internal JalroTra.ConfirmGridView grdMain;
         internal GroupBox gpMain;
         internal JalroTra.GridLayout grdLayout;
@@ -27,6 +28,8 @@ namespace Glcd1133
         internal RadioButton rdoAll;
         internal RadioButton rdoTkCt;
         private bool _contentLoaded;
+#endif
+
 
         public Glcd1F10()
         {
@@ -58,6 +61,7 @@ namespace Glcd1133
             (sender as JalroTra.NumericTextBox).SelectAll();
         }
 
+#if PASTED_GENERATED_CODE // InitializeComponent and Connect, generated from glcd1f10.xaml
         [DebuggerNonUserCode]
         public void InitializeComponent()
         {
@@ -130,5 +134,6 @@ namespace Glcd1133
                     break;
             }
         }
+#endif
     }
 }

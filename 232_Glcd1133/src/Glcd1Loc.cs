@@ -16,9 +16,10 @@ namespace Glcd1133
     /// Filter dialog for the account balance report. It validates the date range, offers report
     /// templates and exposes the advanced filter string.
     /// </summary>
-    public class Glcd1Loc : SmReport.FormFilter, IComponentConnector
+    public partial class Glcd1Loc : SmReport.FormFilter
     {
         bool bResult = false;
+#if PASTED_GENERATED_CODE // the fields the markup compiler generates from glcd1loc.xaml
         internal Glcd1Loc FrmGlcd1Loc;
         internal JalroTra.ConfirmGridView grdMain;
         internal JalroTra.ExTabControl TabCtrl;
@@ -44,6 +45,8 @@ namespace Glcd1133
         internal SmReport.ControlDetailFilter3 GridSearch;
         internal TextBlock txtSearch;
         private bool _contentLoaded;
+#endif
+
 
         public Glcd1Loc()
         {
@@ -165,6 +168,7 @@ namespace Glcd1133
             (sender as JalroTra.NumericTextBox).SelectAll();
         }
 
+#if PASTED_GENERATED_CODE // InitializeComponent and Connect, generated from glcd1loc.xaml
         [DebuggerNonUserCode]
         public void InitializeComponent()
         {
@@ -272,5 +276,6 @@ namespace Glcd1133
                     break;
             }
         }
+#endif
     }
 }

@@ -67,7 +67,7 @@ namespace Glcd1133
         {            
             drCommandInfo = SysFunc.GetCommandInfo(SysObj, id);
 
-            M_ma_nt0 = SysObj.GetOption("M_MA_NT0");
+            M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
 
             // Hosted inside ZalnoVel the module just returns; run on its own it shuts the
             // application down. The same rule applies on cancel, on an empty result and after the
@@ -104,18 +104,18 @@ namespace Glcd1133
                 _ngay_ct1 = (DateTime)SysObj.GetSysVar("M_NGAY_CT1");
                 _ngay_ct2 = (DateTime)SysObj.GetSysVar("M_NGAY_CT2");
 
-                sNum_separator = SysObj.GetOption("M_NUM_SEPARATOR");
-                sIp_gia = SysObj.GetOption("M_IP_GIA");
-                sIp_gia_nt = SysObj.GetOption("M_IP_GIA_NT");
-                sIp_tien = SysObj.GetOption("M_IP_TIEN");
-                sIp_tien_nt = SysObj.GetOption("M_IP_TIEN_NT");
-                sIp_sl = SysObj.GetOption("M_IP_SL");
+                sNum_separator = SysObj.GetOption("M_NUM_SEPARATOR").ToString();
+                sIp_gia = SysObj.GetOption("M_IP_GIA").ToString();
+                sIp_gia_nt = SysObj.GetOption("M_IP_GIA_NT").ToString();
+                sIp_tien = SysObj.GetOption("M_IP_TIEN").ToString();
+                sIp_tien_nt = SysObj.GetOption("M_IP_TIEN_NT").ToString();
+                sIp_sl = SysObj.GetOption("M_IP_SL").ToString();
                 
 
                 K_XML=SysObj.GetOption("K_XML").ToString();
 
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
-                M_VERSION_HTKK = SysObj.GetOption("M_VERSION_HTKK");
+                M_VERSION_HTKK = SysObj.GetOption("M_VERSION_HTKK").ToString();
 
                 Parameter = drCommandInfo["parameter"].ToString().Trim();
                 // Parameter has the form "code;template". For example, "1;b" gives Parameter "1"
