@@ -6,9 +6,9 @@ using System.Windows;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using DalnoLio;
-using SmLib4;
-using SmLib4.Browse;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using static LorlaNor.Browse;
+using LorlaNor.SM.FormBrowse2;
 using SmReport4;
 
 
