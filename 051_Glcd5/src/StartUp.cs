@@ -10,6 +10,7 @@ using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;
 using LorlaNor;
 using SmReport;
+using Checker = Zcbcctlsvv.Checker;
 
 namespace Glcd5 
 {
@@ -283,7 +284,7 @@ namespace Glcd5
 					filter = "bac_tk <=" + f10.txtBac.Text;
 					if (f10.rdoTkCt.IsChecked == true) filter += " AND loai_tk = 1";
 				}
-				((oBrowse.DataGrid.DataSource as DataView).RowFilter = filter);
+				(oBrowse.DataGrid.DataSource as DataView).RowFilter = filter;
 			}
 			
 		}
