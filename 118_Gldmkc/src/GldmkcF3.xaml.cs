@@ -13,6 +13,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using LorlaNor.SM.FormBrowse;
 using System.Data.SqlClient;
+using CustomTextBox = TT200gltctm01.CustomTextBox;
 
 namespace Gldmkc
 {
