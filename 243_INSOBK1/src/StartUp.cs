@@ -8,13 +8,13 @@ using System.Windows.Controls;
 using JalroTra;
 using SmReport;
 using LorlaNor;
-using SmLib.Browse;
+using static LorlaNor.Browse;
 using LorlaNor.SM.FormBrowse2;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using System.Data.SqlClient;
 using System.ComponentModel;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Controls;
 
