@@ -13,6 +13,7 @@ using JalroTra;
 using FA11Einvoice;
 using SysLib;
 using LorlaNor;
+using Sql = JalroTra.Sql;
 
 namespace SOKTTTHD
 {
