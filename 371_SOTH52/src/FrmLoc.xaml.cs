@@ -22,7 +22,7 @@ namespace SOTH5_2
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
 
                 InitializeComponent();
                 SysFunc.LoadIcon(this);
