@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
 using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 using LorlaNor.SM.FormBrowse;
 using SmReport;
 using LorlaNor;
