@@ -13,6 +13,7 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using SmReport;
 using System.Data;
+using Arcd1;
 
 #region Referents
 
