@@ -52,7 +52,7 @@ namespace GLTH2TK
                 ExMessageBox.Show(2535, StartupBase.SysObj, "Chưa khai báo command hoặc command ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // The application is shut down only when it runs on its own, not inside ZalnoVel.
                 if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
-                    App.Current.Shutdown();
+                    Application.Current.Shutdown();
                 return;
             }
 
