@@ -1,6 +1,6 @@
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using System;
 using System.Collections.Generic;
@@ -10,13 +10,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using FB = SmLib4.SM.FormBrowse;
+using FB = LorlaNor.SM.FormBrowse;
 using InfCtrl = Infragistics.Windows.Editors;
 using System.Windows.Media;
 using Infragistics.Windows.DataPresenter;
-using SMBase = DalnoLio.Form;
+using SMBase = JalroTra.Form;
 using static DalnoLio.Sys.Data;
-using static DalnoLio.Sys.Option;
+
 
 namespace INTH1X
 {
@@ -102,7 +102,7 @@ namespace INTH1X
                 {
                     if (dsSoth1 != null && dsSoth1.Tables.Count > 0)
                     {
-                        dsSoth1.Tables[0].AddColumnForGroup();
+                        LorlaNor.SysFunc.AddColumnForGroup(dsSoth1.Tables[0]);
                         dsSoth1.Tables[0].TableName = "TableCT";
                         // TableInfo rides in the same dataset that Print hands to the report.
                         dsSoth1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay));
@@ -128,7 +128,7 @@ namespace INTH1X
 
                     if (dsSoth1 != null && dsSoth1.Tables.Count > 0)
                     {
-                        dsSoth1.Tables[0].AddColumnForGroup();
+                        LorlaNor.SysFunc.AddColumnForGroup(dsSoth1.Tables[0]);
                         dsSoth1.Tables[0].TableName = "TableCT";
                         dsSoth1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay));
                         oBrowse.frmBrw.oBrowse.DataSource = dsSoth1.Tables["TableCT"].DefaultView;
@@ -211,7 +211,7 @@ namespace INTH1X
                     // summary browse alone.
                     FB.FormBrowse oBrowse = new FB.FormBrowse(SysObj, ds.Tables[1].DefaultView, tableShow);
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau((M_LAN.Equals("V") ? "Chi tiet p.sinh cua " : "Details arising of ") + macty + " - " + VT);
-                    oBrowse.AddValueSummary(new string[] { "so_luong", "tien", "tien_nt" }, new string[] { ToDec(ds.Tables[0].Rows[0]["t_sl"]).ToString(M_IP_SL), ToDec(ds.Tables[0].Rows[0]["t_tien"]).ToString(M_IP_TIEN), ToDec(ds.Tables[0].Rows[0]["t_tien_nt"]).ToString(M_IP_TIEN_NT) });
+                    oBrowse.AddValueSummary(new string[] { "so_luong", "tien", "tien_nt" }, new string[] { ToDec(ds.Tables[0].Rows[0]["t_sl"]).ToString(DalnoLio.Sys.Option.M_IP_SL), ToDec(ds.Tables[0].Rows[0]["t_tien"]).ToString(DalnoLio.Sys.Option.M_IP_TIEN), ToDec(ds.Tables[0].Rows[0]["t_tien_nt"]).ToString(DalnoLio.Sys.Option.M_IP_TIEN_NT) });
                     ((SMBase)oBrowse.frmBrw).LanguageID = "INTH1X_2";
                     oBrowse.ShowDialog();
                 }
@@ -339,7 +339,7 @@ namespace INTH1X
                         break;
                 }
 
-                dsSoth1.Tables["TableCT"].InsertListGroup(DtGroupInfo, "nh_vt", FieldGroup, "ten_vt;ten_vt2", Sorting, SumFields);
+                LorlaNor.SysFunc.InsertListGroup(dsSoth1.Tables["TableCT"], DtGroupInfo, "nh_vt", FieldGroup, "ten_vt;ten_vt2", Sorting, SumFields);
             }
             catch (Exception ex)
             {
