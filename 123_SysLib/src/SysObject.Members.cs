@@ -195,6 +195,29 @@ namespace SysLib
         #region User, commands and files
 
         /// <summary>
+        /// The server folder of the installation: the server_path system variable the shell loads
+        /// with the others at start-up (646_xStartup Startup.cs:660), "" when it is not set.
+        /// </summary>
+        public string GetServerPath()
+        {
+            return GetSysVar("server_path").Str().Trim();
+        }
+
+        /// <summary>
+        /// The web address of the installation when its server path is one (http or https), else null.
+        /// </summary>
+        public Uri uri
+        {
+            get
+            {
+                Uri address;
+                if (Uri.TryCreate(GetServerPath(), UriKind.Absolute, out address) && (address.Scheme == Uri.UriSchemeHttp || address.Scheme == Uri.UriSchemeHttps))
+                    return address;
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Shows the splash of a program over the main window for two seconds: its label and the
         /// version that the option versionKey holds ("" when there is none).
         /// </summary>
