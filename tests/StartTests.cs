@@ -37,5 +37,14 @@ namespace Tests
             Assert.Throws<NotSupportedException>(() => DataCipher.Decrypt("0|50730|hash", "key", 5, 1));
             Assert.Throws<NotSupportedException>(() => DataCipher.Decrypt(new byte[] { 1, 2, 3 }, DataCipher.Bytes("key"), 5, 0));
         }
+
+        [Fact]
+        public void TheSettingsProcedureOfAStepGetsItsParameters()
+        {
+            // InitializeSession runs the step's settings procedure with two parameters: a bare name runs
+            // as the stored procedure, any other text as written.
+            Assert.Equal(System.Data.CommandType.StoredProcedure, StateTools.CommandSql("sys_version_select1").CommandType);
+            Assert.Equal(System.Data.CommandType.Text, StateTools.CommandSql("Select DB_NAME();").CommandType);
+        }
     }
 }

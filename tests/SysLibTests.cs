@@ -61,5 +61,22 @@ namespace Tests
             Assert.Equal(0, pool.AvailableConnectionNo());
             Assert.Equal(2, pool._connections.Length);
         }
+
+        [Fact]
+        public void AppIniReadsSectionDotKeyFromTheProgramsIniFile()
+        {
+            // 074_Glgsktct's App formats its server-path log line with AppIni.GetStr("SRV.ServerPath").
+            string path = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "App.ini");
+            System.IO.File.WriteAllText(path, "[DB]\r\nServerPath=no\r\n[srv]\r\n ServerPath = Server: {0}\r\n");
+            try
+            {
+                Assert.Equal("Server: {0}", AppIni.GetStr("SRV.ServerPath"));
+                Assert.Equal("", AppIni.GetStr("SRV.Missing"));
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }
