@@ -21,7 +21,7 @@ namespace FABCKH
         public FrmLoc()
         {
             InitializeComponent();
-            SysFunc.LoadIcon(this);
+            JalroTra.Form.LoadIcon(this);
         }
 
         private void Form_Loaded(object sender, RoutedEventArgs e)

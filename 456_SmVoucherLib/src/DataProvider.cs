@@ -58,6 +58,18 @@ namespace SmVoucherLib
             return sysObj.UpdateCtTable(sqlTable, table, mapping, stt_rec) == 0;
         }
 
+        /// <summary>
+        /// Appends the rows of table to sqlTable: SysObject's bulk insert in one transaction, of the
+        /// writable columns both have (the lines of a record just added). False after an error,
+        /// which SysObject has shown.
+        /// </summary>
+        public static bool UpLoadDataTable(SysObject sysObj, string sqlTable, DataTable table)
+        {
+            sqlTable = sqlTable.Trim();
+            string mapping = string.Join(";", WritableColumns(sysObj, sqlTable).Where(c => table.Columns.Contains(c)).Select(c => c + "=" + c).ToArray());
+            return sysObj.UpdateTable2SQL(sqlTable, table, mapping, "") == 0;
+        }
+
         public static bool UpdateDataTable(string sqlTable, string keyFields, DataTable table, string nonUpdateFields)
         {
             return UpdateDataTable(StartupBase.SysObj, sqlTable, keyFields, table, nonUpdateFields);
