@@ -123,9 +123,10 @@ namespace FA11Einvoice
         }
 
         /// <summary>
-        /// Hands the XML the action sent back with its result: every result row (Tables[1]) gets
-        /// it in xml_inv, which the callers store with its hash; an error row gets it where it has
-        /// none yet. An action that sent no XML leaves the result as the provider returned it.
+        /// Hands the XML the action sent back with its result, in xml_inv, which the callers store
+        /// with its hash: a result row (Tables[1]) gets it where the provider left none or only its
+        /// "OK" mark, an error row (Tables[0]) where it has none. An action that sent no XML leaves
+        /// the result as the provider returned it.
         /// </summary>
         public static void GetXml(string xml, ref DataSet ds)
         {
@@ -137,7 +138,11 @@ namespace FA11Einvoice
                 if (!result.Columns.Contains("xml_inv"))
                     result.Columns.Add("xml_inv");
                 foreach (DataRow row in result.Rows)
-                    row["xml_inv"] = xml;
+                {
+                    string held = row["xml_inv"].ToString().Trim();
+                    if (held == string.Empty || held == "OK")
+                        row["xml_inv"] = xml;
+                }
             }
             if (ds.Tables.Count > 0 && ds.Tables[0].Columns.Contains("xml_inv"))
             {
