@@ -11,8 +11,8 @@ namespace TorriLix
     /// <summary>
     /// Writes a tax-declaration file for HTKK: HSoThueDTu/HSoKhaiThue with the general part
     /// (TTinChung: the form code and version read from the template name, e.g.
-    /// "01_TBVMT_TT80_283.xml" gives 01_TBVMT_TT80 and 283, the tax offices chosen in the export
-    /// window, saved in the settings HTKK.CQT.CC/XA/NN, and each value the caller hands in args)
+    /// "01_TBVMT_TT80_283.xml" gives 01_TBVMT_TT80 and 283, and each value the caller hands in
+    /// args)
     /// and the declaration body: one element per row of the data, with one child per column,
     /// named after the column. Numbers are written in invariant form, dates as yyyy-MM-dd.
     /// Returns "OK", or the error message when the file could not be written.
@@ -42,11 +42,6 @@ namespace TorriLix
                     w.WriteStartElement("TKhaiThue");
                     w.WriteElementString("maTKhai", form);
                     w.WriteElementString("pbanTKhaiXML", version);
-                    w.WriteEndElement();
-                    w.WriteStartElement("CQT");
-                    w.WriteElementString("maCQTCapCuc", JalroTra.Sys.Setting["HTKK.CQT.CC"]);
-                    w.WriteElementString("maCQTXa", JalroTra.Sys.Setting["HTKK.CQT.XA"]);
-                    w.WriteElementString("maCQTNoiNop", JalroTra.Sys.Setting["HTKK.CQT.NN"]);
                     w.WriteEndElement();
                     if (args != null)
                         foreach (KeyValuePair<string, object> arg in args)
