@@ -72,7 +72,7 @@ namespace Gltcb
 
             // && binds tighter than ||, so this reads: Insert, or Edit with a changed code. In
             // both cases a delegate must be set.
-            if ((Mode == ActionTask.Insert || Mode == ActionTask.Edit && OldCode != txtMa_so.Text)
+            if ((Mode == ActionTask.Add || Mode == ActionTask.Edit && OldCode != txtMa_so.Text)
                 && CodeIsExisted != null)
             {
                 if (CodeIsExisted(txtMa_so.Text))

@@ -338,12 +338,12 @@ namespace Gltcb
 
         void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
         }
 
         void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Modify);
+            EditMau(drv, ActionTask.Edit);
         }
 
         /// <summary>
@@ -357,7 +357,7 @@ namespace Gltcb
             if (StartupBase.M_LAN != "V")
                 showTitle = (manager.ActiveRecordFrmListTemplate as DataRecord).Cells[1].Value.ToString().Trim();
             showTitle = showTitle + " - " + ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString();
-            if (mode == ActionTask.Modify)
+            if (mode == ActionTask.Edit)
             {
                 if (StartupBase.M_LAN == "V")
                     showTitle += " - Sửa";
@@ -397,7 +397,7 @@ namespace Gltcb
             LorlaNor.SysFunc.LoadIcon(ch);
             if (!ch.ShowDialog())
             {
-                if (mode == ActionTask.Insert)
+                if (mode == ActionTask.Add)
                 {
                     drv.Delete();
                     drv.EndEdit();

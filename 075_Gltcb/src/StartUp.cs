@@ -16,7 +16,7 @@ using Infragistics.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Data;
 using System.Threading;
-using Britevex.Windows.Extensions;
+
 using System.Windows.Resources;
 using System.Linq.Expressions;
 using System.IO;
@@ -116,7 +116,7 @@ namespace Gltcb
             // TemplateFields always comes from the first browse set, read before the user picks
             // the foreign-currency form.
             TemplateFields = sFieldArrays[2];
-            var filter = new GltcbLoc() { DisplayLanguage = M_LAN, DataContext = dtFilter, BindingSysObj = base.SysObj, Title = SysFunc.Cat_Dau(drCommandInfo["Title"].ToString()) };
+            var filter = new GltcbLoc() { DisplayLanguage = M_LAN, DataContext = dtFilter, BindingSysObj = SysObj, Title = SysFunc.Cat_Dau(drCommandInfo["Title"].ToString()) };
             SysFunc.LoadIcon(filter);
             if (M_LAN != "V")
                 filter.Title = SysFunc.Cat_Dau(drCommandInfo["Title2"].ToString());
@@ -478,8 +478,8 @@ namespace Gltcb
         {
             var f = new GltcbF10();
             f.IsShowAll = this.bIsShowAll;
-            f.DisplayLanguage = this.M_LAN;
-            f.BindingSysObj = this.SysObj;
+            f.DisplayLanguage = M_LAN;
+            f.BindingSysObj = SysObj;
             f.Title = SysFunc.Cat_Dau("Kiểu xem");
             SysFunc.LoadIcon(f);
             if (!(bool)f.ShowDialog() || (bool)f.IsShowAll == this.bIsShowAll)
