@@ -56,7 +56,7 @@ namespace Gltcd133
             // This captures the code as loaded, before Insert clears the fields. In Update, the
             // duplicate check runs only when the code differs from this value.
             OldCode = rData["ma_so"].ToString();
-            if (Mode == ActionTask.Insert)
+            if (Mode == ActionTask.Add)
             {
                 txtStt.Text = "";
                 txtMa_so.Text = "";
@@ -132,7 +132,7 @@ namespace Gltcd133
         {
             DataRow rData = (this.DataContext as DataTable).Rows[0];
             
-            if (Mode == ActionTask.Insert || (Mode == ActionTask.Update && OldCode != txtMa_so.Text))
+            if (Mode == ActionTask.Add || (Mode == ActionTask.Edit && OldCode != txtMa_so.Text))
             {
                 if (CodeIsExisted != null)
                 {
@@ -189,7 +189,7 @@ namespace Gltcd133
                 // Insert and Copy also stamp the creation fields. Every non-delete save refreshes
                 // the last-change date, time and user. Int32.Parse throws if user_id is not
                 // numeric.
-                if (mode == ActionTask.Insert || mode == ActionTask.Copy)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     rData["date0"] = DateTime.Now.Date;
                     rData["time0"] = DateTime.Now.ToString("HH:mm:ss");

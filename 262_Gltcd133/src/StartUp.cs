@@ -5,10 +5,9 @@ using System.Data;
 using System.Windows;
 
 using System.Windows.Controls;
-using Sm.Debug;
+using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;
 using LorlaNor;
-using Sm.Define;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using System.Diagnostics;
@@ -20,7 +19,6 @@ using System.Data.SqlClient;
 using System.Threading;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Controls;
-using JalroTra.Remoting;
 using SmReport;
 using LorlaNor.SM.FormBrowse;
 
