@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 
 using SmReport;
+using DsTk = LorlaNor.DanhSachTk;
 using LorlaNor;
 
 using JalroTra;
