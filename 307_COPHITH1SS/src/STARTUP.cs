@@ -19,7 +19,7 @@ using SmReport;
 
 using System.Windows.Threading;
 using System.Security.AccessControl;
-using JalroTra.Queries;
+
 
 namespace COPHITH1_SS
 {
