@@ -12,7 +12,7 @@ using Microsoft.Win32;
 
 using LorlaNor;
 using SmErrorLib;
-using SmLanguages;
+
 namespace COSXLSX.CODDNVL
 {
     /// <summary>

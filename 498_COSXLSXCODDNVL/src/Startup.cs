@@ -17,7 +17,7 @@ using LorlaNor;
 using SmDefine;
 using SmReport;
 using JalroTra;
-using SmLanguages;
+
 
 using Infragistics.Windows.DataPresenter;
 using LorlaNor.SM.FormBrowse2;
