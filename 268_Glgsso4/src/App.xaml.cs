@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using LorlaNor.SM.FormBrowse;
 using JalroTra;
-using JalroTra.Misc;
 using SmReport;
 using SmErrorLib;
 using Infragistics.Windows.DataPresenter;

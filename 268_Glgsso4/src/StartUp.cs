@@ -17,7 +17,7 @@ using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
 using SysLib;
 using LorlaNor.SM.SMFormBrowse;
-using JalroTra.Misc;
+using LorlaNor;
 using LordeVik;
 
 namespace Glgsso4
