@@ -5,7 +5,6 @@ using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.ReportFilter;
 using System.Data;
 using System.Data.SqlClient;
 using SysLib;
@@ -15,7 +14,6 @@ using System.Windows.Input;
 using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
-using Smplus;
 using System.Windows.Threading;
 
 
