@@ -95,9 +95,9 @@ namespace GLTHUECT20
             Ma_ct = CommandInfo["ma_ct"].ToString().Trim();
             ChungTuInfo = DataLoader.GetSqlFieldValue(SysObj, "dmct", "ma_ct", Ma_ct);
             StartFrm f_Start = new StartFrm();
-            f_Start.Title = CommandInfo["bar"].ToString().Cat_Dau();
+            f_Start.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
             // Any language other than "V" uses the second-language titles and browse layout.
-            if (M_LAN != "V") f_Start.Title = CommandInfo["bar2"].ToString().Cat_Dau();
+            if (M_LAN != "V") f_Start.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
             f_Start.ShowDialog();
             // Closing the date form ends the command without loading data.
@@ -129,8 +129,8 @@ namespace GLTHUECT20
             oBrowse = new FormBrowse1(SysObj, dt.DefaultView, strBrowse);
             oBrowse.AllowModifyVoucher = false;
 
-            oBrowse.frmBrw.Title = CommandInfo["bar"].ToString().Cat_Dau();
-            if (M_LAN != "V") oBrowse.frmBrw.Title = CommandInfo["bar2"].ToString().Cat_Dau();
+            oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+            if (M_LAN != "V") oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
             oBrowse.F3 += new FormBrowse1.GridKeyUp_F3(oBrowse_F3);
             oBrowse.frmBrw.ToolBar.Cm_Sua += new ListToolBar.Execute(v_Sua);
@@ -305,7 +305,7 @@ namespace GLTHUECT20
                 //neu khong click F4 thi return
                 if (Keyboard.Modifiers != ModifierKeys.None) return;
 
-                currActionTask = ActionTask.Insert;
+                currActionTask = ActionTask.Add;
                 DataRecord record = oBrowse.ActiveRecord;
                 DataRow dr = dtWithFilter.NewRow();
                 dr["t_tien2"] = 0;
@@ -547,7 +547,6 @@ namespace GLTHUECT20
 
                         f.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
                     case ActionTask.Add:
                         f.Title = "Them hoa don GTGT";
                         if (M_LAN != "V") f.Title = "Add VAT invoice output";
