@@ -7,7 +7,6 @@ using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
-using LorlaNor.SM.SetReport;
 using SmReport;
 
 namespace TNCNBK05_TT92
