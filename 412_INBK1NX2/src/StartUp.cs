@@ -84,7 +84,7 @@ namespace INBK1NX_2
                 oBrowse = new FormBrowseDynamic(SysObj, "INBK1NX_2.exe", sqlTableView);
                 // The field list is read before the language fallback below, so the first query
                 // uses whatever BrowseFields held at construction.
-                string strRetFieldList = LorlaNor.BrowseHelper.GetFields(oBrowse.BrowseFields);
+                string strRetFieldList = LorlaNor.SysFunc.GetFieldFromStrBrowse(oBrowse.BrowseFields);
 
                 // Only the first '|'-separated part of store_proc is used as the procedure name.
                 string[] arrCommands = CommandInfo["store_proc"].ToString().Split('|');
