@@ -10,11 +10,6 @@ using System.Windows.Input;
 using System.Transactions;
 using System.Windows.Controls;
 using JalroTra;
-using Britevex.Windows.Converters;
-using Britevex.Windows.Resources;
-using Britevex.Windows.Utils;
-using Britevex.Windows.Converters.Culture;
-using Britevex.Windows.Converters.VNStyleNumberFormat;
 
 namespace COVVSD0
 {

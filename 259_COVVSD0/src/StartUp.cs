@@ -246,7 +246,7 @@ namespace COVVSD0
             if (M_NGAY_KS < M_NGAY_KY1)
             {
                 if (currActionTask != ActionTask.None) return;
-                currActionTask = ActionTask.New;
+                currActionTask = ActionTask.Add;
                 titleWindow = "Thêm mới một " + TableName;
                 showWindow();
                 // The button is only ever disabled here, never enabled.
@@ -375,7 +375,7 @@ namespace COVVSD0
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -419,7 +419,7 @@ namespace COVVSD0
             {
                 switch (currActionTask)
                 {
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         ExMessageBox.Show(4060, StartupBase.SysObj, "Không có quyền thêm mới ["+TableName+"]", "Ledger Suite .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         break;
                     case ActionTask.Edit:
@@ -500,7 +500,7 @@ namespace COVVSD0
                         if (M_LAN != "V") frm.Title = "New";
                         frm.EnableEditMode(true);
                         break;
-                    case ActionTask.New:
+                    case ActionTask.Add:
                         frm.Title = "Them so du ban dau cua cac du an, dorsarel trinh";
                         if (M_LAN != "V") frm.Title = "New";
                         frm.EnableEditMode(true);
