@@ -6,7 +6,6 @@ using JalroTra;
 using Infragistics.Windows.DataPresenter;
 using Microsoft.Win32;
 using LorlaNor.SM.FormBrowse1;
-using SmLib.SQL;
 using LorlaNor;
 namespace COTDSD0
 {

@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Windows.Threading;
 using LorlaNor;
 using JalroTra;
+using SmDefine;
 using SmReport;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
@@ -204,7 +205,7 @@ namespace COTDSD0
                         // Queued at background priority, so it runs after higher-priority
                         // dispatcher work already queued.
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
-                                _confirmGridview.ButtonType = ButtonType.Cancel;
+                                _confirmGridview.ButtonType = 1; // was ButtonType.Cancel (one button)
                         }));
                         break;
                 }
