@@ -9,7 +9,6 @@ using System.Linq;
 using Infragistics.Windows.DataPresenter;
 using System.Windows;
 using JalroTra;
-using Britevex.Windows.DataPresenter;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 namespace COPHITH1_COL
