@@ -43,7 +43,7 @@ namespace FANHTS
         /// ActionNone. It returns to ActionNone in frm_Closed, at the end of Xoa, or after a
         /// refused permission check.
         /// </summary>
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.ActionNone;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -181,9 +181,9 @@ namespace FANHTS
 
         void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask == SmDefine.ActionTask.ActionNone && oBrowse.ActiveRecord != null)
+            if (currActionTask == SmDefine.ActionTask.None && oBrowse.ActiveRecord != null)
             {
-                currActionTask = SmDefine.ActionTask.ActionView;
+                currActionTask = SmDefine.ActionTask.View;
                 currSqlTableKey = strKeyValue();
                 titleWindow = (M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information");
 
@@ -217,19 +217,19 @@ namespace FANHTS
 
         private void Them()
         {
-            if (currActionTask != SmDefine.ActionTask.ActionNone)
+            if (currActionTask != SmDefine.ActionTask.None)
                 return;
 
-            currActionTask = SmDefine.ActionTask.ActionAdd;
+            currActionTask = SmDefine.ActionTask.Add;
             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
             showWindow();
         }
 
         private void Sua()
         {
-            if (currActionTask == SmDefine.ActionTask.ActionNone && oBrowse.ActiveRecord != null)
+            if (currActionTask == SmDefine.ActionTask.None && oBrowse.ActiveRecord != null)
             {
-                currActionTask = SmDefine.ActionTask.ActionEdit;
+                currActionTask = SmDefine.ActionTask.Edit;
                 currSqlTableKey = strKeyValue();
                 titleWindow = (M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information");
 
@@ -240,14 +240,14 @@ namespace FANHTS
 
         private void Xoa()
         {
-            if (currActionTask == SmDefine.ActionTask.ActionNone && oBrowse.ActiveRecord != null)
+            if (currActionTask == SmDefine.ActionTask.None && oBrowse.ActiveRecord != null)
             {
                 currSqlTableKey = strKeyValue();
 
                 // This is set before the permission check, because CheckPermission reads
                 // currActionTask. GetRow also needs it to be anything but ActionAdd, so it builds
                 // the key filter.
-                currActionTask = SmDefine.ActionTask.ActionDelete;
+                currActionTask = SmDefine.ActionTask.Delete;
 
                 int ma_loai = 0;
                 string ma_nhom = string.Empty;
@@ -302,15 +302,15 @@ namespace FANHTS
                 
                 // Reached whatever the outcome above, so a refused or cancelled delete does not
                 // block later actions.
-                currActionTask = SmDefine.ActionTask.ActionNone;
+                currActionTask = SmDefine.ActionTask.None;
             }
         }
 
         private void Copy()
         {
-            if (currActionTask == SmDefine.ActionTask.ActionNone && oBrowse.ActiveRecord != null)
+            if (currActionTask == SmDefine.ActionTask.None && oBrowse.ActiveRecord != null)
             {
-                currActionTask = SmDefine.ActionTask.ActionCopy;
+                currActionTask = SmDefine.ActionTask.Copy;
                 currSqlTableKey = strKeyValue();
                 // Copy opens the form with the source row's key, under the same title as Add.
                 titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
@@ -431,21 +431,21 @@ namespace FANHTS
 
                 switch (Mode)
                 {
-                    case SmDefine.ActionTask.ActionAdd:
+                    case SmDefine.ActionTask.Add:
                         try
                         {
                             JalroTra.StartupBase.SysObj = SysObj;
 
                             titleWindow = (M_LAN.Equals("V") ? "Thêm " : "Add new ") + TableName;
                             showWindow();
-                            currActionTask = SmDefine.ActionTask.ActionNone;
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
                         }
                         break;
-                    case SmDefine.ActionTask.ActionEdit:
+                    case SmDefine.ActionTask.Edit:
                         try
                         {
                             JalroTra.StartupBase.SysObj = SysObj;
@@ -453,14 +453,14 @@ namespace FANHTS
                             currSqlTableKey = curr_ma_nhts;
                             titleWindow = (M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information");
                             showWindow();
-                            currActionTask = SmDefine.ActionTask.ActionNone;
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
                         }
                         break;
-                    case SmDefine.ActionTask.ActionView:
+                    case SmDefine.ActionTask.View:
                         try
                         {
 
@@ -469,7 +469,7 @@ namespace FANHTS
                             currSqlTableKey = curr_ma_nhts;
                             titleWindow = (M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information");
                             showWindow();
-                            currActionTask = SmDefine.ActionTask.ActionNone;
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         catch (Exception ex)
                         {
@@ -481,7 +481,7 @@ namespace FANHTS
             else
             {
                 ExMessageBox.Show(705, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = SmDefine.ActionTask.ActionNone;
+                currActionTask = SmDefine.ActionTask.None;
             }
             // LastEditTable is static and is not cleared here, so it holds whatever the edit form
             // last left in it.
@@ -524,7 +524,7 @@ namespace FANHTS
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 FrmNhTs frm = new FrmNhTs();
-                if (currActionTask == SmDefine.ActionTask.ActionView)
+                if (currActionTask == SmDefine.ActionTask.View)
                 {
                     frm.EnableEditMode(false);
                     // Queued at Background priority so it runs once the modal dialog has started
@@ -534,14 +534,14 @@ namespace FANHTS
 
                 switch (currActionTask)
                 {
-                    case SmDefine.ActionTask.ActionEdit:
+                    case SmDefine.ActionTask.Edit:
                         frm.EnableEditMode(true);
                         break;
-                    case SmDefine.ActionTask.ActionCopy:
+                    case SmDefine.ActionTask.Copy:
                         frm.EnableEditMode(true);
                         break;
 
-                    case SmDefine.ActionTask.ActionAdd:
+                    case SmDefine.ActionTask.Add:
                         frm.EnableEditMode(true);
                         break;
                 }
@@ -551,7 +551,7 @@ namespace FANHTS
                 frm.ShowDialog();
 
                 // Viewing changes nothing, so the browse is not reloaded.
-                if (currActionTask == SmDefine.ActionTask.ActionView)
+                if (currActionTask == SmDefine.ActionTask.View)
                     return;
 
                 // When opened from a lookup in another form, oBrowse may be null. In that case
@@ -562,7 +562,7 @@ namespace FANHTS
             else
             {
                 ExMessageBox.Show(710, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = SmDefine.ActionTask.ActionNone;
+                currActionTask = SmDefine.ActionTask.None;
             }
         }
 
@@ -583,7 +583,7 @@ namespace FANHTS
 
                 // For Add, the "1=0" filter returns no rows but still brings back the table's
                 // columns.
-                if (currActionTask == SmDefine.ActionTask.ActionAdd)
+                if (currActionTask == SmDefine.ActionTask.Add)
                 {
                     strSql += "1=0";
                     cmd.CommandText = strSql;
@@ -650,7 +650,7 @@ namespace FANHTS
 
         public void frm_Closed(object sender, EventArgs e)
         {
-            currActionTask = SmDefine.ActionTask.ActionNone;
+            currActionTask = SmDefine.ActionTask.None;
         }
         #endregion
 

@@ -44,7 +44,7 @@ namespace FANHTS
             LorlaNor.SysFunc.LoadIcon(this);
             // In Delete mode the confirm bar shows a single button.
             if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
-                ConfirmGV.ButtonType = ButtonTypes.OneButtons;
+                ConfirmGV.ButtonType = 1; // was ButtonTypes.OneButtons (one button)
         }
         public void EnableEditMode(bool isEditMode)
         {
@@ -66,7 +66,7 @@ namespace FANHTS
             this.Title = LorlaNor.SysFunc.Cat_Dau(StartUp.titleWindow);
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.Insert:
+                case SmDefine.ActionTask.Add:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -81,7 +81,7 @@ namespace FANHTS
                         SmErrorLib.ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case SmDefine.ActionTask.Update:
+                case SmDefine.ActionTask.Edit:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -144,7 +144,7 @@ namespace FANHTS
             // Only Insert and View get here. The default loai_nh and the focus are queued at
             // Background priority, so they run after the new DataContext's bindings have been
             // applied.
-            if(StartUp.currActionTask != SmDefine.ActionTask.Delete && StartUp.currActionTask != SmDefine.ActionTask.Update)
+            if(StartUp.currActionTask != SmDefine.ActionTask.Delete && StartUp.currActionTask != SmDefine.ActionTask.Edit)
             {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate()
                 { 
@@ -231,15 +231,15 @@ namespace FANHTS
                 txtma_nh.SelectAll();
                 return false;
             }
-            if (StartUp.currActionTask == SmDefine.ActionTask.Insert 
-                || StartUp.currActionTask == SmDefine.ActionTask.View || StartUp.currActionTask == SmDefine.ActionTask.Update)
+            if (StartUp.currActionTask == SmDefine.ActionTask.Add 
+                || StartUp.currActionTask == SmDefine.ActionTask.View || StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
                 try
                 {
                     // In Update, an unchanged key is the row's own, so the duplicate lookup is
                     // skipped. A changed key, Insert and View all run the query.
                     if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim() && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim())
-                        if (StartUp.currActionTask == SmDefine.ActionTask.Update)
+                        if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
                         {
                             return true;
                         }
@@ -287,7 +287,7 @@ namespace FANHTS
 
                 string user_name = (StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString()).Trim();
 
-                if (StartUp.currActionTask == SmDefine.ActionTask.Update)
+                if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
                 {
                     // date keeps only the day, and time keeps the clock time as text, e.g.
                     // "14:05:09" at 2:05:09 PM.
