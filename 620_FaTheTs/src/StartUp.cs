@@ -12,7 +12,6 @@ using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;
 using SmErrorLib;
 using LorlaNor;
-using SmLib.NumberConvert;
 using SmReport;
 using SysLib;
 
