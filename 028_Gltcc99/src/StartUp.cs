@@ -14,7 +14,6 @@ using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using System.Linq;
 using System.Data.SqlClient;
-using SmErrorHandling;
 using System.Windows.Data;
 using System.Threading;
 
