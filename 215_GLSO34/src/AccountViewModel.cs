@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Controls;
-using System.Lib;
 using System.Windows.Controls.Primitives;
 using JalroTra;
 using SysLib;

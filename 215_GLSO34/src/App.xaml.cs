@@ -1,7 +1,6 @@
 using System.Windows;
 using JalroTra;
 using SysLib;
-using System.Lib;
 using System.Linq;
 
 namespace GLSO34

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SqlClient;
-using System.Lib;
 using System.Data.Common;
 using SmErrorLib;
 using JalroTra;

@@ -9,7 +9,6 @@ using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using SysLib;
 using SmDefine;
-using System.Lib;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
