@@ -1,4 +1,5 @@
 using System;
+using SmErrorLog = SmErrorLib;
 using System.Collections.Generic;
 using System.Linq;
 using JalroTra;
