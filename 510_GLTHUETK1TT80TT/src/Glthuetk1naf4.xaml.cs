@@ -88,7 +88,7 @@ namespace GLTHUETK1TT80TT
                     (StartUp.nLanbosung.ToString() == "0" ? "" : string.Format("bs{0}_", StartUp.nLanbosung)) + string.Format("04_GTGT_TT80_CQTQL{0}_{1}{2:0000}_274.xml", cqt, 
                     GetQui(), NgayTC.StartOfPeriod(StartUp.Nam2, StartUp.Ky2).Year);
             txtPath.Text = extxml;
-            this.LoadIcon();
+            SysFunc.LoadIcon(this);
         }
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace GLTHUETK1TT80TT
             {
                 // Any failure while writing, launching or copying returns false, which keeps the
                 // form open.
-                ex.CatchMessage();
+                ErrorLog.CatchMessage(ex);
                 return false;
             }
         }
