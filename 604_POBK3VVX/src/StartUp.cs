@@ -53,10 +53,10 @@ namespace POBK3VVX
             {
                 _frmSearch = new FrmLoc
                 {
-                    Title = CommandInfo["bar"].ToString().Cat_Dau(),
+                    Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString()),
                 };
                 // Titles come from "bar" for Vietnamese and "bar2" for any other language.
-                if (M_LAN != "V") _frmSearch.Title = CommandInfo["bar2"].ToString().Cat_Dau();
+                if (M_LAN != "V") _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.TxtStartDateTime.Focus();
                 _frmSearch.ShowDialog();
             }
@@ -124,8 +124,8 @@ namespace POBK3VVX
                     #endregion
 
                     oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
-                    oBrowse.frmBrw.Title = CommandInfo["bar"].ToString().Cat_Dau();
-                    if (M_LAN != "V") oBrowse.frmBrw.Title = CommandInfo["bar2"].ToString().Cat_Dau();
+                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                    if (M_LAN != "V") oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                     ToolBar tb = oBrowse.frmBrw.ToolBar.FindName("tbReport") as ToolBar;
                     if (tb != null)
