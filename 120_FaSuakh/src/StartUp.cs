@@ -1,4 +1,5 @@
 using System;
+using FaSuakhLoc = FxSuakh.FaSuakhLoc;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
