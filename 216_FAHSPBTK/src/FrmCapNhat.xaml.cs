@@ -10,6 +10,7 @@ namespace FAHSPBTK
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.DataPresenter.Events;
     using JalroTra;
+    using ControlLib = JalroTra.ControlLib;
     using SmVoucherLib;
 
     public partial class FrmCapNhat : Form
