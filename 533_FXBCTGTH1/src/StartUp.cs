@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using LorlaNor.SM.FormBrowse;
 using System.Windows;
 using Infragistics.Windows.Editors;
-using JalroTra.DataGridColumns;
 using SmErrorLib;
 using System.Windows.Threading;
 
