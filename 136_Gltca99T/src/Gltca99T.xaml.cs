@@ -323,12 +323,12 @@ namespace Gltca99T
 
 		void manager_CommandInsert(DataRowView drv)
 		{
-			EditMau(drv, ActionTask.Insert);		
+			EditMau(drv, ActionTask.Add);		
 		}
 
 		void manager_CommandModify(DataRowView drv)
 		{
-			EditMau(drv, ActionTask.Modify);			
+			EditMau(drv, ActionTask.Edit);			
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace Gltca99T
             title = title + " - " + ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString().Trim();
 			
 			var readOnly = false;
-			if (mode == ActionTask.Modify)
+			if (mode == ActionTask.Edit)
 			{
 				if (StartupBase.M_LAN == "V") title += " - Sửa"; else title += " - Edit";
 			}
@@ -378,7 +378,7 @@ namespace Gltca99T
 			var formDetail = new Gltca99TF(mode) { DisplayLanguage = DisplayLanguage, DataContext = cloneTable, IsReadOnly = readOnly, BindingSysObj = BindingSysObj, Title = SysFunc.Cat_Dau(title), Mode = mode, ReportDataTemplate = ReportDataTemplate, CodeIsExisted = CheckCode };
 			if (!formDetail.ShowDialog())
 			{
-				if (mode == ActionTask.Insert||mode == ActionTask.Copy)
+				if (mode == ActionTask.Add||mode == ActionTask.Copy)
 				{
 					drv.Delete();
 					drv.EndEdit();
