@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using JalroTra;
-using Enum = Sm.Server.Enum;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
@@ -13,7 +12,6 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors.Events;
 using Microsoft.Win32;
 using LorlaNor;
-using Signature = SmReport.Signature;
 using Infragistics.Windows;
 
 namespace Gltctm15

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows.Input;
 using SmReport;
 
+using Gltctm200;
 namespace Gltctm15 {
 	/// <summary>
 	/// Interaction logic for Gltctm15Mau.xaml
@@ -61,7 +62,7 @@ namespace Gltctm15 {
                 Type type = dll.GetType(className);
                 MethodInfo method = type.GetMethod(methodName);
                 // The method must be static and take these three arguments.
-                method.Invoke(null, new object[] { StartupBase.SysObj, ActionTask.Sua, item });
+                method.Invoke(null, new object[] { StartupBase.SysObj, ActionTask.Edit, item });
             }
             catch (Exception)
             {
@@ -76,7 +77,7 @@ namespace Gltctm15 {
             if (rows.Any())
             {
                 string dbfName = rows[0]["f2"].ToString();
-                Gltctm15Edit.Call(ActionTask.Xem, item, dbfName);
+                Gltctm15Edit.Call(ActionTask.View, item, dbfName);
             }
         }
     }

@@ -11,6 +11,7 @@ using Infragistics.Windows.DataPresenter;
 using System.Data;
 using System.Threading;
 
+using Gltctm200;
 namespace Gltctm15
 {
 	public partial class Gltctm15X : Form
