@@ -1,6 +1,7 @@
 namespace GltccT
 {
     using System;
+    using Gltca99T;
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SqlClient;
