@@ -53,7 +53,7 @@ namespace Covvnhvv
 
             SysFunc.LoadIcon(this);
             // In View mode the confirm bar offers only Close.
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmGridView.Buttons.Close;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1;
 
         }
 
@@ -80,7 +80,7 @@ namespace Covvnhvv
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
                     try
                     {
                         // The new row is appended and prefilled with StartUp.loai_nh. saveCustomer
@@ -98,7 +98,7 @@ namespace Covvnhvv
                     SetElementFocus(txtma_nh);
                     break;
 
-                case ActionTask.Update:
+                case ActionTask.Edit:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -246,7 +246,7 @@ namespace Covvnhvv
                 return false;
             }
 
-            if (StartUp.currActionTask == ActionTask.Insert || StartUp.currActionTask == ActionTask.Delete || StartUp.currActionTask == ActionTask.Update)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Delete || StartUp.currActionTask == ActionTask.Edit)
             {
                 try
                 {
@@ -254,7 +254,7 @@ namespace Covvnhvv
                     // lookup is skipped.
                     if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim()
                         && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim()
-                        && StartUp.currActionTask == ActionTask.Update)
+                        && StartUp.currActionTask == ActionTask.Edit)
                     {
                         return true;
                     }
@@ -295,7 +295,7 @@ namespace Covvnhvv
             string user_name = StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString().Trim();
             // The search column is refreshed before the audit fields are stamped.
             if (tempDatatable.Columns.Contains("search")) SysFunc.SetStrSearch(StartupBase.SysObj, StartUp.SqlTableName, ref tempDatatable);
-            if (StartUp.currActionTask == ActionTask.Update)
+            if (StartUp.currActionTask == ActionTask.Edit)
             {
                 tempDatatable.Rows[0].SetField("date", DateTime.Now.Date);
                 // Stored as a 24-hour string, e.g. "14:05:09".

@@ -211,7 +211,7 @@ namespace Covvnhvv
             {
                 return;
             }
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             // With no active record, the key keeps its earlier value. For Insert, GetRow ignores
             // it.
             if (oBrowse.ActiveRecord != null)
@@ -227,7 +227,7 @@ namespace Covvnhvv
             {
                 return;
             }
-            currActionTask = ActionTask.Update;
+            currActionTask = ActionTask.Edit;
             currSqlTableKey = strKeyValue();
             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
             showWindow();
@@ -413,13 +413,13 @@ namespace Covvnhvv
 
                     switch (Mode)
                     {
-                        case ActionTask.Insert:
+                        case ActionTask.Add:
                             titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
                             break;
                         case ActionTask.Copy:
                             titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
                             break;
-                        case ActionTask.Update:
+                        case ActionTask.Edit:
                             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
                             break;
                         case ActionTask.View:
@@ -453,7 +453,7 @@ namespace Covvnhvv
                 // For Insert, "where 1=0" returns no rows but keeps the column layout, so the key
                 // values are not read.
                 string strSql = "select * from " + sqlTableName + " where ";
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     strSql += "1=0"; // insert không cần kiểm tra khóa
                 }
@@ -556,13 +556,13 @@ namespace Covvnhvv
                         // shown, so the OK button gets focus in view mode.
                         frm.Dispatcher.BeginInvoke(DispatcherPriority.Background, function = () => { frm.ConfirmGV.pnlButton.btnOk.Focus(); });
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         frm.EnableEditMode(true);
                         break;
                     case ActionTask.Copy:
                         frm.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frm.EnableEditMode(true);
                         break;
                 }
