@@ -16,6 +16,7 @@ using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse2;
 using Sql = DalnoLio.Sql;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 #endregion
 
