@@ -300,7 +300,7 @@ namespace COSXLT.CODDNVL
                 if (e.Editor.Value == null)
                     return;
 
-                AutoCompleteTextBox txt = ControlLib.ControlFunction.GetAutoCompleteControl(e.Editor as ControlHostEditor);
+                AutoCompleteTextBox txt = JalroTra.ControlLib.ControlFunction.GetAutoCompleteControl(e.Editor as ControlHostEditor);
                 if (txt.RowResult != null)
                 {
                     e.Cell.Record.Cells["ten_vt"].Value = txt.RowResult["ten_vt"];

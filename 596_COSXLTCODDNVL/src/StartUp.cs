@@ -49,7 +49,7 @@ namespace COSXLT.CODDNVL
         /// Each action sets this before opening FrmCapNhat or deleting, so it reflects the most
         /// recent action.
         /// </summary>
-        public static SmDefine.ActionTask currentTask = SmDefine.ActionTask.NoDefine;
+        public static SmDefine.ActionTask currentTask = SmDefine.ActionTask.None;
         /// <summary>
         /// This single browse instance is created on the first load. Reloads and every key or
         /// button handler act on it.
@@ -352,7 +352,7 @@ namespace COSXLT.CODDNVL
             //Neu la truong hop them moi thi = true
             isNew = true;
 
-            currentTask = SmDefine.ActionTask.Insert;
+            currentTask = SmDefine.ActionTask.Add;
             DataRecord dataRecord = oBrowse.frmBrw.oBrowse.ActiveRecord as DataRecord;
 
             #region ----Truyen thong tin cua ma chinh sua qua-----
