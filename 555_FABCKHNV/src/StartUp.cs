@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using JalroTra;
 
 using LorlaNor;
-using LorlaNor.SM.FormData;
-using SmLib.EditMode;
 using LorlaNor.SM.FormBrowse;
 using SmErrorLib;
 
