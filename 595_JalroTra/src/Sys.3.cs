@@ -46,7 +46,7 @@ namespace JalroTra
         public sealed class RegInfo
         {
             private readonly Dictionary<string, DataTable> list = new Dictionary<string, DataTable>();
-            private SysObject _owner;
+            private object _owner;
             private string _ten_cty = "";
             private string _ten_cty2 = "";
             private string _dia_chi = "";
