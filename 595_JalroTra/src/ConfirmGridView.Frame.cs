@@ -61,10 +61,11 @@ namespace JalroTra
             base.ArrangeOverride(new Size(Math.Max(0, arrangeSize.Width - f.Left - f.Right), Math.Max(0, arrangeSize.Height - f.Top - f.Bottom)));
             if (f.Left != 0 || f.Top != 0)
             {
-                foreach (UIElement child in InternalChildren)
+                foreach (UIElement element in InternalChildren)
                 {
+                    FrameworkElement child = element as FrameworkElement;
                     if (child == null) continue;
-                    Rect slot = System.Windows.Controls.Primitives.LayoutInformation.GetLayoutSlot(child as FrameworkElement);
+                    Rect slot = System.Windows.Controls.Primitives.LayoutInformation.GetLayoutSlot(child);
                     slot.Offset(f.Left, f.Top);
                     child.Arrange(slot);
                 }

@@ -51,10 +51,11 @@ namespace JalroTra
             // rows also covers the gaps between them.
             double gap = GridLayoutRowSpacing;
             int last = RowDefinitions.Count - 1;
-            foreach (UIElement child in InternalChildren)
+            foreach (UIElement element in InternalChildren)
             {
+                FrameworkElement child = element as FrameworkElement;
                 if (child == null) continue;
-                Rect slot = System.Windows.Controls.Primitives.LayoutInformation.GetLayoutSlot(child as FrameworkElement);
+                Rect slot = System.Windows.Controls.Primitives.LayoutInformation.GetLayoutSlot(child);
                 int row = Math.Min(Grid.GetRow(child), last);
                 int span = Math.Min(Grid.GetRowSpan(child), last - row + 1);
                 child.Arrange(new Rect(slot.X, slot.Y + row * gap, slot.Width, slot.Height + (span - 1) * gap));
