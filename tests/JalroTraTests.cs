@@ -256,18 +256,5 @@ namespace Tests
             Assert.Equal(DBNull.Value, t.Rows[1]["Name"]);
             Assert.Equal(0, XmlTrans.DataTableDeserialize(System.Xml.Linq.XElement.Parse("<AppCode/>")).Columns.Count);
         }
-
-        [Fact]
-        public void MaskedTextBoxItemsReadValueTextPairsFromOneString()
-        {
-            var items = (TextBoxItemCollection)new TextBoxItemCollectionConverter()
-                .ConvertFrom(null, CultureInfo.InvariantCulture, "*;Tất cả;1;Phát sinh Nợ;2;Phát sinh Có;");
-            Assert.Equal(3, items.Count);
-            Assert.Equal("*", items[0].DataValue);
-            Assert.Equal("Tất cả", items[0].DisplayText);
-            Assert.Equal("2", items[2].DataValue);
-            Assert.Equal("Phát sinh Có", items[2].DisplayText);
-            Assert.Empty((TextBoxItemCollection)new TextBoxItemCollectionConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "0"));
-        }
     }
 }

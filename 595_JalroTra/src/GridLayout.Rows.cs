@@ -5,8 +5,7 @@ using System.Windows.Controls;
 namespace JalroTra
 {
     /// <summary>
-    /// The row spacing and the attached placement properties that filter windows set on a
-    /// GridLayout and on its children.
+    /// The row spacing that filter windows set on a GridLayout.
     /// </summary>
     public partial class GridLayout
     {
@@ -61,36 +60,6 @@ namespace JalroTra
                 child.Arrange(new Rect(slot.X, slot.Y + row * gap, slot.Width, slot.Height + (span - 1) * gap));
             }
             return arrangeSize;
-        }
-        #endregion
-
-        #region Attached placement
-        /// <summary>Number of columns a child spans; the same as Grid.ColumnSpan.</summary>
-        public static readonly DependencyProperty ColSpanProperty = DependencyProperty.RegisterAttached(
-            "ColSpan", typeof(int), typeof(GridLayout), new PropertyMetadata(1, OnColSpanChanged));
-
-        public static int GetColSpan(DependencyObject element) { return (int)element.GetValue(ColSpanProperty); }
-        public static void SetColSpan(DependencyObject element, int value) { element.SetValue(ColSpanProperty, value); }
-
-        private static void OnColSpanChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            if (d is UIElement)
-                Grid.SetColumnSpan((UIElement)d, Math.Max(1, (int)e.NewValue));
-        }
-
-        /// <summary>
-        /// Tab position of a child within the layout: focus moves through the children in the
-        /// order of their indexes.
-        /// </summary>
-        public static readonly DependencyProperty IndexProperty = DependencyProperty.RegisterAttached(
-            "Index", typeof(int), typeof(GridLayout), new PropertyMetadata(0, OnIndexChanged));
-
-        public static int GetIndex(DependencyObject element) { return (int)element.GetValue(IndexProperty); }
-        public static void SetIndex(DependencyObject element, int value) { element.SetValue(IndexProperty, value); }
-
-        private static void OnIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            System.Windows.Input.KeyboardNavigation.SetTabIndex(d, (int)e.NewValue);
         }
         #endregion
     }
