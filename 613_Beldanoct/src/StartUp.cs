@@ -6,13 +6,13 @@ using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Controls;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Windows.DataPresenter;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using System.Windows.Media;
 using System.Security.Cryptography;
 using System.IO;
-using DalnoLio.Images;
+
 using Infragistics.Windows.Editors.Events;
 using System.Windows.Input;
 using System.Diagnostics;
@@ -29,7 +29,7 @@ namespace Beldanoct
         public static string M_IP_TIEN_NT = null;
         public static string M_MA_NT0 = null;
 
-        static SmLib4.SM.FormBrowse.FormBrowse oBrowse;
+        static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static FormLoc _frmLoc;
         private static System.Data.DataTable loccontext;
         private static string strstore;
@@ -55,12 +55,12 @@ namespace Beldanoct
 
             try
             {
-                CommandInfo = SmLib4.SysFunc.GetCommandInfo(StartupBase.Menu_Id);
+                CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.Menu_Id);
 
                 M_User_name = SysObj.UserInfo.Rows[0]["user_name"].ToString().Trim();
                 if (CommandInfo != null)
                 {
-                    StartUp.Title = SmLib4.SysFunc.Cat_Dau((M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()));
+                    StartUp.Title = LorlaNor.SysFunc.Cat_Dau((M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString()));
                     loccontext = new System.Data.DataTable("Filter");
                     loccontext.Columns.Add(new System.Data.DataColumn("ma_hoc_phan", typeof(string)));
                     loccontext.Columns.Add(new System.Data.DataColumn("ten_hoc_phan", typeof(string)));
@@ -79,7 +79,7 @@ namespace Beldanoct
                     _frmLoc = new FormLoc();
                     _frmLoc.Xuly = this;
                     _frmLoc.DataContext = loccontext;
-                    StartUp.Title = (StartupBase.M_LAN.ToString().Equals("V") ? SmLib4.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SmLib4.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()));
+                    StartUp.Title = (StartupBase.M_LAN.ToString().Equals("V") ? LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()));
                     (_frmLoc).Title = Title;
                     _frmLoc.ShowDialog();
 
@@ -214,7 +214,7 @@ namespace Beldanoct
 
                     if ((dsBeldanoct != null) && (dsBeldanoct.Tables.Count > 0))
                     {
-                        oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(dsBeldanoct.Tables["table1"].DefaultView, strBrowse);
+                        oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(dsBeldanoct.Tables["table1"].DefaultView, strBrowse);
                         oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                         oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
 
@@ -248,9 +248,9 @@ namespace Beldanoct
                     // On refresh the field layout is rebuilt from the new table, so columns that
                     // change with kieu are laid out again.
                     oBrowse.DataGrid.FieldLayouts.Clear();                    
-                    FieldLayout settings = SmLib4.SysFunc.CreateFieldLayout(oBrowse.DataGrid as BasicGridView, strBrowse, dsBeldanoct.Tables[0]);
+                    FieldLayout settings = LorlaNor.SysFunc.CreateFieldLayout(oBrowse.DataGrid as BasicGridView, strBrowse, dsBeldanoct.Tables[0]);
                     oBrowse.DataGrid.FieldLayouts.Add(settings);
-                    SmLib4.SysFunc.CreateSumFieldList(oBrowse.DataGrid as BasicGridView, strBrowse);
+                    LorlaNor.SysFunc.CreateSumFieldList(oBrowse.DataGrid as BasicGridView, strBrowse);
                     oBrowse.DataGrid.DataSource = dsBeldanoct.Tables[0].DefaultView;
                 }
                 List<string> colNotEdit = new List<string> { "dung", "sai", "bo_qua" };
@@ -266,7 +266,7 @@ namespace Beldanoct
                 // as well.
                 oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
 
-                (oBrowse.frmBrw as Form).Title = Title;
+                (oBrowse.frmBrw as System.Windows.Window).Title = Title;
 
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                 oBrowse.UpdateSumaryFields();
@@ -451,7 +451,7 @@ namespace Beldanoct
                 // cleared state with no active record, are ignored.
                 if (grdBrowse.ActiveRecord != null && grdBrowse.ActiveRecord.Index >= 0 && grdBrowse.ActiveRecord.RecordType == RecordType.DataRecord)
                 {
-                    var grid = SmLib4.SysFunc.FindParent<Grid>(grdBrowse);
+                    var grid = LorlaNor.SysFunc.FindParent<Grid>(grdBrowse);
 
                     // Relies on the wrapper grid built in OBrowse_FormBrowse_Loaded: the data grid
                     // is child 0 and the group box is child 1.
@@ -585,7 +585,7 @@ namespace Beldanoct
         /// </summary>
         static void oBrowse_Esc(object sender, EventArgs e)
         {
-            (oBrowse.frmBrw as Form).Close();
+            (oBrowse.frmBrw as System.Windows.Window).Close();
             if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
                 Application.Current.Shutdown();
         }
