@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows;
@@ -331,12 +331,8 @@ namespace SmscQs_hddt
 
 
 
-        protected override bool IsEnterToPassObject(object sender)
-        {
-            if (sender is CustomTextBox)
-                return true;
-            return base.IsEnterToPassObject(sender);
-        }
+        // The IsEnterToPassObject override (Enter passes on from a CustomTextBox) is left out:
+        // this window holds no CustomTextBox, so it only ever returned the base answer.
 
         #endregion
 
