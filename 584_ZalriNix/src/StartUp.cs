@@ -41,7 +41,7 @@ namespace ZalriNix
         public static string TableName = "mẫu hóa đơn";
 
         // Xác định hành động
-        public static ActionTask currActionTask = ActionTask.Display;
+        public static ActionTask currActionTask = ActionTask.None;
 
         // Khóa chính
         public static string currSqlTableKey = string.Empty;
@@ -132,7 +132,7 @@ namespace ZalriNix
         {
 
             // Ctrl+F3 works only in Display mode on a data row; other record types are ignored.
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             if (oBrowse.ActiveRecord.RecordType != Infragistics.Windows.DataPresenter.RecordType.DataRecord) return;
             if (e.Key == System.Windows.Input.Key.F3 && (System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control))
@@ -178,7 +178,7 @@ namespace ZalriNix
 
         private void Copy()
         {
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             currActionTask = ActionTask.Copy;
             currSqlTableKey = String.Format("{0};{1}", oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString(), oBrowse.ActiveRecord.Cells[SqlTableKey2].Value.ToString());
             titleWindow = M_LAN.Equals("V") ? "Them mau hoa don" : "Add new invoice";
@@ -220,7 +220,7 @@ namespace ZalriNix
 
         void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             if (oBrowse.ActiveRecord.RecordType != Infragistics.Windows.DataPresenter.RecordType.DataRecord) return;
 
             IsCancel = true;
@@ -241,7 +241,7 @@ namespace ZalriNix
 
         private void Sua()
         {
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             if (oBrowse.ActiveRecord.RecordType != Infragistics.Windows.DataPresenter.RecordType.DataRecord) return;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             ky_hieu = oBrowse.ActiveRecord.Cells["ky_hieu_mau_hd"].Value.ToString();
@@ -298,7 +298,7 @@ namespace ZalriNix
 
         private void Them()
         {
-            if (currActionTask != ActionTask.Display) return;
+            if (currActionTask != ActionTask.None) return;
 
             IsCancel = true;
             currActionTask = ActionTask.Add;
@@ -317,7 +317,7 @@ namespace ZalriNix
 
         private void DoiMa()
         {
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
             // Renaming is blocked by the browse's "status" column, not by the invoice query used
             // for edit and delete.
@@ -393,7 +393,7 @@ namespace ZalriNix
 
         private void Xoa()
         {
-            if (currActionTask != ActionTask.Display || oBrowse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             if (oBrowse.ActiveRecord.RecordType != Infragistics.Windows.DataPresenter.RecordType.DataRecord) return;
 
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
@@ -452,7 +452,7 @@ namespace ZalriNix
                 ExMessageBox.Show(580, StartupBase.SysObj, "Không có quyền xóa [" + TableName + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 
-            currActionTask = ActionTask.Display;
+            currActionTask = ActionTask.None;
             if (IsRefresh) oBrowse.frmBrw.ReloadData();
         }
 
@@ -534,7 +534,7 @@ namespace ZalriNix
             {
                 // On denial the mode goes back to Display so the browse accepts commands again.
                 ExMessageBox.Show(590, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
         }
         private void showWindow()
@@ -571,7 +571,7 @@ namespace ZalriNix
             else
             {
                 ExMessageBox.Show(595, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.Display;
+                currActionTask = ActionTask.None;
             }
         }
         #endregion

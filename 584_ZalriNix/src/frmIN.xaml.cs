@@ -27,7 +27,7 @@ namespace ZalriNix {
             this.GridReport.LocalSysObj = JalroTra.StartupBase.SysObj;
             this.GridReport.ReportGroupName = ma_file;
             // In view mode the report control's insert button is disabled, if the control has one.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Xem){
+            if (StartUp.currActionTask == SmDefine.ActionTask.View){
                 object btn = ((System.Windows.FrameworkElement)(this.GridReport)).FindName("BtnInsert");
                 if (btn != null){
                     System.Windows.Controls.Button do_btn = btn as System.Windows.Controls.Button;

@@ -27,7 +27,7 @@ namespace ZalriNix
         #region Constructor & Delegate
         public newForm()
         {
-            BindingErrorTraceListener.SetTrace();
+            DalnoLio.BindingErrorTraceListener.SetTrace();
             InitializeComponent();
             DisplayLanguage = SmVoucherLib.StartUpTrans.M_LAN;
             BindingSysObj = StartupBase.SysObj;
