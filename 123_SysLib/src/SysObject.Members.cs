@@ -86,6 +86,11 @@ namespace SysLib
         }
 
         /// <summary>
+        /// A value the shell or a module sets for the modules (the upload key).
+        /// </summary>
+        public string M_enc_upload { get; set; }
+
+        /// <summary>
         /// 2 when another copy of the shell was already running, else 0; set by the shell.
         /// </summary>
         public int RunMode { get; set; }

@@ -451,7 +451,7 @@ namespace Beldanoct
                 // cleared state with no active record, are ignored.
                 if (grdBrowse.ActiveRecord != null && grdBrowse.ActiveRecord.Index >= 0 && grdBrowse.ActiveRecord.RecordType == RecordType.DataRecord)
                 {
-                    var grid = LorlaNor.SysFunc.FindParent<Grid>(grdBrowse);
+                    var grid = DalnoLio.Form.FindParent<Grid>(grdBrowse);
 
                     // Relies on the wrapper grid built in OBrowse_FormBrowse_Loaded: the data grid
                     // is child 0 and the group box is child 1.
