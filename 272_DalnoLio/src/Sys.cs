@@ -1922,6 +1922,23 @@ namespace DalnoLio {
                     if (val == null || val == DBNull.Value) return rate;
                     return ExRateTextBox.GetRate(rate, Sys.Data.ToInt(val));
                 }
+
+                /// <summary>The rate of ma_nt on the day (dbo.GetRates); 0 when none or on error, logged.</summary>
+                public static decimal GetRates(string ma_nt, DateTime ngay)
+                {
+                    try
+                    {
+                        SqlCommand cmd = new SqlCommand("select [dbo].[GetRates](@ma_nt,@ngay_ct)");
+                        cmd.Parameters.Add("@ma_nt", SqlDbType.Char, 3).Value = ma_nt;
+                        cmd.Parameters.Add("@ngay_ct", SqlDbType.VarChar, 8).Value = string.Format("{0:yyyyMMdd}", ngay);
+                        return Sys.Data.ToDec(Sql.ExcuteScalar(cmd));
+                    }
+                    catch (Exception ex)
+                    {
+                        SmErrorLib.ErrorLog.CatchMessage(ex);
+                    }
+                    return 0;
+                }
             }
 		}
         #endregion 

@@ -212,6 +212,11 @@ namespace LorlaNor
             return CheckValidNgayKs(StartupBase.SysObj, ngay_ct);
         }
 
+        public static bool CheckValidNgayKs(DateTime? ngay_ct, string ma_ct)
+        {
+            return CheckValidNgayKs(StartupBase.SysObj, ngay_ct, ma_ct);
+        }
+
         /// <summary>
         /// The date falls after the closing date of the voucher type: dmctks.ngay_ks, else
         /// dmct.ngay_ks (the closing by voucher set in SmNamKSKy). No date set passes.

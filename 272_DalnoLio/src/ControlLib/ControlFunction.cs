@@ -50,7 +50,7 @@ namespace DalnoLio.ControlLib
         /// <summary>
         /// Strips the Vietnamese marks: "Đường số 1" gives "Duong so 1".
         /// </summary>
-        public static string Cat_Dau(string str)
+        public static string Cat_Dau(this string str)
         {
             if (string.IsNullOrEmpty(str)) return str;
             string decomposed = str.Normalize(NormalizationForm.FormD);

@@ -108,7 +108,7 @@ namespace JalroTra.ControlLib
         /// Strips Vietnamese diacritics one character at a time, e.g. "Đường" becomes "Duong".
         /// Other characters pass through unchanged. A null argument throws.
         /// </summary>
-        public static string Cat_Dau(string str)
+        public static string Cat_Dau(this string str)
         {
             for (int i = 1; i < VietNamChar.Length; i++)
             {

@@ -608,10 +608,11 @@ namespace LorlaNor.SM.FormBrowse
 
 		/// <summary>
 		/// ArrValue is a ';' list. A row whose ColumnTag value equals any entry gets the colour,
-		/// and bold text if IsBold. The new style is based on the current one, so repeated calls
+		/// and bold text if IsBold;
+		/// bIsBackColor colours the row background instead of its text. The new style is based on the current one, so repeated calls
 		/// stack. RemoveSetRowColor restores only the style that was in place before the last call.
 		/// </summary>
-		public void SetRowColorByTag(string ColumnTag, string ArrValue, Color color, bool IsBold)
+		public void SetRowColorByTag(string ColumnTag, string ArrValue, Color color, bool IsBold = false, bool bIsBackColor = false)
 		{
 			defaultDataRecordCellAreaStyle = frmBrw.oBrowse.FieldLayoutSettings.DataRecordCellAreaStyle;
 			Style style = new Style(typeof(DataRecordCellArea));
@@ -626,7 +627,7 @@ namespace LorlaNor.SM.FormBrowse
 			Binding binding = new Binding("Record.DataItem." + ColumnTag);
 			binding.RelativeSource = new RelativeSource(RelativeSourceMode.Self);
 
-			Setter setter = new Setter(Control.ForegroundProperty, new SolidColorBrush(color));
+			Setter setter = new Setter(bIsBackColor ? Control.BackgroundProperty : Control.ForegroundProperty, new SolidColorBrush(color));
 			Setter setterBold = new Setter(Control.FontWeightProperty, FontWeights.Bold);
 			string[] arrFilterValue = ArrValue.Split(';');
 			DataTrigger[] arrTrigger = new DataTrigger[arrFilterValue.Length];

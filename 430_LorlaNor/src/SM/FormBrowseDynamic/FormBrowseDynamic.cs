@@ -881,18 +881,23 @@ namespace LorlaNor.SM.FormBrowseDynamic
 			if (field != null) field.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 		}
 
-		public FormBrowseDynamic(SysObject SysObj, string _procedure, string _ten_bang)
+		public FormBrowseDynamic(SysObject SysObj, string _procedure, string _ten_bang) : this()
+		{
+			this.InitComponents(_procedure, _ten_bang);
+		}
+
+		/// <summary>
+		/// Reads the template of _procedure and adds the column and template buttons: the work of
+		/// the three-argument constructor, for a browse made with the empty one.
+		/// </summary>
+		public void InitComponents(string _procedure, string _ten_bang)
 		{
 			// procedure and ten_bang are static, so creating another browse replaces them for
 			// every live instance.
 			FormBrowseDynamic.procedure = _procedure;
 			FormBrowseDynamic.ten_bang = _ten_bang;
-			this.VisibleMaNt0 = false;
-			// KeyUp is hooked on the whole window rather than only the grid, so function keys work
-			// wherever focus sits inside it.
-			this.frmBrw.Loaded += new RoutedEventHandler(this.frmBrw_Loaded);
-			this.frmBrw.GrdBrowse.DataSourceChanged += new BasicGridView.ExEvent(this.GrdBrowse_DataSourceChanged);
-			this.frmBrw.KeyUp += new KeyEventHandler(this.GrdBrowse_KeyUp);
+			// KeyUp is hooked on the whole window rather than only the grid (by the empty
+			// constructor), so function keys work wherever focus sits inside it.
 			// One dynamicreport row is picked for this procedure and language. A layout the
 			// current user saved (matched through dmbcuser) sorts first via ISNULL(b.id, -1) DESC;
 			// otherwise the row with the highest [default] wins. @procedure and @user are compared
