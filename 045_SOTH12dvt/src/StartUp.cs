@@ -6,9 +6,9 @@ using DalnoLio;
 using SmErrorLib;
 using SmGroupTreeLib;
 using SmGroupTreeLib.Components;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
-using SmLib4.SM.FormBrowseDynamic;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor.SM.FormBrowseDynamic;
 using SmReport4;
 
 namespace SOTH1_2dvt
@@ -20,7 +20,7 @@ namespace SOTH1_2dvt
         /// used.
         /// </summary>
         private static int KindStyleReport = 0;
-        private static SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new SmLib4.SM.FormBrowseDynamic.FormBrowseDynamic();
+        private static LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic oBrowse = new LorlaNor.SM.FormBrowseDynamic.FormBrowseDynamic();
         private static SqlCommand cmd = new SqlCommand();
         public static string Title = "";
         public static string TableList = "v_SOTH1_2dvt";
@@ -101,7 +101,7 @@ namespace SOTH1_2dvt
                     // The deduction flag is always 1 here and on refresh.
                     cmd.Parameters.Add("@giam_tru", SqlDbType.TinyInt).Value = 1;
                     cmd.Parameters.Add("@advance", SqlDbType.NVarChar).Value = Advance;
-                    cmd.Parameters.Add("@Select", SqlDbType.NVarChar).Value = BrowseHelper.GetFields(oBrowse.BrowseFields);
+                    cmd.Parameters.Add("@Select", SqlDbType.NVarChar).Value = SysFunc.GetFieldFromStrBrowse(oBrowse.BrowseFields);
                     cmd.Parameters.Add("@Join", SqlDbType.NVarChar).Value = oBrowse.JoinClause;                 
                     dsSOTH1_2dvt = Sql.ExcuteReader(cmd);
 
@@ -151,7 +151,7 @@ namespace SOTH1_2dvt
                     cmd.Parameters["@ngay_ct2"].Value = ngay_ct2;
                     cmd.Parameters["@giam_tru"].Value = 1;
                     cmd.Parameters["@advance"].Value = Advance;
-                    cmd.Parameters["@Select"].Value = BrowseHelper.GetFields(oBrowse.BrowseFields);
+                    cmd.Parameters["@Select"].Value = SysFunc.GetFieldFromStrBrowse(oBrowse.BrowseFields);
                     cmd.Parameters["@Join"].Value = oBrowse.JoinClause;                
                     dsSOTH1_2dvt = new DataSet();
                     dsSOTH1_2dvt = Sql.ExcuteReader(cmd);
@@ -212,7 +212,7 @@ namespace SOTH1_2dvt
 
             // The new template's select and join stay on the shared command, so a later refresh
             // also fetches that template's columns.
-            cmd.Parameters["@Select"].Value = BrowseHelper.GetFields(vbrowse);
+            cmd.Parameters["@Select"].Value = SysFunc.GetFieldFromStrBrowse(vbrowse);
             cmd.Parameters["@Join"].Value = join;
 
             // The procedure is rerun only when the new template needs a column the current table
