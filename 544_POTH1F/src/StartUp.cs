@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 using DalnoLio;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 
 using SmErrorLib;
 
@@ -16,7 +16,7 @@ using Infragistics.Windows.Data;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Controls;
 
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 
 
 namespace POTH1F

@@ -1,0 +1,66 @@
+using System.Data;
+using System.Windows;
+using SmReport4;
+
+namespace POTH1F
+{
+    /// <summary>
+    /// Grouping dialog of the browse (F11): three item-group levels and the sort order, kept in
+    /// one row of DataOption (group1, group2, group3, sortby).
+    /// </summary>
+    public partial class POTH1FF10 : FormFilter
+    {
+        public DataTable dtOption = null;
+
+        public DataTable DataOption
+        {
+            get
+            {
+                if (dtOption == null)
+                {
+                    dtOption = new DataTable("F10");
+                    dtOption.Columns.Add("group1", typeof(string));
+                    dtOption.Columns.Add("group2", typeof(string));
+                    dtOption.Columns.Add("group3", typeof(string));
+                    dtOption.Columns.Add("sortby", typeof(string));
+                    dtOption.Rows.Add(new object[] { "0", "0", "0", "1" });
+                }
+                return dtOption;
+            }
+            set
+            {
+                dtOption = value;
+            }
+        }
+
+        bool isOK = false;
+
+        public POTH1FF10(DataTable GroupSelectedTable)
+        {
+            // A copy, so a cancelled dialog leaves the caller's selection untouched.
+            if (GroupSelectedTable != null) dtOption = GroupSelectedTable.Copy();
+            InitializeComponent();
+            this.DataContext = DataOption;
+        }
+
+        private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
+        {
+            isOK = true;
+            this.Close();
+        }
+
+        /// <summary>
+        /// True only when OK was pressed.
+        /// </summary>
+        public new bool ShowDialog()
+        {
+            base.ShowDialog();
+            return isOK;
+        }
+
+        private void ConfirmGridView_Loaded(object sender, RoutedEventArgs e)
+        {
+            txtGrp1.Focus();
+        }
+    }
+}
