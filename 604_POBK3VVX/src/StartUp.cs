@@ -11,6 +11,7 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using POBK3VVX.Properties;
 using JalroTra;
+using JalroTra.ControlLib;
 using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowseDynamic;
