@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using JalroTra;
+using JalroTra.ControlLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using SmReport;
@@ -18,7 +19,7 @@ namespace FABCTSTH2
     /// Entry point of the report. It holds the filter form, the browse window and the report data
     /// as statics, so the key handlers and Print work on whatever the last run left behind.
     /// </summary>
-    public class StartUp : StartupBase
+    public partial class StartUp : StartupBase
     {        
         private static FrmFilter _Form;
         private static FormBrowse oBrowse;
@@ -196,7 +197,7 @@ namespace FABCTSTH2
             }
             catch (Exception ex)
             {
-                ex.CatchMessage();
+                ErrorLog.CatchMessage(ex);
             }
         }
 
