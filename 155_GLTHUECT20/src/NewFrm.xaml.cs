@@ -138,10 +138,10 @@ namespace GLTHUECT20
                     switch (StartUp.currActionTask)
                     {
                         // View mode closes without writing anything.
-                        case SmDefine.ActionTask.ViewDetail:
+                        case SmDefine.ActionTask.View:
                             this.Close();
                             break;
-                        case SmDefine.ActionTask.EditCurrentRow:
+                        case SmDefine.ActionTask.Edit:
                             // Stamps the editing user and time before the update.
                             StartUp.dtWithFilter.DefaultView[0].Row["date"] = DateTime.Now.Date;
                             StartUp.dtWithFilter.DefaultView[0].Row["time"] = DateTime.Now.ToString("HH:mm:ss");
@@ -177,7 +177,7 @@ namespace GLTHUECT20
                             IsChanged = true;
                             this.Close();
                             break;
-                        case SmDefine.ActionTask.CopyFromRow:
+                        case SmDefine.ActionTask.Add:
                         case SmDefine.ActionTask.AddNew:
 
                             // NewTrans allocates stt_rec. If it returns null or empty nothing is

@@ -11,6 +11,7 @@ using System.Windows.Media.Animation;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse1;
 using JalroTra;
+using JalroTra.ControlLib;
 using System.Data.SqlClient;
 using System.Data;
 using LordeVik;
@@ -305,7 +306,7 @@ namespace GLTHUECT20
                 //neu khong click F4 thi return
                 if (Keyboard.Modifiers != ModifierKeys.None) return;
 
-                currActionTask = ActionTask.Insert;
+                currActionTask = ActionTask.AddNew;
                 DataRecord record = oBrowse.ActiveRecord;
                 DataRow dr = dtWithFilter.NewRow();
                 dr["t_tien2"] = 0;
@@ -547,7 +548,7 @@ namespace GLTHUECT20
 
                         f.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.AddNew:
                     case ActionTask.Add:
                         f.Title = "Them hoa don GTGT";
                         if (M_LAN != "V") f.Title = "Add VAT invoice output";
