@@ -173,6 +173,7 @@ namespace SmVcLib4
             if (!handlers.TryGetValue(action, out h) || !toolbar.IsActionEnabled(action)) return;
             try
             {
+                if (action == "Xoa" && !CheckCanDelete()) return;
                 h();
                 toolbar.UpdateState();
                 switch (action)
@@ -236,6 +237,7 @@ namespace SmVcLib4
         private void FormTrans_Loaded(object sender, RoutedEventArgs e)
         {
             toolbar.UpdateState();
+            HookCanFocus();
         }
 
         /// <summary>
