@@ -31,6 +31,7 @@ namespace SmDefine
 			Confirm,
 			Duyet,
 			Input,
-			UpdateList
+			UpdateList,
+			AddCancel
 		}
 }

@@ -368,7 +368,7 @@ namespace FXTGCC
                     save();
                     // Reset before Close so FormList_Closed does not roll back the key that was
                     // just saved.
-                    StartUp.currActionTask = ActionTask.Nothing;
+                    StartUp.currActionTask = ActionTask.None;
                     IsCancel = false;
                     this.Close();
                 }
@@ -378,10 +378,10 @@ namespace FXTGCC
         private void FormList_Closed(object sender, EventArgs e)
         {
             //Rollback cac id tam thoi
-            if (StartUp.currActionTask != ActionTask.Nothing)
+            if (StartUp.currActionTask != ActionTask.None)
                 SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);
 
-            StartUp.currActionTask = ActionTask.Nothing;
+            StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)
