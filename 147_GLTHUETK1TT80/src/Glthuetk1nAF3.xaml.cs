@@ -1,6 +1,4 @@
 using JalroTra;
-using JalroTra.Command;
-using JalroTra.Catalogues;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;

@@ -1,6 +1,4 @@
 using JalroTra;
-using JalroTra.Command;
-using JalroTra.Catalogues;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -8,7 +8,6 @@ using JalroTra;
 using SmErrorLib;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.FormSearch;
 using SmReport;
 
 namespace GLTHUETK1TT80

@@ -11,7 +11,7 @@ using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 using System.Data;
 using System.Data.SqlClient;
