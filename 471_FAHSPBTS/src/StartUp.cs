@@ -44,7 +44,7 @@ namespace FAHSPBTS
         /// Shared action state. Every handler proceeds only from NormalDisplay, which stops a
         /// second action from starting while one is open.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.NormalDisplay;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
         public static DataTable LastEditTable = null;
@@ -195,9 +195,9 @@ namespace FAHSPBTS
             // Reads the live keyboard state, so either Ctrl key together with F4 counts.
             if (Keyboard.IsKeyDown(Key.F4) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
             {
-                if (currActionTask != ActionTask.NormalDisplay || oBrowse.ActiveRecord == null)
+                if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                     return;
-                currActionTask = ActionTask.CopyNew;
+                currActionTask = ActionTask.Copy;
                 
                 bool IsDataRecord = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == RecordType.DataRecord;
  
@@ -211,10 +211,10 @@ namespace FAHSPBTS
 
         private void btnCopy_Click(object sender, RoutedEventArgs e)
         {
-            if (currActionTask != ActionTask.NormalDisplay || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
             // The selected row's key is passed so the new entry can start from its values.
-            currActionTask = ActionTask.CopyNew;
+            currActionTask = ActionTask.Copy;
         bool IsDataRecord = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == RecordType.DataRecord;
           
 			   
@@ -255,9 +255,9 @@ namespace FAHSPBTS
 
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.NormalDisplay || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
-            currActionTask = ActionTask.ViewDetail;
+            currActionTask = ActionTask.View;
 
            ValueKey = oBrowse.ActiveRecord.Cells["so_the_ts"].Value.ToString().Trim()
 + ";" + oBrowse.ActiveRecord.Cells["ma_bpts"].Value.ToString().Trim();
@@ -273,7 +273,7 @@ namespace FAHSPBTS
 
         private void Sua()
         {
-            if (StartUp.currActionTask != ActionTask.NormalDisplay ||
+            if (StartUp.currActionTask != ActionTask.None ||
                 oBrowse.ActiveRecord == null)
                 return;
 
@@ -305,9 +305,9 @@ namespace FAHSPBTS
 
         private void Them()
         {
-            if (currActionTask != ActionTask.NormalDisplay)
+            if (currActionTask != ActionTask.None)
                 return;
-            currActionTask = ActionTask.InputNew;
+            currActionTask = ActionTask.Add;
         bool IsDataRecord = oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == RecordType.DataRecord;
             
             
@@ -329,13 +329,13 @@ namespace FAHSPBTS
 
         private void Xoa()
         {
-            if (StartUp.currActionTask != ActionTask.NormalDisplay 
+            if (StartUp.currActionTask != ActionTask.None 
             || oBrowse.ActiveRecord == null)
                 return;
             // Set before the permission check because CheckPermission is asked about the current
             // action. It is put back to NormalDisplay at the end of the method on both the allowed
             // and the denied path.
-            StartUp.currActionTask = ActionTask.DeleteRow;
+            StartUp.currActionTask = ActionTask.Delete;
 
             if (LorlaNor.SysFunc.CheckPermission(StartUp.SysObj, StartUp.currActionTask, StartUp.Menu_Id))
             {
@@ -410,7 +410,7 @@ namespace FAHSPBTS
                  "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 
-            StartUp.currActionTask = ActionTask.NormalDisplay;
+            StartUp.currActionTask = ActionTask.None;
         }
         
         private void deleteRowByKey(string tableName)
@@ -435,18 +435,18 @@ namespace FAHSPBTS
 
                 switch (currActionTask)
                 {
-                    case ActionTask.ViewDetail : 
+                    case ActionTask.View : 
                     frmNew.EnableEditMode(false);break;
                             
                     case ActionTask.Edit: 
                     frmNew.EnableEditMode(true);
                     break;
 
-                    case ActionTask.CopyNew:
+                    case ActionTask.Copy:
                     frmNew.EnableEditMode(true);
                     break;
                
-                    case ActionTask.InputNew:
+                    case ActionTask.Add:
                     frmNew.EnableEditMode(true);
                     break;
 
@@ -455,7 +455,7 @@ namespace FAHSPBTS
 
                 frmNew.ShowDialog();
 
-                if (currActionTask == ActionTask.ViewDetail)
+                if (currActionTask == ActionTask.View)
                     return;
 
                 // Reloads only when the form was confirmed and left a LastEditTable.
@@ -502,7 +502,7 @@ namespace FAHSPBTS
                  "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // Resets the action, otherwise every handler's NormalDisplay guard would block
                 // further actions.
-                currActionTask = ActionTask.NormalDisplay;
+                currActionTask = ActionTask.None;
             }
         }
         public static DataTable GetRow(string sqlTableName)
@@ -514,7 +514,7 @@ namespace FAHSPBTS
             try
             {
                 string commandText = "select * from " + sqlTableName + " where ";
-                if (StartUp.currActionTask == ActionTask.InputNew)
+                if (StartUp.currActionTask == ActionTask.Add)
                 {
                     // Matches no rows, so a new entry gets an empty table that still carries the
                     // column schema.
@@ -560,7 +560,7 @@ namespace FAHSPBTS
                 
                 // For a new entry this returns only the schema. Otherwise it filters on both key
                 // columns.
-                if (StartUp.currActionTask == ActionTask.InputNew)
+                if (StartUp.currActionTask == ActionTask.Add)
                 {
 
                     commandText += "1=0";

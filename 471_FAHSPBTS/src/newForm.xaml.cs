@@ -35,7 +35,7 @@ namespace FAHSPBTS
             // OK.
             IsCancel = StartUp.currActionTask != ActionTask.View;
             if (StartUp.currActionTask == ActionTask.View)
-                ConfirmGV.ButtonType = ComfirmButtonType.OK;
+                ConfirmGV.ButtonType = ConfirmButtonType.Ok;
             
         }
 
@@ -104,7 +104,7 @@ namespace FAHSPBTS
                         // focused.
                         Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {
-                            ConfirmGV.ButtonType = ComfirmButtonType.OK;
+                            ConfirmGV.ButtonType = ConfirmButtonType.Ok;
                             ConfirmGV.pnlButton.btnOk.Focus();
                         }));
                     }
@@ -113,7 +113,7 @@ namespace FAHSPBTS
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.ImportFromExcel:
+                case ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -245,7 +245,7 @@ namespace FAHSPBTS
             }
             // The existing-pair check runs only when creating rows. In Edit the pair's own rows
             // are already stored and would always match.
-            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.ImportFromExcel)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
             {
                 SqlCommand cmCheck = new SqlCommand();
                 cmCheck.CommandText = "EXEC dbo.FAHSPBTS_Check @nam, @ky, @ma_ts, @ma_bpts ";
