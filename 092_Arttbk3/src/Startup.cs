@@ -29,6 +29,8 @@ namespace Arttbk3
         private static DataRow CommandInfo;       
         private static SqlCommand cmd;
         private static DataTable tbDetail;       
+        // Set in Run: the static CallGridVouchers cannot read the instance's Parameters.
+        private static bool IsNv;
         public override void Run()
         {
             Namespace = "Arttbk3";
@@ -44,7 +46,8 @@ namespace Arttbk3
                     };
                 // A second parameter runs the report unattended from a saved setting, skipping the
                 // filter dialog.
-                if (Parameters != null && Parameters.Length > 1) ShowBc();
+                IsNv = Parameters != null && Parameters.Length > 1;
+                if (IsNv) ShowBc();
                 else _frmSearch.ShowDialog();
             }
             catch (Exception ex)
@@ -119,7 +122,7 @@ namespace Arttbk3
                     cmd.Parameters.Add("@Detail", SqlDbType.NVarChar).Value = Condition;
                     // @IsNv is "1" only for unattended runs started with a saved-setting
                     // parameter.
-                    if (Parameters != null && Parameters.Length > 1) cmd.Parameters.Add("@IsNv", SqlDbType.VarChar).Value = "1";
+                    if (IsNv) cmd.Parameters.Add("@IsNv", SqlDbType.VarChar).Value = "1";
                     else cmd.Parameters.Add("@IsNv", SqlDbType.VarChar).Value = "0";
                     var ds = Sql.ExcuteReader(cmd);
                     tbDetail = ds.Tables[0];

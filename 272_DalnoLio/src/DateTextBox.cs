@@ -17,7 +17,7 @@ namespace DalnoLio
     /// lose focus while empty, and while digits are typed it moves the selection from the first two
     /// segments to the next.
     /// </summary>
-    public class DateTextBox : XamDateTimeEditor
+    public partial class DateTextBox : XamDateTimeEditor
     {
         public static readonly DependencyProperty AllowEmptyProperty = DependencyProperty.Register("AllowEmpty", typeof(System.Boolean), typeof(DateTextBox), new UIPropertyMetadata(true));
         public static readonly DependencyProperty dValueProperty = DependencyProperty.Register("dValue", typeof(DateTime), typeof(DateTextBox), new UIPropertyMetadata(null));

@@ -18,7 +18,7 @@ namespace DalnoLio
     /// Decimal editor whose mask follows Format. Unshifted OemPlus opens a pop-up calculator, and a
     /// digit typed into a zero whole-number value replaces the zero.
     /// </summary>
-    public class NumericTextBox : Infragistics.Windows.Editors.XamNumericEditor
+    public partial class NumericTextBox : Infragistics.Windows.Editors.XamNumericEditor
     {
         public PopupCalculator popup = null;
         decimal oldvalue = decimal.MinValue;

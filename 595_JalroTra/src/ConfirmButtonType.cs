@@ -7,5 +7,8 @@ namespace JalroTra
     {
         /// <summary>A single Close button: the OK button is relabelled and Cancel is hidden.</summary>
         public const int Ok = 1;
+
+        /// <summary>The confirmation of a delete: the OK button reads Delete and Cancel stays.</summary>
+        public const int Delete = 2;
     }
 }

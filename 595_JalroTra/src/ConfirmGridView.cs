@@ -54,6 +54,11 @@ namespace JalroTra
                     pnlButton.btnCancel.Visibility = Visibility.Collapsed;
                     pnlButton.btnOk.Focus();
                 }
+                else if (ButtonType == ConfirmButtonType.Delete)
+                {
+                    pnlButton.btnOk.Content = (StartupBase.M_LAN == null || StartupBase.M_LAN.Equals("V")) ? "_Xóa" : "_Delete";
+                    pnlButton.btnCancel.Visibility = Visibility.Visible;
+                }
             }
         }
         #endregion
@@ -116,6 +121,8 @@ namespace JalroTra
                     else
                         pnlButton.btnOk.Content = "_Close";
                 }
+                else if (ButtonType == ConfirmButtonType.Delete)
+                    pnlButton.btnOk.Content = language.Equals("V") ? "_Xóa" : "_Delete";
                 else
                 {
                     if (language.Equals("V"))

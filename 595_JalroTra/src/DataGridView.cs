@@ -21,7 +21,7 @@ using System.ComponentModel;
 using System.Data.Common;
 namespace JalroTra
 {
-    public class DataGridView : BasicGridView
+    public partial class DataGridView : BasicGridView
     {
         #region Declare Var
 

@@ -20,7 +20,7 @@ namespace JalroTra
     /// Decimal editor that uses the current culture's separators. It records the value on focus for
     /// IsDataChanged and opens a PopupCalculator when the unshifted plus key is pressed.
     /// </summary>
-    public class NumericTextBox : XamNumericEditor
+    public partial class NumericTextBox : XamNumericEditor
     {
         public static readonly DependencyProperty IsFocusProperty =
                    DependencyProperty.Register("IsFocus", typeof(bool), typeof(MaskedTextBox),
