@@ -23,6 +23,7 @@ using LorlaNor;
 using SmDefine;
 using LordeVik;
 using SmErrorLib;
+using EditModeEndedEventArgs = Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs;
 
 namespace FXHSPBCC
 {
@@ -43,7 +44,7 @@ namespace FXHSPBCC
 			this.FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
 			if (StartUp.currActionTask == ActionTask.Delete)
-				ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.Delete;
+				ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
 		}
 
 		void LoadForm()
@@ -116,7 +117,7 @@ namespace FXHSPBCC
 						// OK button is focused.
 						this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
 						{
-							ConfirmGV.ButtonType = ConfirmGridView.ButtonTypes.Delete;
+							ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
 							ConfirmGV.pnlButton.btnOk.Focus();
 						}));
 					}
