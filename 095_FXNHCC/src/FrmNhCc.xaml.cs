@@ -43,9 +43,9 @@ namespace FXNHCC
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             // In DELETE mode, IsCancel starts false and the confirm bar shows its delete button
             // type.
-            this.IsCancel = (StartUp.currActionTask == ActionTask.DELETE) ? false : true;
-            if (StartUp.currActionTask == ActionTask.DELETE)
-                this.ConfirmGV.ButtonType = ConfirmGridView.ButtonTypeList.DELETE;
+            this.IsCancel = (StartUp.currActionTask == ActionTask.Delete) ? false : true;
+            if (StartUp.currActionTask == ActionTask.Delete)
+                this.ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
         }
 
         public void EnableEditMode(bool isEditMode)
@@ -70,7 +70,7 @@ namespace FXNHCC
             this.Title = SysFunc.Cat_Dau(StartUp.titleWindow);
             switch (StartUp.currActionTask)
             {
-                case ActionTask.ADD:
+                case ActionTask.Add:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -82,7 +82,7 @@ namespace FXNHCC
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.EDIT:
+                case ActionTask.Edit:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -112,7 +112,7 @@ namespace FXNHCC
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.DELETE:
+                case ActionTask.Delete:
                     try
                     {
                         // In DELETE mode, LastEditTable is cleared on load.
@@ -126,7 +126,7 @@ namespace FXNHCC
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.VIEW:
+                case ActionTask.View:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -140,7 +140,7 @@ namespace FXNHCC
                     break;
             }
             gridMain.DataContext = tempDatatable; 
-            if (StartUp.currActionTask != ActionTask.DELETE && StartUp.currActionTask != ActionTask.EDIT)
+            if (StartUp.currActionTask != ActionTask.Delete && StartUp.currActionTask != ActionTask.Edit)
             {
                 // Background priority runs this after binding and layout at higher priorities have
                 // finished. This way the loai_nh preset from StartUp.loai_nh and the focus are
@@ -226,14 +226,14 @@ namespace FXNHCC
             }
 
             // DELETE skips the duplicate lookup.
-            if (StartUp.currActionTask == ActionTask.ADD || StartUp.currActionTask == ActionTask.VIEW || StartUp.currActionTask == ActionTask.EDIT)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.View || StartUp.currActionTask == ActionTask.Edit)
             {
                 try
                 {
                     // An edit that keeps both the original loai_nh and ma_nh returns early.
                     // Without this, the lookup below would find the record being edited and report
                     // it as a duplicate.
-                    if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim() && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim() && StartUp.currActionTask == ActionTask.EDIT)
+                    if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim() && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim() && StartUp.currActionTask == ActionTask.Edit)
                     {
                         return true;
                     }
@@ -271,7 +271,7 @@ namespace FXNHCC
             // Cleared first so that LastEditTable is non-null only after a write call has
             // returned. An exception in the update or insert leaves it null.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.DELETE)
+            if (StartUp.currActionTask == ActionTask.Delete)
             {
 
                 
@@ -283,7 +283,7 @@ namespace FXNHCC
                 // The search column is refreshed only when the table has one.
                 if (tempDatatable.Columns.Contains("search"))
                     LorlaNor.SysFunc.SetStrSearch(StartupBase.SysObj, StartUp.SqlTableName, ref tempDatatable);
-                if (StartUp.currActionTask == ActionTask.EDIT)
+                if (StartUp.currActionTask == ActionTask.Edit)
                 {
                     tempDatatable.Rows[0]["date"] = DateTime.Now.Date;
                     // 24-hour text, e.g. 2:05:09 PM becomes "14:05:09". The date field holds the
@@ -325,7 +325,7 @@ namespace FXNHCC
             saveItem();
             // The task is reset to DISPLAY, and IsCancel is set to false so the close counts as
             // confirmed.
-            StartUp.currActionTask = ActionTask.DISPLAY;
+            StartUp.currActionTask = ActionTask.None;
             this.IsCancel = false;
             this.Close();
         }

@@ -8,7 +8,6 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using System.Data.OleDb;
 using Infragistics.Windows.DataPresenter.Events;
-using Settings = SysLib.Settings;
 using System.Windows.Input;
 namespace FXNHCC
 {
