@@ -1,8 +1,9 @@
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse2;
+using ToolBarButton = JalroTra.ToolBarButton;
 using System;
 using System.Data;
 using System.Data.SqlClient;

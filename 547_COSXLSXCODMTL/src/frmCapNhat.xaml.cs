@@ -11,7 +11,7 @@ using DalnoLio;
 using DalnoLio.ControlLib;
 using SmErrorLib;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 
 namespace COSXLSX.CODMTL
 {
@@ -74,7 +74,7 @@ namespace COSXLSX.CODMTL
 
             // This reads StartUp.currActionTask rather than Mode, because SetMode is called after
             // construction.
-            if (StartUp.currActionTask == ActionTask.View) GridOkCancel.ButtonType = ConfirmType.Cancel;
+            if (StartUp.currActionTask == ActionTask.View) GridOkCancel.ButtonType = 1; // 1: the one Close button (ConfirmType.Cancel)
         }
 
         public ActionTask Mode { get; set; }
