@@ -127,7 +127,7 @@ namespace ZCINSD0
                             lbTenVT.Text = StartupBase.M_LAN.Equals("V") ? (currRecord.DataItem as System.Data.DataRowView)["ten_vt"].ToString() : (currRecord.DataItem as System.Data.DataRowView)["ten_vt2"].ToString();
                             lbTenVv.Text = StartupBase.M_LAN.Equals("V") ? (currRecord.DataItem as System.Data.DataRowView)["ten_vv"].ToString() : (currRecord.DataItem as System.Data.DataRowView)["ten_vv2"].ToString();
                         }
-                        _confirmGridview.ButtonType = JalroTra.ButtonType.OkCancel;
+                        _confirmGridview.ButtonType = 0; // 0: OK + Cancel (ButtonType.OkCancel)
                         _confirmGridview.pnlButton.btnOk.Focus();
                         break;
                 }
