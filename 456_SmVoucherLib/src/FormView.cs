@@ -1,5 +1,7 @@
 using System.Data;
 using System.Linq;
+using System.Windows.Input;
+using Infragistics.Windows.DataPresenter;
 using LorlaNor.SM.FormBrowse2;
 
 namespace SmVoucherLib
@@ -13,6 +15,8 @@ namespace SmVoucherLib
     {
         private readonly SysLib.SysObject sysObj;
         private string listFieldSum = string.Empty;
+        private readonly int pickMode;
+        private bool picked;
 
         public FormView(SysLib.SysObject SysObj, DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey)
             : base(SysObj, dv, dvCt, strBrowse, strBrowseCt, sFieldKey)
@@ -24,6 +28,43 @@ namespace SmVoucherLib
             : base(dv, dvCt, strBrowse, strBrowseCt, sFieldKey)
         {
             sysObj = JalroTra.StartupBase.SysObj;
+        }
+
+        /// <summary>
+        /// The list of the vouchers a search found; with pickMode 1 it is a pick list: Enter on a
+        /// voucher picks it and closes the list (ShowDialog2).
+        /// </summary>
+        public FormView(DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey, int pickMode)
+            : this(JalroTra.StartupBase.SysObj, dv, dvCt, strBrowse, strBrowseCt, sFieldKey, pickMode)
+        {
+        }
+
+        protected FormView(SysLib.SysObject SysObj, DataView dv, DataView dvCt, string strBrowse, string strBrowseCt, string sFieldKey, int pickMode)
+            : this(SysObj, dv, dvCt, strBrowse, strBrowseCt, sFieldKey)
+        {
+            this.pickMode = pickMode;
+            frmBrw.PreviewKeyDown += FrmBrw_PreviewKeyDown;
+        }
+
+        private void FrmBrw_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (pickMode != 1 || e.Key != Key.Enter || Keyboard.Modifiers != ModifierKeys.None) return;
+            if (!frmBrw.oBrowse.IsKeyboardFocusWithin || !(DataGrid.ActiveRecord is DataRecord)) return;
+            e.Handled = true;
+            picked = true;
+            frmBrw.Close();
+        }
+
+        /// <summary>
+        /// Shows the list until it is closed; true when a voucher was picked (Enter in a pick
+        /// list; otherwise when the list closes on an active voucher), false when it was left
+        /// with Escape or without one.
+        /// </summary>
+        public bool ShowDialog2()
+        {
+            picked = false;
+            ShowDialog();
+            return pickMode == 1 ? picked : DataGrid.ActiveRecord is DataRecord;
         }
 
         /// <summary>
