@@ -15,6 +15,19 @@ namespace SmVcLib4
     public static class DataProvider
     {
         /// <summary>
+        /// The key (stt_rec) of a new voucher of the code on the workstation, from procedure
+        /// GetSttRec; "" when it gives none.
+        /// </summary>
+        public static string NewTrans(string ma_ct, string ws_id)
+        {
+            SqlCommand cmd = new SqlCommand("EXEC [GetSttRec] @ma_ct, @ws_id");
+            cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = ma_ct ?? "";
+            cmd.Parameters.Add("@ws_id", SqlDbType.VarChar).Value = ws_id ?? "";
+            object key = StartupBase.SysObj.ExcuteScalar(cmd);
+            return key == null || key == DBNull.Value ? "" : key.ToString();
+        }
+
+        /// <summary>
         /// The result sets of the command; an empty DataSet after an SQL error, which SysObject has
         /// already shown.
         /// </summary>
