@@ -13,7 +13,6 @@ using SmReport;
 using JalroTra;
 using SmErrorLib;
 using System.Windows.Forms;
-using ufReport;
 using System.Security.Cryptography;
 
 
