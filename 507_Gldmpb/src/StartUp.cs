@@ -207,7 +207,7 @@ namespace Gldmpb
         {
             if (!dp.IsValid)
                 return;
-            currentTask = ActionTask.New;
+            currentTask = ActionTask.Add;
 
             GldmpbF3.IsReadOnly = false;
             GldmpbF3 winGldmpbF3 = new GldmpbF3();
@@ -520,7 +520,7 @@ namespace Gldmpb
 
         private void OnPrint()
         {
-            currentTask = ActionTask.ViewReport;
+            currentTask = ActionTask.Print;
             // LEFT JOINs keep entries without detail lines or with unknown accounts. Each detail
             // line gives one row, and an entry without details gives one row with null debit
             // columns.
