@@ -5,7 +5,7 @@ using Infragistics.Windows.Editors;
 using LorlaNor;
 using SmReport;
 using JalroTra;
-using SmReport.Filter;
+using Gltcd200;
 using System;
 using System.Linq;
 using System.Windows;
@@ -380,11 +380,11 @@ namespace Gltcb99T
 
         private void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
         }
         private void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Modify);
+            EditMau(drv, ActionTask.Edit);
         }
         /// <summary>
         /// value keeps the row so a cancelled Modify or View can be restored. Editing happens on a
@@ -398,7 +398,7 @@ namespace Gltcb99T
                 title = ((manager.ActiveRecordFrmListTemplate as DataRecord).Cells[1].Value).ToString().Trim();
             title = title + " - " + ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString().Trim();
             bool isReadOnly = false;
-            if (mode == ActionTask.Modify)
+            if (mode == ActionTask.Edit)
             {
                 if (StartupBase.M_LAN == "V")
                     title += " - Sửa";
@@ -459,7 +459,7 @@ namespace Gltcb99T
             if (!f.ShowDialog())
             {
                 // A new row that is cancelled is deleted rather than left blank in the grid.
-                if (mode == ActionTask.Insert || mode == ActionTask.Copy)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     drv.Delete();
                     drv.EndEdit();

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Documents;
 using Em = JalroTra.ExMessageBox;
 
-using Sm.CustomControl;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Controls;
@@ -18,7 +17,6 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
 using JalroTra;
 using System.Windows.Resources;
-using CoreLib;
 using LorlaNor.SM.FormBrowse;
 using System.Diagnostics;
 using Britevex.Windows;
