@@ -93,7 +93,7 @@ namespace ZCGLDMKCVV {
                 break;
             case SmDefine.ActionTask.View:
                 Initialize(this.oldRow["stt"].ToString());
-                GridOkCancel.ButtonType = ConfirmGridView.ButtonSet.Ok_Cancel;
+                GridOkCancel.ButtonType = 0;
                 LorlaNor.SysFunc.FindChild<Button>(GridOkCancel, "btnCancel").Focus();
                 break;
             case SmDefine.ActionTask.Edit:

@@ -351,7 +351,7 @@ namespace ZCGLDMKCVV
             var index = -1;
             switch (currentAction)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                     f.Title = (M_LAN.Equals("V") ? "Them " : "Add ") + TableName;
                     break;
                 case ActionTask.Copy:
@@ -396,7 +396,7 @@ namespace ZCGLDMKCVV
 
         public static void V_Moi()
         {
-            currentAction = ActionTask.New;
+            currentAction = ActionTask.Add;
             ShowWindow();
         }
 
