@@ -15,7 +15,6 @@ using SmReport;
 using SmErrorLib;
 using SmDefine;
 using LorlaNor.SM.FrameBrowse;
-using LorlaNor.SM.FrameBrowse.FormBrowse;
   
 namespace Cophi
 {
@@ -40,7 +39,7 @@ namespace Cophi
     
 
     public static String TableName ="khoản mục phí";
-    public static ActionTask currActionTask = ActionTask.Unknown;
+    public static ActionTask currActionTask = ActionTask.None;
     public static String currSqlTableKey = String.Empty;
     public static String titleWindow = String.Empty;
     public static bool IsLoadFromLookUp = false;
@@ -134,7 +133,7 @@ namespace Cophi
     {
       // currActionTask works as a lock. Every action returns at once unless it is Unknown, so only
       // one form or delete is active at a time.
-      if (currActionTask!= ActionTask.Unknown || oBrowse.ActiveRecord == null) return;      
+      if (currActionTask!= ActionTask.None || oBrowse.ActiveRecord == null) return;      
       currActionTask = ActionTask.View;  
       currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
 
@@ -150,7 +149,7 @@ namespace Cophi
 
     void Sua()
     {
-      if (currActionTask!= ActionTask.Unknown || oBrowse.ActiveRecord == null) return;
+      if (currActionTask!= ActionTask.None || oBrowse.ActiveRecord == null) return;
       currActionTask = ActionTask.Edit;
       currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
 
@@ -165,8 +164,8 @@ namespace Cophi
     }
     void Them()
     {
-        if (currActionTask != ActionTask.Unknown) return;
-        currActionTask = ActionTask.Insert;
+        if (currActionTask != ActionTask.None) return;
+        currActionTask = ActionTask.Add;
         // The key is taken only from a real data record. Group or summary rows, or no selection at
         // all, give an empty key.
         bool APosition = (oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType.Equals(RecordType.DataRecord));
@@ -178,7 +177,7 @@ namespace Cophi
     }
     void Copy()
     {
-        if (currActionTask != ActionTask.Unknown || oBrowse.ActiveRecord == null) return;
+        if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
         currActionTask = ActionTask.Copy;
         currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
 
@@ -193,7 +192,7 @@ namespace Cophi
 
     void DoiMa()
     {
-        if (currActionTask != ActionTask.Unknown || oBrowse.ActiveRecord == null) return;
+        if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
 
         DataRecord RecordMaster = oBrowse.ActiveRecord;
 
@@ -229,7 +228,7 @@ namespace Cophi
 
     void Xoa()
     {
-        if (currActionTask != ActionTask.Unknown || oBrowse.ActiveRecord == null) return;
+        if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
         currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
         // Delete must be set before GetRow runs through deleteRowByKey, because only Insert makes
         // GetRow return an empty table instead of the keyed row.
@@ -266,7 +265,7 @@ namespace Cophi
             ExMessageBox.Show(1140,SysObj, "Không có quyền xóa [" + TableName + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         // This runs on every path (deleted, refused, denied or SQL error), so the browse is
         // unlocked for the next action and the grid reflects the database.
-        currActionTask = ActionTask.Unknown;
+        currActionTask = ActionTask.None;
         oBrowse.frmBrw.ReloadData();
     }
 
@@ -298,7 +297,7 @@ namespace Cophi
             {
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         StartupBase.SysObj = SysObj;
                         titleWindow = M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
 
@@ -332,7 +331,7 @@ namespace Cophi
         else
         {
             ExMessageBox.Show(1145, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            currActionTask = ActionTask.Unknown;
+            currActionTask = ActionTask.None;
         }
         // This returns whatever LastEditTable holds once the form has closed.
         return LastEditTable;
@@ -356,7 +355,7 @@ namespace Cophi
               case ActionTask.Copy:
                   myForm.EnableEditMode(true);
                   break;
-              case ActionTask.Insert:
+              case ActionTask.Add:
                   myForm.EnableEditMode(true);
                   break;
           }
@@ -374,7 +373,7 @@ namespace Cophi
       else
       {
           ExMessageBox.Show(1150, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-          currActionTask = ActionTask.Unknown;
+          currActionTask = ActionTask.None;
       }    
     }
     #endregion
@@ -391,7 +390,7 @@ namespace Cophi
 
             // On insert, "1=0" returns no rows but still gives the table's columns, so the form
             // gets an empty schema to fill.
-            if (currActionTask == ActionTask.Insert)
+            if (currActionTask == ActionTask.Add)
                 sqlCommand += "1=0";
             else
             {
