@@ -8,6 +8,7 @@ using SmReport;
 using JalroTra;
 using System.Data;
 using Infragistics.Windows.Editors;
+using BindingErrorTraceListener = DalnoLio.BindingErrorTraceListener;
 namespace COSXLSX.COTHE_GTSP_T
 {
     public partial class FrmLoc : FormFilter
