@@ -169,7 +169,7 @@ namespace FXCC
                 // set directly here could be taken back by later load-time focus handling.
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    this.grdOk.ButtonType = SmTag.TagType.View;
+                    this.grdOk.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     this.grdOk.pnlButton.btnOk.Focus();
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }

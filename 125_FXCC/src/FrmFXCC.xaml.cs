@@ -30,6 +30,7 @@ using MessageBoxResult = System.Windows.MessageBoxResult;
 using TextBox = System.Windows.Controls.TextBox;
 using CultureInfo = System.Globalization.CultureInfo;
 using System.Windows.Markup;
+using WinAPISenkey = JalroTra.ControlLib.WinAPISenkey;
 
 namespace FXCC
 {
@@ -107,8 +108,8 @@ namespace FXCC
                 binding.Mode = BindingMode.OneWay;
                 SetBinding(IsEditModeProperty, binding);
 
-                txtten_cc.MaxLength = StartUp.TableFields.GetLengthColumn("ten_cc");
-                txtten_cc2.MaxLength = StartUp.TableFields.GetLengthColumn("ten_cc2");
+                txtten_cc.MaxLength = ListFunc.GetLengthColumn(StartUp.TableFields, "ten_cc");
+                txtten_cc2.MaxLength = ListFunc.GetLengthColumn(StartUp.TableFields, "ten_cc2");
 
                 // The key is trimmed so later comparisons and the title use the code without
                 // padding.
@@ -1268,9 +1269,9 @@ namespace FXCC
 
                     foreach (Record rr in GrdCtgt.Records)
                     {
-                        DataRecord r = (DataRecord)rr;
-                        if (r == null) continue;
-                        if (((r).Cells["ten_ptkt"].Value).ToString().Trim() == "")
+                        DataRecord r1 = (DataRecord)rr;
+                        if (r1 == null) continue;
+                        if (((r1).Cells["ten_ptkt"].Value).ToString().Trim() == "")
                         {
                             e.Handled = true;
                             Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>

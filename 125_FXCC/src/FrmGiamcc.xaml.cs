@@ -94,7 +94,7 @@ namespace FXCC
                 // loading completes.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = JalroTra.ButtonType.ButtonClose;
+                    grdOk.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     grdOk.pnlButton.btnOk.Focus();
                 }), DispatcherPriority.Background);
             }          

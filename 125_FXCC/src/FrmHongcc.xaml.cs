@@ -83,7 +83,7 @@ namespace FXCC
                 // Background priority lets OK take focus after load-time focus handling has run.
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    this.grdOk.ButtonType = SmTag.TagType.View;
+                    this.grdOk.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     this.grdOk.pnlButton.btnOk.Focus();
                 }), System.Windows.Threading.DispatcherPriority.Background);
             }

@@ -112,7 +112,7 @@ namespace FXCC
                 // applied after loading work already queued.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = SmDefine.ButtonType.OkOnly;
+                    grdOk.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     grdOk.pnlButton.btnOk.Focus();
                 }),
                 System.Windows.Threading.DispatcherPriority.Background);

@@ -60,7 +60,7 @@ namespace FXCC
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = SmDefine.ButtonType.OkOnly;
+                    grdOk.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     grdOk.pnlButton.btnOk.Focus();
                 }),
                 System.Windows.Threading.DispatcherPriority.Background);
