@@ -26,6 +26,7 @@ using SmReport4;
 
 
 using NorvaVia4;
+using NorsaNoF4 = Gltcd200.NorsaNoF4;
 
 namespace Gltca200
 {
