@@ -2,14 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using JalroTra;
-using SmSql = Sm.Lib.SQLDB;
-using SmErr = Sm.Lib.ErrorState;
-using SmRpt = Sm.Lib.Report;
-using SmFunction = Sm.Lib.FunctionL;
-using SmQuery = Sm.Lib.QueryL;
-using MyLib = Sm.Lib.Sm;
-using SmComponent = Sm.Lib.ComponentL;
-using SmVar = Sm.Lib.Var;
 
 namespace ZCCOTDTH3
 {
