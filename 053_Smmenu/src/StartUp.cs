@@ -13,6 +13,8 @@ using LorlaNor;
 using LorlaNor.SM.FrameBrowse;
 using SmReport4;
 using SysLib;
+using Sql = DalnoLio.Sql;
+using ListFunc = LordeVik.ListFunc;
 
 namespace Smmenu
 {
@@ -81,11 +83,11 @@ namespace Smmenu
                 oBrowse.frmBrw.ToolBar.Cm_Copy += new ListToolBar.Execute(ToolBar_Cm_Copy);
                 oBrowse.frmBrw.ToolBar.Cm_DoiMa += new ListToolBar.Execute(ToolBar_Cm_DoiMa);
                 // Dua thong tin ngon ngu man hinh vao form de cap nhat neu thay doi ngon ngu
-                ((DalnoLio.Form)oBrowse.frmBrw).LanguageID = "Smmenu_1";
+                ((JalroTra.Form)oBrowse.frmBrw).LanguageID = "Smmenu_1";
                 // The "chon" column is pinned only if the layout has it. SelectAll, SelectEntry
                 // and Xoa read "chon" without checking for it.
                 if (oBrowse.frmBrw.oBrowse.FieldLayouts[0].Fields.Any(x => x.Name == "chon"))
-                              ((FieldItem)oBrowse.frmBrw.oBrowse.FieldLayouts[0].Fields["chon"]).FixedLocation = FixedFieldLocation.FixedToLeft;
+                              ((Field)oBrowse.frmBrw.oBrowse.FieldLayouts[0].Fields["chon"]).FixedLocation = FixedFieldLocation.FixedToLeft;
                 oBrowse.frmBrw.oBrowse.PreviewKeyDown += new KeyEventHandler(oBrowse_PreviewKeyDown);
                 oBrowse.ShowDialog();
                 #endregion
@@ -200,7 +202,7 @@ namespace Smmenu
             if (currActionTask != ActionTask.None) return;
 
             if (oBrowse.ActiveRecord == null) return;
-            currActionTask = ActionTask.Update;
+            currActionTask = ActionTask.Edit;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             titleWindow = (M_LAN.Equals("V")) ? @"Sửa thông tin " + TableName_CatDau : @"Edit " + TableName_CatDau2 + " information";
             showWindow();
@@ -214,7 +216,7 @@ namespace Smmenu
         private void Them()
         {
             if (currActionTask != ActionTask.None) return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
 
             // Insert does not need an active row. With an empty grid, currSqlTableKey keeps its
             // previous value, and GetRow ignores it for Insert.
@@ -389,7 +391,7 @@ namespace Smmenu
             IsLoadFromLookUp = true;
             switch (Mode)
             {
-                case ActionTask.Insert:
+                case ActionTask.Add:
 
                     try
                     {
@@ -424,7 +426,7 @@ namespace Smmenu
 
                     break;
 
-                case ActionTask.Update:
+                case ActionTask.Edit:
 
                     try
                     {
@@ -470,13 +472,13 @@ namespace Smmenu
                     case ActionTask.View:
                         frmNew.EnableEditMode(false);
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         frmNew.EnableEditMode(true);
                         break;
                     case ActionTask.Copy:
                         frmNew.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         frmNew.EnableEditMode(true);
                         break;
                 }
@@ -514,7 +516,7 @@ namespace Smmenu
                 string sql = "select * from " + sqlTableName + " where ";
                 cmd = new SqlCommand();
 
-                if (StartUp.currActionTask == ActionTask.Insert)
+                if (StartUp.currActionTask == ActionTask.Add)
                     sql += "1=0";
                 else
                 {
@@ -561,7 +563,7 @@ namespace Smmenu
                 string sql = "select * from " + sqlTableName + " where ";
                 cmd = new SqlCommand();
 
-                if (StartUp.currActionTask == ActionTask.Insert)
+                if (StartUp.currActionTask == ActionTask.Add)
                     sql += "1=0";
                 else
                 {
