@@ -29,7 +29,7 @@ namespace COSXLSX.COTHE_GTSP
             // the window is still created.
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
                 SysFunc.LoadIcon(this);
                 BindingSysObj = COSXLSX.COTHE_GTSP.StartUp.SysObj;
