@@ -48,7 +48,7 @@ namespace SOHTTT
         private void GrdDetail_OnOk(object sender, RoutedEventArgs e)
         {
             // In Printed mode the form is view-only, so OK closes without checking or saving.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Printed)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
                 this.Close();
             }
@@ -59,7 +59,7 @@ namespace SOHTTT
                 // changed row.
                 saveData();
                 StartUp.reload();
-                StartUp.currActionTask = SmDefine.ActionTask.Default;
+                StartUp.currActionTask = SmDefine.ActionTask.None;
                 this.Close();
 
             }
@@ -68,7 +68,7 @@ namespace SOHTTT
         private void saveData()
         {
             // Printed mode never writes, even when this is called directly.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Printed) return;
+            if (StartUp.currActionTask == SmDefine.ActionTask.View) return;
             // The supplier code always comes from StartUp and overrides whatever the bound row
             // holds.
             newDataTable.Rows[0]["ma_ncc"] = StartUp.ma_ncc;
@@ -135,7 +135,7 @@ namespace SOHTTT
                 return false;
             }
 
-            if (StartUp.currActionTask == SmDefine.ActionTask.Insert || StartUp.currActionTask == SmDefine.ActionTask.Duplicate || StartUp.currActionTask == SmDefine.ActionTask.Edit)
+            if (StartUp.currActionTask == SmDefine.ActionTask.Add || StartUp.currActionTask == SmDefine.ActionTask.Copy || StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
 
                 // If an edit keeps its original code, the stored row would match itself, so the
@@ -172,7 +172,7 @@ namespace SOHTTT
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         DataRow newDR = newDataTable.NewRow();
                         newDataTable.Rows.Add(newDR);
@@ -188,13 +188,13 @@ namespace SOHTTT
                         strOldmatt = OldRow.Rows[0]["ma_thck"].ToString().Trim();
                         txtma_thck.Focus();
                         break;
-                    case SmDefine.ActionTask.Printed:
+                    case SmDefine.ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        GrdDetail.ButtonType = ConfirmGridView.RejectIM.ButtonOKOnly;
+                        GrdDetail.ButtonType = ConfirmButtonType.Ok;
                         break;
 
                 }
-                if (StartUp.currActionTask == SmDefine.ActionTask.Insert || StartUp.currActionTask == SmDefine.ActionTask.Copy)
+                if (StartUp.currActionTask == SmDefine.ActionTask.Add || StartUp.currActionTask == SmDefine.ActionTask.Copy)
                 {
                     // Focus is deferred to Background priority so it runs after loading and layout
                     // have finished.
