@@ -11,9 +11,11 @@ namespace Smbac
     using SmReport4;
     using System.Data.SqlClient;
     using System.Linq;
-    using SmLib4;
+    using LorlaNor;
     using Infragistics.Windows.DataPresenter;
-    using SmLib4.SM.FrameBrowse;
+    using LorlaNor.SM.FrameBrowse;
+    using Sql = DalnoLio.Sql;
+    using ListFunc = LordeVik.ListFunc;
     using System.Windows.Input;
 
     public class StartUp : StartupBase
@@ -28,7 +30,7 @@ namespace Smbac
         public static string TableName_CatDau = "bac";
         public static string TableName_CatDau2 = "rank";
 
-        public static ActionTask currActionTask = ActionTask.NoTask;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -63,7 +65,7 @@ namespace Smbac
                 oBrowse.F2 += new FrameBrowse.GridKeyUp_F2(oBrowse_F2);
                 oBrowse.F3 += new FrameBrowse.GridKeyUp_F3(oBrowse_F3);
                 oBrowse.F4 += new FrameBrowse.GridKeyUp_F4(oBrowse_F4);
-                oBrowse.Ctrl_F4 += new SmLib4.SM.FrameBrowse.FrameBrowse.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
+                oBrowse.Ctrl_F4 += new LorlaNor.SM.FrameBrowse.FrameBrowse.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
                 oBrowse.F6 += new FrameBrowse.GridKeyUp_F6(oBrowse_F6);
                 oBrowse.F8 += new FrameBrowse.GridKeyUp_F8(oBrowse_F8);
                 //Events ToolBar
@@ -73,7 +75,7 @@ namespace Smbac
                 oBrowse.frmBrw.ToolBar.Cm_Copy += new ListToolBar.Execute(this.ToolBar_Cm_Copy);
                 oBrowse.frmBrw.ToolBar.Cm_DoiMa += new ListToolBar.Execute(this.ToolBar_Cm_DoiMa);
                 //Form language
-                ((Form)oBrowse.frmBrw).LanguageID = "Smbac_1";
+                ((JalroTra.Form)oBrowse.frmBrw).LanguageID = "Smbac_1";
                 //Show Form Browse.For modal, use ShowDialog()
                 if (oBrowse.frmBrw.oBrowse.FieldLayouts[0].Fields.Any(x => x.Name == "chon")) oBrowse.frmBrw.oBrowse.FieldLayouts[0].Fields["chon"].FixedLocation = FixedFieldLocation.FixedToNearEdge;
                 ((UIElement)oBrowse.frmBrw.oBrowse).PreviewKeyDown += oBrowse_PreviewKeyDown;
@@ -180,7 +182,7 @@ namespace Smbac
         {
             // Only one action runs at a time. While currActionTask is not NoTask, every entry
             // point returns without doing anything.
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,...
             if (oBrowse.ActiveRecord == null) return;
             currActionTask = ActionTask.View;
@@ -194,10 +196,10 @@ namespace Smbac
         }
         private void Sua()
         {
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,...
             if (oBrowse.ActiveRecord == null) return;
-            currActionTask = ActionTask.Update;
+            currActionTask = ActionTask.Edit;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             titleWindow = M_LAN.Equals("V") ? "Sửa thông tin " + TableName_CatDau : "Edit " + TableName_CatDau2 + " information";
             showWindow();
@@ -208,9 +210,9 @@ namespace Smbac
         }
         private void Them()
         {
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,...
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             // With no active row, Insert keeps whatever currSqlTableKey was left by the previous
             // action.
             if (oBrowse.ActiveRecord != null)
@@ -223,7 +225,7 @@ namespace Smbac
         }
         private void Copy()
         {
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,...
             if (oBrowse.ActiveRecord == null) return;
             // Copy runs as ActionTask.Lock. showWindow opens Lock in edit mode, the same as
@@ -240,7 +242,7 @@ namespace Smbac
         }
         private void DoiMa()
         {
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,..
             if (oBrowse.ActiveRecord == null) return;
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
@@ -278,7 +280,7 @@ namespace Smbac
 
         private void Xoa()
         {
-            if (currActionTask != ActionTask.NoTask) return;
+            if (currActionTask != ActionTask.None) return;
             //get Browse currently active data Row,...
             if (oBrowse.ActiveRecord == null) return;
             #region "Kiểm tra checkbox"
@@ -327,7 +329,7 @@ namespace Smbac
             }
             // The task is reset and the grid reloaded on every path: after a deletion, a "No"
             // answer, a denied permission or a caught SqlException.
-            currActionTask = ActionTask.NoTask;
+            currActionTask = ActionTask.None;
             oBrowse.frmBrw.ReloadData();
         }
         private void deleteRowByKey(string tableName)
@@ -355,7 +357,7 @@ namespace Smbac
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -381,7 +383,7 @@ namespace Smbac
                             ErrorLog.CatchMessage(ex);
                         }
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -414,7 +416,7 @@ namespace Smbac
             else
             {
                 ExMessageBox.Show(1825, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.NoTask;
+                currActionTask = ActionTask.None;
             }
 
             return LastEditTable;
@@ -436,13 +438,13 @@ namespace Smbac
                     case ActionTask.View:
                         oForm.EnableEditMode(false);
                         break;
-                    case ActionTask.Update:
+                    case ActionTask.Edit:
                         oForm.EnableEditMode(true);
                         break;
                     case ActionTask.Lock:
                         oForm.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         oForm.EnableEditMode(true);
                         break;
                     default:
@@ -457,7 +459,7 @@ namespace Smbac
             else
             {
                 ExMessageBox.Show(1830, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.NoTask;
+                currActionTask = ActionTask.None;
             }
         }
         #endregion
@@ -476,7 +478,7 @@ namespace Smbac
                 string sqlText = "select * from " + sqlTableName + " where ";
                 // Insert uses "where 1=0" so the query returns an empty table that still carries
                 // the column schema.
-                if (currActionTask != ActionTask.Insert)
+                if (currActionTask != ActionTask.Add)
                 {
                     DataTable dtTable = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, sqlTableName);
 
