@@ -27,7 +27,7 @@ namespace GLPPTGGS
             // IsCancel stays true until OK succeeds, so closing by Cancel, Escape or the window
             // frame counts as cancelled. A view-only window starts false.
             IsCancel = StartUp.currActionTask != ActionTask.View;
-            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmButtonType.PreEdit;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = ConfirmButtonType.Ok;
         }
 
         private void LoadForm()
@@ -52,7 +52,7 @@ namespace GLPPTGGS
             }
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Insert: 
+                case ActionTask.Add: 
                     {
                         
                         try
@@ -102,7 +102,7 @@ namespace GLPPTGGS
                         try
                         {
                             this.newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                            ConfirmGV.ButtonType = ConfirmButtonType.PreEdit;
+                            ConfirmGV.ButtonType = ConfirmButtonType.Ok;
                         }
                         catch (Exception ex3)
                         {
