@@ -8,6 +8,7 @@ using System.Windows.Input;
 using LorlaNor;
 using SmErrorLib;
 using JalroTra;
+using COSXLSX.COYTCPSD0;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Windows.Controls;

@@ -209,7 +209,7 @@ namespace Smct
 
         private void NumericEditor_GotFocus(object sender, RoutedEventArgs e)
         {
-            var g = JalroTra.StartUp.GetParent(this);
+            var g = JalroTra.ControlLib.ControlFunction.GetParentControl(this, typeof(Window));
             if (g != null)
             {
                 var IsEditMode = (g as SmctOption).IsEditMode;
@@ -228,7 +228,7 @@ namespace Smct
 
         private void TextEditor_GotFocus(object sender, RoutedEventArgs e)
         {
-            var g = JalroTra.StartUp.GetParent(this);
+            var g = JalroTra.ControlLib.ControlFunction.GetParentControl(this, typeof(Window));
             if (g != null)
             {
                 var IsEditMode = (g as SmctOption).IsEditMode;
@@ -263,7 +263,7 @@ namespace Smct
 
         private void CarryEditor_GotFocus(object sender, RoutedEventArgs e)
         {
-            var g = JalroTra.StartUp.GetParent(this);
+            var g = JalroTra.ControlLib.ControlFunction.GetParentControl(this, typeof(Window));
             if (g != null)
             {
                 var IsEditMode = (g as SmctOption).IsEditMode;
@@ -289,7 +289,7 @@ namespace Smct
 
         private void CustomCheckBox_GotFocus(object sender, RoutedEventArgs e)
         {
-            var g = JalroTra.StartUp.GetParent(this);
+            var g = JalroTra.ControlLib.ControlFunction.GetParentControl(this, typeof(Window));
             if (g != null)
             {
                 var IsEditMode = (g as SmctOption).IsEditMode;
