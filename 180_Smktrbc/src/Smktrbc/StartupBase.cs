@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SysLib;
+using JalroTra;
 using System.Data.SqlClient;
 using System.Data;
 using System.Windows.Input;
