@@ -2,6 +2,14 @@ namespace SmOptions
 {
     internal class OptionManager
     {
+        /// <summary>
+        /// Every query of this class goes through StartupBase.SysObj, so the SysObject given here
+        /// becomes it.
+        /// </summary>
+        public OptionManager(SysLib.SysObject sysObj)
+        {
+            if (sysObj != null) JalroTra.StartupBase.SysObj = sysObj;
+        }
         private System.Data.DataTable _dt;
         public System.Data.DataTable dt
         {
