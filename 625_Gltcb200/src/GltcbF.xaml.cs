@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Input;
 using JalroTra;
+using TT200gltctm01;
 using System.Windows.Markup;
 using Britevex.Windows;
 using System.Diagnostics;

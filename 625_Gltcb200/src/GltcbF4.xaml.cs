@@ -5,7 +5,6 @@ namespace Gltcb200
     using Microsoft.Win32;
     using JalroTra;
     using SmReport;
-    using JalroTra.Dialog;
     using LorlaNor;
     using System.IO;
     using System.Linq;

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Data.SqlClient;
 using LorlaNor;
 using JalroTra;
-using Window = JalroTra.Window;
 using SmReport;
 using NorvaVia;
 using Infragistics.Windows.DataPresenter;
@@ -380,11 +379,11 @@ namespace Gltcb200
 
         void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, SmDefine.ActionTask.Insert);
+            EditMau(drv, SmDefine.ActionTask.Add);
         }
         void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, SmDefine.ActionTask.Modify);
+            EditMau(drv, SmDefine.ActionTask.Edit);
         }
 
         void EditMau(DataRowView drv, SmDefine.ActionTask mode)
@@ -398,10 +397,10 @@ namespace Gltcb200
             Title += " - " + ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString();
             bool tmpReadonly = false;
 
-            if (mode == SmDefine.ActionTask.Modify)
+            if (mode == SmDefine.ActionTask.Edit)
                 if (StartupBase.M_LAN == "V") Title += " - Sửa";
                 else Title += " - Edit";
-            if (mode == SmDefine.ActionTask.Insert)
+            if (mode == SmDefine.ActionTask.Add)
                 if (StartupBase.M_LAN == "V") Title += " - Thêm";
                 else Title += " - Add";
             if (mode == SmDefine.ActionTask.Copy)
@@ -462,7 +461,7 @@ namespace Gltcb200
             {
                 // Cancelling an insert or copy discards the new row, because it was created before
                 // the editor opened.
-                if (mode == SmDefine.ActionTask.Insert || mode == SmDefine.ActionTask.Copy)
+                if (mode == SmDefine.ActionTask.Add || mode == SmDefine.ActionTask.Copy)
                 {
                     drv.Delete();
                     drv.EndEdit();
