@@ -18,7 +18,7 @@ namespace COSXLSX.COTHE_GTSP_NK
         {
             try
             {
-                BindingErrorTraceListener.SetTrace();
+                DalnoLio.BindingErrorTraceListener.SetTrace();
                 InitializeComponent();
 
                 this.GridSearch.tableList = "cosxlsx-cdspytcp";
