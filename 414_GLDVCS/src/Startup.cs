@@ -161,7 +161,7 @@ namespace GLDVCS
         void Them()
         {
             if (currActionTask != ActionTask.None) return;
-            currActionTask = ActionTask.Insert;
+            currActionTask = ActionTask.Add;
             // Insert ignores this key when loading the row, since GetRow queries with 1=0. An
             // empty value is therefore acceptable when nothing is selected.
             if (oBrowse.ActiveRecord != null) currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -321,7 +321,7 @@ namespace GLDVCS
                 IsLoadFromLookUp = true;
                 switch (Mode)
                 {
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         try
                         {
                             StartupBase.SysObj = SysObj;
@@ -409,7 +409,7 @@ namespace GLDVCS
                     case ActionTask.Copy:
                         oForm.EnableEditMode(true);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                         oForm.EnableEditMode(true);
                         break;
                 }
@@ -448,7 +448,7 @@ namespace GLDVCS
                 // For example, SqlTableKey "ma_dvcs" with key value "A01" gives "select * from
                 // dmdvcs where ma_dvcs=@ma_dvcs", with @ma_dvcs set to "A01".
                 string strComm = "select * from " + sqlTableName + " where ";
-                if (currActionTask == ActionTask.Insert)
+                if (currActionTask == ActionTask.Add)
                 {
                     // Insert needs only the column layout; "1=0" returns the table with no rows.
                     strComm += "1=0";
