@@ -11,6 +11,8 @@ using System.Data.SqlClient;
 
 using System.Data;
 using JalroTra;
+using CustomTextBox = TT200gltctm01.CustomTextBox;
+using DsTk = GLSNKBH.DsTk;
 namespace TT133gltctm2
 {
     /// <summary>
