@@ -15,6 +15,7 @@ using Infragistics.Windows.DataPresenter;
 using SysLib;
 using SmReport;
 using FrameBrowse = LorlaNor.SM.FrameBrowse;
+using Sql = JalroTra.Sql;
 
 namespace ZCCOVV
 {

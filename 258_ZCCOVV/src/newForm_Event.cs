@@ -28,7 +28,7 @@ namespace ZCCOVV
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             // In Delete mode only an OK button is shown. The load handler sets this again.
             if (StartUp.currActionTask == ActionTask.Delete)
-                ConfirmGV.ButtonType = ButtonTypeConstants.OkOnly;
+                ConfirmGV.ButtonType = ConfirmButtonType.Ok;
         }
         #endregion
 
@@ -163,7 +163,7 @@ namespace ZCCOVV
                         // Cleared so the caller sees no edited row after a delete confirmation.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-                        ConfirmGV.ButtonType = ButtonTypeConstants.OkOnly;
+                        ConfirmGV.ButtonType = ConfirmButtonType.Ok;
                     }
                     catch (Exception ex)
                     {
