@@ -101,7 +101,7 @@ namespace GlqtttnTT80
 
             // && binds tighter than ||, so the check runs on add, or on update with a changed
             // code, and only when a delegate is set. A blank code is never checked.
-            if ((Mode == ActionTask.Item_Addnew || Mode == ActionTask.Update && OldCode != txtMa_so.Text) && CodeIsExisted != null)
+            if ((Mode == ActionTask.Add || Mode == ActionTask.Edit && OldCode != txtMa_so.Text) && CodeIsExisted != null)
             {
                 if (txtMa_so.Text.Trim() != "")
                     if (CodeIsExisted(txtMa_so.Text))

@@ -298,6 +298,7 @@ namespace GlqtttnTT80
             set{}
         }
         public string Gia_han {
+            get { return ""; }
             set{}
         }
         #endregion

@@ -13,9 +13,10 @@ namespace GlqtttnTT80
     /// <summary>
     /// GlqtttnTT156F4
     /// </summary>
-    public class GlqtttnTT156F4 : SmReport.FormFilter, System.Windows.Markup.IComponentConnector {
+    public partial class GlqtttnTT156F4 : SmReport.FormFilter, System.Windows.Markup.IComponentConnector {
         
         
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         /// <summary>
         /// Set to this window itself when the root element is connected; its Loaded event drives
         /// the default file name.
@@ -33,6 +34,7 @@ namespace GlqtttnTT80
         internal System.Windows.Controls.TextBox txtPath;
         
         private bool _contentLoaded;
+#endif
         
         /// <summary>
         /// 0 while the report template matches neither GLQTTTN1 nor GLQTTTN2, 1 for GLQTTTN1 and 2
@@ -147,6 +149,7 @@ namespace GlqtttnTT80
             LorlaNor.SysFunc.LoadIcon(this);
         }
         
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         /// <summary>
         /// InitializeComponent
         /// </summary>
@@ -212,5 +215,6 @@ namespace GlqtttnTT80
             // Reached only for a connection id that no case above handles.
             this._contentLoaded = true;
         }
+#endif
     }
 }

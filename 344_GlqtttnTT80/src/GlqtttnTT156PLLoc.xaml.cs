@@ -18,11 +18,12 @@ namespace GlqtttnTT80
     /// <summary>
     /// GlqtttnTT156PLLoc
     /// </summary>
-    public class GlqtttnTT156PLLoc : FormFilter, ILoc, IComponentConnector
+    public partial class GlqtttnTT156PLLoc : FormFilter, ILoc, IComponentConnector
     {
         
         private FormBrowse oBrowse;
         
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         internal GlqtttnTT156PLLoc FrmGlqtttnTT156Loc;
         
         internal ConfirmGridView grdMain;
@@ -80,6 +81,7 @@ namespace GlqtttnTT80
         internal TextBlock lblSearch;
         
         private bool _contentLoaded;
+#endif
         
         /// <summary>
         /// Set to true by the constructor. While it stays true, OK only stores the filter and hides
@@ -437,6 +439,7 @@ namespace GlqtttnTT80
             }
         }
         
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         /// <summary>
         /// InitializeComponent
         /// </summary>
@@ -559,5 +562,6 @@ namespace GlqtttnTT80
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }
