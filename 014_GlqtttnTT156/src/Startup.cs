@@ -109,7 +109,7 @@ namespace GlqtttnTT156
 
             Mau_bc = drCommandInfo["parameter"].ToString().Trim();
             M_ngay_ct0 = Convert.ToDateTime(SysObj.GetSysVar("M_NGAY_KY1"));
-            M_ma_nt0 = SysObj.GetOption("M_MA_NT0");
+            M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
 
             object mtengd = SysObj.GetOption("M_TEN_GD");
             _ten_gd = mtengd.ToString();
@@ -132,11 +132,11 @@ namespace GlqtttnTT156
             // A trailing backslash lets file names be appended directly to the XML folder.
             if (!K_XML.EndsWith("\\"))
                 K_XML += "\\";
-            Ip_gia = SysObj.GetOption("M_IP_GIA");
-            Ip_gia_nt = SysObj.GetOption("M_IP_GIA_NT");
-            Ip_tien = SysObj.GetOption("M_IP_TIEN");
-            Ip_tien_nt = SysObj.GetOption("M_IP_TIEN_NT");
-            Ip_sl = SysObj.GetOption("M_IP_SL");
+            Ip_gia = SysObj.GetOption("M_IP_GIA").ToString();
+            Ip_gia_nt = SysObj.GetOption("M_IP_GIA_NT").ToString();
+            Ip_tien = SysObj.GetOption("M_IP_TIEN").ToString();
+            Ip_tien_nt = SysObj.GetOption("M_IP_TIEN_NT").ToString();
+            Ip_sl = SysObj.GetOption("M_IP_SL").ToString();
             if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0)
                 return;
 
@@ -254,7 +254,7 @@ namespace GlqtttnTT156
 
             // Verify only logs field-list names that have no matching column. It does not stop the
             // grid from opening.
-            Utl.Verify(dtGlthuetk1tt156, fieldList);
+            Verify(dtGlthuetk1tt156, fieldList);
 
             oBrowse = new FormBrowse(SysObj, dtGlthuetk1tt156.DefaultView, fieldList);
             oBrowse.F4 += new FormBrowse.GridKeyUp_F4(oBrowse_F4);
