@@ -18,6 +18,7 @@ using Infragistics.Windows.Editors;
 using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
+using GltcbF10 = Gltcb.GltcbF10;
 
 namespace Gltcb133
 {
