@@ -43,7 +43,7 @@ namespace FXNHOMCC
             IsCancel = !(StartUp.currActionTask == ActionTask.View);
 
             if (StartUp.currActionTask == ActionTask.View)
-                ConfirmGV.ButtonType = JalroTra.ConfirmGridView.ButtonTypes.NoButton;
+                ConfirmGV.ButtonType = JalroTra.ConfirmButtonType.Ok;
         }
         private void LoadForm()
         {
@@ -76,7 +76,7 @@ namespace FXNHOMCC
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.New:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableName);
@@ -167,7 +167,7 @@ namespace FXNHOMCC
                     {
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableName);
-                        ConfirmGV.ButtonType = JalroTra.ConfirmGridView.ButtonTypes.NoButton;
+                        ConfirmGV.ButtonType = JalroTra.ConfirmButtonType.Ok;
                     }
                     catch (Exception ex)
                     {
