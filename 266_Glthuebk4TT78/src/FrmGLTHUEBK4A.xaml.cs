@@ -7,6 +7,7 @@ using LorlaNor;
 using SmErrorLib;
 using Infragistics.Windows.Editors;
 using SmReport;
+using FrmMATCTHUE = Glthuebk4.FrmMATCTHUE;
 namespace Glthuebk4TT78
 {
     public partial class FrmGLTHUEBK4A : FormFilter
