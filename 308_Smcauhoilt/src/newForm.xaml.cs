@@ -7,11 +7,11 @@ using Infragistics.Windows.DataPresenter;
 using System.Data.SqlClient;
 
 using DalnoLio;
-using SmLib4;
+using LorlaNor; using SmLib4 = LorlaNor;
 using SmDefine;
 using SmErrorLib;
 
-using SysInfo;
+// SysInfo.DanhSachTk is LorlaNor.DanhSachTk
 
 
 namespace Smcauhoilt
@@ -48,7 +48,7 @@ namespace Smcauhoilt
 
             //Lay do dai cac truong trong csdl.
 
-            DataTable oT = ZalsaNex.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableView);
+            DataTable oT = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableView);
             // Lengths come from the view's column definitions, so typed input cannot exceed what
             // the table stores.
             txtma_cau_hoi.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(oT, "ma_cau_hoi");
@@ -233,7 +233,7 @@ namespace Smcauhoilt
                 // LastEditTable is still set below.
                 if (OldRow != null)
                 {
-                    StartUp.updateRowInDatabaseByKey(StartUp.sqlTableUpdateName, StartUp.SqlTableKey, OldRow.Rows[0], newDataTable.Rows[0], StartupBase.SysObj);
+                    LordeVik.ListFunc.updateRowInDatabaseByKey(StartUp.sqlTableUpdateName, StartUp.SqlTableKey, OldRow.Rows[0], newDataTable.Rows[0], StartupBase.SysObj);
                 }
             }
             else
@@ -247,7 +247,7 @@ namespace Smcauhoilt
                 newDataTable.Rows[0]["time0"] = DateTime.Now.ToString("HH:mm:ss");
                 newDataTable.Rows[0]["user_id0"] = user_id;
                 newDataTable.Rows[0]["user_name0"] = user_name;
-                StartUp.inserRowInDataBase(StartUp.sqlTableUpdateName, newDataTable.Rows[0]);
+                ZalsaNex.ListFunc.inserRowInDataBase(StartUp.sqlTableUpdateName, newDataTable.Rows[0]);
             }
             // A non-null LastEditTable marks a completed save. Cancel, Escape and View leave it
             // null.
