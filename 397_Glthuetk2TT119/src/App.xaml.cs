@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
-using CopySourceReport.Windows;
+using JalroTra;
 using SysLib;
 
 namespace Glthuetk2TT119
@@ -11,9 +11,9 @@ namespace Glthuetk2TT119
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // The remote system object must be set up before StartUp runs.
-            RemotingClient.InitClientRemoteObject(ref CopySourceReport.Windows.StartupBase.SysObj);
+            RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
             // The first argument is the menu id. "35.01.17" is used when none is given.
-            CopySourceReport.Windows.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "35.01.17";
+            StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "35.01.17";
             new StartUp().Run();
             // The application shuts down here unless the process is named ZalnoVel.
             if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Shutdown();
