@@ -19,6 +19,7 @@ using SmErrorLib;
 using SmDefine;
 using LorlaNor;
 using TordaZo;
+using WinAPISenkey = JalroTra.ControlLib.WinAPISenkey;
 
 namespace Apctpn9
 {
@@ -1427,7 +1428,7 @@ namespace Apctpn9
         {
             try
             {
-                currActionTask = ActionTask.Seach; // thay doi trang thai Boolean cua bien de biet dang o nut bam nao
+                currActionTask = ActionTask.Search; // thay doi trang thai Boolean cua bien de biet dang o nut bam nao
                 FrmSearchApctpn9 FrmTim = new FrmSearchApctpn9(StartupBase.SysObj, StartUpTrans.filterId, StartUpTrans.filterView);
                 LorlaNor.SysFunc.LoadIcon(FrmTim);
                 FrmTim.Closed += new EventHandler(_FrmTim_Closed);
@@ -1447,7 +1448,7 @@ namespace Apctpn9
 
         void V_Xem()
         {
-            currActionTask = ActionTask.Seach; // thay doi trang thai Boolean cua bien de biet dang o nut bam nao
+            currActionTask = ActionTask.Search; // thay doi trang thai Boolean cua bien de biet dang o nut bam nao
             DataTable tempdrDmcachthanhtoan = StartUpTrans.DsTrans.Tables[0].Copy();
             // Row 0 of the header table is left out of the browse list. The offset is undone below
             // when a row is picked.
@@ -1468,7 +1469,7 @@ namespace Apctpn9
                 DataRecord dtR = (DataRecord)frmxem.DataGrid.ActiveRecord;
                 DataRowView dr = dtR.DataItem as DataRowView;
                 string stt_rec = dr["stt_rec"].ToString();
-                int indexR = dtv.IndexOf(dr);
+                int indexR = ((System.Collections.IList)dtv).IndexOf(dr);
                 // The browse list was built from a copy without row 0, so browse index i is header
                 // row i + 1. Picking the first browse entry selects iRow 1.
                 iRow = indexR + 1;
@@ -1555,7 +1556,7 @@ namespace Apctpn9
 
             // Called directly, Xoa deletes. Called while adding or copying, it goes through
             // CancelVoucher instead.
-            if (currActionTask == ActionTask.None || currActionTask == ActionTask.Seach)
+            if (currActionTask == ActionTask.None || currActionTask == ActionTask.Search)
             {
                 currActionTask = ActionTask.Delete; // thay doi trang thai Boolean cua bien de biet dang o nut bam nao
             }
@@ -1769,7 +1770,7 @@ namespace Apctpn9
         void Ty_gia_ValueChanged(bool IsMa_ntChanged = false)
         {
             // No recalculation happens while searching or deleting.
-            if (currActionTask == ActionTask.Seach || currActionTask == ActionTask.Delete)
+            if (currActionTask == ActionTask.Search || currActionTask == ActionTask.Delete)
             {
                 return;
             }

@@ -36,6 +36,8 @@ namespace Apctpn9
     
 
         #region Property
+        public static readonly DependencyProperty SysObjProperty = DependencyProperty.Register("SysObj", typeof(SysLib.SysObject), typeof(FrmSearchApctpn9), new UIPropertyMetadata(null));
+
         public SysLib.SysObject SysObj
         {
             get { return (SysLib.SysObject)GetValue(SysObjProperty); }
@@ -293,7 +295,7 @@ namespace Apctpn9
                             Infragistics.Windows.DataPresenter.DataRecord drr = frmv.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord;
                             System.Data.DataRowView temdr = drr.DataItem as DataRowView;
                             string sttrec = temdr["stt_rec"].ToString();
-                            int dtline = dvv.IndexOf(temdr);
+                            int dtline = ((System.Collections.IList)dvv).IndexOf(temdr);
                             // The +1 accounts for the header row kept at index 0 of DsTrans.
                             // Picking the third browse row (view index 2) gives iRow 3.
                             FrmApctpn9.iRow = dtline + 1;
