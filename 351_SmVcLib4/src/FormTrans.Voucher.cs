@@ -297,6 +297,11 @@ namespace SmVcLib4
         /// <summary>
         /// Writes what was done to the current voucher to the program log.
         /// </summary>
+        public void WritePhLog(ActionTask action)
+        {
+            WritePhLog(action, "");
+        }
+
         public void WritePhLog(ActionTask action, string method)
         {
             if (TablePh.DefaultView.Count == 0) return;

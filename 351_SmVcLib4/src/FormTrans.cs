@@ -31,6 +31,12 @@ namespace SmVcLib4
         /// </summary>
         public static ActionTask currActionTask = ActionTask.None;
 
+        /// <summary>
+        /// State of the voucher shown that the window and its bindings read, such as DacoPNC (a
+        /// receipt that already has cost vouchers, whose lines are then locked).
+        /// </summary>
+        public static VoucherData VcData = new VoucherData();
+
         private readonly Dictionary<string, Execute> handlers = new Dictionary<string, Execute>();
         private readonly VoucherToolBar toolbar;
         private readonly DockPanel layoutRoot;
