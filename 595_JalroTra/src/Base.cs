@@ -40,6 +40,18 @@ namespace JalroTra
         }
 
         #endregion
+
+        /// <summary>
+        /// Values a module's start keeps for the whole run (reached with using static JalroTra.Base).
+        /// </summary>
+        public static class constant
+        {
+            /// <summary>
+            /// The running module's key: empty until its App sets it, which the App does with its
+            /// assembly name.
+            /// </summary>
+            public static string Key = string.Empty;
+        }
     }
 
 }

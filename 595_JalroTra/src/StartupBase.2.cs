@@ -13,6 +13,11 @@ namespace JalroTra
         public static string Ma_ct = string.Empty;
 
         /// <summary>
+        /// The module's own database connection, kept here by a start that opens one.
+        /// </summary>
+        public static System.Data.SqlClient.SqlConnection M_cnn;
+
+        /// <summary>
         /// Only the exact code "V" counts as Vietnamese.
         /// </summary>
         public static bool IsVie
