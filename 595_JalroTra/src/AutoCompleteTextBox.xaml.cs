@@ -443,7 +443,7 @@ namespace JalroTra
                 
                 try
                 {
-                    if ((!string.IsNullOrEmpty(ListID))
+                    if ((!string.IsNullOrEmpty(ListID) || IsOwnLookup)
                       && (!string.IsNullOrEmpty(Text)))
                         SearchInit();
                 }
@@ -1867,6 +1867,7 @@ namespace JalroTra
 		/// </summary>
 		public void SearchInit()
 		{
+            if (IsOwnLookup) { OwnLookup(); return; }
             //Must be reset every time
             try
             {
@@ -2073,6 +2074,7 @@ namespace JalroTra
 		/// </summary>
 		public bool CheckLostFocus()
 		{
+            if (IsOwnLookup) return OwnCheckLostFocus();
             try
             {
 		    if ((ShowStyle == 0 || ShowStyle == 2) && LookupMode && !IsReadOnly)
@@ -3296,7 +3298,11 @@ namespace JalroTra
 
             // Re-resolves the result when the text no longer matches it. Reading RowResult can
             // itself run SearchInit.
-            if (RowResult == null || !TextInOutput.Text.Trim().Equals(RowResult[FieldValue].ToString().Trim()))
+            if (IsOwnLookup)
+            {
+                if (SearchWhenGotFocus) SearchInit();
+            }
+            else if (RowResult == null || !TextInOutput.Text.Trim().Equals(RowResult[FieldValue].ToString().Trim()))
                 SearchInit();
 
             AddFilterDvcs();
