@@ -17,7 +17,7 @@ namespace INCTPXE
 
         public object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            FormatMaskNumberConverter binding = new FormatMaskNumberConverter();
+            JalroTra.ConverterFormat binding = new JalroTra.ConverterFormat(); // the format-to-mask converter
             return binding.Convert(value, targetType, parameter, culture);
         }
 

@@ -57,7 +57,7 @@ namespace INCTPXE
         {
             try
             {
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
                 // When row 0 is the only header row there is no saved voucher, so iRow stays at
                 // its current value.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)  //không phải chứng từ mới
@@ -713,7 +713,7 @@ namespace INCTPXE
 
                             so_ct_loc_pn = string.Empty;
                             IsInEditMode.Value = false;
-                            currActionTask = ActionTask.Browse;
+                            currActionTask = ActionTask.View;
                         }
                     }
 
@@ -978,7 +978,7 @@ namespace INCTPXE
         {
             try
             {
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
 
                 FrmTim _frmTim = new FrmTim(StartupBase.SysObj, StartUpTrans.filterId, StartUpTrans.filterView);
                 LorlaNor.SysFunc.LoadIcon(_frmTim);
@@ -996,7 +996,7 @@ namespace INCTPXE
         }
         private void V_Xem()
         {
-            currActionTask = ActionTask.Browse;
+            currActionTask = ActionTask.View;
 
             // Vbrowse2 and Ebrowse2 hold "widths|formats". Part 0 is the column widths and part 1
             // the column formats.
@@ -1154,7 +1154,7 @@ namespace INCTPXE
         {
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
 
-            if (currActionTask == ActionTask.None || currActionTask == ActionTask.Browse)
+            if (currActionTask == ActionTask.None || currActionTask == ActionTask.View)
             {
                 currActionTask = ActionTask.Delete;
             }
@@ -1346,7 +1346,7 @@ namespace INCTPXE
         }
         private void txtTy_gia_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Browse) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
 
             if (txtTy_gia.Value == DBNull.Value)
             {
@@ -1403,7 +1403,7 @@ namespace INCTPXE
         }
         private void txtT_thue_nt_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Browse) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
 
             Decimal _t_tien_nt = 0, _t_thue_nt = 0;
             Decimal.TryParse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"].ToString(), out _t_tien_nt);
@@ -1412,7 +1412,7 @@ namespace INCTPXE
         }
         private void txtT_thue_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Browse) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
 
             Decimal _t_tien = 0, _t_thue = 0;
             Decimal.TryParse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"].ToString(), out _t_tien);
@@ -1421,7 +1421,7 @@ namespace INCTPXE
         }
         private void txtThue_suat_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Browse) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
             UpdateTotal();
         }
         #endregion
@@ -1710,7 +1710,7 @@ namespace INCTPXE
             {
                 // Totals are never changed in Browse. AcceptChanges first clears the row states
                 // left by grid edits.
-                if (currActionTask == ActionTask.Browse) return;
+                if (currActionTask == ActionTask.View) return;
 
                 StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
