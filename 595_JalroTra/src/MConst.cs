@@ -14,6 +14,7 @@ namespace JalroTra
         public const string FIELD_MA_QS = "ma_qs";
         public const string FIELD_NGAY_CT = "ngay_ct";
         public const string FIELD_NGAY_LCT = "ngay_lct";
+        public const string FIELD_STT_REC0 = "stt_rec0";
         public const string FIELD_SO_CT = "so_ct";
         public const string FIELD_SO_CTTMP = "so_cttmp";
         public const string FIELD_TIEN = "tien";
