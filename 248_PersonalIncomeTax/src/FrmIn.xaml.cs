@@ -10,6 +10,7 @@ using LorlaNor;
 using JalroTra;
 using SysLib;
 using SmReport;
+using INCTPXE; // FrmLogin, the re-login asked before a reprint
 
 namespace PersonalIncomeTax
 {

@@ -15,6 +15,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Controls;
 using JalroTra.ControlLib;
+using WinAPISenkey = JalroTra.ControlLib.WinAPISenkey;
 using SmVoucherLib;
 using LorlaNor;
 using System.Windows.Threading;
@@ -800,7 +801,7 @@ namespace PersonalIncomeTax
                 return;
 
             // Save audit log
-            WritePhLog(ActionTask.Del, "V_Xoa");
+            WritePhLog(ActionTask.Delete, "V_Xoa");
 
             // Delete
             Xoa_vc(1);
@@ -810,7 +811,7 @@ namespace PersonalIncomeTax
             // The task is switched to Del only from None or View. When Add or Copy is cancelled,
             // DeleteVoucher receives that task instead.
             if (currActionTask == ActionTask.None || currActionTask == ActionTask.View)
-                currActionTask = ActionTask.Del;
+                currActionTask = ActionTask.Delete;
 
             try
             {
@@ -905,7 +906,7 @@ namespace PersonalIncomeTax
 
         private void txtTy_gia_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (currActionTask == ActionTask.Del || currActionTask == ActionTask.View)
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View)
                 return;
 
             // An empty rate becomes 0, and CalculateTyGia then leaves amounts unchanged.
