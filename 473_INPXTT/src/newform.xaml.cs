@@ -123,7 +123,7 @@ namespace INPXTT
                     case SmDefine.ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         // View mode shows only OK, and GrdDetail_OnOk simply closes.
-                        GrdDetail.ButtonType = ConfirmGridView.ButtonTypes.OK;
+                        GrdDetail.ButtonType = ConfirmButtonType.Ok;
                         break;
                 }
                 GrdDetail.DataContext = newDataTable;
