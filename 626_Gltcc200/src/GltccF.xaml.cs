@@ -12,7 +12,6 @@ namespace Gltcc200
     using SmDefine;
     using JalroTra;
     using NorvaVia;
-    using GltccLib;
 
     #endregion
 

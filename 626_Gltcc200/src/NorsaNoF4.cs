@@ -14,6 +14,7 @@ using SmReport;
 using JalroTra;
 using System.Data.SqlTypes;
 using Microsoft.Win32;
+using static JalroTra.StartupBase;
 
 namespace Gltcc200
 {

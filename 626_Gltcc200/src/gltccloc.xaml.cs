@@ -333,13 +333,13 @@ namespace Gltcc200
 
         void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
 
         }
 
         void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Modify);
+            EditMau(drv, ActionTask.Edit);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Gltcc200
             title = title + " - " + ((row as DataRecord).DataItem as DataRowView)["file_maubc"].ToString();
             bool readOnlyValue = false;
 
-            if (mode == ActionTask.Modify)
+            if (mode == ActionTask.Edit)
             {
                 if (StartupBase.M_LAN == "V") title += " - Sửa";
                 else title += " - Edit";
@@ -403,7 +403,7 @@ namespace Gltcc200
             SysFunc.LoadIcon(frm);
             if (!frm.ShowDialog())
             {
-                if (mode == ActionTask.Insert || mode == ActionTask.Copy)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     drv.Delete();
                     drv.EndEdit();
