@@ -17,6 +17,7 @@ using LorlaNor;
 using SmReport;
 using SmVoucherLib;
 using System.Collections.Generic;
+using WinAPISenkey = JalroTra.ControlLib.WinAPISenkey;
 
 namespace Tncnkdk
 {
