@@ -306,7 +306,7 @@ namespace Gltca133
 
     void manager_CommandModify(DataRowView drv)
     {
-      EditMau(drv, SmDefine.ActionTask.Update);
+      EditMau(drv, SmDefine.ActionTask.Edit);
     }
 
     void EditMau(DataRowView drv, SmDefine.ActionTask mode)
@@ -318,7 +318,7 @@ namespace Gltca133
         r_name = ((manager.ActiveRecordFrmListTemplate as DataRecord).Cells[1].Value).ToString().Trim();
 
       r_name += " - " + ((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem as DataRowView)["file_maubc"].ToString().Trim();
-      if (mode == SmDefine.ActionTask.Update)
+      if (mode == SmDefine.ActionTask.Edit)
       {
         if (JalroTra.StartupBase.M_LAN == "V")
           r_name += " - Sửa";
