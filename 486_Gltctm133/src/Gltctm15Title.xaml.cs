@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows;
 using SmReport;
 using JalroTra;
+using Gltctm200;
 
 namespace Gltctm133
 {
