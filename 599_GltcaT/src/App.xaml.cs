@@ -3,6 +3,7 @@ using System.Linq;
 using JalroTra;
 using SmDefine;
 using SysLib;
+using Gltca99T;
 using System;
 
 

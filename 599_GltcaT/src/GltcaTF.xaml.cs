@@ -7,6 +7,7 @@ using System.Windows.Data;
 using System.Diagnostics;
 
 using JalroTra;
+using Gltca99T;
 using SmDefine;
 using SmReport;
 
@@ -47,7 +48,7 @@ namespace GltcaT
             DataTable tbl = DataContext as DataTable;
             DataRow r = tbl.Rows[0];
             OldCode = r["ma_so"].ToString();
-            if (Mode == ActionTask.Insert)
+            if (Mode == ActionTask.Add)
             {
                 txtStt.Text = "";
                 txtMa_so.Text = "";
@@ -134,7 +135,7 @@ namespace GltcaT
 
             // Uniqueness is checked only for a new code or a changed one; a true result keeps the
             // dialog open. With no callback set, no check runs.
-            if ((Mode == ActionTask.Insert || Mode == ActionTask.Duplicate ||
+            if ((Mode == ActionTask.Add || Mode == ActionTask.Copy ||
                 (Mode == ActionTask.Edit && OldCode != txtMa_so.Text)) &&
                 CodeIsExisted != null)
             {
@@ -169,7 +170,7 @@ namespace GltcaT
             {
                 // The formula is checked against a copy, so the template table is left untouched;
                 // a failed check keeps the dialog open.
-                if (txtKind.Text == "3" && !GltcaTLoc.CheckNorm(ReportDataTemplate.Copy(), txtCach_tinh.Text, true))
+                if (txtKind.Text == "3" && !Gltca99TLoc.CheckNorm(ReportDataTemplate.Copy(), txtCach_tinh.Text, true))
                     return;
 
                 // Choice 1 stores +1 and choice 2 stores -1; anything else stores null.
@@ -186,7 +187,7 @@ namespace GltcaT
                 {
                     // The creation stamp is written only for a new row; the change stamp below is
                     // written on every save. The user id must parse as an int.
-                    if (mode == ActionTask.Insert || mode == ActionTask.Duplicate)
+                    if (mode == ActionTask.Add || mode == ActionTask.Copy)
                     {
                         r["date0"] = System.DateTime.Now.Date;
                         r["time0"] = System.DateTime.Now.ToString("HH:mm:ss");
