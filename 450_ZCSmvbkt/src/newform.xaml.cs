@@ -34,7 +34,7 @@ namespace ZCSmvbkt
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
 
             // In delete mode the form shows only an OK button, which closes it without saving.
-            if (StartUp.currActionTask == ActionTask.del) ConfirmGV.ButtonType = ConfirmButtonType.Ok;
+            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = ConfirmButtonType.Ok;
         }
 
         private void LoadForm()
@@ -64,7 +64,7 @@ namespace ZCSmvbkt
             {
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.add:
+                    case ActionTask.Add:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         DataRow newRow = newDataTable.NewRow();
                         SqlCommand cmd = new SqlCommand("select max(stt) from " + StartUp.sqlTableName);
@@ -78,7 +78,7 @@ namespace ZCSmvbkt
                         newDataTable.Rows.Add(newRow);
                         break;
 
-                    case ActionTask.edit:
+                    case ActionTask.Edit:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         newDataTable.Rows[0][StartUp.SqlTableKey] = newDataTable.Rows[0][StartUp.SqlTableKey].ToString().Trim();
                         if (newDataTable.Rows.Count > 0)
@@ -101,11 +101,11 @@ namespace ZCSmvbkt
                             this.txtma_vv.IsFocus = true;
                         }
                         break;
-                    case ActionTask.del:
+                    case ActionTask.Delete:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = ConfirmButtonType.Ok;
                         break;
-                    case ActionTask.copy:
+                    case ActionTask.Copy:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         cmd = new SqlCommand("select max(stt) from " + StartUp.sqlTableName);
                         nextStt = StartupBase.SysObj.ExcuteScalar(cmd);
@@ -131,7 +131,7 @@ namespace ZCSmvbkt
             // for the caller.
             StartUp.LastEditTable = null;
 
-            if (StartUp.currActionTask == ActionTask.del) return;
+            if (StartUp.currActionTask == ActionTask.Delete) return;
             newDataTable.AcceptChanges();
 
             //Lấy thông tin của user đang đăng nhập
@@ -140,7 +140,7 @@ namespace ZCSmvbkt
 
             if (newDataTable.Columns.Contains("search"))
                 SysFunc.SetStrSearch(StartupBase.SysObj, StartUp.sqlTableName, ref newDataTable);
-            if (StartUp.currActionTask == ActionTask.edit)
+            if (StartUp.currActionTask == ActionTask.Edit)
             {
                 newDataTable.Rows[0]["date"] = DateTime.Now;
                 newDataTable.Rows[0]["time"] = DateTime.Now.ToString("HH:mm:ss");
@@ -307,7 +307,7 @@ namespace ZCSmvbkt
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.del)
+            if (StartUp.currActionTask == ActionTask.Delete)
             {
                 this.Close();
             }
@@ -316,14 +316,14 @@ namespace ZCSmvbkt
                 save();
                 // The action is reset before closing; the Closed handler resets it again for every
                 // other way out.
-                StartUp.currActionTask = ActionTask.nothing;
+                StartUp.currActionTask = ActionTask.None;
                 this.Close();
             }
         }
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-            StartUp.currActionTask = ActionTask.nothing;
+            StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)
