@@ -429,12 +429,12 @@ namespace TrialBalance
 
 		private void manager_CommandInsert(DataRowView drv)
 		{
-			EditMau(drv, ActionTask.Insert);
+			EditMau(drv, ActionTask.Add);
 		}
 
 		private void manager_CommandModify(DataRowView drv)
 		{
-			EditMau(drv, ActionTask.Modify);
+			EditMau(drv, ActionTask.Edit);
 		}
 
 		private void EditMau(DataRowView drv, ActionTask mode)
@@ -446,7 +446,7 @@ namespace TrialBalance
 				strTitle = ((DataRecord)manager.ActiveRecordFrmListTemplate).Cells[1].Value.ToString().Trim();
 
 			bool isView = false;
-			if (mode == ActionTask.Modify)
+			if (mode == ActionTask.Edit)
 			{
 				strTitle += StartupBase.M_LAN=="V"?" - Sửa" : " - Edit";
 			}
@@ -508,7 +508,7 @@ namespace TrialBalance
 
 			if (!fGltcbdvF.ShowDialog())
 			{
-				if (mode == ActionTask.Insert || mode == ActionTask.Copy)
+				if (mode == ActionTask.Add || mode == ActionTask.Copy)
 				{
 					// A cancelled insert or copy removes the row that was added for it.
 					drv.Delete();
