@@ -148,7 +148,7 @@ namespace SOCTQL1
             {
                 // Queued at Background priority so the focus change runs after the pending input
                 // and layout work, which would otherwise take focus back.
-                SmVoucherLib.ToolBarButton btnMoi = Toolbar.FindName("btnPrint") as ToolBarButton;
+                JalroTra.ToolBarButton btnMoi = Toolbar.FindName("btnPrint") as JalroTra.ToolBarButton;
                 System.Action action = () => btnMoi.Focus();
                 btnMoi.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, action);
             }
