@@ -11,7 +11,6 @@ using System.Data.SqlClient;
 
 using System.Data;
 using JalroTra;
-using CustomTextBox = TT200gltctm01.CustomTextBox;
 using DsTk = GLSNKBH.DsTk;
 namespace TT133gltctm2
 {

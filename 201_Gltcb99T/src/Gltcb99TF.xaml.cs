@@ -2,7 +2,7 @@ using System.Data;
 using System.Windows;
 using JalroTra;
 using SmDefine;
-using Gltca99T;
+using CustomTextBox = Gltca99T.CustomTextBox;
 
 namespace Gltcb99T
 {

@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows;
 using SmReport;
 using JalroTra;
-using Gltctm200;
+using CustomTextBox = Gltctm200.CustomTextBox;
 
 namespace Gltctm133
 {

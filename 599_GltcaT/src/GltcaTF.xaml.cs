@@ -7,7 +7,8 @@ using System.Windows.Data;
 using System.Diagnostics;
 
 using JalroTra;
-using Gltca99T;
+using CustomTextBox = Gltca99T.CustomTextBox;
+using Gltca99TLoc = Gltca99T.Gltca99TLoc;
 using SmDefine;
 using SmReport;
 

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Input;
 using JalroTra;
-using TT200gltctm01;
+using CustomTextBox = TT200gltctm01.CustomTextBox;
 using System.Windows.Markup;
 using Britevex.Windows;
 using System.Diagnostics;

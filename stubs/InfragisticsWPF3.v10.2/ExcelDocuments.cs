@@ -67,6 +67,17 @@ namespace Infragistics.Documents.Excel
         public int Count { get { return items.Count; } }
         public Worksheet this[int index] { get { return items[index]; } }
 
+        // The sheet of that name, compared without case.
+        public Worksheet this[string name]
+        {
+            get
+            {
+                foreach (Worksheet w in items)
+                    if (string.Equals(w.Name, name, StringComparison.OrdinalIgnoreCase)) return w;
+                throw new KeyNotFoundException("No worksheet named '" + name + "'.");
+            }
+        }
+
         // Sheet names are unique, compared without case.
         public Worksheet Add(string name)
         {
@@ -346,6 +357,12 @@ namespace Infragistics.Documents.Excel
         private readonly List<FormattedStringFont> fonts = new List<FormattedStringFont>();
 
         public FormattedString(string unformattedString) { text = unformattedString ?? string.Empty; }
+
+        // Font for the characters from startIndex to the end of the text.
+        public FormattedStringFont GetFont(int startIndex)
+        {
+            return GetFont(startIndex, text.Length - startIndex);
+        }
 
         // Font for the characters [startIndex, startIndex + length); the same range gives the same font object.
         public FormattedStringFont GetFont(int startIndex, int length)
