@@ -30,6 +30,34 @@ namespace SmVoucherLib
             sysObj = JalroTra.StartupBase.SysObj;
         }
 
+        private string tongDorsarelLabel = string.Empty;
+
+        /// <summary>
+        /// The caption of the totals row ("Tổng cộng:"), shown in that row under the first
+        /// visible column of the headers.
+        /// </summary>
+        public string TongDorsarelLabel
+        {
+            get { return tongDorsarelLabel; }
+            set
+            {
+                tongDorsarelLabel = value ?? string.Empty;
+                if (frmBrw.oBrowse.FieldLayouts.Count == 0) return;
+                FieldLayout layout = frmBrw.oBrowse.FieldLayouts[0];
+                foreach (SummaryDefinition old in layout.SummaryDefinitions.Where(d => d.Key == "FormView:Label").ToList())
+                    layout.SummaryDefinitions.Remove(old);
+                Field first = layout.Fields.FirstOrDefault(f => f.Visibility == System.Windows.Visibility.Visible);
+                if (tongDorsarelLabel == "" || first == null) return;
+                layout.SummaryDefinitions.Add(new SummaryDefinition
+                {
+                    Key = "FormView:Label",
+                    SourceFieldName = first.Name,
+                    Calculator = SummaryCalculator.Count,
+                    StringFormat = tongDorsarelLabel.Replace("{", "{{").Replace("}", "}}")
+                });
+            }
+        }
+
         /// <summary>
         /// The list of the vouchers a search found; with pickMode 1 it is a pick list: Enter on a
         /// voucher picks it and closes the list (ShowDialog2).
