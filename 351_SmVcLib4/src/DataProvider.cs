@@ -20,10 +20,15 @@ namespace SmVcLib4
         /// </summary>
         public static string NewTrans(string ma_ct, string ws_id)
         {
+            return NewTrans(StartupBase.SysObj, ma_ct, ws_id);
+        }
+
+        public static string NewTrans(SysLib.SysObject sysObj, string ma_ct, string ws_id)
+        {
             SqlCommand cmd = new SqlCommand("EXEC [GetSttRec] @ma_ct, @ws_id");
             cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = ma_ct ?? "";
             cmd.Parameters.Add("@ws_id", SqlDbType.VarChar).Value = ws_id ?? "";
-            object key = StartupBase.SysObj.ExcuteScalar(cmd);
+            object key = sysObj.ExcuteScalar(cmd);
             return key == null || key == DBNull.Value ? "" : key.ToString();
         }
 
@@ -42,7 +47,11 @@ namespace SmVcLib4
         /// </summary>
         public static bool UpdateCtTable(string sqlTable, DataTable table, string stt_rec)
         {
-            SysLib.SysObject sysObj = StartupBase.SysObj;
+            return UpdateCtTable(StartupBase.SysObj, sqlTable, table, stt_rec);
+        }
+
+        public static bool UpdateCtTable(SysLib.SysObject sysObj, string sqlTable, DataTable table, string stt_rec)
+        {
             sqlTable = sqlTable.Trim();
             string mapping = string.Join(";", WritableColumns(sysObj, sqlTable).Where(c => table.Columns.Contains(c)).Select(c => c + "=" + c).ToArray());
             return sysObj.UpdateCtTable(sqlTable, table, mapping, stt_rec) == 0;
@@ -57,9 +66,13 @@ namespace SmVcLib4
         /// </summary>
         public static bool UpdateDataTable(string sqlTable, string keyFields, DataTable table, string nonUpdateFields)
         {
+            return UpdateDataTable(StartupBase.SysObj, sqlTable, keyFields, table, nonUpdateFields);
+        }
+
+        public static bool UpdateDataTable(SysLib.SysObject sysObj, string sqlTable, string keyFields, DataTable table, string nonUpdateFields)
+        {
             try
             {
-                SysLib.SysObject sysObj = StartupBase.SysObj;
                 Func<IEnumerable<string>, string, bool> has = (list, c) => list.Any(x => x.Equals(c, StringComparison.OrdinalIgnoreCase));
                 sqlTable = sqlTable.Trim();
                 string[] keys = SplitFields(keyFields);
