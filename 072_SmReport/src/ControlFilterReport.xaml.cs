@@ -57,6 +57,12 @@ namespace SmReport
         }
 
         /// <summary>
+        /// Raised before the template manager opens, so the host can fill or shape DSource for
+        /// designing templates.
+        /// </summary>
+        public event EventHandler PrepairDesignDsSource;
+
+        /// <summary>
         /// When true, exports and previews skip currency conversion and never close the host
         /// window.
         /// </summary>
@@ -956,6 +962,7 @@ namespace SmReport
         {
             #region old
 
+            if (this.PrepairDesignDsSource != null) this.PrepairDesignDsSource(this, new EventArgs());
             if (DSource != null) ReportManager.InitDataReportManager(DSource);
             SetOrderForDataSet();
 
@@ -2140,6 +2147,17 @@ namespace SmReport
                 if (sl_dong <= 0)
                     sl_dong = StartupBase.SysObj.GetDmctInfo(ma_ct).Rows[0]["so_dong_in"] != DBNull.Value ? Convert.ToInt16(StartupBase.SysObj.GetDmctInfo(ma_ct).Rows[0]["so_dong_in"]) : 0;
 
+                InsertSubRowLT(ma_ct, index, sl_dong);
+            }
+        }
+
+        /// <summary>
+        /// Pads each stt_rec group of the table at index to the given line count, as above.
+        /// </summary>
+        public void InsertSubRowLT(string ma_ct, int index, int sl_dong)
+        {
+            if (DSource != null)
+            {
                 string savedescription = DSource.Tables[index].DefaultView.RowFilter;
 
                 string[] arr_stt_rec = DSource.Tables[index].AsEnumerable().Select(x => x["stt_rec"].ToString()).Distinct().ToArray();
@@ -2243,6 +2261,40 @@ namespace SmReport
                 // same view in the meantime.
                 DSource.Tables[index].DefaultView.RowFilter = savedescription;
             }
+        }
+
+        /// <summary>
+        /// Pads tbl to so_dong_in rows without looking at the active template. Besides stt_rec and
+        /// stt_rec0 "999", the date and name columns present in tbl are copied from the first view
+        /// row; other columns keep their defaults.
+        /// </summary>
+        public void InsertSubRow(DataTable tbl, int so_dong_in)
+        {
+            if (tbl == null)
+                return;
+
+            if (!(so_dong_in > tbl.DefaultView.Count))
+            {
+                return;
+            }
+
+            DataRowView dtrView = tbl.DefaultView[0];
+
+            for (int i = tbl.DefaultView.Count; i < so_dong_in; i++)
+            {
+                DataRow row = tbl.NewRow();
+                row["stt_rec"] = dtrView["stt_rec"].ToString();
+                row["stt_rec0"] = "999";
+                foreach (string col in new string[] { "ngay_ky_phieu", "nguoi_lap_phieu", "nguoi_giao_hang", "ho_ten_thukho", "nguoi_nhan_hang", "ho_ten_thukho_xuat", "ho_ten_thukho_nhap", "nguoi_nhan_tien", "nguoi_nop_tien" })
+                {
+                    if (tbl.Columns.Contains(col))
+                        row[col] = dtrView[col];
+                }
+
+                tbl.Rows.Add(row);
+            }
+
+            tbl.AcceptChanges();
         }
 
         /// <summary>
