@@ -32,6 +32,10 @@ namespace SmDefine
 			Duyet,
 			Input,
 			UpdateList,
-			AddCancel
+			AddCancel,
+			// the voucher shown again after Cancel (398 FrmINSocthda V_Huy, Xoa_vc)
+			Carcel,
+			// an electronic-invoice step, written to the log (398 FrmINSocthda.7 btnHuyHDDT3)
+			EInvoice
 		}
 }
