@@ -514,6 +514,19 @@ namespace LorlaNor
             return v == null || v is DBNull ? "" : v.ToString().Trim();
         }
 
+        /// <summary>
+        /// Records on the server that a saved voucher used the payment term ma_thck, through the
+        /// procedure of the same name (as the voucher's InsertCustInvFromVchr runs its own); a blank
+        /// term records nothing.
+        /// </summary>
+        public static void PhatSinhHTTT(string ma_thck)
+        {
+            if (string.IsNullOrEmpty(ma_thck) || ma_thck.Trim() == "") return;
+            var cmd = new SqlCommand("EXEC [dbo].[PhatSinhHTTT] @ma_thck");
+            cmd.Parameters.Add("@ma_thck", SqlDbType.VarChar).Value = ma_thck.Trim();
+            StartupBase.SysObj.ExcuteNonQuery(cmd);
+        }
+
         /// <summary>The customer's e-invoice flag (dmkh.sd_hddt_yn) for a new voucher.</summary>
         public static object suDungHDDT(string ma_kh)
         {
