@@ -4,7 +4,10 @@
 // of an existing member (530_Launcher, 663_App and 646_xStartup are decompiled copies with renamed
 // members) are not repeated here: their callers call the existing member.
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Text;
 using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Threading;
@@ -193,6 +196,50 @@ namespace SysLib
             if (QConnection[n] == null) QConnection[n] = new SqlConnection(M_ConnectString);
             cmm.Connection = QConnection[n];
             return cmm;
+        }
+
+        #endregion
+
+        #region User-defined fields
+
+        /// <summary>
+        /// Saves a voucher's user-defined field values (the voucher window's StartUpTrans.DsUd,
+        /// whose ten_bang column names the table): the rows of values with this stt_rec replace
+        /// the voucher's rows in the table. Only the columns the table has are written. Returns
+        /// the rows written.
+        /// </summary>
+        public int UpdateUserDefined(string table, string stt_rec, DataTable values)
+        {
+            if (string.IsNullOrEmpty(table) || table.Trim() == "" || values == null || !values.Columns.Contains("stt_rec")) return 0;
+            string name = "[" + table.Trim().Replace("]", "]]") + "]";
+            DataSet schema = ExcuteReader(new SqlCommand("SELECT TOP 0 * FROM " + name));
+            if (schema == null || schema.Tables.Count == 0) return 0;
+            List<string> columns = values.Columns.Cast<DataColumn>().Select(c => c.ColumnName)
+                .Where(c => schema.Tables[0].Columns.Contains(c)).ToList();
+            if (columns.Count == 0) return 0;
+            string key = (stt_rec ?? "").Trim();
+
+            SqlCommand cmd = new SqlCommand();
+            StringBuilder sql = new StringBuilder("DELETE FROM " + name + " WHERE stt_rec = @stt_rec");
+            cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = key;
+            int count = 0;
+            foreach (DataRow row in values.Rows)
+            {
+                if (row.RowState == DataRowState.Deleted || row["stt_rec"].ToString().Trim() != key) continue;
+                sql.Append("\r\nINSERT INTO " + name + " (" + string.Join(", ", columns.Select(c => "[" + c.Replace("]", "]]") + "]")) + ") VALUES (");
+                for (int j = 0; j < columns.Count; j++)
+                {
+                    string p = "@v" + count + "_" + j;
+                    sql.Append(j == 0 ? p : ", " + p);
+                    cmd.Parameters.AddWithValue(p, row[columns[j]]);
+                }
+                sql.Append(")");
+                count++;
+            }
+
+            cmd.CommandText = sql.ToString();
+            ExcuteNonQuery(cmd);
+            return count;
         }
 
         #endregion
