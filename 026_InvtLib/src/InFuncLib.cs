@@ -38,6 +38,12 @@ namespace InvtLib {
             return null;
         }
 
+        /// <summary>
+        /// The item's stock in the warehouse with no job and no unit given, as a decimal.
+        /// </summary>
+        public static decimal GetTon13(SysObject SysObj, string ma_kho, string ma_vt) {
+            return (decimal)GetTon13(SysObj, ma_kho, ma_vt, "", "");
+        }
         public static object GetTon13(SysObject SysObj, string ma_kho, string ma_vt, string ma_vv) {
             return GetTon13(SysObj, ma_kho, ma_vt, ma_vv, "");
         }
