@@ -22,6 +22,30 @@ namespace JalroTra
             }
         }
 
+        private static Sysvar2 _sysvar2 = new Sysvar2();
+        /// <summary>
+        /// The second table of system variables (sysvar2), read by name.
+        /// </summary>
+        public static Sysvar2 Var2
+        {
+            get { return _sysvar2; }
+        }
+
+        /// <summary>
+        /// Values of sysvar2 by name, read through the SysObject each time (as DalnoLio's Sys.Var2).
+        /// </summary>
+        public class Sysvar2
+        {
+            internal Sysvar2()
+            {
+            }
+
+            public object this[string name]
+            {
+                get { return StartupBase.SysObj.GetSysVar2(name); }
+            }
+        }
+
         public partial class Data
         {
             public static long ToLong(object value)

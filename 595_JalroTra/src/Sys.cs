@@ -158,6 +158,29 @@ namespace JalroTra
                     return _user_dvcs;
                 }
             }
+            /// <summary>
+            /// Whether the user signs vouchers as their preparer (user column la_nguoi_lap_phieu = 1;
+            /// false where the column is absent or empty).
+            /// </summary>
+            public bool La_nguoi_lap_phieu
+            {
+                get
+                {
+                    if (!StartupBase.SysObj.UserInfo.Columns.Contains("la_nguoi_lap_phieu")) return false;
+                    object value = StartupBase.SysObj.UserInfo.Rows[0]["la_nguoi_lap_phieu"];
+                    if (value == null || value == DBNull.Value) return false;
+                    int flag = 0;
+                    int.TryParse(value.ToString(), out flag);
+                    return flag == 1;
+                }
+            }
+            /// <summary>
+            /// The user's comment (user column comment), the name printed as the preparer.
+            /// </summary>
+            public string Comment
+            {
+                get { return StartupBase.SysObj.UserInfo.Rows[0]["comment"].ToString().Trim(); }
+            }
         }
 
         /// <summary>
