@@ -10,5 +10,8 @@ namespace JalroTra
 
         /// <summary>The confirmation of a delete: the OK button reads Delete and Cancel stays.</summary>
         public const int Delete = 2;
+
+        /// <summary>The save of a copied record: the OK button reads Save and Cancel stays.</summary>
+        public const int Save = 3;
     }
 }

@@ -59,6 +59,11 @@ namespace JalroTra
                     pnlButton.btnOk.Content = (StartupBase.M_LAN == null || StartupBase.M_LAN.Equals("V")) ? "_Xóa" : "_Delete";
                     pnlButton.btnCancel.Visibility = Visibility.Visible;
                 }
+                else if (ButtonType == ConfirmButtonType.Save)
+                {
+                    pnlButton.btnOk.Content = (StartupBase.M_LAN == null || StartupBase.M_LAN.Equals("V")) ? "_Lưu" : "_Save";
+                    pnlButton.btnCancel.Visibility = Visibility.Visible;
+                }
             }
         }
         #endregion
@@ -123,6 +128,8 @@ namespace JalroTra
                 }
                 else if (ButtonType == ConfirmButtonType.Delete)
                     pnlButton.btnOk.Content = language.Equals("V") ? "_Xóa" : "_Delete";
+                else if (ButtonType == ConfirmButtonType.Save)
+                    pnlButton.btnOk.Content = language.Equals("V") ? "_Lưu" : "_Save";
                 else
                 {
                     if (language.Equals("V"))
