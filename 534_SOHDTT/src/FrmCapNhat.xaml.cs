@@ -55,7 +55,7 @@ namespace SOHDTT
             InitializeComponent();
             FormInEditMode = (JalroTra.EditModeBindingObject)this.FindResource("IsInEditMode");                                    
             // For Copy, the confirm bar shows CancelSave buttons.
-            if (StartUp.currActionTask == ActionTask.Copy) GridOkCancel.ButtonType = Confirmation.CancelSave;            
+            if (StartUp.currActionTask == ActionTask.Copy) GridOkCancel.ButtonType = ConfirmButtonType.Save; // was Confirmation.CancelSave            
            alist = new JalroTra.AutoCompleteTextBox[] { txtMa_sp,txtSo_lsx,txtMa_bpht};
         }
         public FrmCapNhat(string tag,string so_lsx,string mabpht,string masp)
@@ -69,7 +69,7 @@ namespace SOHDTT
             sMabphtOld = mabpht;
             sMaspOld = masp;
             FormInEditMode = (JalroTra.EditModeBindingObject)this.FindResource("IsInEditMode");                        
-            if (StartUp.currActionTask == ActionTask.Copy) GridOkCancel.ButtonType = Confirmation.CancelSave;            
+            if (StartUp.currActionTask == ActionTask.Copy) GridOkCancel.ButtonType = ConfirmButtonType.Save; // was Confirmation.CancelSave            
             alist = new JalroTra.AutoCompleteTextBox[] { txtMa_sp, txtSo_lsx, txtMa_bpht };
         }
         #endregion

@@ -420,6 +420,23 @@ namespace SOHDTT
 
         }
 
+        /// <summary>
+        /// Opens a connection to the company database whose connection string the SysObject holds
+        /// (as 152_Zccovvkcgv's and 261_SmDelMultiVc's GetConnection). App calls it first, so the
+        /// SysObject is fetched here when it is not there yet.
+        /// </summary>
+        public static SqlConnection GetConnection()
+        {
+            if (SysObj == null)
+                RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
+            // No server: no connection; App then shows its connection message.
+            if (SysObj == null)
+                return null;
+            SqlConnection cnn = new SqlConnection(SysObj.M_ConnectString);
+            cnn.Open();
+            return cnn;
+        }
+
         public static DataTable GetRow(string sqlTableName)
         {
             DataTable dt = null;

@@ -106,7 +106,7 @@ namespace SOHDTT
                     case ActionTask.View:
                         this.newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         // View shows only OK, and OnOk closes without validating or saving.
-                        GrdDetail.ButtonType = ActionButton.OK;
+                        GrdDetail.ButtonType = ConfirmButtonType.Ok; // was ActionButton.OK (one button)
                         break;
                 }
                 
