@@ -7,13 +7,13 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Input;
-using InvtLib4;
+using InvtLib;
 using DalnoLio;
 using DalnoLio.ControlLib;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using ZalsaNex;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using SmWeb;
 
@@ -96,16 +96,16 @@ namespace INSOCTPN4
                                 if (e.Editor.Value == null) return;
 
                                 CellValuePresenter cellPresenter = CellValuePresenter.FromCell(e.Cell.Record.Cells["ma_vt"]);
-                                var txtMa_vt = ControlFunction.GetAutoCompleteControl(cellPresenter.Editor as ControlHostEditor);
-                                if (txtMa_vt != null)
+                                var txtMa_vt0 = ControlFunction.GetAutoCompleteControl(cellPresenter.Editor as ControlHostEditor);
+                                if (txtMa_vt0 != null)
                                 {
-                                    txtMa_vt.SearchInit();
-                                    if (txtMa_vt.RowResult != null)
+                                    txtMa_vt0.SearchInit();
+                                    if (txtMa_vt0.RowResult != null)
                                     {
                                         //Update TK_VT
-                                        if (txtMa_vt.RowResult["sua_tk_vt"].ToString().Equals("0")) e.Cell.Record.Cells["tk_vt"].Value = txtMa_vt.RowResult["tk_vt"];
+                                        if (txtMa_vt0.RowResult["sua_tk_vt"].ToString().Equals("0")) e.Cell.Record.Cells["tk_vt"].Value = txtMa_vt0.RowResult["tk_vt"];
                                         //XU LY KHO 2 3
-                                        if (txtMa_vt.RowResult.Table.Columns.Contains("dia_chi")) e.Cell.Record.Cells["dia_chi_kho"].Value = txtMa_vt.RowResult["dia_chi"];
+                                        if (txtMa_vt0.RowResult.Table.Columns.Contains("dia_chi")) e.Cell.Record.Cells["dia_chi_kho"].Value = txtMa_vt0.RowResult["dia_chi"];
                                     }
                                 }
 

@@ -7,12 +7,12 @@ using System.Windows;
 using System.Windows.Markup;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
-using INSOCTPN4.Classes;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
 using SeldaVia;
-using SmLib4;
+using LorlaNor;
+using Sql = DalnoLio.Sql;
 using LandeVia;
 using SmVcLib4;
 using SmWeb;
@@ -86,7 +86,7 @@ namespace INSOCTPN4
                 StartUp.refresh(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
 
             LoadButtonPhatHanh();
-            this.UpdateTonKho("2");
+            UpdateTonKho("2");
         }
 
         private void V_Truoc()
@@ -108,7 +108,7 @@ namespace INSOCTPN4
                     StartUp.refresh(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
 
                 LoadButtonPhatHanh();
-                this.UpdateTonKho("2");
+                UpdateTonKho("2");
             }
         }
 
@@ -129,7 +129,7 @@ namespace INSOCTPN4
                     StartUp.refresh(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
 
                 LoadButtonPhatHanh();
-                this.UpdateTonKho("2");
+                UpdateTonKho("2");
             }
         }
 
@@ -147,7 +147,7 @@ namespace INSOCTPN4
                 StartUp.refresh(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
 
             LoadButtonPhatHanh();
-            this.UpdateTonKho("2");
+            UpdateTonKho("2");
         }
 
         #endregion
@@ -158,7 +158,7 @@ namespace INSOCTPN4
             try
             {
                 string output = DataProvider.NewTrans(StartupBase.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.New;
+                currActionTask = ActionTask.Add;
                 if (!string.IsNullOrEmpty(output))
                 {
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,

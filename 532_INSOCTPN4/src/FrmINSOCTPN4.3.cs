@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using Sys = DalnoLio.Sys;
 using SmVcLib4;
@@ -32,7 +32,7 @@ namespace INSOCTPN4
 				CellValuePresenter prs = CellValuePresenter.FromCell(e.Cell);
 				if (prs == null || prs.Editor == null)
 					return;
-				AutoCompleteTextBox ctrl = ControlLib.ControlFunction.GetAutoCompleteControl(prs.Editor as ControlHostEditor);
+				AutoCompleteTextBox ctrl = DalnoLio.ControlLib.ControlFunction.GetAutoCompleteControl(prs.Editor as ControlHostEditor);
 				if (ctrl == null)
 					return;
 				ctrl.SearchInit();

@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows;
 using SmDefine;
 using Infragistics.Windows.DataPresenter;
-using Smdmdoc4;
+using Smdmdoc;
 
 namespace INSOCTPN4
 {
@@ -26,7 +26,7 @@ namespace INSOCTPN4
                     switch (currActionTask)
                     {
                         case SmDefine.ActionTask.Edit:
-                            currActionTask = ActionTask.Browse;
+                            currActionTask = ActionTask.View;
                             //Sua lai xoa hay them
                             string stt_rec = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                             SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + SmVcLib4.StartUpTrans.DsTrans.Tables[0].Rows[0]["stt_rec"].ToString() + "'";
@@ -164,7 +164,7 @@ namespace INSOCTPN4
         {
             try
             {
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
 
                 FrmTim frm = new FrmTim(SmVcLib4.StartUpTrans.filterId, StartUp.tableList);
                 frm.ShowDialog();
@@ -182,7 +182,7 @@ namespace INSOCTPN4
         {
             try
             {
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
                 if (StartUp.M_AR_CK == 0 && ! StartUp.HiddenFieldIsSetted)
                 {
                     StartUp.stringBrowse1 = StartUp.EditCkFields(StartUp.stringBrowse1);
@@ -204,7 +204,7 @@ namespace INSOCTPN4
 
                 SmVcLib4.FormView frm = new SmVcLib4.FormView(dvview, SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView, StartUp.stringBrowse1, StartUp.stringBrowse2, "stt_rec");
                 frm.ListFieldSum = "t_tt_nt;t_tt";
-                frm.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(M_LAN.Equals("V") ? SmVcLib4.StartUpTrans.CommandInfo["bar"].ToString() : SmVcLib4.StartUpTrans.CommandInfo["bar2"].ToString());
+                frm.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? SmVcLib4.StartUpTrans.CommandInfo["bar"].ToString() : SmVcLib4.StartUpTrans.CommandInfo["bar2"].ToString());
                 // Truyền dữ liệu cho lưới Browse
                 SmVcLib4.FreeCodeFieldLib.InitFreeCodeField(frm.frmBrw.oBrowseCt, DalnoLio.StartupBase.Ma_ct, 1);
                 frm.frmBrw.LanguageID = "INSOCTPN4_7";

@@ -344,15 +344,15 @@ namespace INSOCTPN4
             if (old_tien_nt2 == 0 && e.Values.Any(x => x.Field.Name == "so_luong" || x.Field.Name == "gia_nt2"))
             {
                 // Update trị giá theo pp làm tròn
-                if (cbMa_nt.Text.Equals(DalnoLio.StartupBase.M_MA_NT0)) tien_nt2 = SmLib4.SysFunc.Round(gia_nt2 * so_luong, SmVcLib4.StartUpTrans.M_ROUND);
-                else tien_nt2 = SmLib4.SysFunc.Round(gia_nt2 * so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                if (cbMa_nt.Text.Equals(DalnoLio.StartupBase.M_MA_NT0)) tien_nt2 = LorlaNor.SysFunc.Round(gia_nt2 * so_luong, SmVcLib4.StartUpTrans.M_ROUND);
+                else tien_nt2 = LorlaNor.SysFunc.Round(gia_nt2 * so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
 
                 // Update trị giá giá vnd theo ph/pp làm tròn
                 rec.Cells["tien_nt2"].Value = tien_nt2;
                 // When the product is zero (rate 0 or amount 0), the foreign amount is copied
                 // unconverted. Example: so_luong 3 and gia_nt2 12.347 with M_ROUND_NT 2 give
                 // tien_nt2 37.04. With ty_gia 23000 and M_ROUND 0, tien2 is 851920.
-                var tien2 = tien_nt2 * ty_gia == 0 ? tien_nt2 : SmLib4.SysFunc.Round(tien_nt2 * ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
+                var tien2 = tien_nt2 * ty_gia == 0 ? tien_nt2 : LorlaNor.SysFunc.Round(tien_nt2 * ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
                 rec.Cells["tien2"].Value = tien2;
 
                 calc_tienthue = true;
@@ -681,7 +681,7 @@ namespace INSOCTPN4
             comm.Parameters.Add("@stt_rec", System.Data.SqlDbType.NVarChar).Value = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
             DalnoLio.Sql.ExcuteNonQuery(comm);
             Post();
-            WritePhLog(SmDefine.ActionTask.UnReleased, "V_HuyHDD");
+            WritePhLog(SmDefine.ActionTask.Change, "V_HuyHDD");
             StartUp.refresh(SmVcLib4.StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
             LoadButtonPhatHanh();
         }

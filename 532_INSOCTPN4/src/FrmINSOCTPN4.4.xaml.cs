@@ -1,8 +1,7 @@
 using DalnoLio;
-using DalnoLio.Auto;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,7 +18,7 @@ using SmcbnvLib;
 using ZalsaNex;
 using SmReport4;
 using SmVcLib4;
-using InvtLib4;
+using InvtLib;
 namespace INSOCTPN4
 {
  public partial class FrmINSOCTPN4 : FormTrans
@@ -284,7 +283,7 @@ namespace INSOCTPN4
               if (!b)
               {
                   // The ID number is validated in both normal and sequence saves.
-                  if (!SmLib4.SysFunc.ValidateCmnd(StartUp.DsTrans.Tables[0].DefaultView[0]["so_cmnd"].ToString().Trim()))
+                  if (!LorlaNor.SysFunc.ValidateCmnd(StartUp.DsTrans.Tables[0].DefaultView[0]["so_cmnd"].ToString().Trim()))
                   {
                       ExMessageBox.Show(7568, "Số định danh/CCCD không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Information);
                       TabInfo.SelectedItem = tabItemNote;
@@ -544,7 +543,7 @@ namespace INSOCTPN4
 
               // An empty tax code skips the checksum test. M_MST_CHECK "1" only warns, "2" blocks,
               // and "0" stays silent.
-              if (!b && !SmLib4.SysFunc.CheckSumMaSoThue(rowCurrent["ma_so_thue"].ToString().Trim()) && !string.IsNullOrEmpty(rowCurrent["ma_so_thue"].ToString().Trim()))
+              if (!b && !LorlaNor.SysFunc.CheckSumMaSoThue(rowCurrent["ma_so_thue"].ToString().Trim()) && !string.IsNullOrEmpty(rowCurrent["ma_so_thue"].ToString().Trim()))
               {
                   switch (StartUp.M_MST_CHECK)
                   {
@@ -590,7 +589,7 @@ namespace INSOCTPN4
 
                       if (m_stt_rec_hdb.ToString().Trim() != string.Empty)
                       {
-                          if (!b && !SmLib4.SysFunc.CheckCusCodeF5(so_seri_hdb, m_stt_rec_hdb, txtMa_kh.Text.Trim())) //Từ khóa Tìm khách hàng cũ
+                          if (!b && !LorlaNor.SysFunc.CheckCusCodeF5(so_seri_hdb, m_stt_rec_hdb, txtMa_kh.Text.Trim())) //Từ khóa Tìm khách hàng cũ
                           {
                               ExMessageBox.Show(3429, "Chứng từ sử dụng hóa đơn điện tử. Mã khách hàng của hóa đơn phải trùng với chứng từ!", MessageBoxButton.OK, MessageBoxImage.Information);
                               b = true;

@@ -1,4 +1,4 @@
-using InvtLib4;
+using InvtLib;
 using DalnoLio;
 using static SmVcLib4.StartUpTrans;
 using SmVcLib4;
@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using SmLib4;
+using LorlaNor;
 using System.Windows.Markup;
 using Infragistics.Windows.DataPresenter;
 using SysLib;
@@ -22,8 +22,6 @@ namespace INSOCTPN4
 {
     public partial class FrmINSOCTPN4 : FormTrans
     {
-        public static CodeValueBindingObject IsInEditMode;
-        CodeValueBindingObject Voucher_Ma_nt0;
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
             IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());

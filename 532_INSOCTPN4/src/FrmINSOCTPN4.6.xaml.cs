@@ -7,7 +7,7 @@ using INSOCTPN4.Components;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System.Windows.Threading;
 using Infragistics.Windows.Editors;

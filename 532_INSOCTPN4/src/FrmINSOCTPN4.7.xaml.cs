@@ -14,7 +14,7 @@ using Infragistics.Windows.DataPresenter.Events;
 using System.Windows.Media;
 using Infragistics.Windows.Controls;
 using System.Data.SqlTypes;
-using SmLib4;
+using LorlaNor;
 
 namespace INSOCTPN4
 {
@@ -187,7 +187,7 @@ namespace INSOCTPN4
         private void lblSo_ct_tt_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (pnlSo_ct_tt == null) return;
-            if (SmLib4.BrowseHelper.DrillDownType != "1") return;
+            if (LorlaNor.BrowseHelper.DrillDownType != "1") return;
             pnlSo_ct_tt.Children.Clear();
             tbltt = null;
             var tb = (sender as TextBox);
@@ -239,7 +239,7 @@ namespace INSOCTPN4
             if (r == null) return;
             string ma_ct = r["ma_ct"].ToString();
             string stt_rec = r["stt_rec"].ToString();
-            SmLib4.SysFunc.EditVoucherFromBrowse(ma_ct, stt_rec, StartupBase.SysObj.M_ProcessName);
+            LorlaNor.SysFunc.EditVoucherFromBrowse(ma_ct, stt_rec, StartupBase.SysObj.M_ProcessName);
         }
 
         private void ChkCo_km_Checked(object sender, RoutedEventArgs e)
@@ -516,7 +516,7 @@ namespace INSOCTPN4
             // only runs after an accepted dialog.
             if (frm.IsAllowSave==false) return frm.IsAllowSave;
             string mst = r["ma_so_thue"].ToString().Trim();
-            if (frm.IsAllowSave == false && mst != "" && !SmLib4.SysFunc.CheckSumMaSoThue(mst))
+            if (frm.IsAllowSave == false && mst != "" && !LorlaNor.SysFunc.CheckSumMaSoThue(mst))
             {
                 if (!StartUp.M_MST_CHECK.Equals("1"))
                 {

@@ -6,13 +6,11 @@ using Infragistics.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using ZalsaNex;
-using SmDefine4;
 using SmVcLib4;
 using INSOCTPN4.Components;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmWebLib4;
+using LorlaNor;
 using System.Windows.Interop;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
@@ -63,6 +61,7 @@ namespace INSOCTPN4
         static string last_stt_rec = "";
         static bool last_group_result = false;
 
+#if PASTED_GENERATED_CODE // the markup compiler generates these fields, InitializeComponent and Connect again from FrmINSOCTPN4.xaml
         /// <summary>
         /// Set in case 1 of Connect to the root element, so it equals this once the markup has
         /// loaded, and null before.
@@ -2465,5 +2464,6 @@ namespace INSOCTPN4
             // markup.
             this._contentLoaded = true;
         }
+#endif
     }
 }

@@ -1,7 +1,7 @@
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System;
 using System.Data;
@@ -76,7 +76,7 @@ namespace INSOCTPN4
         /// </summary>
         private void UpdateTonKho(DataRecord rec)
         {
-            InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+            InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
         private void UpdateTonKho()
         {
@@ -91,7 +91,7 @@ namespace INSOCTPN4
         public static void UpdateTonKho(string is_updateall)
         {
             if ((Sys.Option.M_TON_KHO13 == "2") || (Sys.Option.M_TON_KHO13 == is_updateall))
-                InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+                InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
         private void ChkSuaTienThue_Unchecked(object sender, RoutedEventArgs e)
         {
@@ -608,15 +608,15 @@ namespace INSOCTPN4
         {
             DataRowView dv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             var currec = dv["stt_rec"].ToString();
-            Smdmdoc4.Doc doc = Smdmdoc4.Doc.GetFiles(currec, StartupBase.Ma_ct);
+            Smdmdoc.Doc doc = Smdmdoc.Doc.GetFiles(currec, StartupBase.Ma_ct);
             // A null result means nothing was picked, and the header stays untouched.
             if (doc == null) return;
             var doc_ids = dv["doc_ids"].ToString().Trim();
             var doc_files = dv["doc_files"].ToString().Trim();
             // New ids and file names are appended to the existing lists rather than replacing
             // them.
-            doc_ids = Smdmdoc4.Doc.Concat(doc_ids, doc.Doc_Ids);
-            doc_files = Smdmdoc4.Doc.Concat(doc_files, doc.Doc_FileNames);
+            doc_ids = Smdmdoc.Doc.Concat(doc_ids, doc.Doc_Ids);
+            doc_files = Smdmdoc.Doc.Concat(doc_files, doc.Doc_FileNames);
             dv["doc_ids"] = doc_ids;
             dv["doc_files"] = doc_files;
         }

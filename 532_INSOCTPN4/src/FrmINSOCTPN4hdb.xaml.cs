@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Input;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 

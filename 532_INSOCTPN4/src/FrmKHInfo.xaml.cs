@@ -6,9 +6,10 @@ using System.Windows.Controls;
 
 using DalnoLio;
 using ZalsaNex;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using SmWeb.Tracuu;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 
 namespace INSOCTPN4
 {

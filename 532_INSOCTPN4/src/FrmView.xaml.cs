@@ -4,14 +4,14 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SmLib4;
+using LorlaNor;
 using System.Data;
 using SmReport4;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Controls.Primitives;
 using Infragistics.Windows.DataPresenter.Events;
 using SmErrorLib;
-using DalnoLio.Sql;
+using static DalnoLio.Sql;
 using DalnoLio;
 using SmVcLib4;
 

@@ -6,8 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using DalnoLio.Sys;
-using DalnoLio.Sys.MsgBox;
+using static DalnoLio.Sys;
 
 namespace INSOCTPN4.Components
 {
