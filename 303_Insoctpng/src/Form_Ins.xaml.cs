@@ -230,7 +230,7 @@ namespace Insoctpng
             string maCT = "HDM";
             string stt_rec = item["stt_rec_hdm"].ToString().Trim();
             // Single quotes are doubled so the value stays inside the SQL literal.
-            object obj = Sql.ExcuteScalar("SELECT ma_ct FROM dmhdm WHERE stt_rec = '" + stt_rec.Replace("'", "''") + "'");
+            object obj = JalroTra.Sql.ExcuteScalar("SELECT ma_ct FROM dmhdm WHERE stt_rec = '" + stt_rec.Replace("'", "''") + "'");
             // No voucher is opened when the record is not in dmhdm.
             if (obj == null || obj == DBNull.Value) return; maCT = obj.ToString();
             SysFunc.EditVoucherFromBrowse(maCT, stt_rec, StartupBase.SysObj.M_ProcessName);

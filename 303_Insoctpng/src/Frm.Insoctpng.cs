@@ -6,11 +6,11 @@ using Infragistics.Windows.Editors;
 using JalroTra;
 using SmVoucherLib;
 using Infragistics.Windows.DataPresenter;
-using JalroTra.Sql;
-using JalroTra.Sql.Schema;
+using static JalroTra.Sql;
+using static JalroTra.Sql.Schema;
 using System.Data;
-using JalroTra.StartupBase;
-using JalroTra.Sys;
+using static JalroTra.StartupBase;
+using static JalroTra.Sys;
 using System.Windows;
 using JalroTra;
 using SmErrorLib;
@@ -19,6 +19,7 @@ using LorlaNor;
 using SmDefine;
 using System.Data.SqlClient;
 using System.Windows.Controls.Primitives;
+using static DalnoLio.DataExtensions;
 
 namespace Insoctpng
 {
@@ -892,7 +893,7 @@ namespace Insoctpng
                                         // goes in at 2, the original moves to 6 and is removed.
                                         // With iRow 1 and i0 4, the copy goes in at 5, and
                                         // removing the original at 1 brings it down to 4.
-                                        if (this.iRow > i0)
+                                        if (iRow > i0)
                                             StartUpTrans.DsTrans.Tables[0].Rows.InsertAt(drNew, i0);
                                         else
                                             StartUpTrans.DsTrans.Tables[0].Rows.InsertAt(drNew, i0 + 1);

@@ -13,7 +13,7 @@ using System.Data;
 
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
@@ -147,7 +147,7 @@ namespace Insoctpng
                             {
                                 var cell = CellValuePresenter.FromCell(cells["ma_kho_i"]);
                                 var editor = cell.Editor as ControlHostEditor;
-                                var acKho = LorlaNor.SysFunc.GetAutoCompleteControl(editor);
+                                var acKho = ControlFunction.GetAutoCompleteControl(editor);
                                 if (acKho != null)
                                 {
                                     acKho.SearchInit();
@@ -164,7 +164,7 @@ namespace Insoctpng
                         if (e.Editor.Value == null) return;
                         var cellvt = CellValuePresenter.FromCell(cells["ma_vt"]);
                         var editorvt = cellvt.Editor as ControlHostEditor;
-                        var acvt = LorlaNor.SysFunc.GetAutoCompleteControl(editorvt);
+                        var acvt = ControlFunction.GetAutoCompleteControl(editorvt);
                         if (acvt != null)
                         {
                             acvt.SearchInit();
@@ -174,7 +174,7 @@ namespace Insoctpng
                                 if (acvt.RowResult["sua_tk_vt"].ToString().Equals("0")) cells["tk_vt"].Value = acvt.RowResult["tk_vt"];
                             }
                         }
-                        AutoCompleteTextBox ACkho = LorlaNor.SysFunc.GetAutoCompleteControl(e.Editor as ControlHostEditor);
+                        AutoCompleteTextBox ACkho = ControlFunction.GetAutoCompleteControl(e.Editor as ControlHostEditor);
                         if (ACkho != null)
                         {
                             ACkho.SearchInit();
@@ -203,7 +203,7 @@ namespace Insoctpng
                                 {
                                     var cellvtso1 = CellValuePresenter.FromCell(cells["ma_vt"]);
                                     var editorvtso1 = cellvtso1.Editor as ControlHostEditor;
-                                    var acvtso1 = LorlaNor.SysFunc.GetAutoCompleteControl(editorvtso1);
+                                    var acvtso1 = ControlFunction.GetAutoCompleteControl(editorvtso1);
                                     // If the item lookup has no result yet, it is only
                                     // initialised, and the zero-quantity check does not run on
                                     // this pass.
@@ -482,7 +482,7 @@ namespace Insoctpng
             // When multiple tax invoice editing is checked, this sends an Alt+2 keystroke instead
             // of moving focus.
             if (ChkSuanhieu_hdthue.IsChecked.Value)
-                WinAPISenkey.SenKey(ModifierKeys.Alt, Key.D2);
+                JalroTra.ControlLib.WinAPISenkey.SenKey(ModifierKeys.Alt, Key.D2);
             else
             {
 

@@ -1,11 +1,8 @@
 using Insoctpng.Components;
-using Insoctpng.Data;
 using Insoctpng.Properties;
 using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;
-using JalroTra.Events;
-using JalroTra.Sys;
-using DM = Britevex.Windows.DataManager;
+using static JalroTra.Sys;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,7 +13,6 @@ using SmReport;
 using SmVoucherLib;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
-using SmLib.AppAction;
 
 namespace Insoctpng
 {

@@ -7,7 +7,6 @@ using SmVoucherLib;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
 using System.Linq;
-using Britevex.Windows.ControlsPlugin;
 using Smdmdoc;
 using System.Windows.Threading;
 using SmReport;
@@ -214,7 +213,7 @@ namespace Insoctpng
                 }
                     tabctrlMain.SelectedIndex = 0;
                     Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { GrdRcpt.txtMa_kh.IsFocus = true; }));
-                    DataRowView masterRow = this.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
+                    DataRowView masterRow = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
 
                     SqlCommand c = new SqlCommand();
                     // The payment link is read again from the database. If it is empty there, the

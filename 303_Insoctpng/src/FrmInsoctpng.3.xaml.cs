@@ -8,7 +8,6 @@ using System.Data;
 
 using JalroTra;
 using Infragistics.Windows.DataPresenter;
-using SmVoucher;
 using SmVoucherLib;
 using Infragistics.Windows.DataPresenter.Events;
 using SmErrorLib;
@@ -22,7 +21,6 @@ namespace Insoctpng
         /// Static, so every open instance of this form shares one edit-mode flag and one line
         /// count.
         /// </summary>
-        public static CodeValueBindingObject IsInEditMode = new CodeValueBindingObject("IsInEditMode", typeof(bool), false);
         public static CodeSLValueObject CtgtRecordCount = new CodeSLValueObject("CtgtCount", typeof(Int32), 0);
 
         #region Grid Event

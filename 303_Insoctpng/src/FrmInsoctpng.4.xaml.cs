@@ -11,8 +11,9 @@ using SmVoucherLib;
 using SmDefine;
 using JalroTra;
 using LorlaNor;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
+using static DalnoLio.DataExtensions;
 
 namespace Insoctpng
 {

@@ -10,11 +10,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Res = GlobalResources.StringResources;
+using static DalnoLio.DataExtensions;
 
 namespace Insoctpng
 {
@@ -47,7 +47,9 @@ namespace Insoctpng
 
         private string _nhap_tt_px = "";
 
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         internal FrmInsoctpng FormMain;
+#endif
 
         public FrmInsoctpng()
         {
@@ -79,6 +81,7 @@ namespace Insoctpng
                 GrdRcpt.lblso_ct_vc33.TextDecorations = System.Windows.TextDecorations.Underline;
             }
         }
+#if PASTED_GENERATED_CODE // pasted generated members of the XAML; the markup compiler now generates them
         internal JalroTra.GridLayout GrdLayout00, GrdLayout10;
         internal Infragistics.Windows.Controls.XamTabControl tabctrlMain;
         internal Infragistics.Windows.Controls.TabItemEx tabRcpt;
@@ -168,6 +171,7 @@ namespace Insoctpng
         internal TextBlock tblHan_tt;
         internal JalroTra.NumericTextBox txtHan_tthd;
         private bool _contentLoaded;
+#endif
 
         private static void OnTTT1HdChange(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
@@ -187,7 +191,7 @@ namespace Insoctpng
             var rdt = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             var rdi = rd.DataItem as DataRowView;
             string stt_rec = rdt["stt_rec"].ToString().Trim();
-            int nhieu_hdThue = rdt["nhieu_hdthue"].ToInt();
+            int nhieu_hdThue = JalroTra.Sys.Data.ToInt(rdt["nhieu_hdthue"]);
             if (IsInEditMode.Value && nhieu_hdThue != 1 && rd.Index == 0)// truong hop via nhieu thue thi ko cap nhat thue tu cha xuong rcd 0 nua
             {
                 //cap nhat du lieu chung tu cha xuong thue record dau tien

@@ -3,7 +3,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmDefine;
 using SmErrorLib;
 using SmVoucherLib;
@@ -16,6 +16,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
+using static DalnoLio.DataExtensions;
+using static SmVoucherLib.StartUpTrans;
+using static JalroTra.StartupBase;
+using ControlLib = JalroTra.ControlLib;
 
 namespace Insoctpng
 {
@@ -414,7 +418,7 @@ namespace Insoctpng
             // A null code is sent as an empty string. When no item is found, both elements of the
             // result stay null.
             cmd.Parameters.AddWithValue("@ma_vt", (object)ma_vt ?? "");
-            DataTable dt = Sql.ExcuteReader(cmd).Tables[0];
+            DataTable dt = JalroTra.Sql.ExcuteReader(cmd).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 rs[0] = dt.Rows[0]["dvt"].ToString();
@@ -638,7 +642,7 @@ namespace Insoctpng
                           + "WHERE b.stt_rec_pn = @stt_rec";
                 var cmd = new System.Data.SqlClient.SqlCommand(sql);
                 cmd.Parameters.AddWithValue("@stt_rec", (object)Stt_rec ?? "");
-                tblpb = Sql.ExcuteReader(cmd).Tables[0];
+                tblpb = JalroTra.Sql.ExcuteReader(cmd).Tables[0];
                 return tblpb;
             }
         }

@@ -72,7 +72,7 @@ namespace Insoctpng
                 }
                 string colFilter = " AND 1=1";
                 // Users without the view right see only vouchers whose user_id0 is their own id.
-                if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.Xem, JalroTra.StartupBase.Menu_Id))
+                if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.View, JalroTra.StartupBase.Menu_Id))
                     colFilter = " AND user_id0 = " + JalroTra.StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
 
                 M_CHK_DATE_YN = (JalroTra.StartupBase.SysObj.GetOption("M_CHK_DATE_YN")).ToString().Trim();
@@ -85,8 +85,8 @@ namespace Insoctpng
                     formFilter.ShowDialog();
                     if (!formFilter.IsOK)
                         return;
-                    M_NGAY_BAT_DAU = formFilter.M_NGAY_CT1;
-                    M_NGAY_KET_THUC = formFilter.M_NGAY_CT2;
+                    M_NGAY_BAT_DAU = (DateTime?)formFilter.M_NGAY_CT1;
+                    M_NGAY_KET_THUC = (DateTime?)formFilter.M_NGAY_CT2;
                     // Both dates go as eight-digit yyyyMMdd text, and BETWEEN includes both ends.
                     colFilter += string.Format(" AND ngay_ct BETWEEN '{0:yyyyMMdd}' AND '{1:yyyyMMdd}'", M_NGAY_BAT_DAU, M_NGAY_KET_THUC);
                 }

@@ -54,7 +54,7 @@ namespace Insoctpng.Components
                 DataRowView dr = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                 DataRow row = txtMa_qs_px.RowResult;
                 if (IsInEditMode.Value && dr.Row.RowState != DataRowState.Deleted && dr.Row.RowState != DataRowState.Detached)
-                    if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(SmVoucherLib.ToolBarButton)))
+                    if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(JalroTra.ToolBarButton)))
                         if (!string.IsNullOrEmpty(dr["ma_qs_px"].ToString()))
                         {
                             // A new number is fetched only when none is set or the series changed;
