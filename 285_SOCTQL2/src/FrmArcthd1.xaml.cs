@@ -24,8 +24,8 @@ namespace SOCTQL2
         CodeValueBindingObject Voucher_Lan0;
         #endregion
         #region Private Varibles
-        SmVoucherLib.ToolBarButton btnCopy;
-        SmVoucherLib.ToolBarButton btnEdit, btnDelete;
+        JalroTra.ToolBarButton btnCopy;
+        JalroTra.ToolBarButton btnEdit, btnDelete;
         #endregion
         /// <summary>
         /// Static, so the current position is shared by every instance of this form.
@@ -36,7 +36,7 @@ namespace SOCTQL2
         //Khởi tạo form
         public FrmArcthd1()
         {
-            BindingErrorTraceListener.SetTrace();
+            DalnoLio.BindingErrorTraceListener.SetTrace();
             InitializeComponent();
 
 
@@ -86,7 +86,7 @@ namespace SOCTQL2
                 // Entries are hidden by position, so this depends on the toolbar's menu layout.
                 // Item 3 must be a Separator and items 2 and 4–10 MenuItems; otherwise the cast
                 // gives null and the exception goes to the catch below.
-                SmVoucherLib.ToolBarButton btnVoucherConextMenu = Toolbar.FindName("btnVoucherConextMenu") as SmVoucherLib.ToolBarButton;
+                JalroTra.ToolBarButton btnVoucherConextMenu = Toolbar.FindName("btnVoucherConextMenu") as JalroTra.ToolBarButton;
                 ((btnVoucherConextMenu).ContextMenu.Items[2] as MenuItem).Visibility = System.Windows.Visibility.Collapsed;
                 ((btnVoucherConextMenu).ContextMenu.Items[3] as Separator).Visibility = System.Windows.Visibility.Collapsed;
                 ((btnVoucherConextMenu).ContextMenu.Items[4] as MenuItem).Visibility = System.Windows.Visibility.Collapsed;
@@ -97,9 +97,9 @@ namespace SOCTQL2
                 ((btnVoucherConextMenu).ContextMenu.Items[9] as MenuItem).Visibility = System.Windows.Visibility.Collapsed;
                 ((btnVoucherConextMenu).ContextMenu.Items[10] as MenuItem).Visibility = System.Windows.Visibility.Collapsed;
 
-                btnCopy = Toolbar.FindName("btnCopy") as SmVoucherLib.ToolBarButton;
-                btnEdit = Toolbar.FindName("btnEdit") as SmVoucherLib.ToolBarButton;
-                btnDelete = Toolbar.FindName("btnDelete") as SmVoucherLib.ToolBarButton;
+                btnCopy = Toolbar.FindName("btnCopy") as JalroTra.ToolBarButton;
+                btnEdit = Toolbar.FindName("btnEdit") as JalroTra.ToolBarButton;
+                btnDelete = Toolbar.FindName("btnDelete") as JalroTra.ToolBarButton;
                 // The Copy toolbar command is used for approval here, and V_Copy implements it.
                 btnCopy.Text = "Duyệt";
                 btnEdit.IsEnabledChanged += new DependencyPropertyChangedEventHandler(toolBar_IsEnabledChanged);
@@ -188,7 +188,7 @@ namespace SOCTQL2
             try
             {
                 string stt_rec = SmVoucherLib.DataProvider.NewTrans(StartupBase.SysObj, SmVoucherLib.StartUpTrans.Ma_ct, SmVoucherLib.StartUpTrans.Ws_Id);
-                SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Insert;
+                SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Add;
                 if (!String.IsNullOrEmpty(stt_rec))
                 {
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, (Action)(() => { txtten_cqthue.Focus(); }));
@@ -217,7 +217,7 @@ namespace SOCTQL2
                     // previous position for cancel.
                     iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
                     IsInEditMode.Value = true;
-                    SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Insert;
+                    SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Add;
                     TabInfo.SelectedIndex = 0;
                     
 
@@ -275,7 +275,7 @@ namespace SOCTQL2
             else
             {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, (Action)(() => { txtten_cqthue.Focus(); }));
-                SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Update;
+                SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Edit;
 
                 // Holds only the notice being edited: its header row in table 0 and its detail
                 // rows in table 1. V_Huy restores from this.
@@ -294,7 +294,7 @@ namespace SOCTQL2
             {
                 switch (SmVoucherLib.FormTrans.currActionTask)
                 {
-                    case SmDefine.ActionTask.Update:
+                    case SmDefine.ActionTask.Edit:
                         SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.View;
                         string stt_rec = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                         // Both views are pointed at row 0 before the current notice's rows are
@@ -320,7 +320,7 @@ namespace SOCTQL2
                         SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Merge(DsVitual.Tables[1]);
 
                         break;
-                    case SmDefine.ActionTask.Insert:
+                    case SmDefine.ActionTask.Add:
                     case SmDefine.ActionTask.Copy:
                         V_Xoa();
 
@@ -454,7 +454,7 @@ namespace SOCTQL2
         {
             try
             {
-                SmVoucherLib.ToolBarButton btnMoi = Toolbar.FindName("btnSave") as SmVoucherLib.ToolBarButton;
+                JalroTra.ToolBarButton btnMoi = Toolbar.FindName("btnSave") as JalroTra.ToolBarButton;
                 Action _act = () => btnMoi.Focus();
                 // Queued at Background priority so focus moves after the current input handling
                 // has finished.
@@ -939,7 +939,7 @@ namespace SOCTQL2
             else
                 if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.Return))
                 {
-                    SmVoucherLib.ToolBarButton btnMoi = Toolbar.FindName("btnSave") as SmVoucherLib.ToolBarButton;
+                    JalroTra.ToolBarButton btnMoi = Toolbar.FindName("btnSave") as JalroTra.ToolBarButton;
                     btnMoi.Focus();
                     e.Handled = true;
                 }
