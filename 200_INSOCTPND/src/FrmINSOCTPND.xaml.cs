@@ -1567,7 +1567,7 @@ namespace INSOCTPND
             // Focus moves to Save only after the grid has finished removing the record.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,new System.Action(() =>
             {
-                ((SmVoucherLib.ToolBarButton)this.Toolbar.FindName("btnSave")).Focus();
+                ((JalroTra.ToolBarButton)this.Toolbar.FindName("btnSave")).Focus();
             }));
         }
         #endregion
