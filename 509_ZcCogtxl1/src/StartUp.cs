@@ -21,15 +21,11 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 
 
-using Britevex.Windows.Tools;
 
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.RunApp;
-using SmLib.GridEditor;
 
 using SmReport;
-using LorlaNor.SM.Printing;
 
 namespace ZcCogtxl1
 {

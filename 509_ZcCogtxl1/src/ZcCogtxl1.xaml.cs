@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using JalroTra;
-using JalroTra.Base;
+using static JalroTra.Base;
 using SmDefine;
 using SmReport;
 using SysLib;

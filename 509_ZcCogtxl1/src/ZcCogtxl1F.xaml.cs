@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 using JalroTra;
-using JalroTra.Base;
+using static JalroTra.Base;
 using SmDefine;
 using SmReport;
 using SysLib;
