@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows;
 using SmReport;
 using JalroTra;
+using CustomTextBox = Gltctm200.CustomTextBox;
 
 namespace Gltctm133
 {
