@@ -700,6 +700,16 @@ namespace FA11Einvoice
             InvoiceFunc.GetXml(xml_inv, ref dsResult);
             return dsResult;
         }
+        /// <summary>
+        /// Without so_ct_tt: the number of the invoice being replaced is invNo, as the callers of the
+        /// fuller overload pass the same number for both.
+        /// </summary>
+        public static DataSet EIReplace(int Partner, string proxyServer, string url, string url2, string url3, string Account, string ACpass, string username, string pass, string pattern, string serial, string invNo,
+            X509Certificate2 chung_thuc, DataSet data, int type, int convert, bool IsToken, string urlFastService, string CustomerID, string networkKey, string language, string fkey)
+        {
+            return EIReplace(Partner, proxyServer, url, url2, url3, Account, ACpass, username, pass, pattern, serial, invNo,
+                chung_thuc, data, type, convert, IsToken, urlFastService, CustomerID, networkKey, language, fkey, invNo);
+        }
         public static DataSet EIReplace(int Partner, string proxyServer, string url, string url2, string url3, string Account, string ACpass, string username, string pass, string pattern, string serial, string invNo,
             X509Certificate2 chung_thuc, DataSet data, int type, int convert, bool IsToken, string urlFastService, string CustomerID, string networkKey, string language, string fkey, string so_ct_tt)
         {
@@ -1080,6 +1090,13 @@ namespace FA11Einvoice
             }
             InvoiceFunc.GetXml(xml_inv, ref dsResult);
             return dsResult;
+        }
+        /// <summary>
+        /// Without the invoice type: _type_hd is left empty, the default InvoiceFunc.GenerateInvoicesXML takes.
+        /// </summary>
+        public static DataSet EIImportInv(int Partner, string proxyServer, string url, string Account, string ACpass, DataSet data, int convert, bool isToken)
+        {
+            return EIImportInv(Partner, proxyServer, url, Account, ACpass, data, convert, isToken, string.Empty);
         }
         public static DataSet EIImportInv(int Partner, string proxyServer, string url, string Account, string ACpass, DataSet data, int convert, bool isToken, string _type_hd)
         {
