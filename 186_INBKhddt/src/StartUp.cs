@@ -22,12 +22,12 @@ using LorlaNor;
 using LordeVik;
 using LorlaNor.SM.FormBrowseHDDT;
 using LorlaNor.SM.FormBrowse;
-using LorlaNor.SM.ReportHDDT;
 using System.Xml.Linq;
 
 using FastEInvoiceService;
 using FA11Einvoice;
 using SmErrorLib;
+using FrmLogin = INBKSDHD.FrmLogin;
 
 
 
