@@ -1,7 +1,6 @@
-using DataLib;
 using DalnoLio;
 using SmVcLib4;
-using SmLib4;
+using LorlaNor;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -24,7 +23,7 @@ namespace Inctpng
                 return;
             try
             {                
-                SmVcLib4.FormTrans.currActionTask = SmDefine.ActionTask.Browse;
+                SmVcLib4.FormTrans.currActionTask = SmDefine.ActionTask.View;
                 // With more than one row, the view opens on the last row when a voucher is being
                 // edited, when there are exactly two rows, or when M_VIEW_CK is not "1". Otherwise
                 // iRow keeps its current value.
@@ -87,8 +86,8 @@ namespace Inctpng
                 // Hidden rather than Collapsed keeps the layout slots of the balance fields.
                 if (Sys.Option.M_CDKH13 == "0")
                     GrdRcpt.txtso_du_kh.Visibility = GrdRcpt.tblso_du_kh.Visibility = Visibility.Hidden;
-                FreeCodeFieldLib.InitFreeCodeField(DalnoLio.StartupBase.SysObj, GrdCt, Ma_ct, 1);
-                FreeCodeFieldLib.InitFreeCodeField(DalnoLio.StartupBase.SysObj, GrdCtgt, Ma_ct, 2);
+                FreeCodeFieldLib.InitFreeCodeField(DalnoLio.StartupBase.SysObj, GrdCt, StartupBase.Ma_ct, 1);
+                FreeCodeFieldLib.InitFreeCodeField(DalnoLio.StartupBase.SysObj, GrdCtgt, StartupBase.Ma_ct, 2);
                 // LoadData indexes Rows[iRow], so it runs only when there is at least one voucher.
                 // After it, DefaultView[0] is the filtered voucher.
                 if(StartUpTrans.DsTrans.Tables[0].Rows.Count>0)

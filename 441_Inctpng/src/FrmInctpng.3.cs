@@ -16,7 +16,7 @@ using Apttpb;
 using DalnoLio;
 using DalnoLio.ControlLib;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using SysLib;
 
@@ -341,7 +341,7 @@ namespace Inctpng
             frm.Title = M_LAN.Equals("V") ? "Phan bo tien da tra cho cac hoa don" : "Allocation of payment for bills";
             
             frm.SetSource(ds.Tables[0], ds.Tables[1]);
-            ((Form)frm).ShowDialog();
+            ((JalroTra.Form)frm).ShowDialog();
 
             // sau khi phan bo xong cần gắn lại so_ct_pb
             Dispatcher.BeginInvoke(
@@ -411,7 +411,7 @@ namespace Inctpng
                 string sql = "SELECT a.stt_rec, a.ma_ct, a.so_ct, a.so_ct0 FROM cttt30 a JOIN cttt30 b ON a.stt_rec_tt = b.stt_rec WHERE b.stt_rec_pn = @stt_rec_pn";
                 var cmd = new System.Data.SqlClient.SqlCommand(sql);
                 cmd.Parameters.AddWithValue("@stt_rec_pn", Stt_rec);
-                tblpb = Sql.ExcuteReader(cmd).Tables[0];
+                tblpb = DalnoLio.Sql.ExcuteReader(cmd).Tables[0];
                 return tblpb;
             }
         }

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using DalnoLio;
 using SmVcLib4;

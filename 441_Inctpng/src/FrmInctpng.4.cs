@@ -12,7 +12,7 @@ using Inctpng.Components;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace Inctpng
@@ -418,7 +418,7 @@ namespace Inctpng
         {
             var row = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             var tag = currActionTask;
-            if (tag != ActionTask.New
+            if (tag != ActionTask.Add
                 && tag != ActionTask.Edit
                 && tag != ActionTask.View)
                 return;

@@ -6,20 +6,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SmDmdoc4;
-using Smdmdoc4;
+using Smdmdoc;
+using Smdmdoc;
 using SeldaVia;
-using InvtLib4;
+using InvtLib;
 using SysLib;
 using SmErrorLib;
 using DalnoLio;
 using DalnoLio.ControlLib;
 using Infragistics.Windows.DataPresenter;
-using SmFilter;
 using Application=System.Windows.Forms.Application;
 using Colors=System.Windows.Media.Colors;
 using DataTable=System.Data.DataTable;
-using SmReport4.SmInvReport;
 namespace Inctpng
 {
     /// <summary>
@@ -164,7 +162,7 @@ namespace Inctpng
                                         if (gia_nt * so_luong != 0)
                                         {
                                             cells["tien_nt0"].Value =
-                                                SmLib4.SysFunc.Round(gia_nt * so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                                LorlaNor.SysFunc.Round(gia_nt * so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
                                             cells["tien0"].Value = cells["tien_nt0"].Value;
                                         }
                                     }
@@ -176,12 +174,12 @@ namespace Inctpng
                                         if (gia_nt*so_luong != 0)
                                         {
                                             cells["tien_nt0"].Value =
-                                                SmLib4.SysFunc.Round(gia_nt*so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                                LorlaNor.SysFunc.Round(gia_nt*so_luong, SmVcLib4.StartUpTrans.M_ROUND_NT);
                                         }
                                         if (gia*so_luong != 0)
                                         {
                                             cells["tien0"].Value =
-                                                SmLib4.SysFunc.Round(gia*so_luong, SmVcLib4.StartUpTrans.M_ROUND);
+                                                LorlaNor.SysFunc.Round(gia*so_luong, SmVcLib4.StartUpTrans.M_ROUND);
                                         }
                                     }
                                     // TinhCk runs before Sum_ALL so the totals include the
@@ -212,7 +210,7 @@ namespace Inctpng
                                     // For example, tien_nt0 100 at rate 23000 gives tien0 2300000.
                                     // A zero product leaves tien0 unchanged.
                                     if (tien_nt0*ty_gia != 0)
-                                        cells["tien0"].Value = SmLib4.SysFunc.Round(tien_nt0*ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
+                                        cells["tien0"].Value = LorlaNor.SysFunc.Round(tien_nt0*ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
                                 }
 
                                 decimal so_luong = ParseDecimal(cells["so_luong"].Value, decimal.Zero),
@@ -223,9 +221,9 @@ namespace Inctpng
                                 // zero is written.
                                 if (gia_nt == decimal.Zero)
                                 {
-                                    if (so_luong != decimal.Zero) gia_nt = SmLib4.SysFunc.Round(tien_nt0 / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                    if (so_luong != decimal.Zero) gia_nt = LorlaNor.SysFunc.Round(tien_nt0 / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                     cells["gia_nt0"].Value = gia_nt;
-                                    cells["gia0"].Value = SmLib4.SysFunc.Round(gia_nt * ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
+                                    cells["gia0"].Value = LorlaNor.SysFunc.Round(gia_nt * ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
                                 }
                                 TinhCk(cells);
                                 Sum_ALL();
@@ -253,7 +251,7 @@ namespace Inctpng
                                     {
                                         if (gia_nt*so_luong != 0)
                                         {
-                                            tien = SmLib4.SysFunc.Round(so_luong*gia_nt, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                            tien = LorlaNor.SysFunc.Round(so_luong*gia_nt, SmVcLib4.StartUpTrans.M_ROUND_NT);
                                             cells["tien_nt0"].Value = tien;
                                             cells["tien0"].Value = tien;
                                         }
@@ -266,7 +264,7 @@ namespace Inctpng
                                     {
                                         if (ChkSuaTien.IsChecked != true)
                                         {
-                                            tien = SmLib4.SysFunc.Round(so_luong*gia_nt,
+                                            tien = LorlaNor.SysFunc.Round(so_luong*gia_nt,
                                                                         SmVcLib4.StartUpTrans.M_ROUND_NT);
                                             cells["tien_nt0"].Value = tien;
                                         }
@@ -274,12 +272,12 @@ namespace Inctpng
                                     // Unlike the back-fill in the tien_nt0 case, gia0 here is
                                     // rounded with M_ROUND_GIA.
                                     if (gia_nt*ty_gia != 0)
-                                        cells["gia0"].Value = SmLib4.SysFunc.Round(gia_nt*ty_gia,
+                                        cells["gia0"].Value = LorlaNor.SysFunc.Round(gia_nt*ty_gia,
                                                                                    SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                     // tien stays zero when ChkSuaTien is checked or price ×
                                     // quantity is zero, and in that case tien0 is left untouched.
                                     if (tien*ty_gia != 0)
-                                        cells["tien0"].Value = SmLib4.SysFunc.Round(tien*ty_gia,
+                                        cells["tien0"].Value = LorlaNor.SysFunc.Round(tien*ty_gia,
                                                                                     SmVcLib4.StartUpTrans.M_ROUND);
                                 }
                                 TinhCk(cells);
@@ -312,7 +310,7 @@ namespace Inctpng
                                 gia = (e.Editor as DalnoLio.NumericTextBox).nValue;
                                 if (gia*so_luong != 0)
                                 {
-                                    cells["tien0"].Value = SmLib4.SysFunc.Round(gia*so_luong,
+                                    cells["tien0"].Value = LorlaNor.SysFunc.Round(gia*so_luong,
                                                                                 SmVcLib4.StartUpTrans.M_ROUND);
                                 }
                                 TinhCk(cells);
@@ -344,13 +342,13 @@ namespace Inctpng
                                     drSvDetail["gia_sau_ck"] = gia;
                                     drSvDetail["gia"] = gia;
                                 } else {
-                                    drSvDetail["gia_sau_ck"] = gia - SmLib4.SysFunc.Round(ck / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                    drSvDetail["gia_sau_ck"] = gia - LorlaNor.SysFunc.Round(ck / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                     // The landed price adds cost minus discount per unit. For
                                     // example, gia0 100, quantity 4, ck 20 and cp 8 give
                                     // gia_sau_ck 95 and gia 97. These values are written to the
                                     // data row, not to grid cells.
                                     drSvDetail["gia"] =
-                                        gia + SmLib4.SysFunc.Round((cp - ck)/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                        gia + LorlaNor.SysFunc.Round((cp - ck)/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                 }
                                 UpdateTotalCk();
                             }
@@ -376,24 +374,24 @@ namespace Inctpng
                                     drSvDetail["gia_nt"] = giaNt;
                                 } else
                                 {
-                                    drSvDetail["gia_sau_ck_nt"] = giaNt -SmLib4.SysFunc.Round(ck/soLuong,SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
-                                    drSvDetail["gia_nt"] = giaNt + SmLib4.SysFunc.Round((cpNt - ck) /soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                                    drSvDetail["gia_sau_ck_nt"] = giaNt -LorlaNor.SysFunc.Round(ck/soLuong,SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                                    drSvDetail["gia_nt"] = giaNt + LorlaNor.SysFunc.Round((cpNt - ck) /soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
                                 }
                                 // In the base currency, the local discount, after-discount amount
                                 // and prices copy the foreign ones, rounded with local precision.
                                 if (gbRcpt.cbMa_nt.Text == DalnoLio.StartupBase.M_MA_NT0)
                                 {
-                                    cells["ck"].Value = SmLib4.SysFunc.Round(ck,SmVcLib4.StartUpTrans.M_ROUND);
-                                    cells["tien_sau_ck"].Value =SmLib4.SysFunc.Round(tien - ck,SmVcLib4.StartUpTrans.M_ROUND);
-                                    drSvDetail["gia_sau_ck"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                                    drSvDetail["gia"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                    cells["ck"].Value = LorlaNor.SysFunc.Round(ck,SmVcLib4.StartUpTrans.M_ROUND);
+                                    cells["tien_sau_ck"].Value =LorlaNor.SysFunc.Round(tien - ck,SmVcLib4.StartUpTrans.M_ROUND);
+                                    drSvDetail["gia_sau_ck"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                    drSvDetail["gia"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                 } else
                                 {
                                     var ck0 = DalnoLio.Sys.Data.ToDec(cells["ck"].Value);
                                     // In a foreign currency, ck follows ck_nt × rate unless
                                     // ChkSuaTien is checked and ck already holds a nonzero value.
                                     // For example, ck_nt 10 at rate 23000 gives ck 230000.
-                                    if ((!ChkSuaTien.IsChecked.Value)|| (ck0 == decimal.Zero)) ck0 = SmLib4.SysFunc.Round(ck*tyGia, SmVcLib4.StartUpTrans.M_ROUND);
+                                    if ((!ChkSuaTien.IsChecked.Value)|| (ck0 == decimal.Zero)) ck0 = LorlaNor.SysFunc.Round(ck*tyGia, SmVcLib4.StartUpTrans.M_ROUND);
                                     cells["ck"].Value = ck0;
                                     cells["tien_sau_ck"].Value = DalnoLio.Sys.Data.ToDec(cells["tien0"].Value) - ck0;
                                     if (soLuong == decimal.Zero)
@@ -402,8 +400,8 @@ namespace Inctpng
                                         drSvDetail["gia"] = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value);
                                     } else
                                     {
-                                        drSvDetail["gia_sau_ck"] = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value) - SmLib4.SysFunc.Round(ck0 / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                                        drSvDetail["gia"] = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value) + SmLib4.SysFunc.Round((cp - ck0)/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                        drSvDetail["gia_sau_ck"] = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value) - LorlaNor.SysFunc.Round(ck0 / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                                        drSvDetail["gia"] = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value) + LorlaNor.SysFunc.Round((cp - ck0)/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                                     }
                                 }
                                 UpdateTotalCk();
@@ -456,7 +454,7 @@ namespace Inctpng
             var gia0 = DalnoLio.Sys.Data.ToDec(cells["gia0"].Value);
             var ck0 = DalnoLio.Sys.Data.ToDec(cells["ck"].Value);
             // For example, tien_nt0 200 at tl_ck 5 gives ck_nt 10 and tien_sau_ck_nt 190.
-            var ck_nt = SmLib4.SysFunc.Round(tienNt*tl_ck/100, SmVcLib4.StartUpTrans.M_ROUND_NT);
+            var ck_nt = LorlaNor.SysFunc.Round(tienNt*tl_ck/100, SmVcLib4.StartUpTrans.M_ROUND_NT);
             cells["ck_nt"].Value = ck_nt;
             cells["tien_sau_ck_nt"].Value = tienNt - ck_nt;
             // A zero quantity would divide by zero, so both derived prices fall back to the
@@ -466,25 +464,25 @@ namespace Inctpng
                 drSvDetail["gia_sau_ck_nt"] = gia_nt;
                 drSvDetail["gia_nt"] = gia_nt;
             } else {
-                drSvDetail["gia_sau_ck_nt"] = gia_nt - SmLib4.SysFunc.Round(ck_nt / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                drSvDetail["gia_sau_ck_nt"] = gia_nt - LorlaNor.SysFunc.Round(ck_nt / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
                 // The landed price spreads cost minus discount over the quantity. For example,
                 // gia_nt0 100, cp_nt 8, ck_nt 20 and quantity 4 give gia_nt 97, with gia_sau_ck_nt
                 // at 95.
-                drSvDetail["gia_nt"] = gia_nt + SmLib4.SysFunc.Round((cpNt - ck_nt) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                drSvDetail["gia_nt"] = gia_nt + LorlaNor.SysFunc.Round((cpNt - ck_nt) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
             }
             if (gbRcpt.cbMa_nt.Text == DalnoLio.StartupBase.M_MA_NT0)
             {
-                cells["ck"].Value = SmLib4.SysFunc.Round(ck_nt,SmVcLib4.StartUpTrans.M_ROUND);
-                cells["tien_sau_ck"].Value = SmLib4.SysFunc.Round(tienNt - ck_nt, SmVcLib4.StartUpTrans.M_ROUND);
-                drSvDetail["gia_sau_ck"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                drSvDetail["gia"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                cells["ck"].Value = LorlaNor.SysFunc.Round(ck_nt,SmVcLib4.StartUpTrans.M_ROUND);
+                cells["tien_sau_ck"].Value = LorlaNor.SysFunc.Round(tienNt - ck_nt, SmVcLib4.StartUpTrans.M_ROUND);
+                drSvDetail["gia_sau_ck"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                drSvDetail["gia"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
             } else
             {
                 // When ChkSuaTien is checked, a manually entered nonzero ck is kept; a zero ck is
                 // still refilled from ck_nt × rate by the next line.
                 if (!ChkSuaTien.IsChecked.Value)
-                    ck0 = SmLib4.SysFunc.Round(ck_nt*tyGia, SmVcLib4.StartUpTrans.M_ROUND);
-                if (ck0 == decimal.Zero) ck0 = SmLib4.SysFunc.Round(ck_nt * tyGia, SmVcLib4.StartUpTrans.M_ROUND);
+                    ck0 = LorlaNor.SysFunc.Round(ck_nt*tyGia, SmVcLib4.StartUpTrans.M_ROUND);
+                if (ck0 == decimal.Zero) ck0 = LorlaNor.SysFunc.Round(ck_nt * tyGia, SmVcLib4.StartUpTrans.M_ROUND);
                 cells["ck"].Value = ck0;
                 cells["tien_sau_ck"].Value = tien - ck0;
                 if (soLuong == decimal.Zero)
@@ -493,8 +491,8 @@ namespace Inctpng
                     drSvDetail["gia"] = gia0;
                 } else
                 {
-                    drSvDetail["gia_sau_ck"] = gia0 - SmLib4.SysFunc.Round(ck0/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                    drSvDetail["gia"] = gia0 + SmLib4.SysFunc.Round((cp - ck0) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                    drSvDetail["gia_sau_ck"] = gia0 - LorlaNor.SysFunc.Round(ck0/soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                    drSvDetail["gia"] = gia0 + LorlaNor.SysFunc.Round((cp - ck0) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                 }
             }
             // For example, tien0 1000, cp 50 and ck0 30 give tien 1020.
@@ -529,15 +527,15 @@ namespace Inctpng
                 }
                 else
                 {
-                    dr["gia_sau_ck_nt"] = gia_nt - SmLib4.SysFunc.Round(ck_nt / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
-                    dr["gia_nt"] = gia_nt + SmLib4.SysFunc.Round((cpNt - ck_nt) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                    dr["gia_sau_ck_nt"] = gia_nt - LorlaNor.SysFunc.Round(ck_nt / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                    dr["gia_nt"] = gia_nt + LorlaNor.SysFunc.Round((cpNt - ck_nt) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
                 }
                 // In the base currency, the local prices copy the foreign ones; otherwise they are
                 // derived from gia0 and ck.
                 if (gbRcpt.cbMa_nt.Text == DalnoLio.StartupBase.M_MA_NT0)
                 {
-                    dr["gia_sau_ck"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(dr["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                    dr["gia"] = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(dr["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                    dr["gia_sau_ck"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(dr["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                    dr["gia"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(dr["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
                 }
                 else
                 {
@@ -548,8 +546,8 @@ namespace Inctpng
                     }
                     else
                     {
-                        dr["gia_sau_ck"] = gia0 - SmLib4.SysFunc.Round(ck0 / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
-                        dr["gia"] = gia0 + SmLib4.SysFunc.Round((cp - ck0) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                        dr["gia_sau_ck"] = gia0 - LorlaNor.SysFunc.Round(ck0 / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                        dr["gia"] = gia0 + LorlaNor.SysFunc.Round((cp - ck0) / soLuong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
                     }
                 }
 

@@ -7,11 +7,11 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using DalnoLio.ControlLib;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmDefine;
 using SmErrorLib;
 using SmVcLib4;
-using Smdmdoc4;
+using Smdmdoc;
 
 namespace Inctpng
 {
@@ -29,13 +29,13 @@ namespace Inctpng
                 // Committing first removes rows marked Deleted, which would throw when their
                 // fields are read in the sum below. It also clears the change state of every
                 // detail row.
-                DsTrans.Tables[1].AcceptChanges();
-                var drMaster = DsTrans.Tables[0].DefaultView[0];
+                StartUpTrans.DsTrans.Tables[1].AcceptChanges();
+                var drMaster = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                 string stt_rec = drMaster["stt_rec"].ToString().Trim();
 
                 // Filtering to one stt_rec gives at most one group. For example, lines with ck_nt
                 // 10 and 5 give t_ck_nt 15.
-                var s = (from DataRow c in DsTrans.Tables[1].AsEnumerable().Where(b => b.Field<string>("stt_rec") == stt_rec) group c by c["stt_rec"].ToString().Trim() into x select new { ck_nt = x.Sum(d => d["ck_nt"].ToDec()), tien_sau_ck_nt = x.Sum(d => (d["tien_sau_ck_nt"]).ToDec()), ck = x.Sum(d => d["ck"].ToDec()), tien_sau_ck = x.Sum(d => (d["tien_sau_ck"]).ToDec()) }).ToArray();
+                var s = (from DataRow c in StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.Field<string>("stt_rec") == stt_rec) group c by c["stt_rec"].ToString().Trim() into x select new { ck_nt = x.Sum(d => d["ck_nt"].ToDec()), tien_sau_ck_nt = x.Sum(d => (d["tien_sau_ck_nt"]).ToDec()), ck = x.Sum(d => d["ck"].ToDec()), tien_sau_ck = x.Sum(d => (d["tien_sau_ck"]).ToDec()) }).ToArray();
                 
                 // With no detail lines, the master totals keep their previous values.
                 if (s.Any())
@@ -57,7 +57,7 @@ namespace Inctpng
         private void btnDinhkem_Click(object sender, RoutedEventArgs e)
         {
 
-            var r = DsTrans.Tables[0].DefaultView[0];
+            var r = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             string stt_rec = r["stt_rec"].ToString();
             Doc doc = Doc.GetFiles(stt_rec, StartupBase.Ma_ct);
             // Null leaves the attachments unchanged.

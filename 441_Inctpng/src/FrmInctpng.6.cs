@@ -3,10 +3,10 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using Inctpng.Components;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
 using SeldaVia;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System;
 using System.Data;
@@ -254,8 +254,8 @@ namespace Inctpng
             {
                 ChkSuanhieu_hdthue.IsChecked = false;
                 DataRowView inv = ds.Tables[2].DefaultView[0];
-                decimal thue_suat = inv["thue_suat"].ToDec(0);
-                decimal t_thue = inv["t_thue"].ToDec(0);
+                decimal thue_suat = Sys.Data.ToDec(inv["thue_suat"], 0);
+                decimal t_thue = Sys.Data.ToDec(inv["t_thue"], 0);
                 decimal t_tien_sau_ck = currentView["t_tien_sau_ck"].ToDec();
                 decimal t_thue_tinhlai = SysFunc.Round((thue_suat * t_tien_sau_ck) / 100, StartUpTrans.M_ROUND);
                 ChkSuaTienThue.IsChecked = t_thue != t_thue_tinhlai;

@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows;
 using System.Windows.Input;
-using static SmVcLib4.Helps;
-using static SmVcLib4.Methods;
 using static SmVcLib4.StartUpTrans;
 using static DalnoLio.ExMessageBox;
 using System.Linq;
@@ -143,7 +141,7 @@ namespace Inctpng
         {
             // cp_thue_ck is written only while appending, editing or previewing for print. In
             // other states the box does not change the voucher.
-            if (currActionTask.Equals(ActionTask.Append) || currActionTask.Equals(ActionTask.Edit) || currActionTask.Equals(ActionTask.PrintPreview))
+            if (currActionTask.Equals(ActionTask.Add) || currActionTask.Equals(ActionTask.Edit) || currActionTask.Equals(ActionTask.Print))
             {
                 if ((sender as CheckBox).IsChecked == true)
                 {

@@ -37,6 +37,7 @@ namespace Inctpng
             public decimal tien;
         }
 
+#if PASTED_GENERATED_CODE // the controls of FrmInctpng.xaml and their handlers; the markup compiler generates the fields and the hookups from it
         internal FrmInctpng FormMain;
         internal GridLayout GrdLayout00;
         internal GridLayout GrdLayout10;
@@ -394,5 +395,6 @@ namespace Inctpng
             txtT_thue_Nt0.PreviewLostKeyboardFocus += txtT_thue_Nt0_PreviewLostKeyboardFocus;
             txtT_tt_Nt0 = new NumericTextBox();
         }
+#endif
     }
 }

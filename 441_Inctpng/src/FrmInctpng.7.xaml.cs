@@ -6,15 +6,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using SmVcLib4;
 using System.Linq.Expressions;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Menus;
 using Infragistics.Windows.Controls;
-using Inctpng.Services;
 using Inctpng.Components;
 
 namespace Inctpng
@@ -580,7 +579,7 @@ namespace Inctpng
         /// </summary>
         private void UpdateTonKho(DataRecord rec)
         {
-            InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+            InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
 
         private void UpdateTonKho()
@@ -595,7 +594,7 @@ namespace Inctpng
         private void UpdateTonKho(string is_updateall)
         {
             if (DalnoLio.Sys.Option.M_TON_KHO13 == "2" || DalnoLio.Sys.Option.M_TON_KHO13 == is_updateall)
-                InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+                InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
         #endregion
     }

@@ -1,11 +1,10 @@
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System.Windows;
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using SmLib4.OtherModules;
 using SmErrorLib;
 using SmDefine;
 using Infragistics.Windows.Editors;
@@ -106,9 +105,9 @@ namespace Inctpng
                 // The dialog's txtKind decides the voucher: "1" makes a PC1, anything else a BN1.
                 // The new stt_rec comes from the matching sequence.
                 if (frm.txtKind.Text.Equals("1"))
-                    Stt_recPC = DataProvider.NewTrans(StartupBase.SysObj, "PC1", Sys.Option.M_WS_ID);
+                    Stt_recPC = DataProvider.NewTrans("PC1", Sys.Option.M_WS_ID);
                 else
-                    Stt_recPC = DataProvider.NewTrans(StartupBase.SysObj, "BN1", Sys.Option.M_WS_ID);
+                    Stt_recPC = DataProvider.NewTrans("BN1", Sys.Option.M_WS_ID);
                 dt.Rows[0]["ma_gd"] = frm.txtMa_gd.Text;
                 dt.Rows[0]["ma_kh"] = frm.txtMa_kh.Text;
                 dt.Rows[0]["nguoinhan"] = frm.txtnguoi_nhan.Text;

@@ -2,13 +2,9 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Helpers;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmErrorLib.Sys;
-using SmLib4;
-using SmLib4.ExpressionEx;
+using static DalnoLio.Sys;
+using LorlaNor;
 using SmVcLib4;
-using SmVcLib4.Base;
-using SmVcLib4.Linq;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -48,7 +44,7 @@ namespace Inctpng
             DataRowView dr = dt.DefaultView[0];
 
             string stt_rec = dr["stt_rec"].ToString().Trim();
-            int nhieu_hdthue = dr["nhieu_hdthue"].ToInt();
+            int nhieu_hdthue = Sys.Data.ToInt(dr["nhieu_hdthue"]);
 
             // This runs only in edit mode, only when the voucher is not flagged for several tax
             // invoices, and only for the first line.
@@ -232,7 +228,7 @@ namespace Inctpng
             txtky_hieu.MaxLength = StartupBase.SysObj.GetDatabaseFieldLength("so_seri0");
             
             #region V6.5 : DrillDown For SO_CT_PB and SO_CT_VC33 (Issue #92675)
-            if (SmLib4.BrowseHelper.DrillDownType == "1")
+            if (LorlaNor.BrowseHelper.DrillDownType == "1")
             {
                 lblstt_rec_pc.Foreground = Brushes.Blue;
                 lblstt_rec_pc.Cursor = Cursors.Hand;

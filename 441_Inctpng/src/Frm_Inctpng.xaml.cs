@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Smdmvt4;
 using System.Data;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
@@ -13,14 +12,12 @@ using Infragistics.Windows.Persistence;
 using Infragistics.Windows.Controls;
 using Inctpng.Components;
 using System.Windows.Threading;
-using SmLib4;
+using LorlaNor;
 using System.Linq;
 using SmDefine;
-using Inctpng.Components.XamDataGridExt;
-using Smdmdoc4;
+using Smdmdoc;
 using DalnoLio;
 using SmErrorLib;
-using Smdmthue;
 using SysLib;
 
 namespace Inctpng
@@ -31,8 +28,8 @@ namespace Inctpng
         {
             try
             {
-                string id = SmVcLib4.DataProvider.NewTrans(DalnoLio.StartupBase.SysObj, DalnoLio.StartupBase.Ma_ct, SmVcLib4.StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.Insert;
+                string id = SmVcLib4.DataProvider.NewTrans(DalnoLio.StartupBase.Ma_ct, SmVcLib4.StartUpTrans.Ws_Id);
+                currActionTask = ActionTask.Add;
                 if (!string.IsNullOrEmpty(id))
                 {
                     this.tabctrlMain.SelectedIndex = 0;
@@ -52,7 +49,7 @@ namespace Inctpng
                     newRow["loai_pb"] = 1;
                     // The entered date is kept only if it falls after the closing date. Otherwise
                     // the voucher starts with today's date.
-                    if (SmLib4.SysFunc.CheckValidNgayKs(DalnoLio.StartupBase.SysObj, gbRcpt.txtNgay_ct.dValue))
+                    if (LorlaNor.SysFunc.CheckValidNgayKs(DalnoLio.StartupBase.SysObj, gbRcpt.txtNgay_ct.dValue))
                         newRow["ngay_ct"] = gbRcpt.txtNgay_ct.dValue.Date;
                     else
                     {
@@ -163,7 +160,7 @@ namespace Inctpng
         void OnCopy()
         {
             currActionTask = ActionTask.Copy;
-            string id = SmVcLib4.DataProvider.NewTrans(DalnoLio.StartupBase.SysObj, DalnoLio.StartupBase.Ma_ct, SmVcLib4.StartUpTrans.Ws_Id);
+            string id = SmVcLib4.DataProvider.NewTrans(DalnoLio.StartupBase.Ma_ct, SmVcLib4.StartUpTrans.Ws_Id);
             if (!string.IsNullOrEmpty(id))
             {
                 DsVitual = SmVcLib4.StartUpTrans.DsTrans.Copy();
@@ -269,7 +266,7 @@ namespace Inctpng
                 ExMessageBox.Show(615, "Không có dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             else
             {
-                if (!SmLib4.SysFunc.CheckValidNgayKs(DalnoLio.StartupBase.SysObj, gbRcpt.txtNgay_ct.dValue))
+                if (!LorlaNor.SysFunc.CheckValidNgayKs(DalnoLio.StartupBase.SysObj, gbRcpt.txtNgay_ct.dValue))
                 {
                     ExMessageBox.Show(620, "Ngày hạch toán phải sau ngày khóa sổ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
@@ -413,7 +410,7 @@ namespace Inctpng
                         var doc_ids = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doc_ids"].ToString().Trim();
                         Dmdoc.Clean(id, doc_ids);
                         break;
-                    case ActionTask.Insert:
+                    case ActionTask.Add:
                     case ActionTask.Copy:
                         // Xoa_vc removes the unsaved voucher from the database and from the local
                         // tables, and it moves iRow itself. The lines below then return to the
@@ -523,7 +520,7 @@ namespace Inctpng
             try
             {
                 currActionTask = ActionTask.Save;
-                SmDefine.FrmTim f = new FrmTim(StartUpTrans.filterId, StartUp.tableList);
+                FrmTim f = new FrmTim(StartUpTrans.filterId, StartUp.tableList);
                 f.ShowDialog();
                 // Stock figures are refreshed after the search dialog closes, whatever was chosen
                 // in it.

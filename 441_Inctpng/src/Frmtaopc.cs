@@ -1,6 +1,6 @@
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmVcLib4;
 using System;
 using System.Data;

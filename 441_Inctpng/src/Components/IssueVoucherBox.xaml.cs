@@ -71,7 +71,7 @@ namespace Inctpng.Components
 		private void txtSo_ct_px_GotFocus(object sender, RoutedEventArgs e)
 		{
 			System.Data.DataTable data = null;
-            data = ZalsaNex.ListFunc.GetSqlTableFieldList(DalnoLio.StartupBase.SysObj, "v_PH77");
+            data = ZalsaNex.ListFunc.GetSqlTableFieldList("v_PH77");
             txtSo_ct_px.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(data, "so_ct_px");
 		}
 

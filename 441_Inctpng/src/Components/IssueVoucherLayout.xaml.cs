@@ -4,8 +4,8 @@ using System.Windows.Input;
 
 using DalnoLio;
 using SmVcLib4;
-using SmLib4.SM.SMFormMstInfo;
-using SmLib4;
+using LorlaNor.SM.SMFormMstInfo;
+using LorlaNor;
 
 namespace Inctpng.Components
 {

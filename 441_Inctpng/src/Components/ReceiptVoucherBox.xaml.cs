@@ -189,7 +189,7 @@ namespace Inctpng.Components
 		private void txtSo_ct_GotFocus(object sender, RoutedEventArgs e)
 		{
 			System.Data.DataTable data = null;
-			data = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, "v_PH77");
+			data = ListFunc.GetSqlTableFieldList("v_PH77");
 			this.txtSo_ct.MaxLength = ListFunc.GetLengthColumn(data, "so_ct");
 		}
 
