@@ -4,7 +4,8 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Helpers;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 using LorlaNor;
 using SmVoucherLib;
 using System;
@@ -72,6 +73,7 @@ namespace INSOCTPXE
             }
         }
 
+#if PASTED_GENERATED_CODE // pasted code generated from FrmINSOCTPXE.xaml; the markup compiler generates it again
         /// <summary>
         /// InitializeComponent
         /// </summary>
@@ -792,5 +794,6 @@ namespace INSOCTPXE
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

@@ -12,11 +12,7 @@ namespace INSOCTPXE
 	using SmDefine;
 	using SmErrorLib;
 	using SmReport;
-	using SmDmDoc;
-	using SmMessage;
-	using SmQuery;
 	using SmVoucherLib;
-	using SmVoucherLib.FastControls;
 	using Infragistics.Windows.DataPresenter;
 	using Infragistics.Windows.DataPresenter.Events;
 	using Infragistics.Windows.Editors;
@@ -24,7 +20,7 @@ namespace INSOCTPXE
 	using Infragistics.Windows.Ribbon;
 	using Infragistics;
 	using JalroTra;
-	using SmVoucherLib.Details;
+	using ControlLib = JalroTra.ControlLib;
     #endregion
 	partial class FrmINSOCTPXE
 	{

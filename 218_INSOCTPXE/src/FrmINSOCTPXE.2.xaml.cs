@@ -1,10 +1,12 @@
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
+using FrmLogin = INCTPXE.FrmLogin;
 using SmDefine;
 using SmErrorLib;
 using SmVoucherLib;
 using Smdmdoc;
 using SysLib;
+using Sql = JalroTra.Sql;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,8 +17,7 @@ using System.Windows.Input;
 using xlib = JalroTra;
 using LordeVik;
 using States = Infragistics.Windows.DataPresenter.State;
-using InvtLib.CST_VALUE;
-using InvtLib.FuncTon13;
+using static InvtLib.FuncTon13;
 using System.Data.SqlClient;
 using System.Windows.Threading;
 
@@ -187,7 +188,7 @@ namespace INSOCTPXE
                                 // The number is right-aligned to the database width of so_ct. For
                                 // example, "123" with a field length of 12 becomes nine spaces
                                 // followed by "123".
-                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
+                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                             }
                             else
                             {
@@ -241,14 +242,14 @@ namespace INSOCTPXE
                             ExMessageBox.Show(1295, "Chưa vào số hóa đơn!", MessageBoxButton.OK, MessageBoxImage.Information);
                             // An empty number gets the next one from the book, but isOk stays
                             // false so the user confirms it.
-                            txtSo_ct.Text = GetNewSoct(Sql.SysObj, txtMa_qs.Text);
+                            txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
 
                             txtMa_qs.SearchInit();
                             if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
                             {
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
-                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
+                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                             }
                             else
                             {
@@ -263,14 +264,14 @@ namespace INSOCTPXE
                             ExMessageBox.Show(1300, "Hóa đơn không thuộc ký hiệu hóa đơn hiện hành!", MessageBoxButton.OK, MessageBoxImage.Information);
                             // A failing number is replaced by the book's next number. The save
                             // still fails, so the user sees the new value before saving again.
-                            txtSo_ct.Text = GetNewSoct(Sql.SysObj, txtMa_qs.Text);
+                            txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
 
                             txtMa_qs.SearchInit();
                             if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
                             {
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
-                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
+                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                             }
                             else
                             {
@@ -290,7 +291,7 @@ namespace INSOCTPXE
                                     ExMessageBox.Show(2020111212, "Chưa vào số phiếu nhập!", MessageBoxButton.OK, MessageBoxImage.Information);
                                     // The proposed receipt number comes from the receipt book
                                     // loaded by SearchInit just above.
-                                    txtSo_ct_pn.Text = GetNewSoct(Sql.SysObj, txtMa_qs_pn.Text);
+                                    txtSo_ct_pn.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs_pn.Text);
                                     isOk = false;
                                 }
                             }
@@ -380,10 +381,10 @@ namespace INSOCTPXE
             // The first header row is left out of the browse list. The index arithmetic when a
             // slip is picked depends on this removal.
             dt.Rows.RemoveAt(0);
-            FormView winview = new FormView(Sql.SysObj, dt.DefaultView, StartUpTrans.DsTrans.Tables[1].DefaultView, strCommand, strfielDisplay, "stt_rec");
+            FormView winview = new FormView(StartupBase.SysObj, dt.DefaultView, StartUpTrans.DsTrans.Tables[1].DefaultView, strCommand, strfielDisplay, "stt_rec");
             winview.frmBrw.Title = StartUp.M_Tilte;
             winview.ListFieldSum = "t_tien_nt;t_tien";
-            FreeCodeFieldLib.InitFreeCodeField(Sql.SysObj, winview.frmBrw.oBrowseCt, StartUpTrans.Ma_ct, 1);
+            FreeCodeFieldLib.InitFreeCodeField(StartupBase.SysObj, winview.frmBrw.oBrowseCt, StartUpTrans.Ma_ct, 1);
             winview.frmBrw.LanguageID = "INSOCTPXE_6";
             winview.ShowDialog();
             //focus vo dong dc nahn nut Xem
@@ -448,7 +449,7 @@ namespace INSOCTPXE
                     }
                     break;
             }
-            UpdateQSHD(Sql.SysObj, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString(), IsNd51);
+            UpdateQSHD(StartupBase.SysObj, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString(), IsNd51);
             // The receipt-number filter is cleared so the next action starts without it.
             so_ct_loc_pn=string.Empty;
             currActionTask = ActionTask.None;
@@ -464,7 +465,7 @@ namespace INSOCTPXE
                     // CheckQS returns 1 for an invalid book start date and 2 for missing rights.
                     // Any other value lets the void go ahead. The check is skipped when either
                     // control is absent.
-                    int rs = StartUpTrans.CheckQS(C_QS.Text, C_NgayHT.dValue.ToString("yyyyMMdd"), Convert.ToInt16(Sql.SysObj.UserInfo.Rows[0]["user_id"].ToString()));
+                    int rs = StartUpTrans.CheckQS(C_QS.Text, C_NgayHT.dValue.ToString("yyyyMMdd"), Convert.ToInt16(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString()));
                     if (rs == 1)
                     {
                         ExMessageBox.Show(1320, "Ngày bắt đầu sử dụng ký hiệu hóa đơn không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -490,7 +491,7 @@ namespace INSOCTPXE
                         StartUpTrans.DsTrans.Tables[0].DefaultView[0]["status"] = 3;
                         DataTable dt = StartUpTrans.DsTrans.Tables[0].Clone();
                         dt.Rows.Add(StartUpTrans.DsTrans.Tables[0].DefaultView[0].Row.ItemArray);
-                        if (!DataProvider.UpdateDataTable(Sql.SysObj, StartUpTrans.DmctInfo["m_phdbf"].ToString(), "stt_rec", dt, "stt_rec;row_id"))
+                        if (!DataProvider.UpdateDataTable(StartupBase.SysObj, StartUpTrans.DmctInfo["m_phdbf"].ToString(), "stt_rec", dt, "stt_rec;row_id"))
                         {
                             ExMessageBox.Show(1330, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Information);
                             return;
@@ -505,7 +506,7 @@ namespace INSOCTPXE
                             dr["ma_ct"] = StartUpTrans.Ma_ct;
                             dt1.Rows.Add(dr.Row.ItemArray);
                         }
-                        if (!DataProvider.UpdateCtTable(Sql.SysObj, StartUpTrans.DmctInfo["m_ctdbf"].ToString(), dt1, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()))
+                        if (!DataProvider.UpdateCtTable(StartupBase.SysObj, StartUpTrans.DmctInfo["m_ctdbf"].ToString(), dt1, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()))
                         {
                             ExMessageBox.Show(1330, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Information);
                             return;

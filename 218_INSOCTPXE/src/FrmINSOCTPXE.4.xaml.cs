@@ -11,6 +11,7 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Collections.Generic;
 using JalroTra;
+using ControlLib = JalroTra.ControlLib;
 using SmVoucherLib;
 using SmDefine;
 using System.Windows.Markup;
@@ -509,7 +510,7 @@ namespace INSOCTPXE
             }
             if (!txtNgay_ct.IsFocusWithin)
                 if (FormTrans.currActionTask == ActionTask.Add || FormTrans.currActionTask == ActionTask.Edit ||
-                    FormTrans.currActionTask == ActionTask.Unknown)
+                    FormTrans.currActionTask == ActionTask.None)
             {
                 // The posting date follows the voucher date when M_ngay_lct is "0" or the posting
                 // date is unset. Nothing is copied while the voucher date itself is unset.
@@ -521,7 +522,7 @@ namespace INSOCTPXE
         {
             if (!txtngay_lct.IsFocusWithin)
                 if (FormTrans.currActionTask == ActionTask.Add || FormTrans.currActionTask == ActionTask.Edit ||
-                    FormTrans.currActionTask == ActionTask.Unknown)
+                    FormTrans.currActionTask == ActionTask.None)
             {
                 // A date mismatch only shows a warning; it does not block entry.
                 if (txtNgay_ct.dValue.Date != txtngay_lct.dValue.Date)

@@ -8,7 +8,7 @@ using System.Windows.Data;
 using LordeVik;
 using System.ComponentModel;
 using SmVoucherLib;
-using SmVoucherLib.Utils;
+using static JalroTra.Sys;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using System.Linq;
@@ -38,6 +38,7 @@ namespace INSOCTPXE
         SmVoucherLib.CodeChecker dsdm = new SmVoucherLib.CodeChecker();
         private string so_ct_loc_pn = string.Empty;
 
+#if PASTED_GENERATED_CODE // pasted code generated from FrmINSOCTPXE.xaml; the markup compiler generates it again
         internal FrmINSOCTPXE FormMain;
         internal JalroTra.GridLayout GrdLayout00;
         internal JalroTra.GridLayout GridLayoutInfo;
@@ -167,6 +168,7 @@ namespace INSOCTPXE
         internal System.Windows.Controls.CheckBox ChkSuaGia;
         internal System.Windows.Controls.TextBlock textBlock2;
         internal System.Windows.Controls.Button BtnChonPn;
+#endif
 
         #region ==========  CONTRUCTOR  ==========
         public DataSet DsVitual;
@@ -193,7 +195,7 @@ namespace INSOCTPXE
         {
             try
             {
-                currActionTask = SmDefine.ActionTask.Browser;
+                currActionTask = SmDefine.ActionTask.View;
                 // With exactly one row, iRow is not reset here, so it keeps whatever the static
                 // field already holds.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)

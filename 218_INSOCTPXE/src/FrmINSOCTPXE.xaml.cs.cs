@@ -310,7 +310,7 @@ namespace INSOCTPXE
             rMaster["t_tien_nt"] = 0;
             txtMa_qs.SearchInit();
             DataRow qsResult = txtMa_qs.RowResult;
-            if (qsResult != null && GetSd_hddt_yn(qsResult["is_hddt"]) == 1)
+            if (qsResult != null && (int)GetSd_hddt_yn(qsResult["is_hddt"]) == 1)
             {
                 rMaster["mau_hddt"] = qsResult["mau_hd"].ToString();
                 rMaster["so_seri_hddt"] = qsResult["so_seri"].ToString();

@@ -10,6 +10,7 @@ using SmDefine;
 using SmVoucherLib;
 using SmReport;
 using SysLib;
+using Sql = JalroTra.Sql;
 using SmErrorLib;
 using LorlaNor;
 using LordeVik;
@@ -83,7 +84,7 @@ namespace INSOCTPXE
             // below.
             StringBuilder filter = new StringBuilder(" AND 1=1");
 
-            if (!SysFunc.CheckPermission(StartupBase.SysObj, ActionTask.ViewAllData, StartupBase.Menu_Id))
+            if (!SysFunc.CheckPermission(StartupBase.SysObj, ActionTask.View, StartupBase.Menu_Id))
                 filter = new StringBuilder(" AND user_id0 = " + JalroTra.Sys.User.M_User_Id);
 
 			M_CHK_DATE_YN = StartupBase.SysObj.GetOption("M_CHK_DATE_YN").ToString().Trim();
@@ -448,7 +449,7 @@ namespace INSOCTPXE
                 
 				// These statements follow the post procedure in the same batch. They move the
 				// series' last number back by one.
-				if (action == ActionTask.Void)
+				if (action == ActionTask.AddCancel)
 				{
 					comText.CommandText += " DECLARE @ngay_ct smalldatetime;";
 					comText.CommandText += " DECLARE @so_ct numeric(16, 0), @so_ct1 numeric(16, 0);";
