@@ -681,7 +681,7 @@ namespace INSOCTPN4
             comm.Parameters.Add("@stt_rec", System.Data.SqlDbType.NVarChar).Value = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
             DalnoLio.Sql.ExcuteNonQuery(comm);
             Post();
-            WritePhLog(SmDefine.ActionTask.Change, "V_HuyHDD");
+            WritePhLog(SmDefine.ActionTask.EInvoice, "V_HuyHDD");
             StartUp.refresh(SmVcLib4.StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
             LoadButtonPhatHanh();
         }
