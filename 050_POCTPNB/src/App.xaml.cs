@@ -2,8 +2,8 @@ using System.Linq;
 using System.Windows;
 using SmVcLib4;
 using DalnoLio;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using System;
 using System.Data;
 

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Controls;
 using System.Globalization;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using System.Linq;
 

@@ -8,12 +8,12 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Editors;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using ZalsaNex;
 using DalnoLio;
 using SmReport4;
-using SmReport4.Report;
+using static SmReport4.Report;
 using System.Resources;
 using SmWeb;
 
@@ -140,7 +140,7 @@ namespace POCTPNB
             // could not be prepared.
             try
             {
-                this.Title = SmLib4.SysFunc.Cat_Dau(this.Title);
+                this.Title = LorlaNor.SysFunc.Cat_Dau(this.Title);
 
                 // phin holds a single row of print settings, and the dialog's bindings edit that
                 // row. A row is created only on the first open. Later opens reuse the saved
@@ -649,7 +649,7 @@ namespace POCTPNB
                 dr["so_ct"].ToString().Trim()
                 );
 
-            return SmLib4.SysFunc.DeleteSpecialCharacter(file_name);
+            return LorlaNor.SysFunc.DeleteSpecialCharacter(file_name);
         }
 
         private void btnPDF_lt_Click(object sender, RoutedEventArgs e)
@@ -890,8 +890,8 @@ namespace POCTPNB
                 tien_nt = Sys.Data.ToDec(row["tien_sau_ck_nt"]);
                 tien = Sys.Data.ToDec(row["tien_sau_ck"]);
 
-                row["gia_nt0"] = SmLib4.SysFunc.Round(tien_nt / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
-                row["gia0"] = SmLib4.SysFunc.Round(tien / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                row["gia_nt0"] = LorlaNor.SysFunc.Round(tien_nt / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                row["gia0"] = LorlaNor.SysFunc.Round(tien / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
 
             }
         }
@@ -954,8 +954,8 @@ namespace POCTPNB
                 tien_nt = Sys.Data.ToDec(row["tien_sau_ck_nt"]);
                 tien = Sys.Data.ToDec(row["tien_sau_ck"]);
 
-                row["gia_nt0"] = SmLib4.SysFunc.Round(tien_nt / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
-                row["gia0"] = SmLib4.SysFunc.Round(tien / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
+                row["gia_nt0"] = LorlaNor.SysFunc.Round(tien_nt / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA_NT);
+                row["gia0"] = LorlaNor.SysFunc.Round(tien / so_luong, SmVcLib4.StartUpTrans.M_ROUND_GIA);
 
             }
         }

@@ -7,8 +7,8 @@ using System.Windows.Controls;
 using DalnoLio;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
-using DalnoLio.Sys;
-using SmLib4;
+using static DalnoLio.Sys;
+using LorlaNor;
 using SmVcLib4;
 using Infragistics.Windows.DataPresenter.Events;
 

@@ -4,7 +4,7 @@ using Infragistics.Windows.Editors.Events;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SmVcLib4;
 using System;
@@ -487,14 +487,14 @@ namespace POCTPNB
         {
             DataRowView drv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             string ct_stt_rec = drv["stt_rec"].ToString();
-            var doc = Smdmdoc4.Doc.GetFiles(ct_stt_rec, StartupBase.Ma_ct);
+            var doc = Smdmdoc.Doc.GetFiles(ct_stt_rec, StartupBase.Ma_ct);
             if (doc == null)
                 return;
             string File_Ids = drv["doc_ids"].ToString().Trim();
             string File_Names = drv["doc_files"].ToString().Trim();
 
-            File_Ids = Smdmdoc4.Doc.Concat(File_Ids, doc.Doc_Ids);
-            File_Names = Smdmdoc4.Doc.Concat(File_Names, doc.Doc_FileNames);
+            File_Ids = Smdmdoc.Doc.Concat(File_Ids, doc.Doc_Ids);
+            File_Names = Smdmdoc.Doc.Concat(File_Names, doc.Doc_FileNames);
 
             drv["doc_ids"] = File_Ids;
             drv["doc_files"] = File_Names;

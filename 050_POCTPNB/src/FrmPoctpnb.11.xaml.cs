@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows;
 
-using SmLib4;
+using LorlaNor;
 
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;

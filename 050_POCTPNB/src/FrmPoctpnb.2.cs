@@ -182,7 +182,7 @@ namespace POCTPNB
 
         private void txtTy_gia_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (FormTrans.currActionTask == SmDefine.ActionTask.Xem || FormTrans.currActionTask == SmDefine.ActionTask.None) return;
+            if (FormTrans.currActionTask == SmDefine.ActionTask.View || FormTrans.currActionTask == SmDefine.ActionTask.None) return;
 
             if (txtTy_gia.OldValue != txtTy_gia.nValue)
             {
@@ -202,7 +202,7 @@ namespace POCTPNB
 
         private void txtTy_gia_hq_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (FormTrans.currActionTask == SmDefine.ActionTask.Xem || FormTrans.currActionTask == SmDefine.ActionTask.None) return;
+            if (FormTrans.currActionTask == SmDefine.ActionTask.View || FormTrans.currActionTask == SmDefine.ActionTask.None) return;
 
             if (txtTy_gia_hq.OldValue != txtTy_gia_hq.nValue)
             {
@@ -225,7 +225,7 @@ namespace POCTPNB
             {
                 // Skips recalculation while a voucher is being loaded, outside edit mode, at a
                 // zero rate, and in the base currency when amounts are entered by hand.
-                if (FormTrans.currActionTask == SmDefine.ActionTask.FetchAfter) return;
+                if (FormTrans.currActionTask == SmDefine.ActionTask.Load) return;
                 if (IsInEditMode.Value == false) return;
                 if (txtTy_gia.Value == null || txtTy_gia.Value == DBNull.Value || txtTy_gia.nValue==0) return;
                 if (cbMa_nt.Text.Trim() == DalnoLio.StartupBase.M_MA_NT0 && (bool)ChkSuaTien.IsChecked) return;
@@ -254,16 +254,16 @@ namespace POCTPNB
                     // example, three lines of 0.4 at rate 4, rounded to whole units, give 2 + 2 +
                     // 2 = 6 line by line but 1.2 * 4 = 4.8, which rounds to 5 as a total. The
                     // block after the loop puts that difference into one line.
-                    stien = SmLib4.SysFunc.Round(tm[0].tien_nt0 * ty_gia, StartUpTrans.M_ROUND);
-                    sck = SmLib4.SysFunc.Round(tm[0].ck_nt * ty_gia, StartUpTrans.M_ROUND);
+                    stien = LorlaNor.SysFunc.Round(tm[0].tien_nt0 * ty_gia, StartUpTrans.M_ROUND);
+                    sck = LorlaNor.SysFunc.Round(tm[0].ck_nt * ty_gia, StartUpTrans.M_ROUND);
                     // Customs base total is goods plus foreign import fees minus discount,
                     // converted at the customs rate rather than the booking rate.
-                    stien1 = SmLib4.SysFunc.Round((tm[0].tien_nt0 + pthq_nt - tm[0].ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
+                    stien1 = LorlaNor.SysFunc.Round((tm[0].tien_nt0 + pthq_nt - tm[0].ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
                 }
                 DataRowView rmaster = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                 if (ToInt(rmaster["sua_tien"]) == 0)
                 {
-                    txttong_pthq.Value = SmLib4.SysFunc.Round(pthq_nt * ty_gia, StartUpTrans.M_ROUND); ;
+                    txttong_pthq.Value = LorlaNor.SysFunc.Round(pthq_nt * ty_gia, StartUpTrans.M_ROUND); ;
                 }
                 if (GrdCt.Records.Count > 0 && (GrdCt.DataSource as DataView).Table.DefaultView[0]["ma_vt"] != DBNull.Value)
                 {
@@ -294,16 +294,16 @@ namespace POCTPNB
 
                             // With manual amounts checked, the typed foreign amount is kept and is
                             // not rebuilt from quantity times price.
-                            if (so_luong * gia_nt != 0 && !(bool)ChkSuaTien.IsChecked) r1["tien_nt0"] = tien_nt = SmLib4.SysFunc.Round(so_luong * gia_nt, StartUpTrans.M_ROUND_NT);
+                            if (so_luong * gia_nt != 0 && !(bool)ChkSuaTien.IsChecked) r1["tien_nt0"] = tien_nt = LorlaNor.SysFunc.Round(so_luong * gia_nt, StartUpTrans.M_ROUND_NT);
                             // Each conversion is guarded by a nonzero product, so a zero foreign
                             // value leaves the existing local value as it is.
-                            if (ty_gia * gia_nt != 0) r1["gia0"] = gia = SmLib4.SysFunc.Round(ty_gia * gia_nt, StartUpTrans.M_ROUND_GIA);
-                            if (ty_gia * tien_nt != 0) r1["tien0"] = tien = SmLib4.SysFunc.Round(ty_gia * tien_nt, StartUpTrans.M_ROUND);
-                            if (ty_gia * ck_nt != 0) r1["ck"] = ck = SmLib4.SysFunc.Round(ty_gia * ck_nt, StartUpTrans.M_ROUND);
+                            if (ty_gia * gia_nt != 0) r1["gia0"] = gia = LorlaNor.SysFunc.Round(ty_gia * gia_nt, StartUpTrans.M_ROUND_GIA);
+                            if (ty_gia * tien_nt != 0) r1["tien0"] = tien = LorlaNor.SysFunc.Round(ty_gia * tien_nt, StartUpTrans.M_ROUND);
+                            if (ty_gia * ck_nt != 0) r1["ck"] = ck = LorlaNor.SysFunc.Round(ty_gia * ck_nt, StartUpTrans.M_ROUND);
 
-                            if (ty_gia * gia_nt_pthq != 0) r1["pthq"] = gia_pthq = SmLib4.SysFunc.Round(ty_gia * gia_nt_pthq, StartUpTrans.M_ROUND);
-                            if (ty_gia * tien_nt_pthq != 0) r1["gia_gom_pthq"] = tien_pthq = SmLib4.SysFunc.Round(ty_gia * tien_nt_pthq, StartUpTrans.M_ROUND_GIA);
-                            if (ty_gia * tien_nt_gom_pthq != 0) r1["tien_gom_pthq"] = tien_gom_pthq = SmLib4.SysFunc.Round(ty_gia * tien_nt_gom_pthq, StartUpTrans.M_ROUND);
+                            if (ty_gia * gia_nt_pthq != 0) r1["pthq"] = gia_pthq = LorlaNor.SysFunc.Round(ty_gia * gia_nt_pthq, StartUpTrans.M_ROUND);
+                            if (ty_gia * tien_nt_pthq != 0) r1["gia_gom_pthq"] = tien_pthq = LorlaNor.SysFunc.Round(ty_gia * tien_nt_pthq, StartUpTrans.M_ROUND_GIA);
+                            if (ty_gia * tien_nt_gom_pthq != 0) r1["tien_gom_pthq"] = tien_gom_pthq = LorlaNor.SysFunc.Round(ty_gia * tien_nt_gom_pthq, StartUpTrans.M_ROUND);
 
                             r1["tien_sau_ck"] = tien_sau_ck = tien - ck;
                             tienck += tien; tnck += ck; 
@@ -312,8 +312,8 @@ namespace POCTPNB
                             // the line's price is not manually set (sua_gia 0).
                             if (sua_gia == 0)
                             {
-                                r1["gia1"] = gia1 = SmLib4.SysFunc.Round(tien_nt_pthq * ty_gia_hq, StartUpTrans.M_ROUND_GIA);
-                                r1["tien1"] = tien1 = SmLib4.SysFunc.Round((tien_nt + gia_nt_pthq - ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
+                                r1["gia1"] = gia1 = LorlaNor.SysFunc.Round(tien_nt_pthq * ty_gia_hq, StartUpTrans.M_ROUND_GIA);
+                                r1["tien1"] = tien1 = LorlaNor.SysFunc.Round((tien_nt + gia_nt_pthq - ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
                                 t_tien1 += tien1;
                                 if ((bool)ChkSuaTien.IsChecked && cbMa_nt.Text.Trim() != DalnoLio.StartupBase.M_MA_NT0)
                                 {
@@ -324,8 +324,8 @@ namespace POCTPNB
                                     // 0.
                                     if (gia_nt_pthq == 0)
                                     {
-                                        decimal new_gia1 = SmLib4.SysFunc.Round(tien_nt_pthq * ty_gia_hq, StartUpTrans.M_ROUND_GIA);
-                                        decimal new_tien1 = SmLib4.SysFunc.Round((tien_nt - ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND) + gia_pthq;
+                                        decimal new_gia1 = LorlaNor.SysFunc.Round(tien_nt_pthq * ty_gia_hq, StartUpTrans.M_ROUND_GIA);
+                                        decimal new_tien1 = LorlaNor.SysFunc.Round((tien_nt - ck_nt) * ty_gia_hq, StartUpTrans.M_ROUND) + gia_pthq;
                                         new_gia1 += so_luong == 0 ? 0 : (gia_pthq / so_luong);
                                         r1["gia1"] = gia1 = new_gia1;
                                         r1["tien1"] = tien1 = new_tien1;
@@ -341,8 +341,8 @@ namespace POCTPNB
                                 // Excise tax is charged on the customs value plus import tax. For
                                 // example, with tien1 1,000,000, ts_nk 10 and ts_db 20, nk is
                                 // 100,000 and db is 220,000.
-                                r1["nk"] = nk = SmLib4.SysFunc.Round(tien1 * ts_nk / 100, StartUpTrans.M_ROUND);
-                                r1["db"] = db = SmLib4.SysFunc.Round((tien1 + nk) * ts_db / 100, StartUpTrans.M_ROUND);
+                                r1["nk"] = nk = LorlaNor.SysFunc.Round(tien1 * ts_nk / 100, StartUpTrans.M_ROUND);
+                                r1["db"] = db = LorlaNor.SysFunc.Round((tien1 + nk) * ts_db / 100, StartUpTrans.M_ROUND);
                             }
                             else
                             {
@@ -356,8 +356,8 @@ namespace POCTPNB
                             if (so_luong == 0) r1["gia2"] = r1["gia"] = tien_pthq;
                             else
                             {
-                                r1["gia2"] = tien_pthq + SmLib4.SysFunc.Round((nk + db + bvmt) / so_luong, StartUpTrans.M_ROUND_GIA);                                
-                                r1["gia"] = SmLib4.SysFunc.Round((tien_sau_ck + gia_pthq + db + nk + bvmt + cp) / so_luong, StartUpTrans.M_ROUND_GIA);
+                                r1["gia2"] = tien_pthq + LorlaNor.SysFunc.Round((nk + db + bvmt) / so_luong, StartUpTrans.M_ROUND_GIA);                                
+                                r1["gia"] = LorlaNor.SysFunc.Round((tien_sau_ck + gia_pthq + db + nk + bvmt + cp) / so_luong, StartUpTrans.M_ROUND_GIA);
                             }
                             // tien is the full landed cost including other charges (cp), while
                             // tien2 leaves cp out.
@@ -393,12 +393,12 @@ namespace POCTPNB
                                     if (r2.Cells["t_tien_nt"].Value != DBNull.Value)
                                     {
                                         tien_nt = Convert.ToDecimal(r2.Cells["t_tien_nt"].Value);
-                                        if (tien_nt != 0) r1["t_tien"] = SmLib4.SysFunc.Round(ty_gia * tien_nt, StartUpTrans.M_ROUND);
+                                        if (tien_nt != 0) r1["t_tien"] = LorlaNor.SysFunc.Round(ty_gia * tien_nt, StartUpTrans.M_ROUND);
                                     }
                                     if (r2.Cells["t_thue_nt"].Value != DBNull.Value)
                                     {
                                         t_thue_nt = Convert.ToDecimal(r2.Cells["t_thue_nt"].Value);
-                                        if (t_thue_nt != 0) r1["t_thue"] = SmLib4.SysFunc.Round(ty_gia * t_thue_nt, StartUpTrans.M_ROUND);
+                                        if (t_thue_nt != 0) r1["t_thue"] = LorlaNor.SysFunc.Round(ty_gia * t_thue_nt, StartUpTrans.M_ROUND);
                                     }
                                     r2.Cells["tien_cn"].Value = ToDec(
                                         r2.Cells["t_tien"].Value.ToString(), 0) +

@@ -10,11 +10,8 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Input;
 using DalnoLio;
-using DalnoLio.Controls;
-using DalnoLio.SysUserControl;
 using SmVcLib4;
 using SmErrorLib;
-using DalnoLio.InterForm;
 
 namespace POCTPNB
 {

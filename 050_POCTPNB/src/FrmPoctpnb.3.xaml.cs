@@ -3,11 +3,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;
-using APCommon;
 using DalnoLio;
 using DalnoLio.ControlLib;
 using SmVcLib4;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using SmReport4;
 using Infragistics.Windows.Editors;
@@ -20,8 +19,7 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.OutlookBar;
 using System.Xml.Serialization;
 using SmWeb;
-using DalnoLio.UserControlLib;
-using InvtLib4;
+using InvtLib;
 using SysLib;
 namespace POCTPNB
 {

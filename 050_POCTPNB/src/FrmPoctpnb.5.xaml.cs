@@ -12,7 +12,7 @@ using SmErrorLib;
 using SmVcLib4;
 using ZalsaNex;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 
 namespace POCTPNB
 {
@@ -134,12 +134,12 @@ namespace POCTPNB
             // lines the whole total goes to this line.
             if (x_t_thue.Length > 0)
             {
-                x_t_tien_UpDate = SmLib4.SysFunc.Round(x_t_thue[0].SumTVND, StartUpTrans.M_ROUND);
-                x_t_tien_nt_UpDate = SmLib4.SysFunc.Round(x_t_thue[0].SumTNT, StartUpTrans.M_ROUND_NT);
+                x_t_tien_UpDate = LorlaNor.SysFunc.Round(x_t_thue[0].SumTVND, StartUpTrans.M_ROUND);
+                x_t_tien_nt_UpDate = LorlaNor.SysFunc.Round(x_t_thue[0].SumTNT, StartUpTrans.M_ROUND_NT);
             }
 
-            x_t_tien_nt_UpDate = SmLib4.SysFunc.Round(tien_cn_nt - x_t_tien_nt_UpDate, StartUpTrans.M_ROUND_NT);
-            x_t_tien_UpDate = SmLib4.SysFunc.Round(tien_cn - x_t_tien_UpDate, StartUpTrans.M_ROUND);
+            x_t_tien_nt_UpDate = LorlaNor.SysFunc.Round(tien_cn_nt - x_t_tien_nt_UpDate, StartUpTrans.M_ROUND_NT);
+            x_t_tien_UpDate = LorlaNor.SysFunc.Round(tien_cn - x_t_tien_UpDate, StartUpTrans.M_ROUND);
 
             // In the base currency the foreign amount mirrors the base amount.
             if (cbMa_nt.Text == Option.M_MA_NT0) x_t_tien_nt_UpDate = x_t_tien_UpDate;

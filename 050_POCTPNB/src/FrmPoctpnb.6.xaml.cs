@@ -9,7 +9,7 @@ using ZalsaNex;
 using SmDefine;
 using SmErrorLib;
 using SeldaVia;
-using SmLib4;
+using LorlaNor;
 using LandeVia;
 using SmVcLib4;
 using SmWeb;
@@ -40,6 +40,7 @@ using Label = System.Windows.Controls.Label;
 using Orientation = System.Windows.Controls.Orientation;
 using Panel = System.Windows.Controls.Panel;
 using System.Windows.Markup;
+using Sql = DalnoLio.Sql;
 
 namespace POCTPNB
 {
@@ -898,7 +899,7 @@ namespace POCTPNB
                             }
                             // Edit mode ends only after a successful save. Any early return leaves
                             // the screen editable.
-                            currActionTask = ActionTask.Nothing;
+                            currActionTask = ActionTask.None;
                             IsInEditMode.Value = false;
                         }
                         #endregion

@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace POCTPNB
@@ -70,17 +70,17 @@ namespace POCTPNB
 
             if (sCT.Any())
             {
-                t_tien0 = SmLib4.SysFunc.Round(sCT.ToArray()[0].tien0, StartUp.M_ROUND);
-                t_tien_nt0 = SmLib4.SysFunc.Round(sCT.ToArray()[0].tien_nt0, StartUp.M_ROUND_NT);
+                t_tien0 = LorlaNor.SysFunc.Round(sCT.ToArray()[0].tien0, StartUp.M_ROUND);
+                t_tien_nt0 = LorlaNor.SysFunc.Round(sCT.ToArray()[0].tien_nt0, StartUp.M_ROUND_NT);
 
-                t_tien1 = SmLib4.SysFunc.Round(sCT.ToArray()[0].tien1, StartUp.M_ROUND);
-                t_tien_nt1 = SmLib4.SysFunc.Round(sCT.ToArray()[0].tien_nt1, StartUp.M_ROUND_NT);
+                t_tien1 = LorlaNor.SysFunc.Round(sCT.ToArray()[0].tien1, StartUp.M_ROUND);
+                t_tien_nt1 = LorlaNor.SysFunc.Round(sCT.ToArray()[0].tien_nt1, StartUp.M_ROUND_NT);
 
-                t_nk = SmLib4.SysFunc.Round(sCT.ToArray()[0].nk, StartUp.M_ROUND);
-                t_nk_nt = SmLib4.SysFunc.Round(sCT.ToArray()[0].nk_nt, StartUp.M_ROUND_NT);
+                t_nk = LorlaNor.SysFunc.Round(sCT.ToArray()[0].nk, StartUp.M_ROUND);
+                t_nk_nt = LorlaNor.SysFunc.Round(sCT.ToArray()[0].nk_nt, StartUp.M_ROUND_NT);
 
-                t_db = SmLib4.SysFunc.Round(sCT.ToArray()[0].db, StartUp.M_ROUND);
-                t_db_nt = SmLib4.SysFunc.Round(sCT.ToArray()[0].db_nt, StartUp.M_ROUND_NT);
+                t_db = LorlaNor.SysFunc.Round(sCT.ToArray()[0].db, StartUp.M_ROUND);
+                t_db_nt = LorlaNor.SysFunc.Round(sCT.ToArray()[0].db_nt, StartUp.M_ROUND_NT);
 
                 dr["t_ck_nt"] = sCT.ToArray()[0].ck_nt;
                 dr["t_tien_sau_ck_nt"] = t_tien_sau_ck_nt = sCT.ToArray()[0].tien_sau_ck_nt;
@@ -93,8 +93,8 @@ namespace POCTPNB
 
             if (sThue.Any())
             {
-                t_thue = SmLib4.SysFunc.Round(sThue.ToArray()[0].t_thue, StartUp.M_ROUND);
-                t_thue_nt = SmLib4.SysFunc.Round(sThue.ToArray()[0].t_thue_nt, StartUp.M_ROUND_NT);
+                t_thue = LorlaNor.SysFunc.Round(sThue.ToArray()[0].t_thue, StartUp.M_ROUND);
+                t_thue_nt = LorlaNor.SysFunc.Round(sThue.ToArray()[0].t_thue_nt, StartUp.M_ROUND_NT);
             }
 
             // When the document currency is the base currency, the foreign-currency totals are
@@ -235,17 +235,17 @@ namespace POCTPNB
                     if (tt_nt == 0)
                         thue_nt1 = 0;
                     else
-                        thue_nt1 = tien_nt == 0 ? 0 : SmLib4.SysFunc.Round((tt_nt / tien_nt) * t_thue_nt, StartUp.M_ROUND_NT);
+                        thue_nt1 = tien_nt == 0 ? 0 : LorlaNor.SysFunc.Round((tt_nt / tien_nt) * t_thue_nt, StartUp.M_ROUND_NT);
 
                     if (tt == 0)
                         thue1 = 0;
                     else
-                        thue1 = tien == 0 ? 0 : SmLib4.SysFunc.Round((tt / tien) * t_thue, StartUp.M_ROUND);
+                        thue1 = tien == 0 ? 0 : LorlaNor.SysFunc.Round((tt / tien) * t_thue, StartUp.M_ROUND);
                 }
                 else
                 {
-                    thue_nt1 = tien_nt == 0 ? 0 : SmLib4.SysFunc.Round((tt_nt / tien_nt) * t_thue_nt, StartUp.M_ROUND_NT);
-                    thue1 = tien == 0 ? 0 : SmLib4.SysFunc.Round((tt / tien) * t_thue, StartUp.M_ROUND);
+                    thue_nt1 = tien_nt == 0 ? 0 : LorlaNor.SysFunc.Round((tt_nt / tien_nt) * t_thue_nt, StartUp.M_ROUND_NT);
+                    thue1 = tien == 0 ? 0 : LorlaNor.SysFunc.Round((tt / tien) * t_thue, StartUp.M_ROUND);
                 }
 
                 StartUp.DsTrans.Tables[1]!.DefaultView[i]["thue_nt"] = thue_nt1;
@@ -362,8 +362,8 @@ namespace POCTPNB
                             // Unit price is the row's full landed amount divided by quantity. For
                             // example, (1,000,000 + 0 + 0 + 100,000 + 0 + 50,000) / 10 gives
                             // 115,000.
-                            drct["gia"] = SmLib4.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
-                            drct["gia_nt"] = SmLib4.SysFunc.Round((tien_sau_ck_nt + pthq_nt + db_nt + nk_nt + thue_bvmt + pbt_ntt) / so_luong, StartUp.M_ROUND_GIA_NT);
+                            drct["gia"] = LorlaNor.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
+                            drct["gia_nt"] = LorlaNor.SysFunc.Round((tien_sau_ck_nt + pthq_nt + db_nt + nk_nt + thue_bvmt + pbt_ntt) / so_luong, StartUp.M_ROUND_GIA_NT);
                         }
                         drct["tien"] = cp + pthq + thue_bvmt + tien0 + nk + db - ck;
                         drct["tien_nt"] = pbt_ntt + pthq_nt + thue_bvmt + tien_nt0 + nk_nt + db_nt - ck_nt;
@@ -412,8 +412,8 @@ namespace POCTPNB
                         }
                         else
                         {
-                            drct["gia"] = SmLib4.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
-                            drct["gia_nt"] = SmLib4.SysFunc.Round((tien_sau_ck_nt + pthq_nt + db_nt + nk_nt + thue_bvmt + pbt_ntt) / so_luong, StartUp.M_ROUND_GIA_NT);
+                            drct["gia"] = LorlaNor.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
+                            drct["gia_nt"] = LorlaNor.SysFunc.Round((tien_sau_ck_nt + pthq_nt + db_nt + nk_nt + thue_bvmt + pbt_ntt) / so_luong, StartUp.M_ROUND_GIA_NT);
                         }
                         drct["tien"] = cp + pthq + thue_bvmt + tien0 + nk + db - ck;
                         drct["tien_nt"] = pbt_ntt + pthq_nt + thue_bvmt + tien_nt0 + nk_nt + db_nt - ck_nt;
@@ -463,7 +463,7 @@ namespace POCTPNB
                     if (so_luong == 0)
                         j["gia"] = gia_gom_pthq;
                     else
-                        j["gia"] = SmLib4.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
+                        j["gia"] = LorlaNor.SysFunc.Round((tien_sau_ck + pthq + db + nk + thue_bvmt + cp) / so_luong, StartUp.M_ROUND_GIA);
 
                     j["tien"] = cp + pthq + thue_bvmt + tien0 + nk + db - ck;
                     j["tien_nt"] = pbt_ntt + pthq_nt + thue_bvmt + tien_nt0 + nk_nt + db_nt - ck_nt;

@@ -4,13 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using SmVcLib4;
 using SmErrorLib;
-using PublicPos;
 using DalnoLio;
 using System.Data;
 using System.IO.IsolatedStorage;
-using SmLib4;
+using LorlaNor;
 
-using SmCbnvLib;
 using SmDefine;
 using ArapLib;
 using Data = DalnoLio.Sys.Data;
@@ -399,7 +397,7 @@ namespace POCTPNB
         /// </summary>
         private void txttong_cp_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (currActionTask == ActionTask.Find || currActionTask == ActionTask.Delete)
+            if (currActionTask == ActionTask.Search || currActionTask == ActionTask.Delete)
                 return;
             decimal t_tien_sau_ck = 0;
             decimal t_cp = 0;
@@ -412,7 +410,7 @@ namespace POCTPNB
 
         private void txttong_pthq_nt_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (currActionTask == ActionTask.Find || currActionTask == ActionTask.Delete)
+            if (currActionTask == ActionTask.Search || currActionTask == ActionTask.Delete)
                 return;
             // Unchanged input leaves t_pthq alone, so a hand-entered local amount is kept.
             if (txttong_pthq_nt.OldValue == txttong_pthq_nt.nValue)

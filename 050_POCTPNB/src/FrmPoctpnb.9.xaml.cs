@@ -12,12 +12,16 @@ using System.Windows.Threading;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using InvtLib4;
+using InvtLib;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using SmWeb.Tracuu;
 using Apttpb;
+using LocPhanbo = Arttpb.LocPhanbo;
+using Ttpb = Arttpb.Ttpb;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
+using Sql = DalnoLio.Sql;
 
 
 namespace POCTPNB
@@ -66,7 +70,7 @@ namespace POCTPNB
 
         private void UpdateTonKho(DataRecord rec)
         {
-            InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+            InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, rec, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
 
         private void UpdateTonKho()
@@ -81,7 +85,7 @@ namespace POCTPNB
         public static void UpdateTonKho(string is_updateall)
         {
             if (DalnoLio.Sys.Option.M_TON_KHO13 == "2" || DalnoLio.Sys.Option.M_TON_KHO13 == is_updateall)
-                InvtLib4.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
+                InvtLib.FuncTon13.Ton.UpdateTon13(StartupBase.Ma_ct, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUpTrans.DsTrans.Tables[0].DefaultView[0]);
         }
 
         private void txttk_thue_gtgt_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)

@@ -5,17 +5,13 @@ using System.Data;
 using System.Windows.Markup;
 using Microsoft.Win32;
 using ZalsaNex;
-using ZalsaNex.Data;
 using SmVcLib4;
-using SmWeb.UIFuncObject;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using SmVcLib4.Attribute;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using ArapLib;
 using System.ComponentModel;
-using static Amount_Render;
 using Infragistics.Windows.Controls;
 using System.Windows.Controls;
 
@@ -251,7 +247,7 @@ namespace POCTPNB
 
                                 if (cbMa_nt.Text == DalnoLio.Sys.Option.M_MA_NT0)
                                 {
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round(M_TIEN_NT * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round(M_TIEN_NT * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value);
 
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value;
@@ -266,9 +262,9 @@ namespace POCTPNB
                                     // different values while the header is being edited.
                                     decimal M_TY_GIA;
                                     M_TY_GIA = txtTy_gia.nValue;
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round(M_TIEN_NT * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round(M_TIEN_NT * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
 
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = SmLib4.SysFunc.Round(M_TIEN_NT * M_TY_GIA * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = LorlaNor.SysFunc.Round(M_TIEN_NT * M_TY_GIA * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
 
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value = M_TIEN_NT * M_TY_GIA;
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value);
@@ -327,10 +323,10 @@ namespace POCTPNB
                                 // gives 23,000,000, and at 10 percent t_thue becomes 2,300,000.
                                 if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) == 0)
                                 {
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * _ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * _ty_gia, SmVcLib4.StartUpTrans.M_ROUND);
                                     M_TIEN = DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0);
                                 }
-                                ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = SmLib4.SysFunc.Round(M_TIEN * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
+                                ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = LorlaNor.SysFunc.Round(M_TIEN * M_THUE_SUAT / 100, SmVcLib4.StartUpTrans.M_ROUND);
 
                                 ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value.ToString(), 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value.ToString(), 0);
 
@@ -386,19 +382,19 @@ namespace POCTPNB
                                     // t_tt_nt is copied into t_tt.
                                     if (cbMa_nt.Text == DalnoLio.Sys.Option.M_MA_NT0)
                                     {
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round((M_TIEN_NT) * _Value / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round((M_TIEN_NT) * _Value / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
                                         ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value;
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((M_TIEN_NT + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((M_TIEN_NT + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
 
                                         ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value;
 
                                     }
                                     else
                                     {
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round((M_TIEN_NT * _Value) / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = SmLib4.SysFunc.Round((M_TIEN * _Value) / 100, SmVcLib4.StartUpTrans.M_ROUND);
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((M_TIEN_NT + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = SmLib4.SysFunc.Round((M_TIEN + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round((M_TIEN_NT * _Value) / 100, SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = LorlaNor.SysFunc.Round((M_TIEN * _Value) / 100, SmVcLib4.StartUpTrans.M_ROUND);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((M_TIEN_NT + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = LorlaNor.SysFunc.Round((M_TIEN + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
 
 
 
@@ -465,22 +461,22 @@ namespace POCTPNB
                                     // A zero or cleared t_thue_nt means "recompute" from t_tien_nt
                                     // × thue_suat / 100, rounded with M_ROUND_NT. Example: 1,000
                                     // at 10 gives 100.
-                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) == 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) == 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND_NT);
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value;
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value;
                                 }
                                 else
                                 {
 
-                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) == 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) == 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND_NT);
                                     // t_thue is only replaced when t_thue_nt × rate is non-zero.
                                     // With a rate of 0 or a zero tax, the existing local tax is
                                     // kept. Example: 12.35 at 23,456 gives 289,681.6 before
                                     // rounding with M_ROUND.
-                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) * _Value != 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = SmLib4.SysFunc.Round(DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) * _Value, SmVcLib4.StartUpTrans.M_ROUND);
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
+                                    if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) * _Value != 0) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0) * _Value, SmVcLib4.StartUpTrans.M_ROUND);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
 
                                     // The payable columns are rebuilt only in the foreign-currency
                                     // branch. In the voucher's own currency, editing t_thue_nt
@@ -518,7 +514,7 @@ namespace POCTPNB
                                 // so the steps below use the new tax.
                                 if (DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0) == 0)
                                 {
-                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND);
+                                    ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) * DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suat"].Value, 0) / 100), SmVcLib4.StartUpTrans.M_ROUND);
                                     _Value = DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0);
                                 }
 
@@ -531,7 +527,7 @@ namespace POCTPNB
 
                                     case "1":
                                         ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = _Value;
-                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                        ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
                                         break;
                                     case "2":
                                     case "3":
@@ -540,7 +536,7 @@ namespace POCTPNB
                                         if (cbMa_nt.Text.Trim() == DalnoLio.Sys.Option.M_MA_NT0)
                                         {
                                             ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value = _Value;
-                                            ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
+                                            ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt_nt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien_nt"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue_nt"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND_NT);
                                         }
                                         break;
 
@@ -548,7 +544,7 @@ namespace POCTPNB
 
 
 
-                                ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = SmLib4.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
+                                ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tt"].Value = LorlaNor.SysFunc.Round((DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_tien"].Value, 0) + DalnoLio.Sys.Data.ToDec(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["t_thue"].Value, 0)), SmVcLib4.StartUpTrans.M_ROUND);
                                 switch (M_LOAI_HD)
                                 {
 

@@ -11,9 +11,9 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmWeb;
-using Smdmdoc4;
+using Smdmdoc;
 using SmcbnvLib;
 using SeldaVia;
 using DalnoLio;
@@ -38,7 +38,7 @@ namespace POCTPNB
             {
                 // An empty key means no voucher was created, and no row is added.
                 string newSttRec = DataProvider.NewTrans(StartupBase.Ma_ct, Sys.Option.M_WS_ID);
-                currActionTask = ActionTask.New;
+                currActionTask = ActionTask.Add;
                 if (!string.IsNullOrEmpty(newSttRec))
                 {
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { txtMa_kh.IsFocus = true; }));
@@ -307,6 +307,7 @@ namespace POCTPNB
             // A true result stops the edit before the edit state is entered.
             if (VcChecker.ContainsHiddenValues(StartUp.M_AP_CK == 1))
                 return;
+            BackupVoucher();
             // The task becomes Edit only after every check has passed, so a refused edit leaves
             // the current task unchanged.
             currActionTask = ActionTask.Edit;
@@ -383,7 +384,7 @@ namespace POCTPNB
                     // edited one.
                     Dmdoc.Clean(masterSttRec, doc_stt_recs);
                     break;
-                case ActionTask.New:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     // An unsaved new or copied voucher is discarded by deleting it. OldiRow then
                     // returns the position to the voucher shown before.

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Infragistics;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace POCTPNB

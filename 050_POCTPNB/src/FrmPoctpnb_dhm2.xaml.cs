@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmVcLib4;
 using Infragistics.Windows.DataPresenter;
 namespace POCTPNB

@@ -9,7 +9,7 @@ using DalnoLio;
 using ZalsaNex;
 using SmWeb;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 namespace POCTPNB
 {
@@ -94,7 +94,7 @@ namespace POCTPNB
                 string _phFilterNgay_ct = " AND 1=1";
                 // Without VIEW permission the list is cut down to vouchers of the current user;
                 // the date range is appended after this.
-                if (!SysFunc.CheckPermission(SmDefine.ActionTask.VIEW, StartupBase.Menu_Id))
+                if (!SysFunc.CheckPermission(SmDefine.ActionTask.View, StartupBase.Menu_Id))
                     _phFilterNgay_ct = " AND user_id0 = " + Sys.User.M_User_Id.ToString();
                 if (Editing_Stt_Rec.Equals(string.Empty))
                 {
@@ -104,7 +104,7 @@ namespace POCTPNB
                     if (Sys.Option.M_CHK_DATE_YN == "1")
                     {
                         // Cancelling the date dialog stops the screen from opening.
-                        SelectTime frmSelectTime = new SelectTime();
+                        SmVoucherLib.SelectTime frmSelectTime = new SmVoucherLib.SelectTime();
                         frmSelectTime.ShowDialog();
                         if (!frmSelectTime.IsOK)
                             return;
@@ -190,11 +190,11 @@ namespace POCTPNB
                 if (DsTrans.Tables[1].Columns.Contains("sua_gia")) DsTrans.Tables[1].Columns["sua_gia"].DefaultValue = 0;
 
                 tbStatus = StartupBase.SysObj.GetPostInfo(StartupBase.Ma_ct);
-                frm.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()).ToString();
+                frm.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()).ToString();
                 //Lấy động chuỗi VN hoăc En để nhảy tiêu đề
                 if (StartupBase.M_LAN != "V")
                 {
-                    frm.Title = SmLib4.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()).ToString();
+                    frm.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()).ToString();
                 }
                 frm.StartUpMain = this;
                 frm.ShowDialog();

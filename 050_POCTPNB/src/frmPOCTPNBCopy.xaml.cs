@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using DalnoLio;
 
@@ -44,7 +44,7 @@ namespace POCTPNB
             }
 
             ngay_ct = txtNgay_ct_new.dValue.Date;
-            if (!SmLib4.SysFunc.CheckValidNgayKs(ngay_ct.Date))
+            if (!LorlaNor.SysFunc.CheckValidNgayKs(ngay_ct.Date))
             {
                 ExMessageBox.Show(765, "Ngày chứng từ mới phải sau ngày khóa sổ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNgay_ct_new.Focus();

@@ -2,7 +2,7 @@ using DalnoLio;
 using ZalsaNex;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SmVcLib4;
 using SysLib;
@@ -107,7 +107,7 @@ namespace POCTPNB
             if (!string.IsNullOrEmpty(txtMaDVCS.Text))
                 phexpr = phexpr + " and ma_dvcs LIKE '" + txtMaDVCS.Text.Trim().Replace("'", "''") + "%'";
             //Phân quyền dữ liệu            
-            if (!SysFunc.CheckPermission(ActionTask.Brow, StartupBase.Menu_Id))
+            if (!SysFunc.CheckPermission(ActionTask.View, StartupBase.Menu_Id))
                 phexpr = phexpr + " AND user_id0 = " + Sys.User.M_User_Id.ToString();
             //
             if (!string.IsNullOrEmpty(GridSearch.arrStrFilter[0]))
@@ -200,8 +200,8 @@ namespace POCTPNB
                         //Syvario
                         FormView formView = new FormView(dsFind.Tables[0].DefaultView, dsFind.Tables[1].DefaultView, StartUp.stringBrowse1, StartUp.stringBrowse2, "stt_rec", 1);
                         formView.ListFieldSum = "t_tc_nt;t_tc";
-                        if (StartupBase.M_LAN == "V") formView.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(StartUpTrans.CommandInfo["bar"].ToString()) + ". Ky " + txtNgay_ct1.Text + " - " + txtNgay_ct2.Text;
-                        else formView.frmBrw.Title = SmLib4.SysFunc.Cat_Dau(StartUpTrans.CommandInfo["bar2"].ToString()) + ". Period " + txtNgay_ct1.Text + " - " + txtNgay_ct2.Text;
+                        if (StartupBase.M_LAN == "V") formView.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(StartUpTrans.CommandInfo["bar"].ToString()) + ". Ky " + txtNgay_ct1.Text + " - " + txtNgay_ct2.Text;
+                        else formView.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(StartUpTrans.CommandInfo["bar2"].ToString()) + ". Period " + txtNgay_ct1.Text + " - " + txtNgay_ct2.Text;
 
                         SmVcLib4.FreeCodeFieldLib.InitFreeCodeField(formView.frmBrw.oBrowseCt, StartupBase.Ma_ct, 1);
                         formView.frmBrw.LanguageID = "POCTPNBTimView";
