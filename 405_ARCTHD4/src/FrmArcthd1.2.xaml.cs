@@ -232,7 +232,7 @@ namespace ARCTHD4
             // A null Ma_ct is sent as an empty string, because a parameter whose value is null is
             // not sent at all and the query would fail.
             cmd.Parameters.AddWithValue("@ma_ct", StartUpTrans.Ma_ct ?? string.Empty);
-            var rd = Sql.ExcuteReader(cmd);
+            var rd = Sql.ExcuteReader(cmd).Tables[0].CreateDataReader();
 
             // The reader is consumed later on the dispatcher. A label with no matching dmctct row
             // keeps the text it already has.

@@ -14,6 +14,7 @@ namespace ARCTHD4
         /// </summary>
         public static int iRow = 0;
 
+#if PASTED_GENERATED_CODE
         #region Layout
         /// <summary>
         /// Refers to this form itself. The command, Loaded, key and edit-mode events are subscribed
@@ -462,5 +463,6 @@ namespace ARCTHD4
             txtT_tt = new JalroTra.NumericTextBox();
         }
         #endregion
+#endif
     }
 }

@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 #endif
 
-using Britevex.Windows.Core;
+// using Britevex.Windows.Core; (names nothing used; no such namespace)
 using SmVoucherLib;
 using SmErrorLib;
 using Britevex.Windows;
@@ -552,7 +552,7 @@ namespace ARCTHD4 {
                                 if (txtMa_qs.RowResult == null) txtMa_qs.SearchInit();
                                 UpdateNewSoCt(SysO, txtMa_qs.Text);
 
-                                if (currActionTask == ActionTask.Insert && txtMa_qs.RowResult != null) {
+                                if (currActionTask == ActionTask.Add && txtMa_qs.RowResult != null) {
                                     UpdateNewNgayCt(SysO, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                                 }
                             }

@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Collections.Generic;
 using System.Linq;
 using SmVoucherLib;
-using SmVoucherLib.Utils;
+// using SmVoucherLib.Utils; (names nothing used; no such namespace)
 using LorlaNor;
 using LordeVik;
 using JalroTra;

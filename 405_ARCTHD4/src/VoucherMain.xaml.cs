@@ -357,7 +357,7 @@ namespace ARCTHD4
         /// <summary>
         /// Only a trimmed "1" maps to 1. Null and every other value map to 0.
         /// </summary>
-        private object GetSd_hddt_yn(object is_hddt)
+        private int GetSd_hddt_yn(object is_hddt)
         {
             if (is_hddt == null)
                 return 0;
