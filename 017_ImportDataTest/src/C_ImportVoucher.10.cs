@@ -10,7 +10,9 @@ using DalnoLio;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
-using SmLib4;
+using LorlaNor;
+using JalroTra.ControlLib;
+using ToolBarButton = JalroTra.ToolBarButton;
 using Infragistics.Documents.Excel;
 using System.Data.SqlClient;
 
@@ -134,7 +136,7 @@ namespace ImportDataTest
             // An empty field list, such as GenStringBrowseErr returns for a table with two or
             // fewer columns, shows nothing at all.
             if (string.IsNullOrEmpty(fields)) return;
-            var oBrowse = new SmLib4.SM.FormBrowse.FormBrowse(StartupBase.SysObj, data.DefaultView, fields);
+            var oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(StartupBase.SysObj, data.DefaultView, fields);
             oBrowse.frmBrw.Title = title.Cat_Dau();
             ToolBar _toolBar = oBrowse.frmBrw.ToolBar.FindName("tbReport") as ToolBar;
 

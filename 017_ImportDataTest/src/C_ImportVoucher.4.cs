@@ -2,9 +2,8 @@ using System;
 using System.Data;
 using System.Windows;
 using SmErrorLib;
-using SmExcel;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using Infragistics.Documents.Excel;
 using System.Linq;
 

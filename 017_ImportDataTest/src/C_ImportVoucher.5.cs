@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using Infragistics.Controls.Grids;
 using Infragistics.Controls.Grids.Primitives;
 using Infragistics.Windows.Editors;
-using ControlLib;
+using JalroTra.ControlLib;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using System.Net.Mail;
 

@@ -3,27 +3,18 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows;
-using ExcelIoLib4;
-using SmLib4.msg;
-using SmLib4;
-using SmImport1.Ini;
+using LorlaNor;
 using Microsoft.Win32;
-using InitialCode;
 using System.Windows.Media.Effects;
 using Infragistics.Controls.Schedules;
 using Infragistics.Documents.Excel;
 using System.Windows.Documents;
 using System.Windows.Controls;
-using SmLib4.Info;
-using SmReport4.Report;
-using SmLib4.Data.ClassDataPresenter;
+using static SmReport4.Report;
 using Infragistics.Controls.Menus;
 using System.Windows.Threading;
-using DalnoLio.Controls.Core.Method;
 using DalnoLio;
-using DalnoLio.Autofill;
 using SmErrorLib;
-using ClassResource;
 
 namespace ImportDataTest
 {

@@ -10,7 +10,7 @@ using ItemCollection = System.Collections.IList;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 namespace ImportDataTest
 {
     partial class C_ImportVoucher

@@ -8,7 +8,7 @@ using DalnoLio;
 using System.Windows.Controls;
 using Infragistics.Documents.Excel;
 using System.Data.OleDb;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace ImportDataTest

@@ -1,10 +1,10 @@
 using Infragistics.Documents.Excel;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse;
-using SmLib4.SM.FormBrowse1;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse1;
 using System;
 using System.Data;
 using System.Diagnostics;

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
-using SmLib4.IFArgument;
 using SmetImport;
-using SmLib4.SM.FormBrowse;
+using LorlaNor.SM.FormBrowse;
 using System.Windows;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 
 namespace ImportDataTest
@@ -16,10 +15,6 @@ namespace ImportDataTest
     {
         static DataTable tbMant;
 
-        public static string strException;
-        public static bool isShowAllErr;
-        static string dsMaImexErr;
-        static string ChepDe;
 
         public static bool UploadTable(string tableName, DataSet db, string strbrowse)
         {

@@ -7,7 +7,8 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using DalnoLio;
 using Infragistics.Windows.DataPresenter;
-using SmLib4;
+using LorlaNor;
+using JalroTra.ControlLib;
 
 namespace ImportDataTest
 {
