@@ -11,7 +11,7 @@ namespace ImportDataTest
     /// the captions, every following non-empty row becomes one record with its Excel row number in
     /// cell_ex. StrBrowse is the browse field list of these fields.
     /// </summary>
-    internal static class C_GetDataExcel
+    public static class C_GetDataExcel
     {
         public static string StrBrowse = string.Empty;
 

@@ -11,6 +11,8 @@ namespace SmetImport
         public string CheckTrung { get; set; }
         public string CheckLong { get; set; }
         public string OverWrite { get; set; }
+        /// <summary>The staging table the workbook was uploaded to (NorsaNo reads its ma_nt column).</summary>
+        public string TableTemplate { get; set; }
         public string FileName { get; set; }
         public string current_file { get; set; }
     }

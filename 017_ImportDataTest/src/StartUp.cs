@@ -68,6 +68,7 @@ namespace ImportDataTest
                 info.CheckTrung = "1";
                 info.CheckLong = "1";
                 info.OverWrite = ExMessageBox.Show(3000, StartupBase.M_LAN.Equals("V") ? "Ghi đè số liệu đã có?" : "Overwrite existing data?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes ? "1" : "0";
+                info.TableTemplate = drImex["table_name"].ToString().Trim();
                 info.FileName = dlg.FileName;
                 info.current_file = dlg.FileName;
                 if (C_ImportVoucher.Post(info))
