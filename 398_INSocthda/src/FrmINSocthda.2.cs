@@ -11,8 +11,8 @@ using SmVoucherLib;
 using System.Windows.Markup;
 using Infragistics.Controls.Grids;
 using Infragistics.Windows.Editors;
-using GarbeVex.Datalib;
-using SmFA11Einvoice;
+
+
 using Infragistics.Windows.Ribbon;
 using System.Windows.Forms;
 using Infragistics.Controls.Charts;
@@ -22,8 +22,6 @@ namespace INSocthda
 {
     public partial class FrmINSocthda : FormTrans
     {
-        public SysLib.SysObject SysObj { get { return StartupTrans.SysObj; } }
-        public string Stt_rec { get; set; }
 
 
         private void CreatePT1(DataTable dt)

@@ -8,9 +8,9 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 
 using JalroTra;
-using Sm.Data;
-using JalroTra.Sys;
-using JalroTra.Recycle;
+
+using static JalroTra.Sys;
+
 
 using SmDefine;
 using SmVoucherLib;
@@ -20,18 +20,18 @@ using LorlaNor;
 using LordeVik;
 using CALMEVIA;
 using SmReport;
-using SmSql;
-using SmXml;
+
+
 using System.Data;
 using System.Windows.Threading;
-using CALMEVIA.ReportAdapter;
-using SmPublicS;
+
+
 using ArapLib;
 using InvtLib;
 
 using System.Data.SqlClient;
 using System.Threading;
-using Sm.Report;
+
 using FA11Einvoice;
 
 namespace INSocthda

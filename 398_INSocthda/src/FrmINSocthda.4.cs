@@ -16,8 +16,8 @@ using SmReport;
 using SmErrorLib;
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
-using SmVoucherLib.Utitities;
+using static JalroTra.Sys;
+
 
 namespace INSocthda
 {

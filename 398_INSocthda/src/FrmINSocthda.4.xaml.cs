@@ -13,11 +13,11 @@ using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
-using JalroTra.MsgBox;
-using CALMEVIA.ClassHDDT;
-using SmVoucherLib.MultiTax;
+using static JalroTra.MsgBox;
+
+
 
 namespace INSocthda
 {

@@ -12,10 +12,10 @@ using Infragistics.Windows.Editors;
 using SmVoucherLib;
 using LorlaNor;
 using JalroTra;
-using JalroTra.Sys.ReportDvc;
+
 using JalroTra.ControlLib;
-using JalroTra.Sys;
-using JalroTra.Models;
+using static JalroTra.Sys;
+
 using SmReport;
 
 namespace INSocthda
@@ -509,7 +509,7 @@ namespace INSocthda
             }
         }
 
-        public static decimal SumFunction(DataTable datatable, string columnname, int km)
+        public static decimal SumFunction(DataTable datatable, string columnname, int km = -1)
         {
             var currentme = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             decimal tmpvalue = 0;
@@ -638,7 +638,7 @@ namespace INSocthda
             return dr;
         }
 
-        public int ParseInt(object obj, int defaultvalue)
+        public int ParseInt(object obj, int defaultvalue = 0)
         {
             int newvalue = defaultvalue;
             // Null returns defaultvalue, but any text that fails to parse, DBNull's empty string

@@ -4,19 +4,20 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Themes;
 using INSocthda.Components;
-using INSocthda.Reports;
-using NS.JalroTra.Editable;
+
+
 using SmDefine;
 using CALMEVIA;
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Infragistic;
-using JalroTra.Sys;
+
+using static JalroTra.Sys;
 using SmErrorLib;
 using LorlaNor;
 using SmReport;
 using SmVoucherLib;
 using System;
+using static DalnoLio.DataExtensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;

@@ -18,8 +18,9 @@ using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
 using SmReport;
-using JalroTra.Sys;
-using Var = JalroTra.Sys.Var;
+using static JalroTra.Sys;
+using Data = JalroTra.Sys.Data;
+
 
 
 namespace INSocthda {

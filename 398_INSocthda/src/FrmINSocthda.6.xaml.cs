@@ -6,10 +6,10 @@ using System.Data.SqlClient;
 using INSocthda.Components;
 using FA11Einvoice;
 using Infragistics.Windows.Editors;
-using Sm.DataAccess;
-using Sm.DataModel;
+
+
 using JalroTra;
-using SmDefine.Constant;
+
 using CALMEVIA;
 using SmVoucherLib;
 using LorlaNor;

@@ -1,5 +1,5 @@
-using CodeReportNS;
-using INSocthda.API;
+
+
 using INSocthda.Components;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
@@ -9,19 +9,20 @@ using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Helpers;
 using Infragistics.Windows.Resizing;
 using JalroTra;
-using SM.Windows.Controls;
+
 using SmDefine;
-using SmDefine.Global;
-using SmDefine.Voucher;
+
+
 using SmErrorLib;
 using LorlaNor;
 using SmReport;
 using SmVoucherLib;
-using SmVoucherLib.Components;
-using SmVoucherLib.Components.Grid;
-using SmVoucherLib.Report;
+
+
+
 using CALMEVIA;
 using SysLib;
+using Sql = JalroTra.Sql;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -29,7 +30,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using JalroTra.Wpf;
+
 
 namespace INSocthda
 {

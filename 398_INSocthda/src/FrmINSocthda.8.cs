@@ -21,7 +21,7 @@ using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SysLib;
 
 namespace INSocthda
@@ -681,9 +681,9 @@ namespace INSocthda
             tbl.AcceptChanges();
 
             DataRowView drv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-            drv["t_so_luong"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "so_luong", 0);
-            drv["t_tien_nt2"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "tien_nt2", 0);
-            drv["t_tien2"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "tien2", 0);
+            drv["t_so_luong"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "so_luong", 0);
+            drv["t_tien_nt2"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien_nt2", 0);
+            drv["t_tien2"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien2", 0);
             UpdateTongThue();
 
             if (grd.Records.Count == 0)
@@ -699,9 +699,9 @@ namespace INSocthda
             // matches the new lines.
             CopyRecord(records, grd, activecolumn);
             DataRowView drv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-            drv["t_so_luong"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "so_luong", 0);
-            drv["t_tien_nt2"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "tien_nt2", 0);
-            drv["t_tien2"] = this.SumFunction(StartUpTrans.DsTrans.Tables[1], "tien2", 0);
+            drv["t_so_luong"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "so_luong", 0);
+            drv["t_tien_nt2"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien_nt2", 0);
+            drv["t_tien2"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien2", 0);
             UpdateTongThue();
         }
 

@@ -12,7 +12,7 @@ using Microsoft.Win32;
 using System.Windows.Media.Effects;
 using InvtLib;
 using Infragistics.Windows.Editors;
-using SmPhieuVC;
+
 using CALMEVIA;
 using Infragistics.Windows.Controls;
 using System.Data.SqlClient;

@@ -13,7 +13,7 @@ using Britevex.Windows;
 using Infragistics.Windows.Helpers;
 using System.Windows.Media.Animation;
 using Infragistics.Windows.Editors;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors.Events;
 using SmErrorLib;

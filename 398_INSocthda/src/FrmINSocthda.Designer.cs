@@ -60,6 +60,8 @@ namespace INSocthda {
         
         private static bool last_group_result = false;
         
+// The Connect below is pasted generated code; FrmINSocthda.xaml now generates it.
+#if PASTED_GENERATED
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
@@ -993,5 +995,6 @@ namespace INSocthda {
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using FrmLogin = INCTPXE.FrmLogin;
 using System.Collections.Generic;
 using System.Linq;
 using INSocthda.Components;
@@ -16,9 +17,10 @@ using SmVoucherLib;
 using SmDefine;
 using Infragistics.Windows.Licensing;
 using JalroTra;
+using static JalroTra.Sys;
 using SmErrorLib;
 using Smdmdoc;
-using JalroTra.Utils;
+
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using Arttpb;
@@ -288,7 +290,7 @@ namespace INSocthda
                             // Assumes iRow still indexes the row being edited. The master row is
                             // restored from the snapshot taken in V_Sua, and the detail rows are
                             // replaced by the snapshot's rows through Merge.
-                            StartUpTrans.DsTrans.Tables[0].Rows[this.iRow].ItemArray = DsVitual.Tables[0].Rows[0].ItemArray;
+                            StartUpTrans.DsTrans.Tables[0].Rows[iRow].ItemArray = DsVitual.Tables[0].Rows[0].ItemArray;
                             StartUpTrans.DsTrans.Tables[1].Merge(DsVitual.Tables[1]);
                             StartUp.DataFilter(rowId);
 
@@ -364,7 +366,7 @@ namespace INSocthda
                     iRow = (iRow <= StartUpTrans.DsTrans.Tables[0].Rows.Count - 1) ? iRow : iRow - 1;
                     StartUp.DataFilter(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
                 }
-                UpdateTonKho(DieuChinh: "2");
+                UpdateTonKho("2");
                 #endregion
             }
             catch (Exception ex)

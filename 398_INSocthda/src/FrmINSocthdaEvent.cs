@@ -11,9 +11,9 @@ using SmVoucherLib;
 using System.Data.SqlClient;
 using Infragistics.Windows.DataPresenter;
 using SmErrorLib;
-using SmFA11Einvoice;
+
 using LordeVik;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using InvtLib;
 
 

@@ -1,4 +1,5 @@
 using System;
+using FrmLogin = INCTPXE.FrmLogin;
 using System.Windows;
 using System.Data;
 using System.Windows.Input;
@@ -1348,7 +1349,7 @@ namespace INSocthda
                     int iinlai = 1, Case1 = 0, Case2 = 0;
 
                     #region Cap nhat trang thai ban sao
-                    int so_lien = Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord,
+                    int so_lien = Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord as DataRecord,
                         SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()));
                     // TryParse leaves 0 when the text is empty, so an empty so_lien_hd makes every
                     // pass beyond so_lien a copy.
@@ -1792,7 +1793,7 @@ namespace INSocthda
                                     // so_ct0_list[i - 1] aligned with row i even when a status "3"
                                     // voucher is skipped.
                                     if (iinlai == 1)
-                                        so_ct0_list.Add(Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord,
+                                        so_ct0_list.Add(Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord as DataRecord,
                                             f_stt_rec)));
 
                                     // Vouchers with status "3" are passed over. Nothing is printed
@@ -1940,7 +1941,7 @@ namespace INSocthda
                 #endregion
                 string nd51 = drv["nd51"].ToString();
                 #region Cap nhat Table Ban Sao
-                int so_lien = Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord,
+                int so_lien = Convert.ToInt32(SmVoucherLib.StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord as DataRecord,
                     SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()));
                 SmVoucherLib.StartUpTrans.UpdateFromPhIn(DataContext as DataTable,
                     DsPrint.Tables[0].DefaultView[0].Row, "nguoi_mua_hang=gc02;ho_ten_thukho=gc03");

@@ -1,4 +1,5 @@
 using System;
+using static DalnoLio.DataExtensions;
 using System.Data;
 using System.Linq;
 using System.Windows;
@@ -10,7 +11,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using SmVoucherLib;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace INSocthda
 {

@@ -7,7 +7,7 @@ namespace INSocthda
     using SmErrorLib;
     using SmVoucherLib;
     using System.Windows;
-    using INSocthda.Interface;
+
     using System.Data.SqlClient;
     using Infragistics.Windows.DataPresenter;
     using JalroTra;

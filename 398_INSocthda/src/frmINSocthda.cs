@@ -11,13 +11,14 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;
+using static JalroTra.Sys;
 using LorlaNor;
 using System.Windows.Controls.Primitives;
 using System.Data.Odbc;
 
 using System.Windows.Media.Animation;
 using SmReport;
-using Britevex.Windows.Utils.Extensions;
+
 using SmErrorLib;
 
 using LordeVik;
@@ -25,13 +26,13 @@ using LordeVik;
 using INSocthda.Components;
 
 using SmVoucherLib;
-using LordeVik.InHoa_Don;
+
 using Infragistics.Shared;
 using System.Net.Mime;
-using FA11Einvoice.DataSets.Mobile_DataSetTableAdapters;
-using FA11Einvoice.DataSets;
+
+
 using System.Net.NetworkInformation;
-using FA11Einvoice.Library;
+
 
 
 

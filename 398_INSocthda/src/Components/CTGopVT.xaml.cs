@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using JalroTra;
 using SmVoucherLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.Data;
 using System.ComponentModel;
 using Infragistics.Windows.DataPresenter;
