@@ -11,11 +11,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
-<<<<<<< HEAD
-=======
-using JalroTra.ControlLib;
-using ToolBarButton = JalroTra.ToolBarButton;
->>>>>>> e7ca92987db761479ff0516310eb2e01dee410e1
 using Infragistics.Documents.Excel;
 using System.Data.SqlClient;
 using DalnoLio.ControlLib;

@@ -10,10 +10,6 @@ using Infragistics.Controls.Schedules;
 using Infragistics.Documents.Excel;
 using System.Windows.Documents;
 using System.Windows.Controls;
-<<<<<<< HEAD
-=======
-using static SmReport4.Report;
->>>>>>> e7ca92987db761479ff0516310eb2e01dee410e1
 using Infragistics.Controls.Menus;
 using System.Windows.Threading;
 using DalnoLio;

@@ -8,11 +8,7 @@ using Microsoft.Win32;
 using DalnoLio;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
-<<<<<<< HEAD
 using DalnoLio.ControlLib;
-=======
-using JalroTra.ControlLib;
->>>>>>> e7ca92987db761479ff0516310eb2e01dee410e1
 
 namespace ImportDataTest
 {
