@@ -19,7 +19,7 @@ namespace COVVGDSD0
                 StartUp oSU = new StartUp();
                 // The first command-line argument picks the menu entry; without arguments the
                 // fixed default is used.
-                CurVar.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "10.01.30";
+                JalroTra.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "10.01.30";
                 oSU.Run();
             }
             catch (Exception ex)
