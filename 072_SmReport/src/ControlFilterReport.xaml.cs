@@ -1772,6 +1772,14 @@ namespace SmReport
       
 
         /// <summary>
+        /// Prints one copy without the save flag.
+        /// </summary>
+        public void V_In()
+        {
+            this.V_In(1);
+        }
+
+        /// <summary>
         /// Prints without the save flag.
         /// </summary>
         public void V_In(short numberCopy)
