@@ -30,7 +30,7 @@ namespace ZCCOBCTDTT3
         /// values in currSqlTableKey.
         /// </summary>
         public static string SqlTableKey = "ten";
-        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.No_Action;
+        public static SmDefine.ActionTask currActionTask = SmDefine.ActionTask.None;
         public static string currSqlTableKey = string.Empty;
         public static string titleWindow = string.Empty;
         public static bool IsLoadFromLookUp = false;
@@ -178,7 +178,7 @@ namespace ZCCOBCTDTT3
         {
             // If an action is already running or no row is selected, nothing happens. newForm
             // resets currActionTask to No_Action when it closes.
-            if (currActionTask != ActionTask.No_Action || frame_Browse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || frame_Browse.ActiveRecord == null) return;
             currActionTask = ActionTask.Edit;
             currSqlTableKey = frame_Browse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Sửa tài khoản " : "Edit account";
@@ -187,7 +187,7 @@ namespace ZCCOBCTDTT3
 
         private void oBrowse_F2(object sender, EventArgs e)
         {
-            if (currActionTask != ActionTask.No_Action || frame_Browse.ActiveRecord == null) return;
+            if (currActionTask != ActionTask.None || frame_Browse.ActiveRecord == null) return;
             currActionTask = ActionTask.View;
             currSqlTableKey = frame_Browse.ActiveRecord.Cells[SqlTableKey].Value.ToString();
             titleWindow = StartupBase.M_LAN.Equals("V") ? "Xem " : "View ";
@@ -228,7 +228,7 @@ namespace ZCCOBCTDTT3
             else
             {
                 ExMessageBox.Show(1830, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Information);
-                currActionTask = ActionTask.No_Action;
+                currActionTask = ActionTask.None;
             }
         }
 
@@ -245,7 +245,7 @@ namespace ZCCOBCTDTT3
                 }
                 else
                 {
-                    DataTable TableType = ZalsaNex.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, sqlTableName);
+                    DataTable TableType = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, sqlTableName);
                     string[] lstKeyValue = currSqlTableKey.Split(';');
                     string[] lstKeyName = SqlTableKey.Split(';');
                     for (int i = 0; i < lstKeyName.Count(); i++)
@@ -255,7 +255,7 @@ namespace ZCCOBCTDTT3
                         // match is read.
                         DataRow[] dtrField = TableType.Select("name='" + lstKeyName[i] + "'");
                         sqlUpdate = sqlUpdate + " " + lstKeyName[i] + "=@" + lstKeyName[i];
-                        command.Parameters.Add("@" + lstKeyName[i], ZalsaNex.ListFunc.GetSqlDBType(dtrField[0]["datatype"].ToString())).Value = lstKeyValue[i];
+                        command.Parameters.Add("@" + lstKeyName[i], LordeVik.ListFunc.GetSqlDBType(dtrField[0]["datatype"].ToString())).Value = lstKeyValue[i];
                     }
                 }
 

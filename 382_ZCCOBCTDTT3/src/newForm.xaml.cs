@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Windows;
 using System.Windows.Input;
-using ZalsaNex;
+using LordeVik;
 using LorlaNor;
 using DalnoLio;
 using SmErrorLib;
@@ -38,7 +38,7 @@ namespace ZCCOBCTDTT3
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
             // In view mode only an Ok button is shown, set before loading.
             if(FrmLoc.currActionTask==SmDefine.ActionTask.View)
-                ConfirmGV.ButtonType = DalnoLio.ConfirmGridView.EButtonType.Ok;
+                ConfirmGV.ButtonType = 1; // only the Close button (ConfirmGridView.ButtonType 1)
         }
         /// <summary>
         /// Each box's MaxLength is taken from its column width in the table, so typed text cannot
@@ -47,7 +47,7 @@ namespace ZCCOBCTDTT3
         private void LoadForm()
         {
 
-            DataTable sqlTableType = ZalsaNex.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, FrmLoc.sqlTableView);
+            DataTable sqlTableType = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, FrmLoc.sqlTableView);
             txtTen.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "ten");
             txttkNo.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "tk_no");
             txtTkCo.MaxLength = ListFunc.GetLengthColumn(sqlTableType, "tk_co");
@@ -131,7 +131,7 @@ namespace ZCCOBCTDTT3
                     try
                     {
                         newDataTable = FrmLoc.GetRow(FrmLoc.sqlTableView);
-                        ConfirmGV.ButtonType = DalnoLio.ConfirmGridView.EButtonType.Ok;
+                        ConfirmGV.ButtonType = 1; // only the Close button (ConfirmGridView.ButtonType 1)
                     }
                     catch (Exception ex)
                     {
@@ -197,7 +197,7 @@ namespace ZCCOBCTDTT3
             if (!CheckValid())
                 return;
             saveCustomer();
-            FrmLoc.currActionTask = ActionTask.No_Action;
+            FrmLoc.currActionTask = ActionTask.None;
             this.Close();
         }
 
@@ -207,7 +207,7 @@ namespace ZCCOBCTDTT3
         /// </summary>
         private void FormList_Closed(object sender, EventArgs e)
         {
-            FrmLoc.currActionTask = ActionTask.No_Action;
+            FrmLoc.currActionTask = ActionTask.None;
         }
 
         /// <summary>
