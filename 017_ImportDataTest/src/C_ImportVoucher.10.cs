@@ -11,10 +11,10 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
+using JalroTra.ControlLib;
+using ToolBarButton = JalroTra.ToolBarButton;
 using Infragistics.Documents.Excel;
 using System.Data.SqlClient;
-using DalnoLio.ControlLib;
-using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace ImportDataTest
 {

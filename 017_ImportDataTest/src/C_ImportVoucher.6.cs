@@ -10,6 +10,7 @@ using Infragistics.Controls.Schedules;
 using Infragistics.Documents.Excel;
 using System.Windows.Documents;
 using System.Windows.Controls;
+using static SmReport4.Report;
 using Infragistics.Controls.Menus;
 using System.Windows.Threading;
 using DalnoLio;

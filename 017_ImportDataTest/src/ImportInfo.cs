@@ -1,8 +1,8 @@
 namespace SmetImport
 {
     /// <summary>
-    /// One import run as C_ImportVoucher.Post reads it: the import code, the posting procedure and
-    /// its options, and the workbook it came from.
+    /// The settings of one import run that C_ImportVoucher.Post hands to the posting procedure:
+    /// the import code, the procedure, the user's choices and the workbook it came from.
     /// </summary>
     public class ImportInfo
     {
@@ -11,6 +11,8 @@ namespace SmetImport
         public string CheckTrung { get; set; }
         public string CheckLong { get; set; }
         public string OverWrite { get; set; }
+        /// <summary>The staging table the workbook was uploaded to (NorsaNo reads its ma_nt column).</summary>
+        public string TableTemplate { get; set; }
         public string FileName { get; set; }
         public string current_file { get; set; }
     }

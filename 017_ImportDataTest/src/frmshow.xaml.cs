@@ -8,7 +8,7 @@ using Microsoft.Win32;
 using DalnoLio;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
-using DalnoLio.ControlLib;
+using JalroTra.ControlLib;
 
 namespace ImportDataTest
 {

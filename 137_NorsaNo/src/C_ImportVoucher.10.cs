@@ -2,6 +2,7 @@ using System.Data;
 using System.Windows;
 using System.Data.SqlClient;
 using System.Windows.Controls;
+using C_GetDataExcel = ImportDataTest.C_GetDataExcel;
 
 
 namespace NorsaNo

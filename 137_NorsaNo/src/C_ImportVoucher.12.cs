@@ -12,6 +12,7 @@ using DalnoLio;
 using SmErrorLib;
 using System.Windows.Input;
 using LorlaNor;
+using ToolBarButton = JalroTra.ToolBarButton;
 
 namespace NorsaNo
 {

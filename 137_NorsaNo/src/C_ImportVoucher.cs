@@ -14,6 +14,7 @@ using NorsaNo;
 using DalnoLio;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor;
+using SmetImport;
 
 namespace NorsaNo
 {

@@ -97,7 +97,7 @@ namespace NorsaNo
                 if (!string.IsNullOrEmpty(saveF.FileName))
                 {
                     GridViewExporter exporter = new GridViewExporter();
-                    exporter.Export(gridBrowse, saveF.FileName, false);
+                    exporter.Export(gridBrowse, saveF.FileName, false, StartupBase.SysObj);
                 }
             }
             // The save dialog can change the process's current directory. Resetting it keeps
