@@ -5,6 +5,7 @@ using SmVoucherLib;
 using System.Windows;
 using JalroTra;
 using SmDefine;
+using JalroTra.ControlLib;
 using Infragistics.Windows.DataPresenter;
 
 namespace GALMEVAN
@@ -148,7 +149,7 @@ namespace GALMEVAN
                 // letting the OK button keep focus.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = ButtonStandardType.OkCancel;
+                    grdOk.ButtonType = 0;
                     grdOk.pnlButton.btnOk.Focus();
                 }), System.Windows.Threading.DispatcherPriority.Background, new object[0]);
             }
@@ -221,8 +222,8 @@ namespace GALMEVAN
                 decimal gt_kh_ky = txtgt_kh_ky.nValue;
                 if (so_ky != 0)
                 {
-                    if (BindingSysObj.GetOption("M_PP_KH").ToString().Equals("2")) gt_kh_ky = (gt_cl / so_ky).Round();
-                    else gt_kh_ky = (nguyen_gia / so_ky).Round();
+                    if (BindingSysObj.GetOption("M_PP_KH").ToString().Equals("2")) gt_kh_ky = DalnoLio.DataExtensions.Round(gt_cl / so_ky, 0);
+                    else gt_kh_ky = DalnoLio.DataExtensions.Round(nguyen_gia / so_ky, 0);
                 }
                 txtgt_kh_ky.Value=gt_kh_ky;
         }

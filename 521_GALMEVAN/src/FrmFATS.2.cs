@@ -201,7 +201,7 @@ namespace GALMEVAN
         private void EditThoikh(SmDefine.ActionTask mode)
         {
             // Remove is routed to the clearing path and never opens the dialog.
-            if (mode == SmDefine.ActionTask.Remove)
+            if (mode == SmDefine.ActionTask.Delete)
             {
                 DelThoikh();
                 return;

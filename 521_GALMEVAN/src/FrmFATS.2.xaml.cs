@@ -15,6 +15,7 @@ using LorlaNor;
 using SmDefine;
 using SmVoucherLib;
 using ExMessageBox = JalroTra.ExMessageBox;
+using WinAPISenkey = JalroTra.ControlLib.WinAPISenkey;
 
 namespace GALMEVAN
 
@@ -339,7 +340,7 @@ namespace GALMEVAN
                     //  Thoát form
                     KbtsEditMode.Value = false;
                     // Leave edit mode before closing so later handlers treat the form as idle.
-                    currActionTask = ActionTask.Nothing;
+                    currActionTask = ActionTask.None;
                     Close();
                 }
             }

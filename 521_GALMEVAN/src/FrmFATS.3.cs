@@ -7,7 +7,7 @@ using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
 using SmErrorLib;
-using SmReport.MsAccReports;
+// using SmReport.MsAccReports;
 using SmDefine;
 
 namespace GALMEVAN

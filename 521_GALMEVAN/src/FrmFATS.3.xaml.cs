@@ -220,9 +220,9 @@ namespace GALMEVAN
                 // Either a NumericTextBox or a XamMaskedEditor is expected above the sender. An
                 // empty value selects everything; otherwise the selection covers
                 // Value.ToString().Length characters from the start.
-                if ((sender as DependencyObject).GetParent(typeof(NumericTextBox)).As<NumericTextBox>() != null)
+                if (JalroTra.ControlLib.ControlFunction.GetParentControl(sender as DependencyObject, typeof(NumericTextBox)) as NumericTextBox != null)
                 {// present NumericTextBox
-                    NumericTextBox ctl = (sender as DependencyObject).GetParent(typeof(NumericTextBox)).As<NumericTextBox>();
+                    NumericTextBox ctl = JalroTra.ControlLib.ControlFunction.GetParentControl(sender as DependencyObject, typeof(NumericTextBox)) as NumericTextBox;
                     if (ctl.Value == null || ctl.Value == DBNull.Value || string.IsNullOrEmpty(ctl.Value.ToString().Trim()))
                     {
                         ctl.SelectAll();
@@ -233,7 +233,7 @@ namespace GALMEVAN
                 }
                 else
                 {//present MaskedTextBox
-                    XamMaskedEditor ctl = (sender as DependencyObject).GetParent(typeof(XamMaskedEditor)).As<XamMaskedEditor>();
+                    XamMaskedEditor ctl = JalroTra.ControlLib.ControlFunction.GetParentControl(sender as DependencyObject, typeof(XamMaskedEditor)) as XamMaskedEditor;
                     if (ctl.Value == null || ctl.Value == DBNull.Value || string.IsNullOrEmpty(ctl.Value.ToString().Trim()))
                     {
                         ctl.SelectAll();

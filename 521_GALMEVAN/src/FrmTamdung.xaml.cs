@@ -89,7 +89,7 @@ namespace GALMEVAN
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    grdOk.ButtonType = ButtonStandardType.OkCancel;
+                    grdOk.ButtonType = 0;
                     grdOk.pnlButton.btnOk.Focus();
                 }), System.Windows.Threading.DispatcherPriority.Background, new object[0]);
             }

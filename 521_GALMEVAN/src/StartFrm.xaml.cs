@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Diagnostics;
 using System.Windows.Input;
 using JalroTra;
-using Sysfunc = SmLib.SysFunc;
+using Sysfunc = LorlaNor.SysFunc;
 using StartupBase = JalroTra.StartupBase;
 
 namespace GALMEVAN

@@ -9,7 +9,7 @@ using JalroTra;
 using LorlaNor.SM.FrameBrowse;
 using SmVoucherLib;
 using System.Windows.Input;
-using Sysfunc = SmLib.SysFunc;
+using Sysfunc = LorlaNor.SysFunc;
 using LordeVik;
 using SmReport;
 
@@ -37,7 +37,7 @@ namespace GALMEVAN
         /// Guards against re-entry. Every action returns early unless this is ActionTaskNull, and
         /// every path resets it afterwards, so a second key press cannot open a second card window.
         /// </summary>
-        public static ActionTask currActionTask = ActionTask.ActionTaskNull;
+        public static ActionTask currActionTask = ActionTask.None;
         public static string currSqlTableKey   = string.Empty;
         public static string titleWindow       = string.Empty;
         public static string TableName;
@@ -197,7 +197,7 @@ namespace GALMEVAN
         {
             // View is allowed for any unit and in either menu mode. The unit check applies only to
             // edit, re-code and delete.
-            if (currActionTask != ActionTask.ActionTaskNull || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
 
             currActionTask = ActionTask.View;
@@ -236,7 +236,7 @@ namespace GALMEVAN
         }
         private void Sua()
         {
-            if (currActionTask != ActionTask.ActionTaskNull || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
             // Cards may be changed only in the user's own unit. Both codes are trimmed so padded
             // char values compare equal.
@@ -259,11 +259,11 @@ namespace GALMEVAN
         }
         private void oBrowse_F4(object sender, EventArgs e)
         {
-            if (currActionTask.Equals(ActionTask.ActionTaskNull)) Them();
+            if (currActionTask.Equals(ActionTask.None)) Them();
         }
         private void Them()
         {
-            if (!currActionTask.Equals(ActionTask.ActionTaskNull))
+            if (!currActionTask.Equals(ActionTask.None))
                 return;
 
             currActionTask = ActionTask.Add;
@@ -287,7 +287,7 @@ namespace GALMEVAN
 
         private void Copy()
         {
-            if (currActionTask != ActionTask.ActionTaskNull || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
 
             currActionTask = ActionTask.Copy;
@@ -307,7 +307,7 @@ namespace GALMEVAN
         }
         private void DoiMa()
         {
-            if (currActionTask != ActionTask.ActionTaskNull || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
             // Re-coding has no right of its own; it requires the Edit permission for this menu.
             if (!Sysfunc.CheckPermission(StartupBase.SysObj, ActionTask.Edit, StartupBase.Menu_Id))
@@ -361,7 +361,7 @@ namespace GALMEVAN
         /// </summary>
         private void Xoa()
         {
-            if (currActionTask != ActionTask.ActionTaskNull || oBrowse.ActiveRecord == null)
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null)
                 return;
             if (!(oBrowse.ActiveRecord.DataItem as DataRowView)["ma_dvcs"].ToString().Trim().Equals(StartupBase.SysObj.M_ma_dvcs.Trim()))
             {
@@ -394,7 +394,7 @@ namespace GALMEVAN
                 ExMessageBox.Show(1330, StartupBase.SysObj, "Không có quyền xóa [" + TableName + "]!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 
-            currActionTask = ActionTask.ActionTaskNull;
+            currActionTask = ActionTask.None;
 
             oBrowse.frmBrw.ReloadData();
         }
@@ -474,7 +474,7 @@ namespace GALMEVAN
             else
             {
                 ExMessageBox.Show(1340, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.ActionTaskNull;
+                currActionTask = ActionTask.None;
             }
             if (LastEditRow == null) return null;
             else return LastEditRow.Table;
@@ -534,7 +534,7 @@ namespace GALMEVAN
                 // View never reloads the browse.
                 if (ActionTask.View.Equals(currActionTask))
                 {
-                    currActionTask = ActionTask.ActionTaskNull;
+                    currActionTask = ActionTask.None;
                 }
                 else
                 {
@@ -550,13 +550,13 @@ namespace GALMEVAN
                     {
                         LastEditRow = StartUpTrans.DsTrans.Tables[0].DefaultView[0].Row;
                     }
-                    currActionTask = ActionTask.ActionTaskNull;
+                    currActionTask = ActionTask.None;
                 }
             }
             else
             {
                 ExMessageBox.Show(1345, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                currActionTask = ActionTask.ActionTaskNull;
+                currActionTask = ActionTask.None;
             }
 
         }
