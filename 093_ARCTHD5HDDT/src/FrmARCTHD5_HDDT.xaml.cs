@@ -7,9 +7,9 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.Controls;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 using SmVoucherLib;
-using JalroTra.A;
 
 namespace ARCTHD5_HDDT
 {
@@ -304,7 +304,7 @@ namespace ARCTHD5_HDDT
         private void txtMa_qs_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             DataRowView ph = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-            DataRowView qs = txtMa_qs.RowResult;
+            DataRow qs = txtMa_qs.RowResult;
 
             // Outside edit mode the header must not change, for example when the form only shows
             // the record.

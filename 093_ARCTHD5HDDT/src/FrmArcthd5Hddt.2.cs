@@ -1,5 +1,6 @@
 using ARCTHD5_HDDT;
 using Arttpb;
+using PbInfo = ARCTHD4.PbInfo;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using SmDefine;
@@ -385,9 +386,7 @@ namespace ARCTHD5_HDDT
 				}
 				else
 				{
-					FrmArcthd5Hddt.w w = new FrmArcthd5Hddt.w();
-					w.fr = this;
-					w.stt_rec = StartUpTrans.DsTrans.Tables[0].Rows[FrmArcthd5Hddt.iRow]["stt_rec"].ToString();
+					string stt_rec = StartUpTrans.DsTrans.Tables[0].Rows[FrmArcthd5Hddt.iRow]["stt_rec"].ToString();
 					object obj = StartUpTrans.DsTrans.Tables[0].Rows[FrmArcthd5Hddt.iRow]["ngay_ct_ndvf"];
 					PbInfo pbInfo = new PbInfo(obj, obj, "", "", StartupBase.SysObj.M_ma_dvcs);
 					pbInfo.TitleView = "Phan bo";
@@ -398,10 +397,17 @@ namespace ARCTHD5_HDDT
 						';'
 					});
 					Arttpb.StartUp.Procedure = procedure;
-					new Arttpb.StartUp().Pb_tt(w.stt_rec, pbInfo);
-					// Background priority makes w.fs run only after this handler and
-					// higher-priority dispatcher work have finished.
-					base.Dispatcher.BeginInvoke(new Action(w.fs), DispatcherPriority.Background, new object[0]);
+					new Arttpb.StartUp().Pb_tt(stt_rec, pbInfo);
+					// Background priority makes the refresh run only after this handler and
+					// higher-priority dispatcher work have finished: the invoice's so_ct_tt is
+					// shown again from the saved voucher.
+					base.Dispatcher.BeginInvoke(new Action(() =>
+					{
+						SqlCommand cmd = new SqlCommand("SELECT so_ct_tt FROM " + StartUpTrans.DmctInfo["m_phdbf"] + " WHERE stt_rec = @stt_rec");
+						cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = stt_rec;
+						DataSet ds = Sql.ExcuteReader(cmd);
+						lblSo_ct_tt.Text = (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0) ? ds.Tables[0].Rows[0][0].ToString() : "";
+					}), DispatcherPriority.Background, new object[0]);
 				}
 			}
 		}
@@ -539,12 +545,11 @@ namespace ARCTHD5_HDDT
 		private void pnlSo_ct_tt_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			TextBlock textBlock = e.Source as TextBlock;
-			FrmArcthd5Hddt.y y = new FrmArcthd5Hddt.y();
-			y.text = textBlock.Text.Trim(new char[]
+			string text = textBlock.Text.Trim(new char[]
 			{
 				','
 			});
-			DataRow dataRow = this.TableTT.Rows.Cast<DataRow>().FirstOrDefault(new Func<DataRow, bool>(y.ft));
+			DataRow dataRow = this.TableTT.Rows.Cast<DataRow>().FirstOrDefault(x => x["so_ct"].ToString().Trim() == text);
 			// A label with no matching row opens nothing.
 			bool flag = dataRow == null;
 			if (!flag)

@@ -191,7 +191,7 @@ namespace ARCTHD5_HDDT
             {
                 // The try covers only the lookup and the scheduling. Focus runs later on the
                 // dispatcher, outside this catch.
-                var btn = (Toolbar.FindName("btnNew") as SmVoucherLib.ToolBarButton);
+                var btn = (Toolbar.FindName("btnNew") as JalroTra.ToolBarButton);
 
                 Action actionset = () =>
                 {
@@ -282,7 +282,7 @@ namespace ARCTHD5_HDDT
         /// because TryParse overwrites the out value. DBNull becomes "" and so also gives 0.
         /// ParseDecimal(null, 5) is 5, while ParseDecimal("abc", 5) is 0.
         /// </summary>
-        public static decimal ParseDecimal(object obj, decimal defaultvalue)
+        public static decimal ParseDecimal(object obj, decimal defaultvalue = 0)
         {
             decimal outdecimal = defaultvalue;
             Decimal.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out outdecimal);

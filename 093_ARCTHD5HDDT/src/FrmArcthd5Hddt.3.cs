@@ -29,6 +29,7 @@ namespace ARCTHD5_HDDT
         /// </summary>
         public static readonly DependencyProperty StrFilterQsPnProperty = DependencyProperty.Register("StrFilterQsPn", typeof(string), typeof(FrmArcthd5Hddt), new UIPropertyMetadata(string.Empty, new PropertyChangedCallback(StrFilterQsPnPropertyChanged)));
 
+#if PASTED_GENERATED_CODE // the generated fields and Connect of FrmArcthd5Hddt.xaml, pasted as code; the markup compiler now generates them
         /// <summary>
         /// Refers to the form itself and is assigned at the start of InitializeLayout; it is null
         /// before that call.
@@ -477,5 +478,6 @@ namespace ARCTHD5_HDDT
             txtT_thue = new NumericTextBox();
             txtT_tt = new NumericTextBox();
         }
+#endif
     }
 }

@@ -19,7 +19,6 @@ using System.Data.SqlClient;
 using System.Windows.Media.Effects;
 
 
-using SysXml;
 using SmVoucherLib;
 using SmErrorLib;
 using System.Xml.XPath;

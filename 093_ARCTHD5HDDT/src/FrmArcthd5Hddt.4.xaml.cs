@@ -13,28 +13,14 @@ namespace ARCTHD5_HDDT
     using System.Data.SqlClient;
     using System.Windows.Controls;
     using System.Windows.Threading;
-    using Sm.Web.Service.SmWebLib;
     using System.Collections.Generic;
     using System.Windows.Controls.Primitives;
 
     using JalroTra;
-    using Sm.Reports.Invoicing;
-    using Sm.Reports.Invoicing.Setting;
-    using Sm.Reports.Invoicing.Invoice;
-    using Sm.Reports.Invoicing.ManagerHdDt;
     using Infragistics.Windows.DataPresenter;
     using Infragistics.Windows.DataPresenter.Events;
-    using Sm.Reports.Invoicing.Source.Source_Ft.Ft_G;
-    using Sm.Reports.Invoicing.Source.Source_Ft.Ft_F;
-    using Sm.Reports.Invoicing.Source.Source_Ft.Ft_B;
-    using Sm.Reports.Invoicing.Source.Source_Ft.Ft_A;
-    using Britevex.Windows.Service.InvoicingWS;
 
-    using Sm.Voucher;
-    using Sm.Voucher.Controls;
-    using Britevex.Windows.Service.Einvoice;
-    using Britevex.Windows.Service.Einvoice.Emasda;
-    using JalroTra.Win32;
+    using static JalroTra.Win32;
     #endregion
 
     /// <summary>
@@ -410,7 +396,7 @@ namespace ARCTHD5_HDDT
                                 }
                             }
                             // An update, or sua_kh_thue "1", never opens the form.
-                            if (currActionTask == SmDefine.ActionTask.Update || drvTop["sua_kh_thue"].ToString().Trim() == "1")
+                            if (currActionTask == SmDefine.ActionTask.Edit || drvTop["sua_kh_thue"].ToString().Trim() == "1")
                                 showFrm = false;
                             if (showFrm)
                                 if (!ShowFrmKHInfo())
@@ -719,7 +705,7 @@ namespace ARCTHD5_HDDT
                             if (!QuitChk)
                             {
                                 // CheckData gets 0 for an update and 1 otherwise.
-                                dsCheckData = StartUp.CheckData(currActionTask == SmDefine.ActionTask.Update? 0:1);
+                                dsCheckData = StartUp.CheckData(currActionTask == SmDefine.ActionTask.Edit? 0:1);
                                 dsCheckData.Tables[0].AcceptChanges();
                                 if (dsCheckData.Tables.Count > 0)
                                 {
@@ -761,7 +747,7 @@ namespace ARCTHD5_HDDT
                                             case "PH02":
                                                 // Series date, permission and number status results
                                                 // are ignored on update.
-                                                if (currActionTask == SmDefine.ActionTask.Update)
+                                                if (currActionTask == SmDefine.ActionTask.Edit)
                                                     break;
                                                 if (dsCheckData.Tables.Count <= 1)
                                                     break;
@@ -877,7 +863,7 @@ namespace ARCTHD5_HDDT
                                     if (txtMa_qs.RowResult == null)
                                         txtMa_qs.SearchInit();
                                     UpdateNewSoCt(SysO, txtMa_qs.Text);
-                                    if (currActionTask == SmDefine.ActionTask.Update && txtMa_qs.RowResult != null)
+                                    if (currActionTask == SmDefine.ActionTask.Edit && txtMa_qs.RowResult != null)
                                         UpdateNewNgayCt(SysO, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                                 }
                             }

@@ -42,7 +42,7 @@ namespace ARCTHD5_HDDT
 
         private void V_Xem()
         {
-            currActionTask = ActionTask.Browse;
+            currActionTask = ActionTask.View;
             string f_tables = "";
             string f_fields = "";
             if (StartUpTrans.M_LAN.Equals("V"))
@@ -100,7 +100,7 @@ namespace ARCTHD5_HDDT
         {
             try
             {
-                currActionTask = ActionTask.Browse;
+                currActionTask = ActionTask.View;
                 FrmTim3 f = new FrmTim3(StartupBase.SysObj, StartUpTrans.filterId, StartUpTrans.filterView);
                 f.ShowDialog();
                 LoadButtonPhatHanh();
@@ -180,11 +180,10 @@ namespace ARCTHD5_HDDT
 
         private void GrdCt_RecordDelete(object sender, Infragistics.Windows.DataPresenter.Events.RecordsDeletedEventArgs e)
         {
-            v deleteRecord = new v();
-            deleteRecord.btnMoi = (this.Toolbar.FindName("btnSave") as ToolBarButton);
+            ToolBarButton btnMoi = (this.Toolbar.FindName("btnSave") as ToolBarButton);
             // This is queued at Background priority, so it runs after the delete event has
-            // returned.
-            deleteRecord.btnMoi.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(deleteRecord.fq));
+            // returned: focus goes to the Save button.
+            btnMoi.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => btnMoi.Focus()));
         }
     }
 }

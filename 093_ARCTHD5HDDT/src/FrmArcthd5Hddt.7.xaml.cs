@@ -6,9 +6,12 @@ namespace ARCTHD5_HDDT
     {
         private void ma_qs_ArapOption_Valid(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
+            // The voucher header and the chosen series row, as txtMa_qs_PreviewLostFocus reads them.
+            System.Data.DataRowView ph = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
+            System.Data.DataRow qs = txtMa_qs.RowResult;
             // Focus moving to a toolbar button is ignored, so clicking a toolbar command does not
             // renumber or restamp the voucher.
-            if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(SmVoucherLib.ToolBarButton)))
+            if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(JalroTra.ToolBarButton)))
             {
                 if (ph["ma_qs"].ToString() != "")
                 {
@@ -40,7 +43,7 @@ namespace ARCTHD5_HDDT
 
                     // E-invoice series stamp form, serial and padded number onto the voucher;
                     // other series clear all three.
-                    if (GetSd_hddt_yn(qs["is_hddt"]) == 1)
+                    if ((int)GetSd_hddt_yn(qs["is_hddt"]) == 1)
                     {
                         ph["mau_hddt"] = qs["mau_hd"].ToString();
                         ph["so_seri_hddt"] = qs["so_seri"].ToString();

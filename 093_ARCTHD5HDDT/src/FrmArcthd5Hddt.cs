@@ -10,7 +10,6 @@ using JalroTra;
 using Infragistics.Windows.Controls;
 using System.Data;
 using LorlaNor;
-using SmWeb.Controllers;
 using System.Data.SqlClient;
 
 namespace ARCTHD5_HDDT

@@ -13,13 +13,13 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 using JalroTra;
 using SmVoucherLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
+using static DalnoLio.DataExtensions;
 using LorlaNor;
 using SmErrorLib;
 using SmWeb;
 using SmWeb.Tracuu;
-using Sm.Reports;
-using Britevex.Windows.Constants;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 namespace ARCTHD5_HDDT
 {
     // Phần cấu hình chính của form chứng từ

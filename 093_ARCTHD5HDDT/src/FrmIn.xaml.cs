@@ -22,6 +22,7 @@ using SmVoucherLib;
 using System.Windows.Interop;
 using Infragistics.Windows.DataPresenter.ControlGeneration;
 using LorlaNor;
+using FrmLogin = ARCTHD4.FrmLogin;
 namespace ARCTHD5_HDDT
 {
     /// <summary>

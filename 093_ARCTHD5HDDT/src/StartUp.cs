@@ -122,7 +122,7 @@ namespace ARCTHD5_HDDT
             // " AND 1=1" keeps filter a valid AND clause when nothing else is added.
             string filter = " AND 1=1";
             // Users without Browse permission only see vouchers whose user_id0 is their own.
-            if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.Browse, StartupBase.Menu_Id))
+            if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.View, StartupBase.Menu_Id))
                 filter = " AND user_id0 = " + StartupBase.SysObj.UserInfo.Rows[0]["user_id"] + "";
 
             M_CHK_DATE_YN = StartupBase.SysObj.GetOption("M_CHK_DATE_YN").ToString().Trim();
