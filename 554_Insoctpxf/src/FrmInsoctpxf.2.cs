@@ -9,15 +9,13 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Themes;
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
-using JalroTra.StyleSelectors;
+using static JalroTra.Sys;
 using SmDefine;
 using SmErrorLib;
 using SmVoucherLib;
 using LorlaNor;
 using System.Windows.Threading;
 using System.Data.SqlClient;
-using JalroTra.ValueConverters;
 
 namespace Insoctpxf
 {

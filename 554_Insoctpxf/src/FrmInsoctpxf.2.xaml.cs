@@ -248,7 +248,7 @@ namespace Insoctpxf
                     else if (rowmaster["so_ct_hddt0"].ToString().Trim() == string.Empty &&
                         rowmaster["so_seri_hddt0"].ToString().Trim() == string.Empty &&
                         rowmaster["mau_hddt0"].ToString().Trim() == string.Empty)
-                        if (flagOk && !CheckSo_ct(rowmaster["transform"].ToString(), rowmaster["so_ct1"].ToDec(), rowmaster["so_ct2"].ToDec(), txtSo_ct.Text.Trim()))
+                        if (flagOk && !CheckSo_ct(rowmaster["transform"].ToString(), JalroTra.Sys.Data.ToDec(rowmaster["so_ct1"]), JalroTra.Sys.Data.ToDec(rowmaster["so_ct2"]), txtSo_ct.Text.Trim()))
                         {
                             // The series range check runs only when the three original-invoice
                             // fields (the "0" columns) are all blank. A number outside the range
@@ -780,7 +780,7 @@ namespace Insoctpxf
                         if (txtMa_qs.RowResult == null) txtMa_qs.SearchInit();
                         UpdateNewSoCt(StartupBase.SysObj, txtMa_qs.Text);
 
-                        if (currActionTask == SmDefine.ActionTask.Them && txtMa_qs.RowResult != null)
+                        if (currActionTask == SmDefine.ActionTask.Add && txtMa_qs.RowResult != null)
                             UpdateNewNgayCt(StartupBase.SysObj, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                     }
                 }
@@ -846,7 +846,7 @@ namespace Insoctpxf
 
                         // Leaves edit mode, and later saves of this voucher are treated as edits.
                         IsInEditMode.Value = false;
-                        currActionTask = SmDefine.ActionTask.Sua;
+                        currActionTask = SmDefine.ActionTask.Edit;
                     }
                     InsertCustInvFromVchr();
                 }

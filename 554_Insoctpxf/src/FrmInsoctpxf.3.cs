@@ -16,6 +16,7 @@ using System.Windows.Threading;
 using SmErrorLib;
 using ArapLib;
 using JalroTra.ControlLib;
+using FrmLogin = CALMEVIA.FrmLogin;
 
 namespace Insoctpxf
 {
@@ -51,7 +52,7 @@ namespace Insoctpxf
                             // copies the selected rows.
                             DataRecord[] r = GrdCt.GetSelectedRecords().Cast<DataRecord>().ToArray();
                             if (r.Length == 0)
-                                InsertRecord((Action)NewRowCt, GrdCt, "ma_vt");
+                                InsertRecord((Action)(() => NewRowCt()), GrdCt, "ma_vt");
                             else
                                 CopyMultiRecord(r, GrdCt, "ma_vt");
                             break;
@@ -365,7 +366,7 @@ namespace Insoctpxf
             // Acts only once focus has fully left the editor and only in Add, Edit or ReEdit.
             // ngay_lct follows ngay_ct when M_ngay_lct is "0" or ngay_lct is empty.
             if (!txtNgay_ct.IsFocusWithin)
-                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.ReEdit)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Edit)
                     if ((StartUpTrans.M_ngay_lct.Equals("0") || txtngay_lct.dValue == DateTime.MinValue) && txtNgay_ct.dValue != DateTime.MinValue)
                         txtngay_lct.Value = txtNgay_ct.dValue.Date;
         }
@@ -373,7 +374,7 @@ namespace Insoctpxf
         private void txtngay_lct_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtngay_lct.IsFocusWithin)
-                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.ReEdit)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Edit)
                     if (txtNgay_ct.dValue.Date != txtngay_lct.dValue.Date) ExMessageBox.Show(1155, "Ngày lập chứng từ khác với ngày hạch toán!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 

@@ -5,7 +5,7 @@ using Infragistics.Windows.DataPresenter;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LordeVik;
 using System.Data;
 using System.Data.SqlClient;
@@ -16,8 +16,6 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Linq;
 using ArapLib;
-using FA11Einvoice.GreenTax;
-using FA11Einvoice.Template;
 
 namespace Insoctpxf
 {
@@ -122,7 +120,7 @@ namespace Insoctpxf
             {
                 // Cancelling an edit removes the current detail rows and restores master and
                 // detail from the DsVitual snapshot.
-                case SmDefine.ActionTask.MasterDetailEdit:
+                case SmDefine.ActionTask.Edit:
                     string stt_rec = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                     if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0)
                     {
@@ -141,7 +139,7 @@ namespace Insoctpxf
                     break;
                 case SmDefine.ActionTask.Add:
                 case SmDefine.ActionTask.Copy:
-                    StartUp.currActionTask = SmDefine.ActionTask.Descktop;
+                    StartUp.currActionTask = SmDefine.ActionTask.View;
                     // An unsaved Add or Copy is deleted with luu_tbl_xoa 0.
                     Xoa_vc(0);
                     if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 0)
@@ -153,7 +151,7 @@ namespace Insoctpxf
                     }
                     break;
             }
-            currActionTask = SmDefine.ActionTask.Descktop;
+            currActionTask = SmDefine.ActionTask.View;
             LoadButtonPhatHanh();
             LoadDataDu13();
         }
@@ -170,7 +168,7 @@ namespace Insoctpxf
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
             // Only Descktop and Search are switched to Delete. Add and Copy keep their task, and
             // that task decides the counter rollback below.
-            if (currActionTask == SmDefine.ActionTask.Descktop || currActionTask == SmDefine.ActionTask.Search)
+            if (currActionTask == SmDefine.ActionTask.View || currActionTask == SmDefine.ActionTask.Search)
                 currActionTask = SmDefine.ActionTask.Delete;
             try
             {
@@ -258,7 +256,7 @@ namespace Insoctpxf
                 SmErrorLib.ErrorLog.CatchMessage(exp);
             }
             // This runs even if the delete threw, so the screen always returns to Descktop.
-            currActionTask = SmDefine.ActionTask.Descktop;
+            currActionTask = SmDefine.ActionTask.View;
         }
 
         private void IsVisibilityFieldsXamDataGrid(string ma_nt)

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;

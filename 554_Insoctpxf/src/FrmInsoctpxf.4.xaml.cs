@@ -596,7 +596,7 @@ public partial class FrmInsoctpxf : FormTrans
             sql11.Parameters.Add("@stt_rec", System.Data.SqlDbType.NVarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
             JalroTra.Sql.ExcuteNonQuery(sql11);
             Post();
-            WritePhLog(SmDefine.ActionTask._Nothing, "V_HuyHDDT");
+            WritePhLog(SmDefine.ActionTask.None, "V_HuyHDDT");
             StartUp.refresh(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());
             LoadButtonPhatHanh();
         }

@@ -9,7 +9,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Helpers;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Smdmdoc;
 using LorlaNor;
 using LorlaNor.SM.SMFormMstInfo;
@@ -521,12 +521,12 @@ namespace Insoctpxf
             bool isTaxChanged = false;
             DataRowView row = rec.DataItem as DataRowView;
 
-            decimal sl = rec.Cells["so_luong"].Value.ToDec();
-            decimal gia = row["gia_nt"].ToDec();
+            decimal sl = JalroTra.Sys.Data.ToDec(rec.Cells["so_luong"].Value);
+            decimal gia = JalroTra.Sys.Data.ToDec(row["gia_nt"]);
             decimal tienNt = sl * gia;
-            decimal tien = row["tien"].ToDec();
+            decimal tien = JalroTra.Sys.Data.ToDec(row["tien"]);
             decimal tyGia = txtTy_gia.nValue;
-            decimal newTienNt = e.GetValue("tien_nt").ToDec();
+            decimal newTienNt = JalroTra.Sys.Data.ToDec(e.GetValue("tien_nt"));
             // A non-zero pasted tien_nt marks the header amount as manually edited, and the line
             // amount is then not rebuilt from quantity times price.
             if (newTienNt != 0) StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sua_tien"] = 1;

@@ -9,8 +9,6 @@ using LorlaNor;
 using SmErrorLib;
 using System.Data.SqlClient;
 using SmDefine;
-using IField = SmDefine.Field;
-using JalroTra.Info;
 using Infragistics.Windows.DataPresenter;
 namespace Insoctpxf
 {
@@ -29,7 +27,7 @@ namespace Insoctpxf
     {
       try
       {
-        currActionTask = ActionTask.New;
+        currActionTask = ActionTask.Add;
         string stt_rec = DataProvider.NewTrans(JalroTra.StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
         if (!string.IsNullOrEmpty(stt_rec))
         {
