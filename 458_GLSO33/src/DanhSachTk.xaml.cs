@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace GLSO33
 {
-    public partial class DanhSachTk : JalroTra.XWindow
+    public partial class DanhSachTk : JalroTra.Form
     {
         
         #region Init
@@ -20,7 +20,7 @@ namespace GLSO33
 
         private void DanhSachTk_Load(object sender, RoutedEventArgs e)
         {
-            JalroTra.StartupBase.FormLoad(this);
+            LoadAccounts();
         }
 
         private void DanhSachTk_OnOk(object sender, RoutedEventArgs e)
