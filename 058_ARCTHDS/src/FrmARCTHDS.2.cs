@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Xml.Linq;
-using Sm.Reports.Rpt;
 using System.Windows.Controls.Primitives;
 using Infragistics.Win;
 

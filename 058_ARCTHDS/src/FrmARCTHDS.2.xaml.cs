@@ -51,7 +51,7 @@ namespace ARCTHDS
         // Xem và tìm theo điều kiện
         private void V_Xem()
         {
-            FormTrans.currActionTask = SmDefine.ActionTask.Browse;            
+            FormTrans.currActionTask = SmDefine.ActionTask.View;            
             string sEditFields = "";
             string sViewFields = "";
 
@@ -117,7 +117,7 @@ namespace ARCTHDS
         {
             try
             {
-                FormTrans.currActionTask = SmDefine.ActionTask.Browse;                
+                FormTrans.currActionTask = SmDefine.ActionTask.View;                
                 FrmTim3 frmTim = new FrmTim3(StartupBase.SysObj, StartUpTrans.filterId, StartUpTrans.filterView);               
                 frmTim.txtMa_qs.Filter = "ma_cts like '%HDS%' and status =1 AND (" + StrFilterQS + ")";
                 frmTim.ShowDialog();

@@ -588,7 +588,7 @@ namespace ARCTHDS
                                 }
                                 // Leaving edit mode only after a normal save that got this far.
                                 IsInEditMode.Value = false;
-                                currActionTask = ActionTask.FinishSave;
+                                currActionTask = ActionTask.View;
                             }
                         }
                     }

@@ -425,7 +425,7 @@ namespace ARCTHDS
                                 // When the lookup has a selected row, its thue_suat becomes the
                                 // line's rate. Otherwise the rate already stored in the row is
                                 // used.
-                                AutoCompleteTextBox oAuto = ControlLib.ControlFunction.GetAutoCompleteControl(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Editor as ControlHostEditor);
+                                AutoCompleteTextBox oAuto = JalroTra.ControlLib.ControlFunction.GetAutoCompleteControl(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Editor as ControlHostEditor);
                                 if (oAuto.RowResult != null)
                                 {
                                     ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_suati"].Value = oAuto.RowResult["thue_suat"];

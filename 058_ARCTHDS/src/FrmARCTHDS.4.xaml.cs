@@ -200,7 +200,7 @@ namespace ARCTHDS
         /// Sums one column over rows that are not deleted. A row counts when its ma_km is blank, or
         /// when its matkhachhang equals the header's ma_kh.
         /// </summary>
-        private decimal SumFunction(System.Data.DataTable datatable, string columnname, int km)
+        private decimal SumFunction(System.Data.DataTable datatable, string columnname, int km = 0)
         {
             decimal sum = 0;
             DataRowView rPh = StartUpTrans.DsTrans.Tables[0].DefaultView[0];

@@ -12,7 +12,6 @@ using JalroTra;
 using LorlaNor;
 using SmVoucherLib;
 using System.Windows.Controls;
-using JalroTra.WpfFilters;
 using System.Data;
 using LorlaNor.SM.SMFormMstInfo;
 

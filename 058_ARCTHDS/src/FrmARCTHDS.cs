@@ -10,7 +10,6 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using Sm.Report;
 using SmDefine;
 using LorlaNor;
 using SmErrorLib;
@@ -19,11 +18,9 @@ using ArapLib;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Data.SqlClient;
-using Sm.Data;
 using SmVoucherLib;
 using CALMEVIA;
 using Sm;
-using ARCTH;
 
 namespace ARCTHDS
 {
@@ -298,7 +295,7 @@ namespace ARCTHDS
             IsCheckedSua_tien.Value = (bool) Chksua_tien.IsChecked;
         }
 
-        public decimal ParseDecimal(object obj, decimal defaultvalue)
+        public decimal ParseDecimal(object obj, decimal defaultvalue = 0)
         {
             decimal f = defaultvalue;
             Decimal.TryParse(obj == null ? defaultvalue.ToString() : obj.ToString(), out f);

@@ -5,13 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Data;
 using System.Data.SqlClient;
-using Britevex.Windows.TextBoxEx;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using Britevex.Windows.BindingVoucherXamDataGrid;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
-using Britevex.Windows.TextBoxEx.Range;
 using SmReport;
 using SmDefine;
 using Microsoft.Win32;
@@ -19,15 +16,10 @@ using LorlaNor;
 using ArapLib;
 using SmErrorLib;
 using SmVoucherLib;
-using SmLib.CLIB;
-using JalroTra.Database;
-using Encrypt;
-using Encrypt.OCX;
 using CALMEVIA;
 using System.Data.SqlTypes;
 using System.Net.NetworkInformation;
 using System.Windows.Markup;
-using Finance;
 using Infragistics.Windows.Controls;
 
 namespace ARCTHDS
@@ -189,7 +181,7 @@ namespace ARCTHDS
             // This runs before the load check, so the invoice rate is set even while a voucher is
             // being loaded.
             setTy_gia_hd(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim());
-            if (currActionTask == ActionTask.Loading || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Load || currActionTask == ActionTask.Load) return;
             if (txtTy_gia.Value == DBNull.Value)
             {
                 txtTy_gia.Value = 0;
