@@ -17,6 +17,7 @@ using LorlaNor;
 using LorlaNor.SM.SMFormMstInfo;
 using SmVoucherLib;
 using Sql = JalroTra.Sql;
+using PbInfo = ARCTHD4.PbInfo;
 
 namespace ARCTHD5
 {
