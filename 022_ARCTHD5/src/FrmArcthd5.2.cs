@@ -9,20 +9,12 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using JalroTra;
 using JalroTra.ControlLib;
-using SmDefine.Data;
 using SmErrorLib;
-using TordaZo.Others;
-using TordaZo.Print;
 using LorlaNor;
 using SmReport;
 using SmVoucherLib;
 using SysLib;
-using ARCTHD5.ImportFXML;
 using System.Windows.Forms;
-using ArapLib.Data;
-using WSNhanKhauTuThongTuAdmin;
-using WSNhanKhauTuThongTuService;
-using WSNhanKhauTuThongTuModel;
 
 namespace ARCTHD5
 {

@@ -472,7 +472,7 @@ namespace ARCTHD5
 												// The series checks are skipped when repairing.
 												// Tables 1–3, and table 4 for code 3, hold the
 												// series result, the series code and a further flag.
-												if (currActionTask != SmDefine.ActionTask.Repair && dsCheckData.Tables.Count > 1)
+												if (currActionTask != SmDefine.ActionTask.Edit && dsCheckData.Tables.Count > 1)
 												{
 													int khongHopLe = Convert.ToInt32(dsCheckData.Tables[1].Rows[0][0]);
 													string khlh = dsCheckData.Tables[2].Rows[0][0].ToString().Trim();
@@ -568,7 +568,7 @@ namespace ARCTHD5
 								// passed. When repairing, also update the date for the current
 								// number.
 								this.UpdateNewSoCt(JalroTra.StartupBase.SysObj, txtMa_qs.Text);
-								if (currActionTask == SmDefine.ActionTask.Repair && txtMa_qs.RowResult != null)
+								if (currActionTask == SmDefine.ActionTask.Edit && txtMa_qs.RowResult != null)
 									this.UpdateNewNgayCt(JalroTra.StartupBase.SysObj, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
 							}
 						}
@@ -624,7 +624,7 @@ namespace ARCTHD5
 									StartUpTrans.DsTrans.Tables[0].AcceptChanges();
 									StartUpTrans.DsTrans.Tables[0].Rows.Remove(dataRow);
 									StartUpTrans.DsTrans.Tables[0].AcceptChanges();
-									this.iRow = iRowTmp;
+									iRow = iRowTmp;
 								}
 								IsInEditMode.Value = false;
 								currActionTask = SmDefine.ActionTask.View;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Documents.Report.Report;
 using Infragistics.Documents.Report.Layout;
 using Infragistics.Documents.Report.Text;
@@ -20,7 +20,7 @@ using Hashtable = System.Collections.Hashtable;
 using System.Data.OleDb;
 using DataTable = System.Data.DataTable;
 using SmVoucherLib;
-using JalroTra.FilterDialog;
+using Imex = SeldaVia.Imex;
 namespace ARCTHD5
 {
     public partial class FrmArcthd5 : FormTrans

@@ -45,7 +45,7 @@ namespace ARCTHD5
 
         private void V_Xem()
         {
-            currActionTask = SmDefine.ActionTask.Xem;
+            currActionTask = SmDefine.ActionTask.View;
 
             string cFieldBrowse = "";
             string cFieldWhere = "";
@@ -98,7 +98,7 @@ namespace ARCTHD5
         {
             try
             {
-                currActionTask = SmDefine.ActionTask.Xem;
+                currActionTask = SmDefine.ActionTask.View;
                 FrmTim3 frm_Tim = new FrmTim3(StartupBase.SysObj, StartUpTrans.filterId, StartUpTrans.filterView);
                 frm_Tim.ShowDialog();
 

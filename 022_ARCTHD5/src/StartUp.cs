@@ -67,8 +67,8 @@ namespace ARCTHD5
                     STOption.ShowDialog();
                     // Cancelling returns before any data is loaded or the main screen opens.
                     if (!STOption.IsOK) return;
-                    M_NGAY_BAT_DAU = STOption.M_NGAY_CT1;
-                    M_NGAY_KET_THUC = STOption.M_NGAY_CT2;
+                    M_NGAY_BAT_DAU = (DateTime)STOption.M_NGAY_CT1;
+                    M_NGAY_KET_THUC = (DateTime)STOption.M_NGAY_CT2;
                     // Dates go in as yyyyMMdd, so the comparison does not depend on the server's
                     // date format.
                     WhereString += string.Format(" AND ngay_ct BETWEEN '{0:yyyyMMdd}' AND '{1:yyyyMMdd}'", M_NGAY_BAT_DAU, M_NGAY_KET_THUC);
