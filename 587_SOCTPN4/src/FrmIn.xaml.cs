@@ -20,9 +20,7 @@ using SmVoucherLib;
 using SmErrorLib;
 
 using Arttpb;
-using Arttpb.net;
 using ArapLib;
-using ArapLib.Reports;
 
 
 
@@ -422,7 +420,7 @@ namespace SOCTPN4
 
                     // soLienLuuTru is true only for the first so_lien_xac_minh passes, and only
                     // when the pass is not marked as a copy.
-                    GridSearch.V_In(soLienLuuTru : sl_in >= so_ct && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()) );
+                    GridSearch.V_In();
                     so_ct++;
                 }
 

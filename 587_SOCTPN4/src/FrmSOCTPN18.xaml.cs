@@ -10,8 +10,7 @@ using SmVoucherLib;
 using LordeVik;
 using System.Threading;
 using JalroTra;
-using JalroTra.Sys;
-using JalroTra.Data;
+using static JalroTra.Sys;
 using SmErrorLib;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
@@ -808,8 +807,8 @@ namespace SOCTPN4
                                 // the fifth.
                                 dsCheckData = StartUp.CheckData(
                                     currActionTask == SmDefine.ActionTask.Edit
-                                        ? (int?) SmVoucherLib.Define.Check_Kind.Update
-                                        : (int?) SmVoucherLib.Define.Check_Kind.Add);
+                                        ? (int?) 0
+                                        : (int?) 1);
 
                                 dsCheckData.Tables[0].AcceptChanges();
 
@@ -1132,7 +1131,7 @@ namespace SOCTPN4
 								}
 								// Reached only after a successful interactive save, which leaves
 								// edit mode.
-								currActionTask = SmDefine.ActionTask.Command;
+								currActionTask = SmDefine.ActionTask.View;
 								IsInEditMode.Value = false;
 							}
 						}

@@ -462,7 +462,7 @@ namespace SOCTPN4
             // Skipped while focus is still inside the date control, for example its dropdown.
             if (!txtNgay_ct_pnf.IsFocusWithin)
             {
-                if (currActionTask == SmDefine.ActionTask.Append
+                if (currActionTask == SmDefine.ActionTask.Add
                     || currActionTask == SmDefine.ActionTask.Edit
                     || currActionTask == SmDefine.ActionTask.Copy)
                 {
@@ -496,7 +496,7 @@ namespace SOCTPN4
             if (!IsEditMode) return;
             if (!txtngay_lct.IsFocusWithin) //Nếu đang ở lostfocus của combobox thì không check
             {
-                if (currActionTask == SmDefine.ActionTask.Edit || currActionTask == SmDefine.ActionTask.Append || currActionTask == SmDefine.ActionTask.Copy)
+                if (currActionTask == SmDefine.ActionTask.Edit || currActionTask == SmDefine.ActionTask.Add || currActionTask == SmDefine.ActionTask.Copy)
                 {
                     DateTime ngayCT = txtNgay_ct_pnf.dValue;
                     // A date mismatch only warns; it does not block saving.

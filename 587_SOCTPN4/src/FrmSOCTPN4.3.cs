@@ -9,22 +9,19 @@ using System.Data.SqlClient;
 using Sm;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Helpers;
-using Britevex.Windows.Lookup;
 using System.Windows.Markup;
 using SmVoucherLib;
-using Sm.Reports;
 using TordaZo;
 using LordeVik;
 using System.Windows.Threading;
 using LorlaNor;
 using SmWeb.Tracuu;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 using SmWeb;
-using SmVoucherLib.Web;
-using SmWeb.CTT32;
 
 namespace SOCTPN4
 {
-    public partial class FrmSOCTPN4 : FormTrans, IComponentConnector 
+    public partial class FrmSOCTPN4 : FormTrans 
     {
         public static void CalTax(DataTable tableph, DataTable tablect)
         {
@@ -356,7 +353,7 @@ namespace SOCTPN4
             {
                 return;
             }
-            CellsCollection cells = rec.Cells;
+            CellCollection cells = rec.Cells;
             DataRowView row = (rec.DataItem as DataRowView);
             string la_loai_vt = loai_vt;
             switch (la_loai_vt)

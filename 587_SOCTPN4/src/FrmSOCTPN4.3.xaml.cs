@@ -21,7 +21,6 @@ using SmDefine;
 using SmErrorLib;
 using JalroTra;
 using System.Windows.Threading;
-using SmVoucherLib.TraceProperty;
 
 namespace SOCTPN4
 {
@@ -34,7 +33,7 @@ namespace SOCTPN4
                 if (FrmCopy.isCopy == true)
                 {
                     // An empty key means no new transaction was obtained, so nothing is copied.
-                    string stt_rec = DataProvider.NewTrans(Sys.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
+                    string stt_rec = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
                     if (!String.IsNullOrEmpty(stt_rec))
                     {
                         // This snapshot is taken before the new rows are added. V_Huy acts only
@@ -66,12 +65,12 @@ namespace SOCTPN4
                         r["isrecieve_mail"] = 0;
                         r["stt_rec"] = stt_rec;
                         r["ngay_ct_pnf"] = FrmCopy.ngay_ct;
-                        r["ma_qs_pnf"] = GetDMQS(Sys.SysObj, StartUpTrans.Ma_ct, Convert.ToDateTime(r["ngay_ct_pnf"]), StartUpTrans.M_User_Id, r["ma_qs_pnf"].ToString().Trim());
+                        r["ma_qs_pnf"] = GetDMQS(StartupBase.SysObj, StartUpTrans.Ma_ct, Convert.ToDateTime(r["ngay_ct_pnf"]), StartUpTrans.M_User_Id, r["ma_qs_pnf"].ToString().Trim());
                         // A voucher number is generated only when a series was found. Otherwise it
                         // is left empty.
                         if (r["ma_qs_pnf"].ToString().Trim() != "")
                         {
-                            r["so_ct_pnf"] = GetNewSoct(Sys.SysObj, r["ma_qs_pnf"].ToString());
+                            r["so_ct_pnf"] = GetNewSoct(StartupBase.SysObj, r["ma_qs_pnf"].ToString());
                         }
                         else
                         {
@@ -89,10 +88,10 @@ namespace SOCTPN4
                         // If tbStatus has no row for this ma_post, [0] throws. The catch below
                         // then logs it, and the copy stops part-way.
                         r["ten_post"] = StartUpTrans.tbStatus.Select("ma_post =" + StartUpTrans.DmctInfo["ma_post"].ToString())[0]["ten_post"];
-                        r["ma_qs"] = GetDMQS(Sys.SysObj, "PNF", Convert.ToDateTime(r["ngay_ct"]), Sys.User.M_User_Id, r["ma_qs"].ToString().Trim());
+                        r["ma_qs"] = GetDMQS(StartupBase.SysObj, "PNF", Convert.ToDateTime(r["ngay_ct"]), Sys.User.M_User_Id, r["ma_qs"].ToString().Trim());
                         if (r["ma_qs"].ToString().Trim() != "")
                         {
-                            r["so_ct"] = GetNewSoct(Sys.SysObj, r["ma_qs"].ToString());
+                            r["so_ct"] = GetNewSoct(StartupBase.SysObj, r["ma_qs"].ToString());
                         }
                         else
                         {
@@ -223,7 +222,7 @@ namespace SOCTPN4
             {
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count == 0)
                 {
-                    ExMessageBox.Show(1360, Sys.SysObj, "Không có dữ liệu!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Information);
+                    ExMessageBox.Show(1360, StartupBase.SysObj, "Không có dữ liệu!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
@@ -234,9 +233,9 @@ namespace SOCTPN4
                     {
                         // Editing is refused when the posting date is not after the lock date. A
                         // null date skips this check.
-                        if (!LorlaNor.SysFunc.CheckValidNgayKs(Sys.SysObj, ngay_ct))
+                        if (!LorlaNor.SysFunc.CheckValidNgayKs(StartupBase.SysObj, ngay_ct))
                         {
-                            ExMessageBox.Show(1365, Sys.SysObj, "Ngày hạch toán phải sau ngày khóa sổ!", "", MessageBoxButton.OK, MessageBoxImage.Information); return;
+                            ExMessageBox.Show(1365, StartupBase.SysObj, "Ngày hạch toán phải sau ngày khóa sổ!", "", MessageBoxButton.OK, MessageBoxImage.Information); return;
                         }
                     }
 
@@ -448,7 +447,7 @@ namespace SOCTPN4
             try
             {
                 currActionTask = ActionTask.View;
-                FrmTim frmTim = new FrmTim(Sys.SysObj, StartUpTrans.filterId, StartUp.tableList);
+                FrmTim frmTim = new FrmTim(StartupBase.SysObj, StartUpTrans.filterId, StartUp.tableList);
                 frmTim.ShowDialog();
                 LoadButtonPhatHanh();
                 this.Dispatcher.BeginInvoke(new Action(() => { UpdateTonKho(); }), System.Windows.Threading.DispatcherPriority.Background);
@@ -482,7 +481,7 @@ namespace SOCTPN4
                 StartUpTrans.DsTrans.Tables[0].AcceptChanges();
                 DataTable dt = StartUpTrans.DsTrans.Tables[0].Copy();
                 dt.Rows.RemoveAt(0);
-                FormView formView = new FormView(Sys.SysObj, dt.DefaultView, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUp.stringBrowse1, StartUp.stringBrowse2, "stt_rec");
+                FormView formView = new FormView(StartupBase.SysObj, dt.DefaultView, StartUpTrans.DsTrans.Tables[1].DefaultView, StartUp.stringBrowse1, StartUp.stringBrowse2, "stt_rec");
 
 
 
@@ -490,7 +489,7 @@ namespace SOCTPN4
                 // These are the columns totalled in the browse.
                 formView.ListFieldSum = "t_tt_nt;t_tt";
                 formView.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? StartUpTrans.CommandInfo["bar"].ToString() : StartUpTrans.CommandInfo["bar2"].ToString());
-                SmVoucherLib.FreeCodeFieldLib.InitFreeCodeField(Sys.SysObj, formView.frmBrw.oBrowseCt, StartUpTrans.Ma_ct, 1);
+                SmVoucherLib.FreeCodeFieldLib.InitFreeCodeField(StartupBase.SysObj, formView.frmBrw.oBrowseCt, StartUpTrans.Ma_ct, 1);
                 formView.frmBrw.LanguageID = "SOCTPN4_7";
                 formView.ShowDialog();
 

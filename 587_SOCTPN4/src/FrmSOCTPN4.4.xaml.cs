@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using JalroTra;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
-using Sm.Reports;
 using FormTrans = SmVoucherLib.FormTrans;
 
 namespace SOCTPN4

@@ -15,7 +15,7 @@ using SmVoucherLib;
 
 namespace SOCTPN4
 {
-	public partial class FrmSOCTPN4 : FormTrans, System.Windows.Markup.IComponentConnector
+	public partial class FrmSOCTPN4 : FormTrans
 	{
 
 		/// <summary>

@@ -5,23 +5,18 @@ using System.Windows.Media.Animation;
 using SmVoucherLib;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Sys;
-using JalroTra.Helper;
+using static JalroTra.Sys;
 using System.Data.SqlClient;
 using System.Data;
 using System.Windows.Threading;
 using Infragistics;
 using Infragistics.Windows.Controls;
 using Infragistics.Controls.Menus;
-using JalroTra.Report;
-using JalroTra.CertificateHelper;
 using Infragistics.Windows.Helpers;
 using Infragistics.Windows.DataPresenter;
 using System.Transactions;
-using JalroTra.Macro;
 using Infragistics.Collections;
 using Infragistics.Windows.DataPresenter.Events;
-using JalroTra.Events;
 namespace SOCTPN4
 {
     public partial class FrmSOCTPN4 : FormTrans

@@ -10,11 +10,10 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Controls;
 using JalroTra.ControlLib;
 using SmErrorLib;
 using SmVoucherLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace SOCTPN4
 {

@@ -8,7 +8,6 @@ using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using SmDefine;
 using SmErrorLib;
-using SmLanguages;
 using SmVoucherLib;
 using static SmVoucherLib.StartUpTrans;
 
@@ -57,8 +56,10 @@ namespace SOCTPN4
         /// StrFilterQsPnPropertyChanged. The default is empty, so the callback does not run until
         /// the first non-empty value is set.
         /// </summary>
+#if PASTED_GENERATED_CODE // declared again in FrmSOCTPN4.10.xaml.cs, beside the InitializeComponent that builds the window
         public static readonly DependencyProperty StrFilterQsPnProperty = DependencyProperty.Register("StrFilterQsPn", typeof(string), typeof(FrmSOCTPN4),
             new FrameworkPropertyMetadata(string.Empty, new PropertyChangedCallback(StrFilterQsPnPropertyChanged)));
+#endif
 
         public string StrFilterQsPn
         {
@@ -103,6 +104,7 @@ namespace SOCTPN4
         #endregion
 
         #region Controls
+#if PASTED_GENERATED_CODE // the control fields are declared in FrmSOCTPN4.10.xaml.cs, whose InitializeComponent assigns them
         internal FrmSOCTPN4 FormMain;
         internal GridLayout GrdLayout00;
         internal GridLayout GrdLayout10;
@@ -291,6 +293,7 @@ namespace SOCTPN4
         internal NumericTextBox txtT_thue;
         internal NumericTextBox txtT_ck;
         internal NumericTextBox txtT_tt;
+#endif
         #endregion
 
         /// <summary>

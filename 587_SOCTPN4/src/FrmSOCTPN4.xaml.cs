@@ -13,7 +13,7 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.Helpers;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter.Events;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 using SmReport;
 

@@ -1,6 +1,6 @@
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
@@ -78,7 +78,7 @@ namespace SOCTPN4
                 t_thue_nt = JalroTra.Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_thue_nt"]);
                 t_thue = JalroTra.Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_thue"]);
                 string list = "tien_nt2;tien2";
-                DataRow drsum = this.SumEx(StartUpTrans.DsTrans.Tables[1].DefaultView, list.Split(';'), 2);
+                DataRow drsum = SumEx(StartUpTrans.DsTrans.Tables[1].DefaultView, list.Split(';'), 2);
                 tien_hang_nt = (decimal)drsum["tien_nt2"];
                 tien_hang = (decimal)drsum["tien2"];
                 decimal y_t_tien_sau_ck = tien_hang;
@@ -259,7 +259,7 @@ namespace SOCTPN4
                                                || x["km_ck"].ToString().Trim() == "4")
                                                group x by (x["km_ck"].ToString().Trim() == "0"
                                            || x["km_ck"].ToString().Trim() == "") ? "0" : "1" into grp
-                                               select grp.OrderByDescending(ord => this.ParseDecimal(ord["orderfield"], 0)).FirstOrDefault();
+                                               select grp.OrderByDescending(ord => ParseDecimal(ord["orderfield"], 0)).FirstOrDefault();
                 DataRow[] rows = querygr == null ? null : querygr.ToArray();
                 DataRow drtc = null;
                 DataRow drkm = null;
@@ -360,7 +360,7 @@ namespace SOCTPN4
                     JalroTra.Sys.Option.M_2DVT_CK.Equals("1"))
                 {
                     Infragistics.Windows.DataPresenter.CellValuePresenter datacell = Infragistics.Windows.DataPresenter.CellValuePresenter.FromCell(cellColl["ma_vt"]);
-                    AutoCompleteTextBox mav = ControlFunction.GetAutoCompleteControl((datacell.Editor as Infragistics.Windows.Editors.ValuePresenter).Editor as ControlHostEditor);
+                    AutoCompleteTextBox mav = ControlFunction.GetAutoCompleteControl(datacell.Editor as ControlHostEditor);
                     string dvt = string.Empty, dvt_hai = string.Empty;
                     if (mav != null)
                     {
@@ -374,7 +374,7 @@ namespace SOCTPN4
                                 dvt_hai = mav.RowResult["dvt_hai"].ToString().Trim();
                         }
                     }
-                    DataTable dt = InvtLib.InFuncLib.GetTon13_2DVT(StartupBase.SysObj, cellColl["ma_kho_i"].Value.ToString(), cellColl["ma_vt"].Value.ToString(), dbData["ma_vv_i"].ToString(), dvt, dvt_hai);
+                    DataTable dt = (DataTable)InvtLib.InFuncLib.GetTon13_2DVT(StartupBase.SysObj, cellColl["ma_kho_i"].Value.ToString(), cellColl["ma_vt"].Value.ToString(), dbData["ma_vv_i"].ToString(), dvt, dvt_hai);
                     // "2" gives stock in the line's own unit. "1" shows primary-unit or
                     // second-unit stock depending on which unit the line uses. "3" fills both
                     // columns. With no matching row or unit, ton13 keeps what UpdateTon13 set.
@@ -498,7 +498,7 @@ namespace SOCTPN4
             // When tk_thue_no_cn is "0", focus jumps straight to Save.
             if (StartUpTrans.DsTrans.Tables[0].DefaultView[0]["tk_thue_no_cn"].ToString() == "0")
             {
-                SmVoucherLib.ToolBarButton btnfocus = (((FrameworkElement)Toolbar).FindName("btnSave") as SmVoucherLib.ToolBarButton);
+                JalroTra.ToolBarButton btnfocus = (((FrameworkElement)Toolbar).FindName("btnSave") as JalroTra.ToolBarButton);
                 btnfocus.Focus();
             }
 
@@ -549,7 +549,7 @@ namespace SOCTPN4
         {
             if (Keyboard.IsKeyDown(Key.Return))
             {
-                SmVoucherLib.ToolBarButton btnfocus = (((FrameworkElement)Toolbar).FindName("btnSave") as SmVoucherLib.ToolBarButton);
+                JalroTra.ToolBarButton btnfocus = (((FrameworkElement)Toolbar).FindName("btnSave") as JalroTra.ToolBarButton);
                 btnfocus.Focus();
                 e.Handled = true;
             }

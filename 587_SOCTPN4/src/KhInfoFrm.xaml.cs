@@ -10,6 +10,7 @@ using LorlaNor;
 using SmVoucherLib;
 using SmWeb;
 using SmWeb.Tracuu;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 using DateTime = System.DateTime;
 
 #endregion
