@@ -807,8 +807,8 @@ namespace SOCTPN4
                                 // the fifth.
                                 dsCheckData = StartUp.CheckData(
                                     currActionTask == SmDefine.ActionTask.Edit
-                                        ? (int?) 0
-                                        : (int?) 1);
+                                        ? (int?) SmVoucherLib.Define.Check_Kind.Update
+                                        : (int?) SmVoucherLib.Define.Check_Kind.Add);
 
                                 dsCheckData.Tables[0].AcceptChanges();
 
