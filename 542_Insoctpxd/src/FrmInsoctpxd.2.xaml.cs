@@ -1,4 +1,5 @@
 using System;
+using FrmLogin = INCTPXE.FrmLogin;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -104,11 +105,11 @@ namespace Insoctpxd
                     if (StartUp.M_TT_AD_HDDT.Equals("2"))
                     {
                         string ten = "PHẦN MỀM CHƯA ĐĂNG KÝ BẢN QUYỀN!";
-                        if (Sys.Option.M_UPPER_CO_REP.Equals("1"))
+                        if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("1"))
                             ten = Sys.Reg.M_TEN_CTY;
-                        else if (Sys.Option.M_UPPER_CO_REP.Equals("2"))
+                        else if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("2"))
                             ten = Sys.Reg.M_TEN_CTY.ToUpper();
-                        else if (Sys.Option.M_UPPER_CO_REP.Equals("3"))
+                        else if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("3"))
                             ten = Sys.Reg.M_TEN_CTY;
                         else
                             ten = Sys.Reg.M_TEN_CTY.ToUpper();
@@ -214,11 +215,11 @@ namespace Insoctpxd
                 if (StartUp.M_TT_AD_HDDT.Equals("2"))
                 {
                     string ten = "PHẦN MỀM CHƯA ĐĂNG KÝ BẢN QUYỀN!";
-                    if (Sys.Option.M_UPPER_CO_REP.Equals("1"))
+                    if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("1"))
                         ten = Sys.Reg.M_TEN_CTY;
-                    else if (Sys.Option.M_UPPER_CO_REP.Equals("2"))
+                    else if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("2"))
                         ten = Sys.Reg.M_TEN_CTY.ToUpper();
-                    else if (Sys.Option.M_UPPER_CO_REP.Equals("3"))
+                    else if (Sys.Option["M_UPPER_CO_REP"].ToString().Equals("3"))
                         ten = Sys.Reg.M_TEN_CTY;
                     else
                         ten = Sys.Reg.M_TEN_CTY.ToUpper();
@@ -413,7 +414,7 @@ namespace Insoctpxd
         /// </summary>
         private void Xoa_vc(int luu_tbl_xoa)
         {
-            if (currActionTask == ActionTask.None || currActionTask == ActionTask.After)
+            if (currActionTask == ActionTask.None || currActionTask == ActionTask.View)
                 currActionTask = ActionTask.Delete;
             try
             {

@@ -7,12 +7,10 @@ using Infragistics.Windows.DataPresenter;
 using SmDefine;
 using SmErrorLib;
 using SmVoucherLib;
-using JalroTra.Sys;
-using JalroTra.Extensions;
-using JalroTra.Sql;
+using static JalroTra.Sys;
+using static JalroTra.Sql;
 using JalroTra;
 using InvtLib;
-using Britevex.Windows.Utils;
 using System.Windows.Threading;
 using System.Threading;
 using System.Windows.Input;
@@ -28,7 +26,7 @@ namespace Insoctpxd
 			StartUp.qsResult = txtMa_qs.RowResult;
 			if (StartUp.qsResult == null)
 				StartUp.qsResult = StartUp.GetDmqsInfo(txtMa_qs.Text);
-			if (GetSd_hddt_yn(StartUp.qsResult?["is_hddt"]) == 1)
+			if ((int)GetSd_hddt_yn(StartUp.qsResult?["is_hddt"]) == 1)
 			{
 				rPh["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
 				rPh["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
@@ -355,7 +353,7 @@ namespace Insoctpxd
 												string dvt_ck_2 = string.Empty;
 												dvt_ck = getDVT_dmvt(StartUpTrans.DsTrans.Tables[1].DefaultView[(int)Convert.ToInt16(sttRec[1])]["ma_vt"].ToString())[0].Trim();
 												dvt_ck_2 = getDVT_dmvt(StartUpTrans.DsTrans.Tables[1].DefaultView[(int)Convert.ToInt16(sttRec[1])]["ma_vt"].ToString())[1].Trim();
-												DataTable dt1 = InFuncLib.GetTon13_2DVT(StartupBase.SysObj,
+												DataTable dt1 = (DataTable)InFuncLib.GetTon13_2DVT(StartupBase.SysObj,
 													StartUpTrans.DsTrans.Tables[1].DefaultView[(int)Convert.ToInt16(sttRec[1])]["ma_kho_i"].ToString(),
 													StartUpTrans.DsTrans.Tables[1].DefaultView[(int)Convert.ToInt16(sttRec[1])]["ma_vt"].ToString(),
 													StartUpTrans.DsTrans.Tables[1].DefaultView[(int)Convert.ToInt16(sttRec[1])]["ma_vv_i"].ToString(),

@@ -274,7 +274,7 @@ namespace Insoctpxd
                                     // The e-invoice number is the book's number left-padded with
                                     // spaces to the so_ct field length. For example, "123" with a
                                     // length of 12 becomes nine spaces followed by "123".
-                                    m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.Data.GetFieldLength("so_ct"), ' ');
+                                    m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                                 }
                                 else
                                 {
@@ -300,7 +300,7 @@ namespace Insoctpxd
                             {
                                 m_rowview["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 m_rowview["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
-                                m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.Data.GetFieldLength("so_ct"), ' ');
+                                m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                             }
                             else
                             {
@@ -332,7 +332,7 @@ namespace Insoctpxd
                                 {
                                     m_rowview["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                     m_rowview["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
-                                    m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(Sql.Data.GetFieldLength("so_ct"), ' ');
+                                    m_rowview["so_ct_hddt"] = StartUp.qsResult["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                                 }
                                 else
                                 {
@@ -408,7 +408,7 @@ namespace Insoctpxd
             
             row["stt_rec"] = stt_rec;
             
-            row["ngay_ct"] = _formcopy.ngay_ct;
+            row["ngay_ct"] = FrmCopy.ngay_ct;
             row["status"] = StartUpTrans.DmctInfo["ma_post"];
 
             row["is_qlinso"] = 1;
@@ -434,7 +434,7 @@ namespace Insoctpxd
             {
                 row["mau_hddt"] = m_rowRes["mau_hd"].ToString();
                 row["so_seri_hddt"] = m_rowRes["so_seri"].ToString();
-                row["so_ct_hddt"] = row["so_ct"].ToString().Trim().PadLeft(Sql.Data.GetFieldLength("so_ct"), ' ');
+                row["so_ct_hddt"] = row["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
 
             }
 

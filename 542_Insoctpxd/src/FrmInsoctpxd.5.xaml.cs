@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Data;
 using LorlaNor; using System.Data.SqlClient;
-using LordeVik; using LordeVik.ERPData;
+using LordeVik;
 using SmErrorLib;
 using SmVoucherLib;
 using JalroTra;
@@ -18,12 +18,14 @@ namespace Insoctpxd
     /// </summary>
     public partial class FrmInsoctpxd : FormTrans
     {
+#if OTHER_VERSION // repeats of FrmInsoctpxd.xaml.cs's iRow, IsInEditMode and constructor
         public static int iRow = 0;
         CodeValueBindingObject IsInEditMode = new CodeValueBindingObject { Value = false };
         public FrmInsoctpxd()
         {
             InitializeComponent();
         }
+#endif
 
         private void GrdCt_PreviewEditModeEnded(object sender, Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs e)
         {

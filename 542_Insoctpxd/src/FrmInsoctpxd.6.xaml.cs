@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JalroTra;
-using JalroTra.Office;
+using static DalnoLio.DataExtensions;
 using SmErrorLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using LorlaNor;
-using InvtLib.FuncTon13;
-using InvtLib.FuncTon17Sec2;
+using static InvtLib.FuncTon13;
 using LordeVik;
 
 using System.Windows;
-using JalroTra.Convert;
 
 using System.Windows.Controls;
 using System.Data.SqlClient;
@@ -21,13 +19,11 @@ using SmVoucherLib;
 using SmDefine;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
-using JalroTra.MisFunc;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Windows.Input;
 using Infragistics.Windows.Editors;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using JalroTra.LocalServer;
 
 namespace Insoctpxd
 {

@@ -20,10 +20,10 @@ using Binding = System.Windows.Data.Binding;
 using CheckBox = System.Windows.Controls.CheckBox;
 using DataGridView = JalroTra.DataGridView;
 using Form = JalroTra.Form;
-using MessageBox = JalroTra.MessageBox;
-using MessageBoxButton = JalroTra.MessageBoxButton;
-using MessageBoxImage = JalroTra.MessageBoxImage;
-using MessageBoxResult = JalroTra.MessageBoxResult;
+using MessageBox = System.Windows.MessageBox;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using System.Data.SqlClient;
@@ -456,12 +456,14 @@ namespace Insoctpxd
         #endregion
 
         #region ---PP Dinh Kem File---
+#if OTHER_VERSION // an earlier btnDinhkem_Click; the window's is in FrmInsoctpxd.7.xaml.cs
         private void btnDinhkem_Click(object sender, RoutedEventArgs e)
         {
             // Nothing happens until the voucher has a key; Voucher_Key1 must not be null, since
             // Trim is called on it.
             if (Voucher_Key1.Trim() == "") return;
         }
+#endif
 
 
         #endregion

@@ -9,11 +9,11 @@ using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.View;
+using static DalnoLio.DataExtensions;
 using SmDefine;
 using SmReport;
-using JalroTra.Sys;
-using JalroTra.Sql;
+using static JalroTra.Sys;
+using static JalroTra.Sql;
 using System.Windows.Threading;
 using System.Windows.Documents;
 using static SmVoucherLib.FormTrans;
@@ -236,7 +236,7 @@ namespace Insoctpxd
             Int32.TryParse(infoRow["is_hddt"].ToString(), out qs_hddt);
             LoadCtGridField();
             if (IsInEditMode.Value
-                && !(e.NewFocus != null && e.NewFocus.GetType().Equals(typeof(SmVoucherLib.ToolBarButton)))) // if newFocus is toolbar button instead of mis Save before
+                && !(e.NewFocus != null && e.NewFocus.GetType().Equals(typeof(JalroTra.ToolBarButton)))) // if newFocus is toolbar button instead of mis Save before
                 if (!string.IsNullOrEmpty(rowView["ma_qs"].ToString()))
                 {
                     rowView["mau_hddt"] = txtMa_qs.RowResult["mau_hd"].ToString();
@@ -263,7 +263,7 @@ namespace Insoctpxd
                             rowView["so_seri_hddt"] = txtMa_qs.RowResult["so_seri"].ToString();
                             // The e-invoice number is the voucher number right-aligned with spaces
                             // to the column length of so_ct.
-                            rowView["so_ct_hddt"] = rowView["so_ct"].ToString().Trim().PadLeft(Sql.Data.GetFieldLength("so_ct"), ' ');
+                            rowView["so_ct_hddt"] = rowView["so_ct"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
                         }
                         else
                         {

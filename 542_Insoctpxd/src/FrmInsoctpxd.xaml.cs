@@ -17,13 +17,15 @@ namespace Insoctpxd
     using System.Windows.Markup;
     using System.Windows.Threading;
 
-    public partial class FrmInsoctpxd : FormTrans, IComponentConnector
+    public partial class FrmInsoctpxd : FormTrans
     {
         #region Khai báo biến
         /// <summary>
         /// This is static, so the browse position is shared by all instances of this form.
         /// </summary>
         public static int iRow;
+        /// <summary>Warehouse lookup filter: the warehouses of the current unit.</summary>
+        private string DK_MA_DVCS { get { return "ma_dvcs = '" + StartupBase.SysObj.M_ma_dvcs.Trim().Replace("'", "''") + "'"; } }
         private int iRow_old = 0;
         private CodeValueBindingObject Voucher_Ma_nt0;
         private CodeValueBindingObject Voucher_Ma_nt1;

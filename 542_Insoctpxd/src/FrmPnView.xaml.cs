@@ -10,8 +10,8 @@ using JalroTra;
 using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
-using JalroTra.Sys;
-using Var = JalroTra.Sys.Var;
+using static JalroTra.Sys;
+using static JalroTra.Sys;
 
 namespace Insoctpxd
 {

@@ -1,4 +1,5 @@
 using System;
+using FrmLogin = INCTPXE.FrmLogin;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -7,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using SmReport.Report;
+using static SmReport.Report;
 using JalroTra;
 using SmVoucherLib;
 using Infragistics.Windows.DataPresenter;
@@ -565,7 +566,7 @@ namespace Insoctpxd
 					UpdateEmptyVonToDataPrint();
                     // checkDeleteQRImage is true only for copy numbers up to so_lien_xac_minh that
                     // are not marked BẢN SAO.
-                    GridSearch.V_In(checkDeleteQRImage: banSao >= i && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
+                    GridSearch.V_In(1, banSao >= i && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
 
 					i += 1;
 				}
@@ -766,7 +767,7 @@ namespace Insoctpxd
 
 									InsertRowCT(nd51);
 									UpdateEmptyVonToDataPrint();
-                                    GridSearch.V_In(checkDeleteQRImage: banSao >= i1 && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
+                                    GridSearch.V_In(1, banSao >= i1 && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
 
 									// sl_in is recorded on the first pass only, so a batch with
 									// several passes counts each voucher once.

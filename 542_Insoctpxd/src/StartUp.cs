@@ -62,7 +62,7 @@ namespace Insoctpxd
             _Form = new FrmInsoctpxd();
             string sf = " AND 1=1";
             // Users without browse rights see only the vouchers they created.
-            if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.Browser, JalroTra.StartupBase.Menu_Id))
+            if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.View, JalroTra.StartupBase.Menu_Id))
                 sf = " AND user_id0 = " + Sys.User.M_User_Id.ToString();
             // This assignment replaces sf instead of appending to it, so only the ma_gd condition
             // applies here.
@@ -165,6 +165,39 @@ namespace Insoctpxd
         #endregion
 
         #region Static functions
+        /// <summary>
+        /// Receipts (PNA, PNB, PND) matching the header filter, headers in table 0 and lines in
+        /// table 1, after 218_INSOCTPXE's LoadPN; on an error it is logged and what was filled so
+        /// far is returned.
+        /// </summary>
+        public static DataSet LoadPN(string filterPH)
+        {
+            DataSet dsTmp = new DataSet();
+            try
+            {
+                SqlCommand cmd = new SqlCommand("exec LoadVoucher @ma_ct, @PhFilter, @CtFilter, @GtFilter, @sl_ct");
+                cmd.Parameters.Add("@ma_ct", SqlDbType.Char).Value = "PNA";
+                cmd.Parameters.Add("@PhFilter", SqlDbType.NVarChar, 4000).Value = filterPH;
+                cmd.Parameters.Add("@CtFilter", SqlDbType.NVarChar, 4000).Value = "1=1";
+                cmd.Parameters.Add("@GtFilter", SqlDbType.NVarChar, 4000).Value = "";
+                cmd.Parameters.Add("@sl_ct", SqlDbType.Int).Value = -1;
+                dsTmp = DataProvider.FillCommand(JalroTra.StartupBase.SysObj, cmd);
+
+                foreach (string ma_ct in new[] { "PNB", "PND" })
+                {
+                    cmd.Parameters["@ma_ct"].Value = ma_ct;
+                    DataSet dsNhap = DataProvider.FillCommand(JalroTra.StartupBase.SysObj, cmd);
+                    dsTmp.Tables[0].Merge(dsNhap.Tables[0], true, MissingSchemaAction.Ignore);
+                    dsTmp.Tables[1].Merge(dsNhap.Tables[1], true, MissingSchemaAction.Ignore);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.CatchMessage(ex);
+            }
+            return dsTmp;
+        }
+
         /// <summary>
         /// Returns 0 after logging any error, so a failed lookup looks like a zero rate to the
         /// caller.
