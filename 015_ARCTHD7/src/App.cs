@@ -20,7 +20,7 @@ namespace ARCTHD7
     {
       // The server object is stored in StartupBase.SysObj, which GetFilter later asks for field
       // lengths.
-      JalroTra.StartupBase.SysObj = (SysLib.ISysInfo)RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
+      RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
       Thread.CurrentThread.CurrentCulture = JalroTra.StartupBase.SysObj.SysCultureInfo;
       if (JalroTra.StartupBase.SysObj == null)
       {

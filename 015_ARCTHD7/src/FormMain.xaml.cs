@@ -5,6 +5,7 @@ using System.Windows.Input;
 using LorlaNor;
 using SmVoucherLib;
 using SmWeb.Tracuu;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 using System.Windows.Threading;
 using System.Data;
 using JalroTra;

@@ -327,7 +327,7 @@ namespace ARCTHD7
         /// non-null value that fails to parse returns 0, not defaultvalue, because TryParse zeroes
         /// its out argument.
         /// </summary>
-        public static decimal ParseDecimal(object obj, decimal defaultvalue)
+        public static decimal ParseDecimal(object obj, decimal defaultvalue = 0)
         {
             decimal value = defaultvalue;
             decimal.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out value);
@@ -497,7 +497,7 @@ namespace ARCTHD7
             if (!txtNgay_ct.IsFocusWithin)
             {
                 if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit
-                    || currActionTask == ActionTask.AddNext)
+                    || currActionTask == ActionTask.Copy)
                 {
                     // The invoice date follows the voucher date when M_Ngay_lct is "0" or the
                     // invoice date is unset. .Date drops the time part.

@@ -23,7 +23,7 @@ namespace ARCTHD7
         /// </summary>
         public static int iRow = 0;
         #region Liên hóa đơn PT
-        private void CreatePT1(DataTable dt)
+        internal void CreatePT1(DataTable dt)
         {
             try
             {

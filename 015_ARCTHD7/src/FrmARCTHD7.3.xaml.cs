@@ -224,7 +224,7 @@ namespace ARCTHD7
 
 
 
-        public int ParseInt( object obj,  int defaultvalue)
+        public int ParseInt( object obj,  int defaultvalue = 0)
         {
             int result = defaultvalue;
             // A null input yields defaultvalue. Text that does not parse yields 0, because
@@ -410,7 +410,7 @@ namespace ARCTHD7
         {
         }
 
-        private void Post(int ispostck)
+        internal void Post(int ispostck)
         {
             // Posting and Posted bracket the stored procedure call. Posted is not reached if the
             // call throws.

@@ -13,6 +13,7 @@ using Infragistics.Windows.DataPresenter.Events;
 using SmDefine;
 using SmReport;
 using Infragistics.Windows.Editors.Events;
+using EditModeEndedEventArgs = Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs;
 using System.Data.SqlClient;
 
 namespace ARCTHD7

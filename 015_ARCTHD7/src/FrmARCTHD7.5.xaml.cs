@@ -8,6 +8,7 @@ using JalroTra;
 using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
+using static DalnoLio.DataExtensions;
 
 #endregion
 

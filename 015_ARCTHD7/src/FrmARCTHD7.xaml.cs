@@ -593,7 +593,7 @@ namespace ARCTHD7
                                     // otherwise. Its first table holds one row per problem, with
                                     // the code in column 0 and, for the CT codes, the detail row
                                     // index in column 1.
-                                    dsCheckData = StartUp.CheckData(currActionTask == SmDefine.ActionTask.SuaCT ? 0 : 1);
+                                    dsCheckData = StartUp.CheckData(currActionTask == SmDefine.ActionTask.Edit ? 0 : 1);
                                     dsCheckData.Tables[0].AcceptChanges();
                                     if (dsCheckData.Tables.Count > 0)
                                     {
@@ -643,7 +643,7 @@ namespace ARCTHD7
                                                 // already used. The used case takes the state name
                                                 // from table 4 and is skipped while IsCtrlF3 is set.
                                                 case "PH02":
-                                                    if (currActionTask != SmDefine.ActionTask.SuaCT)
+                                                    if (currActionTask != SmDefine.ActionTask.Edit)
                                                     {
 
                                                         if (dsCheckData.Tables.Count > 1)
@@ -749,7 +749,7 @@ namespace ARCTHD7
                                         txtMa_qs.SearchInit();
                                     UpdateNewSoCt(SysO, txtMa_qs.Text);
 
-                                    if (currActionTask == SmDefine.ActionTask.SuaCT && txtMa_qs.RowResult != null)
+                                    if (currActionTask == SmDefine.ActionTask.Edit && txtMa_qs.RowResult != null)
                                     {
                                         UpdateNewNgayCt(SysO, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                                     }
@@ -956,7 +956,7 @@ namespace ARCTHD7
                                     // After a save outside sequence mode, the form leaves edit
                                     // mode.
                                     IsInEditMode.Value = false;
-                                    currActionTask = SmDefine.ActionTask.UnsaveEdit;
+                                    currActionTask = SmDefine.ActionTask.View;
                                 }
                             }
                         }

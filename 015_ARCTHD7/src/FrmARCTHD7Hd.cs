@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Helpers;
-using JalroTra.Utils;
 using LorlaNor;
 using SmReport;
 using System.Data;

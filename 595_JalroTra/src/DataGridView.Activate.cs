@@ -24,5 +24,13 @@ namespace JalroTra
             ActiveCell = cell;
             ExecuteCommand(DataPresenterCommands.StartEditMode);
         }
+
+        /// <summary>
+        /// Opens the active cell for editing (after a message about the value it needs).
+        /// </summary>
+        public void SwitchToEditMode()
+        {
+            ExecuteCommand(DataPresenterCommands.StartEditMode);
+        }
     }
 }
