@@ -17,14 +17,14 @@ using SmErrorLib;
 using DalnoLio.ControlLib;
 using SmVcLib4;
 using DalnoLio;
-using SmLib4.Context;
-using SmLib4;
+using LorlaNor;
+
 using SmReport4;
 using TalraLix;
-using SmLib4.Lib;
+
 using System.Linq;
 using System.Data.SqlClient;
-using static ZalsaNex.Lib.DataFunc;
+
 
 #endregion
 
@@ -57,7 +57,7 @@ namespace SOCTQL3
         public FrmArcthd1()
         {
             InitializeComponent();
-            LanguageProvider.Language = StartupBase.M_LAN;
+            DisplayLanguage = StartupBase.M_LAN;
             BindingSysObj = StartupBase.SysObj;
             this.Loaded += new RoutedEventHandler(FrmSoctql1_Loaded);
         }
@@ -436,7 +436,7 @@ namespace SOCTQL3
                     newRow["ma_ct"] = StartupBase.Ma_ct;
                     // The date already in the form is reused when CheckValidNgayKs accepts it;
                     // otherwise today's date is used.
-                    if (SmLib4.SysFunc.CheckValidNgayKs(StartupBase.SysObj, txtNgay_lct.dValue))
+                    if (SysFunc.CheckValidNgayKs(StartupBase.SysObj, txtNgay_lct.dValue))
                     {
                         newRow["ngay_lct"] = txtNgay_lct.dValue.Date;
                     }

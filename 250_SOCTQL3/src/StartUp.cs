@@ -1,0 +1,121 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Windows;
+using DalnoLio;
+using LordeVik;
+using LorlaNor;
+using SmVcLib4;
+
+namespace SOCTQL3
+{
+    /// <summary>
+    /// Startup of the invoice issue notice (FrmArcthd1). The voucher code comes from the menu
+    /// command; the notices (table 0) and their invoice books (table 1) are loaded into DsTrans
+    /// through the dmct's load procedure, as the other voucher modules do.
+    /// </summary>
+    public class StartUp : StartUpTrans
+    {
+        public static string M_Tilte = string.Empty;
+        public static SqlCommand TransFilterCmd;
+
+        public override void Run()
+        {
+            StartupBase.Namespace = "SOCTQL3";
+            StartUpTrans.filterId = "SOCTQL3";
+            StartUpTrans.CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
+            if (StartUpTrans.CommandInfo == null)
+            {
+                ExMessageBox.Show(1190, "Chưa khai báo command hoặc command ngầm định sai!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            StartUpTrans.Ma_ct = StartUpTrans.CommandInfo["ma_ct"].ToString().Trim();
+            StartUpTrans.DmctInfo = DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", StartUpTrans.Ma_ct);
+            if (StartUpTrans.DmctInfo == null)
+            {
+                ExMessageBox.Show(1195, "Chưa khai báo chứng từ hoặc chứng từ ngầm định sai!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            StartUpTrans.filterView = string.Format("{0};{1}", StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(), StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
+            StartUpTrans.Ws_Id = StartupBase.SysObj.GetOption("M_WS_ID").ToString();
+            StartUpTrans.M_User_Id = Convert.ToInt32(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
+            StartUpTrans.Check_Valid_Store = StartUpTrans.DmctInfo["Check_Valid_Store"].ToString().Trim().Split('|');
+            StartUpTrans.Process_Store = StartUpTrans.DmctInfo["Process_Store"].ToString().Trim().Split('|');
+            StartUpTrans.Post_store = StartUpTrans.DmctInfo["Post_store"].ToString().Trim().Split('|');
+            int.TryParse(StartUpTrans.DmctInfo["m_sl_ct0"].ToString(), out StartUpTrans.M_sl_ct0);
+            M_Tilte = SysFunc.Cat_Dau(StartUpTrans.M_LAN.Equals("V") ? StartUpTrans.CommandInfo["bar"].ToString() : StartUpTrans.CommandInfo["bar2"].ToString());
+
+            string proc = StartUpTrans.Process_Store.Length > 0 && StartUpTrans.Process_Store[0].Trim() != "" ? StartUpTrans.Process_Store[0].Trim() : "[LoadVoucher]";
+            TransFilterCmd = new SqlCommand(string.Format("exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter, @sl_ct", proc));
+            TransFilterCmd.Parameters.Add("@ma_ct", SqlDbType.Char).Value = StartUpTrans.Ma_ct;
+            TransFilterCmd.Parameters.Add("@PhFilter", SqlDbType.NVarChar, 4000).Value = StartUpTrans.Editing_Stt_Rec.Equals(string.Empty)
+                ? "1=1 AND ma_dvcs = '" + StartupBase.SysObj.M_ma_dvcs.Trim().Replace("'", "''") + "'"
+                : "stt_rec = '" + StartUpTrans.Editing_Stt_Rec.Replace("'", "''") + "'";
+            TransFilterCmd.Parameters.Add("@CtFilter", SqlDbType.NVarChar, 4000).Value = "1=1";
+            TransFilterCmd.Parameters.Add("@GtFilter", SqlDbType.NVarChar, 4000).Value = "1=1";
+            TransFilterCmd.Parameters.Add("@sl_ct", SqlDbType.Int).Value = StartUpTrans.Editing_Stt_Rec.Equals(string.Empty) ? StartUpTrans.M_sl_ct0 : 1;
+            StartUpTrans.DsTrans = DataProvider.FillCommand(TransFilterCmd);
+
+            // A blank header row with an empty stt_rec goes first; the form never navigates to it.
+            DataRow newRow = StartUpTrans.DsTrans.Tables[0].NewRow();
+            newRow["stt_rec"] = string.Empty;
+            StartUpTrans.DsTrans.Tables[0].Rows.InsertAt(newRow, 0);
+            StartUpTrans.tbStatus = StartupBase.SysObj.GetPostInfo(StartUpTrans.Ma_ct);
+
+            FrmArcthd1 mainScreen = new FrmArcthd1();
+            SysFunc.LoadIcon(mainScreen);
+            mainScreen.Title = M_Tilte;
+            mainScreen.StartUpMain = this;
+            mainScreen.ShowDialog();
+        }
+
+        /// <summary>
+        /// Shows one notice: the header and its books are filtered to stt_rec, the books ordered
+        /// by stt_rec0.
+        /// </summary>
+        public static void DataFilter(string stt_rec)
+        {
+            string filter = "stt_rec= '" + stt_rec.Replace("'", "''") + "'";
+            StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = filter;
+            StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = filter;
+            StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+        }
+
+        public static string GetLanguageString(string code, string language)
+        {
+            if (code == "M_MA_NT0")
+                return StartupBase.SysObj.GetOption("M_MA_NT0").ToString().Trim();
+            return code;
+        }
+
+        /// <summary>
+        /// Deletes a saved notice through the dmct's delete procedure (Process_Store slot 11, else
+        /// DeleteVoucher); a new or copied notice (Add, Copy) is not in the database yet.
+        /// </summary>
+        public static void DeleteVoucher(string stt_rec, SmDefine.ActionTask action)
+        {
+            if (action == SmDefine.ActionTask.Add || action == SmDefine.ActionTask.Copy) return;
+            string proc = StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 11 && StartUpTrans.Process_Store[11].Trim() != ""
+                ? StartUpTrans.Process_Store[11].Trim() : "DeleteVoucher";
+            SqlCommand cmd = new SqlCommand(string.Format("exec [dbo].{0} @cMa_ct, @stt_rec;", proc));
+            cmd.Parameters.Add("@cMa_ct", SqlDbType.Char, 3).Value = StartUpTrans.Ma_ct;
+            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = stt_rec;
+            StartupBase.SysObj.ExcuteNonQuery(cmd);
+        }
+
+        /// <summary>
+        /// Posts the shown notice through the dmct's post procedure (Post_store slot 0, else
+        /// SoCtQL3-Post, named like SOCTQL2's SoCtQL2-Post) with its stt_rec and the user.
+        /// </summary>
+        public static void Post()
+        {
+            string proc = StartUpTrans.Post_store != null && StartUpTrans.Post_store.Length > 0 && StartUpTrans.Post_store[0].Trim() != ""
+                ? StartUpTrans.Post_store[0].Trim() : "[SoCtQL3-Post]";
+            SqlCommand cmd = new SqlCommand(string.Format("exec [dbo].{0} @stt_rec, @user_id;", proc));
+            cmd.Parameters.Add("@stt_rec", SqlDbType.NVarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            cmd.Parameters.Add("@user_id", SqlDbType.Int).Value = StartUpTrans.M_User_Id;
+            StartupBase.SysObj.ExcuteNonQuery(cmd);
+        }
+    }
+}
