@@ -746,6 +746,16 @@ namespace ManageFile
             }
         }
         /// <summary>
+        /// A SUB layout prints inside a band of its parent report, so its top margin band (whose
+        /// height is the layout's top margin) is set to no height. The band is found by its type
+        /// name, as the fixes here find the report by its type name.
+        /// </summary>
+        private static void FixTopMarginReport(XtraReport Mrpt)
+        {
+            foreach (Band band in Mrpt.Bands)
+                if (band.GetType().Name.Equals("TopMarginBand")) band.HeightF = 0;
+        }
+        /// <summary>
         /// Renames four known header labels by appending "2". The match is case-sensitive on these
         /// exact spellings.
         /// </summary>
