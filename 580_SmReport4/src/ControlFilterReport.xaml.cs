@@ -2442,6 +2442,47 @@ namespace SmReport4
         }
 
         /// <summary>
+        /// Reads the active template's page settings (mau_tu_in, so_lien, sl_dong) again from the
+        /// template view and puts them into the grid row and ReportManager.dt, so the print,
+        /// preview and export that follow use the stored values. Nothing changes with no active
+        /// record, for a quick report (id -999, which has no stored row) or when no row is found.
+        /// </summary>
+        public void UpdatePageInfo()
+        {
+            if (!(this.XGReport.ActiveRecord is DataRecord record))
+            {
+                return;
+            }
+
+            var dataRow = record.DataItem as DataRowView;
+            int id = Data.ToInt(dataRow["id"]);
+            if (id == -999)
+            {
+                return;
+            }
+
+            SqlCommand cmd = new SqlCommand(string.Format("SELECT mau_tu_in, so_lien, sl_dong FROM {0} WHERE id = @id", ReportManager.sqlViewName));
+            cmd.Parameters.Add("@id", SqlDbType.Int).Value = id;
+            DataSet ds = Sql.ExcuteReader(cmd);
+            if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+            {
+                return;
+            }
+
+            DataRow pageInfo = ds.Tables[0].Rows[0];
+            DataRow dtRow = ReportManager.dt.Rows.OfType<DataRow>().FirstOrDefault(x => Data.ToInt(x["id"]) == id);
+            foreach (DataColumn col in ds.Tables[0].Columns)
+            {
+                // Written to the rows themselves, not through the view, so no edit is left open.
+                dataRow.Row[col.ColumnName] = pageInfo[col];
+                if (dtRow != null)
+                {
+                    dtRow[col.ColumnName] = pageInfo[col];
+                }
+            }
+        }
+
+        /// <summary>
         /// The insert sub row.
         /// </summary>
         /// <param name="ma_ct">
