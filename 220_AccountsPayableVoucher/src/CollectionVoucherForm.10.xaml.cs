@@ -4,7 +4,7 @@ using SmVcLib4;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Controls;
 
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using System.Windows.Threading;
 

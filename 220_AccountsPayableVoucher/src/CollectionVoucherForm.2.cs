@@ -8,12 +8,12 @@ using System.Windows.Forms;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using Smdmdoc4;
+using Smdmdoc;
 using DalnoLio;
 using DalnoLio.ControlLib;
-using SmDmDoc4;
+using Smdmdoc;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SmVcLib4;
 using Application = System.Windows.Application;
@@ -308,6 +308,7 @@ namespace AccountsPayableVoucher
                             break;
 
                         case "ma_thue":
+                        {
                             AutoCompleteTextBox f =
                                 ControlFunction.GetAutoCompleteControl((e.Editor as ControlHostEditor));
 
@@ -381,6 +382,7 @@ namespace AccountsPayableVoucher
                             }
 
                             break;
+                        }
                         case "tk_thue_no":
                             AutoCompleteTextBox f1 =
                                 ControlFunction.GetAutoCompleteControl((e.Editor as ControlHostEditor));

@@ -10,9 +10,9 @@ using System.Windows.Threading;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmcbnvLib.Components;
-using Smdmdoc4;
+using Smdmdoc;
 using SmDefine;
 using SmErrorLib;
 using LandeVia;
@@ -45,7 +45,7 @@ namespace AccountsPayableVoucher
             decimal[][] matrx2 = StartUpTrans.DsTrans.Tables[1].Rows.Cast<DataRow>()
                 .Where(x => x.RowState != DataRowState.Deleted &&
                             x.RowState != DataRowState.Detached &&
-                            (x["is_tlphi"]).ToBool() &&
+                            Sys.Data.ToBool(x["is_tlphi"]) &&
                             x["stt_rec"].ToString().Trim() == _rec)
                 .GroupBy(x => x["stt_rec"])
                 .Select(x => new[] { x.Sum(y => y["thu_ho"].ToDec()), x.Sum(y => y["thu_ho_nt"].ToDec()) })
@@ -75,13 +75,13 @@ namespace AccountsPayableVoucher
             // With no flagged goods lines both totals stay 0 and the fields are locked.
             if (matrx2.Length == 0)
             {
-                VatGrid.FieldLayouts[0].Fields["thu_ho"].AllowEdit = false;
-                VatGrid.FieldLayouts[0].Fields["thu_ho_nt"].AllowEdit = false;
+                VatGrid.FieldLayouts[0].Fields["thu_ho"].Settings.AllowEdit = false;
+                VatGrid.FieldLayouts[0].Fields["thu_ho_nt"].Settings.AllowEdit = false;
             }
             else
             {
-                VatGrid.FieldLayouts[0].Fields["thu_ho"].AllowEdit = true;
-                VatGrid.FieldLayouts[0].Fields["thu_ho_nt"].AllowEdit = true;
+                VatGrid.FieldLayouts[0].Fields["thu_ho"].Settings.AllowEdit = true;
+                VatGrid.FieldLayouts[0].Fields["thu_ho_nt"].Settings.AllowEdit = true;
             }
 
         }

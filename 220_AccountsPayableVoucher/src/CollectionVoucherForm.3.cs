@@ -13,7 +13,7 @@ using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SmVcLib4;
 using SysLib;

@@ -7,9 +7,9 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using DalnoLio.ControlLib;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using Convert = System.Convert;
 

@@ -5,11 +5,11 @@ using System.Windows;
 using ArapLib;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
-using DalnoLio.Sys.Data;
+using static DalnoLio.Sys;
+using static DalnoLio.Sys.Data;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace AccountsPayableVoucher

@@ -14,27 +14,27 @@ using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Controls.Events;
-using ZalsaNex.Database;
+// using ZalsaNex.Database; (names nothing used; no such namespace)
 
 using System.Windows.Media.Animation;
 using DalnoLio;
-using DalnoLio.BalloonInformation;
-using DalnoLio.CellEditor;
+// using DalnoLio.BalloonInformation; (names nothing used; no such namespace)
+// using DalnoLio.CellEditor; (names nothing used; no such namespace)
 using DalnoLio.ControlLib;
-using DalnoLio.DataSchemes;
-using DalnoLio.DependencyObjects;
-using DalnoLio.DS_Schemas;
-using DalnoLio.EventArgs;
-using DalnoLio.Events;
-using DalnoLio.ExMessageHourGlass;
-using DalnoLio.Grid;
-using DalnoLio.InputManager;
-using DalnoLio.SmEventArgs;
-using DalnoLio.SmEvents;
-using DalnoLio.Sys;
-using DalnoLio.XmlTable;
+// using DalnoLio.DataSchemes; (names nothing used; no such namespace)
+// using DalnoLio.DependencyObjects; (names nothing used; no such namespace)
+// using DalnoLio.DS_Schemas; (names nothing used; no such namespace)
+// using DalnoLio.EventArgs; (names nothing used; no such namespace)
+// using DalnoLio.Events; (names nothing used; no such namespace)
+// using DalnoLio.ExMessageHourGlass; (names nothing used; no such namespace)
+// using DalnoLio.Grid; (names nothing used; no such namespace)
+// using DalnoLio.InputManager; (names nothing used; no such namespace)
+// using DalnoLio.SmEventArgs; (names nothing used; no such namespace)
+// using DalnoLio.SmEvents; (names nothing used; no such namespace)
+using static DalnoLio.Sys;
+// using DalnoLio.XmlTable; (names nothing used; no such namespace)
 using SmVcLib4;
-using SmVcLib4.Sys;
+// using SmVcLib4.Sys; (names nothing used; no such namespace)
 
 namespace AccountsPayableVoucher
 {

@@ -10,10 +10,10 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using Cell = Infragistics.Windows.DataPresenter.Cell;
 
@@ -168,7 +168,7 @@ namespace AccountsPayableVoucher {
         private void UpdateTotalHT() {
             try {
                 // Totals are not rewritten while only viewing a voucher.
-                if (currActionTask == ActionTask.Select) return;
+                if (currActionTask == ActionTask.View) return;
                 // Pending changes are committed before summing, so the sums see the table's
                 // current rows.
                 StartUpTrans.DsTrans.Tables[1].AcceptChanges();
@@ -258,7 +258,7 @@ namespace AccountsPayableVoucher {
             // An empty rate becomes 0 so later decimal casts of the value don't meet DBNull.
             if (txtTy_gia.Value == DBNull.Value) txtTy_gia.Value = 0;
             try {
-                if (currActionTask == ActionTask.Select) return;
+                if (currActionTask == ActionTask.View) return;
                 // Recalculation runs only when the rate actually changed. The flag is toggled
                 // rather than set, so listeners see a change on every recalculation.
                 if (txtTy_gia.OldValue != txtTy_gia.nValue) {
@@ -364,7 +364,7 @@ namespace AccountsPayableVoucher {
             if (txtNgay_ct.Value == DBNull.Value) txtNgay_ct.Value = DateTime.Now;
             // Copying waits until focus has actually left the date control.
             if (txtNgay_ct.IsFocusWithin) return;
-            if (currActionTask == ActionTask.Edit || currActionTask == ActionTask.Insert || currActionTask == ActionTask.Save) {
+            if (currActionTask == ActionTask.Edit || currActionTask == ActionTask.Add || currActionTask == ActionTask.Save) {
                 // The invoice date takes the document date when M_ngay_lct is "0" or the invoice
                 // date is empty.
                 if ((StartUpTrans.M_ngay_lct.Equals("0") || txtngay_lct.dValue == DateTime.MinValue)

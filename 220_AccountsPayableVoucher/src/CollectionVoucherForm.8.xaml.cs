@@ -12,18 +12,19 @@ using ArapLib;
 using SmVcLib4;
 using System.Data.SqlClient;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmDefine;
 using Infragistics.Windows.DataPresenter;
 using SeldaVia;
-using Smdmdoc4;
+using Smdmdoc;
 using SmReport4;
 using System.Runtime.Remoting.Messaging;
 using LandeVia;
-using SmReport4.Views;
+// using SmReport4.Views; (names nothing used; no such namespace)
 using Infragistics.Windows.DataPresenter.Events;
 using SmWeb.Tracuu;
 using SmWeb;
+using TaxInfo = SmWeb.Tracuu.TaxInfo;
 using System.Security.Cryptography;
 
 namespace AccountsPayableVoucher
@@ -63,7 +64,7 @@ namespace AccountsPayableVoucher
                     {
                         DataRowView drv = (x as DataRecord).DataItem as DataRowView;
 
-                        return (!drv["ngay_ct0"].Equals(DBNull.Value) && !string.IsNullOrEmpty(drv["ngay_ct0"].ToString())) && (!drv["loai_hd"].ToString().Trim().Equals("0")) && (!drv["is_tlphi"].ToBool());
+                        return (!drv["ngay_ct0"].Equals(DBNull.Value) && !string.IsNullOrEmpty(drv["ngay_ct0"].ToString())) && (!drv["loai_hd"].ToString().Trim().Equals("0")) && (!Sys.Data.ToBool(drv["is_tlphi"]));
 
                     });
                     // Once at least one goods line qualifies, every tax row of the voucher is

@@ -6,7 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace AccountsPayableVoucher
 {

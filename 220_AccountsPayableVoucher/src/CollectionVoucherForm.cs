@@ -8,9 +8,7 @@ namespace AccountsPayableVoucher {
     /// Interaction logic for CollectionVoucherForm.xaml
     /// </summary>
     public partial class CollectionVoucherForm : FormTrans {
-        public static int iRow;
 
-        DalnoLio.CodeValueBindingObject Voucher_Ma_nt0;
 
         public static void NotifyReload()
         {

@@ -11,7 +11,7 @@ using SmReport4;
 using System.Data;
 using SmVcLib4;
 
-using SmReport4.Report;
+using static SmReport4.Report;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Linq.Expressions;
 using System.Windows.Controls;

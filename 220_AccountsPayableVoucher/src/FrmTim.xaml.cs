@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using DalnoLio;
 using SmErrorLib;
@@ -104,7 +104,7 @@ namespace AccountsPayableVoucher
             if (!string.IsNullOrEmpty(txtMaDVCS.Text))
                 expr += " and ma_dvcs LIKE '" + txtMaDVCS.Text.Trim().Replace("'", "''") + "%'";
 
-            if (!SysFunc.CheckPermission(ActionTask.Browse, StartupBase.Menu_Id))
+            if (!SysFunc.CheckPermission(ActionTask.View, StartupBase.Menu_Id))
                 expr += " AND user_id0 = " + StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
 
             if (!string.IsNullOrEmpty(GridSearch.arrStrFilter[0])) expr += " and " + GridSearch.arrStrFilter[0];
