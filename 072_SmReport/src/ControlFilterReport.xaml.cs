@@ -1039,6 +1039,18 @@ namespace SmReport
         /// </summary>
         public void V_XuatPdf(string filename, IntPtr windowHandle)
         {
+            // No sub-reports: the template's refreport is used, as before.
+            this.V_XuatPdf(filename, windowHandle, string.Empty, string.Empty, string.Empty);
+        }
+
+        /// <summary>
+        /// Same export with sub-reports, like the V_Xem/V_In overloads: subReports ("name:offset|...")
+        /// and bandtypeforadd go to SysReport's signed export in place of the template's refreport.
+        /// That export takes no table list, so tableForSubreports (preview and print pass it) is not
+        /// passed on.
+        /// </summary>
+        public void V_XuatPdf(string filename, IntPtr windowHandle, string subReports, string tableForSubreports, string bandtypeforadd)
+        {
             #region old
             try
             {
@@ -1160,8 +1172,13 @@ namespace SmReport
                                         return;
                                     }
 
+                                    if (string.IsNullOrEmpty(subReports))
                                     (ReportManager.ReportObj as SysReport.ClsReport).ExportPdfAndSign(strpath, newds, drv["title"].ToString(), Convert.ToInt16(drv["mau_tu_in"]),
                                         IsModify, drv["refreport"].ToString(), ReportManager.dt, drv["lan"].ToString(), _name, value, isdefault, drv["pre_show"].ToString());
+                                    else
+                                        (ReportManager.ReportObj as SysReport.ClsReport).ExportPdfAndSign(strpath, newds, drv["title"].ToString(), Convert.ToInt16(drv["mau_tu_in"]),
+                                            IsModify, subReports, ReportManager.dt, drv["lan"].ToString(), _name, value, isdefault, drv["pre_show"].ToString(),
+                                            bandtypeforadd, Convert.ToString(StartupBase.SysObj.GetOption("M_MA_DVCS")));
 
                                     // isdefault is true when no thumbprint was saved before this
                                     // export. In that case this window is activated again after
