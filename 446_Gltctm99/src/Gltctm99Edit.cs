@@ -210,7 +210,7 @@ namespace Gltctm99
             DataRowView newItem = item.DataView.AddNew();
             newItem.Row.ItemArray = item.Row.ItemArray;
 
-            Call(ActionTask.New, newItem, F4Pro);
+            Call(ActionTask.Add, newItem, F4Pro);
         }
 
         private void f2Button_Click(object sender, RoutedEventArgs e)
@@ -256,7 +256,7 @@ namespace Gltctm99
             newItem["mau"] = item["mau"];
             newItem["page"] = item["page"];
             
-            Call(ActionTask.Duplicate, newItem, F4Pro);
+            Call(ActionTask.Copy, newItem, F4Pro);
         }
 
         void oBrowse_F3(object sender, EventArgs e)
@@ -341,7 +341,7 @@ namespace Gltctm99
             Application.Current.MainWindow.Dispatcher.BeginInvoke(
             new Action(delegate ()
             {
-                if (mode == ActionTask.Duplicate)
+                if (mode == ActionTask.Copy)
                 {
                     // A row the handler deleted is neither activated nor stamped.
                     if (item == null || item.Row.RowState == DataRowState.Deleted)

@@ -16,7 +16,6 @@ using System.Windows.Input;
 
 
 using JalroTra;
-using JalroTra.Sys;
 using JalroTra.ControlLib;
 using LorlaNor;
 using SmErrorLib;

@@ -1,3 +1,4 @@
+using DsTk = TT133gltctmTSCDTTT.DsTk;
 using System;
 using System.Data;
 using System.Windows;
@@ -9,7 +10,6 @@ using SmDefine;
 using LorlaNor;
 using Infragistics.Windows.Editors;
 using Gltctm99.Models;
-using Sm.Excel;
 using SmReport;
 
 namespace Gltctm99.Dialogs
@@ -54,7 +54,7 @@ namespace Gltctm99.Dialogs
 
             if (IsReadOnly)//1:Read Only 
             {
-                grdMain.ButtonType = ButtonStyle.OkOnly;
+                grdMain.ButtonType = JalroTra.ConfirmButtonType.Ok;
 
                 // Deferred to Background priority so it runs after the loading work and the
                 // earlier txtMa_so focus.

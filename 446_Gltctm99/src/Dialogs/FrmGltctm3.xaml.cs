@@ -1,3 +1,4 @@
+using DsTk = TT133gltctmTSCDTTT.DsTk;
 using System;
 using System.Data;
 using System.Windows;
@@ -41,7 +42,7 @@ namespace Gltctm99.Dialogs
 
             if (IsReadOnly)
             {
-                grdMain.ButtonType = ConfirmGridView.Buttons.Close;
+                grdMain.ButtonType = JalroTra.ConfirmButtonType.Ok;
                 // Queued at Background priority so it runs after loading and layout, overriding
                 // the focus given to txtMa_so.
                 Dispatcher.BeginInvoke(new Action(() =>

@@ -59,7 +59,7 @@ namespace Gltctm99.Dialogs
 
             if (IsReadOnly)
             {
-                grdMain.ButtonType = eButtonType.CloseButton;
+                grdMain.ButtonType = JalroTra.ConfirmButtonType.Ok;
                 // Focusing at Background priority runs after the current load work, so the button
                 // wins over the earlier focus on txtMa_so.
                 Dispatcher.BeginInvoke(new Action(() => { grdMain.pnlButton.btnOk.Focus(); })
@@ -126,7 +126,7 @@ namespace Gltctm99.Dialogs
 
         private void btndstk_Click(object sender, RoutedEventArgs e)
         {
-            var v = new Dialogs.DsTk();
+            var v = new TT133gltctmTSCDTTT.DsTk();
             v.strAccounts = txtTk_giam_tru.Text.Trim();
             v.ShowDialog();
             // The result is written back however DsTk was closed.

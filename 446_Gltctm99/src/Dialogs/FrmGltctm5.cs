@@ -1,3 +1,4 @@
+using DsTk = TT133gltctmTSCDTTT.DsTk;
 using System;
 using System.Data;
 using System.Windows;
@@ -41,7 +42,7 @@ namespace Gltctm99.Dialogs
             txtMa_so.Focus();
             btndstk.IsEnabled = IsReadOnly == false;
             if (IsReadOnly){
-                grdMain.ButtonType =ConfirmOkCancelButtons.Cancel;
+                grdMain.ButtonType =JalroTra.ConfirmButtonType.Ok;
                 // Focus is deferred to Background priority so it runs after loading and layout
                 // finish, which moves it off the code box set just above.
                 Dispatcher.BeginInvoke(new Action(() => { grdMain.pnlButton.btnOk.Focus(); }),System.Windows.Threading.DispatcherPriority.Background);

@@ -1,3 +1,4 @@
+using DsTk = TT133gltctmTSCDTTT.DsTk;
 using System;
 using System.Data;
 using System.Windows;
@@ -59,7 +60,7 @@ namespace Gltctm99.Dialogs
             btndstk.IsEnabled = !IsReadOnly;
             if (IsReadOnly)
             {
-                grdMain.ButtonType = JalroTra.EButtonFormType.Ok;
+                grdMain.ButtonType = JalroTra.ConfirmButtonType.Ok;
 
                 // Deferred to Background priority so that focusing OK runs after the load-time
                 // focus on the code box and takes over from it.

@@ -1,3 +1,4 @@
+using DsTk = TT133gltctmTSCDTTT.DsTk;
 using System;
 using System.Windows;
 using System.Windows.Controls;

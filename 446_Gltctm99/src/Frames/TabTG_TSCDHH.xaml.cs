@@ -10,6 +10,7 @@ using LorlaNor;
 using SmErrorLib;
 using SmDefine;
 using System.Data.SqlClient;
+using EditModeEndedEventArgs = Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs;
 
 
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using Brisanix.GL;
 
 namespace Gltctm99.Frames
 {

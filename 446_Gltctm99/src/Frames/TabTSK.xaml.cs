@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 
-using Brisanix.GL;
 
 namespace Gltctm99.Frames
 {

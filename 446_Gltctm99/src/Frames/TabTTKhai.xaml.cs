@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JalroTra;
-using Sm.Functions;
 using Britevex.Windows;
 
 namespace Gltctm99.Frames

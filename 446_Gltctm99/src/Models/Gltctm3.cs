@@ -11,7 +11,7 @@ namespace Gltctm99.Models
     public class Gltctm3
     {
         public static DataView source = null;
-        public static SmDefine.ActionTask editMode = SmDefine.ActionTask.Browse;
+        public static SmDefine.ActionTask editMode = SmDefine.ActionTask.View;
         public static DataRowView currentItem = null;
 
         /// <summary>

@@ -129,8 +129,8 @@ namespace Gltctm99.Models
                 {
                     if (v["ma_so"].ToString().Trim() == ma_so)
                     {
-                        if (editMode == ActionTask.Insert || editMode == ActionTask.Duplicate) return true;
-                        if (editMode == ActionTask.Update && v != currentItem) return true;
+                        if (editMode == ActionTask.Add || editMode == ActionTask.Copy) return true;
+                        if (editMode == ActionTask.Edit && v != currentItem) return true;
                     }
 
                 }
@@ -205,7 +205,7 @@ namespace Gltctm99.Models
             frm.Title = StartupBase.M_LAN == "V" ? "Them chi tieu" : "Add item";
 
             // Defaults apply only to a new line. Duplicate keeps the copied values.
-            if (mode == ActionTask.Insert) //Neu la them thi gan gia tri cho cac truong
+            if (mode == ActionTask.Add) //Neu la them thi gan gia tri cho cac truong
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;

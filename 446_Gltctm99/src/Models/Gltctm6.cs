@@ -29,9 +29,9 @@ namespace Gltctm99.Models
                 foreach (DataRowView row in source)
                     if (row["ma_so"].ToString().Trim() == ma_so)
                     {
-                        if (editMode == ActionTask.Insert || editMode == ActionTask.Clone)
+                        if (editMode == ActionTask.Add || editMode == ActionTask.Copy)
                             return true;
-                        if (editMode == ActionTask.Update && row != currentItem)
+                        if (editMode == ActionTask.Edit && row != currentItem)
                             return true;
                     }
             }
@@ -100,7 +100,7 @@ namespace Gltctm99.Models
             frm.Title = StartupBase.M_LAN == "V" ? "Them chi tieu" : "Add item";
 
             // Clone keeps the values already copied into item.
-            if (mode == ActionTask.Insert)
+            if (mode == ActionTask.Add)
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;

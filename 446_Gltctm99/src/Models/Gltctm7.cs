@@ -10,7 +10,7 @@ namespace Gltctm99.Models
     public class Gltctm7
     {
         public static DataView source = null;
-        public static SmDefine.ActionTask editMode = SmDefine.ActionTask.Nothing;
+        public static SmDefine.ActionTask editMode = SmDefine.ActionTask.None;
         public static DataRowView currentItem = null;
         /// <summary>
         /// Returns true when another row already has this code. In Add or OpenAdd any match counts.
@@ -26,7 +26,7 @@ namespace Gltctm99.Models
                     // code.
                     if (item["ma_so"].ToString().Trim() == ma_so)
                     {
-                        if (editMode == SmDefine.ActionTask.Add || editMode == SmDefine.ActionTask.OpenAdd)
+                        if (editMode == SmDefine.ActionTask.Add || editMode == SmDefine.ActionTask.AddNew)
                             return true;
                         if (editMode == SmDefine.ActionTask.Edit && item != currentItem)
                             return true;
