@@ -21,7 +21,7 @@ namespace ARCTHDR
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
-            SmVoucherLib.StartUpTrans obj = new SmVoucherLib.StartUpTrans();
+            SmVoucherLib.StartUpTrans obj = new StartUp();
             
             // The first argument is the menu id and defaults to "04.01.18". The second is the
             // record being edited and is empty when absent.
