@@ -38,7 +38,7 @@ namespace ZCINCTPXV
         public object Convert(object value, Type targetType,
             object parameter, CultureInfo culture)
         {
-            FormatMaskNumberConverter cvt = new FormatMaskNumberConverter();
+            JalroTra.ConverterFormat cvt = new JalroTra.ConverterFormat(); // the format-to-mask converter
             return cvt.Convert(value, targetType, parameter, culture);
         }
 

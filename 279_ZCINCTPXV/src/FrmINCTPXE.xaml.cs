@@ -10,7 +10,7 @@ using SmErrorLib;
 using SmVoucherLib;
 using JalroTra;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Smdmdoc;
 
 namespace ZCINCTPXV
@@ -228,7 +228,7 @@ namespace ZCINCTPXV
                             }
                         }    
                     }
-                    var tbl = InvtLib.InFuncLib.GetTon13_2DVT(JalroTra.StartupBase.SysObj,txtMa_kho_x.Text, rec.Cells["ma_vt"].Value.ToString(), txtMa_vv_x.Text, dvt, dvt_hai);
+                    var tbl = (DataTable)InvtLib.InFuncLib.GetTon13_2DVT(JalroTra.StartupBase.SysObj,txtMa_kho_x.Text, rec.Cells["ma_vt"].Value.ToString(), txtMa_vv_x.Text, dvt, dvt_hai);
                     // Option "1" shows the balance in whichever unit the line uses; if dvt matches
                     // neither unit, ton13 is left as it was. Option "2" queries the line's unit
                     // directly. Option "3" fills both balances. Any other value leaves ton13

@@ -5,12 +5,12 @@ using JalroTra;
 using System.Windows;
 using InvtLib;
 using SmVoucherLib;
-using static JalroTra.CodeValueBindingFunction;
+// using static JalroTra.CodeValueBindingFunction; (names nothing used; no such class)
 using static JalroTra.ControlLib.ControlFunction;
 using static LorlaNor.SysFunc;
-using static SmVoucherLib.IFormObj;
+// using static SmVoucherLib.IFormObj; (names nothing used; no such class)
 using static JalroTra.StartupBase;
-using static SmVoucherLib.AutoCompleteFilter;
+// using static SmVoucherLib.AutoCompleteFilter; (names nothing used; no such class)
 
 namespace ZCINCTPXV
 {

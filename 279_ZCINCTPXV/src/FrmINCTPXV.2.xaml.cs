@@ -226,7 +226,7 @@ namespace ZCINCTPXV
                         if (!lStatus)
                         {
                             //Begin kiem tra du lieu
-                            dsCheckData = StartUp.CheckData(currActionTask == ActionTask.Update ? 0 : 1);
+                            dsCheckData = StartUp.CheckData(currActionTask == ActionTask.Edit ? 0 : 1);
                             if (dsCheckData.Tables.Count > 0)
                             {
                                 string mstr = "";
@@ -289,7 +289,7 @@ namespace ZCINCTPXV
                                         case "PH02":
                                             if (!lStatus)
                                             {
-                                                if (currActionTask != ActionTask.Update)
+                                                if (currActionTask != ActionTask.Edit)
                                                 {
                                                     if (dsCheckData.Tables.Count > 1)
                                                     {
@@ -543,7 +543,7 @@ namespace ZCINCTPXV
                         {
                             if (txtMa_qs.RowResult == null) txtMa_qs.SearchInit();
                             UpdateNewSoCt(SysO, txtMa_qs.Text);
-                            if (currActionTask == ActionTask.Update && txtMa_qs.RowResult != null)
+                            if (currActionTask == ActionTask.Edit && txtMa_qs.RowResult != null)
                                 UpdateNewNgayCt(SysO, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                         }
                     }

@@ -48,7 +48,7 @@ namespace ZCINCTPXV
             if (StartUp.M_CT_PN_DC.Equals("1") && !string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs_pn"].ToString().Trim()) && !string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_pn"].ToString().Trim()))
             {
                 // Other modes post without calling SetSoct.
-                if (mode == ActionTask.Save || mode == ActionTask.SaveLic)
+                if (mode == ActionTask.Add || mode == ActionTask.Copy)
                 {
                     string sqlSetSoctCTPN = "EXEC [SetSoct] @Ma_qs, @so_ct";
 
@@ -244,7 +244,7 @@ namespace ZCINCTPXV
                             cont = false;
                             txtSo_ct.Text = txtSo_ct.Text.Trim();
                             txtMa_qs.SearchInit();
-                            if (GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == sd_hddt_ynEnum.Yes)
+                            if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
                             {
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
@@ -303,7 +303,7 @@ namespace ZCINCTPXV
                             // reviews it and saves again.
                             txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
                             txtMa_qs.SearchInit();
-                            if (GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == sd_hddt_ynEnum.Yes)
+                            if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
                             {
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();
@@ -322,7 +322,7 @@ namespace ZCINCTPXV
                             ExMessageBox.Show(1300, "Hóa đơn không thuộc ký hiệu hóa đơn hiện hành!", MessageBoxButton.OK, MessageBoxImage.Information);
                             txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
                             txtMa_qs.SearchInit();
-                            if (GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == sd_hddt_ynEnum.Yes)
+                            if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
                             {
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = StartUp.qsResult["mau_hd"].ToString();
                                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = StartUp.qsResult["so_seri"].ToString();

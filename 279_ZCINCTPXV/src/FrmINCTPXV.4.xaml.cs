@@ -15,6 +15,7 @@ using Infragistics.Windows.Helpers;
 using JalroTra;
 using JalroTra.ControlLib;
 using SmVoucherLib;
+using FrmLogin = INCTPXE.FrmLogin;
 
 namespace ZCINCTPXV
 {
@@ -25,7 +26,7 @@ namespace ZCINCTPXV
     {
         private void V_Xem()
         {
-            currActionTask = SmDefine.ActionTask.ReadIt;
+            currActionTask = SmDefine.ActionTask.View;
             // The command entry holds the search text and the retrieved fields separated by '|'.
             // Without a '|', index 1 throws.
             string cSearch = StartUpTrans.M_LAN.Equals("V") ? StartUpTrans.CommandInfo["Vbrowse2"].ToString().Split('|')[0] : StartUpTrans.CommandInfo["Ebrowse2"].ToString().Split('|')[0];
@@ -108,7 +109,7 @@ namespace ZCINCTPXV
                     IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
                     break;
                 case SmDefine.ActionTask.Add:
-                case SmDefine.ActionTask.Repair:
+                case SmDefine.ActionTask.Copy:
                     // A voucher that was never saved is discarded through the delete path with
                     // luu_tbl_xoa 0, whereas V_Xoa passes 1.
                     Xoa_vc(0);
@@ -122,7 +123,7 @@ namespace ZCINCTPXV
             // This runs for every task, so it needs DefaultView to show at least one row.
             UpdateQSHD(StartupBase.SysObj, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString(), IsNd51);
             so_ct_loc_pn = String.Empty;
-            currActionTask = SmDefine.ActionTask.NoSelect;
+            currActionTask = SmDefine.ActionTask.None;
         }
 
         private void V_HuyHD()
@@ -204,7 +205,7 @@ namespace ZCINCTPXV
             // Only an idle or browsing task turns into Delete. When called from V_Huy during Add
             // or Repair, that task is kept, so DeleteVoucher can tell a discarded new voucher from
             // a real delete.
-            if (currActionTask == SmDefine.ActionTask.NoSelect || currActionTask == SmDefine.ActionTask.ReadIt) currActionTask = SmDefine.ActionTask.Delete;
+            if (currActionTask == SmDefine.ActionTask.None || currActionTask == SmDefine.ActionTask.View) currActionTask = SmDefine.ActionTask.Delete;
             try
             {
                 string stt_rec = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
@@ -234,7 +235,7 @@ namespace ZCINCTPXV
                 SmErrorLib.ErrorLog.CatchMessage(e);
             }
             // This reset runs even when the delete threw, because the exception is only logged.
-            currActionTask = SmDefine.ActionTask.NoSelect;
+            currActionTask = SmDefine.ActionTask.None;
         }
 
         private void IsVisibilityFieldsXamDataGrid(string ma_nt)
@@ -422,7 +423,7 @@ namespace ZCINCTPXV
             // This runs before the read-only guard, so the invoice rate is refreshed even while
             // viewing or deleting.
             setTy_gia_hd(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim());
-            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.ReadIt) return;
+            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.View) return;
             if (this.txtTy_gia.Value == DBNull.Value)
             {
                 this.txtTy_gia.Value = 0;
@@ -475,7 +476,7 @@ namespace ZCINCTPXV
 
         private void txtT_thue_nt_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.ReadIt) return;
+            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.View) return;
             decimal tien_nt, thue_nt;
             tien_nt = thue_nt = 0;
             decimal.TryParse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"].ToString(), out tien_nt);
@@ -487,7 +488,7 @@ namespace ZCINCTPXV
 
         private void txtT_thue_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.ReadIt) return;
+            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.View) return;
             decimal tien, thue;
             tien = thue = 0;
             decimal.TryParse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"].ToString(), out tien);
@@ -499,7 +500,7 @@ namespace ZCINCTPXV
 
         private void txtThue_suat_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.ReadIt) return;
+            if (currActionTask == SmDefine.ActionTask.Delete || currActionTask == SmDefine.ActionTask.View) return;
             UpdateTotal();
         }
 

@@ -8,7 +8,7 @@ using System.Windows.Input;
 
 using SmVoucherLib;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using System.Data.SqlClient;
 using SmReport;
 using SmDefine;
@@ -232,7 +232,7 @@ namespace ZCINCTPXV
                 txtNgay_ct.Value = DateTime.Now;
 
             if (!txtNgay_ct.IsFocusWithin)
-                if (currActionTask == ActionTask.Insert || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Copy)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Copy)
 #region ddd
                     if ((StartUpTrans.M_ngay_lct.Equals("0") || txtngay_lct.dValue == DateTime.MinValue) && txtNgay_ct.dValue != DateTime.MinValue)
                         {
@@ -244,7 +244,7 @@ namespace ZCINCTPXV
         private void txtngay_lct_LostFocus(System.Object sender, System.Windows.RoutedEventArgs e)
         {
             if (!txtngay_lct.IsFocusWithin)
-                if ((currActionTask == ActionTask.Insert) || (currActionTask == ActionTask.Edit) || (currActionTask == ActionTask.Copy))
+                if ((currActionTask == ActionTask.Add) || (currActionTask == ActionTask.Edit) || (currActionTask == ActionTask.Copy))
                 {
                     // A date mismatch only warns and never blocks saving.
                     if (!txtNgay_ct.dValue.Date.Equals(txtngay_lct.dValue.Date))

@@ -11,7 +11,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using JalroTra.ControlLib;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using Infragistics.Windows.Controls;
 using SmDefine;
 using SmErrorLib;

@@ -310,7 +310,7 @@ namespace ZCINCTPXV
             txtMa_qs.SearchInit();
             var qsRow = txtMa_qs.RowResult;
             if (qsRow != null)
-                if(GetSd_hddt_yn(qsRow["is_hddt"]) == 1 ){
+                if((int)GetSd_hddt_yn(qsRow["is_hddt"]) == 1 ){
                     dr["mau_hddt"] = qsRow["mau_hd"].ToString();
                     dr["so_seri_hddt"] = qsRow["so_seri"].ToString();
                     // Left-pads the trimmed number with spaces to the database width of so_ct.
