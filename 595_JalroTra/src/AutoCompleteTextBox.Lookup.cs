@@ -57,6 +57,30 @@ namespace JalroTra
             set { SetValue(SearchWhenGotFocusProperty, value); }
         }
 
+        public static readonly DependencyProperty InitCodeProperty = DependencyProperty.Register("InitCode",
+            typeof(string), typeof(AutoCompleteTextBox), new UIPropertyMetadata(string.Empty, OnInitCodeChanged));
+
+        /// <summary>
+        /// The code the box starts with, put into its Text when set. "ConnectDB" is the unit the session is
+        /// connected to (SysObj.M_ma_dvcs, as a unit box is filled at load for a user tied to a unit); any
+        /// other value is the code itself. An empty code leaves the Text as it is.
+        /// </summary>
+        public string InitCode
+        {
+            get { return (string)GetValue(InitCodeProperty); }
+            set { SetValue(InitCodeProperty, value); }
+        }
+
+        private static void OnInitCodeChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            AutoCompleteTextBox owner = (AutoCompleteTextBox)sender;
+            string code = ((string)e.NewValue ?? "").Trim();
+            if (code == "ConnectDB")
+                code = owner.SysObj == null ? "" : (owner.SysObj.M_ma_dvcs ?? "").Trim();
+            if (code != "")
+                owner.Text = code;
+        }
+
         public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength",
             typeof(int), typeof(AutoCompleteTextBox), new UIPropertyMetadata(0, OnMaxLengthChanged));
 
