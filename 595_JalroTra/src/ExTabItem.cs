@@ -8,7 +8,7 @@ namespace JalroTra
     /// <summary>
     /// Tab headers are skipped when moving focus with the Tab key.
     /// </summary>
-    public class ExTabItem : TabItemEx
+    public partial class ExTabItem : TabItemEx
     {
         public ExTabItem()
         {

@@ -33,6 +33,7 @@ namespace JalroTra
 
         protected override Size MeasureOverride(Size constraint)
         {
+            PlaceChildren();
             double gaps = RowGaps();
             if (gaps == 0)
                 return base.MeasureOverride(constraint);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -19,7 +20,8 @@ namespace JalroTra
         private TextBoxItemCollection _items;
 
         /// <summary>
-        /// The values the box accepts, each with its text (TextBoxItem children in XAML).
+        /// The values the box accepts, each with its text. In XAML either TextBoxItem children or
+        /// one string "value;text;value;text".
         /// </summary>
         public TextBoxItemCollection Items
         {
@@ -43,6 +45,19 @@ namespace JalroTra
         private void Items_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             UpdateItemToolTip();
+        }
+
+        /// <summary>
+        /// How the items show in the tool tip: 0 shows the text of the item whose value is in the
+        /// box; any other value lists every item as "value - text".
+        /// </summary>
+        public static readonly DependencyProperty MethodDisplayProperty = DependencyProperty.Register("MethodDisplay",
+            typeof(int), typeof(MaskedTextBox), new UIPropertyMetadata(0, (d, e) => ((MaskedTextBox)d).UpdateItemToolTip()));
+
+        public int MethodDisplay
+        {
+            get { return (int)GetValue(MethodDisplayProperty); }
+            set { SetValue(MethodDisplayProperty, value); }
         }
 
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue",
@@ -108,9 +123,14 @@ namespace JalroTra
         {
             if (_items == null || _items.Count == 0)
                 return;
-            string value = Value == null ? Text : Value.ToString();
-            TextBoxItem item = _items.FirstOrDefault(i => i.DataValue != null && string.Equals(i.DataValue.ToString(), value, StringComparison.OrdinalIgnoreCase));
-            ToolTip = item == null ? null : item.DisplayText;
+            if (MethodDisplay == 0)
+            {
+                string value = Value == null ? Text : Value.ToString();
+                TextBoxItem item = _items.FirstOrDefault(i => i.DataValue != null && string.Equals(i.DataValue.ToString(), value, StringComparison.OrdinalIgnoreCase));
+                ToolTip = item == null ? null : item.DisplayText;
+            }
+            else
+                ToolTip = string.Join(Environment.NewLine, _items.Select(i => i.DataValue + " - " + i.DisplayText).ToArray());
         }
     }
 
@@ -121,7 +141,29 @@ namespace JalroTra
         public string DisplayText { get; set; }
     }
 
+    [TypeConverter(typeof(TextBoxItemCollectionConverter))]
     public class TextBoxItemCollection : ObservableCollection<TextBoxItem>
     {
+    }
+
+    /// <summary>Reads "value;text;value;text" (a trailing ";" is allowed) into items.</summary>
+    public class TextBoxItemCollectionConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            string s = value as string;
+            if (s == null)
+                return base.ConvertFrom(context, culture, value);
+            TextBoxItemCollection items = new TextBoxItemCollection();
+            string[] parts = s.Split(';');
+            for (int i = 0; i + 1 < parts.Length; i += 2)
+                items.Add(new TextBoxItem { DataValue = parts[i], DisplayText = parts[i + 1] });
+            return items;
+        }
     }
 }
