@@ -23,6 +23,49 @@ namespace DalnoLio
             Win32.SetCurrentProcessExplicitAppUserModelID(appName);
         }
 
+        /// <summary>
+        /// A stand-alone start's connection arguments { kind, Config_Path, Menu_Splash_Path }
+        /// (ZalviVik's App). Kind "F" takes the connection from the file in the folder that
+        /// follows (RemotingClient reads MMP_Server.xml there), when none is made yet; a splash
+        /// picture that exists is shown for two seconds while the module opens.
+        /// </summary>
+        public StartupBase(string[] config_connection) : this()
+        {
+            if (config_connection.Length > 1 && config_connection[0] == "F" && SysObj == null)
+            {
+                SysLib.RemotingClient.InitClientRemoteObject(ref SysObj, config_connection[1]);
+                if (SysObj != null) M_LAN = Sys.Option["M_LAN"].ToString();
+                JoinJalroTra();
+            }
+            if (config_connection.Length > 2 && System.IO.File.Exists(config_connection[2]))
+                ShowSplash(config_connection[2]);
+        }
+
+        /// <summary>
+        /// The folder of the connection file, the program folder (the path the ZalnoVel host
+        /// hands to RemotingClient.InitClientRemoteObject).
+        /// </summary>
+        public static string Config_Path { get { return Sys.Env.AppPath; } }
+
+        /// <summary>
+        /// The splash picture of a stand-alone start: Splash.png in the program's Images folder.
+        /// </summary>
+        public static string Menu_Splash_Path { get { return System.IO.Path.Combine(System.IO.Path.Combine(Sys.Env.AppPath, "Images"), "Splash.png"); } }
+
+        private static void ShowSplash(string path)
+        {
+            Window splash = new Window
+            {
+                WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, ShowInTaskbar = false, Topmost = true,
+                SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterScreen,
+                Content = new Image { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(path, UriKind.Absolute)), Stretch = System.Windows.Media.Stretch.None }
+            };
+            System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+            timer.Tick += delegate { timer.Stop(); splash.Close(); };
+            splash.Show();
+            timer.Start();
+        }
+
         public static string M_LAN = "V"; //Ngon ngu nhap 
         // One menu id for both bases: the stand-alone start sets it after the StartUp is made.
         public static string Menu_Id { get { return JalroTra.StartupBase.Menu_Id; } set { JalroTra.StartupBase.Menu_Id = value; } }

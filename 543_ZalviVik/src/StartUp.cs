@@ -53,6 +53,12 @@ namespace ZalviVik
         static DataRow Command_strbrw;
         public static DataSet DsTrans;
 
+        /// <summary>The ZalnoVel host makes the StartUp with no arguments, then calls FastLoader.</summary>
+        public StartUp() { }
+
+        /// <summary>The stand-alone start (App): { "F", Config_Path, Menu_Splash_Path }.</summary>
+        public StartUp(string[] config_connection) : base(config_connection) { }
+
         public override void Run()
         {
             Namespace = "ZalviVik";
