@@ -49,6 +49,8 @@ namespace DevExpress.XtraReports.UI
         public PageList Pages { get { return PrintingSystem.Pages; } }
         public XRWatermark Watermark { get; } = new XRWatermark();
         public ExportOptions ExportOptions { get; } = new ExportOptions();
+        // The printer settings and print controller printing uses; the code sets them before Print.
+        public PrintDocument PrintDocument { get; } = new PrintDocument();
         public List<CalculatedField> CalculatedFields { get; } = new List<CalculatedField>();
         public object DataAdapter { get; set; }
         public PaperKind PaperKind { get; set; }
@@ -74,6 +76,7 @@ namespace DevExpress.XtraReports.UI
         public void ShowPreviewDialog() { throw new NotSupportedException(RenderingNotSupported); }
         public void Print() { throw new NotSupportedException(RenderingNotSupported); }
         public void ExportToPdf(string path) { PrintingSystem.ExportToPdf(path, ExportOptions.Pdf); }
+        public void ExportToXls(string path) { throw new NotSupportedException(RenderingNotSupported); }
         public void ShowDesignerDialog() { throw new NotSupportedException(UserDesigner.XRDesignFormEx.DesignerNotSupported); }
 
         // Closes a preview opened by ShowPreview; the stand-in never opens one, so there is nothing to close.
@@ -81,7 +84,7 @@ namespace DevExpress.XtraReports.UI
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) PrintingSystem.Dispose();
+            if (disposing) { PrintingSystem.Dispose(); PrintDocument.Dispose(); }
             base.Dispose(disposing);
         }
     }
