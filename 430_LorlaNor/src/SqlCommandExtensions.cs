@@ -1,6 +1,7 @@
 using System.Data;
 using System.Data.SqlClient;
 using JalroTra;
+using SysLib;
 
 namespace LorlaNor
 {
@@ -23,6 +24,16 @@ namespace LorlaNor
         public static object ExcuteScalar(this SqlCommand cmd)
         {
             return StartupBase.SysObj.ExcuteScalar(cmd);
+        }
+
+        /// <summary>
+        /// The option the name gives, read through sysObj (SysObject.GetOption), as text;
+        /// a missing option reads as "".
+        /// </summary>
+        public static string GetValueOption(this SqlCommand cmd, string name, SysObject sysObj)
+        {
+            object value = sysObj.GetOption(name);
+            return value == null ? "" : value.ToString();
         }
     }
 }
