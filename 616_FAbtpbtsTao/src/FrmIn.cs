@@ -142,7 +142,7 @@ namespace FAbtpbts_Tao
                             xtraReport1.CreateDocument();
 
                             xtraReport1.PrintDocument.PrinterSettings.PrintRange = System.Drawing.Printing.PrintRange.AllPages;
-                            xtraReport1.PrintDocument.PrinterSettings.PageSettings.Color = false;
+                            xtraReport1.PrintDocument.PrinterSettings.DefaultPageSettings.Color = false;
                             xtraReport1.PrintDocument.PrinterSettings.Copies = 1;
                             xtraReport1.PrintDocument.PrintController = new System.Drawing.Printing.StandardPrintController();
                             xtraReport1.PrintDocument.PrinterSettings.Collate = false;

@@ -4,7 +4,6 @@ using JalroTra;
 using LorlaNor;
 using System.Windows.Input;
 using Infragistics.Windows.Editors;
-using JalroTra.Grid;
 using SmReport;
 using SysLib;
 
