@@ -292,6 +292,7 @@ namespace FastLoader
             {
                 BtnRegister.Content = "Tắt";
             }
+            processManager.ToggleRegistryStartUp();
         }
 
         private void grdFastLoader_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
