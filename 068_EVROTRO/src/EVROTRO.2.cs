@@ -6,7 +6,6 @@ using System.Windows;
 using JalroTra;
 using System.Data.SqlClient;
 using System.Windows.Controls;
-using JalroTra.Grid;
 using System.Security.Cryptography.X509Certificates;
 using FA11Einvoice;
 
@@ -15,7 +14,7 @@ namespace EVROTRO
     /// <summary>
     /// Entry class for the delivery-note e-invoice module.
     /// </summary>
-    public class EVROTRO:StartupBase
+    public partial class EVROTRO:StartupBase
     {
         /// <summary>
         /// Checks the tagged vouchers, locks them, optionally reloads them, then validates buyer
@@ -509,7 +508,7 @@ namespace EVROTRO
                                         }
                                         // lay ds list
                                         if (dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail2(dtGetTag);
-                                        HDDT2(dtGetTag, st);
+                                        HDDT2(dtGetTag, st, null);
                                         // Flag 0 releases the batch lock taken with flag 1 before
                                         // the send.
                                         UpdateInvReleased2(dtGetTag, 0); // kt lock
@@ -572,7 +571,7 @@ namespace EVROTRO
                                                 }                                                                                                                                                                            
                                             }
                                             if (dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtGetTag.Rows[indexRecord]["ma_ct"].ToString(), dtGetTag.Rows[indexRecord]["stt_rec"].ToString(), dtGetTag.Rows[indexRecord]["isrecieve_mail_hddt"].ToString());
-                                            HDDT(dtGetTag.Rows[indexRecord]["stt_rec"].ToString(), st);
+                                            HDDT(dtGetTag.Rows[indexRecord]["stt_rec"].ToString(), st, null);
                                             UpdateInvReleased(dtGetTag.Rows[indexRecord]["ma_ct"].ToString().Trim(), dtGetTag.Rows[indexRecord]["stt_rec"].ToString().Trim(), 0); // kt lock
                                             if (chekacc) DropRowFromFrame(dsSource, dtGetTag.Rows[indexRecord]["stt_rec"].ToString());
                                             indexRecord++;

@@ -11,6 +11,7 @@ using System.Net.NetworkInformation;
 using FastEInvoiceService;
 using System.Security.Cryptography;
 using SysLib;
+using Sql = JalroTra.Sql;
 
 namespace EVROTRO
 {

@@ -12,10 +12,10 @@ using FastEInvoiceService;
 using JalroTra;
 using LorlaNor;
 using System.Windows.Interop;
-using JalroTra.SMControls;
 using SmErrorLib;
 using Microsoft.Win32;
 using SysLib;
+using Sql = JalroTra.Sql;
 namespace EVROTRO
 {
     public partial class EVROTRO

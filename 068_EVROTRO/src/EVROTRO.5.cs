@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using SmErrorLib;
 using JalroTra;
-using NumberConverter;
-using Britevex.Windows.FrontOffice.Controls;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

@@ -10,8 +10,8 @@ using EvreDex;
 using System.Windows;
 using JalroTra;
 using SysLib;
+using Sql = JalroTra.Sql;
 using System.Windows.Threading;
-using EvreDex.Module.ViewModels;
 using SmErrorLib;
 using System.Runtime.CompilerServices;
 using FA11Einvoice;
@@ -75,7 +75,7 @@ namespace EVROTRO
             return List_ct_nhieu_ts.Contains(ma_ct);
         }
         public static string M_READ_LAN;
-        public static readonly JalroTra.MsgBoxEx Msg = new JalroTra.MsgBoxEx(StartupBase.SysObj, StartupBase.QK_Option);
+        public static readonly JalroTra.MsgBoxEx Msg = new JalroTra.MsgBoxEx("EVROTRO");
         #endregion
 
         private static DataTable tbdctt;
@@ -198,7 +198,7 @@ namespace EVROTRO
 
                 // The zero-tax amount option is read only for the BKAV partner; other partners get
                 // an empty string.
-                if (EInfo.Partner.Equals(_ConstInfo.BKAV))
+                if (EInfo.Partner.Equals(EInfo.PARTNER.BKAV))
                     M_TIEN_0_THUE = SysObj.GetOption("M_TIEN_0_THUE").ToString().Trim();
                 else
                     M_TIEN_0_THUE = string.Empty;
@@ -213,7 +213,7 @@ namespace EVROTRO
                 M_NGAY_KY_HD = SysObj.GetOption("M_NGAY_KY_HD").ToString().Trim();
                 M_TT_AD_HDDT = SysObj.GetOption("M_TT_AD_HDDT").ToString().Trim();
                 // This uses M_SD_TOKEN as read from options, before the reset further down.
-                if (EInfo.Partner == _ConstInfo.BKAV && M_TT_AD_HDDT == "2" && M_SD_TOKEN == "1") M_NGAY_KY_HD = "0";
+                if (EInfo.Partner == EInfo.PARTNER.BKAV && M_TT_AD_HDDT == "2" && M_SD_TOKEN == "1") M_NGAY_KY_HD = "0";
                 M_MUTI_TAX_HDDT = SysObj.GetOption("M_MUTI_TAX_HDDT").ToString().Trim();
 
                 M_CANCEL_ACTION_HDDT = int.Parse(SysObj.GetSysVar("M_CANCEL_ACTION_HDDT").ToString().Trim());

@@ -44,7 +44,7 @@ namespace EVROTRO
         {
             if (JalroTra.Sys.Data.GetPasswordMd5Hash(txtpassword.Password) != JalroTra.StartupBase.SysObj.UserInfo.Rows[0]["password"].ToString())
             {
-                Msg.Show(385, "Mật khẩu không chính xác, vui lòng nhập lại mật khẩu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                EVROTRO.Msg.Show(385, "Mật khẩu không chính xác, vui lòng nhập lại mật khẩu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtpassword.SelectAll();
                 txtpassword.Focus();
                 return;

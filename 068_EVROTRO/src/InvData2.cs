@@ -1945,7 +1945,7 @@ namespace EVROTRO
                         decimal tienTmp = Convert.ToDecimal(dtCK.Compute("Sum(ck)", "thue_suati = 0"));
                         drCHE["tien"] = tienTmp;
                         drCHE["ck"] = tienTmp;
-                        decimal number_tmp0 = LorlaNor.SysFunc.Round(0, round);
+                        decimal number_tmp0 = LorlaNor.SysFunc.Round(0m, round);
                         drCHE["thue"] = number_tmp0;
 
                         //Nếu PX ban khach hang 635.
@@ -2120,7 +2120,7 @@ namespace EVROTRO
                         decimal tienTmp = Convert.ToDecimal(dtCK.Compute("Sum(ck)", "thue_suati = -1"));
                         drCHE["tien"] = tienTmp;
                         drCHE["ck"] = tienTmp;
-                        decimal number_tmp10 = LorlaNor.SysFunc.Round(0, round);
+                        decimal number_tmp10 = LorlaNor.SysFunc.Round(0m, round);
                         drCHE["thue"] = number_tmp10;
 
                         //Nếu PX ban khach hang 635.
@@ -2146,7 +2146,7 @@ namespace EVROTRO
                         decimal tienTmp = Convert.ToDecimal(dtCK.Compute("Sum(ck)", "thue_suati = -2"));
                         drCHE["tien"] = tienTmp;
                         drCHE["ck"] = tienTmp;
-                        decimal number_tmp10 = LorlaNor.SysFunc.Round(0, round);
+                        decimal number_tmp10 = LorlaNor.SysFunc.Round(0m, round);
                         drCHE["thue"] = number_tmp10;
 
                         //Nếu PX ban khach hang 635.
