@@ -42,7 +42,7 @@ namespace SmPermissionQs
 
             // Deferred to Background priority so it runs after the window's higher-priority load
             // work. In approval mode the confirm bar shows the approval button type.
-            if (StartUp.currActionTask == ActionTask.Duyet) { this.Dispatcher.BeginInvoke(new Action(() => { this.ConfirmGV.ButtonType = ActionTask.Duyet; }), System.Windows.Threading.DispatcherPriority.Background); }
+            if (StartUp.currActionTask == ActionTask.View) { this.Dispatcher.BeginInvoke(new Action(() => { this.ConfirmGV.ButtonType = ConfirmButtonType.Ok; }), System.Windows.Threading.DispatcherPriority.Background); }
         }
 
         private void FormList_Loaded(object sender, RoutedEventArgs e)
@@ -51,7 +51,7 @@ namespace SmPermissionQs
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Input:
+                case ActionTask.Add:
                     try
                     {
                         // Input starts from an empty row that has the list's schema. User and
@@ -77,8 +77,8 @@ namespace SmPermissionQs
                     break;
                 // Approval and copy both show a copy of the selected row. Neither keeps OldRow, so
                 // both go through the duplicate check.
-                case ActionTask.Duyet:
-                case ActionTask.SingleCopy:
+                case ActionTask.View:
+                case ActionTask.Copy:
                     try
                     {
                         newDatatable = StartUp.dtSource.Clone();
@@ -97,7 +97,7 @@ namespace SmPermissionQs
                 txtuser_name.IsEnabled = false;
                 btnds_qs.Focus();
             }
-            else if (StartUp.currActionTask == ActionTask.Duyet)
+            else if (StartUp.currActionTask == ActionTask.View)
             {
                 btnds_qs.IsEnabled = false;
             }
@@ -111,7 +111,7 @@ namespace SmPermissionQs
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-            StartUp.currActionTask = ActionTask.NoActions;
+            StartUp.currActionTask = ActionTask.None;
         }
 
         public void EnableEditMode(bool isEditMode)
@@ -127,11 +127,11 @@ namespace SmPermissionQs
         private void ConfirmGV_OnOk(object sender, RoutedEventArgs e)
         {
             // Approval mode only views the assignment. OK closes without validating or saving.
-            if (StartUp.currActionTask == ActionTask.Duyet) { this.Close(); return; }
+            if (StartUp.currActionTask == ActionTask.View) { this.Close(); return; }
             if (CheckValid())
             {
                 SaveNewForm();
-                StartUp.currActionTask = ActionTask.NoActions;
+                StartUp.currActionTask = ActionTask.None;
                 // Lets the caller know it should reload its list.
                 isChanged = true;
                 this.Close();
@@ -142,7 +142,7 @@ namespace SmPermissionQs
         {
             // Only rows ticked in the picker (tag = 1) are passed to UpdateTable2SQL. The
             // condition passed with them is limited to this user_id.
-            if (StartUp.currActionTask == ActionTask.Duyet) { return; }
+            if (StartUp.currActionTask == ActionTask.View) { return; }
             newDatatable.AcceptChanges();
             ds.Tables[0].DefaultView.RowFilter = "tag = 1";
             DataTable dtU = ds.Tables[0].DefaultView.ToTable().Copy();
@@ -167,7 +167,7 @@ namespace SmPermissionQs
                     txtuser_name.IsFocus = true;
                     return false;
                 }
-                else if (StartUp.currActionTask == ActionTask.Input || StartUp.currActionTask == ActionTask.SingleCopy || (StartUp.currActionTask == ActionTask.Edit && OldRow["user_name"].ToString().Trim() != txtuser_name.Text.Trim()))
+                else if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy || (StartUp.currActionTask == ActionTask.Edit && OldRow["user_name"].ToString().Trim() != txtuser_name.Text.Trim()))
                 {
                     if (CheckUserInfo(newDatatable.Rows[0]["user_id"]))
                     {
