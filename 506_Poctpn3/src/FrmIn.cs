@@ -10,7 +10,6 @@ using Infragistics.Windows.DataPresenter;
 using JalroTra;
 using SmReport;
 using System.Runtime.InteropServices;
-using JalroTra.ReadOnly;
 using System.Diagnostics;
 using Infragistics.Windows.Editors;
 
@@ -515,7 +514,7 @@ namespace Poctpn3
 
             if (!CheckValid()) return;
 
-            nint handle = new WindowInteropHelper(this).Handle;
+            IntPtr handle = new WindowInteropHelper(this).Handle;
             // The default file name comes from the voucher currently shown, taken before any
             // source is reloaded.
             string filePathNameDefault = SmVoucherLib.StartUpTrans.GetFileNameExportWithSignature(dsSource.Tables[0].DefaultView[0]);
@@ -594,7 +593,7 @@ namespace Poctpn3
                     {
                         folderBrowserDialog.RootFolder = Environment.SpecialFolder.MyComputer;
                         DialogResult result = folderBrowserDialog.ShowDialog();
-                        if (result == DialogResult.OK)
+                        if (result == System.Windows.Forms.DialogResult.OK)
                         {
                             SmVoucherLib.StartUpTrans.UpdateFromPhIn(SmVoucherLib.StartUpTrans.PhinInfo, GridSearch.DSource.Tables[0]);
                             folderPath = folderBrowserDialog.SelectedPath;

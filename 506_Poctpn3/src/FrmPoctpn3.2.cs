@@ -20,7 +20,7 @@ namespace Poctpn3
         /// <summary>
         /// Interaction logic for FrmPoctpn3.xaml
         /// </summary>
-        public partial class FrmPoctpn3 : FormTrans, IComponentConnector
+        public partial class FrmPoctpn3 : FormTrans
         {
                 void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
                 {

@@ -5,7 +5,7 @@ using JalroTra;
 using LordeVik;
 using SmDefine;
 using LorlaNor;
-using SmReport.Report;
+using static SmReport.Report;
 using SmVoucherLib;
 using System;
 using System.Collections.Generic;
@@ -516,7 +516,7 @@ namespace Poctpn3
 
                     // dung khi sua so cu
                     StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_pc"] =
-                       StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_pc"].ToString().Trim().PadLeft(Sql.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
+                       StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct_pc"].ToString().Trim().PadLeft(StartupBase.SysObj.GetDatabaseFieldLength("so_ct"), ' ');
 
                     // The master row is written first. If it fails, nothing else is written.
                     if (!DataProvider.UpdateDataTable(StartUpTrans.DmctInfo["m_phdbf"].ToString(), "stt_rec", dt_ph, "stt_rec;row_id"))
@@ -593,7 +593,7 @@ namespace Poctpn3
                                         case "PH01":
                                             if (StartUpTrans.M_trung_so.Equals("1"))
                                             {
-                                                if (ExMessageBox.Show(475, "Có chứng từ trùng số. Số cuối cùng là: [" + GetLastSoct(Sql.SysObj, txtMa_qs.Text).Trim() + "]. Có lưu chứng từ này không?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+                                                if (ExMessageBox.Show(475, "Có chứng từ trùng số. Số cuối cùng là: [" + GetLastSoct(StartupBase.SysObj, txtMa_qs.Text).Trim() + "]. Có lưu chứng từ này không?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                                                 {
                                                     txtSo_ct.SelectAll();
                                                     txtSo_ct.Focus();

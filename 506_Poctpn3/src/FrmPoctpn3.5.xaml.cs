@@ -469,7 +469,7 @@ namespace Poctpn3
         /// <param name="obj"></param>
         /// <param name="defaultvalue"></param>
         /// <returns></returns>
-        public decimal ParseDecimal(object obj, decimal defaultvalue)
+        public decimal ParseDecimal(object obj, decimal defaultvalue = 0)
         {
             decimal value = 0;
             // defaultvalue is used only when obj is null. DBNull or unparseable text gives 0.

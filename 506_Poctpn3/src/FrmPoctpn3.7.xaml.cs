@@ -4,8 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using JalroTra;
 using SmVoucherLib;
-using JalroTra.Sys;
-using Britevex.Windows.Windows;
+using static JalroTra.Sys;
 using Infragistics.Windows.DataPresenter;
 using SmDefine;
 using System.Windows;
@@ -18,10 +17,11 @@ using System.Data.SqlClient;
 using SmErrorLib;
 using SmReport;
 using Infragistics.Windows.Editors;
+using Sql = JalroTra.Sql;
 
 namespace Poctpn3
 {
-    public partial class FrmPoctpn3 : FormTrans, IComponentConnector
+    public partial class FrmPoctpn3 : FormTrans
     {
         /// <summary>
         /// Opens the voucher whose number was clicked in the linked allocation list. The event

@@ -1,4 +1,3 @@
-using Poctpn3.View;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,7 +10,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 using JalroTra;
-using JalroTra.Sys;
+using static JalroTra.Sys;
 using SmErrorLib;
 using SmReport;
 using SmVoucherLib;

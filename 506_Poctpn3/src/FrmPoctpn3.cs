@@ -423,7 +423,7 @@ namespace Poctpn3
         {
             // Nothing is deleted while the first master row is shown.
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
-            currActionTask = ActionTask.Del;
+            currActionTask = ActionTask.Delete;
             try
             {
                 var detailrows = StartUpTrans.DsTrans.Tables[0].DefaultView[0];

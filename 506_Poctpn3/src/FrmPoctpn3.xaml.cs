@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using SmReport.Source;
 
 namespace Poctpn3
 {
@@ -28,7 +27,7 @@ namespace Poctpn3
         {
             try
             {
-                FormTrans.currActionTask = SmDefine.ActionTask.Display;
+                FormTrans.currActionTask = SmDefine.ActionTask.View;
 								// With two or more header rows the screen opens on the last one,
 								// and navigation never goes back to row 0. Row 0 is only shown
 								// when it is the only row.

@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using JalroTra.DynamicMasterLayout;
 using LorlaNor;
 using SmVoucherLib;
 using System.Linq;
