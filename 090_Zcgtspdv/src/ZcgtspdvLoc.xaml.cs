@@ -305,12 +305,12 @@ namespace Zcgtspdv
         }
         void manager_CommandInsert(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Insert);
+            EditMau(drv, ActionTask.Add);
         }
 
         void manager_CommandModify(DataRowView drv)
         {
-            EditMau(drv, ActionTask.Update);
+            EditMau(drv, ActionTask.Edit);
         }
         private void EditMau(DataRowView drv, ActionTask mode)
         {
@@ -320,7 +320,7 @@ namespace Zcgtspdv
             if (StartupBase.M_LAN != "V") title = ((manager.ActiveRecordFrmListTemplate as DataRecord).Cells[1].Value).ToString().Trim();
             title += " - " + ((((manager.ActiveRecordFrmListTemplate as DataRecord).DataItem) as DataRowView)["file_maubc"].ToString().Trim());
 
-            if (mode == ActionTask.Update)
+            if (mode == ActionTask.Edit)
                 title += StartupBase.M_LAN == "V" ? " - Sửa" : " - Edit";
             else
             {
@@ -355,7 +355,7 @@ namespace Zcgtspdv
 
             if (!f.ShowDialog())
             {
-                if (mode == ActionTask.Insert)
+                if (mode == ActionTask.Add)
                 {
                     // A cancelled insert removes the pending row from the grid's table.
                     drv.Delete();
