@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using DalnoLio;
-using DalnoLio.Sys.Data;
+using static DalnoLio.Sys.Data;
 using ZalsaNex;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace INSOCTPNF

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace INSOCTPNF

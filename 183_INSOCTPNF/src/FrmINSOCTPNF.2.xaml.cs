@@ -12,10 +12,9 @@ using Infragistics.Windows.Input;
 using Infragistics.Windows.Themes;
 using DalnoLio;
 using DalnoLio.ControlLib;
-using DalnoLio.Lib;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 
 namespace INSOCTPNF

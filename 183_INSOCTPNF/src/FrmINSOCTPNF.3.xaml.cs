@@ -8,8 +8,8 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using SmDefine;
 using DalnoLio;
-using SmLib4;
-using SmDmDoc4;
+using LorlaNor;
+using Smdmdoc;
 using SmErrorLib;
 using ZalsaNex;
 using Infragistics.Windows.Controls;
@@ -548,7 +548,7 @@ namespace INSOCTPNF
         {
             txtSo_ct.Text = txtSo_ct.Text.Trim().ToString();
             DataTable dtColumnName = null;
-            dtColumnName = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, "v_PH76");
+            dtColumnName = ListFunc.GetSqlTableFieldList("v_PH76");
             // The input limit follows the so_ct column length of v_PH76, re-read on each focus.
             txtSo_ct.MaxLength = ListFunc.GetLengthColumn(dtColumnName, "so_ct");
         }

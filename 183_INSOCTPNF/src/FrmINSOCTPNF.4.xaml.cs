@@ -5,13 +5,13 @@ using DalnoLio;
 using System.Data;
 using System.Data.SqlClient;
 using SmVcLib4;
-using InvtLib4;
+using InvtLib;
 using ArapLib;
 using static DalnoLio.Sys.Data;
 using SmErrorLib;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using SmLib4;
+using LorlaNor;
 using System.Windows;
 using Infragistics.Windows.DataPresenter;
 

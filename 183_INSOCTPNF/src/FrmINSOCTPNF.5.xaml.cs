@@ -8,7 +8,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
 
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using DalnoLio;
 using DalnoLio.ControlLib;
@@ -392,13 +392,13 @@ namespace INSOCTPNF
             if (tien_nt2 == 0 && e.Values.Any((DataPastedValue x) => x.Field.Name == "so_luong" || x.Field.Name == "gia_nt2"))
             {
                 if (cbMa_nt.Text.Equals(DalnoLio.StartupBase.M_MA_NT0))
-                    n_tien = SmLib4.SysFunc.Round(giant2 * soluong, StartUpTrans.M_ROUND);
+                    n_tien = LorlaNor.SysFunc.Round(giant2 * soluong, StartUpTrans.M_ROUND);
                 else
-                    n_tien = SmLib4.SysFunc.Round(giant2 * soluong, StartUpTrans.M_ROUND_NT);
+                    n_tien = LorlaNor.SysFunc.Round(giant2 * soluong, StartUpTrans.M_ROUND_NT);
 
                 rec.Cells["tien_nt2"].Value = n_tien;
                 // When the product is zero, such as a zero rate, tien2 copies the foreign amount.
-                tien2 = n_tien * t_tien_nt == 0 ? n_tien : SmLib4.SysFunc.Round(n_tien * t_tien_nt, StartUpTrans.M_ROUND);
+                tien2 = n_tien * t_tien_nt == 0 ? n_tien : LorlaNor.SysFunc.Round(n_tien * t_tien_nt, StartUpTrans.M_ROUND);
                 rec.Cells["tien2"].Value = tien2;
                 isChanged = true;
             }

@@ -8,7 +8,7 @@ using SmErrorLib;
 using DalnoLio;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System.Data.Common;
 using Infragistics.Windows.Controls.Events;

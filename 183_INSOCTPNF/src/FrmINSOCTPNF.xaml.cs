@@ -9,10 +9,10 @@ using Infragistics.Windows.DataPresenter;
 using DalnoLio;
 using SmDefine;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 using SmVcLib4;
-using Smdmdoc4;
+using Smdmdoc;
 
 namespace INSOCTPNF
 {
@@ -21,9 +21,6 @@ namespace INSOCTPNF
     /// </summary>
     public partial class FrmINSOCTPNF : FormTrans
     {
-        public static CodeValueBindingObject IsInEditMode;
-        private CodeValueBindingObject Voucher_Ma_nt0;
-        DataSet DsVitual;
         public static int iRow, OldiRow;
 
         /// <summary>
@@ -82,7 +79,7 @@ namespace INSOCTPNF
             try
             {
                 string stt_rec = DataProvider.NewTrans(StartupBase.SysObj, StartupBase.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.New;
+                currActionTask = ActionTask.Add;
 
                 if (!string.IsNullOrEmpty(stt_rec))
                 {
@@ -403,7 +400,7 @@ namespace INSOCTPNF
                             // Called with the restored doc_ids.
                             Dmdoc.Clean(stt_rec1, doc_ids);
                             break;
-                        case ActionTask.New:
+                        case ActionTask.Add:
                         case ActionTask.Copy:
                             // An unsaved new or copied voucher is deleted with flag 0. V_Xoa
                             // passes 1 after writing the delete log.

@@ -4,10 +4,10 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter;
 using SmVcLib4;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using System.Data;
 using ZalsaNex;
-using Smdmdoc4;
+using Smdmdoc;
 using SmErrorLib;
 using System.Windows.Controls;
 

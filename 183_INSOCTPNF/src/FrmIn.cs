@@ -201,7 +201,7 @@ namespace INSOCTPNF
         {
             try
             {
-                this.Title = SmLib4.SysFunc.Cat_Dau(this.Title);
+                this.Title = LorlaNor.SysFunc.Cat_Dau(this.Title);
 
                 DataTable dt = SmVcLib4.StartUpTrans.GetPhIn();
 
@@ -738,7 +738,7 @@ namespace INSOCTPNF
             filename = string.Format("{0}_{1}_{2}",
                 Convert.ToDateTime(dr["ngay_ct"]).ToString("yyyyMMdd"),
                 dr["ma_qs"].ToString().Trim(), dr["so_ct"].ToString().Trim());
-            return SmLib4.SysFunc.DeleteSpecialCharacter(DalnoLio.StartupBase.SysObj, filename);
+            return LorlaNor.SysFunc.DeleteSpecialCharacter(DalnoLio.StartupBase.SysObj, filename);
         }
 
         public void ExportPDT_LT()

@@ -8,7 +8,7 @@ using DalnoLio;
 using SmReport4;
 using SmErrorLib;
 using SmDefine;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using System.Windows.Threading;
 
@@ -194,7 +194,7 @@ namespace INSOCTPNF
                 StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = "";
                 StartUp.TransFilterCmd.Parameters["@sl_ct"].Value = -1;
 
-                DataSet ds = DataProvider.FillCommand(StartupBase.SysObj, StartUp.TransFilterCmd);
+                DataSet ds = DataProvider.FillCommand(StartUp.TransFilterCmd);
 
                 int CountRow = 0;
                 // Null totals are skipped by Sum, and an empty result sums to 0. The text uses the

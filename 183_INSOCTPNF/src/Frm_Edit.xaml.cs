@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using DalnoLio;
-using SmLib4;
-using INSOCTPNF.Modules;
-using SmDefineDM;
+using LorlaNor;
 using SmVcLib4;
 using static System.Windows.Application;
 

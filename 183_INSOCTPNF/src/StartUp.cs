@@ -10,9 +10,10 @@ using Infragistics.Windows.Editors;
 using DalnoLio;
 using ZalsaNex;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using SmVcLib4;
 using SmDefine;
+using SelectTime = SmVoucherLib.SelectTime;
 
 
 namespace INSOCTPNF
@@ -63,7 +64,7 @@ namespace INSOCTPNF
                 filterId = "INSOCTPNF";
                 var frm = new FrmINSOCTPNF();
                 CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
-                DmctInfo = DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", StartupBase.Ma_ct);
+                DmctInfo = DataLoader.GetSqlFieldValue("dmct", "ma_ct", StartupBase.Ma_ct);
                 M_CHK_HD_VAO = Convert.ToInt16(StartupBase.SysObj.GetOption("M_CHK_HD_VAO").ToString());
                 if (CommandInfo == null)
                 {
@@ -88,8 +89,8 @@ namespace INSOCTPNF
                     var frmBCTime = new SelectTime() { LanguageID = "INSOCTPNFSelTime" };
                     frmBCTime.ShowDialog();
                     if (!frmBCTime.IsOK) return;
-                    M_NGAY_BAT_DAU = frmBCTime.M_NGAY_CT1;
-                    M_NGAY_KET_THUC = frmBCTime.M_NGAY_CT2;
+                    M_NGAY_BAT_DAU = (DateTime)frmBCTime.M_NGAY_CT1;
+                    M_NGAY_KET_THUC = (DateTime)frmBCTime.M_NGAY_CT2;
                     authorRows += string.Format(" AND ngay_ct BETWEEN '{0:yyyyMMdd}' AND '{1:yyyyMMdd}'", M_NGAY_BAT_DAU, M_NGAY_KET_THUC);
                 }               
 
@@ -109,8 +110,8 @@ namespace INSOCTPNF
                 M_2DVT_CK = StartupBase.SysObj.GetOption("M_2DVT_CK").ToString().Trim();
                 M_MUTI_TAX_HDDT = StartupBase.SysObj.GetOption("M_MUTI_TAX_HDDT").ToString().Trim();
                 M_GIA_TB_NT = Convert.ToInt32(StartupBase.SysObj.GetOption("M_GIA_TB_NT").ToString());
-                if (StartupBase.Sys.Option.M_TON_KHO13.Equals("1") && M_2DVT_CK.Equals("1"))
-                    if (StartupBase.Sys.Option.M_TON_KHO13_2DVT.Equals("2"))
+                if (Sys.Option.M_TON_KHO13.Equals("1") && M_2DVT_CK.Equals("1"))
+                    if (Sys.Option.M_TON_KHO13_2DVT.Equals("2"))
                         IsUsingDefault2DVT = true;
                 M_ngay_ct0 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
                 M_ngay_lct = DmctInfo["m_ngay_lct"].ToString();
@@ -140,7 +141,7 @@ namespace INSOCTPNF
                 // M_sl_ct0 limits the voucher count when browsing. A single voucher loads 1.
                 TransFilterCmd.Parameters.Add("@sl_ct", SqlDbType.Int).Value = Editing_Stt_Rec.Equals(string.Empty) ? M_sl_ct0 : 1;
 
-                DsTrans = DataProvider.FillCommand(StartupBase.SysObj, TransFilterCmd);
+                DsTrans = DataProvider.FillCommand(TransFilterCmd);
                 // Headers are shown in date-then-number order, and detail lines by stt_rec0.
                 DsTrans.Tables[0].DefaultView.Sort = "ngay_ct asc, so_ct asc";
                 DsTrans.Tables[1].DefaultView.Sort = "stt_rec0 ASC";
@@ -156,7 +157,7 @@ namespace INSOCTPNF
                 // a new voucher starts from. GetSttList skips it because its stt_rec is empty.
                 DsTrans.Tables[0].Rows.InsertAt(newRow, 0);
                 // tbStatus holds the dmPost rows whose ma_ct contains this voucher code.
-                tbStatus = DataProvider.FillCommand(StartupBase.SysObj, new SqlCommand("Select * from dmPost where ma_ct like '%" + StartupBase.Ma_ct + "%'")).Tables[0];
+                tbStatus = DataProvider.FillCommand(new SqlCommand("Select * from dmPost where ma_ct like '%" + StartupBase.Ma_ct + "%'")).Tables[0];
 
                 //Lay khai bao ten tren Lable
 

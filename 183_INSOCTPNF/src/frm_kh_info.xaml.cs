@@ -10,12 +10,12 @@ using System.Windows.Input;
 
 
 using SmVcLib4;
-using SmLib4;
+using LorlaNor;
 using ZalsaNex;
 using DalnoLio;
 using SmDefine;
 
-using SmLib4.SM.SMFormMstInfo;
+using LorlaNor.SM.SMFormMstInfo;
 
 namespace INSOCTPNF
 {
@@ -62,7 +62,7 @@ namespace INSOCTPNF
             // editable.
             if (!txtTen_kh.IsReadOnly)
             {
-                DataTable dt = ListFunc.GetSqlTableFieldList(StartupBase.SysObj, "ph76");
+                DataTable dt = ListFunc.GetSqlTableFieldList("ph76");
                 txtTen_kh.MaxLength = ListFunc.GetLengthColumn(dt, "ten_kh");
                 txtDia_chi.MaxLength = ListFunc.GetLengthColumn(dt, "dia_chi");
                 txtMa_so_thue.MaxLength = ListFunc.GetLengthColumn(dt, "ma_so_thue");

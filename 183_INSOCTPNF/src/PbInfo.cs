@@ -1,0 +1,25 @@
+namespace INSOCTPNF
+{
+    /// <summary>
+    /// The allocation filter handed to Arttpb.StartUp.Pb_tt (FrmINSOCTPNF.4.xaml.cs:365; as 405_ARCTHD4 and 587_SOCTPN4 wrote it): the date
+    /// range, account, customer and unit of the voucher being allocated, and the view title.
+    /// </summary>
+    public class PbInfo : Arttpb.IPhanbo
+    {
+        public object M_NGAY_CT1 { get; set; }
+        public object M_NGAY_CT2 { get; set; }
+        public object M_TK { get; set; }
+        public string Ma_kh { get; set; }
+        public string Ma_Dvcs { get; set; }
+        public string TitleView { get; set; }
+
+        public PbInfo(object ngay_ct1, object ngay_ct2, object tk, string ma_kh, string ma_dvcs)
+        {
+            M_NGAY_CT1 = ngay_ct1;
+            M_NGAY_CT2 = ngay_ct2;
+            M_TK = tk;
+            Ma_kh = ma_kh;
+            Ma_Dvcs = ma_dvcs;
+        }
+    }
+}
