@@ -29,6 +29,12 @@ namespace DalnoLio
         public event PreEditModeEnded PreviewEditModeEnded;
         /// <summary>Raised after records were deleted from the grid.</summary>
         public event RecordsDeleteHandle RecordDelete;
+        /// <summary>
+        /// Raised when Enter or Tab on the last editable cell of the last row finds no next cell:
+        /// the grid takes no new row (not an entry grid, no AddNewRecord, or the owner added none).
+        /// The pending edit is accepted first; the owner moves the focus on.
+        /// </summary>
+        public event EventHandler CellStopMoved;
 
         public static readonly DependencyProperty LanProperty = DependencyProperty.Register("Lan", typeof(string), typeof(DataGridView), new UIPropertyMetadata("V"));
 
@@ -88,12 +94,23 @@ namespace DalnoLio
                 DataRecord last = ActiveCell.Record;
                 ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                 int index = last.Index;
-                if (AddNewRecord(this, null) && index >= 0 && index + 1 < Records.Count)
+                bool added = AddNewRecord(this, null);
+                if (added && index >= 0 && index + 1 < Records.Count)
                 {
                     DataRecord next = Records[index + 1] as DataRecord;
                     Field first = next == null ? null : EditableFields().FirstOrDefault();
                     if (first != null) ActiveCell = next.Cells[first];
                 }
+                else if (!added && CellStopMoved != null)
+                    CellStopMoved(this, EventArgs.Empty);
+                e.Handled = true;
+                return;
+            }
+            if ((e.Key == Key.Enter || e.Key == Key.Tab) && Keyboard.Modifiers == ModifierKeys.None
+                && CellStopMoved != null && IsOnLastEditableCell())
+            {
+                ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+                CellStopMoved(this, EventArgs.Empty);
                 e.Handled = true;
                 return;
             }
