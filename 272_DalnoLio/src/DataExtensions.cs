@@ -14,6 +14,12 @@ namespace DalnoLio
             return Sys.Data.ToDec(value);
         }
 
+        /// <summary>The value as an int; null, DBNull and text that is no number give 0 (135 Func.cs:812).</summary>
+        public static int TryToInt(this object value)
+        {
+            return Sys.Data.TryToInt(value);
+        }
+
         /// <summary>
         /// Rounds half away from zero, as amounts are rounded. A negative digits count rounds to
         /// tens, hundreds...: 1250m.Round(-2) gives 1300.
