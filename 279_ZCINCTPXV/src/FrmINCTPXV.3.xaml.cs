@@ -28,8 +28,8 @@ namespace ZCINCTPXV
 
         /// <summary>
         /// Posts the current voucher through a stored procedure. When M_CT_PN_DC is "1" and both
-        /// ma_qs_pn and so_ct_pn are non-blank, it also calls SetSoct, but only for Save and
-        /// SaveLic.
+        /// ma_qs_pn and so_ct_pn are non-blank, it also calls SetSoct, but only for Add and
+        /// Copy.
         /// </summary>
         void Post(ActionTask mode)
         {

@@ -203,7 +203,7 @@ namespace ZCINCTPXV
         {
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
             // Only an idle or browsing task turns into Delete. When called from V_Huy during Add
-            // or Repair, that task is kept, so DeleteVoucher can tell a discarded new voucher from
+            // or Copy, that task is kept, so DeleteVoucher can tell a discarded new voucher from
             // a real delete.
             if (currActionTask == SmDefine.ActionTask.None || currActionTask == SmDefine.ActionTask.View) currActionTask = SmDefine.ActionTask.Delete;
             try

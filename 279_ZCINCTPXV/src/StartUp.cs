@@ -191,7 +191,9 @@ namespace ZCINCTPXV
 			// A blank header row with an empty stt_rec is placed first in the table. It carries
 			// the voucher's default currency and a print count of 0.
 			DsTrans.Tables[0].Rows.InsertAt(drinr, 0);
-            StartUp.tbStatus = DataProvider.FillCommand(StartupBase.SysObj, new SqlCommand("Select * from dmPost where ma_ct like '%" + StartUp.Ma_ct + "%'")).Tables[0];
+            SqlCommand cmdStatus = new SqlCommand("Select * from dmPost where ma_ct like '%' + @ma_ct + '%'");
+            cmdStatus.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = StartUp.Ma_ct;
+            StartUp.tbStatus = DataProvider.FillCommand(StartupBase.SysObj, cmdStatus).Tables[0];
 			SqlCommand cmdCheck = new SqlCommand("SELECT COUNT(*) FROM v_dmmauhd WHERE ma_ct_qs LIKE @ma_ct");
 			cmdCheck.Parameters.Add("@ma_ct", SqlDbType.Char).Value = "%" + StartUp.Ma_ct + "%";
 			// True when any v_dmmauhd row lists this voucher code in ma_ct_qs.

@@ -22,7 +22,7 @@ namespace ZCCOTDTH1
     /// Entry point for this report: reads the menu command row, then shows the filter form modally,
     /// and the browse grid is opened from that form.
     /// </summary>
-    class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         public static System.Data.DataSet DataSourceReport = new System.Data.DataSet();
         static int KindStyleReport = -1;

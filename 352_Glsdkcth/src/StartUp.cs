@@ -16,7 +16,7 @@ namespace Glsdkcth
     /// rows (ma_chuc_nang, store_proc) come from the command's store_proc, and each checked step
     /// runs through KetSyvario.Ket_syvario with the filter row.
     /// </summary>
-    class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         public static DataRow CommandInfo;
         public static DateTime M_NGAY_KS;

@@ -25,7 +25,7 @@ using static DalnoLio.Sys;
 
 namespace ZalviVik
 { 
-    class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         static object[] arraySeletedCells;
         static FormLoc _frmLoc;

@@ -20,7 +20,7 @@ namespace ARSO2MKH
     /// Entry point of the report. All state is static because the key handlers wired to the browse
     /// form reach it without an instance.
     /// </summary>
-    internal class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         #region Varibles
 

@@ -20,7 +20,7 @@ namespace FAbtpbts_Tao
     /// and Ctrl+R refreshes. The static fields are shared: FrmTaobt and FrmIn read cmd, nam, ky and
     /// oBrowse directly.
     /// </summary>
-    internal class StartUp : StartupBase
+    public class StartUp : StartupBase
     {
         public static FormBrowse2 oBrowse;
         public static DateTime M_NGAY_KY1;
