@@ -43,9 +43,6 @@ namespace Gltctm99
                         () =>
                         {
                             txtMaDVCS.SearchInit();
-                            // Null sender and args are acceptable here only because the handler
-                            // reads neither.
-                            txtMaDVCS_LostFocus(null, null);
                         }
                                ), System.Windows.Threading.DispatcherPriority.Background);
 
@@ -191,19 +188,6 @@ namespace Gltctm99
             }
         }
 
-        private void txtNgay_ct3_GotFocus(object sender, RoutedEventArgs e)
-        {
-
-        }
-
-        private void txtNgay_ct4_GotFocus(object sender, RoutedEventArgs e)
-        {
-
-        }
-
-
-
-
         /// <summary>
         /// LostFocus bubbles up from the editor's inner parts. The IsFocusWithin check makes the
         /// defaults apply only once focus has left the whole date box.
@@ -230,10 +214,6 @@ namespace Gltctm99
                     txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
                 txtNgay_ct4.SelectionStart = 0;
             }
-        }
-
-        private void txtMaDVCS_LostFocus(object sender, RoutedEventArgs e)
-        {
         }
     }
 }
