@@ -54,9 +54,9 @@ namespace POHDNK
                 Process_Store = DmctInfo["Process_Store"].ToString().Trim().Split('|');
                 int.TryParse(DmctInfo["m_sl_ct0"].ToString(), out M_sl_ct0);
 
-                // Users without Add permission see only their own vouchers.
+                // Users without View permission see only their own vouchers.
                 string userFilter = " AND 1=1";
-                if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.Add, StartupBase.Menu_Id))
+                if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.View, StartupBase.Menu_Id))
                     userFilter = " AND user_id0 = " + M_User_Id.ToString();
 
                 string proc = Process_Store.Length > 0 && Process_Store[0].Trim() != "" ? Process_Store[0].Trim() : "[LoadVoucher]";
