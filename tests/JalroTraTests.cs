@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using JalroTra;
 using JalroTra.ControlLib;
@@ -255,6 +257,16 @@ namespace Tests
             Assert.Equal("2", t.Rows[1]["Id"]);
             Assert.Equal(DBNull.Value, t.Rows[1]["Name"]);
             Assert.Equal(0, XmlTrans.DataTableDeserialize(System.Xml.Linq.XElement.Parse("<AppCode/>")).Columns.Count);
+        }
+
+        [Fact]
+        public void MaskedTextBoxItemsReadFromOneValueTextString()
+        {
+            // XAML hands Items="value;text;..." to the converter the collection names.
+            var converter = TypeDescriptor.GetConverter(typeof(TextBoxItemCollection));
+            Assert.True(converter.CanConvertFrom(typeof(string)));
+            var items = (TextBoxItemCollection)converter.ConvertFrom("0;Không;1;Có;");
+            Assert.Equal(new[] { "0=Không", "1=Có" }, items.Select(i => i.DataValue + "=" + i.DisplayText));
         }
     }
 }
