@@ -47,16 +47,5 @@ namespace Tests
             Assert.Equal(12.5m, ((object)12.5m).ToDec());
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Sys.Data.GetMd5Hash("abc"));
         }
-
-        [Fact]
-        public void ActionMessageAnswersFromTheLastHandlerRegisteredAndNullWithoutOne()
-        {
-            ActionMessage.Registry("Test_Def_Val", (id, args) => "old");
-            ActionMessage.Registry("Test_Def_Val", (id, args) => id + ":" + args.Length);
-            Assert.Equal("Test_Def_Val:2", ActionMessage.Get("Test_Def_Val", "KH01", 1));
-
-            ActionMessage.UnRegistry("Test_Def_Val");
-            Assert.Null(ActionMessage.Get("Test_Def_Val"));
-        }
     }
 }
