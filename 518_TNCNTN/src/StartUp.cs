@@ -14,7 +14,7 @@ using Infragistics.Windows.Licensing;
 using Infragistics.Windows.DataPresenter.Events;
 #pragma warning disable 108, 114
 
-public class StartUp:StartupBase
+public partial class StartUp:StartupBase
 {
     public StartUp() : base()
     {

@@ -37,7 +37,7 @@ namespace TNCNTN
             this.IsCancel = !(StartUp.currActionTask == SmDefine.ActionTask.Confirm);
             if (StartUp.currActionTask == SmDefine.ActionTask.Confirm)
                 //Sau khi OK form sẽ tự đóng lại
-                ConfirmGV.ButtonType = JalroTra.ConfirmGridView.TYPE.OK;
+                ConfirmGV.ButtonType = JalroTra.ConfirmButtonType.Ok;
 
         }
         #endregion
@@ -77,7 +77,7 @@ namespace TNCNTN
                 System.Diagnostics.Debug.Write("Findchild not found");
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.AddNotContinous:
+                case SmDefine.ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -163,7 +163,7 @@ namespace TNCNTN
 
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         //set buttontype
-                        ConfirmGV.ButtonType = JalroTra.ConfirmGridView.TYPE.OK;                       
+                        ConfirmGV.ButtonType = JalroTra.ConfirmButtonType.Ok;                       
                     }
                     catch (Exception ex)
                     {
@@ -172,7 +172,7 @@ namespace TNCNTN
                     break;
                 // Copy loads the existing row, then gets a fresh code the same way as Add;
                 // saveincome inserts it as a new row.
-                case SmDefine.ActionTask.AutoCreatSaveAs:
+                case SmDefine.ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
