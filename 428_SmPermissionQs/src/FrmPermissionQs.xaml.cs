@@ -41,7 +41,7 @@ namespace SmPermissionQs
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
 
             // Deferred to Background priority so it runs after the window's higher-priority load
-            // work. In approval mode the confirm bar shows the approval button type.
+            // work. In view mode the confirm bar shows only OK.
             if (StartUp.currActionTask == ActionTask.View) { this.Dispatcher.BeginInvoke(new Action(() => { this.ConfirmGV.ButtonType = ConfirmButtonType.Ok; }), System.Windows.Threading.DispatcherPriority.Background); }
         }
 
@@ -75,7 +75,7 @@ namespace SmPermissionQs
                     }
                     catch (Exception ex) { ErrorLog.CatchMessage(ex); }
                     break;
-                // Approval and copy both show a copy of the selected row. Neither keeps OldRow, so
+                // View and copy both show a copy of the selected row. Neither keeps OldRow, so
                 // both go through the duplicate check.
                 case ActionTask.View:
                 case ActionTask.Copy:
@@ -126,7 +126,7 @@ namespace SmPermissionQs
 
         private void ConfirmGV_OnOk(object sender, RoutedEventArgs e)
         {
-            // Approval mode only views the assignment. OK closes without validating or saving.
+            // View mode only shows the assignment. OK closes without validating or saving.
             if (StartUp.currActionTask == ActionTask.View) { this.Close(); return; }
             if (CheckValid())
             {
