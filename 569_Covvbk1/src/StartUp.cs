@@ -143,6 +143,7 @@ namespace Covvbk1
                     oBrowse.F7 += oBrowse_F7;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;
+                    oBrowse.F11 += oBrowse_F11;
                     oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                     if (M_LAN != "V") oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
