@@ -115,6 +115,7 @@ namespace APCD2SS
                 oBrowse = new FormBrowse(SysObj, dtReport.DefaultView, fsField);
 
                 oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                  
                 oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                 
