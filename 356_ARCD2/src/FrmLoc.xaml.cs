@@ -61,7 +61,11 @@ namespace ARCD2
             tbInfo.Columns.Add("tk");
             tbInfo.Columns.Add("ten_tk");
             tbInfo.Columns.Add("Ma_nt0");
-            tbInfo.Rows.Add(new object[] { TxtStartDateTime.Value, TxtEndDateTime.Value, txtTk.Text.Trim(), lblTen_tk.Text, StartUp.M_ma_nt0 });
+            tbInfo.Columns.Add("ten_tk2");
+            // The account name in both languages, as the AR siblings' tbInfo (219 ARCD2TG).
+            tbInfo.Rows.Add(new object[] { TxtStartDateTime.Value, TxtEndDateTime.Value, txtTk.Text.Trim(),
+                txtTk.RowResult == null ? "" : txtTk.RowResult["ten_tk"].ToString().Trim(), StartUp.M_ma_nt0,
+                txtTk.RowResult == null ? "" : txtTk.RowResult["ten_tk2"].ToString().Trim() });
             StartUp.tbInfo = tbInfo;
 
             // "1" is the foreign-currency form, which StartUp shows with the second browse layout.
