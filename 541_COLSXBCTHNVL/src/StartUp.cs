@@ -93,6 +93,10 @@ namespace COLSXBCTHNVL
             oBrowse.frmBrw.Title = SysFunc.Cat_Dau(drCommandInfo[M_LAN == "V" ? "bar" : "bar2"].ToString().Trim());
             oBrowse.frmBrw.LanguageID = "COLSXBCTHNVL_1";
             oBrowse.ShowDialog();
+
+            // Closing the browse window ends a standalone run.
+            if (!(Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")))
+                Application.Current.Shutdown();
         }
 
         /// <summary>The first '|' part of browse 1 (form 1) or browse 2 in the user's language.</summary>
