@@ -50,6 +50,8 @@ namespace APTTSD0
                 txtNgayCT2.Focus();
                 return;
             }
+            if (!string.IsNullOrEmpty(txtMaKhach.Text.Trim()) && !txtMaKhach.CheckLostFocus()) return;
+            if (!string.IsNullOrEmpty(txtma_dvcs.Text.Trim()) && !txtma_dvcs.CheckLostFocus()) return;
 
             Hide();
             try
