@@ -60,6 +60,7 @@ namespace FaTheTs
                 condition = GetStringCondition();
                 StartUp.bIsOK = true;
                 this.Hide();
+                Report.Properties["M_NAM"] = StartUp.nYear;
                 // StartUp.Show only opens this form; the first OK builds the browse, later ones
                 // (after Ctrl+L) rerun the query into it.
                 Xuly.CallReport(isFirstLoad, txtNam.Text, txtBpTS.Text.Trim(), condition, mau_bc);
