@@ -27,10 +27,10 @@ namespace INBKDCTT
         public static DataTable dtInfo;
         public static string M_DVCS = string.Empty;
         /// <summary>
-        /// The invoice voucher codes; FormLoc accepts a ma_ct from the search grid only from this
-        /// list.
+        /// The invoice voucher codes, PX7 too (FormLoc offers it for loai_hd 1); FormLoc accepts
+        /// a ma_ct from the search grid only from this list.
         /// </summary>
-        public static string DS_MA_CT_SDHD = "PXD,PXV,PXE";
+        public static string DS_MA_CT_SDHD = "PXD,PXV,PXE,PX7";
         public static string strLan = string.Empty;
 
         static DataRow CommandInfo;
