@@ -44,7 +44,6 @@ namespace ToolEditCommand
             if (record == null) return;
 
             FileName = System.IO.Path.GetFileNameWithoutExtension(record.Cells["procedure"].Value.ToString().Trim());
-            App.SynchroFile(".\\Lang\\Message", FileName.ToUpper() + ".XML", M_Connect_String);
             Ok = true;
             Close();
         }
