@@ -7,6 +7,8 @@ namespace FXNHCC
     /// <summary>
     /// Written for 095_FXNHCC after 208_FANHTS's: start window of the tool group lists, the group level (txtTd, 1 to 3) whose groups
     /// (browse dmnhcc + level) StartUp then browses. isClose stays true unless OK was accepted.
+    /// It stays a copy rather than a reference to 208's: StartUp reads its txtTd, a field the
+    /// XAML makes internal, and its caption names tool groups, not asset groups.
     /// </summary>
     public partial class CotdLoc : SmReport.FormFilter
     {
