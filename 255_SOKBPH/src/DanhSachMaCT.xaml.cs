@@ -12,6 +12,8 @@ using System.Data;
 using Infragistics.Windows.DataPresenter;
 using LorlaNor;
 using System.Windows.Threading;
+using VoucherViewModel = SOLVILOR.VoucherViewModel;
+using CommunityViewModel = SOLVILOR.CommunityViewModel;
 namespace SOKBPH
 {
     public partial class DanhSachMaCT : FormList

@@ -10,6 +10,7 @@ using SmDefine;
 using LorlaNor;
 using LordeVik;
 using SmErrorLib;
+using DanhSachUsers = SOLVILOR.DanhSachUsers;
  
 namespace SOKBPH
 {
