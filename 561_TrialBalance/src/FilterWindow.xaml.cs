@@ -14,6 +14,8 @@ using JalroTra;
 using SmReport;
 using System.Linq;
 using System.Data.SqlClient;
+using NorsaNoF4 = Gltcb200.NorsaNoF4;
+using GltcbdvDvcs = Glcd1dv.Glcd1dvDvcs;
 
 namespace TrialBalance
 {

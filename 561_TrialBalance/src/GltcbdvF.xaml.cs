@@ -117,21 +117,4 @@ namespace TrialBalance
             Refresh();
         }
     }
-
-    [ValueConversion(typeof(decimal), typeof(bool))]
-    class KhongAmConvertor : IValueConverter
-    {
-        /// <summary>Only 1 shows checked; ConvertBack gives 1 or 0.</summary>
-        public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            if (value == null || value is System.DBNull)
-                return false;
-            return System.Convert.ToDecimal(value) == 1;
-        }
-
-        public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            return (bool)value ? 1 : 0;
-        }
-    }
 }

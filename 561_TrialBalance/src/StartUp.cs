@@ -17,6 +17,7 @@ using Infragistics.Windows.Helpers;
 using LorlaNor;
 using LorlaNor.SM.FormBrowse;
 using JalroTra;
+using StringBrowseCompare = Gltca99T.StringBrowseCompare;
 
 namespace TrialBalance
 {
