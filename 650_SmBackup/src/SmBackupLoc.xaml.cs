@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Windows;
 using Microsoft.Win32;
@@ -9,8 +12,8 @@ namespace SmBackup
 {
     /// <summary>
     /// Backup dialog: shows the date of the last backup (MessageText) and the name of the backup
-    /// file (FileName), which the user may type or pick. OK closes with DialogResult true and
-    /// FileName as typed; Cancel closes with false.
+    /// file (FileName), which the user may type or pick. OK backs up into FileName and closes with
+    /// DialogResult true only when the backup succeeded; Cancel closes with false.
     /// </summary>
     public partial class SmBackupLoc : Form
     {
@@ -63,6 +66,32 @@ namespace SmBackup
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
+            // As 007_Database's BackupToClien: the backup procedure (the command's store_proc,
+            // else 007's Backup_ToolDatabase) returns the backup as one binary value, which
+            // SaveAs streams into the chosen file on this machine.
+            string proc = StartUp.drCommandInfo["store_proc"].ToString().Trim();
+            if (proc == "") proc = "Backup_ToolDatabase";
+            try
+            {
+                using (SqlConnection cn = new SqlConnection(StartUp.GetConnectionString()))
+                {
+                    cn.Open();
+                    SqlCommand comm = new SqlCommand(proc, cn);
+                    comm.CommandTimeout = 15000 * 60;
+                    comm.CommandType = CommandType.StoredProcedure;
+                    using (SqlDataReader reader = comm.ExecuteReader())
+                        StartUp.SaveAs(reader, FileName.Trim());
+                }
+            }
+            catch (Exception ex)
+            {
+                File.AppendAllText(StartUp.logFile, string.Format("\r\nError on Backup: {0}", ex.Message));
+                ExMessageBox.Show(30, StartupBase.SysObj, ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                DialogResult = false;
+                return;
+            }
+            if (StartUp.ShowCompleteMessage)
+                ExMessageBox.Show(35, StartupBase.SysObj, "Chương trình đã thực hiện xong!", "", MessageBoxButton.OK, MessageBoxImage.Information);
             DialogResult = true;
         }
 
