@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Windows;
 
 using SmDefine;
@@ -287,12 +289,55 @@ namespace Smcauhoilt
         }
 
         /// <summary>
-        /// Stand-in: newForm encrypts the question row before it is written, with a cipher that is
-        /// not part of the source; it is not invented here, so saving stops at this call.
+        /// The inverse of the question data's decryption (553_Beldano and 613_Beldanoct
+        /// DecryptData): each k column gets its plain column encrypted with the row's key (para1)
+        /// and IV (para2), as RijndaelManaged's defaults (CBC, PKCS7) and UTF-8 text. A row with no
+        /// key yet (add, copy) gets a new key and IV. The cipher columns are the ones the
+        /// decryption reads; the answers' plain columns are the ones newForm binds (chuoi1, chuoi2),
+        /// so1 and ngay1 are assumed by analogy. A pair the table lacks is skipped.
         /// </summary>
         public static void EncryptData(DataTable data)
         {
-            throw new NotSupportedException("The question data cipher (StartUp.EncryptData) is not part of the source.");
+            string[,] pairs = { { "ten_cau_hoi", "kten_cau_hoi" }, { "ten_cau_hoi2", "kten_cau_hoi2" },
+                                { "chuoi1", "kda_chuoi1" }, { "chuoi2", "kda_chuoi2" },
+                                { "so1", "kda_so1" }, { "ngay1", "kda_ngay1" } };
+            foreach (DataRow dr in data.Rows)
+            {
+                if (!(dr["para1"] is byte[]) || ((byte[])dr["para1"]).Length == 0 || !(dr["para2"] is byte[]) || ((byte[])dr["para2"]).Length == 0)
+                {
+                    using (RijndaelManaged rijAlg = new RijndaelManaged())
+                    {
+                        dr["para1"] = rijAlg.Key;
+                        dr["para2"] = rijAlg.IV;
+                    }
+                }
+                for (int i = 0; i < pairs.GetLength(0); i++)
+                    if (data.Columns.Contains(pairs[i, 0]) && data.Columns.Contains(pairs[i, 1]))
+                        dr[pairs[i, 1]] = EncryptStringToBytes(dr[pairs[i, 0]].ToString(), (byte[])dr["para1"], (byte[])dr["para2"]);
+            }
+        }
+
+        /// <summary>
+        /// The inverse of DecryptStringFromBytes (553_Beldano): RijndaelManaged with the given key
+        /// and IV, the text written as UTF-8 without a byte-order mark.
+        /// </summary>
+        private static byte[] EncryptStringToBytes(string plainText, byte[] Key, byte[] IV)
+        {
+            using (RijndaelManaged rijAlg = new RijndaelManaged())
+            {
+                rijAlg.Key = Key;
+                rijAlg.IV = IV;
+                ICryptoTransform encryptor = rijAlg.CreateEncryptor(rijAlg.Key, rijAlg.IV);
+                using (MemoryStream msEncrypt = new MemoryStream())
+                {
+                    using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
+                    {
+                        using (StreamWriter swEncrypt = new StreamWriter(csEncrypt))
+                            swEncrypt.Write(plainText);
+                    }
+                    return msEncrypt.ToArray();
+                }
+            }
         }
     }
 }
