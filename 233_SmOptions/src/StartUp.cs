@@ -18,6 +18,9 @@ namespace SmOptions
         /// <summary>
         /// The scale options whose change OptionManager.UpdateRound carries to the Sysvar rounding
         /// digit (RoundName) and to the options display format (IpName) the modules read.
+        /// The M_SCALE_* names are assumed: no other code names them, and OptionManager.UpdateRound
+        /// (658) only requires the M_SCALE prefix; the M_IP_* and M_ROUND* names are the ones the
+        /// modules read (and UpdateRound names M_ROUND_GIA_NT).
         /// </summary>
         public static List<RoundItem> DicRound = new List<RoundItem>
         {
