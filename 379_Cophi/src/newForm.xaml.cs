@@ -133,6 +133,18 @@ namespace Cophi
                        ErrorLog.CatchMessage(ex);
                     }
                     break;
+                // View record (F2), as 034_Inkho's newform: the row is shown read-only.
+                case ActionTask.View:
+                    try
+                    {
+                        StartUp.LastEditTable = null;
+                        newDataTable = StartUp.GetRow(StartUp.sqlTableName);
+                    }
+                    catch (Exception ex)
+                    {
+                       ErrorLog.CatchMessage(ex);
+                    }
+                    break;
                 // Delete record
                 case ActionTask.Delete:
                     try
@@ -336,7 +348,8 @@ namespace Cophi
        
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // View closes without validating or saving anything, as 034_Inkho.
+            if (StartUp.currActionTask == ActionTask.Delete || StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
                 return;
@@ -344,6 +357,8 @@ namespace Cophi
             else if (CheckValid() == true)
             {
                 save();
+                // Cleared only after a successful save, so StartUp reloads the browse (034_Inkho).
+                IsCancel = false;
                 // Reset to None before Close so FormList_Closed does not call RollbackMadm after a
                 // successful save.
                 StartUp.currActionTask = ActionTask.None;
