@@ -8,13 +8,23 @@ namespace Gldmkc
     /// <summary>
     /// Start window of the transfer list: the year (bound to the "nam" of the filter row) and
     /// whether the list is copied from the year before (chkCopy, read by StartUp for
-    /// Gldmkc_load's @IsCopy). OK closes with true, Cancel with false.
+    /// Gldmkc_load's @IsCopy). ShowDialog returns true after OK, false after Cancel or the X, as
+    /// the family's Loc windows (254_Gltctm48's Gltctm48Loc).
     /// </summary>
     public partial class GldmkcLoc : Form
     {
+        bool bResult = false;
+
         public GldmkcLoc()
         {
             InitializeComponent();
+        }
+
+        public new bool ShowDialog()
+        {
+            bResult = false;
+            base.ShowDialog();
+            return bResult;
         }
 
         private void FrmGldmkcLoc_Loaded(object sender, RoutedEventArgs e)
@@ -38,12 +48,13 @@ namespace Gldmkc
             }
             // The bound cell is written back before the dialog closes.
             (DataContext as DataTable).Rows[0]["nam"] = year;
-            DialogResult = true;
+            bResult = true;
+            Close();
         }
 
         private void ConfirmGridView_OnCancel(object sender, RoutedEventArgs e)
         {
-            DialogResult = false;
+            Close();
         }
     }
 }
