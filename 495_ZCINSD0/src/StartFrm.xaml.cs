@@ -1,6 +1,7 @@
 // Written for 495_ZCINSD0 (no part holds its StartFrm), after 089_Arsd0's: the opening-balance filter. OK builds
 // StartUp.preFilter (warehouse, item and job prefixes, the year of M_NGAY_KY1), keeps the warehouse and job in
-// StartUp.ma_kho / ma_vv and hides the window so Run loads the browse; Cancel and Esc close with isClosed set.
+// StartUp.ma_kho / ma_vv, clears isClosed and hides the window so Run loads the browse; isClosed starts set, so
+// Cancel, Esc and the X end the module.
 using System.Windows;
 using System.Windows.Input;
 using LorlaNor;
@@ -10,7 +11,7 @@ namespace ZCINSD0
 {
     public partial class StartFrm : SmReport.FormFilter
     {
-        public bool isClosed = false;
+        public bool isClosed = true;
 
         public StartFrm()
         {
@@ -37,6 +38,7 @@ namespace ZCINSD0
             if (StartUp.ma_vv != "")
                 StartUp.preFilter += " AND ma_vv like '" + StartUp.ma_vv.Replace("'", "''") + "%'";
             StartUp.preFilter += " AND nam = " + NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1);
+            isClosed = false;
             this.Hide();
         }
 
