@@ -61,6 +61,15 @@ namespace SOTH1N
                 return;
             }
 
+            // The checked indexes come back comma-separated; an empty result means no grouping was
+            // chosen (as its twin 454_Poth12's FormLoc).
+            if (string.IsNullOrEmpty(txtNhom.GetListIndex()))
+            {
+                ExMessageBox.Show(37, StartupBase.SysObj, "Chưa chọn đối tượng nhóm theo!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                txtNhom.Focus();
+                txtNhom.IsDropDownOpen = true;
+                return;
+            }
             string where = GetFilter();
             string[] listIndex = txtNhom.GetListIndex().Split(',');
             string outgroup = "";
