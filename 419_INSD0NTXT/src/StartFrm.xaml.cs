@@ -6,10 +6,10 @@ using JalroTra;
 namespace INSD0NTXT
 {
     /// <summary>
-    /// Start filter of the list: warehouse and item. OK puts the condition in StartUp.preFilter
-    /// and the warehouse in StartUp.ma_kho (the edit window limits its warehouse lookup to it),
-    /// then hides; Cancel, Esc or closing set isClosed, so StartUp loads nothing. Written after
-    /// Arsd0's StartFrm, the family's opening-balance list.
+    /// Start filter of the list: warehouse and item, in the opening year. OK puts the condition
+    /// in StartUp.preFilter and the warehouse in StartUp.ma_kho (the edit window limits its
+    /// warehouse lookup to it), then hides; Cancel, Esc or closing set isClosed, so StartUp loads
+    /// nothing. Written after Arsd0's StartFrm, the family's opening-balance list.
     /// </summary>
     public partial class StartFrm : SmReport.FormFilter
     {
@@ -34,6 +34,8 @@ namespace INSD0NTXT
                 StartUp.preFilter += " AND ma_kho like '" + txtMaKho.Text.Trim().Replace("'", "''") + "%'";
             if (!string.IsNullOrEmpty(txtMaVT.Text.Trim()))
                 StartUp.preFilter += " AND ma_vt like '" + txtMaVT.Text.Trim().Replace("'", "''") + "%'";
+            // The year comes from the opening-period date, as 558_INSD0's startfrm.
+            StartUp.preFilter += " and nam =" + LorlaNor.NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1);
             StartUp.ma_kho = txtMaKho.Text.Trim();
             // Hidden, not closed: Form_Closed marks a cancel.
             this.Hide();
