@@ -68,11 +68,15 @@ namespace FXTGCC
                 oBrowse.F3 += new FrameBrowse.GridKeyUp_F3(oBrowse_F3);
                 oBrowse.F4 += new FrameBrowse.GridKeyUp_F4(oBrowse_F4);
                 oBrowse.Ctrl_F4 += new FrameBrowse.GridKeyUp_Ctrl_F4(oBrowse_Ctrl_F4);
+                oBrowse.F6 += new FrameBrowse.GridKeyUp_F6(oBrowse_F6);
+                oBrowse.F7 += new FrameBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.F8 += new FrameBrowse.GridKeyUp_F8(oBrowse_F8);
                 oBrowse.frmBrw.ToolBar.Cm_Moi += new ListToolBar.Execute(ToolBar_Cm_Moi);
                 oBrowse.frmBrw.ToolBar.Cm_Sua += new ListToolBar.Execute(ToolBar_Cm_Sua);
                 oBrowse.frmBrw.ToolBar.Cm_Xoa += new ListToolBar.Execute(ToolBar_Cm_Xoa);
+                oBrowse.frmBrw.ToolBar.Cm_In += new ListToolBar.Execute(ToolBar_Cm_In);
                 oBrowse.frmBrw.ToolBar.Cm_Copy += new ListToolBar.Execute(ToolBar_Cm_Copy);
+                oBrowse.frmBrw.ToolBar.Cm_DoiMa += new ListToolBar.Execute(ToolBar_Cm_DoiMa);
                 oBrowse.frmBrw.ShowInTaskbar = true;
                 oBrowse.frmBrw.LanguageID = "FXTGCC_01";
                 oBrowse.ShowDialog();
