@@ -196,9 +196,9 @@ namespace EVROTRO
                 M_THUE_TS_07 = SysObj.GetOption("M_THUE_TS_07").ToString().Trim();
                 M_TACHGOP_3507 = int.Parse((SysObj.GetOption("M_TACHGOP_3507")).ToString().Trim());
 
-                // The zero-tax amount option is read only for the BKAV partner; other partners get
-                // an empty string.
-                if (EInfo.Partner.Equals(EInfo.PARTNER.BKAV))
+                // The zero-tax amount option is read only for partner 1, the one InvData applies it
+                // to (as 618_CALMEVIA's InvoiceIssuer); other partners get an empty string.
+                if (EInfo.Partner.Equals(1))
                     M_TIEN_0_THUE = SysObj.GetOption("M_TIEN_0_THUE").ToString().Trim();
                 else
                     M_TIEN_0_THUE = string.Empty;
@@ -213,7 +213,7 @@ namespace EVROTRO
                 M_NGAY_KY_HD = SysObj.GetOption("M_NGAY_KY_HD").ToString().Trim();
                 M_TT_AD_HDDT = SysObj.GetOption("M_TT_AD_HDDT").ToString().Trim();
                 // This uses M_SD_TOKEN as read from options, before the reset further down.
-                if (EInfo.Partner == EInfo.PARTNER.BKAV && M_TT_AD_HDDT == "2" && M_SD_TOKEN == "1") M_NGAY_KY_HD = "0";
+                if (EInfo.Partner == 1 && M_TT_AD_HDDT == "2" && M_SD_TOKEN == "1") M_NGAY_KY_HD = "0";
                 M_MUTI_TAX_HDDT = SysObj.GetOption("M_MUTI_TAX_HDDT").ToString().Trim();
 
                 M_CANCEL_ACTION_HDDT = int.Parse(SysObj.GetSysVar("M_CANCEL_ACTION_HDDT").ToString().Trim());
