@@ -363,10 +363,10 @@ namespace Insoctpxf
             // An empty voucher date defaults to the current date and time.
             if (txtNgay_ct.Value == DBNull.Value)
                 txtNgay_ct.Value = DateTime.Now;
-            // Acts only once focus has fully left the editor and only in Add, Edit or ReEdit.
+            // Acts only once focus has fully left the editor and only in Add or Edit.
             // ngay_lct follows ngay_ct when M_ngay_lct is "0" or ngay_lct is empty.
             if (!txtNgay_ct.IsFocusWithin)
-                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Edit)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit)
                     if ((StartUpTrans.M_ngay_lct.Equals("0") || txtngay_lct.dValue == DateTime.MinValue) && txtNgay_ct.dValue != DateTime.MinValue)
                         txtngay_lct.Value = txtNgay_ct.dValue.Date;
         }
@@ -374,7 +374,7 @@ namespace Insoctpxf
         private void txtngay_lct_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtngay_lct.IsFocusWithin)
-                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Edit)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit)
                     if (txtNgay_ct.dValue.Date != txtngay_lct.dValue.Date) ExMessageBox.Show(1155, "Ngày lập chứng từ khác với ngày hạch toán!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
