@@ -156,6 +156,7 @@ namespace COTDNHTD
         {
             if (StartUp.currActionTask == ActionTask.View)
             {
+                StartUp.LastEditTable = null;
                 Close();
                 return;
             }
