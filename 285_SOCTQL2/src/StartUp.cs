@@ -124,12 +124,14 @@ namespace SOCTQL2
         }
 
         /// <summary>
-        /// Writes a saved book's range, start date and printer into its invoice series (dmqs).
+        /// Writes a saved book's template flag (mau_san), range, start date and printer into its
+        /// invoice series (dmqs).
         /// </summary>
         public static void UpdateDMQS(string ma_qs, string mau, int so_tu, int so_den, DateTime ngay, string ten_dn, string mst_dn)
         {
-            SqlCommand cmd = new SqlCommand("UPDATE dmqs SET so_ct1 = @so_tu, so_ct2 = @so_den, ngay_qs1 = @ngay, ten_dn_in = @ten_dn, mst_dn_in = @mst_dn WHERE ma_qs = @ma_qs");
+            SqlCommand cmd = new SqlCommand("UPDATE dmqs SET mau_san = @mau, so_ct1 = @so_tu, so_ct2 = @so_den, ngay_qs1 = @ngay, ten_dn_in = @ten_dn, mst_dn_in = @mst_dn WHERE ma_qs = @ma_qs");
             cmd.Parameters.Add("@ma_qs", SqlDbType.NVarChar).Value = ma_qs;
+            cmd.Parameters.Add("@mau", SqlDbType.NVarChar).Value = mau;
             cmd.Parameters.Add("@so_tu", SqlDbType.Int).Value = so_tu;
             cmd.Parameters.Add("@so_den", SqlDbType.Int).Value = so_den;
             cmd.Parameters.Add("@ngay", SqlDbType.SmallDateTime).Value = ngay;
