@@ -12,7 +12,8 @@ namespace INSocthda
     /// Search of the invoices (V_Tim; its series box is limited by the caller to HDA series): OK runs StartUp's load command (TransFilterCmd) with the
     /// filter typed here, lists what it finds and, on a pick, puts the found vouchers in DsTrans
     /// (row 0, the new-voucher slot, stays) and shows the one picked. The tables come in the
-    /// order the load command returns them (header, detail, tax: _tableList).
+    /// order the load command returns them (header, detail, tax: _tableList), which is also the
+    /// order of the detail-filter grid's clauses (GridSearch.arrStrFilter).
     /// </summary>
     public partial class FrmSearchINSocthda : Form
     {
@@ -23,6 +24,9 @@ namespace INSocthda
             InitializeComponent();
             SysFunc.LoadIcon(this);
             filterId = _filterId;
+            GridSearch.filterID = _filterId;
+            GridSearch.tableList = _tableList;
+            GridSearch.SysObj = StartupBase.SysObj;
         }
 
         private void FrmSearchINSocthda_Loaded(object sender, RoutedEventArgs e)
@@ -49,6 +53,16 @@ namespace INSocthda
             if (txtMa_nx.Text.Trim() != "") filter += " AND ma_nx LIKE " + Quote(txtMa_nx.Text.Trim() + "%");
             if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.View, StartupBase.Menu_Id))
                 filter += " AND user_id0 = " + StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
+            if (!string.IsNullOrEmpty(GridSearch.arrStrFilter[0]))
+                filter += " AND " + GridSearch.arrStrFilter[0];
+            return filter;
+        }
+
+        private string GetFilterExpr(int index)
+        {
+            string filter = "1=1";
+            if (!string.IsNullOrEmpty(GridSearch.arrStrFilter[index]))
+                filter += " AND " + GridSearch.arrStrFilter[index];
             return filter;
         }
 
@@ -66,9 +80,12 @@ namespace INSocthda
                 StartupBase.SysObj.SetSysvar("M_NGAY_CT1", txtNgay_ct1.Value);
                 StartupBase.SysObj.SetSysvar("M_NGAY_CT2", txtNgay_ct2.Value);
 
+                // Must run before the filter expressions, which read the arrStrFilter it fills.
+                GridSearch._GenerateSQLString();
+                GridSearch.GrdSearch.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndAcceptChanges);
                 StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();
-                StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = "1=1";
-                StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = "1=1";
+                StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = GetFilterExpr(1);
+                StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = GetFilterExpr(2);
                 StartUp.TransFilterCmd.Parameters["@sl_ct"].Value = -1;
                 DataSet ds = DataProvider.FillCommand(StartupBase.SysObj, StartUp.TransFilterCmd);
                 if (ds.Tables[0].Rows.Count == 0)
