@@ -12,7 +12,8 @@ namespace Insoctpng
     /// Search of the vouchers (V_Tim): OK runs StartUp's load command (TransFilterCmd) with the
     /// filter typed here, lists what it finds and, on a pick, puts the found vouchers in DsTrans
     /// (row 0, the new-voucher slot, stays) and shows the one picked. The tables come in the
-    /// order the load command returns them (header, detail, tax: _tableList).
+    /// order the load command returns them (header, detail, tax: _tableList), which is also the
+    /// order of the detail-filter grid's clauses (GridSearch.arrStrFilter).
     /// </summary>
     public partial class FrmTim : Form
     {
@@ -23,6 +24,9 @@ namespace Insoctpng
             InitializeComponent();
             SysFunc.LoadIcon(this);
             filterId = _filterId;
+            GridSearch.filterID = _filterId;
+            GridSearch.tableList = _tableList;
+            GridSearch.SysObj = StartupBase.SysObj;
         }
 
         private void FrmTim_Loaded(object sender, RoutedEventArgs e)
@@ -49,6 +53,8 @@ namespace Insoctpng
             if (txtMa_nx.Text.Trim() != "") filter += " AND ma_nx LIKE " + Quote(txtMa_nx.Text.Trim() + "%");
             if (!SysFunc.CheckPermission(StartupBase.SysObj, SmDefine.ActionTask.View, StartupBase.Menu_Id))
                 filter += " AND user_id0 = " + StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
+            if (!string.IsNullOrEmpty(GridSearch.arrStrFilter[0]))
+                filter += " AND " + GridSearch.arrStrFilter[0];
             return filter;
         }
 
@@ -66,9 +72,12 @@ namespace Insoctpng
                 StartupBase.SysObj.SetSysvar("M_NGAY_CT1", txtNgay_ct1.Value);
                 StartupBase.SysObj.SetSysvar("M_NGAY_CT2", txtNgay_ct2.Value);
 
+                // Must run before the filter expressions, which read the arrStrFilter it fills.
+                GridSearch._GenerateSQLString();
+                GridSearch.GrdSearch.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndAcceptChanges);
                 StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();
-                StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = "1=1";
-                StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = "";
+                StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = string.IsNullOrEmpty(GridSearch.arrStrFilter[1]) ? "1=1" : "1=1 AND " + GridSearch.arrStrFilter[1];
+                StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = GridSearch.arrStrFilter[2] ?? "";
                 StartUp.TransFilterCmd.Parameters["@sl_ct"].Value = -1;
                 DataSet ds = DataProvider.FillCommand(StartupBase.SysObj, StartUp.TransFilterCmd);
                 if (ds.Tables[0].Rows.Count == 0)
