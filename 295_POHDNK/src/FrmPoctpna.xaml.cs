@@ -129,6 +129,11 @@ namespace POHDNK
                 ExMessageBox.Show(1015, "Không có dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
+            if (!LorlaNor.SysFunc.CheckValidNgayKs(StartupBase.SysObj, txtNgay_ct.dValue))
+            {
+                ExMessageBox.Show(575, "Ngày hạch toán phải sau ngày khóa sổ!", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             DsVitual = new DataSet();
             DsVitual.Tables.Add(StartUpTrans.DsTrans.Tables[0].DefaultView.ToTable());
             DsVitual.Tables.Add(StartUpTrans.DsTrans.Tables[1].DefaultView.ToTable());
@@ -144,6 +149,12 @@ namespace POHDNK
             {
                 GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                 GrdCtNK.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+                if (!LorlaNor.SysFunc.CheckValidNgayKs(StartupBase.SysObj, txtNgay_ct.dValue))
+                {
+                    ExMessageBox.Show(575, "Ngày hạch toán phải sau ngày khóa sổ!", MessageBoxButton.OK, MessageBoxImage.Information);
+                    txtNgay_ct.Focus();
+                    return;
+                }
                 string stt_rec = CurrentPh["stt_rec"].ToString();
 
                 DataTable phTable = StartUpTrans.DsTrans.Tables[0].Clone();
