@@ -51,6 +51,8 @@ namespace ARCTHDR
                 b.Source = IsInEditMode;
                 b.Mode = BindingMode.TwoWay;
                 SetBinding(FormTrans.IsEditModeProperty, b);
+                // The voucher's m_ong_ba setting, read by BindingReadonly's ong_ba rule.
+                ((CodeValueBindingObject)FormMain.FindResource("M_Ong_ba")).Value = StartUpTrans.M_ong_ba.Trim().Equals("1");
 
                 // The window opens on the last voucher loaded.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
@@ -328,6 +330,10 @@ namespace ARCTHDR
                     ExMessageBox.Show(245, "Lưu không thành công, kiểm tra lại dữ liệu!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
+                // The written voucher is checked as 058's save does; a problem keeps it in edit
+                // mode, unposted.
+                if (!CheckData())
+                    return;
                 if (IsNd51)
                     UpdateNewSoCt(SysO, txtMa_qs.Text);
                 StartUp.Post(stt_rec);
@@ -339,6 +345,92 @@ namespace ARCTHDR
             {
                 ErrorLog.CatchMessage(ex);
             }
+        }
+
+        /// <summary>
+        /// Runs the voucher check (StartUp.CheckData) and reports the first problem it returns, as
+        /// 058's save does: PH01 a number already used (M_trung_so "1" asks, "2" refuses), PH02 a
+        /// new invoice's series date, right or number state, PH03 a gap in the numbering, CT01 and
+        /// CT03 a summary revenue or tax account on a line (column 1 holds its row). False stops
+        /// the save.
+        /// </summary>
+        private bool CheckData()
+        {
+            DataSet dsCheckData = StartUp.CheckData(FormTrans.currActionTask == ActionTask.Edit ? 0 : 1);
+            if (dsCheckData.Tables.Count == 0) return true;
+            foreach (DataRow drv in dsCheckData.Tables[0].Rows)
+            {
+                int row;
+                switch (drv[0].ToString())
+                {
+                    case "PH01":
+                        if (StartUpTrans.M_trung_so.Equals("1"))
+                        {
+                            if (ExMessageBox.Show(390, StartupBase.SysObj, "Số chứng từ đã tồn tại, số cuối cùng là: [" + GetLastSoct(StartupBase.SysObj, txtMa_qs.Text).Trim() + "]. Có lưu chứng từ này không?", "Xac nhan nhap lieu", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+                            {
+                                txtSo_ct.SelectAll();
+                                txtSo_ct.Focus();
+                                SetValue(CurrentPh, "so_cttmp", "");
+                                return false;
+                            }
+                        }
+                        else if (StartUpTrans.M_trung_so.Equals("2"))
+                        {
+                            ExMessageBox.Show(395, StartupBase.SysObj, "Số chứng từ đã tồn tại!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            txtSo_ct.SelectAll();
+                            txtSo_ct.Focus();
+                            SetValue(CurrentPh, "so_cttmp", "");
+                            return false;
+                        }
+                        break;
+                    case "PH02":
+                        // New vouchers only, with the extra result tables: 1 rejects the date, 2
+                        // the series, 3 a number already in the state ten_tthd (unless Ctrl+F3).
+                        if (FormTrans.currActionTask == ActionTask.Edit || dsCheckData.Tables.Count <= 1) break;
+                        int chk_ngay_sd_ky_hieu = Convert.ToInt32(dsCheckData.Tables[1].Rows[0][0]);
+                        if (chk_ngay_sd_ky_hieu == 1)
+                        {
+                            ExMessageBox.Show(400, SysO, "Ngày bắt đầu sử dụng ký hiệu hóa đơn không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            txtNgay_ct.Focus();
+                            return false;
+                        }
+                        if (chk_ngay_sd_ky_hieu == 2)
+                        {
+                            ExMessageBox.Show(405, SysO, "Quyền sử dụng ký hiệu hóa đơn không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            txtMa_qs.IsFocus = true;
+                            return false;
+                        }
+                        if (chk_ngay_sd_ky_hieu == 3 && !IsCtrlF3)
+                        {
+                            string ten_tthd = dsCheckData.Tables[4].Rows[0]["ten_tthd"].ToString().Trim().ToLower();
+                            ExMessageBox.Show(410, SysO, "Số hóa đơn [" + txtSo_ct.Text.Trim() + "] của ký hiệu [" + txtMa_qs.Text.Trim() + "] đã [" + ten_tthd + "]!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
+                            return false;
+                        }
+                        break;
+                    case "PH03":
+                        if (!IsCtrlF3)
+                        {
+                            ExMessageBox.Show(415, StartupBase.SysObj, "Số hóa đơn không liên tục!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            txtSo_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
+                            return false;
+                        }
+                        break;
+                    case "CT01":
+                        row = Convert.ToInt16(drv[1]);
+                        ExMessageBox.Show(430, StartupBase.SysObj, "Tk doanh thu là tk tổng hợp, không lưu được!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        GrdCt.ActiveCell = (GrdCt.Records[row] as DataRecord).Cells["tk_dt"];
+                        Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => { GrdCt.Focus(); }));
+                        return false;
+                    case "CT03":
+                        row = Convert.ToInt16(drv[1]);
+                        ExMessageBox.Show(440, StartupBase.SysObj, "Tk thuế là tk tổng hợp, không lưu được!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        GrdCt.ActiveCell = (GrdCt.Records[row] as DataRecord).Cells["tk_thue_i"];
+                        Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => { GrdCt.Focus(); }));
+                        return false;
+                }
+            }
+            return true;
         }
         #endregion
 

@@ -230,6 +230,25 @@ namespace ARCTHDR
         }
 
         /// <summary>
+        /// The voucher check after the save, as 058's: the command's check procedure
+        /// (Check_Valid_Store[8]), else ARCTHDR-CheckData, for the voucher shown; mode 0 when
+        /// editing, 1 for a new voucher. Column 0 of each result row holds the check code.
+        /// </summary>
+        public static DataSet CheckData(int mode)
+        {
+            string code = @"exec [dbo].{0} @status, @stt_rec, @mode;";
+            if (Check_Valid_Store != null && Check_Valid_Store.Length > 8 && Check_Valid_Store[8].Trim() != "")
+                code = string.Format(code, Check_Valid_Store[8]);
+            else
+                code = string.Format(code, "[ARCTHDR-CheckData]");
+            SqlCommand command = new SqlCommand(code);
+            command.Parameters.Add("@status", SqlDbType.Char, 1).Value = DsTrans.Tables[0].DefaultView[0]["status"];
+            command.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            command.Parameters.Add("@mode", SqlDbType.Int).Value = mode;
+            return Sql.ExcuteReader(command);
+        }
+
+        /// <summary>
         /// Posts the saved voucher through the command's posting procedure (Post_store[2]), else
         /// ARCTHDR-Post.
         /// </summary>
