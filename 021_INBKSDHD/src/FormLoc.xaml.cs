@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using JalroTra;
 using SmReport;
+using frmDvcs = SOBKSDHD.frmDvcs;
 
 namespace INBKSDHD
 {

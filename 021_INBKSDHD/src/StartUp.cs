@@ -16,6 +16,9 @@ using SmErrorLib;
 using FA11Einvoice;
 using System.ComponentModel;
 using FastEInvoiceService;
+using FrmConv = SOBKSDHD.FrmConv;
+using FrmLogin = SOBKSDHD.FrmLogin;
+using FrmReMail = SOBKSDHD.FrmReMail;
 
 
 namespace INBKSDHD
