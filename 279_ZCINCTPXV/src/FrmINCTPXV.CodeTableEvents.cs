@@ -18,6 +18,7 @@ using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
 using InvtLib;
+using FrmINCTPXV_PN = INCTPXE.FrmINCTPXE_PN;
 
 namespace ZCINCTPXV
 {
