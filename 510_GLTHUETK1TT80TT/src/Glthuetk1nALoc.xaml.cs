@@ -50,6 +50,7 @@ namespace GLTHUETK1TT80TT
             txtYear1.Value = Filter["nam1"];
             txtPeriod2.Value = Filter["ky2"];
             txtYear2.Value = Filter["nam2"];
+            cbmau_bc.Value = Filter["mau_bc"].ToString();
             GridSearch.SysObj = StartupBase.SysObj;
             GridSearch.tableList = "ct00";
             txtPeriod1.Focus();
@@ -89,6 +90,7 @@ namespace GLTHUETK1TT80TT
             Filter["ky2"] = ky2;
             Filter["nam2"] = nam2;
             Filter["mau_bc"] = mau_bc;
+            StartUp.nLanbosung = (int)txtLanBosung.nValue;
             bResult = true;
             // Hidden, not closed: the browse's Ctrl+R and Ctrl+L read this window again.
             Hide();
@@ -103,6 +105,18 @@ namespace GLTHUETK1TT80TT
         private void txt_GotFocus(object sender, RoutedEventArgs e)
         {
             (sender as NumericTextBox).SelectAll();
+        }
+
+        private void txtLanBosung_LostFocus(object sender, RoutedEventArgs e)
+        {
+            // An empty supplement number becomes "0", so nValue has a number when OK casts it.
+            if (string.IsNullOrEmpty(txtLanBosung.Text.Trim().ToString()))
+                txtLanBosung.Text = "0";
+        }
+
+        private void txtLanBosung_GotFocus(object sender, RoutedEventArgs e)
+        {
+            txtLanBosung.SelectAll();
         }
     }
 }

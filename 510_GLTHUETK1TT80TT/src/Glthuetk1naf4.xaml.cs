@@ -123,9 +123,9 @@ namespace GLTHUETK1TT80TT
     /// <summary>
     /// Writes the declaration file in the sectioned cell layout that the declaration software
     /// imports. Cell IDs, paths and attributes are fixed text; only the amounts and the signing
-    /// date vary.
+    /// date vary. Public: 206_ZCGLTHUETK1TT80 writes the same form through it.
     /// </summary>
-    internal static class HTKK
+    public static class HTKK
     {
         #region Don't modify this code
         /// <summary>
