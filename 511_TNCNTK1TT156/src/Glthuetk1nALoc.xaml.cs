@@ -33,7 +33,8 @@ namespace TNCNTK1_TT156
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (Convert.ToInt32(txtThang.Value) == 0 && Convert.ToInt32(txtPeriod.Value) == 0)
+            int nThang = Convert.ToInt32(txtThang.Value), nQuy = Convert.ToInt32(txtPeriod.Value);
+            if ((nThang == 0 && nQuy == 0) || nThang < 0 || nThang > 12 || nQuy < 0 || nQuy > 4)
             {
                 ExMessageBox.Show(31251, BindingSysObj, "Tháng hoặc quý không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtThang.Focus();
