@@ -26,6 +26,12 @@ namespace TNCNTK1
                 txtPeriod1.Focus();
                 return;
             }
+            if (txtPeriod2.Value == DBNull.Value || txtPeriod2.nValue < 1 || txtPeriod2.nValue > 12)
+            {
+                ExMessageBox.Show(3125, BindingSysObj, "Kỳ từ 1 đến 12!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                txtPeriod2.Focus();
+                return;
+            }
             int ky1 = (int)txtPeriod1.nValue;
             int ky2 = (int)txtPeriod2.nValue;
             StartUp.nLanbosung = (int)txtLanBosung.nValue;
