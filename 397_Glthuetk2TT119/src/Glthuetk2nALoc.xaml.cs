@@ -78,6 +78,13 @@ namespace Glthuetk2TT119
                 txtPeriod1.Focus();
                 return false;
             }
+            // The new HTKK versions (those glthuetk2naf4 names with the dossier code) need it filled.
+            if ((StartUp.M_VER_HTKK_NEW.Trim().Equals("3") || StartUp.M_VER_HTKK_NEW.Trim().Equals("4")) && string.IsNullOrEmpty(txtMaHS.Text.Trim()))
+            {
+                ExMessageBox.Show(5699, "Chưa vào Mã hồ sơ khai DAĐT!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                txtMaHS.Focus();
+                return false;
+            }
             return true;
         }
 
