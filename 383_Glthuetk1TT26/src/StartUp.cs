@@ -86,8 +86,32 @@ namespace Glthuetk1TT26
                 dtInfo.Columns.Add("ten_gd");
                 dtInfo.Columns.Add("ten_ktt");
                 dtInfo.Columns.Add("bosunglan");
+                dtInfo.Columns.Add("M_MST");
+                dtInfo.Columns.Add("M_DIA_CHI");
+                dtInfo.Columns.Add("M_DIA_CHI2");
+                dtInfo.Columns.Add("M_TINH_THANH");
+                dtInfo.Columns.Add("M_QUAN_HUYEN");
+                dtInfo.Columns.Add("M_PHONE");
+                dtInfo.Columns.Add("M_FAX");
+                dtInfo.Columns.Add("M_EMAIL");
+                // Rows 5 and 6 of the registration info hold the two address lines; when they are
+                // missing the address stays empty.
+                string diaChi = "", diaChi2 = "";
+                try
+                {
+                    DataTable rd = SysObj.GetRegInfo();
+                    diaChi = rd.Rows[5]["content"].ToString();
+                    diaChi2 = rd.Rows[6]["content"].ToString();
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(ex.Message);
+                }
                 dtInfo.Rows.Add(LorlaNor.NgayTC.StartOfPeriod(Nam, Ky1), LorlaNor.NgayTC.EndOfPeriod(Nam, Ky2),
-                    SysObj.GetOption("M_TEN_GD").ToString(), SysObj.GetOption("M_TEN_KTT").ToString(), nLanbosung);
+                    SysObj.GetOption("M_TEN_GD").ToString(), SysObj.GetOption("M_TEN_KTT").ToString(), nLanbosung,
+                    SysObj.GetOption("M_MA_THUE").ToString(), diaChi, diaChi2,
+                    SysObj.GetOption("M_TINH_THANH").ToString(), SysObj.GetOption("M_QUAN_HUYEN").ToString(),
+                    SysObj.GetOption("M_PHONE").ToString(), SysObj.GetOption("M_FAX").ToString(), SysObj.GetOption("M_EMAIL").ToString());
 
                 string keys = drCommandInfo[M_LAN == "V" ? "Vbrowse1" : "Ebrowse1"].ToString().Split('|')[0];
                 oBrowse = new FormBrowse(SysObj, dtGlthuetk1tt26.DefaultView, keys);
@@ -115,14 +139,12 @@ namespace Glthuetk1TT26
             frm.ShowDialog();
         }
 
-        /// <summary>Prints the declaration: the header table and the lines as the grid filters them.</summary>
+        /// <summary>Prints the declaration: the header table and the lines as the grid filters them, under their own name.</summary>
         void oBrowse_F7(object sender, EventArgs e)
         {
             DataSet dsSource = new DataSet();
             dsSource.Tables.Add(dtInfo.Copy());
-            DataTable lines = dtGlthuetk1tt26.DefaultView.ToTable();
-            lines.TableName = "tbDetail";
-            dsSource.Tables.Add(lines);
+            dsSource.Tables.Add(dtGlthuetk1tt26.DefaultView.ToTable());
             new ReportManager(SysObj, drCommandInfo["rep_file"].ToString()).Preview(dsSource);
         }
 
