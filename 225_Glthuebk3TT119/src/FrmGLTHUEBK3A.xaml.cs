@@ -10,7 +10,7 @@ namespace Glthuebk3TT119
     /// <summary>
     /// Filter window of the TT119 sales-invoice register, in the pattern of the family's
     /// 069_Glthuebk4 FrmGLTHUEBK4: year and periods give the dates, OK hands them, the invoice
-    /// groups (txtma_tc), grouping, report form, order and condition to
+    /// form codes (txtma_tc, F11 picks them in Glthuebk4's FrmMATCTHUE), grouping, report form, order and condition to
     /// StartUp.CallGridGLTHUEBK3A; Ctrl+L shows it again with isFirstLoad false.
     /// </summary>
     public partial class FrmGLTHUEBK3A : FormFilter
@@ -121,6 +121,18 @@ namespace Glthuebk3TT119
                 txtYear2.Text = DateTime.Now.Year.ToString();
             txtPeriod1_LostFocus(null, null);
             txtPeriod2_LostFocus(null, null);
+        }
+
+        private void txtma_tc_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.F11)
+            {
+                // Whatever the lookup leaves in strMatc replaces the text, even if the lookup is
+                // closed without a pick.
+                var frm = new Glthuebk4.FrmMATCTHUE(txtma_tc.Text.Trim().ToString());
+                frm.ShowDialog();
+                txtma_tc.Text = frm.strMatc;
+            }
         }
 
         private void txt_GotFocus(object sender, RoutedEventArgs e)
