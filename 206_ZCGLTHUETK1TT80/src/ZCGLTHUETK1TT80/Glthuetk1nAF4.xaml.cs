@@ -12,7 +12,7 @@ namespace ZCGLTHUETK1TT80
     /// XML export of the declaration (F4 and the Xuất XML button): the target path, proposed from
     /// K_XML, the amendment count and the period as the family's Glthuetk1nAF4 does
     /// (510_GLTHUETK1TT80TT); OK writes the browse rows (StartUp.dtZCGLTHUETK1TT80) to that path
-    /// through the HTKK writer this module imports (TorriLix.GTGT.Save).
+    /// through 510's HTKK writer, which asks before overwriting and reports its own failures.
     /// </summary>
     public partial class Glthuetk1nAF4 : FormFilter
     {
@@ -21,7 +21,7 @@ namespace ZCGLTHUETK1TT80
             InitializeComponent();
         }
 
-        /// <summary>The HTKK version option: "2" or "3" selects the 268 template, any other 274.</summary>
+        /// <summary>The HTKK version option: "2" or "3" gives the file name the 268 suffix, any other 274.</summary>
         private static string Version
         {
             get
@@ -33,17 +33,7 @@ namespace ZCGLTHUETK1TT80
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            string path = txtPath.Text;
-            // The save dialog does not ask, so this is the one overwrite check.
-            if (File.Exists(path) && ExMessageBox.Show(3105, StartupBase.SysObj, string.Format("Tập tin [{0}] đã tồn tại, có ghi đè không?", path), "", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
-                return;
-            string result = TorriLix.GTGT.Save(path, string.Format("04_GTGT_TT80_{0}.xml", Version), StartUp.dtZCGLTHUETK1TT80, null);
-            if (result != "OK" || !File.Exists(path))
-            {
-                ExMessageBox.Show(3110, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                txtPath.Focus();
-                return;
-            }
+            if (!GLTHUETK1TT80TT.HTKK.Save(txtPath.Text, StartUp.dtZCGLTHUETK1TT80)) return;
             ExMessageBox.Show(3100, StartupBase.SysObj, "Chương trình đã thực hiện xong!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             Close();
         }
