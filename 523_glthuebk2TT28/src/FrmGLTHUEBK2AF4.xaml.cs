@@ -76,7 +76,7 @@ namespace glthuebk2TT28
                             System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No) == System.Windows.MessageBoxResult.No) return;
                 // DefaultView.ToTable copies only the rows and order the view currently exposes.
                 // "#" is the numeric format for amounts.
-                isOk = HTKK.Save(txtPath.Text, StartUp.dsReport.Tables["tbDetail"].DefaultView.ToTable(), "#");
+                isOk = glthuebk2ND119.HTKK.Save(txtPath.Text, StartUp.dsReport.Tables["tbDetail"].DefaultView.ToTable(), "#");
 
                 if (isOk) Close();
                 else {
