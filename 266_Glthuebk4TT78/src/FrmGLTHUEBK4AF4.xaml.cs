@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using SmReport;
 using JalroTra;
+using HTKK = Glthuebk4.HTKK;
 
 namespace Glthuebk4TT78
 {
