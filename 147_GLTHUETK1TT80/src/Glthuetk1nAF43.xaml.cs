@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using EnhancedComboBox = GLTHUETK5TT80.EnhancedComboBox;
 
 namespace GLTHUETK1TT80
 {
