@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
@@ -151,6 +152,13 @@ namespace TNCNTK1_TT80
             loc.DataContext = dtFilter;
 
             loc.XuLy = this;
+            List<ComboBoxDataItem> mau = new List<ComboBoxDataItem>();
+            mau.Add(new ComboBoxDataItem("1", M_LAN == "V" ? "Mẫu " + Ma_nt0 : "Form " + Ma_nt0));
+            mau.Add(new ComboBoxDataItem("2", M_LAN == "V" ? "Mẫu ngoại tệ" : "Form Fc"));
+            loc.cboMauBc.ItemsSource = mau;
+            loc.cboMauBc.DisplayMemberPath = "DisplayText";
+            loc.cboMauBc.ValuePath = "Value";
+            loc.cboMauBc.Value = "1";
             loc.Title = SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
             if (M_LAN != "V")
                 loc.Title = SysFunc.Cat_Dau(drCommandInfo["Title2"].ToString());
