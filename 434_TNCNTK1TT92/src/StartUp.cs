@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Windows;
@@ -194,6 +195,13 @@ namespace TNCNTK1_TT92
             loc.DataContext = dtFilter;
             loc.BindingSysObj = SysObj;
             loc.XuLy = this;
+            List<ComboBoxDataItem> mau = new List<ComboBoxDataItem>();
+            mau.Add(new ComboBoxDataItem("1", M_LAN == "V" ? "Mẫu " + Ma_nt0 : "Form " + Ma_nt0));
+            mau.Add(new ComboBoxDataItem("2", M_LAN == "V" ? "Mẫu ngoại tệ" : "Form Fc"));
+            loc.cboMauBc.ItemsSource = mau;
+            loc.cboMauBc.DisplayMemberPath = "DisplayText";
+            loc.cboMauBc.ValuePath = "Value";
+            loc.cboMauBc.Value = "1";
             loc.Title = LorlaNor.SysFunc.Cat_Dau(drCommandInfo["Title"].ToString());
            
             if (M_LAN != "V")
