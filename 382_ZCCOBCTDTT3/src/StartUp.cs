@@ -120,7 +120,7 @@ namespace ZCCOBCTDTT3
         private static void SetInfo(object StartDate, string ma_du_an)
         {
             tbinfo = new DataTable("tbInfo");
-            tbinfo.Columns.Add("DenNgay");
+            tbinfo.Columns.Add("ngay_ct");
             tbinfo.Columns.Add("ma_vv");
             tbinfo.Columns.Add("ten_vv");
             tbinfo.Columns.Add("ten_vv2");
