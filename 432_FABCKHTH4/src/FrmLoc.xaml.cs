@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using JalroTra;
@@ -9,9 +10,9 @@ namespace FABCKHTH4
 {
     /// <summary>
     /// Filter of the depreciation report: year, period range, using department (StartUp.ma_bpts),
-    /// unit, report form and the search grid. OK hands year, periods, GetFilter and the form to
-    /// StartUp.CallGridVouchers; Ctrl+L shows it again with isFirstLoad off. The group and the two
-    /// depreciation flags keep StartUp's defaults. Written as the sibling FABCKHTH2's FrmLoc (same StartUp contract).
+    /// groups (StartUp.nhom, StartUp.g_list), unit, report form and the search grid. OK hands year,
+    /// periods, GetFilter and the form to StartUp.CallGridVouchers; Ctrl+L shows it again with
+    /// isFirstLoad off. The two depreciation flags keep StartUp's defaults. Written as the sibling FABCKHTH2's FrmLoc (same StartUp contract).
     /// </summary>
     public partial class FrmLoc : FormFilter
     {
@@ -28,6 +29,8 @@ namespace FABCKHTH4
         {
             GridSearch.SysObj = StartupBase.SysObj;
             GridSearch.tableList = "v_dmts";
+            // Every group code the window offers; GetTableShow hides the columns of those not chosen.
+            StartUp.g_list = (from ExComboBoxDataItem x in txtNhom.Items select x.Value.ToString()).ToArray();
             if (txtnam.Value == null) txtnam.Value = DateTime.Now.Year;
             if (txtky1.Value == null) txtky1.Value = DateTime.Now.Month;
             if (txtky2.Value == null) txtky2.Value = DateTime.Now.Month;
@@ -77,6 +80,12 @@ namespace FABCKHTH4
                 txtky1.Focus();
                 return false;
             }
+            if (!txtNhom.Items.Cast<ExComboBoxDataItem>().Any(x => x.IsChecked == true))
+            {
+                ExMessageBox.Show(1635, StartupBase.SysObj, "Chưa chọn chỉ tiêu!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                txtNhom.Focus();
+                return false;
+            }
             return true;
         }
 
@@ -86,6 +95,8 @@ namespace FABCKHTH4
             {
                 if (!ValidateInput()) return;
                 StartUp.ma_bpts = txtMaBPSD.Text.Trim();
+                // Checked group codes joined with ';', e.g. "1;3".
+                StartUp.nhom = string.Join(";", txtNhom.Items.Cast<ExComboBoxDataItem>().Where(x => x.IsChecked == true).Select(x => x.Value.ToString()).ToArray());
                 string filter = GetFilter();
                 // Form "1" (foreign currency) is kind 2 in StartUp; any other is kind 1.
                 bool kind = !cbMauBaoCao2.Value.ToString().Equals("1");

@@ -24,10 +24,11 @@ namespace FABCKHTH4
         #region Declares
 
         /// <summary>
-        /// Holds tbDetail, a copy of the grid result, and is replaced on every reload. F7 also
-        /// expects a tbInfo table in it.
+        /// Holds tbDetail, a copy of the grid result, and a copy of tbInfo; it is replaced on every
+        /// reload.
         /// </summary>
         public static DataSet DataSourceReport = new DataSet();
+        public static DataTable tbInfo = new DataTable("tbInfo");
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         public static DateTime M_NGAY_KY1;
@@ -67,6 +68,17 @@ namespace FABCKHTH4
                 M_ngay_ct0 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
 
                 Parameter = CommandInfo["parameter"].ToString().Trim().Split(';');
+
+                // This column order is the order in which oBrowse_F7 fills the row.
+                tbInfo.Columns.Add("Nam");
+                tbInfo.Columns.Add("Ky1");
+                tbInfo.Columns.Add("Ky2");
+                tbInfo.Columns.Add("t_nguyen_gia", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_kh_ky", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_da_kh", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_da_kh1", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_cl", typeof(decimal));
+
                 _frmSearch = new FrmLoc();
                 _frmSearch.Title = StartupBase.M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
@@ -117,6 +129,7 @@ namespace FABCKHTH4
                     iDataTable = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     iDataTable.TableName = "tbDetail";
                     DataSourceReport.Tables.Add(iDataTable);
+                    DataSourceReport.Tables.Add(tbInfo.Copy());
                     // The layout kind is set only on first load, so later reloads keep the same
                     // columns whatever KindReport they pass.
                     KindStyleReport = KindReport ? 1 : 2;
@@ -139,6 +152,7 @@ namespace FABCKHTH4
                     oBrowse.frmBrw.oBrowse.DataSource = iDataTable.DefaultView;
                     //tạo dữ liệu gốc luôn giữ nguyên
                     DataSourceReport.Tables.Add(iDataTable);
+                    DataSourceReport.Tables.Add(tbInfo.Copy());
                     // Old summary definitions are cleared before UpdateSumaryFields builds them
                     // for the new data.
                     oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
