@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using JalroTra;
 using LorlaNor;
@@ -9,7 +10,8 @@ namespace FXBCKHTH4
 {
     /// <summary>
     /// Filter window of the tools' depreciation summary (công cụ dụng cụ), in the pattern of the
-    /// FX family's filters (387_FXBCGIAM): year and period range, unit, layout and the search grid.
+    /// FX family's filters (387_FXBCGIAM): year and period range, groups (StartUp.nhom and g_list, as
+    /// 445_Fathtg3's filter sets them), unit, layout and the search grid.
     /// OK checks the year and periods, hides and calls StartUp.CallGridVouchers; Cancel closes.
     /// </summary>
     public partial class FrmLoc : FormFilter
@@ -31,6 +33,8 @@ namespace FXBCKHTH4
             txtky2.Text = now.Month.ToString();
             GridSearch.SysObj = BindingSysObj;
             GridSearch.tableList = "dmcc"; // the tools catalogue, as the FX family's depreciation filters search it
+            // Every group code the window offers; GetTableShow hides the columns of those not chosen.
+            StartUp.g_list = (from ExComboBoxDataItem x in txtNhom.Items select x.Value.ToString()).ToArray();
             txtnam.Focus();
         }
 
@@ -69,6 +73,12 @@ namespace FXBCKHTH4
                 txtky2.Focus();
                 return false;
             }
+            if (!txtNhom.Items.Cast<ExComboBoxDataItem>().Any(x => x.IsChecked == true))
+            {
+                ExMessageBox.Show(1635, StartupBase.SysObj, "Chưa chọn chỉ tiêu!", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                txtNhom.Focus();
+                return false;
+            }
             return true;
         }
 
@@ -77,6 +87,8 @@ namespace FXBCKHTH4
             try
             {
                 if (!CheckValid()) return;
+                // Checked group codes joined with ';', e.g. "1;3".
+                StartUp.nhom = string.Join(";", txtNhom.Items.Cast<ExComboBoxDataItem>().Where(x => x.IsChecked == true).Select(x => x.Value.ToString()).ToArray());
                 string filter = GetFilter();
                 Hide();
                 // Layout "1" is the second template, as the StartUp's CTRL_R reads it.

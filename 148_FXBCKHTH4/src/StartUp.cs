@@ -73,6 +73,19 @@ namespace FXBCKHTH4
 
                 Parameter = CommandInfo["parameter"].ToString().Trim().Split(';');
 
+                // The report header F7 fills, in this column order; it stays in DataSourceReport
+                // beside tbDetail.
+                DataTable tbInfo = new DataTable("tbInfo");
+                tbInfo.Columns.Add("Nam");
+                tbInfo.Columns.Add("Ky1");
+                tbInfo.Columns.Add("Ky2");
+                tbInfo.Columns.Add("t_nguyen_gia", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_kh_ky", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_da_kh", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_da_kh1", typeof(decimal));
+                tbInfo.Columns.Add("t_gt_cl", typeof(decimal));
+                DataSourceReport.Tables.Add(tbInfo);
+
                 _frmSearch = new FrmLoc();
                 _frmSearch.Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
