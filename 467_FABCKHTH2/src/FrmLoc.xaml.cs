@@ -9,9 +9,10 @@ namespace FABCKHTH2
 {
     /// <summary>
     /// Filter of the depreciation report: year, period range, using department (StartUp.ma_bpts),
-    /// unit, report form and the search grid. OK hands year, periods, GetFilter and the form to
-    /// StartUp.CallGridVouchers; Ctrl+L shows it again with isFirstLoad off. The group and the two
-    /// depreciation flags keep StartUp's defaults. Laid out as the sibling FABCKHTH1's FrmLoc.
+    /// expense account (tk_cp), group (nhom), the two depreciation flags (as 413_FABCKHBP2's
+    /// FrmLoc), unit, report form and the search grid. OK hands year, periods, GetFilter and the
+    /// form to StartUp.CallGridVouchers; Ctrl+L shows it again with isFirstLoad off. Laid out as the
+    /// sibling FABCKHTH1's FrmLoc.
     /// </summary>
     public partial class FrmLoc : FormFilter
     {
@@ -33,6 +34,9 @@ namespace FABCKHTH2
             if (txtky2.Value == null) txtky2.Value = DateTime.Now.Month;
             txtky1_LostFocus(null, null);
             txtky2_LostFocus(null, null);
+            // The flags start from StartUp's values, "1" checking the box.
+            chkThoi_kh_ck.IsChecked = StartUp.thoi_kh_ck == "1";
+            chkHet_kh_ck.IsChecked = StartUp.het_kh_ck == "1";
             txtnam.Focus();
         }
 
@@ -86,6 +90,10 @@ namespace FABCKHTH2
             {
                 if (!ValidateInput()) return;
                 StartUp.ma_bpts = txtMaBPSD.Text.Trim();
+                StartUp.tk_cp = txtTk_cp.Text.Trim();
+                StartUp.nhom = cbNhom.Value.ToString();
+                StartUp.thoi_kh_ck = chkThoi_kh_ck.IsChecked == true ? "1" : "0";
+                StartUp.het_kh_ck = chkHet_kh_ck.IsChecked == true ? "1" : "0";
                 string filter = GetFilter();
                 // Form "1" (foreign currency) is kind 2 in StartUp; any other is kind 1.
                 bool kind = !cbMauBaoCao2.Value.ToString().Equals("1");
@@ -126,6 +134,11 @@ namespace FABCKHTH2
         private void txtMaBPSD_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             tblTenMaBPSD.Text = txtMaBPSD.RowResult == null ? "" : txtMaBPSD.RowResult[StartupBase.M_LAN.Equals("V") ? "ten_bpts" : "ten_bpts2"].ToString();
+        }
+
+        private void txtTk_cp_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            tblTenTk_cp.Text = txtTk_cp.RowResult == null ? "" : txtTk_cp.RowResult[StartupBase.M_LAN.Equals("V") ? "ten_tk" : "ten_tk2"].ToString();
         }
     }
 }
