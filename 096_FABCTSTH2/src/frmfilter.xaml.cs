@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -15,9 +16,9 @@ using SysLib;
 
 
 
-// The filter window of FABCTSTH2, after the one of its sibling FABCTSTH1 (531_FABCTSTH1
-// frmfilter): no copy of FABCTSTH2's own is in the source. FABCTSTH2's report takes one grouping
-// field, so the second (detail) field is not there.
+// The filter window of FABCTSTH2, laid out as the first-commit window of this name
+// (309_FXBCCCTH2 frmfilter, x:Name frmFABCTSTH2): the grouping columns are checked in txtNhom and
+// the template is chosen in cbmau_bc.
 
 namespace FABCTSTH2
 {
@@ -53,6 +54,23 @@ namespace FABCTSTH2
         {
             if (CheckValid() == true)
             {
+                // The group list as 309's window builds it: item 0 (all) alone, or the checked
+                // items' values joined by commas.
+                var checkList = txtNhom.GetListIndex();
+                if (string.IsNullOrEmpty(checkList))
+                {
+                    JalroTra.ExMessageBox.Show(37, StartupBase.SysObj, "Chưa chọn đối tượng nhóm theo!", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                    txtNhom.Focus();
+                    txtNhom.IsDropDownOpen = true;
+                    return;
+                }
+                string[] arr = checkList.Split(',');
+                string group = "";
+                if (arr.Contains("0"))
+                    group = ((ExComboBoxDataItem)txtNhom.Items[0]).Value.ToString();
+                else
+                    group = string.Join(",", Enumerable.Range(1, txtNhom.Items.Count - 1).Where(i => arr.Contains(i.ToString())).Select(i => ((ExComboBoxDataItem)txtNhom.Items[i]).Value.ToString()).ToArray());
+
                 int mau_bc = Convert.ToInt16(cbmau_bc.Value);
 
                 // GetStringCondition can overwrite txtBpTS.Text from a department clause in the
@@ -64,7 +82,7 @@ namespace FABCTSTH2
                 BindingSysObj.SetSysvar("M_THANG1", txtKy.Value);
                 SmReport.Report.Properties["M_NAM"] = txtNam.Value;
                 SmReport.Report.Properties["M_KY"] = txtKy.Value;
-                StartUp.CallReport(isFirstLoad, txtNam.Value, txtKy.Value, txtDaukyCuoiky.Value, txtBpTS.Text.Trim(), txtKieuBc.Value.ToString(), sWhere, mau_bc);
+                StartUp.CallReport(isFirstLoad, txtNam.Value, txtKy.Value, txtDaukyCuoiky.Value, txtBpTS.Text.Trim(), group, sWhere, mau_bc);
             }
         }
 
@@ -221,6 +239,20 @@ namespace FABCTSTH2
             }
             else
                 this.txtten_Bpts.Text = "";
-        }    
+        }
+
+        private void txtNhom_OnValueChanged(object sender, RoutedEventArgs e)
+        {
+            // Item 0 (all) and the other items exclude each other, as in 309's window.
+            if ((sender as Control).DataContext == txtNhom.Items[0])
+            {
+                for (int i = 1; i < txtNhom.Items.Count; i++)
+                    (txtNhom.Items[i] as ExComboBoxDataItem).IsChecked = false;
+            }
+            else
+            {
+                (txtNhom.Items[0] as ExComboBoxDataItem).IsChecked = false;
+            }
+        }
     }
 }
