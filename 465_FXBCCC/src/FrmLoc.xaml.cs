@@ -25,6 +25,7 @@ namespace FXBCCC
         private void FrmLoc_Loaded(object sender, RoutedEventArgs e)
         {
             GridSearch.SysObj = StartupBase.SysObj;
+            GridSearch.tableList = StartUp.TableList;
             txtnam.Text = StartUp.M_NGAY_KY1.Year.ToString();
             txtky.Text = DateTime.Now.Month.ToString();
             txtDCK.Text = "2";
@@ -37,6 +38,9 @@ namespace FXBCCC
         {
             if (!CheckValid()) return;
             bool kindreport = !Convert.ToString(cbMauBaoCao2.Value).Equals("1");
+            // The group is kept in the box as passed, never null, since Ctrl+R reads
+            // txtKieuBc.Value again.
+            txtKieuBc.Value = Convert.ToString(txtKieuBc.Value).Trim();
             Hide();
             string filter = GetFilter();
             Report.Properties["M_NAM"] = txtnam.Value;
@@ -54,7 +58,7 @@ namespace FXBCCC
                 StartUp.DataSourceReport.Tables.Add(tbInfo);
             }
             StartUp.CallGridVouchers(isFirstLoad, txtnam.Text, txtky.Text, txtDCK.Text, txtBpTS.Text.Trim(),
-                Convert.ToString(txtKieuBc.Value).Trim(), filter, kindreport, Convert.ToString(txtdetail.Value).Trim());
+                txtKieuBc.Value.ToString(), filter, kindreport, Convert.ToString(txtdetail.Value).Trim());
         }
 
         private void ConfirmGridView_OnCancel(object sender, RoutedEventArgs e)

@@ -27,6 +27,8 @@ namespace FXBCCC
         static FormBrowse oBrowse;
 
         public static DateTime M_NGAY_KY1;
+        // The tools list the filter's search grid reads, as 309_FXBCCCTH2's StartUp names it.
+        public static string TableList = "v_dmcc0";
         private static DataRow CommandInfo;
         private static int KindStyleReport = -1;
         private static SqlCommand cmd;
