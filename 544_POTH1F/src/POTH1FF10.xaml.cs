@@ -6,7 +6,8 @@ namespace POTH1F
 {
     /// <summary>
     /// Grouping dialog of the browse (F11): three item-group levels and the sort order, kept in
-    /// one row of DataOption (group1, group2, group3, sortby).
+    /// one row of DataOption (group1, group2, group3, sortby, then the eight amount columns of the
+    /// twelve-value row StartUp writes back, as 161_INTH1X's INTH1XF10).
     /// </summary>
     public partial class POTH1FF10 : FormFilter
     {
@@ -23,7 +24,16 @@ namespace POTH1F
                     dtOption.Columns.Add("group2", typeof(string));
                     dtOption.Columns.Add("group3", typeof(string));
                     dtOption.Columns.Add("sortby", typeof(string));
-                    dtOption.Rows.Add(new object[] { "0", "0", "0", "1" });
+                    dtOption.Columns.Add("ps_no1", typeof(double));
+                    dtOption.Columns.Add("ps_no2", typeof(double));
+                    dtOption.Columns.Add("ps_co1", typeof(double));
+                    dtOption.Columns.Add("ps_co2", typeof(double));
+                    dtOption.Columns.Add("no_ck1", typeof(double));
+                    dtOption.Columns.Add("no_ck2", typeof(double));
+                    dtOption.Columns.Add("co_ck1", typeof(double));
+                    dtOption.Columns.Add("co_ck2", typeof(double));
+                    // The same twelve values StartUp writes back when it resets the choice.
+                    dtOption.Rows.Add(new object[] { "0", "0", "0", "1", 0, 0, 0, 0, 0, 0, 0, 0 });
                 }
                 return dtOption;
             }
