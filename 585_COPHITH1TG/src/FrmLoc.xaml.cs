@@ -31,6 +31,7 @@ namespace COPHITH1_TG
             GridSearch.tableList = StartUp.tableList;
             txtSoKyBaoCao.Text = "4";
             txtPS.Text = "1";
+            cbTinhGT.Text = "1";
             txtKieuBc.Focus();
 
             txtTkKoGiamTru.Text = StartUp.commandInfo["parameter"].ToString();
