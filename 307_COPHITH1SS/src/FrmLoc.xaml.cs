@@ -1,5 +1,7 @@
 // Written for 307_COPHITH1SS from the family's first-commit filter window of 122_COPHITH1LK (frmLoc.xaml.cs):
 // the comparison module takes a from/to comparison period where the cumulative one takes one prior date.
+// Its setup, account check and comparison defaults follow 362_COTKTH2SS's FrmCOTKTH2_SS, whose StartUp
+// family this is.
 using System;
 using System.Linq;
 using System.Windows;
@@ -23,11 +25,15 @@ namespace COPHITH1_SS
         public FrmLoc()
         {
             InitializeComponent();
+            SysFunc.LoadIcon(this);
+            BindingSysObj = StartupBase.SysObj;
             txtTkKoGT.Text = StartUp.CommandInfo["parameter"].ToString();
         }
 
         private void Form_Loaded(object sender, RoutedEventArgs e)
         {
+            txtTkKoGT.SearchInit();
+            GridSearch.SysObj = StartupBase.SysObj;
             GridSearch.tableList = "v_CT00";
             TxtStartDateTime.Focus();
             // Deferred to Background priority so it runs after the higher-priority work queued
@@ -35,11 +41,9 @@ namespace COPHITH1_SS
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
             new Action(delegate()
             {
-                // AddMonths keeps the day but clamps it to the target month's length, so the 31st
-                // becomes the 30th when the month before has 30 days.
-                // The comparison period starts as the same dates one month earlier.
-                txtCTTuNgayTruoc.Value = TxtStartDateTime.dValue.AddMonths(-1);
-                txtCTDenNgayTruoc.Value = TxtEndDateTime.dValue.AddMonths(-1);
+                // The comparison period starts as the same dates shifted by one year, as 362 sets it.
+                txtCTTuNgayTruoc.Value = TxtStartDateTime.dValue.AddYears(1);
+                txtCTDenNgayTruoc.Value = TxtEndDateTime.dValue.AddYears(1);
             }));
         }
 
@@ -47,12 +51,11 @@ namespace COPHITH1_SS
         {
             try
             {
-                // A cleared prior-period date falls back to one month before the start date, as on
-                // load.
+                // A cleared comparison date falls back to the default set on load.
                 if (txtCTTuNgayTruoc.Value == null)
-                    txtCTTuNgayTruoc.Value = TxtStartDateTime.dValue.AddMonths(-1);
+                    txtCTTuNgayTruoc.Value = TxtStartDateTime.dValue.AddYears(1);
                 if (txtCTDenNgayTruoc.Value == null)
-                    txtCTDenNgayTruoc.Value = TxtEndDateTime.dValue.AddMonths(-1);
+                    txtCTDenNgayTruoc.Value = TxtEndDateTime.dValue.AddYears(1);
 
                 // Checks run in a fixed order: format first, then emptiness, then range. The first
                 // failure focuses its field and stops without querying.
@@ -91,6 +94,13 @@ namespace COPHITH1_SS
                     ExMessageBox.Show(3565, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     TxtEndDateTime.Focus();
+                    return;
+                }
+
+                if (string.IsNullOrEmpty(txtAccount.Text.Trim()))
+                {
+                    ExMessageBox.Show(3580, StartupBase.SysObj, "Chưa vào tài khoản!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    txtAccount.Focus();
                     return;
                 }
 
