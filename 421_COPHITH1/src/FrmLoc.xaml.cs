@@ -54,7 +54,9 @@ namespace COPHITH1
                 txtTk.IsFocus = true;
                 return;
             }
-            int noCo = txtNoCo.Text.Trim() == "2" ? 2 : 1;
+            // As 493's frmLoc: whatever parses from the box, so 0 reaches StartUp's NoCo == 0 layouts.
+            int noCo = 1;
+            int.TryParse(txtNoCo.Text.Trim(), out noCo);
             // Form 0 is the first browse layout (KindReport true), 1 the foreign-currency one.
             bool kindReport = !cbMauBaoCao2.Value.ToString().Equals("1");
             Hide();
@@ -88,8 +90,8 @@ namespace COPHITH1
 
         private void txtNoCo_LostFocus(object sender, RoutedEventArgs e)
         {
-            string noCo = txtNoCo.Text.Trim();
-            if (noCo != "1" && noCo != "2") txtNoCo.Text = "1";
+            // An emptied box reverts to 1, the debit side, as 493's frmLoc.
+            if (string.IsNullOrEmpty(txtNoCo.Text.Trim())) txtNoCo.Text = "1";
         }
     }
 }
