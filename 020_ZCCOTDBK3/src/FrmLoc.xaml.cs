@@ -6,9 +6,9 @@ using SmReport;
 namespace ZCCOTDBK3
 {
     /// <summary>
-    /// Filter of the cost book: the period, the unit and the lookup tab, handed as the
-    /// procedure's @Condition to StartUp.CallGridVouchers (the kind of entries comes from the
-    /// command's parameter). The browse has one layout (Vbrowse1), so the form offers the one
+    /// Filter of the cost book: the period, the entry filter and kind (Loc_ps, Loai_ps, which start
+    /// from the command's parameter), the unit and the lookup tab, handed as the procedure's
+    /// @Condition to StartUp.CallGridVouchers, as 288_ZCCOTDTH1's FrmLoc builds them. The browse has one layout (Vbrowse1), so the form offers the one
     /// report form StartUp's Ctrl+R reads.
     /// </summary>
     public partial class FrmLoc : FormFilter
@@ -20,6 +20,8 @@ namespace ZCCOTDBK3
             InitializeComponent();
             BindingSysObj = StartupBase.SysObj;
             LorlaNor.SysFunc.LoadIcon(this);
+            txtLoai_ps.Text = StartUp.Loai_ps;
+            txtLoc_ps.Text = StartUp.Loc_ps;
         }
 
         private void Form_Loaded(object sender, RoutedEventArgs e)
@@ -69,6 +71,16 @@ namespace ZCCOTDBK3
             string filter = "1=1";
             if (!string.IsNullOrEmpty(txtMaDVCS.Text.Trim()))
                 filter += " and ma_dvcs like '" + txtMaDVCS.Text.Trim().Replace("'", "''") + "%'";
+            // "0" keeps entries whose ma_td4 is empty, "1" the rest; any other value adds nothing.
+            if (txtLoc_ps.Text.Equals("0"))
+                filter += " and ISNULL(ma_td4, '') = ''";
+            else if (txtLoc_ps.Text.Equals("1"))
+                filter += " and ISNULL(ma_td4, '') != ''";
+            // "1" keeps debit entries, "2" credit ones; "*" adds nothing.
+            if (txtLoai_ps.Text.Equals("1"))
+                filter += " and (Ps_no <> 0)";
+            else if (txtLoai_ps.Text.Equals("2"))
+                filter += " and (Ps_co <> 0)";
             GridSearch._GenerateSQLString();
             if (GridSearch.arrStrFilter != null && !string.IsNullOrEmpty(GridSearch.arrStrFilter[0]))
                 filter += " and " + GridSearch.arrStrFilter[0];
