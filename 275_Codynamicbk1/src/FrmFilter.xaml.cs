@@ -24,7 +24,7 @@ namespace Codynamicbk1
         {
             txtGhi_no_co.Text = "1";
             GridSearch.SysObj = StartupBase.SysObj;
-            GridSearch.tableList = "v_CT00";
+            GridSearch.tableList = StartUp.TableList;
             txtKieuBc.Focus();
         }
 
