@@ -29,7 +29,7 @@ namespace FXBCTGTH1
             txtDenKy.Value = DateTime.Today.Month;
             cbMau_bc.Value = true;
             GridSearch.SysObj = StartupBase.SysObj;
-            GridSearch.tableList = "v_dmcc0";
+            GridSearch.tableList = StartUp.tableList;
             txtNam.Focus();
         }
 
