@@ -5,10 +5,11 @@ using JalroTra;
 namespace ZCGLDMKCVV
 {
     /// <summary>
-    /// The debit-account window of F6 (StartUp.OnF6): the allocation kind and the debit account
-    /// (bound to row 0 of the DataContext table), and the list StartUp.GetDsVVF6 gives for them,
-    /// whose lines are ticked in its "tag" column. OK closes with true; the caller keeps the
-    /// ticked lines of DataSource.
+    /// The debit-account window of F6 (StartUp.OnF6): the allocation kind, the debit account and the
+    /// coefficient accounts InsertCt writes (bound to row 0 of the DataContext table), and the list
+    /// StartUp.GetDsVVF6 gives for them, whose lines are ticked in its "tag" column, the only one
+    /// the user edits. OK commits the tick being edited and closes with true; the caller keeps the
+    /// ticked lines of DataSource. As 507_Gldmpb's GldmpbF6.
     /// </summary>
     public partial class ZCGLDMKCVVF6 : Form
     {
@@ -52,6 +53,14 @@ namespace ZCGLDMKCVV
             LoadList();
         }
 
+        /// <summary>
+        /// The tick column is the only one the user can change; the other columns are read only.
+        /// </summary>
+        private void grdList_AutoGeneratingColumn(object sender, System.Windows.Controls.DataGridAutoGeneratingColumnEventArgs e)
+        {
+            e.Column.IsReadOnly = e.PropertyName != "tag";
+        }
+
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             if (txtKieu_pb.Text.Trim() != "1" && txtKieu_pb.Text.Trim() != "2")
@@ -67,6 +76,8 @@ namespace ZCGLDMKCVV
                 txtTk.Focus();
                 return;
             }
+            // A tick still being edited reaches the row before the caller filters on it.
+            grdList.CommitEdit(System.Windows.Controls.DataGridEditingUnit.Row, true);
             DialogResult = true;
         }
 
