@@ -27,7 +27,7 @@ using System.Xml.Linq;
 using FastEInvoiceService;
 using FA11Einvoice;
 using SmErrorLib;
-using FrmLogin = INBKSDHD.FrmLogin;
+using FrmLogin = SOBKSDHD.FrmLogin;
 
 
 
