@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Input;
 using SmReport;
 
-using Gltctm200;
 namespace Gltctm48 {
 	/// <summary>
 	/// Interaction logic for Gltctm48Mau.xaml
@@ -41,7 +40,7 @@ namespace Gltctm48 {
             // Only the second press of a double click opens the editor, for the row already
             // selected.
             if (e.ClickCount < 2 || listBox == null || listBox.SelectedItem == null) return;
-            Gltctm15Edit frm = new Gltctm15Edit();
+            Gltctm48Edit frm = new Gltctm48Edit();
             frm.Edit(listBox.SelectedItem as System.Data.DataRowView);
         }
 
@@ -77,7 +76,7 @@ namespace Gltctm48 {
             if (rows.Any())
             {
                 string dbfName = rows[0]["f2"].ToString();
-                Gltctm15Edit.Call(ActionTask.View, item, dbfName);
+                Gltctm48Edit.Call(ActionTask.View, item, dbfName);
             }
         }
     }

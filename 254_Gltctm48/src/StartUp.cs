@@ -39,6 +39,7 @@ namespace Gltctm48
         public static XamDataGrid[] dgw;
         public static int mau_bc = 0;
         public static string Kieu_In = "2";
+        public static string host_name = Environment.MachineName;
 
         static StartUp()
         {
@@ -88,9 +89,6 @@ namespace Gltctm48
             cmdQuery.Parameters.Add("@Ngay_ct2", SqlDbType.SmallDateTime).Value = _ngay_ct2;
             // The unit is matched as a prefix, so an empty unit selects every unit.
             cmdQuery.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar).Value = loc.txtMaDVCS.Text.Trim() + "%";
-            string advance = loc.AdvanceFilter;
-            if (!string.IsNullOrEmpty(advance) && advance.IndexOf("1=1") == -1)
-                cmdQuery.Parameters.Add("@Advance", SqlDbType.NVarChar).Value = advance;
 
             dtInfo.Rows.Add(new object[] { _ngay_ct1, _ngay_ct2, SysObj.GetOption("M_TEN_GD").ToString(), SysObj.GetOption("M_TEN_KTT").ToString(), 2 });
 

@@ -277,7 +277,7 @@ namespace Gltctm48
         {
             // Only a null sender asks first. Answering No skips the save dialog.
             if (sender==null && ExMessageBox.Show(1122, StartupBase.SysObj, "Có muốn lưu dữ liệu không?", "", MessageBoxButton.YesNo,MessageBoxImage.Question, MessageBoxResult.Yes)==MessageBoxResult.No ) return;
-            var frm = new Gltctm200.Gltctm15Luu();
+            var frm = new Gltctm48Luu();
             if (StartupBase.M_LAN != "V") frm.Title = "Saved list";
             frm.DataSource = DataSource;
             frm.ShowDialog();
