@@ -74,6 +74,7 @@ namespace Gltctm15
         public static XamDataGrid[] dgw;
         public static int mau_bc = 0;
         public static string Kieu_In = "2";
+        public static string host_name = Environment.MachineName;
         #endregion
 
         public static string M_BRW_MAXIMIZE = "0";
