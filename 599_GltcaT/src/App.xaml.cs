@@ -3,7 +3,6 @@ using System.Linq;
 using JalroTra;
 using SmDefine;
 using SysLib;
-using Gltca99T;
 using System;
 
 
