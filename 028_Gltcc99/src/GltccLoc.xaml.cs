@@ -110,6 +110,7 @@ namespace Gltcc99
             ((DataTable)DataContext).Rows[0]["chon_mau"] = template.Row["file_maubc"];
             StartUp.M_TT_QD = template.Row["tt_qd"].ToString();
             StartUp.NH_BC = template.Row["nh_bc"].ToString();
+            StartUp.M_MAU_TT_QD = StartupBase.SysObj.GetOption("M_MAU_TT_QD") + "";
             // The chosen template becomes the default for the next run.
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(
                 "UPDATE Dmmaubc SET [default] = CASE WHEN file_maubc = @file_maubc THEN 1 ELSE 0 END WHERE ma_maubc = @ma_maubc");
