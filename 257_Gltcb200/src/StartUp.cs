@@ -17,7 +17,8 @@ namespace Gltcb200
     /// the template; the command's store_proc computes the lines and the browse shows them. F4
     /// writes the HTKK file (GltcbF4), F7 prints (GltcbIn), Ctrl+R runs the query again and Ctrl+L
     /// opens the filter again (its OK then calls GenSql and oBrowse_CTRL_R). The same shape as
-    /// the TT133 version's StartUp (109_Gltcb133) and the family's GenSql/XuLy pattern.
+    /// the TT133 version's StartUp (109_Gltcb133) and the family's GenSql/XuLy pattern, with its
+    /// balance check and in_ck = 1 lines in the browse and the print.
     /// </summary>
     public class StartUp : StartupBase
     {
@@ -37,6 +38,11 @@ namespace Gltcb200
         public static string M_TT_QD = "";
         public static string NH_BC = "";
         public static string Mau_bc = "";
+        /// <summary>
+        /// Codes of the total-assets and total-liabilities lines for the balance check; the
+        /// template's tt_qd ("...:270/440") can override them.
+        /// </summary>
+        string sTong_ts = "270", sTong_nv = "440";
 
         GltcbLoc filter;
         FormBrowse oBrowse;
@@ -85,6 +91,26 @@ namespace Gltcb200
             dtGltcb = dsGltcb.Tables[0];
             dsGltcb.Tables.Add(dtFilter);
 
+            // Total assets must equal total liabilities, now and at the earlier date (tien,
+            // tien0); the first line whose ma_so starts with each code is compared.
+            string[] arrListStr = M_TT_QD.Split(':');
+            if (arrListStr.Length > 1)
+            {
+                string[] arrRow = arrListStr[1].Split('/');
+                if (arrRow.Length > 1)
+                {
+                    sTong_ts = arrRow[0].Trim();
+                    sTong_nv = arrRow[1].Trim();
+                }
+            }
+            DataRow[] drTS = dtGltcb.Select("ma_so LIKE '" + sTong_ts + "%'");
+            DataRow[] drNV = dtGltcb.Select("ma_so LIKE '" + sTong_nv + "%'");
+            if (drTS.Any() && drNV.Any())
+            {
+                if ((decimal)drTS[0]["tien"] != (decimal)drNV[0]["tien"] || (decimal)drTS[0]["tien0"] != (decimal)drNV[0]["tien0"])
+                    ExMessageBox.Show(2270, SysObj, "Tổng tài sản không bằng tổng nguồn vốn!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+
             string browse = M_LAN == "V" ? (filter.cbmau_bc.SelectedIndex > 0 ? "Vbrowse2" : "Vbrowse1") : (filter.cbmau_bc.SelectedIndex > 0 ? "Ebrowse2" : "Ebrowse1");
             sFieldArrays = drCommandInfo[browse].ToString().Split('|');
             dtGltcb.DefaultView.Sort = "stt, ma_so";
@@ -96,6 +122,9 @@ namespace Gltcb200
             SysFunc.LoadIcon(oBrowse.frmBrw);
             oBrowse.frmBrw.DisplayLanguage = M_LAN;
             oBrowse.frmBrw.Title = SysFunc.Cat_Dau(drCommandInfo[M_LAN == "V" ? "Bar" : "Bar2"].ToString().Trim());
+            // Only the lines with in_ck = 1 are shown.
+            RecordFilter recordFilter = oBrowse.DataGrid.DefaultFieldLayout.RecordFilters["in_ck"];
+            recordFilter.Conditions.Add(new Infragistics.Windows.Controls.ComparisonCondition(Infragistics.Windows.Controls.ComparisonOperator.Equals, 1));
             oBrowse.frmBrw.LanguageID = "Gltcb200Browse";
             oBrowse.ShowDialog();
         }
@@ -190,7 +219,8 @@ namespace Gltcb200
             GltcbIn frm = new GltcbIn();
             DataSet temp = new DataSet();
             temp.Tables.Add(dtInfo.Copy());
-            DataTable table = dtGltcb.DefaultView.ToTable();
+            // Only the lines with in_ck = 1 are printed, as the grid shows them.
+            DataTable table = dtGltcb.DefaultView.ToTable().Select("in_ck = 1").CopyToDataTable();
             table.TableName = "Table";
             temp.Tables.Add(table);
             frm.DsPrint = temp;
