@@ -77,7 +77,8 @@ namespace Insoctpxd
             // Parses the text form of the value again using the current culture.
             ngay_ct = DateTime.Parse(txtNgay_ct_new.Value.ToString());
             isCopy = true;
-            Close();
+            // The caller goes on to the copy only when the dialog returns true.
+            DialogResult = true;
         }
         private void Form_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
