@@ -332,7 +332,7 @@ namespace ARCTHD7
                         // waiting for it.
                         new Thread(() =>
                         {
-                            Post(0);
+                            Post(0, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString());
                         }).Start();
                     }
                 }

@@ -410,7 +410,7 @@ namespace ARCTHD7
         {
         }
 
-        internal void Post(int ispostck)
+        internal void Post(int ispostck, string stt_rec)
         {
             // Posting and Posted bracket the stored procedure call. Posted is not reached if the
             // call throws.
@@ -425,8 +425,7 @@ namespace ARCTHD7
                 cmd = string.Format(cmd, "[ARCTHD7-Post]");
 
             SqlCommand  sqlCommand = new SqlCommand(cmd);
-            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value =
-                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = stt_rec;
             // ispostck is forwarded to the procedure as @IsHasPT1.
             sqlCommand.Parameters.Add("@IsHasPT1", SqlDbType.Int).Value = ispostck;
             Sql.ExcuteNonQuery(sqlCommand);
