@@ -9,7 +9,9 @@ namespace ARCTHDS
 {
     /// <summary>
     /// Members the voucher's code files use and no part holds, written after the ARCTHD family
-    /// (015_ARCTHD7's Post/TinhThue, 405_ARCTHD4's ParseInt, 398_INSocthda's dsPhatHanh).
+    /// (Post after 015_ARCTHD7's and 398_INSocthda's Post(int); TinhThue after 015's four-argument
+    /// one, with the km_ck its callers pass; 405_ARCTHD4's ParseInt; 398's dsPhatHanh and
+    /// UpdatePromotionInfo).
     /// </summary>
     public partial class FrmARCTHDS
     {
@@ -41,23 +43,48 @@ namespace ARCTHDS
         }
 
         /// <summary>
-        /// A line marked as promotion (km_ck not 0) is recorded as the header customer's
-        /// promotion (ma_km, matkhachhang), which SumFunction counts; an ordinary line clears them.
+        /// Sets the line accounts from the item defaults by km_ck, where blank means "0", as
+        /// 398_INSocthda's UpdatePromotionInfo (the caller clears the tax of types 1 and 2).
+        /// Codes outside 0 to 4 leave the accounts as they are.
         /// </summary>
-        private void UpdatePromotionInfo(DataRowView drv)
+        private void UpdatePromotionInfo(DataRowView r)
         {
-            if (drv == null)
+            if (r == null)
                 return;
-            decimal km_ck = ParseDecimal(drv["km_ck"], 0);
-            if (km_ck == 0)
+            string km_ck = r["km_ck"].ToString().Trim();
+            if (km_ck == "") km_ck = "0";
+
+            string Tk_dt = r["tk_dt_dmvt"].ToString().Trim();
+            string Tk_gv = r["tk_gv_dmvt"].ToString().Trim();
+            string Tk_km = r["tk_km_dmvt"].ToString().Trim();
+
+            switch (km_ck)
             {
-                drv["ma_km"] = "";
-                drv["matkhachhang"] = "";
-            }
-            else
-            {
-                drv["ma_km"] = km_ck.ToString("0");
-                drv["matkhachhang"] = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Trim();
+                case "0": //Doanh so
+                    if (Tk_dt != "") r["tk_dt"] = Tk_dt;
+                    if (Tk_gv != "") r["tk_gv"] = Tk_gv;
+                    r["tk_km_i"] = "";
+                    break;
+                case "1": //Hang tra lai
+                    r["tk_dt"] = "";
+                    r["tk_gv"] = Tk_km;
+                    r["tk_km_i"] = "";
+                    break;
+                case "2": //Hang ban bi tra lai
+                    r["tk_dt"] = "";
+                    r["tk_gv"] = Tk_gv;
+                    r["tk_km_i"] = "";
+                    break;
+                case "3": //Khuyen mai
+                    r["tk_dt"] = "";
+                    r["tk_gv"] = Tk_km;
+                    r["tk_km_i"] = Tk_km;
+                    break;
+                case "4": //Hang mau
+                    r["tk_dt"] = "";
+                    r["tk_gv"] = Tk_gv;
+                    r["tk_km_i"] = Tk_gv;
+                    break;
             }
         }
 

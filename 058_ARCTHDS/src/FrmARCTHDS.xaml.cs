@@ -181,7 +181,7 @@ namespace ARCTHDS
             // This runs before the load check, so the invoice rate is set even while a voucher is
             // being loaded.
             setTy_gia_hd(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim());
-            if (currActionTask == ActionTask.Load || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Load) return;
             if (txtTy_gia.Value == DBNull.Value)
             {
                 txtTy_gia.Value = 0;
