@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Windows;
 using DalnoLio;
 using SmVcLib4;
 
@@ -69,19 +68,16 @@ namespace POCTPNB
 
         /// <summary>
         /// Values the screen hides from the user. With discounts switched off (M_AP_CK = 0) the
-        /// discount columns and totals are collapsed, so a voucher whose lines still carry a
-        /// discount cannot be edited here without the user seeing it.
+        /// discount columns and totals are collapsed; the answer is whether the voucher's lines
+        /// still carry a discount. The caller decides what follows.
         /// </summary>
         private sealed class HiddenValueChecker
         {
             public bool ContainsHiddenValues(bool discountShown)
             {
                 if (discountShown) return false;
-                bool found = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>()
+                return StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>()
                     .Any(r => Sys.Data.ToDec(r["ck_nt"]) != 0 || Sys.Data.ToDec(r["ck"]) != 0);
-                if (found)
-                    ExMessageBox.Show(0, "Chứng từ có chiết khấu nhưng màn hình không hiện chiết khấu, không sửa được!", MessageBoxButton.OK, MessageBoxImage.Information);
-                return found;
             }
         }
     }
