@@ -420,7 +420,7 @@ namespace SOCTPN4
 
                     // soLienLuuTru is true only for the first so_lien_xac_minh passes, and only
                     // when the pass is not marked as a copy.
-                    GridSearch.V_In();
+                    GridSearch.V_In(Convert.ToInt16(1), sl_in >= so_ct && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
                     so_ct++;
                 }
 
