@@ -14,6 +14,9 @@ using SmDefine;
 using SmErrorLib;
 using LorlaNor;
 using SmVcLib4;
+using FrmInctpngHdm = POCTPNB.FrmPoctpnbHdm;
+using FrmInctpng_hdm2 = POCTPNB.FrmPoctpnb_dhm2;
+using FrmPbCk = POCTPNB.FrmPbCk;
 
 namespace Inctpng
 {
