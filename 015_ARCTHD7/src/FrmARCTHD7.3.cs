@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using JalroTra;
 using SmVoucherLib;
+using FrmLogin = INCTPXE.FrmLogin;
 
 namespace ARCTHD7
 {

@@ -1,4 +1,4 @@
-// Written for 015_ARCTHD7 from 058_ARCTHDS's FrmARCTHDSCopy.xaml.cs (the same family's built sibling), renamed to this part.
+// Written for 015_ARCTHD7 from 405_ARCTHD4's FrmARCTHD1Copy.xaml.cs (the same family's built sibling), renamed to this part.
 using System;
 using System.Windows;
 using JalroTra;

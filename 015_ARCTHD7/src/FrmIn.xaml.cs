@@ -11,6 +11,7 @@ using LorlaNor;
 using System.Windows.Interop;
 using Infragistics.Windows.DataPresenter;
 using JalroTra;
+using FrmLogin = INCTPXE.FrmLogin;
 namespace ARCTHD7
 {
     /// <summary>
