@@ -25,6 +25,7 @@ using ArapLib;
 
 
 using InvtLib;
+using FrmLogin = INCTPXE.FrmLogin;
 
 namespace SOCTPN4
 {

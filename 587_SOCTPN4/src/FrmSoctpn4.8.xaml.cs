@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using System.Data.SqlClient;
 using Arttpb;
 using System.Windows.Controls;
+using PbInfo = ARCTHD4.PbInfo;
 
 
 namespace SOCTPN4
