@@ -14,6 +14,7 @@ using System.Windows.Input;
 using LorlaNor;
 using System.Windows;
 using Infragistics.Windows.DataPresenter;
+using PbInfo = ARCTHD4.PbInfo;
 
 namespace INSOCTPNF
 {
