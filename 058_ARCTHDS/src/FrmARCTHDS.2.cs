@@ -16,6 +16,7 @@ using ArapLib;
 using JalroTra;
 using SmVoucherLib;
 using LordeVik;
+using FrmLogin = ARCTHD4.FrmLogin;
 
 namespace ARCTHDS
 {

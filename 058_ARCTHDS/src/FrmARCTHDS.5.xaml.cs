@@ -14,6 +14,7 @@ using SmVoucherLib;
 using System.Windows.Controls;
 using System.Data;
 using LorlaNor.SM.SMFormMstInfo;
+using FrmLogin = ARCTHD4.FrmLogin;
 
 namespace ARCTHDS
 {

@@ -21,6 +21,7 @@ using System.Data.SqlTypes;
 using System.Net.NetworkInformation;
 using System.Windows.Markup;
 using Infragistics.Windows.Controls;
+using FrmARCTHDSCopy = ARCTHD4.FrmARCTHD1Copy;
 
 namespace ARCTHDS
 {
