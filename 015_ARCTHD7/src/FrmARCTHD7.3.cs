@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using JalroTra;
 using SmVoucherLib;
+using FrmLogin = INCTPXE.FrmLogin;
 
 namespace ARCTHD7
 {
@@ -332,7 +333,7 @@ namespace ARCTHD7
                         // waiting for it.
                         new Thread(() =>
                         {
-                            Post(0);
+                            Post(0, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString());
                         }).Start();
                     }
                 }

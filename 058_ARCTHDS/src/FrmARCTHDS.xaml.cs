@@ -21,6 +21,7 @@ using System.Data.SqlTypes;
 using System.Net.NetworkInformation;
 using System.Windows.Markup;
 using Infragistics.Windows.Controls;
+using FrmARCTHDSCopy = ARCTHD4.FrmARCTHD1Copy;
 
 namespace ARCTHDS
 {
@@ -181,7 +182,7 @@ namespace ARCTHDS
             // This runs before the load check, so the invoice rate is set even while a voucher is
             // being loaded.
             setTy_gia_hd(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim());
-            if (currActionTask == ActionTask.Load || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Load) return;
             if (txtTy_gia.Value == DBNull.Value)
             {
                 txtTy_gia.Value = 0;
