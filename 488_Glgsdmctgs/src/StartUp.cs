@@ -13,6 +13,7 @@ using Infragistics.Windows.DataPresenter;
 using LorlaNor.SM.FormBrowse1;
 using JalroTra;
 using SmDefine;
+using GlgsdmctgsF5 = Glgsctctgs.LedgerDateFilterDialog;
 
 
 
