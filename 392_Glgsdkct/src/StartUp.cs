@@ -17,6 +17,7 @@ using JalroTra;
 using LorlaNor;
 using LorlaNor.SM.SMFormBrowse1;
 using LorlaNor.SM.FormBrowse1;
+using GlgsdkctF5 = Glgsctctgs.LedgerDateFilterDialog;
 
 namespace Glgsdkct
 {
@@ -54,6 +55,8 @@ namespace Glgsdkct
         }
          public static string Ma_nt0 = "VND";
          public static DataTable dtRegInfo;
+         /// <summary>Width of ctgs.so_lo (dbo.fsize); GlgsdkctF3 pads so_lo to it, as 488 and 621 do.</summary>
+         public static int lo_size = 12;
 
         #region Khởi–động
 
@@ -107,6 +110,7 @@ namespace Glgsdkct
             dtInfo.Columns.Add(new DataColumn("ngay_ct2", typeof(System.DateTime)));
             dtInfo.Columns.Add("ten_gd");
             dtInfo.Columns.Add("ten_ktt");
+            lo_size = (int)SysObj.ExcuteScalar(new SqlCommand("SELECT dbo.fsize('ctgs', 'so_lo')"));
 
             _ngay_ctgs1 = (DateTime)SysObj.GetSysVar("M_NGAY_CT1");
             _ngay_ctgs2 = (DateTime)SysObj.GetSysVar("M_NGAY_CT2");
@@ -672,7 +676,7 @@ namespace Glgsdkct
             }
             else
             {
-                GlgsdkctF3 frmF3 = new GlgsdkctF3();
+                GlgsdkctF3 frmF3 = new GlgsdkctF3(SmDefine.ActionTask.Edit);
                 frmF3.IsEditMode = true;
                 frmF3.DisplayLanguage = JalroTra.StartupBase.M_LAN;
                 frmF3.DataContext = selectedData;
@@ -735,7 +739,7 @@ namespace Glgsdkct
                 dt.Rows[0]["loc"] = "2";
                 dt.Rows[0]["so_tu_dong"] = 0;
 
-                GlgsdkctF3 frmF3 = new GlgsdkctF3();
+                GlgsdkctF3 frmF3 = new GlgsdkctF3(SmDefine.ActionTask.Add);
                 frmF3.IsEditMode = true;
                 frmF3.DisplayLanguage = JalroTra.StartupBase.M_LAN;
                 frmF3.DataContext = dt;
