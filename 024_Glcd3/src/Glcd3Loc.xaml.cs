@@ -48,6 +48,13 @@ namespace Glcd3
             return bResult;
         }
 
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            base.OnClosing(e);
+            Hide();
+        }
+
         private void FrmGlcd3Loc_Loaded(object sender, RoutedEventArgs e)
         {
             GridSearch.SysObj = this.BindingSysObj;
