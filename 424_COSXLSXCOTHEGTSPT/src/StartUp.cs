@@ -125,6 +125,11 @@ namespace COSXLSX.COTHE_GTSP_T
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.Dispatcher.BeginInvoke(new Action(() => { _frmSearch.txtKy.Focus(); }), DispatcherPriority.Background, null);
+            _frmSearch.Closing += (s, args) =>
+            {
+                args.Cancel = true;
+                _frmSearch.Visibility = Visibility.Hidden;
+            };
         }
 
         private static void oBrowse_F7(object sender, EventArgs e)
