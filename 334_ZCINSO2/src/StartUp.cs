@@ -167,6 +167,11 @@ namespace ZCINSO2
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.Dispatcher.BeginInvoke(new Action(() => { _frmSearch.TxtStartDateTime.Focus(); }), DispatcherPriority.Background, null);
+            _frmSearch.Closing += (s, args) =>
+            {
+                args.Cancel = true;
+                _frmSearch.Visibility = Visibility.Hidden;
+            };
         }
 
         /// <summary>
