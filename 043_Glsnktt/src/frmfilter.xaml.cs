@@ -8,6 +8,7 @@ using Ts = System.Threading.Tasks;
 using System.Data.SqlClient;
 using System.Windows.Threading;
 using SmErrorLib;
+using DsTk = GLSNKBH.DsTk;
 
 namespace Glsnktt
 {
