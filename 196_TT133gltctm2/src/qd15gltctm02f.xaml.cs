@@ -12,6 +12,7 @@ using System.Data.SqlClient;
 using System.Data;
 using JalroTra;
 using DsTk = GLSNKBH.DsTk;
+using Frmkh = Gltk0.Frmkh;
 namespace TT133gltctm2
 {
     /// <summary>
