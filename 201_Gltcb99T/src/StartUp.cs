@@ -21,6 +21,8 @@ using LorlaNor.SM.FormBrowse;
 using System.Diagnostics;
 using Britevex.Windows;
 using LorlaNor;
+using StringBrowseCompare = Gltca99T.StringBrowseCompare;
+using GltcbF10 = Gltcb.GltcbF10;
 
 namespace Gltcb99T
 {
@@ -560,7 +562,7 @@ namespace Gltcb99T
         #endregion .... GenSql ....
         private void ShowOption()
         {
-            Gltcb99TF10 oFSO = new Gltcb99TF10();
+            GltcbF10 oFSO = new GltcbF10();
             oFSO.IsShowAll = bIsShowAll;
             oFSO.Title = SysFunc.Cat_Dau("Kiểu xem");
 
