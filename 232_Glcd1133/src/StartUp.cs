@@ -13,6 +13,7 @@ using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows;
 using System.Windows.Media;
+using Checker = Glcd1dv.Checker;
 
 namespace Glcd1133
 {
