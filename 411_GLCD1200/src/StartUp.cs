@@ -18,6 +18,7 @@ using System.Windows.Documents;
 using System.Diagnostics;
 using Infragistics.Windows.Editors.Events;
 using System.Windows.Resources;
+using Checker = Glcd1dv.Checker;
 
 namespace Glcd1200
 {
