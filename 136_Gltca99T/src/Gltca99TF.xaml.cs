@@ -13,8 +13,8 @@ using SmReport;
 namespace Gltca99T
 {
     /// <summary>
-    /// Edit window of one template line, taken over from the sibling GltcaT's GltcaTF (an unbuilt
-    /// part, so not referenceable). Its fields bind to row 0 of the DataContext table.
+    /// Edit window of one template line, taken over from the sibling GltcaT's GltcaTF (599, which
+    /// references this part, so it cannot be referenced back). Its fields bind to row 0 of the DataContext table.
     /// </summary>
     public partial class Gltca99TF : FormFilter
     {
