@@ -1,3 +1,6 @@
+// Export of the cash-flow statement to the tax software's (HTKK) XML, as GltcdF4 calls it (HTKK.Save).
+// The same class as 291_Gltcd200/src/HTKK.cs, but it stays a copy: it reads this part's StartUp.M_VERSION_HTKK
+// and GltcdF4.Mau, which 291's reads from Gltcd200's own StartUp and GltcdF4.
 using System;
 using System.Collections.Generic;
 using System.Data;
