@@ -1,4 +1,6 @@
 // Written for 028_Gltcc99 from its twin 626_Gltcc200/src/GltccF4.cs (the HTKK export window its StartUp opens on F4; no part of Gltcc99 holds it; it reads the same StartUp members).
+// It stays a copy rather than a reference to 626's: it reads Gltcc99's StartUp (dtGltcc, K_XML, M_TT_QD, M_MAU_TT_QD,
+// M_VERSION_HTKK, _ngay_ct1/2, M_ma_nt0), and 626's reads Gltcc200's.
 #define DEBUG
 using System;
 using System.Collections.Generic;
