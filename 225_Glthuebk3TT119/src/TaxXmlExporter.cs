@@ -1,5 +1,6 @@
-// The bk3 register's HTKK XML writer, copied from the family's first-commit 320_Glthuebk3TT80/src/TaxXmlExporter.cs
-// (internal there, so it cannot be referenced); messages through JalroTra.ExMessageBox (v3).
+// The bk3 register's HTKK XML writer, copied from the family's first-commit 320_Glthuebk3TT80/src/TaxXmlExporter.cs.
+// It stays a copy: its messages go through JalroTra.ExMessageBox (v3), which takes the language and the message
+// file from this module's StartupBase; 320's DalnoLio.ExMessageBox reads DalnoLio's StartupBase, which a v3 module never sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
