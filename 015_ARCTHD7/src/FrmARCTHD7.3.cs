@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using JalroTra;
 using SmVoucherLib;
 using FrmLogin = INCTPXE.FrmLogin;
+using FrmARCTHD7Copy = ARCTHD4.FrmARCTHD1Copy;
 
 namespace ARCTHD7
 {

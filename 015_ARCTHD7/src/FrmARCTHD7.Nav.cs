@@ -8,6 +8,7 @@ using JalroTra;
 using SmDefine;
 using SmErrorLib;
 using SmVoucherLib;
+using FrmARCTHD7Copy = ARCTHD4.FrmARCTHD1Copy;
 
 namespace ARCTHD7
 {
