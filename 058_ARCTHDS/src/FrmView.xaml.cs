@@ -1,3 +1,4 @@
+// Stays a copy of 405_ARCTHD4's FrmView: it reads this part's StartUp (GetHdb, stringBrowse3/4), which this part's Run fills.
 using System;
 using System.Collections.Generic;
 using System.Data;
