@@ -1,3 +1,4 @@
+// Stays a copy of 050_POCTPNB's FrmIn: it reads this part's StartUp (GetDmnt, GetSttList, GetDsSourceLT) and FrmInctpng.iRow.
 using System;
 using System.Linq;
 using System.Data;

@@ -1,3 +1,4 @@
+// Stays a copy of 050_POCTPNB's frmTim: it reads this part's StartUp (TransFilterCmd, M_loc_nsd, stringBrowse1/2) and FrmInctpng.iRow.
 using DalnoLio;
 using ZalsaNex;
 using SmDefine;
