@@ -1,3 +1,4 @@
+// Stays a copy of 218_INSOCTPXE's frmtim: it reads this part's StartUp (TransFilterCmd, M_Tilte) and sets FrmInsoctpxf.iRow.
 using System;
 using System.Data;
 using System.Linq;
