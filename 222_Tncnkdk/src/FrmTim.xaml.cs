@@ -1,3 +1,4 @@
+// Stays a copy of 248_PersonalIncomeTax's FrmTim: it reads this part's StartUp.TransFilterCmd and sets FrmTncnkdk.iRow.
 #region
 
 using System;
