@@ -1,15 +1,15 @@
 // Written from its callers (the EInvoice actions and the providers). The invoice XML is the data the
-// actions are handed, in the envelope VNPT_HSM_TT78.GenerateInvoicesXML shows (Invoices/Inv,
-// ReplaceInv, AdjustInv); the password cipher is the protocol's CryptoDES; the FAST portal's own
+// actions are handed, mapped through the provider's template in the envelope
+// VNPT_HSM_TT78.GenerateInvoicesXML shows (Invoices/Inv, ReplaceInv, AdjustInv); the password cipher is the protocol's CryptoDES; the FAST portal's own
 // password encoding is the provider's and lives in the stand-in stubs/FastProxy.
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
 using JalroTra;
+using SmErrorLib;
 
 namespace FA11Einvoice
 {
@@ -38,11 +38,21 @@ namespace FA11Einvoice
         /// The XML of the invoices in data: Tables[0] the master rows (keyed by stt_rec), Tables[1]
         /// the detail rows, matched to their master by stt_rec when both tables carry it. st picks
         /// the envelope the callers send: 0 issue (Invoices/Inv/Invoice), 3 adjust (AdjustInv),
-        /// 4 replace (ReplaceInv). Every column is written under its own name; strings as text,
-        /// numbers in invariant form, dates as yyyy-MM-dd, DBNull as an empty element.
+        /// 4 replace (ReplaceInv). The fields are mapped through the provider's template file, as
+        /// VNPT_HSM_TT78.GenerateInvoicesXML maps them: each child of the template's
+        /// /Invoices/Inv/Invoice (and of its Products/Product for the details) is an output element,
+        /// and its text names the source column (an empty text writes an empty element). Values are
+        /// written as text, numbers in invariant form, dates as yyyy-MM-dd, DBNull as empty.
         /// </summary>
         public static string GenerateInvoicesXML(int Partner, DataSet data, bool isToken, int type, string type_hd = "", int st = 0)
         {
+            string path = Path.Combine(Path.GetDirectoryName(typeof(StartupBase).Assembly.Location), TemplateFile(Partner, isToken));
+            XmlDocument template = new XmlDocument();
+            template.Load(path);
+            XmlNode invoiceMap = template.SelectSingleNode("/Invoices/Inv/Invoice");
+            if (invoiceMap == null)
+                throw new InvalidOperationException("The template " + path + " has no /Invoices/Inv/Invoice element.");
+            XmlNode productMap = invoiceMap.SelectSingleNode("Products/Product");
             DataTable master = data.Tables[0];
             DataTable detail = data.Tables.Count > 1 ? data.Tables[1] : null;
             StringBuilder sb = new StringBuilder();
@@ -53,7 +63,7 @@ namespace FA11Einvoice
                 {
                     // One adjusting or replacing invoice per call, as the callers send.
                     w.WriteStartElement(st == 3 ? "AdjustInv" : "ReplaceInv");
-                    WriteInvoice(w, master.Rows[0], detail);
+                    WriteInvoice(w, master.Rows[0], detail, invoiceMap, productMap);
                     w.WriteEndElement();
                 }
                 else
@@ -64,8 +74,8 @@ namespace FA11Einvoice
                         w.WriteStartElement("Inv");
                         w.WriteElementString("key", row["stt_rec"].ToString().Trim());
                         w.WriteStartElement("Invoice");
-                        WriteFields(w, row);
-                        WriteProducts(w, row, detail);
+                        WriteFields(w, row, invoiceMap);
+                        WriteProducts(w, row, detail, productMap);
                         w.WriteEndElement();
                         w.WriteEndElement();
                     }
@@ -75,17 +85,42 @@ namespace FA11Einvoice
             return sb.ToString();
         }
 
-        private static void WriteInvoice(XmlWriter w, DataRow row, DataTable detail)
+        // The provider's template beside the StartupBase assembly, in the folder its own client
+        // reads: VNPT's named by M_TEMPLATE_VNPT, under VNPT\HSM_TT78 when no token signs (the
+        // HSM path VNPT_HSM_TT78 serves); the other providers' Invoices.xml, the file ThaiSon's
+        // client reads and FAST, SInvoice and M-Invoice2 fall back to.
+        private static string TemplateFile(int Partner, bool isToken)
         {
-            w.WriteElementString("key", row["stt_rec"].ToString().Trim());
-            WriteFields(w, row);
-            WriteProducts(w, row, detail);
+            switch (Partner)
+            {
+                case (int)enumNhaCungCap.VNpt:
+                    return Path.Combine(isToken ? @"Template\Invoice\VNPT" : @"Template\Invoice\VNPT\HSM_TT78",
+                        StartupBase.SysObj.GetSysVar("M_TEMPLATE_VNPT").ToString().Trim());
+                case (int)enumNhaCungCap.ThaiSon:
+                case (int)enumNhaCungCap.ThaiSon2:
+                    return @"Template\Invoice\ThaiSon\Invoices.xml";
+                case (int)enumNhaCungCap.Bkav:
+                    return @"Template\Invoice\M-Invoice\Invoices.xml";
+                case (int)enumNhaCungCap.BPhongDulieu:
+                    return @"Template\Invoice\FAST\Invoices.xml";
+                case (int)enumNhaCungCap.Minvoice:
+                    return @"Template\Invoice\M-Invoice2\Invoices.xml";
+                default:
+                    return @"Template\Invoice\SInvoice\Invoices.xml";
+            }
         }
 
-        private static void WriteProducts(XmlWriter w, DataRow master, DataTable detail)
+        private static void WriteInvoice(XmlWriter w, DataRow row, DataTable detail, XmlNode invoiceMap, XmlNode productMap)
+        {
+            w.WriteElementString("key", row["stt_rec"].ToString().Trim());
+            WriteFields(w, row, invoiceMap);
+            WriteProducts(w, row, detail, productMap);
+        }
+
+        private static void WriteProducts(XmlWriter w, DataRow master, DataTable detail, XmlNode productMap)
         {
             w.WriteStartElement("Products");
-            if (detail != null)
+            if (detail != null && productMap != null)
             {
                 bool byKey = master.Table.Columns.Contains("stt_rec") && detail.Columns.Contains("stt_rec");
                 foreach (DataRow row in detail.Rows)
@@ -93,21 +128,24 @@ namespace FA11Einvoice
                     if (byKey && row["stt_rec"].ToString().Trim() != master["stt_rec"].ToString().Trim())
                         continue;
                     w.WriteStartElement("Product");
-                    WriteFields(w, row);
+                    WriteFields(w, row, productMap);
                     w.WriteEndElement();
                 }
             }
             w.WriteEndElement();
         }
 
-        // Each column as <column>value</column>; "key" is written from stt_rec by the caller.
-        private static void WriteFields(XmlWriter w, DataRow row)
+        // Each field element of the template (its Products and "key", written by the caller, left
+        // out) as <element>value of the column its text names</element>. A named column the row
+        // lacks throws, as in VNPT_HSM_TT78; the callers report it as the action's error.
+        private static void WriteFields(XmlWriter w, DataRow row, XmlNode map)
         {
-            foreach (DataColumn col in row.Table.Columns)
+            foreach (XmlNode field in map.ChildNodes)
             {
-                if (col.ColumnName.Equals("key"))
+                if (field.NodeType != XmlNodeType.Element || field.Name.Equals("key") || field.Name.Equals("Products"))
                     continue;
-                w.WriteElementString(XmlConvert.EncodeLocalName(col.ColumnName), FormatValue(row[col]));
+                string column = field.InnerText.Trim();
+                w.WriteElementString(field.Name, column == string.Empty ? string.Empty : FormatValue(row[column]));
             }
         }
 
@@ -153,22 +191,14 @@ namespace FA11Einvoice
         }
 
         /// <summary>
-        /// Writes one row of the e-invoice log: the provider's error code, the data sent, the
-        /// action and the provider's message, with the user and the time.
+        /// Writes one entry of the e-invoice log: the provider's error code and message, and the
+        /// data sent, under the action's name. No part, procedure or query in the tree names a
+        /// table for the providers' replies, so the entry goes to the program's error log
+        /// (SmErrorLib's ErrorLog), which stamps the time.
         /// </summary>
         public static void InsertLogHDDT(string error_code, string xml, string action, string message)
         {
-            SqlCommand cmd = new SqlCommand("INSERT INTO loghddt(error_code,xml_inv,action,mess_text,user_id,host_name,date0,time0) " +
-                "VALUES (@error_code,@xml_inv,@action,@mess_text,@user_id,@host_name,@date0,@time0)");
-            cmd.Parameters.Add("@error_code", SqlDbType.NVarChar).Value = error_code ?? string.Empty;
-            cmd.Parameters.Add("@xml_inv", SqlDbType.NVarChar).Value = xml ?? string.Empty;
-            cmd.Parameters.Add("@action", SqlDbType.NVarChar).Value = action ?? string.Empty;
-            cmd.Parameters.Add("@mess_text", SqlDbType.NVarChar).Value = message ?? string.Empty;
-            cmd.Parameters.Add("@user_id", SqlDbType.Int).Value = StartupBase.SysObj.UserInfo.Rows[0]["user_id"];
-            cmd.Parameters.Add("@host_name", SqlDbType.NVarChar).Value = Environment.MachineName;
-            cmd.Parameters.Add("@date0", SqlDbType.SmallDateTime).Value = DateTime.Now.Date;
-            cmd.Parameters.Add("@time0", SqlDbType.NVarChar).Value = DateTime.Now.ToString("HH:mm:ss");
-            StartupBase.SysObj.ExcuteNonQuery(cmd);
+            ErrorLog.AddMsg(string.Format("{0} {1}{2}{3}", error_code, message, Environment.NewLine, xml), action);
         }
 
         /// <summary>A password as the program stores it (the protocol's CryptoDES).</summary>

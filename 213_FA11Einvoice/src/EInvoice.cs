@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -1601,32 +1602,27 @@ namespace FA11Einvoice
             return _dsResult;
         }
         /// <summary>
+        /// The statement that stores a connection's keys in the e-invoice service's form (the form
+        /// the validating CheckPass reads with DecryptString): the network key in mk_tk, the
+        /// service password in mk_tk_hddt and the user password in pass_hddt of tkhddt, for the
+        /// connection ma_kn. The values go in as parameters; the caller runs the command.
+        /// </summary>
+        public static SqlCommand Info(string ma_kn, string networkKey, string servicePass, string password)
+        {
+            SqlCommand cmd = new SqlCommand("UPDATE tkhddt SET mk_tk = @mk_tk, mk_tk_hddt = @mk_tk_hddt, pass_hddt = @pass_hddt WHERE ma_kn = @ma_kn");
+            cmd.Parameters.AddWithValue("@ma_kn", ma_kn);
+            cmd.Parameters.AddWithValue("@mk_tk", FastEInvoiceService.EInvoiceService.EncryptString(networkKey));
+            cmd.Parameters.AddWithValue("@mk_tk_hddt", FastEInvoiceService.EInvoiceService.EncryptString(servicePass));
+            cmd.Parameters.AddWithValue("@pass_hddt", FastEInvoiceService.EInvoiceService.EncryptString(password));
+            return cmd;
+        }
+
+        /// <summary>
         /// Shows a Windows selection dialog over the current user's personal certificate store, so
         /// it needs an interactive session. Returns null when the user cancels or selects nothing;
         /// otherwise it returns the single chosen certificate. M_LAN "V" gives Vietnamese prompts;
         /// any other value gives English.
         /// </summary>
-        /// <summary>
-        /// The statement that stores a connection's keys in the e-invoice service's form (the form
-        /// the validating CheckPass reads with DecryptString): the network key in mk_tk, the
-        /// service password in mk_tk_hddt and the user password in pass_hddt of tkhddt, for the
-        /// connection ma_kn. The caller runs it as it is, so the values are written as quoted
-        /// N'...' literals.
-        /// </summary>
-        public static string Info(string ma_kn, string networkKey, string servicePass, string password)
-        {
-            return string.Format("UPDATE tkhddt SET mk_tk = {1}, mk_tk_hddt = {2}, pass_hddt = {3} WHERE ma_kn = {0}",
-                SqlLiteral(ma_kn),
-                SqlLiteral(FastEInvoiceService.EInvoiceService.EncryptString(networkKey)),
-                SqlLiteral(FastEInvoiceService.EInvoiceService.EncryptString(servicePass)),
-                SqlLiteral(FastEInvoiceService.EInvoiceService.EncryptString(password)));
-        }
-
-        private static string SqlLiteral(string value)
-        {
-            return "N'" + (value ?? string.Empty).Replace("'", "''") + "'";
-        }
-
         public static X509Certificate2 GetCertificate()
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);

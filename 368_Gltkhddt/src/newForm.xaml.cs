@@ -330,7 +330,7 @@ namespace Gltk_hddt
                     if (StartUp.M_SD_TOKEN.Equals("0") && StartupBase.SysObj.GetOption("M_TT_AD_HDDT").ToString().Trim().Equals("1"))
                     {
                         var dataInfo = FA11Einvoice.EInvoice.Info(txtma_kn.Text.Trim(), txtmk_tk.Password.Trim(), txtmk_tk_hddt.Password.Trim(), txtpass_hddt.Password.Trim());
-                        StartupBase.SysObj.ExcuteNonQuery(new SqlCommand(dataInfo));
+                        StartupBase.SysObj.ExcuteNonQuery(dataInfo);
                     }
                 }
             }
