@@ -4,21 +4,6 @@ namespace JalroTra
 {
     public class CodeValueBindingObject : DependencyObject
     {
-        public CodeValueBindingObject()
-        {
-        }
-
-        /// <summary>
-        /// An object made in code under its name with a start value: a bool start value (or type
-        /// bool) goes to Value, any other to Text.
-        /// </summary>
-        public CodeValueBindingObject(string name, System.Type valueType, object value)
-        {
-            if (valueType == typeof(bool) || value is bool)
-                Value = value is bool && (bool)value;
-            else
-                Text = value == null ? string.Empty : value.ToString();
-        }
 
         /// <summary>
         /// Registered under the name "Value", which is the name bindings use; the Value wrapper
