@@ -132,9 +132,13 @@ namespace SMFeedBack.MiteRix
         public int Result { get { RaiseExceptionIfNecessary(); return (int)results[0]; } }
     }
 
-    /// <summary>One update the upgrade service lists (GetAllUpdateInfo); the service's fields are not in the source.</summary>
+    /// <summary>
+    /// One update the upgrade service lists (GetAllUpdateInfo). The service's other fields are not in
+    /// the source; link, the address of the update's file, is the one 519_Downloads reads.
+    /// </summary>
     [System.Xml.Serialization.SoapType(Namespace = "http://localhost/upgrade/index.php")]
     public partial class UpdateInfo
     {
+        public string link;
     }
 }

@@ -1,14 +1,15 @@
 using System;
 using System.Data;
 using System.Windows;
-using SmGetUpdate.fast.upgrade;
+using SMFeedBack.MiteRix;
 
 namespace Downloads
 {
     /// <summary>
     /// The update download: asks the update service for the product's update files (dtUpdate, one
     /// row per file with its link) and, when there are any, shows Window1, which downloads and runs
-    /// them. The product is the first argument.
+    /// them. The product is the first argument, handed to the service as the version it lists the
+    /// updates of.
     /// </summary>
     public partial class App : Application
     {
@@ -20,8 +21,13 @@ namespace Downloads
             if (e.Args.Length > 0) Product = e.Args[0];
             try
             {
-                DataSet ds = new UpdateService().GetAllUpdateInfo(Product);
-                if (ds != null && ds.Tables.Count > 0) dtUpdate = ds.Tables[0];
+                // The update service's client is 108_SMFeedBack's; the service is outside the
+                // program, so here the call fails as a lost connection does.
+                UpdateInfo[] updates = new UpdateLookup().GetAllUpdateInfo(Product);
+                dtUpdate.Columns.Add("link");
+                if (updates != null)
+                    foreach (UpdateInfo update in updates)
+                        dtUpdate.Rows.Add(update.link);
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ using System.Data.SqlClient;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
-using SmGetUpdate;
+using SMFeedBack.MiteRix;
 
 namespace Downloads
 {
