@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
-using SmetImport;
+using LorlaNor.IFArgument;
 using LorlaNor.SM.FormBrowse;
 using System.Windows;
 using LorlaNor;

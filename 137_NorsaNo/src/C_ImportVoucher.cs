@@ -14,7 +14,7 @@ using NorsaNo;
 using DalnoLio;
 using LorlaNor.SM.FormBrowse;
 using LorlaNor;
-using SmetImport;
+using LorlaNor.IFArgument;
 
 namespace NorsaNo
 {
