@@ -32,6 +32,58 @@ namespace Tests
             return ds;
         }
 
+        private static readonly object templateLock = new object();
+
+        // The ThaiSon template beside the StartupBase assembly: each element names the column it takes.
+        internal static void WriteThaiSonTemplate()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(JalroTra.StartupBase).Assembly.Location), "Template", "Invoice", "ThaiSon", "Invoices.xml");
+            lock (templateLock)
+            {
+                if (System.IO.File.Exists(path))
+                    return;
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                System.IO.File.WriteAllText(path, "<Invoices><Inv><key></key><Invoice><CusName>ten_kh</CusName><Total>t_tt</Total><Note></Note>" +
+                    "<Products><Product><ProdName>ten_vt</ProdName></Product></Products></Invoice></Inv></Invoices>");
+            }
+        }
+
+        [Fact]
+        public void InvoiceXmlTakesItsElementsAndColumnsFromTheProvidersTemplate()
+        {
+            WriteThaiSonTemplate();
+            var data = new DataSet();
+            var master = data.Tables.Add("Master");
+            master.Columns.Add("stt_rec");
+            master.Columns.Add("ten_kh");
+            master.Columns.Add("t_tt", typeof(decimal));
+            master.Columns.Add("ghi_chu");
+            master.Rows.Add("A0001", "Công ty <A&B>", 1250.5m, "not in the template");
+            var detail = data.Tables.Add("Detail");
+            detail.Columns.Add("stt_rec");
+            detail.Columns.Add("ten_vt");
+            detail.Rows.Add("A0001", "pen");
+            detail.Rows.Add("B0002", "ink");
+
+            var invoice = System.Xml.Linq.XElement.Parse(InvoiceFunc.GenerateInvoicesXML((int)enumNhaCungCap.ThaiSon, data, true, 0)).Element("Inv").Element("Invoice");
+
+            Assert.Equal(new[] { "CusName", "Total", "Note", "Products" }, invoice.Elements().Select(e => e.Name.LocalName));
+            Assert.Equal("Công ty <A&B>|1250.5|", invoice.Element("CusName").Value + "|" + invoice.Element("Total").Value + "|" + invoice.Element("Note").Value);
+            Assert.Equal(new[] { "pen" }, invoice.Element("Products").Elements("Product").Select(p => p.Element("ProdName").Value));
+        }
+
+        [Fact]
+        public void ProviderErrorsGoToTheErrorLog()
+        {
+            long start = System.IO.File.Exists(SmErrorLib.ErrorLog.LogFile) ? new System.IO.FileInfo(SmErrorLib.ErrorLog.LogFile).Length : 0;
+
+            InvoiceFunc.InsertLogHDDT("-3", "<Invoices/>", "ImportAndPublish", "bad xml");
+
+            string added = System.IO.File.ReadAllText(SmErrorLib.ErrorLog.LogFile).Substring((int)start);
+            Assert.Contains("[ImportAndPublish] -3 bad xml", added);
+            Assert.Contains("<Invoices/>", added);
+        }
+
         [Fact]
         public void CryptoDesDecryptsWhatItEncrypted()
         {
@@ -203,6 +255,7 @@ namespace Tests
 
             // ThaiSon (2) at an address nothing answers: the call fails, and the result still
             // carries the XML the action built.
+            FA11EinvoiceTests.WriteThaiSonTemplate();
             DataSet result = EInvoice.EIReplace(2, "", "http://127.0.0.1:9/", "", "", "acc", "", "user", "", "1/001", "AA/22E", "1",
                 null, data, 0, 0, false, "", "", "", "V", "", "");
 
@@ -211,9 +264,7 @@ namespace Tests
             var inv = xml.Element("Inv");
             Assert.Equal("Invoices", xml.Name.LocalName);
             Assert.Equal("A0001", inv.Element("key").Value);
-            Assert.Equal("Công ty <A&B>", inv.Element("Invoice").Element("ten_kh").Value);
-            Assert.Equal("1250.5", inv.Element("Invoice").Element("t_tt").Value);
-            Assert.Equal(new[] { "pen" }, inv.Element("Invoice").Element("Products").Elements("Product").Select(p => p.Element("ten_vt").Value));
+            Assert.Equal("Công ty <A&B>", inv.Element("Invoice").Element("CusName").Value);
         }
     }
 }
