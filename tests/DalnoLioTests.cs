@@ -19,6 +19,12 @@ namespace Tests
         }
 
         [Fact]
+        public void OutputInvoiceLicenceAnswersNotLicensed()
+        {
+            Assert.False(Sys.Env.UseHddr);
+        }
+
+        [Fact]
         public void SqlLiteralsAreQuotedAndEscapedByType()
         {
             Assert.Equal("N'O''Brien'", SqlHelper.Scripts.ToStr(SqlDbType.NVarChar, "O'Brien"));

@@ -1985,6 +1985,16 @@ namespace DalnoLio {
                 get{ return StartupBase.SysObj.GetHddv();}
             }
             /// <summary>
+            /// The output-invoice licence bit (SOImexInv's), beside UseHddv. It answers "not
+            /// licensed", as every licence bit here does: the licence state is never set
+            /// (SysObject.SetLicState has no caller), and SysObject holds no reading of this bit, whose
+            /// place in the licence is the maker's and not in the source.
+            /// </summary>
+            public static bool UseHddr
+            {
+                get { return false; }
+            }
+            /// <summary>
             /// Truy xuất cách format và kiểu số của ứng dụng
             /// </summary>
             public static CultureInfo Culture
