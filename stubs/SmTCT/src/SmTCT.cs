@@ -2,6 +2,7 @@
 // the client is not part of the source. No portal can be reached here: every call sends nothing and
 // answers as a failed call, never as a success; the trial allowance is never granted.
 using System;
+using System.Net;
 
 namespace SmTCT
 {
@@ -9,6 +10,15 @@ namespace SmTCT
     {
         // Not JSON, not "OK", and without the throttling texts the callers retry on.
         internal const string Failed = "The tax authority's e-invoice portal is not available here (SmTCT stand-in), nothing was asked.";
+
+        /// <summary>
+        /// Signs an account in to the portal (SOImexInv's FrmLogin): no portal can be reached here,
+        /// so it fails as a lost connection does.
+        /// </summary>
+        public static bool Login(string user, string password)
+        {
+            throw new WebException("The tax authority's e-invoice portal cannot be reached here (SmTCT stand-in), nothing was asked.", WebExceptionStatus.ConnectFailure);
+        }
 
         /// <summary>The callers read "OK" as a downloaded file; this reply is a failure.</summary>
         public static string DownloadFile(string token, string mst_ban, string kh_mau_hd, string so_seri, string so_ct, string file_zip, string ttxly)
