@@ -17,7 +17,7 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using Infragistics.Windows.DataPresenter.Events;
 using System.Data.SqlClient;
-using ZalsaNex.SqlHelper;
+using static ZalsaNex.SqlHelper;
 
 namespace SOImexInv
 {

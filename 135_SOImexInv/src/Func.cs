@@ -9,7 +9,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
-using DalnoLio.Sys;
+using static DalnoLio.Sys;
 using ZalsaNex;
 using SeldaVia;
 using DalnoLio;

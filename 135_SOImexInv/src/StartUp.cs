@@ -2,8 +2,8 @@ using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.SM.FormBrowse2;
+using LorlaNor;
+using LorlaNor.SM.FormBrowse2;
 using SeldaVia;
 using SmVcLib4;
 using SOImexInv.Componentes;
@@ -19,11 +19,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using CDef = SmDefine.Constant;
 using ExMessageBox = DalnoLio.ExMessageBox;
 using Sql = DalnoLio.Sql;
 using Sys = DalnoLio.Sys;
-using SysFunc = SmLib4.SysFunc;
+using SysFunc = LorlaNor.SysFunc;
 
 namespace SOImexInv
 {
@@ -61,7 +60,7 @@ namespace SOImexInv
             try
             {
                 DalnoLio.StartupBase.Namespace = "SOImexInv";
-                CommandInfo = SmLib4.SysFunc.GetCommandInfo(DalnoLio.StartupBase.Menu_Id);
+                CommandInfo = LorlaNor.SysFunc.GetCommandInfo(DalnoLio.StartupBase.Menu_Id);
                 dmtthaihd = Sql.ExcuteReader("SELECT * FROM dmtthaihd ORDER BY stt").Tables[0];
 
                 // This default is replaced by the unit entered in the filter form.

@@ -18,10 +18,9 @@ using System.Data;
 using Infragistics.Windows.DataPresenter;
 
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmErrorLib;
 using SmReport4;
-using SmLib4.Common;
 
 
 namespace SOImexInv.Componentes

@@ -8,8 +8,7 @@ using System.Windows;
 using Infragistics.Windows.Controls;
 
 using DalnoLio;
-using SmLib4;
-using SmLib4.Common;
+using LorlaNor;
 using SmErrorLib;
 using Newtonsoft.Json;
 using SOImexInv.Imex;

@@ -5,8 +5,7 @@ using System.Data;
 using System.Windows.Input;
 
 using DalnoLio;
-using SmLib4;
-using SmLib4.Common;
+using LorlaNor;
 using SmErrorLib;
 
 using Infragistics.Windows.Controls;

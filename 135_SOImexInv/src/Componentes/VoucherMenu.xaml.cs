@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 using SmVcLib4;
 using SmErrorLib;
-using SmLib4;
+using LorlaNor;
 using DalnoLio;
 using ZalsaNex;
 

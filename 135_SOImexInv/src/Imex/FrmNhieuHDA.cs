@@ -7,11 +7,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Data.SqlClient;
 using DalnoLio;
-using SOImexInv.Common;
 using SOImexInv;
-using SOImexInv.WebAPI;
 using SmReport4;
-using SmLib4;
+using LorlaNor;
 
 namespace SOImexInv.Imex
 {

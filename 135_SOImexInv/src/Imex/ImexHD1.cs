@@ -5,7 +5,7 @@ using System.Windows;
 using System.Data.SqlClient;
 using DalnoLio;
 using ZalsaNex;
-using SmLib4;
+using LorlaNor;
 using LandeVia;
 using Soct_Lib = LandeVia.Soct;
 

@@ -1,7 +1,7 @@
 using System.Data;
 using System.Linq;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 
 namespace SOImexInv.Imex
 {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using DalnoLio;
 using ZalsaNex;
-using SmLib4;
+using LorlaNor;
 using LandeVia;
 using Soct_Lib = LandeVia.Soct;
 

@@ -10,8 +10,7 @@ using Infragistics.Windows.DataPresenter;
 
 using DalnoLio;
 using SmErrorLib;
-using SmLib4;
-using SmLib4.Common;
+using LorlaNor;
 using System.Windows.Controls;
 using System.Windows.Input;
 

@@ -9,7 +9,7 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
 using DalnoLio;
-using SmLib4;
+using LorlaNor;
 using SmReport4;
 
 namespace SOImexInv.Imex
