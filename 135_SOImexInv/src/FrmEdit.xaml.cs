@@ -260,10 +260,10 @@ namespace SOImexInv
 
             this.txtTen_kh.Text = row[IsVie ? "ten_kh" : "ten_kh2"].ToString();
 
-            // Defaults are copied from the customer only after a real focus change in Insert mode,
+            // Defaults are copied from the customer only after a real focus change in Add mode,
             // and only when the code was changed. Each default fills an empty or zero field and
             // never overwrites a value already there.
-            if (sender == null || Mode != ActionTask.Insert) return;
+            if (sender == null || Mode != ActionTask.Add) return;
 
             if (!txtMa_kh.IsDataChanged) return;
 

@@ -66,7 +66,7 @@ namespace SOImexInv
             DataRow rowResult = this.txtMa_kh.RowResult;
             if (rowResult == (DataRow)null || string.IsNullOrEmpty(this.txtMa_kh.Text.Trim()))
                 return;
-            this.txtTen_kh.Text = rowResult[this.IsVie ? "ten_kh" : "ten_kh2"].ToString();
+            this.txtTen_kh.Text = rowResult[IsVie ? "ten_kh" : "ten_kh2"].ToString();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SOImexInv
         {
           this.InitializeComponent();
           this.Voucher_Lan0 = (DalnoLio.CodeValueBindingObject)this.FindResource((object)"Voucher_Lan0");
-          this.Voucher_Lan0.Value = (object)this.IsVie;
+          this.Voucher_Lan0.Value = IsVie;
           this.DetectVT(data.Table);
           this.GrdCt.DataSource = (IEnumerable)data;
           DalnoLio.ActionMessage.Registry("Ma_vt_Def_Val", new DalnoLio.ActionMessage.GetIt(this.OnGetVt));

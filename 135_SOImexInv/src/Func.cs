@@ -12,6 +12,7 @@ using System.Xml.Serialization;
 using static DalnoLio.Sys;
 using ZalsaNex;
 using SeldaVia;
+using Ult = SeldaVia.Ult;
 using DalnoLio;
 using SmReport4;
 using SmTCT;

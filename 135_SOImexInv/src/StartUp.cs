@@ -519,7 +519,7 @@ namespace SOImexInv
             {
                 case SmDefine.ActionTask.Edit:
                     return StartupBase.IsVie ? "Sua hoa don dau ra" : "Edit sale invoice";
-                case SmDefine.ActionTask.Insert:
+                case SmDefine.ActionTask.Add:
                     return StartupBase.IsVie ? "Them hoa don dau ra" : "Add sale invoice";
                 default:
                     return StartupBase.IsVie ? "Thong tin hoa don dau ra" : "Sale invoice information";
@@ -548,7 +548,7 @@ namespace SOImexInv
         private static void showWindow(SmDefine.ActionTask mode, string id_hd)
         {
             // View and Edit need a selected invoice. Only Insert may open without one.
-            if (mode != SmDefine.ActionTask.Insert && string.IsNullOrEmpty(id_hd)) return;
+            if (mode != SmDefine.ActionTask.Add && string.IsNullOrEmpty(id_hd)) return;
 
             var frmMain = new FrmMain(id_hd, mode)
             {
@@ -828,7 +828,7 @@ namespace SOImexInv
 
             if (IsFirstLoad)
             {
-                ((DalnoLio.Form)obrowse.frmBrw).LanguageID = "SOImexInv_brw";
+                obrowse.frmBrw.LanguageID = "SOImexInv_brw";
                 // Blocks until the browse window closes. Run then ends the process.
                 obrowse.ShowDialog();
             }

@@ -172,7 +172,7 @@ namespace SOImexInv.Imex
         {
             if (txtMa_nx.RowResult == null) return;
             if (txtMa_nx.RowResult != null)
-                txtTen_nx.Text = txtMa_nx.RowResult[this.IsVie ? "ten_tk" : "ten_tk2"].ToString();
+                txtTen_nx.Text = txtMa_nx.RowResult[IsVie ? "ten_tk" : "ten_tk2"].ToString();
             else
                 txtTen_nx.Text = "";
         }
@@ -181,7 +181,7 @@ namespace SOImexInv.Imex
         {
             if (txtTk_dt.RowResult == null) return;
             if (txtTk_dt.RowResult != null)
-                txtTen_tk_dt.Text = txtTk_dt.RowResult[this.IsVie ? "ten_tk" : "ten_tk2"].ToString();
+                txtTen_tk_dt.Text = txtTk_dt.RowResult[IsVie ? "ten_tk" : "ten_tk2"].ToString();
             else
                 txtTen_tk_dt.Text = "";
         }
@@ -192,7 +192,7 @@ namespace SOImexInv.Imex
         public void txtMa_bp_PreviewLostFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
             if (txtMa_bp.RowResult == null) txtTen_bp.Text = "";
-            else txtTen_bp.Text = txtMa_bp.RowResult[this.IsVie ? "ten_bp" : "ten_bp2"].ToString();
+            else txtTen_bp.Text = txtMa_bp.RowResult[IsVie ? "ten_bp" : "ten_bp2"].ToString();
         }
 
         /// <summary>

@@ -73,6 +73,17 @@ namespace DalnoLio.ControlLib
         }
 
         /// <summary>
+        /// The lookup box in a grid cell's editor, or null (the cell's ControlHostEditor, as the
+        /// overload above; 135_SOImexInv FrmEdit passes the active cell).
+        /// </summary>
+        public static AutoCompleteTextBox GetAutoCompleteControl(Cell cell)
+        {
+            if (cell == null) return null;
+            CellValuePresenter presenter = CellValuePresenter.FromCell(cell);
+            return presenter == null ? null : GetAutoCompleteControl(presenter.Editor as ControlHostEditor);
+        }
+
+        /// <summary>
         /// The element itself or its nearest ancestor of the given type (derived types count).
         /// </summary>
         public static DependencyObject GetParentControl(DependencyObject childControl, Type typeParent)
