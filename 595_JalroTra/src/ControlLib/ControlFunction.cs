@@ -94,7 +94,8 @@ namespace JalroTra.ControlLib
             {
                 CachedResourceDictionary rs = new CachedResourceDictionary();
                 rs.Source = new Uri(resource, UriKind.RelativeOrAbsolute);
-                foreach (DictionaryEntry item in rs)
+                // a Uri already cached comes merged, not as this dictionary's own entries
+                foreach (DictionaryEntry item in rs.MergedDictionaries.Count > 0 ? rs.MergedDictionaries[0] : rs)
                     if (!control.Resources.Contains(item.Key))
                         control.Resources.Add(item.Key, item.Value);
             }
