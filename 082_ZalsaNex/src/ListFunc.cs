@@ -69,6 +69,11 @@ namespace ZalsaNex
                                 case "DECIMAL":
                                     cmd.Parameters.Add("@" + iColumn, SqlDbType.Decimal).Value = newRow[iColumn];
                                     break;
+                                case "VARBINARY":
+                                case "BINARY":
+                                case "IMAGE":
+                                    cmd.Parameters.Add("@" + iColumn, GetSqlDBType(tableRow["datatype"].ToString())).Value = newRow[iColumn];
+                                    break;
                                 default:
                                     cmd.Parameters.Add("@" + iColumn, GetSqlDBType(tableRow["datatype"].ToString())).Value = newRow[iColumn].ToString();
                                     break;

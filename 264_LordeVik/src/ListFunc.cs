@@ -175,6 +175,11 @@ namespace LordeVik
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@" + FieldName.ToString(), SqlDbType.Decimal)).Value = EditRow[FieldName];
                                 }
+                                else if (_type == "VARBINARY" || _type == "BINARY" || _type == "IMAGE")
+                                {
+                                    // _type is upper-cased above; the bytes (or DBNull) go as they are.
+                                    cmd.Parameters.Add(new SqlParameter("@" + FieldName.ToString(), GetSqlDBType(Row[0]["stype"].ToString()))).Value = EditRow[FieldName];
+                                }
                                 else
                                 {
                                     cmd.Parameters.Add(new SqlParameter("@" + FieldName.ToString(), GetSqlDBType(Row[0]["stype"].ToString()))).Value = (EditRow[FieldName].ToString());

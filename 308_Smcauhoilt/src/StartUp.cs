@@ -294,13 +294,16 @@ namespace Smcauhoilt
         /// and IV (para2), as RijndaelManaged's defaults (CBC, PKCS7) and UTF-8 text. A row with no
         /// key yet (add, copy) gets a new key and IV. The cipher columns are the ones the
         /// decryption reads; the answers' plain columns are the ones newForm binds (chuoi1, chuoi2),
-        /// so1 and ngay1 are assumed by analogy. A pair the table lacks is skipped.
+        /// so1 and ngay1 are assumed by analogy. A pair the table lacks is skipped, and a table
+        /// without para1 and para2 is left as it is.
         /// </summary>
         public static void EncryptData(DataTable data)
         {
             string[,] pairs = { { "ten_cau_hoi", "kten_cau_hoi" }, { "ten_cau_hoi2", "kten_cau_hoi2" },
                                 { "chuoi1", "kda_chuoi1" }, { "chuoi2", "kda_chuoi2" },
                                 { "so1", "kda_so1" }, { "ngay1", "kda_ngay1" } };
+            if (!(data.Columns.Contains("para1") && data.Columns.Contains("para2")))
+                return;
             foreach (DataRow dr in data.Rows)
             {
                 if (!(dr["para1"] is byte[]) || ((byte[])dr["para1"]).Length == 0 || !(dr["para2"] is byte[]) || ((byte[])dr["para2"]).Length == 0)
