@@ -42,6 +42,8 @@ namespace SOTH5_2
             GridSearch.tableList = "v_CT70";
             // The warehouse lookup is limited to warehouses of the current unit's ma_dvcs.
             txtMaKho.Filter = "dbo.trim(ma_dvcs) ='" + StartupBase.SysObj.M_ma_dvcs.Trim() + "'";
+            // The period count starts at 4, as in the family's period filters (585_COPHITH1TG txtSoKyBaoCao).
+            txtSokyBc.Text = "4";
             TxtStartDateTime.Focus();
         }
 
