@@ -104,6 +104,7 @@ namespace Inth3N
             dtFilter.Rows[0]["ma_kho"] = frm.txtMaKho.Text;
             dtFilter.Rows[0]["ma_dvcs"] = frm.txtma_dvcs.Text;
             dtFilter.Rows[0]["ct_theo"] = frm.cbCt_theo.Value;
+            dtFilter.Rows[0]["loai_bc"] = frm.cboloai_bc.Value;
             string sMa_kh = dtFilter.Rows[0]["ma_kh"].ToString().Trim();
             string sMa_vt = dtFilter.Rows[0]["ma_vt"].ToString().Trim();
             string sMa_kho = dtFilter.Rows[0]["ma_kho"].ToString().Trim();

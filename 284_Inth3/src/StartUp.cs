@@ -93,6 +93,12 @@ namespace Inth3
                 return;
             }
             dtFilter.Rows[0]["ma_dvcs"] = loc.txtMaDVCS.Text.Trim();
+            // the window binds nothing to dtFilter: its choices are copied as 119_Inth3N does
+            dtFilter.Rows[0]["ma_kh"] = loc.txtMa_kh.Text.Trim();
+            dtFilter.Rows[0]["ma_vt"] = loc.txtMa_vt.Text.Trim();
+            dtFilter.Rows[0]["ma_kho"] = loc.txtMaKho.Text.Trim();
+            dtFilter.Rows[0]["loai_bc"] = loc.cboloai_bc.Value;
+            dtFilter.Rows[0]["ct_theo"] = loc.cbCt_theo.Value;
 
             #region Parameters
             string ma_kh = dtFilter.Rows[0]["ma_kh"].ToString().Trim();
