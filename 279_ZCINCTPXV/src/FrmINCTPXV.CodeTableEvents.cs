@@ -18,7 +18,7 @@ using SmErrorLib;
 using LorlaNor;
 using SmVoucherLib;
 using InvtLib;
-using FrmINCTPXV_PN = INCTPXE.FrmINCTPXE_PN;
+using FrmINCTPXV_PN = INSOCTPXE.FrmINSOCTPXE_PN;
 
 namespace ZCINCTPXV
 {
