@@ -8,7 +8,6 @@ using System.Diagnostics;
 
 using JalroTra;
 using CustomTextBox = Gltca99T.CustomTextBox;
-using Gltca99TLoc = Gltca99T.Gltca99TLoc;
 using SmDefine;
 using SmReport;
 
@@ -171,7 +170,7 @@ namespace GltcaT
             {
                 // The formula is checked against a copy, so the template table is left untouched;
                 // a failed check keeps the dialog open.
-                if (txtKind.Text == "3" && !Gltca99TLoc.CheckNorm(ReportDataTemplate.Copy(), txtCach_tinh.Text, true))
+                if (txtKind.Text == "3" && !GltcaTLoc.CheckNorm(ReportDataTemplate.Copy(), txtCach_tinh.Text, true))
                     return;
 
                 // Choice 1 stores +1 and choice 2 stores -1; anything else stores null.
