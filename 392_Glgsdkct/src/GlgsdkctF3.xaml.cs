@@ -29,6 +29,9 @@ namespace Glgsdkct
 
         bool bIsOK = false;
         
+        // StartUp opens it for Add and Edit alike: only View changes the window.
+        public GlgsdkctF3() : this(ActionTask.Edit) { }
+
         public GlgsdkctF3(ActionTask mode)
         {
             InitializeComponent();

@@ -676,7 +676,7 @@ namespace Glgsdkct
             }
             else
             {
-                GlgsdkctF3 frmF3 = new GlgsdkctF3(SmDefine.ActionTask.Edit);
+                GlgsdkctF3 frmF3 = new GlgsdkctF3();
                 frmF3.IsEditMode = true;
                 frmF3.DisplayLanguage = JalroTra.StartupBase.M_LAN;
                 frmF3.DataContext = selectedData;
@@ -739,7 +739,7 @@ namespace Glgsdkct
                 dt.Rows[0]["loc"] = "2";
                 dt.Rows[0]["so_tu_dong"] = 0;
 
-                GlgsdkctF3 frmF3 = new GlgsdkctF3(SmDefine.ActionTask.Add);
+                GlgsdkctF3 frmF3 = new GlgsdkctF3();
                 frmF3.IsEditMode = true;
                 frmF3.DisplayLanguage = JalroTra.StartupBase.M_LAN;
                 frmF3.DataContext = dt;
