@@ -22,7 +22,7 @@ using System.Diagnostics;
 using Britevex.Windows;
 using LorlaNor;
 using StringBrowseCompare = Gltca99T.StringBrowseCompare;
-using GltcbF10 = Gltcb.GltcbF10;
+using Gltcb99TF10 = Gltcb.GltcbF10;
 
 namespace Gltcb99T
 {
@@ -562,7 +562,7 @@ namespace Gltcb99T
         #endregion .... GenSql ....
         private void ShowOption()
         {
-            GltcbF10 oFSO = new GltcbF10();
+            Gltcb99TF10 oFSO = new Gltcb99TF10();
             oFSO.IsShowAll = bIsShowAll;
             oFSO.Title = SysFunc.Cat_Dau("Kiểu xem");
 
