@@ -192,9 +192,10 @@ namespace FA11Einvoice
 
         /// <summary>
         /// Writes one entry of the e-invoice log: the provider's error code and message, and the
-        /// data sent, under the action's name. No part, procedure or query in the tree names a
-        /// table for the providers' replies, so the entry goes to the program's error log
-        /// (SmErrorLib's ErrorLog), which stamps the time.
+        /// data sent, under the action's name. The tree's one such table, request_sinvoice (213's
+        /// CreateRequest.InsertLog), keeps an SInvoice HTTP call (URL, method, content type, reply)
+        /// and has no column for the action or error code, so the entry goes to the program's error
+        /// log (SmErrorLib's ErrorLog), which stamps the time.
         /// </summary>
         public static void InsertLogHDDT(string error_code, string xml, string action, string message)
         {

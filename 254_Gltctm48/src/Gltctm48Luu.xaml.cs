@@ -10,7 +10,8 @@ namespace Gltctm48
 {
     /// <summary>
     /// Saves, renames and deletes the report's figures as a named template in QD48GltctmBak,
-    /// QD48gltctmMau and QD48GLTCTMMau2, written after 314_Gltctm200's Gltctm15Luu (as
+    /// QD48gltctmMau and QD48GLTCTMMau2 (names assumed after the TT200*/TT133* tables; no first-commit
+    /// file names them), written after 314_Gltctm200's Gltctm15Luu (as
     /// 486_Gltctm133 keeps its own on the TT133 tables); each row goes in as one INSERT whose values
     /// are parameters.
     /// </summary>

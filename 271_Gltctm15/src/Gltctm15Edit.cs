@@ -18,7 +18,8 @@ namespace Gltctm15
 {
     /// <summary>
     /// Opens a browse grid over the template lines of one report page and passes view, edit, new,
-    /// copy and delete to plugin methods named in the page row. Works on QD15gltctmMau and
+    /// copy and delete to plugin methods named in the page row. Works on QD15gltctmMau (name
+    /// assumed after TT200gltctmMau/TT133gltctmMau) and
     /// QD15Gltctm, written after 314_Gltctm200's Gltctm15Edit.
     /// </summary>
     public class Gltctm15Edit
