@@ -233,6 +233,18 @@ namespace Insoctpxd
         {
             FormMain = this;
             FormMain.Name = "FormMain";
+            FormMain.Resources.Add("IsInEditMode", new CodeValueBindingObject());
+            FormMain.Resources.Add("IsInEInvoice", new CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Ma_nt0", new CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Ma_nt1", new CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Lan0", new CodeValueBindingObject());
+            FormMain.Resources.Add("IsPxcl", new CodeValueBindingObject());
+            FormMain.Resources.Add("IsPxban", new CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedSua_tien", new CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedPx_gia_dd", new CodeValueBindingObject());
+            FormMain.Resources.Add("Ty_Gia_ValueChange", new CodeValueBindingObject());
+            FormMain.Resources.Add("sd2dvt", new CodeValueBindingObject());
+            FormMain.Resources.Add("M_Ngay_lct", new CodeValueBindingObject());
 
             Place(this, out GrdLayout00, "GrdLayout00");
             Place(GrdLayout00, out GridLayoutInfo, "GridLayoutInfo");
