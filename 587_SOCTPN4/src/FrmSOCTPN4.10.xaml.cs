@@ -258,6 +258,21 @@ namespace SOCTPN4
         public void InitializeComponent()
         {
             FormMain = this;
+            FormMain.Resources.Add("IsInEditMode", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Ma_nt0", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Lan0", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedSua_tien", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedPn_gia_tb", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedCo_km", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedCo_ck", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedSua_Thue", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCheckedSua_tkthue", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsInEInvoice", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("IsCanEditHTTT", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("Voucher_Ma_nt1", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("CustomerNameFieldEditable", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("SuaThongtinOngBa", new SmCtl.CodeValueBindingObject());
+            FormMain.Resources.Add("sd2dvt", new SmCtl.CodeValueBindingObject());
             FormMain.Cm_Dau += V_Dau;
             FormMain.Cm_Truoc += V_Truoc;
             FormMain.Cm_Sau += V_Sau;
