@@ -13,6 +13,7 @@ using System.Windows.Threading;
 using LorlaNor;
 using SmReport;
 using System.Windows.Controls.Primitives;
+using KhInfoFrm = SOCTPN4.KhInfoFrm;
 
 namespace ARCTHD4
 {
