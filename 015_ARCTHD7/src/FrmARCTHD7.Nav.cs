@@ -70,7 +70,7 @@ namespace ARCTHD7
             try
             {
                 string newGuid = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
-                FormTrans.currActionTask = ActionTask.Save;
+                FormTrans.currActionTask = ActionTask.Add;
                 if (!String.IsNullOrEmpty(newGuid))
                 {
                     DsVitual = StartUpTrans.DsTrans.Copy();

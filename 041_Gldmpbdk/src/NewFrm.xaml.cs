@@ -74,7 +74,7 @@ namespace Gldmpbdk
                     // Defaults for a new entry: zero periods, allocation type 2, the base
                     // currency, and an unticked checkbox. The selected row supplies only the code
                     // seed and the currency.
-                    case ActionTask.Save:
+                    case ActionTask.Add:
                         this.txtSo_ky_pb.Value = 0;
                         this.txtLoai_pb.Value = 2;
                         txtma_nt.Text = StartupBase.M_MA_NT0;
@@ -821,7 +821,7 @@ namespace Gldmpbdk
                         IsCancel = false;
                         Close();
                         break;
-                    case ActionTask.Save:
+                    case ActionTask.Add:
 
                         // A new entry must not reuse a unit and code pair that already exists.
                         strSqlIf = "ma_dvcs = @ma_dvcs AND ma_bt = @ma_bt";

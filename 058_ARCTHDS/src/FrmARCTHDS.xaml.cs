@@ -37,9 +37,9 @@ namespace ARCTHDS
             if (txtNgay_ct.Value == DBNull.Value) txtNgay_ct.Value = DateTime.Now;
             if (!txtNgay_ct.IsFocusWithin)
             {
-                if (currActionTask == ActionTask.Save || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Copy)
+                if (currActionTask == ActionTask.Add || currActionTask == ActionTask.Edit || currActionTask == ActionTask.Copy)
                 {
-                    // The invoice date follows the posting date only while saving, editing or
+                    // The invoice date follows the posting date only while adding, editing or
                     // copying. It does so when M_Ngay_lct is "0" or the invoice date is still
                     // empty. An empty posting date never overwrites it.
                     if ((StartUp.M_Ngay_lct.Equals("0") || txtNgay_lhd.dValue == new DateTime()) && txtNgay_ct.dValue != new DateTime())
@@ -312,7 +312,7 @@ namespace ARCTHDS
             try
             {
                 string newGuid = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
-                FormTrans.currActionTask = ActionTask.Save;
+                FormTrans.currActionTask = ActionTask.Add;
                 if (!String.IsNullOrEmpty(newGuid))
                 {
                     DsVitual = StartUpTrans.DsTrans.Copy();

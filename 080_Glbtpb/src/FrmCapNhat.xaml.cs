@@ -127,8 +127,8 @@ namespace Glbtpb
                 if (StartUp.currActionTask == ActionTask.View) GridOkCancel.pnlButton.btnOk.Focus(); else txtStt.Focus();
             }), System.Windows.Threading.DispatcherPriority.Background);
 
-            // Add-next chooses the book itself when the date filter leaves exactly one.
-            if(StartUp.currActionTask == ActionTask.AddNew) Auto_MaQs();
+            // Add chooses the book itself when the date filter leaves exactly one.
+            if(StartUp.currActionTask == ActionTask.Add) Auto_MaQs();
         }
         private void SetFilterQs()
         {

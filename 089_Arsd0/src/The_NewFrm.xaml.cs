@@ -129,7 +129,7 @@ namespace Arsd0
 
 							break;
 						}
-					case ActionTask.Save:
+					case ActionTask.Edit:
 						{
 							if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
 							{
@@ -310,7 +310,7 @@ namespace Arsd0
 							this.Close();
 							break;
 						}
-					case ActionTask.Save:
+					case ActionTask.Edit:
 						{
 							if (check_key)
 							{

@@ -876,7 +876,7 @@ namespace ARCTHD5_HDDT
                             // Numbering is advanced only for new and copied vouchers, never on
                             // update. Both series move: the invoice series with so_ct, then the
                             // voucher series with so_ct_ndvf.
-                            if (currActionTask == SmDefine.ActionTask.Save || currActionTask == SmDefine.ActionTask.Copy)
+                            if (currActionTask == SmDefine.ActionTask.Add || currActionTask == SmDefine.ActionTask.Copy)
                             {
                                 CmdInfo = "EXEC  {0} @ma_qs, @so_ct";
                                 // The procedure name comes from Process_Store[2] when the array

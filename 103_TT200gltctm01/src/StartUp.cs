@@ -119,7 +119,7 @@ namespace TT200gltctm01
             SysFunc.LoadIcon(f);
             f.Title = ((M_LAN == "V") ? "Them chi tieu" : "Add item");
             // The defaults apply only to Insert; a Copy keeps the values it was given.
-            if (mode == ActionTask.Add)
+            if (mode == ActionTask.Input)
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;
@@ -189,7 +189,7 @@ namespace TT200gltctm01
                     decimal acc = ToDec(item["stt"]);
                     if (acc == stt)
                     {
-                        if (editMode == ActionTask.Add || editMode == ActionTask.Copy) return true;
+                        if (editMode == ActionTask.Input || editMode == ActionTask.Add) return true;
                         if (editMode == ActionTask.Edit && item != currentItem) return true;
                     }
                 }

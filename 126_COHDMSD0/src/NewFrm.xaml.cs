@@ -98,7 +98,7 @@ namespace COHDMSD0
                         txtMaDonVi.IsReadOnly = true;
                         txtMa_qs.IsFocus = true;
                         break;
-                    case ActionTask.Edit:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaTk.Text = currRecord.Cells["tk"].Value.ToString();
@@ -137,7 +137,7 @@ namespace COHDMSD0
                                      txtSoHD.Text.Trim() + txtMaKhach.Text.Trim();
                         }
                         break;
-                    case ActionTask.Copy:
+                    case ActionTask.Edit:
                         txtMa_qs.IsFocus = true;
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
@@ -204,17 +204,17 @@ namespace COHDMSD0
                 if (!ValidateData()) return;
                 string stt = NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1) + StartUp.M_MA_DVCS + txtMaTk.Text.Trim() +
                              txtSoHD.Text.Trim() + txtMaKhach.Text.Trim();
-                // The duplicate check runs for every action, but only Copy and Add act on its
+                // The duplicate check runs for every action, but only Edit and Add act on its
                 // result.
                 bool kiemTra = KiemTraSoDuDaCo(stt);
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Edit:
+                    case ActionTask.View:
                         IsCancel = false;
                         Close();
                         break;
-                    case ActionTask.Copy:
-                        // Copy rejects the key only when it exists and differs from the copied
+                    case ActionTask.Edit:
+                        // Edit rejects the key only when it exists and differs from the edited
                         // record's own key in sttOld. Leaving the key parts unchanged is allowed.
                         if (kiemTra && stt != sttOld)
                         {

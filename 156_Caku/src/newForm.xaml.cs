@@ -26,9 +26,9 @@ namespace Caku
             InitializeComponent();
             // The key must match the resource declared in the XAML.
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            // Every task except Delete starts as cancelled, and only a confirmed OK clears it.
-            IsCancel = (StartUp.currActionTask != ActionTask.Delete);
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // Every task except View starts as cancelled, and only a confirmed OK clears it.
+            IsCancel = (StartUp.currActionTask != ActionTask.View);
+            if (StartUp.currActionTask == ActionTask.View)
                 ConfirmGV.ButtonType = 1;
         }
 
@@ -136,7 +136,7 @@ namespace Caku
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
                         StartUp.LastEditTable = null;
@@ -205,7 +205,7 @@ namespace Caku
             // Cleared first and set only after the insert or update returns, so a save that throws
             // leaves it null.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             // Row state is reset to Unchanged before the stamps below are written.
             newDataTable.AcceptChanges();
@@ -381,9 +381,9 @@ namespace Caku
         #region Event
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
-                // Delete confirmation closes with IsCancel false and runs no validation or save
+                // The view closes with IsCancel false and runs no validation or save
                 // here.
                 IsCancel = false;
                 this.Close();

@@ -62,7 +62,7 @@ namespace smHDDT
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Save:
+                case ActionTask.Add:
                     try
                     {
                         // Queued at background priority so the focus is applied after loading
@@ -121,6 +121,7 @@ namespace smHDDT
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
+                case ActionTask.Copy:
                 case ActionTask.Delete:
                     try
                     {
@@ -155,7 +156,7 @@ namespace smHDDT
 
 
         /// <summary>
-        /// Stamps who changed the row and when, then updates (Edit) or inserts (Save) it.
+        /// Stamps who changed the row and when, then updates (Edit) or inserts (Add, Copy) it.
         /// </summary>
         private void saveData()
         {
@@ -231,7 +232,7 @@ namespace smHDDT
                 sqlCommand2.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = txtMa_dvcs.Text.Trim();
                 DataTable tableSI = StartupBase.SysObj.ExcuteReader(sqlCommand2).Tables[0];
                 // On Edit the record being edited matches its own unit code, so one row is allowed
-                // and only a second row counts as a duplicate. On Save any match counts.
+                // and only a second row counts as a duplicate. On Add or Copy any match counts.
                 if ( (StartUp.currActionTask != ActionTask.Edit && tableSI.Rows.Count > 0) || (StartUp.currActionTask == ActionTask.Edit && tableSI.Rows.Count > 1))
                 {
                     TabInfor.SelectedIndex = 0;

@@ -41,9 +41,9 @@ namespace INSOCTPXE
             // A voucher without stt_rec has nothing to delete, so the method stops before changing
             // currActionTask.
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
-            // Only None or Load is replaced by Delete. Any other task in progress is passed as is
+            // Only None or View is replaced by Delete. Any other task in progress is passed as is
             // to DeleteVoucher.
-            if (currActionTask == ActionTask.None || currActionTask == ActionTask.Load)
+            if (currActionTask == ActionTask.None || currActionTask == ActionTask.View)
                 currActionTask = ActionTask.Delete;
 
             try
@@ -344,9 +344,9 @@ namespace INSOCTPXE
             //Bắt buộc update lại label tỷ giá
             setTy_gia_hd(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim());
 
-            // The rate label is refreshed even while deleting or loading, but amounts are
+            // The rate label is refreshed even while deleting or viewing, but amounts are
             // recalculated only outside those tasks.
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
 
             // An empty rate becomes 0, which CalculateTyGia treats as "do nothing".
             if (txtTy_gia.Value == System.DBNull.Value)
@@ -418,7 +418,7 @@ namespace INSOCTPXE
 
         private void txtT_thue_nt_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
 
             decimal t_tien_nt;
             decimal t_thue_nt;
@@ -433,7 +433,7 @@ namespace INSOCTPXE
 
         private void txtT_thue_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
             decimal t_tien;
             decimal t_thue;
             t_tien = 0;
@@ -445,7 +445,7 @@ namespace INSOCTPXE
 
         private void txtThue_suat_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.Load) return;
+            if (currActionTask == ActionTask.Delete || currActionTask == ActionTask.View) return;
             UpdateTotal();
         }
 

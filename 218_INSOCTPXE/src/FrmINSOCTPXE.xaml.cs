@@ -260,7 +260,7 @@ namespace INSOCTPXE
                         if (!checkUpdate)
                         {
                             //Kiem tra loi
-                            dsCheckData = StartUp.CheckData(currActionTask == ActionTask.Save ? 0 : 1);
+                            dsCheckData = StartUp.CheckData(currActionTask == ActionTask.Edit ? 0 : 1);
                             if (dsCheckData.Tables.Count > 0)
                             {
                                 string kpt = "";
@@ -446,13 +446,13 @@ namespace INSOCTPXE
                         if (!checkUpdate)
                         {
                             // Numbering and date updates run only after every check has passed.
-                            // The date is updated only on Save, and only when a series row exists.
+                            // The date is updated only on Edit, and only when a series row exists.
                             if (IsNd51)
                             {
                                 if (txtMa_qs.RowResult == null)
                                     txtMa_qs.SearchInit();
                                 UpdateNewSoCt(SysO, txtMa_qs.Text);
-                                if (currActionTask == ActionTask.Save && txtMa_qs.RowResult != null)
+                                if (currActionTask == ActionTask.Edit && txtMa_qs.RowResult != null)
                                 {
                                     UpdateNewNgayCt(SysO, txtMa_qs.Text, GetCurrentSo_ct(txtMa_qs.RowResult["transform"].ToString(), txtSo_ct.Text.Trim()));
                                 }

@@ -449,7 +449,7 @@ namespace INSOCTPXE
                 
 				// These statements follow the post procedure in the same batch. They move the
 				// series' last number back by one.
-				if (action == ActionTask.AddCancel)
+				if (action == ActionTask.Delete)
 				{
 					comText.CommandText += " DECLARE @ngay_ct smalldatetime;";
 					comText.CommandText += " DECLARE @so_ct numeric(16, 0), @so_ct1 numeric(16, 0);";

@@ -364,7 +364,7 @@ namespace AccountsPayableVoucher {
             if (txtNgay_ct.Value == DBNull.Value) txtNgay_ct.Value = DateTime.Now;
             // Copying waits until focus has actually left the date control.
             if (txtNgay_ct.IsFocusWithin) return;
-            if (currActionTask == ActionTask.Edit || currActionTask == ActionTask.Add || currActionTask == ActionTask.Save) {
+            if (currActionTask == ActionTask.Edit || currActionTask == ActionTask.Add || currActionTask == ActionTask.Copy) {
                 // The invoice date takes the document date when M_ngay_lct is "0" or the invoice
                 // date is empty.
                 if ((StartUpTrans.M_ngay_lct.Equals("0") || txtngay_lct.dValue == DateTime.MinValue)

@@ -27,10 +27,10 @@ namespace Catknh
         {
             InitializeComponent();
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            // Delete starts with IsCancel false. Every other mode stays cancelled unless a save
+            // View starts with IsCancel false. Every other mode stays cancelled unless a save
             // succeeds in ConfirmGridView_OnOk.
-            this.IsCancel = !(StartUp.currActionTask == ActionTask.Delete);
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 0; // 0: OK and Cancel
+            this.IsCancel = !(StartUp.currActionTask == ActionTask.View);
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 0; // 0: OK and Cancel
         }
 
         private void LoadForm()
@@ -101,7 +101,7 @@ namespace Catknh
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
                         StartUp.LastEditTable = null;
@@ -117,6 +117,7 @@ namespace Catknh
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);                       
+                        newDataTable.Rows.Add(newDataTable.NewRow());
                         // When the option is "1", the key is pre-filled with a generated code.
                         if (StartupBase.SysObj.GetOption("M_AUTO_LIST_NUM").ToString().Equals("1"))
                         {
@@ -141,8 +142,8 @@ namespace Catknh
             // Cleared first, so if a write below throws, the caller sees no edited table. It is
             // set again only after the write returns.
             StartUp.LastEditTable = null;
-            // A delete saves nothing here. The caller acts on IsCancel being false.
-            if (StartUp.currActionTask == ActionTask.Delete) return;
+            // A view saves nothing here. The caller acts on IsCancel being false.
+            if (StartUp.currActionTask == ActionTask.View) return;
                 
             // Accepts the edits before the write. The old values sent to the update come from
             // OldRow, not from this table's original row versions.
@@ -281,7 +282,7 @@ namespace Catknh
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.IsCancel = false;
                 this.Close();
@@ -339,8 +340,8 @@ namespace Catknh
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-            // However the window closes, the shared action goes back to View.
-            StartUp.currActionTask = ActionTask.View;
+            // However the window closes, the shared action goes back to None.
+            StartUp.currActionTask = ActionTask.None;
         }
 
         private void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)

@@ -26,8 +26,8 @@ namespace ZCCOVV
         {
             InitializeComponent();
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
-            // In Delete mode only an OK button is shown. The load handler sets this again.
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // In View mode only an OK button is shown. The load handler sets this again.
+            if (StartUp.currActionTask == ActionTask.View)
                 ConfirmGV.ButtonType = ConfirmButtonType.Ok;
         }
         #endregion
@@ -76,7 +76,7 @@ namespace ZCCOVV
             #region Process xml File
             switch (StartUp.currActionTask)
             {
-                case ActionTask.AddNew:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -157,10 +157,10 @@ namespace ZCCOVV
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
-                        // Cleared so the caller sees no edited row after a delete confirmation.
+                        // Cleared so the caller sees no edited row after a view.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = ConfirmButtonType.Ok;
@@ -506,9 +506,9 @@ namespace ZCCOVV
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
-                // Delete mode only confirms. Nothing is saved, and currActionTask stays Delete, so
+                // View mode only confirms. Nothing is saved, and currActionTask stays View, so
                 // FormList_Closed rolls the code back.
                 this.Close();
                 return;
@@ -739,7 +739,7 @@ namespace ZCCOVV
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-			// This covers Escape, Delete and the window's close box. Cancel has already rolled
+			// This covers Escape, View and the window's close box. Cancel has already rolled
 			// back and still reaches this point.
 			if (StartUp.currActionTask != ActionTask.None)
 				SysFunc.RollbackMadm(StartupBase.SysObj, StartUp.sqlTableName);

@@ -332,22 +332,21 @@ namespace LordeVik
             // a caption.
             string tSQL =
 @"SELECT
-  id 
+  syscolumns.id 
 , sysobjects.name AS TableName
 , syscolumns.xtype
 , st.name AS stype
-, syscolumns.name AS FieldName
+, syscolumns.name AS name
 , syscolumns.length
 , syscolumns.prec
 , syscolumns.scale
 , syscolumns.isnullable
-, sys.description AS Description
-, st.name AS SQLDataType
+, st.name AS datatype
 , sys.extended_properties.value AS CaptionField
 FROM syscolumns
 INNER JOIN sysobjects ON sysobjects.id = syscolumns.id
   JOIN systypes AS st 
-    ON syscolumns.xtype = st.xtype 
+    ON syscolumns.xusertype = st.xusertype 
      LEFT OUTER JOIN sys.extended_properties 
     ON sys.extended_properties.major_id = syscolumns.id 
    AND sys.extended_properties.minor_id = syscolumns.colid 

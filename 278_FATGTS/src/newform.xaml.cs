@@ -27,8 +27,8 @@ namespace FATGTS
             SysFunc.LoadIcon(this);
             //EditMode binding
             this.FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
-            // Change to Delete button
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 1;
+            // Change to Close button
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1;
         }
 
         private void LoadForm()
@@ -133,14 +133,14 @@ namespace FATGTS
                        ErrorLog.CatchMessage(ex);
                     }
                     break;
-                // Delete record
-                case ActionTask.Delete:
+                // View record
+                case ActionTask.View:
                     try
                     {
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableName);
 
-              // Repeats the button switch made in the constructor for Delete.
+              // Repeats the button switch made in the constructor for View.
               ConfirmGV.ButtonType = 1;                    }
                     catch (Exception ex)
                     {
@@ -180,13 +180,13 @@ namespace FATGTS
         /// </summary>
         private void save()
         {
-            // Cleared first, so Delete or a failure part-way through leaves it null. It is set
+            // Cleared first, so View or a failure part-way through leaves it null. It is set
             // again only after the insert or update returns.
             StartUp.LastEditTable = null;
-            // Delete
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // View
+            if (StartUp.currActionTask == ActionTask.View)
             {
-                // Delete writes nothing in this form. OK only closes it.
+                // View writes nothing in this form. OK only closes it.
                 return;
             }
             newDataTable.AcceptChanges();
@@ -344,7 +344,7 @@ namespace FATGTS
        
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
                 return;

@@ -37,7 +37,7 @@ namespace Smkbnv1lan
             r = DataContext as DataRowView;
             switch (Mode)
             {
-                case ActionTask.Save:
+                case ActionTask.Add:
                 case ActionTask.Copy:
                     Title = IsVie ? "Them nhac viec" : "Add reminder";
                     // Add and Copy both reset the id to -1, the type to "1LAN", the active flag to

@@ -48,7 +48,7 @@ namespace Smcauhoilt
 
             //Lay do dai cac truong trong csdl.
 
-            DataTable oT = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableView);
+            DataTable oT = ZalsaNex.ListFunc.GetSqlTableFieldList(StartUp.sqlTableView);
             // Lengths come from the view's column definitions, so typed input cannot exceed what
             // the table stores.
             txtma_cau_hoi.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(oT, "ma_cau_hoi");

@@ -30,9 +30,9 @@ namespace COVVKBBTPB
         {
             InitializeComponent();
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            // Add and edit start as cancelled, and only a completed save clears the flag; delete
+            // Add and edit start as cancelled, and only a completed save clears the flag; view
             // starts with it already cleared.
-            IsCancel = !(StartUp.currActionTask == SmDefine.ActionTask.Delete);
+            IsCancel = !(StartUp.currActionTask == SmDefine.ActionTask.View);
 
             // An active record with index -1 is not used; the first record of frmBrw's grid is
             // taken and made active instead. With no records, currRecord stays null.
@@ -59,7 +59,7 @@ namespace COVVKBBTPB
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Save:
+                    case SmDefine.ActionTask.Add:
                         // A null record returns the table's blank template. A row is added when it
                         // comes back empty, so Rows[0] always exists.
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView, null);
@@ -87,7 +87,7 @@ namespace COVVKBBTPB
                         OldRow = newDataTable.Copy();
                         txtStt.Focus();
                         break;
-                    case SmDefine.ActionTask.Delete:
+                    case SmDefine.ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView, currRecord);
                         OldRow = newDataTable.Copy();
                         _confirmGridview.ButtonType = 1;
@@ -110,8 +110,8 @@ namespace COVVKBBTPB
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
-            // In delete mode OK writes nothing here; it only clears IsCancel and closes.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            // In view mode OK writes nothing here; it only clears IsCancel and closes.
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
                 IsCancel = false;
                 this.Close();
@@ -162,7 +162,7 @@ namespace COVVKBBTPB
                         txtDSTkNo.Focus();
                         return;
                     }
-                if (StartUp.currActionTask == SmDefine.ActionTask.Delete) return;
+                if (StartUp.currActionTask == SmDefine.ActionTask.View) return;
                 // Account lists are kept only for method 2.
                 if (cbCachPB.Value.ToString() != "2")
                 {
@@ -275,8 +275,8 @@ namespace COVVKBBTPB
         private void txtMaTaiKhoan_LostFocus(object sender, RoutedEventArgs e)
         {
             // Copies the looked-up account names into the row, or clears them when no lookup row
-            // matched; delete mode leaves the row untouched.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete) return;
+            // matched; view mode leaves the row untouched.
+            if (StartUp.currActionTask == SmDefine.ActionTask.View) return;
             if (txtMaTaiKhoan.RowResult != null)
             {
                 newDataTable.Rows[0]["ten_tk_pb"] = txtMaTaiKhoan.RowResult["ten_tk"].ToString();
@@ -292,7 +292,7 @@ namespace COVVKBBTPB
         private void txtMaTaiKhoanNPB_LostFocus(object sender, RoutedEventArgs e)
         {
             // The same rule applies to the receiving account's name columns.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete) return;
+            if (StartUp.currActionTask == SmDefine.ActionTask.View) return;
             if (txtMaTaiKhoanNPB.RowResult != null)
             {
                 newDataTable.Rows[0]["ten_tk_no"] = txtMaTaiKhoanNPB.RowResult["ten_tk"].ToString();

@@ -73,7 +73,7 @@ namespace Inctkk
             format_M_IP_TIEN = JalroTra.StartupBase.SysObj.GetOption("M_IP_TIEN")==null ?"":JalroTra.StartupBase.SysObj.GetOption("M_IP_TIEN").ToString();
             format_M_IP_SL = JalroTra.StartupBase.SysObj.GetOption("M_IP_SL")==null ?"":JalroTra.StartupBase.SysObj.GetOption("M_IP_SL").ToString();
             txtTonDau.Format = format_M_IP_SL;
-			this.IsCancel = StartUp.currActionTask != ActionTask.Delete;
+			this.IsCancel = StartUp.currActionTask != ActionTask.View;
 			try
 			{
 			switch (StartUp.currActionTask)
@@ -105,7 +105,7 @@ namespace Inctkk
                         
 					}
 					break;
-				case ActionTask.Delete:
+				case ActionTask.View:
                     if ((currRecord != null) && (currRecord.DataItem != null) && (currRecord.RecordType == RecordType.DataRecord))
 					{
 						txtMaKho.Text = ((object)currRecord.Cells["ma_kho"].Value).ToString();
@@ -136,7 +136,7 @@ namespace Inctkk
               
                 txtMa_vv_LostFocus(null, null);
                 UpdateDvt();
-                if (StartUp.currActionTask == ActionTask.Delete || tblDvt.Rows.Count < 2)
+                if (StartUp.currActionTask == ActionTask.View || tblDvt.Rows.Count < 2)
                 {
                     cboDvt.IsReadOnly = true;
 
@@ -261,7 +261,7 @@ namespace Inctkk
 					string sqlselect, sqlFilter;
 					switch (StartUp.currActionTask)
 					{
-						case ActionTask.Delete:
+						case ActionTask.View:
 							this.IsCancel = false;
 							this.Close();
 							break;
@@ -635,7 +635,7 @@ namespace Inctkk
 			}
 			else
 				this.lbTenVT.Text = String.Empty;
-			if (StartUp.currActionTask == ActionTask.Delete || tblDvt.Rows.Count < 2)
+			if (StartUp.currActionTask == ActionTask.View || tblDvt.Rows.Count < 2)
 			{
 				cboDvt.IsReadOnly = true;
 
@@ -691,7 +691,7 @@ namespace Inctkk
 		{
             if (txtMa_vv == null)
                 return;
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
 			txtMaKho.SearchInit();
 			if (txtMaKho.RowResult != null)

@@ -29,8 +29,8 @@ namespace Innhlot
             InitializeComponent();
             Loaded += FrmNhlot_Loaded;
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            IsCancel = StartUp.currActionTask != ActionTask.Delete;
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 0; // was ButtonTypes.Delete (OK + Cancel)
+            IsCancel = StartUp.currActionTask != ActionTask.View;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 0; // was ButtonTypes.Delete (OK + Cancel)
         }
 
         public void EnableEditMode(bool isEditMode)
@@ -85,10 +85,10 @@ namespace Innhlot
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
-                        // A delete leaves no edited row behind.
+                        // A view leaves no edited row behind.
                         StartUp.LastEditRow = null;
                         newDataTable = StartUp.GetRow(StartUp.SqlTableName);
                         ConfirmGV.ButtonType = 0; // was ButtonTypes.Delete (OK + Cancel)
@@ -125,7 +125,7 @@ namespace Innhlot
             Dispatcher.BeginInvoke(
                 DispatcherPriority.Background, new Action(() =>
                 {
-                    if (StartUp.currActionTask != ActionTask.Delete)
+                    if (StartUp.currActionTask != ActionTask.View)
                         txtma_nh.Focus();
                     else
                         ConfirmGV.pnlButton.btnOk.Focus();
@@ -208,10 +208,10 @@ namespace Innhlot
 
         public void saveItem()
         {
-            // This is cleared first, so a delete or an exception before the write leaves no stale
+            // This is cleared first, so a view or an exception before the write leaves no stale
             // row for the caller.
             StartUp.LastEditRow = null;
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             newDataTable.AcceptChanges();
             var idUser = Convert.ToInt32(JalroTra.StartupBase.SysObj.UserInfo.Rows[0]["user_id"]);

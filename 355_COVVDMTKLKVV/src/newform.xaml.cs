@@ -39,7 +39,7 @@ namespace COVVDMTKLKVV
             this.IsCancel = (StartUp.currActionTask != SmDefine.ActionTask.View);
             switch (StartUp.currActionTask)
             {
-                case SmDefine.ActionTask.Add:
+                case SmDefine.ActionTask.AddNew:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

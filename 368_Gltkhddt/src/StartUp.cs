@@ -424,6 +424,7 @@ namespace Gltk_hddt
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
+            if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

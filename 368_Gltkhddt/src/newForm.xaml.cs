@@ -98,7 +98,7 @@ namespace Gltk_hddt
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Add:
+                case ActionTask.AddNew:
                     try
                     {
                         // Deferred focus runs after the synchronous focus given to the key box

@@ -406,6 +406,7 @@ namespace Arnhkh
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string curr_ma_nhkh)
         {
+            if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -32,9 +32,9 @@ namespace Arnhkh
             
 			SysFunc.LoadIcon(this);
 
-			// Delete shows Delete/Cancel buttons from construction on. Loaded sets the same style
+			// View shows OK/Cancel buttons from construction on. Loaded sets the same style
 			// again.
-			if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+			if (StartUp.currActionTask == SmDefine.ActionTask.View)
 				ConfirmGV.ButtonType = 0; // was ButtonStyle.DeleteCancelButton (OK + Cancel)
 		}
 		public void EnableEditMode(bool isEditMode)
@@ -71,7 +71,7 @@ namespace Arnhkh
 
 			switch (StartUp.currActionTask)
 			{
-				case SmDefine.ActionTask.Add:
+				case SmDefine.ActionTask.AddNew:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -123,7 +123,7 @@ namespace Arnhkh
                     }
 					cdcIndex = 0;
 					break;
-				case SmDefine.ActionTask.Delete:
+				case SmDefine.ActionTask.View:
                     try
                     {
                         StartUp.LastEditTable = null;
@@ -216,7 +216,7 @@ namespace Arnhkh
 
             
 
-			if (StartUp.currActionTask == SmDefine.ActionTask.Add ||
+			if (StartUp.currActionTask == SmDefine.ActionTask.AddNew ||
                 StartUp.currActionTask == SmDefine.ActionTask.Copy ||
 				StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
@@ -261,11 +261,11 @@ namespace Arnhkh
 		{
 			try
 			{
-                // Cleared first, so a Delete or an exception leaves the caller no edited row. It
+                // Cleared first, so a View or an exception leaves the caller no edited row. It
                 // is set again only at the end of the Modify or insert branch.
                 StartUp.LastEditTable = null;
 
-                if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+                if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 {
                     return;
                 }

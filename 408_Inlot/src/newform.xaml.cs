@@ -61,7 +61,7 @@ namespace Inlot
 
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Save:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

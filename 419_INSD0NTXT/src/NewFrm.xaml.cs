@@ -162,7 +162,7 @@ namespace INSD0NTXT
                         }
 
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtNgayCt.Text = (currRecord.Cells["ngay_ct"].Value).ToString();
@@ -222,7 +222,7 @@ namespace INSD0NTXT
                 {
                     // Duplicate numbers are checked only when adding or editing; answering No
                     // returns to the number field without saving.
-                    if (StartUp.currActionTask != ActionTask.Delete)
+                    if (StartUp.currActionTask != ActionTask.View)
                     {
                         if (checkExistsSoCt(txtSoCt.Text.Trim()))
                         {
@@ -236,9 +236,9 @@ namespace INSD0NTXT
 
                     switch ((ActionTask)StartUp.currActionTask)
                     {
-                        #region Delete
-                        // For Delete, OK only closes the form; no command is sent from here.
-                        case ActionTask.Delete:
+                        #region View
+                        // For View, OK only closes the form; no command is sent from here.
+                        case ActionTask.View:
                             Close();
                             break;
                         #endregion
@@ -413,13 +413,13 @@ namespace INSD0NTXT
         }
 
         /// <summary>
-        /// Checks run in order and stop at the first failure, which is reported and focused; Delete
+        /// Checks run in order and stop at the first failure, which is reported and focused; View
         /// is always valid.
         /// </summary>
         private bool IsValid()
         {
             bool isValid = true;
-            if (StartUp.currActionTask != ActionTask.Delete)
+            if (StartUp.currActionTask != ActionTask.View)
             {
                 // RowResult is read right after SearchInit, so an entered code with no matching
                 // warehouse is reported as invalid rather than missing.

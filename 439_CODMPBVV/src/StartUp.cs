@@ -453,6 +453,7 @@ namespace CODMPBVV
         {
             // Entry point used from a lookup. It returns whatever LastEditTable holds after the
             // window closes, or returns it unchanged when permission is denied.
+            if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -31,9 +31,9 @@ namespace CODMPBVV
             DisplayLanguage = StartupBase.M_LAN;
             SysFunc.LoadIcon(this);
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            // The button type is set here and again after load, so the Delete layout shows OK and
+            // The button type is set here and again after load, so the View layout shows OK and
             // Cancel from the start.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OkCancel
         }
 
@@ -99,11 +99,11 @@ namespace CODMPBVV
                     }
                     #endregion
                     break;
-                case SmDefine.ActionTask.Delete:
-                    #region Delete
+                case SmDefine.ActionTask.View:
+                    #region View
                     try
                     {
-                        // Clearing LastEditTable means the caller sees nothing saved for a Delete,
+                        // Clearing LastEditTable means the caller sees nothing saved for a View,
                         // and OK simply closes the form.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -148,10 +148,10 @@ namespace CODMPBVV
         }
         void saveCustomer()
         {
-            // LastEditTable stays null until every row is written, so a Delete task or a failure
+            // LastEditTable stays null until every row is written, so a View task or a failure
             // partway leaves the caller with no edited table.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 return;
             // The user id is taken from the first row of UserInfo and written as both the
             // last-change and the creation user.
@@ -431,7 +431,7 @@ namespace CODMPBVV
 
         void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
                 Close();
             }

@@ -34,7 +34,7 @@ namespace COTDSD0
             DependencyProperty.Register("currRecord", typeof(DataRecord), typeof(NewFrm));
 
          /// <summary>
-         /// The key of the row being edited. These stay empty in Add and Delete modes.
+         /// The key of the row being edited. These stay empty in Add and View modes.
          /// </summary>
          private string ma_kh_old = String.Empty;
          private string tk_old = String.Empty;
@@ -49,7 +49,7 @@ namespace COTDSD0
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             this.BindingSysObj = StartupBase.SysObj;
             // Index -1 marks a record not taken from the data rows. In that case the first record
-            // is used and also made active, so Add can copy from it and Edit or Delete have a row
+            // is used and also made active, so Add can copy from it and Edit or View have a row
             // to load.
             if (StartUp.oBrowse.ActiveRecord != null && StartUp.oBrowse.ActiveRecord.Index != -1)
             {
@@ -177,7 +177,7 @@ namespace COTDSD0
                         }
                         break;
 
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaTD.Text = currRecord.Cells["ma_td"].Value.ToString();
@@ -254,7 +254,7 @@ namespace COTDSD0
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
             // Tranh truong hop dong form khi mat focus tren  textbox
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
             }
@@ -395,7 +395,7 @@ namespace COTDSD0
                     switch (StartUp.currActionTask)
                     {
 
-                        case ActionTask.Delete:
+                        case ActionTask.View:
                             #region
                             this.Close();
                             #endregion

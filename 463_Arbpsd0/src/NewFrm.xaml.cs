@@ -30,9 +30,9 @@ namespace Arbpsd0
             // condition themselves rather than reading this flag.
             this.IsDNMode.Value = LorlaNor.NgayTC.GetPeriodOfDate(StartUp.M_NGAY_KY1) == 1;
            
-            // IsCancel starts true for Add and Save, and false for Delete. The OK handler sets it
+            // IsCancel starts true for Add and Save, and false for View. The OK handler sets it
             // false before closing.
-            this.IsCancel = StartUp.currActionTask != ActionTask.Delete;
+            this.IsCancel = StartUp.currActionTask != ActionTask.View;
             // When the browse grid has no valid active record, the first record is used and also
             // made active there, so both views point at the same row.
             if (StartUp.oBrowse.ActiveRecord != null && StartUp.oBrowse.ActiveRecord.Index != -1)
@@ -141,7 +141,7 @@ namespace Arbpsd0
                             txtDuCoDNNT.Value = (object)currRecord.Cells["du_co_nt1"].Value;
                         }
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord)
                         {
                             txtTk.Text = currRecord.Cells["tk"].Value.ToString();
@@ -162,15 +162,15 @@ namespace Arbpsd0
                             txtDuCoDNNT.Value = (object)currRecord.Cells["du_co_nt1"].Value;
 
                         }
-                        // In Delete, button type 1 is used and the OK button gets focus, so Enter
-                        // confirms the deletion.
+                        // In View, button type 1 is used and the OK button gets focus, so Enter
+                        // closes the window.
                         _confirmGridview.ButtonType = 1;
                         this._confirmGridview.pnlButton.btnOk.Focus();
                         break;
                 }
 
                 // The lookup handlers are called directly to fill the name labels for the loaded
-                // codes. The sender passed in is not read by them. In Delete each handler returns
+                // codes. The sender passed in is not read by them. In View each handler returns
                 // at once, so the labels stay empty.
                 this.txtTk.SearchInit();
                 txtTk_LostFocus(txtTk, null);
@@ -183,11 +183,11 @@ namespace Arbpsd0
 
                 // This is queued at Background priority, so it runs after Form_Loaded has returned
                 // and the field values set above have been applied. It then recomputes IsNtMode
-                // from the loaded currency and moves focus to the account field, except in Delete.
+                // from the loaded currency and moves focus to the account field, except in View.
                 this.Dispatcher.BeginInvoke(new Action(delegate ()
                 {
                     this.txtMa_nt_ValueChanged();
-                    if (StartUp.currActionTask != ActionTask.Delete)
+                    if (StartUp.currActionTask != ActionTask.View)
                         this.txtTk.SetFocus();
                 }), System.Windows.Threading.DispatcherPriority.Background);
 
@@ -201,12 +201,12 @@ namespace Arbpsd0
         }
 
         /// <summary>
-        /// In Delete the loaded account and currency are left untouched. Otherwise the account name
+        /// In View the loaded account and currency are left untouched. Otherwise the account name
         /// is shown in the current language, and the currency follows the account.
         /// </summary>
         private void txtTk_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (this.txtTk.RowResult != null)
             {
@@ -237,8 +237,8 @@ namespace Arbpsd0
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
-            // Confirming a delete runs no SQL here. It only clears IsCancel and closes the window.
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // Closing the view runs no SQL here. It only clears IsCancel and closes the window.
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.IsCancel = false;
                 this.Close();
@@ -309,7 +309,7 @@ namespace Arbpsd0
 
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         this.IsCancel = false;
                         this.Close();
                         break;
@@ -530,7 +530,7 @@ namespace Arbpsd0
 
         private void txtDuNoVND_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             decimal ve = (sender as NumericTextBox).nValue;
             // Debit and credit stay exclusive. A nonzero debit clears the credit, and in period 1
@@ -552,7 +552,7 @@ namespace Arbpsd0
 
         private void txtDuCoVND_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             decimal ve = (sender as NumericTextBox).nValue;
             if (ve != 0)
@@ -570,7 +570,7 @@ namespace Arbpsd0
 
         private void txtDuNoDNVND_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             // The start-of-year pair is kept exclusive on its own. Editing it never writes back to
             // the current balances.
@@ -580,7 +580,7 @@ namespace Arbpsd0
 
         private void txtDuCoDNVND_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if ((sender as NumericTextBox).nValue != 0)
                 txtDuNoDNVND.Value = 0;
@@ -588,7 +588,7 @@ namespace Arbpsd0
 
         private void txtDuNoDNNT_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if ((sender as NumericTextBox).nValue != 0)
                 txtDuCoDNNT.Value = 0;
@@ -596,7 +596,7 @@ namespace Arbpsd0
 
         private void txtDuCoDNNT_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if ((sender as NumericTextBox).nValue != 0)
                 txtDuNoDNNT.Value = 0;
@@ -604,7 +604,7 @@ namespace Arbpsd0
 
         private void txtMa_bp_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (txtMa_bp.RowResult != null)
             {
@@ -631,39 +631,39 @@ namespace Arbpsd0
 
         /// <summary>
         /// The whole amount is selected on focus, so typing replaces it instead of appending to it.
-        /// In Delete this is skipped.
+        /// In View this is skipped.
         /// </summary>
         private void txtDuNoVND_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuNoVND.SelectAll();
         }
 
         private void txtDuNoDNVND_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuNoDNVND.SelectAll();
         }
 
         private void txtDuCoVND_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuCoVND.SelectAll();
         }
 
         private void txtDuCoDNVND_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuCoDNVND.SelectAll();
         }
 
         private void txtMa_dvcs_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (this.txtMa_dvcs.RowResult != null)
             {
@@ -682,7 +682,7 @@ namespace Arbpsd0
         /// </summary>
         private void txtMa_kh_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtMa_kh.SearchInit();
             if (txtMa_kh.RowResult != null)
@@ -698,7 +698,7 @@ namespace Arbpsd0
 
         private void txtDuNoNT_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if ((sender as NumericTextBox).nValue != 0)
             {
@@ -715,14 +715,14 @@ namespace Arbpsd0
 
         private void txtDuNoNT_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuNoNT.SelectAll();
         }
 
         private void txtDuCoNT_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if ((sender as NumericTextBox).nValue != 0)
             {
@@ -739,21 +739,21 @@ namespace Arbpsd0
 
         private void txtDuCoNT_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuCoNT.SelectAll();
         }
 
         private void txtDuNoDNNT_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuNoDNNT.SelectAll();
         }
 
         private void txtDuCoDNNT_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             this.txtDuCoDNNT.SelectAll();
         }

@@ -43,7 +43,7 @@ namespace FXHSPBCC
 
 			this.FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
-			if (StartUp.currActionTask == ActionTask.Delete)
+			if (StartUp.currActionTask == ActionTask.View)
 				ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
 		}
 
@@ -108,7 +108,7 @@ namespace FXHSPBCC
 					}
 					break;
 
-				case ActionTask.Delete:
+				case ActionTask.View:
 					try
 					{
 						StartUp.LastEditTable = null;
@@ -169,7 +169,7 @@ namespace FXHSPBCC
 		private void saveCustomer()
 		{
 			StartUp.LastEditTable = null;
-			if (StartUp.currActionTask == ActionTask.Delete)
+			if (StartUp.currActionTask == ActionTask.View)
 				return;
 
 			int user_id = Int32.Parse(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
@@ -498,10 +498,10 @@ namespace FXHSPBCC
 
 		private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
 		{
-			if (StartUp.currActionTask == ActionTask.Delete)
+			if (StartUp.currActionTask == ActionTask.View)
 			{
-				// In Delete mode OK only closes the window. saveCustomer returns without writing
-				// anything for Delete.
+				// In View mode OK only closes the window. saveCustomer returns without writing
+				// anything for View.
 				this.Close();
 			}
 			else
@@ -593,7 +593,7 @@ namespace FXHSPBCC
 		
 		private void GrdCt_KeyUp(object sender, KeyEventArgs e)
 		{
-			if (StartUp.currActionTask == ActionTask.Delete) return;
+			if (StartUp.currActionTask == ActionTask.View) return;
 			switch (e.Key)
 			{
 				case Key.F4:

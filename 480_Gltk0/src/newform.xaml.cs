@@ -232,7 +232,7 @@ namespace Gltk0 {
                         SmErrorLib.ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case SmDefine.ActionTask.AddNew:
+                case SmDefine.ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -386,7 +386,7 @@ namespace Gltk0 {
                 {
                     try
                     {
-                        // In Add and AddNew a number that already exists is always rejected. In
+                        // In Add and Copy a number that already exists is always rejected. In
                         // Edit it counts only when the number differs from the loaded one, because
                         // the loaded record itself always exists.
                         bool checkDupKey = true;
@@ -445,7 +445,7 @@ namespace Gltk0 {
                         cmd.Parameters.Add("@tk_me", System.Data.SqlDbType.Char).Value = txttk_me.Text.Trim();
                         // ma_cu holds the number as it was loaded. The server check can then tell
                         // the record being edited apart from other accounts. It stays empty in
-                        // Add, AddNew and View.
+                        // Add, Copy and View.
                         cmd.Parameters.Add("@old_value", System.Data.SqlDbType.Char).Value = ma_cu;
 
                         if (JalroTra.StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Rows.Count > 0)
@@ -531,9 +531,9 @@ namespace Gltk0 {
                     txttk_me.IsFocus = true;
                     check = false;
                 }
-                // Only in Add and AddNew: if the parent already has entries the user is asked, and
+                // Only in Add and Copy: if the parent already has entries the user is asked, and
                 // No stops the save.
-                if(check && (StartUp.currActionTask == SmDefine.ActionTask.Add || StartUp.currActionTask == SmDefine.ActionTask.AddNew))
+                if(check && (StartUp.currActionTask == SmDefine.ActionTask.Add || StartUp.currActionTask == SmDefine.ActionTask.Copy))
                 {
                     int count = StartUp.Checktkme(txttk_me.Text.Trim());
                     if(count > 0)

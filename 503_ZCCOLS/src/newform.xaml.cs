@@ -26,7 +26,7 @@ namespace ZCCOLS
 
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
                 ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OK
             }
@@ -61,7 +61,7 @@ namespace ZCCOLS
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Save:
+                    case SmDefine.ActionTask.Add:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         DataRow rowSave = newDataTable.NewRow();
                         // A new record gets the current year and zero for every rate.
@@ -95,7 +95,7 @@ namespace ZCCOLS
                             txttl_ls01.Focus();
                         }
                         break;
-                    case SmDefine.ActionTask.Delete:
+                    case SmDefine.ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OK
                         break;
@@ -128,10 +128,10 @@ namespace ZCCOLS
 
         void save()
         {
-            // LastEditTable is cleared first, so Delete and any failed save leave it null. It is
+            // LastEditTable is cleared first, so View and any failed save leave it null. It is
             // set again only after the write completes.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 return;
             //bo sung search
             newDataTable.AcceptChanges();
@@ -214,8 +214,8 @@ namespace ZCCOLS
 
         void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // Delete mode saves nothing here; OK only closes the dialog.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            // View mode saves nothing here; OK only closes the dialog.
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
                 Close();
                 return;
@@ -227,14 +227,14 @@ namespace ZCCOLS
 
                 // The task is reset before Close. FormList_Closed resets it as well, which also
                 // covers Cancel and Escape.
-                StartUp.currActionTask = SmDefine.ActionTask.View;
+                StartUp.currActionTask = SmDefine.ActionTask.None;
                 Close();
             }
         }
 
         void FormList_Closed(object sender, EventArgs e)
         {
-            StartUp.currActionTask = SmDefine.ActionTask.View;
+            StartUp.currActionTask = SmDefine.ActionTask.None;
         }
 
         void ConfirmGV_OnCancel(object sender, RoutedEventArgs e)

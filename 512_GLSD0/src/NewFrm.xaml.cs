@@ -77,7 +77,7 @@ namespace GLSD0
         private string M_LAN = string.Empty;
 
         /// <summary>
-        /// Runs after the constructor has picked currRecord, so the Edit and Add branches below
+        /// Runs after the constructor has picked currRecord, so the EditSDD and Edit branches below
         /// read from the record already chosen in the browse grid.
         /// </summary>
         private void Form_Loaded(object sender, RoutedEventArgs e)
@@ -110,7 +110,7 @@ namespace GLSD0
 
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.Edit:
+                    case SmDefine.ActionTask.EditSDD:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord)
                         {
                             // tk_old keeps the account code as loaded. On save it both detects a
@@ -129,7 +129,7 @@ namespace GLSD0
                             txtDuNoVND.Focus();
                         }
                         break;
-                    case SmDefine.ActionTask.Add:
+                    case SmDefine.ActionTask.Edit:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == Infragistics.Windows.DataPresenter.RecordType.DataRecord)
                         {
                             this.txtMaTaiKhoan.Text = currRecord.Cells["tk"].Value.ToString();
@@ -251,13 +251,13 @@ namespace GLSD0
 
                 switch (StartUp.currActionTask)
                 {
-                    // In Add mode nothing is written here. The form just closes.
-                    case SmDefine.ActionTask.Add:
+                    // In Edit mode nothing is written here. The form just closes.
+                    case SmDefine.ActionTask.Edit:
 
                         this.Close();
                         break;
 
-                    case SmDefine.ActionTask.Edit:
+                    case SmDefine.ActionTask.EditSDD:
                         if (valid)
                         {
 

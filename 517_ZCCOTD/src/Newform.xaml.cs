@@ -91,8 +91,8 @@ namespace ZCCOTD
 
         private void newForm_Loaded(object sender, RoutedEventArgs e)
         {
-            // Fields stay editable for Add and Edit; only Delete turns edit mode off.
-            FormInEditMode.IsEditMode = StartUp.currActionTask != ActionTask.Delete;
+            // Fields stay editable for Add and Edit; only View turns edit mode off.
+            FormInEditMode.IsEditMode = StartUp.currActionTask != ActionTask.View;
             // LoadForm sets MaxLength, which the Add branch uses to accept a generated code, so it
             // must run first.
             LoadForm();
@@ -172,7 +172,7 @@ namespace ZCCOTD
                         txtghi_chu.IsReadOnly = true;
 
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         newDataTable.Rows[0]["ma_td4"] = newDataTable.Rows[0]["ma_td4"].ToString().Trim();
                         OldRow = newDataTable.Copy().Rows[0];
                         txtsl_td1.IsReadOnly = true;
@@ -184,7 +184,7 @@ namespace ZCCOTD
                         txtngay_hl.IsReadOnly = true;
                         txtghi_chu.IsReadOnly = true;
                         ConfirmGV.ButtonType = 1;
-                        // Runs after the pending focus on txtma_tra_cuu, so in delete mode focus
+                        // Runs after the pending focus on txtma_tra_cuu, so in view mode focus
                         // ends on the confirm buttons.
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
@@ -350,9 +350,9 @@ namespace ZCCOTD
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // Delete returns before validation and save, leaving currActionTask and newDataTable
+            // View returns before validation and save, leaving currActionTask and newDataTable
             // unchanged.
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
                 return;

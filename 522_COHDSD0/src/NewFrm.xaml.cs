@@ -97,6 +97,7 @@ namespace COHDSD0
                         txtMaDonVi.IsReadOnly = true;
                         txtMa_qs.IsFocus = true;
                         break;
+                    case ActionTask.View:
                     case ActionTask.Edit:
                         txtMa_qs.IsFocus = true;
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)

@@ -83,7 +83,7 @@ namespace Inlotsd0
             txtDuDau.Format = M_IP_TIEN;
             txtTonDau.Format = M_IP_SL;
 
-            IsCancel = !(StartUp.currActionTask == ActionTask.Delete);
+            IsCancel = !(StartUp.currActionTask == ActionTask.View);
 
             if (StartUp.M_2DVT_CK != "1")
             {
@@ -104,7 +104,7 @@ namespace Inlotsd0
                         }
                         txtMaKho.IsFocus = true;
                         break;
-                    case ActionTask.Save:
+                    case ActionTask.Edit:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             tk_old = currRecord.Cells["ma_kho"].Value.ToString();
@@ -127,7 +127,7 @@ namespace Inlotsd0
                             txtMaKho.IsFocus = true;
                         }
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaKho.Text = currRecord.Cells["ma_kho"].Value.ToString();
@@ -204,7 +204,7 @@ namespace Inlotsd0
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 IsCancel = false;
                 Close();
@@ -259,11 +259,11 @@ namespace Inlotsd0
 
                     switch (StartUp.currActionTask)
                     {
-                        case ActionTask.Delete:
+                        case ActionTask.View:
                             IsCancel = false;
                             Close();
                             break;
-                        case ActionTask.Save:
+                        case ActionTask.Edit:
                             if (ok)
                             {
                                 #region Update Values
@@ -392,7 +392,7 @@ namespace Inlotsd0
 
                             break;
                     }
-                    if (StartUp.currActionTask != ActionTask.Delete)
+                    if (StartUp.currActionTask != ActionTask.View)
                     {
                         SqlCommand cmd = new SqlCommand("INSD13");
                         cmd.CommandType = CommandType.StoredProcedure;
@@ -441,7 +441,7 @@ namespace Inlotsd0
 
         private void txtMaVT_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (txtMaVT.RowResult != null)
             {
@@ -457,7 +457,7 @@ namespace Inlotsd0
 
         private void txtMaKho_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (txtMaKho.RowResult != null)
             {
@@ -468,7 +468,7 @@ namespace Inlotsd0
 
         private void txtTonDau_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             (sender as NumericTextBox).SelectAll();
         }
@@ -477,7 +477,7 @@ namespace Inlotsd0
         {
             if (txtMaLot.RowResult != null)
             {
-                if (StartUp.currActionTask != ActionTask.Delete)
+                if (StartUp.currActionTask != ActionTask.View)
                     lbTenVv.Text = StartupBase.M_LAN.Equals("V") ? txtMaLot.RowResult["ten_lot"].ToString() : txtMaLot.RowResult["ten_lot2"].ToString();
                 txtNgay_lot.Value = txtMaLot.RowResult["ngay_lot"];
                 txtNgay_sx.Value = txtMaLot.RowResult["ngay_sx"];
@@ -485,7 +485,7 @@ namespace Inlotsd0
             }
             else
             {
-                if (StartUp.currActionTask != ActionTask.Delete)
+                if (StartUp.currActionTask != ActionTask.View)
                     lbTenVv.Text = string.Empty;
                 txtNgay_lot.Value = DBNull.Value;
                 txtNgay_sx.Value = DBNull.Value;

@@ -68,7 +68,7 @@ namespace ZalriNix
             LoadForm();
             switch (StartUp.currActionTask)
             {
-                case ActionTask.Save:
+                case ActionTask.Add:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
@@ -474,9 +474,9 @@ namespace ZalriNix
                 txtso_lien.Value = 2;
             // mau_hd is the type, then the copies, then "/" and stt. In mode 2 (Không tự in) the
             // copies are written as 0. For example, type 01GTKT with 3 copies and stt 001 gives
-            // 01GTKT3/001, or 01GTKT0/001 in mode 2. It is rebuilt only for Save and Copy, so Edit
+            // 01GTKT3/001, or 01GTKT0/001 in mode 2. It is rebuilt only for Add and Copy, so Edit
             // keeps the stored value.
-            if (StartUp.currActionTask == ActionTask.Save || StartUp.currActionTask == ActionTask.Copy)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
             {
                 //Gán lại mẫu nếu thay đổi mẫu hoặc số liên.
                 if ((txtmau).Text == "2")
@@ -532,7 +532,7 @@ namespace ZalriNix
                 // The name comes from ten_loai_hd_thue when M_LAN is "V" and from
                 // ten_loai_hd_thue2 otherwise.
                 tblten_loai_hd_thue.Text = SmVoucherLib.StartUpTrans.M_LAN.Equals("V") ? txtloai_hd_thue.RowResult["ten_loai_hd_thue"].ToString() : txtloai_hd_thue.RowResult["ten_loai_hd_thue2"].ToString();
-                if (StartUp.currActionTask == ActionTask.Save || StartUp.currActionTask == ActionTask.Copy)
+                if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
                 {
                     //Gán lại mẫu nếu thay đổi loại hóa đơn.
                     if ((txtmau).Text == "2")
@@ -587,7 +587,7 @@ namespace ZalriNix
                     temp = "0" + temp;
             }
             txtstt_mau_hd.Text = temp;
-            if (StartUp.currActionTask == ActionTask.Save || StartUp.currActionTask == ActionTask.Copy)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
             {
                 //Gán lại mẫu nếu thay đổi số thứ tự mẫu.
                 if ((txtmau).Text == "2")

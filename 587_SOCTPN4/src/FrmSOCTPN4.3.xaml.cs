@@ -335,7 +335,7 @@ namespace SOCTPN4
                                     StartUpTrans.DsTrans.Tables[1].Merge(DsVitual.Tables[1]);
                                     break;
                                 }
-                            case ActionTask.Save:
+                            case ActionTask.Add:
                             case ActionTask.Copy:
                                 {
                                     // A new or copied voucher is discarded on cancel. 0 is passed

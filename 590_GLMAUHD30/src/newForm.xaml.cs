@@ -153,7 +153,7 @@ namespace GLMAUHD30
                         ErrorLog.CatchMessage(err);
                     }
                     break;
-                 case ActionTask.Save:
+                 case ActionTask.Copy:
                     try
                     {
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);

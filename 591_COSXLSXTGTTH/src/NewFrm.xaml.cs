@@ -22,7 +22,7 @@ namespace COSXLSX.TGTTH
     public partial class NewFrm : DalnoLio.Form
     {
         /// <summary>
-        /// The browse grid record this form edits, views or copies. It stays null in AddNew when
+        /// The browse grid record this form edits, views or copies. It stays null in Add when
         /// the grid is empty.
         /// </summary>
         public DataRecord currRecord { get; set; }
@@ -100,7 +100,7 @@ namespace COSXLSX.TGTTH
             {
                 switch (StartUp.currActionTask)
                 {
-                    case SmDefine.ActionTask.AddNew:
+                    case SmDefine.ActionTask.Add:
                         cbo_function.SelectedIndex = 0;
                         // Background priority runs after layout and bindings settle, so focus
                         // lands on txtStt and is not taken by another control during load.
@@ -280,7 +280,7 @@ namespace COSXLSX.TGTTH
                         this.IsCancel = false;
                         this.Close();
                         break;
-                    case SmDefine.ActionTask.AddNew:
+                    case SmDefine.ActionTask.Add:
                     case SmDefine.ActionTask.Copy:
                         if (CheckExistsStt(txtStt.Text.Trim()))
                         {

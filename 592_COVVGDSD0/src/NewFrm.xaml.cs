@@ -69,7 +69,7 @@ namespace COVVGDSD0
 
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Save:
+                    case ActionTask.Add:
                         if ((this.currRecord != null && this.currRecord.DataItem != null && this.currRecord.RecordType == RecordType.DataRecord))
                         {
                             txtMaVV.Text = this.currRecord.Cells["ma_vv"].Value.ToString();
@@ -93,7 +93,7 @@ namespace COVVGDSD0
                         }
 
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (this.currRecord != null && this.currRecord.DataItem != null && this.currRecord.RecordType == RecordType.DataRecord)
                         {
                             txtMaVV.Text = this.currRecord.Cells["ma_vv"].Value.ToString();
@@ -121,7 +121,7 @@ namespace COVVGDSD0
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 this.Close();
                 return;
@@ -302,7 +302,7 @@ namespace COVVGDSD0
                             break;
                         }
                         break;
-                    case ActionTask.Save:
+                    case ActionTask.Add:
                         string cmd_is_exist_save = "Select * from " + StartUp.sqlTableName + " WHERE " + sqlfilter;
                         SqlCommand cmd = new SqlCommand(cmd_is_exist_save);
                         DataTable table = this.BindingSysObj.ExcuteReader(cmd).Tables[0];
@@ -395,7 +395,7 @@ namespace COVVGDSD0
 
         private void txtMaVV_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             if (txtMaVV.RowResult != null)
             {
@@ -425,28 +425,28 @@ namespace COVVGDSD0
 
         private void txtGiaTriNgThu_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             txtGiaTriNgThu.SelectAll();
         }
 
         private void txtGiaTriHD_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             txtGiaTriHD.SelectAll();
         }
 
         private void txtGiaTriTT_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             txtGiaTriTT.SelectAll();
         }
 
         private void txtMaGD_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             txtMaGD.SearchInit();
             if (txtMaGD.RowResult != null)

@@ -41,10 +41,10 @@ namespace SMBPHT
             // match these strings.
             FormInEditMode = (EditModeBindingObject) this.FindResource("IsInEditMode");
             Isbptt = (CodeValueBindingObject) this.FindResource("Isbptt");
-            // In delete mode the form starts with IsCancel false and offers only the delete
+            // In view mode the form starts with IsCancel false and offers only the close
             // button.
-            IsCancel = (StartUp.currActionTask != ActionTask.Delete);
-            if (StartUp.currActionTask == ActionTask.Delete) ConfirmGV.ButtonType = 1; // 1: the one-button style
+            IsCancel = (StartUp.currActionTask != ActionTask.View);
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1; // 1: the one-button style
         }   
         #region Helper Method
 
@@ -171,10 +171,10 @@ namespace SMBPHT
                     }
                     break;
 
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
-                        // A delete never saves here, so LastEditTable stays null for this mode.
+                        // A view never saves here, so LastEditTable stays null for this mode.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = 1; // 1: the one-button style
@@ -226,14 +226,14 @@ namespace SMBPHT
         }
 
         /// <summary>
-        /// Writes the row with user and time stamps; delete mode writes nothing. LastEditTable is
+        /// Writes the row with user and time stamps; view mode writes nothing. LastEditTable is
         /// cleared first and set only after the database call returns, so an exception leaves it
         /// null.
         /// </summary>
         private void saveCustomer()
         {
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 return;
             newDataTable.AcceptChanges();
 
@@ -409,13 +409,13 @@ namespace SMBPHT
 
         
         /// <summary>
-        /// In delete mode OK only closes with IsCancel false and saves nothing here. Otherwise it
+        /// In view mode OK only closes with IsCancel false and saves nothing here. Otherwise it
         /// saves only after validation passes.
         /// </summary>
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
 
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 IsCancel = false;
                 Close();

@@ -165,7 +165,7 @@ namespace APTTSD0
                         txtMaDVCS.IsFocus = true;
                         break;
 
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         {
                             if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                             {      

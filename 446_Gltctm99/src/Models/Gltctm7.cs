@@ -13,7 +13,7 @@ namespace Gltctm99.Models
         public static SmDefine.ActionTask editMode = SmDefine.ActionTask.None;
         public static DataRowView currentItem = null;
         /// <summary>
-        /// Returns true when another row already has this code. In Add or OpenAdd any match counts.
+        /// Returns true when another row already has this code. In Add or Copy any match counts.
         /// In Edit, the row being edited is ignored. Other modes and any exception give false.
         /// </summary>
         public static bool IsExitsma_so(string ma_so)
@@ -26,7 +26,7 @@ namespace Gltctm99.Models
                     // code.
                     if (item["ma_so"].ToString().Trim() == ma_so)
                     {
-                        if (editMode == SmDefine.ActionTask.Add || editMode == SmDefine.ActionTask.AddNew)
+                        if (editMode == SmDefine.ActionTask.Add || editMode == SmDefine.ActionTask.Copy)
                             return true;
                         if (editMode == SmDefine.ActionTask.Edit && item != currentItem)
                             return true;

@@ -135,8 +135,8 @@ namespace ZCCDLS
                         #endregion
                         break;
 
-                    //Thao tác xóa
-                    case ActionTask.Delete:
+                    //Thao tác xem
+                    case ActionTask.View:
                         #region code xoa
                         if (currRecord != null)
                         {
@@ -154,7 +154,7 @@ namespace ZCCDLS
                                 this.ma_vv_old = txtMaVV.Text;
                             }
                         }
-                        // Delete locks the date and document number so the shown record is what
+                        // View locks the date and document number so the shown record is what
                         // gets confirmed.
                         this.txtngay_ct.IsReadOnly = true;
                         this.txtso_ct.IsReadOnly = true;

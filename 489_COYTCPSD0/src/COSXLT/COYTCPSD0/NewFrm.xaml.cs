@@ -101,7 +101,7 @@ namespace COSXLT.COYTCPSD0
                 sttOld = StartUp.m_nam.ToString() + StartUp.m_thang.ToString() + txtMaPX.Text + txtMaSP.Text + txtMaYTCP.Text;
             }
 
-            // Add leaves both amounts at the editor defaults. Edit and Delete show the stored
+            // Add leaves both amounts at the editor defaults. Edit and View show the stored
             // amounts.
             try
             {
@@ -113,7 +113,7 @@ namespace COSXLT.COYTCPSD0
                         ((ValueEditor)this.txtTien).Text = currRecord.Cells["tien_dd"].Value.ToString();
                         ((ValueEditor)this.txtTienNT).Text = currRecord.Cells["tien_dd_nt"].Value.ToString();
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         ((ValueEditor)this.txtTien).Text = currRecord.Cells["tien_dd"].Value.ToString();
                         ((ValueEditor)this.txtTienNT).Text = currRecord.Cells["tien_dd_nt"].Value.ToString();
                         // The OK-only button is set at background priority, so it applies after
@@ -156,8 +156,8 @@ namespace COSXLT.COYTCPSD0
         {
             try
             {
-                // Delete only confirms here. No save call is made and the grid is not changed.
-                if (StartUp.currActionTask == ActionTask.Delete)
+                // View only closes here. No save call is made and the grid is not changed.
+                if (StartUp.currActionTask == ActionTask.View)
                 {
                     this.Close();
                     return;
