@@ -30,7 +30,7 @@ namespace ZCCOKLVV
             DisplayLanguage = StartupBase.M_LAN;
             SysFunc.LoadIcon(this);
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
                 ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close
         }
 
@@ -92,6 +92,7 @@ namespace ZCCOKLVV
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close
                         break;
+                    case ActionTask.Copy:
                     case ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         break;
@@ -124,10 +125,10 @@ namespace ZCCOKLVV
 
         private void save()
         {
-            // Cleared first so that a Delete return or an exception leaves it null. It is set
+            // Cleared first so that a View return or an exception leaves it null. It is set
             // again only after the row has been written.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.Delete) return;
+            if (StartUp.currActionTask == ActionTask.View) return;
             newDataTable.AcceptChanges();
             int user_id = int.Parse(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
             string user_name = StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString().Trim();
@@ -231,8 +232,8 @@ namespace ZCCOKLVV
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // In Delete mode the form is only a confirmation view and writes nothing here.
-            if (StartUp.currActionTask == ActionTask.Delete)
+            // In View mode the form is only a view and writes nothing here.
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 Close();
                 return;

@@ -634,6 +634,7 @@ namespace Glbtpb
             DataView tblfilterCt = oBrowse.frmBrw.oBrowseCt.DataSource as DataView;
             var tblfilterCt0 = tblfilterCt.Table.Clone();
             currActionTask = ActionTask.Add;
+            isNew = true;
 
             FrmCapNhat frm = new FrmCapNhat();
             frm.Title = M_LAN.Equals("V") ? "Them but toan" : "Add new entry";

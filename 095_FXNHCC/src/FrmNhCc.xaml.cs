@@ -126,6 +126,7 @@ namespace FXNHCC
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
+                case ActionTask.Copy:
                 case ActionTask.View:
                     try
                     {

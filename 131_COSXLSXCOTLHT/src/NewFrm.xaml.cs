@@ -65,7 +65,7 @@ namespace COSXLSX.COTLHT
                 txtSoLuongQD.Format = StartUp.M_IP_SL;
 
                 #region DataRecord de copy
-                // Every task except AddNew, that is Edit, Copy and Delete, starts from the current
+                // Every task except AddNew, that is Edit, Copy and View, starts from the current
                 // record's values. Each lookup box is searched and its lost-focus handler is
                 // called directly, with null arguments, so the name labels fill without any focus
                 // change.
@@ -90,7 +90,7 @@ namespace COSXLSX.COTLHT
                 }
                 #endregion
 
-                // Every task puts initial focus on the product. Only Edit and Delete record the
+                // Every task puts initial focus on the product. Only Edit and View record the
                 // old key.
                 switch (StartUp.currActionTask)
                 {
@@ -113,7 +113,7 @@ namespace COSXLSX.COTLHT
                         }
                         txtMaSP.IsFocus = true;
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (this.currRecord != null && this.currRecord.DataItem != null && this.currRecord.RecordType == RecordType.DataRecord)
                         {
                             seekOld = StartUp.m_year + StartUp.m_month
@@ -194,9 +194,9 @@ namespace COSXLSX.COTLHT
         {
             try
             {
-                // For Delete, OK only closes the form, and it does so before validation, so empty
+                // For View, OK only closes the form, and it does so before validation, so empty
                 // or invalid fields never block it.
-                if (StartUp.currActionTask == ActionTask.Delete)
+                if (StartUp.currActionTask == ActionTask.View)
                 {
                     this.Close();
                     return;
@@ -208,7 +208,7 @@ namespace COSXLSX.COTLHT
                 int status = 0;
                 switch (StartUp.currActionTask)
                 {
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         break;
                     case ActionTask.Edit:
                         // An edit counts as a duplicate only when the entered key already exists

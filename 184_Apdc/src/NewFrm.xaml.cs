@@ -62,8 +62,8 @@ namespace Apdc
 
 		private void Form_Loaded(object sender, RoutedEventArgs e)
 		{
-			// Only Print opens without cancel state.
-			IsCancel = (StartUp.currActionTask != ActionTask.Print);
+			// Only View opens without cancel state.
+			IsCancel = (StartUp.currActionTask != ActionTask.View);
 			// Expects the debit account to exist in dmtk. Rows[0] throws when the query returns no
 			// row.
 			if (!string.IsNullOrEmpty(txtTkNo.Text.Trim()))
@@ -97,7 +97,7 @@ namespace Apdc
 			tblTen_tk_no.Text = txtTkNo.RowResult == null ? "" : txtTkNo.RowResult[JalroTra.StartupBase.M_LAN.Equals("V") ? "ten_tk" : "ten_tk2"].ToString();
 			lbTenKhach.Text = txtMaKhach.RowResult == null ? "" : txtMaKhach.RowResult[JalroTra.StartupBase.M_LAN.Equals("V") ? "ten_kh" : "ten_kh2"].ToString();
 
-			if (StartUp.currActionTask == ActionTask.Print)
+			if (StartUp.currActionTask == ActionTask.View)
 				_confirmGridview.pnlButton.btnOk.Focus();
 			else if (!txtMa_dvcs.IsReadOnly)
 				txtMa_dvcs.IsFocus = true;
@@ -129,8 +129,8 @@ namespace Apdc
 		{
 			isOk = true;
 
-			// Print closes straight away, with no checks and no save.
-			if (StartUp.currActionTask == ActionTask.Print) { IsCancel = false; this.Close(); return; }
+			// View closes straight away, with no checks and no save.
+			if (StartUp.currActionTask == ActionTask.View) { IsCancel = false; this.Close(); return; }
 			if (!txtMa_dvcs.CheckLostFocus())
 			{
 				JalroTra.ExMessageBox.Show(1671, JalroTra.StartupBase.SysObj, "Chưa vào mã đơn vị!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);

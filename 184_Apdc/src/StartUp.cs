@@ -40,7 +40,7 @@ namespace Apdc
         /// Every action switches this from Save to its own mode. window_Closed or a refused
         /// permission puts it back to Save, or later actions return early.
         /// </summary>
-        public static ActionTask currActionTask;
+        public static ActionTask currActionTask = ActionTask.Save;
         public static string preFilter = "";
 
         public static string strBrowse="";

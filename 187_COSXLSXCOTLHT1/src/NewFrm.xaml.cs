@@ -83,9 +83,9 @@ namespace COSXLSX.COTLHT1
                     this.txtTyLeHT.Value = decimal.Parse(currRecord.Cells["tl_ht"].Value.ToString() == "" ? "0" : currRecord.Cells["tl_ht"].Value.ToString());
                 }
 
-                // Every action except Delete starts as cancelled. Only a successful OK clears
+                // Every action except View starts as cancelled. Only a successful OK clears
                 // IsCancel before closing.
-                IsCancel = (!(StartUp.currActionTask == ActionTask.Delete));
+                IsCancel = (!(StartUp.currActionTask == ActionTask.View));
 
                 switch (StartUp.currActionTask)
                 {
@@ -106,7 +106,7 @@ namespace COSXLSX.COTLHT1
                         }
                         this.txtMaSP.IsFocus = true;
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                         {
                             seekOld = StartUp.m_year + StartUp.m_month + currRecord.Cells["ma_bpht"].Value.ToString().Trim() + currRecord.Cells["so_lsx"].Value.ToString().Trim() + currRecord.Cells["ma_sp"].Value.ToString().Trim() + currRecord.Cells["loai_yt"].Value.ToString().Trim();
@@ -158,9 +158,9 @@ namespace COSXLSX.COTLHT1
         {
             try
             {
-                // Delete saves nothing here. Closing with IsCancel false is the only sign the user
+                // View saves nothing here. Closing with IsCancel false is the only sign the user
                 // confirmed.
-                if (StartUp.currActionTask == ActionTask.Delete)
+                if (StartUp.currActionTask == ActionTask.View)
                 {
                     IsCancel = false;
                     Close();

@@ -125,6 +125,7 @@ namespace FANHTS
                         SmErrorLib.ErrorLog.CatchMessage(ex);
                     }
                     break;
+                case SmDefine.ActionTask.Copy:
                 case SmDefine.ActionTask.View:
                     try
                     {

@@ -71,7 +71,7 @@ namespace Gltcd133
                 txtTk_co.Text = "";
                 txtCach_tinh.Text = "";
             }
-            if (Mode == ActionTask.Delete)
+            if (Mode == ActionTask.View)
             {
                 txtStt.IsReadOnly = true;
                 txtMa_so.IsReadOnly = true;
@@ -184,9 +184,9 @@ namespace Gltcd133
             else
                 rData["dau"] = DBNull.Value;
 
-            if (mode != ActionTask.Delete)
+            if (mode != ActionTask.View)
             {
-                // Insert and Copy also stamp the creation fields. Every non-delete save refreshes
+                // Insert and Copy also stamp the creation fields. Every non-view save refreshes
                 // the last-change date, time and user. Int32.Parse throws if user_id is not
                 // numeric.
                 if (mode == ActionTask.Add || mode == ActionTask.Copy)

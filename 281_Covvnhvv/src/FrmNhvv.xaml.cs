@@ -128,6 +128,7 @@ namespace Covvnhvv
                     }
                     break;
 
+                case ActionTask.Copy:
                 case ActionTask.Delete:
                 case ActionTask.View:
                     try

@@ -235,12 +235,12 @@ namespace INSocthda
                         return;
                     }
                 }
-                // Save marks this as an edit of an existing voucher. V_Huy depends on this value
+                // Edit marks this as an edit of an existing voucher. V_Huy depends on this value
                 // to restore from DsVitual.
-                FormTrans.currActionTask = ActionTask.Save;
+                FormTrans.currActionTask = ActionTask.Edit;
 
                 // Takes a snapshot of only the filtered master row and its detail rows. V_Huy
-                // restores from this when the edit is cancelled while the action is Save.
+                // restores from this when the edit is cancelled while the action is Edit.
                 DsVitual = new DataSet();
                 DsVitual.Tables.Add(StartUpTrans.DsTrans.Tables[0].DefaultView.ToTable());
                 DsVitual.Tables.Add(StartUpTrans.DsTrans.Tables[1].DefaultView.ToTable());
@@ -272,7 +272,7 @@ namespace INSocthda
                 var act_VITUAL = FormTrans.currActionTask;
                 switch (FormTrans.currActionTask)
                 {
-                    case ActionTask.Save:
+                    case ActionTask.Edit:
                         if (DsVitual != null)
                         {
                             // rowId must be read before DataFilter changes what DefaultView[0]

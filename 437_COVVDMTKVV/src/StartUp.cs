@@ -284,6 +284,7 @@ namespace COVVDMTKVV
             // Entry point for other programs. It runs one action on the given key without the
             // browse window, so oBrowse may be null here. It returns the table saved by the form,
             // or null when the form was cancelled or only viewed.
+            if (Mode == SmDefine.ActionTask.Add) Mode = SmDefine.ActionTask.AddNew;
             currActionTask = Mode;
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

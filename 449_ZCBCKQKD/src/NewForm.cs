@@ -34,8 +34,8 @@ namespace ZCBCKQKD
             SysFunc.LoadIcon(this);
             //thêm EditMode cho form, chú ý cái này phải nằm sau initcomponent và gán bindingsysobj
             FormInEditMode = FindResource("IsInEditMode") as EditModeBindingObject;
-            // In delete mode the confirm bar gets ButtonType 1, and Loaded sets it again.
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)                
+            // In view mode the confirm bar gets ButtonType 1, and Loaded sets it again.
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.View)                
                 ConfirmGV.ButtonType = 1;            
         }
 
@@ -50,21 +50,21 @@ namespace ZCBCKQKD
         private void newForm_Loaded(object sender, RoutedEventArgs e)
         {
            LoadForm();
-           if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)
+           if (FrmLoc.currActionTask == SmDefine.ActionTask.View)
                 ConfirmGV.ButtonType = 1;
            else
                 txtStt.Focus();
         }
 
         /// <summary>
-        /// LastEditTable is cleared first and set only at the end, so a delete or an exception
+        /// LastEditTable is cleared first and set only at the end, so a view or an exception
         /// leaves the caller with null.
         /// </summary>
         void saveCustomer()
         {
             FrmLoc.LastEditTable = null;
 
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete) //xóa thành công thì return null
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.View)
                 return;
 
             // Marks the pending rows as unchanged before they are written.
@@ -108,19 +108,19 @@ namespace ZCBCKQKD
         #endregion
 
         /// <summary>
-        /// A delete closes without a DialogResult. Otherwise the action is reset to View, and
+        /// A view closes without a DialogResult. Otherwise the action is reset to None, and
         /// setting DialogResult to true closes the dialog.
         /// </summary>
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (FrmLoc.currActionTask == SmDefine.ActionTask.Delete)
+            if (FrmLoc.currActionTask == SmDefine.ActionTask.View)
             {
                 this.Close();
                 return;
             }
             if (CheckValid())
             {
-                FrmLoc.currActionTask = ActionTask.View;
+                FrmLoc.currActionTask = ActionTask.None;
                 this.DialogResult = true;
             }
               
@@ -128,7 +128,7 @@ namespace ZCBCKQKD
 
         private void FormList_Closed(object sender, EventArgs e)
         {
-            FrmLoc.currActionTask = SmDefine.ActionTask.View;  //đảm bảo lần sau load saveMode phải = view
+            FrmLoc.currActionTask = SmDefine.ActionTask.None;
         }
 
         /// <summary>

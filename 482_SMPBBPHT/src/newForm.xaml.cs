@@ -131,7 +131,7 @@ namespace SMPBBPHT
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.Copy:
                     try
                     {
                         newDataTable = ds.Tables[0];
@@ -360,8 +360,8 @@ namespace SMPBBPHT
 
             #region Kiểm tra tồn tại mã Header khi thêm
 
-            // For New and Delete, an existing header with the same code fails validation.
-            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Delete)
+            // For New and Copy, an existing header with the same code fails validation.
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy)
             {
                 SqlCommand CommandCekHeader = new SqlCommand();
                 CommandCekHeader.CommandText = "Select * from [dmbppxph] where ma_bpht = @ma_bpht";

@@ -88,9 +88,9 @@ namespace COSXLSX.COYTCPSD0 {
                 sttOld = StartUp.m_nam.ToString() + StartUp.m_thang.ToString()+ txtMaPX.Text.Trim() + txtLSX.Text.Trim() + txtMaSP.Text.Trim()+txtMaYTCP.Text.Trim();
             }
 
-            // Every mode except Delete starts as cancelled, so closing by any route other than a
+            // Every mode except View starts as cancelled, so closing by any route other than a
             // completed OK counts as cancel.
-            IsCancel = (StartUp.currActionTask != SmDefine.ActionTask.Delete);
+            IsCancel = (StartUp.currActionTask != SmDefine.ActionTask.View);
 
 
             //Cài đặt TAB Focus
@@ -106,7 +106,7 @@ namespace COSXLSX.COYTCPSD0 {
                         txtMaSP.IsFocus = true;
                         break;
 
-                    case SmDefine.ActionTask.Delete:
+                    case SmDefine.ActionTask.View:
                         // Deferred so the OK button is focused after the form has finished loading
                         // and ButtonType has taken effect.
                         Dispatcher.BeginInvoke(
@@ -141,9 +141,9 @@ namespace COSXLSX.COYTCPSD0 {
         {
             try
             {
-                // Delete skips validation and the duplicate check. Closing with IsCancel false is
+                // View skips validation and the duplicate check. Closing with IsCancel false is
                 // the confirmation the caller reads.
-                if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+                if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 {
                     IsCancel = false;
                     this.Close();

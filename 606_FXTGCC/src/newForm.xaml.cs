@@ -25,12 +25,12 @@ namespace FXTGCC
             InitializeComponent();
             FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
-            // Every task except AddCancel starts as cancelled. Only a successful OK clears
+            // Every task except View starts as cancelled. Only a successful OK clears
             // IsCancel.
-            if (StartUp.currActionTask == ActionTask.AddCancel) IsCancel = false;
+            if (StartUp.currActionTask == ActionTask.View) IsCancel = false;
             else IsCancel = true;
 
-            if (StartUp.currActionTask == ActionTask.AddCancel) ConfirmGV.ButtonType = 1;
+            if (StartUp.currActionTask == ActionTask.View) ConfirmGV.ButtonType = 1;
         }
 
 
@@ -134,10 +134,10 @@ namespace FXTGCC
                     }
                     break;
 
-                case ActionTask.AddCancel:
+                case ActionTask.View:
                     try
                     {
-                        // AddCancel saves nothing. OK just closes, and save() also returns early
+                        // View saves nothing. OK just closes, and save() also returns early
                         // for this task.
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableName);
@@ -184,7 +184,7 @@ namespace FXTGCC
             // sees no edited table.
             StartUp.LastEditTable = null;
 
-            if (StartUp.currActionTask == ActionTask.AddCancel) return;
+            if (StartUp.currActionTask == ActionTask.View) return;
 
             //Cap nhap
             newDataTable.AcceptChanges();
@@ -356,7 +356,7 @@ namespace FXTGCC
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            if (StartUp.currActionTask == ActionTask.AddCancel)
+            if (StartUp.currActionTask == ActionTask.View)
             {
                 IsCancel = false;
                 this.Close();

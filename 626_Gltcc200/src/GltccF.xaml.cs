@@ -132,7 +132,7 @@ namespace Gltcc200
             // The formula is checked against a copy of the template table.
             if (txtKind.Text == "2" && !GltccLoc.CheckNorm(ReportDataTemplate.Copy(), txtCach_tinh.Text, true)) return;
 
-            if (mode != ActionTask.Delete)
+            if (mode != ActionTask.View)
             {
                 DataRow r = (DataContext as DataTable).Rows[0];
                 {
