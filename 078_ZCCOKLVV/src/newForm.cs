@@ -87,13 +87,12 @@ namespace ZCCOKLVV
                             txtStartDate.Focus();
                         }
                         break;
-                    case ActionTask.Delete:
+                    case ActionTask.View:
                         StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = 1; // was ConfirmButtonType.Close
                         break;
                     case ActionTask.Copy:
-                    case ActionTask.View:
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         break;
                     default:

@@ -41,11 +41,11 @@ namespace FXNHCC
             InitializeComponent();
             this.Loaded += new RoutedEventHandler(FrmNhcc_Loaded);
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
-            // In DELETE mode, IsCancel starts false and the confirm bar shows its delete button
-            // type.
-            this.IsCancel = (StartUp.currActionTask == ActionTask.Delete) ? false : true;
-            if (StartUp.currActionTask == ActionTask.Delete)
-                this.ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
+            // In VIEW mode, IsCancel starts false and the confirm bar shows its one Close
+            // button.
+            this.IsCancel = (StartUp.currActionTask == ActionTask.View) ? false : true;
+            if (StartUp.currActionTask == ActionTask.View)
+                this.ConfirmGV.ButtonType = ConfirmButtonType.Ok; // the one Close button
         }
 
         public void EnableEditMode(bool isEditMode)
@@ -112,10 +112,10 @@ namespace FXNHCC
                         ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case ActionTask.Delete:
+                case ActionTask.View:
                     try
                     {
-                        // In DELETE mode, LastEditTable is cleared on load.
+                        // In VIEW mode, LastEditTable is cleared on load.
                         StartUp.LastEditTable = null;
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
                         strOldLoai_nh = OldKeyValue[0];
@@ -127,7 +127,6 @@ namespace FXNHCC
                     }
                     break;
                 case ActionTask.Copy:
-                case ActionTask.View:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -141,11 +140,11 @@ namespace FXNHCC
                     break;
             }
             gridMain.DataContext = tempDatatable; 
-            if (StartUp.currActionTask != ActionTask.Delete && StartUp.currActionTask != ActionTask.Edit)
+            if (StartUp.currActionTask != ActionTask.View && StartUp.currActionTask != ActionTask.Edit)
             {
                 // Background priority runs this after binding and layout at higher priorities have
                 // finished. This way the loai_nh preset from StartUp.loai_nh and the focus are
-                // applied to the newly bound row. This applies to ADD and VIEW only.
+                // applied to the newly bound row. This applies to ADD and COPY only.
                 Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
                     txtloai_nh.Text = StartUp.loai_nh;
@@ -226,8 +225,8 @@ namespace FXNHCC
                 return false;
             }
 
-            // DELETE skips the duplicate lookup.
-            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.View || StartUp.currActionTask == ActionTask.Edit)
+            // VIEW skips the duplicate lookup.
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy || StartUp.currActionTask == ActionTask.Edit)
             {
                 try
                 {
@@ -272,7 +271,7 @@ namespace FXNHCC
             // Cleared first so that LastEditTable is non-null only after a write call has
             // returned. An exception in the update or insert leaves it null.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.Delete)
+            if (StartUp.currActionTask == ActionTask.View)
             {
 
                 
@@ -324,7 +323,7 @@ namespace FXNHCC
             if (!validateInput())
                 return;
             saveItem();
-            // The task is reset to DISPLAY, and IsCancel is set to false so the close counts as
+            // The task is reset to None, and IsCancel is set to false so the close counts as
             // confirmed.
             StartUp.currActionTask = ActionTask.None;
             this.IsCancel = false;

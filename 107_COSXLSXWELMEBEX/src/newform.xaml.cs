@@ -43,7 +43,7 @@ namespace COSXLSX.WELMEBEX
         private void LoadForm()
         {
             // Input lengths come from the table's column sizes, so typed values fit their columns.
-            DataTable dt = LordeVik.ListFunc.GetSqlTableFieldList(DalnoLio.StartupBase.SysObj, StartUp.sqlTableName);
+            DataTable dt = ZalsaNex.ListFunc.GetSqlTableFieldList(StartUp.sqlTableName);
             txtma_ytcp.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ma_ytcp");
             txtten_ytcp.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ten_ytcp");
             txtten_ytcp2.MaxLength = ZalsaNex.ListFunc.GetLengthColumn(dt, "ten_ytcp2");

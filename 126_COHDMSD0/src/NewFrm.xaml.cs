@@ -201,7 +201,7 @@ namespace COHDMSD0
             try
             {
                 // Returning here keeps the form open so the user can correct the input.
-                if (!ValidateData()) return;
+                if (StartUp.currActionTask != ActionTask.View && !ValidateData()) return;
                 string stt = NgayTC.GetYearOfDate(StartUp.M_NGAY_KY1) + StartUp.M_MA_DVCS + txtMaTk.Text.Trim() +
                              txtSoHD.Text.Trim() + txtMaKhach.Text.Trim();
                 // The duplicate check runs for every action, but only Edit and Add act on its
@@ -404,7 +404,7 @@ namespace COHDMSD0
                 return false;
             }
 
-            // The book number must equal the one taken from the chosen order or the copied record.
+            // The book number must equal the one taken from the chosen order or the edited record.
             // The comparison is exact, with no trimming, so a book number typed after the order
             // was picked is refused.
             if (txtMa_qs.Text != ma_qsRoot)

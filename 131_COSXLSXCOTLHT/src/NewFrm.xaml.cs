@@ -29,7 +29,7 @@ namespace COSXLSX.COTLHT
             this.BindingSysObj = StartupBase.SysObj;
             // The form works on the grid's active record. If there is none, or its index is -1,
             // the first record is used and made active. With no records, currRecord stays null, so
-            // nothing is loaded and Edit and Delete leave seekOld empty.
+            // nothing is loaded and Edit and View leave seekOld empty.
             if (StartUp.oBrowse.ActiveRecord != null && StartUp.oBrowse.ActiveRecord.Index != -1)
             {
                 this.currRecord = StartUp.oBrowse.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord;
@@ -285,7 +285,7 @@ namespace COSXLSX.COTLHT
                 }
                 // This is reached after any save attempt that found no duplicate and threw
                 // nothing, whatever status was returned. A non-positive status leaves the form
-                // open. Delete returns earlier, so isok stays false for it.
+                // open. View returns earlier, so isok stays false for it.
                 isok = true;
             }
             catch (Exception ex)

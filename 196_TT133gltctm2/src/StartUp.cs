@@ -26,7 +26,7 @@ namespace TT133gltctm2
         public static DataRowView currentItem = null;
 
         /// <summary>
-        /// True when another row of the view already holds this code (in Add and Copy any row
+        /// True when another row of the view already holds this code (in Input and Add any row
         /// counts, in Edit every row but the one being edited).
         /// </summary>
         public static bool IsExitsma_so(string ma_so)
@@ -37,7 +37,7 @@ namespace TT133gltctm2
                 {
                     if (drv["ma_so"].ToString().Trim() == ma_so)
                     {
-                        if (editMode == ActionTask.Add || editMode == ActionTask.Copy) return true;
+                        if (editMode == ActionTask.Input || editMode == ActionTask.Add) return true;
                         if (editMode == ActionTask.Edit && drv != currentItem) return true;
                     }
                 }
@@ -97,8 +97,8 @@ namespace TT133gltctm2
 
         public static void F4(SysObject sysObj, ActionTask mode, DataRowView item)
         {
-            // Defaults apply only to Add; Copy keeps the copied values.
-            if (mode == ActionTask.Add)
+            // Defaults apply only to Input (F4); a copy (Add) keeps the copied values.
+            if (mode == ActionTask.Input)
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;

@@ -27,7 +27,7 @@ namespace FANHTS
         string strOldLoai_nh = string.Empty, strOldMa_nh = string.Empty;
         DataTable tempDatatable = new DataTable();
         /// <summary>
-        /// A copy of the row as loaded for Update. saveItem uses it as the old-key row and skips
+        /// A copy of the row as loaded for Edit. saveItem uses it as the old-key row and skips
         /// the database update when it stays null.
         /// </summary>
         DataTable OldRow = null;
@@ -42,8 +42,8 @@ namespace FANHTS
             this.Loaded += new RoutedEventHandler(FrmNhts_Loaded);
             FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             LorlaNor.SysFunc.LoadIcon(this);
-            // In Delete mode the confirm bar shows a single button.
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            // In View mode the confirm bar shows a single button.
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
                 ConfirmGV.ButtonType = 1; // was ButtonTypes.OneButtons (one button)
         }
         public void EnableEditMode(bool isEditMode)
@@ -70,7 +70,7 @@ namespace FANHTS
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
-                        // Insert adds a blank row to the table returned by GetRow, for the form to
+                        // Add adds a blank row to the table returned by GetRow, for the form to
                         // bind to.
                         DataRow mRow = tempDatatable.NewRow();                      
                         tempDatatable.Rows.Add(mRow);
@@ -112,7 +112,7 @@ namespace FANHTS
                         SmErrorLib.ErrorLog.CatchMessage(ex);
                     }
                     break;
-                case SmDefine.ActionTask.Delete:
+                case SmDefine.ActionTask.View:
                     try
                     {
                         StartUp.LastEditTable = null;
@@ -126,7 +126,6 @@ namespace FANHTS
                     }
                     break;
                 case SmDefine.ActionTask.Copy:
-                case SmDefine.ActionTask.View:
                     try
                     {
                         tempDatatable = StartUp.GetRow(StartUp.sqlTableView);
@@ -142,10 +141,10 @@ namespace FANHTS
                     break;
             }
             gridMain.DataContext = tempDatatable;
-            // Only Insert and View get here. The default loai_nh and the focus are queued at
+            // Only Add and Copy get here. The default loai_nh and the focus are queued at
             // Background priority, so they run after the new DataContext's bindings have been
             // applied.
-            if(StartUp.currActionTask != SmDefine.ActionTask.Delete && StartUp.currActionTask != SmDefine.ActionTask.Edit)
+            if(StartUp.currActionTask != SmDefine.ActionTask.View && StartUp.currActionTask != SmDefine.ActionTask.Edit)
             {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate()
                 { 
@@ -233,12 +232,12 @@ namespace FANHTS
                 return false;
             }
             if (StartUp.currActionTask == SmDefine.ActionTask.Add 
-                || StartUp.currActionTask == SmDefine.ActionTask.View || StartUp.currActionTask == SmDefine.ActionTask.Edit)
+                || StartUp.currActionTask == SmDefine.ActionTask.Copy || StartUp.currActionTask == SmDefine.ActionTask.Edit)
             {
                 try
                 {
-                    // In Update, an unchanged key is the row's own, so the duplicate lookup is
-                    // skipped. A changed key, Insert and View all run the query.
+                    // In Edit, an unchanged key is the row's own, so the duplicate lookup is
+                    // skipped. A changed key, Add and Copy all run the query.
                     if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim() && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim())
                         if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
                         {
@@ -272,10 +271,10 @@ namespace FANHTS
         #region Luu
         public void saveItem()
         {
-            // Cleared first, so LastEditTable holds a table only after an Insert or Update
-            // finishes; Delete leaves it null.
+            // Cleared first, so LastEditTable holds a table only after an insert or update
+            // finishes; View leaves it null.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == SmDefine.ActionTask.Delete)
+            if (StartUp.currActionTask == SmDefine.ActionTask.View)
             { }
 
             else
@@ -312,7 +311,7 @@ namespace FANHTS
                     tempDatatable.Rows[0].SetField<int>("user_id", user_id);
                     tempDatatable.Rows[0].SetField<string>("user_name", user_name);
 
-                    // Insert also stamps the fields ending in 0 with the same values; Update
+                    // The insert also stamps the fields ending in 0 with the same values; Edit
                     // leaves them as they were loaded.
                     tempDatatable.Rows[0]["date0"] = DateTime.Now.Date;
                     tempDatatable.Rows[0].SetField<string>("time0", DateTime.Now.ToString("HH:mm:ss"));

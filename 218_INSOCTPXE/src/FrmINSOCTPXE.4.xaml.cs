@@ -510,7 +510,7 @@ namespace INSOCTPXE
             }
             if (!txtNgay_ct.IsFocusWithin)
                 if (FormTrans.currActionTask == ActionTask.Add || FormTrans.currActionTask == ActionTask.Edit ||
-                    FormTrans.currActionTask == ActionTask.None)
+                    FormTrans.currActionTask == ActionTask.Copy)
             {
                 // The posting date follows the voucher date when M_ngay_lct is "0" or the posting
                 // date is unset. Nothing is copied while the voucher date itself is unset.
@@ -522,7 +522,7 @@ namespace INSOCTPXE
         {
             if (!txtngay_lct.IsFocusWithin)
                 if (FormTrans.currActionTask == ActionTask.Add || FormTrans.currActionTask == ActionTask.Edit ||
-                    FormTrans.currActionTask == ActionTask.None)
+                    FormTrans.currActionTask == ActionTask.Copy)
             {
                 // A date mismatch only shows a warning; it does not block entry.
                 if (txtNgay_ct.dValue.Date != txtngay_lct.dValue.Date)

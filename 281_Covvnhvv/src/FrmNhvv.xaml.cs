@@ -39,7 +39,7 @@ namespace Covvnhvv
         DataTable tempDatatable = new DataTable();
         /// <summary>
         /// Pre-edit copy of the row. The update is keyed by it, so a changed type or code still
-        /// finds the stored row. If it stays null, an Update writes nothing.
+        /// finds the stored row. If it stays null, an Edit writes nothing.
         /// </summary>
         DataTable OldRow = null;
         public FrmNhvv()
@@ -145,7 +145,7 @@ namespace Covvnhvv
                         ErrorLog.CatchMessage(exception);
                     }
 
-                    if (StartUp.currActionTask == ActionTask.Delete)
+                    if (StartUp.currActionTask == ActionTask.Copy)
                         SetElementFocus(txtma_nh);
                     break;
 
@@ -247,11 +247,11 @@ namespace Covvnhvv
                 return false;
             }
 
-            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Delete || StartUp.currActionTask == ActionTask.Edit)
+            if (StartUp.currActionTask == ActionTask.Add || StartUp.currActionTask == ActionTask.Copy || StartUp.currActionTask == ActionTask.Edit)
             {
                 try
                 {
-                    // An Update that keeps its type and code would match its own row, so the
+                    // An Edit that keeps its type and code would match its own row, so the
                     // lookup is skipped.
                     if (txtloai_nh.Text.Trim().ToString() == strOldLoai_nh.Trim()
                         && txtma_nh.Text.Trim().ToString() == strOldMa_nh.Trim()
@@ -287,10 +287,10 @@ namespace Covvnhvv
 
         public void saveCustomer()
         {
-            // Cleared first, so Delete, or an exception before the end, leaves it null for the
+            // Cleared first, so View, or an exception before the end, leaves it null for the
             // caller.
             StartUp.LastEditTable = null;
-            if (StartUp.currActionTask == ActionTask.Delete) return;
+            if (StartUp.currActionTask == ActionTask.View) return;
             DataTable lastEditObjectTable = null;
             // Throws when UserInfo has no rows.
             string user_name = StartupBase.SysObj.UserInfo.Rows[0]["user_name"].ToString().Trim();

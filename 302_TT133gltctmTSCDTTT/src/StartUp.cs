@@ -50,9 +50,9 @@ namespace TT133gltctmTSCDTTT
 	            {
                     if (drv["ma_so"].ToString().Trim() == ma_so)
                     {
-                        // In Add and Copy the row passed in is in the same view, so a match on
+                        // In Input and Add the row passed in is in the same view, so a match on
                         // that row's own code also counts.
-                        if (editMode == SmDefine.ActionTask.Add || editMode == SmDefine.ActionTask.Copy) return true;
+                        if (editMode == SmDefine.ActionTask.Input || editMode == SmDefine.ActionTask.Add) return true;
                         if (editMode == SmDefine.ActionTask.Edit)
                             if ((DataRowView)drv != currentItem) return true;
                     }
@@ -131,9 +131,9 @@ namespace TT133gltctmTSCDTTT
             SysFunc.LoadIcon(f);
             f.Title = M_LAN == "V" ? "Them chi tieu" : "Add item";
 
-            // Defaults apply only to Add; Copy keeps the copied values. kind 1 opens the form in
-            // account mode.
-            if (mode == SmDefine.ActionTask.Add)
+            // Defaults apply only to Input (F4); a copy (Add) keeps the copied values. kind 1
+            // opens the form in account mode.
+            if (mode == SmDefine.ActionTask.Input)
             {
                 item["lay_am"] = 0;
                 item["bold"] = 0;

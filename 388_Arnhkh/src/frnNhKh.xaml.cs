@@ -158,7 +158,7 @@ namespace Arnhkh
 			this.gridMain.DataContext = tempDatatable;
 			
 			// Focus is queued at Background priority so it runs after loading and binding finish.
-			// Only Delete sets cdcIndex to 1, and it focuses OK instead of the code box.
+			// Only View sets cdcIndex to 1, and it focuses OK instead of the code box.
 			if (cdcIndex == 0)
 			{
 				Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(delegate { txtma_nh.Focus(); }));

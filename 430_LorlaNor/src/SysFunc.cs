@@ -311,7 +311,7 @@ namespace LorlaNor
 
         /// <summary>
         /// The user may do the action in the menu: administrators may do all; otherwise the menu
-        /// id must be in the user's r_add (Add, Copy), r_edit (Edit, EditSDD, Change), r_del (Delete) or
+        /// id must be in the user's r_add (Add, Copy, Save), r_edit (Edit, EditSDD, Change), r_del (Delete) or
         /// r_read (View, ViewLog, Print) list. Other actions need an administrator.
         /// </summary>
         public static bool CheckPermission(SysObject sysObj, ActionTask currActionTask, string menu_id)
@@ -324,6 +324,7 @@ namespace LorlaNor
             {
                 case ActionTask.Add:
                 case ActionTask.AddNew:
+                case ActionTask.Save:
                 case ActionTask.Copy: column = "r_add"; break;
                 case ActionTask.Edit:
                 case ActionTask.EditSDD:

@@ -44,7 +44,7 @@ namespace FXHSPBCC
 			this.FormInEditMode = (EditModeBindingObject)FindResource("IsInEditMode");
 
 			if (StartUp.currActionTask == ActionTask.View)
-				ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
+				ConfirmGV.ButtonType = ConfirmButtonType.Ok;
 		}
 
 		void LoadForm()
@@ -113,11 +113,11 @@ namespace FXHSPBCC
 					{
 						StartUp.LastEditTable = null;
 						newDataTable = StartUp.GetRow(StartUp.sqlTableView);
-						// Focus is deferred to idle priority so the Delete buttons exist when the
+						// Focus is deferred to idle priority so the buttons exist when the
 						// OK button is focused.
 						this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
 						{
-							ConfirmGV.ButtonType = ConfirmButtonType.Delete; // the delete button set
+							ConfirmGV.ButtonType = ConfirmButtonType.Ok;
 							ConfirmGV.pnlButton.btnOk.Focus();
 						}));
 					}

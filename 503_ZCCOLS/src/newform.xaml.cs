@@ -96,6 +96,7 @@ namespace ZCCOLS
                         }
                         break;
                     case SmDefine.ActionTask.View:
+                        StartUp.LastEditTable = null;
                         newDataTable = StartUp.GetRow(StartUp.sqlTableView);
                         ConfirmGV.ButtonType = 0; // was ConfirmGridView.ButtonTypes.OK
                         break;

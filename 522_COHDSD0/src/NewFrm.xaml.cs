@@ -59,11 +59,11 @@ namespace COHDSD0
             M_LAN = BindingSysObj.GetOption("M_LAN").ToString();
             txtSoHD.Filter = filterHD;
 
-            if (StartUp.currActionTask == ActionTask.Edit)
+            if (StartUp.currActionTask == ActionTask.Edit || StartUp.currActionTask == ActionTask.View)
             {
                 // Keeps the book the record was loaded with, for the check in ValidateData.
                 ma_qsRoot = currRecord.Cells["ma_qs"].Value.ToString().Trim();
-                // Edit works in the record's own unit. Add and Copy use the login unit.
+                // Edit and View work in the record's own unit. Add and Copy use the login unit.
                 if (currRecord != null && currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
                     StartUp.M_MA_DVCS = currRecord.Cells["ma_dvcs"].Value.ToString().Trim();
             }

@@ -43,7 +43,7 @@ namespace COVV
         void LoadForm()
         {
             // form load
-            DataTable dt = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, StartUp.sqlTableName);
+            DataTable dt = ZalsaNex.ListFunc.GetSqlTableFieldList(StartUp.sqlTableName);
             string ip_tien = StartupBase.SysObj.GetOption("M_IP_TIEN").ToString();
             string ip_sl = StartupBase.SysObj.GetOption("M_IP_SL").ToString();
             

@@ -137,7 +137,7 @@ namespace ZCCDLS
 
                     //Thao tác xem
                     case ActionTask.View:
-                        #region code xoa
+                        #region code xem
                         if (currRecord != null)
                         {
                             if (currRecord.DataItem != null && currRecord.RecordType == RecordType.DataRecord)
@@ -154,8 +154,8 @@ namespace ZCCDLS
                                 this.ma_vv_old = txtMaVV.Text;
                             }
                         }
-                        // View locks the date and document number so the shown record is what
-                        // gets confirmed.
+                        // View locks the date and document number; the record is only shown, and
+                        // OK saves nothing for it.
                         this.txtngay_ct.IsReadOnly = true;
                         this.txtso_ct.IsReadOnly = true;
                         // Background priority defers the button switch until the higher-priority
