@@ -71,7 +71,7 @@ namespace Apttpb
             rowCt["tien_dt"] = Tien_dt;
             rowCt["tag"] = "*";
             rowCt["date_pb"] = DateTime.Today.Date;
-            rowCt["time_pb"] = DateTime.Now.ToString("hh:mm:ss");
+            rowCt["time_pb"] = DateTime.Now.ToString("HH:mm:ss");
             rowCt["user_id_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_id"];
             rowCt["user_name_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_name"];            
             // Swaps the old allocation for the new one: da_pb 500, Tien_dt0 200, Tien_dt 300 gives
