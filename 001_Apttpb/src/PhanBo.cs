@@ -289,7 +289,7 @@ namespace Apttpb
                 rowCt["tien_con_pt"] = data.Tien_con_pt - data.Tien_dt;
                 rowCt["tien_dt"] = data.Tien_dt;
                 rowCt["date_pb"] = DateTime.Today.Date;
-                rowCt["time_pb"] = DateTime.Now.ToString("hh:mm:ss");
+                rowCt["time_pb"] = DateTime.Now.ToString("HH:mm:ss");
 
                 rowCt["user_id_pb"] = StartUp.SysObj.UserInfo.Rows[0]["user_id"];
                 rowCt["user_name_pb"] = StartUp.SysObj.UserInfo.Rows[0]["user_name"];
@@ -304,7 +304,7 @@ namespace Apttpb
                     break;
             }
 
-            pt["da_pb"] = tien_dt;
+            pt["da_pb"] = ToDec(pt["t_tien_nt"]) - data.Tien;
             pt["tien_chua_pb"] = ToDec(pt["t_tien_nt"]) - ToDec(pt["da_pb"]);
             // Accepting the changes makes the computed values the new baseline, so they do not
             // show as pending edits.
