@@ -382,10 +382,10 @@ namespace Arttpb
             }
             else
             {
-                // The cast to Boolean means every row's "chon" value has to be a bool; a DBNull
-                // there throws.
+                // A row whose "chon" value is not a bool, such as DBNull, counts as not
+                // selected.
                 DataRecord[] drvs = grdPh.Records.Select(a => a as DataRecord)
-                                                 .Where(b => (Boolean)(b.DataItem as DataRowView)["chon"])
+                                                 .Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
                                                  .ToArray();
                 if (drvs.Length == 0)
                 {
@@ -505,7 +505,7 @@ namespace Arttpb
             else
             {
                 var drvs = grdPh.Records.Select(a => a as DataRecord)
-                                        .Where(b => (Boolean)(b.DataItem as DataRowView)["chon"])
+                                        .Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
                                         .ToArray();
                 if (drvs.Length == 0)
                 {
