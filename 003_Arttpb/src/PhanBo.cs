@@ -302,8 +302,8 @@ namespace Arttpb
 			}
 
 
-            rowParent["da_pb"] = da_pb;
-            rowParent["tien_chua_pb"] = ToDec(rowParent["t_tien_nt"]) - 1 * da_pb;
+            rowParent["da_pb"] = ToDec(rowParent["t_tien_nt"]) - d.Tien;
+            rowParent["tien_chua_pb"] = d.Tien;
 
             cmd.Parameters.Add("@Stt_rec_pb", SqlDbType.VarChar).Value = d.Stt_rec;
             cmd.Parameters.Add("@Ma_ct_pb", SqlDbType.VarChar).Value = d.Ma_ct;
