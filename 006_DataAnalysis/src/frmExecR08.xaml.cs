@@ -257,10 +257,9 @@ namespace DataAnalysis
             {
                 if (dtrs.Rows[j]["status"].ToString() == "Fail")
                 {
-                    // Substring(0,7) throws if the content is shorter than 7 characters. A content
-                    // starting with "Restore" is listed as a procedure file path instead of a
-                    // query plus its error.
-                    if(!dtrs.Rows[j]["content"].ToString().Substring(0,7).Equals("Restore"))
+                    // A content starting with "Restore" is listed as a procedure file path
+                    // instead of a query plus its error.
+                    if(!dtrs.Rows[j]["content"].ToString().StartsWith("Restore", StringComparison.Ordinal))
                     {
                    
                     sw.Write(index + ": " + dtrs.Rows[j][0].ToString());
