@@ -119,15 +119,17 @@ namespace DataAnalysis
             StringBuilder ls_msg = new StringBuilder();
             try
             {
-                SqlConnection oCon = new SqlConnection(Startup.M_Connect_String);
-                if (oCon.State == ConnectionState.Closed) oCon.Open();
-                cmd.Connection = oCon;
-                cmd.CommandTimeout = 60000;
-                cmd.ExecuteNonQuery();
-                // The connection is closed only on success. If an exception is thrown, it is left
-                // to the garbage collector.
-                oCon.Close();
-                message = "";
+                using (SqlConnection oCon = new SqlConnection(Startup.M_Connect_String))
+                {
+                    if (oCon.State == ConnectionState.Closed) oCon.Open();
+                    cmd.Connection = oCon;
+                    cmd.CommandTimeout = 60000;
+                    cmd.ExecuteNonQuery();
+                    // The connection is closed here on success. If an exception is thrown, it is
+                    // disposed when the block ends.
+                    oCon.Close();
+                    message = "";
+                }
             }
             catch (Exception Err)
             {
