@@ -115,10 +115,10 @@ namespace Database
                 string key3 = "CREATE VIEW ";
                 string sql = "";
                 string str = "";
-                // Each pass finds a CREATE PROCEDURE, PROC or VIEW header in an upper-case copy,
-                // takes the same span from the source text, and replaces it with a GO line and
-                // ALTER. For example, "create proc" becomes "\r\nGO\r\n ALTER PROC". The rewritten
-                // header no longer matches any key, so the loop ends.
+                // The pass finds the earliest CREATE PROCEDURE, PROC or VIEW header in an upper-case
+                // copy, takes the same span from the source text, and replaces it with a GO line and
+                // ALTER. For example, "create proc" becomes "\r\nGO\r\n ALTER PROC". Only that
+                // header is rewritten, so the loop ends after it.
                 while (v.IndexOf(key1) >= 0 || v.IndexOf(key2) >= 0 || v.IndexOf(key3) >= 0)
                 {
                     int vt = -1;
@@ -128,25 +128,24 @@ namespace Database
                         vt = v.IndexOf(key1);
                         i = key1.Length;
                     }
-                    else if (v.IndexOf(key2) >= 0)
+                    if (v.IndexOf(key2) >= 0 && (vt < 0 || v.IndexOf(key2) < vt))
                     {
                         vt = v.IndexOf(key2);
                         i = key2.Length;
                     }
-                    else if (v.IndexOf(key3) >= 0)
+                    if (v.IndexOf(key3) >= 0 && (vt < 0 || v.IndexOf(key3) < vt))
                     {
                         vt = v.IndexOf(key3);
                         i = key3.Length;
                     }
                     sql = ss.Substring(vt, i);
                     str = sql.ToUpper().Replace("CREATE ", "\r\nGO\r\n ALTER ");
-                    // Replace changes every occurrence of that exact header text, not only the one
-                    // found.
-                    ss = ss.Replace(sql, str);
+                    // Only the header found is changed; later text is left as written.
+                    ss = ss.Substring(0, vt) + str + ss.Substring(vt + i);
                     v = ss.ToUpper();
+                    break;
                 }
-                // The first GO separator is removed so the script does not start with GO; later
-                // headers keep theirs.
+                // The first GO separator is removed so the script does not start with GO.
                 int it = ss.IndexOf("\r\nGO\r\n");
                 if (it >= 0)
                     richTextBox1.Document.Blocks.Add(new Paragraph(new Run(ss.Remove(it,"\r\nGO\r\n".Length))));
