@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data;
+using System.Text.RegularExpressions;
 
 namespace Database
 {
@@ -289,6 +290,7 @@ namespace Database
                     // This holds only when sysvar has a name of M_SAVE_LOG with value 1. The query
                     // is logged before it runs, so a query that later fails is still recorded.
                     cmd_check_table_sql = "SELECT * FROM sysvar WHERE name = 'M_SAVE_LOG' AND value = 1";
+                    CloseConnection();
                     da_tblExist = GetDataTable(cmd_check_table_sql, _dataInfo);
                     if (da_tblExist != null && da_tblExist.Rows.Count > 0)
                     {
@@ -307,7 +309,11 @@ namespace Database
                                         openConnection(_dataInfo);
                                     #endregion
                                     cmd.Connection = sqlConnection;
-                                    cmd.ExecuteNonQuery();
+                                    try
+                                    {
+                                        cmd.ExecuteNonQuery();
+                                    }
+                                    catch (Exception er) { MessageBox.Show(er.Message, "Error!"); CloseConnection(); return null; }
                                     // The connection is closed right after the insert. The State
                                     // check below reopens it before the user query runs.
                                     sqlConnection.Close();
@@ -351,10 +357,9 @@ namespace Database
         /// <param name="_dataInfo"></param>
         public static void ThucThi(string _sqlcmd, bool flag, string _dataInfo)
         {
-            // Batches split only on a GO line with CRLF on both sides. A GO at the very start or
-            // end of the text, or with LF-only line endings, stays inside a batch and is sent to
-            // the server.
-            string[] list = _sqlcmd.Split(new string[] { "\r\nGO\r\n" }, StringSplitOptions.None);
+            // Batches split on any line that holds only GO, with CRLF or LF line endings,
+            // including a GO at the very start or end of the text.
+            string[] list = Regex.Split(_sqlcmd, @"^\s*GO\s*$", RegexOptions.Multiline);
             if (openConnection(_dataInfo))
             {
                 try
