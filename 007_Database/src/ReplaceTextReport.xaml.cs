@@ -28,6 +28,7 @@ namespace Database
         DataTable tbFileGetVersion = new DataTable();
         DataTable tbFileUploading = new DataTable();
         private int n;
+        private volatile bool _running = false;
         String[] OldText = new string[] { };
         String NewText = "";
         String rootPath = System.IO.Path.GetTempPath();
@@ -249,6 +250,10 @@ namespace Database
 
                         sqlConnection.Close();
                     }
+                    catch (Exception err)
+                    {
+                        MessageBox.Show(err.Message);
+                    }
                     finally
                     {
                         if (sqlConnection != null) sqlConnection.Dispose();
@@ -257,6 +262,7 @@ namespace Database
 
                 GC.Collect();
 
+                _running = false;
                 MessageBox.Show("Hoàn thành!");
             }
 
@@ -267,6 +273,7 @@ namespace Database
 
         public void FixTextReport(String[] _oldText, String _newText)
         {
+            if (_running) return;
             OldText = _oldText;
             NewText = _newText;
 
@@ -298,7 +305,7 @@ namespace Database
 
                 // n and count are reset before anything is queued so the last-finisher test counts
                 // only this run's workers.
-                n = tbFileGetVersion.Rows.Count; count = 0;
+                n = tbFileGetVersion.Rows.Count; count = 0; _running = n > 0;
                 _leng = tbFileGetVersion.Rows.Count;
 
                 for (int i = 0; i < tbFileGetVersion.Rows.Count; i++)
@@ -362,11 +369,9 @@ namespace Database
                     )
                 {
                     foreach (String value in _oldText)
-                        if (control.Text.ToLower().Contains(value.ToLower().Trim()))
+                        if (value.Trim().Length > 0 && control.Text.ToLower().Contains(value.ToLower().Trim()))
                         {
-                            control.Text = control.Text.Replace(value, _newText);
-                            control.Text = control.Text.Replace(value.ToLower(), _newText);
-                            control.Text = control.Text.Replace(value.ToUpper(), _newText);
+                            control.Text = System.Text.RegularExpressions.Regex.Replace(control.Text, System.Text.RegularExpressions.Regex.Escape(value.Trim()), _newText.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                         }
                 }
             }
