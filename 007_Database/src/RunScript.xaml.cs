@@ -76,15 +76,18 @@ namespace Database {
             // earlier batches stay applied.
             try {
                 String script = File.ReadAllText(fileName);
-                // Splits only where GO follows a CRLF line break; a GO after a bare LF doesn't
-                // start a new batch.
-                string[] arr = script.Split(new string[] { "\r\nGO" }, StringSplitOptions.None);
+                // Splits where GO follows a CRLF or a bare LF line break.
+                string[] arr = System.Text.RegularExpressions.Regex.Split(script, "\r?\nGO");
                 foreach (var s in arr) {
+                    if (String.IsNullOrWhiteSpace(s))
+                        continue;
                     if (C_Data.openConnection(cbbListData.Text)) {
                         // 6000 seconds is 100 minutes per batch.
                         var cmd = new System.Data.SqlClient.SqlCommand(s, C_Data.sqlConnection) { CommandTimeout = 6000 };
                         cmd.ExecuteNonQuery();
                     }
+                    else
+                        throw new InvalidOperationException("Không mở được kết nối tới " + cbbListData.Text);
                 }
                 tbShow.Text = string.Format("Thực hiện {0} ... thành công", fileName);
             }
