@@ -398,9 +398,9 @@ namespace FA11Einvoice
                         else
                         {
                             var _strResult = FastEInvoiceService.FastEInvoiceCall.EIDestroy(urlFastService, CustomerID, networkKey, Partner, Account, ACpass, username, pass, url2, fkey, language);
-                            // Any reply containing "ok", in any case, is treated as a successful
-                            // cancel.
-                            if (_strResult.ToLower().Contains("ok"))
+                            // A reply counts as a successful cancel only when the text before the
+                            // first colon is "OK", in any case.
+                            if (_strResult.Split(new string[] { ":" }, StringSplitOptions.None)[0].Trim().ToUpper().Equals("OK"))
                             {
                                 DataRow _dr1 = _dsResult.Tables[1].NewRow();
                                 _dr1["key"] = 0;
