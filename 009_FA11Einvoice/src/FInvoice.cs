@@ -288,9 +288,9 @@ namespace FA11Einvoice
                                 r["keySearch"] = dr["keySearch"];
                                 r["xml_inv"] = json_data;
                                 ret.Tables[1].Rows.Add(r);
-                                // Every returned row is stored with the first signature in
-                                // sign_data, not the one signed for that key.
-                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), ((DataRow)sign_data.data.Rows[0])["signValue"].ToString());
+                                // Every returned row is stored with the signature in sign_data
+                                // that was signed for its key.
+                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), GetSignValue(sign_data.data, dr["key"].ToString()));
                             }
                             return ret;
                         }
@@ -566,8 +566,8 @@ namespace FA11Einvoice
                                 r["keySearch"] = dr["keySearch"];
                                 r["xml_inv"] = json_data;
                                 ret.Tables[1].Rows.Add(r);
-                                // Every row gets the first signature, as in EIImportAndPublish.
-                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), ((DataRow)sign_data.data.Rows[0])["signValue"].ToString());
+                                // Every row gets the signature for its key, as in EIImportAndPublish.
+                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), GetSignValue(sign_data.data, dr["key"].ToString()));
                             }
                             return ret;
                         }
@@ -806,9 +806,9 @@ namespace FA11Einvoice
                                 r["keySearch"] = dr["keySearch"];
                                 r["xml_inv"] = json_data;
                                 ret.Tables[1].Rows.Add(r);
-                                // Every row gets the first signature, as in the other certificate
+                                // Every row gets the signature for its key, as in the other certificate
                                 // flows.
-                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), ((DataRow)sign_data.data.Rows[0])["signValue"].ToString());
+                                InsertKeySearch(dr["key"].ToString(), dr["keySearch"].ToString(), GetSignValue(sign_data.data, dr["key"].ToString()));
                             }
                             return ret;
                         }
@@ -1629,6 +1629,14 @@ namespace FA11Einvoice
                 return "";
             else
                 return oObject.ToString();
+        }
+
+        private static string GetSignValue(DataTable signs, string key)
+        {
+            foreach (DataRow s in signs.Rows)
+                if (s["key"].ToString().TrimStart('.') == key.TrimStart('.'))
+                    return s["signValue"].ToString();
+            return signs.Rows[0]["signValue"].ToString();
         }
         #endregion
 
