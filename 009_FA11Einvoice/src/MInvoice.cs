@@ -506,7 +506,7 @@ namespace FA11Einvoice
                 // "0000123_(05-03-2024)". GetPDF adds ".pdf" after that.
                 string fileName = Path.Combine(path, string.Format("{0}_{1}", _invNo, "(" + DateTime.Now.Date.ToString(System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern).Replace("/", "-") + ")"));
                 dr["result"] = _status.ToString().Trim().Equals("OK") ? GetPDF(_message.ToString().Trim(), fileName) : _message;
-                dr["status"] = _status;
+                dr["status"] = _status.ToString().Trim().Equals("OK") && !dr["result"].ToString().Equals(_message.ToString().Trim()) ? "ERR" : _status;
                 dsRes.Tables[1].Rows.Add(dr);
             }
 
@@ -519,13 +519,13 @@ namespace FA11Einvoice
                 var uri = new Uri(ContrainFile.ToString());
                 // Dots become '_' so the date part cannot be taken as an extension, and '"' is
                 // replaced as well.
-                file_name = string.Format("{0}.pdf", file_name.Replace('"', '_').Replace(".", "_"));
+                file_name = string.Format("{0}.pdf", Path.Combine(Path.GetDirectoryName(file_name), Path.GetFileName(file_name).Replace('"', '_').Replace(".", "_")));
 
                 using (WebClient wc = new WebClient())
                 {
-                    // The download is asynchronous, so this returns before the file exists. The
-                    // link is returned, not a path.
-                    wc.DownloadFileAsync(uri, file_name);
+                    // The download completes before this returns. The link is returned, not a
+                    // path.
+                    wc.DownloadFile(uri, file_name);
                 }
                 return ContrainFile;
             }
