@@ -133,8 +133,12 @@ namespace FA11Einvoice
                     tbError(ref dsRes, result);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                DataRow dr = dsRes.Tables[0].NewRow();
+                dr["error_code"] = "-200";
+                dr["mess_text"] = ex.Message;
+                dsRes.Tables[0].Rows.Add(dr);
             }
             return dsRes;
         }
