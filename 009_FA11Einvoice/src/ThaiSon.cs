@@ -735,7 +735,7 @@ namespace FA11Einvoice
 
                         // Clone keeps only the columns of the provider's table and drops its rows,
                         // so dsInvoice holds just the matches added below.
-                        DataTable dsInvoice = xmlData1.Tables[0].Copy().Clone();
+                        DataTable dsInvoice = xmlData1.Tables.Count > 0 ? xmlData1.Tables[0].Copy().Clone() : null;
 
                         if (xmlData1.Tables.Count > 0 && xmlData1.Tables[0].Rows.Count > 0)
                         {
@@ -743,7 +743,7 @@ namespace FA11Einvoice
                             // rows whose SO_BIEN_LAI equals one of them, so a key given twice in
                             // the list yields that invoice twice.
                             List<DataRow> lstRecord = xmlData1.Tables[0].AsEnumerable().SelectMany(a => keys, (a, b) => new { row = a, data = b })
-                                .Where(a => a.row.Field<string>("SO_BIEN_LAI").Equals(a.data)).Select(a => a.row).ToList();
+                                .Where(a => string.Equals(a.row.Field<string>("SO_BIEN_LAI"), a.data)).Select(a => a.row).ToList();
                             if (lstRecord != null && lstRecord.Any())
                             {
                                 foreach (DataRow dr1 in lstRecord)
