@@ -555,6 +555,7 @@ namespace FA11Einvoice
             for (int i = 0; i < intCount; i++)
             {
                 string Fkey = _ListFkey[i];
+                errCode = string.Empty;
                 string InvNo = Fkey;
                 try
                 {
@@ -578,9 +579,9 @@ namespace FA11Einvoice
                         default:
                             try
                             {
-                                // errCode keeps its value from the previous key. A reply that is
-                                // neither a listed error nor Base64 therefore repeats the earlier
-                                // result.
+                                // errCode is cleared for each key. A reply that is neither a
+                                // listed error nor Base64 leaves it empty, so the entry is
+                                // marked ERR.
                                 if (strRes.ToString().Length % 4 == 0 && Regex.IsMatch(strRes.ToString(), @"^[a-zA-Z0-9\+/]*={0,3}$", RegexOptions.None))
                                 {
                                     errCode = "OK";
@@ -616,7 +617,7 @@ namespace FA11Einvoice
                 drRes["key"] = key;
                 string file_name = System.IO.Path.Combine(folder_select, string.Format("{0}_{1}", invoke, "(" + DateTime.Now.Date.ToString(System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern).Replace("/", "-") + ")"));
                 drRes["result"] = status.ToString().Trim().Equals("OK") ? GetPDF(connent.ToString().Trim(), file_name) : connent;
-                drRes["status"] = status;
+                drRes["status"] = status.ToString().Trim().Equals("OK") && !drRes["result"].ToString().Equals(connent.ToString().Trim()) ? "ERR" : status;
                 dsRes.Tables[1].Rows.Add(drRes);
             }
             return dsRes;
@@ -631,7 +632,7 @@ namespace FA11Einvoice
             try
             {
                 byte[] bytes = Convert.FromBase64String(ContrainFile);
-                file_name = string.Format("{0}.pdf", file_name.Replace('"', '_').Replace(".", "_"));
+                file_name = string.Format("{0}.pdf", System.IO.Path.Combine(System.IO.Path.GetDirectoryName(file_name), System.IO.Path.GetFileName(file_name).Replace('"', '_').Replace(".", "_")));
                 System.IO.File.WriteAllBytes(file_name, bytes);
                 return ContrainFile;
             }
@@ -923,9 +924,9 @@ namespace FA11Einvoice
                     if (strTransName != string.Empty)
                     {
                         strValue = row[strTransName].ToString().Trim();
-                        strValue = strValue.Equals(string.Empty) ? string.Empty : strValue;
+                        strValue = strValue.Equals(string.Empty) ? string.Empty : System.Security.SecurityElement.Escape(strValue);
                     }
-                    // Values are inserted without XML escaping.
+                    // Values are XML-escaped before insertion.
                     result += string.Format("<{0}>{1}</{0}>", col.ColumnName, strValue);
                 }
                 result += "</Customer>";
