@@ -86,6 +86,7 @@ namespace FABCKH {
                     // and the detail columns and the printed report read it too.
                     KindStyleReport = KindReport ? 1 : 2;
                     oBrowse = new FormBrowse(SysObj, tb.DefaultView, GetTableShow(KindStyleReport));
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
@@ -182,9 +183,9 @@ namespace FABCKH {
             // tbInfo must already exist in DataSourceReport and holds one header row per preview;
             // clearing it keeps repeated previews from stacking rows.
             DataSourceReport.Tables["tbInfo"].Rows.Clear();
-            // Sum over an empty table returns DBNull, which Convert.ToDecimal rejects; with no
-            // rows the totals stay 0.
-            if (DataSourceReport.Tables["tbDetail"].Rows.Count > 0) {
+            // Sum over no matching rows returns DBNull, which Convert.ToDecimal rejects; with no
+            // rows having ftag = 1 the totals stay 0.
+            if (DataSourceReport.Tables["tbDetail"].Select("ftag = 1").Length > 0) {
                 tsum_nguyen_gia = Convert.ToDecimal(DataSourceReport.Tables["tbDetail"].Compute("Sum(nguyen_gia)", "ftag = 1"));
                 tsum_gt_da_kh = Convert.ToDecimal(DataSourceReport.Tables["tbDetail"].Compute("Sum(gt_da_kh)", "ftag = 1"));
                 tsum_gt_cl = Convert.ToDecimal(DataSourceReport.Tables["tbDetail"].Compute("Sum(gt_cl)", "ftag = 1"));
