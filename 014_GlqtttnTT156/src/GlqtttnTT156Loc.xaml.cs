@@ -499,6 +499,7 @@ namespace GlqtttnTT156
             if (data == null)
                 return;
 
+            data.DefaultView.Sort = "stt, ma_so";
             oBrowse.DataGrid.DataSource = data.DefaultView;
 
             if (index >= oBrowse.DataGrid.Records.Count)
