@@ -414,6 +414,7 @@ namespace GlqtttnTT156
             if (oBrowse.ActiveRecord != null) last_index = oBrowse.ActiveRecord.Index;
             DataTable data = GetTemplate();
             if (data == null) return;
+            data.DefaultView.Sort = "stt, ma_so";
             oBrowse.DataGrid.DataSource = data.DefaultView;
             if (last_index >= oBrowse.DataGrid.Records.Count)
                 last_index = oBrowse.DataGrid.Records.Count - 1;
