@@ -630,9 +630,14 @@ namespace GlqtttnTT156
                 // triggered.
                 if (cur_activeRecord > -1)
                 {
-                    oBrowse.DataGrid.ActiveRecord = oBrowse.DataGrid.Records[cur_activeRecord];
-                    if (!string.IsNullOrEmpty(cur_activeCell))
-                        oBrowse.DataGrid.ActiveCell = (oBrowse.DataGrid.ActiveRecord as DataRecord).Cells[cur_activeCell];
+                    if (cur_activeRecord < oBrowse.DataGrid.Records.Count)
+                    {
+                        oBrowse.DataGrid.ActiveRecord = oBrowse.DataGrid.Records[cur_activeRecord];
+                        if (!string.IsNullOrEmpty(cur_activeCell))
+                            oBrowse.DataGrid.ActiveCell = (oBrowse.DataGrid.ActiveRecord as DataRecord).Cells[cur_activeCell];
+                    }
+                    cur_activeRecord = -1;
+                    cur_activeCell = string.Empty;
                 }
             };
         }
