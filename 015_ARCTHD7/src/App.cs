@@ -21,10 +21,13 @@ namespace ARCTHD7
       // The server object is stored in StartupBase.SysObj, which GetFilter later asks for field
       // lengths.
       RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
-      Thread.CurrentThread.CurrentCulture = JalroTra.StartupBase.SysObj.SysCultureInfo;
       if (JalroTra.StartupBase.SysObj == null)
       {
         MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
+      }
+      else
+      {
+        Thread.CurrentThread.CurrentCulture = JalroTra.StartupBase.SysObj.SysCultureInfo;
       }
 
       var frmS = new StartUp();
