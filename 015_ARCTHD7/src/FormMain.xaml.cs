@@ -88,7 +88,7 @@ namespace ARCTHD7
                 // The three invoice fields share what is left of txtDien_giai's width after 200.
                 // Example: an ActualWidth of 800 leaves 600, so each gets 200.
                 var rong_moi = txtDien_giai.ActualWidth;
-                rong_moi -= 200;// do rong cua cac trường HD
+                rong_moi = Math.Max(0, rong_moi - 200);// do rong cua cac trường HD
                 txtNgayHd.Width = (rong_moi / 3);
                 this.txtKyHieuHd.Width = (rong_moi / 3);
                 this.txtSoHd.Width = (rong_moi / 3); ;
@@ -310,26 +310,27 @@ namespace ARCTHD7
 
                 // ck and ck_nt are read from the current detail row, not added up, so the payable
                 // totals use the discount of the voucher's last detail row in stt_rec,ma_thue_i
-                // order, and that one figure is taken off every rate bucket.
+                // order, and that one figure is taken off every rate bucket whose goods plus tax
+                // is not zero.
                 t_ck = ParseDecimal(curr["ck"], 0);
                 t_ck_nt = ParseDecimal(curr["ck_nt"], 0);
 
                 // Payable is recomputed from the running sums on every row; only the value after
                 // the voucher's last row survives to the flush.
-                t_thanh_toanfree = t_tien_hangfree + t_thuefree - t_ck;
-                t_thanh_toanfree_nt = t_tien_hangfree_nt + t_thuefree_nt - t_ck_nt;
+                t_thanh_toanfree = t_tien_hangfree + t_thuefree != 0 ? t_tien_hangfree + t_thuefree - t_ck : 0;
+                t_thanh_toanfree_nt = t_tien_hangfree_nt + t_thuefree_nt != 0 ? t_tien_hangfree_nt + t_thuefree_nt - t_ck_nt : 0;
 
-                t_thanh_toan0 = t_tien_hang0 + t_thue0 - t_ck;
-                t_thanh_toan0_nt = t_tien_hang0_nt + t_thue0_nt - t_ck_nt;
+                t_thanh_toan0 = t_tien_hang0 + t_thue0 != 0 ? t_tien_hang0 + t_thue0 - t_ck : 0;
+                t_thanh_toan0_nt = t_tien_hang0_nt + t_thue0_nt != 0 ? t_tien_hang0_nt + t_thue0_nt - t_ck_nt : 0;
 
-                t_thanh_toan5 = t_tien_hang5 + t_thue5 - t_ck;
-                t_thanh_toan5_nt = t_tien_hang5_nt + t_thue5_nt - t_ck_nt;
+                t_thanh_toan5 = t_tien_hang5 + t_thue5 != 0 ? t_tien_hang5 + t_thue5 - t_ck : 0;
+                t_thanh_toan5_nt = t_tien_hang5_nt + t_thue5_nt != 0 ? t_tien_hang5_nt + t_thue5_nt - t_ck_nt : 0;
 
-                t_thanh_toan8 = t_tien_hang8 + t_thue8 - t_ck;
-                t_thanh_toan8_nt = t_tien_hang8_nt + t_thue8_nt - t_ck_nt;
+                t_thanh_toan8 = t_tien_hang8 + t_thue8 != 0 ? t_tien_hang8 + t_thue8 - t_ck : 0;
+                t_thanh_toan8_nt = t_tien_hang8_nt + t_thue8_nt != 0 ? t_tien_hang8_nt + t_thue8_nt - t_ck_nt : 0;
 
-                t_thanh_toan10 = t_tien_hang10 + t_thue10 - t_ck;
-                t_thanh_toan10_nt = t_tien_hang10_nt + t_thue10_nt - t_ck_nt;
+                t_thanh_toan10 = t_tien_hang10 + t_thue10 != 0 ? t_tien_hang10 + t_thue10 - t_ck : 0;
+                t_thanh_toan10_nt = t_tien_hang10_nt + t_thue10_nt != 0 ? t_tien_hang10_nt + t_thue10_nt - t_ck_nt : 0;
 
 
             }
