@@ -257,6 +257,7 @@ namespace ARCTHD7
                 {
                     GrdCt.FieldLayouts[0].Fields["thue"].Visibility = Visibility.Visible;
                     GrdCt.FieldLayouts[0].Fields["thue"].Settings.CellWidth = GrdCt.FieldLayouts[0].Fields["thue"].Width.Value.Value; ;
+                    GrdCt.FieldLayouts[0].Fields["thue"].Settings.CellMaxWidth = GrdCt.FieldLayouts[0].Fields["thue"].Width.Value.Value;
                 }
             }
             else
