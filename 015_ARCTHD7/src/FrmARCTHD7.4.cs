@@ -107,10 +107,10 @@ namespace ARCTHD7
                                         e.Cell.Record.Cells["gia2"].Value = t_gia2;
                                 }
                                 t_tien_nt2 = SysFunc.Round(so_luong * gia_nt2, StartUpTrans.M_ROUND_NT);
-                                // This local amount comes from the already rounded local price,
+                                // This local amount comes from the already rounded foreign amount,
                                 // for example so_luong 3, gia_nt2 1.5 and ty_gia 23000 give gia2
                                 // 34500, tien_nt2 4.5 and tien2 103500.
-                                t_tien2 = SysFunc.Round(so_luong * t_gia2, StartUpTrans.M_ROUND_NT);
+                                t_tien2 = SysFunc.Round(t_tien_nt2 * ty_gia, StartUpTrans.M_ROUND);
                                 // A zero result leaves the stored amount and the header total
                                 // untouched, so a zero quantity or price does not wipe an amount
                                 // typed earlier.
@@ -160,7 +160,7 @@ namespace ARCTHD7
                                 }
                                 t_tien_nt2 = 0;
                                 t_tien_nt2 = SysFunc.Round(so_luong * gia_nt2, StartUpTrans.M_ROUND_NT);
-                                // Unlike the so_luong case, the local amount here is the rounded
+                                // As in the so_luong case, the local amount here is the rounded
                                 // foreign amount times the rate, rounded with M_ROUND.
                                 t_tien2 = SysFunc.Round(t_tien_nt2 * ty_gia, StartUpTrans.M_ROUND);
                                 if (t_tien_nt2 != 0)
