@@ -333,9 +333,9 @@ namespace ARCTHD7
 
         void UpdateTongTT()
         {
-            // Example: t_thue 100000 plus t_tien2 1000000 gives t_tt 1100000.
+            // Example: t_thue 100000 plus t_tien_sau_ck 1000000 gives t_tt 1100000.
             decimal tThue = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_thue"]);
-            decimal tTien2 = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien2"]);
+            decimal tTien2 = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_sau_ck"]);
             StartUpTrans.DsTrans.Tables[0].Rows[iRow]["t_tt"] = tThue + tTien2;
         }
 
