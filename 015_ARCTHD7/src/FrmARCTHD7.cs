@@ -281,7 +281,7 @@ namespace ARCTHD7
 
                 // The customer name is editable when the option allows it or when the voucher has
                 // no doi_tac_dmkh value.
-                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0 || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
             }
             catch (Exception ex)
             {
