@@ -139,7 +139,7 @@ namespace ARCTHD7
         // LIKE with % on both sides matches substrings, so a short code also matches longer codes
         // that contain it.
         filter += " AND ma_ct LIKE '%" + SqlText(txtMaCt.Text) + "%'";
-        filter += " AND ma_kh LIKE '%" + SqlText(ma_kh0) + "%'";
+        filter += ma_kh0 == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + SqlText(ma_kh0) + "'";
       }
 
       // so chung tu qshddt
