@@ -919,8 +919,6 @@ namespace ARCTHD7
             {
                 DataRowView drvMP = (GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
               
-                hddt();
-              
                 if (txtlien.Value != null)
                 {
                     // Reprinting a self-printed nd51 layout after a recorded print needs a login.
@@ -983,12 +981,12 @@ namespace ARCTHD7
                         }
                         dsSource.Tables[0].DefaultView[0]["so_lien"] = iLienFrom;
                         dsSource.Tables[0].DefaultView[0]["so_ct_goc"] = txtctu0.Text;
-                        InsertSubRow();
                         // hddt flips the sign of the amounts on a reduction adjustment, so each
-                        // further call reverses the previous one. The flag limits this call to the
-                        // first pass.
+                        // further call reverses the previous one. The flag limits this call and
+                        // InsertSubRow to the first pass.
                         if (hoadondientu)
                         {
+                            InsertSubRow();
                             hddt();
                             hoadondientu = false;
                         }
@@ -1098,27 +1096,13 @@ namespace ARCTHD7
                         System.Data.DataTable dtForm = StartUpTrans.DsTrans.Tables[1];
                         int iLienReport = Convert.ToInt16(Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble((this.GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value)));
                         //Lay thong tin a chung tu trong ds
-                        for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
-                        {
-                            string stt_recDs = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-                            // GridSearch.PrintSuccess here holds the result of the last print made
-                            // before this handler runs, since nothing has been printed in it yet.
-                            if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-                            {
-                                if (mau_tu_in == "2" && GridSearch.PrintSuccess)
-                                {
-                                    StartUpTrans.UpdateSl_in(stt_recDs, ((GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["id"].ToString(), txtlien.Text);
-                                    StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_recDs);
-                                   
-                                }
-                            }
-                        }
                         // Walks the DsTrans rows but reads the dsSource rows at the same index, so
                         // both tables must keep the same row count and order.
                         for (int i = 1; i < StartUpTrans.DsTrans.Tables[0].Rows.Count; i++)
                         {
                             iLienFrom = 1;
                             bool hoadondientu = true;
+                            int sl_in = 0;
                             while (!(iLienFrom > iLienReport))
                             {
                                 string stt_recDs = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
@@ -1144,7 +1128,8 @@ namespace ARCTHD7
                                     if (((GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["nd51"].ToString() != "1")
                                         iLienTo = iLienReport;
 
-                                    int sl_in = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                                    if (iLienFrom == 1)
+                                        sl_in = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"]);
                                     if (sl_in >= 1)
                                         dsSource.Tables["TablePH"].DefaultView[0]["ban_sao"] = "BẢN SAO";
                                     //check so lien
@@ -1185,12 +1170,13 @@ namespace ARCTHD7
                                     
                                     GridSearch.V_In(Convert.ToInt16(1), xmlien >= iLienFrom && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
 
-                                    // For self-printed layouts the print count is stored after the
+                                    // For self-printed layouts, and for mau_tu_in 2 layouts of nd51
+                                    // e-invoice documents, the print count is stored after the
                                     // first successful pass of each document.
-                                    if (mau_tu_in == "1" && iLienFrom == 1 && GridSearch.PrintSuccess)
+                                    if ((mau_tu_in == "1" || (mau_tu_in == "2" && nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))) && iLienFrom == 1 && GridSearch.PrintSuccess)
                                     {
                                         StartUpTrans.UpdateSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString(), ((GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["id"].ToString(), txtlien.Text);
-                                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"] = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
+                                        StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString()).ToString();
                                     }
                                 }
                                 iLienFrom++;
@@ -1235,7 +1221,6 @@ namespace ARCTHD7
             }
             else
             {
-                hddt();
                 string soLanIn = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
                 // Any recorded print marks the preview as a copy and writes the count back to
                 // DsTrans.
@@ -1587,6 +1572,7 @@ namespace ARCTHD7
                 hddt();
                 InsertSubRow();
                 GridSearch.V_XuatPdf(fileName, h);
+                ResetData();
             }
         }
       
@@ -1691,7 +1677,7 @@ namespace ARCTHD7
 
         /// <summary>
         /// Same steps applied to another set, used for the batch PDF export. The gate reads
-        /// sd_hddt_yn from dsSource's current header, not from ds.
+        /// sd_hddt_yn from the header of ds.
         /// </summary>
         private void hddt(DataSet ds)
         {
@@ -1699,7 +1685,7 @@ namespace ARCTHD7
 
             if (!drvMP["is_hddt"].ToString().Equals("1"))
             {
-                if (StartUp.M_SD_HDDT.Equals("1") && !dsSource.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
+                if (StartUp.M_SD_HDDT.Equals("1") && !ds.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
                 {
                     #region data
                     if (ds.Tables["TablePH"].DefaultView[0]["so_seri_hddt"].ToString().Trim() != string.Empty)
@@ -1893,11 +1879,11 @@ namespace ARCTHD7
             else
             {
                 IntPtr h = new WindowInteropHelper(this).Handle;
-                // Export runs only when M_IN_HOI_CK is "1" and the user confirms. Otherwise
-                // nothing is exported and the form just closes.
-                if (JalroTra.StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
+                // With M_IN_HOI_CK "1" export runs only when the user confirms, otherwise it runs
+                // without asking. When not confirmed, nothing is exported and the form just closes.
+                bool hoi_ck = JalroTra.StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1";
                 {
-                    if (JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                    if (!hoi_ck || JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog())
                         {
@@ -2529,7 +2515,7 @@ namespace ARCTHD7
         /// <summary>
         /// Recomputes totals and per-line tax for e-invoice printing, keeping each line's own rate.
         /// It acts only when the layout is not is_hddt, M_SD_HDDT is "1" and sd_hddt_yn of
-        /// dsSource's current header is not "0".
+        /// the header of ds is not "0".
         /// </summary>
         private void UpdateInDataV2(DataSet ds)
         {
@@ -2537,7 +2523,7 @@ namespace ARCTHD7
 
             if (!drvMP["is_hddt"].ToString().Equals("1"))
             {
-                if (StartUp.M_SD_HDDT.Equals("1") && !dsSource.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
+                if (StartUp.M_SD_HDDT.Equals("1") && !ds.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
                 {
 
                     DataRowView drv = ds.Tables[0].DefaultView[0];
