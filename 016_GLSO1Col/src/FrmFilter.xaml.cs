@@ -123,8 +123,9 @@ namespace GLSO1Col
 
         private void txtngay_ms_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Leaving the opening date field always resets it to the start date.
-            txtngay_ms.dValue = txtngay_ct1.dValue;
+            // Leaving the opening date field keeps it from falling after the start date.
+            if (txtngay_ms.dValue > txtngay_ct1.dValue)
+                txtngay_ms.dValue = txtngay_ct1.dValue;
         }
 
         private void txtngay_ct1_LostFocus(object sender, RoutedEventArgs e)
