@@ -39,7 +39,7 @@ namespace ImportDataTest
             if (tbErr.Columns.Contains("sheet"))
             {
                 // The GroupBy key is used only to collect the distinct sheet names.
-                maSheet = tbErr.AsEnumerable().GroupBy(b => b.Field<string>("sheet")).Select(g => g.Key).ToList();
+                maSheet = tbErr.AsEnumerable().GroupBy(b => b["sheet"].ToString().Trim()).Select(g => g.Key).ToList();
                 // Empty sheet names are dropped. When at least one row names a sheet, rows with a
                 // blank sheet are therefore not annotated anywhere.
                 maSheet = maSheet.Where(x => !String.IsNullOrEmpty(x)).ToList();
@@ -61,8 +61,8 @@ namespace ImportDataTest
                     foreach (string sheetName in maSheet)
                     {
                         Worksheet worksheet = workbook.Worksheets[sheetName];
-                        // Matches on the trimmed "sheet" value. CopyToDataTable throws if no row
-                        // matches.
+                        // Matches on the trimmed "sheet" value, the key the names were collected
+                        // by, so every name has rows.
                         DataTable _tn = (tbErr.Select().Where(x => x["sheet"].ToString().Trim().Equals(sheetName)).CopyToDataTable());
                         GenCommentErrToExcel(_tn, worksheet);
                     }
