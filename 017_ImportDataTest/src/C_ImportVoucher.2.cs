@@ -126,8 +126,8 @@ namespace ImportDataTest
                 }
             }
             // This runs only after every problem table has been shown, so the user has seen all
-            // groups before the overwrite step. Its result is the value the method returns.
-            b = DmIsOverWrite(ds);
+            // groups before the overwrite step. Its result counts only if no table had a problem.
+            b = DmIsOverWrite(ds) && b;
             return b;
         }
 
@@ -207,8 +207,8 @@ namespace ImportDataTest
                 }
             }
             // Reached after all groups have been displayed. The method returns the answer from
-            // DmIsOverWrite.
-            b = DmIsOverWrite(ds);
+            // DmIsOverWrite only when no problem group was found.
+            b = DmIsOverWrite(ds) && b;
             return b;
         }
     }
