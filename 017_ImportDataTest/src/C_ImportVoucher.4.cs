@@ -244,7 +244,7 @@ namespace ImportDataTest
                 Isgiong = false;
             }
 
-            Isgiong = DmIsOverWrite(ds);
+            Isgiong = DmIsOverWrite(ds) && Isgiong;
 
             return Isgiong;
         }
@@ -474,7 +474,7 @@ namespace ImportDataTest
                 Isgiong = false;
             }
 
-            Isgiong = DmIsOverWrite(ds);
+            Isgiong = DmIsOverWrite(ds) && Isgiong;
 
             return Isgiong;
         }
