@@ -209,7 +209,7 @@ namespace ImportDataTest
             }
 
             //kiểm tra check over all
-            result = DmIsOverWrite(ds);
+            result = DmIsOverWrite(ds) && result;
 
             return result;
         }
