@@ -305,7 +305,7 @@ namespace ImportDataTest
                         // follows whatever isContinute the form holds without any user input.
                         if (!isShowAllErr)
                             _f.ShowDialog();
-                        if (_f.isContinute)
+                        if (bResult && _f.isContinute)
                         {
                             SqlConnection _con = new SqlConnection(GetConnectionString(500000));
                             _con.Open();
@@ -325,8 +325,8 @@ namespace ImportDataTest
                             // surfaces as a SqlException before the connection is closed.
                             _cmd.ExecuteNonQuery();
                             _con.Close();
-                            // Once the overwrite procedure has run, the result is set to true, and
-                            // this replaces whatever tables 0 to 7 reported earlier in this
+                            // Once the overwrite procedure has run, the result is set to true; this
+                            // is reached only when tables 0 to 7 reported no errors earlier in this
                             // method.
                             bResult = true;
                         }
@@ -351,8 +351,8 @@ namespace ImportDataTest
             else
                 bResult = ShowTrung(ds, "ma_phi:H=Fee code",
                       "ma_phi_imex:H=Fee code;ma_phi_long:H=Duplicate fee code");
-            // The method returns what DmIsOverWrite answers; the value from ShowTrung is replaced.
-            bResult = DmIsOverWrite(ds);
+            // The method returns what DmIsOverWrite answers, unless ShowTrung found a problem.
+            bResult = DmIsOverWrite(ds) && bResult;
             return bResult;
         }
 
@@ -721,8 +721,8 @@ namespace ImportDataTest
                 }
             }
             // DmIsOverWrite sees the whole data set after the messages above, and its answer
-            // replaces the result built from tables 0 to 6.
-            bResult = DmIsOverWrite(ds);
+            // counts only when tables 0 to 6 reported no errors.
+            bResult = DmIsOverWrite(ds) && bResult;
             return bResult;
         }
     }
