@@ -494,8 +494,8 @@ namespace ImportDataTest
                 Ktra = false;
             }
           
-            // The value returned is the one DmIsOverWrite gives for the whole DataSet.
-            Ktra = DmIsOverWrite(ds);
+            // Unless an error was found above, the value returned is the one DmIsOverWrite gives.
+            Ktra = DmIsOverWrite(ds) && Ktra;
    
             return Ktra;
         }
@@ -527,7 +527,7 @@ namespace ImportDataTest
                 Ktra = false;
             }
    
-            Ktra = DmIsOverWrite(ds);
+            Ktra = DmIsOverWrite(ds) && Ktra;
            
             return Ktra;
         }
@@ -561,7 +561,7 @@ namespace ImportDataTest
                 Ktra = false;
             }
 
-            Ktra = DmIsOverWrite(ds);
+            Ktra = DmIsOverWrite(ds) && Ktra;
             return Ktra;
         }
 
