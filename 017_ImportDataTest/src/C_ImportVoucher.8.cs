@@ -584,7 +584,7 @@ namespace ImportDataTest
                 val = false;
             }
 
-            val = DmIsOverWrite(ds);
+            val = DmIsOverWrite(ds) && val;
             return val;
         }
 
