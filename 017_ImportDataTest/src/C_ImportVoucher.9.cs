@@ -97,7 +97,8 @@ namespace ImportDataTest
                             {
                                 string item = colNames[i];
                                 DataRow _dr = tbFormStruct.Select().Where(x => x["col"].ToString().Trim().ToLower().Equals(item)).FirstOrDefault();
-                                cellinErr += (string.IsNullOrEmpty(cellinErr) ? string.Empty : ",") + _dr["header"].ToString().Trim() + dr["cell_ex"].ToString().Trim();
+                                if (_dr != null)
+                                    cellinErr += (string.IsNullOrEmpty(cellinErr) ? string.Empty : ",") + _dr["header"].ToString().Trim() + dr["cell_ex"].ToString().Trim();
                             }
 
                             DataRow drNew = StartUp.tbNoticErr.NewRow();
@@ -195,7 +196,7 @@ namespace ImportDataTest
                     StartUp.tbNoticErr.Rows.Add(drheader);
                     #endregion
 
-                    if (dsResult.Tables[0].Columns.Contains("cell_ex") && dsResult.Tables[0].Columns.Contains("check_fname"))
+                    if (dsResult.Tables[1].Columns.Contains("cell_ex") && dsResult.Tables[1].Columns.Contains("check_fname"))
                     {
                         foreach (DataRow dr in dsResult.Tables[1].Rows)
                         {
@@ -207,7 +208,8 @@ namespace ImportDataTest
                             {
                                 string item = colNames[i];
                                 DataRow _dr = tbFormStruct.Select().Where(x => x["col"].ToString().Trim().ToLower().Equals(item)).FirstOrDefault();
-                                cellinErr += (string.IsNullOrEmpty(cellinErr) ? string.Empty : ",") + _dr["header"].ToString().Trim() + dr["cell_ex"].ToString().Trim();
+                                if (_dr != null)
+                                    cellinErr += (string.IsNullOrEmpty(cellinErr) ? string.Empty : ",") + _dr["header"].ToString().Trim() + dr["cell_ex"].ToString().Trim();
                             }
 
                             DataRow drNew = StartUp.tbNoticErr.NewRow();
