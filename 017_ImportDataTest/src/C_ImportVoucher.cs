@@ -56,6 +56,11 @@ namespace ImportDataTest
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    strException += ex.Message + "\n";
+                    DataRow dr = dtErr.NewRow();
+                    dr.ItemArray = row.ItemArray;
+                    dr["ly_do"] = ex.Message;
+                    dtErr.Rows.Add(dr);
                 }
                 finally
                 {
@@ -127,7 +132,7 @@ namespace ImportDataTest
 
                 // Cell values are sent as parameters named by column position, never written into
                 // the SQL text. The i-th column always maps to @p{i}.
-                cmd.Parameters.Add(new SqlParameter(param_name, row[column_name]));
+                cmd.Parameters.Add(new SqlParameter(param_name, row[i]));
                 // CommandText is rebuilt on every pass, so only the text from the last column is
                 // used. For columns "ma_kh" and "so_tien" it reads INSERT INTO T
                 // ([ma_kh],[so_tien]) VALUES (@p0,@p1). With no columns it stays empty.
@@ -557,7 +562,7 @@ namespace ImportDataTest
             }
 
             //Kiểm tra sự tồn tại mã sử dụng trong danh sách nhập
-            flag = DmIsOverWrite(ds);
+            flag = DmIsOverWrite(ds) && flag;
 
             return flag;
         }
