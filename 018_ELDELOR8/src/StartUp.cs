@@ -80,7 +80,9 @@ namespace ELDELOR8
                     DataSourceReport.Tables.Add(dtCt);
                     DataSourceReport.Tables.Add(dtPh);
                     // dtInfo is copied because the original can't join a second DataSet. Its one
-                    // row holds the date at which Run was called, as both StartDate and EndDate.
+                    // row holds the queried StartDate and EndDate, or null for a blank value.
+                    dtInfo.Rows[0]["StartDate"] = string.IsNullOrEmpty(StartDate.ToString()) ? (object)DBNull.Value : (DateTime)StartDate;
+                    dtInfo.Rows[0]["EndDate"] = string.IsNullOrEmpty(EndDate.ToString()) ? (object)DBNull.Value : (DateTime)EndDate;
                     DataSourceReport.Tables.Add(dtInfo.Copy());
 
                     DataColumn col1 = dtCt.Columns["recid"];
