@@ -281,7 +281,7 @@ namespace TNCNTK1_TT80
                     Type = newData.Cells[i].Field.DataType;
                     // Skips "tag" in both the SET list and the WHERE clause.
                     if (FieldName == "tag") continue;
-                    if (!oldValue.Equals(newValue))
+                    if (!object.Equals(oldValue, newValue))
                     {
                         if (!(newValue == null || newValue is DBNull) && Type == typeof(DateTime))
                         {
@@ -330,6 +330,7 @@ namespace TNCNTK1_TT80
             catch (Exception exs)
             {
                 SmErrorLib.ErrorLog.CatchMessage(exs);
+                strUpdate = "";
             }
 
             // Nothing is sent when no column changed.
