@@ -204,6 +204,7 @@ namespace TNCNTK1_TT80
             DateTime ngay1 = new DateTime(Nam1, Ky2, 1);
 
             // Only the first 16 columns are filled; ngay1 and ngay2 stay DBNull.
+            dtInfo.Rows.Clear();
             dtInfo.Rows.Add(new object[] { ngay1, _ten_gd, _ten_ktt, nLanbosung, M_MST, M_DIA_CHI, M_DIA_CHI2, M_TINH_THANH, M_QUAN_HUYEN, M_PHONE, M_FAX, M_EMAIL, Ky1, Ky2, qui, Nam1 });
 
             nmau_bc = 0;
@@ -450,7 +451,7 @@ namespace TNCNTK1_TT80
                         var row = record.DataItem as DataRowView;
 
                         // Only rows with kind = "2" get an editable gia_tri cell.
-                        if (row["kind"].ToString().Equals("2"))
+                        bool editable = row["kind"].ToString().Equals("2");
                         {
                             var cPresenter = CellValuePresenter.FromCell(record.Cells["gia_tri"]);
                             if (cPresenter != null)
@@ -458,7 +459,7 @@ namespace TNCNTK1_TT80
                                 var editor = cPresenter.Editor as XamNumericEditor;
                                 if (editor != null)
                                 {
-                                    editor.IsReadOnly = false;
+                                    editor.IsReadOnly = !editable;
                                 }
                             }
                         }
