@@ -905,7 +905,7 @@ namespace INBKSDHD
             SysObj.ExcuteNonQuery(cmd);
 
             // The view row is written only when FromCell finds a presenter for the cell. The row
-            // is located by the active record's Index.
+            // is located by the active record's data item.
             if (oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == RecordType.DataRecord)
             {
                 CellValuePresenter p = CellValuePresenter.FromCell(oBrowse.ActiveRecord.Cells["convert_hddt"]);
@@ -913,7 +913,7 @@ namespace INBKSDHD
                 {
                     int i = 0;
                     i = oBrowse.ActiveRecord.Index;
-                    (oBrowse.frmBrw.oBrowse.DataSource as DataView)[i]["convert_hddt"] = convert_hddt;
+                    (oBrowse.ActiveRecord.DataItem as DataRowView)["convert_hddt"] = convert_hddt;
                 }
             }
         }
