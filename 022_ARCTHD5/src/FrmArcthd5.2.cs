@@ -86,7 +86,7 @@ namespace ARCTHD5
                                     // nonzero. Otherwise a manually typed tien_nt2 is kept.
                                     if (nGia_nt * nSo_luong != 0)
                                     {
-                                        nTien_nt = SysFunc.Round(nGia_nt * nSo_luong, StartUpTrans.M_ROUND);
+                                        nTien_nt = SysFunc.Round(nGia_nt * nSo_luong, txtMa_nt.Text == StartUpTrans.M_ma_nt0 ? StartUpTrans.M_ROUND : StartUpTrans.M_ROUND_NT);
                                         pRecord.Cells["tien_nt2"].Value = nTien_nt;
                                         if (!Chksua_tien.IsChecked.Value)
                                             pRecord.Cells["tien2"].Value = nTien_nt * nTy_gia == 0 ? nTien_nt : SysFunc.Round(nTien_nt * nTy_gia, StartUpTrans.M_ROUND);
