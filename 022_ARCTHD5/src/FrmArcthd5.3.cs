@@ -85,7 +85,7 @@ namespace ARCTHD5
 
             // Only accounts with loai_tk = 1 count, and a null trang_thai_sd is treated as 1, so
             // it is in use.
-            cells.AddErrorCode("tk_dt", CodeChecker.CheckNotExist("dmtk", "tk", cells.GetCodeValues("tk_dt"), "loai_tk = 1 AND ISNULL(trang_thai_sd, 1) = 1"));
+            cells.AddErrorCode("tk_no", CodeChecker.CheckNotExist("dmtk", "tk", cells.GetCodeValues("tk_no"), "loai_tk = 1 AND ISNULL(trang_thai_sd, 1) = 1"));
             cells.AddErrorCode("ma_thue_i", CodeChecker.CheckNotExist("dmthue", "ma_thue", cells.GetCodeValues("ma_thue_i")));
 
             cells.AddErrorCode("tk_thue_i", CodeChecker.CheckNotExist("dmtk", "tk", cells.GetCodeValues("tk_thue_i"), "loai_tk = 1 AND ISNULL(trang_thai_sd, 1) = 1"));
