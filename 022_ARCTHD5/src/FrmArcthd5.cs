@@ -80,7 +80,7 @@ namespace ARCTHD5
             objView.ShowDialog();
             if (objView.DataGrid.ActiveRecord != null)
             {
-                int i = (objView.DataGrid.ActiveRecord as DataRecord).Index;
+                int i = (objView.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (i >= 0)
                 {
                     string stt_rec = (objView.DataGrid.DataSource as DataView)[i]["stt_rec"].ToString();
@@ -130,7 +130,7 @@ namespace ARCTHD5
                 // Max compares stt_rec0 as strings, so the highest line number is found only when
                 // M_FORMAT_stt_rec0 gives equal-width values. A maximum that does not parse leaves
                 // n at 0.
-                var v1 = StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.Field<String>("stt_rec") == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).Max(x => x.Field<String>("stt_rec0"));
+                var v1 = StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.RowState != DataRowState.Deleted && b.Field<String>("stt_rec") == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).Max(x => x.Field<String>("stt_rec0"));
                 
                 if (v1 != null)
                     Int32.TryParse(v1.ToString(), out n);
