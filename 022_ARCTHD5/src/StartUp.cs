@@ -42,7 +42,7 @@ namespace ARCTHD5
             StartUpTrans.CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
             StartUpTrans.DmctInfo = LordeVik.DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", StartUpTrans.Ma_ct);
             FrmArcthd5 MainScreen = new FrmArcthd5();
-            StartUpTrans.filterView = string.Format("{0};{1}", StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(), StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
+            if (StartUpTrans.DmctInfo != null) StartUpTrans.filterView = string.Format("{0};{1}", StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(), StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
             if (StartUpTrans.CommandInfo == null)
             {
                 ExMessageBox.Show(1190, "Chưa khai báo command hoặc command ngầm định sai!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
