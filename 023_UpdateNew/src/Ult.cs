@@ -252,7 +252,7 @@ namespace UpdateNew
             string[] arrScript = script.Split(new string[] { "\r\nGO", "\nGO\r\n", "\nGO\n", "\r\ngo", "\ngo\r\n", "\ngo\n" }, StringSplitOptions.RemoveEmptyEntries);
             // The whole script is rejected before any batch runs, which keeps it on the
             // connection's database.
-            if (arrScript.Any(x => x.StartsWith("USE ")))
+            if (arrScript.Any(x => x.TrimStart().StartsWith("USE ", StringComparison.OrdinalIgnoreCase)))
                 throw new Exception("Không được dùng lệnh USE database");
 
             foreach (string item in arrScript)
