@@ -179,6 +179,7 @@ namespace InvtLib
                 // lines (A, K1), (blank, K1), (C, K2) give "A;;C" and "K1;K1;K2".
                 foreach (DataRow r in datact.Rows)
                 {
+                    if (r.RowState == DataRowState.Deleted) continue;
                     listCodeVT = r["ma_vt"].ToString().Trim();
 
                     switch (ma_ct)
@@ -254,6 +255,7 @@ namespace InvtLib
                 String ma_kho = "", ma_vt = "", dvt = "";
                 foreach (DataRow dr in datact.Rows)
                 {
+                    if (dr.RowState == DataRowState.Deleted) continue;
                     ma_kho = "";
                     ma_vt = dr["ma_vt"].ToString().Trim();
                     dvt = dr["dvt"].ToString().Trim();
@@ -302,6 +304,7 @@ namespace InvtLib
                 String ma_kho = "", ma_vt = "";
                 foreach (DataRow dr in datact.Rows)
                 {
+                    if (dr.RowState == DataRowState.Deleted) continue;
                     ma_kho = "";
                     ma_vt = dr["ma_vt"].ToString().Trim();
                     switch (ma_ct)
@@ -361,6 +364,7 @@ namespace InvtLib
                 String ma_kho = "", ma_vt = "", lot_nbr = "", dvt = "";
                 foreach (DataRow dr in datact.Rows)
                 {
+                    if (dr.RowState == DataRowState.Deleted) continue;
                     ma_kho = "";
                     ma_vt = dr["ma_vt"].ToString().Trim();
                     lot_nbr = dr["lot_nbr"].ToString().Trim();
@@ -407,6 +411,7 @@ namespace InvtLib
                 String ma_kho = "", ma_vt = "", lot_nbr = "";
                 foreach (DataRow dr in datact.Rows)
                 {
+                    if (dr.RowState == DataRowState.Deleted) continue;
                     ma_kho = "";
                     ma_vt = dr["ma_vt"].ToString().Trim();
                     lot_nbr = dr["lot_nbr"].ToString().Trim();
