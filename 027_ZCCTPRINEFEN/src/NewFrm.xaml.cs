@@ -105,6 +105,7 @@ namespace ZCCT_PRINEFEN
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
+            try
             {
                 ma_cv_new = txtma_cv.Text.Trim(); 
               
@@ -152,6 +153,8 @@ namespace ZCCT_PRINEFEN
                     currRecord.Cells["loai"].Value = tblLoaiHidden.Text.Trim();
                     currRecord.Cells["tk"].Value = txttk.Text.Trim();
                     currRecord.Cells["tk_du"].Value = txttk_du.Text.Trim();
+                    (currRecord.DataItem as DataRowView)["name2"] = txtten_cv2.Text.Trim();
+                    (currRecord.DataItem as DataRowView)["stt"] = Convert.ToInt32(txtstt.Text.Trim());
 
                 }
                 if (StartUp.sActionTask.Equals("Add"))
@@ -178,6 +181,10 @@ namespace ZCCT_PRINEFEN
                 }
                 this.Close();
 
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.CatchMessage(ex);
             }
         }
 
