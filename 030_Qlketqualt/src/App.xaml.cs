@@ -292,7 +292,7 @@ namespace Qlketqualt
         {
             var tableData = GetRow(tableName);
             // Only the first row matching the key is passed on for deletion.
-            if (tableData.Rows.Count > 0)
+            if (tableData != null && tableData.Rows.Count > 0)
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tableData.Rows[0], SysObj);
         }
 
