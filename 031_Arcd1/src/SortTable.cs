@@ -117,7 +117,7 @@ namespace Arcd1
                 try
                 {
                     // Distinct combinations of the group columns. The result stays cached until
-                    // GroupColumns is assigned again.
+                    // GroupColumns is assigned again or Group is called.
                     dtDistinctData = dtData.DefaultView.ToTable(true, sGroupColumns);
                     return dtDistinctData;
                 }
@@ -193,7 +193,7 @@ namespace Arcd1
                     row[DescriptColumn] = new string(PadChar, SpaceCount * initial) + desc;
                     row[TagColumn] = Tag;
 
-                    row[sGroupColumns[initial]] = code;                    
+                    row[sGroupColumns[initial]] = group.Rows[i][0];                    
 
                     // Every row in data shares the same parent values, so row 0 supplies them for
                     // the upper levels. Deeper group columns stay empty, which keeps this heading
@@ -201,14 +201,14 @@ namespace Arcd1
                     for (int j = initial - 1; j >= 0; j--)
                         row[sGroupColumns[j]] = data.Rows[0][sGroupColumns[j]];
                     // The subtotal is computed before the heading row is added to dtData.
-                    AddSum(row, GetSumExpression(initial, sGroupColumns[initial] + "='" + code.Replace("'", "''") + "'", data));
+                    AddSum(row, GetSumExpression(initial, GetFilter(sGroupColumns[initial], group.Rows[i][0], true), data));
 
                     dtData.Rows.Add(row);
 
                     DataTable dtTempData = null;
                     // Quotes are doubled so a code containing ' stays a valid filter literal. No
                     // match leaves dtTempData null, which stops the recursion below.
-                    var query = data.Select(sGroupColumns[initial] + "='" + code.Replace("'", "''") + "'");
+                    var query = data.Select(GetFilter(sGroupColumns[initial], group.Rows[i][0], false));
                     if (query.Any()) dtTempData = query.CopyToDataTable();
 
                     AddGroupName(initial + 1, dtTempData);
@@ -252,9 +252,15 @@ namespace Arcd1
             string expression = defaultExpression;
             for (int i = 0 ;i < count; i++)
             {
-                expression += " and " + sGroupColumns[i] + "='" + group.Rows[0][sGroupColumns[i]].ToString().Replace("'", "''") + "'";
+                expression += " and " + GetFilter(sGroupColumns[i], group.Rows[0][sGroupColumns[i]], true);
             }
             return expression;
+        }
+        private string GetFilter(string column, object value, bool detailOnly)
+        {
+            if (!Convert.IsDBNull(value)) return column + "='" + value.ToString().Replace("'", "''") + "'";
+            if (!detailOnly) return column + " IS NULL";
+            return "(" + column + " IS NULL and ISNULL(" + sTagColumn + ",'') <> '" + sTag.Replace("'", "''") + "')";
         }
 
         #endregion
@@ -278,6 +284,7 @@ namespace Arcd1
             // Clears earlier headings and indents detail rows one step deeper than the deepest
             // heading.
             if(sGroupColumns != null) ResetData(SpaceCount * (sGroupColumns.Length + 1));
+            dtDistinctData = null;
             AddGroupName(0, DistinctData);
             return dtData;
         }
