@@ -144,6 +144,7 @@ namespace ZCCOTH2VV
 
                 // tableInfo is added before tbDetail so they sit at indexes 0 and 1. dsRs reads
                 // the detail as Tables[1].
+                dsZCCOTH2VV.Tables.Clear();
                 dsZCCOTH2VV.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Copy());
                 dsZCCOTH2VV.Tables.Add(dtb.Copy());
 
@@ -168,6 +169,7 @@ namespace ZCCOTH2VV
                 // Removing first is required, because adding a second table named tbDetail throws
                 // DuplicateNameException.
                 dsZCCOTH2VV.Tables.Remove("tbDetail");
+                dsZCCOTH2VV.Tables["tableInfo"].Rows[0].ItemArray = CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Rows[0].ItemArray;
                 DataSet ds = SysObj.ExcuteReader(cmd);
 
                 dtb = ds.Tables[0];
