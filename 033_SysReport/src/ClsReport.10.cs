@@ -154,6 +154,12 @@ namespace SysReport
                                         {
                                             MessageBox.Show(CSSTR("2704"));
                                         }
+                                        if ((Filter.ToUpper() == CSSTR("86")) || (Filter.ToUpper().Trim() == CSSTR("93")))
+                                        {
+                                            Thread.CurrentThread.CurrentCulture = Owner.ReportContext.SysCultureInfo;
+                                        }
+                                        dxReports.Dispose();
+                                        Owner.onPageReady = null;
                                         return;
                                     }
                                 }
