@@ -167,7 +167,7 @@ namespace SysReport
                                 {
                                     foreach (string ReportId in L_sPlacementInfo)
                                     {
-                                        Owner.onPageReady(L_objReport, FileName, Owner.ReportContext, ReportId.Split(':')[0], Title, Table, Header);
+                                        Owner.onPageReady(L_objCheckReport, FileName, Owner.ReportContext, ReportId.Split(':')[0], Title, Table, Header);
                                     }
                                 }
                                 L_objCheckReport.DataSource = L_objPageRecord.Data;
