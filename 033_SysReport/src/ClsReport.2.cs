@@ -206,8 +206,8 @@ namespace SysReport
                     // Substring throw.
                     string sPath = fileNewPath.Substring(0, fileNewPath.LastIndexOf(@"\"));
 
-                    // In that example this ensures C:\A exists.
-                    DeleteDirectoryRecursive(new DirectoryInfo(new FileInfo(sPath).DirectoryName));
+                    // In that example this ensures C:\A\B exists.
+                    DeleteDirectoryRecursive(new DirectoryInfo(sPath));
 
                     // Overwrites an existing file at the new path.
                     File.Copy(fileOldPath, fileNewPath, true);
