@@ -132,7 +132,10 @@ namespace SysReport
         {
             // Only the string "0" gives true. If the key exists but has no PrtFlag value, the
             // result is false.
-            return string.Equals((string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\SysLib").GetValue("PrtFlag"), "0");
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\SysLib"))
+            {
+                return key != null && string.Equals((string)key.GetValue("PrtFlag"), "0");
+            }
         }
 
         private static void ApplyReportPrintSettings(object sender, System.Drawing.Printing.PrintEventArgs e)
