@@ -73,6 +73,7 @@ namespace SysReport
                 state.Document.DataAdapter = daTmp;
 
                 printTool = new ReportPrintTool(state.Document);
+                state.PrintTool = printTool;
                 // The printer is chosen at print start from ReportPathName, so each print job
                 // picks up the current value.
                 printTool.PrintingSystem.StartPrint += new DevExpress.XtraPrinting.PrintDocumentEventHandler(state.OnPrintDocument);
@@ -113,6 +114,7 @@ namespace SysReport
                 public ReportParameters Parent;
                 public XtraReport Document;
                 public DispatcherTimer RefreshTimer;
+                public ReportPrintTool PrintTool;
 
                 public void OnPrintDocument(object sender, DevExpress.XtraPrinting.PrintDocumentEventArgs e)
                 {
@@ -137,7 +139,7 @@ namespace SysReport
 
                 public void OnTimerTick(object sender, EventArgs e)
                 {
-                    Document.ShowPreview();
+                    PrintTool.ShowPreview();
                     RefreshTimer.Stop();
                 }
 
