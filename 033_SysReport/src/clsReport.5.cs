@@ -34,7 +34,7 @@ namespace SysReport
                         DataRow dr = dt.Rows.Add(Owner.ReportContext, 1);
                         ds.Tables.Add(dt);
                     }
-                    string[] m_arrPath = PageList.Split('|');
+                    string[] m_arrPath = PageList.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (int i = 0; i < m_arrPath.Length; i++)
                     {
