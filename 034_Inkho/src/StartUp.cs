@@ -285,7 +285,7 @@ namespace Inkho
             // GetRow runs with the Delete task, so it looks up the row by currSqlTableKey. If no
             // row is found, nothing is deleted.
             DataTable lastEditedRow = StartUp.GetRow(tableName);
-            if (lastEditedRow.Rows.Count > 0)
+            if (lastEditedRow != null && lastEditedRow.Rows.Count > 0)
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, lastEditedRow.Rows[0], SysObj);
         }
 
@@ -297,6 +297,7 @@ namespace Inkho
             // Other screens enter here with no busy check, so the mode is taken as given.
             // Permission is checked here and again in showWindow.
             currActionTask = Mode;
+            LastEditRow = null;
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, StartupBase.Menu_Id) == true)
             {
@@ -344,6 +345,7 @@ namespace Inkho
                             if (!lastEditedRow.Rows[0]["ma_dvcs"].ToString().Trim().Equals(SysObj.M_ma_dvcs.Trim()))
                             {
                                 ExMessageBox.Show(1615, SysObj, "Không thể sửa kho của đơn vị khác!", "Ledger Pro 11", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                StartUp.currActionTask = ActionTask.None;
                                 return null;
                             }
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
