@@ -15,6 +15,7 @@ namespace GLTHUETK5TT80
         private string _displayMemberPath;
         private TextBox _editableTextBox;
         private string ma_cha;
+        private string _parentColumnName = "ma_cha";
 
         public EnhancedComboBox()
         {
@@ -66,6 +67,7 @@ namespace GLTHUETK5TT80
             // This is stored before the null check so later typing stays limited to this parent.
             // parentValue must not be null.
             ma_cha = parentValue;
+            _parentColumnName = parentColumnName;
 
             if (_originalDataSource == null) return;
 
@@ -112,7 +114,7 @@ namespace GLTHUETK5TT80
             {
                 // Empty text restores every row of the current parent, or all rows when none is
                 // set, with the drop-down open and nothing selected.
-                dv.RowFilter = string.IsNullOrEmpty(ma_cha) ? "" : "ma_cha = '" + ma_cha.Replace("'", "''") + "'";
+                dv.RowFilter = string.IsNullOrEmpty(ma_cha) ? "" : _parentColumnName + " = '" + ma_cha.Replace("'", "''") + "'";
                 this.ItemsSource = dv;
                 this.IsDropDownOpen = false;
                 this.IsDropDownOpen = true;
@@ -128,7 +130,7 @@ namespace GLTHUETK5TT80
                     string filter = _displayMemberPath + " LIKE '%" + keyword.Replace("'", "''") + "%'";
 
                     if (!string.IsNullOrEmpty(ma_cha))
-                        filter += " AND ma_cha = '" + ma_cha.Replace("'", "''") + "'";
+                        filter += " AND " + _parentColumnName + " = '" + ma_cha.Replace("'", "''") + "'";
 
                     dv.RowFilter = filter;
                     this.ItemsSource = dv;
@@ -155,8 +157,8 @@ namespace GLTHUETK5TT80
 
                         if (!string.IsNullOrEmpty(ma_cha))
                         {
-                            // When a parent is set, rows without a ma_cha column never match.
-                            string rowMaCha = row.Table.Columns.Contains("ma_cha") ? row["ma_cha"]?.ToString() : null;
+                            // When a parent is set, rows without the parent column never match.
+                            string rowMaCha = row.Table.Columns.Contains(_parentColumnName) ? row[_parentColumnName]?.ToString() : null;
                             if (rowMaCha != ma_cha) return false;
                         }
 
