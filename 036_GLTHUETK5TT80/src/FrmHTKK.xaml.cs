@@ -95,8 +95,8 @@ namespace GLTHUETK5TT80
             else
                 result = TorriLix.BVMT.Save(path, "01_TBVMT_TT80_251.xml", StartUp.dtGLTHUETK5TT80, param);
 
-            // Only a missing file after a failed save keeps the form open. A failed save that
-            // leaves a file in place closes the form without a message.
+            // A failed save keeps the form open. A missing file is reported as such, otherwise
+            // the returned message is shown.
             if (result == "OK")
             {
                 ExMessageBox.Show(3100, "Chương trình đã thực hiện xong!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -105,6 +105,11 @@ namespace GLTHUETK5TT80
             {
                 ExMessageBox.Show(3110, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtPath.Focus();
+                return;
+            }
+            else
+            {
+                MessageBox.Show(result, "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
@@ -249,6 +254,12 @@ namespace GLTHUETK5TT80
                     dvNoiNop.RowFilter = string.Format("ma_cha = '{0}'", maCha);
                     cboxCQT_noinop.SelectedItem = dvNoiNop.Count == 0 ? null : dvNoiNop[0];
                 }
+            }
+            else
+            {
+                DataView dvNoiNop = cboxCQT_noinop.ItemsSource as DataView;
+                if (dvNoiNop != null)
+                    dvNoiNop.RowFilter = string.Empty;
             }
         }
 
