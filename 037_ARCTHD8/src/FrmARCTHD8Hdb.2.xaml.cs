@@ -78,7 +78,8 @@ namespace ARCTHD8
             // The upper bound is the voucher date of the current transaction, written as a
             // yyyyMMdd literal.
             sqlFilter += " AND ngay_ct <= '" + string.Format("{0:yyyyMMdd}",DateTime.Parse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ngay_ct"].ToString())) + "'";
-            sqlFilter += " AND ma_kh LIKE '%" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''") + "%'";
+            string ma_kh = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''");
+            sqlFilter += ma_kh == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh + "'";
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim()))
             {
                 // so_ct is compared as text, so the entry is padded left to the field length. With
