@@ -293,7 +293,7 @@ namespace ARCTHD8
 											flag6 = this.Chksua_tien.IsChecked.Value;
 											if (!flag6)
 											{
-												e.Cell.Record.Cells["gia2"].Value = (num8 * num5) == new decimal() ? num8 : SysFunc.Round(num6 * num5, StartUpTrans.M_ROUND_GIA);
+												e.Cell.Record.Cells["gia2"].Value = (num6 * num5) == new decimal() ? num6 : SysFunc.Round(num6 * num5, StartUpTrans.M_ROUND_GIA);
 												e.Cell.Record.Cells["tien2"].Value = (num8 * num5) == new decimal() ? num8 : SysFunc.Round(num8 * num5, StartUpTrans.M_ROUND);
 											}
 										}
