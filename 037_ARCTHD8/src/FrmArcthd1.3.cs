@@ -152,7 +152,7 @@ namespace ARCTHD8
                                return false;
                            if (dtct.Rows[0]["dich_vu_hddt"].ToString().Equals("4"))
                            {
-                               if ((int)GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]) == 1)
+                               if (txtMa_qs.RowResult != null && (int)GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]) == 1)
                                     return true;
                                else
                                    return false;
