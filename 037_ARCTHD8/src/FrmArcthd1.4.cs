@@ -41,7 +41,7 @@ namespace ARCTHD8
 
         private void GrdCt_KeyDown(object sender, KeyEventArgs e)
         {
-            if (!IsInEditMode.Value) return;
+            if (!IsInEditMode.Value || IsEInvoice) return;
             if (Keyboard.IsKeyDown(Key.N) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
             {
                 NewRowCt();
