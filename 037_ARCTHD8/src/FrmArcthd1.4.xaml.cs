@@ -354,29 +354,29 @@ namespace ARCTHD8
                     ttCk = ParseDecimal(rowCt["ck"], 0);
                     ttCkNt = ParseDecimal(rowCt["ck_nt"], 0);
                     tThanhToanFrNt = tTienHangFrNt + tThueFrNt;
-                    tThanhToanFrNt = tThanhToanFrNt != 0 ? tThanhToanFrNt - ttCkNt : 0;
+                    tThanhToanFrNt = tThanhToanFrNt != 0 ? tThanhToanFrNt - ckFrNt : 0;
                     tThanhToanFr = tTienHangFr + tThueFr;
-                    tThanhToanFr = tThanhToanFr != 0 ? tThanhToanFr - ttCk : 0;
+                    tThanhToanFr = tThanhToanFr != 0 ? tThanhToanFr - ckFr : 0;
 
                     tThanhToan0Nt = tTienHang0Nt + tThue0Nt;
-                    tThanhToan0Nt = tThanhToan0Nt != 0 ? tThanhToan0Nt - ttCkNt : 0;
+                    tThanhToan0Nt = tThanhToan0Nt != 0 ? tThanhToan0Nt - ck0Nt : 0;
                     tThanhToan0 = tTienHang0 + tThue0;
-                    tThanhToan0 = tThanhToan0 != 0 ? tThanhToan0 - ttCk : 0;
+                    tThanhToan0 = tThanhToan0 != 0 ? tThanhToan0 - ck0 : 0;
 
                     tThanhToan5Nt = tTienHang5Nt + tThue5Nt;
-                    tThanhToan5Nt = tThanhToan5Nt != 0 ? tThanhToan5Nt - ttCkNt : 0;
+                    tThanhToan5Nt = tThanhToan5Nt != 0 ? tThanhToan5Nt - ck5Nt : 0;
                     tThanhToan5 = tTienHang5 + tThue5;
-                    tThanhToan5 = tThanhToan5 != 0 ? tThanhToan5 - ttCk : 0;
+                    tThanhToan5 = tThanhToan5 != 0 ? tThanhToan5 - ck5 : 0;
 
                     tThanhToan8Nt = tTienHang8Nt + thue8Nt;
-                    tThanhToan8Nt = tThanhToan8Nt != 0 ? tThanhToan8Nt - ttCkNt : 0;
+                    tThanhToan8Nt = tThanhToan8Nt != 0 ? tThanhToan8Nt - ck8Nt : 0;
                     tThanhToan8 = tTienHang8 + thue8;
-                    tThanhToan8 = tThanhToan8 != 0 ? tThanhToan8 - ttCk : 0;
+                    tThanhToan8 = tThanhToan8 != 0 ? tThanhToan8 - ck8 : 0;
 
                     tThanhToan10Nt = tTienHang10Nt + tThue10Nt;
-                    tThanhToan10Nt = tThanhToan10Nt != 0 ? tThanhToan10Nt - ttCkNt : 0;
+                    tThanhToan10Nt = tThanhToan10Nt != 0 ? tThanhToan10Nt - ck10Nt : 0;
                     tThanhToan10 = tTienHang10 + tThue10;
-                    tThanhToan10 = tThanhToan10 != 0 ? tThanhToan10 - ttCk : 0;
+                    tThanhToan10 = tThanhToan10 != 0 ? tThanhToan10 - ck10 : 0;
                 }
                 foreach (DataRow rowCt in enumerableRows)
                 {                    
@@ -602,29 +602,29 @@ namespace ARCTHD8
                     ttCk = Sys.Data.ToDec(rowCt["ck"]);
                     ttCkNt = Sys.Data.ToDec(rowCt["ck_nt"]);
                     tThanhToanFr = tTienHangFr + tThueFr;
-                    tThanhToanFr = tThanhToanFr != 0 ? tThanhToanFr - ttCk : 0;
+                    tThanhToanFr = tThanhToanFr != 0 ? tThanhToanFr - ckFr : 0;
                     tThanhToanFrNt = tTienHangFrNt + tThueFrNt;
-                    tThanhToanFrNt = tThanhToanFrNt != 0 ? tThanhToanFrNt - ttCkNt : 0;
+                    tThanhToanFrNt = tThanhToanFrNt != 0 ? tThanhToanFrNt - ckFrNt : 0;
 
                     tThanhToan0 = tTienHang0 + tThue0;
-                    tThanhToan0 = tThanhToan0 != 0 ? tThanhToan0 - ttCk : 0;
+                    tThanhToan0 = tThanhToan0 != 0 ? tThanhToan0 - ck0 : 0;
                     tThanhToan0Nt = tTienHang0Nt + tThue0Nt;
-                    tThanhToan0Nt = tThanhToan0Nt != 0 ? tThanhToan0Nt - ttCkNt : 0;
+                    tThanhToan0Nt = tThanhToan0Nt != 0 ? tThanhToan0Nt - ck0Nt : 0;
 
                     tThanhToan5 = tTienHang5 + tThue5;
-                    tThanhToan5 = tThanhToan5 != 0 ? tThanhToan5 - ttCk : 0;
+                    tThanhToan5 = tThanhToan5 != 0 ? tThanhToan5 - ck5 : 0;
                     tThanhToan5Nt = tTienHang5Nt + tThue5Nt;
-                    tThanhToan5Nt = tThanhToan5Nt != 0 ? tThanhToan5Nt - ttCkNt : 0;
+                    tThanhToan5Nt = tThanhToan5Nt != 0 ? tThanhToan5Nt - ck5Nt : 0;
 
                     tThanhToan8 = tTienHang8 + thue8;
-                    tThanhToan8 = tThanhToan8 != 0 ? tThanhToan8 - ttCk : 0;
+                    tThanhToan8 = tThanhToan8 != 0 ? tThanhToan8 - ck8 : 0;
                     tThanhToan8Nt = tTienHang8Nt + thue8Nt;
-                    tThanhToan8Nt = tThanhToan8Nt != 0 ? tThanhToan8Nt - ttCkNt : 0;
+                    tThanhToan8Nt = tThanhToan8Nt != 0 ? tThanhToan8Nt - ck8Nt : 0;
 
                     tThanhToan10 = tTienHang10 + tThue10;
-                    tThanhToan10 = tThanhToan10 != 0 ? tThanhToan10 - ttCk : 0;
+                    tThanhToan10 = tThanhToan10 != 0 ? tThanhToan10 - ck10 : 0;
                     tThanhToan10Nt = tTienHang10Nt + tThue10Nt;
-                    tThanhToan10Nt = tThanhToan10Nt != 0 ? tThanhToan10Nt - ttCkNt  : 0;
+                    tThanhToan10Nt = tThanhToan10Nt != 0 ? tThanhToan10Nt - ck10Nt  : 0;
                 }
             // This flushes the last voucher, which no later group break writes. Headers with no
             // counted detail lines get no values from this method.
