@@ -232,7 +232,7 @@ namespace ARCTHD8
                 // mới 2019-10-04
                 IsInEInvoice.Value = base.IsEInvoice;
 
-                CustomerNameFieldEditable.Value = SmVoucherLib.StartUpTrans.M_ong_ba == "1" || String.IsNullOrEmpty(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                CustomerNameFieldEditable.Value = SmVoucherLib.StartUpTrans.M_ong_ba == "1" || (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0 && String.IsNullOrEmpty(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim()));
 
                 // mới 2019-10-04
                 if (LorlaNor.BrowseHelper.DrillDownType == "1")
