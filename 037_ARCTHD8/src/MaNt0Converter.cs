@@ -629,7 +629,6 @@ namespace ARCTHD8
                                     bool.TryParse(values[1].ToString(), out bSdHdDt2);
                                     if (bSdHdDt2)
                                         bValue = true;
-                                    bValue = true;
                                     break;
                                 // Locked when values[2] is true or values[0] is false. Editable
                                 // only when values[1] is true and values[5] is non-blank; any
