@@ -491,8 +491,9 @@ namespace ARCTHD8
             // Numbering and series data are left alone once the voucher is an e-invoice.
             if (IsEInvoice) return;
             DataRowView rowMain = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-            // Assumes the series lookup has resolved, since RowResult is read without a check.
+            // Nothing is updated when the series lookup has not resolved.
             DataRow drMauKyHieu = txtMa_qs.RowResult;
+            if (drMauKyHieu == null) return;
             rowMain["so_seri"] = drMauKyHieu["so_seri"].ToString().Trim();
             rowMain["sd_hddt_yn"] = this.GetSd_hddt_yn(drMauKyHieu["is_hddt"]);
             // A series that is not an e-invoice series clears the e-invoice rate, processing flag
