@@ -150,8 +150,8 @@ namespace ARCTHD8
             // Limits the list to the customer on the first row of the current voucher's default
             // view; with no row there, indexing throws before any list opens. Quotes are doubled
             // so the code stays inside the SQL literal.
-            strFilter += " AND ma_kh LIKE '%" + SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''")
-                            + "%'";
+            string ma_kh = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''");
+            strFilter += ma_kh == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh + "'";
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim()))
             {
                 strFilter += " AND so_ct LIKE '%" + txtSo_ct.Text.Replace("'", "''") + "%'";
