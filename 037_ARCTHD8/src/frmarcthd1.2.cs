@@ -864,27 +864,30 @@ namespace ARCTHD8
 					// Needs at least one detail row. stt_rec is read here on the calling thread
 					// before the thread starts.
 					string stt_rec = StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString();
+					string sMa_dvcs = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim();
+					string sMa_qs = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString().Trim();
+					string sMa_kh = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Trim();
 					// The three delegates form one multicast delegate that runs in order on a
 					// single background thread. The first two do nothing without IsDatabaseExt or
 					// a site database name, and the third always runs.
 					ThreadStart threadStart = delegate
 					{
 						if (!IsDatabaseExt) return;
-						string mDatabasename = SysO.GetDatabaseNameSite(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim());
+						string mDatabasename = SysO.GetDatabaseNameSite(sMa_dvcs);
 						if (mDatabasename.Equals(String.Empty)) return;
 
 						JalroTra.StartupBase.SysObj.Execute_Query(new SqlCommand(SqlBuilder.EXEC_DMDVCS_INSERT_FROM_DB_SOURCE
-							 (mDatabasename, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString().Trim(), ProjectName)));
+							 (mDatabasename, sMa_qs, ProjectName)));
 					};
 
 					threadStart += delegate
 					{
 						if (!IsDatabaseExt) return;
-						string mDatabasename = SysO.GetDatabaseNameSite(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim());
+						string mDatabasename = SysO.GetDatabaseNameSite(sMa_dvcs);
 						if (mDatabasename.Equals(String.Empty)) return;
 
 						JalroTra.StartupBase.SysObj.Execute_Query(new SqlCommand(SqlBuilder.EXEC_DMKH_INSERT_FROM_DB_SOURCE
-							 (mDatabasename, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Trim(), ProjectName)));
+							 (mDatabasename, sMa_kh, ProjectName)));
 					};
 
 					threadStart += delegate
