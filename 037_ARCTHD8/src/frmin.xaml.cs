@@ -492,20 +492,7 @@ namespace ARCTHD8
 
                 int soliencand = 0;
                 int.TryParse(StartUpTrans.DmctInfo["so_lien_xac_minh"].ToString(), out soliencand);
-                for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
-                {
-                    if (chungthu == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-                    {
-                        string stt_rec = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-                        if (tumautuin == "2" && this.GridSearch.PrintSuccess)
-                        {
-                            StartUpTrans.UpdateSl_in(stt_rec,
-                                rowView["id"].ToString(),
-                                txtlien.Text);
-                            StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_rec);
-                        }
-                    }
-                }
+                List<int> inDuocList = new List<int>();
 
                 int num_of_copies = Convert.ToInt16(Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble((this.GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value)));
                 while (liencurrr <= num_of_copies)
@@ -536,7 +523,7 @@ namespace ARCTHD8
                             if (((this.GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["nd51"].ToString() != "1")
                                 soliendinhdanh = num_of_copies;
 
-                            int trangthai = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                            int trangthai = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"]);
                             if (trangthai >= 1)
                                 dsSource.Tables[0].DefaultView[0]["ban_sao"] = "BẢN SAO";
 
@@ -556,6 +543,8 @@ namespace ARCTHD8
                             dsSource.Tables[0].DefaultView[0]["ht_tt"] = txtHt_tt.Text;
                             InsertSubRow();
                             this.GridSearch.V_In(1, soliencand >= liencurrr && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
+                            if (liencurrr == 1 && this.GridSearch.PrintSuccess)
+                                inDuocList.Add(i);
                             // For self-printed templates the count is recorded once per voucher,
                             // on the first pass, and only if that print succeeded.
                             if (tumautuin == "1")
@@ -567,7 +556,6 @@ namespace ARCTHD8
                                         StartUpTrans.UpdateSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString(),
                                       ((this.GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["id"].ToString(),
                                       txtlien.Text);
-                                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"] = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
                                     }
                                 }
                             }
@@ -576,14 +564,32 @@ namespace ARCTHD8
 
                     liencurrr++;
                 }
+                for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
+                {
+                    if (tumautuin == "1" && inDuocList.Contains(i))
+                        StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString()).ToString();
+                    if (chungthu == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
+                    {
+                        string stt_rec = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
+                        if (tumautuin == "2" && inDuocList.Contains(i))
+                        {
+                            StartUpTrans.UpdateSl_in(stt_rec,
+                                rowView["id"].ToString(),
+                                txtlien.Text);
+                            StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_rec);
+                        }
+                    }
+                }
                 StartUpTrans.SetPhIn(this.DataContext as DataTable);
 
-                // Puts the DsTrans views back on the voucher at FrmArcthd1.iRow. dsSource keeps
-                // the filter of the last voucher printed.
+                // Puts the DsTrans views, and dsSource's after them, back on the voucher at
+                // FrmArcthd1.iRow.
                 StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[iRowIndex]["stt_rec"].ToString() + "'";
 
                 StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[iRowIndex]["stt_rec"].ToString() + "'";
                 StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+                dsSource.Tables[0].DefaultView.RowFilter = StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter;
+                dsSource.Tables[1].DefaultView.RowFilter = StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter;
             }
 
         }
@@ -832,7 +838,7 @@ namespace ARCTHD8
                                     table.Rows.Add(dr1.ItemArray);
                                     table.TableName = "TablePH";
                                     // dv is dsSource's own detail view, so this filter stays on
-                                    // dsSource afterwards. ToTable makes a separate table, so the
+                                    // dsSource until the export ends. ToTable makes a separate table, so the
                                     // stt renumbering below leaves dsSource alone.
                                     DataView dv = dsSource.Tables[1].DefaultView;
                                     dv.RowFilter = "stt_rec= '" + stt_rec + "'";
@@ -870,14 +876,17 @@ namespace ARCTHD8
                                     GopDong90(dsTemp);
                                     FrmArcthd1.CalTax(dsTemp.Tables[0], dsTemp.Tables[1]);
 
-                                    // DSource is replaced for each voucher and stays on the last
-                                    // one exported.
+                                    // DSource is replaced for each voucher and put back on
+                                    // dsSource when the export ends.
                                     this.GridSearch.DSource = dsTemp;
                                     IntPtr intPtr = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
                                     this.GridSearch.V_XuatPdf_LT(basePath, filename, intPtr);
                                 }
                             }
+                            dsSource.Tables[1].DefaultView.RowFilter = dsSource.Tables[0].DefaultView.RowFilter;
+                            dsSource.Tables[1].DefaultView.Sort = "stt_rec0";
+                            this.GridSearch.DSource = dsSource;
                             condition = true;
                         }
                     }
