@@ -297,6 +297,7 @@ namespace SOBKDCHDDRSoThue
             }
             catch (Exception ex)
             {
+                Vouchers = new List<VoucherViewModel>();
                 ErrorLog.CatchMessage(ex);
             }
         }
@@ -311,7 +312,7 @@ namespace SOBKDCHDDRSoThue
         }
 
         /// <summary>
-        /// Assumes the grid record index equals the item's position in Vouchers.
+        /// Looks up the active record's data item in Vouchers, so a sorted grid toggles the right row.
         /// </summary>
         private void GrdDsCT_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -319,7 +320,7 @@ namespace SOBKDCHDDRSoThue
             if (Keyboard.IsKeyDown(Key.Space))
             {
                 if (GrdDsCT.ActiveRecord == null) return;
-                nSelect = GrdDsCT.ActiveRecord.Index;
+                nSelect = Vouchers.IndexOf((GrdDsCT.ActiveRecord as DataRecord)?.DataItem as VoucherViewModel);
                 if (nSelect == -1) return;
                 Vouchers[nSelect].IsChecked = !Vouchers[nSelect].IsChecked;
             }
