@@ -132,6 +132,8 @@ namespace SOBKDCHDDRSoThue
         internal void Refresh()
         {
             DataSet dsShow = LoadData();
+            if (dsShow.Tables.Count == 0)
+                return;
             DataTable tbDetail = dsShow.Tables[0];
 
             // A DataSet refuses two tables with the same name, so the previous "tbDetail" copy
