@@ -161,7 +161,7 @@ namespace Pelmetro
                 {
                     // In the TaoCL2 case, the tables shown are the error list and the list from
                     // #PXHERRORLIST and #PXHLIST. They are shown only when _dk_cl is not 0.
-                    if (StartUp._dk_cl != 0)
+                    if (StartUp._dk_cl != 0 && ds != null)
                         StartUp.ShowErrorAndCL(ds.Tables[0], ds.Tables[1]);
                 }
 
@@ -340,7 +340,7 @@ namespace Pelmetro
                     ShowCL(bc);
                 else
                 {
-                    if (StartUp._dk_cl != 0)
+                    if (StartUp._dk_cl != 0 && bc != null)
                         StartUp.ShowErrorAndCL(bc.Tables[0], bc.Tables[1]);
                 }
                 // The window is brought to the front before the completion message box.
