@@ -161,6 +161,7 @@ namespace Pelmetro
                                 if (x["ma_vt"].ToString().Trim() != item1.ma_vt) return false;
                                 if (x["ma_kho"].ToString().Trim() != item1.ma_kho) return false;
                                 if (x["ma_vv"].ToString().Trim() != item1.ma_vv) return false;
+                                if (x["lot_nbr"].ToString().Trim() != item1.lot_nbr) return false;
                                 if (x["ma_vt"].ToString().Trim() != item2.ma_vt) return false;
                                 if (x["ma_khon"].ToString().Trim() != item2.ma_kho) return false;
                                 if (x["ma_vv_n"].ToString().Trim() != item2.ma_vv) return false;
