@@ -35,6 +35,7 @@ namespace Glsnktt
         public static string M_IP_TIEN, M_IP_TIEN_NT, M_ma_nt0, M_RFONTNAME;
         static FrmFilter _Form;
         static FormBrowse oBrowse;
+        static bool browseClosed = false;
 
         public static string TableTk_du = "dmtkdusnkt";
         public static DataTable DtTk_du;
@@ -281,6 +282,7 @@ namespace Glsnktt
                 {
                     oBrowse.frmBrw.LanguageID = "GlsnkttBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
                 #endregion
@@ -299,7 +301,7 @@ namespace Glsnktt
             _Form.Dispatcher.BeginInvoke(new Action(() => { _Form.txtngay_ct1.Focus(); }), System.Windows.Threading.DispatcherPriority.Background);
             // Hiding instead of closing keeps the filter form and its values alive for the next
             // CTRL_R.
-            _Form.Closing += (ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
+            _Form.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
         }
         private static void oBrowse_CTRL_R(object sender, EventArgs e)
         {
@@ -335,10 +337,10 @@ namespace Glsnktt
                 }
                 else 
                 {
-                    if (!string.IsNullOrEmpty(dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"].ToString()))
-                        ghi_no = (decimal)dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"];
-                    if (!string.IsNullOrEmpty(dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"].ToString()))
-                        ghi_no_nt = (decimal)dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"];
+                    ghi_no = string.IsNullOrEmpty(dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"].ToString()) ? 0 :
+                        (decimal)dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"];
+                    ghi_no_nt = string.IsNullOrEmpty(dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"].ToString()) ? 0 :
+                        (decimal)dsGlsnktt.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"];
                 }
                 // Unlike i_tien, this total starts from zero rather than from row 0; for example,
                 // ghi_no_co values 100 and 50 on untagged rows give 100 on row 1 and 150 on row 2.
