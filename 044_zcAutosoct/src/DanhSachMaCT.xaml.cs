@@ -67,7 +67,7 @@ namespace zcAutoso_ct
                     }));
         }
         /// <summary>
-        /// Fills the picker from GetDMCT2. On failure the error is logged and Vouchers stays null.
+        /// Fills the picker from GetDMCT2. On failure the error is logged and Vouchers is left empty.
         /// </summary>
         private void LoadData()
         {
@@ -93,6 +93,7 @@ namespace zcAutoso_ct
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                Vouchers = new List<VoucherViewModel>();
             }
         }
         private void DanhSachMaCT_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -111,9 +112,11 @@ namespace zcAutoso_ct
             int i = -1;
             if (Keyboard.IsKeyDown(Key.Space))
             {
-                // The grid's record index is used directly as the list index.
-                i = GrdDsCT.ActiveRecord.Index;
-                Vouchers[i].IsChecked = !Vouchers[i].IsChecked;
+                // The active record's data item is looked up in the list.
+                DataRecord rec = GrdDsCT.ActiveRecord as DataRecord;
+                i = rec == null ? -1 : Vouchers.IndexOf(rec.DataItem as VoucherViewModel);
+                if (i >= 0)
+                    Vouchers[i].IsChecked = !Vouchers[i].IsChecked;
             }
         }
         /// <summary>
