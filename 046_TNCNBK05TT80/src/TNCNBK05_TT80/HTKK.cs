@@ -160,9 +160,9 @@ namespace TNCNBK05_TT80
                 // it is.
                 LineXML.Add(string.Format("<RowData RowDisplay=\"1\">{11}###{0}###{1}###{2}###{3}###{4}###False###Thẻ CCCD/Số định danh cá nhân###{5}###{6}###{7}###{8}###03###{9}###1###1###{10}</RowData>",
                      new object[] {
-                                    row["nnt_ht"].ToString().Trim(),
+                                    EscapeHtml(row["nnt_ht"].ToString().Trim()),
                                     row["nnt_mst"].ToString().Trim(),
-                                    row["npt_hoten"].ToString().Trim(),
+                                    EscapeHtml(row["npt_hoten"].ToString().Trim()),
                                     row["npt_ngaysinh"].ToString().Trim() !=""? DateTime.Parse(row["npt_ngaysinh"].ToString().Trim()).ToString("ddMMyyyy") : "",
                                     row["npt_mst"].ToString().Trim(),
                                     row["npt_cmnd"].ToString().Trim(),
@@ -296,6 +296,10 @@ namespace TNCNBK05_TT80
                     ParseDecimal(row["tien_hddk"],0).ToString("0").Trim(),
                     ParseDecimal(row["thue_bh_kbb"],0).ToString("0").Trim()
                 }));
+                if (!StartUp.M_VERSION_HTKK.Trim().Equals("2") && !StartUp.M_VERSION_HTKK.Trim().Equals("3"))
+                {
+                    LineXML.Add("</Cells>");
+                }
             }
             // Footer rows 33 to 43 are formatted with 25 + NumOfRows as {0} and 34 + NumOfRows as
             // {1}. With 3 counted rows, {0} becomes 28 and {1} becomes 37. Literal braces in these
@@ -475,6 +479,10 @@ namespace TNCNBK05_TT80
                             });
                         }
                         LineXML.Add(start1);
+                    }
+                    if (!StartUp.M_VERSION_HTKK.Trim().Equals("2") && !StartUp.M_VERSION_HTKK.Trim().Equals("3"))
+                    {
+                        LineXML.Add("</Cells>");
                     }
                 }
             }
@@ -689,7 +697,7 @@ namespace TNCNBK05_TT80
                             {
                                 LineXML.Add(string.Format("<RowData RowDisplay=\"1\">{0}###False###{1}###{2}###CMND###{3}###True###False###{4}###0###{15}###{16}###{5}###{6}###{7}###{8}###{9}###{10}###{11}###0###{12}###{13}###{14}######01###0</RowData>",
                                 new object[] { count++,
-                             row["ten_ns"].ToString().Trim(),
+                             tenns,
                              row["ma_so_thue"].ToString().Trim(),
                              row["cmnd"].ToString().Trim(),
                              ParseDecimal(row["tien"],0).ToString("0").Trim(),
@@ -711,7 +719,7 @@ namespace TNCNBK05_TT80
                             {
                                 LineXML.Add(string.Format("<RowData RowDisplay=\"1\">{0}###False###{1}###{2}###CMND###{3}###False###False###{4}###0###{15}###{16}###{5}###{6}###{7}###{8}###{9}###{10}###{11}###0###{12}###{13}###{14}######01###0</RowData>",
                                 new object[] { count++,
-                             row["ten_ns"].ToString().Trim(),
+                             tenns,
                              row["ma_so_thue"].ToString().Trim(),
                              row["cmnd"].ToString().Trim(),
                              ParseDecimal(row["tien"],0).ToString("0").Trim(),
@@ -895,9 +903,9 @@ namespace TNCNBK05_TT80
                         int mon = NPT2.Month + (NPT2.Year * 12) - NPT1.Month - (NPT1.Year * 12) + 1;
                         LineXML.Add(string.Format("<RowData RowDisplay=\"1\">1###{0}###{1}###{2}###{3}###{4}###CMND###{5}###{6}###{7}###{8}###04###{9}###0###0###{10}</RowData>",
                              new object[] {
-                                    row["nnt_ht"].ToString().Trim(),
+                                    EscapeHtml(row["nnt_ht"].ToString().Trim()),
                                     row["nnt_mst"].ToString().Trim(),
-                                    row["npt_hoten"].ToString().Trim(),
+                                    EscapeHtml(row["npt_hoten"].ToString().Trim()),
                                     row["npt_ngaysinh"].ToString().Trim() !=""? DateTime.Parse(row["npt_ngaysinh"].ToString().Trim()).ToString("ddMMyyyy") : "",
                                     row["npt_mst"].ToString().Trim(),
                                     row["npt_cmnd"].ToString().Trim(),
@@ -917,9 +925,9 @@ namespace TNCNBK05_TT80
                         tenns = tenns.Replace("<", "&lt;");
                         tenns = tenns.Replace(">", "&gt;");
                         LineXML.Add(string.Format("<Cells>"));
-                        LineXML.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", row_id, row_id2, first ? "0" : "1", row["nnt_ht"].ToString().Trim()));
+                        LineXML.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", row_id, row_id2, first ? "0" : "1", EscapeHtml(row["nnt_ht"].ToString().Trim())));
                         LineXML.Add(string.Format("<Cell CellID=\"E_{0}\" CellID2=\"H_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", row_id, row_id2, row["nnt_mst"].ToString().Trim()));
-                        LineXML.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", row_id, row_id2, row["npt_hoten"].ToString().Trim()));
+                        LineXML.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", row_id, row_id2, tenns));
                         // The date is assembled from its parts around a literal "/", so the
                         // separator is always "/". A "/" inside one "dd/MM/yyyy" format string
                         // would be replaced by the machine's date separator. An empty birth date
@@ -992,12 +1000,16 @@ namespace TNCNBK05_TT80
                 }
             }
             int NumOfRows = 0;
+            if (StartupBase.Menu_Id != "60.04.13")
+            {
+                NumOfRows = data.AsEnumerable().Where(x => x["ftag"].ToString().Trim() == "1").Count();
+            }
             if (StartUp.ListParameter[0].Trim().Substring(0, 5).Equals("TNA02"))
             {
                 if (StartUp.M_VERSION_HTKK.Trim().Equals("2") || StartUp.M_VERSION_HTKK.Trim().Equals("3"))
                 {
-                    // NumOfRows is still 0 here, so {0} in these footer rows becomes 25 and {1}
-                    // becomes 34.
+                    // {0} in these footer rows becomes 25 + NumOfRows and {1} becomes
+                    // 34 + NumOfRows.
                     for (int i = 31; i <= 40; i++)
                     {
                         LineXML.Add(string.Format(dataTable.Rows[i][1].ToString().Trim(), 25 + NumOfRows, 34 + NumOfRows));
