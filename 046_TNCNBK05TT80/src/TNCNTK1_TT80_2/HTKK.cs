@@ -142,9 +142,9 @@ namespace TNCNTK1_TT80_2
                 // end
 
                 lstData.Add(string.Format(@"<RowData RowDisplay=""1"">{11}###{0}###{1}###{2}###{3}###{4}###False###Thẻ CCCD/Số định danh cá nhân###{5}###{6}###{7}###{8}###03###{9}###1###1###{10}</RowData>",
-                    row["nnt_ht"].ToString().Trim(),
+                    EscapeHtml(row["nnt_ht"].ToString().Trim()),
                     row["nnt_mst"].ToString().Trim(),
-                    row["npt_hoten"].ToString().Trim(),
+                    EscapeHtml(row["npt_hoten"].ToString().Trim()),
                     row["npt_ngaysinh"].ToString().Trim() != "" ? DateTime.Parse(row["npt_ngaysinh"].ToString().Trim()).ToString("ddMMyyyy") : "",
                     row["npt_mst"].ToString().Trim(),
                     row["npt_cmnd"].ToString().Trim(),
@@ -283,6 +283,8 @@ namespace TNCNTK1_TT80_2
                                              ParseDecimal(row["tien_hddk"], 0).ToString("0").Trim(),    //12 - Thu nhập tính thuế từ trả thu nhập không có hợp đồng lao động, "tien_hddk"
                                              ParseDecimal(row["thue_bh_kbb"], 0).ToString("0").Trim()   //13 - Thuế thu nhập cá nhân khấu trừ từ bảo hiểm bắt buộc, "thue_bh_kbb"
                         ));
+                    if (!StartUp.M_VERSION_HTKK.Trim().Equals("2") && !StartUp.M_VERSION_HTKK.Trim().Equals("3"))
+                        lstData.Add("</Cells>");
 
                     fgFirstCell = false;
                     int_row += 1;
@@ -520,6 +522,8 @@ namespace TNCNTK1_TT80_2
                                 lstData.Add(strData);
                             }
                         }
+                        if (!StartUp.M_VERSION_HTKK.Trim().Equals("2") && !StartUp.M_VERSION_HTKK.Trim().Equals("3"))
+                            lstData.Add("</Cells>");
                         int_row += 1;
                         int_rowFormat += 1;
                     }
@@ -750,7 +754,7 @@ namespace TNCNTK1_TT80_2
                                      //0 STT
                                      idxData++,
                                   //1 TEN_NS
-                                  row["ten_ns"].ToString().Trim(),
+                                  strValue,
                                   //2 MA_SO_THUE            
                                   row["ma_so_thue"].ToString().Trim(),
                                   //3 CMND
@@ -785,7 +789,7 @@ namespace TNCNTK1_TT80_2
                                      //0 STT
                                      idxData++,
                                   //1 TEN_NS
-                                  row["ten_ns"].ToString().Trim(),
+                                  strValue,
                                   //2 MA_SO_THUE            
                                   row["ma_so_thue"].ToString().Trim(),
                                   //3 CMND
@@ -865,7 +869,7 @@ namespace TNCNTK1_TT80_2
                                 // As in Save_TNA02_558, {7}, {8} and {9} come before {6}, so
                                 // thue_not_uq is written after tien_hddk.
                                 lstData.Add(string.Format(@"<RowData RowDisplay=""1"">{0}###False###{1}###{2}###CMND###{3}###{4}###{5}###{7}###{8}###{9}###{6}###{10}###01</RowData>",
-                                                         idxData,                                                 //01 - stt
+                                                         idxData++,                                               //01 - stt
                                                          strValue,                                                 //02 - tên người nhận
                                                          row["ma_so_thue"].ToString().Trim(),                      //03 - mã số thuế
                                                          row["cmnd"].ToString().Trim(),                              //04 - số CMND/CCCD
@@ -896,7 +900,7 @@ namespace TNCNTK1_TT80_2
                                 lstData.Add(string.Format("<Cell CellID=\"AB_{0}\" CellID2=\"AC_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", int_row, int_rowFormat, ""));
                             }
                         }
-                        if (!StartUp.M_VERSION_HTKK.Trim().Equals("2"))
+                        if (!StartUp.M_VERSION_HTKK.Trim().Equals("2") && !StartUp.M_VERSION_HTKK.Trim().Equals("3"))
                             lstData.Add("</Cells>");
                         // These counters set the CellID numbers of the next row, so they advance
                         // only when a row has been written.
@@ -947,9 +951,9 @@ namespace TNCNTK1_TT80_2
 
                             // end tính số tháng giảm trừ
                             lstData.Add(string.Format(@"<RowData RowDisplay=""1"">1###{0}###{1}###{2}###{3}###{4}###CMND###{5}###{6}###{7}###{8}###04###{9}###0###0###{10}</RowData>",
-                                row["nnt_ht"].ToString().Trim(),
+                                EscapeHtml(row["nnt_ht"].ToString().Trim()),
                                 row["nnt_mst"].ToString().Trim(),
-                                row["npt_hoten"].ToString().Trim(),
+                                EscapeHtml(row["npt_hoten"].ToString().Trim()),
                                 row["npt_ngaysinh"].ToString().Trim() != "" ? DateTime.Parse(row["npt_ngaysinh"].ToString().Trim()).ToString("ddMMyyyy") : "",
                                 row["npt_mst"].ToString().Trim(),
                                 row["npt_cmnd"].ToString().Trim(),
@@ -979,9 +983,9 @@ namespace TNCNTK1_TT80_2
                             // end
 
                             lstData.Add("<Cells>");
-                            lstData.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", int_row, int_rowFormat, fgFirstCell ? "0" : "1", row["nnt_ht"].ToString().Trim()));
+                            lstData.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", int_row, int_rowFormat, fgFirstCell ? "0" : "1", EscapeHtml(row["nnt_ht"].ToString().Trim())));
                             lstData.Add(string.Format("<Cell CellID=\"E_{0}\" CellID2=\"H_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", int_row, int_rowFormat, row["nnt_mst"].ToString().Trim()));
-                            lstData.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", int_row, int_rowFormat, row["npt_hoten"].ToString().Trim()));
+                            lstData.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", int_row, int_rowFormat, strValue));
                             // This path requires a birth date: a blank or unparsable npt_ngaysinh
                             // throws FormatException outside the try block, whereas the RowData
                             // path writes an empty field instead. The output is dd/MM/yyyy, e.g.
