@@ -224,9 +224,8 @@ namespace GLGSSO2A
                             }
 
                             // When no amount column survives for a voucher, the report is still
-                            // shown or printed once with the copied tables, and the break then
-                            // leaves the voucher loop, so vouchers ticked after this one are not
-                            // processed.
+                            // shown or printed once with the copied tables, and the loop then
+                            // moves on to the next ticked voucher.
                             if (dtHeader.Rows.Count == 0)
                             {
                                 if (isPreview)
@@ -234,7 +233,7 @@ namespace GLGSSO2A
                                 else
                                     GridSearch.V_In(1);
 
-                                break;
+                                continue;
                             }
 
                             int rows = dtHeader.Rows.Count;
