@@ -280,7 +280,7 @@ namespace GLGSSO2A
             //detail 
             dsGlgsso2.Tables[2].DefaultView.Sort = "stt_ctgs,ngay_ct,so_ct";
             // This sort and filter stay on the shared tbReport view after the detail window
-            // closes, and later drill-downs and Print read that same view.
+            // closes; the next drill-down sets them again and Print clears the filter.
             dsGlgsso2.Tables[2].DefaultView.RowFilter = "stt_ctgs = '" + stt_ctgs.Trim() + "'";            
 
             string tableShow = GetTableShow(1);
@@ -508,10 +508,11 @@ namespace GLGSSO2A
             }
             FrmPrint oReport = new FrmPrint();
             dsGlgsso2.Tables[2].DefaultView.Sort = "stt_ctgs,ngay_ct,so_ct";
+            dsGlgsso2.Tables[2].DefaultView.RowFilter = "";
             // Tables are copied because a DataTable can belong to only one DataSet.
             oReport.DsPrint.Tables.Add(dsGlgsso2.Tables["tbBrowse"].Copy());
-            // ToTable keeps the view's current RowFilter. After a drill-down, only the source rows
-            // of that voucher are copied for printing, while the sort is reset just above.
+            // ToTable follows the view, whose sort is reset and drill-down filter cleared just
+            // above, so the source rows of every voucher are copied for printing.
             oReport.DsPrint.Tables.Add(dsGlgsso2.Tables["tbReport"].DefaultView.ToTable());
             oReport.DsPrint.Tables.Add(dsGlgsso2.Tables["tbListnhom"].Copy());            
             oReport.DsPrint.Tables.Add(dsGlgsso2.Tables["TbInfo"].Copy());
