@@ -30,15 +30,16 @@ namespace BELDELOR
             this.BindingSysObj = StartupBase.SysObj;
             this.FormInEditMode = (EditModeBindingObject)this.FindResource("IsInEditMode");
             // An active record with Index -1 is treated as none. The form then falls back to the
-            // first browse record and makes it active; with no records, currRecord stays null and
-            // the Edit and View branches load nothing.
-            if (StartUp.oBrowse.ActiveRecord != null && StartUp.oBrowse.ActiveRecord.Index != -1)
+            // first browse record and makes it active; with no records, or no browse when opened
+            // through Extend_oBrowse_Command, currRecord stays null and the Edit and View branches
+            // load nothing.
+            if (StartUp.oBrowse != null && StartUp.oBrowse.ActiveRecord != null && StartUp.oBrowse.ActiveRecord.Index != -1)
             {
                 this.currRecord = StartUp.oBrowse.ActiveRecord;
             }
             else
             {
-                if (StartUp.oBrowse.frmBrw.oBrowse.Records.Count > 0) 
+                if (StartUp.oBrowse != null && StartUp.oBrowse.frmBrw.oBrowse.Records.Count > 0) 
                 {
                     this.currRecord = StartUp.oBrowse.frmBrw.oBrowse.Records[0] as DataRecord;
                     StartUp.oBrowse.frmBrw.oBrowse.ActiveRecord = StartUp.oBrowse.frmBrw.oBrowse.Records[0];
@@ -473,7 +474,8 @@ namespace BELDELOR
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                         new System.Action(delegate()
                             {
-                                StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dr; 
+                                if (StartUp.oBrowse != null)
+                                    StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dr; 
                             }));
                         this.Close();
                     }

@@ -250,15 +250,17 @@ namespace BELDELOR
                         string _ma_vv = _record.Cells["ma_vv"].Value.ToString().Trim();
                         string _ma_dvcs = _record.Cells["ma_dvcs"].Value.ToString().Trim();
 
-                        // The key must match the SQL expression below. That expression joins a
-                        // four-digit year with the trimmed unit, account and project, for example
-                        // a year followed by "A131VV1".
-                        string _keys = LorlaNor.NgayTC.GetYearOfDate(M_NGAY_KY1).ToString() + _ma_dvcs + _tk + _ma_vv;
+                        // The values must match the SQL expression below. That expression compares
+                        // the four-digit year and the trimmed unit, account and project one by one.
+                        string _keys = LorlaNor.NgayTC.GetYearOfDate(M_NGAY_KY1).ToString();
 
-                        string _exer = "DELETE FROM lkvv WHERE (RTrim(str(nam,4)) + RTrim(ma_dvcs) + RTrim(tk) + RTrim(ma_vv)) = @keys";
+                        string _exer = "DELETE FROM lkvv WHERE RTrim(str(nam,4)) = @keys AND RTrim(ma_dvcs) = @ma_dvcs AND RTrim(tk) = @tk AND RTrim(ma_vv) = @ma_vv";
 
                         SqlCommand _excm = new SqlCommand(_exer);
                         _excm.Parameters.Add("@keys", SqlDbType.VarChar).Value = _keys;
+                        _excm.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = _ma_dvcs;
+                        _excm.Parameters.Add("@tk", SqlDbType.VarChar).Value = _tk;
+                        _excm.Parameters.Add("@ma_vv", SqlDbType.VarChar).Value = _ma_vv;
 
                         // The local table is touched only if the database reported deleted rows.
                         // Setting i to Count ends the loop after the first matching row is
@@ -494,7 +496,8 @@ namespace BELDELOR
                 JalroTra.ExMessageBox.Show(3900, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", SysObj.GetSysVar("M_FAST_VER").ToString());
                 currActionTask = ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         /// <summary>
