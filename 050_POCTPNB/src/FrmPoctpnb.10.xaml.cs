@@ -248,7 +248,7 @@ namespace POCTPNB
                         dr0["tien_sau_ck_nt"] = dr0["tien_sau_ck"];
                     }
                     if (StartUp.M_SD_THUE_BVMT == 1)
-                        dr0["thue_bvmt"] = SysFunc.Round(sluong * muc_thue * tl_tinh_thue / 100, StartUpTrans.M_ROUND);
+                        dr0["thue_bvmt"] = thue_bvmt = SysFunc.Round(sluong * muc_thue * tl_tinh_thue / 100, StartUpTrans.M_ROUND);
                     else
                         dr0["thue_bvmt"] = 0;
                     // Unit cost spreads duty, excise and environmental tax over the quantity.
