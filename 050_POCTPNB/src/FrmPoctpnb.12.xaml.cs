@@ -455,7 +455,7 @@ namespace POCTPNB
                 OnSua_Gia(row);
             }
             // The active cell is refreshed explicitly so the grid shows the new sua_gia value.
-            if (GrdCtNK.ActiveRecord != null) GrdCtNK.ActiveCell.Record.RefreshCellValue(GrdCtNK.ActiveRecord.FieldLayout.Fields["sua_gia"]);
+            if (GrdCtNK.ActiveRecord is DataRecord) ((DataRecord)GrdCtNK.ActiveRecord).RefreshCellValue(GrdCtNK.ActiveRecord.FieldLayout.Fields["sua_gia"]);
             // Totals are summed once after all rows are done, not once per row.
             Sum_ALL();
             IsInternalSetSua_gia = false;
