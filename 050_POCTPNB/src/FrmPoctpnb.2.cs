@@ -332,6 +332,7 @@ namespace POCTPNB
                                     }
                                 }
                             }
+                            else t_tien1 += tien1;
                             decimal nk = 0;
                             decimal db = 0;
                             if (sua_gia == 0)
@@ -374,7 +375,7 @@ namespace POCTPNB
                         r["tien0"] = ToDec(r["tien0"]) + stien - tienck;
                         r["ck"] = ToDec(r["ck"]) + sck - tnck;
                         r["tien_sau_ck"] = ToDec(r["tien_sau_ck"]) + stien - tienck - (sck - tnck);
-                        if (sua_gia == 0) r["tien1"] = ToDec(r["tien1"]) + stien1 - t_tien1;
+                        if (ToInt(r["sua_gia"]) == 0) r["tien1"] = ToDec(r["tien1"]) + stien1 - t_tien1;
                         r["tien"] = ToDec(r["cp"]) + ToDec(r["pthq"]) + ToDec(r["thue_bvmt"]) + ToDec(r["tien0"]) + ToDec(r["nk"]) + ToDec(r["db"]) - ToDec(r["ck"]);
                         r["tien2"] = ToDec(r["tien_sau_ck"]) + ToDec(r["pthq"]) + ToDec(r["db"]) + ToDec(r["nk"]) + ToDec(r["thue_bvmt"]);
                     }
