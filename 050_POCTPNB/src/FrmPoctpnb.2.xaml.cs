@@ -118,7 +118,7 @@ namespace POCTPNB
         {
             var tmp = defaultvalue;
             // For a null obj, the text of defaultvalue is parsed, so defaultvalue is returned.
-            int.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out tmp);
+            if (!int.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out tmp)) tmp = defaultvalue;
             return tmp;
         }
         #endregion
