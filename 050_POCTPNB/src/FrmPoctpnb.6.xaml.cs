@@ -411,10 +411,10 @@ namespace POCTPNB
                                     strSo_Ct0 = item.Row["so_ct0"].ToString().Trim();
                                     strSoSeri0 = item.Row["so_seri0"].ToString().Trim();
                                     // The invoice date is passed as the short-date text of the
-                                    // current culture, cut to 10 characters.
+                                    // current culture, cut to at most 10 characters.
                                     strNgay_Ct0 = string.IsNullOrEmpty(item.Row["ngay_ct0"].ToString().Trim())
                                         ? ""
-                                        : Convert.ToDateTime(item.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0, 10);
+                                        : new string(Convert.ToDateTime(item.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Take(10).ToArray());
                                     strMa_SoThue = item.Row["ma_so_thue"].ToString().Trim();
                                     if (StartUp.CheckExistHDVao(voucher["stt_rec"].ToString(), strSo_Ct0, strSoSeri0, strNgay_Ct0, strMa_SoThue) && !existsHD)
                                     {
