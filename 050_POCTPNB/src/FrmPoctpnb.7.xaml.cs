@@ -107,7 +107,7 @@ namespace POCTPNB
 
                 t_thue_nt = t_thue;
 
-                t_tien_sau_ck = t_tien_sau_ck_nt;
+                t_tien_sau_ck_nt = t_tien_sau_ck;
 
                 dr["t_cp_nt"] = t_cp_nt = t_cp;
                 dr["t_thue_bvmt_nt"] = t_thue_bvmt_nt = t_thue_bvmt;
