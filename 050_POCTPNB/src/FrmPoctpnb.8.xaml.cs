@@ -98,7 +98,7 @@ namespace POCTPNB
                         var ck_ct = Data.ToDec(x["ck"]);
                         if (StartUp.IsLoai7181(x["loai_vt"].ToString().Trim()))
                         {
-                            pthq_nt = 0;
+                            x["pthq_nt"] = x["pthq"] = pthq_nt = pthq = 0;
                         }
                         else
                         {
@@ -109,9 +109,12 @@ namespace POCTPNB
                         x["tien_gom_pthq"] = tien0_ct - ck_ct + pthq;
 
                         // cal_pthq is false so the share just set in pthq is not replaced by
-                        // pthq_nt * ty_gia. The call adds the row's tien1 to v_tien_gom_len1 only
-                        // when sua_gia is 0.
-                        OnPthq_ntChanged(x, false, ref v_tien_gom_len1);
+                        // pthq_nt * ty_gia. For goods lines the call adds the row's tien1 to
+                        // v_tien_gom_len1 only when sua_gia is 0.
+                        if (StartUp.IsLoai7181(x["loai_vt"].ToString().Trim()))
+                            OnPthq_ntChanged(x, false);
+                        else
+                            OnPthq_ntChanged(x, false, ref v_tien_gom_len1);
 
                         // Re-read after the call, because in the base currency it overwrites pthq
                         // with pthq_nt.
@@ -119,8 +122,13 @@ namespace POCTPNB
                         pthq = Data.ToDec(x["pthq"]);
                         tong_pthq += pthq;
                         tong_pthq_nt += pthq_nt;
-                        tong_tien_gom_len1_nt += Data.ToDec(x["tien_gom_pthq_nt"]);
-                        tong_tien_gom_len1 += Data.ToDec(x["tien_gom_pthq"]);
+                        if (!StartUp.IsLoai7181(x["loai_vt"].ToString().Trim()))
+                        {
+                            tong_tien_gom_len1_nt += Data.ToDec(x["tien_gom_pthq_nt"]);
+                            tong_tien_gom_len1 += Data.ToDec(x["tien_gom_pthq"]);
+                            if (Data.ToInt(x["sua_gia"]) != 0)
+                                v_tien_gom_len1_nt -= SysFunc.Round((tien_nt0_ct - ck_nt_ct + pthq_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
+                        }
                     }
                     break;
                 // By quantity: each line gets so_luong_ct / sum_so_luong of the total. For
@@ -148,14 +156,22 @@ namespace POCTPNB
                         x["tien_gom_pthq_nt"] = tien_nt0_ct - ck_nt_ct + pthq_nt;
                         x["tien_gom_pthq"] = tien0_ct - ck_ct + pthq;
 
-                        OnPthq_ntChanged(x, false,ref v_tien_gom_len1);
+                        if (StartUp.IsLoai7181(x["loai_vt"].ToString().Trim()))
+                            OnPthq_ntChanged(x, false);
+                        else
+                            OnPthq_ntChanged(x, false,ref v_tien_gom_len1);
 
                         pthq_nt = Data.ToDec(x["pthq_nt"]);
                         pthq = Data.ToDec(x["pthq"]);
                         tong_pthq += pthq;
                         tong_pthq_nt += pthq_nt;
-                        tong_tien_gom_len1_nt += Data.ToDec(x["tien_gom_pthq_nt"]);
-                        tong_tien_gom_len1 += Data.ToDec(x["tien_gom_pthq"]);
+                        if (!StartUp.IsLoai7181(x["loai_vt"].ToString().Trim()))
+                        {
+                            tong_tien_gom_len1_nt += Data.ToDec(x["tien_gom_pthq_nt"]);
+                            tong_tien_gom_len1 += Data.ToDec(x["tien_gom_pthq"]);
+                            if (Data.ToInt(x["sua_gia"]) != 0)
+                                v_tien_gom_len1_nt -= SysFunc.Round((tien_nt0_ct - ck_nt_ct + pthq_nt) * ty_gia_hq, StartUpTrans.M_ROUND);
+                        }
 
                     }
                     break;
