@@ -378,7 +378,7 @@ namespace POCTPNB
             // opened.
             var row = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>()
                 .Where(a => a.Row.RowState != DataRowState.Deleted && a.Row.RowState != DataRowState.Detached)
-                .FirstOrDefault(x => so_ct == x["ma_hdm_i"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
+                .FirstOrDefault(x => so_ct == x["so_hdm"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
             if (row == null) return;
             // The linked document always opens as a PNK voucher.
             const string ma_ct = "PNK";
