@@ -200,7 +200,7 @@ namespace POCTPNB
                                             M_MA_THCK.SearchInit();
 
 
-                                            if (M_MA_KH.RowResult != null) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["han_tt"].Value = M_MA_KH.RowResult["han_tt"];
+                                            if (M_MA_THCK.RowResult != null) ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["han_tt"].Value = M_MA_THCK.RowResult["han_tt"];
                                         }
 
                                     }
