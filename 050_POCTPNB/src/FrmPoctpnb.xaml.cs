@@ -523,7 +523,7 @@ namespace POCTPNB
                 if (SelectedIndex >= 0)
                 {
                     String newStt_rec = ((view.DataGrid.DataSource as DataView))[SelectedIndex]["stt_rec"].ToString();
-                    iRow = SelectedIndex + 1;
+                    iRow = StartUpTrans.DsTrans.Tables[0].Rows.IndexOf(((view.DataGrid.DataSource as DataView))[SelectedIndex].Row);
                     // All three views are filtered to the same voucher so header and lines stay in
                     // step.
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + newStt_rec + "'";
@@ -543,10 +543,10 @@ namespace POCTPNB
         #endregion
         void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
-            DataRowView dataRowView = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-            IsVisibilityFieldsXamDataGrid(dataRowView["ma_nt"].ToString());
             if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
             {
+                DataRowView dataRowView = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
+                IsVisibilityFieldsXamDataGrid(dataRowView["ma_nt"].ToString());
                 Voucher_Ma_nt0.Text = dataRowView["ma_nt"].ToString();
                 Voucher_Ma_nt0.Value = dataRowView["ma_nt"].ToString().Equals(Sys.Option.M_MA_NT0);
                 // Saving skips the reload.
