@@ -122,6 +122,7 @@ namespace Glcd5
 			catch (Exception )
 			{ }
 
+			dtFilter = new DataTable("Filter");
 			dtFilter.Columns.AddRange(new DataColumn[] {new System.Data.DataColumn("ngay_ct1", typeof(System.DateTime)),new System.Data.DataColumn("ngay_ct2", typeof(System.DateTime))});
 			dtFilter.Columns.AddRange(new DataColumn[] { new System.Data.DataColumn("bu_tru", typeof(int)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new System.Data.DataColumn("mau_bc", typeof(int)) });
@@ -409,7 +410,8 @@ namespace Glcd5
 
 			if (oBrowse.DataGrid.ActiveRecord == null) return;
 
-			DataRow row = dsGlcd5.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+			if ((oBrowse.DataGrid.ActiveRecord as DataRecord) == null || (oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem == null) return;
+			DataRow row = ((oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem as System.Data.DataRowView).Row;
 
 			// Kept static so detail_F5 drills into the same account that this window shows.
 			tk = row["tk"].ToString().Trim();
@@ -539,7 +541,7 @@ namespace Glcd5
 		void detail_F5(object sender, EventArgs e)
 		{
 			string browserId = sFieldArrays[3];
-			if (detailCtrlF5.DataGrid.ActiveRecord == null) return;
+			if ((detailCtrlF5.DataGrid.ActiveRecord as DataRecord) == null) return;
             string tk_du = ((detailCtrlF5.DataGrid.ActiveRecord as DataRecord).Cells["tk_du"].Value).ToString();
 			string sQuery =
 				"SELECT ROW_NUMBER() OVER(order by  ct.ngay_ct, dmct.stt_ct_nkc, ct.so_ct, ct.stt_rec, ct.stt_rec0) stt, ct.stt_rec, ct.stt_rec0," +
