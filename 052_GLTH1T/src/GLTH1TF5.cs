@@ -136,8 +136,8 @@ namespace GLTH1T
                     decimal s_psco_nt = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_co_nt"));
                     decimal s_psno = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_no"));
                     decimal s_psco = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_co"));
-                    tbInfo.Rows.Add(string.Format("{0:dd-MM-yyyy}", (DateTime)_StartDate),
-                                     string.Format("{0:dd-MM-yyyy}", (DateTime)_EndDate),
+                    tbInfo.Rows.Add(string.Format("{0:dd-MM-yyyy}", _StartDate),
+                                     string.Format("{0:dd-MM-yyyy}", _EndDate),
                                      tk_cn, ten_tk, ten_tk2, s_psno, s_psco, s_psno_nt, s_psco_nt);
                     oBrowseF5 = new FormBrowse(StartupBase.SysObj, DataSourceReport.Tables["tbDetail"].DefaultView, tablename);
                     oBrowseF5.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
@@ -202,8 +202,8 @@ namespace GLTH1T
                     decimal s_psco_nt = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_co_nt"));
                     decimal s_psno = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_no"));
                     decimal s_psco = tbDetail.Select("bac_tk = 1").Sum(x => x.Field<decimal>("ps_co"));
-                    DataSourceReport.Tables["tbInfo"].Rows.Add(string.Format("{0:dd-MM-yyyy}", (DateTime)_StartDate),
-                                     string.Format("{0:dd-MM-yyyy}", (DateTime)_EndDate),
+                    DataSourceReport.Tables["tbInfo"].Rows.Add(string.Format("{0:dd-MM-yyyy}", _StartDate),
+                                     string.Format("{0:dd-MM-yyyy}", _EndDate),
                                      tk_cn, ten_tk, ten_tk2, s_psno, s_psco, s_psno_nt, s_psco_nt);
                     DataSourceReport.Tables.Add(tbDetail);
                     DataSourceReport.Tables.Add(tbSum);
