@@ -236,7 +236,9 @@ namespace GLTH1T
             if (frm.rdoBac.IsChecked == true)
             {
                 // For example, level 2 with detail accounts gives "bac_tk <=2 AND loai_tk = 1".
-                filter = "bac_tk <=" + frm.txtBac.Text;
+                int bac;
+                if (!int.TryParse(frm.txtBac.Text.Trim(), out bac)) return;
+                filter = "bac_tk <=" + bac;
                 if (frm.rdoTkCt.IsChecked == true) filter += " AND loai_tk = 1";
             }
             (oBrowse.DataGrid.DataSource as DataView).RowFilter = filter;
@@ -397,10 +399,10 @@ namespace GLTH1T
                         drInsert["du_co_dauGroup"] = drtmp["no_co1"].ToString().Trim().Equals("C") ? drtmp["du_dau"] : DBNull.Value;
                         drInsert["du_co_dau_ntGroup"] = drtmp["no_co1"].ToString().Trim().Equals("C") ? drtmp["du_dau_nt"] : DBNull.Value;
 
-                        drInsert["ps_noGroup"] = drtmp["ps_no"].ToString().Trim();
-                        drInsert["ps_coGroup"] = drtmp["ps_co"].ToString().Trim();
-                        drInsert["ps_no_ntGroup"] = drtmp["ps_no_nt"].ToString().Trim();
-                        drInsert["ps_co_ntGroup"] = drtmp["ps_co_nt"].ToString().Trim();
+                        drInsert["ps_noGroup"] = drtmp["ps_no"];
+                        drInsert["ps_coGroup"] = drtmp["ps_co"];
+                        drInsert["ps_no_ntGroup"] = drtmp["ps_no_nt"];
+                        drInsert["ps_co_ntGroup"] = drtmp["ps_co_nt"];
 
                         drInsert["du_no_cuoiGroup"] = drtmp["no_co2"].ToString().Trim().Equals("N") ? drtmp["du_cuoi"] : DBNull.Value;
                         drInsert["du_no_cuoi_ntGroup"] = drtmp["no_co2"].ToString().Trim().Equals("N") ? drtmp["du_cuoi_nt"] : DBNull.Value;
