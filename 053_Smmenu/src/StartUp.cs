@@ -298,8 +298,8 @@ namespace Smmenu
             string currSqlTableKey = string.Empty;
             // Commits a checkbox still being edited, so a tick made just before F8 is counted.
             oBrowse.frmBrw.oBrowse.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
-            // Every row's "chon" must hold a bool here, because the cast does not accept DBNull.
-            DataRecord[]selectRow = oBrowse.frmBrw.oBrowse.Records.Select( a => a as DataRecord ).Where( b => (bool)(b.DataItem as DataRowView)["chon"]) .ToArray();
+            // Only rows whose "chon" holds true are taken; an unset value counts as not ticked.
+            DataRecord[]selectRow = oBrowse.frmBrw.oBrowse.Records.Select( a => a as DataRecord ).Where( b => true.Equals((b.DataItem as DataRowView)["chon"])) .ToArray();
             DataRecord activeRecord = oBrowse.ActiveRecord;
 
             // Ticked rows take priority. The active row is deleted only when nothing is ticked.
@@ -364,7 +364,7 @@ namespace Smmenu
             DataTable dt = GetRow(tableName, sqltableKey, currsqltableKey);//HÃ m nÃ y tra ra DataTable lÃ  dÃ²ng dá»¯ liá»‡u cáº§n xoÃ¡
             // Only the first matching row is deleted. If the key matches nothing, no delete is
             // done.
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, sqltableKey, dt.Rows[0], SysObj);//HÃ m nÃ y dÃ¹ng Ä‘á»ƒ xoÃ¡ dÃ²ng trong CSDL
         }
 
