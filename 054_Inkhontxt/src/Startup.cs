@@ -46,9 +46,9 @@ namespace Inkhontxt
         private void Show(string id)
         {
             drCommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, id);
-            ReportID = drCommandInfo["rep_file"].ToString();
 
             if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0) return;
+            ReportID = drCommandInfo["rep_file"].ToString();
 
             //Dataset for browse
             cmdQuery = new SqlCommand(drCommandInfo["store_proc"].ToString());
@@ -234,6 +234,7 @@ namespace Inkhontxt
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                text = "";
             }
             // Nothing is sent unless at least one column changed. The Substring calls drop the
             // leading comma and the leading " AND ".
