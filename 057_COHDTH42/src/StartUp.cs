@@ -101,7 +101,7 @@ namespace COHDTH42
                 cmd.Parameters.Add("@ps_ck", SqlDbType.Int).Value = ps_ck;
                 dsReport = SysObj.ExcuteReader(cmd);
                 // The grid binds to this copy, while dsReport keeps table 1 as tbDetail for
-                // printing and for the F5 row lookup. The copy is taken before the rename, and a
+                // printing. The copy is taken before the rename, and a
                 // table already in one DataSet cannot be bound into another, so the copy is
                 // needed.
                 tbTotal = dsReport.Tables[1].Copy();
@@ -198,14 +198,14 @@ namespace COHDTH42
                 if (recordRV != null)
                 {
                     // An empty so_ct marks a contract line. Its ma_hd and ma_vt are taken from
-                    // tbDetail at the record's Index, which assumes the grid position matches the
-                    // row position in tbDetail. Otherwise so_ct is used as the contract number and
+                    // the data row bound to the record, whatever the grid's sort or filter.
+                    // Otherwise so_ct is used as the contract number and
                     // ma_vt stays empty.
                     if (string.IsNullOrEmpty(recordRV.Cells["so_ct"].Value.ToString().Trim()))
                     {
-                        int i = recordRV.Index;
-                        ma_hd = dsReport.Tables["tbDetail"].Rows[i]["ma_hd"].ToString().Trim();
-                        ma_vt = dsReport.Tables["tbDetail"].Rows[i]["ma_vt"].ToString().Trim();
+                        DataRowView drv = (DataRowView)recordRV.DataItem;
+                        ma_hd = drv.Row["ma_hd"].ToString().Trim();
+                        ma_vt = drv.Row["ma_vt"].ToString().Trim();
                     }
                     else
                     {
