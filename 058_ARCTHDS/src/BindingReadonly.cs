@@ -302,7 +302,7 @@ namespace ARCTHDS
                                     decimal ty_gia = new decimal(0);
                                     bool ck_nt = false;
                                     decimal.TryParse(values[0].ToString(), out tien_nt2p);
-                                    bool.TryParse(values[2].ToString(), out ck_nt);
+                                    bool.TryParse(values[1].ToString(), out ck_nt);
                                     decimal.TryParse(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ty_gia"].ToString(), out ty_gia);
                                     if (ck_nt || tien_nt2p * ty_gia == new decimal(0)) flag = false;
                                 }
