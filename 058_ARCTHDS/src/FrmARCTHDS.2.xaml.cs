@@ -211,7 +211,7 @@ namespace ARCTHDS
             {
                 // The maximum is taken over this invoice's rows in the table, not the filtered
                 // view, and it compares the values as strings.
-                string maxValue = StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.Field<string>("stt_rec") == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString())
+                string maxValue = StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.RowState != DataRowState.Deleted && b.Field<string>("stt_rec") == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString())
                     .Max(x => x.Field<string>("stt_rec0"));
                 if (maxValue != null)
                     int.TryParse(maxValue.ToString(), out countRow);
