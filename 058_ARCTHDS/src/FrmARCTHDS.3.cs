@@ -45,7 +45,7 @@ namespace ARCTHDS
             // The template, serial and number are copied only when the book issues e-invoices.
             // Otherwise they are cleared, so values from a previously chosen book do not stay on
             // the voucher.
-            if (Convert.ToInt32(GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"])) == 1)//Có phát hành hóa đơn điện tử
+            if (txtMa_qs.RowResult != null && Convert.ToInt32(GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"])) == 1)//Có phát hành hóa đơn điện tử
             {
                 //thêm thông tin hóa đơn điện tử vào dòng chứng từ
                 SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = txtMa_qs.RowResult["mau_hd"].ToString();
@@ -366,7 +366,7 @@ namespace ARCTHDS
                         if (!IsSequenceSave)
                         {
                             //Kiem tra ty gia
-                            if ((!SmVoucherLib.StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("1") && SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sd_hddt_yn"].ToString().Trim() == "1" && !SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim().Equals("VND"))
+                            if ((!SmVoucherLib.StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("1") && SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sd_hddt_yn"].ToString().Trim() == "1" && !SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim().Equals("VND"))
                                 || (!SmVoucherLib.StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("0") && SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sd_hddt_yn"].ToString().Trim() == "1"))
                             {
                                 // The invoice exchange rate must be above zero in this case. Text
