@@ -493,7 +493,7 @@ namespace ARCTHDS
                                         // ty_gia read at the top of the handler. The two paths
                                         // agree only while both hold the same rate.
                                         decimal tyGia = txtTy_gia.nValue;
-                                        decimal thue_QD = Convert.ToDecimal(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_nt"].Value) * tyGia;
+                                        decimal thue_QD = ParseDecimal(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue_nt"].Value) * tyGia;
                                         ((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(e)).Cell.Record.Cells["thue"].Value = LorlaNor.SysFunc.Round((decimal)(thue_QD), StartUpTrans.M_ROUND);
                                     }
 
