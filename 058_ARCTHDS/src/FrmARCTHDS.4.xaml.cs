@@ -605,6 +605,7 @@ namespace ARCTHDS
             if (ds.Tables[0].Rows.Count == 0)
             {
                 ExMessageBox.Show(3011, SmVoucherLib.StartUpTrans.SysObj, "Đơn vị [" + SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim() + "] chưa khai báo tài khoản hóa đơn điện tử!", "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
             }
             else
             {
