@@ -186,11 +186,12 @@ namespace ARCTHDS
             sqlComPhatVat.CommandText = "EXEC inforConnectService @ma_dvcs";
             sqlComPhatVat.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim();
             DataSet ds = StartUp.SysObj.ExcuteReader(sqlComPhatVat);
-            // A missing e-invoice account only shows a message; the checks below still run.
+            // A missing e-invoice account shows a message and ends the cancel.
             if (ds.Tables[0].Rows.Count == 0)
             {
                 ExMessageBox.Show(3011, StartUp.SysObj, $"Đơn vị [{StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim()}] chưa khai báo tài khoản hóa đơn điện tử!", "Thong bao",
                                             MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
             }
             else
             {
