@@ -217,6 +217,8 @@ namespace ARCTHDS
 
         private void DefaultView_ListChanged(object sender, ListChangedEventArgs e)
         {
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0)
+                return;
             IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
         }
 
