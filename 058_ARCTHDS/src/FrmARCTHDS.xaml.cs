@@ -135,7 +135,7 @@ namespace ARCTHDS
             if (Voucher_Ma_nt0 == null) return;
             if (txtMa_nt.IsDataChanged)
             {
-                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtMa_nt.RowResult["loai_tg"];
+                if (txtMa_nt.RowResult != null) StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtMa_nt.RowResult["loai_tg"];
                 IsVisibilityFieldsXamDataGridByMa_NT(txtMa_nt.Text.Trim());
                 if (txtMa_nt.RowResult != null)
                 {
@@ -445,8 +445,8 @@ namespace ARCTHDS
         private void V_Sua() // Button Sua
         {
             // Discount editing is allowed only when the linked voucher type is HDA or HD1.
-            IsEdit_ck.Value = (StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_ct_dc"].ToString().Trim().Equals("HDA") ||
-                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_ct_dc"].ToString().Trim().Equals("HD1")) ? true : false;
+            IsEdit_ck.Value = (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0 && (StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_ct_dc"].ToString().Trim().Equals("HDA") ||
+                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_ct_dc"].ToString().Trim().Equals("HD1"))) ? true : false;
             if (StartUpTrans.DsTrans.Tables[0].Rows.Count == 0)
             {
                 ExMessageBox.Show(230, StartupBase.SysObj, "Không có dữ liệu!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
