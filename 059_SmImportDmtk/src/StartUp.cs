@@ -209,7 +209,6 @@ namespace SmImportDmtk
                 xSql.Parameters.Add("@M_SO_KT", System.Data.SqlDbType.NVarChar).Value = _index;
                 xSql.Parameters.Add("@M_MAU_TT_QD", System.Data.SqlDbType.NVarChar).Value = M_MAU_TT_QD;
                 xSql.Parameters.Add("@isFirst", System.Data.SqlDbType.TinyInt).Value = 1;
-                StartupBase.SysObj.ExcuteNonQuery(xSql);
 
                 // Each name/value row returned by UpdateOptions is copied into the in-memory
                 // options.
