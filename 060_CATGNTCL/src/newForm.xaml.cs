@@ -242,7 +242,7 @@ namespace CATGNTCL
         {
             try
             {
-                string ttime = (string.Format("{0:hh:mm:ss}", DateTime.Now));
+                string ttime = (string.Format("{0:HH:mm:ss}", DateTime.Now));
                 // Cleared before anything else, so if saving throws, no edited table is handed
                 // back.
                 StartUp.LastEditTable = null;
