@@ -186,6 +186,11 @@ namespace COTDCD2
                     DataSourceReport.Tables.Remove("tbDetail");
 
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
+                    if (StartUp.KindStyleReport == 1)
+                    {
+                        tbDetail.DefaultView.RowFilter = @"no_dk <> 0 OR co_dk <> 0 OR ps_no <> 0 OR ps_co <> 0 OR no_ck <> 0 OR co_ck <> 0";
+                        tbDetail = tbDetail.DefaultView.ToTable();
+                    }
 
                     tbDetail.TableName = "tbDetail";
                     oBrowse.frmBrw.oBrowse.DataSource = tbDetail.DefaultView;
