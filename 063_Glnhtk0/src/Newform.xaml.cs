@@ -112,13 +112,14 @@ namespace Glnhtk0
 
         /// <summary>
         /// Stamps the edit date, the time as HH:mm:ss and the user name, then updates by key.
-        /// LastEditRow is set even when OldRow is null.
+        /// LastEditRow stays null when no row was loaded.
         /// </summary>
         private void saveNewForm()
         {
             // Cleared first so that View returns no row.
             StartUp.LastEditRow = null;
             if (StartUp.currActionTask == ActionTask.View) return;
+            if (newDataTable.Rows.Count == 0) return;
 
             newDataTable.AcceptChanges();
           
