@@ -185,6 +185,8 @@ namespace Glnhtk0
         {
             currActionTask = Mode;
 
+            LastEditRow = null;
+
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;
@@ -213,6 +215,9 @@ namespace Glnhtk0
                         }
                         break;
 
+                    default:
+                        currActionTask = ActionTask.None;
+                        break;
                 }
             }
             else
