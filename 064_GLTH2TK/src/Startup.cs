@@ -164,6 +164,7 @@ namespace GLTH2TK
 
                 // Each table is copied because a DataTable can belong to only one DataSet, and tb
                 // and tb1 still belong to result.
+                dsglso1.Tables.Clear();
                 dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2, loai_bc).Copy());
                 dsglso1.Tables.Add(tb.Copy());
                 dsglso1.Tables.Add(tb1.Copy());
@@ -204,6 +205,7 @@ namespace GLTH2TK
                 DataTable tb3 = result.Tables[1];
                 tb3.TableName = "tableDetail";
 
+                dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2, loai_bc).Copy());
                 dsglso1.Tables.Add(tb2.Copy());
                 dsglso1.Tables.Add(tb3.Copy());
 
@@ -259,7 +261,7 @@ namespace GLTH2TK
                 DataRow[] filteredRows = dsglso1.Tables["tableDetail"].Select("ma='" + oBrowse.ActiveRecord.Cells["ma"].Value.ToString().Replace("'", "''") + "'");
 
                 // Copy the filtered rows into a new table
-                DataView view = filteredRows.CopyToDataTable().DefaultView;
+                DataView view = (filteredRows.Length > 0 ? filteredRows.CopyToDataTable() : dsglso1.Tables["tableDetail"].Clone()).DefaultView;
 
                 // Rows from the same document (stt_rec) share one number, shown only on their
                 // first row. For example, stt_rec A, A, B gives stt 1, empty, 2. This relies on a
