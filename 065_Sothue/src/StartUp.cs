@@ -159,7 +159,7 @@ namespace Sothue
         void deleteRowByKey(string tableName)
         {
             var row = GetRow(tableName);
-            if (row.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, row.Rows[0]);
+            if (row != null && row.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, row.Rows[0]);
         }
         /// <summary>
         /// Lets a caller outside the browse run an action on a given key. Returns the saved row's
@@ -168,6 +168,7 @@ namespace Sothue
         public DataTable Extend_oBrowse_Command(ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditRow = null;
             if (SysFunc.CheckPermission(currActionTask, StartupBase.Menu_Id))
             {
                 IsLoadFromLookUp = true;
@@ -207,6 +208,9 @@ namespace Sothue
                             showWindow();
                         }
                         catch (Exception ex) { ErrorLog.CatchMessage(ex); }
+                        break;
+                    default:
+                        currActionTask = ActionTask.None;
                         break;
                 }
             }
