@@ -123,6 +123,7 @@ namespace Poth2
         /// </summary>
         public new bool ShowDialog()
         {
+            bResult = false;
             base.ShowDialog();
             return bResult;
         }
