@@ -29,6 +29,7 @@ namespace Poth2
         FormBrowseDynamic oBrowse;
         string[] sFieldArrays;        
         SqlCommand cmdQuery;
+        bool _filterOk = true;
         
         public static string M_IP_SL;
         public static string M_IP_TIEN;
@@ -124,6 +125,7 @@ namespace Poth2
 
             //----Gọi SQL-----
             GenSql();
+            if (!_filterOk) return;
 
             cmdQuery = new SqlCommand(drCommandInfo["store_proc"].ToString().Split('|')[0]);
             cmdQuery.CommandType = CommandType.StoredProcedure;
@@ -181,11 +183,13 @@ namespace Poth2
             DsManx = loc.txtDsManx.Text.Trim();
             string loai_bc = dtFilter.Rows[0]["loai_bc"].ToString();
 
-            if (!CheckKhVt(Ma_kh, Ma_vt)) return;
+            _filterOk = CheckKhVt(Ma_kh, Ma_vt);
+            if (!_filterOk) return;
 
             DateTime ngay_ct1 = Convert.ToDateTime(loc.txtNgay_ct1.Value);
             DateTime ngay_ct2 = Convert.ToDateTime(loc.txtNgay_ct2.Value);
             
+            dtInfo.Rows.Clear();
             dtInfo.Rows.Add("MÃ \nKHÁCH HÀNG", "CUSTOMER ID", "TÊN KHÁCH HÀNG", "CUSTOMER NAME", ngay_ct1, ngay_ct2);
             _advance = "1=1";
             if (Ma_gd == "")
@@ -377,6 +381,7 @@ namespace Poth2
         public void oBrowse_CTRL_R(object sender, EventArgs e)
         {
             GenSql();
+            if (!_filterOk) return;
 
             cmdQuery = new SqlCommand(drCommandInfo["store_proc"].ToString().Split('|')[0]);
             cmdQuery.CommandType = CommandType.StoredProcedure;
