@@ -29,7 +29,7 @@ namespace EVROTRO
                 if (IsExistInfo())
                 {
                     HuyTB.Rows[0]["so_bb"] = string.Empty;
-                    HuyTB.Rows[0]["ngay_bb"] = null;
+                    HuyTB.Rows[0]["ngay_bb"] = DBNull.Value;
                     HuyTB.Rows[0]["ly_do"] = string.Empty;
                 }
             
