@@ -50,6 +50,7 @@ namespace EVROTRO
                 }
                 if (!string.IsNullOrEmpty(infMax)) { infMax = infMax.Substring(1, infMax.Length - 1); Msg.Show(1569, string.Format("Số dòng chi tiết của các phiếu xuất [{0}] vượt quá số lượng cho phép!", infMax), MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }                
             }
+            try{
             if (getTagHDDT.Rows.Count > 0) {
                 bool isCheck = false; // kt lock
                 // The check runs over every selected row before anything is locked. Any row
@@ -213,15 +214,15 @@ namespace EVROTRO
                     switch (objDKKH) {
                         case "1":
                             if (!isRecieveMail) {
-                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
-                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["dia_chi"].ToString())) { Msg.Show(1467, "Địa chỉ khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
-                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ma_so_thue"].ToString())) { Msg.Show(1468, "Mã số thuế khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
+                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Unlock_Released(getTagHDDT); Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
+                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["dia_chi"].ToString())) { Unlock_Released(getTagHDDT); Msg.Show(1467, "Địa chỉ khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
+                                if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ma_so_thue"].ToString())) { Unlock_Released(getTagHDDT); Msg.Show(1468, "Mã số thuế khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
                                 break;
                             }
-                            if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }                            
+                            if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Unlock_Released(getTagHDDT); Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
                             break;
                         case "0":
-                            if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
+                            if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[j]["ten_kh"].ToString())) { Unlock_Released(getTagHDDT); Msg.Show(1466, "Tên khách hàng không được để trống!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return; }
                             break;
                     }
                 }
@@ -231,10 +232,9 @@ namespace EVROTRO
             DataRow Instance = DsTrans.Tables[0].Rows.Cast<DataRow>().FirstOrDefault(x => x.Field<bool>("tag"));
             if (Instance != null) M_MA_CT = (string)Instance["ma_ct"];
             if (IsPreview) EInfo.IsPreview = 1; else EInfo.IsPreview = 0;
-            // Preview goes on only for Partner 4 and 7. For every other partner it returns before
-            // any row is touched.
-            if (EInfo.IsPreview == 1 && EInfo.Partner != 4 && EInfo.Partner != 7) return;
-            try{
+            // Preview goes on only for Partner 4 and 7. For every other partner it releases the
+            // locks and returns before any row is touched.
+            if (EInfo.IsPreview == 1 && EInfo.Partner != 4 && EInfo.Partner != 7) { Unlock_Released(getTagHDDT); return; }
                 DataTable dtGetTag = DsTrans.Tables[0].Clone();
                 DsTrans.Tables[0].AsEnumerable().Where(x => x.Field<bool>("tag")).CopyToDataTable(dtGetTag, LoadOption.PreserveChanges);
                 var drG = dtGetTag.Select(); int Count_drG = drG.Count();
@@ -406,7 +406,7 @@ namespace EVROTRO
                                 string maCt = dtGetTag.Rows[i]["ma_ct"].ToString().Trim();
                                 if (maCt.Equals("HD3") || maCt.Equals("HD4") || maCt.Equals("HD8") || maCt.Equals("HDR")) {
                                 DataTable dtTblAdjust = DsTrans.Tables[1].Copy();
-                                dtTblAdjust.DefaultView.RowFilter = "stt_rec='" + dtGetTag.DefaultView[0]["stt_rec"] + "'";
+                                dtTblAdjust.DefaultView.RowFilter = "stt_rec='" + dtGetTag.Rows[i]["stt_rec"] + "'";
                                 dtTblAdjust = dtTblAdjust.DefaultView.ToTable();
                                 string strSo_ct_hddt = "";
                                 if(dtTblAdjust.Rows.Count > 0){
@@ -420,8 +420,8 @@ namespace EVROTRO
                                         // The source document code sent to checkIsAdjust depends
                                         // on the adjusting code: HD4 and HDR look up HD1, and HD3
                                         // and HD8 look up HDA.
-                                        if (M_MA_CT == "HD4" || M_MA_CT == "HDR") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HD1";
-                                        if (M_MA_CT == "HD3" || M_MA_CT == "HD8") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HDA";
+                                        if (maCt == "HD4" || maCt == "HDR") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HD1";
+                                        if (maCt == "HD3" || maCt == "HD8") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HDA";
                                         DataTable tbl = Sql.ExcuteReader(cmd).Tables[0];
                                         if(tbl.Rows.Count > 0){ // kiem tra phieu dieu chinh co ma ct voi pnx nao ko (neu ko ---> HD4 ko dc chon)
                                             // Only source documents whose tinh_trang_hddt is "2"
@@ -441,9 +441,9 @@ namespace EVROTRO
                                                         case "0":
                                                             // = "Không sử dụng USB Token";
                                                             // lay ds list
-                                                            if(dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtGetTag.DefaultView[0]["ma_ct"].ToString(), dtGetTag.DefaultView[0]["stt_rec"].ToString(), dtGetTag.DefaultView[0]["isrecieve_mail_hddt"].ToString());
-                                                            HDDT(dtGetTag.DefaultView[0]["stt_rec"].ToString(), st, null);
-                                                            UpdateInvReleased(dtGetTag.DefaultView[0]["ma_ct"].ToString().Trim(), dtGetTag.DefaultView[0]["stt_rec"].ToString().Trim(), 0); // kt lock
+                                                            if(dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtGetTag.Rows[i]["ma_ct"].ToString(), dtGetTag.Rows[i]["stt_rec"].ToString(), dtGetTag.Rows[i]["isrecieve_mail_hddt"].ToString());
+                                                            HDDT(dtGetTag.Rows[i]["stt_rec"].ToString(), st, null);
+                                                            UpdateInvReleased(dtGetTag.Rows[i]["ma_ct"].ToString().Trim(), dtGetTag.Rows[i]["stt_rec"].ToString().Trim(), 0); // kt lock
                                                             break;
 
                                                         case "1":
@@ -452,15 +452,15 @@ namespace EVROTRO
                                                                 cert = EInvoice.GetCertificate();
                                                                 if (cert == null) { Unlock_Released(getTagHDDT); return; }
                                                             }
-                                                            if(dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtGetTag.DefaultView[0]["ma_ct"].ToString(), dtGetTag.DefaultView[0]["stt_rec"].ToString(), dtGetTag.DefaultView[0]["isrecieve_mail_hddt"].ToString());
-                                                            HDDT(dtGetTag.DefaultView[0]["stt_rec"].ToString(), st, cert);
-                                                            UpdateInvReleased(dtGetTag.DefaultView[0]["ma_ct"].ToString().Trim(), dtGetTag.DefaultView[0]["stt_rec"].ToString().Trim(), 0); // kt lock
+                                                            if(dtGetTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtGetTag.Rows[i]["ma_ct"].ToString(), dtGetTag.Rows[i]["stt_rec"].ToString(), dtGetTag.Rows[i]["isrecieve_mail_hddt"].ToString());
+                                                            HDDT(dtGetTag.Rows[i]["stt_rec"].ToString(), st, cert);
+                                                            UpdateInvReleased(dtGetTag.Rows[i]["ma_ct"].ToString().Trim(), dtGetTag.Rows[i]["stt_rec"].ToString().Trim(), 0); // kt lock
                                                             break;
                                                     }
                                                     // Rows leave the source grid only when chekacc is
                                                     // true after the send.
                                                     if (chekacc) {
-                                                        DropRowFromFrame(dsSource, dtGetTag.DefaultView[0]["stt_rec"].ToString());
+                                                        DropRowFromFrame(dsSource, dtGetTag.Rows[i]["stt_rec"].ToString());
                                                         Msg.Show(3090, "Chương trình đã thực hiện xong!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                                     }
                                                 }
@@ -473,7 +473,7 @@ namespace EVROTRO
                                         }
                                     }
                                     else {
-                                        string so_ct = dtGetTag.DefaultView[0]["so_ct"].ToString().Trim();
+                                        string so_ct = dtGetTag.Rows[i]["so_ct"].ToString().Trim();
                                         Unlock_Released(getTagHDDT); Msg.Show(3291, "Qui trình điều chỉnh của phiếu xuất số [" + so_ct + "] không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return;
                                     }
                                 }
