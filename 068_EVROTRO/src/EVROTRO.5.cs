@@ -251,19 +251,18 @@ namespace EVROTRO
                                             dtbResult.Rows[0]["so_ct_hddt"].ToString().Trim().PadLeft(SysObj.GetDatabaseFieldLength("so_ct"), ' '), InvData2.TablePH.Rows[0]["ngay_ct"].ToString().Trim(), _so_ct);
                                     }
 
-                                    // Unlike the publish branch, every iteration writes ma_hddt
-                                    // from result row 0 to PH row 0. The same update repeats once
-                                    // per result row.
+                                    // As in the publish branch, result row i writes ma_hddt to
+                                    // PH row i.
                                     for (int i = 0; i < dtbResult.Rows.Count; i++)
                                     {
                                         UpdateDmDataLogs(InvData2.TablePH.Rows[i]["stt_rec"].ToString().Trim(), GetHashFromString(dtbResult.Rows[0]["xml_inv"].ToString()));
 
                                         if (dtbResult.Columns.Contains("ma_hddt"))
                                         {
-                                            string strUd = string.Format("update {0} set ma_hddt = @ma_hddt where stt_rec = @stt_rec", InvData2.TablePH.Rows[0]["m_phdbf"].ToString().Trim());
+                                            string strUd = string.Format("update {0} set ma_hddt = @ma_hddt where stt_rec = @stt_rec", InvData2.TablePH.Rows[i]["m_phdbf"].ToString().Trim());
                                             sqlCommand = new SqlCommand(strUd);
-                                            sqlCommand.Parameters.Add("@ma_hddt", SqlDbType.VarChar).Value = dtbResult.Rows[0]["ma_hddt"].ToString().Trim();
-                                            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = InvData2.TablePH.Rows[0]["stt_rec"].ToString().Trim();
+                                            sqlCommand.Parameters.Add("@ma_hddt", SqlDbType.VarChar).Value = dtbResult.Rows[i]["ma_hddt"].ToString().Trim();
+                                            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = InvData2.TablePH.Rows[i]["stt_rec"].ToString().Trim();
                                             Sql.ExcuteNonQuery(sqlCommand);
                                         }
                                     }
@@ -642,6 +641,7 @@ namespace EVROTRO
                             catch (Exception ex1)
                             {
                                 chekacc = false;
+                                updateCho3(lstRSPrivious);
                                 Unlock_Released(getTagHDDT);
                                 ErrorLog.CatchMessage(ex1);
                             }
