@@ -110,6 +110,7 @@ namespace EVROTRO
             }
             // thue_suati belongs to the detail table (Tables[1]); every other column here belongs
             // to the master table (Tables[0]).
+            bool hasThueSuati = ds.Tables[1].Columns.Contains("thue_suati");
             if (ds.Tables[1].Columns.Contains("thue_suati") == false)
             {
                 DataColumn dc = new DataColumn("thue_suati", typeof(decimal));
@@ -266,10 +267,11 @@ namespace EVROTRO
                             dtTH.Rows[dtTH.Rows.Count - 1]["thue"] = E_thue1 + (t_thue0 - tt_thue0);
                         }
                         dtTH.AcceptChanges();
-                        for (int j = 0; j < dtTH.Rows.Count; j++)
+                        int k = 0;
+                        for (int j = 0; j < ds.Tables[1].Rows.Count; j++)
                         {
-                            if (stt_rec.Equals(ds.Tables[1].Rows[j]["key"].ToString().Trim()))
-                                ds.Tables[1].Rows[j]["thue"] = dtTH.Rows[j]["thue"];
+                            if (stt_rec.Equals(ds.Tables[1].Rows[j].Field<string>("key")))
+                                ds.Tables[1].Rows[j]["thue"] = dtTH.Rows[k++]["thue"];
                         }
                     }
                 }
@@ -287,7 +289,7 @@ namespace EVROTRO
                     bool same = true;
                     for (int j = 0; j < dtTH.Rows.Count; j++)
                     {
-                        if (dtTH.Columns.Contains("thue_suati"))
+                        if (hasThueSuati && dtTH.Columns.Contains("thue_suati"))
                         {
                             decimal thuesuat0 = 0;
                             decimal.TryParse(dtTH.Rows[j]["thue_suati"].ToString().Trim(), out thuesuat0);
