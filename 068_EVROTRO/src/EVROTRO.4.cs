@@ -858,7 +858,12 @@ namespace EVROTRO
                                     return;
                                 }
                                 if (chekacc)
-                                    UpdateDestroyInfo(stt_rec, (DateTime)InvData.TablePH.DefaultView[0]["ngay_ct"], Convert.ToInt32(StartupBase.SysObj.UserInfo.Rows[0]["user_id"]), true);
+                                {
+                                    // A failed save of the cancellation details stops the cancel:
+                                    // the header gets its state back and the error is passed on.
+                                    try { UpdateDestroyInfo(stt_rec, (DateTime)InvData.TablePH.DefaultView[0]["ngay_ct"], Convert.ToInt32(StartupBase.SysObj.UserInfo.Rows[0]["user_id"]), true); }
+                                    catch { updateCho(InvData.TablePH.Rows[0]["stt_rec"].ToString().Trim(), InvData.TablePH.Rows[0]["m_phdbf"].ToString().Trim(), tinh_trang_hddt, status); throw; }
+                                }
                                 string desCode = string.Empty;
                                 try
                                 {

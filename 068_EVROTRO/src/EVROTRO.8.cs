@@ -502,13 +502,13 @@ namespace EVROTRO
                     cmd.Parameters.Add("@ly_do", SqlDbType.NVarChar).Value = DestroyInfo.HuyTB.Rows[0]["ly_do"].ToString().Trim();
                 }
                 cmd.ExcuteNonQuery();
-                // DestroyInfo is cleared whether the call succeeds or throws, and the exception is
-                // not passed on.
+                // DestroyInfo is cleared only after the call succeeds. On an exception it is kept
+                // and the exception is passed on to the caller.
                 DestroyInfo.Reset();
             }
             catch (Exception)
             {
-                DestroyInfo.Reset();
+                throw;
             }
         }
 
