@@ -130,8 +130,7 @@ namespace EVROTRO
         public static string[] ds_ma_ct_dc_giam = new string[] { "HD8" };
 
         /// <summary>
-        /// Loads settings and creates the voucher lists. Any exception is swallowed, so a failing
-        /// option leaves it and every later field at its earlier value.
+        /// Loads settings and creates the voucher lists. Any exception is passed on to the caller.
         /// </summary>
         public static void Run()
         {
@@ -242,7 +241,7 @@ namespace EVROTRO
 
                 M_EDIT_DC_TT = int.Parse(SysObj.GetOption("M_EDIT_DC_TT").ToString().Trim());
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
         }
         #region check hddt
         private static bool isDateHDDT(string _so_seri, string _ngay_ct, string _mau_hddt)
