@@ -334,7 +334,7 @@ namespace EVROTRO
                 {
                     TableOption.Rows.Add(new object[] { "invoiceKey", msbm });
                 }
-                EVROTRO.M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                EVROTRO.M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
                 // By the indexes used here, element 0 picks the mode. True sends form and serial
                 // from elements 2 and 3 with an empty voucher book; false sends the book from
                 // element 1 with empty form and serial.
