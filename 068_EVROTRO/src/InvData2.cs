@@ -176,6 +176,10 @@ namespace EVROTRO
                 dtDetail.Columns.Add("xu_ly");
             }
 
+            // t_tt exists only for partners 5 and 1. PrepareData writes it under the same test.
+            if (FA11Einvoice.EInfo.Partner == 5 || FA11Einvoice.EInfo.Partner == 1)
+                dtDetail.Columns.Add("t_tt", typeof(decimal));
+
             dtDetail.Columns.Add("ma_loai");
         }
 
@@ -322,9 +326,8 @@ namespace EVROTRO
                 if (msbm != string.Empty)
                     TableOption.Rows.Add("invoiceKey", msbm);
 
-                // One quota code is used for the whole batch, read from the first row of
-                // ds.Tables[0].
-                EVROTRO.M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                // One quota code is used for the whole batch, read from the first tagged row.
+                EVROTRO.M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
 
                 var result = FA11Einvoice.FInvoice.GetQsEx(EVROTRO.M_MA_QS);
                 // GetQsEx returns an object array. When result[0] is true, form and serial come
