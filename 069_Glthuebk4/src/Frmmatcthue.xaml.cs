@@ -122,15 +122,16 @@ namespace Glthuebk4
                 Infragistics.Windows.DataPresenter.DataRecord _currentDataRecord1 = GrdMaTCThue.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord;
                 if (_currentDataRecord1 != null)
                 {
-                    // The record index is used as the table row index, so the toggle hits the
-                    // shown row only while the grid keeps table order.
-                    if (dtDMTCTHUE.Rows[_currentDataRecord1.Index]["is_check"].ToString().Trim().Equals("True"))
+                    // The record's bound row is toggled, so the toggle hits the shown row
+                    // whatever order the grid uses.
+                    DataRow drCurrent = ((DataRowView)_currentDataRecord1.DataItem).Row;
+                    if (drCurrent["is_check"].ToString().Trim().Equals("True"))
                     {
-                        dtDMTCTHUE.Rows[_currentDataRecord1.Index]["is_check"] = "False";
+                        drCurrent["is_check"] = "False";
                     }
                     else
                     {
-                        dtDMTCTHUE.Rows[_currentDataRecord1.Index]["is_check"] = "True";
+                        drCurrent["is_check"] = "True";
                     }
                 } 
             }
