@@ -64,8 +64,8 @@ namespace GLBK1_2
             tbLstCol.Columns.Add("hasdetail", typeof(int));
 
             var col = lstColumnUsed;
-            // An empty lstColumnUsed still splits into one item, which becomes a row with an empty
-            // field.
+            // An empty lstColumnUsed still splits into one empty item, which is not added as a
+            // row.
             var listItems = col.Split(';');
             for (var i = 0; i < listItems.Length; i++)
             {
@@ -143,7 +143,8 @@ namespace GLBK1_2
                     }
                 }
                 
-                tbUsed.Rows.Add(newRow);
+                if (!string.IsNullOrEmpty(item))
+                    tbUsed.Rows.Add(newRow);
 
                 object group = GetButtonGroup(mainGrid);
                 if (group != null)
@@ -310,10 +311,10 @@ namespace GLBK1_2
                 }
             }
 
-            // Cuts off the trailing ";" and ", " separators, so at least one used row has to exist
-            // when this runs.
-            _browse = sBrowseString.Substring(0, sBrowseString.Length - 1);
-            _select = sColumnString_Select.Substring(0, sColumnString_Select.Length - 2);
+            // Cuts off the trailing ";" and ", " separators. With no used rows both strings stay
+            // empty.
+            _browse = sBrowseString.Length > 0 ? sBrowseString.Substring(0, sBrowseString.Length - 1) : "";
+            _select = sColumnString_Select.Length > 1 ? sColumnString_Select.Substring(0, sColumnString_Select.Length - 2) : "";
             _join = sJoinTable;
         }
 
