@@ -19,7 +19,7 @@ namespace GLBK1_2
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value.Equals(DependencyProperty.UnsetValue)) return false;
+            if (value == null || value.Equals(DependencyProperty.UnsetValue)) return false;
             if (!String.IsNullOrEmpty(value.ToString().Trim())) return true;
 
             return false;
@@ -132,6 +132,11 @@ namespace GLBK1_2
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             DataView dv = this.GrdListSubCol.DataSource as DataView;
+            if (dv == null)
+            {
+                this.Close();
+                return;
+            }
                 // If tbUsed is the parent row's table, the picks are placed right after the
                 // parent. Otherwise they are appended after the highest position.
                 if (tbUsed == parentRow.Row.Table)
@@ -145,7 +150,7 @@ namespace GLBK1_2
                         DataRow[] existYet = tbUsed.Select("position > " + parentPosition);
                         foreach (DataRow row in existYet)
                         {
-                            row["position"] = Convert.ToInt32(row["position"]) + parentPosition;
+                            row["position"] = Convert.ToInt32(row["position"]) + nSelect;
                         }
 
                         // count numbers the picks 1, 2 and so on. With the parent at position 5
