@@ -83,10 +83,10 @@ namespace GLBK1_2
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             // Rebuilt from the checked rows. For example, "tien" and "120:S" become "tien:120:S",
-            // entries are joined with ';', and the trailing ';' is removed. With nothing checked
-            // the result is "".
+            // entries are joined with ';', and the trailing ';' is removed. With nothing checked,
+            // or no table loaded yet, the result is "".
             browse = "";
-            for (int i = 0; i < _tbdynamicreportDetail.Rows.Count; i++)
+            for (int i = 0; _tbdynamicreportDetail != null && i < _tbdynamicreportDetail.Rows.Count; i++)
             {
                 if (_tbdynamicreportDetail.Rows[i]["IsChecked"].ToString().Trim().Equals("1"))
                 {
@@ -136,13 +136,14 @@ namespace GLBK1_2
         private void txtten_bang_LostFocus(object sender, RoutedEventArgs e)
         {
             // A blank box keeps the previously chosen table's columns.
-            if (string.IsNullOrEmpty(txtten_bang.Text.Trim()) && !table_name.Equals(txtten_bang.Text.Trim())) return;
+            if (string.IsNullOrEmpty(txtten_bang.Text.Trim()) || (table_name.Equals(txtten_bang.Text.Trim()) && _tbdynamicreportDetail != null)) return;
             table_name = txtten_bang.Text.Trim();
             SqlCommand command = new SqlCommand("select column_name, 0 as IsChecked, cast('' as nvarchar(max)) as vformat, cast('' as nvarchar(max)) as eformat from information_schema.columns where table_name like @table_name");
             command.Parameters.Add("@table_name", SqlDbType.VarChar).Value = table_name;
-            _tbdynamicreportDetail = StartUp.SysObj.ExcuteReader(command).Tables[0];
+            DataTable tb = StartUp.SysObj.ExcuteReader(command).Tables[0];
             // A name with no columns leaves the grid and key unchanged.
-            if (_tbdynamicreportDetail.Rows.Count == 0) return;
+            if (tb.Rows.Count == 0) return;
+            _tbdynamicreportDetail = tb;
             DataRow[] arrkey = StartUp.SysObj.DmdmInfo.Select("ma_dm like '" + table_name + "'");
             // The key from DmdmInfo overwrites anything typed in txtkey.
             if (arrkey.Length > 0) txtkey.Text = arrkey[0]["key"].ToString();
