@@ -321,8 +321,9 @@ namespace Caso1
                     // This lets the procedure name from the menu row be passed as a parameter.
                     cmd.CommandText = "EXEC @store @tk, @ngay_ct1, @ngay_ct2, @ma_dvcs";
                     
-                    // On first load the shared command starts with no parameters. Reloads clear
-                    // them first, because adding the same names twice would fail.
+                    // The shared command may still hold parameters from an earlier opening, so
+                    // they are cleared first, because adding the same names twice would fail.
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store;
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = tu_ngay;
@@ -341,6 +342,7 @@ namespace Caso1
                         // tables are renamed here, because the report and the reload path look
                         // them up by these names.
                         dstmp.Tables[1].TableName = "tabledk_tk_ck";
+                        dsCaso1.Tables.Clear();
                         //get ds
                         dsCaso1.Tables.Add(dstmp.Tables["tabledk_tk_ck"].Copy()); 
                         // A DataTable can belong to only one DataSet, so copies are added to
