@@ -19,9 +19,8 @@ namespace SmReport
             {
                 string a = "";
                 if (parameter != null) a = parameter.ToString();
-                // A null value passes this test, then fails on Trim below and ends in the catch,
-                // which shows the message and returns false.
-                if (value != System.DBNull.Value || value.Equals(""))
+                // A null, DBNull or empty value returns false.
+                if (value != null && value != System.DBNull.Value && !value.Equals(""))
                 {
                     string b = (string)value;
                     b = b.Trim().ToLower();
