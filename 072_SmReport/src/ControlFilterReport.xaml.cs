@@ -793,7 +793,7 @@ namespace SmReport
                     if (ParentWindow != null)
                     {
                         for (int i = 0; i < XGReport.Records.Count; i++)
-                            if (((XGReport.Records[i] as DataRecord).Cells["id"].Value).ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                            if (ReportManager.dtdmbcuser.Rows.Count > 0 && ((XGReport.Records[i] as DataRecord).Cells["id"].Value).ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                                 XGReport.ActiveRecord = XGReport.Records[i];
 
 
@@ -999,7 +999,7 @@ namespace SmReport
             {
                 for (int i = 0; i < XGReport.Records.Count; i++)
                 {
-                    if (((XGReport.Records[i] as DataRecord).Cells["id"].Value).ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                    if (ReportManager.dtdmbcuser.Rows.Count > 0 && ((XGReport.Records[i] as DataRecord).Cells["id"].Value).ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                         XGReport.ActiveRecord = XGReport.Records[i];
                 }
 
@@ -1406,6 +1406,7 @@ namespace SmReport
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = (drv["nd51"].ToString().Equals("1"));
                             // Unlike the export methods, preview takes the data set through
                             // QuickReport.SwitchDataSet first.
+                            SetOrderForDataSet();
                             DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1416,7 +1417,6 @@ namespace SmReport
                                 }
                             }
 
-                            SetOrderForDataSet();
                             // With a DataAdapterReport set, the overload receives its SQL text
                             // instead of the dialog flag and gets no pre_show value.
                             if (ReportManager.DataAdapterReport == null)
@@ -1495,6 +1495,7 @@ namespace SmReport
                         if (System.IO.File.Exists(strpath.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = (drv["nd51"].ToString().Equals("1"));
+                            SetOrderForDataSet();
                             DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1505,7 +1506,6 @@ namespace SmReport
                                 }
                             }
 
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(strpath, newds,
                                     drv["title"].ToString(), false, Convert.ToInt16(drv["mau_tu_in"]), IsModify, drv["refreport"].ToString(),
@@ -1580,6 +1580,7 @@ namespace SmReport
                         if (System.IO.File.Exists(strpath.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = (drv["nd51"].ToString().Equals("1"));
+                            SetOrderForDataSet();
                             DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1590,7 +1591,6 @@ namespace SmReport
                                 }
                             }
 
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(strpath, newds,
                                     drv["title"].ToString(), isShowDialog, Convert.ToInt16(((XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["mau_tu_in"]), IsModify, ((((DataRecord)XGReport.ActiveRecord).DataItem as DataRowView)["refreport"].ToString()),
@@ -1742,6 +1742,7 @@ namespace SmReport
                         if (System.IO.File.Exists(strpath.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = (drv["nd51"].ToString().Equals("1"));
+                            SetOrderForDataSet();
                             DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1752,7 +1753,6 @@ namespace SmReport
                                 }
                             }
 
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(strpath, newds,
                                     drv["title"].ToString(), isShowDialog, Convert.ToInt16(drv["mau_tu_in"]), IsModify, drv["refreport"].ToString(),
@@ -1845,16 +1845,18 @@ namespace SmReport
 
                         }
 
+                        SetOrderForDataSet();
                         DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
 
                         if (System.IO.File.Exists(strpath.Split('|')[0]))
                         {
                              
-                            SetOrderForDataSet();
-
                             (ReportManager.ReportObj as SysReport.ClsReport).PrintReport(strpath, newds, drv["title"].ToString(), numberCopy, Convert.ToInt16(drv["mau_tu_in"]), IsModify, drv["refreport"].ToString(), ReportManager.dt,
                                 save, drv["lan"].ToString(), this.cbKindPrinter.Text, drv["pre_show"].ToString());
-                            (ReportManager.ReportObj as SysReport.ClsReport).PrintSuccess = true;
+                            // Only mode 1 sets PrintSuccess from the print itself. The other modes
+                            // always leave it false, so for them a finished print counts as done.
+                            if (Convert.ToInt16(drv["mau_tu_in"]) != 1)
+                                (ReportManager.ReportObj as SysReport.ClsReport).PrintSuccess = true;
 
                             // Blocks the UI thread for one second before the choice is recorded
                             // and the window may close.
@@ -1918,12 +1920,11 @@ namespace SmReport
                                 ReportLib.GetTemplateBC(StartupBase.SysObj, _id, _itemtemplate);
                         }
 
+                        SetOrderForDataSet();
                         DataSet newds = QuickReport.SwitchDataSet(strpath, ReportManager.DataSetReport);
 
                         if (System.IO.File.Exists(strpath.Split('|')[0]))
                         {
-                            SetOrderForDataSet();
-
                             (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(strpath, newds, drv["title"].ToString(), false, Convert.ToInt16(drv["mau_tu_in"]), IsModify, drv["refreport"].ToString(), ReportManager.dt, drv["lan"].ToString(),
                                this.cbKindPrinter.Text, drv["pre_show"].ToString());
 
