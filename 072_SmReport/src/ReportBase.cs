@@ -287,14 +287,14 @@ namespace SmReport
             // CopyToDataTable throws on an empty sequence. For no matches, the result is instead
             // an empty table with the same column names, all string-typed.
             DataTable dataFilter = null;
-            var query = _data.Select(filter);
+            var query = data.Select(filter);
             if (query.Any())
                 dataFilter = query.CopyToDataTable<DataRow>();
             else
             { 
                 dataFilter = new DataTable();
-                for (int i = 0; i < _data.Columns.Count;i++)
-                    dataFilter.Columns.Add(_data.Columns[i].ColumnName);
+                for (int i = 0; i < data.Columns.Count;i++)
+                    dataFilter.Columns.Add(data.Columns[i].ColumnName);
                 dataFilter.NewRow();
             }
             return dataFilter;
