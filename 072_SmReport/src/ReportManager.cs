@@ -204,6 +204,7 @@ namespace SmReport
                             dtdmbcuser.Rows.Add(dr);
                         }
                     }
+                    if (dtdmbcuser.Rows.Count == 0)
                     if (dRowdeft.Length > 0)
                     {
                         DataRow dr = dtdmbcuser.NewRow();
