@@ -378,13 +378,14 @@ namespace SmReport
             }
             catch (Exception ex)
             {
-                // A failure at one level stops that level's remaining codes. Rows already added
+                // A failure stops the grouping and is passed on to the caller. Rows already added
                 // stay in the table.
                 Debug.WriteLine("=============== AddGroupName Error ======================");
                 Debug.WriteLine(string.Format("Initial: {0}", initial));
                 Debug.WriteLine(string.Format("Code: {0}", code));
                 Debug.WriteLine(string.Format("Descript: {0}", descript));
                 Debug.WriteLine(ex.Message);
+                throw;
             }
         }
         /// <summary>
