@@ -220,6 +220,7 @@ namespace COdynamicTH1
                     Tk_KoGT = tkKoGT;
                     KindStyleReport = KindReport == true ? 1 : 2;
                     NoCo = noCo;
+                    Condition = AdvFilter + " and ma_dvcs like '" + EscapeSql(ma_dvcs) + "%'";
                     cmd = new SqlCommand();
                     cmd.CommandText = "Exec " + CommandInfo["store_proc"].ToString().Split('|')[0] + " @StartDate,@EndDate,@Tk,@Tinh_gt,@TkKoGT,@Condition,@NoCo,@inGroup,@ma,@ten,@ten2";
                     StartUp.StartDate = string.IsNullOrEmpty(StartDate.ToString()) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)StartDate);
@@ -280,6 +281,7 @@ namespace COdynamicTH1
             bool _chiGt = true;
             int _width;
             if (!int.TryParse(_frmSearch.cbMauBaoCao2.Value.ToString(), out _width)) _width = 1;
+            _chiGt = _width != 1;
             string AdvFilter = _frmSearch.GetAdvFilter();
             if (AdvFilter == null)
                 AdvFilter = " 1=1 ";
