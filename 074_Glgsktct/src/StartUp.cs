@@ -116,6 +116,8 @@ namespace Glgsktct
             _ngay_ctgs1 = (DateTime)SysObj.GetSysVar("M_NGAY_CT1");
             _ngay_ctgs2 = (DateTime)SysObj.GetSysVar("M_NGAY_CT2");
 
+            dtFilter = new DataTable("Filter");
+
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime) ), 
                                                                    new DataColumn("ngay_ct2", typeof(DateTime) ), 
                                                                    });
@@ -304,6 +306,7 @@ namespace Glgsktct
 
                 ResultDataSet = SysObj.ExcuteReader(ReportCommand);
                 
+                if (ResultDataSet == null || ResultDataSet.Tables.Count == 0) return;
                 oBrowse.frmBrw.oBrowse.DataSource = ResultDataSet.Tables[0].DefaultView;
                 // Summaries are emptied so UpdateSumaryFields rebuilds them for the new data
                 // source instead of adding to the old set.
