@@ -32,7 +32,13 @@ namespace Gltcb
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             var oDlg = new Microsoft.Win32.SaveFileDialog();
-            var dir = System.IO.Path.GetDirectoryName(txtPath.Text);
+            string dir = null;
+            try
+            {
+                dir = System.IO.Path.GetDirectoryName(txtPath.Text);
+            }
+            catch (ArgumentException) { }
+            catch (System.IO.PathTooLongException) { }
             // The dialog opens in the folder of the current path when that folder exists.
             if (System.IO.Directory.Exists(dir))
                 System.IO.Directory.SetCurrentDirectory(dir);
@@ -42,7 +48,11 @@ namespace Gltcb
             oDlg.AddExtension = true;
             oDlg.DefaultExt = "xml";
             oDlg.Filter = "File HTKK (*.Xml)|*.xml";
-            oDlg.FileName = System.IO.Path.GetFileName(txtPath.Text);
+            try
+            {
+                oDlg.FileName = System.IO.Path.GetFileName(txtPath.Text);
+            }
+            catch (ArgumentException) { }
             var result = oDlg.ShowDialog();
             if (result != null && result.Value)
                 txtPath.Text = oDlg.FileName;
