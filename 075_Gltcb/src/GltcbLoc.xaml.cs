@@ -267,7 +267,7 @@ namespace Gltcb
         /// </summary>
         private bool Check2SideAcounts(DataTable data)
         {
-            var q = data.AsEnumerable().Where(t => ParseDecimal(t["dorsarel_no"], 0) == (decimal) 1).GroupBy(t => t.Field<string>("tk").Trim())
+            var q = data.AsEnumerable().Where(t => ParseDecimal(t["dorsarel_no"], 0) == (decimal) 1).GroupBy(t => (t.Field<string>("tk") ?? "").Trim())
                 .Where(tk => tk.Count() < 2).OrderBy(tk => tk.Key)
                 .Select(tk => new { tk = tk.Key });
 
