@@ -407,7 +407,7 @@ namespace Apttpb
 				pb.Auto((grdPh.ActiveRecord as DataRecord), grdCt, pbHd.IsChecked.GetValueOrDefault() == true ? LoaiPb.HoaDon : LoaiPb.ThanhToan);
 				return;
 			}
-			DataRecord[] records = grdPh.Records.Select(a => a as DataRecord).Where(b => (bool)(b.DataItem as DataRowView)["chon"])
+			DataRecord[] records = grdPh.Records.Select(a => a as DataRecord).Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
 				.ToArray();
 			if (records.Length == 0)
 			{
@@ -510,7 +510,7 @@ namespace Apttpb
 			}
 			else
 			{
-				DataRecord[] records = grdPh.Records.Select(a => a as DataRecord).Where(b => (bool)(b.DataItem as DataRowView)["chon"])
+				DataRecord[] records = grdPh.Records.Select(a => a as DataRecord).Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
 					.ToArray();
 				if (records.Length == 0)
 				{

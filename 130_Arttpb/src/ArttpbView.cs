@@ -420,8 +420,8 @@ namespace Arttpb
 
         private void pb_Click(object sender, RoutedEventArgs e)
         {
-            // This expects every receipt row's chon to hold a bool.
-            var records = grdPh.Records.Cast<Record>().Select(a => a as DataRecord).Where(b => (bool)(b.DataItem as DataRowView)["chon"]).ToArray();
+            // A receipt row whose chon is not a bool, such as DBNull, counts as not selected.
+            var records = grdPh.Records.Cast<Record>().Select(a => a as DataRecord).Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true).ToArray();
             // Positions are taken before Refresh2 so the same rows can be reactivated afterwards.
             int[] selectedIndexes = records.Select(record => Array.IndexOf(grdPh.Records.Cast<Record>().ToArray(), record)).ToArray();
 
@@ -568,7 +568,7 @@ DROP TABLE #list";
             }
             else
             {
-                DataRecord[] records = grdPh.Records.Cast<Record>().Select(a => a as DataRecord).Where(b => (bool)(b.DataItem as DataRowView)["chon"]).ToArray();
+                DataRecord[] records = grdPh.Records.Cast<Record>().Select(a => a as DataRecord).Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true).ToArray();
 
                 if (records.Length == 0)
                 {

@@ -465,7 +465,7 @@ namespace Apttpb
         {
             var selectedRecords = grdPh.Records
                 .Select(a => a as DataRecord)
-                .Where(b => (bool)(b.DataItem as DataRowView)["chon"])
+                .Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
                 .ToArray();
             // Positions are taken before Refresh2, because the reload rebinds the grid and the old
             // record objects no longer belong to it.
@@ -631,7 +631,7 @@ namespace Apttpb
             {
                 var records = grdPh.Records
                     .Select(a => a as DataRecord)
-                    .Where(b => (bool)(b.DataItem as DataRowView)["chon"])
+                    .Where(b => ((b.DataItem as DataRowView)["chon"] as bool?) == true)
                     .ToArray();
                 if (records.Length == 0)
                 {
