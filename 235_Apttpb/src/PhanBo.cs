@@ -270,7 +270,7 @@ namespace Apttpb
                 rCt["tien_con_pt"] = data.Tien_con_pt - data.Tien_dt;
                 rCt["tien_dt"] = data.Tien_dt;
                 rCt["date_pb"] = DateTime.Today.Date;
-                rCt["time_pb"] = DateTime.Now.ToString("hh:mm:ss");
+                rCt["time_pb"] = DateTime.Now.ToString("HH:mm:ss");
                 rCt["user_id_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_id"];
                 rCt["user_name_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_name"];
                 // Each invoice adds its own EXEC with index-suffixed parameters, so the whole
@@ -282,9 +282,8 @@ namespace Apttpb
                 if (data.Tien <= 0)
                     break;
             }
-            // This is only the sum allocated in this run. Auto allows the run only when no invoice
-            // is tagged, so it is also the voucher's total.
-            rPh["da_pb"] = Tien_con_pt;
+            // The voucher total less what is left, so allocations saved elsewhere are counted too.
+            rPh["da_pb"] = ToDec(rPh["t_tien_nt"]) - data.Tien;
             rPh["tien_chua_pb"] = ToDec(rPh["t_tien_nt"]) - ToDec(rPh["da_pb"]);
             (rPh.DataView.Table as DataTable).AcceptChanges();
             (dv.Table as DataTable).AcceptChanges();
@@ -468,7 +467,7 @@ namespace Apttpb
             rCt["tien_dt"] = Tien_dt;
             rCt["tag"] = "*";
             rCt["date_pb"] = DateTime.Today.Date;
-            rCt["time_pb"] = DateTime.Now.ToString("hh:mm:ss");
+            rCt["time_pb"] = DateTime.Now.ToString("HH:mm:ss");
             rCt["user_id_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_id"];
             rCt["user_name_pb"] = StartupBase.SysObj.UserInfo.Rows[0]["user_name"];
             // Only the change in this invoice's allocation is applied. Example: da_pb 500,
