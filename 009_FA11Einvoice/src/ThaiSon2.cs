@@ -744,13 +744,13 @@ namespace FA11Einvoice
                         ds0.ReadXml(xmlSR);
                         // The clone copies only the schema, so the filtered rows can be added
                         // without touching ds0.
-                        DataTable cloneTbl = ds0.Tables[0].Copy().Clone();
+                        DataTable cloneTbl = ds0.Tables.Count > 0 ? ds0.Tables[0].Copy().Clone() : null;
 
                         if (ds0.Tables.Count > 0 && ds0.Tables[0].Rows.Count > 0)
                         {
                             // One row can pair with several keys. If listFkey repeats a key, the
                             // same row is added more than once.
-                            var ds = ds0.Tables[0].AsEnumerable().SelectMany(row => keys, (row, key) => new { row, key }).Where(pair => pair.row.Field<string>("SO_BIEN_LAI").Equals(pair.key)).Select(pair => pair.row).ToList();
+                            var ds = ds0.Tables[0].AsEnumerable().SelectMany(row => keys, (row, key) => new { row, key }).Where(pair => string.Equals(pair.row.Field<string>("SO_BIEN_LAI"), pair.key)).Select(pair => pair.row).ToList();
 
                             foreach (var row in ds)
                             {
