@@ -903,10 +903,10 @@ namespace FA11Einvoice
                             {
                                 result = VNPT_HSM_TT78.cancelInv(url3, Account, ACpass, username, pass, fkey);
                             }
-                            // Any reply containing "ok" in any letter case counts as success.
-                            // EIUpdateCustomer, by contrast, tests only the first colon-separated
-                            // part. Otherwise the trimmed reply becomes the message.
-                            if (result.ToLower().Contains("ok"))
+                            // A reply counts as success only when its first colon-separated part
+                            // is "OK" in any letter case, as in EIUpdateCustomer. Otherwise the
+                            // trimmed reply becomes the message.
+                            if (result.Split(new string[] { ":" }, StringSplitOptions.None)[0].Trim().ToUpper().Equals("OK"))
                             {
                                 DataRow dr = dsResult.Tables[1].NewRow();
                                 dr["key"] = 0;

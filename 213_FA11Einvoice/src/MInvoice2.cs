@@ -128,6 +128,10 @@ namespace FA11Einvoice
             }
             catch (Exception ex)
             {
+                DataRow dr = dsRes.Tables[0].NewRow();
+                dr["error_code"] = -200;
+                dr["mess_text"] = ex.Message;
+                dsRes.Tables[0].Rows.Add(dr);
             }
             return dsRes;
         }

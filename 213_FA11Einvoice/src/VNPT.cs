@@ -1082,7 +1082,7 @@ namespace FA11Einvoice
                 // On success the result column holds the base64 payload returned by GetPDF, or the
                 // exception message if writing the file fails. On failure it holds the error text.
                 brs["result"] = status.ToString().Trim().Equals("OK") ? GetPDF(res.ToString().Trim(), output) : res;
-                brs["status"] = status;
+                brs["status"] = status.ToString().Trim().Equals("OK") && !brs["result"].ToString().Equals(res.ToString().Trim()) ? "ERR" : status;
                 dsRes.Tables[1].Rows.Add(brs);
             }
             return dsRes;
@@ -1093,7 +1093,7 @@ namespace FA11Einvoice
             try
             {
                 byte[] data = Convert.FromBase64String(ContrainFile);
-                file_name = string.Format("{0}.pdf", file_name.Replace('"', '_').Replace(".", "_"));
+                file_name = string.Format("{0}.pdf", Path.Combine(Path.GetDirectoryName(file_name), Path.GetFileName(file_name).Replace('"', '_').Replace(".", "_")));
                 File.WriteAllBytes(file_name, data);
                 return ContrainFile;
             }
@@ -1571,7 +1571,7 @@ namespace FA11Einvoice
                         // If a row lacks the mapped column, this throws. UpdateCustomer then
                         // reports "ERR:-10".
                         _value = row[nodeName].ToString().Trim();
-                        _value = _value.Equals(string.Empty) ? string.Empty : _value;
+                        _value = _value.Equals(string.Empty) ? string.Empty : System.Security.SecurityElement.Escape(_value);
                     }
                     // Example: a template <Customer><Name>ten_kh</Name></Customer> makes each row
                     // emit <Name> with the trimmed value of column ten_kh. A child with empty text
