@@ -370,6 +370,7 @@ namespace GlqtttnTT156
 
 			DataTable data = GetTemplate();
             if (data == null) return;
+            data.DefaultView.Sort = "stt, ma_so";
             oBrowse.DataGrid.DataSource = data.DefaultView;
             if (row_index >= oBrowse.DataGrid.Records.Count) row_index = oBrowse.DataGrid.Records.Count - 1;
             if (oBrowse.DataGrid.Records.Count > 0) oBrowse.DataGrid.ActiveRecord = oBrowse.DataGrid.Records[row_index];
