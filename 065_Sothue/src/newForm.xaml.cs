@@ -157,6 +157,7 @@ namespace Sothue
         {
             StartUp.LastEditRow = null;
             if (StartUp.currActionTask == ActionTask.View) return;
+            if (newDataTable.Rows.Count == 0) return;
 
             newDataTable.AcceptChanges();
             // Takes the user from the first row of UserInfo; int.Parse throws if user_id is not
