@@ -140,9 +140,8 @@ namespace Database
 
                
 
-                // Each pass rewrites one header kind. Replace changes every occurrence of that
-                // exact text, and the rewritten text says ALTER, so the loop ends once no CREATE
-                // PROCEDURE, PROC or VIEW remains. Example: "create view v as select 1" becomes
+                // The pass rewrites only the earliest CREATE PROCEDURE, PROC or VIEW header, then
+                // the loop ends. Example: "create view v as select 1" becomes
                 // "\r\nGO\r\n ALTER VIEW v as select 1".
                 while ((str.IndexOf(SearchStr) >= 0 || str.IndexOf(SearchStrPro) >=0) ||(str.IndexOf(SearchStrView) >=0) )
                 {
@@ -154,12 +153,12 @@ namespace Database
                         length = SearchStr.Length;
                     }
 
-                    else if (str.IndexOf(SearchStrPro) >= 0)
+                    if (str.IndexOf(SearchStrPro) >= 0 && (pos < 0 || str.IndexOf(SearchStrPro) < pos))
                     {
                         pos = str.IndexOf(SearchStrPro);
                         length = SearchStrPro.Length;
                     }
-                    else if (str.IndexOf(SearchStrView) >= 0)
+                    if (str.IndexOf(SearchStrView) >= 0 && (pos < 0 || str.IndexOf(SearchStrView) < pos))
                     {
                         pos = str.IndexOf(SearchStrView);
                         length = SearchStrView.Length;
@@ -169,11 +168,11 @@ namespace Database
                     // The matched text is upper-cased first, so "create view " becomes " ALTER
                     // VIEW ".
                     strBlockTemp = strBlock1.ToUpper().Replace("CREATE ", "\r\nGO\r\n ALTER ");
-                    strBlock = strBlock.Replace(strBlock1, strBlockTemp);
+                    strBlock = strBlock.Substring(0, pos) + strBlockTemp + strBlock.Substring(pos + length);
                     str = strBlock.ToUpper();
+                    break;
                 }
-                    // Only the first GO is removed, so the text does not start with a batch
-                    // separator. Later ones separate further definitions.
+                    // The GO is removed, so the text does not start with a batch separator.
                     int posgo = strBlock.IndexOf("\r\nGO\r\n");
                     if (posgo >= 0)
                         this.richTextBox1.Document.Blocks.Add(new Paragraph(new Run(strBlock.Remove(posgo, "\r\nGO\r\n".Length))));
