@@ -217,7 +217,7 @@ namespace DataAnalysis
             {
                 if (this.dtrs.Rows[i]["status"].ToString() == "Fail")
                 {
-                    if (!this.dtrs.Rows[i]["content"].ToString().Substring(0, 7).Equals("Restore"))       
+                    if (!this.dtrs.Rows[i]["content"].ToString().StartsWith("Restore", StringComparison.Ordinal))       
                     {
                         writer.Write(iloi + ": " + this.dtrs.Rows[i][0].ToString());
                         writer.WriteLine();

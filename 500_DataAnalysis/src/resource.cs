@@ -95,13 +95,15 @@ namespace DataAnalysis
             StringBuilder exc = new StringBuilder();
             try
             {
-                SqlConnection sqlConnection = new SqlConnection(Startup.M_Connect_String);
-                if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
-                cmd.Connection = sqlConnection;
-                cmd.CommandTimeout = 60000;
-                cmd.ExecuteNonQuery();
-                sqlConnection.Close();
-                message = "";
+                using (SqlConnection sqlConnection = new SqlConnection(Startup.M_Connect_String))
+                {
+                    if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlConnection.Open();
+                    cmd.Connection = sqlConnection;
+                    cmd.CommandTimeout = 60000;
+                    cmd.ExecuteNonQuery();
+                    sqlConnection.Close();
+                    message = "";
+                }
             }
             catch (System.Exception e)
             {
