@@ -745,7 +745,7 @@ new UIPropertyMetadata(""));
                 {
                     for (int i = 0; i < XGReport.Records.Count; i++)
                     {
-                        if ((XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                        if (ReportManager.dtdmbcuser.Rows.Count > 0 && (XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                             XGReport.ActiveRecord = XGReport.Records[i];
                     }
                     if (XGReport.ActiveRecord == null && XGReport.Records.Count > 0)
@@ -830,7 +830,7 @@ new UIPropertyMetadata(""));
             {
                 for (int i = 0; i < XGReport.Records.Count; i++)
                 {
-                    if ((XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                    if (ReportManager.dtdmbcuser.Rows.Count > 0 && (XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                         XGReport.ActiveRecord = XGReport.Records[i];
                 }
                 if (XGReport.ActiveRecord == null && XGReport.Records.Count > 0)
@@ -1180,6 +1180,7 @@ new UIPropertyMetadata(""));
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = row["nd51"].ToString().Equals("1");
                             #region Convert dataset to VND or NT
+                            SetOrderForDataSet();
                             // SwitchDataSet may substitute the data used by a quick report for the
                             // given path. Currency conversion then applies to its result.
                             var dataset = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport);
@@ -1193,7 +1194,6 @@ new UIPropertyMetadata(""));
 
                             }
                             #endregion
-                            SetOrderForDataSet();
                             // With a data adapter, its SELECT text is passed to the report object
                             // in place of the dialog flag, and pre_show is not passed.
                             if (ReportManager.DataAdapterReport == null)
@@ -1262,13 +1262,13 @@ new UIPropertyMetadata(""));
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = row["nd51"].ToString().Equals("1");
                             #region Convert dataset to VND or NT
+                            SetOrderForDataSet();
                             DataSet dataset = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport);
                             if (!IsVoucher)
                                 if (ParentWindow != null)
                                     if (row["mau"].ToString().Equals("1"))
                                         dataset = ReportManager.ChangeMa_nt0DataReportManager(dataset, StartupBase.SysObj);
                             #endregion
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(path, dataset, row["title"].ToString(), false,
                                                 Convert.ToInt16(row["mau_tu_in"]), IsModify,
@@ -1334,6 +1334,7 @@ new UIPropertyMetadata(""));
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = row["nd51"].ToString().Equals("1");
                             #region Convert dataset to VND or NT
+                            SetOrderForDataSet();
                             var dataset = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1342,7 +1343,6 @@ new UIPropertyMetadata(""));
                                         dataset = ReportManager.ChangeMa_nt0DataReportManager(dataset, StartupBase.SysObj);
                             }
                             #endregion
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(path, dataset, row["title"].ToString(), isShowDialog,
                                          Convert.ToInt16((((XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["mau_tu_in"])),
@@ -1474,6 +1474,7 @@ new UIPropertyMetadata(""));
                         {
                             (ReportManager.ReportObj as SysReport.ClsReport).IsNd51 = row["nd51"].ToString().Equals("1");
                             #region Convert dataset to VND or NT
+                            SetOrderForDataSet();
                             var dataset = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport);
                             if (!IsVoucher)
                             {
@@ -1482,7 +1483,6 @@ new UIPropertyMetadata(""));
                                         dataset = ReportManager.ChangeMa_nt0DataReportManager(dataset, StartupBase.SysObj);
                             }
                             #endregion
-                            SetOrderForDataSet();
                             if (ReportManager.DataAdapterReport == null)
                                 (ReportManager.ReportObj as SysReport.ClsReport).ViewReport(path, dataset, row["title"].ToString(), isShowDialog,
                                                 Convert.ToInt16(row["mau_tu_in"]), IsModify,
@@ -1550,16 +1550,19 @@ new UIPropertyMetadata(""));
                             if (!string.IsNullOrEmpty(id))
                                 ReportLib.GetTemplateBC(StartupBase.SysObj, id, p);
                         }
-                        // The data set is chosen before SetOrderForDataSet runs, so the printed
-                        // data keeps the table order it had at that moment.
+                        // The tables are put in TableOrder before the data set is chosen, so the
+                        // printed data follows that order.
+                        SetOrderForDataSet();
                         var dataset = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport);
                         if (System.IO.File.Exists(path.Split('|')[0]))
                         {
-                            SetOrderForDataSet();
                             (ReportManager.ReportObj as SysReport.ClsReport).PrintReport(path, dataset, row["title"].ToString(), (short)numberCopy,
                                 Convert.ToInt16(row["mau_tu_in"]), IsModify,
                                 row["refreport"].ToString(), ReportManager.dt, save, row["lan"].ToString(), cbKindPrinter.Text, row["pre_show"].ToString());
-                            (ReportManager.ReportObj as SysReport.ClsReport).PrintSuccess = true;
+                            // Only mode 1 sets PrintSuccess from the print itself. The other modes
+                            // always leave it false, so for them a finished print counts as done.
+                            if (Convert.ToInt16(row["mau_tu_in"]) != 1)
+                                (ReportManager.ReportObj as SysReport.ClsReport).PrintSuccess = true;
                             // Waits one second on the UI thread between printing and saving the
                             // choice.
                             Thread.Sleep(1000);

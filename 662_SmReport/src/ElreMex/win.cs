@@ -24,9 +24,9 @@ namespace ElreMex
                 if (parameter != null)
                     isMax = parameter.ToString();
 
-                // Passes for any non-DBNull value; the cast below throws for non-strings and is
-                // caught, returning false.
-                if (value != DBNull.Value || value.Equals(""))
+                // A null, DBNull or empty value returns false; the cast below throws for
+                // non-strings and is caught, returning false.
+                if (value != null && value != DBNull.Value && !value.Equals(""))
                 {
                     string phepToan = (string)value;
                     phepToan = phepToan.Trim().ToLower();

@@ -215,14 +215,14 @@ namespace SmReport
         }
 
         /// <summary>
-        /// Filters _data with DataTable.Select syntax. If nothing matches, it returns an empty
+        /// Filters data with DataTable.Select syntax. If nothing matches, it returns an empty
         /// table with the same column names, all typed as string, so callers always get a table.
         /// </summary>
         protected DataTable GetFilterData(DataTable data, string filter)
         {
             DataTable filterData = null;
 
-            var rows = _data.Select(filter);
+            var rows = data.Select(filter);
             if (rows.Any())
             {
                 filterData = rows.CopyToDataTable();
@@ -230,9 +230,9 @@ namespace SmReport
             else
             {
                 filterData = new DataTable();
-                for (int i = 0; i < _data.Columns.Count; i++)
+                for (int i = 0; i < data.Columns.Count; i++)
                 {
-                    filterData.Columns.Add(_data.Columns[i].ColumnName);
+                    filterData.Columns.Add(data.Columns[i].ColumnName);
                 }
                 filterData.NewRow();
             }

@@ -263,6 +263,7 @@ namespace SmReport
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
