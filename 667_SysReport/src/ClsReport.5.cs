@@ -326,6 +326,8 @@ namespace SysReport
                                             System.Windows.MessageBoxResult result = System.Windows.MessageBox.Show("Check Detail Printing with default printer. Check further detail.");
 
                                         }
+                                        report.Dispose();
+                                        System.Threading.Thread.CurrentThread.CurrentCulture = SystemHost.SysCultureInfo;
                                         return;
                                     }
 

@@ -197,8 +197,7 @@ namespace SysReport
                                 report2.LoadLayout(argArrReportName[ak]);
                                 foreach (string item in fontControlList)
                                 {
-                                    // This call applies fonts to report, not report2.
-                                    SetControlsFontFamily(report, FontName, SystemHost, item.Split(':')[0], ReportFiles, MainTable, true, Culture);
+                                    SetControlsFontFamily(report2, FontName, SystemHost, item.Split(':')[0], ReportFiles, MainTable, true, Culture);
                                 }
 
                                 report2.DataSource = dsPrint2;
@@ -256,8 +255,7 @@ namespace SysReport
                                 // removal. The loop stops once it fits on one page or the last row
                                 // is flagged. If it still has more than one page, the user is told
                                 // about slip numbers marked with ※ and the method returns without
-                                // printing this or any later layout. The culture is not restored
-                                // on that path.
+                                // printing this or any later layout.
                                 do
                                 {
                                     // Accessing this column throws if Tables[1] has no
@@ -289,6 +287,8 @@ namespace SysReport
                                             {
                                                 messageBoxRtn = System.Windows.MessageBox.Show("※印が付いている納品書番号は前月以前に\r\n配送数が変更されているものがあります。");
                                             }
+                                            report.Dispose();
+                                            System.Threading.Thread.CurrentThread.CurrentCulture = SystemHost.SysCultureInfo;
                                             return;
                                         }
                                     }
