@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Xunit;
 using Checker = SmReport.Report.Checker;
@@ -64,6 +65,25 @@ namespace Tests
             Assert.False(Checker.IsValidUnit2Print(noUnit, true, "CTY1"));
             Assert.False(Checker.IsValidUnit2Print(null, true, "CTY1"));
             Assert.False(Checker.IsValidUnit2Print(Vouchers("CTY1"), true, ""));
+        }
+
+        // SmReport.TableSort (SmReport.dll): a heading whose name cannot be looked up stops Group
+        // with the error instead of returning a half-grouped table.
+        [Fact]
+        public void AGroupingThatFailsIsReportedToTheCaller()
+        {
+            DataTable data = new DataTable();
+            data.Columns.Add("ma");
+            data.Columns.Add("ten");
+            data.Columns.Add("tag");
+            data.Rows.Add("A", "x", "");
+            SmReport.TableSort sort = new SmReport.TableSort(data) { TagColumn = "tag", DescriptColumn = "ten", GroupColumns = new[] { "ma" }, NameList = new FailingNameList() };
+            Assert.Throws<InvalidOperationException>(() => sort.Group());
+        }
+
+        class FailingNameList : SmReport.ITableNameList
+        {
+            public string GetName(string code) { throw new InvalidOperationException("lookup failed"); }
         }
     }
 }
