@@ -295,8 +295,7 @@ namespace Database
                     if (da_tblExist != null && da_tblExist.Rows.Count > 0)
                     {
                         string _date = DateTime.Now.ToString("yyyyMMdd");
-                        // "hh" is a 12-hour clock with no AM/PM mark, so 14:05 is stored as 02:05.
-                        string _time = DateTime.Now.ToString("hh:mm");
+                        string _time = DateTime.Now.ToString("HH:mm");
                         string _pc = System.Environment.MachineName;
                         SqlCommand cmd = new SqlCommand();
                                     cmd.CommandText = "INSERT INTO querylog(date, time, query, computer_name) VALUES (@date, @time, @query, @computer_name)";

@@ -189,14 +189,14 @@ namespace ZCGLDMKCVV {
                     JalroTra.StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
                 newRow["status"] = "1";
                 newRow["date0"] = newRow["date"] = System.DateTime.Now.Date;
-                newRow["time0"] = newRow["time"] = System.DateTime.Now.ToString("hh:mm:ss");
+                newRow["time0"] = newRow["time"] = System.DateTime.Now.ToString("HH:mm:ss");
             }
             else {
                 //Cap nhat du lieu
                 newRow = oldRow;
                 newRow["user_id"] = JalroTra.StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString();
                 newRow["date"] = System.DateTime.Now.Date;
-                newRow["time"] = System.DateTime.Now.ToString("hh:mm:ss");
+                newRow["time"] = System.DateTime.Now.ToString("HH:mm:ss");
             }        
             // A save always deletes the header and its detail lines, then inserts them again. In
             // add mode the new key has no rows yet, so the delete removes nothing. In add mode the

@@ -134,7 +134,7 @@ namespace Gltctm48
                 int tongTrang = 0;
                 // The print time is stamped once before the loop, so every part in one run shows
                 // the same time.
-                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("hh:mm:ss");
+                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("HH:mm:ss");
                 for (int i = 1; i <= dentrang; i++)
                 {
                     var x = GridSearch.XGReport.Records.FirstOrDefault(

@@ -479,7 +479,7 @@ namespace Gltctm15
             {
                 int so_trang_stt = 1;
                 int so_trang = 0;
-                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("hh:mm:ss");
+                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("HH:mm:ss");
                 // The loop always starts at page 1, not at tutrang, so the running page number
                 // counts every earlier report even when only a later range is shown. Pages before
                 // tutrang are made active and counted but not rendered.

@@ -426,7 +426,7 @@ namespace Gltctm200
             }
             else
             {
-                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("hh:mm:ss");
+                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("HH:mm:ss");
 
                 // A reversed range is swapped, so 5 to 2 prints pages 2 to 5.
                 if (tutrang > dentrang)

@@ -198,8 +198,7 @@ namespace Gltctm99
             }
             else
             {
-                // "hh" is a 12-hour clock with no AM/PM marker.
-                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("hh:mm:ss");
+                DsPrint.Tables["tblInfo"].Rows[0]["ngay_gio_in"] = DateTime.Now.ToShortDateString() + ", " + DateTime.Now.ToString("HH:mm:ss");
                 // Swaps a reversed range, so 5..2 prints pages 2 to 5.
                 if (tutrang > dentrang)
                 {

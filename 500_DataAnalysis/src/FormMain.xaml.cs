@@ -560,7 +560,7 @@ namespace DataAnalysis
                 string query = GetRTBString(txtloc_free);
                 
                 string date = DateTime.Now.ToString("yyyyMMdd");
-                string time = DateTime.Now.ToString("hh:mm");
+                string time = DateTime.Now.ToString("HH:mm");
                 string computer_name = System.Environment.MachineName;
 
                 int user_id = int.Parse(SysObj.UserInfo.Rows[0]["user_id"].ToString().Trim());
