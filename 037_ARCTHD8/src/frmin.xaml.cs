@@ -799,12 +799,12 @@ namespace ARCTHD8
             }
 
 
-            // Batch export goes ahead only when option M_IN_HOI_CK is "1", the user confirms, and
-            // a folder is picked. Otherwise nothing is exported and the open-folder question is
-            // not asked.
-            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
+            // Batch export goes ahead only when the user confirms (asked only when option
+            // M_IN_HOI_CK is "1") and a folder is picked. Otherwise nothing is exported and the
+            // open-folder question is not asked.
+            bool hoi_ck = StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1";
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (!hoi_ck || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (System.Windows.Forms.FolderBrowserDialog fbDialog = new System.Windows.Forms.FolderBrowserDialog())
                     {

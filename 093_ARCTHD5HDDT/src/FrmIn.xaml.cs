@@ -502,22 +502,6 @@ namespace ARCTHD5_HDDT
                     int so_lien_xac_minh = 0;
                     int.TryParse(StartUpTrans.DmctInfo["so_lien_xac_minh"].ToString(), out so_lien_xac_minh);
 
-                    for (i = 1; i < dsSource.Tables[0].Rows.Count; i++)
-                    {
-                        // For nd51 layouts with mau_tu_in "2", rows using e-invoices get their
-                        // print count stored here. This happens before the print loop, and only if
-                        // GridSearch reports its last print as successful.
-                        if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-                        {
-                            string stt_rec_in = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-                            if (is_template == "2" && GridSearch.PrintSuccess)
-                            {
-                                StartUpTrans.UpdateSl_in(stt_rec_in, d1["id"].ToString(), this.txtlien.Text);
-                                StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_rec_in);
-                            }
-                        }
-                    }
-
                     //in lien tục ch.từ selecetd
                     int so_lien = Convert.ToInt16(Math.Ceiling(Convert.ToDouble(this.txtlien.Text) / Convert.ToDouble((this.GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value)));
                     
@@ -526,6 +510,7 @@ namespace ARCTHD5_HDDT
                     for (i = 1; i < StartUpTrans.DsTrans.Tables[0].Rows.Count; i++)
                     {
                         int j = 1;
+                        int sl_in = 0;
                         while (j <= so_lien)
                         {
                             // Views are refiltered to voucher i on every run, so DefaultView[0]
@@ -551,7 +536,8 @@ namespace ARCTHD5_HDDT
                                 if (((this.GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["nd51"].ToString() != "1")
                                     so_lien_phat_hanh_1 = so_lien;
 
-                                int sl_in = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                                if (j == 1)
+                                    sl_in = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"]);
 
                                 if (sl_in >= 1) dsSource.Tables["TablePH"].DefaultView[0]["ban_sao"] = "BẢN SAO";
 
@@ -570,11 +556,12 @@ namespace ARCTHD5_HDDT
 
                                 GridSearch.V_In(System.Convert.ToInt16(1), so_lien_xac_minh >= j && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
 
-                                //update sl_in
-                                if (is_template == "1" && j == 1 && GridSearch.PrintSuccess)
+                                //update sl_in: self-printed layouts, and mau_tu_in "2" nd51 layouts for
+                                // rows using e-invoices, after the first successful run
+                                if ((is_template == "1" || (is_template == "2" && nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))) && j == 1 && GridSearch.PrintSuccess)
                                 {
                                     StartUpTrans.UpdateSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString(), ((this.GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView)["id"].ToString(), this.txtlien.Text);
-                                    StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"] = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
+                                    StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(dsSource.Tables[0].Rows[i]["stt_rec"].ToString()).ToString();
                                 }
 
                             }
@@ -905,8 +892,8 @@ namespace ARCTHD5_HDDT
         }
 
         /// <summary>
-        /// Writes one PDF per listed voucher into a chosen folder. It runs only when M_IN_HOI_CK is
-        /// "1" and the user confirms, and the window closes whenever that option is "1".
+        /// Writes one PDF per listed voucher into a chosen folder. With M_IN_HOI_CK "1" it runs only
+        /// when the user confirms; the window then closes in every case.
         /// Self-printed nd51 layouts ask for a login first, even when IsQLHD then refuses.
         /// </summary>
         public void ExportPDT_LT()
@@ -928,9 +915,9 @@ namespace ARCTHD5_HDDT
 
             if (StartUp.IsQLHD && is_template == "1")
             { ExMessageBox.Show(3952, "Có chứng từ thuộc mẫu hóa đơn tự in, không xuất PDF liên tục được!", MessageBoxButton.OK, MessageBoxImage.Information); return; }
-            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
+            bool hoi_ck = StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1";
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (!hoi_ck || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (var fbd = new System.Windows.Forms.FolderBrowserDialog())
                     {

@@ -761,11 +761,10 @@ namespace INSOCTPNF
             IntPtr userHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             var drr = (DataRecord)((Infragistics.Windows.DataPresenter.DataPresenterBase)this.GridSearch.XGReport).ActiveRecord;
             DataRowView drrv = drr.DataItem as DataRowView;
-            // The batch export runs only when M_IN_HOI_CK is "1", the user confirms and a folder
-            // is chosen; otherwise the form closes without exporting.
-            if (DalnoLio.Sys.Option.M_IN_HOI_CK == "1")
+            // The batch export runs only when a folder is chosen and, with M_IN_HOI_CK "1", the
+            // user confirms; otherwise the form closes without exporting.
             {
-                if (DalnoLio.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?",
+                if (DalnoLio.Sys.Option.M_IN_HOI_CK != "1" || DalnoLio.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?",
                     MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (var fbd = new System.Windows.Forms.FolderBrowserDialog())

@@ -551,11 +551,10 @@ namespace INSOCTPND
 
             var m_Winhelper = new WindowInteropHelper(this).Handle;
             var drv = (GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
-            // Files are written only when M_IN_HOI_CK is "1", the user answers Yes and a folder is
-            // chosen. In every other case isExport stays false and the form just closes.
-            if (Sys.Option.M_IN_HOI_CK == "1")
+            // Files are written only when a folder is chosen and, with M_IN_HOI_CK "1", the user
+            // answers Yes. In every other case isExport stays false and the form just closes.
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?",
+                if (Sys.Option.M_IN_HOI_CK != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?",
                     MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog())

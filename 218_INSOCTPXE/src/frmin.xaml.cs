@@ -518,11 +518,10 @@ namespace INSOCTPXE
                     
                 
                 string M_IN_HOI_CK = JalroTra.StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString();
-                // Batch printing happens only when M_IN_HOI_CK is "1" and the user confirms.
-                // Otherwise the dialog closes without printing.
-                if (M_IN_HOI_CK == "1")
+                // With M_IN_HOI_CK "1" batch printing happens only when the user confirms; when
+                // not confirmed the dialog closes without printing.
                 {
-                    if (ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                    if (M_IN_HOI_CK != "1" || ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         if (txtlien.Value != null)
                         {
@@ -814,12 +813,11 @@ namespace INSOCTPXE
             
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
             string M_IN_HOI_CK = JalroTra.StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString();
-            // Export runs only when M_IN_HOI_CK is "1", the user confirms and a folder is chosen.
+            // Export runs only when a folder is chosen and, with M_IN_HOI_CK "1", the user confirms.
             // In all other cases the dialog just closes.
-            if (M_IN_HOI_CK == "1")
             {
                 #region IsXuatPDF
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (M_IN_HOI_CK != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (FolderBrowserDialog fbd = new FolderBrowserDialog())
                     {

@@ -378,11 +378,10 @@ namespace AccountsPayableVoucher
             DataRowView dr = (GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
             IntPtr mHwnd;
             mHwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-            // Bulk export happens only when the confirm option is "1" and the user answers Yes.
-            // Otherwise the form just closes without exporting.
-            if (DalnoLio.Sys.Option.M_IN_HOI_CK == "1")
+            // With the confirm option "1" bulk export happens only when the user answers Yes.
+            // Otherwise it runs without asking.
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (DalnoLio.Sys.Option.M_IN_HOI_CK != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (System.Windows.Forms.FolderBrowserDialog folder = new System.Windows.Forms.FolderBrowserDialog())
                     {

@@ -262,10 +262,10 @@ namespace PersonalIncomeTax
                            MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            // Continuous printing runs only when M_IN_HOI_CK is "1" and the user answers Yes;
+            // With M_IN_HOI_CK "1" continuous printing runs only when the user answers Yes;
             // otherwise the form just closes.
-            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
-                if (ExMessageBox.Show(1315, "Có chắc chắn in tất cả các chứng từ đã được lọc?",
+            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() != "1"
+                || ExMessageBox.Show(1315, "Có chắc chắn in tất cả các chứng từ đã được lọc?",
                      MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     int so_lien;

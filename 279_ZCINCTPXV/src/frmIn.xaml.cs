@@ -533,11 +533,10 @@ namespace ZCINCTPXV
                     ExMessageBox.Show(1145, "Có chứng từ thuộc mẫu hóa đơn tự in, không in liên tục được!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                // All continuous printing sits inside this option check; when M_IN_HOI_CK is not
-                // "1", or the user answers No, nothing is printed and the form just closes.
-                if (SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
+                // With M_IN_HOI_CK "1" the user is asked first; when the answer is No, nothing
+                // is printed and the form just closes.
                 {
-                    if (ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                    if (SysObj.GetOption("M_IN_HOI_CK").ToString() != "1" || ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         // Row index of the voucher open on the main form; the filters are pointed
                         // back at it after the loop, which moves them from voucher to voucher.
@@ -804,11 +803,10 @@ namespace ZCINCTPXV
                 return;
             }
             IntPtr hWnd = new WindowInteropHelper(this).Handle;
-            // Export only happens when M_IN_HOI_CK is "1", the user confirms and a folder is
-            // chosen; in every other case the form closes with no file written.
-            if (SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
+            // Export only happens when a folder is chosen and, with M_IN_HOI_CK "1", the user
+            // confirms; in every other case the form closes with no file written.
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (SysObj.GetOption("M_IN_HOI_CK").ToString() != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (var dialog = new System.Windows.Forms.FolderBrowserDialog() { RootFolder = Environment.SpecialFolder.MyComputer })
                     {

@@ -1709,11 +1709,10 @@ namespace INSocthda
                 #endregion
 
                 #region In Liên tục nhiều chứng từ
-                // Nothing is printed unless M_IN_HOI_CK is "1" and the user confirms, and in that
+                // With M_IN_HOI_CK "1" nothing is printed unless the user confirms, and in that
                 // case the form stays open.
-                if (JalroTra.Sys.Option.M_IN_HOI_CK == "1")
                 {
-                    if (JalroTra.ExMessageBox.Show(400, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) ==
+                    if (JalroTra.Sys.Option.M_IN_HOI_CK != "1" || JalroTra.ExMessageBox.Show(400, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) ==
                         MessageBoxResult.Yes)
                     {
                         SmVoucherLib.StartUpTrans.UpdateFromPhIn(SmVoucherLib.StartUpTrans.PhinInfo,
@@ -2111,9 +2110,8 @@ namespace INSocthda
             IntPtr hwndOwner = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 
             #region In Liên tục nhiều chứng từ
-            if (JalroTra.Sys.Option.M_IN_HOI_CK == "1")
             {
-                if (JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) ==
+                if (JalroTra.Sys.Option.M_IN_HOI_CK != "1" || JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) ==
                     MessageBoxResult.Yes)
                 {
                     #region Show FolderBrowserDialog

@@ -465,29 +465,15 @@ namespace ARCTHD4
                     // Row index of the voucher shown in the main form, used after the loop to
                     // restore its filter.
                     int r = FrmArcthd1.iRow;
-                    int i = 1, sl_in_1;
+                    int i = 1, sl_in_1 = 0;
                     List<int> li1 = new List<int>();
                     int so_lien_xac_minh = 0;
                     int.TryParse(StartUpTrans.DmctInfo["so_lien_xac_minh"].ToString(), out so_lien_xac_minh);
-                    for (int j = 1; j < dsSource.Tables[0].Rows.Count; j++)
-                    {
-                        if (nd51 == "1" && dsSource.Tables[0].Rows[j]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-                        {
-                            var stt = dsSource.Tables[0].Rows[j]["stt_rec"].ToString();
-                            if (mau_tu_in == "2")
-                                if (GridSearch.PrintSuccess)
-                                {
-                                    StartUpTrans.UpdateSl_in(stt, (((DataRecord)GridSearch.XGReport.ActiveRecord).DataItem as DataRowView)["id"].ToString(),
-                                        txtlien.Text);
-                                    StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"] = StartUpTrans.GetSl_in(stt);
-                                }
-                        }
-                    }
                     int rp = Convert.ToInt16(
                         Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble(((DataRecord)GridSearch.XGReport.ActiveRecord).Cells["so_lien"].Value)));
                     // The bound comes from DsTrans while the rows read are dsSource's.
                     // dsSource.Tables[0] is a copy of DsTrans.Tables[0] made in the constructor,
-                    // so both have the same rows. Row 0 is skipped, as in the loop above.
+                    // so both have the same rows. Row 0 is skipped.
                     for (int j = 1; j < StartUpTrans.DsTrans.Tables[0].Rows.Count; j++)
                     {
                         i = 1;
@@ -513,8 +499,9 @@ namespace ARCTHD4
                                 int.TryParse(dsSource.Tables[0].DefaultView[0]["so_lien_hd"].ToString(), out so_lien_hd);
                                 if ((((DataRecord)GridSearch.XGReport.ActiveRecord).DataItem as DataRowView)["nd51"].ToString() != "1")
                                     so_lien_hd = rp;
-                                //phan loi phieu tu in (khong xem dc nhung in dc) theo stt_rec nhung chi theo phieu dang hien thi
-                                sl_in_1 = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                                //phan loi phieu tu in (khong xem dc nhung in dc) theo stt_rec cua tung phieu, doc o lan in dau
+                                if (i == 1)
+                                    sl_in_1 = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"]);
                                 if (sl_in_1 >= 1)
                                     dsSource.Tables["TablePH"].DefaultView[0]["ban_sao"] = "BẢN SAO";
                                 //--End phan loi phieu tu in
@@ -532,13 +519,14 @@ namespace ARCTHD4
                                 dsSource.Tables[0].DefaultView[0]["ht_tt"] = txtHt_tt.Text;
                                 InsertSubRow();
                                 GridSearch.V_In((1), so_lien_xac_minh >= i && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
-                                // Self-printed invoices record the count once per voucher, after
+                                // Self-printed invoices, and mau_tu_in 2 layouts of nd51
+                                // e-invoice vouchers, record the count once per voucher, after
                                 // the first pass.
-                                if (mau_tu_in == "1" && i == 1)
+                                if ((mau_tu_in == "1" || (mau_tu_in == "2" && nd51 == "1" && dsSource.Tables[0].Rows[j]["sd_hddt_yn"].ToString().Trim().Equals("1"))) && i == 1)
                                     if (GridSearch.PrintSuccess)
                                     {
                                         StartUpTrans.UpdateSl_in(dsSource.Tables[0].Rows[j]["stt_rec"].ToString(), (((DataRecord)GridSearch.XGReport.ActiveRecord).DataItem as DataRowView)["id"].ToString(), txtlien.Text);
-                                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"] = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
+                                        StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"] = StartUpTrans.GetSl_in(dsSource.Tables[0].Rows[j]["stt_rec"].ToString()).ToString();
                                     }
 
                             }
@@ -721,7 +709,7 @@ namespace ARCTHD4
         {
             DataRowView dv = ((DataRecord)GridSearch.XGReport.ActiveRecord).DataItem as DataRowView;
             if (!dv["is_hddt"].ToString().Equals("1") && StartupBase.SysObj.GetOption("M_SD_HDDT").ToString().Equals("1") &&
-                !dsSource.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
+                !ds.Tables["TablePH"].DefaultView[0]["sd_hddt_yn"].ToString().Trim().Equals("0"))
             {
                 if (ds.Tables["TablePH"].DefaultView[0]["so_seri_hddt"].ToString().Trim() != String.Empty)
                     ds.Tables["TablePH"].DefaultView[0]["so_seri"] =
@@ -858,8 +846,8 @@ namespace ARCTHD4
             ExportPDT_LT();
         }
         /// <summary>
-        /// Exports every filtered voucher to its own PDF in a folder the user picks. Nothing is
-        /// exported unless option M_IN_HOI_CK is "1" and the user answers Yes. In every case the
+        /// Exports every filtered voucher to its own PDF in a folder the user picks. With option
+        /// M_IN_HOI_CK "1" nothing is exported unless the user answers Yes. In every case the
         /// form closes at the end.
         /// </summary>
         public void ExportPDT_LT()
@@ -883,8 +871,8 @@ namespace ARCTHD4
                 ExMessageBox.Show(3952, "Có chứng từ thuộc mẫu hóa đơn tự in, không xuất PDF liên tục được!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1")
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo,
+            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() != "1" ||
+                ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo,
                     MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (var fbdProject = new System.Windows.Forms.FolderBrowserDialog())

@@ -681,11 +681,10 @@ namespace Inctpng
 
             var drv = (this.GridSearch.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
 
-            // This reads Sys.Option.M_IN_HOI_CK as a string, not StartUpTrans.M_IN_HOI_CK. Unless
-            // it is "1" and the user answers Yes, nothing is exported and no message appears.
-            if (Sys.Option.M_IN_HOI_CK == "1")
+            // This reads Sys.Option.M_IN_HOI_CK as a string, not StartUpTrans.M_IN_HOI_CK. When
+            // it is "1", nothing is exported and no message appears unless the user answers Yes.
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
+                if (Sys.Option.M_IN_HOI_CK != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
                 {
                     using (var fd = new System.Windows.Forms.FolderBrowserDialog())
                     {

@@ -583,11 +583,10 @@ namespace Poctpn3
 
             DataRowView drv = ((DataRecord)(GridSearch.XGReport.ActiveRecord)).DataItem as DataRowView;
 
-            // The export runs only when M_IN_HOI_CK is "1", the user answers Yes and a folder is
-            // chosen. Otherwise iExport stays false and the dialog just closes.
-            if (JalroTra.Sys.Option.M_IN_HOI_CK == "1")
+            // The export runs only when a folder is chosen and, with M_IN_HOI_CK "1", the user
+            // answers Yes. Otherwise iExport stays false and the dialog just closes.
             {
-                if (JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (JalroTra.Sys.Option.M_IN_HOI_CK != "1" || JalroTra.ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (var folderBrowserDialog = new FolderBrowserDialog())
                     {

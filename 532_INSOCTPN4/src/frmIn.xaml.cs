@@ -799,7 +799,7 @@ namespace INSOCTPN4
             return SysFunc.DeleteSpecialCharacter(filePrefixName);
         }
         /// <summary>
-        /// Exports only when M_IN_HOI_CK is "1", the user confirms and a folder is picked; the
+        /// Exports only when a folder is picked and, with M_IN_HOI_CK "1", the user confirms; the
         /// window closes in every case. Vouchers with status "3" are skipped. So are e-invoice
         /// vouchers (sd_hddt_yn not "0") whose ma_dvcs differs from the first DmdvcsInfo row.
         /// </summary>
@@ -818,9 +818,9 @@ namespace INSOCTPN4
             StartUpTrans.SetPhIn(this.DataContext as DataTable);
             DataRowView dv = (GridSearch.XGReport.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItem as DataRowView;
             var handle = new WindowInteropHelper(this).Handle;
-            if (Sys.Option.M_IN_HOI_CK == "1")
+            bool hoi_ck = Sys.Option.M_IN_HOI_CK == "1";
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (!hoi_ck || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     #region //Chon Folder
                     using (System.Windows.Forms.FolderBrowserDialog folderBrowserDialog1 = new System.Windows.Forms.FolderBrowserDialog())

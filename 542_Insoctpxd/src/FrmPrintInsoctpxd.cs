@@ -665,11 +665,10 @@ namespace Insoctpxd
 				return;
 			}
 
-			// Batch printing runs only when M_IN_HOI_CK is "1" and the user answers Yes. Every
+			// With M_IN_HOI_CK "1" batch printing runs only when the user answers Yes. Every
 			// other path falls through to Close.
-			if (JalroTra.Sys.Option.M_IN_HOI_CK == "1")
 			{
-				if (ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)==System.Windows.MessageBoxResult.Yes)
+				if (JalroTra.Sys.Option.M_IN_HOI_CK != "1" || ExMessageBox.Show(1150, "Có chắc chắn in tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)==System.Windows.MessageBoxResult.Yes)
 				{
 					#region Print
 					if (txtlien.Value != null)
@@ -1086,9 +1085,8 @@ namespace Insoctpxd
 
 			var h = new System.Windows.Interop.WindowInteropHelper(this).Handle;
 			#region 6/7/2014
-			if (JalroTra.Sys.Option.M_IN_HOI_CK == "1")
 			{
-				if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
+				if (JalroTra.Sys.Option.M_IN_HOI_CK != "1" || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
 				{
 					using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
 					{

@@ -559,23 +559,10 @@ namespace SOCTPN4
 
                 int i_row = FrmSOCTPN4.iRow;
                 List<int> lst_so_lien = new List<int>();
+                List<int> lst_sl_in = new List<int>();
 
                 int sl_in = 0;
                 int.TryParse(StartUpTrans.DmctInfo["so_lien_xac_minh"].ToString(), out sl_in);
-                for (int j = 1; j < dsSource.Tables[0].Rows.Count; j++)
-                {
-                    if (nd51 == "1" && dsSource.Tables[0].Rows[j]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-                    {
-                        String stt_rec_status;
-                        stt_rec_status = dsSource.Tables[0].Rows[j]["stt_rec"].ToString();
-
-                        if (mau_tu_in == "2" && GridSearch.PrintSuccess)
-                        {
-                            StartUpTrans.UpdateSl_in(stt_rec_status, (drv["id"]).ToString(), txtlien.Text);
-                            StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"] = StartUpTrans.GetSl_in(stt_rec_status);
-                        }
-                    }
-                }
                 int count = Convert.ToInt16(Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble(((GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value))));
                 // Outer loop is the copy pass and inner loop the voucher, so every voucher's copy
                 // 1 comes out before any copy 2.
@@ -596,6 +583,7 @@ namespace SOCTPN4
                             // Filled on the first pass for every row, status 3 included, so index
                             // j - 1 stays aligned with j.
                             lst_so_lien.Add(Convert.ToInt32(StartUpTrans.GetSo_lien(GridSearch.XGReport.ActiveRecord as DataRecord, dsSource.Tables[0].DefaultView[0]["stt_rec"].ToString())));
+                            lst_sl_in.Add(Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"]));
                         }
 
                         // Vouchers with status "3" are not printed.
@@ -610,7 +598,7 @@ namespace SOCTPN4
                             }
 
 
-                            int sl_inlt = Convert.ToInt16(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                            int sl_inlt = lst_sl_in[j - 1];
                             if (sl_inlt >= 1)
                             {
                                 dsSource.Tables[0].DefaultView[0]["ban_sao"] = "BẢN SAO";
@@ -641,14 +629,15 @@ namespace SOCTPN4
                             // set above.
                             GridSearch.V_In(Convert.ToInt16(1), sl_in >= x && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString()));
 
-                            // For self-printed layouts the print count is stored after the first
-                            // pass only, so each voucher is counted once.
-                            if (mau_tu_in == "1")
+                            // For self-printed layouts, and mau_tu_in "2" nd51 layouts of vouchers
+                            // using e-invoices, the print count is stored after the first pass
+                            // only, so each voucher is counted once.
+                            if (mau_tu_in == "1" || (mau_tu_in == "2" && nd51 == "1" && dsSource.Tables[0].Rows[j]["sd_hddt_yn"].ToString().Trim().Equals("1")))
                             {
                                 if (x == 1 && GridSearch.PrintSuccess)
                                 {
                                     StartUpTrans.UpdateSl_in(dsSource.Tables[0].Rows[j]["stt_rec"].ToString(), (drv["id"]).ToString(), txtlien.Text);
-                                    StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"] = StartUpTrans.GetSl_in(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).ToString();
+                                    StartUpTrans.DsTrans.Tables[0].Rows[j]["sl_in"] = StartUpTrans.GetSl_in(dsSource.Tables[0].Rows[j]["stt_rec"].ToString()).ToString();
                                 }
                             }
 
@@ -1212,9 +1201,9 @@ namespace SOCTPN4
                    
 
 
-            if ((StartupBase.SysObj.GetOption("M_IN_HOI_CK")).ToString() == "1")
+            bool hoi_ck = (StartupBase.SysObj.GetOption("M_IN_HOI_CK")).ToString() == "1";
             {
-                if (ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                if (!hoi_ck || ExMessageBox.Show(4002, "Có chắc chắn xuất PDF tất cả các chứng từ đã được lọc?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     using (FolderBrowserDialog folderDialog = new FolderBrowserDialog())
                     {

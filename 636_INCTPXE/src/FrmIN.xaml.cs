@@ -340,10 +340,10 @@ namespace INCTPXE
                 return;
             }
 
-            // The batch runs only when option M_IN_HOI_CK is "1" and the user answers Yes.
+            // With option M_IN_HOI_CK "1" the batch runs only when the user answers Yes.
             // Otherwise the form closes without printing.
-            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() == "1"
-                && ExMessageBox.Show(1150, StartupBase.SysObj, "Có chắc chắn in tất cả các chứng từ đã được lọc?", "",
+            if (StartupBase.SysObj.GetOption("M_IN_HOI_CK").ToString() != "1"
+                || ExMessageBox.Show(1150, StartupBase.SysObj, "Có chắc chắn in tất cả các chứng từ đã được lọc?", "",
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
                 if (txtlien.Value != null)
