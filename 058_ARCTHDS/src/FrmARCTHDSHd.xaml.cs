@@ -26,7 +26,7 @@ namespace ARCTHDS
         public bool isOk = false;
 
         /// <summary>
-        /// ma_kh becomes the customer-code substring that GetFilter matches against.
+        /// ma_kh becomes the customer code that GetFilter matches against.
         /// </summary>
         public FrmARCTHDSHd(string ma_kh)
         {
@@ -128,7 +128,7 @@ namespace ARCTHDS
             if (txtNgay_ct_new.dValue != DateTime.MinValue)
                 ret += " AND ngay_ct <= '" + string.Format("{0:yyyyMMdd}", txtNgay_ct_new.dValue) + "'";
             if (!string .IsNullOrEmpty (txtMaCt.Text.Trim()))
-                ret += " AND ma_kh LIKE '%" + (ma_kh0 ?? string.Empty).Replace("'", "''") + "%'";
+                ret += string.IsNullOrEmpty(ma_kh0) ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh0.Replace("'", "''") + "'";
             if (!string.IsNullOrEmpty(txtMa_qs_hd.Text.Trim()))
                 ret += " AND ma_qs LIKE '%" + txtMa_qs_hd.Text.Trim().Replace("'", "''") + "%'";
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim()))

@@ -156,7 +156,8 @@ namespace ARCTHDR
             }
             // The customer condition is always added. It reads the first row of the first table's
             // default view in DsTrans, so that row must exist.
-            sql = sql + " AND ma_kh LIKE '%" + SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Trim().Replace("'", "''") + "%'";
+            string ma_kh = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Trim().Replace("'", "''");
+            sql = sql + (ma_kh == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh + "'");
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim()))
             {
                 sql = sql + " AND so_ct LIKE '%" + txtSo_ct.Text.Replace("'", "''") + "%'";

@@ -122,7 +122,7 @@ namespace ARCTHD4
         /// <summary>
         /// Builds a WHERE fragment. It starts with "1=1" so that every clause, optional or not, can
         /// be appended with AND. Example: code HD1 and invoice 12 with no dates give "1=1 AND ma_ct
-        /// LIKE '%HD1%' AND ma_kh LIKE '%&lt;customer&gt;%' AND so_ct LIKE '%12%' and
+        /// LIKE '%HD1%' AND ma_kh = '&lt;customer&gt;' AND so_ct LIKE '%12%' and
         /// tinh_trang_hddt != 9".
         /// </summary>
         string GetFilter()
@@ -139,7 +139,8 @@ namespace ARCTHD4
             if (!string.IsNullOrEmpty(txtMa_qs.Text.Trim())) filter += @" AND ma_qs LIKE '%" + txtMa_qs.Text.Replace("'", "''") + "%'";
             // The customer clause is always added, taken from the first row of the current voucher
             // header view. That view must therefore hold at least one row.
-            filter += @" AND ma_kh LIKE '%" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''") + "%'";
+            string ma_kh = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''");
+            filter += ma_kh == string.Empty ? @" AND ma_kh LIKE '%%'" : @" AND ma_kh = '" + ma_kh + "'";
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim())) filter += @" AND so_ct LIKE '%" + txtSo_ct.Text.Replace("'", "''")  + "%'";
             // Rows with tinh_trang_hddt equal to 9 are always excluded.
             filter += " and tinh_trang_hddt != 9";

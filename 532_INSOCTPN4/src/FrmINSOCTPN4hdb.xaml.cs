@@ -120,9 +120,9 @@ namespace INSOCTPN4
             if (!string.IsNullOrEmpty(txtMaCt.Text.Trim()))
                 filter += " AND ma_ct LIKE '%" + txtMaCt.Text.Replace("'", "''") + "%'";
             // The customer code always comes from the first row of the first table's default view,
-            // so that view must hold at least one row. The % on both sides matches any code that
-            // contains it.
-            filter += " AND ma_kh LIKE '%" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''") + "%'";
+            // so that view must hold at least one row. An empty code leaves every customer in.
+            string ma_kh = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''");
+            filter += ma_kh == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh + "'";
             if (!string.IsNullOrEmpty(txtSo_ct.Text.Trim()))
                 filter += " AND so_ct LIKE '%" + txtSo_ct.Text.Replace("'", "''") + "%'";
 

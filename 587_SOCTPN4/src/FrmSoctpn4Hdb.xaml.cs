@@ -163,9 +163,10 @@ namespace SOCTPN4
                 whereExpr += " AND ma_qs LIKE '%" + txtMa_qs.Text.Replace("'", "''") + "%'";
             if (!String.IsNullOrEmpty(txtMaCt.Text.Trim()))
                 whereExpr += " AND ma_ct LIKE '%" + txtMaCt.Text.Replace("'", "''") + "%'";
-            // The list is always limited to the customer of the current voucher, read from the
-            // first row of DsTrans table 0.
-            whereExpr += " AND ma_kh LIKE '%" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''") + "%'";
+            // The list is limited to the customer of the current voucher (all while it is empty),
+            // read from the first row of DsTrans table 0.
+            string ma_kh = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh"].ToString().Replace("'", "''");
+            whereExpr += ma_kh == string.Empty ? " AND ma_kh LIKE '%%'" : " AND ma_kh = '" + ma_kh + "'";
             if (!String.IsNullOrEmpty(txtSo_ct.Text.Trim()))
                 whereExpr += " AND so_ct LIKE '%" + txtSo_ct.Text.Replace("'", "''") + "%'";
             // Rows whose tinh_trang_hddt is 9 are always excluded.
