@@ -137,7 +137,7 @@ namespace ARCTHD4
                                         // gia2 × so_luong can differ from tien2 by rounding.
                                         if (!Chksua_tien.IsChecked.Value)
                                         {
-                                            (e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["gia2"].Value = (tien_nt2 * tyGia == 0) ? tien_nt2 : SysFunc.Round(gia * tyGia, StartUpTrans.M_ROUND_GIA
+                                            (e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["gia2"].Value = (gia * tyGia == 0) ? gia : SysFunc.Round(gia * tyGia, StartUpTrans.M_ROUND_GIA
 
                                             );
                                             (e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["tien2"].Value = ((tien_nt2 * tyGia == 0) ? tien_nt2 : SysFunc.Round(tien_nt2 * tyGia, StartUpTrans.M_ROUND));
