@@ -223,7 +223,7 @@ namespace Insoctpng
             string maHD = block.Text.Trim().Trim(',');
             // Deleted and detached rows are skipped because reading a deleted row's values throws.
             // Rows without stt_rec_hdm cannot be opened.
-            DataRowView item = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Where(a => (a.Row.RowState != DataRowState.Deleted && a.Row.RowState != DataRowState.Detached)).FirstOrDefault(x => maHD == x["ma_hdm_i"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
+            DataRowView item = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Where(a => (a.Row.RowState != DataRowState.Deleted && a.Row.RowState != DataRowState.Detached)).FirstOrDefault(x => maHD == x["so_hdm"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
             if (item == null)
                 return;
 

@@ -428,12 +428,12 @@ namespace Inctpng
             if (tBlock == null) return;
 
             // Link text carries the ", " separator, which must be removed before matching
-            // ma_hdm_i.
+            // so_hdm.
             var hdm = tBlock.Text.Trim().Trim(',');
             // Deleted and detached rows are ignored, and the row must carry a stt_rec_hdm to open.
             var editRow = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>()
                 .Where(a => a.Row.RowState != DataRowState.Deleted && a.Row.RowState != DataRowState.Detached)
-                .FirstOrDefault(x => hdm == x["ma_hdm_i"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
+                .FirstOrDefault(x => hdm == x["so_hdm"].ToString().Trim() && x["stt_rec_hdm"].ToString().Trim() != "");
             if (editRow == null) return;
 
             var editVcType = "HDM";

@@ -179,7 +179,7 @@ namespace Insoctpxd
 						}
 						// When the home currency is not VND and e-invoice is on, an invoice rate
 						// that is missing, unparsable or ≤ 0 blocks posting.
-						if ((!StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("1") && (rPh["sd_hddt_yn"].ToString().Trim() == "1") && !rPh["stt_rec"].ToString().Trim().Equals("VND"))
+						if ((!StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("1") && (rPh["sd_hddt_yn"].ToString().Trim() == "1") && !rPh["ma_nt"].ToString().Trim().Equals("VND"))
 							|| (!StartUpTrans.M_ma_nt0.Equals("VND") && StartUp.M_RELEASED_FC.Equals("0") && (rPh["sd_hddt_yn"].ToString().Trim() == "1")))
 						{
 							decimal hasTyGiaHd = 0;
