@@ -2413,7 +2413,7 @@ namespace INBK_hddt
             SqlCommand cmd = new SqlCommand();
             cmd.CommandText = "if not exists (select 1 from dmqs where ngay_qs1 <= '" + ngay_ct + "' and ma_qs like '" + ma_qs.Replace("'", "''") + "' )";
             cmd.CommandText += "\tselect 1";
-            cmd.CommandText += "else";
+            cmd.CommandText += "\nelse";
             cmd.CommandText += "\tif not exists (select 1 from dmqs where ma_qs in (select ma_qs from dmuserqs where [user_id] = " + user_id + ") and ma_qs like '" + ma_qs.Replace("'", "''") + "' )";
             cmd.CommandText += "\t\tselect 2";
             cmd.CommandText += "\telse";

@@ -32,7 +32,7 @@ namespace CALMEVIA
                 if (IsExistInfo())
                 {
                     HuyTB.Rows[0]["so_bb"] = string.Empty;
-                    HuyTB.Rows[0]["ngay_bb"] = null;
+                    HuyTB.Rows[0]["ngay_bb"] = DBNull.Value;
                     HuyTB.Rows[0]["ly_do"] = string.Empty;
                 }
             

@@ -377,7 +377,7 @@ namespace CALMEVIA
                 if (InvoiceKey != string.Empty)
                     TableOption.Rows.Add(new object[] { "invoiceKey", InvoiceKey });
                 
-                M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
 
                 Object[] quyensohds = FInvoice.GetQsEx(M_MA_QS);
                 // Element 0 chooses between the book code (element 1) and the form/serial pair

@@ -183,6 +183,9 @@ namespace CALMEVIA
             {
                 dtDetail.Columns.Add("xu_ly");
             }
+            // t_tt exists only for partners 5 and 1. PrepareData writes it under the same test.
+            if (EInfo.Partner == 5 || EInfo.Partner == 1)
+                dtDetail.Columns.Add("t_tt", typeof(decimal));
             dtDetail.Columns.Add("ma_loai");
             #endregion Detail
         }
@@ -310,9 +313,8 @@ namespace CALMEVIA
                 {
                     TableOption.Rows.Add(new Object[] { "invoiceKey", InvoiceKey });
                 }
-                // The series code comes from the first row of the unfiltered header table, whether
-                // tagged or not.
-                InvoiceIssuer.M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                // The series code comes from the first tagged row.
+                InvoiceIssuer.M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
                 Object[] dt = FInvoice.GetQsEx(InvoiceIssuer.M_MA_QS);
                 // Exactly one identification style is filled: form and serial from the lookup when
                 // its first element is true, otherwise the voucher book.

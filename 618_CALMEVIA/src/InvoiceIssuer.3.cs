@@ -892,7 +892,12 @@ namespace CALMEVIA
                                 // The cancel information is written before the provider call, then
                                 // written again with false when the call throws or is refused.
                                 if (chekacc)
-                                    UpdateDestroyInfo(stt_rec, (DateTime)InvData.TablePH.DefaultView[0]["ngay_ct"], (int)SysObj.UserInfo.Rows[0]["user_id"], true);
+                                {
+                                    // A failed save of the cancellation details stops the cancel:
+                                    // the header gets its state back and the error is passed on.
+                                    try { UpdateDestroyInfo(stt_rec, (DateTime)InvData.TablePH.DefaultView[0]["ngay_ct"], (int)SysObj.UserInfo.Rows[0]["user_id"], true); }
+                                    catch { updateCho(InvData.TablePH.Rows[0]["stt_rec"].ToString().Trim(), InvData.TablePH.Rows[0]["m_phdbf"].ToString().Trim(), ma_hddt, oldStatus); throw; }
+                                }
 
                                 // Gửi hủy hoá đơn HDDT
                                 string stt_rec_hdbe = string.Empty;

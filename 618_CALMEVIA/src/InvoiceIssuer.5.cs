@@ -249,10 +249,10 @@ namespace CALMEVIA
                                         if (dtResult.Columns.Contains("ma_hddt"))
                                         {
                                             string sqlscript = string.Format("update {0} set ma_hddt = @ma_hddt where stt_rec = @stt_rec"
-                                            , InvData2.TablePH.Rows[0]["m_phdbf"].ToString().Trim());
+                                            , InvData2.TablePH.Rows[i]["m_phdbf"].ToString().Trim());
                                             SqlCommand updateCmd = new SqlCommand(sqlscript);
-                                            updateCmd.Parameters.Add("@ma_hddt", SqlDbType.VarChar).Value = dtResult.Rows[0]["ma_hddt"].ToString().Trim();
-                                            updateCmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = InvData2.TablePH.Rows[0]["stt_rec"].ToString().Trim();
+                                            updateCmd.Parameters.Add("@ma_hddt", SqlDbType.VarChar).Value = dtResult.Rows[i]["ma_hddt"].ToString().Trim();
+                                            updateCmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = InvData2.TablePH.Rows[i]["stt_rec"].ToString().Trim();
                                             Sql.ExcuteNonQuery(updateCmd);
                                         }
                                     }
@@ -597,7 +597,7 @@ namespace CALMEVIA
                         {
                             // Snapshot of each row's key, table, tinh_trang_hddt and status, taken
                             // before the local cancel writes. updateCho3 uses it to put the rows
-                            // back if the provider call fails or rejects the cancel.
+                            // back if a later step fails or the provider rejects the cancel.
                             List<object[]> infoResult = InvData2.TablePH.AsEnumerable().Select(x => new object[] { x["stt_rec"], x["m_phdbf"], x["tinh_trang_hddt"], x["status"] }).ToList();
                             bool isSaved = false;
                             try
@@ -637,11 +637,17 @@ namespace CALMEVIA
                             catch (Exception ex)
                             {
                                 chekacc = false;
+                                updateCho3(infoResult);
                                 Unlock_Released(getTagHDDT);
                                 ErrorLog.CatchMessage(ex);
                             }
                             if (chekacc)
-                                UpdateDestroyInfoHL(InvData2.TablePH, true);
+                            {
+                                // A failed save of the cancellation details stops the cancel:
+                                // the rows get their state back and the error is passed on.
+                                try { UpdateDestroyInfoHL(InvData2.TablePH, true); }
+                                catch { updateCho3(infoResult); throw; }
+                            }
                             if (chekacc)
                             {
                                 // The cancel reason sent to the provider is always empty here.

@@ -127,6 +127,7 @@ namespace CALMEVIA
 
             // thue_suati carries each line's rate. Lines of single-rate invoices get it set from
             // the header below, and multi-rate invoices read it as stored.
+            bool hasThueSuati = ds.Tables[1].Columns.Contains("thue_suati");
             if (!ds.Tables[1].Columns.Contains("thue_suati"))
             {
                 DataColumn colNew5 = new DataColumn("thue_suati", typeof(decimal));
@@ -348,10 +349,11 @@ namespace CALMEVIA
 
                         dtTaxCt.AcceptChanges();
 
-                        for (int j = 0; j < dtTaxCt.Rows.Count; j++)
+                        int k = 0;
+                        for (int j = 0; j < ds.Tables[1].Rows.Count; j++)
                         {
-                            if (id_rec.Equals(ds.Tables[1].Rows[j]["key"].ToString().Trim()))
-                                ds.Tables[1].Rows[j]["thue"] = dtTaxCt.Rows[j]["thue"];
+                            if (id_rec.Equals(ds.Tables[1].Rows[j]["key"].ToString().Trim()) && ds.Tables[1].Rows[j]["ma_loai"].ToString().Trim().Equals("03"))
+                                ds.Tables[1].Rows[j]["thue"] = dtTaxCt.Rows[k++]["thue"];
                         }
 
                     }
@@ -368,12 +370,13 @@ namespace CALMEVIA
 
                     // A multi-rate invoice is handled as single-rate when every line's thue_suati
                     // equals the header thue_suat. One differing line switches it to per-line
-                    // bucketing. An invoice with no lines also counts as single-rate.
+                    // bucketing. An invoice with no lines, or lines without their own thue_suati,
+                    // also counts as single-rate.
                     bool is_1_thue = true;
 
                     for (int j = 0; j < dtTax.Rows.Count; j++)
                     {
-                        if (dtTax.Columns.Contains("thue_suati"))
+                        if (hasThueSuati && dtTax.Columns.Contains("thue_suati"))
                         {
                             decimal temp1 = 0;
                             decimal.TryParse(dtTax.Rows[j]["thue_suati"].ToString().Trim(), out temp1);

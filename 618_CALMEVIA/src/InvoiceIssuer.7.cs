@@ -607,7 +607,7 @@ namespace CALMEVIA
             // means all checks passed.
             cmd.CommandText  = "if not exists (select 1 from dmqs where ngay_qs1 <= @ngay_ct and ma_qs like @ma_qs )";
             cmd.CommandText += "\tselect 1";
-            cmd.CommandText += "else";
+            cmd.CommandText += "\nelse";
             cmd.CommandText += "\tif not exists (select 1 from dmqs where ma_qs in (select ma_qs from dmuserqs where [user_id] = " + user_id + ") and ma_qs like @ma_qs )";
             cmd.CommandText += "\t\tselect 2";
             cmd.CommandText += "\telse";

@@ -557,13 +557,13 @@ namespace CALMEVIA
                 }
 
                 Sql.ExcuteNonQuery(cmdUpdateDetroyInfo);
-                // Reset runs on success and after any exception, so the details are never reused
-                // for the next invoice. Errors are not passed on to the caller.
+                // DestroyInfo is cleared only after the call succeeds. On an exception it is kept
+                // and the exception is passed on to the caller.
                 DestroyInfo.Reset();
             }
             catch (Exception)
             {
-                DestroyInfo.Reset();
+                throw;
             }
         }
 
@@ -595,7 +595,7 @@ namespace CALMEVIA
             }
             catch (Exception)
             {
-                DestroyInfo.Reset();
+                throw;
             }
         }
 

@@ -642,13 +642,13 @@ namespace CALMEVIA
                                     if (ma_ct_khc.Equals("HD3") || ma_ct_khc.Equals("PNF") || ma_ct_khc.Equals("HD4") || ma_ct_khc.Equals("HD5") || ma_ct_khc.Equals("HD8") || ma_ct_khc.Equals("HDR"))
                                     {
                                         System.Data.DataTable dt2 = DsTrans.Tables[1].Copy();
-                                        dt2.DefaultView.RowFilter = "stt_rec='" + dtTag.DefaultView[0]["stt_rec"] + "'";
+                                        dt2.DefaultView.RowFilter = "stt_rec='" + dtTag.Rows[i]["stt_rec"] + "'";
                                         dt2 = dt2.DefaultView.ToTable();
                                         string tencty = "";
                                         if (dt2.Rows.Count > 0)
                                         {
-                                            // stt_rec_hdb is read from the first detail row of the
-                                            // first tagged voucher.
+                                            // stt_rec_hdb is read from the first detail row of this
+                                            // tagged voucher.
                                             stt_rec_hdb = dt2.DefaultView[0]["stt_rec_hdb"].ToString();
                                             var _iscola = false;
                                             if (ma_ct_khc.Equals("HD4") || ma_ct_khc.Equals("HD3") || ma_ct_khc.Equals("HD5") || ma_ct_khc.Equals("PNF") || ma_ct_khc.Equals("HD8") || ma_ct_khc.Equals("HDR")) _iscola = true;
@@ -662,8 +662,8 @@ namespace CALMEVIA
                                                 cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = stt_rec_hdb;
                                                 // The adjusted invoice's code is sent as HD1 for
                                                 // HD4, HD5 and HDR, and as HDA for HD3, PNF and HD8.
-                                                if (VoucherCode == "HD4" || VoucherCode == "HD5" || VoucherCode == "HDR") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HD1";
-                                                if (VoucherCode == "HD3" || VoucherCode == "PNF" || VoucherCode == "HD8") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HDA";
+                                                if (ma_ct_khc == "HD4" || ma_ct_khc == "HD5" || ma_ct_khc == "HDR") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HD1";
+                                                if (ma_ct_khc == "HD3" || ma_ct_khc == "PNF" || ma_ct_khc == "HD8") cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HDA";
                                                 System.Data.DataTable Dt = Sql.ExcuteReader(cmd).Tables[0];
                                                 if (Dt.Rows.Count > 0)
                                                 {
@@ -685,11 +685,11 @@ namespace CALMEVIA
                                                             switch (M_SD_TOKEN)
                                                             {
                                                                 case "0":
-                                                                    if (dtTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtTag.DefaultView[0]["ma_ct"].ToString(), dtTag.DefaultView[0]["stt_rec"].ToString(), dtTag.DefaultView[0]["isrecieve_mail_hddt"].ToString());
-                                                                    SendElectronicInvoice(dtTag.DefaultView[0]["stt_rec"].ToString(), st, null);
+                                                                    if (dtTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtTag.Rows[i]["ma_ct"].ToString(), dtTag.Rows[i]["stt_rec"].ToString(), dtTag.Rows[i]["isrecieve_mail_hddt"].ToString());
+                                                                    SendElectronicInvoice(dtTag.Rows[i]["stt_rec"].ToString(), st, null);
                                                                     // A completed send is followed by release flag 0 for
                                                                     // that voucher.
-                                                                    UpdateInvReleased(dtTag.DefaultView[0]["ma_ct"].ToString().Trim(), dtTag.DefaultView[0]["stt_rec"].ToString().Trim(), 0);
+                                                                    UpdateInvReleased(dtTag.Rows[i]["ma_ct"].ToString().Trim(), dtTag.Rows[i]["stt_rec"].ToString().Trim(), 0);
                                                                     break;
                                                                 case "1":
                                                                     X509Certificate2 _cerSelected = null;
@@ -706,16 +706,16 @@ namespace CALMEVIA
                                                                             return;
                                                                         }
                                                                     }
-                                                                    if (dtTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtTag.DefaultView[0]["ma_ct"].ToString(), dtTag.DefaultView[0]["stt_rec"].ToString(), dtTag.DefaultView[0]["isrecieve_mail_hddt"].ToString());
-                                                                    SendElectronicInvoice(dtTag.DefaultView[0]["stt_rec"].ToString(), st, _cerSelected);
-                                                                    UpdateInvReleased(dtTag.DefaultView[0]["ma_ct"].ToString().Trim(), dtTag.DefaultView[0]["stt_rec"].ToString().Trim(), 0);
+                                                                    if (dtTag.Columns.Contains("isrecieve_mail_hddt")) update_recieve_mail(dtTag.Rows[i]["ma_ct"].ToString(), dtTag.Rows[i]["stt_rec"].ToString(), dtTag.Rows[i]["isrecieve_mail_hddt"].ToString());
+                                                                    SendElectronicInvoice(dtTag.Rows[i]["stt_rec"].ToString(), st, _cerSelected);
+                                                                    UpdateInvReleased(dtTag.Rows[i]["ma_ct"].ToString().Trim(), dtTag.Rows[i]["stt_rec"].ToString().Trim(), 0);
                                                                     break;
                                                             }
                                                             // chekacc decides whether sent rows leave the grid
                                                             // and the done message appears.
                                                             if (chekacc)
                                                             {
-                                                                DropRowFromFrame(dsSource, dtTag.DefaultView[0]["stt_rec"].ToString());
+                                                                DropRowFromFrame(dsSource, dtTag.Rows[i]["stt_rec"].ToString());
                                                                 Msg.Show(3090, "Chương trình đã thực hiện xong!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                                             }
                                                         }
@@ -736,7 +736,7 @@ namespace CALMEVIA
                                             }
                                             else
                                             {
-                                                tencty = dtTag.DefaultView[0]["so_ct"].ToString().Trim();
+                                                tencty = dtTag.Rows[i]["so_ct"].ToString().Trim();
                                                 Unlock_Released(getTagHDDT);
                                                 Msg.Show(3291, "Qui trình điều chỉnh của hóa đơn số [" + tencty + "] không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                                 return;

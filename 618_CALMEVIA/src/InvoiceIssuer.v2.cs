@@ -76,8 +76,7 @@ namespace CALMEVIA
         private static DataTable VoucherTable;
         public static void Run()
         {
-            // A failure at any step skips the rest of the loading, and fields not yet reached keep
-            // their previous values.
+            // A failure at any step skips the rest of the loading and is passed on to the caller.
             try
             {
                 SysObj.SynchroFile(".", "EvreDex.Crypto.dll");
@@ -190,7 +189,7 @@ namespace CALMEVIA
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 

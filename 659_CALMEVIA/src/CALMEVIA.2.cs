@@ -71,6 +71,8 @@ namespace CALMEVIA
                 }
             }
 
+            try
+            {
             if (getTagHDDT.Rows.Count > 0)
             {
                 bool isLocked = false;
@@ -355,6 +357,7 @@ namespace CALMEVIA
                             {
                                 if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[i]["ten_kh"].ToString()))
                                 {
+                                    Unlock_Released(getTagHDDT);
                                     ExMessageBox.Show(1466, SysObj, "Tên khách hàng không được để trống!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     return;
                                 }
@@ -363,18 +366,21 @@ namespace CALMEVIA
                             {
                                 if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[i]["ten_kh"].ToString()))
                                 {
+                                    Unlock_Released(getTagHDDT);
                                     ExMessageBox.Show(1466, SysObj, "Tên khách hàng không được để trống!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     return;
                                 }
 
                                 if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[i]["dia_chi"].ToString()))
                                 {
+                                    Unlock_Released(getTagHDDT);
                                     ExMessageBox.Show(1467, SysObj, "Địa chỉ khách hàng không được để trống!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     return;
                                 }
 
                                 if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[i]["ma_so_thue"].ToString()))
                                 {
+                                    Unlock_Released(getTagHDDT);
                                     ExMessageBox.Show(1468, SysObj, "Mã số thuế khách hàng không được để trống!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     return;
                                 }
@@ -383,6 +389,7 @@ namespace CALMEVIA
                         case "0":
                             if (string.IsNullOrEmpty(DsTrans.Tables[0].Rows[i]["ten_kh"].ToString()))
                             {
+                                Unlock_Released(getTagHDDT);
                                 ExMessageBox.Show(1466, SysObj, "Tên khách hàng không được để trống!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                 return;
                             }
@@ -400,12 +407,10 @@ namespace CALMEVIA
             if (IsPreview) FA11Einvoice.EInfo.IsPreview = 1;
             else FA11Einvoice.EInfo.IsPreview = 0;
 
-            // Preview is only supported for partner 4. For any other partner the method returns
-            // here.
-            if (FA11Einvoice.EInfo.IsPreview == 1 && FA11Einvoice.EInfo.Partner != 4) return;
+            // Preview is only supported for partner 4. For any other partner the method releases
+            // the marks and returns here.
+            if (FA11Einvoice.EInfo.IsPreview == 1 && FA11Einvoice.EInfo.Partner != 4) { Unlock_Released(getTagHDDT); return; }
 
-            try
-            {
                 DataTable dtdt = DsTrans.Tables[0].Clone();
                 DsTrans.Tables[0].AsEnumerable().Where(x => x.Field<bool>("tag")).CopyToDataTable(dtdt, LoadOption.PreserveChanges);
                 DataRow[] drarr = dtdt.Select();
@@ -614,8 +619,7 @@ namespace CALMEVIA
                         #endregion
                         bool check_hddt_dieuchinhngay = false;
                         // In preview, adjustment types HD3, HD4, HD8 and HDR are sent on their own
-                        // path and then skip the general confirmation below. Only the first
-                        // selected row (DefaultView[0]) is used.
+                        // path and then skip the general confirmation below.
                         if (FA11Einvoice.EInfo.IsPreview == 1)
                         {
                             for (int i = 0; i < dtdt.Rows.Count; i++)
@@ -624,7 +628,7 @@ namespace CALMEVIA
                                 if (tungay_dc.Equals("HD3") || tungay_dc.Equals("HD4") || tungay_dc.Equals("HD8") || tungay_dc.Equals("HDR"))
                                 {
                                     DataTable dtctdc = DsTrans.Tables[1].Copy();
-                                    dtctdc.DefaultView.RowFilter = "stt_rec='" + dtdt.DefaultView[0]["stt_rec"] + "'";
+                                    dtctdc.DefaultView.RowFilter = "stt_rec='" + dtdt.Rows[i]["stt_rec"] + "'";
                                     dtctdc = dtctdc.DefaultView.ToTable();
                                     if (dtctdc.Rows.Count > 0)
                                     {
@@ -639,12 +643,12 @@ namespace CALMEVIA
                                             cmd.CommandType = CommandType.StoredProcedure;
                                             cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = stt_rec_hdb;
 
-                                            // The adjusted invoice's type is derived from M_MA_CT:
+                                            // The adjusted invoice's type is derived from tungay_dc:
                                             // HD4 and HDR map to HD1, and HD3 and HD8 map to HDA.
                                             // Any other type adds no @ma_ct parameter.
-                                            if (M_MA_CT == "HD4" || M_MA_CT == "HDR")
+                                            if (tungay_dc == "HD4" || tungay_dc == "HDR")
                                                 cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HD1";
-                                            if (M_MA_CT == "HD3" || M_MA_CT == "HD8")
+                                            if (tungay_dc == "HD3" || tungay_dc == "HD8")
                                                 cmd.Parameters.Add("@ma_ct", SqlDbType.VarChar).Value = "HDA";
 
                                             DataTable dt = SysObj.ExcuteReader(cmd).Tables[0];
@@ -668,11 +672,11 @@ namespace CALMEVIA
                                                                 if (isUpdate591)
                                                                 {
                                                                     if (dtdt.Columns.Contains("isrecieve_mail_hddt"))
-                                                                        update_recieve_mail(dtdt.DefaultView[0]["ma_ct"].ToString(), dtdt.DefaultView[0]["stt_rec"].ToString(), dtdt.DefaultView[0]["isrecieve_mail_hddt"].ToString());
+                                                                        update_recieve_mail(dtdt.Rows[i]["ma_ct"].ToString(), dtdt.Rows[i]["stt_rec"].ToString(), dtdt.Rows[i]["isrecieve_mail_hddt"].ToString());
                                                                 }
-                                                                HDDT(dtdt.DefaultView[0]["stt_rec"].ToString(), st, null);
+                                                                HDDT(dtdt.Rows[i]["stt_rec"].ToString(), st, null);
 
-                                                                UpdateInvReleased(dtdt.DefaultView[0]["ma_ct"].ToString().Trim(), dtdt.DefaultView[0]["stt_rec"].ToString().Trim(), 0);
+                                                                UpdateInvReleased(dtdt.Rows[i]["ma_ct"].ToString().Trim(), dtdt.Rows[i]["stt_rec"].ToString().Trim(), 0);
                                                                 break;
                                                             case "1":
                                                                 // Lấy chứng thư số để ký PM
@@ -690,19 +694,19 @@ namespace CALMEVIA
                                                                 if (isUpdate591)
                                                                 {
                                                                     if (dtdt.Columns.Contains("isrecieve_mail_hddt"))
-                                                                        update_recieve_mail(dtdt.DefaultView[0]["ma_ct"].ToString(), dtdt.DefaultView[0]["stt_rec"].ToString(), dtdt.DefaultView[0]["isrecieve_mail_hddt"].ToString());
+                                                                        update_recieve_mail(dtdt.Rows[i]["ma_ct"].ToString(), dtdt.Rows[i]["stt_rec"].ToString(), dtdt.Rows[i]["isrecieve_mail_hddt"].ToString());
                                                                 }
                                                                     
-                                                                HDDT(dtdt.DefaultView[0]["stt_rec"].ToString(), st, cert);
+                                                                HDDT(dtdt.Rows[i]["stt_rec"].ToString(), st, cert);
 
-                                                                UpdateInvReleased(dtdt.DefaultView[0]["ma_ct"].ToString().Trim(), dtdt.DefaultView[0]["stt_rec"].ToString().Trim(), 0);
+                                                                UpdateInvReleased(dtdt.Rows[i]["ma_ct"].ToString().Trim(), dtdt.Rows[i]["stt_rec"].ToString().Trim(), 0);
                                                                 break;
                                                             default:
                                                                 break;
                                                         }
                                                         if (chekacc)
                                                         {
-                                                            dropRow(dsSource, dtdt.DefaultView[0]["stt_rec"].ToString());
+                                                            dropRow(dsSource, dtdt.Rows[i]["stt_rec"].ToString());
                                                             ExMessageBox.Show(3090, SysObj, "Chương trình đã thực hiện xong!",
                                                                     "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                                         }
@@ -725,7 +729,7 @@ namespace CALMEVIA
                                         }
                                         else
                                         {
-                                            string soHd = dtdt.DefaultView[0]["so_ct"].ToString().Trim();
+                                            string soHd = dtdt.Rows[i]["so_ct"].ToString().Trim();
                                             Unlock_Released(getTagHDDT);
                                             ExMessageBox.Show(3291, SysObj, "Qui trình điều chỉnh của hóa đơn số [" + soHd + "] không hợp lệ!",
                                                 "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);

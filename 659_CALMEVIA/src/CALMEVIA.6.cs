@@ -76,6 +76,7 @@ namespace CALMEVIA
                 ds.Tables[0].Columns.Add(dc);
             }
 
+            bool hasThueSuati = ds.Tables[1].Columns.Contains("thue_suati");
             if (!ds.Tables[1].Columns.Contains("thue_suati"))
             {
                 dc = new DataColumn("thue_suati", typeof(decimal));
@@ -211,12 +212,13 @@ namespace CALMEVIA
                     .Where(p => stt_rec.Equals(p.Field<string>("key")))
                     .CopyToDataTable(dt_cthd, LoadOption.PreserveChanges);
 
-                    // This stays true only if every line's thue_suati equals the header rate. One
-                    // mismatch switches to the per-rate split below.
+                    // This stays true only if the lines have no thue_suati of their own or every
+                    // line's thue_suati equals the header rate. One mismatch switches to the
+                    // per-rate split below.
                     bool _cothuesuat = true;
                     for (int j = 0; j < dt_cthd.Rows.Count; j++)
                     {
-                        if (dt_cthd.Columns.Contains("thue_suati"))
+                        if (hasThueSuati && dt_cthd.Columns.Contains("thue_suati"))
                         {
                             decimal thue_suati = 0;
                             decimal.TryParse(dt_cthd.Rows[j]["thue_suati"].ToString().Trim(), out thue_suati);

@@ -76,11 +76,11 @@ namespace CALMEVIA
         {
             #region ok_test
             SqlCommand cmd = new SqlCommand();
-            // The fragments are joined with no newline, only tabs, so "select 1" and "else" touch;
-            // keep a tab or space at each join or the batch text changes.
+            // Each later fragment starts with a tab or newline; keep one at each join or the batch
+            // text changes.
             cmd.CommandText = "if not exists (select 1 from dmqs where ngay_qs1 <= @ngay_ct and ma_qs like @ma_qs )";
             cmd.CommandText += "\tselect 1";
-            cmd.CommandText += "else";
+            cmd.CommandText += "\nelse";
             // user_id is concatenated into the SQL text, not bound; being an int it can only add
             // digits.
             cmd.CommandText += "\tif not exists (select 1 from dmqs where ma_qs in (select ma_qs from dmuserqs where [user_id] = " + user_id + ") and ma_qs like @ma_qs )";

@@ -67,8 +67,8 @@ namespace CALMEVIA
         }
 
         /// <summary>
-        /// Loads options and builds the per-session tracking tables. Any exception is swallowed, so
-        /// a failure leaves later fields at whatever they held before.
+        /// Loads options and builds the per-session tracking tables. Any exception is passed on to
+        /// the caller.
         /// </summary>
         public static void Run()
         {
@@ -162,6 +162,7 @@ namespace CALMEVIA
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

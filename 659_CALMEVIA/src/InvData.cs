@@ -181,7 +181,7 @@ namespace CALMEVIA
             TableCT.DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";
 
             // ToTable produces detached copies. Later edits to TablePH and TableCT do not touch
-            // ds, but ds.Tables[0] is still read directly for ma_qs.
+            // ds.
             TablePH = TablePH.DefaultView.ToTable();
             TableCT = TableCT.DefaultView.ToTable();
             #region Thên thong tin ban đầu
@@ -236,9 +236,8 @@ namespace CALMEVIA
                 if (msbm != string.Empty)
                     TableOption.Rows.Add(new object[] { "invoiceKey", msbm});
 
-                // This reads the unfiltered first header row, not the row for stt_rec. With
-                // several vouchers in ds, the book can come from a different voucher.
-                CALMEVIA.M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                // The book comes from the header row for stt_rec.
+                CALMEVIA.M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
                 TableOption.Rows.Add(new object[] { "voucherBook", FInvoice.GetQs(CALMEVIA.M_MA_QS) });
 
                 // DataSet.Add throws if an "option" table is already present. CreateStruct must

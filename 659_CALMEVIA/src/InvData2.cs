@@ -254,7 +254,7 @@ namespace CALMEVIA
             dsFilter.Tables.Add(TablePH.Copy());
             dsFilter.Tables.Add(TableCT.Copy());
             // The "option" table is added only for partner 4. invoiceKey is sent only when msbm is
-            // not empty. The voucher book comes from the ma_qs of the first row of ds, so every
+            // not empty. The voucher book comes from the ma_qs of the first tagged row, so every
             // selected voucher is treated as coming from that book.
             if (FA11Einvoice.EInfo.Partner == 4)
             {
@@ -265,7 +265,7 @@ namespace CALMEVIA
                 {
                     TableOption.Rows.Add("invoiceKey", msbm);
                 }
-                CALMEVIA.M_MA_QS = ds.Tables[0].Rows[0]["ma_qs"].ToString().Trim();
+                CALMEVIA.M_MA_QS = TablePH.Rows[0]["ma_qs"].ToString().Trim();
                 TableOption.Rows.Add("voucherBook", FA11Einvoice.FInvoice.GetQs(CALMEVIA.M_MA_QS));
                 data.Tables.Add(TableOption);
             }
