@@ -272,7 +272,7 @@ namespace TNCNTK1_TT92_2
                     {                      
                         // A parameter name carries the cell index, so a changed cell 3 yields both
                         // @new3 and @old3 without a clash.
-                        if (!oldValue.Equals(newValue))
+                        if (!object.Equals(oldValue, newValue))
                         {
                             if (newValue != null && !(newValue is DBNull) && dataType == typeof(DateTime))
                             {
@@ -330,7 +330,7 @@ namespace TNCNTK1_TT92_2
                 }
             }
             catch (Exception ex)
-            { ErrorLog.CatchMessage(ex); }
+            { ErrorLog.CatchMessage(ex); newDataset = ""; }
             // When no cell changed, no statement is sent.
             if (newDataset != "")
             {

@@ -346,13 +346,13 @@ namespace TNCNTK1_TT92_2
                     RecordPresenter rp = RecordPresenter.FromRecord(rec);
                     if (rp != null)
                         rp.FontWeight = drv["bold"].ToString().Equals("1") ? FontWeights.Bold : FontWeights.Normal;
-                    if (drv["kind"].ToString().Equals("2"))
+                    bool editable = drv["kind"].ToString().Equals("2");
                     {
                         Cell cell = rec.Cells["gia_tri"];
                         CellValuePresenter presenter = cell == null ? null : CellValuePresenter.FromCell(cell);
                         XamNumericEditor numericeditor = presenter == null ? null : presenter.Editor as XamNumericEditor;
                         if (numericeditor != null)
-                            numericeditor.IsReadOnly = false;
+                            numericeditor.IsReadOnly = !editable;
                     }
                 }
             };

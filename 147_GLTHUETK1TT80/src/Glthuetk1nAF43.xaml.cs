@@ -312,6 +312,12 @@ namespace GLTHUETK1TT80
                         cboxCQT_noinop.SelectedItem = dvnoinop[0];
                 }
             }
+            else
+            {
+                System.Data.DataView dvnoinop = cboxCQT_noinop.ItemsSource as System.Data.DataView;
+                if (dvnoinop != null)
+                    dvnoinop.RowFilter = string.Empty;
+            }
         }
         /// <summary>
         /// Filter lai noi nop thue khi thay doi xa phuong (ChangeCBox)

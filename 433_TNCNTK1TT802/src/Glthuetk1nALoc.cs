@@ -289,7 +289,7 @@ namespace TNCNTK1_TT80_2
 
                     if (strFieldName != "tag")
                     {
-                        if (!oldValue.Equals(newValue))
+                        if (!object.Equals(oldValue, newValue))
                         {
                             // A new null becomes 0 for numeric columns and "" for the rest. Dates
                             // keep only the day, so 5 Mar 14:30 is written as 5 Mar 00:00.
@@ -337,6 +337,7 @@ namespace TNCNTK1_TT80_2
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                strUpdate = "";
             }
 
             if (strUpdate != "")

@@ -453,7 +453,7 @@ namespace TNCNTK1_TT80_2
                         var row = record.DataItem as DataRowView;
 
                         // Only rows with kind = "2" get an editable gia_tri cell.
-                        if (row["kind"].ToString().Equals("2"))
+                        bool editable = row["kind"].ToString().Equals("2");
                         {
                             var cPresenter = CellValuePresenter.FromCell(record.Cells["gia_tri"]);
                             if (cPresenter != null)
@@ -461,7 +461,7 @@ namespace TNCNTK1_TT80_2
                                 var editor = cPresenter.Editor as XamNumericEditor;
                                 if (editor != null)
                                 {
-                                    editor.IsReadOnly = false;
+                                    editor.IsReadOnly = !editable;
                                 }
                             }
                         }

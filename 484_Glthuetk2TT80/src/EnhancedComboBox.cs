@@ -22,6 +22,7 @@ namespace Glthuetk2TT80
         /// filtering only shows rows of this parent.
         /// </summary>
         private string ma_cha;
+        private string _parentColumnName = "ma_cha";
         /// <summary>
         /// A selection change sets this false, so text written by the selection does not filter the
         /// list again. The next key press sets it back to true.
@@ -76,6 +77,7 @@ namespace Glthuetk2TT80
         public void FilterByParent(string parentValue, string parentColumnName)
         {
             ma_cha = parentValue;
+            _parentColumnName = parentColumnName;
             if (_originalDataSource == null) return;
             DataView filteredView = _originalDataSource.DefaultView;
             // Doubling single quotes keeps the value inside the RowFilter string literal. The
@@ -132,7 +134,7 @@ namespace Glthuetk2TT80
             // reopened to refresh the popup with the new list.
             if (string.IsNullOrEmpty(lowerKeyword))
             {
-                view.RowFilter = string.IsNullOrEmpty(ma_cha) ? "" : $"ma_cha = '{ma_cha}'";
+                view.RowFilter = string.IsNullOrEmpty(ma_cha) ? "" : $"{_parentColumnName} = '{ma_cha}'";
                 this.ItemsSource = view;
                 IsDropDownOpen = false;
                 IsDropDownOpen = true;
@@ -144,7 +146,7 @@ namespace Glthuetk2TT80
                 // untrimmed keyword goes into a LIKE filter on the shared view.
                 var filterString = _displayMemberPath + " LIKE '%" + keyword.Replace("'", "''") + "%'";
                 if (!string.IsNullOrEmpty(ma_cha))
-                    filterString += " AND ma_cha = '" + ma_cha.Replace("'", "''") + "'";
+                    filterString += " AND " + _parentColumnName + " = '" + ma_cha.Replace("'", "''") + "'";
                 view.RowFilter = filterString;
                 this.ItemsSource = view;
                 this.SelectedItem = null;
@@ -167,11 +169,11 @@ namespace Glthuetk2TT80
                         if (!string.IsNullOrEmpty(ma_cha))
                         {
                             string rowMaCha = null;
-                            // If the table has no ma_cha column, rowMaCha stays null, so no row
+                            // If the table has no parent column, rowMaCha stays null, so no row
                             // passes while a parent is set.
-                            if (row.Table.Columns.Contains("ma_cha"))
+                            if (row.Table.Columns.Contains(_parentColumnName))
                             {
-                                var val = row["ma_cha"];
+                                var val = row[_parentColumnName];
                                 if (val != null)
                                     rowMaCha = val.ToString();
                             }

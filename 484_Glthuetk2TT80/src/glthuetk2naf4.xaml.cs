@@ -279,7 +279,7 @@ namespace Glthuetk2TT80
             // Với các mã đặc biệt thì nơi nộp lọc theo ma_cha
             var allowedIds = new[] { "000", "825", "827" };
             // Only for these codes is the place-of-payment list narrowed to the department's
-            // parent. Otherwise its filter is left as it was.
+            // parent. Otherwise its filter is cleared.
             if (allowedIds.Contains(ma_cha))
             {
                 var noinopView = cboxCQT_noinop.ItemsSource as DataView;
@@ -291,6 +291,12 @@ namespace Glthuetk2TT80
                     else
                         cboxCQT_noinop.SelectedItem = noinopView[0];
                 }
+            }
+            else
+            {
+                var noinopView = cboxCQT_noinop.ItemsSource as DataView;
+                if (noinopView != null)
+                    noinopView.RowFilter = string.Empty;
             }
         }
 

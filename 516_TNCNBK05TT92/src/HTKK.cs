@@ -173,14 +173,14 @@ namespace TNCNBK05_TT92
                                 // InvalidCastException if a column holds DBNull. ToString("0")
                                 // rounds to a whole number, so 1234.5 becomes "1235".
                                 tempData.Add(string.Format("<RowData RowDisplay=\"1\">False###{0}###{1}###{2}###{3}###{4}###0###0###{5}###{6}###{7}###{8}###{9}###{10}###{11}###0###False###{14}###{13}###{12}</RowData>",
-                                    row["ten_ns"].ToString().Trim(), row["ma_so_thue"].ToString().Trim(), row["cmnd"].ToString().Trim(), uq_qt, ((Decimal)row["tien"]).ToString("0").Trim(),//1,2,3,4,5
+                                    TEN_NS, row["ma_so_thue"].ToString().Trim(), row["cmnd"].ToString().Trim(), uq_qt, ((Decimal)row["tien"]).ToString("0").Trim(),//1,2,3,4,5
                                     row["npt"].ToString().Trim(), ((Decimal)row["gt_gc"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(),//6,7,8
                                     ((Decimal)row["gt_bb"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(), ((Decimal)row["tien_tt"]).ToString("0").Trim(), ((Decimal)row["thue_kt"]).ToString("0").Trim(), 0, 0, 0));//9,10,11,12,13,14,15
                             }
                             else
                             {
                                 tempData.Add(string.Format("<RowData RowDisplay=\"1\">False###{0}###{1}###{2}###{3}###{4}###0###0###{5}###{6}###{7}###{8}###{9}###{10}###{11}###0###False###{14}###{13}###{12}</RowData>",
-                                    row["ten_ns"].ToString().Trim(), row["ma_so_thue"].ToString().Trim(), row["cmnd"].ToString().Trim(), uq_qt, ((Decimal)row["tien"]).ToString("0").Trim(),//1,2,3,4,5
+                                    TEN_NS, row["ma_so_thue"].ToString().Trim(), row["cmnd"].ToString().Trim(), uq_qt, ((Decimal)row["tien"]).ToString("0").Trim(),//1,2,3,4,5
                                     row["npt"].ToString().Trim(), ((Decimal)row["gt_gc"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(),//6,7,8
                                     ((Decimal)row["gt_bb"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(), ((Decimal)row["tien_tt"]).ToString("0").Trim(), ((Decimal)row["thue_kt"]).ToString("0").Trim(), 0, 0, 0));//9,10,11,12,13,14,15
                             }
@@ -289,7 +289,7 @@ namespace TNCNBK05_TT92
                         // "05032010". The months are written as MMyyyy, so January 2020 gives
                         // "012020".
                         tempData.Add(string.Format("<RowData RowDisplay=\"1\">{0}###{1}###{2}###{3}###{4}###{5}###{6}###{7}###{8}###{9}###{10}###{11}###{12}###{13}#####################{14}###{15}</RowData>",
-                                    row["nnt_ht"].ToString().Trim(), row["nnt_mst"].ToString().Trim(), row["npt_hoten"].ToString().Trim(),
+                                    EscapeHtml(row["nnt_ht"].ToString().Trim()), row["nnt_mst"].ToString().Trim(), EscapeHtml(row["npt_hoten"].ToString().Trim()),
                                     row["npt_ngaysinh"].ToString().Trim() != "" ? DateTime.Parse(row["npt_ngaysinh"].ToString().Trim()).ToString("ddMMyyyy") : "",
                                     row["npt_mst"].ToString().Trim(), ID_QTQ_TCT, row["quoc_tich"].ToString().Trim(), row["npt_cmnd"].ToString().Trim(), ID_QUAN_HE_SH,
                                     row["npt_qh"].ToString().Trim(), row["so"].ToString().Trim(), row["quyen_so"].ToString().Trim(), ID_LANH_THO, row["quoc_gia"].ToString().Trim(),
@@ -305,9 +305,9 @@ namespace TNCNBK05_TT92
                         TEN_NS = TEN_NS.Replace("<", "&lt;");
                         TEN_NS = TEN_NS.Replace(">", "&gt;");
                         tempData.Add("<Cells>");
-                        tempData.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", cellGroupId, cellDataRowId, firstCell ? "0" : "1", row["nnt_ht"].ToString().Trim()));
+                        tempData.Add(string.Format("<Cell CellID=\"D_{0}\" CellID2=\"C_{1}\" FirstCell=\"{2}\" Encode=\"1\" Value=\"{3}\" StatusID=\"0001\"/>", cellGroupId, cellDataRowId, firstCell ? "0" : "1", EscapeHtml(row["nnt_ht"].ToString().Trim())));
                         tempData.Add(string.Format("<Cell CellID=\"E_{0}\" CellID2=\"H_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", cellGroupId, cellDataRowId, row["nnt_mst"].ToString().Trim()));
-                        tempData.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", cellGroupId, cellDataRowId, row["npt_hoten"].ToString().Trim()));
+                        tempData.Add(string.Format("<Cell CellID=\"F_{0}\" CellID2=\"I_{1}\" Encode=\"1\" Value=\"{2}\" StatusID=\"0001\"/>", cellGroupId, cellDataRowId, TEN_NS));
                         // Unlike the start and end months, the birth date has no empty check here,
                         // so this layout expects every dependant to have a parseable birth date.
                         // The output is dd/MM/yyyy, for example "05/03/2010".
@@ -446,6 +446,14 @@ namespace TNCNBK05_TT92
             {
                 return value;
             }
+        }
+        /// <summary>
+        /// Escapes a name for element text and quoted attribute values, ampersand first, by the
+        /// same rule as TEN_NS.
+        /// </summary>
+        static string EscapeHtml(string input)
+        {
+            return input.Replace("&", "&amp;").Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
     }
 }

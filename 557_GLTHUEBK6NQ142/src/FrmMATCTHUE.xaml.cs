@@ -120,13 +120,14 @@ namespace GLTHUEBK6NQ142
                 DataRecord csr = GrdMaTCThue.ActiveRecord as DataRecord;
                 if (csr != null)
                 {
-                    if (dtDMTCTHUE.Rows[csr.Index]["is_check"].ToString().Trim().Equals("True"))
+                    DataRow drCurrent = ((DataRowView)csr.DataItem).Row;
+                    if (drCurrent["is_check"].ToString().Trim().Equals("True"))
                     {
-                        dtDMTCTHUE.Rows[csr.Index]["is_check"] = "False";
+                        drCurrent["is_check"] = "False";
                     }
                     else
                     {
-                        dtDMTCTHUE.Rows[csr.Index]["is_check"] = "True";    
+                        drCurrent["is_check"] = "True";    
                     }
                 }
             }

@@ -92,8 +92,8 @@ namespace GLTHUEBK6NQ43
                     return;
             }
 
-            // For any other result, the form stays open only when nothing exists at the path, so
-            // the user can correct it.
+            // For any other result the form stays open. A missing file is reported so the user
+            // can correct the path, otherwise the returned message is shown.
             if (!System.IO.File.Exists(path))
             {
                 ExMessageBox.Show(3110, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -101,7 +101,7 @@ namespace GLTHUEBK6NQ43
                 txtPath.SelectAll();
                 return;
             }
-            Close();
+            MessageBox.Show(rs, "", MessageBoxButton.OK, MessageBoxImage.Error);
 
         }
 

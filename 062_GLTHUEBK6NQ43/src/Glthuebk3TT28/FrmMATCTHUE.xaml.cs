@@ -116,13 +116,14 @@ namespace Glthuebk3TT28
                 DataRecord oRec = GrdMaTCThue.ActiveRecord as DataRecord;
                 if (!(oRec == null))
                 {
-                    if (dtDMTCTHUE.Rows[oRec.Index]["is_check"].ToString().Trim().Equals("True"))
+                    DataRow drCurrent = ((DataRowView)oRec.DataItem).Row;
+                    if (drCurrent["is_check"].ToString().Trim().Equals("True"))
                     {
-                        dtDMTCTHUE.Rows[oRec.Index]["is_check"] = "False";
+                        drCurrent["is_check"] = "False";
                     }
                     else
                     {
-                        dtDMTCTHUE.Rows[oRec.Index]["is_check"] = "True";
+                        drCurrent["is_check"] = "True";
                     }
                 }
             }

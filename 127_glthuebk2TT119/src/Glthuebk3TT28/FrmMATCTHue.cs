@@ -135,13 +135,14 @@ namespace Glthuebk3TT28
 
                 if (row != null)
                 {
-                    if (dtDMTCTHUE.Rows[row.Index]["is_check"].ToString().Trim().Equals("True"))
+                    var drCurrent = ((DataRowView)row.DataItem).Row;
+                    if (drCurrent["is_check"].ToString().Trim().Equals("True"))
                     {
-                        dtDMTCTHUE.Rows[row.Index]["is_check"] = "False";
+                        drCurrent["is_check"] = "False";
                     }
                     else
                     {
-                        dtDMTCTHUE.Rows[row.Index]["is_check"] = "True";
+                        drCurrent["is_check"] = "True";
                     }
                 }
             }

@@ -119,17 +119,19 @@ namespace Glthuebk3TT28
             }
             if (e.Key == Key.Space)
             {
-                // record.Index is used as a table row index, so grid order must match table order.
+                // The record's bound row is toggled, so the toggle hits the shown row whatever
+                // order the grid uses.
                 var record = GrdMaTCThue.ActiveRecord as DataRecord;
                 if (record != null)
                 {
-                    if (dtDMTCTHUE.Rows[record.Index]["is_check"].ToString().Trim().Equals("True"))
+                    var drCurrent = ((DataRowView)record.DataItem).Row;
+                    if (drCurrent["is_check"].ToString().Trim().Equals("True"))
                     {
-                        dtDMTCTHUE.Rows[record.Index]["is_check"] = "False";
+                        drCurrent["is_check"] = "False";
                     }
                     else
                     {
-                        dtDMTCTHUE.Rows[record.Index]["is_check"] = "True";
+                        drCurrent["is_check"] = "True";
                     }
                 }
             }
