@@ -154,6 +154,7 @@ namespace GLTH2KH
                 // Copies are added because a DataTable can belong to only one DataSet, and
                 // tbDetail stays bound to the grid. tableInfo is added only here, so a refresh
                 // keeps the header from the first call.
+                dsglso1.Tables.Clear();
                 dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk.Trim(), ten_tk, ten_tk2, loai_bc).Copy());
                 dsglso1.Tables.Add(tbDetail.Copy());
                 dsglso1.Tables.Add(tableDetail.Copy());
@@ -217,11 +218,9 @@ namespace GLTH2KH
             if (!(oBrowse.ActiveRecord.Cells["ma"].Value == DBNull.Value))
             {
                 // Single quotes are doubled for the DataTable.Select filter syntax.
-                // CopyToDataTable throws when no row matches, so each summary "ma" needs at least
-                // one detail row.
                 DataRow[] filteredRows = dsglso1.Tables["tableDetail"].Select("ma='" + oBrowse.ActiveRecord.Cells["ma"].Value.ToString().Replace("'", "''") + "'");
 
-                DataTable filteredResultsTable = filteredRows.CopyToDataTable();
+                DataTable filteredResultsTable = filteredRows.Length > 0 ? filteredRows.CopyToDataTable() : dsglso1.Tables["tableDetail"].Clone();
 
                 // The drill-down uses the detail column sets (entries 3–5) and reads the current
                 // filter form, not the values of the last report run.

@@ -31,7 +31,13 @@ namespace Gltcb133
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             SaveFileDialog oDlg = new SaveFileDialog();
-            string dir = System.IO.Path.GetDirectoryName(txtPath.Text);
+            string dir = null;
+            try
+            {
+                dir = System.IO.Path.GetDirectoryName(txtPath.Text);
+            }
+            catch (ArgumentException) { }
+            catch (PathTooLongException) { }
             // This changes the working directory for the whole process, so the dialog opens in the
             // current folder.
             if (Directory.Exists(dir))
@@ -40,7 +46,11 @@ namespace Gltcb133
             oDlg.AddExtension = true;
             oDlg.DefaultExt = "xml";
             oDlg.Filter = "File HTKK (*.Xml)|*.xml";
-            oDlg.FileName = System.IO.Path.GetFileName(txtPath.Text);
+            try
+            {
+                oDlg.FileName = System.IO.Path.GetFileName(txtPath.Text);
+            }
+            catch (ArgumentException) { }
             if (oDlg.ShowDialog() == true) { txtPath.Text = oDlg.FileName; }
         }
         public static string Mau { get; set; }

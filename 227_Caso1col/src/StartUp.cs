@@ -354,6 +354,7 @@ namespace Caso1col
                 {
                     oBrowse = new FormBrowseDynamic("Caso1col.exe", "V_caso1col");
                     cmd.CommandText = "EXEC " + proc + " @tk, @ngay_ct1, @ngay_ct2, @ma_dvcs,@SelectCol";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = tu_ngay;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.SmallDateTime).Value = den_ngay;
@@ -379,6 +380,7 @@ namespace Caso1col
 
                         // The info table is rebuilt on each run so it carries the current dates
                         // and account.
+                        dsCaso1col.Tables.Clear();
                         dsCaso1col.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk.Trim(), ten_tk, ten_tk2, ngay_ms).Copy());
                         dsCaso1col.Tables.Add(tabledk_tk_ck);
                         dsCaso1col.Tables.Add(tableDetail);

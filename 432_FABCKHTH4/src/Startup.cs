@@ -134,6 +134,7 @@ namespace FABCKHTH4
                     // columns whatever KindReport they pass.
                     KindStyleReport = KindReport ? 1 : 2;
                     oBrowse = new FormBrowse(StartupBase.SysObj, iDataTable.DefaultView, GetTableShow(KindStyleReport));
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += oBrowse_F7;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;

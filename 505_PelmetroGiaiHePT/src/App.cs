@@ -123,10 +123,10 @@ namespace Pelmetro_GiaiHePT
                         else
                         {
                             // Off-diagonal cells hold the negated quantity moved into item i from
-                            // item k, so row i reads 12*p_i - 4*p_k = 300. ma_vt is matched
-                            // against both items, so items of different materials always get 0
-                            // here. lot_nbr comes from item i only.
-                            rowFilter = "ma_vt = '{0}' AND ma_kho = '{1}' AND ma_vv = '{2}' AND ma_vt = '{3}' AND ma_khon = '{4}' AND ma_vv_n = '{5}' AND lot_nbr = '{6}'";
+                            // item k, so row i reads 12*p_i - 4*p_k = 300. ma_vt and lot_nbr are
+                            // matched against both items, so items of different materials or lots
+                            // always get 0 here.
+                            rowFilter = "ma_vt = '{0}' AND ma_kho = '{1}' AND ma_vv = '{2}' AND ma_vt = '{3}' AND ma_khon = '{4}' AND ma_vv_n = '{5}' AND lot_nbr = '{6}' AND lot_nbr = '{7}'";
                             rowFilter = string.Format(
                                         rowFilter,
                                         EscapeFilter(oma_khos[i].ma_vt),
@@ -135,7 +135,8 @@ namespace Pelmetro_GiaiHePT
                                         EscapeFilter(oma_khos[k].ma_vt),
                                         EscapeFilter(oma_khos[k].ma_kho),
                                         EscapeFilter(oma_khos[k].ma_vv),
-                                        EscapeFilter(oma_khos[i].lot_nbr)
+                                        EscapeFilter(oma_khos[i].lot_nbr),
+                                        EscapeFilter(oma_khos[k].lot_nbr)
                                         );
                             object sum_sl_nhap_gia0_dc = dt.Compute("SUM(sl_nhap_gia0_dc)", rowFilter);
                             // No matching rows gives DBNull, which is treated as no transfer.

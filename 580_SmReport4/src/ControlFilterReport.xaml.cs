@@ -968,7 +968,7 @@ namespace SmReport4
                 {
                     for (int i = 0; i < this.XGReport.Records.Count; i ++)
                     {
-                        if((this.XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                        if(ReportManager.dtdmbcuser.Rows.Count > 0 && (this.XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                         {
                             this.XGReport.ActiveRecord = this.XGReport.Records[i];
                         }
@@ -1142,7 +1142,7 @@ namespace SmReport4
             {
                 for (int i = 0; i < this.XGReport.Records.Count; i++)
                 {
-                    if ((this.XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
+                    if (ReportManager.dtdmbcuser.Rows.Count > 0 && (this.XGReport.Records[i] as DataRecord).Cells["id"].Value.ToString().Equals(ReportManager.dtdmbcuser.Rows[0]["id"].ToString()))
                     {
                         this.XGReport.ActiveRecord = this.XGReport.Records[i];
                     }
@@ -1643,6 +1643,7 @@ namespace SmReport4
                         {
                             (ReportManager.ReportObj as ClsReport).IsNd51 = dataRow["nd51"].ToString().Equals("1");
 
+                            this.SetOrderForDataSet();
                             // SwitchDataSet receives the path and title and may return different
                             // data; the currency conversion below runs on its result.
                             var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
@@ -1654,8 +1655,6 @@ namespace SmReport4
                                     ds = ReportManager.ChangeMa_nt0DataReportManager(ds, StartupBase.SysObj);
                                 }
                             }
-
-                            this.SetOrderForDataSet();
 
                             // Without DataAdapterReport, the overload with the dialog flag and
                             // pre_show is used. With one, its select command text is passed
@@ -1754,6 +1753,7 @@ namespace SmReport4
                         if (File.Exists(path.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as ClsReport).IsNd51 = dataRow["nd51"].ToString().Equals("1");
+                            this.SetOrderForDataSet();
                             var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
 
                             if (!this.IsVoucher && this.ParentWindow != null)
@@ -1763,8 +1763,6 @@ namespace SmReport4
                                     ds = ReportManager.ChangeMa_nt0DataReportManager(ds, StartupBase.SysObj);
                                 }
                             }
-
-                            this.SetOrderForDataSet();
 
                             if (ReportManager.DataAdapterReport == null)
                             {
@@ -1858,6 +1856,7 @@ namespace SmReport4
                         if (File.Exists(path.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as ClsReport).IsNd51 = dataRow["nd51"].ToString().Equals("1");
+                            this.SetOrderForDataSet();
                             var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
 
                             if (!this.IsVoucher && this.ParentWindow != null)
@@ -1867,8 +1866,6 @@ namespace SmReport4
                                     ds = ReportManager.ChangeMa_nt0DataReportManager(ds, StartupBase.SysObj);
                                 }
                             }
-
-                            this.SetOrderForDataSet();
 
                             if (ReportManager.DataAdapterReport == null)
                             {
@@ -2053,6 +2050,7 @@ namespace SmReport4
                         if (File.Exists(path.Split('|')[0]))
                         {
                             (ReportManager.ReportObj as ClsReport).IsNd51 = dataRow["nd51"].ToString().Equals("1");
+                            this.SetOrderForDataSet();
                             var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
 
                             if (!this.IsVoucher && this.ParentWindow != null)
@@ -2062,8 +2060,6 @@ namespace SmReport4
                                     ds = ReportManager.ChangeMa_nt0DataReportManager(ds, StartupBase.SysObj);
                                 }
                             }
-
-                            this.SetOrderForDataSet();
 
                             if (ReportManager.DataAdapterReport == null)
                             {
@@ -2169,13 +2165,15 @@ namespace SmReport4
                             }
                         }
 
+                        this.SetOrderForDataSet();
                         var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
                         if (File.Exists(path.Split('|')[0]))
                         {
-                            this.SetOrderForDataSet();
-
                             (ReportManager.ReportObj as ClsReport).PrintReport(path, ds, dataRow["title"].ToString(), numberCopy, Convert.ToInt16(dataRow["mau_tu_in"]), this.IsModify, dataRow["refreport"].ToString(), ReportManager.dt, save, dataRow["lan"].ToString(), this.cbKindPrinter.Text, dataRow["pre_show"].ToString());
-                            (ReportManager.ReportObj as ClsReport).PrintSuccess = true;
+                            // Only mode 1 sets PrintSuccess from the print itself. The other modes
+                            // always leave it false, so for them a finished print counts as done.
+                            if (Convert.ToInt16(dataRow["mau_tu_in"]) != 1)
+                                (ReportManager.ReportObj as ClsReport).PrintSuccess = true;
 
                             // Every print path here blocks the UI thread for one second before the
                             // choice is stored.
@@ -2196,9 +2194,9 @@ namespace SmReport4
                 MessageBox.Show(ex.Message);
             }
 
-            // After a normal print by this overload the value is always true, because
-            // ClsReport.PrintSuccess is set to true right after PrintReport. After an exception it
-            // copies whatever ClsReport still holds.
+            // After a normal print by this overload the value is true, except in mode 1, where it
+            // is what PrintReport left on ClsReport. After an exception it copies whatever
+            // ClsReport still holds.
             this.PrintSuccess = (ReportManager.ReportObj as ClsReport).PrintSuccess;
         }
 
@@ -2232,11 +2230,10 @@ namespace SmReport4
                             }
                         }
 
+                        this.SetOrderForDataSet();
                         var ds = QuickReport.SwitchDataSet(path, ReportManager.DataSetReport, dataRow["title"].ToString());
                         if (File.Exists(path.Split('|')[0]))
                         {
-                            this.SetOrderForDataSet();
-
                             (ReportManager.ReportObj as ClsReport).ViewReport(path, ds, dataRow["title"].ToString(), false, Convert.ToInt16(dataRow["mau_tu_in"]), this.IsModify, dataRow["refreport"].ToString(), ReportManager.dt, dataRow["lan"].ToString(), this.cbKindPrinter.Text, dataRow["pre_show"].ToString(), Report.Printing.GetValue("M_MA_DVCS"));
 
                             Thread.Sleep(1000);

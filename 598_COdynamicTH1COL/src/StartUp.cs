@@ -191,6 +191,7 @@ namespace COdynamicTH1_COL
                 oBrowse = new FormBrowse(SysObj, oResult.DefaultView, GetTableShow(KindStyleReport, 0, Kieu_Bc) + GetStringBrowse(table) + xString1);
 
                 oBrowse.F7 += (oBrowse_F7);
+                oBrowse.F5 += (oBrowse_F5);
                 oBrowse.CTRL_R += (oBrowse_CTRL_R);
                 oBrowse.CTRL_L += (oBrowse_CTRL_L);
                 
@@ -252,6 +253,7 @@ namespace COdynamicTH1_COL
                         adFilter = " 1=1 ";
                     }
                     cmd.Parameters["@Condition"].Value = " AND 1=1 AND " + adFilter + " and ma_dvcs like '" + EscapeSql(ma_dvcs) + "%'";
+                    Condition = adFilter + " and ma_dvcs like '" + EscapeSql(ma_dvcs) + "%'";
                     cmd.Parameters["@NoCo"].Value = noCo;
                     cmd.Parameters["@inGroup"].Value = group;
 

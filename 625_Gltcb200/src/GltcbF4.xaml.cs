@@ -35,7 +35,13 @@ namespace Gltcb200
          private void Button_Click(object sender, RoutedEventArgs e)
          {
              var saveFileDialog = new SaveFileDialog();
-             var curextDir = Path.GetDirectoryName(txtPath.Text);
+             string curextDir = null;
+             try
+             {
+                 curextDir = Path.GetDirectoryName(txtPath.Text);
+             }
+             catch (ArgumentException) { }
+             catch (PathTooLongException) { }
 
              // The dialog opens in the folder of the current path when that folder exists. This
              // changes the process-wide current directory.
@@ -45,7 +51,11 @@ namespace Gltcb200
              saveFileDialog.AddExtension = true;
              saveFileDialog.DefaultExt = "xml";
              saveFileDialog.Filter = "File HTKK (*.Xml)|*.xml";
-             saveFileDialog.FileName = Path.GetFileName(txtPath.Text);
+             try
+             {
+                 saveFileDialog.FileName = Path.GetFileName(txtPath.Text);
+             }
+             catch (ArgumentException) { }
 
              if (saveFileDialog.ShowDialog() == true) txtPath.Text = saveFileDialog.FileName;
          }

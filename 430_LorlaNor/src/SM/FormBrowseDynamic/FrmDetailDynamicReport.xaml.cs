@@ -118,8 +118,8 @@ namespace LorlaNor.SM.FormBrowseDynamic
             vbrowse = "";
             ebrowse = "";
             // _tbdynamicreportDetail is filled only by Form_Loaded in Update mode or by a
-            // table-name lookup that found columns; before either, this loop has no table to read.
-            for (int i = 0; i < _tbdynamicreportDetail.Rows.Count; i++)
+            // table-name lookup that found columns; before either, both lists stay empty.
+            for (int i = 0; _tbdynamicreportDetail != null && i < _tbdynamicreportDetail.Rows.Count; i++)
             {
 
                 if (_tbdynamicreportDetail.Rows[i]["IsChecked"].ToString().Trim().Equals("1"))
@@ -204,11 +204,11 @@ namespace LorlaNor.SM.FormBrowseDynamic
             SqlCommand select = new SqlCommand("select column_name, 0 as IsChecked, cast('' as nvarchar(max)) as vformat, cast('' as nvarchar(max)) as eformat from information_schema.columns where table_name like @table_name");
             select.Parameters.Add("@table_name", SqlDbType.VarChar).Value = table_name;
 
-            _tbdynamicreportDetail = Sql.ExcuteReader(select).Tables[0];
-            // An unknown table leaves the old grid bound but swaps the field, so a later OK reads
-            // an empty table.
-            if (_tbdynamicreportDetail.Rows.Count == 0)
+            DataTable tb = Sql.ExcuteReader(select).Tables[0];
+            // An unknown table leaves the grid and key unchanged.
+            if (tb.Rows.Count == 0)
                 return;
+            _tbdynamicreportDetail = tb;
 
             //Nếu dưới sm_dmdm có key_join thì tự điền key vào key_join
             var key = StartupBase.SysObj.DmdmInfo.Select("ma_dm like '" + table_name.Replace("'", "''") + "'");
