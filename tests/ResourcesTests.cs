@@ -30,7 +30,8 @@ namespace Tests
             Assembly database = typeof(Database.C_Data).Assembly;
             foreach (var script in new[] { new[] { "StoreBackup.sql", "Backup_ToolDatabase" }, new[] { "ProcSetSizeField.txt", "ChangeFieldSize" } })
             {
-                // C_Data.ThucThi sends the text batch by batch, split on a CRLF GO CRLF line.
+                // C_Data.ThucThi sends the text batch by batch, split on any line holding only GO;
+                // in these scripts each such line stands between CRLFs.
                 string[] batches = ReadManifest(database, "Database.Resources." + script[0]).Split(new[] { "\r\nGO\r\n" }, System.StringSplitOptions.None);
                 Assert.Equal(2, batches.Length);
                 Assert.Contains("DROP PROCEDURE dbo." + script[1], batches[0]);

@@ -50,7 +50,7 @@ namespace FastEInvoiceService
             return UnavailableService.FailedResult();
         }
 
-        /// <summary>The callers count a reply containing "ok" as a cancelled invoice; this reply never does.</summary>
+        /// <summary>The callers count a reply whose first colon-separated part is "OK", in any case, as a cancelled invoice; this reply never is.</summary>
         public static string EIDestroy(string urlFastService, string customerId, string networkKey, int partner,
             string account, string acPass, string username, string pass, string url, string fkey, string language)
         {
