@@ -63,7 +63,7 @@ namespace Gltcb
                 // Where assets (ts_nv 1) turn to capital (ts_nv 2), one number is skipped. If the
                 // last asset line used 75, the first capital line gets 77. A 000 line uses a
                 // number but writes no cells.
-                if (ts_nv == "1" && drv["ts_nv"].ToString().Trim() == "2" || (ma_so = drv["ma_so"].ToString().Trim()) == "000")
+                if ((ma_so = drv["ma_so"].ToString().Trim()) == "000" || ts_nv == "1" && drv["ts_nv"].ToString().Trim() == "2")
                 {
                     Row++; Col++;
                     if (ma_so == "000") continue;
@@ -161,7 +161,7 @@ namespace Gltcb
 
                 // Code 440 takes one extra number but is still written. The ts_nv switch and 000
                 // work as in Save15.
-                if (ts_nv == "1" && drv["ts_nv"].ToString().Trim() == "2" || (ma_so = drv["ma_so"].ToString().Trim()) == "440" || ma_so == "000")
+                if ((ma_so = drv["ma_so"].ToString().Trim()) == "440" || ma_so == "000" || ts_nv == "1" && drv["ts_nv"].ToString().Trim() == "2")
                 {
                     Row++; Col++;
                     if (ma_so == "000") continue;
