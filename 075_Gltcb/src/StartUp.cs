@@ -100,6 +100,7 @@ namespace Gltcb
             Ngay_ct = DateTime.Now.Date;
             K_XML= ((object)SysObj.GetOption("K_XML")).ToString();
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("bu_tru", typeof(int)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("mau_bc", typeof(int)) });
