@@ -186,9 +186,10 @@ namespace INTH1XTG
 	                cmd.CommandText = "Exec " + CommandInfo["store_proc"].ToString().Split('|')[0] + " @Kieu_bc,@Ky_bc,@Ngay_ct00,@Condition,@Maubc,@mLan";
 	                cmd.Parameters.Add("@Kieu_bc", SqlDbType.VarChar).Value = kieubc;
 	                cmd.Parameters.Add("@Ky_bc", SqlDbType.VarChar).Value = kybc;
-	                // This reuses the start date stored on first load. The ngayct00 argument here
-	                // only feeds the start date shown in tbInfo. KindStyleReport also keeps its
-	                // first-load value.
+	                // The start date and report style come from this call and are stored for
+	                // later reruns and the F5 drill-down.
+	                ngay_ct00 = string.IsNullOrEmpty(ngayct00.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)ngayct00);
+	                KindStyleReport = KindReport;
 	                cmd.Parameters.Add("@Ngay_ct00", SqlDbType.VarChar).Value = ngay_ct00;
 	                cmd.Parameters.Add("@Condition", SqlDbType.VarChar).Value = _frmSearch.GetStringCondition();
 	                cmd.Parameters.Add("@Maubc", SqlDbType.Int).Value = KindStyleReport;
