@@ -150,7 +150,7 @@ namespace GLGSSO4T
             cmdTemp.Parameters.Add("@ngay_ct1", SqlDbType.VarChar).Value = StartUp.cmd.Parameters["@ngay_ct1"].Value;
             cmdTemp.Parameters.Add("@ngay_ct2", SqlDbType.VarChar).Value = StartUp.cmd.Parameters["@ngay_ct2"].Value;
             cmdTemp.Parameters.Add("@loc", SqlDbType.VarChar, 4000).Value = StartUp.g_loc_detail;
-            cmdTemp.Parameters.Add("@tk", SqlDbType.VarChar, 16).Value = sTk.Split(';')[0].Trim();
+            cmdTemp.Parameters.Add("@tk", SqlDbType.VarChar).Value = sTk.Trim();
             Ds = StartupBase.SysObj.ExcuteReader(cmdTemp);
             Ds.Tables[Ds.Tables.Count - 1].TableName = "tbDetail";
             DataRow dr;
