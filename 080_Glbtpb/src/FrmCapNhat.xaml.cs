@@ -72,7 +72,7 @@ namespace Glbtpb
             if (ds.Tables[0].Rows.Count == 1)
             {
                 txtMa_qs.Text = ds.Tables[0].Rows[0]["ma_qs"].ToString();
-                txtso_ct.Text = GetNewSoct(StartupBase.SysObj, txtMa_qs.Text);
+                txtso_ct.Text = GetNewSoct(txtMa_qs.Text);
             }
         }
         private string GetNewSoct(SysLib.SysObject SysObj, string ma_qs)
@@ -241,7 +241,7 @@ namespace Glbtpb
                         sQL.Parameters.Add("@Ngay_ct", System.Data.SqlDbType.SmallDateTime).Value = txtNgay_ct.Value;
                         sQL.Parameters.Add("@Ma_dvcs", System.Data.SqlDbType.VarChar).Value = r["ma_dvcs"];
                         sQL.Parameters.Add("@Ma_qs", System.Data.SqlDbType.VarChar).Value = txtMa_qs.Text.Trim().ToString();
-                        sQL.Parameters.Add("@So_ct", System.Data.SqlDbType.VarChar).Value = txtso_ct.Text.Trim().ToString();
+                        sQL.Parameters.Add("@So_ct", System.Data.SqlDbType.VarChar).Value = txtso_ct.Text;
                         sQL.Parameters.Add("@so_ct_num", System.Data.SqlDbType.Int).Value = So_ct_num;
                         sQL.Parameters.Add("@Ten_bt", System.Data.SqlDbType.NVarChar).Value = txtTen_bt.Text.Trim().ToString();
                         sQL.Parameters.Add("@Tk_no", System.Data.SqlDbType.VarChar).Value = txttk_no.Text.Trim().ToString();
