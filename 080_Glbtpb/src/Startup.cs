@@ -123,6 +123,7 @@ namespace Glbtpb
 
             oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
             oBrowse.frmBrw.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+            btnMoi = new ToolBarButton();
             btnMoi.Text = M_LAN.Equals("V") ? "Mới" : "New";
             btnMoi.Text2 = M_LAN.Equals("V") ? "Mới" : "New";
             btnMoi.Name = "btnMoi";
@@ -508,8 +509,8 @@ namespace Glbtpb
             }
 
             DataView dtview = oBrowse.frmBrw.oBrowse.DataSource as DataView;
-            // Every row's tag must hold a bool here, because a DBNull value makes the cast throw.
-            var arr = dtview.Cast<DataRowView>().Where(x => (bool)x["tag"]).ToArray();
+            // A tag that is not a bool (such as DBNull) counts as not ticked.
+            var arr = dtview.Cast<DataRowView>().Where(x => (x["tag"] as bool?) == true).ToArray();
             if (arr.Length == 0)
             {
                 ExMessageBox.Show(50, "Chưa chọn bút toán!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -585,7 +586,7 @@ namespace Glbtpb
             }
 
             DataView dtview = oBrowse.frmBrw.oBrowse.DataSource as DataView;
-            var arr = dtview.Cast<DataRowView>().Where(x => (bool)x["tag"]).ToArray();
+            var arr = dtview.Cast<DataRowView>().Where(x => (x["tag"] as bool?) == true).ToArray();
             if (arr.Length == 0)
             {
                 ExMessageBox.Show(50, "Chưa chọn bút toán!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -775,7 +776,7 @@ namespace Glbtpb
             }
 
             DataView dtview = oBrowse.frmBrw.oBrowse.DataSource as DataView;
-            var arr = dtview.Cast<DataRowView>().Where(x => (bool)x["tag"]).ToArray();
+            var arr = dtview.Cast<DataRowView>().Where(x => (x["tag"] as bool?) == true).ToArray();
             if (arr.Length == 0)
             {
                 ExMessageBox.Show(50, "Chưa chọn bút toán!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
