@@ -205,7 +205,7 @@ namespace Cacntg
                     var ds = StartupBase.SysObj.ExcuteReader(cmd);
                     DataTable dtPost = null;
 
-                    dtPost = ds.Tables[ds.Tables.Count - 1];
+                    dtPost = ds.Tables.Count == 0 ? new DataTable() : ds.Tables[ds.Tables.Count - 1];
                     
                     var query = "";
                     foreach (DataRow row in dtPost.Rows)
