@@ -78,6 +78,9 @@ namespace ZalsaNex
 
         public DataTable GetFrame(String CurFilter, double nBeginRecord, double nRecordCount)
         {
+            SqlCmd.CommandText = "Exec GetFrame @SqlTable, @SqlFields, @OrderCol, @Filter, @top, @Count";
+            if (SqlCmd.Parameters.Contains("@Filter2"))
+                SqlCmd.Parameters.RemoveAt("@Filter2");
             SqlCmd.Parameters["@Filter"].SqlDbType = SqlDbType.NVarChar;
             SqlCmd.Parameters["@Filter"].SqlValue = CurFilter.Trim() == "" ? "1=1" : CurFilter;
             return GetFrame(nBeginRecord, nRecordCount);
