@@ -97,6 +97,7 @@ namespace ZalsaNex
             }
             catch (SqlException sqlE)
             {
+                result = 0;
                 ErrorLog.CatchMessage(sqlE);
             }
 
@@ -220,6 +221,7 @@ namespace ZalsaNex
             }
             catch (SqlException sqlE)
             {
+                result = 0;
                 ErrorLog.CatchMessage(sqlE);
             }
             return result;
@@ -287,6 +289,7 @@ namespace ZalsaNex
             }
             catch (SqlException sqlE)
             {
+                result = 0;
                 ErrorLog.CatchMessage(sqlE);
             }
 
@@ -484,7 +487,7 @@ namespace ZalsaNex
                         if (p.Value == null || p.Value == DBNull.Value || (DateTime)p.Value == default(DateTime))
                             sb.AppendFormat("SET {0} = NULL", p.ParameterName, p.Value);
                         else
-                            sb.AppendFormat("SET {0} = '{1:yyyyMMdd hh:mm:ss}'", p.ParameterName, p.Value);
+                            sb.AppendFormat("SET {0} = '{1:yyyyMMdd HH:mm:ss}'", p.ParameterName, p.Value);
                         sb.AppendLine();
                         break;
                     case SqlDbType.Bit:
