@@ -65,7 +65,7 @@ namespace ZalsaNex
                     case SqlDbType.SmallDateTime:
                         return string.Format("'{0:yyyyMMdd}'", value);
                     case SqlDbType.DateTime:
-                        return string.Format("'{0:yyyyMMdd hh:mm:ss}'", value);
+                        return string.Format("'{0:yyyyMMdd HH:mm:ss}'", value);
                     case SqlDbType.Bit:
                         if (value == null || value == DBNull.Value)
                             return "0";
@@ -100,7 +100,7 @@ namespace ZalsaNex
                                 return string.Format("{0}", value);
                         }
                     case SqlDbType.Binary:
-                        return "'" + BitConverter.ToString((Byte[])value).Replace("-", "") + "'";
+                        return "0x" + BitConverter.ToString((Byte[])value).Replace("-", "");
                 }
 
                 return "'" + string.Format("{0}", value).Replace("'", "''") + "'";
@@ -138,7 +138,7 @@ namespace ZalsaNex
                 }
 
                 if (type == typeof(Byte[]))
-                    return "'" + BitConverter.ToString((Byte[])value).Replace("-", "") + "'";
+                    return "0x" + BitConverter.ToString((Byte[])value).Replace("-", "");
 
                 return "'" + string.Format("{0}", value).Replace("'", "''") + "'";
             }
