@@ -202,7 +202,7 @@ namespace GLThueLoaiKK
         /// Semicolon-separated codes from the caller that decide the initial ticks in LoadData.
         /// </summary>
         private string ma_cts = "";
-        private List<VoucherViewModel> Vouchers = null;
+        private List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
         public string strVouchers = string.Empty;
         private string[] arrVoucher = null;
         public FrmVcList(string _ma_cts)
