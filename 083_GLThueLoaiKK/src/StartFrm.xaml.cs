@@ -38,7 +38,7 @@ namespace GLThueLoaiKK
 
             // Background priority makes this run after the Loaded work above, so the dates kept
             // from the last confirmed run replace the month-derived ones.
-            Dispatcher.BeginInvoke(new Action(() => { this.txtTuNgay.Value = loc_ngay1; this.txtDenNgay.Value = loc_ngay2; }), System.Windows.Threading.DispatcherPriority.Background);
+            Dispatcher.BeginInvoke(new Action(() => { if (loc_ngay1 != null) { this.txtTuNgay.Value = loc_ngay1; this.txtDenNgay.Value = loc_ngay2; } }), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void txtMa_dvcs_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
