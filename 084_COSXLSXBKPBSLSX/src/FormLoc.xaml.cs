@@ -54,7 +54,8 @@ namespace COSXLSX.BKPBSLSX
         {
            
             //Kiem tra hop le du lieu
-            if (Convert.ToDecimal(txtNam.Text) < 1900 || Convert.ToDecimal(txtNam.Text) > 2078)
+            decimal namValue;
+            if (!decimal.TryParse(txtNam.Text, out namValue) || namValue < 1900 || namValue > 2078)
             {
                 JalroTra.ExMessageBox.Show(1655, JalroTra.StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Focus();
