@@ -65,17 +65,17 @@ namespace Arsd0
                     {
                         dr = dr.Where(c => c.Cells["tk"].Value.ToString().Trim().StartsWith(txtMaTaiKhoan.Text.Trim())).ToArray();
                     }
-                    // Each cell is parsed from its text with the current culture. A null, empty or
-                    // non-numeric cell throws, and the catch shows the message instead of the
-                    // totals.
-                    du_co_nt00 = dr.Sum(c => decimal.Parse(c.Cells["du_co_nt00"].Value.ToString()));
-                    du_no_nt00 = dr.Sum(c => decimal.Parse(c.Cells["du_no_nt00"].Value.ToString()));
-                    du_co00 = dr.Sum(c => decimal.Parse(c.Cells["du_co00"].Value.ToString()));
-                    du_no00 = dr.Sum(c => decimal.Parse(c.Cells["du_no00"].Value.ToString()));
-                    du_co_nt1 = dr.Sum(c => decimal.Parse(c.Cells["du_co_nt1"].Value.ToString()));
-                    du_no_nt1 = dr.Sum(c => decimal.Parse(c.Cells["du_no_nt1"].Value.ToString()));
-                    du_co1 = dr.Sum(c => decimal.Parse(c.Cells["du_co1"].Value.ToString()));
-                    du_no1 = dr.Sum(c => decimal.Parse(c.Cells["du_no1"].Value.ToString()));
+                    // Each cell is parsed from its text with the current culture. A null or empty
+                    // cell counts as 0; a non-numeric cell throws, and the catch shows the message
+                    // instead of the totals.
+                    du_co_nt00 = dr.Sum(c => ParseCell(c.Cells["du_co_nt00"].Value));
+                    du_no_nt00 = dr.Sum(c => ParseCell(c.Cells["du_no_nt00"].Value));
+                    du_co00 = dr.Sum(c => ParseCell(c.Cells["du_co00"].Value));
+                    du_no00 = dr.Sum(c => ParseCell(c.Cells["du_no00"].Value));
+                    du_co_nt1 = dr.Sum(c => ParseCell(c.Cells["du_co_nt1"].Value));
+                    du_no_nt1 = dr.Sum(c => ParseCell(c.Cells["du_no_nt1"].Value));
+                    du_co1 = dr.Sum(c => ParseCell(c.Cells["du_co1"].Value));
+                    du_no1 = dr.Sum(c => ParseCell(c.Cells["du_no1"].Value));
                 }
                 else
                 {
@@ -109,6 +109,12 @@ namespace Arsd0
             {
                 MessageBox.Show(ex.Message);
             }
+        }
+
+        private static decimal ParseCell(object value)
+        {
+            var s = value == null ? "" : value.ToString().Trim();
+            return s == "" ? 0 : decimal.Parse(s);
         }
 
         private void sumFrm_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
