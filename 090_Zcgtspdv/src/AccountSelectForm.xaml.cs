@@ -21,7 +21,7 @@ namespace Zcgtspdv
         /// </summary>
         public bool OnEdit = false;
         /// <summary>
-        /// Defaults to the enum's zero value. Only ActionTask.Edit turns on the duplicate check in
+        /// Defaults to the enum's zero value. Only ActionTask.Edit turns off the duplicate check in
         /// CheckValid.
         /// </summary>
         private ActionTask mode = new ActionTask();
@@ -46,7 +46,7 @@ namespace Zcgtspdv
                 txtTk.IsFocus = true;
                 return false;
             }
-            if (mode == ActionTask.Edit)
+            if (mode != ActionTask.Edit)
                 if (CheckExists())
                 {
                     ExMessageBox.Show(13, StartupBase.SysObj, "Tài khoản đã tồn tại!", "", MessageBoxButton.OK,
