@@ -90,6 +90,7 @@ namespace Zcgtspdv
 			dtInfo.Columns.Add("ten_ktt");
 
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(
 				new DataColumn[] {
 					new DataColumn("ngay_ct1",dataType: typeof(DateTime)),
