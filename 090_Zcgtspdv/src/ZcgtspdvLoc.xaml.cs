@@ -98,6 +98,7 @@ namespace Zcgtspdv
             selectCommand.Parameters.AddWithValue("@mau_bc", file_mau);
 
             DataTable table_chitieu = StartupBase.SysObj.ExcuteReader(selectCommand).Tables[0];
+            if (!CheckTemplate(table_chitieu)) return;
             // Set before hiding so ShowDialog reports true only when every check above passed.
             bResult = true;
 
@@ -422,6 +423,7 @@ namespace Zcgtspdv
         // Trimming tk here matches the trimmed values used by the row filter in F3 and by
         // DeleteData.
         string Cmdstr = "SELECT id,Rtrim(tk) as tk,ten_tk,ten_tk2 FROM TKCP";
+        DataRec = null;
         DataSet ds = StartupBase.SysObj.ExcuteReader(new SqlCommand(Cmdstr));
         if (ds == null || ds.Tables.Count == 0) return;
         tbMau = ds.Tables[0].Copy();
@@ -487,6 +489,7 @@ namespace Zcgtspdv
     }
     private void DeleteButton_Click(object sender, RoutedEventArgs e)
     {
+        if (DataRec == null) return;
         if (ExMessageBox.Show(18, StartupBase.SysObj, "Có chắc muốn xóa không?", "", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
             return;
 
@@ -504,13 +507,15 @@ namespace Zcgtspdv
         AccountSelectForm frm = new AccountSelectForm();
         frm.DisplayLanguage = this.DisplayLanguage;
         DataRow row = tbMau.NewRow();
-        // InsertData does not send id, so this value exists only in tbMau.
+        // Temporary id; InsertData replaces it with the id assigned by the database.
         row["id"] = tbMau.Rows.Count + 1;
-        // The new row is prefilled from the activated record, so one must have been activated
-        // first.
-        row["tk"] = DataRec.Cells["tk"].Value;
-        row["ten_tk"] = DataRec.Cells["ten_tk"].Value;
-        row["ten_tk2"] = DataRec.Cells["ten_tk2"].Value;
+        // The new row is prefilled from the activated record, when one has been activated.
+        if (DataRec != null)
+        {
+            row["tk"] = DataRec.Cells["tk"].Value;
+            row["ten_tk"] = DataRec.Cells["ten_tk"].Value;
+            row["ten_tk2"] = DataRec.Cells["ten_tk2"].Value;
+        }
 
         frm.DataContext = row;
         frm.BindingSysObj = this.BindingSysObj;
@@ -534,12 +539,12 @@ namespace Zcgtspdv
     private void oBrowse_F3(object sender, EventArgs e)
     {
         if (DataRec == null) return;
-        AccountSelectForm frm = new AccountSelectForm();
+        AccountSelectForm frm = new AccountSelectForm(ActionTask.Edit);
         frm.DisplayLanguage = this.DisplayLanguage;
         DataTable newTbLoc = tbMau.Copy();
         DataRow dr = tbMau.NewRow();
-        newTbLoc.DefaultView.RowFilter = " tk = '" + DataRec.Cells["tk"].Value.ToString().Trim() + "'";
-        if (tbMau.DefaultView.Count <= 0) return;
+        newTbLoc.DefaultView.RowFilter = " tk = '" + DataRec.Cells["tk"].Value.ToString().Trim().Replace("'", "''") + "'";
+        if (newTbLoc.DefaultView.Count <= 0) return;
         dr["tk"] = newTbLoc.DefaultView[0]["tk"];
         dr["ten_tk"] = newTbLoc.DefaultView[0]["ten_tk"];
         dr["ten_tk2"] = newTbLoc.DefaultView[0]["ten_tk2"];
@@ -596,14 +601,19 @@ namespace Zcgtspdv
     }
     private void InsertData(DataRow row)
     {
-        string format = "INSERT INTO TKCP(tk,ten_tk,ten_tk2)values (@tk,@ten_tk,@ten_tk2)";
+        string format = "INSERT INTO TKCP(tk,ten_tk,ten_tk2)values (@tk,@ten_tk,@ten_tk2); SELECT SCOPE_IDENTITY() AS id";
         string query = format;
         SqlCommand command = new SqlCommand(query);
         command.Parameters.AddWithValue("@tk", row["tk"]);
         command.Parameters.AddWithValue("@ten_tk", row["ten_tk"]);
         command.Parameters.AddWithValue("@ten_tk2", row["ten_tk2"]);
         System.Diagnostics.Debug.WriteLine(query);
-        if (query != "") StartupBase.SysObj.ExcuteNonQuery(command);
+        if (query != "")
+        {
+            DataSet ds = StartupBase.SysObj.ExcuteReader(command);
+            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 && !(ds.Tables[0].Rows[0]["id"] is DBNull))
+                row["id"] = ds.Tables[0].Rows[0]["id"];
+        }
     }
     private void DeleteData(DataRecord record)
     {
