@@ -365,7 +365,7 @@ namespace SOLVILOR
                 {
                     ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
                     //delete dmuserqs,cthhd
-                    SqlCommand cmd1 = new SqlCommand("Delete from dmuserqs where ma_qs like @ma_qs;DELETE FROM cthhd WHERE  ma_qs like @ma_qs");
+                    SqlCommand cmd1 = new SqlCommand("Delete from dmuserqs where ma_qs = @ma_qs;DELETE FROM cthhd WHERE  ma_qs = @ma_qs");
                     cmd1.Parameters.Add("@ma_qs", SqlDbType.VarChar).Value = dt.Rows[0]["ma_qs"].ToString();
                     Sql.ExcuteNonQuery(cmd1);
 
@@ -397,6 +397,7 @@ namespace SOLVILOR
                     if (dt.Rows.Count == 0)
                     {
                         ExMessageBox.Show(6395, "Quyển c.từ không tồn tại!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                        currActionTask = ActionTask.None;
                         return;
                     }
                     // Only Update is blocked here. View still opens books that have an invoice
@@ -404,6 +405,7 @@ namespace SOLVILOR
                     if (!String.IsNullOrEmpty(dt.Rows[0]["mau_hd"].ToString().Trim()) && Mode == ActionTask.Edit && !dt.Rows[0]["from_dmqs"].ToString().Trim().Equals("1"))
                     {
                         ExMessageBox.Show(695, "Ký hiệu thuộc quản lý hóa đơn, không xem hoặc sửa được!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                        currActionTask = ActionTask.None;
                         return;
                     }
                 }
