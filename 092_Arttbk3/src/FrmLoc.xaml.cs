@@ -92,6 +92,12 @@ namespace Arttbk3
                 TxtNgay_ptt.Focus();
                 return;
             }
+            int so_ngay;
+            if (TxtSo_ngay.Value == null || TxtSo_ngay.Value == DBNull.Value || !int.TryParse(TxtSo_ngay.Value.ToString(), out so_ngay))
+            {
+                TxtSo_ngay.Focus();
+                return;
+            }
             // A DataSet rejects a second table with the same name, so the tbInfo left by the
             // previous run is removed first.
             if (!isFirstLoad)
