@@ -18,6 +18,8 @@ namespace ARCTHD5_HDDT
                 System.Windows.MessageBox.Show("Can not connect to server. " +
                    "Please login again", "Connection Error",
                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             StartUp app = new StartUp();
