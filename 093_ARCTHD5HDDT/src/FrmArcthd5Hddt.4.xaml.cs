@@ -903,10 +903,6 @@ namespace ARCTHD5_HDDT
                             // Read before the thread starts so the closure gets a fixed value.
                             // This reads the first detail row and needs one to exist.
                             string _stt_rec1 = StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString();
-                            ThreadStart starter = new ThreadStart(() => HddtAddReleaseSingle(dtTop, _stt_rec1));
-                            // The save does not wait for the release. An exception on that thread
-                            // is not caught by the handler below.
-                            new Thread(starter).Start();
                             if (!IsSequenceSave)
                             {
                                 // iRow holds the browse position of the current header. When
@@ -938,6 +934,13 @@ namespace ARCTHD5_HDDT
                                 IsInEditMode.Value = false;
                                 currActionTask = SmDefine.ActionTask.View;
                             }
+                            // The header row is taken after any re-placement so the release reads
+                            // the row that stays in the table.
+                            var drvRelease = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
+                            ThreadStart starter = new ThreadStart(() => HddtAddReleaseSingle(drvRelease, _stt_rec1));
+                            // The save does not wait for the release. An exception on that thread
+                            // is not caught by the handler below.
+                            new Thread(starter).Start();
                             #endregion
                         }
                     }
