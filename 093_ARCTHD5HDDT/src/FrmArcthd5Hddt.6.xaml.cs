@@ -75,7 +75,7 @@ namespace ARCTHD5_HDDT
                                     // 50, and at a rate of 23000, tien2 is 1,150,000.
                                     if (gia_nt * so_luong != 0)
                                     {
-                                        tien_nt2 = SysFunc.Round(gia_nt * so_luong, StartUpTrans.M_ROUND);
+                                        tien_nt2 = SysFunc.Round(gia_nt * so_luong, StartUpTrans.M_ROUND_NT);
                                         Record.Cells["tien_nt2"].Value = tien_nt2;
                                         // While the manual-amount checkbox is ticked, the local
                                         // amount is left for the user to enter. A zero rate copies
