@@ -142,7 +142,7 @@ namespace ARCTHD5_HDDT
                         dr["ty_giaf"] = 1;
                     }
                     else
-                        dr["ty_giaf"] = StartUp.GetRates(dr["ma_nt"].ToString().Trim(), Convert.ToDateTime(dr["ngay_ct"]).Date);
+                        dr["ty_giaf"] = StartUp.GetRates(dr["ma_nt"].ToString().Trim(), SysFunc.CheckValidNgayKs(StartupBase.SysObj, txtNgay_ct.dValue) ? txtNgay_ct.dValue.Date : System.DateTime.Now.Date);
 
                     dr["status"] = StartUpTrans.DmctInfo["ma_post"];
                     dr["sl_in"] = 0;
