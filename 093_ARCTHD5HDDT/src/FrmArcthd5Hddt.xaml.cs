@@ -287,6 +287,7 @@ namespace ARCTHD5_HDDT
                 // The customer name can be edited when the contact option is on, or when the
                 // customer record has no doi_tac_dmkh.
                 CustomerNameFieldEditable.Value = (StartUpTrans.M_ong_ba == "1") ||
+                    StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0 ||
                     string.IsNullOrEmpty(
                         StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim()
                         );
