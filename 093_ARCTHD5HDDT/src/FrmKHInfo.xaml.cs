@@ -34,6 +34,7 @@ namespace ARCTHD5_HDDT
             if (dr["sd_hddt_yn"].ToString().Trim() != "1")
             {
                 txtemail_hddt.Visibility = txtnhan_hddt.Visibility = tblemail_hddt.Visibility = System.Windows.Visibility.Hidden;
+                txtemail_hddt.IsEnabled = false;
 
                 var grd = (Grid)txtemail_hddt.Parent;
                 int row = System.Windows.Controls.Grid.GetRow(txtemail_hddt);
