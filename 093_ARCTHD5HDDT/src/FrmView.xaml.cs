@@ -210,7 +210,7 @@ namespace ARCTHD5_HDDT
 
 
             //XOA HET NGAY XUONG XOA DDT CO SO HDB
-            int i_row = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Count;
+            int i_row = Math.Max(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Count, SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Select(x => { int n; return int.TryParse(x["stt_rec0"].ToString().Trim(), out n) ? n + 1 : 0; }).DefaultIfEmpty(0).Max());
             // This second pass removes any remaining line linked to an invoice through
             // stt_rec_hdb, even without so_hdb.
             foreach (DataRowView drv in SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView)
@@ -339,7 +339,7 @@ namespace ARCTHD5_HDDT
             }
         }
         /// <summary>
-        /// Sets line tags only. Header ticks are not recomputed here.
+        /// Sets line tags and recomputes the header ticks from them.
         /// </summary>
         private void SelectCtAll(bool tag)
         {
@@ -347,6 +347,7 @@ namespace ARCTHD5_HDDT
             {
                 var rec = GrdBrowseCt.Records[i] as DataRecord;
                 rec.Cells["tag"].Value = tag;
+                SelectCtFromCT(tag, rec);
             }
         }
 
@@ -393,6 +394,7 @@ namespace ARCTHD5_HDDT
                     if (rec == null)
                         return;
                     rec.Cells["tag"].Value = !(bool)rec.Cells["tag"].Value;
+                    SelectCtFromCT((bool)rec.Cells["tag"].Value, rec);
                     // Focus is given back to the lines grid after the toggle has been processed.
                     GrdBrowse.Dispatcher.BeginInvoke(new Action(delegate
                     {
