@@ -69,6 +69,12 @@ namespace ARCTHD5_HDDT
             CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
             dtRegInfo = StartupBase.SysObj.GetRegInfo();
             DmctInfo = LordeVik.DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", Ma_ct);
+            if (DmctInfo == null)
+            {
+                ExMessageBox.Show(1195, StartupBase.SysObj, "Chưa khai báo chứng từ hoặc chứng từ ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                Application.Current.Shutdown();
+                return;
+            }
             M_BP_BH = DmctInfo["m_bp_bh"].ToString();
             M_Ngay_lct = DmctInfo["m_ngay_lct"].ToString();
             M_ong_ba = DmctInfo["m_ong_ba"].ToString();
@@ -294,7 +300,7 @@ namespace ARCTHD5_HDDT
             SqlCommand sq1 = new SqlCommand(str);
             sq1.Parameters.Add("@status", SqlDbType.Char, 1).Value = DsTrans.Tables[0].DefaultView[0]["status"];
             sq1.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = DsTrans.Tables[0].DefaultView[0]["stt_rec"];
-            sq1.Parameters.Add("@mode", SqlDbType.Int).Value = mode;
+            sq1.Parameters.Add("@mode", SqlDbType.Int).Value = (object)mode ?? DBNull.Value;
             return JalroTra.Sql.ExcuteReader(sq1);
         }
         public static void DeleteVoucher(string _stt_rec, string ma_qs, SmDefine.ActionTask action, bool isNd51, int luu_tbl_xoa)
