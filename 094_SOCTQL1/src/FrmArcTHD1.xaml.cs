@@ -72,8 +72,8 @@ namespace SOCTQL1
         }
 
         /// <summary>
-        /// Static, so the value carries over to the next instance of this form. Loaded only resets
-        /// it when the header table has more than one row.
+        /// Static, so the value carries over to the next instance of this form. Loaded resets it
+        /// whenever the header table has rows.
         /// </summary>
         public static int iRow = 0;
 
@@ -86,9 +86,8 @@ namespace SOCTQL1
         {
             try
             {
-                // With several header rows the last one becomes current. With exactly one, iRow
-                // keeps its previous value.
-                if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
+                // The last header row becomes current.
+                if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 0)
                 {
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
 
@@ -305,6 +304,7 @@ namespace SOCTQL1
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                flag = true;
             }
             return !flag;
         }
@@ -380,9 +380,8 @@ namespace SOCTQL1
         #region UpdatingCtHD
 
         /// <summary>
-        /// Copies the chosen HoaDon's ma_hd into kyhieu_hd of the active row. Indexing DefaultView
-        /// by the record index assumes the grid shows rows in the view's order. A cleared selection
-        /// changes nothing.
+        /// Copies the chosen HoaDon's ma_hd into kyhieu_hd of the active row, whatever the grid's
+        /// order. A cleared selection changes nothing.
         /// </summary>
         private void OnCountrySelectionChanged(object sender, RoutedEventArgs e)
         {
@@ -392,7 +391,7 @@ namespace SOCTQL1
             HoaDon hd = ((item.Editor as XamComboEditor).SelectedItem as HoaDon);
             if (hd == null)
                 return;
-            StartUpTrans.DsTrans.Tables[1].DefaultView[GrdHd.ActiveRecord.Index]["kyhieu_hd"] = hd.ma_hd;
+            ((DataRowView)variant.DataItem)["kyhieu_hd"] = hd.ma_hd;
         }
 
         private void NewRowCtHD()
