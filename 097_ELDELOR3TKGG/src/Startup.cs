@@ -288,7 +288,7 @@ namespace ELDELOR3TK_GG
             DataSourceReport = new DataSet();
             var dsInfo = StartupBase.SysObj.ExcuteReader(cmd);
 
-            var tbDetail = dsInfo.Tables[0].Copy();
+            var tbDetail = dsInfo.Tables[dsInfo.Tables.Count - 1].Copy();
             tbDetail.TableName = "tbDetail";
 
             var tbDetailh = tbDetail.Copy();
