@@ -123,9 +123,9 @@ namespace FATSCD.Componentes
                         GrdCtgt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (deCellIndex < 0)
                             return;
-                        // The record index is used as a position in DefaultView, so it must match
-                        // the view's order.
-                        Data.Rows.Remove(Data.DefaultView[activeRecord.Index].Row);
+                        // The row is taken from the record's own data item, whatever the view's
+                        // order.
+                        Data.Rows.Remove((activeRecord.DataItem as DataRowView).Row);
                         // This also commits every other pending change in the table, not just the
                         // removal.
                         Data.AcceptChanges();
