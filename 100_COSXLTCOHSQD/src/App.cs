@@ -29,6 +29,7 @@ namespace COSXLT.COHSQD
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
     }
