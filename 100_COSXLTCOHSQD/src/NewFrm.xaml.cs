@@ -220,8 +220,7 @@ namespace COSXLT.COHSQD
                     switch (StartUp.currActionTask)
                     {                  
                         case ActionTask.Copy:
-                            Close();
-                            break;
+                            goto case ActionTask.Add;
                         case ActionTask.Edit: //Edit
                             {
                                 bool tontai;
@@ -401,8 +400,11 @@ namespace COSXLT.COHSQD
                                     newRow["ma_sp"] = txtMaSanPham.Text.Trim();
                                     newRow["ma_sp0"] = txtMaSPChuan.Text.Trim();
 
-                                    newRow["ten_sp"] = txtMaSanPham.RowResult["ten_vt"].ToString().Trim();
-                                    newRow["ten_sp2"] = txtMaSanPham.RowResult["ten_vt2"].ToString().Trim();
+                                    if (txtMaSanPham.RowResult != null)
+                                    {
+                                        newRow["ten_sp"] = txtMaSanPham.RowResult["ten_vt"].ToString().Trim();
+                                        newRow["ten_sp2"] = txtMaSanPham.RowResult["ten_vt2"].ToString().Trim();
+                                    }
                                     // ten_sp0 is filled only when the standard-product lookup
                                     // returned a row, and otherwise keeps the DataTable default.
                                     if (txtMaSPChuan.RowResult != null)
