@@ -39,7 +39,8 @@ namespace COSXLT.COHSQD
         }
 
         /// <summary>
-        /// Only emptiness and the upper bound 2078 are checked here; there is no lower bound.
+        /// Only emptiness, being a whole number and the upper bound 2078 are checked here; there is
+        /// no lower bound.
         /// </summary>
         private bool CheckValidNam()
         {
@@ -52,8 +53,7 @@ namespace COSXLT.COHSQD
             }
 
             var namValue = 0;
-            Int32.TryParse(txtNam.Text, out namValue);
-            if (namValue > 2078)
+            if (!Int32.TryParse(txtNam.Text, out namValue) || namValue > 2078)
             {
                 ExMessageBox.Show(2960, StartupBase.SysObj, "Năm không hợp lệ!");
                 txtNam.Focus();
