@@ -352,7 +352,7 @@ namespace COSXLT.COHSQD
                             StartUp.SysObj = SysObj;
                             currSqlTableKeyValue = Current_Ma_kh;
 
-                            SqlCommand selectCmd = new SqlCommand("select * from " + sqlTableView + " where ma_kh=@ma_kh");
+                            SqlCommand selectCmd = new SqlCommand("select * from " + sqlTableView + " where " + CreateSqlfilter(SqlTableKey, Current_Ma_kh));
 
                             selectCmd.Parameters.Add("@ma_kh", SqlDbType.Char).Value = Current_Ma_kh;
                             dt = SysObj.ExcuteReader(selectCmd).Tables[0];
@@ -470,7 +470,8 @@ namespace COSXLT.COHSQD
                 ExMessageBox.Show(3000, SysObj, "Không có quyền [" + NotifyStr.ToLower() + "]", SysObj.GetSysVar("M_FAST_VER").ToString());
                 currActionTask = ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)
