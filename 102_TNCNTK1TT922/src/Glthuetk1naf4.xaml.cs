@@ -109,7 +109,7 @@ namespace TNCNTK1_TT92_2
 
 
             }
-            if (StartUp.nLanbosung > 0) fileName = $"bs{StartUp.nLanbosung}_" + fileName;
+            if (StartUp.nLanbosung > 0 && !fileName.StartsWith($"bs{StartUp.nLanbosung}_")) fileName = $"bs{StartUp.nLanbosung}_" + fileName;
             string sPath = (StartUp.K_XML.Substring(StartUp.K_XML.Length - 1, 1).Equals("\\") ? StartUp.K_XML : StartUp.K_XML + "\\\\") + fileName;
             txtPath.Text = sPath;
             SysFunc.LoadIcon(this);
