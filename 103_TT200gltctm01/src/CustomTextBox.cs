@@ -24,11 +24,11 @@ namespace TT200gltctm01
             set { SetValue(InputMaskProperty, value); }
         }
 
-        private char[] ValidChars;
+        private char[] ValidChars = new char[0];
 
         /// <summary>
         /// A mask of "1,2,3" gives ValidChars of 1, 2 and 3, trimmed and uppercased. The callback
-        /// fires only on a change, so ValidChars stays null until InputMask is set to something
+        /// fires only on a change, so ValidChars stays empty until InputMask is set to something
         /// other than the default.
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -159,7 +159,7 @@ namespace TT200gltctm01
         {
             // Only the first character is tested. Because ValidChars is uppercase, lowercase
             // letters never match.
-            if (ValidChars.Contains(e.Text[0])) base.OnPreviewTextInput(e);                             // allows the base to handle keystroke if it contains acceptable text
+            if (e.Text.Length > 0 && ValidChars.Contains(e.Text[0])) base.OnPreviewTextInput(e);        // allows the base to handle keystroke if it contains acceptable text
             else e.Handled = true;                                                                      // ignores keystroke if not in acceptable text
         }
         #region Hết thúc bằng cách set Text thay vì SelectedText
@@ -170,7 +170,7 @@ namespace TT200gltctm01
         /// </summary>
         private string GetNextChar(string currentChar)
         {
-            if (currentChar.Trim() == "") return ValidChars[0].ToString();
+            if (currentChar.Trim() == "") return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             char c = currentChar.Trim().ToUpper().ToCharArray()[0];
             for (int i = 0; i < ValidChars.Length; i++)
                 if (ValidChars[i] == c)
