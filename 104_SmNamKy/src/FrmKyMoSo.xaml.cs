@@ -68,9 +68,9 @@ namespace SmNamKy
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             // An empty or "0" value keeps the last shown start date; ShowDay converts both fields
-            // with Convert.ToInt32, so both must hold integers.
+            // with Convert.ToInt32, so it runs only when both hold integers.
             if (!(sender is XamMaskedEditor txtDday) || txtDday.Value == null) return;
-            if (!txtDday.Value.ToString().Equals("0"))
+            if (!txtDday.Value.ToString().Equals("0") && int.TryParse(TxtYear.Text, out _) && int.TryParse(txtMonth.Text, out _))
                 this.ShowDay();
         }
 
