@@ -152,8 +152,8 @@ namespace GLTH2KH
                 tableDetail.TableName = "tableDetail";
 
                 // Copies are added because a DataTable can belong to only one DataSet, and
-                // tbDetail stays bound to the grid. tableInfo is added only here, so a refresh
-                // keeps the header from the first call.
+                // tbDetail stays bound to the grid. tableInfo is rebuilt on each refresh, so the
+                // header follows the current filter.
                 dsglso1.Tables.Clear();
                 dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk.Trim(), ten_tk, ten_tk2, loai_bc).Copy());
                 dsglso1.Tables.Add(tbDetail.Copy());
@@ -170,6 +170,7 @@ namespace GLTH2KH
             {
                 // The old tables are removed before re-adding, because a DataSet rejects a second
                 // table with the same name.
+                dsglso1.Tables.Remove("tableInfo");
                 dsglso1.Tables.Remove("tbDetail");
                 dsglso1.Tables.Remove("tableDetail");
                 cmd.Parameters["@loai_bc"].Value = loai_bc;
@@ -189,6 +190,7 @@ namespace GLTH2KH
                 oBrowse.DataGrid.FieldLayouts.Add(fl);
                 SysFunc.CreateSumFieldList(SysObj, oBrowse.DataGrid as BasicGridView, tableShow);
                 oBrowse.DataGrid.DataSource = tbDetail.DefaultView;
+                dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk.Trim(), ten_tk, ten_tk2, loai_bc).Copy());
                 
                 dsglso1.Tables.Add(tbDetail.Copy());
                 dsglso1.Tables.Add(tableDetail.Copy());
