@@ -334,6 +334,7 @@ namespace COSXLSX.WELMEBEX
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
@@ -372,8 +373,8 @@ namespace COSXLSX.WELMEBEX
                 currActionTask = ActionTask.None;
             }
 
-            // LastEditTable is static and is not cleared here, so after a denial or a cancel it
-            // still holds whatever an earlier edit left.
+            // LastEditTable is static and is cleared on entry, so after a denial or a cancel it
+            // holds no row left by an earlier edit.
             return LastEditTable;
         }
 
