@@ -154,8 +154,9 @@ namespace COSXLSX.WELMEBEX
 
             if (Keyboard.IsKeyDown(Key.Space))
             {
-                // The record index is taken as a position in Accounts.
-                index = GrdChonTKPB.ActiveRecord.Index;
+                // The account is found by the record's data item, so a sorted grid still toggles it.
+                DataRecord activeRecord = GrdChonTKPB.ActiveRecord as DataRecord;
+                index = activeRecord != null ? Accounts.IndexOf(activeRecord.DataItem as AccountViewModel) : -1;
                 if (index == -1)
                     return;
 
