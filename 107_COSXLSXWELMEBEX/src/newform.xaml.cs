@@ -126,7 +126,7 @@ namespace COSXLSX.WELMEBEX
             }
             // Applies to every mode: a blank status is shown and saved as "1". View returns before
             // here when no row is found.
-            if (newDataTable.Rows[0]["status"].ToString().Trim() == "")
+            if (newDataTable != null && newDataTable.Rows.Count > 0 && newDataTable.Rows[0]["status"].ToString().Trim() == "")
                 newDataTable.Rows[0]["status"] = "1";
             gridMain.DataContext = newDataTable;
         }
@@ -145,8 +145,8 @@ namespace COSXLSX.WELMEBEX
             DataRow newRow = newDataTable.Rows[0];
             newRow["ten_lcp"] = StartUp.GetTen_lcp(txtloai_cp.Text.Trim());
             newRow["ten_lcp2"] = StartUp.GetTen_lcp2(txtloai_cp.Text.Trim());
-            newRow["ten_lpb"] = StartUp.GetTen_lpb(txtloai_cp.Text.Trim());
-            newRow["ten_lpb2"] = StartUp.GetTen_lpb2(txtloai_cp.Text.Trim());
+            newRow["ten_lpb"] = StartUp.GetTen_lpb(txtloai_pb.Text.Trim());
+            newRow["ten_lpb2"] = StartUp.GetTen_lpb2(txtloai_pb.Text.Trim());
             // Edit stamps only the last-change fields. Insert and NewCopy also stamp the creation
             // fields (date0, time0, user_id0, user_name0).
             if (StartUp.currActionTask == SmDefine.ActionTask.Edit)
