@@ -113,6 +113,7 @@ namespace Gltcb133
             Ngay_ct = DateTime.Now.Date;
             K_XML = SysObj.GetOption("K_XML").ToString();
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("mau_bc", typeof(int)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("chon_mau", typeof(string)) });
