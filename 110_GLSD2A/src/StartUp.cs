@@ -216,7 +216,6 @@ namespace GLSD2A
                     DataSourceReport = JalroTra.Sql.ExcuteReader(cmd);
 
                     System.Data.DataTable dt = DataSourceReport.Tables[0];
-                    DataSourceReport.Tables.Remove(dt);
                     // The layout is rebuilt because GetTableShow picks different columns and
                     // captions for each report style and debit or credit side.
                     oBrowse.DataGrid.FieldLayouts.Clear();
@@ -291,6 +290,7 @@ namespace GLSD2A
             int KindReportType = 1;
             if (!Int32.TryParse(_frmSearch.cbmau_bc.Value.ToString(), out KindReportType))
                 KindReportType = 1;
+            KindReport = (KindReportType == 1);
             //+ Truy tìm
             //Param for stored
             QueryData(false, Tk, _frmSearch.lblNameAccount.Text, _frmSearch.TxtStartDateTime.Value, _frmSearch.txtMaDVCS.Text, KindReport);
