@@ -113,11 +113,11 @@ namespace INBK4X
             {
                 // The entry is left-padded with spaces to the field length, e.g. "12" with length
                 // 5 becomes "   12". Single quotes are doubled for the literal.
-                filter += " and rtrim(ltrim(so_ct)) >= '" + txtso_ct1.Text.Trim().PadLeft(len, ' ').Replace("'", "''") + "'";
+                filter += " and so_ct >= '" + txtso_ct1.Text.Trim().PadLeft(len, ' ').Replace("'", "''") + "'";
             }
             if (!string.IsNullOrEmpty(txtso_ct2.Text.Trim()))
             {
-                filter += " and rtrim(ltrim(so_ct)) <= '" + txtso_ct2.Text.Trim().PadLeft(len, ' ').Replace("'", "''") + "'";
+                filter += " and so_ct <= '" + txtso_ct2.Text.Trim().PadLeft(len, ' ').Replace("'", "''") + "'";
             }
             if (!string.IsNullOrEmpty(TxtStartDateTime.Text))
             {
