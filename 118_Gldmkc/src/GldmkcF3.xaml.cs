@@ -597,6 +597,7 @@ namespace Gldmkc
                     default:
                         lblTk_no.Text = "Account transferred";
                         lblTk_co.Text = "Account received transfer";
+                        ChangeEnable(true);
                         break;
                     
                 }
