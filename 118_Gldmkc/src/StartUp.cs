@@ -35,6 +35,7 @@ namespace Gldmkc
 
         SmDefine.ActionTask atMode = ActionTask.None;
 
+        private decimal nOldStt = 0;
         private string sOldTk_no = "";
         private string sOldTk_co = "";
         private Decimal nOldLoai_kc = 0;
@@ -373,6 +374,8 @@ namespace Gldmkc
                 return;
 
             string sttToEdit = row.Rows[0]["stt_kc"].ToString();
+            nOldStt_kc = sttToEdit;
+            nOldStt = (decimal)row.Rows[0]["stt"];
             // A row with a blank stt_kc gets the next generated code before it is edited.
             if (sttToEdit.Trim() == "")
             {
@@ -384,9 +387,8 @@ namespace Gldmkc
 
             GldmkcF3 iForm = new GldmkcF3();
 
-            // These values are captured after any missing code has been filled in and before the
-            // dialog can change them.
-            nOldStt_kc = row.Rows[0]["stt_kc"].ToString();
+            // These values are captured before the dialog can change them. The stored stt_kc and
+            // stt were captured before any missing code was filled in.
             nOldLoai_kc = (decimal)row.Rows[0]["loai_kc"];
             sOldTk_no = row.Rows[0]["tk_no"].ToString();
             sOldTk_co = row.Rows[0]["tk_co"].ToString();
@@ -798,10 +800,15 @@ namespace Gldmkc
             // and Substring throws.
             sSql = sSql.Substring(1);
             
-            // The row is matched by year and by the stt_kc captured before the dialog opened. The
-            // SET list may change stt_kc itself, because the WHERE clause uses the earlier value.
-            sSql = String.Format("update {0} set {1} where nam = {2} and stt_kc = @old_stt_kc", sTableName, sSql, nYear);
+            // The row is matched by year and by the stt_kc captured before the dialog opened, or by
+            // the earlier stt when that stt_kc was blank. The SET list may change stt_kc itself,
+            // because the WHERE clause uses the earlier value.
+            if (nOldStt_kc.Trim() == "")
+                sSql = String.Format("update {0} set {1} where nam = {2} and stt = @old_stt", sTableName, sSql, nYear);
+            else
+                sSql = String.Format("update {0} set {1} where nam = {2} and stt_kc = @old_stt_kc", sTableName, sSql, nYear);
             cmddel.Parameters.AddWithValue("@old_stt_kc", nOldStt_kc);
+            cmddel.Parameters.AddWithValue("@old_stt", nOldStt);
             Debug.WriteLine(sSql);
             cmddel.CommandText = sSql;
             SysObj.ExcuteNonQuery(cmddel);
