@@ -252,7 +252,7 @@ namespace Inth3N
             if (oBrowse.DataGrid.ActiveRecord == null || (oBrowse.DataGrid.ActiveRecord.RecordType != RecordType.DataRecord))
                 return;
             DataTable dt3N = dsInth3N.Tables[1];
-            DataRow dr3N = dsInth3N.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+            DataRow dr3N = ((DataRowView)((DataRecord)oBrowse.DataGrid.ActiveRecord).DataItem).Row;
             if (dr3N["ma"].ToString().Trim() == "" && dr3N["stt"] == DBNull.Value)
                 return;
             
