@@ -55,7 +55,7 @@ namespace COSXLT.COAP_GT
                 txtNam.SelectAll();
                 return;
             }
-            else if (string.IsNullOrEmpty(txtKy.Text.Trim()) || txtKy.Text.Trim().Equals("0"))
+            else if (string.IsNullOrEmpty(txtKy.Text.Trim()) || txtKy.Text.Trim().Equals("0") || txtKy.nValue < 1 || txtKy.nValue > 12)
             {
                 ExMessageBox.Show(3395, StartupBase.SysObj, "Kỳ từ 1 đến 12!",
                         "", MessageBoxButton.OK, MessageBoxImage.Information);
