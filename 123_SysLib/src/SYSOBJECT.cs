@@ -333,10 +333,13 @@ namespace SysLib
         {
             DataSet retval = new DataSet();
             retval.RemotingFormat = SerializationFormat.Xml;
-            int connectNo = AvailableConnectionNo();
-            // The slot is marked busy here, after the lock in AvailableConnectionNo has been
-            // released.
-            QConnectStatus[connectNo] = 1;
+            int connectNo;
+            lock (this)
+            {
+                connectNo = AvailableConnectionNo();
+                // The slot is marked busy here, while the same lock is still held.
+                QConnectStatus[connectNo] = 1;
+            }
             try
             {
                 SqlCommand cmm = new SqlCommand();
@@ -417,8 +420,12 @@ namespace SysLib
         {
             int cnt = 0;
 
-            int connectNo = AvailableConnectionNo();
-            QConnectStatus[connectNo] = 1;
+            int connectNo;
+            lock (this)
+            {
+                connectNo = AvailableConnectionNo();
+                QConnectStatus[connectNo] = 1;
+            }
 
             try
             {
