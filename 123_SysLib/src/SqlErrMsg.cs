@@ -70,6 +70,7 @@ namespace SysLib
 
                     msgs.Clear();
                     DataSet ds = SysEnv.ExecuteDataSet("select lcode,说明 from sys_errmsg");
+                    if (ds == null) return msgs;
                     foreach (DataRow dr in ds.Tables[0].Rows)
                     {
                         // lcode must come back as decimal, or this cast throws.
