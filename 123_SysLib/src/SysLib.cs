@@ -70,10 +70,10 @@ namespace SysLib
             Read_ServerPathXML(StartUp_Path);
             BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
             BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-            serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+            serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
             IDictionary props = new Hashtable();
             props[StringTable.ReadString(614)] = 0;
-            props[StringTable.ReadString(623)] = TypeFilterLevel.Full;
+            props[StringTable.ReadString(623)] = TypeFilterLevel.Low;
             if (!string.IsNullOrEmpty(MMP_WCFPort))
             {
                 props[StringTable.ReadString(654)] = true;
