@@ -28,7 +28,7 @@ namespace SysLib
       private void LoadUnitSettings()
       {
         SqlCommand cmSql = new SqlCommand("st_BaoCao_D");
-        cmSql.Parameters.Add(Sys_ClassObject.ParamScalar("ma_dvcs", SqlDbType.Int));
+        cmSql.Parameters.Add(Sys_ClassObject.ParamScalar("ma_dvcs", SqlDbType.VarChar));
         // UserInfo needs at least one row, or Rows[0] throws.
         cmSql.Parameters["ma_dvcs"].Value = Sys_ClassObject.GetRow(this.UserInfo.Rows[0], "ma_dvcs");
         cmSql.Parameters.Add(Sys_ClassObject.ParamScalar("M_ma_dvcs", SqlDbType.VarChar));
@@ -116,7 +116,7 @@ namespace SysLib
           {
               string[] o3 = o2[1].Split('.');
               if (o3.Length >= 2)
-                  result = DConvert.ToInt32(o3[1]);
+                  result = o3[1].Length;
           }
 
           return result;
