@@ -227,11 +227,10 @@ namespace SysLib
                 if (str.Equals("Default") )    str = this.M_StartUp_Path;
                 else
                 {
-                    // The length check keeps Substring(2) from throwing. The first two characters
-                    // are dropped before combining with the startup path.
+                    // The leading backslashes are dropped before combining with the startup path.
                     if (str.Length > 1 && str.StartsWith("\\"))
                     {
-                        str = Path.Combine(this.M_StartUp_Path, str.Substring(2));
+                        str = Path.Combine(this.M_StartUp_Path, str.TrimStart('\\'));
                     }
                 }
                 string FileInfo = Path.Combine(str, sFileName);
@@ -258,11 +257,15 @@ namespace SysLib
                     File.SetAttributes(FileInfo, FileAttributes.Normal);
                 }
 
-                // If no data comes back, this is null and the write throws into the catch below.
+                // If no data comes back, this is null and an exception is thrown into the catch
+                // below before the file is opened.
                 Byte[] bmpdata = (Byte[])ExecFileScalar(cmd);
-                FileStream fs = new FileStream(FileInfo, FileMode.Create, FileAccess.ReadWrite);
-                fs.Write(bmpdata, 0, bmpdata.Length);
-                fs.Close();
+                if (bmpdata == null) throw new ArgumentNullException("bmpdata");
+                using (FileStream fs = new FileStream(FileInfo, FileMode.Create, FileAccess.ReadWrite))
+                {
+                    fs.Write(bmpdata, 0, bmpdata.Length);
+                    fs.Close();
+                }
             }
             catch (Exception e)
             {
@@ -286,11 +289,15 @@ namespace SysLib
             {
                 // A missing local file is out of date. A read error shows a message and still
                 // returns true.
-                if (File.Exists(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, sPath, sFileName)) )
+                string sDir = sPath;
+                if (sDir.Equals("Default")) sDir = this.M_StartUp_Path;
+                else if (sDir.Length > 1 && sDir.StartsWith("\\")) sDir = Path.Combine(this.M_StartUp_Path, sDir.TrimStart('\\'));
+                else sDir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, sDir);
+                if (File.Exists(Path.Combine(sDir, sFileName)) )
                 {
                     try
                     {
-                        string sHashCode = ComputeMd5Hash(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, sPath, sFileName));
+                        string sHashCode = ComputeMd5Hash(Path.Combine(sDir, sFileName));
                         if (!HashCode.Equals(sHashCode)) result = false;
                     }
                     catch (Exception e)
