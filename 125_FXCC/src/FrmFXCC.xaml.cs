@@ -844,6 +844,8 @@ namespace FXCC
                                 {
                                     StartUpTrans.DsTrans.Tables[1].Rows.Remove(row);
                                     StartUpTrans.DsTrans.Tables[1].AcceptChanges();
+                                    i--;
+                                    continue;
                                 }
 
                                 if (string.IsNullOrEmpty(o.Row["tk_cp"].ToString().Trim()))
