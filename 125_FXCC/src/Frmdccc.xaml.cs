@@ -32,16 +32,16 @@ namespace FXCC
         #region trienkhai va xu ly form Wpf
         protected void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // This check runs before the View-mode exit, so even read-only viewing needs a usage
+            // This check is skipped in View mode, so read-only viewing does not need a usage
             // department before OK closes the dialog.
-            if (!txtma_bpcc.CheckLostFocus())
+            if (Mode != ActionTask.View && !txtma_bpcc.CheckLostFocus())
             {
                 ExMessageBox.Show(1225, StartupBase.SysObj, "Chưa vào bộ phận sử dụng công cụ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtma_bpcc.IsFocus = true;
                 return;
             }
             // In View mode OK returns false, and nothing is validated or stored.
-            if (StartUp.currActionTask == ActionTask.View)
+            if (Mode == ActionTask.View)
             {
                 IsCancel = false;
                 DialogResult = false;
