@@ -232,14 +232,16 @@ namespace COHDMSD0
                         string ma_hdm = r.Cells["ma_hdm"].Value.ToString().Trim();
                         string ma_dvcs = r.Cells["ma_dvcs"].Value.ToString().Trim();
                         string ma_kh = r.Cells["ma_kh"].Value.ToString().Trim();
-                        // The row is matched on one concatenated string: the four-digit year of
+                        // The row is matched column by column: the four-digit year of
                         // M_NGAY_KY1, then the trimmed unit, account, order and customer codes.
-                        // For unit "A", account "131", order "H1" and customer "K1", the string is
-                        // the year followed by "A131H1K1".
-                        string nam = NgayTC.GetYearOfDate(M_NGAY_KY1).ToString() + ma_dvcs + tk_vt + ma_hdm + ma_kh;
-                        String sqlstr = "DELETE FROM CDHDM WHERE (RTrim(str(nam,4)) + RTrim(ma_dvcs) + RTrim(tk) + RTrim(ma_hdm) + RTrim(ma_kh)) = @nam";
+                        string nam = NgayTC.GetYearOfDate(M_NGAY_KY1).ToString();
+                        String sqlstr = "DELETE FROM CDHDM WHERE RTrim(str(nam,4)) = @nam AND RTrim(ma_dvcs) = @ma_dvcs AND RTrim(tk) = @tk AND RTrim(ma_hdm) = @ma_hdm AND RTrim(ma_kh) = @ma_kh";
                         SqlCommand cmd = new SqlCommand(sqlstr);
                         cmd.Parameters.Add("@nam", System.Data.SqlDbType.VarChar).Value = nam;
+                        cmd.Parameters.Add("@ma_dvcs", System.Data.SqlDbType.VarChar).Value = ma_dvcs;
+                        cmd.Parameters.Add("@tk", System.Data.SqlDbType.VarChar).Value = tk_vt;
+                        cmd.Parameters.Add("@ma_hdm", System.Data.SqlDbType.VarChar).Value = ma_hdm;
+                        cmd.Parameters.Add("@ma_kh", System.Data.SqlDbType.VarChar).Value = ma_kh;
                         if (DalnoLio.StartupBase.SysObj.ExcuteNonQuery(cmd) > 0)
                         {
                             // Runs only when the database reported at least one deleted row. It
