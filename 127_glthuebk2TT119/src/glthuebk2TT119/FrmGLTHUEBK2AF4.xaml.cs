@@ -147,10 +147,10 @@ namespace glthuebk2TT119
             text.Add("<!-- edited with XML Spy v4.1 U (http://www.xmlspy.com) by CMCSoft-->");
             text.Add("<!DOCTYPE Sections SYSTEM \"..\\..\\InterfaceTemplates\\Schema.dtd\">");
             text.Add("<Sections Version=\"321\">");
-            // Group keys are the distinct stt_in values of rows whose ma_thue is DBNull or
-            // non-blank, in order of first appearance.
+            // Group keys are the distinct stt_in values, as read by ParseInt, of rows whose ma_thue
+            // is DBNull or non-blank, in order of first appearance.
             List<object> rowStt_in = data.AsEnumerable().Where(ct => ct["ma_thue"] is DBNull || ct["ma_thue"].ToString().Trim() != "")
-                .GroupBy(gbct => gbct["stt_in"]).Select(gbct => (object)gbct.Key).ToList();
+                .GroupBy(gbct => ParseInt(gbct["stt_in"])).Select(gbct => (object)gbct.Key).ToList();
             for (int i = 0; i < rowStt_in.Count; i++)
             {
                 if (i != 0)
