@@ -470,7 +470,7 @@ namespace glthuebk2TT119
                     // This checks the whole tbDetail table, not the filtered view. A placeholder
                     // row with zero amounts is added only when the group has no row passing the
                     // so_ct0 test, so the group still gets a heading in the export.
-                    var count = dsReport.Tables["tbDetail"].Select("ma_nh = '" + dr["ma_nh"].ToString() + "' AND ISNULL(so_ct0,'''') NOT LIKE ''''");
+                    var count = dsReport.Tables["tbDetail"].Select("ma_nh = '" + dr["ma_nh"].ToString() + "' AND ISNULL(so_ct0,'') NOT LIKE ''");
                     if (count.Length == 0)
                         newData.Rows.Add(new object[] { 1, null, null, null, "  /  /    ", null, null, null, 0, 0, null, dr["ma_nh"], dr["ten_nh"] });
                 }
@@ -961,7 +961,7 @@ namespace glthuebk2TT119
             decimal tBanra = 0, tBanraGTGT = 0, tTienThue = 0;
             decimal tBanra_nt = 0, tBanraGTGT_nt = 0, tTienThue_nt = 0;
 
-            foreach (DataRow r in dataview.Rows)
+            foreach (DataRow r in dataview.Select("thong_tu LIKE '%119%' and ct = 2"))
             {
                 // Rows with no voucher code have their customer names cleared in the printed copy
                 // only.
