@@ -96,7 +96,7 @@ namespace CalbeVanSynchro
             {
                 foreach (var name in names)
                 {
-                    if (process.ProcessName.StartsWith(name))
+                    if (process.ProcessName.StartsWith(name) && process.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
                     {
                         process.Kill();
                     }
