@@ -120,8 +120,18 @@ namespace FABtpbts
                 txtNgay_ct2.Text = "";
                 return;
             }
-            dt.Rows[0]["ngay_ct1"] = NgayTC.StartOfPeriod(nam, ky);
-            dt.Rows[0]["ngay_ct2"] = NgayTC.EndOfPeriod(nam, ky);
+            try
+            {
+                dt.Rows[0]["ngay_ct1"] = NgayTC.StartOfPeriod(nam, ky);
+                dt.Rows[0]["ngay_ct2"] = NgayTC.EndOfPeriod(nam, ky);
+            }
+            catch (Exception)
+            {
+                // An out-of-range period leaves the date boxes empty; the OK check reports it.
+                txtNgay_ct1.Text = "";
+                txtNgay_ct2.Text = "";
+                return;
+            }
             // The description is rebuilt only while it still starts with the default prefix, so
             // text the user has typed over is kept.
             if (txtDien_giai.Text.StartsWith(StartupBase.SysObj.GetOption("M_LAN").ToString().Equals("V") ? "Bút toán PB KH TSCĐ của kỳ " : "depreciation entries allocation FA of public "))
