@@ -193,9 +193,8 @@ namespace FABtpbts
         #region Toolbar Event
         private void frmBrw_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            // F4 and F7 act only when no modifier key is held.
+            // F4 acts only when no modifier key is held. F7 prints through the browse F7 event.
             if ((Keyboard.Modifiers == ModifierKeys.None) && (e.Key == Key.F4)) ToolBar_Cm_Moi();
-            if ((Keyboard.Modifiers == ModifierKeys.None) && (e.Key == Key.F7)) ToolBar_Cm_In();
         }
 
         void ToolBar_Cm_In()
