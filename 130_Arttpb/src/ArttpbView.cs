@@ -428,6 +428,7 @@ namespace Arttpb
             // Refresh2 rebinds and restores activation synchronously, so the ActiveRecord read
             // just below already reflects the reload.
             Refresh2();
+            records = selectedIndexes.Where(i => i < grdPh.Records.Count).Select(i => grdPh.Records[i] as DataRecord).ToArray();
             // Any pending tick edit is discarded instead of committed.
             grdPh.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
             if (grdPh.FieldLayouts[0].Fields["chon"].Visibility == Visibility.Hidden)
@@ -672,9 +673,9 @@ DROP TABLE #list";
                 }
             }
 
-            // With no rows the result places no restriction, so the table's schema is never read
+            // With no rows the result matches nothing, so the table's schema is never read
             // in that case.
-            if (ssa == "") return "1 = 1";
+            if (ssa == "") return "1 = 0";
             else return ssa;
         }
 
