@@ -150,7 +150,7 @@ namespace COSXLSX.COTLHT
                 switch (box.Name)
                 {
                     case "txtMaPX":
-                        lblTenPX.Text = txtMaPX.RowResult["ten_lsx"].ToString();
+                        lblTenPX.Text = txtMaPX.RowResult["ten_bpht"].ToString();
                         break;
                     case "txtMaSP":
                         lblTenSP.Text = txtMaSP.RowResult["ten_vt"].ToString();
@@ -175,8 +175,8 @@ namespace COSXLSX.COTLHT
                     // The quantity is computed only while the field is zero, so a value loaded for
                     // edit or copy, or typed by hand, is never overwritten on focus.
                     if (n.nValue != 0) return;
-                    decimal sl = decimal.Parse(txtSoLuongDD.Text);
-                    decimal tlht = decimal.Parse(txtTyLeHT.Text);
+                    decimal sl = Convert.ToDecimal(txtSoLuongDD.nValue);
+                    decimal tlht = Convert.ToDecimal(txtTyLeHT.nValue);
                     // The converted quantity is the WIP quantity times the completion rate as a
                     // percentage. For example, 200 units at 40 gives 200 * 40 / 100 = 80.
                     n.Value = (sl * tlht / 100);
