@@ -88,7 +88,7 @@ namespace COSXLSX.COTLHT
             // procedure.
             m_year = System.Convert.ToDateTime(SysObj.GetSysVar("M_NGAY_KY1")).Year.ToString();
 
-            filterParameter += " @year = " + m_year + ",";
+            filterParameter = " @year = " + m_year + ",";
             filterParameter += " @month = " + m_month + ",";
             // Single quotes are doubled because the unit code is concatenated into the EXEC text.
             // For example, O'K becomes 'O''K'.
