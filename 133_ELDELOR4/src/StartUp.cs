@@ -166,7 +166,7 @@ namespace ELDELOR4
                 var M_IP_SL = StartupBase.SysObj.GetOption("M_IP_SL").ToString();
                 foreach (var item in sumFields)
                 {
-                    oBrowse.AddValueSummary(new[] { item }, new[] { TinhTong(item, gridTable, M_IP_TIEN) });
+                    oBrowse.AddValueSummary(new[] { item }, new[] { TinhTong(item, gridTable, item == "so_luong" ? M_IP_SL : M_IP_TIEN) });
                 }
                 foreach (var item in sumFieldsNT)
                 {
