@@ -83,6 +83,7 @@ namespace Covvso1
 
             }
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { 
                 new DataColumn("ngay_ct1", typeof(DateTime)),
                 new DataColumn("ngay_ct2", typeof(DateTime)) });
