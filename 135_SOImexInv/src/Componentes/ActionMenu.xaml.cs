@@ -105,7 +105,9 @@ namespace SOImexInv.Componentes
                             cmd.Parameters.Add("@File_contain", SqlDbType.Image).Value = File.ReadAllBytes(path);
                             Sql.ExcuteNonQuery(cmd);
                             StartUp.LoadData(false);
-                    } catch (Exception) { }
+                    } catch (Exception ex) {
+                        ExMessageBox.Show(ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                     break;
                 case "mnuUpdateVC":
                     if (id_hd == "") return;
@@ -174,29 +176,32 @@ namespace SOImexInv.Componentes
                     var drows = dv2.Table.Rows.Cast<DataRow>()
                         .Where(a => row.Any(b => b["id_hd"].ToString() == a["id_hd"].ToString())).ToArray();
                     // Rows with the same ten_vt_inv but a different ma_vt or ma_vt_inv stay
-                    // separate here. Below, they are matched back by ten_vt_inv alone, so the
-                    // first row in sort order applies to all of them.
-                    drows
+                    // separate here. Below, each detail row takes the values of its own group's row.
+                    var vtGroups = drows
                         .GroupBy(a => new { ma_vt = a["ma_vt"].ToString(), ma_vt_inv = a["ma_vt_inv"].ToString(), ten_vt_inv = a["ten_vt_inv"].ToString() })
+                        .ToArray();
+                    vtGroups
                         .Select(b => b.OrderByDescending(c => c["ma_vt"].ToString()).FirstOrDefault())
                         .CopyToDataTable(dt2, LoadOption.PreserveChanges);
+                    var vtMap = new Dictionary<DataRow, DataRow>();
+                    for (int gi = 0; gi < vtGroups.Length; gi++)
+                        foreach (var src in vtGroups[gi])
+                            vtMap[src] = dt2.Rows[gi];
 
                     var f2 = new FrmVT(dt2.DefaultView);
                     f2.Title = SysFunc.Cat_Dau(string.Format("{0}", mnuItem.Header));
                     if (!f2.ShowDialog().GetValueOrDefault()) return;
-                    dt2.DefaultView.Sort = "ten_vt_inv";
                     DataRow r2;
-                    DataRowView[] ro2;
                     string ma_vt, ma_vt_inv, dvt;
                     for (int i = 0; i < drows.Length; i++)
                     {
                         r2 = drows[i];
-                        ro2 = dt2.DefaultView.FindRows(r2["ten_vt_inv"]);
-                        if (ro2 != null && ro2.Length > 0) {
-                            r2["ma_vt"] = ro2[0]["ma_vt"];
-                            r2["ten_vt"] = ro2[0]["ten_vt"];
-                            r2["ten_vt2"] = ro2[0]["ten_vt2"];
-                            r2["dvt"] = ro2[0]["dvt"];
+                        DataRow m2;
+                        if (vtMap.TryGetValue(r2, out m2) && m2.RowState != DataRowState.Deleted && m2.RowState != DataRowState.Detached) {
+                            r2["ma_vt"] = m2["ma_vt"];
+                            r2["ten_vt"] = m2["ten_vt"];
+                            r2["ten_vt2"] = m2["ten_vt2"];
+                            r2["dvt"] = m2["dvt"];
                         }
                         ma_vt = r2["ma_vt"].ToString();
                         // ma_vt_inv holds ten_vt_inv, the value the UPDATE matches on.
