@@ -333,6 +333,14 @@ namespace SOImexInv
                         if (ma_vt == null || !ma_vt.IsDataChanged) return;
 
                         DataRow r = ma_vt.RowResult;
+                        if (r == null)
+                        {
+                            record.Cells["ten_vt"].Value = "";
+                            record.Cells["ten_vt2"].Value = "";
+                            record.Cells["dvt"].Value = "";
+                            ExMessageBox.Show(9101, "Mã vật tư không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            return;
+                        }
 
                         string Loai_vt = "";
 
