@@ -111,6 +111,7 @@ namespace SOImexInv
             if (Frm == null) return;
             Frm.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (Frm == null) return;
                 Frm.txtNguoi_ban.Text = nguoi_ban;
                 Frm.txtNgay_ct0.Text = ngay_ct0;
                 Frm.txtSo_ct0.Text = so_ct0;
@@ -165,6 +166,7 @@ namespace SOImexInv
             if (Frm == null) return;
             Frm.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (Frm == null) return;
                 ExMessageBox.Show(msg, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
 
                 Frm.Finish();
@@ -185,6 +187,7 @@ namespace SOImexInv
             Frm.Sl_con = sl_con;
             Frm.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (Frm == null) return;
                 Frm.txtCount.Text = string.Format("{0}", sl_hd);
                 Frm.txtDa.Text = string.Format("{0}", sl_da);
                 Frm.PBar.Maximum = sl_con;
@@ -229,7 +232,7 @@ namespace SOImexInv
 
         /// <summary>
         /// Pages through the list. Each JSON reply carries a "state" token that requests the next
-        /// page, and an empty token marks the last page. Throttling (429) or a timeout is retried
+        /// page, and an empty token marks the last page. Throttling (429), a timeout or an exception is retried
         /// after 1.5 s. Because sl starts at 1 and is never reset, at most 3 retries are allowed
         /// across all pages of one ktr value; after that, whatever has been gathered is returned.
         /// </summary>
@@ -294,6 +297,9 @@ namespace SOImexInv
                 }
                 catch (Exception)
                 {
+                    sl = sl + 1;
+                    if (sl > 4) return ds;
+                    Thread.Sleep(1500);
                 }
             }
             return ds;
