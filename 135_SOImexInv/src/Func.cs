@@ -360,8 +360,9 @@ namespace SOImexInv
                     if (res == "OK")
                         li.Add(dr);
 
-                    // Runs whenever the download succeeded, even if storing the files failed.
-                    CheckCt(id_hd);
+                    // Runs only when the files were stored; otherwise the detail JSON supplies the lines.
+                    if (res == "OK")
+                        CheckCt(id_hd);
                 }
 
                 // Also reached when the files were downloaded but not stored, for example when
@@ -411,8 +412,8 @@ namespace SOImexInv
 
         /// <summary>
         /// Stores invoice.xml with its hash, lookup key and link (type "1"), then invoice.html
-        /// (type "2"). Errors during storage are swallowed and still return "OK". Only missing
-        /// files or an unreadable XML return an error text.
+        /// (type "2"). Errors during storage return their message. Missing files or an
+        /// unreadable XML also return an error text.
         /// </summary>
         internal static string UploadFile(string id_hd, string mst_ban, string ngay_ct0, string so_seri0, string so_ct0, string file_zip, SqlConnection conn)
         {
@@ -488,8 +489,9 @@ namespace SOImexInv
 
                 cmd1.ExecuteNonQuery();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                return ex.Message;
             }
 
             return "OK";
@@ -808,9 +810,9 @@ namespace SOImexInv
             DataTable tblphi = invds.Tables["LPhi"];
             if (!tblphi.Columns.Contains("TLPhi") || !tblphi.Columns.Contains("TPhi")) return ds0;
             DataTable tblct = ds0.Tables["ct93"];
-            string max_stt = tblct.Rows.Cast<DataRow>().Select(x => x["stt"].ToString()).Max();
+            int max_stt = tblct.Rows.Cast<DataRow>().Select(x => x["stt"].ToString().TryToInt()).DefaultIfEmpty(0).Max();
             // Fee lines are numbered after the highest existing stt.
-            int stt = max_stt.TryToInt() + 1;
+            int stt = max_stt + 1;
             foreach (DataRow dr in tblphi.Rows)
             {
                 object obj = dr["TPhi"];
@@ -951,9 +953,11 @@ namespace SOImexInv
                 DataSet ds = Ult.ReadXml(file_xml);
                 DataSet ctds = LoadCtData(id_hd, ds);
                 // Opens a connection of its own, separate from the caller's.
-                SqlConnection conn = GetConnection();
-                foreach (DataTable dt in ctds.Tables)
-                    UploadData(dt, conn);
+                using (SqlConnection conn = GetConnection())
+                {
+                    foreach (DataTable dt in ctds.Tables)
+                        UploadData(dt, conn);
+                }
                 UpdateCt2Ph(id_hd, ctds);
             }
             catch (Exception) { }
