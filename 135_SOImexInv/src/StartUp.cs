@@ -838,8 +838,8 @@ namespace SOImexInv
         {
             SqlCommand cmdQuery = new SqlCommand("SOImexInv_LoadData");
             cmdQuery.CommandType = CommandType.StoredProcedure;
-            cmdQuery.Parameters.Add("@Ngay_ct1", System.Data.SqlDbType.SmallDateTime).Value = Ngay_ct1;
-            cmdQuery.Parameters.Add("@Ngay_ct2", System.Data.SqlDbType.SmallDateTime).Value = Ngay_ct2;
+            cmdQuery.Parameters.Add("@Ngay_ct1", System.Data.SqlDbType.SmallDateTime).Value = Ngay_ct1.HasValue ? Ngay_ct1 : (object)DBNull.Value;
+            cmdQuery.Parameters.Add("@Ngay_ct2", System.Data.SqlDbType.SmallDateTime).Value = Ngay_ct2.HasValue ? Ngay_ct2 : (object)DBNull.Value;
             cmdQuery.Parameters.Add("@So_ct1", SqlDbType.VarChar).Value = So_ct1;
             cmdQuery.Parameters.Add("@So_ct2", SqlDbType.VarChar).Value = So_ct2;
             cmdQuery.Parameters.Add("@Kh_mau_hd", SqlDbType.VarChar).Value = Kh_mau_hd;
