@@ -26,6 +26,11 @@ namespace Gltca99T
 		}
 		private char[] ValidChars { get; set; }
 
+		public CustomTextBox()
+		{
+			ValidChars = new char[0];
+		}
+
 
 		protected override void OnPreviewKeyDown(KeyEventArgs e)
 		{
@@ -115,7 +120,7 @@ namespace Gltca99T
 		private string GetNextChar(string currentChar)
 		{
 			if (currentChar.Trim() == "")
-				return ValidChars[0].ToString();
+				return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
 			char x = currentChar.Trim().ToUpper().ToCharArray()[0];
 			for (int i = 0; i < ValidChars.Length; i++ )
 			{
