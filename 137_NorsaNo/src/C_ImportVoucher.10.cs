@@ -560,7 +560,7 @@ namespace NorsaNo
 					b = false;
 				}
 			}
-			b = DmIsOverWrite(ds);
+			b = DmIsOverWrite(ds) && b;
 			#endregion
 			return b;
 		}
