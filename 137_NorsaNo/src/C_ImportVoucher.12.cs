@@ -36,7 +36,7 @@ namespace NorsaNo
                 // Grouping by sheet name gives each distinct name once; rows with a null sheet
                 // form their own group, which the next line drops.
                 lstsheet = tbErr.AsEnumerable().GroupBy(
-                  b => b.Field<string>("sheet"))
+                  b => b.Field<string>("sheet") == null ? null : b.Field<string>("sheet").Trim())
                .Select(g => new
                {
                    sheet = g.Key,
