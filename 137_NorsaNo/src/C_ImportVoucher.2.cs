@@ -221,7 +221,7 @@ namespace NorsaNo
             }
 
             // DmIsOverWrite receives the data set only after every error list has been shown.
-            retval =DmIsOverWrite(ds);
+            retval = DmIsOverWrite(ds) && retval;
             return retval;
         }
         /// <summary>
@@ -342,7 +342,7 @@ namespace NorsaNo
                 }
 
             }
-            retval = DmIsOverWrite(ds);
+            retval = DmIsOverWrite(ds) && retval;
             return retval;
         }
         /// <summary>
