@@ -563,7 +563,7 @@ namespace NorsaNo
                     flagShowMessage = false;
                 }
             }
-            flagShowMessage = DmIsOverWrite(ds);
+            flagShowMessage &= DmIsOverWrite(ds);
             return flagShowMessage;
         }
 
@@ -872,7 +872,7 @@ namespace NorsaNo
                 }
             }
 
-            flagShowMessage = DmIsOverWrite(ds);
+            flagShowMessage &= DmIsOverWrite(ds);
             return flagShowMessage;
         }
     }
