@@ -312,7 +312,7 @@ namespace NorsaNo
                 }
 
             //2020/03/01 thông báo lý do của mã exel có điều chỉnh
-            rs = DmIsOverWrite(ds);
+            rs = DmIsOverWrite(ds) && rs;
 
             return rs;
         }
@@ -427,9 +427,9 @@ namespace NorsaNo
         
         private static bool ShowError_AP01(DataSet ds)
         {
-            // ShowTrung sets the starting result. The checks below can only turn it false, except
-            // the confirmed overwrite at table 12, which sets it true. The positional checks here
-            // start at table 2.
+            // ShowTrung sets the starting result. The checks below can only turn it false; the
+            // confirmed overwrite at table 12 keeps it true only when it was still true. The
+            // positional checks here start at table 2.
             bool rs = true;
 
             //1.
@@ -588,9 +588,10 @@ namespace NorsaNo
                         if (!isShowAllErr)
                             f.ShowDialog();
 
-                        // Continuing runs the update of the customers already in the list and
-                        // makes this method return true. Declining returns false.
-                        if (f.isContinute)
+                        // Continuing, when no check above failed, runs the update of the customers
+                        // already in the list and makes this method return true. Declining returns
+                        // false.
+                        if (rs && f.isContinute)
                         {
                             // The update runs only after the user chose to continue. No error from
                             // opening the connection or running the procedure is caught here, so
@@ -664,7 +665,7 @@ namespace NorsaNo
 
 
             //2020/03/01 thông báo lý do của mã exel có điều chỉnh
-            rs = DmIsOverWrite(ds);
+            rs = DmIsOverWrite(ds) && rs;
 
             return rs;
         }
