@@ -266,7 +266,7 @@ namespace NorsaNo
             }
             // Reached only when all four tables exist. Each early return above hands back isOk
             // without calling DmIsOverWrite.
-            isOk = DmIsOverWrite(ds);
+            isOk = DmIsOverWrite(ds) && isOk;
             return isOk;
         }
         #endregion AP04
