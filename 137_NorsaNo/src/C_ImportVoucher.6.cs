@@ -522,10 +522,10 @@ namespace NorsaNo
                     // then depends on the value isContinute holds without any user choice.
                     if (!isShowAllErr)
                         ff.ShowDialog();
-                    // Only when the user chooses to continue is procedure 2 run, with the current
-                    // user, ChepDe and the session's unit code. Declining leaves ok false and runs
-                    // nothing.
-                    if (ff.isContinute)
+                    // Only when the checks above passed and the user chooses to continue is
+                    // procedure 2 run, with the current user, ChepDe and the session's unit code.
+                    // Declining, or an earlier failure, leaves ok false and runs nothing.
+                    if (ok && ff.isContinute)
                     {
                         SqlConnection SQLCon = new SqlConnection(GetConnectionString(500000));
                         SQLCon.Open();
@@ -597,7 +597,7 @@ namespace NorsaNo
                     ShowError(ds.Tables[4], "ma_phi:H=Fee code;nh_phi:100:h=Fee group", "Expense Item Group 3 does not exist in the Expense Item Group 3 master catalog");
                 ok = false;
             }
-            ok = DmIsOverWrite(ds);
+            ok = DmIsOverWrite(ds) && ok;
             return ok;
         }
     }
