@@ -253,6 +253,7 @@ namespace NorsaNo
                     ShowError(ds.Tables[3], "ngay_hl1_dt:H=Hiệu lực từ ngày", "Danh sách ngày bắt đầu hiệu lực không phải là ngày đầu kỳ");
                 else
                     ShowError(ds.Tables[3], "ngay_hl1_dt:H=Effective from date", "List of effective start dates that are not the first day of the period");
+                b = false;
             }
             
             if (ds.Tables.Count > 4 && ds.Tables[4].Rows.Count > 0 && ds.Tables[4].Columns[0].ColumnName == "ngay_hl2_dt")
@@ -299,7 +300,7 @@ namespace NorsaNo
         /// <summary>
         /// Shows the error lists for CO07, project codes. Table 0 lists duplicate codes and table 1
         /// pairs each code with a code nested inside it. DmIsOverWrite then receives the same
-        /// DataSet, so its result decides what this method returns.
+        /// DataSet, and the method returns true only when both lists are empty and it passes.
         /// </summary>
         static bool ShowError_CO07(DataSet ds)
         {
@@ -320,7 +321,7 @@ namespace NorsaNo
                     ShowError(ds.Tables[1], "ma_vv:H=Project code;ma_vv_long:H=Duplicate project code", "The nested code");
                 b = false;
             }
-            b = DmIsOverWrite(ds);
+            b = DmIsOverWrite(ds) && b;
             return b;
         }
         /// <summary>
@@ -405,8 +406,8 @@ namespace NorsaNo
                 b = false;
             }
             
-            // DmIsOverWrite receives the same DataSet, and its result becomes the return value.
-            b = DmIsOverWrite(ds);
+            // DmIsOverWrite receives the same DataSet, and its result also must pass.
+            b = DmIsOverWrite(ds) && b;
             return b;
         }
 
