@@ -583,10 +583,10 @@ namespace NorsaNo
                     // whatever value frmShow gives it when it is constructed.
                     if(!isShowAllErr) f.ShowDialog();
 
-                    // Continuing runs the overwrite in the database and then sets kq to true. This
-                    // replaces any false set by tables 0 to 25, so the result then depends only on
-                    // this choice. Declining fails the check.
-                    if (f.isContinute)
+                    // Continuing runs the overwrite in the database only when tables 0 to 25 all
+                    // passed, and then sets kq to true. Declining, or any earlier failure, fails
+                    // the check.
+                    if (kq && f.isContinute)
                     {
                         SqlConnection conn_ = new SqlConnection(GetConnectionString(500000));
                         conn_.Open();
