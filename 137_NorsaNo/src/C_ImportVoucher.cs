@@ -51,8 +51,8 @@ namespace NorsaNo
                 }
                 catch (SqlException ex)
                 {
-                    // Only SqlException rows reach the error list, with the database message as
-                    // their reason. The same messages also accumulate in strException.
+                    // SqlException rows reach the error list with the database message as their
+                    // reason. The same messages also accumulate in strException.
                     strException += ex.Message + "\n";
 
                     DataRow rw = dtErr.NewRow();
@@ -62,9 +62,14 @@ namespace NorsaNo
                 }
                 catch (Exception ex)
                 {
-                    // Other failures are only logged. The row is neither inserted nor listed, and
-                    // these failures alone do not make the method return false.
+                    // Other failures are logged and the row is also listed with the message as its
+                    // reason, so the method returns false.
                     ErrorLog.CatchMessage(ex);
+
+                    DataRow rw = dtErr.NewRow();
+                    rw.ItemArray = row.ItemArray;
+                    rw["ly_do"] = ex.Message;
+                    dtErr.Rows.Add(rw);
                 }
                 finally
                 {
@@ -232,13 +237,14 @@ namespace NorsaNo
                 }
                 catch (Exception ex)
                 {
-                    // A failed Fill is reported but not rethrown, and checking continues with
-                    // whatever result sets were read, possibly none. The log file in the temp
+                    // A failed Fill is reported but not rethrown, and Post returns false without
+                    // running the checks. The log file in the temp
                     // folder is overwritten each time with the command text only, without
                     // parameter values.
                     ExMessageBox.Show(String.Format("Sql Ex: {0}", ex.Message), MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
                     File.WriteAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NorsaNo.log"), cmd.CommandText);
-                    
+                    if (StartUp.waiting != null) StartUp.waiting.Close();
+                    return false;
                 }
 
                 con.Close();
@@ -675,7 +681,7 @@ namespace NorsaNo
                         break;
                 }
             }
-            kq = DmIsOverWrite(ds);
+            kq = DmIsOverWrite(ds) & kq;
             return kq;
         }
 
