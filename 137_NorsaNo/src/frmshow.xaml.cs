@@ -108,6 +108,7 @@ namespace NorsaNo
         private void ToolBarButton_Click(object sender, RoutedEventArgs e)
         {
             Button button = e.OriginalSource as Button;
+            if (button == null) return;
             try
             {
                 switch (button.Name)
