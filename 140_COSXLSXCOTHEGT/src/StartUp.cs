@@ -35,6 +35,7 @@ namespace COSXLSX.COTHEGT
         public static DataSet ds = new DataSet();
         public static DateTime ngayKy1;
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         private static string strstore;
         public static string sqlTableView = "v_cosxlsx-cothgtsp";
 
@@ -68,6 +69,7 @@ namespace COSXLSX.COTHEGT
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     LorlaNor.SysFunc.LoadIcon(_frmLoc);
                     Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmLoc.Title = Title;
@@ -186,6 +188,7 @@ namespace COSXLSX.COTHEGT
                     // This blocks until the browse window closes; the filter dialog is closed only
                     // after that.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
             }
@@ -199,14 +202,14 @@ namespace COSXLSX.COTHEGT
 
         /// <summary>
         /// Reopens the hidden filter dialog in refresh mode. From then on, closing it only hides
-        /// it.
+        /// it while the browse window is open.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
             _frmLoc.isFirstLoad = false;
             _frmLoc.Visibility = Visibility.Visible;
             _frmLoc.txtNam.Focus();
-            _frmLoc.Closing += (ss, ee) => { ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
+            _frmLoc.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
         }
 
         /// <summary>
