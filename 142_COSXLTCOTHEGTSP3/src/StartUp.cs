@@ -146,10 +146,11 @@ namespace COSXLT.COTHE_GTSP3
                 }
                 else
                 {
-                    // tbInfo is copied so it can move into the new DataSet. Its values, including
-                    // sl_nk, carry over unchanged.
+                    // tbInfo is copied so it can move into the new DataSet. Its values carry over,
+                    // except sl_nk, which is taken again from the second result set.
                     DataTable tbInfo = DataSource.Tables["tbInfo"].Copy();
                     DataSet tmpDaTaSource = SysObj.ExcuteReader(cmd);
+                    tbInfo.Rows[0]["sl_nk"] = tmpDaTaSource.Tables[1].Rows[0][0];
                     DataTable Details = tmpDaTaSource.Tables[0].Copy();
 
                     Details.TableName = "tbDetail";
