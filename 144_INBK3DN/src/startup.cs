@@ -187,7 +187,7 @@ namespace INBK3DN
 
             ReportManager rp = new ReportManager(SysObj, commandInfo["rep_file"].ToString(), kindStyleReport);
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
-            for (int i = 0; i < dsPrint.Tables["tbDetail"].Rows.Count; ++i)
+            for (int i = 0; i < dsReport.Tables["tbDetail"].Rows.Count; ++i)
             {
                 //Làm cho các dòng tính giá thành trong bảng tbDetail bằng "0" 
                 if (dsReport.Tables["tbDetail"].Rows[i]["ngay_ct"].ToString().Trim() == "")
