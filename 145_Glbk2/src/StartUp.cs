@@ -175,6 +175,9 @@ namespace Glbk2
                                 if (dr["stt_rec"] == DBNull.Value)
                                     dr["dien_giai"] = dr["ma"].ToString().Trim() + " - " + dr["ten2"].ToString().Trim();
                         }
+                        if (dsGlbk2.Tables["tableInfo"] != null)
+                            dsGlbk2.Tables.Remove("tableInfo");
+                        dsGlbk2.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, GetTenTk(tk, 0), GetTenTk(tk, 1)).Copy());
                         // The layout is rebuilt because mau_bc, loai_bc or ghi_no_co may have
                         // changed the field list since the last load.
                         oBrowse.DataGrid.FieldLayouts.Clear();
