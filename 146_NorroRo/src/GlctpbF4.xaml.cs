@@ -52,8 +52,8 @@ namespace NorroRo
             // A zero year leaves the dialog open without a message.
             if (Year == 0) return;
 
-            // Only zero is rejected here; the upper limit of a period is not checked.
-            if (Ky1 == 0 || Ky2 == 0)
+            // Periods outside 1 to 12 are rejected here.
+            if (Ky1 == 0 || Ky2 == 0 || Ky1 > 12 || Ky2 > 12)
             {
                 ExMessageBox.Show(360, StartupBase.SysObj, "Kỳ từ 1 đến 12!");
                 return;
@@ -66,6 +66,7 @@ namespace NorroRo
                 return;
             }
 
+            if (txtNgay_ct1.Value == null) txtKy1_LostFocus(txtKy1, null);
             if ((DateTime)txtNgay_ct1.Value < Options.M_ngay_ky1)
             {
 
