@@ -25,6 +25,7 @@ namespace NorroRo
         /// </summary>
         public bool ShowDialog()
         {
+            bIsOK = false;
             base.ShowDialog();
             return bIsOK;
         }
