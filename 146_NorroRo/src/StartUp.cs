@@ -82,6 +82,8 @@ namespace NorroRo
                 oBrowse.frmBrw.oBrowse.EditModeEnded += oBrowse_EditModeEnded;
 
                 oBrowse.frmBrw.oBrowseCt.FieldLayoutInitialized += oBrowseCt_FieldLayoutInitialized;
+                oBrowse.frmBrw.oBrowseCt.RecordActivated += oBrowseCt_RecordActivated;
+                oBrowse.frmBrw.oBrowseCt.RecordDeactivating += oBrowseCt_RecordDeactivating;
                 oBrowse.frmBrw.oBrowseCt.PreviewKeyUp += oBrowseCt_PreviewKeyUp;
                 oBrowse.frmBrw.oBrowseCt.PreviewKeyDown += oBrowseCt_PreviewKeyDown;
                 oBrowse.frmBrw.oBrowseCt.EditModeEnded += oBrowseCt_EditModeEnded;
@@ -584,6 +586,7 @@ namespace NorroRo
             btnPrint.Click += bIn_Click;
 
             // Thêm vào toolbar
+            tbReport.Items.Add(btnEdit);
             tbReport.Items.Add(btnAdd);
             tbReport.Items.Add(btnCal);
             tbReport.Items.Add(btnDel);
@@ -621,6 +624,9 @@ namespace NorroRo
                             if (activeCell == null || !activeCell.Field.Name.Equals("tag"))
                                 SelectEntry();
                         }
+                        break;
+                    case Key.F3:
+                        OnEdit();
                         break;
                     case Key.F4:
                         OnNew();
