@@ -188,7 +188,7 @@ namespace GLTHUETK1TT80
                 System.Data.DataRowView rSelectedCUC = dtCap.DefaultView.Cast<System.Data.DataRowView>().FirstOrDefault(x => x["ma"].ToString() == cqt_cc);
                 cboxCQT_capcuc.SelectedItem = rSelectedCUC;
 
-                string ma_ong_noi = rSelectedCUC["ma_cha"].ToString();
+                string ma_ong_noi = rSelectedCUC != null ? rSelectedCUC["ma_cha"].ToString() : "";
                 // Narrows wards to the department's ma_cha so the saved ward is looked up among
                 // that department's wards only.
                 cboxCQT_xa.FilterByParent(ma_ong_noi, "ma_cha");
