@@ -272,6 +272,10 @@ namespace GLTHUETK1TT80
             // Saving also runs when a cell edit ends, not only when the row loses activation.
             var data = e.Cell.Record as Infragistics.Windows.DataPresenter.DataRecord;
             UpdateDataChanged(arraySeletedCells, data);
+            for (int direction = 0; direction < arraySeletedCells.Length; direction++)
+            {
+                arraySeletedCells[direction] = data.Cells[direction].Value;
+            }
         }
 
         void oBrowse_CTRL_R(object sender, EventArgs e)
