@@ -21,6 +21,7 @@ namespace FXBCKHTH4
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;            // Option ma_nt.
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         public static DateTime M_NGAY_KY1;                        // Ngay ky 1
         public static string nhom = "1";
@@ -87,6 +88,7 @@ namespace FXBCKHTH4
                 DataSourceReport.Tables.Add(tbInfo);
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
 
@@ -143,6 +145,7 @@ namespace FXBCKHTH4
 
                     oBrowse = new FormBrowse(StartUp.SysObj, dt.DefaultView, tbShow);
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
 
@@ -186,6 +189,7 @@ namespace FXBCKHTH4
                 {
                     oBrowse.frmBrw.LanguageID = "FXBCKHTH4_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -208,9 +212,10 @@ namespace FXBCKHTH4
             }), System.Windows.Threading.DispatcherPriority.Background);
             _frmSearch.Closing += (ss, ee) =>
             {
-                // Closing is cancelled and the form only hidden, because later refreshes and
-                // previews still read txtnam, txtky1, txtky2 and GetFilter from this same
-                // instance.
+                // While the browse window is open, closing is cancelled and the form only hidden,
+                // because later refreshes and previews still read txtnam, txtky1, txtky2 and
+                // GetFilter from this same instance.
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };
