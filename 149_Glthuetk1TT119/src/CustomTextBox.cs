@@ -12,7 +12,7 @@ namespace Glthuetk1TT119
     /// </summary>
     public class CustomTextBox : TextBox 
     {
-        private char[] validChars;
+        private char[] validChars = new char[0];
         public CustomTextBox() 
         {
             // Value is bound two-way to this box's own Text and updates on every change, so Value
@@ -42,8 +42,8 @@ namespace Glthuetk1TT119
 
         /// <summary>
         /// ValidChars is assigned only here, trimmed and upper-cased. The callback does not run for
-        /// the default "", so a box whose InputMask is never set has no ValidChars for the digit
-        /// keys and text input to check.
+        /// the default "", so a box whose InputMask is never set keeps an empty ValidChars and
+        /// accepts no digit keys or text input.
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
