@@ -100,7 +100,7 @@ namespace Glthuetk1TT119
                 // Percent signs are doubled so the batch does not expand them as variables, and
                 // quotes keep paths with spaces intact.
                 sw.WriteLine("copy \"" + EscapeBatch(fName) + "\" \"" + EscapeBatch(fileName) + "\"");
-                sw.WriteLine("Exit");
+                sw.WriteLine("Exit %errorlevel%");
                 sw.Close();
 
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
@@ -116,8 +116,8 @@ namespace Glthuetk1TT119
                 // Blocks until the copy batch exits.
                 p.WaitForExit();
 
-                // The copy's outcome is judged only by whether the target exists.
-                if (!File.Exists(fileName))
+                // The copy's outcome is judged by the batch exit code and whether the target exists.
+                if (!File.Exists(fileName) || p.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
