@@ -326,7 +326,7 @@ namespace Zcdmslts
             SqlCommand cmd = new SqlCommand();
             cmd.CommandText = sSQL;
             cmd.Parameters.Add("@namOld", SqlDbType.Int).Value = nam;
-            cmd.Parameters.Add("@kyOld", SqlDbType.Int).Value = ky;
+            cmd.Parameters.Add("@kyOld", SqlDbType.Int).Value = drvOld["ky"];
             cmd.Parameters.Add("@so_the_tsOld", SqlDbType.VarChar).Value = drvOld["so_the_ts"];
             cmd.Parameters.Add("@ma_bptsOld", SqlDbType.VarChar).Value = drvOld["ma_bpts"];
             cmd.Parameters.Add("@sl_khOld", SqlDbType.Decimal).Value = drvOld["sl_kh"];
