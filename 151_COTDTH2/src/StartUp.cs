@@ -129,10 +129,10 @@ namespace COTDTH2
                     GenSql();
                     dsCotdth2 = StartupBase.SysObj.ExcuteReader(cmdQuery);
 
-                    // cmdDetail and cmdQuery refer to the same SqlCommand object. Values F5 writes
-                    // to @StartDate, @EndDate, @isDetail, @ma_vt and @ma_value stay on it, and any
-                    // later run of cmdQuery, including Ctrl+R, uses them.
-                    this.cmdDetail = cmdQuery;
+                    // cmdDetail is a copy of cmdQuery. Values F5 writes to @StartDate, @EndDate,
+                    // @isDetail, @ma_vt and @ma_value stay on the copy, and later runs of
+                    // cmdQuery, including Ctrl+R, do not see them.
+                    this.cmdDetail = cmdQuery.Clone();
 
                     // This table is added after the procedure's tables, so Tables[0] stays the
                     // result bound to the grid and Tables[1] keeps its index. It holds the dates
@@ -142,7 +142,8 @@ namespace COTDTH2
                     tbl.Columns.Add("ngay_ct2");
                     tbl.Columns.Add("Ma_nt0");
                     tbl.Rows.Add(loc.txtNgay_ct1.Text, loc.txtNgay_ct2.Text, Ma_nt0);
-                    dsCotdth2.Tables.Add(tbl);
+                    if (dsCotdth2 != null)
+                        dsCotdth2.Tables.Add(tbl);
                     #endregion
 
                     if (dsCotdth2 == null || dsCotdth2.Tables.Count == 0)
@@ -643,9 +644,9 @@ namespace COTDTH2
             cmdDetail.Parameters["@ma_value"].Value = ma;
 
             DataTable dsTemp = StartupBase.SysObj.ExcuteReader(cmdDetail).Tables[1];
-            // ActiveRecord.Index is used as the row position in Tables[0].Rows, so the grid's
-            // record order must match the table's row order.
-            DataRow dr = dsCotdth2.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+            // The row is taken from the active record's data item, so it follows the grid's
+            // sorting and filtering.
+            DataRow dr = ((oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem as DataRowView).Row;
 
             // By this point the detail query has already run. A blank item code only suppresses
             // the window.
