@@ -61,7 +61,7 @@ namespace Zccovvkcgv {
             if (StartUp.currActionTask == SmDefine.ActionTask.Copy || StartUp.currActionTask == SmDefine.ActionTask.Edit) txtNgay_ct.Focus();
             // This runs synchronously, before the deferred block above, so on Add Auto_MaQs can
             // run twice.
-            if ((txtMa_qs.RowResult == null)) {
+            if (StartUp.currActionTask != SmDefine.ActionTask.View && StartUp.currActionTask != SmDefine.ActionTask.Edit && (txtMa_qs.RowResult == null)) {
                 Auto_MaQs();
             }
 
