@@ -869,7 +869,8 @@ namespace Zccovvkcgv
 
         /// <summary>
         /// Renumbers stt in the grid's current display order, starting at 1. It refreshes the
-        /// method names from tblppkc only when the table has pp_kc and ten_kc columns.
+        /// method names from tblppkc only when the table has pp_kc and ten_kc columns and tblppkc
+        /// is sorted.
         /// </summary>
         public static void UpdateStt(DataTable data)
         {
@@ -877,7 +878,7 @@ namespace Zccovvkcgv
             {
                 DataRowView manItem = rec.DataItem as DataRowView;
                 manItem["stt"] = rec.Index + 1;
-                if (data.Columns.Contains("pp_kc") && data.Columns.Contains("ten_kc"))
+                if (data.Columns.Contains("pp_kc") && data.Columns.Contains("ten_kc") && tblppkc.DefaultView.Sort != "")
                 {
                     DataRowView[] rows = tblppkc.DefaultView.FindRows(manItem["pp_kc"].ToString().Trim());
                     if (rows.Length > 0)
@@ -1175,7 +1176,8 @@ namespace Zccovvkcgv
         
         private static void Xoa_btkc(DataRowView item)
         {
-
+            if (Ngay_ct1 < M_NGAY_DONG_SO)
+                return;
             string stt_rec = item["stt_rec"].ToString();
             SqlCommand cmd = new SqlCommand("Zccovvkcgv_tinh_xoakc");
             cmd.CommandType = CommandType.StoredProcedure;
@@ -1241,6 +1243,7 @@ namespace Zccovvkcgv
             decimal he_so = 0;
             foreach (DataRow row in rows)
             {
+                tien_kc = 0;
                 he_so = Sys.Data.ToDec(row["he_so"]);
                 tien_cp = Sys.Data.ToDec(row["tien_cp"]);
                 tien_dt = Sys.Data.ToDec(row["tien_dt"]);
@@ -1305,6 +1308,8 @@ namespace Zccovvkcgv
             // The temp table #dmgvkcct exists only for this session. Creating it, bulk copying and
             // updating must therefore all use this same connection.
             SqlConnection Conn = GetConnection();
+            try
+            {
             string tableName = "dmgvkcct";
             string Fields = "stt_rec,ma_vv,tk_co,tien_kc,tien_sau_kc,he_so,tien_tn";
 
@@ -1353,6 +1358,11 @@ namespace Zccovvkcgv
                 if (sqlCmd != null)
                     sqlCmd.Dispose();
             }
+            }
+            finally
+            {
+                Conn.Dispose();
+            }
         }
         private static SqlConnection GetConnection()
         {
@@ -1363,14 +1373,17 @@ namespace Zccovvkcgv
         }
 
         /// <summary>
-        /// Builds the next key as Ws_id + "PK7" + a seven-digit counter from the current maximum in
-        /// dmgvkcph. With a one-character Ws_id such as "A", "APK70000041" becomes "APK70000042".
+        /// Builds the next key as Ws_id + "PK7" + a seven-digit counter from the current maximum of
+        /// this Ws_id's keys in dmgvkcph. With a one-character Ws_id such as "A", "APK70000041"
+        /// becomes "APK70000042".
         /// </summary>
         private static string GetStt_rec()
         {
             string stt_rec = "";
             int stt_rec0 = 0;
-            object obj = Sql.ExcuteScalar(new SqlCommand("SELECT MAX(stt_rec) FROM dmgvkcph"));
+            SqlCommand maxCmd = new SqlCommand("SELECT MAX(stt_rec) FROM dmgvkcph WHERE stt_rec LIKE @Prefix");
+            maxCmd.Parameters.Add("@Prefix", SqlDbType.VarChar).Value = Ws_id + "PK7%";
+            object obj = Sql.ExcuteScalar(maxCmd);
             // An empty table starts the counter at 1.
             if (obj == null || obj == DBNull.Value)
                 return string.Format("{0}PK7{1:0000000}", Ws_id, stt_rec0 + 1);
