@@ -258,11 +258,15 @@ namespace SOHD11
                 DataTable dt3 = dt1.Copy();
                 dt2.TableName = "tbPh";
                 dt2.Columns.Add("KHInfo", typeof(string), "TRIM(ten_kh)+' - '+ TRIM(ma_kh)");
+                dt2.Columns.Add("KHInfo2", typeof(string), "TRIM(ten_kh2)+' - '+ TRIM(ma_kh)");
                 dt2.Columns.Add("DGInfo", typeof(string), "Iif(Trim([dien_giai]) IS NULL OR LEN(Trim([dien_giai])) = 0,'',Trim([dien_giai]))+Iif(Trim([ma_vv]) IS NULL OR LEN(Trim([ma_vv])) = 0,'',' ('+Trim([ma_vv])+')')");
                 dt2.Columns.Add("TCInfo", typeof(decimal), "t_tien2 + t_thue");
                 dt2.Columns.Add("TCNTInfo", typeof(decimal), "t_tien_nt2 + t_thue_nt");
+                dt2.Columns.Add("TCInfoCK", typeof(decimal), "t_tien2 + t_thue - t_ck");
+                dt2.Columns.Add("TCNTInfoCK", typeof(decimal), "t_tien_nt2 + t_thue_nt - t_ck_nt");
                 dt3.TableName = "tbCt";
                 dt3.Columns.Add("VTInfo", typeof(string), "TRIM(ma_vt)+' - '+ TRIM(ten_vt)");
+                dt3.Columns.Add("VTInfo2", typeof(string), "TRIM(ma_vt)+' - '+ TRIM(ten_vt2)");
                 DataSourceReport = new DataSet();
                 DataSourceReport.Tables.Add(dt2);
                 DataSourceReport.Tables.Add(dt3);
