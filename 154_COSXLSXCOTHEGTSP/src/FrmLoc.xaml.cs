@@ -53,9 +53,9 @@ namespace COSXLSX.COTHE_GTSP
         {
             M_LAN = COSXLSX.COTHE_GTSP.StartUp.SysObj.GetOption("M_LAN").ToString();
             GridSearch.SysObj = StartUp.SysObj;
-            // This runs after the constructor, so once the form has loaded, field selection is off
-            // whatever has_advfilter3 held.
-            GridSearch.IsEnableSelectField = false;
+            // This runs after the constructor, so once the form has loaded, field selection again
+            // follows has_advfilter3.
+            GridSearch.IsEnableSelectField = StartUp.CommandInfo["has_advfilter3"].ToString() == "1";//phân quyền chọn cột
             txtNam.Focus();
         }
         /// <summary>
