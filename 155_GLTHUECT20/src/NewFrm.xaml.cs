@@ -622,7 +622,7 @@ namespace GLTHUECT20
         {
             if (txtMa_nt.Text.Trim().ToString().Equals(StartUp.M_MA_NT0.Trim()))
             {
-                if (Keyboard.IsKeyUp(Key.LeftShift) || Keyboard.IsKeyUp(Key.RightShift) || Keyboard.IsKeyUp(Key.Up))
+                if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift) || Keyboard.IsKeyDown(Key.Up))
                 {
                     // Deferred to Background so the redirect runs after the current focus change
                     // finishes. Moving focus inside GotFocus directly can be undone by that
