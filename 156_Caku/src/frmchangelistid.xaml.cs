@@ -70,7 +70,7 @@ namespace Caku
 
             // Capture the active browse row before the database change so the log records its
             // values from before the change. This local hides the oldRow field.
-            var oldRow = ((DataRowView)oBrowse.ActiveRecord.DataItem).Row;
+            var oldRow = oBrowse == null ? null : ((DataRowView)oBrowse.ActiveRecord.DataItem).Row;
 
             SqlCommand check_sql = new SqlCommand("exec dbo.CheckExistListId @ma_dm, @value");
             check_sql.Parameters.Add("@ma_dm", SqlDbType.Char).Value = ListId;
@@ -134,8 +134,8 @@ namespace Caku
             }
 
 
-            // The DataRow indexer throws if the row has no ma_ku_me column.
-            string maKuPenyusutan = oldRow["ma_ku_me"].ToString().Trim();
+            // An empty value is used when there is no row or the row has no ma_ku_me column.
+            string maKuPenyusutan = (oldRow != null && oldRow.Table.Columns.Contains("ma_ku_me")) ? oldRow["ma_ku_me"].ToString().Trim() : "";
             bool allow = StartUp.CheckMakuMe(OldValue, txtNewValue.Text, maKuPenyusutan);
             if (!allow) return;
 
