@@ -36,17 +36,19 @@ namespace Smktr
             int nam = DateTime.Today.Year;
             int ky1, ky2;
             ky1 = ky2 = 0;
-            // A failed read keeps the values read so far. If M_NGAY_KS fails, both periods stay 0,
-            // which OK rejects.
+            bool ngayKsRead = false;
+            // A failed read keeps the values read so far. If M_NGAY_KS fails, no dialog is shown.
             try
             {
                 M_NGAY_KS = (DateTime) Sys.Var["M_NGAY_KS"];
+                ngayKsRead = true;
                 ky1 = Sys.Var.M_THANG1;
                 ky2 = Sys.Var.M_THANG2;
             }
             catch (Exception e)
             {
                 Debug.WriteLine(e.Message);
+                if (!ngayKsRead) return;
             }
             filterTable.Rows.Add(nam, ky1, ky2);
             // Without command info no dialog is shown.
