@@ -362,7 +362,7 @@ namespace Smktr
                     {
                         // The in-sync message appears only when no summary line was built and both
                         // unposted lists are empty.
-                        if (StartUp.dsUnPost.Tables[0].Rows.Count == 0 && StartUp.dsUnPost.Tables[1].Rows.Count == 0) ExMessageBox.Show(301, "Các số liệu đều đồng bộ.", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        if (StartUp.dsUnPost != null && StartUp.dsUnPost.Tables.Count > 0 && StartUp.dsUnPost.Tables[0].Rows.Count == 0 && (StartUp.dsUnPost.Tables.Count < 2 || StartUp.dsUnPost.Tables[1].Rows.Count == 0)) ExMessageBox.Show(301, "Các số liệu đều đồng bộ.", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
                     ExMessageBox.Show(445, "Đã thực hiện xong.", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
