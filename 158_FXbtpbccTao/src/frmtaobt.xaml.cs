@@ -134,8 +134,8 @@ namespace FXbtpbcc_Tao
 
             SqlCommand cmd = new SqlCommand(sqlstr);
             cmd.Parameters.Add("@Ma_qs", SqlDbType.VarChar, 50).Value = ma_qs;
-            cmd.Parameters.Add("@So_ct1", SqlDbType.Char, 3).Value = so_ct_min;
-            cmd.Parameters.Add("@So_ct2", SqlDbType.Char, 3).Value = so_ct_max;
+            cmd.Parameters.Add("@So_ct1", SqlDbType.Char, this.So_ct_length).Value = so_ct_min;
+            cmd.Parameters.Add("@So_ct2", SqlDbType.Char, this.So_ct_length).Value = so_ct_max;
 
             DataSet ds = Sql.ExcuteReader(cmd);
             return Sys.ToInt(ds.Tables[0].Rows[0]["result"]);
