@@ -218,7 +218,7 @@ namespace GLDMCLTG
 		public bool KiemTraRangBuocF3()
 		{
 			
-			if (txtStt.Text.Trim() != editId.ToString().Trim())
+			if (currRecord == null || txtStt.Text.Trim() != currRecord.Cells["stt"].Value.ToString().Trim())
 			{
 				if (!StartUp.CheckStt(txtStt.nValue)) { txtStt.Focus(); return false; }
 			}
