@@ -275,9 +275,11 @@ namespace GLDMCLTG
                                     return;
                                 }
                                 (dtrec.DataItem as DataRowView).Delete();
+                                dt.AcceptChanges();
                             }
                             catch (Exception ex)
                             {
+                                currActionTask = ActionTask.None;
                                 throw new Exception("SQLERROR: " + ex);
                             }
                             currActionTask = ActionTask.None;
