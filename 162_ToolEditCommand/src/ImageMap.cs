@@ -420,7 +420,7 @@ namespace ToolEditCommand
                     this.floodFiller.Bitmap = new EditableBitmap(m_MapBitMap, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     this.floodFiller.Filled_Bitmap = new EditableBitmap(original_bitmap, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-                    Point pt = m_e.GetPosition(this);
+                    Point pt = new Point(y, x);
                     if (this.floodFiller.Bitmap != null)
                     {
                         System.Drawing.Point pt2 = new System.Drawing.Point((int)pt.X, (int)pt.Y);
