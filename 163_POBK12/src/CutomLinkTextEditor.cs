@@ -33,10 +33,12 @@ namespace POBK1_2
         }
         protected override void OnValueChanged(Object previousValue, Object currentValue)
         {
+            base.OnValueChanged(previousValue, currentValue);
             // Null before the template is applied, in the designer, or when there is no StackPanel
             // named pnl_viewer.
             if (pnl == null) return;
 
+            pnl.Children.Clear();
             pnl.Children.Add(new TextBlock() { Text = string.Format("{0}", currentValue) });
         }
     }
