@@ -55,6 +55,7 @@ namespace COSXLSX.COSLSPNK
             if (CommandInfo["ma_phan_he"].ToString().Trim() != "COSXLSX")
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             M_NGAY_KY1 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
