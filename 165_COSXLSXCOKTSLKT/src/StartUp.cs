@@ -51,6 +51,7 @@ namespace COSXLSX.COKTSLKT
         /// replaced. QueryData with isFirstLoad false needs it to be non-null.
         /// </summary>
         private static SqlCommand cmd;
+        private static DetailViewer detail;
 
         #endregion
 
@@ -96,7 +97,7 @@ namespace COSXLSX.COKTSLKT
         {
             try
             {
-                DetailViewer detail = new DetailViewer();
+                detail = new DetailViewer();
                 KindStyleReport = (KindReport) == true ? 1 : 2;
                 cmd = new SqlCommand();
                 cmd.CommandText = CommandInfo["store_proc"].ToString();
@@ -132,8 +133,8 @@ namespace COSXLSX.COKTSLKT
                 oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
 
                 oBrowse.frmBrw.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
-                // F5 opens the detail lines of the active row. The viewer keeps the DataSet from
-                // this first query.
+                // F5 opens the detail lines of the active row. The viewer's DataSet is replaced
+                // on each refresh.
                 oBrowse.F5 += new FormBrowse.GridKeyUp_F5(detail.ShowDetail);
                 oBrowse.frmBrw.LanguageID = "COSXLSX.COKTSLKT_1";
 
@@ -257,6 +258,7 @@ namespace COSXLSX.COKTSLKT
                     cmd.Parameters["@kieu"].Value = Kieu;
 
                     var ds = SysObj.ExcuteReader(cmd);
+                    detail.ds = ds;
 
                     DataTable dtDetail = ds.Tables[0].Copy(); dtDetail.TableName = "tbDetail";
                     // Replaced by a new DataSet that holds only the fresh table.
