@@ -350,6 +350,7 @@ namespace FXNHOMCC
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        valid = false;
                     }
 
                 }
