@@ -917,10 +917,12 @@ namespace SOBKSDHD
             if (oBrowse.ActiveRecord != null && oBrowse.frmBrw.oBrowse.ActiveRecord.RecordType == RecordType.DataRecord)
             {
                 int index = 0;
-                // The record's position in the grid is used as the row position in the DataView,
-                // so the grid order must match the view order.
+                // The record's own bound row is updated, so grid sorting or filtering does not
+                // change which row is marked.
                 index = (oBrowse.ActiveRecord as DataRecord).Index;
-                (oBrowse.frmBrw.oBrowse.DataSource as DataView)[index]["convert_hddt"] = convert_hddt;
+                DataRowView rowView = (oBrowse.ActiveRecord as DataRecord).DataItem as DataRowView;
+                if (rowView != null)
+                    rowView["convert_hddt"] = convert_hddt;
             }
         }
 
