@@ -106,6 +106,7 @@ namespace INCD1TG
                     string v = GetStringBrowse(KindStyleReport);
                     oBrowse = new FormBrowse(SysObj, tt.DefaultView, v);
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
                     oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
@@ -182,6 +183,11 @@ namespace INCD1TG
             if (KindStyleReport == 0)
             {
                 xx = CommandInfo[M_LAN == "V" ? "vbrowse1" : "ebrowse1"].ToString().Split('|');
+                if (M_LAN == "V") fieldFormat = "ton{0}:H=Tồn kỳ {0}"; else fieldFormat = "ton{0}:H=Period {0}";
+            }
+            else
+            {
+                xx = CommandInfo[M_LAN == "V" ? "vbrowse2" : "ebrowse2"].ToString().Split('|');
                 if (M_LAN == "V") fieldFormat = "ton{0}:H=Tồn kỳ {0}"; else fieldFormat = "ton{0}:H=Period {0}";
             }
             // Each ';' entry of the first '|' segment that starts with "{0}" is used whole as a
