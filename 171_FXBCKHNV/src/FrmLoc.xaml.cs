@@ -198,7 +198,8 @@ namespace FXBCKHNV
                 txtTuKy.Text = DateTime.Now.Month.ToString();
             }
             // Only periods 1 to 12 update the label. Any other number leaves it as it was.
-            if (Int32.Parse(txtTuKy.Text.Trim()) > 0 && Int32.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy;
+            if (Int32.TryParse(txtTuKy.Text.Trim(), out tuKy) && tuKy > 0 && tuKy < 13)
             {
                 fromDate = LorlaNor.NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()),Convert.ToInt32(txtTuKy.Text.Trim()));
                 toDate = LorlaNor.NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtTuKy.Text.Trim()));
@@ -218,7 +219,8 @@ namespace FXBCKHNV
             {
                 txtDenKy.Text = DateTime.Now.Month.ToString();
             }
-            if (Int32.Parse(txtDenKy.Text.Trim()) > 0 && Int32.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy;
+            if (Int32.TryParse(txtDenKy.Text.Trim(), out denKy) && denKy > 0 && denKy < 13)
             {
                 fromDate = LorlaNor.NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtDenKy.Text.Trim()));
                 toDate = LorlaNor.NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtDenKy.Text.Trim()));
