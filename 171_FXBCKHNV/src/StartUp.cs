@@ -73,10 +73,11 @@ namespace FXBCKHNV
             g_denky = denky;
             g_strCondition = strCondition;
             // Only this branch sets cmd's text and parameters. The other branch reruns cmd as it
-            // stands, so it needs an earlier call with isFirstLoad false.
-            if (isFirstLoad == false)
+            // stands, so it needs an earlier call with isFirstLoad true.
+            if (isFirstLoad)
             {
                 cmd.CommandText = "Exec "+commandInfo["store_proc"]+" @nam, @tuky, @denky, @condition,@ma_bpcc,@M_LAN";
+                cmd.Parameters.Clear();
                 // Year and periods go to the procedure as unpadded strings, so period 3 is sent as
                 // "3". tbInfo below stores it as "03".
                 cmd.Parameters.Add("@nam", SqlDbType.VarChar, 4).Value = nam.ToString().Trim();
@@ -105,6 +106,7 @@ namespace FXBCKHNV
                 dsReport.Tables["tbTongDorsarel"].Columns.Add("SumKhNV3", typeof(decimal));
                 dsReport.Tables["tbTongDorsarel"].Columns.Add("SumKhNV4", typeof(decimal));
                 string strFields = dsReport.Tables[0].Rows[0][0].ToString();
+                tbInfo = new DataTable();
                 tbInfo.Columns.Add("Nam");
                 tbInfo.Columns.Add("TuKy", typeof(String));
                 tbInfo.Columns.Add("DenKy", typeof(String));
@@ -176,7 +178,7 @@ namespace FXBCKHNV
                 oBrowse.AddValueSummary(szCode.Substring(1).Split(','), szValue.Substring(1).Split(','));
               
             }
-            if (isFirstLoad == false)
+            if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "FXBCKHNV_1";
                 oBrowse.ShowDialog();
