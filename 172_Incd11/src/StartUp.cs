@@ -81,6 +81,7 @@ namespace Incd11
                     // is the item-detail procedure used by F5. Parameters are added only in this
                     // first-load branch, so the static command holds one set of them.
                     cmd.CommandText = "Exec " + CommandInfo["store_proc"].ToString().Split('|')[0] + " @StartDate , @EndDate , @Tinh_dc, @Condition,@Madvcs,@ConditionSD";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = StartDate;
                     cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = EndDate;
                     cmd.Parameters.Add("@Tinh_dc", SqlDbType.Int).Value = m_Tinh_dc;
@@ -92,6 +93,7 @@ namespace Incd11
                     // DataSourceReport.
                     dt = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dt.TableName = "tbDetail";
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
                     DataSourceReport.Tables.Add(dt);
                     oBrowse = new FormBrowse(SysObj, dt.DefaultView, GetTableShow(KindStyleReport, KindPrint));
                     oBrowse.F7 += oBrowse_F7;
