@@ -260,6 +260,8 @@ namespace COdynamicTH1_TG
             // Fields marked "aaa" are dropped together with the separator before them, so
             // "a;aaa;b" becomes "a;b".
             vBrowses = string.Join(";", fields).Replace(";aaa", "");
+            if (fields.Length > 0 && fields[0] == "aaa")
+                vBrowses = vBrowses.Length > 3 ? vBrowses.Substring(4) : "";
 
             // The grid gets a copy of the detail table. The F7 preview uses dsReport with the
             // table names set here.
