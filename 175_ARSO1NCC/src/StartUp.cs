@@ -94,6 +94,8 @@ namespace ARSO1NCC
                     dtDetail = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dtDetail.TableName = "tbDetail";
 
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbTotalBalance")) DataSourceReport.Tables.Remove("tbTotalBalance");
                     DataSourceReport.Tables.Add(dtDetail);
                     // This is set only on the first load, so a refresh that passes a different
                     // report kind keeps the first kind's report layout.
