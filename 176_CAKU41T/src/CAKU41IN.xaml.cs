@@ -100,8 +100,8 @@ namespace CAKU41T
         }
 
         /// <summary>
-        /// tbDetail is cleared once and gains one row per agreement, while tbDu is cleared on each
-        /// pass so it holds only the current agreement. The report is previewed once per agreement,
+        /// tbDetail and tbDu are cleared on each pass so they hold only the current agreement.
+        /// The report is previewed once per agreement,
         /// then the form closes.
         /// </summary>
         private void V_Xem()
@@ -110,6 +110,7 @@ namespace CAKU41T
 
             for (int i = 0; i < lstMa_ku.Length; i++)
             {
+                dsReport.Tables["tbDetail"].Clear();
                 dsReport.Tables["tbDu"].Clear();
                 DataRow row = lstMa_ku[i];
 
@@ -146,6 +147,7 @@ namespace CAKU41T
 
             for (int i = 0; i < lstMa_ku.Length; i++)
             {
+                dsReport.Tables["tbDetail"].Clear();
                 dsReport.Tables["tbDu"].Clear();
                 DataRow row = lstMa_ku[i];
 
