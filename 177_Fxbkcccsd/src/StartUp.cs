@@ -95,8 +95,8 @@ namespace Fxbkcccsd
                 DataTable tbDetail;
                 if (isFirstLoad)
                 {
-                    // tbInfo is added only on first load. Refreshes replace tbDetail and leave
-                    // tbInfo as it was.
+                    // tbInfo is added only on first load. Refreshes replace tbDetail and update
+                    // the tbInfo row.
                     DataTable tbInfo = new DataTable("tbInfo");
                     tbInfo.Columns.Add("Year", typeof(int));
                     tbInfo.Columns.Add("Period", typeof(int));
@@ -121,6 +121,7 @@ namespace Fxbkcccsd
                     // Table names in a DataSet must be unique, so the previous tbDetail is removed
                     // before the new one is added.
                     if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
+                    DataSourceReport.Tables["tbInfo"].Rows[0].ItemArray = new object[] { Nam, Ky, dau_cuoi };
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     tbDetail.TableName = "tbDetail";                    
                     // The layout and sum fields are rebuilt from the template against the new
