@@ -211,7 +211,7 @@ namespace SOSpecGoods
                 }
                 catch (Exception ex)
                 {
-
+                    ErrorLog.CatchMessage(ex);
                 }
             }
             #endregion
