@@ -216,6 +216,7 @@ namespace GLSD2
                     DataSourceReport.Tables[1].TableName = "tbTongDorsarel";
                     // A DataTable can belong to only one DataSet, and tbInfo already belongs to
                     // the first one, so a copy is added instead.
+                    tbInfo.Rows[0].ItemArray = new Object[] { string.Format("{0:dd-MM-yyyy}", NgayBD), tk, ten_tk };
                     DataSourceReport.Tables.Add(tbInfo.Copy());
 
                     DataTable dt = DataSourceReport.Tables[0].Copy();
