@@ -108,6 +108,7 @@ namespace Facdpsts
 					//Setting Columns
 					KindStyleReport = (KindReport) ? 1 : 2;
 					oBrowse = new FormBrowse(StartupBase.SysObj, tb.DefaultView, GetTableShow(KindStyleReport));
+					oBrowse.F5 += oBrowse_F5;
 					oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
 					oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
 					oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
