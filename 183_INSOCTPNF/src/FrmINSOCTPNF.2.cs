@@ -384,7 +384,7 @@ namespace INSOCTPNF
                             ngay_ct = !string.IsNullOrEmpty(currentDr.Row["ngay_ct0"].ToString().Trim())
                                 ? Convert.ToDateTime(currentDr.Row["ngay_ct0"].ToString().Trim()).Date.
                                     ToShortDateString()
-                                    .Substring(0, 10)
+                                    .PadRight(10).Substring(0, 10).Trim()
                                 : "";
                             ma_so_thue = currentDr.Row["ma_so_thue_dmkh"].ToString().Trim();
                             // A match is reported only when the invoice has a date. M_CHK_HD_VAO 2
@@ -710,7 +710,8 @@ namespace INSOCTPNF
                         //12/2020; fix update du13
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                         {
-                            if (_stt_rec.Equals(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
+                            if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 &&
+                                _stt_rec.Equals(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
                             {
                                 loaddataDu13();
                                 UpdateTonKho("2");
