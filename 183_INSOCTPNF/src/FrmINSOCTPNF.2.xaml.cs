@@ -297,7 +297,7 @@ namespace INSOCTPNF
                                     }
                                     if (gia * so_luong != 0 && StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sua_tien"].ToString().Trim() != "1")
                                     {
-                                        tien = SysFunc.Round(gia * so_luong, StartUpTrans.M_ROUND_NT);
+                                        tien = SysFunc.Round(gia * so_luong, StartUpTrans.M_ROUND);
                                         drvINSOCTPNF_SUA["tien"] = tien;
                                     }
                                     // tien2 comes from the tien_nt2 computed in this pass, not
