@@ -620,9 +620,9 @@ namespace INSOCTPNF
                 drmaster["t_tt_nt"] = t_tien_nt + t_thue_nt - t_ck_nt;
                 drmaster["t_tt"] = t_tien2 + t_thue - t_ck;
 
-                // The filter is still empty here, so this quantity total covers every row in the
-                // detail table, not just this voucher's lines.
-                drmaster["t_so_luong"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(so_luong)", filter));
+                // The quantity total covers only this voucher's lines, promotional lines included,
+                // as where this form zeroes a line's quantity.
+                drmaster["t_so_luong"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(so_luong)", "stt_rec= '" + strSttRec + "'"));
                 if (StartUp.M_KM_CK == 1)
                 {
                     // AcceptChanges commits pending edits on every detail row: deleted rows are
@@ -631,6 +631,10 @@ namespace INSOCTPNF
                     filter = "stt_rec= '" +
                              StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString() +
                              "'";
+                }
+                else
+                {
+                    filter = "stt_rec= '" + strSttRec + "'";
                 }
                 drmaster["t_tien_nt"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(tien_nt)", filter));
                 drmaster["t_tien"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(tien)", filter));
