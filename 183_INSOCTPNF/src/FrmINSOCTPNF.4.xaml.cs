@@ -111,7 +111,7 @@ namespace INSOCTPNF
                                 if (ck0 != 1)
                                 {
                                     tienNT = tienNT - chietkhauNT;
-                                    tongCT = tongCT - txtT_ck_nt.nValue;
+                                    tongCT = Convert.ToDecimal(result["tien_nt2"]) - txtT_ck_nt.nValue;
                                 }
                                 // With sua_thue 0, line tax is base × header rate, rounded to
                                 // M_ROUND_NT: 1,000,000 × 10 / 100 = 100,000. Otherwise the header
@@ -129,7 +129,7 @@ namespace INSOCTPNF
                                 if (ck0 != 1)
                                 {
                                     tienQD = tienQD - chietkhauQD;
-                                    tongNT = tongNT - txtT_ck.nValue;
+                                    tongNT = Convert.ToDecimal(result["tien2"]) - txtT_ck.nValue;
                                 }
                                 thueQD = sua_thue == 0 ? (tongNT == 0 ? 0 : SysFunc.Round(tienQD * thueSuatHd / 100, StartUpTrans.M_ROUND)) : SysFunc.Round(tienQD / tongNT * txtT_thue.nValue, StartUpTrans.M_ROUND);
 
