@@ -105,11 +105,14 @@ namespace INSOCTPNF
                     Voucher_Lan0.Value = M_LAN.Trim().Equals("V");
                     SetFocusToolbar();
                 }
-                // This runs even when LoadData was skipped. Value is true only when the voucher
+                // This runs whenever the header view has a row. Value is true only when the voucher
                 // currency equals the base currency M_MA_NT0.
-                Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
-                Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
-                loaddataDu13();
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                {
+                    Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
+                    Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
+                    loaddataDu13();
+                }
     
                 if (Sys.Option["M_SD_MA_LOAI"].ToString().Trim() == "0")
                     this.GrdCt.FieldLayouts[0].Fields["ma_loai"].Visibility = Visibility.Collapsed;
@@ -218,9 +221,12 @@ namespace INSOCTPNF
 
                 // Trimmed before comparing, unlike the sua_* flags above, so padded "1" values
                 // still count.
-                IsCheckedCo_ck.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_ck"].ToString().Trim() == "1";
-                IsCheckedCo_km.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_km"].ToString().Trim() == "1";
-                UpdateTonKho("2");
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                {
+                    IsCheckedCo_ck.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_ck"].ToString().Trim() == "1";
+                    IsCheckedCo_km.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_km"].ToString().Trim() == "1";
+                    UpdateTonKho("2");
+                }
                 // Drill-down type "1" hides lblSo_ct_tt.
                 if (BrowseHelper.DrillDownType == "1")
                 {
