@@ -512,6 +512,8 @@ namespace INSOCTPNF
                 dsSource.Tables[0].DefaultView[0]["so_lien"] = so_lien;
                 while (so_lien_in <= so_lien)
                 {
+                    SmVcLib4.StartUpTrans.UpdateFromPhIn(this.DataContext as DataTable, dsSource.Tables[0].DefaultView[0].Row, "nguoi_giao_hang=gc02;ho_ten_thukho=gc03");
+                    dsSource.Tables[0].DefaultView[0]["so_lien"] = so_lien;
                     InsertSubRow();
                     int k = 1;
                     foreach (DataRowView dr in dsSource.Tables[1].DefaultView)
@@ -595,6 +597,8 @@ namespace INSOCTPNF
                         dsSource.Tables[0].DefaultView.RowFilter = "stt_rec= '" + dsSource.Tables[0].Rows[iRow]["stt_rec"].ToString() + "'";
                         dsSource.Tables[1].DefaultView.RowFilter = "stt_rec= '" + dsSource.Tables[0].Rows[iRow]["stt_rec"].ToString() + "'";
                         dsSource.Tables[1].DefaultView.Sort = "stt_rec0";
+                        SmVcLib4.StartUpTrans.UpdateFromPhIn(SmVcLib4.StartUpTrans.PhinInfo, GridSearch.DSource.Tables[0], "nguoi_giao_hang=gc02;ho_ten_thukho=gc03");
+                        dsSource.Tables[0].DefaultView[0]["so_lien"] = so_lien;
 
                         InsertSubRow();
                         int k = 1;
@@ -675,7 +679,7 @@ namespace INSOCTPNF
             if (!txtctu0.IsFocusWithin)
             {
                 // An empty attached-document count is stored as 0.
-                if (this.txtctu0.Value.ToString() == "")
+                if (Convert.ToString(this.txtctu0.Value) == "")
                     this.txtctu0.Value = 0;
                 dsSource.Tables[0].DefaultView[0]["so_ct_goc"] = this.txtctu0.Value;
             }
@@ -687,7 +691,7 @@ namespace INSOCTPNF
             if (!txtlien.IsFocusWithin)
             {
                 // An empty copy count becomes 0; BtnIn then runs no print passes.
-                if (this.txtlien.Value.ToString() == "")
+                if (Convert.ToString(this.txtlien.Value) == "")
                     this.txtlien.Value = 0;
             }
         }
