@@ -272,8 +272,8 @@ namespace INSOCTPNF
                         {
                             // iRow may be left over from a larger earlier result, so it is capped
                             // to stay inside the row range that was just loaded.
-                            if (FrmINSOCTPNF.iRow > ds.Tables[0].Rows.Count - 1)
-                                FrmINSOCTPNF.iRow = ds.Tables[0].Rows.Count - 1;
+                            if (FrmINSOCTPNF.iRow > ds.Tables[0].Rows.Count)
+                                FrmINSOCTPNF.iRow = ds.Tables[0].Rows.Count;
 
                             StartUp.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUp.DsTrans.Tables[0].Rows[FrmINSOCTPNF.iRow]["stt_rec"].ToString() + "'";
                             StartUp.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUp.DsTrans.Tables[0].Rows[FrmINSOCTPNF.iRow]["stt_rec"].ToString() + "'";
