@@ -89,7 +89,7 @@ namespace INSOCTPNF
 
                         case "tl_ck":
                             if (e.Editor.Value == DBNull.Value) e.Cell.Record.Cells["tl_ck"].Value = 0;
-                            var tl_ck = 0m;
+                            decimal.TryParse(Convert.ToString(e.Cell.Record.Cells["tl_ck"].Value), out decimal tl_ck);
                             if (e.Cell.IsDataChanged)
                             {
                                 tl_ck = ((object)e.Editor as NumericTextBox).nValue;
@@ -110,9 +110,9 @@ namespace INSOCTPNF
                                 }
                                 if (tl_ck == decimal.Zero) e.Cell.Record.Cells["tk_ck"].Value = "";
                             }
-                            // tl_ck stays 0 when the cell value did not change, so in that case
-                            // the account is cleared. Otherwise tk_ck comes from the row's
-                            // tk_ck_dmvt only for a nonzero rate with IsCheckedCo_ck set.
+                            // When the cell value did not change, tl_ck holds the rate already in
+                            // the cell. tk_ck comes from the row's tk_ck_dmvt only for a nonzero
+                            // rate with IsCheckedCo_ck set.
                             if (tl_ck != decimal.Zero && IsCheckedCo_ck.Value)
                                 e.Cell.Record.Cells["tk_ck"].Value = (e.Cell.Record.DataItem as DataRowView)["tk_ck_dmvt"];
                             else
