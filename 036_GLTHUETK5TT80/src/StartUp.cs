@@ -93,6 +93,7 @@ namespace GLTHUETK5TT80
             }
             dtGLTHUETK5TT80 = dsGLTHUETK5TT80.Tables[0];
      
+            dtFilter = new DataTable("Filter");
             dsGLTHUETK5TT80.Tables.Add(dtFilter);
 
             // The selected template picks which browse string builds the grid.

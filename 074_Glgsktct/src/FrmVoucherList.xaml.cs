@@ -13,7 +13,7 @@ namespace Glgsktct
 {
     public partial class FrmVoucherList : JalroTra.Form
     {
-        List<VoucherViewModel> Vouchers = null;
+        List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
         public string strVouchers = string.Empty;
         string[] arrVoucher = null;
         public FrmVoucherList()

@@ -14,7 +14,7 @@ namespace SOLVILOR
     {
         private CodeValueBindingObject Voucher_Lan0;
         private int is_hddt;
-        private List<VoucherViewModel> Vouchers;
+        private List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
         public string ma_qs = string.Empty;
         private string[] arrVoucher;
         public string strVouchers = string.Empty;

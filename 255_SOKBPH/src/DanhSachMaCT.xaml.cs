@@ -22,7 +22,7 @@ namespace SOKBPH
         /// Voucher types loaded from GetDMCT and bound to the grid. The checked ones become
         /// strVouchers when the window closes.
         /// </summary>
-        private List<VoucherViewModel> Vouchers = null; 
+        private List<VoucherViewModel> Vouchers = new List<VoucherViewModel>(); 
         /// <summary>
         /// Set by the caller as ';'-separated codes before showing the window, and read back with
         /// the checked codes after it closes.

@@ -319,7 +319,7 @@ namespace SOKBPH
                     ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtRow.Rows[0], SysObj);
                     // Both statements run as one batch, and only after the main row has been
                     // deleted.
-                    SqlCommand cdl = new SqlCommand("Delete from dmuserqs where ma_qs like @ma_qs;DELETE FROM cthhd WHERE  ma_qs like @ma_qs");
+                    SqlCommand cdl = new SqlCommand("Delete from dmuserqs where ma_qs = @ma_qs;DELETE FROM cthhd WHERE  ma_qs = @ma_qs");
                     cdl.Parameters.Add("@ma_qs", SqlDbType.VarChar).Value = dtRow.Rows[0]["ma_qs"].ToString();
                     SysObj.ExcuteNonQuery(cdl);
                 }

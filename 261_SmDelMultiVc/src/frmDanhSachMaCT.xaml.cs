@@ -16,7 +16,7 @@ namespace SmDelMultiVc
     {
         CodeValueBindingObject Voucher_Lan0;
         private string ma_cts = "";
-        List<VoucherViewModel> Vouchers = null;
+        List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
         public string strVouchers = string.Empty;
         private string[] arrVoucher = null;
         /// <summary>

@@ -101,6 +101,7 @@ namespace LordeVik
             }
             catch (SqlException Ex)
             {
+                Result = 0;
                 SmErrorLib.ErrorInformation _errSql = new SmErrorLib.ErrorInformation(Ex);
             }
             return Result;
@@ -240,6 +241,7 @@ namespace LordeVik
             }
             catch (SqlException Ex)
             {
+                Result = 0;
                 SmErrorLib.ErrorInformation _errSql = new SmErrorLib.ErrorInformation(Ex);
             }
             return Result;
@@ -314,6 +316,7 @@ namespace LordeVik
             }
             catch (SqlException Ex)
             {
+                Result = 0;
                 SmErrorLib.ErrorInformation _errSql = new SmErrorLib.ErrorInformation(Ex);
             }
             return Result;

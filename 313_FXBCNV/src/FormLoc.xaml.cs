@@ -67,7 +67,8 @@ namespace FXBCNV
 
         private void btnNhan_Click(object sender, RoutedEventArgs e)
         {
-            if (Convert.ToDecimal(txtNam.Text) < 1900 || Convert.ToDecimal(txtNam.Text) > 2078)
+            decimal namValue;
+            if (!decimal.TryParse(txtNam.Text, out namValue) || namValue < 1900 || namValue > 2078)
             {
                 ExMessageBox.Show(135, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Focus();

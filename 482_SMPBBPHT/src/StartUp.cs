@@ -174,6 +174,7 @@ namespace SMPBBPHT
 
 
                 // btnMoi is a static field so OBrowse_Loaded can focus it.
+                btnMoi = new ToolBarButton();
                 btnMoi.Text = "Mới";
                 btnMoi.Text2 = "New";
                 btnMoi.Name = "btnMoi";

@@ -91,22 +91,23 @@ namespace GLSD0
                         dt = dt
                             .Where(c => c.Cells["tk"].Value.ToString().Trim().StartsWith(txtMaTaiKhoan.Text.Trim())).ToArray();
                     }
-                    // A DBNull or non-numeric cell makes decimal.Parse throw. The exception is
-                    // logged below and no result is shown. Parsing follows the current culture.
-                    du_co_nt00 = dt.Sum(c => decimal.Parse(c.Cells["du_co_nt00"].Value.ToString()));
-                    du_no_nt00 = dt.Sum(c => decimal.Parse(c.Cells["du_no_nt00"].Value.ToString()));
-                    du_co00 = dt.Sum(c => decimal.Parse(c.Cells["du_co00"].Value.ToString()));
-                    du_no00 = dt.Sum(c => decimal.Parse(c.Cells["du_no00"].Value.ToString()));
-                    du_co_ntDN = dt.Sum(c => decimal.Parse(c.Cells["du_co_nt1"].Value.ToString()));
-                    du_no_ntDN = dt.Sum(c => decimal.Parse(c.Cells["du_no_nt1"].Value.ToString()));
-                    du_coDN = dt.Sum(c => decimal.Parse(c.Cells["du_co1"].Value.ToString()));
-                    du_noDN = dt.Sum(c => decimal.Parse(c.Cells["du_no1"].Value.ToString()));
+                    // A null or empty cell counts as 0. A non-numeric cell makes decimal.Parse
+                    // throw; the exception is logged below and no result is shown. Parsing
+                    // follows the current culture.
+                    du_co_nt00 = dt.Sum(c => ParseCell(c.Cells["du_co_nt00"].Value));
+                    du_no_nt00 = dt.Sum(c => ParseCell(c.Cells["du_no_nt00"].Value));
+                    du_co00 = dt.Sum(c => ParseCell(c.Cells["du_co00"].Value));
+                    du_no00 = dt.Sum(c => ParseCell(c.Cells["du_no00"].Value));
+                    du_co_ntDN = dt.Sum(c => ParseCell(c.Cells["du_co_nt1"].Value));
+                    du_no_ntDN = dt.Sum(c => ParseCell(c.Cells["du_no_nt1"].Value));
+                    du_coDN = dt.Sum(c => ParseCell(c.Cells["du_co1"].Value));
+                    du_noDN = dt.Sum(c => ParseCell(c.Cells["du_no1"].Value));
                 }
                 else
                 {
                     // An empty filter makes Select return every row.
                     DataRow[] dt = StartUp.dt.Select(filtering);
-                    // Null balances count as 0 here, unlike the parse path above.
+                    // Null balances count as 0 here, as in the parse path above.
                     du_co_nt00 = dt.Sum(c => c.Field<decimal?>("du_co_nt00") == null ? 0 : c.Field<decimal>("du_co_nt00"));
                     du_no_nt00 = dt.Sum(c => c.Field<decimal?>("du_no_nt00") == null ? 0 : c.Field<decimal>("du_no_nt00"));
                     du_co00 = dt.Sum(c => c.Field<decimal?>("du_co00") == null ? 0 : c.Field<decimal>("du_co00"));
@@ -136,6 +137,12 @@ namespace GLSD0
                 // Any failure is logged. If it happens before Hide, this window stays open.
                 SmErrorLib.ErrorLog.CatchMessage(ex);
             }
+        }
+
+        private static decimal ParseCell(object value)
+        {
+            var s = value == null ? "" : value.ToString().Trim();
+            return s == "" ? 0 : decimal.Parse(s);
         }
 
         private void sumFrm_KeyDown(object sender, KeyEventArgs e)

@@ -162,6 +162,7 @@ namespace COSXLSX.CODMTL
                     (oBrowse.frmBrw.ToolBar.FindName("btnOption") as System.Windows.Controls.Button).Visibility = System.Windows.Visibility.Collapsed;
 
                     // btnMoi is a static field rather than a local so OBrowse_Loaded can focus it.
+                    btnMoi = new ToolBarButton();
                     btnMoi.Text = M_LAN.Equals("V") ? "Mới" : "New";
                     btnMoi.Text2 = M_LAN.Equals("V") ? "Mới" : "New";
                     btnMoi.Name = "btnMoi";

@@ -33,7 +33,7 @@ namespace SmPreExData
 			LoadData(loaiPhieu);
 		}
 
-		private List<VoucherViewModel> Vouchers = null;
+		private List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
 
 		private void DanhSachMaCT_Loaded(object sender, RoutedEventArgs e)
 		{

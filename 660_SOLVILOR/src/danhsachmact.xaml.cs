@@ -15,7 +15,7 @@ namespace SOLVILOR
         CodeValueBindingObject Voucher_Lan0;
         public string ma_qs = string.Empty;
         int is_hddt = 0;
-        List<VoucherViewModel> Vouchers = null;
+        List<VoucherViewModel> Vouchers = new List<VoucherViewModel>();
         public string strVouchers = string.Empty;
         string[] arrVoucher = null;
 
@@ -85,8 +85,7 @@ namespace SOLVILOR
             }
             catch (Exception ex)
             {
-                // On a load failure the error is only logged and Vouchers stays null, so later
-                // handlers that walk it will fail.
+                // On a load failure the error is only logged and Vouchers stays empty.
                 SmErrorLib.ErrorLog.CatchMessage(ex);
             }
         }
