@@ -24,6 +24,8 @@ namespace ARCTHD7
       if (JalroTra.StartupBase.SysObj == null)
       {
         MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
+        Shutdown();
+        return;
       }
       else
       {

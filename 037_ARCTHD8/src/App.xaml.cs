@@ -19,11 +19,13 @@ namespace ARCTHD8
             if (StartupBase.SysObj != null)
                 Thread.CurrentThread.CurrentCulture = StartupBase.SysObj.SysCultureInfo;
 
-            // A failed connection only shows a message, and start-up goes on with a null SysObj.
+            // A failed connection shows a message and ends the application.
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again",
                     "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             var xx = new StartUp();

@@ -84,6 +84,12 @@ namespace ARCTHD8
 
             M_TOOLTIP_CHECK_MST = StartupBase.SysObj.GetSysVar("M_TOOLTIP_CHECK_MST").ToString().Trim();
             DmctInfo = DataLoader.GetSqlFieldValue(StartupBase.SysObj,"dmct","ma_ct",Ma_ct);
+            if (DmctInfo == null)
+            {
+                ExMessageBox.Show(980, StartupBase.SysObj, "Chưa khai báo chứng từ hoặc chứng từ ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Application.Current.Shutdown();
+                return;
+            }
             M_BP_BH = DmctInfo["m_bp_bh"].ToString();
             M_Ngay_lct = DmctInfo["m_ngay_lct"].ToString();
             M_ong_ba = DmctInfo["m_ong_ba"].ToString();        

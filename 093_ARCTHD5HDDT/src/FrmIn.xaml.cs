@@ -32,6 +32,7 @@ namespace ARCTHD5_HDDT
     {
         System.Data.DataSet dsSource = new System.Data.DataSet();
         bool IsND51;
+        bool amountsNegated;
 
         public FrmIn(bool isND51)
         {
@@ -514,8 +515,8 @@ namespace ARCTHD5_HDDT
                         while (j <= so_lien)
                         {
                             // Views are refiltered to voucher i on every run, so DefaultView[0]
-                            // and InsertSubRow work on that voucher. Afterwards dsSource stays
-                            // filtered to the last voucher.
+                            // and InsertSubRow work on that voucher. Afterwards dsSource is
+                            // filtered back to the open voucher.
                             string stt_rec_in = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
                             dsSource.Tables[0].DefaultView.RowFilter = "stt_rec = '" + stt_rec_in + "'";
                             dsSource.Tables[1].DefaultView.RowFilter = "stt_rec = '" + stt_rec_in + "'";
@@ -575,6 +576,9 @@ namespace ARCTHD5_HDDT
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[lst_rp_index_start]["stt_rec"].ToString() + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[lst_rp_index_start]["stt_rec"].ToString() + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+                    this.dsSource.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString() + "'";
+                    this.dsSource.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString() + "'";
+                    this.dsSource.Tables[1].DefaultView.Sort = "stt_rec0";
 
                 }
             }
@@ -688,7 +692,7 @@ namespace ARCTHD5_HDDT
         /// Applies e-invoice values to the current voucher in dsSource only when all three hold:
         /// the layout's is_hddt is not "1", M_SD_HDDT is "1", and the voucher's sd_hddt_yn is not
         /// "0". Each e-invoice field replaces its printed field only when it is non-blank. Amounts
-        /// are negated in place, so every call flips their signs again.
+        /// are negated in place, once per window.
         /// </summary>
         void hddt()
         {
@@ -719,8 +723,9 @@ namespace ARCTHD5_HDDT
                                 ,"t_tien_hangfree_nt", "t_tien_hang0_nt", "t_tien_hang5_nt", "t_tien_hang8_nt", "t_tien_hang10_nt"
                                 ,"t_thanh_toanfree_nt", "t_thanh_toan0_nt", "t_thanh_toan5_nt", "t_thanh_toan8_nt", "t_thanh_toan10_nt"
                                 };
-                if (StartUp.M_TT_AD_HDDT.Equals(2))//hddt gui am tham cha
+                if (StartUp.M_TT_AD_HDDT.Equals(2) && !amountsNegated)//hddt gui am tham cha
                 {
+                    amountsNegated = true;
 
                     // Blank or non-numeric totals come out as 0, because ParseDecimal yields 0 and
                     // -0 is 0.

@@ -22,6 +22,8 @@ namespace INSOCTPND
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             // The first argument picks the menu command, the second names one voucher to open.

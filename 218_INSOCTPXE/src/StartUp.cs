@@ -54,7 +54,7 @@ namespace INSOCTPXE
 			StartUp.filterId = "INSOCTPXE";
 			StartUp.CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
 			StartUp.DmctInfo = DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", StartUp.Ma_ct);
-			StartUp.filterView = String.Format("{0};{1}", StartUp.DmctInfo["v_phdbf"].ToString().Trim(), StartUp.DmctInfo["v_ctdbf"].ToString().Trim());
+			if (StartUp.DmctInfo != null) StartUp.filterView = String.Format("{0};{1}", StartUp.DmctInfo["v_phdbf"].ToString().Trim(), StartUp.DmctInfo["v_ctdbf"].ToString().Trim());
 			if (StartUp.CommandInfo == null)
 			{
 				ExMessageBox.Show(1395, "Chưa khai báo command hoặc command ngầm định sai!", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -11,16 +11,20 @@ namespace Tncnkdk
     public partial class App
     {
         /// <summary>
-        /// Startup continues even when the server object could not be created; the user only gets a
-        /// warning.
+        /// When the server object could not be created the user gets a warning and the application
+        /// ends.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
 
             if (StartupBase.SysObj == null)
+            {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error",
                                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
+            }
 
             var startUp = new StartUp();
             // The first argument selects the menu id, with a fixed default when none is given. The

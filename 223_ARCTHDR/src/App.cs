@@ -20,6 +20,8 @@ namespace ARCTHDR
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
             SmVoucherLib.StartUpTrans obj = new StartUp();
             

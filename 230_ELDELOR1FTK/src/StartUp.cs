@@ -376,9 +376,9 @@ namespace ELDELOR1FTK
             DataSourceReport = new DataSet();
             DataSet DsRep = SysObj.ExcuteReader(cmd);
 
-            // This takes the first result set, while CallGridVouchers takes the last. Only @Select
-            // and @Join change; every other parameter keeps its value from the last run.
-            var tbMain = DsRep.Tables[0];
+            // This takes the last result set, as CallGridVouchers does. Only @Select and @Join
+            // change; every other parameter keeps its value from the last run.
+            var tbMain = DsRep.Tables[DsRep.Tables.Count - 1];
             DsRep.Tables.Remove(tbMain);
             tbMain.TableName = "tbMain";
 

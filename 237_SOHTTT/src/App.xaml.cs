@@ -9,10 +9,12 @@ namespace SOHTTT
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             SysLib.RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
-            // Startup continues even when no server object was obtained.
+            // Without a server object the application ends after the message.
             if (JalroTra.StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
             // Without a command-line argument the menu id falls back to a fixed default.
             JalroTra.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "04.30.26";

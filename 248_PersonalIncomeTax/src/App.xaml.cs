@@ -19,6 +19,8 @@ namespace PersonalIncomeTax
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
             StartUp f = new StartUp();
             // The first command-line argument selects the menu id; with no arguments, "60.01.06"

@@ -28,8 +28,9 @@ namespace PersonalIncomeTax
             SmVoucherLib.StartUpTrans.filterId = "TNCNCDK";
             SmVoucherLib.StartUpTrans.CommandInfo = LorlaNor.SysFunc.GetCommandInfo(JalroTra.StartupBase.SysObj, JalroTra.StartupBase.Menu_Id);
             SmVoucherLib.StartUpTrans.DmctInfo = LordeVik.DataLoader.GetSqlFieldValue(JalroTra.StartupBase.SysObj, "dmct", "ma_ct", SmVoucherLib.StartUpTrans.Ma_ct);
-            SmVoucherLib.StartUpTrans.filterView = string.Format("{0};{1}", SmVoucherLib.StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(),
-                SmVoucherLib.StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
+            if (SmVoucherLib.StartUpTrans.DmctInfo != null)
+                SmVoucherLib.StartUpTrans.filterView = string.Format("{0};{1}", SmVoucherLib.StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(),
+                    SmVoucherLib.StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
 
             if (SmVoucherLib.StartUpTrans.CommandInfo == null)
             {

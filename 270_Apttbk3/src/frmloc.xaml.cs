@@ -101,6 +101,12 @@ namespace Apttbk3
                     TxtNgay_ptt.Focus();
                     return;
                 }
+                int so_ngay;
+                if (TxtSo_ngay.Value == null || TxtSo_ngay.Value == System.DBNull.Value || !int.TryParse(TxtSo_ngay.Value.ToString(), out so_ngay))
+                {
+                    TxtSo_ngay.Focus();
+                    return;
+                }
                 //reset dsource
                 StartUp.DataSourceReport.Tables.Clear();
                 DataTable dtInfo = new DataTable("tbInfo");

@@ -17,9 +17,13 @@ namespace ZCINCTPXV
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
-            // A failed connection only shows a warning; startup continues below.
+            // A failed connection shows a warning and ends the application.
             if (StartupBase.SysObj == null)
+            {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
+            }
 
             StartUp startUp = new StartUp();
             // The first argument picks the menu entry and defaults to "08.01.09". The second names

@@ -57,8 +57,8 @@ namespace SOCTQL2
             {
                 currActionTask = SmDefine.ActionTask.View;
                 // Row 0 of the header table is never the target of navigation while other rows
-                // exist. With more than one row the form opens on the last one.
-                if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                // exist. The form opens on the last row, also when there is only one.
+                if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 0) iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
                 IsInEditMode = (CodeValueBindingObject)FormMain.FindResource("IsInEditMode");
                 Voucher_Lan0 = (CodeValueBindingObject)FormMain.FindResource("Voucher_Lan0");
 

@@ -20,6 +20,8 @@ namespace COSXLT.CODMNVL
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
             // The first command-line argument selects the menu id; with no arguments it falls back
             // to "11.03.01".

@@ -16,11 +16,14 @@ namespace ARCTHD4
             // Fills the shared SysObj by reference; the culture and every later server option are
             // read through it.
             RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
-            Thread.CurrentThread.CurrentCulture = JalroTra.StartupBase.SysObj.SysCultureInfo;
+            if (JalroTra.StartupBase.SysObj != null)
+                Thread.CurrentThread.CurrentCulture = JalroTra.StartupBase.SysObj.SysCultureInfo;
             if (JalroTra.StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK,
                                 MessageBoxImage.Information);
+                Shutdown();
+                return;
             }
             var startup = new StartUp();
             // The first argument is the menu id, defaulting to "04.01.16". The second is the

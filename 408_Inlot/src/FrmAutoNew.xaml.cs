@@ -444,7 +444,7 @@ namespace Inlot
                                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                                         if (iCellIndex >= 0)
                                         {
-                                            tblct.Rows.Remove(tblct.DefaultView[activeRecord.Index].Row);
+                                            tblct.Rows.Remove(dataRowViews.Row);
                                             // AcceptChanges marks every remaining row Unchanged.
                                             tblct.AcceptChanges();
 

@@ -11,12 +11,14 @@ namespace COVVTH2
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            // If the shared system object stays null, only a message is shown and startup
-            // continues.
+            // If the shared system object stays null, a message is shown and the application
+            // ends.
             SysLib.RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
 
             if (JalroTra.StartupBase.SysObj == null) {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
+                Shutdown();
+                return;
             }
 
             StartUp st = new StartUp();

@@ -14,10 +14,11 @@ namespace COVVTH2X
             if (JalroTra.StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
             StartUp Proses = new StartUp();
-            // With no command-line argument the menu id falls back to 10.15.16; a failed
-            // connection above only warns, and startup still runs.
+            // With no command-line argument the menu id falls back to 10.15.16.
             JalroTra.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "10.15.16";
             Proses.Run();
         }

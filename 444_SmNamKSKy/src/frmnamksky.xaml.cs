@@ -101,8 +101,9 @@ namespace SmNamKSKy
             Infragistics.Windows.Editors.XamMaskedEditor txt = sender as Infragistics.Windows.Editors.XamMaskedEditor;
             if (txt != null && txt.Value != null)
             {
-                // A value of "0" does not recompute the dates.
-                if (!txt.Value.ToString().Equals("0"))
+                // A value of "0", or a year or period that is not a number, does not recompute the
+                // dates.
+                if (!txt.Value.ToString().Equals("0") && int.TryParse(TxtYear.Text, out _) && int.TryParse(txtMonth.Text, out _))
                     ShowDay();
             }
         }

@@ -27,6 +27,8 @@ namespace SOHDTT
                 {
                    System.Windows.MessageBox.Show("Can not connect to server. Please login again",
                        "Connection Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                   Shutdown();
+                   return;
                 }
 
                 // The first command-line argument picks the menu id; with no arguments the

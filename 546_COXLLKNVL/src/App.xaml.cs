@@ -16,6 +16,8 @@ namespace COXLLKNVL
             if (JalroTra.StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
+                Shutdown();
+                return;
             }
             // Without a command-line argument the fixed default menu id is used.
             JalroTra.StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "10.03.14";

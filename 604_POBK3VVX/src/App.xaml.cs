@@ -17,6 +17,8 @@ namespace POBK3VVX
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
+                Shutdown();
+                return;
             }
 
             StartUp sta = new StartUp();

@@ -13,13 +13,15 @@ namespace INCTPXE
 	{		
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
-			// Connects to the server before anything else; a null SysObj is reported, but startup
-			// carries on and the later option reads need the connection.
+			// Connects to the server before anything else; a null SysObj is reported and the
+			// application ends, since the later option reads need the connection.
 			RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
 
 			if (StartupBase.SysObj == null)
 			{
 				MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+				Shutdown();
+				return;
 			}
 
 			StartUp _starup = new StartUp();

@@ -54,7 +54,7 @@ namespace INCTPXE
 
             SmVoucherLib.StartUpTrans.CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
             SmVoucherLib.StartUpTrans.DmctInfo = DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", SmVoucherLib.StartUpTrans.Ma_ct);
-            SmVoucherLib.StartUpTrans.filterView = string.Format("{0};{1}", SmVoucherLib.StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(), SmVoucherLib.StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
+            if (SmVoucherLib.StartUpTrans.DmctInfo != null) SmVoucherLib.StartUpTrans.filterView = string.Format("{0};{1}", SmVoucherLib.StartUpTrans.DmctInfo["v_phdbf"].ToString().Trim(), SmVoucherLib.StartUpTrans.DmctInfo["v_ctdbf"].ToString().Trim());
             
             // With no command info the user is warned and the method stops. The app is shut down
             // only when it runs as its own process, not when it is hosted inside ZalnoVel.

@@ -14,13 +14,15 @@ namespace SOQS_HDDT
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // SysObj is filled through the ref argument. A null result means no server connection;
-            // the warning is shown and startup goes on.
+            // the warning is shown and the application ends.
             SysLib.RemotingClient.InitClientRemoteObject(ref JalroTra.StartupBase.SysObj);
             if (JalroTra.StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error",
                    System.Windows.MessageBoxButton.OK,
                    System.Windows.MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             // The first command-line argument, if given, selects the menu id. Otherwise the fixed
