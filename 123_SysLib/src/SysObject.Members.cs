@@ -142,7 +142,7 @@ namespace SysLib
         /// </summary>
         private DataSet FillOrThrow(SqlCommand sqlcmd, bool storedProcedure)
         {
-            int n = AvailableConnectionNo();
+            int n = GetConnectIndex();
             QConnectStatus[n] = 1;
             try
             {
@@ -166,7 +166,7 @@ namespace SysLib
         /// </summary>
         private int NonQueryOrThrow(SqlCommand sqlcmd)
         {
-            int n = AvailableConnectionNo();
+            int n = GetConnectIndex();
             QConnectStatus[n] = 1;
             try
             {
@@ -303,8 +303,9 @@ namespace SysLib
 
         #region Helpers the other pieces call
 
-        private static int MGetIndexConnect(SysObject owner) { return owner.AvailableConnectionNo(); }
-        private int GetConnectIndex() { return AvailableConnectionNo(); }
+        // The slot is picked and marked busy under one lock, so two threads never share it.
+        private static int MGetIndexConnect(SysObject owner) { lock (owner) { int n = owner.AvailableConnectionNo(); owner.QConnectStatus[n] = 1; return n; } }
+        private int GetConnectIndex() { return MGetIndexConnect(this); }
         private string GetConnectString() { return M_ConnectString; }
         private static bool bSqlLog(SysObject owner) { return owner.isEnableSqlLog; }
         private bool IsSQL { get { return isEnableSqlLog; } }

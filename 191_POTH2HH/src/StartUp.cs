@@ -118,8 +118,9 @@ namespace POTH2HH
             {
                 string tableList = GetTableShow(_Form.cbmau_bc.SelectedIndex);
 
-                // The old detail table must be removed first, because adding a second table named
-                // tbDetail to the same DataSet throws.
+                // The old tables must be removed first, because adding a second table with the same
+                // name to the DataSet throws.
+                dsglso1.Tables.Remove("tableInfo");
                 dsglso1.Tables.Remove("tbDetail");
                 string proc = CommandInfo["store_proc"].ToString();
                 string t_ngay_ct = string.IsNullOrEmpty(tu_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", tu_ngay);
@@ -136,6 +137,7 @@ namespace POTH2HH
                 DataSet newDataSet = SysObj.ExcuteReader(cmd);
                 b = newDataSet.Tables[0];
                 b.TableName = "tbDetail";
+                dsglso1.Tables.Add((CreateTableInfo(tu_ngay, _Form.txtCustomer.Text, _Form.lblNameCustomer.Text, _Form.lblNameCustomer.Text, _Form.txttk_du.Text,_Form.txtMaDVCS.Text)).Copy());
                 dsglso1.Tables.Add(b.Copy());
 
                 // The field layout is rebuilt from the new result, because the template or the

@@ -168,6 +168,7 @@ namespace POTH2TK
                 
                 // DataSet table names must be unique, so the old result tables are dropped before
                 // the refreshed ones are added under the same names.
+                dsglso1.Tables.Remove("tableInfo");
                 dsglso1.Tables.Remove("tbDetail");
                 dsglso1.Tables.Remove("tableDetail");
                 string sql = CommandInfo["store_proc"].ToString();
@@ -194,6 +195,7 @@ namespace POTH2TK
                 dtt1.TableName = "tableDetail";
 
                
+                dsglso1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Copy());
                 dsglso1.Tables.Add(dtt.Copy());
                 dsglso1.Tables.Add(dtt1.Copy());
 

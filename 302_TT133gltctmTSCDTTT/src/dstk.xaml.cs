@@ -72,9 +72,9 @@ namespace TT133gltctmTSCDTTT
             int index = -1;
             if (Keyboard.IsKeyDown(Key.Space))
             {
-                // The row index is used straight into Accounts, so this relies on the grid showing
-                // rows in list order; sorting or filtering the grid would tick the wrong account.
-                index = GrdDsTk.ActiveRecord.Index;
+                // The account is found by the record's data item, so sorting or filtering the grid
+                // still ticks the right account.
+                index = Accounts.IndexOf((GrdDsTk.ActiveRecord as DataRecord).DataItem as AccountViewModel);
                 // Space toggles ticked and clear; a partly ticked (null) account becomes clear,
                 // not ticked.
                 Accounts[index].IsChecked = Accounts[index].IsChecked.HasValue ? !Accounts[index].IsChecked : false;

@@ -115,7 +115,7 @@ namespace LorlaNor
             int index = -1;
             if (Keyboard.IsKeyDown(Key.Space))
             {
-                index = GrdDsTk.ActiveRecord.Index;
+                index = Accounts.IndexOf((GrdDsTk.ActiveRecord as DataRecord).DataItem as AccountViewModel);
                 // A partial (null) state counts as checked here, so Space turns a partial parent
                 // into unchecked.
                 Accounts[index].IsChecked = !(Accounts[index].IsChecked ?? true);

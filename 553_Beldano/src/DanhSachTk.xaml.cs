@@ -112,8 +112,9 @@ namespace Beldano
             int index = -1;
             if (Keyboard.IsKeyDown(Key.Space))
             {
-                // Assumes the active record's index is the account's position in Accounts.
-                index = GrdDsTk.ActiveRecord.Index;                
+                // The account is found by the active record's data item, so a sorted grid still
+                // toggles it.
+                index = Accounts.IndexOf((GrdDsTk.ActiveRecord as DataRecord).DataItem as AccountViewModel);
                 Accounts[index].IsChecked = (Accounts[index].IsChecked == null) ? false : !Accounts[index].IsChecked;
                 
                 IsChecked_Tk_con(Accounts[index].tk, Accounts[index].IsChecked);
