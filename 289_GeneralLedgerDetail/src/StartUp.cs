@@ -85,6 +85,7 @@ namespace GeneralLedgerDetail
 
             // Rows.Add below passes values by position, so the columns must stay in this order:
             // ngay_ct1, ngay_ct2, bu_truct, bu_tru, mau_bc.
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new[]
                 { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
 

@@ -130,8 +130,8 @@ namespace COSXLT.COTLHT
                 case "txtSoLuongQD":
                     if (nmTextBox.nValue != 0)
                         return;
-                    decimal SoLuongDD = decimal.Parse(txtSoLuongDD.Text);
-                    decimal TyLeHT = decimal.Parse(txtTyLeHT.Text);
+                    decimal SoLuongDD = txtSoLuongDD.nValue;
+                    decimal TyLeHT = txtTyLeHT.nValue;
                     // Suggests the equivalent quantity as work in progress × completion % / 100,
                     // e.g. 200 units at 40 gives 80. It runs only while the field is 0, so a value
                     // the user typed is never overwritten.

@@ -47,7 +47,7 @@ namespace COSXLT.COTLHT
             {
                 StartUp.m_year = txtNam.Text.Trim();
                 // Produces " @year = 2024, @month = 0", which is appended to the EXEC text.
-                StartUp.filterParameter += " @year = " + StartUp.m_year + ",";
+                StartUp.filterParameter = " @year = " + StartUp.m_year + ",";
                 StartUp.filterParameter += " @month = " + StartUp.m_month;
 
                 // Hide is used rather than Close, so Form_Closed does not set isClose or shut the

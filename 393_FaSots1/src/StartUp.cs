@@ -81,8 +81,9 @@ namespace FaSots1
             DateTime dtDate1_Thang = LorlaNor.NgayTC.StartOfPeriod(DateTime.Now.Year, DateTime.Now.Month);
             DateTime dtDate2_Thang = LorlaNor.NgayTC.EndOfPeriod(DateTime.Now.Year, DateTime.Now.Month);
 
-            // Columns go into a static table, so a second Show in the same process would add
-            // duplicate columns and throw.
+            // The table is static, so it is made anew; a second Show in the same process would
+            // otherwise add duplicate columns and throw.
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.Add("nam", typeof(int));
             dtFilter.Columns.Add("ky", typeof(int));
             dtFilter.Columns.Add("ngay_ct1", typeof(DateTime));

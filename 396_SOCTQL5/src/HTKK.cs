@@ -83,9 +83,9 @@ namespace SOCTQL5
                 xmlOut.Add("</Cells>");
                 xmlOut.Add("</Section>");
 
-                // Distinct stt values, in first-seen order. Each one becomes one row number in the
-                // dynamic section.
-                var rowStt_in = data.AsEnumerable().GroupBy(ct => ct["stt"]).Select(gbct => gbct.Key).ToList();
+                // Distinct stt values, as read by ParseInt, in first-seen order. Each one becomes one
+                // row number in the dynamic section.
+                var rowStt_in = data.AsEnumerable().GroupBy(ct => HTKK.ParseInt(ct["stt"])).Select(gbct => gbct.Key).ToList();
 
                 bool first = true;
                 string reC = "";

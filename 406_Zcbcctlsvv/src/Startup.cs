@@ -97,8 +97,9 @@ namespace Zcbcctlsvv
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
             }
             catch (Exception Err) { }
-            // dtFilter is static, so Show must run only once per process. A second call would add
-            // the same columns again, and the collection rejects duplicate names.
+            // dtFilter is static, so it is made anew here. Otherwise a second Show would add the
+            // same columns again, and the collection rejects duplicate names.
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ma_vv") });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("mau_bc", typeof(int)) });

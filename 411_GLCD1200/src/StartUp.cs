@@ -262,6 +262,7 @@ namespace Glcd1200
                 {
                 }
                 
+                dtFilter = new DataTable("Filter");
                 dtFilter.Columns.AddRange(new DataColumn[]{
                     new DataColumn("ngay_ct1",typeof(DateTime)),
                     new DataColumn("ngay_ct2",typeof(DateTime)),

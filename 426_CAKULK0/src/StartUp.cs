@@ -176,14 +176,17 @@ namespace CAKULK0
                         string ma_ku = currRow.Cells["ma_ku"].Value.ToString().Trim();
                         string ma_dvcs = currRow.Cells["ma_dvcs"].Value.ToString().Trim();
 
-                        // Matches the concatenation the DELETE builds from the year (four
-                        // characters), unit, account and contract, each right-trimmed and in that
-                        // order. A row is hit only when all four agree.
-                        string valuecomparison = NgayTC.GetYearOfDate(M_NGAY_KY1).ToString() + ma_dvcs + tk + ma_ku;
+                        // The DELETE matches the year (four characters), unit, account and
+                        // contract column by column, each right-trimmed. A row is hit only when
+                        // all four agree.
+                        string valuecomparison = NgayTC.GetYearOfDate(M_NGAY_KY1).ToString();
 
-                        string sqlCommand = "DELETE FROM lkku WHERE (RTrim(str(nam,4)) + RTrim(ma_dvcs) + RTrim(tk) + RTrim(ma_ku)) = @valuecomparison";
+                        string sqlCommand = "DELETE FROM lkku WHERE RTrim(str(nam,4)) = @valuecomparison AND RTrim(ma_dvcs) = @ma_dvcs AND RTrim(tk) = @tk AND RTrim(ma_ku) = @ma_ku";
                         SqlCommand sqlCmd = new SqlCommand(sqlCommand);
                         sqlCmd.Parameters.Add("@valuecomparison", SqlDbType.VarChar).Value = valuecomparison;
+                        sqlCmd.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = ma_dvcs;
+                        sqlCmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
+                        sqlCmd.Parameters.Add("@ma_ku", SqlDbType.VarChar).Value = ma_ku;
 
                         // The local row is removed only if the server reports at least one deleted
                         // row.

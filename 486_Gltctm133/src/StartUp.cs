@@ -135,8 +135,8 @@ namespace Gltctm133
         }
 
         /// <summary>
-        /// Must run only once per process. dtFilter is static, and adding its columns a second time
-        /// throws DuplicateNameException.
+        /// dtFilter is static, so it is made anew here; adding its columns a second time would
+        /// throw DuplicateNameException.
         /// </summary>
         private void Show(string id)
         {
@@ -176,6 +176,7 @@ namespace Gltctm133
             dtInfo.Columns.Add("noi_dung18");
             dtInfo.Columns.Add("noi_dung19");
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct3", typeof(DateTime)), new DataColumn("ngay_ct4", typeof(DateTime)) });
 

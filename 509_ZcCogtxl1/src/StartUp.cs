@@ -133,6 +133,7 @@ namespace ZcCogtxl1
             dtInfo.Columns.Add("ten_vv2");
 
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), 
                                                          new DataColumn("ngay_ct2", typeof(DateTime))
                                                        });

@@ -90,6 +90,7 @@ namespace FxSocc1
 
             DateTime ngay_ct1 = NgayTC.StartOfPeriod(DateTime.Now.Year, DateTime.Now.Month);
             DateTime ngay_ct2 = NgayTC.EndOfPeriod(DateTime.Now.Year, DateTime.Now.Month);
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.Add("nam", typeof(int));
             dtFilter.Columns.Add("ky", typeof(int));
             dtFilter.Columns.Add("ngay_ct1", typeof(DateTime));

@@ -241,16 +241,18 @@ namespace COHDSD0
                             var ma_dvcs = dr.Cells["ma_dvcs"].Value.ToString().Trim();
                             var ma_kh = dr.Cells["ma_kh"].Value.ToString().Trim();
 
-                            // Must match the SQL expression below: year, unit, account, contract
-                            // and customer, each trimmed and joined without separators. For
-                            // example, unit "A", account "131", contract "HD1" and customer "K1"
-                            // give the year followed by "A131HD1K1".
-                            var key = (NgayTC.GetYearOfDate(M_NGAY_KY1)).ToString() + ma_dvcs + tk + ma_hd + ma_kh;
+                            // The row is matched column by column: year, unit, account, contract
+                            // and customer, each trimmed.
+                            var key = (NgayTC.GetYearOfDate(M_NGAY_KY1)).ToString();
 
-                            var sqlKey = "DELETE FROM CDHD WHERE (RTrim(str(nam,4)) + RTrim(ma_dvcs) + RTrim(tk) + RTrim(ma_hd) + RTrim(ma_kh)) = @key";
+                            var sqlKey = "DELETE FROM CDHD WHERE RTrim(str(nam,4)) = @key AND RTrim(ma_dvcs) = @ma_dvcs AND RTrim(tk) = @tk AND RTrim(ma_hd) = @ma_hd AND RTrim(ma_kh) = @ma_kh";
 
                             var cmd = new SqlCommand(sqlKey);
                             cmd.Parameters.Add("@key", System.Data.SqlDbType.VarChar).Value = key;
+                            cmd.Parameters.Add("@ma_dvcs", System.Data.SqlDbType.VarChar).Value = ma_dvcs;
+                            cmd.Parameters.Add("@tk", System.Data.SqlDbType.VarChar).Value = tk;
+                            cmd.Parameters.Add("@ma_hd", System.Data.SqlDbType.VarChar).Value = ma_hd;
+                            cmd.Parameters.Add("@ma_kh", System.Data.SqlDbType.VarChar).Value = ma_kh;
 
                             // The grid's table is updated only when the database reported at least
                             // one deleted row.

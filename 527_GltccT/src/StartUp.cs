@@ -134,6 +134,7 @@ namespace GltccT
             dtInfo.Columns.Add("M_IP_TIEN_NT");
 
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1",typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct2",typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct3",typeof(DateTime)) });

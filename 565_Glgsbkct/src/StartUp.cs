@@ -107,8 +107,9 @@ namespace Glgsbkct
 
             _ngay_ctgs1 = (DateTime)SysObj.GetSysVar("M_NGAY_CT1");
             _ngay_ctgs2 = (DateTime)SysObj.GetSysVar("M_NGAY_CT2");
-            // dtFilter is static and adding these columns a second time would throw, so this setup
-            // runs once per process.
+            // dtFilter is static, so it is made anew before its columns are added; a second run in
+            // the same process would otherwise add them twice and throw.
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.Add(new DataColumn("ngay_ct1", typeof(DateTime)));
             dtFilter.Columns.Add(new DataColumn("ngay_ct2", typeof(DateTime)));
             dtFilter.Rows.Add(_ngay_ctgs1, _ngay_ctgs2);

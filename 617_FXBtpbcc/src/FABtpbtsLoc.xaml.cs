@@ -182,8 +182,17 @@ namespace FXBtpbcc
                 txtNgay_ct2.Text = "";
                 return;
             }
-            data.Rows[0]["ngay_ct1"] = NgayTC.StartOfPeriod(nam, ky);
-            data.Rows[0]["ngay_ct2"] = NgayTC.EndOfPeriod(nam, ky2);
+            try
+            {
+                data.Rows[0]["ngay_ct1"] = NgayTC.StartOfPeriod(nam, ky);
+                data.Rows[0]["ngay_ct2"] = NgayTC.EndOfPeriod(nam, ky2);
+            }
+            catch (Exception)
+            {
+                // An out-of-range period leaves the date boxes empty instead of throwing.
+                txtNgay_ct1.Text = "";
+                txtNgay_ct2.Text = "";
+            }
         }
 
 

@@ -225,8 +225,8 @@ namespace FXBtpbcc
             str = str.Replace(";{0}", "{0}");
             str = string.Format(str, strImport);
             oBrowse = new LorlaNor.SM.FormBrowse1.FormBrowse1(JalroTra.StartupBase.SysObj, dsFXBtpbcc.Tables[0].DefaultView, str);
-            // Plain F4 and F7 are handled in PreviewKeyUp. The F4 event handler itself does
-            // nothing.
+            // Plain F4 is handled in PreviewKeyUp, and the F4 event handler itself does nothing.
+            // F7 prints through the F7 event only.
             oBrowse.frmBrw.PreviewKeyUp += frmBrw_PreviewKeyUp;
             oBrowse.F4 += oBrowse_F4;
             oBrowse.frmBrw.ToolBar.Cm_Moi += new LorlaNor.ListToolBar.Execute(ToolBar_Cm_Moi);
@@ -265,9 +265,6 @@ namespace FXBtpbcc
         {
             if (System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.None && e.Key == System.Windows.Input.Key.F4)
                 ToolBar_Cm_Moi();
-
-            if (System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.None && e.Key == System.Windows.Input.Key.F7)
-                ToolBar_Cm_In();
         }
 
         /// <summary>

@@ -40,10 +40,10 @@ namespace glthuebk2ND119
             text.Add("<!DOCTYPE Sections SYSTEM \"..\\..\\InterfaceTemplates\\Schema.dtd\">");
             text.Add("<Sections Version=\"321\">");
 
-            // Takes the distinct stt_in values, in first-appearance order, from rows whose ma_thue
-            // is DBNull or non-blank. Each value produces one section.
+            // Takes the distinct stt_in values, as read by ParseInt, in first-appearance order, from
+            // rows whose ma_thue is DBNull or non-blank. Each value produces one section.
             var rowStt_in = data.AsEnumerable().Where(ct => ct["ma_thue"] is DBNull || ct["ma_thue"].ToString().Trim() != "")
-                                          .GroupBy(ct => ct["stt_in"]).Select(gbct => gbct.Key).ToList();
+                                          .GroupBy(ct => ParseInt(ct["stt_in"])).Select(gbct => gbct.Key).ToList();
 
             var dataPass = "";
             for (var i = 0; i < rowStt_in.Count; i++)

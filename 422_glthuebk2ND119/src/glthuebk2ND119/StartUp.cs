@@ -470,7 +470,7 @@ namespace glthuebk2ND119
             {
                 // This Select runs on the whole table and ignores the view's filter. A placeholder
                 // row is added for the group only when it finds no rows.
-                if (dsReport.Tables["tbDetail"].Select("ma_nh = '" + r["ma_nh"].ToString() + "' AND ISNULL(so_ct0,'''') NOT LIKE ''''").Length == 0)
+                if (dsReport.Tables["tbDetail"].Select("ma_nh = '" + r["ma_nh"].ToString() + "' AND ISNULL(so_ct0,'') NOT LIKE ''").Length == 0)
                 {
                    // Placeholder keeps the group's heading and zero amounts in the template; the
                    // date cell is blanks between slashes.
@@ -709,7 +709,7 @@ namespace glthuebk2ND119
             double tBanra_nt = 0;
             double tBanraGTGT_nt = 0;
             double tTienThue_nt = 0;
-            foreach (DataRow rowInfo in dt.Rows)
+            foreach (DataRow rowInfo in dt.Select("thong_tu LIKE '%119%' and ct = 2"))
             {
                 // tBanra and tBanraGTGT use the same condition and so hold the same sum. Only tax
                 // codes 00, 05 and 10 count, and empty amounts are skipped.
