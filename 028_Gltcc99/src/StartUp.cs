@@ -868,7 +868,8 @@ namespace Gltcc99
             ds.Tables.Add(dtInfo.Copy());            
 
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcc, "Table");
-            ds.Tables.Add(dtGltcc.Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dtGltcc.Select("in_ck = 1");
+            ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcc.Clone());
             ds.Tables[1].TableName = "Table";
 
             reportManager.Preview(ds);

@@ -83,8 +83,8 @@ namespace SOImexInv
             if (e.Editor.Value == null)
               return;
             DataRow dataRow = DalnoLio.ControlLib.ControlFunction.GetAutoCompleteControl(e.Editor as ControlHostEditor).RowResult;
-            record.Cells["ten_kh"].Value = dataRow["ten_kh"];
-            record.Cells["ten_kh2"].Value = dataRow["ten_kh2"];
+            record.Cells["ten_kh"].Value = dataRow == null ? (object) "" : dataRow["ten_kh"];
+            record.Cells["ten_kh2"].Value = dataRow == null ? (object) "" : dataRow["ten_kh2"];
           }
           catch (Exception)
           {

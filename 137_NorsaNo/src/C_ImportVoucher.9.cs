@@ -410,7 +410,7 @@ namespace NorsaNo
         /// <summary>
         /// Checks the site import for codes repeated in the spreadsheet, nested codes, agent
         /// accounts and units. It then passes the whole set to DmIsOverWrite, and the method
-        /// returns the value from that call.
+        /// returns true only when no list was shown and that call passes.
         /// </summary>
         private static bool ShowError_IN02(DataSet ds)
         {
@@ -452,7 +452,7 @@ namespace NorsaNo
                 result = false;
             }
 
-            result = DmIsOverWrite(ds);
+            result = DmIsOverWrite(ds) && result;
             return result;
         }
 
@@ -462,7 +462,7 @@ namespace NorsaNo
 
         /// <summary>
         /// Checks the salesperson import for codes repeated in the spreadsheet and for nested
-        /// codes. As in ShowError_IN02, the value returned comes from DmIsOverWrite.
+        /// codes. As in ShowError_IN02, DmIsOverWrite must pass as well.
         /// </summary>
         private static bool ShowError_AR07(DataSet ds)
         {
@@ -486,7 +486,7 @@ namespace NorsaNo
                 result = false;
             }
 
-            result = DmIsOverWrite(ds);
+            result = DmIsOverWrite(ds) && result;
             return result;
         }
 
@@ -546,7 +546,7 @@ namespace NorsaNo
                 }
             }
 
-            result = DmIsOverWrite(ds);
+            result = DmIsOverWrite(ds) && result;
             return result;
         }
 

@@ -1109,9 +1109,10 @@ namespace Gltcb99T
             dsTmp.Tables.Add(dtInfo.Copy());
             // Khu DataSetOld trong oBrowse
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcb99T, "Table");
-            // Only in_ck = 1 rows are printed, whatever the view filter. CopyToDataTable throws
-            // when no row matches.
-            dsTmp.Tables.Add(dtGltcb99T.Select("in_ck = 1").CopyToDataTable());
+            // Only in_ck = 1 rows are printed, whatever the view filter. With none, an empty
+            // table of the same columns is printed.
+            DataRow[] printRows = dtGltcb99T.Select("in_ck = 1");
+            dsTmp.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcb99T.Clone());
             dsTmp.Tables[1].TableName = "tbDetail";
             loc1.dsPrint = dsTmp;
             loc1.ShowDialog();

@@ -220,7 +220,8 @@ namespace Gltcb200
             DataSet temp = new DataSet();
             temp.Tables.Add(dtInfo.Copy());
             // Only the lines with in_ck = 1 are printed, as the grid shows them.
-            DataTable table = dtGltcb.DefaultView.ToTable().Select("in_ck = 1").CopyToDataTable();
+            DataRow[] printRows = dtGltcb.DefaultView.ToTable().Select("in_ck = 1");
+            DataTable table = printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcb.Clone();
             table.TableName = "Table";
             temp.Tables.Add(table);
             frm.DsPrint = temp;

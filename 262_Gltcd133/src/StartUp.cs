@@ -589,7 +589,8 @@ namespace Gltcd133
                     if (tk_co.Length > 0)
                     {
                         tkdu = OtherAccounts(tk_no, "CO");
-                        sWhere = sWhere + " AND NOT " + LikeAny(sCmd, "ct00.tk_du", tkdu, "Tk_du");
+                        if (tkdu.Length > 0)
+                            sWhere = sWhere + " AND NOT " + LikeAny(sCmd, "ct00.tk_du", tkdu, "Tk_du");
                     }
                 }
             }
@@ -602,7 +603,8 @@ namespace Gltcd133
                 if (tk_no == "#")
                 {
                     tkdu = OtherAccounts(tk_co, "NO");
-                    sWhere = sWhere + " AND NOT " + LikeAny(sCmd, "ct00.tk_du", tkdu, "Tk_du");
+                    if (tkdu.Length > 0)
+                        sWhere = sWhere + " AND NOT " + LikeAny(sCmd, "ct00.tk_du", tkdu, "Tk_du");
                 }
             }
             sCmd.CommandText = "SELECT IDENTITY(INT,1,1) as stt, "
@@ -707,7 +709,8 @@ namespace Gltcd133
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcd, "Table");
 
             // Tạo dữ liệu cho báo cáo chỉ lấy in_ck = 1
-            dsR.Tables.Add(dsGltcd.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dsGltcd.Tables[0].Select("in_ck = 1");
+            dsR.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltcd.Tables[0].Clone());
             dsR.Tables[1].TableName = "Table";
 
             oR.Preview(dsR);

@@ -346,7 +346,8 @@ namespace Gltctm15
                     if (tk_co.Length > 0)
                     {
                         string tmp = OtherAccounts(tk_no, "CO");
-                        tk_filter += " AND NOT " + LikeAny(cmd, "ct00.tk_du", tmp);
+                        if (tmp.Length > 0)
+                            tk_filter += " AND NOT " + LikeAny(cmd, "ct00.tk_du", tmp);
                     }
                 }
             }
@@ -357,7 +358,8 @@ namespace Gltctm15
                 if (tk_no == "#")
                 {
                     string tmp = OtherAccounts(tk_co, "NO");
-                    tk_filter += " AND NOT " + LikeAny(cmd, "ct00.tk_du", tmp);
+                    if (tmp.Length > 0)
+                        tk_filter += " AND NOT " + LikeAny(cmd, "ct00.tk_du", tmp);
                 }
             }
             // Only the dates are written into the SQL text, as yyyyMMdd literals. Account prefixes
@@ -476,9 +478,10 @@ namespace Gltctm15
             ds_New.Tables.Add(dtInfo.Copy());
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltctm15, "Table");
 
-            // Only rows flagged in_ck = 1 are printed. CopyToDataTable throws when no row matches.
+            // Only rows flagged in_ck = 1 are printed; with none, an empty table of the same columns.
             // The copy is named "Table" because the report template reads it under that name.
-            ds_New.Tables.Add(dsGltctm15.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dsGltctm15.Tables[0].Select("in_ck = 1");
+            ds_New.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltctm15.Tables[0].Clone());
             ds_New.Tables[1].TableName = "Table";
             
             rpt.Preview(ds_New);

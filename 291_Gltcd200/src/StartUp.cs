@@ -578,7 +578,8 @@ namespace Gltcd200
 					{
 						string noitk = OtherAccounts(tk_no, "CO");
 
-						filter += " AND NOT (" + LikeFilter(cmd, "ct00.tk_du", noitk, "tk_du") + ")";
+						if (noitk.Length > 0)
+							filter += " AND NOT (" + LikeFilter(cmd, "ct00.tk_du", noitk, "tk_du") + ")";
 					}
 				}
 			}
@@ -592,7 +593,8 @@ namespace Gltcd200
 				{
 					string noitk = OtherAccounts(tk_co, "NO");
 
-					filter += " AND NOT (" + LikeFilter(cmd, "ct00.tk_du", noitk, "tk_du") + ")";
+					if (noitk.Length > 0)
+						filter += " AND NOT (" + LikeFilter(cmd, "ct00.tk_du", noitk, "tk_du") + ")";
 				}
 			}
 
@@ -723,8 +725,9 @@ namespace Gltcd200
 			DataSet DS = new DataSet();
 			DS.Tables.Add(dtInfo.Copy());
 			SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcd, "Table");
-			// CopyToDataTable throws when no row has in_ck = 1.
-			DS.Tables.Add(dsGltcd.Tables[0].Select("in_ck = 1").CopyToDataTable());
+			// With no row at in_ck = 1 an empty table of the same columns is printed.
+			DataRow[] printRows = dsGltcd.Tables[0].Select("in_ck = 1");
+			DS.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltcd.Tables[0].Clone());
 			DS.Tables[1].TableName = "Table";
 
 			R.Preview(DS);

@@ -491,7 +491,8 @@ namespace Gltctm200
             // debit accounts.
             _filterAnotherAccounts = OtherAccounts(tk_no, "CO");
 
-            _filterCT00 += " AND NOT (ct00.tk_du LIKE '" + _filterAnotherAccounts.Replace("'", "''").Replace(",", "%' OR ct00.tk_du LIKE '") + "%')";
+            if (_filterAnotherAccounts.Length > 0)
+              _filterCT00 += " AND NOT (ct00.tk_du LIKE '" + _filterAnotherAccounts.Replace("'", "''").Replace(",", "%' OR ct00.tk_du LIKE '") + "%')";
           }
       }
       else
@@ -506,7 +507,8 @@ namespace Gltctm200
         {
           _filterAnotherAccounts = OtherAccounts(tk_co, "NO");
 
-          _filterCT00 += " AND NOT (ct00.tk_du LIKE '" + _filterAnotherAccounts.Replace("'", "''").Replace(",", "%' OR ct00.tk_du LIKE '") + "%')";
+          if (_filterAnotherAccounts.Length > 0)
+            _filterCT00 += " AND NOT (ct00.tk_du LIKE '" + _filterAnotherAccounts.Replace("'", "''").Replace(",", "%' OR ct00.tk_du LIKE '") + "%')";
         }
       }
 
@@ -619,8 +621,9 @@ namespace Gltctm200
       SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltctm15, "Table");
 
       // Only rows with in_ck = 1 are printed, in a table renamed "Table" for the report. With no
-      // such rows CopyToDataTable throws.
-      ds.Tables.Add(dsGltctm15.Tables[0].Select("in_ck = 1").CopyToDataTable());
+      // such rows an empty table of the same columns is printed.
+      DataRow[] printRows = dsGltctm15.Tables[0].Select("in_ck = 1");
+      ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltctm15.Tables[0].Clone());
       ds.Tables[1].TableName = "Table";
 
       rm.Preview(ds);

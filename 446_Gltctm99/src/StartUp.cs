@@ -618,9 +618,9 @@ namespace Gltctm99
             DataSet dsRpt = new DataSet();
             dsRpt.Tables.Add(dtInfo.Copy());
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltctm15, "Table");
-            // CopyToDataTable throws when no row has in_ck = 1, so preview needs at least one
-            // printable line.
-            dsRpt.Tables.Add(dsGltctm15.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            // With no row at in_ck = 1 an empty table of the same columns is previewed.
+            DataRow[] printRows = dsGltctm15.Tables[0].Select("in_ck = 1");
+            dsRpt.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltctm15.Tables[0].Clone());
             // The name matches the "Table" name passed to DSCopyWithFilter just above.
             dsRpt.Tables[1].TableName = "Table";
             ReportManager1.Preview(dsRpt);

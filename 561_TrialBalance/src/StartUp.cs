@@ -1178,7 +1178,8 @@ namespace TrialBalance
 
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse as BasicGridView, ref dsGltcbdv, "Table");
 
-            ds.Tables.Add(dtGltcbdv.Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dtGltcbdv.Select("in_ck = 1");
+            ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcbdv.Clone());
             ds.Tables[1].TableName = "tbDetail";
             gltcbdvF7.dsPrint = ds;
 

@@ -354,7 +354,8 @@ namespace Gltca133
                     if (tk_co.Length > 0)
                     {
                         string others = OtherAccounts(tk_no, "CO");
-                        sTkFillter += " AND NOT " + LikeAny(sqlCommand, "ct00.tk_du", others);
+                        if (others.Length > 0)
+                            sTkFillter += " AND NOT " + LikeAny(sqlCommand, "ct00.tk_du", others);
                     }
                 }
             }
@@ -367,7 +368,8 @@ namespace Gltca133
                 if (tk_no == "#")
                 {
                     string others = OtherAccounts(tk_co, "NO");
-                    sTkFillter += " AND NOT " + LikeAny(sqlCommand, "ct00.tk_du", others);
+                    if (others.Length > 0)
+                        sTkFillter += " AND NOT " + LikeAny(sqlCommand, "ct00.tk_du", others);
                 }
             }
 
@@ -465,7 +467,8 @@ namespace Gltca133
             DataSet ds = new DataSet();
             ds.Tables.Add(dtInfo.Copy());
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltca, "Table");
-            ds.Tables.Add(dsGltca.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dsGltca.Tables[0].Select("in_ck = 1");
+            ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltca.Tables[0].Clone());
             ds.Tables[1].TableName = "Table";
             _rep.Preview(ds);
         }

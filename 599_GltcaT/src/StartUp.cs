@@ -622,7 +622,10 @@ namespace GltcaT
                     // "#" as the credit side means any counter-account except those already listed
                     // on the other rows for the same debit accounts.
                     string OtherAccount = OtherAccounts(tk_no, "CO");
-                    conditions += " AND NOT " + LikeAny(cmdQueryDetail, "ct00.tk_du", OtherAccount);
+                    if (OtherAccount.Length > 0)
+                    {
+                        conditions += " AND NOT " + LikeAny(cmdQueryDetail, "ct00.tk_du", OtherAccount);
+                    }
                 }
             }
             else
@@ -632,7 +635,10 @@ namespace GltcaT
                 if (tk_no == "#")
                 {
                     string OtherAccount = OtherAccounts(tk_co, "NO");
-                    conditions += " AND NOT " + LikeAny(cmdQueryDetail, "ct00.tk_du", OtherAccount);
+                    if (OtherAccount.Length > 0)
+                    {
+                        conditions += " AND NOT " + LikeAny(cmdQueryDetail, "ct00.tk_du", OtherAccount);
+                    }
                 }
             }
             // Dates are written as yyyyMMdd, which SQL Server reads the same way under any
@@ -763,7 +769,8 @@ namespace GltcaT
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcaT, "Table");
             // Printing uses the same in_ck = 1 rule as the grid filter, so the printout matches
             // the visible rows. tbInfo must stay the first table and tbDetail the second.
-            dsPrint.Tables.Add(dsGltcaT.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dsGltcaT.Tables[0].Select("in_ck = 1");
+            dsPrint.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltcaT.Tables[0].Clone());
             dsPrint.Tables[1].TableName = "tbDetail";
             frm_GltcaIn.dsPrint = dsPrint;
             frm_GltcaIn.ShowDialog();

@@ -733,7 +733,8 @@ namespace GltcdT
 
             // Only rows with in_ck = 1 are printed, matching the grid filter. The copy is renamed
             // tbDetail below.
-            ds.Tables.Add(dsGltcdT.Tables[0].Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dsGltcdT.Tables[0].Select("in_ck = 1");
+            ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dsGltcdT.Tables[0].Clone());
             ds.Tables[1].TableName = "tbDetail";
 
             oIn.dsPrint = ds;

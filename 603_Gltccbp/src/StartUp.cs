@@ -851,8 +851,9 @@ namespace Gltccbp
             ds.Tables.Add(dtInfo.Copy());
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse,
                                 ref dsGltccbp, "tbDetail");
-            // CopyToDataTable throws InvalidOperationException when no row has in_ck = 1.
-            ds.Tables.Add(dtGltccbp.Select("in_ck = 1").CopyToDataTable<DataRow>());
+            // With no row at in_ck = 1 an empty table of the same columns is printed.
+            DataRow[] printRows = dtGltccbp.Select("in_ck = 1");
+            ds.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable<DataRow>() : dtGltccbp.Clone());
             ds.Tables[1].TableName = "tbDetail";
             In.dsPrint = ds;
             In.ShowDialog();

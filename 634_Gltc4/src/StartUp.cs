@@ -498,7 +498,8 @@ namespace Gltc4
             DataSet dsTmp = new DataSet();
             dsTmp.Tables.Add(dtInfo.Copy());
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltc4, "Table");
-            dsTmp.Tables.Add(dtGltc4.Select("in_ck = 1").CopyToDataTable());
+            DataRow[] printRows = dtGltc4.Select("in_ck = 1");
+            dsTmp.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltc4.Clone());
             dsTmp.Tables[1].TableName = "Table";
 
             viewer.Preview(dsTmp);
