@@ -223,7 +223,7 @@ namespace GlqtttnTT156
                 // The target folder may need administrator rights. So the file is written to the
                 // temp folder and copied by a batch file that can be started elevated.
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 Process copyproc = new Process();
@@ -237,9 +237,9 @@ namespace GlqtttnTT156
                 copyproc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 copyproc.Start();
                 copyproc.WaitForExit();
-                // Success is judged only by the target existing after the copy and the pause.
+                // Success is judged by the batch exit code and the target existing after the pause.
                 Thread.Sleep(2000);
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || copyproc.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -290,7 +290,7 @@ namespace GlqtttnTT156
                 var copyfile = temp + "\\copy.bat";
                 var writer = new StreamWriter(copyfile);
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 Process copyproc = new Process();
@@ -300,7 +300,7 @@ namespace GlqtttnTT156
                 copyproc.Start();
                 copyproc.WaitForExit();
                 Thread.Sleep(2000);
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || copyproc.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -384,7 +384,7 @@ namespace GlqtttnTT156
                 var copyfile = temp + "\\copy.bat";
                 var writer = new StreamWriter(copyfile);
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 Process copyproc = new Process();
@@ -394,7 +394,7 @@ namespace GlqtttnTT156
                 copyproc.Start();
                 copyproc.WaitForExit();
                 Thread.Sleep(2000);
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || copyproc.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

@@ -42,20 +42,20 @@ namespace Zcdmslts
             int ky = (int)dt.Rows[0]["ky"];
             // A zero year blocks confirmation without a message.
             if (nam == 0) return;
-            if (ky == 0)
+            if (ky == 0 || ky > 12)
             {
                 ExMessageBox.Show(305, StartupBase.SysObj, "Kỳ từ 1 đến 12!");
                 return;
             }
-            // The start period must not exceed the end period, and the end period must be at least
-            // 1.
+            // The start period must not exceed the end period, and the end period must be from 1
+            // to 12.
             if (txtKy.nValue > txtKy2.nValue)
             {
                 ExMessageBox.Show(328, StartupBase.SysObj, "Từ kỳ đến kỳ không hợp lệ!");
                 txtKy.Focus();
                 return;
             }
-            if (txtKy2.nValue < 1)
+            if (txtKy2.nValue < 1 || txtKy2.nValue > 12)
             {
                 ExMessageBox.Show(765, StartupBase.SysObj, "Kỳ từ 1 đến 12!");
                 txtKy2.Focus();

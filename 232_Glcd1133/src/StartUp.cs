@@ -478,7 +478,7 @@ namespace Glcd1133
 
             
             if (oBrowse.DataGrid.ActiveRecord == null) return;
-            DataRow dataRow = dsGlcd1.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+            DataRow dataRow = ((oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem as DataRowView).Row;
 
             tk = dataRow["tk"].ToString().Trim();
             // SQL Server allows IDENTITY() only in SELECT INTO, so rows are numbered into #tmp and

@@ -346,7 +346,7 @@ namespace ZCGLDMKCVV
         {
             FrmCapNhat f = new FrmCapNhat();
             if (oBrowse.ActiveRecord != null && oBrowse.ActiveRecord.RecordType == RecordType.DataRecord)
-                f.oldRow = DsTrans.Tables[0].Rows[oBrowse.ActiveRecord.Index];
+                f.oldRow = (oBrowse.ActiveRecord.DataItem as DataRowView).Row;
 
             var index = -1;
             switch (currentAction)

@@ -277,7 +277,7 @@ namespace Inth3
             }
 
             DataTable dtChitiet = dsInth3.Tables[1];
-            DataRow drView = dsInth3.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+            DataRow drView = ((oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem as DataRowView).Row;
             if (drView["ma"].ToString().Trim() == "" && drView["stt"] == DBNull.Value) return;
 
             DataTable table = null;

@@ -47,8 +47,8 @@ namespace Glctkc
             int Ky2 = (int)dt.Rows[0]["ky2"];
             // A zero year returns without a message and the dialog stays open.
             if (Year == 0) return;
-            // Zero stands for an empty period box.
-            if (Ky1 == 0 || Ky2 == 0)
+            // Zero stands for an empty period box; periods above 12 are rejected too.
+            if (Ky1 == 0 || Ky2 == 0 || Ky1 > 12 || Ky2 > 12)
             {
                 ExMessageBox.Show(305, StartupBase.SysObj, @"Kỳ từ 1 đến 12!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
@@ -61,6 +61,7 @@ namespace Glctkc
 
             // Since Ky1 <= Ky2, only the start date of the first period is compared with the
             // books' closing date; that date comes from txtKy1_LostFocus or Form_Loaded.
+            if (txtNgay_ct1.Value == null) txtKy1_LostFocus(txtKy1, null);
             if ((DateTime)txtNgay_ct1.Value < StartUp.M_NGAY_DONG_SO)
             {
                 if(!isDelete)

@@ -37,8 +37,8 @@ namespace Glctkc
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // Checks run in this order: year first, then the range order, then the lower bound, so
-            // each failure gives one message.
+            // Checks run in this order: year first, then the range order, then the 1 to 12 bounds,
+            // so each failure gives one message.
             if (txtYear.nValue < 1900)
             {
                 ExMessageBox.Show(1234, StartupBase.SysObj, @"Năm không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -49,7 +49,7 @@ namespace Glctkc
                 ExMessageBox.Show(1576, StartupBase.SysObj, @"Từ kỳ đến kỳ không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtKy1.Focus();
             }
-            else if (txtKy1.nValue < 1 || txtKy2.nValue < 1)
+            else if (txtKy1.nValue < 1 || txtKy2.nValue < 1 || txtKy2.nValue > 12)
             {
                 ExMessageBox.Show(532, StartupBase.SysObj, @"Kỳ từ 1 đến 12!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtKy1.Focus();

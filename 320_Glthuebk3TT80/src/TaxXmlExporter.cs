@@ -134,7 +134,7 @@ namespace Glthuebk3TT80
                     // % is doubled so cmd does not read parts of the paths as variables inside the
                     // batch file.
                     sw.WriteLine("copy \"" + strTempFile.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                    sw.WriteLine("Exit");
+                    sw.WriteLine("Exit %errorlevel%");
                     sw.Close();
                 }
                 Process process = new Process();
@@ -149,8 +149,8 @@ namespace Glthuebk3TT80
                 process.Start();
                 process.WaitForExit();
                 Thread.Sleep(2000);
-                // Success is judged only by whether the target file exists after the wait.
-                if (!File.Exists(fileName))
+                // Success is judged by the batch exit code and whether the target file exists.
+                if (!File.Exists(fileName) || process.ExitCode != 0)
                 { DalnoLio.ExMessageBox.Show(2720, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk); return false; }
                 else return true;
             }

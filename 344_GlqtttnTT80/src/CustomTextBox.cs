@@ -13,7 +13,7 @@ namespace GlqtttnTT80 {
     /// unmodified keys are swallowed, except focus and arrow keys.
     /// </summary>
     public class CustomTextBox : TextBox {
-        private char[] validChars;
+        private char[] validChars = new char[0];
 
         private char[] ValidChars {
             get { return validChars; }

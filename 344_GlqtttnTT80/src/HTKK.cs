@@ -253,7 +253,7 @@ namespace GlqtttnTT80
                 // literal percent signs in the paths. The quotes keep paths with spaces together
                 // as one argument.
                 writer.WriteLine("copy \"" + file.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 var process = new Process();
@@ -271,10 +271,9 @@ namespace GlqtttnTT80
                 process.Start();
                 process.WaitForExit();
                 // After the batch process exits, the code waits another two seconds. Only then
-                // does it check that the target file exists, and that check is the only sign of
-                // success.
+                // does it check the batch exit code and that the target file exists.
                 Thread.Sleep(2000);
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || process.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartUp.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -347,7 +346,7 @@ namespace GlqtttnTT80
                 var filebat = temp + "\\copy.bat";
                 var writer = new StreamWriter(filebat);
                 writer.WriteLine("copy \"" + file.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 var process = new Process();
@@ -358,7 +357,7 @@ namespace GlqtttnTT80
                 process.Start();
                 process.WaitForExit();
                 Thread.Sleep(2000);
-                if(!File.Exists(fileName))
+                if(!File.Exists(fileName) || process.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartUp.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -463,7 +462,7 @@ namespace GlqtttnTT80
                 var filebat = temp + "\\copy.bat";
                 var writer = new StreamWriter(filebat);
                 writer.WriteLine("copy \"" + file.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
 
                 var process = new Process();
@@ -474,7 +473,7 @@ namespace GlqtttnTT80
                 process.Start();
                 process.WaitForExit();
                 Thread.Sleep(2000);
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || process.ExitCode != 0)
                 {
                     ExMessageBox.Show(2720, StartUp.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

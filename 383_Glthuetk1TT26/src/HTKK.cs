@@ -305,8 +305,9 @@ namespace Glthuetk1TT26
                 // Doubling % stops cmd from reading it as a variable reference when the path
                 // contains a percent sign.
                 sw.WriteLine("copy \"" + tempFile.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                // Exit closes the command interpreter so WaitForExit returns.
-                sw.WriteLine("Exit");
+                // Exit closes the command interpreter so WaitForExit returns, passing on the copy's
+                // exit code.
+                sw.WriteLine("Exit %errorlevel%");
                 sw.Close();
                 Process p = new Process();
                 p.StartInfo.FileName = tempCmdFile;
@@ -322,9 +323,8 @@ namespace Glthuetk1TT26
                 // Wait for the copy to finish before checking for the destination file.
                 p.WaitForExit();
 
-                // Only existence is checked, so a file that was already there and then overwritten
-                // counts as success.
-                if (!File.Exists(fileName))
+                // A failed copy fails even when a file was already there.
+                if (!File.Exists(fileName) || p.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

@@ -257,7 +257,7 @@ namespace Glthuetk2TT119
                 var bat = tempDir + "\\copy.bat";
                 var sw = new StreamWriter(bat);
                 sw.WriteLine("copy \"" + path.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                sw.WriteLine("Exit");
+                sw.WriteLine("Exit %errorlevel%");
                 sw.Close();
 
 
@@ -273,9 +273,8 @@ namespace Glthuetk2TT119
                 proc.Start();
                 // Blocks the UI thread until the copy finishes.
                 proc.WaitForExit();
-                // The batch exit code is not read. Success is judged only by the target file
-                // existing.
-                if (!File.Exists(fileName))
+                // Success is judged by the batch exit code and the target file existing.
+                if (!File.Exists(fileName) || proc.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

@@ -174,7 +174,7 @@ namespace Glthuetk1TT119TT
                 // In a batch file "%" would start a variable expansion, so it is doubled in both
                 // paths to survive as a literal. The quotes keep paths with spaces intact.
                 writer.WriteLine("copy \"" + fullName.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
                 var p = new Process();
                 p.StartInfo.FileName = batfileName;
@@ -189,9 +189,9 @@ namespace Glthuetk1TT119TT
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.Start();
                 p.WaitForExit();
-                // The batch file's exit code is not read; the file being present at the target is
-                // the only success check.
-                if (!File.Exists(fileName))
+                // Success needs a zero exit code from the batch file and the file being present at
+                // the target.
+                if (!File.Exists(fileName) || p.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Information);
                     return false;

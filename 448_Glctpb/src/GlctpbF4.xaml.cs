@@ -63,9 +63,9 @@ namespace Glctpb
         {
             // A zero year returns with no message and leaves the dialog open.
             if (Year == 0) return;
-            // The checks run in order: empty period, reversed range, start before the opening
-            // date, then the closing date. Only the first failure is reported.
-            if (Ky1 == 0 || Ky2 == 0)
+            // The checks run in order: empty or out-of-range period, reversed range, start before
+            // the opening date, then the closing date. Only the first failure is reported.
+            if (Ky1 == 0 || Ky2 == 0 || Ky1 > 12 || Ky2 > 12)
             {
                 ExMessageBox.Show(360,
                             JalroTra.StartupBase.SysObj,
@@ -85,7 +85,7 @@ namespace Glctpb
                             System.Windows.MessageBoxImage.Asterisk);
 
             }
-            else if ((DateTime)txtNgay_ct1.Value <Options.M_ngay_ky1)
+            else if ((DateTime)(txtNgay_ct1.Value ?? LorlaNor.NgayTC.StartOfPeriod(Year, Ky1)) <Options.M_ngay_ky1)
             {
                 ExMessageBox.Show(370,
                             JalroTra.StartupBase.SysObj,

@@ -76,6 +76,8 @@ namespace Glctpb
             oBrowse.frmBrw.oBrowse.PreviewKeyDown += oBrowse_PreviewKeyDown;
             oBrowse.frmBrw.oBrowse.EditModeEnded += oBrowse_EditModeEnded;
             oBrowse.frmBrw.oBrowseCt.FieldLayoutInitialized += oBrowseCt_FieldLayoutInitialized;
+            oBrowse.frmBrw.oBrowseCt.RecordActivated += oBrowseCt_RecordActivated;
+            oBrowse.frmBrw.oBrowseCt.RecordDeactivating += oBrowseCt_RecordDeactivating;
             oBrowse.frmBrw.oBrowseCt.PreviewKeyUp += oBrowseCt_PreviewKeyUp;
             oBrowse.frmBrw.oBrowseCt.PreviewKeyDown += oBrowseCt_PreviewKeyDown;
             oBrowse.frmBrw.oBrowseCt.EditModeEnded += oBrowseCt_EditModeEnded;

@@ -303,7 +303,7 @@ namespace Glcd199
             if (oBrowse.ActiveRecord == null) return;
             string key = sFieldArrays[2];
             if (oBrowse.DataGrid.ActiveRecord == null) return;
-            DataRow drOld = dsGlcd1.Tables[0].Rows[oBrowse.DataGrid.ActiveRecord.Index];
+            DataRow drOld = ((oBrowse.DataGrid.ActiveRecord as DataRecord).DataItem as DataRowView).Row;
             tk = drOld["tk"].ToString().Trim();
             // tk is matched by prefix, so a parent account also totals its sub-accounts. Rows are
             // grouped by counter-account, and stt numbers the grouped rows.

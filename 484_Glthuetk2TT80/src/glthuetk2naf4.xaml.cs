@@ -183,7 +183,7 @@ namespace Glthuetk2TT80
                 // the one before.
                 var row = dttinh_cc.DefaultView.Cast<DataRowView>().FirstOrDefault(x => x["ma"].ToString() == cqt_cc);
                 cboxCQT_capcuc.SelectedItem = row;
-                string ma_ong_noi = row["ma_cha"].ToString();
+                string ma_ong_noi = row != null ? row["ma_cha"].ToString() : "";
 
                 cboxCQT_xa.FilterByParent(ma_ong_noi, "ma_cha");
 

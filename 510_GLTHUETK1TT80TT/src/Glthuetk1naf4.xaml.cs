@@ -311,7 +311,7 @@ namespace GLTHUETK1TT80TT
                 // Percent signs are doubled because cmd expands %name% inside batch files. The
                 // quotes keep paths containing spaces as single arguments.
                 sw.WriteLine("copy \"" + tmpFile.Replace("%", "%%") + @""" """ + fileName.Replace("%", "%%") + "\"");
-                sw.WriteLine("Exit");
+                sw.WriteLine("Exit %errorlevel%");
                 sw.Close();
 
                 Process proc = new Process();
@@ -328,9 +328,8 @@ namespace GLTHUETK1TT80TT
                 // Waiting is required so that the existence check below sees the finished copy.
                 proc.WaitForExit();
 
-                // The batch exit code is not read, so a file at the target path is the only test
-                // of success.
-                if (!File.Exists(fileName))
+                // Success needs a zero batch exit code and a file at the target path.
+                if (!File.Exists(fileName) || proc.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, StartupBase.SysObj, "Đường dẫn file không tồn tại!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

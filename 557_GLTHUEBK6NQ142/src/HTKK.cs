@@ -240,7 +240,7 @@ namespace GLTHUEBK6NQ142
                 // Percent signs are doubled because cmd expands %...% inside batch files, and a
                 // literal % in a path would otherwise be lost.
                 file.WriteLine("copy \"" + name.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                file.WriteLine("Exit");
+                file.WriteLine("Exit %errorlevel%");
                 file.Close();
 
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
@@ -257,9 +257,8 @@ namespace GLTHUEBK6NQ142
                 // Waits for the copy to finish before the destination is checked.
                 p.WaitForExit();
 
-                // The batch exit code is not read, so the destination file's existence is the only
-                // success check here.
-                if (!File.Exists(fileName))
+                // Success needs a zero batch exit code and the destination file existing.
+                if (!File.Exists(fileName) || p.ExitCode != 0)
                 {
                     ExMessageBox.Show(3110, StartupBase.SysObj, "Đường dẫn file không tồn tại!", string.Empty, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     return "";

@@ -434,8 +434,10 @@ namespace COSXLSX.TGTTH
         {
             string stt_rec = "";
             int i = 0;
-            object obj = Sql.ExcuteScalar(new SqlCommand("SELECT MAX(stt_rec) FROM [cosxlsx-dmtgthph] WHERE ISNULL(stt_rec,'') != ''"));
-            // The header table has no non-empty stt_rec, so numbering starts at 1, for example
+            SqlCommand maxCmd = new SqlCommand("SELECT MAX(stt_rec) FROM [cosxlsx-dmtgthph] WHERE stt_rec LIKE @Prefix");
+            maxCmd.Parameters.Add("@Prefix", SqlDbType.VarChar).Value = Ws_id + "TGT%";
+            object obj = Sql.ExcuteScalar(maxCmd);
+            // The header table has no stt_rec of this Ws_id, so numbering starts at 1, for example
             // "ATGT0000001".
             if (obj == null || obj == DBNull.Value) return string.Format("{0}TGT{1:0000000}", Ws_id, i + 1);
 

@@ -319,7 +319,7 @@ namespace COLSXBCPBNVL2{
            
             // A dated row is indented first. The later checks trim, so an indented blank ma_vt
             // still counts as empty. For example, ma_vt "VT01" prints as "   VT01".
-            for (int i = 0; i < dsPrint.Tables["tbDetail"].Rows.Count; i++)
+            for (int i = 0; i < dsReport.Tables["tbDetail"].Rows.Count; i++)
             {
                 if (dsReport.Tables["tbDetail"].Rows[i]["ngay_ct"].ToString().Trim() != "")
                 {

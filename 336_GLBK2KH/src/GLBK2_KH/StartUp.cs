@@ -176,6 +176,9 @@ namespace GLBK2_KH
                                 if (dr["stt_rec"] == DBNull.Value) dr["dien_giai"] = dr["ma"].ToString().Trim() + " - " + dr["ten2"].ToString().Trim();
                             }
                         }
+                        if (dsGlbk2.Tables["tableInfo"] != null)
+                            dsGlbk2.Tables.Remove("tableInfo");
+                        dsGlbk2.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Copy());
 
                         #region Update FormBrowse
                         // Xoa Tat Ca Columns trong FormBrowse
