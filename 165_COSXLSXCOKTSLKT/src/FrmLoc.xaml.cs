@@ -46,7 +46,7 @@ namespace COSXLSX.COKTSLKT
         {
             M_LAN = StartupBase.SysObj.GetOption("M_LAN").ToString();
             GridSearch.SysObj = StartupBase.SysObj;
-            GridSearch.IsEnableSelectField = false;
+            GridSearch.IsEnableSelectField = StartUp.CommandInfo["has_advfilter3"].ToString() == "1";
             txtTk.IsFocus = true;
         }
 

@@ -52,6 +52,7 @@ namespace COSXLSX.COTLHT1
             if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("COSXLSX"))
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             M_NGAY_KY1 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");

@@ -295,6 +295,8 @@ namespace INSOBK1N
 
                 dsPh.TableName = "tbPh";
                 dsCt.TableName = "tbCt";
+                dsPh.Columns.Add("KHInfo", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh)");
+                dsPh.Columns.Add("KHInfo2", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh2)");
 
 
 

@@ -247,9 +247,11 @@ namespace INBK1X
 
                     dataTable.TableName = "tbPh";
                     dataTable.Columns.Add("KHInfo", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh)");
+                    dataTable.Columns.Add("KHInfo2", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh2)");
 
                     dtTab.TableName = "tbCt";
                     dtTab.Columns.Add("VTInfo", typeof(string), "TRIM(ma_vt)+' - '+ TRIM(ten_vt)");
+                    dtTab.Columns.Add("VTInfo2", typeof(string), "TRIM(ma_vt)+' - '+ TRIM(ten_vt2)");
 
                     DataSourceReport = new DataSet();
                     DataSourceReport.Tables.Add(dataTable);

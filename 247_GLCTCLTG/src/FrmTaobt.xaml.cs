@@ -219,8 +219,8 @@ namespace GLCTCLTG
             string CmdText = "exec [dbo].[CheckValidSoctArr] @Ma_qs, @So_ct1, @So_ct2";
             SqlCommand cmm = new SqlCommand(CmdText);
             cmm.Parameters.Add("@Ma_qs", System.Data.SqlDbType.VarChar, 50).Value = ma_qs;
-            cmm.Parameters.Add("@So_ct1", System.Data.SqlDbType.Char, 3).Value = so_ct_min;
-            cmm.Parameters.Add("@So_ct2", System.Data.SqlDbType.Char, 3).Value = so_ct_max;
+            cmm.Parameters.Add("@So_ct1", System.Data.SqlDbType.Char).Value = so_ct_min;
+            cmm.Parameters.Add("@So_ct2", System.Data.SqlDbType.Char).Value = so_ct_max;
             DataSet ds = Sql.ExcuteReader(cmm);
             return Sys.Data.ToInt(ds.Tables[0].Rows[0]["result"]);
         }

@@ -162,8 +162,8 @@ namespace COVVPBCPK
             SqlCommand cmd = new SqlCommand(strsql);
 
             cmd.Parameters.Add("@Ma_qs", SqlDbType.VarChar, 50).Value = ma_qs;
-            cmd.Parameters.Add("@So_ct1", SqlDbType.Char, 3).Value = so_ct_min;
-            cmd.Parameters.Add("@So_ct2", SqlDbType.Char, 3).Value = so_ct_max;
+            cmd.Parameters.Add("@So_ct1", SqlDbType.Char).Value = so_ct_min;
+            cmd.Parameters.Add("@So_ct2", SqlDbType.Char).Value = so_ct_max;
 
             DataSet ds = Sql.ExcuteReader(cmd);
             return Sys.Data.ToInt(ds.Tables[0].Rows[0]["result"]);

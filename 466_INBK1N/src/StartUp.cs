@@ -280,6 +280,8 @@ namespace INBK1N
                     tbTable.Tables.Remove(grvPhieu);
 					grvPhieu.TableName = "tbPh";
 					grvChitiet.TableName = "tbCt";
+					grvPhieu.Columns.Add("KHInfo", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh)");
+					grvPhieu.Columns.Add("KHInfo2", typeof(string), "TRIM(ma_kh)+' - '+ TRIM(ten_kh2)");
 
                     DataSourceReport = new DataSet();
 

@@ -157,8 +157,8 @@ namespace PeriodFilterDialogs
 
             SqlCommand cmd = new SqlCommand(lspql);
             cmd.Parameters.Add("@Ma_qs", SqlDbType.VarChar, 50).Value = ma_qs;
-            cmd.Parameters.Add("@So_ct1", SqlDbType.Char, 3).Value = so_ct_min;
-            cmd.Parameters.Add("@So_ct2", SqlDbType.Char, 3).Value = so_ct_max;
+            cmd.Parameters.Add("@So_ct1", SqlDbType.Char).Value = so_ct_min;
+            cmd.Parameters.Add("@So_ct2", SqlDbType.Char).Value = so_ct_max;
 
             DataSet drs = JalroTra.Sql.ExcuteReader(cmd);
             return JalroTra.Sys.Data.ToInt(drs.Tables[0].Rows[0]["result"]);

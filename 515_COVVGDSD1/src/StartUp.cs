@@ -85,7 +85,7 @@ namespace COVVGDSD1
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 if (CommandInfo == null) Application.Current.Shutdown();
                 //Kiểm tra option ma_phan_he trong menu phải = CO2
-                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) Application.Current.Shutdown();
+                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) { Application.Current.Shutdown(); return; }
 
                 //Get Filter form
                 StartFrm frmStart = new StartFrm();

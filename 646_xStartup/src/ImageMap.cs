@@ -453,7 +453,7 @@ namespace xStartup
                     floodFiller.Bitmap = new FloodFill.EditableBitmap(m_bmp, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     floodFiller.Filled_Bitmap = new FloodFill.EditableBitmap(bit, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-                    Point pt = mouseargs.GetPosition(this);
+                    Point pt = new Point(y, x);
                     if (floodFiller.Bitmap != null)
                     {
                         System.Drawing.Point fromPoint = new System.Drawing.Point((int)pt.X, (int)pt.Y);
