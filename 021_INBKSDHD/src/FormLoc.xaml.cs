@@ -166,7 +166,10 @@ namespace INBKSDHD
             }
             if (!string.IsNullOrEmpty(txtMaDVCS.Text))
             {
-                strFlter += " AND ma_dvcs Like '" + txtMaDVCS.Text.Replace("'", "''") + "%'";
+                string dvcsFilter = "";
+                foreach (string dvcs in txtMaDVCS.Text.Split(','))
+                    dvcsFilter += (dvcsFilter == "" ? "" : " OR ") + "ma_dvcs Like '" + dvcs.Replace("'", "''") + "%'";
+                strFlter += " AND (" + dvcsFilter + ")";
             }
 
             // A blank or "*" status leaves the status unfiltered.

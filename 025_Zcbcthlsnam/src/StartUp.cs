@@ -132,6 +132,7 @@ namespace Zcbcthlsnam
                     oBrowse = new FormBrowse(SysObj, drSource.DefaultView, columns);
 
                     //Sự kiện alt+F7 cho phép in hoặc kết xuất dữ liệu
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += oBrowse_F7;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
 

@@ -373,6 +373,7 @@ namespace Inkho
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            result = false;
                         }
                     }
                 }

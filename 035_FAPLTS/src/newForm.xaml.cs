@@ -304,6 +304,7 @@ namespace FAPLTS
             catch (Exception oe)
             {
                 ErrorLog.CatchMessage(oe);
+                return false;
             }
 
             if (txtten_loai.Text.Trim() == "")

@@ -234,7 +234,7 @@ namespace POCTPNB
                         //Set Row View
                         if (dsFind.Tables[0].Rows.Count > 0)
                         {
-                            if (FrmPoctpnb.iRow > (dsFind.Tables[0].Rows.Count - 1)) FrmPoctpnb.iRow = dsFind.Tables[0].Rows.Count - 1;
+                            if (FrmPoctpnb.iRow > dsFind.Tables[0].Rows.Count) FrmPoctpnb.iRow = dsFind.Tables[0].Rows.Count;
                             string stt_rec_g = StartUp.DsTrans.Tables[0].Rows[FrmPoctpnb.iRow]["stt_rec"].ToString();
                             StartUp.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + stt_rec_g + "'";
                             StartUp.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + stt_rec_g + "'";

@@ -473,7 +473,10 @@ namespace COdynamicTH1
                 }
             }
 
-            return string.Join(";", format).Replace(";aaa", "");
+            string result = string.Join(";", format).Replace(";aaa", "");
+            if (format.Length > 0 && format[0] == "aaa")
+                result = result.Length > 3 ? result.Substring(4) : "";
+            return result;
         }
 
         public static string GetTable4DetailShow(int KindReport, int NoCo)

@@ -385,7 +385,7 @@ namespace AccountsPayableVoucher
                             // lookup and into the message.
                             ngayLastRow = !string.IsNullOrEmpty(drv.Row["ngay_ct0"].ToString().Trim())
                                 ? Convert.ToDateTime(drv.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString()
-                                    .Substring(0, 10)
+                                    .PadRight(10).Substring(0, 10).Trim()
                                 : "";
 
                             maSoThueLastRow = drv.Row["ma_so_thue"].ToString().Trim();

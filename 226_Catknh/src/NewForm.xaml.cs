@@ -242,6 +242,7 @@ namespace Catknh
                     catch (Exception er)
                     {
                         ErrorLog.CatchMessage(er);
+                        IsValid = false;
                     }
 
                 }

@@ -358,6 +358,7 @@ namespace ZCCOVV
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        valid = false;
                     }
                 }
             }

@@ -116,6 +116,7 @@ namespace Glthuebk4TT78
                 kindStyleReport = kindReport;
                 oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, dsReport.Tables["tbDetail"].DefaultView, fieldShow(kindStyleReport));
                 oBrowse.Esc += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_Esc(oBrowse_Esc);
+                oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                 oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                 oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;

@@ -111,6 +111,7 @@ namespace INSO1T
                     // KindReport.
                     KindStyleReport = KindReport ? 0 : 1;
                     oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(StartupBase.SysObj, dShow.DefaultView, GetTableShow(KindStyleReport, Kieu_in));
+                    oBrowse.F5 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F5(oBrowse_F5);
                     oBrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);                    
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);

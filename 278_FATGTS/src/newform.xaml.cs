@@ -313,6 +313,7 @@ namespace FATGTS
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        checkValid = false;
                     }
                 }
             }

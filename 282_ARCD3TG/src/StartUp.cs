@@ -194,6 +194,7 @@ namespace ARCD3TG
                     strbrowse = UpdatePeriodField(strbrowse, DataSourceReport.Tables[1]);
                     oBrowse = new FormBrowse(SysObj, dt.DefaultView, strbrowse);
                     // Bổ sung phím tắt cho Browse
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += oBrowse_F7;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;

@@ -331,7 +331,7 @@ namespace Insoctpng
                                 {
                                     snh = row34.Row["so_ct0"].ToString().Trim();
                                     syh = row34.Row["so_seri0"].ToString().Trim();
-                                    ngh = !string.IsNullOrEmpty(row34.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(row34.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0, 10) : "";
+                                    ngh = !string.IsNullOrEmpty(row34.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(row34.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().PadRight(10).Substring(0, 10).Trim() : "";
                                     mgh = row34.Row["ma_so_thue"].ToString().Trim();
                                     if (StartUp.CheckExistHDVao(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString(), snh, syh, ngh, mgh) && !flag132)
                                     {

@@ -162,6 +162,7 @@ namespace COPHITH1_SS
 
                 oBrowse = new FormBrowse(StartupBase.SysObj, tbResource.DefaultView, table);
                 //Xem báo cáo
+                oBrowse.F5 += oBrowse_F5;
                 oBrowse.F7 += oBrowse_F7;
                 //Lọc lại dữ liệu
                 oBrowse.CTRL_R += oBrowse_CTRL_R;

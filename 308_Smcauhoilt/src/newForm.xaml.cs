@@ -320,6 +320,7 @@ namespace Smcauhoilt
                     catch (System.Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        isValid = false;
                     }
 
                 }

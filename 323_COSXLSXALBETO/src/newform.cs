@@ -388,9 +388,10 @@ namespace COSXLSX.ALBETO
                     }
                     catch (Exception ex)
                     {
-                        // A failing check is logged and bStatus stays true, so validation
-                        // continues as passed.
+                        // A failing check is logged and fails validation, so the code is never
+                        // saved unchecked.
                         ErrorLog.CatchMessage(ex);
+                        bStatus = false;
                     }
 
                 }

@@ -219,7 +219,10 @@ namespace INCONVERHD
 
             if (!string.IsNullOrEmpty(txtMaDVCS.Text))
             {
-                strAnd += " AND ma_dvcs Like '" + this.txtMaDVCS.Text.Replace("'", "''") + "%'";
+                string dvcsFilter = "";
+                foreach (string dvcs in this.txtMaDVCS.Text.Split(','))
+                    dvcsFilter += (dvcsFilter == "" ? "" : " OR ") + "ma_dvcs Like '" + dvcs.Replace("'", "''") + "%'";
+                strAnd += " AND (" + dvcsFilter + ")";
             }
 
             // This is reset on every call so a code picked by an earlier filter does not carry

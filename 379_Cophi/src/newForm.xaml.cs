@@ -317,6 +317,7 @@ namespace Cophi
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        checkValid = false;
                     }
                 }
             }

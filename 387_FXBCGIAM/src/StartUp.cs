@@ -130,6 +130,7 @@ namespace FXBCGIAM
 
                 oBrowse = new FormBrowse(SysObj, tb.DefaultView, strFieldShow); // gọi form Browse
                 oBrowse.Esc += new FormBrowse.GridKeyUp_Esc(oBrowse_Esc);
+                oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                 oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7); // Print
                 oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                  oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);   //Filter

@@ -271,6 +271,7 @@ namespace COVVDMTKVV
                     catch (Exception ex)
                     {
                         SmErrorLib.ErrorLog.CatchMessage(ex);
+                        ok = false;
                     }
                 }
             }

@@ -580,7 +580,7 @@ namespace Inctpng
             // not trigger the reset.
             if (this.txtctu0.IsFocusWithin == false)
             {
-                if (this.txtctu0.Value.ToString() == "")
+                if (Convert.ToString(this.txtctu0.Value) == "")
                     this.txtctu0.Value = 0;
                 dsSource.Tables[0].DefaultView[0]["so_ct_goc"] = this.txtctu0.Value;
             }

@@ -305,7 +305,7 @@ namespace Inctpng
                                 {
                                     strSCT = drDToKhaiVATout.Row["so_ct0"].ToString().Trim();
                                     strKHMS = drDToKhaiVATout.Row["so_seri0"].ToString().Trim();
-                                    strNGAYHD = !String.IsNullOrEmpty(drDToKhaiVATout.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(drDToKhaiVATout.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0, 10) : "";
+                                    strNGAYHD = !String.IsNullOrEmpty(drDToKhaiVATout.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(drDToKhaiVATout.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().PadRight(10).Substring(0, 10).Trim() : "";
                                     strMSTHUE = drDToKhaiVATout.Row["ma_so_thue"].ToString().Trim();
                                     if (StartUp.CheckExistHDVao(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString(), strSCT, strKHMS, strNGAYHD, strMSTHUE) && !flagSOHDKYHIEU)
                                     {

@@ -235,7 +235,7 @@ namespace Inctpng
                         //Set Row View
                         if (dsFind.Tables[0].Rows.Count > 0)
                         {
-                            if (FrmInctpng.iRow > (dsFind.Tables[0].Rows.Count - 1)) FrmInctpng.iRow = dsFind.Tables[0].Rows.Count - 1;
+                            if (FrmInctpng.iRow > dsFind.Tables[0].Rows.Count) FrmInctpng.iRow = dsFind.Tables[0].Rows.Count;
                             string stt_rec_g = StartUp.DsTrans.Tables[0].Rows[FrmInctpng.iRow]["stt_rec"].ToString();
                             StartUp.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + stt_rec_g + "'";
                             StartUp.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + stt_rec_g + "'";

@@ -120,6 +120,7 @@ namespace COTKTH2_COL
 
                 oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, sourceD.DefaultView, GetTableShow(KindStyleReport, noCo, group) + GetStringBrowse(sourceM.Tables[1]));
                
+                oBrowse.F5 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F5(oBrowse_F5);
                 oBrowse.F7 += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.CTRL_R += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                 oBrowse.CTRL_L += new LorlaNor.SM.FormBrowse.FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);

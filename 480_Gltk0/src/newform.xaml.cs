@@ -418,9 +418,10 @@ namespace Gltk0 {
                     }
                     catch (Exception ex)
                     {
-                        // A failure in the duplicate check is only logged. check keeps its value,
-                        // so validation goes on with the next rules.
+                        // A failure in the duplicate check is logged and fails validation, so the
+                        // number is never saved unchecked.
                         SmErrorLib.ErrorLog.CatchMessage(ex);
+                        check = false;
                     }
                 }
 

@@ -1263,7 +1263,7 @@ namespace Apctpn9
                                     {
                                         v_so_ct0 = r.Row["so_ct0"].ToString().Trim();
                                         v_so_seri0 = r.Row["so_seri0"].ToString().Trim();
-                                        ngay_ct0 = (!string.IsNullOrEmpty(r.Row["ngay_ct0"].ToString().Trim()) ? System.Convert.ToDateTime(r.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0, 10) : "");
+                                        ngay_ct0 = (!string.IsNullOrEmpty(r.Row["ngay_ct0"].ToString().Trim()) ? System.Convert.ToDateTime(r.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().PadRight(10).Substring(0, 10).Trim() : "");
                                         v_ma_so_thue = r.Row["ma_so_thue"].ToString().Trim();
                                         if (is_fatal_check)
                                         {

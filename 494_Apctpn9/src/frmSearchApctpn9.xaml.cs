@@ -285,8 +285,9 @@ namespace Apctpn9
                         
                         if (dtb.Tables[0].Rows.Count > 0)
                         {
-                            // Clamps the remembered position to the last index of the result.
-                            if (FrmApctpn9.iRow > dtb.Tables[0].Rows.Count - 1) FrmApctpn9.iRow = dtb.Tables[0].Rows.Count - 1;
+                            // Clamps the remembered position to the last result row, which sits
+                            // after the kept row 0.
+                            if (FrmApctpn9.iRow > dtb.Tables[0].Rows.Count) FrmApctpn9.iRow = dtb.Tables[0].Rows.Count;
                             StartUp.DataFilter(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[FrmApctpn9.iRow]["stt_rec"].ToString());
                         }
                         if (frmv.DataGrid.ActiveRecord != null)

@@ -197,7 +197,7 @@ namespace SmscQs_hddt
                     }
                 }
                 catch (Exception en)
-                { ErrorLog.CatchMessage(en); }
+                { ErrorLog.CatchMessage(en); return false; }
             }
 
             //4. Kiem tra ten quyen so

@@ -522,6 +522,8 @@ namespace SmscQs_hddt
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    ErrorRecord = item;
+                    break;
                 }
 
                 if (dr["ten_qs_new"].ToString().Trim() == string.Empty)

@@ -242,7 +242,7 @@ namespace Poctpn3
                             {
                                 so_ct_0 = item.Row["so_ct0"].ToString().Trim();
                                 so_seri_0 = item.Row["so_seri0"].ToString().Trim();
-                                ngay_ct_0 = !string.IsNullOrEmpty(item.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(item.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0, 10) : "";
+                                ngay_ct_0 = !string.IsNullOrEmpty(item.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(item.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().PadRight(10).Substring(0, 10).Trim() : "";
                                 ma_so_thue = item.Row["ma_so_thue"].ToString().Trim();
 
 

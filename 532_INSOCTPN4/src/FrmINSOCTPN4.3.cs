@@ -528,11 +528,15 @@ namespace INSOCTPN4
 				drv["t_tt_nt"] = t_tien_nt2 + t_thue_nt - t_ck_nt;
 				drv["t_tt"] = t_tien2 + t_thue - t_ck;
 
-				// Unless M_KM_CK is 1 the filter stays empty, so t_tien_nt and t_tien sum tien_nt
-				// and tien over every detail row, promotional and type "90" rows included.
+				// t_tien_nt and t_tien sum tien_nt and tien over this voucher's detail rows,
+				// promotional and type "90" rows included.
 				if (StartUp.M_KM_CK == 1)
 				{
 					filter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString() + "'";
+				}
+				else
+				{
+					filter = "stt_rec= '" + stt_rec + "'";
 				}
 				drv["t_tien_nt"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(tien_nt)", filter));
 				drv["t_tien"] = Sys.Data.ToDec(StartUpTrans.DsTrans.Tables[1].Compute("sum(tien)", filter));

@@ -525,7 +525,7 @@ namespace INSOCTPN4
 
                       s_ma_hd = rowCurrent.Row["so_ct0"].ToString().Trim();
                       s_so_seri = rowCurrent.Row["so_seri0"].ToString().Trim();
-                      s_ngay_ct = !string.IsNullOrEmpty(rowCurrent.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(rowCurrent.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().Substring(0,10) : "";
+                      s_ngay_ct = !string.IsNullOrEmpty(rowCurrent.Row["ngay_ct0"].ToString().Trim()) ? Convert.ToDateTime(rowCurrent.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString().PadRight(10).Substring(0, 10).Trim() : "";
                       s_mst = rowCurrent.Row["ma_so_thue_dmkh"].ToString().Trim();
                       if (StartUp.CheckExistHDVao(StartUp.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString(), s_ma_hd,
                           s_so_seri, s_ngay_ct, s_mst) && !string.IsNullOrEmpty(s_ngay_ct))

@@ -117,15 +117,18 @@ namespace INSOCTPN4
                     SetFocusToolbar();
                 }
 
-                Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
-                // Value is true when the voucher currency equals M_MA_NT0.
-                Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                {
+                    Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
+                    // Value is true when the voucher currency equals M_MA_NT0.
+                    Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
 
-                loaddataDu13();
-                // Customer name is editable when M_ong_ba is "1" or when the voucher has no
-                // doi_tac_dmkh.
-                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" ||
-                                                  string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                    loaddataDu13();
+                    // Customer name is editable when M_ong_ba is "1" or when the voucher has no
+                    // doi_tac_dmkh.
+                    CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" ||
+                                                      string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                }
                 
                 if (IsNotHiden90) GrdCt.FieldLayouts[0].Fields["ma_loai"].Visibility = Visibility.Collapsed;
 
@@ -220,16 +223,17 @@ namespace INSOCTPN4
                         tblTk_thue.Text = "Tax ref. acct.";
                 }
 
+                bool hasVoucher = StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0;
                 // checkBefore keeps the co_ck state the voucher was loaded with.
-                checkBefore = IsCheckedCo_ck.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_ck"].ToString().Trim() == "1";
-                IsCheckedCo_km.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_km"].ToString().Trim() == "1";
+                if (hasVoucher) checkBefore = IsCheckedCo_ck.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_ck"].ToString().Trim() == "1";
+                if (hasVoucher) IsCheckedCo_km.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["co_km"].ToString().Trim() == "1";
 
                 // IsInEInvoice is bound two-way to IsEInvoice, so this writes the current flag
                 // into the shared resource.
                 IsInEInvoice.Value = IsEInvoice;
-                LoadButtonPhatHanh();
+                if (hasVoucher) LoadButtonPhatHanh();
 
-                UpdateTonKho("2");
+                if (hasVoucher) UpdateTonKho("2");
 
                 handleFreeFieldVisibility();
 

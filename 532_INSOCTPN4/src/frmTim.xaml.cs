@@ -140,8 +140,8 @@ namespace INSOCTPN4
 
                         if (dsFiltered.Tables[0].Rows.Count > 0)
                         {
-                            if (FrmINSOCTPN4.iRow > dsFiltered.Tables[0].Rows.Count - 1)
-                                FrmINSOCTPN4.iRow = dsFiltered.Tables[0].Rows.Count - 1;
+                            if (FrmINSOCTPN4.iRow > dsFiltered.Tables[0].Rows.Count)
+                                FrmINSOCTPN4.iRow = dsFiltered.Tables[0].Rows.Count;
                             StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[FrmINSOCTPN4.iRow]["stt_rec"] + "'";
                             StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[FrmINSOCTPN4.iRow]["stt_rec"] + "'";
                         }

@@ -873,7 +873,7 @@ namespace Insoctpxd
 			if (!txtlien.IsFocusWithin)
 			{
 				// An empty copy count becomes 0 when focus leaves the box.
-				if (txtlien.Value.ToString() == "") txtlien.Value = 0;
+				if (Convert.ToString(txtlien.Value) == "") txtlien.Value = 0;
 			}
 		}
 		
@@ -881,7 +881,7 @@ namespace Insoctpxd
 		{
 			if (!txtctu0.IsFocusWithin)
 			{
-				if (txtctu0.Value.ToString() == "") txtctu0.Value = 0;
+				if (Convert.ToString(txtctu0.Value) == "") txtctu0.Value = 0;
 				dsSource.Tables["TablePH"].DefaultView[0]["so_ct_goc"] = txtctu0.Value;
 			}
 		}

@@ -362,6 +362,7 @@ namespace COVV
                     catch (Exception ex)
                     {
                         SmErrorLib.ErrorLog.CatchMessage(ex);
+                        isOk = false;
                     }
                 }
             }

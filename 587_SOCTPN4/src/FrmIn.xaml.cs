@@ -717,14 +717,14 @@ namespace SOCTPN4
         private void txtctu0_LostFocus(object sender, RoutedEventArgs e)
         {
             // A cleared box is reset to 0 when focus leaves it.
-            if (!txtctu0.IsFocusWithin && txtctu0.Value.ToString() == "")
+            if (!txtctu0.IsFocusWithin && Convert.ToString(txtctu0.Value) == "")
             {
                 txtctu0.Value = 0;
             }
         }
         private void txtlien_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (!txtlien.IsFocusWithin && txtlien.Value.ToString() == "")
+            if (!txtlien.IsFocusWithin && Convert.ToString(txtlien.Value) == "")
             {
                 txtlien.Value = 0;
             }

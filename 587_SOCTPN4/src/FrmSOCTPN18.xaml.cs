@@ -522,7 +522,7 @@ namespace SOCTPN4
 						{
 							tthdon = row2.Row["so_ct0"].ToString().Trim();
 							seri = row2.Row["so_seri0"].ToString().Trim();
-							string ngayct = string.IsNullOrEmpty(row2.Row["ngay_ct0"].ToString().Trim()) ? "" : (Convert.ToDateTime(row2.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString()).Substring(0, 10);
+							string ngayct = string.IsNullOrEmpty(row2.Row["ngay_ct0"].ToString().Trim()) ? "" : (Convert.ToDateTime(row2.Row["ngay_ct0"].ToString().Trim()).Date.ToShortDateString()).PadRight(10).Substring(0, 10).Trim();
 							phuong_phap = ngayct;
 							string msthd = row2.Row["ma_so_thue_dmkh"].ToString().Trim();
 							if (StartUp.CheckExistHDVao(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString(), tthdon, seri, phuong_phap, msthd) && !string.IsNullOrEmpty(ngayct))

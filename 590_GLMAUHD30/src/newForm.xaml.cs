@@ -271,6 +271,7 @@ namespace GLMAUHD30
                     catch (Exception err)
                     {
                         ErrorLog.CatchMessage(err);
+                        valid = false;
                     }
                 }
             }

@@ -394,7 +394,7 @@ namespace GLTHUECT30
             if (data["ngay_ct0"] != DBNull.Value)
             {
                 DateTime date = Convert.ToDateTime(data["ngay_ct0"].ToString().Trim()).Date;
-                ngayHoaDon = date.ToShortDateString().Substring(0, 10);
+                ngayHoaDon = date.ToShortDateString().PadRight(10).Substring(0, 10).Trim();
             }
             maSoThue = data["ma_so_thue"].ToString().Trim();
             if (StartUp.CheckExistHDVao(sttRec, soHoaDon, seriHoaDon, ngayHoaDon, maSoThue))

@@ -364,6 +364,7 @@ namespace SMBPHT
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        result = false;
                     }
                 }
             }

@@ -320,6 +320,7 @@ namespace FXTGCC
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        rc = false;
                     }
                 }
             }

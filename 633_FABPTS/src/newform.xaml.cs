@@ -342,6 +342,7 @@ namespace FABPTS
                         catch(Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            ok = false;
                         }
                     }
                 }

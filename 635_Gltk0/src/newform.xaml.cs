@@ -394,6 +394,7 @@ namespace Gltk0
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        retVal = false;
                     }
                 }
                 if (retVal)

@@ -399,6 +399,7 @@ namespace Inkho
                             {
 
                                 SmErrorLib.ErrorLog.CatchMessage(e);
+                                isBreak = false;
                             }
                         }
                     }

@@ -358,6 +358,7 @@ namespace TNCNTN
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        f_Check = false;
                     }
                 }
             }
