@@ -20,6 +20,7 @@ namespace ZCCOTDBK3
     {
         static int KindStyleReport = -1;
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
 
         static FormBrowse oBrowse;
         public static DateTime M_ngay_ct0;
@@ -55,6 +56,7 @@ namespace ZCCOTDBK3
                 Loai_ps = arrPar[1];
               
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if(M_LAN!="V")_frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
@@ -140,6 +142,7 @@ namespace ZCCOTDBK3
                 {
                     oBrowse.frmBrw.LanguageID = "ZCCOTDBK3_0";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -159,6 +162,7 @@ namespace ZCCOTDBK3
             // entered values stay in use.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -38,6 +38,7 @@ namespace ZCCOTH2VV
         public static string Type = "0";
         private static FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
 
         public override void Run()
@@ -74,6 +75,7 @@ namespace ZCCOTH2VV
                 Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -199,7 +201,7 @@ namespace ZCCOTH2VV
             {
                 oBrowse.SetRowColorByTag("tag", "0", Colors.Black, true);
                 // ShowDialog blocks until the browse closes. Only then is the filter form closed.
-                oBrowse.frmBrw.LanguageID = "ZCCOTH2VVBrowse"; oBrowse.ShowDialog(); _Form.Close();
+                oBrowse.frmBrw.LanguageID = "ZCCOTH2VVBrowse"; oBrowse.ShowDialog(); browseClosed = true; _Form.Close();
             }
 
         }
@@ -207,7 +209,7 @@ namespace ZCCOTH2VV
 
         /// <summary>
         /// Reopens the hidden filter so OK takes the refresh path. Closing is cancelled and the
-        /// form hidden, so the same instance stays usable for later calls.
+        /// form hidden while the browse is open, so the same instance stays usable for later calls.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -217,6 +219,7 @@ namespace ZCCOTH2VV
             _Form.txtngay_ct1.Focus();
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = System.Windows.Visibility.Hidden;

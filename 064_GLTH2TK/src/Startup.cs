@@ -35,6 +35,7 @@ namespace GLTH2TK
 
         private static FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
 
         private static string loai_bc = "3";
@@ -68,6 +69,7 @@ namespace GLTH2TK
             if (StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -241,6 +243,7 @@ namespace GLTH2TK
             {
                 oBrowse.frmBrw.LanguageID = "GLTH2TKBrowse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _Form.Close();
             }
         }
@@ -317,6 +320,7 @@ namespace GLTH2TK
             // values can be shown again.
             _Form.Closing += (ss, ee) =>
                 {
+                    if (browseClosed) return;
                     ee.Cancel = true;
                     SysFunc.SetControl(_Form);
                     _Form.Visibility = Visibility.Hidden;

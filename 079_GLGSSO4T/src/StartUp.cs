@@ -34,6 +34,7 @@ namespace GLGSSO4T
         public static string M_ma_nt0;
         static DataSet dstmp = new DataSet();
         static FrmFilter _Form;
+        static bool browseClosed;
         public static DataSet dsReport = new DataSet();
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static string ngay_mo_so = "";
@@ -56,6 +57,7 @@ namespace GLGSSO4T
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 ((JalroTra.Form)_Form).ShowDialog();
@@ -225,6 +227,7 @@ namespace GLGSSO4T
                     // is the filter form closed.
                     oBrowse.frmBrw.LanguageID = "GLGSSO4T_2";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
 
@@ -254,6 +257,7 @@ namespace GLGSSO4T
             // refreshes.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = System.Windows.Visibility.Hidden;
             };

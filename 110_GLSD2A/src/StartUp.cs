@@ -12,6 +12,7 @@ namespace GLSD2A
 
         public static DataSet DataSourceReport = new DataSet();
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         static DataRow CommandInfo;
         public static string M_ma_nt0, M_IP_TIEN_NT = string.Empty, M_IP_TIEN = string.Empty;
@@ -60,6 +61,7 @@ namespace GLSD2A
                 M_ngay_ct0 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
                 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
              
                 // The title comes from "bar" and is replaced by "bar2" when the language is not
                 // "V".
@@ -265,6 +267,7 @@ namespace GLSD2A
                     // ShowDialog blocks until the browse window closes. The filter form is closed
                     // only after that.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else oBrowse.SetActiveRecord();
@@ -299,7 +302,7 @@ namespace GLSD2A
 
         /// <summary>
         /// Shows the filter form again and switches it to refresh mode. Closing it then only hides
-        /// it, so the same instance keeps its values.
+        /// it while the browse window is open, so the same instance keeps its values.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -309,6 +312,7 @@ namespace GLSD2A
 
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = System.Windows.Visibility.Hidden;
             };

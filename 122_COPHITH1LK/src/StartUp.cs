@@ -20,6 +20,7 @@ namespace COPHITH1_LK
     public class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         public static FormBrowse oBrowse;
         public static DataRow CommandInfo;
         public static DataSet DataSourceReport = new DataSet();
@@ -41,6 +42,7 @@ namespace COPHITH1_LK
                     return;
                 }
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -110,6 +112,7 @@ namespace COPHITH1_LK
                     oBrowse.frmBrw.Title = title;
                     oBrowse.frmBrw.LanguageID = "COPHITH1_LKBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -144,6 +147,7 @@ namespace COPHITH1_LK
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (s, args) =>
             {
+                if (browseClosed) return;
                 args.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

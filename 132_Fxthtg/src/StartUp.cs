@@ -32,6 +32,7 @@ namespace Fxthtg
         public static string g_ma_tg_ts = "";
         public static string g_Nhom = "0";
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static string M_ma_nt0;
         public static string g_strCondition = string.Empty;
@@ -49,6 +50,7 @@ namespace Fxthtg
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     // Language "V" takes the title from "bar"; any other language takes it from
                     // "bar2".
                     _frmLoc.Title = (M_LAN.ToString().Equals("V")) ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
@@ -169,6 +171,7 @@ namespace Fxthtg
                 // ShowDialog blocks, so the filter form is closed only after the browse window is
                 // closed.
                 oBrowse.ShowDialog();
+                browseClosed = true;
 
                 _frmLoc.Close();
             }
@@ -187,6 +190,7 @@ namespace Fxthtg
             // be shown again from the grid.
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Collapsed;
             };

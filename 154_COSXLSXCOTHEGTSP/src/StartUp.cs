@@ -21,6 +21,7 @@ namespace COSXLSX.COTHE_GTSP
     public class StartUp : StartupBase
     {
         public static FrmLoc _frmSearch;
+        private static bool browseClosed;
         public static FormBrowse oBrowse;
         public static DataSet DataSource = new DataSet();
         public static DataRow CommandInfo;
@@ -49,6 +50,7 @@ namespace COSXLSX.COTHE_GTSP
                     return;
                 }
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -104,6 +106,7 @@ namespace COSXLSX.COTHE_GTSP
                     oBrowse.SetRowColorByTag("bold", "1", Colors.Black, true);
                     oBrowse.frmBrw.LanguageID = typeof(StartUp).Namespace + "_brw";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -163,6 +166,7 @@ namespace COSXLSX.COTHE_GTSP
             _frmSearch.txtNam.Focus();
             _frmSearch.Closing += (s, args) =>
             {
+                if (browseClosed) return;
                 args.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -28,6 +28,7 @@ namespace ARSO1C
         private static SqlCommand cmd_detail = new SqlCommand();
         public static int kindStyleReport = -1;
         public static FrmLoc _frmLoc = null;
+        private static bool browseClosed;
         public static System.Data.DataRow commandInfo;
 
         public static string g_ma_tk = string.Empty;
@@ -56,6 +57,7 @@ namespace ARSO1C
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
 
                     _frmLoc.Title = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
 
@@ -234,11 +236,12 @@ namespace ARSO1C
             }
 
             // ShowDialog blocks until the browse window closes, and only then is the filter form
-            // closed. After oBrowse_CTRL_L has attached its handler, this Close only hides it.
+            // closed, even after oBrowse_CTRL_L has attached its handler.
             if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "ARSO1C_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
 
@@ -290,6 +293,7 @@ namespace ARSO1C
             // entered values are kept for the next change of filter.
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

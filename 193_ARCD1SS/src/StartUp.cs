@@ -24,6 +24,7 @@ namespace ARCD1SS
         public static FormBrowse oBrowse;
         
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataSet dsReport = new DataSet();
         public static DataRow commandInfo;
         public static string tableList = "v_COHDTH41";
@@ -79,6 +80,7 @@ namespace ARCD1SS
                    
                     
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     
                     _frmLoc.Title = SysFunc.Cat_Dau(
                        StartupBase.M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString()
@@ -210,6 +212,7 @@ namespace ARCD1SS
             {
                 oBrowse.frmBrw.LanguageID = "ARCD1SS_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
 
                 _frmLoc.Close();
             }
@@ -240,6 +243,7 @@ namespace ARCD1SS
             // values are reused.
             _frmLoc.Closing += (ss, ee) =>
                                 {
+                                    if (browseClosed) return;
                                     ee.Cancel = true;
                                     _frmLoc.Visibility = Visibility.Hidden;
                                 };

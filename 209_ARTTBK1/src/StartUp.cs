@@ -23,6 +23,7 @@ namespace ARTTBK1
         private static int KindStyleReport = -1;
         public static DateTime M_ngay_ct0; public static string M_ma_nt0;
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static DataRow CommandInfo;
         private static SqlCommand cmd;
@@ -49,6 +50,7 @@ namespace ARTTBK1
                 #endregion
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
 
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
@@ -118,6 +120,7 @@ namespace ARTTBK1
                         _frmSearch.Dispatcher.BeginInvoke( new Action(() => _frmSearch.txtNgayDuocTT.Focus()), System.Windows.Threading.DispatcherPriority.Background);
                         _frmSearch.Closing += (ss, ee) =>
                         {
+                            if (browseClosed) return;
                             ee.Cancel = true;
                             _frmSearch.Visibility = Visibility.Hidden;
                         };
@@ -170,6 +173,7 @@ namespace ARTTBK1
                 {
                     oBrowse.frmBrw.LanguageID = "ARTTBK1_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
 

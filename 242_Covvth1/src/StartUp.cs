@@ -37,6 +37,7 @@ namespace Covvth1 {
         static SqlCommand cmd = new SqlCommand();
         static DataSet dstmp = new DataSet();
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static string strBrowseDetail = string.Empty;
         private static string strstore;
@@ -62,6 +63,7 @@ namespace Covvth1 {
             // Hien thi form
             if (CommandInfo != null) {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -233,6 +235,7 @@ namespace Covvth1 {
                 if (isFirstLoad) {
                     oBrowse.frmBrw.LanguageID = "Covvth1Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             } catch (Exception ex) {
@@ -247,7 +250,7 @@ namespace Covvth1 {
 
             // Cancelling Closing and hiding the form keeps the filter form alive so Ctrl+L can
             // show it again. Each press adds another handler.
-            _Form.Closing += (ss, ee) => { ee.Cancel = true;_Form.Visibility = Visibility.Hidden; };
+            _Form.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true;_Form.Visibility = Visibility.Hidden; };
         }
 
         private static void oBrowse_CTRL_R(object sender, EventArgs e) {

@@ -29,6 +29,7 @@ namespace COHDMCD2
         public static string ctDenNgay_ = "  -  -  ";
 
         static FrmFilter _Form;
+        static bool browseClosed;
         static SqlCommand cmd;
 
         public static string condition;
@@ -55,6 +56,7 @@ namespace COHDMCD2
             Title = LorlaNor.SysFunc.Cat_Dau((M_LAN.Equals("V")) ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
             _Form = new FrmFilter();
+            browseClosed = false;
             LorlaNor.SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -325,9 +327,10 @@ namespace COHDMCD2
                 {
                     oBrowse.frmBrw.LanguageID = "COHDMCD2_2";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
 
-                    // Once Ctrl+L has attached its Closing handler, this close is cancelled and
-                    // the form is only hidden.
+                    // browseClosed lets this close through even after Ctrl+L has attached its
+                    // Closing handler.
                     _Form.Close();
                 }
 
@@ -356,6 +359,7 @@ namespace COHDMCD2
             // from.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

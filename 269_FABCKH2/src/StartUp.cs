@@ -25,6 +25,7 @@ namespace FABCKH2
         public static DateTime M_ngay_ct0; 
         public static string M_ma_nt0;
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static int KindStyleReport = -1;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DateTime M_NGAY_KY1;
@@ -70,6 +71,7 @@ namespace FABCKH2
                 }
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
 
               
 
@@ -163,6 +165,7 @@ namespace FABCKH2
                     oBrowse.frmBrw.LanguageID = "FABCKH2_1";
                     // Blocks until the grid closes; only then is the filter form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
 
@@ -184,6 +187,7 @@ namespace FABCKH2
             _frmSearch.Dispatcher.BeginInvoke(new Action(() => _frmSearch.txtnam.Focus()), System.Windows.Threading.DispatcherPriority.Background);
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 // Closing is cancelled and the form only hidden, so the same instance and its
                 // entries stay available for the next CTRL+L.
                 ee.Cancel = true;

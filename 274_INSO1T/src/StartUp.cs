@@ -28,6 +28,7 @@ namespace INSO1T
         /// handlers, so one report runs at a time.
         /// </summary>
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         public static DataSet DataSourceReport = new DataSet();
         private static int KindStyleReport = -1;
@@ -58,6 +59,7 @@ namespace INSO1T
                 if (CommandInfo != null)
                 {
                     _frmSearch = new FrmLoc();
+                    browseClosed = false;
                     _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString());
                     _frmSearch.ShowDialog();
                 }
@@ -174,6 +176,7 @@ namespace INSO1T
                 {
                     oBrowse.frmBrw.LanguageID = "INSO1T_2";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
 
@@ -260,6 +263,7 @@ namespace INSO1T
             // _frmSearch after it is dismissed.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_frmSearch);
                 _frmSearch.Visibility = Visibility.Collapsed;

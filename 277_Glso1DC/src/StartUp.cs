@@ -39,6 +39,7 @@ namespace Glso1DC
         static DataSet dstmp = new DataSet();
 
         static FrmFilter _Form;
+        static bool browseClosed;
         static FormBrowse oBrowse;
         public static string Tk_thue = "333";
         #endregion
@@ -74,6 +75,7 @@ namespace Glso1DC
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -105,7 +107,7 @@ namespace Glso1DC
             _Form.txttk.IsFocus = true;
             // Closing is cancelled and the form only hidden, so the same filter form can be shown
             // again for re-filtering.
-            _Form.Closing += (ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
+            _Form.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_F7(object sender, EventArgs e)
@@ -358,6 +360,7 @@ namespace Glso1DC
                 {
                     oBrowse.frmBrw.LanguageID = "Glso1DCBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }

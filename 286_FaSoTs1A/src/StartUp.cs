@@ -21,6 +21,7 @@ namespace FaSoTs1A
         public static String M_ma_nt0;
 
         private static FrmLoc _frmSearch;//Form Parameter 
+        private static bool browseClosed;
 
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;//Form Browse
 
@@ -51,6 +52,7 @@ namespace FaSoTs1A
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 _frmSearch.ShowDialog();
                 
@@ -118,6 +120,7 @@ namespace FaSoTs1A
                 {
                     oBrowse.frmBrw.LanguageID = "FaSoTs1A_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -145,7 +148,7 @@ namespace FaSoTs1A
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = System.Windows.Visibility.Visible;
             _frmSearch.txtnam.Focus();
-            _frmSearch.Closing += (ss, ee) => { ee.Cancel = true; _frmSearch.Visibility = System.Windows.Visibility.Hidden; };
+            _frmSearch.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmSearch.Visibility = System.Windows.Visibility.Hidden; };
         }
 
         private static void oBrowse_F7(object sender, EventArgs e)

@@ -23,6 +23,7 @@ namespace FABCTGTH1
         public static string tableList = "dmts";
         public static FormBrowse oBrowse, oBrowse_ct;
         public static FrmLoc _frmLoc;
+        static bool browseClosed;
         static SqlCommand cmd = new SqlCommand();
         public static DataTable tbInfo = new DataTable();
         public static DataRow commandInfo;
@@ -49,6 +50,7 @@ namespace FABCTGTH1
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = (M_LAN.Equals("V")) ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());   
                     _frmLoc.ShowDialog();
                     
@@ -169,8 +171,9 @@ namespace FABCTGTH1
             {
                 oBrowse.frmBrw.LanguageID = "FABCTGTH1_1";
                 oBrowse.ShowDialog();
-                // This runs only after the grid dialog returns. If CTRL_L was used, the Closing
-                // handler cancels it and only hides the form.
+                browseClosed = true;
+                // This runs only after the grid dialog returns. If CTRL_L was used, browseClosed
+                // makes its Closing handler let the close through.
                 _frmLoc.Close();
             }
             
@@ -185,7 +188,7 @@ namespace FABCTGTH1
                                           System.Windows.Threading.DispatcherPriority.Background);
             // Cancelling the close and hiding the window instead keeps this one filter form alive,
             // so CTRL_R can still read cbMau_bc and CTRL_L can show it again.
-            _frmLoc.Closing += (ss, ee) => { ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
+            _frmLoc.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
 
         }
       

@@ -28,6 +28,7 @@ namespace FXBCNV
         public static DateTime ngayKy1;
         public static string sqlTableView = "v_dmcc0";
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         private static string strstore;
 
         private static int KindStyleReport = -1;
@@ -46,6 +47,7 @@ namespace FXBCNV
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     LorlaNor.SysFunc.LoadIcon(_frmLoc);
                     Title = LorlaNor.SysFunc.Cat_Dau(
                         M_LAN.ToString().Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
@@ -131,6 +133,7 @@ namespace FXBCNV
                 {
                     oBrowse.frmBrw.LanguageID = "FXBCNV_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
             }
@@ -151,6 +154,7 @@ namespace FXBCNV
                 System.Windows.Threading.DispatcherPriority.Background);
             _frmLoc.Closing += (ss, ee) =>
                 {
+                    if (browseClosed) return;
                     ee.Cancel = true;
                     _frmLoc.Visibility = Visibility.Hidden;
                 };

@@ -31,6 +31,7 @@ namespace FxTheCc
         public static bool bIsOK = false;
         static object[] arraySeletedCells;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
 
         public override void Run()
@@ -61,6 +62,7 @@ namespace FxTheCc
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.BindingSysObj = SysObj;
                 _Form.Title = SysFunc.Cat_Dau((CommandInfo[SysObj.GetOption("M_LAN").ToString().Equals("V") ? "bar" : "bar2"]).ToString());
@@ -194,6 +196,7 @@ namespace FxTheCc
                 {
                     oBrowse.frmBrw.LanguageID = "FxTheCc_2";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -210,6 +213,7 @@ namespace FxTheCc
                 _Form.txtNam.Focus();
             }), System.Windows.Threading.DispatcherPriority.Background);
             _Form.Closing += (ss, ee) => {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

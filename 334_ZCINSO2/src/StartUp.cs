@@ -21,6 +21,7 @@ namespace ZCINSO2
     class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         /// <summary>Holds "tbInfo" (written by FrmLoc) and the browsed table "Table".</summary>
         public static DataSet DataSourceReport = new DataSet();
@@ -42,6 +43,7 @@ namespace ZCINSO2
                 Kieu_in = CommandInfo["parameter"].ToString().Trim();
                 if (Kieu_in == "") Kieu_in = "1";
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -101,6 +103,7 @@ namespace ZCINSO2
                         oBrowse.SetRowColorByTag("tag", "0", Color.FromRgb(0, 0, 0), true);
                     oBrowse.frmBrw.LanguageID = "ZCINSO2_2";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -169,6 +172,7 @@ namespace ZCINSO2
             _frmSearch.Dispatcher.BeginInvoke(new Action(() => { _frmSearch.TxtStartDateTime.Focus(); }), DispatcherPriority.Background, null);
             _frmSearch.Closing += (s, args) =>
             {
+                if (browseClosed) return;
                 args.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -22,6 +22,7 @@ namespace FASOTS1B
         public static FormBrowse oBrowse;
        
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
 
         public static DataSet dsReport = new DataSet();
         public static DataTable tb_detail = new DataTable();
@@ -68,6 +69,7 @@ namespace FASOTS1B
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(
                         commandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                     _frmLoc.ShowDialog();
@@ -154,19 +156,22 @@ namespace FASOTS1B
                 // ShowDialog blocks until the browse window closes, and only then is the filter
                 // form closed.
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
 
         private static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
-            // This marks later OK presses as refreshes and then shows the hidden form. Its Closing
-            // is cancelled and turned into hiding, so the same instance stays reusable.
+            // This marks later OK presses as refreshes and then shows the hidden form. While the
+            // browse is open, its Closing is cancelled and turned into hiding, so the same instance
+            // stays reusable.
             _frmLoc.isFirstLoad = false;
             _frmLoc.Visibility = Visibility.Visible;
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -20,6 +20,7 @@ namespace COTKTH2_TG
         public static FormBrowse oBrowse;
         public static FormBrowse oBrowse_ct;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static DataSet dsReport = new DataSet();
         public static string tableList = "ct00";
@@ -60,6 +61,7 @@ namespace COTKTH2_TG
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     // The form title comes from bar for Vietnamese and from bar2 for other
                     // languages.
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
@@ -206,12 +208,12 @@ namespace COTKTH2_TG
                 oBrowse.SetActiveRecord();
             }
             // ShowDialog blocks until the grid is closed. Only after that is the filter form
-            // closed. Once CTRL_L has attached its Closing handler, this Close only hides the
-            // form.
+            // closed.
             if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "COTKTH2_GT_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -219,7 +221,7 @@ namespace COTKTH2_TG
         /// <summary>
         /// Reopens the filter form for the existing grid. isFirstLoad is false, so the next run
         /// refreshes the grid instead of creating a new one. Closing the form then hides it instead
-        /// of disposing it.
+        /// of disposing it, while the grid is open.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -228,6 +230,7 @@ namespace COTKTH2_TG
             _frmLoc.txtKieuBc.Focus();
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -36,6 +36,7 @@ namespace Covvlk1
         public static string TableList = "v_Covvlk1";
         
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         
         private static SqlCommand cmd = new SqlCommand();
@@ -62,6 +63,7 @@ namespace Covvlk1
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -187,6 +189,7 @@ namespace Covvlk1
                 {
                     oBrowse.frmBrw.LanguageID = "Covvlk1_0";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
 
@@ -208,6 +211,7 @@ namespace Covvlk1
 
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Hidden;

@@ -32,6 +32,7 @@ namespace Covvso2
         private static System.Data.DataRow commandInfo;
         public static string Parameter = "";
         public static FrmCovvso2 _frmLoc;
+        private static bool browseClosed;
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         /// <summary>
@@ -49,6 +50,7 @@ namespace Covvso2
                 {
                     M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                     _frmLoc = new FrmCovvso2();
+                    browseClosed = false;
 
                     if (M_LAN == "V")
                         _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar"].ToString());
@@ -159,12 +161,12 @@ namespace Covvso2
             oBrowse.AddTotalSummary(new string[] { "ps_no_nt", "ps_co_nt" }, "{0:" + SysObj.GetOption("M_IP_TIEN_NT").ToString() + "}", SummaryCalculator.Sum);
             oBrowse.AddTotalSummary(new string[] { "ps_no", "ps_co" }, "{0:" + SysObj.GetOption("M_IP_TIEN").ToString() + "}", SummaryCalculator.Sum);
 
-            // Blocks until the browse window closes, then closes the filter form. Once Ctrl+L has
-            // run, that close only hides it.
+            // Blocks until the browse window closes, then closes the filter form.
             if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "Covvso2Browse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -178,10 +180,11 @@ namespace Covvso2
                 _frmLoc.txtStartDateTime.Focus();
             }), System.Windows.Threading.DispatcherPriority.Background);
 
-            // From now on Cancel, or any other close, only hides the form, so its values stay
-            // readable for Ctrl+R. Each Ctrl+L press adds one more such handler.
+            // Until the browse window closes, Cancel, or any other close, only hides the form, so
+            // its values stay readable for Ctrl+R. Each Ctrl+L press adds one more such handler.
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

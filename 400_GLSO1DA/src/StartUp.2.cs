@@ -27,6 +27,7 @@ namespace GLSO1DA
         public static FormBrowse oBrowse = null, oBrowse_ct = null;
         public static DataSet dsReport = new DataSet();
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
 
         /// <summary>
         /// This command is shared by every load: the first load adds its four parameters, and each
@@ -82,6 +83,7 @@ namespace GLSO1DA
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau((M_LAN.Equals("V")) ? commandInfo["Bar"].ToString() : commandInfo["Bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -204,6 +206,7 @@ namespace GLSO1DA
             {
                 oBrowse.frmBrw.LanguageID = "GLSO1DA_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
 
@@ -254,9 +257,9 @@ namespace GLSO1DA
         }
 
         /// <summary>
-        /// Shows the same filter form again instead of creating a new one. Its Closing is cancelled
-        /// and the form is hidden, so the instance and its field values survive for the next
-        /// refresh.
+        /// Shows the same filter form again instead of creating a new one. While the grid is open,
+        /// its Closing is cancelled and the form is hidden, so the instance and its field values
+        /// survive for the next refresh.
         /// </summary>
         public static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -265,6 +268,7 @@ namespace GLSO1DA
             _frmLoc.txtTaiKhoan.IsFocus = true;
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

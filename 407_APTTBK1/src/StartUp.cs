@@ -44,6 +44,7 @@ namespace APTTBK1
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 _frmSearch = new FrmLoc();                
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -149,6 +150,7 @@ namespace APTTBK1
                 if (isFirstLoad) {
                     oBrowse.frmBrw.LanguageID = typeof(StartUp).Namespace + "_1";
                     oBrowse.ShowDialog();                    
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -161,8 +163,8 @@ namespace APTTBK1
 
         /// <summary>
         /// Reopens the filter form for another run. isFirstLoad false makes the next run refresh
-        /// the open grid instead of creating a new one. Closing is cancelled and the form is only
-        /// hidden, so it survives for reuse.
+        /// the open grid instead of creating a new one. While the grid is open, closing is
+        /// cancelled and the form is only hidden, so it survives for reuse.
         /// </summary>
         private static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -177,6 +179,7 @@ namespace APTTBK1
             }), DispatcherPriority.Background);
             _frmSearch.Closing += (ss, ee) =>
             {               
+                if (browseClosed) return;
                 ee.Cancel = true;               
                 _frmSearch.Visibility = Visibility.Hidden;
             };
@@ -212,6 +215,7 @@ namespace APTTBK1
             _rpt.Preview(dsPrint);
         }
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         static FormBrowse oBrowse;
         static DataRow CommandInfo;
         static SqlCommand cmd;

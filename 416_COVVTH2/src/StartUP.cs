@@ -24,6 +24,7 @@ namespace COVVTH2
         public static string M_ma_nt0;
 
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         /// <summary>
         /// Holds the last search; refresh, template load and drill-down all read its parameter
         /// values.
@@ -57,6 +58,7 @@ namespace COVVTH2
             }
 
             _frmSearch = new FrmLoc();
+            browseClosed = false;
             _frmSearch.TxtStartDateTime.Focus();
 
             _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
@@ -149,8 +151,9 @@ namespace COVVTH2
                             BorderBrush = null
                         };
 
-                        // The filter form is reused: closing it is cancelled and it is only
-                        // hidden, so it can be shown again with its values.
+                        // The filter form is reused: while the grid is open, closing it is
+                        // cancelled and it is only hidden, so it can be shown again with its
+                        // values.
                         btnSearch.Click += (s, e) =>
                         {
                             _frmSearch.isFirstLoad = false;
@@ -158,6 +161,7 @@ namespace COVVTH2
                             _frmSearch.TxtStartDateTime.Focus();
                             _frmSearch.Closing += (ss, ee) =>
                             {
+                                if (browseClosed) return;
                                 ee.Cancel = true;
                                 _frmSearch.Visibility = Visibility.Hidden;
                             };
@@ -193,12 +197,12 @@ namespace COVVTH2
                     oBrowse.UpdateSumaryFields();
                 }
 
-                // ShowDialog blocks until the grid closes. Once a Closing handler from reopening
-                // the filter is attached, the Close below only hides the form.
+                // ShowDialog blocks until the grid closes, and only then is the filter form closed.
                 if (isFirstLoad)
                 {
                     oBrowse.frmBrw.LanguageID = "COVVTH2Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -215,6 +219,7 @@ namespace COVVTH2
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -33,6 +33,7 @@ namespace FABCKHTH4
         public static string M_ma_nt0;
         public static DateTime M_NGAY_KY1;
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         static DataRow CommandInfo, CommandInfo0;
         static SqlCommand cmd;
@@ -80,6 +81,7 @@ namespace FABCKHTH4
                 tbInfo.Columns.Add("t_gt_cl", typeof(decimal));
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = StartupBase.M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -166,6 +168,7 @@ namespace FABCKHTH4
                     // ShowDialog blocks until the browse window closes, and only then is the
                     // search form closed. Reloads reuse the open window instead.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -184,10 +187,11 @@ namespace FABCKHTH4
             {
                 _frmSearch.txtnam.Focus();
             }), DispatcherPriority.Background);
-            // Closing is cancelled and the form is hidden, so the same search form can be shown
-            // again.
+            // While the browse window is open, closing is cancelled and the form is hidden, so the
+            // same search form can be shown again.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

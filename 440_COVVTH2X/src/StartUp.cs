@@ -27,6 +27,7 @@ namespace COVVTH2X
         public static DataRow CommandInfo;
         public static string M_ma_nt0;
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static SqlCommand cmd;
         private static FormBrowseDynamic oBrowse;
         public static DataSet DataSourceReport = new DataSet();
@@ -49,6 +50,7 @@ namespace COVVTH2X
                 return;
             }
             _frmSearch = new FrmLoc();
+            browseClosed = false;
 
             _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
             if (M_LAN != "V") _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
@@ -134,6 +136,7 @@ namespace COVVTH2X
                             _frmSearch.TxtStartDateTime.Focus();
                             _frmSearch.Closing += (ss, ee) =>
                             {
+                                if (browseClosed) return;
                                 ee.Cancel = true;
                                 _frmSearch.Visibility = Visibility.Hidden;
                             };
@@ -176,6 +179,7 @@ namespace COVVTH2X
                 {
                     oBrowse.frmBrw.LanguageID = "COVVTH2Browse"; 
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -192,6 +196,7 @@ namespace COVVTH2X
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

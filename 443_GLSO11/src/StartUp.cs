@@ -29,6 +29,7 @@ namespace GLSO11
         public static string M_ma_nt0;
         public static DataSet dsglso1 = new DataSet();
         private static FrmGLSO11 _Form;
+        private static bool browseClosed;
 
         public static string TableList = "v_GLSO11";
         public static string Title = "";
@@ -62,6 +63,7 @@ namespace GLSO11
             if (CommandInfo != null)
             {
                 _Form = new FrmGLSO11();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -289,12 +291,12 @@ namespace GLSO11
             }
            
             // Only the first load shows the window. ShowDialog blocks until the browse closes,
-            // then the filter form is closed. If Ctrl+L was used before, the Closing handler turns
-            // that close into a hide.
+            // then the filter form is closed.
             if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "GLSO11Browse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _Form.Close();
             }
 
@@ -311,10 +313,11 @@ namespace GLSO11
             // Focus is set at Background priority so it runs after the form has become visible.
             _Form.Dispatcher.BeginInvoke(new Action(() => _Form.txttk.IsFocus = true), System.Windows.Threading.DispatcherPriority.Background);
 
-            // Closing is cancelled and the form is hidden instead, so its filter values survive
-            // for Ctrl+R. Each Ctrl+L adds another copy of this handler.
+            // While the browse is open, closing is cancelled and the form is hidden instead, so its
+            // filter values survive for Ctrl+R. Each Ctrl+L adds another copy of this handler.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = System.Windows.Visibility.Hidden;
             }; 

@@ -23,6 +23,7 @@ namespace FXBCCC
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         static FrmLoc _frmSearch = null;
+        static bool browseClosed;
 
         static FormBrowse oBrowse;
 
@@ -54,6 +55,7 @@ namespace FXBCCC
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = (M_LAN.Equals("V"))? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 _frmSearch.ShowDialog();
@@ -155,6 +157,7 @@ namespace FXBCCC
                 {
                     oBrowse.frmBrw.LanguageID = "FABCTS_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                     
@@ -182,8 +185,9 @@ namespace FXBCCC
 
             _frmSearch.Closing += (ss, ee) =>
             {
-                // Closing is cancelled and the dialog hidden so it stays alive. CTRL_R and F7 read
-                // their criteria from its fields.
+                if (browseClosed) return;
+                // While the browse is open, closing is cancelled and the dialog hidden so it stays
+                // alive. CTRL_R and F7 read their criteria from its fields.
                 ee.Cancel = true;
                 _frmSearch.Visibility = System.Windows.Visibility.Hidden;
             };

@@ -31,6 +31,7 @@ namespace ARSO3VND
 
         #region Loc
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         #endregion 
         #region Grid
         public static int kindStyleReport = -1;
@@ -75,6 +76,7 @@ namespace ARSO3VND
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(title_loc);
                     _frmLoc.ShowDialog();
                 }
@@ -218,6 +220,7 @@ namespace ARSO3VND
                 // closed. Refreshes reuse the open browse and never reach here.
                 oBrowse.frmBrw.LanguageID = "ARSO3VND_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -249,10 +252,11 @@ namespace ARSO3VND
             _frmLoc.Visibility = System.Windows.Visibility.Visible;
             // Focus is set at Background priority so it runs after the form has become visible.
             _frmLoc.Dispatcher.BeginInvoke(new System.Action(() => _frmLoc.txtTk.IsFocus = true), DispatcherPriority.Background, new object[] { });
-            // Closing is cancelled and the form hidden, so _frmLoc and its static fields stay
-            // usable by later refreshes and CreateTableInfo.
+            // While the browse is open, closing is cancelled and the form hidden, so _frmLoc and
+            // its static fields stay usable by later refreshes and CreateTableInfo.
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             };

@@ -20,6 +20,7 @@ namespace CAKUTVH
         public static string M_ma_nt0;
         static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         static FormLoc _frmLoc;
+        static bool browseClosed;
         static int KindStyleReport = -1;// 0 VND 1 NT
         
         public static DateTime Ngay_ct1 = new DateTime();
@@ -51,6 +52,7 @@ namespace CAKUTVH
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     _frmLoc.BindingSysObj = SysObj;
                     SysFunc.LoadIcon(_frmLoc);
                     Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
@@ -168,6 +170,7 @@ namespace CAKUTVH
                     oBrowse.SetRowColorByTag("ftag", "0");
                     oBrowse.frmBrw.LanguageID = "CAKUTVH_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
 
                     _frmLoc.Close();
                 }
@@ -377,6 +380,7 @@ namespace CAKUTVH
 
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
 

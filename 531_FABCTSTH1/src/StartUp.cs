@@ -47,6 +47,7 @@ namespace FABCTSTH1
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
 
                 _Form.DataContext = dtFilter;
@@ -216,6 +217,7 @@ namespace FABCTSTH1
                     // ShowDialog blocks until the browse window closes. Only then is the filter
                     // form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -237,9 +239,9 @@ namespace FABCTSTH1
             // Focus is deferred at Background priority so it runs after the form has been shown
             // and laid out.
             _Form.Dispatcher.BeginInvoke((Action)(() => { _Form.txtNam.Focus(); }), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the form is hidden instead, so the same instance and its
-            // entries can be shown again.
-            _Form.Closing += (ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
+            // While the browse window is open, closing is cancelled and the form is hidden instead,
+            // so the same instance and its entries can be shown again.
+            _Form.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
         }
         static void oBrowse_CTRL_R(object sender, EventArgs e)
         {
@@ -361,6 +363,7 @@ namespace FABCTSTH1
         public static string M_IP_TIEN_NT;
         public static string M_ma_nt0;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd = new SqlCommand();
         private static FormBrowse oBrowse;
     }

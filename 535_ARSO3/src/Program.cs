@@ -30,6 +30,7 @@ namespace ARSO3
         public static FormBrowse oBrowse, oBrowse_ct;
         public static string g_ma_tk = string.Empty, g_ma_kh = string.Empty, g_ten_kh = string.Empty, g_ma_nt = string.Empty, g_chitiet = string.Empty, g_ma_dvcs = string.Empty, g_strFilter = string.Empty;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static DateTime M_NGAY_KY1, M_NGAY_CT1;
         public static string M_IP_TIEN, M_IP_TIEN_NT, M_ma_nt0;
@@ -53,6 +54,7 @@ namespace ARSO3
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -229,6 +231,7 @@ namespace ARSO3
                 // ShowDialog blocks, so the filter window is closed only after the grid window
                 // closes.
                 oBrowse.ShowDialog();
+                browseClosed = true;
 
                 // tat man hinh loc
                 _frmLoc.Close();
@@ -274,10 +277,11 @@ namespace ARSO3
             {
                 _frmLoc.txtTk.IsFocus = true;
             }), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the window is hidden instead. The filter window and its
-            // values stay alive for the next refresh.
+            // While the grid window is open, closing is cancelled and the window is hidden
+            // instead. The filter window and its values stay alive for the next refresh.
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

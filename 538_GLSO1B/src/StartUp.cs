@@ -29,6 +29,7 @@ namespace GLSO1B
         public static string M_IP_TIEN_NT;
         public static string M_ma_nt0;
         public static FrmFilter _Form; //Filter Form
+        private static bool browseClosed;
         public static string Title = "";
         #endregion
         #region Public Functions
@@ -99,6 +100,7 @@ namespace GLSO1B
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -390,9 +392,9 @@ namespace GLSO1B
                 if (isFirstLoad)
                 {
                     oBrowse.frmBrw.LanguageID = "GLSO1B_1";
-                    // Blocks until the browse window closes. Once Ctrl+L has attached its Closing
-                    // handler, the Close below only hides the filter.
+                    // Blocks until the browse window closes, then closes the filter.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -415,8 +417,9 @@ namespace GLSO1B
             {
                 _Form.txttk.IsFocus = true;
             }), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing the filter only hides it, so the same instance and its inputs can be reused.
-            _Form.Closing += (ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
+            // Closing the filter while the browse is open only hides it, so the same instance and
+            // its inputs can be reused.
+            _Form.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_F7(object sender, EventArgs e)

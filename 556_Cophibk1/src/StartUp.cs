@@ -38,6 +38,7 @@ namespace Cophibk1
         private static DataSet dstmp = new DataSet();
 
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
 
         public override void Run()
@@ -59,6 +60,7 @@ namespace Cophibk1
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -145,6 +147,7 @@ namespace Cophibk1
                 {
                     oBrowse.frmBrw.LanguageID = "Cophibk1_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -161,6 +164,7 @@ namespace Cophibk1
             _Form.txtngay_ct1.Focus();
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -44,6 +44,7 @@ namespace GLSNKBH
 
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         public override void Run()
         {
             Ex.StartupBase.Namespace = "GLSNKBH";
@@ -90,6 +91,7 @@ namespace GLSNKBH
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.Closed += _Form_Closed;
@@ -282,6 +284,7 @@ namespace GLSNKBH
             // ShowDialog blocks until the browse window closes. Only then is the filter form
             // closed, and its Closed handler saves the accounts.
             oBrowse.ShowDialog();
+            browseClosed = true;
             _Form.Close();
         }
 
@@ -368,10 +371,11 @@ namespace GLSNKBH
 
             }), System.Windows.Threading.DispatcherPriority.Background);
 
-            // Closing is cancelled and the form is hidden so the same instance can be shown again
-            // with its last filter values.
+            // While the browse is open, closing is cancelled and the form is hidden so the same
+            // instance can be shown again with its last filter values.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

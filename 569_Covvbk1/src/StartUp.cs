@@ -29,6 +29,7 @@ namespace Covvbk1
 
         // mo form loc
         static FrmLoc _frmSearch;
+        static bool browseClosed;
 
         // format bien thong tin: ps, vv.
         public static string Ps = "0";
@@ -92,6 +93,7 @@ namespace Covvbk1
 
                 // Mo form loc
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (M_LAN != "V") _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 // Blocks until the filter form closes, which on first load happens only after the
@@ -189,6 +191,7 @@ namespace Covvbk1
                 {
                     oBrowse.frmBrw.LanguageID = "Covvbk1Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     // Closing the filter form here lets the ShowDialog call in Run return.
                     _frmSearch.Close();
                 }
@@ -202,12 +205,14 @@ namespace Covvbk1
 
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
-            // From now on, OnOk reuses the command and grid, and closing the form only hides it.
+            // From now on, OnOk reuses the command and grid, and closing the form only hides it
+            // while the grid is open.
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -55,6 +55,7 @@ namespace INTH4N
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -65,6 +66,7 @@ namespace INTH4N
         public static string TableList = "v_ct70";
         static public string M_ma_nt0, M_IP_TIEN, M_IP_TIEN_NT, M_IP_SL, M_IP_GIA, M_IP_GIA_NT;
         static FrmFilter _Form;
+        static bool browseClosed;
         static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         static SqlCommand cmd = new SqlCommand();
         static private string strstore, fdate,sdate, edate;
@@ -202,8 +204,7 @@ namespace INTH4N
                 {
                     oBrowse.frmBrw.LanguageID = "INTH4N_1";
                     oBrowse.ShowDialog();
-                    // Once Ctrl+L has attached its Closing handler, this close is cancelled and
-                    // the form is only hidden.
+                    browseClosed = true;
                     _Form.Close();
                 }
 
@@ -235,9 +236,11 @@ namespace INTH4N
             { //BeginInvoke de UI thread thuc hien.
                 _Form.txtngay_ct1.Focus();
         }), DispatcherPriority.Background, null);
-            // Each Ctrl+L adds one more handler. All of them cancel the close and hide the form.
+            // Each Ctrl+L adds one more handler. While the browse is open, all of them cancel the
+            // close and hide the form.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

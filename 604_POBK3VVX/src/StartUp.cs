@@ -28,6 +28,7 @@ namespace POBK3VVX
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         static SqlCommand cmd;
         static FormBrowseDynamic oBrowse;
         static int KindStyleReport = -1;
@@ -55,6 +56,7 @@ namespace POBK3VVX
                 {
                     Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString()),
                 };
+                browseClosed = false;
                 // Titles come from "bar" for Vietnamese and "bar2" for any other language.
                 if (M_LAN != "V") _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.TxtStartDateTime.Focus();
@@ -137,8 +139,9 @@ namespace POBK3VVX
                             ImagePath = @"Images\Search.png",
                             BorderBrush = null
                         };
-                        // Closing is cancelled and the window is only hidden. The same filter
-                        // instance and its values then survive for the next reopen and for Ctrl+R.
+                        // While the browse is open, closing is cancelled and the window is only
+                        // hidden. The same filter instance and its values then survive for the
+                        // next reopen and for Ctrl+R.
                         tbtnFilter.Click += (s, e) =>
                         {
                             _frmSearch.isFirstLoad = false;
@@ -146,6 +149,7 @@ namespace POBK3VVX
                             _frmSearch.TxtStartDateTime.Focus();
                             _frmSearch.Closing += (ss, ee) =>
                             {
+                                if (browseClosed) return;
                                 ee.Cancel = true;
                                 _frmSearch.Visibility = Visibility.Hidden;
                             };
@@ -188,6 +192,7 @@ namespace POBK3VVX
                 {
                     oBrowse.frmBrw.LanguageID = "POBK3VVXBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -204,6 +209,7 @@ namespace POBK3VVX
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -32,6 +32,7 @@ namespace COSXLSX.BKTHCPHS
         public static int ky;
         
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         private static string[] strstore;
         private static bool g_kindReport = false;
         private static string g_filter;
@@ -52,6 +53,7 @@ namespace COSXLSX.BKTHCPHS
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     LorlaNor.SysFunc.LoadIcon(_frmLoc);
 
                     Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
@@ -152,6 +154,7 @@ namespace COSXLSX.BKTHCPHS
                 {
                     oBrowse.frmBrw.LanguageID = "COSXLSX.BKTHCPHS_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
 
                     _frmLoc.Close();
                 }
@@ -165,8 +168,8 @@ namespace COSXLSX.BKTHCPHS
         /// <summary>
         /// Shows the hidden filter form again. Setting isFirstLoad to false sends its next OK down
         /// the refresh path. Focus is set at Background priority so it runs after the form is laid
-        /// out. The Closing handler cancels the close and hides the form instead, keeping the
-        /// instance.
+        /// out. While the grid is open, the Closing handler cancels the close and hides the form
+        /// instead, keeping the instance.
         /// </summary>
         private static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -180,6 +183,7 @@ namespace COSXLSX.BKTHCPHS
 
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             };

@@ -21,6 +21,7 @@ class StartUp : StartupBase
     public static DataSet dsReport = new DataSet();
     public static FormBrowse oBrowse;
     public static FrmLoc _frmLoc;
+    private static bool browseClosed;
     public new static string M_VERSION_HTKK = "";
     public static DataRow commandInfo;
     public new static string tableList = "ctcn30";
@@ -75,6 +76,7 @@ class StartUp : StartupBase
                 // and 3 are parsed as integers when the report loads.
                 ListParameter = parameter.Split(';');
                 _frmLoc = new FrmLoc();
+                browseClosed = false;
                 _frmLoc.Title = Title;
                 // Modal, so Run does not return until the filter dialog closes.
                 _frmLoc.ShowDialog();
@@ -235,6 +237,7 @@ class StartUp : StartupBase
             oBrowse.frmBrw.LanguageID = "TNCNBK05_TT12_1";
             // This blocks until the browse window closes; only then is the filter dialog closed.
             oBrowse.ShowDialog();
+            browseClosed = true;
             _frmLoc.Close();
         }
     }
@@ -249,7 +252,7 @@ class StartUp : StartupBase
 
         // Closing is cancelled so the dialog is only hidden and keeps its values for the next
         // reopen.
-        _frmLoc.Closing += (ss, ee) => { ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
+        _frmLoc.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
     }
     private static decimal DecimalTryParse(object value)
     {

@@ -29,6 +29,7 @@ namespace TNCNTK1_TT80_2
         public static DataTable tbInfo = new DataTable();
 
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
 
         #region Khai bao bien
@@ -69,6 +70,7 @@ namespace TNCNTK1_TT80_2
                     rep_file = commandInfo["rep_file"].ToString().Trim();
                     ListParameter = parameter.Split(';');
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = Title;
                     _frmLoc.ShowDialog();
                 }
@@ -239,6 +241,7 @@ namespace TNCNTK1_TT80_2
             {
                 oBrowse.frmBrw.LanguageID = "TNCNBK05_TT12_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -257,6 +260,7 @@ namespace TNCNTK1_TT80_2
             // again on the next Ctrl+L.
             _frmLoc.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             });

@@ -26,6 +26,7 @@ namespace GLBK1_2
     {
         public static DataSet DataSourceReport = new DataSet();
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
 
         // business object
         private static FormBrowseDynamic oBrowse;
@@ -72,6 +73,7 @@ namespace GLBK1_2
                 if (paraArr.Length > 1) ReportType = paraArr[1];
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (M_LAN != "V") _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 if (Parameter == "") Parameter = "*";
@@ -224,6 +226,7 @@ namespace GLBK1_2
                 {
                     oBrowse.frmBrw.LanguageID = "GLBK1_2Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
 
                 }
@@ -236,7 +239,7 @@ namespace GLBK1_2
 
         /// <summary>
         /// Reopens the search form for a new filter. It sets isFirstLoad false on the form. Closing
-        /// is cancelled and the form is only hidden, so the same instance is reused.
+        /// is cancelled and the form hidden while the browse is open, so the instance is reused.
         /// </summary>
         private static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -250,6 +253,7 @@ namespace GLBK1_2
             }), System.Windows.Threading.DispatcherPriority.Background);
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_frmSearch);
                 _frmSearch.Visibility = Visibility.Hidden;

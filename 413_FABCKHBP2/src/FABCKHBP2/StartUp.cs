@@ -31,6 +31,7 @@ namespace FABCKHBP2
         /// </summary>
         static int KindStyleReport = -1;
         static FrmLoc _frmSearch = null;
+        static bool browseClosed;
         static LorlaNor.SM.FormBrowse.FormBrowse oBrowse = null;
         public static DateTime M_NGAY_KY1;
         static DataRow CommandInfo = null;
@@ -68,6 +69,7 @@ namespace FABCKHBP2
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 Parameter = CommandInfo["parameter"].ToString().Trim().Split(new string[] { ";" }, StringSplitOptions.None);
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 // The title comes from "bar" for Vietnamese and from "bar2" for other languages.
                 _frmSearch.Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
@@ -172,7 +174,7 @@ namespace FABCKHBP2
                     oBrowse.frmBrw.LanguageID = "FXBCKHBP2_1";
                     // ShowDialog blocks until the browse form closes; only then is the search form
                     // closed.
-                    oBrowse.ShowDialog(); _frmSearch.Close();
+                    oBrowse.ShowDialog(); browseClosed = true; _frmSearch.Close();
                 }
             }
             catch (Exception ex)
@@ -193,10 +195,11 @@ namespace FABCKHBP2
             {
                 _frmSearch.txtnam.Focus();
             }, DispatcherPriority.Background);
-            // Closing is cancelled and the form only hidden, so the same search form instance
-            // stays usable for later reloads.
+            // While the browse is open, closing is cancelled and the form only hidden, so the same
+            // search form instance stays usable for later reloads.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = System.Windows.Visibility.Hidden;
 

@@ -37,6 +37,7 @@ namespace POBK1_2A
         public static string M_IP_TIEN, M_IP_TIEN_NT, M_MA_NT0;
         private static FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
         public override void Run()
         {
@@ -57,6 +58,7 @@ namespace POBK1_2A
 
             Title = SysFunc.Cat_Dau((!StartupBase.M_LAN.Equals("V")) ? CommandInfo["bar2"].ToString() : CommandInfo["bar"].ToString());
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -166,6 +168,7 @@ namespace POBK1_2A
             {
                 oBrowse.frmBrw.LanguageID = Namespace + "_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _Form.Close();
             }
         }
@@ -181,10 +184,11 @@ namespace POBK1_2A
             {
                 _Form.txtngay_ct1.Focus();
             }), DispatcherPriority.Background);
-            // Closing is cancelled and the form only hidden, so it stays alive for later returns
-            // from the browse window.
+            // While the browse window is open, closing is cancelled and the form only hidden, so
+            // it stays alive for later returns from the browse window.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };
