@@ -394,12 +394,12 @@ namespace ARCTHD5
                             if (nFieldIndexAfterDel >= 0)
                             {
                                 if (da.Length == 0)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[p.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((p.DataItem as DataRowView).Row);
                                 else
                                 {
-                                    // Grid record indexes follow the DataView order, not the table
-                                    // order, so rows are looked up through DefaultView.
-                                    foreach (DataRecord record in da) StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[record.Index].Row);
+                                    // Each row is taken from its record's own data item, whatever the
+                                    // view's order.
+                                    foreach (DataRecord record in da) StartUpTrans.DsTrans.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                                 }
                                 // Besides removing rows, AcceptChanges resets the RowState of
                                 // every remaining detail row to Unchanged.

@@ -121,9 +121,9 @@ namespace ARCTHD8
 
                         if (columnIndex >= 0)
                         {
-                            // The record index is used as the DefaultView index, so the grid order
-                            // must match the view order.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[orc.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((orc.DataItem as DataRowView).Row);
                             // Removes the row outright instead of leaving it marked deleted.
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 

@@ -107,13 +107,13 @@ public partial class FrmPoctpnb
                     if (colIndex < 0)
                         return;
 
-                    // Rows are removed through DefaultView by the grid record index, so the grid
-                    // order must match the default view's sort and filter.
+                    // Each row is taken from its record's own data item, whatever the default
+                    // view's sort and filter.
                     if (records8.Length == 0)
-                        StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[record8.Index].Row);
+                        StartUpTrans.DsTrans.Tables[1].Rows.Remove((record8.DataItem as DataRowView).Row);
                     else
                         foreach (Infragistics.Windows.DataPresenter.DataRecord t in records8)
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[t.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((t.DataItem as DataRowView).Row);
                     StartUpTrans.DsTrans.Tables[1].AcceptChanges();
                     if (GrdCt.Records.Count > 0)
                         GrdCt.ActiveRecord = GrdCt.Records[rowIndex > GrdCt.Records.Count - 1 ? GrdCt.Records.Count - 1 : rowIndex];

@@ -279,14 +279,14 @@ namespace POCTPNB
                         if (index_field < 0)
                             break;
 
-                        // Grid record index is used as the DefaultView index, so both must list
-                        // rows in the same order.
+                        // Each row is taken from its record's own data item, whatever the view's
+                        // order.
                         if (rss.Length == 0)
-                            StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[r.Index].Row);
+                            StartUpTrans.DsTrans.Tables[2].Rows.Remove((r.DataItem as DataRowView).Row);
                         else
                         {
                             foreach (DataRecord re in rss)
-                                StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[re.Index].Row);
+                                StartUpTrans.DsTrans.Tables[2].Rows.Remove((re.DataItem as DataRowView).Row);
                         }
 
                         // Removed rows are committed at once, so they are not kept as deleted rows

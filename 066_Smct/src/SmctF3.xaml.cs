@@ -378,7 +378,7 @@ namespace Smct {
                             Grd.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);   // clear input
                             if (curCellIndex >= 0) {
                                 //1. Change visual datasource, for displaying by index 
-                                StartUp.dsBarcode.Tables[0].Rows.Remove(StartUp.dsBarcode.Tables[0].DefaultView[drActive.Index].Row); // Bind with Grid.ItemSource
+                                StartUp.dsBarcode.Tables[0].Rows.Remove((drActive.DataItem as DataRowView).Row); // Bind with Grid.ItemSource
                                 // AcceptChanges commits every pending change in the barcode table,
                                 // not just this removal, so no row stays marked as Added or
                                 // Modified.

@@ -453,11 +453,11 @@ namespace ARCTHD5_HDDT
 
                         if (RecCol >= 0)
                         {
-                            // The row is located through the table's default view at the grid
-                            // index, which assumes the grid shows rows in view order.
+                            // The row is taken from the record's own data item, whatever the
+                            // view's order.
                             // AcceptChanges then marks every row in the table as unchanged, not
                             // only this one.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[Record.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((Record.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             if (GrdCt.Records.Count > 0)

@@ -549,10 +549,9 @@ namespace SOCTQL1
 
                         if (iindex >= 0)
                         {
-                            // The row is looked up in DefaultView by the grid record's index, so
-                            // grid order and view order must agree. AcceptChanges keeps the table
-                            // free of pending deletes.
-                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView[recnew.Index].Row);
+                            // The row is taken from the grid record's own data item, whatever the
+                            // view's order. AcceptChanges keeps the table free of pending deletes.
+                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove((recnew.DataItem as DataRowView).Row);
                             SmVoucherLib.StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             if (GrdHd.Records.Count > 0)
@@ -625,7 +624,7 @@ namespace SOCTQL1
 
                         if (iindex >= 0)
                         {
-                            SmVoucherLib.StartUpTrans.DsTrans.Tables[2].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[2].DefaultView[recnew.Index].Row);
+                            SmVoucherLib.StartUpTrans.DsTrans.Tables[2].Rows.Remove((recnew.DataItem as DataRowView).Row);
                             SmVoucherLib.StartUpTrans.DsTrans.Tables[2].AcceptChanges();
 
                             if (GrdTb.Records.Count > 0)
@@ -699,7 +698,7 @@ namespace SOCTQL1
 
                         if (iindex >= 0)
                         {
-                            SmVoucherLib.StartUpTrans.DsTrans.Tables[3].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[3].DefaultView[recnew.Index].Row);
+                            SmVoucherLib.StartUpTrans.DsTrans.Tables[3].Rows.Remove((recnew.DataItem as DataRowView).Row);
                             SmVoucherLib.StartUpTrans.DsTrans.Tables[3].AcceptChanges();
 
                             if (GrdBp.Records.Count > 0)

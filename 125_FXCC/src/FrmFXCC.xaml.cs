@@ -1184,9 +1184,9 @@ namespace FXCC
                         GrdCt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (index < 0) return;
 
-                        // The grid record index is used as the DefaultView index, so the grid must
-                        // keep the view's order.
-                        StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[r.Index].Row);
+                        // The row is taken from the record's own data item, whatever the view's
+                        // order.
+                        StartUpTrans.DsTrans.Tables[1].Rows.Remove((r.DataItem as DataRowView).Row);
                         StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                         if (GrdCt.Records.Count > 0) GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];
@@ -1316,7 +1316,7 @@ namespace FXCC
                         GrdCtgt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (index < 0) return;
 
-                        StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[r.Index].Row);
+                        StartUpTrans.DsTrans.Tables[2].Rows.Remove((r.DataItem as DataRowView).Row);
                         StartUpTrans.DsTrans.Tables[2].AcceptChanges();
 
                         if (GrdCtgt.Records.Count > 0) GrdCtgt.ActiveRecord = GrdCtgt.Records[GrdCtgt.Records.Count - 1];

@@ -369,14 +369,14 @@ namespace INSOCTPNF
                         if (index2 < 0)
                             return;
 
-                        // Rows are located by grid index in DefaultView, which relies on both
-                        // having the same order.
+                        // Each row is taken from its record's own data item, whatever the view's
+                        // order.
                         if (selRecords2.Length == 0)
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[record2.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((record2.DataItem as DataRowView).Row);
                         else
                         {
                             foreach (DataRecord r in selRecords2)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[r.Index].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((r.DataItem as DataRowView).Row);
                         }
                         // This also commits every other pending change in the detail table, so all
                         // remaining rows become Unchanged.

@@ -1705,13 +1705,13 @@ namespace INSOCTPND
                         ((DataPresenterBase)GrdCt).ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (i >= 0)
                         {
-                            // Record index is used as DefaultView index, so grid order and view
-                            // order must match.
-                            if (selectedRecords.Length == 0) StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[((Record)r1).Index].Row);
+                            // Each row is taken from its record's own data item, whatever the view's
+                            // order.
+                            if (selectedRecords.Length == 0) StartUpTrans.DsTrans.Tables[1].Rows.Remove((r1.DataItem as DataRowView).Row);
                             else
                             {
                                 foreach (DataRecord record in selectedRecords)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[((Record)record).Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                             }
                             // AcceptChanges drops the removed rows from the table at once, so they
                             // leave the grid before totals are computed.

@@ -289,9 +289,9 @@ namespace FAHSPBTK
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (fieldIndex >= 0)
                         {
-                            // The grid index is used as the view position, so grid and view must
-                            // list the rows in the same order.
-                            dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[record.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            dsTmp.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                             dsTmp.Tables[1].AcceptChanges();
                             if (GrdCt.Records.Count > 0)
                             {

@@ -201,14 +201,13 @@ namespace INSOCTPXE
                         GrdCt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (l_column >= 0)
                         {
-                            // The grid's record index is used as a position in the detail table's
-                            // DefaultView, so grid order and view order must match for the right
-                            // DataRow to be removed.
+                            // Each record's own data item gives the DataRow to remove, whatever
+                            // the order of the detail table's DefaultView.
                             if (dtRecords.Length == 0)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[real_record.Index].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((real_record.DataItem as DataRowView).Row);
                             else
                                 foreach (Infragistics.Windows.DataPresenter.DataRecord record in dtRecords)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[record.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
 
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
                             if (GrdCt.Records.Count > 0)

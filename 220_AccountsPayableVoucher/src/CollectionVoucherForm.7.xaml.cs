@@ -80,9 +80,9 @@ namespace AccountsPayableVoucher {
                     if (rowIndex < 0) break;
                     VatGrid.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
 
-                    // The record index is mapped through the table's DefaultView, so the grid's
-                    // record order must match that view's order, or a different row is removed.
-                    StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[dataRow.Index].Row);
+                    // The row is taken from the record's own data item, whatever the view's
+                    // order.
+                    StartUpTrans.DsTrans.Tables[2].Rows.Remove((dataRow.DataItem as DataRowView).Row);
                     StartUpTrans.DsTrans.Tables[2].AcceptChanges();
                     // The saved index is clamped because the removal can leave it past the last
                     // record.

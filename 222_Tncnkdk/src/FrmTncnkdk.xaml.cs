@@ -1352,11 +1352,11 @@ namespace Tncnkdk
                         if (col >= 0)
                         {
                             if (selectedRecord.Length == 0)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rac.Index].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((rac.DataItem as DataRowView).Row);
                             else
                             {
                                 foreach (DataRecord r in selectedRecord)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[r.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((r.DataItem as DataRowView).Row);
                             }
                             // Commits the removal, then totals are recomputed over the remaining
                             // lines.
@@ -1642,7 +1642,7 @@ namespace Tncnkdk
             var _view = grd.DataSource as DataView;
             var _table = _view.Table;
 
-            foreach (var r in reccords) _table.Rows.Remove(_view[r.Index].Row);
+            foreach (var r in reccords) _table.Rows.Remove((r.DataItem as DataRowView).Row);
 
             _table.AcceptChanges();
             Sum_ALL();

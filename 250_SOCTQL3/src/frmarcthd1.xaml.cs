@@ -862,9 +862,9 @@ namespace SOCTQL3
                         GrdHd.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (cellIndex >= 0)
                         {
-                            // The grid is bound to the detail DefaultView, so the record index is
-                            // the view index.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rowEditing.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((rowEditing.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             if (GrdHd.Records.Count > 0)

@@ -432,9 +432,9 @@ namespace ZCGLDMKCVV {
                     // write back into a removed row.
                     GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                     if (curColIndex >= 0) {
-                        // The grid index is mapped through DefaultView, because the view may be
-                        // filtered. AcceptChanges clears the removed row's change state in dsTmp.
-                        dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[curRow.Index].Row);
+                        // The row is taken from the record's own data item, whatever the view's
+                        // order. AcceptChanges clears the removed row's change state in dsTmp.
+                        dsTmp.Tables[1].Rows.Remove((curRow.DataItem as DataRowView).Row);
                         dsTmp.Tables[1].AcceptChanges();
                         if (GrdCt.Records.Count > 0) {
                             GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];

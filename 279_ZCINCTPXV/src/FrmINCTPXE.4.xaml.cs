@@ -354,10 +354,9 @@ namespace ZCINCTPXV
                         GrdCt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (fieldindex >= 0)
                         {
-                            // The grid record index is used as a position in the detail
-                            // DefaultView, so grid order and view order must match for the right
-                            // row to go.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rcc.Index].Row);
+                            // The row is taken from the record's own data item, whatever the
+                            // view's order.
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((rcc.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
                             // After deletion the last line becomes active, not the neighbour of
                             // the deleted one.

@@ -875,9 +875,9 @@ namespace SOCTQL2
                         GrdHd.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (iFieldIndex >= 0)
                         {
-                            // The grid record index is used as the index into table 1's filtered
-                            // view, so the two must list rows in the same order.
-                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView[(rowMain).Index].Row);
+                            // The row is taken from the grid record's own data item, whatever the
+                            // order of table 1's filtered view.
+                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove((rowMain.DataItem as DataRowView).Row);
                             SmVoucherLib.StartUpTrans.DsTrans.Tables[1].AcceptChanges();
                             if (GrdHd.Records.Count > 0)
                                 GrdHd.ActiveRecord = GrdHd.Records[GrdHd.Records.Count - 1];

@@ -485,9 +485,9 @@ namespace COSXLT.CODMNVL
 
                             if (iIndexHeader >= 0)
                             {
-                                // The grid record index is used as an index into the filtered
-                                // view, since the grid is bound to that view.
-                                dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[r.Index].Row);
+                                // The grid is bound to the filtered view, so the record's data item
+                                // is the row to remove, whatever the view's order.
+                                dsTmp.Tables[1].Rows.Remove((r.DataItem as DataRowView).Row);
                                 dsTmp.Tables[1].AcceptChanges();
                                 if (GrdCt.Records.Count > 0)
                                 {

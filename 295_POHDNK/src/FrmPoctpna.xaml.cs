@@ -338,7 +338,7 @@ namespace POHDNK
                     if (ExMessageBox.Show(1630, "Có xóa dòng ghi hiện thời không?", "Thông báo", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                         return;
                     GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
-                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rec.Index].Row);
+                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((rec.DataItem as DataRowView).Row);
                     if (GrdCt.Records.Count > 0)
                         GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];
                     break;

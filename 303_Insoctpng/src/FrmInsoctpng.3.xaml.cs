@@ -112,11 +112,11 @@ namespace Insoctpng
                         if (newActiveIndex >= 0)
                         {
                             if (selectedRecordsF8.Length == 0)
-                                StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[activeRecord.Index].Row); //xoá dòng hiện tại
+                                StartUpTrans.DsTrans.Tables[2].Rows.Remove((activeRecord.DataItem as DataRowView).Row); //xoá dòng hiện tại
                             else
                             {
                                 foreach (DataRecord dr in selectedRecordsF8)
-                                    StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[dr.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[2].Rows.Remove((dr.DataItem as DataRowView).Row);
                             }
                             // This also commits every other pending change in the detail table,
                             // not just the removals.

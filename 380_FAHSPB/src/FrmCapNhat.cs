@@ -351,9 +351,9 @@ namespace FAHSPB
                         GrdCt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (cellIndex >= 0)
                         {
-                            // Assumes the grid record index matches the row's position in the
-                            // view.
-                            dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[record.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            dsTmp.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                             // Marks every remaining row as unchanged. Saving does not read row
                             // state, because AddNew inserts every visible row.
                             dsTmp.Tables[1].AcceptChanges();

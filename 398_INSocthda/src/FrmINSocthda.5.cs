@@ -474,11 +474,11 @@ namespace INSocthda
 
 
                     if (arrRecord.Length == 0)
-                        StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rowIndex].Row);
+                        StartUpTrans.DsTrans.Tables[1].Rows.Remove((dr_cxoa.DataItem as DataRowView).Row);
                     else
                     {
                         foreach (DataRecord drDel in arrRecord)
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[drDel.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((drDel.DataItem as DataRowView).Row);
                     }
 
                     // Removed rows leave the table entirely instead of staying as Deleted. This

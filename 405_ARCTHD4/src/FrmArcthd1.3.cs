@@ -509,12 +509,12 @@ namespace ARCTHD4
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (newColumn >= 0)
                         {
-                            // The row is found through the table's DefaultView at the record's
-                            // index, so grid record order must match default view order.
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
                             // Rows.Remove takes the row out of the table rather than marking it
                             // deleted, and AcceptChanges then commits the pending changes of every
                             // row in the table, not only this one.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[item.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((item.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             // Clamps the saved index into range. Example: with 3 rows, deleting

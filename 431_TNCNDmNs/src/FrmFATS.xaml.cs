@@ -769,7 +769,7 @@ namespace TNCNDmNs
                             {
                                 // The row is removed outright and accepted. A pending deletion
                                 // would otherwise block recalculation in GrdCt_EditModeEnded.
-                                StartUp.DsNS.Tables[4].Rows.Remove(StartUp.DsNS.Tables[4].DefaultView[currRecord.Index].Row);
+                                StartUp.DsNS.Tables[4].Rows.Remove((currRecord.DataItem as DataRowView).Row);
                                 StartUp.DsNS.Tables[4].AcceptChanges();
                                 if (GrdCt.Records.Count > 0) GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];
                             }
@@ -914,7 +914,7 @@ namespace TNCNDmNs
                             GrdSubCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                             if (currFieldIndex >= 0)
                             {
-                                StartUp.DsNS.Tables[1].Rows.Remove(StartUp.DsNS.Tables[1].DefaultView[currRecord.Index].Row);
+                                StartUp.DsNS.Tables[1].Rows.Remove((currRecord.DataItem as DataRowView).Row);
                                 StartUp.DsNS.Tables[1].AcceptChanges();
                                 if (GrdSubCt.Records.Count > 0) GrdSubCt.ActiveRecord = GrdSubCt.Records[GrdSubCt.Records.Count - 1];
                             }

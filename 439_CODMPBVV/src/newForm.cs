@@ -525,9 +525,9 @@ namespace CODMPBVV
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (iCol >= 0)
                         {
-                            // The row is looked up through DefaultView at the record's index, so
-                            // this relies on the grid showing rows in view order.
-                            _ctbpht.Rows.Remove(_ctbpht.DefaultView[activeRow.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            _ctbpht.Rows.Remove((activeRow.DataItem as DataRowView).Row);
                             // AcceptChanges marks the remaining rows as unchanged.
                             _ctbpht.AcceptChanges();
                             if (GrdCt.Records.Count > 0)

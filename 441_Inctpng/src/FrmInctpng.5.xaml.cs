@@ -133,13 +133,13 @@ namespace Inctpng
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (curcolumn >= 0)
                         {
-                            // The grid record index is used as the DefaultView index, so grid
-                            // order must match the view order.
+                            // Each row is taken from its record's own data item, whatever the
+                            // view's order.
                             if (selRec.Length == 0)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[recordDel.Index].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((recordDel.DataItem as DataRowView).Row);
                             else
                                 foreach (DataRecord dr in selRec)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[dr.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((dr.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             if (GrdCt.Records.Count > 0)

@@ -77,14 +77,14 @@ namespace Inctpng
                         // a deleted line is never committed.
                         GrdCtgt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (maxIndexnxoaghi < 0) return;
-                        // The grid record index is used as the row position in table 2's
-                        // DefaultView, so grid order and view order must match.
+                        // Each row is taken from its record's own data item, whatever the view's
+                        // order.
                         if (selectedRows.Length == 0)
-                            DsTrans.Tables[2].Rows.Remove(DsTrans.Tables[2].DefaultView[record2.Index].Row);
+                            DsTrans.Tables[2].Rows.Remove((record2.DataItem as DataRowView).Row);
                         else
                         {
                             foreach (DataRecord row in selectedRows)
-                                DsTrans.Tables[2].Rows.Remove(DsTrans.Tables[2].DefaultView[row.Index].Row);
+                                DsTrans.Tables[2].Rows.Remove((row.DataItem as DataRowView).Row);
                         }
                         DsTrans.Tables[2].AcceptChanges();
                         

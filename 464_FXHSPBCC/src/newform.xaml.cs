@@ -619,9 +619,9 @@ namespace FXHSPBCC
 						GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
 						if (cInd >= 0)
 						{
-							// The row is found through the DefaultView index so that it matches
-							// the record shown in a sorted or filtered grid.
-							_ctbpht.Rows.Remove(_ctbpht.DefaultView[rowSelected.Index].Row);
+							// The row is taken from the record's own data item, so it matches the
+							// record shown in a sorted or filtered grid.
+							_ctbpht.Rows.Remove((rowSelected.DataItem as DataRowView).Row);
 							// AcceptChanges leaves no pending Deleted rows in the table.
 							_ctbpht.AcceptChanges();
 							if (GrdCt.Records.Count > 0)

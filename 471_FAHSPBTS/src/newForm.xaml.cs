@@ -533,9 +533,9 @@ namespace FAHSPBTS
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (iCell >= 0)
                         {
-                            // The grid is bound to _ctbpht.DefaultView, so the record index is
-                            // also the view index.
-                            _ctbpht.Rows.Remove(_ctbpht.DefaultView[record.Index].Row);
+                            // The grid is bound to _ctbpht.DefaultView, so the record's data item
+                            // is a row of _ctbpht, whatever the view's order.
+                            _ctbpht.Rows.Remove((record.DataItem as DataRowView).Row);
                             _ctbpht.AcceptChanges();
                             if (GrdCt.Records.Count > 0)
                             {

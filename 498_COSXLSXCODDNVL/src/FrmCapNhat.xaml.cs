@@ -523,13 +523,12 @@ namespace COSXLSX.CODDNVL
                             {
                                 iCurentCol = GrdCt.ActiveCell.Field.Index;
                             }
-                            // Pending edits are discarded before the row is removed. The grid
-                            // record index is used as the view index, so the grid must show rows
-                            // in the view's order.
+                            // Pending edits are discarded before the row is removed. The row is
+                            // taken from the record's own data item, whatever the view's order.
                             GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                             if (iCurentCol >= 0)
                             {
-                                dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[dataRecord.Index].Row);
+                                dsTmp.Tables[1].Rows.Remove((dataRecord.DataItem as DataRowView).Row);
                                 dsTmp.Tables[1].AcceptChanges();
                                 if (GrdCt.Records.Count > 0)
                                 {

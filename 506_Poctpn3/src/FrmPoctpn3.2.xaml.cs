@@ -550,14 +550,14 @@ namespace Poctpn3
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (nextPos >= 0)
                         {
-                            // Rows are found through DefaultView by the grid record index. This
-                            // relies on the grid's record order matching the detail view's order.
+                            // Each row is taken from its record's own data item, whatever the
+                            // detail view's order.
                             if (selectRecords.Length == 0)
-                                SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView[dr.Index].Row);
+                                SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove((dr.DataItem as DataRowView).Row);
                             else
                             {
                                 foreach (DataRecord item in selectRecords)
-                                    SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView[item.Index].Row);
+                                    SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove((item.DataItem as DataRowView).Row);
                             }
                             // AcceptChanges commits every pending change on the detail table, not
                             // only the removals. All remaining lines come back as Unchanged.

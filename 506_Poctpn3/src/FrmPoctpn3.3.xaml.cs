@@ -176,11 +176,11 @@ namespace Poctpn3
                     if (coIndex >= 0)
                     {
                         if (records.Length == 0)
-                            StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[dr.Index].Row);
+                            StartUpTrans.DsTrans.Tables[2].Rows.Remove((dr.DataItem as DataRowView).Row);
                         else
                         {
                             foreach(DataRecord r in records)
-                                StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[r.Index].Row);
+                                StartUpTrans.DsTrans.Tables[2].Rows.Remove((r.DataItem as DataRowView).Row);
                             
                         }
 

@@ -300,9 +300,8 @@ namespace Gldmpb
                     // does not write back into a detached row.
                     GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                     if (fieldIndx < 0) break;
-                    // Removes the row at the record's index in the DefaultView, so this relies on
-                    // grid record order matching the view order.
-                    Source.Rows.Remove(Source.DefaultView[rec.Index].Row);
+                    // Removes the record's own row, whatever the view's order.
+                    Source.Rows.Remove((rec.DataItem as DataRowView).Row);
                     // This commits every pending change in the detail table, resetting RowState to
                     // Unchanged for all rows, not just the removed one.
                     Source.AcceptChanges();

@@ -547,9 +547,9 @@ namespace GALMEVAN
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if(vcellIndexNext >= 0)
                         {
-                            // The grid record index is used as the view index. This assumes the
-                            // grid shows rows in DefaultView order.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rec.Index].Row);
+                            // The row is taken from the record's own data item, whatever the
+                            // view's order.
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((rec.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
                             if (GrdCt.Records.Count > 0)
                                 GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];

@@ -101,9 +101,9 @@ namespace GALMEVAN
                         GrdCtgt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (selIndex >= 0)
                         {
-                            // The record index is used as an index into DefaultView, so grid order
-                            // must match the view's current sort and filter.
-                            StartUpTrans.DsTrans.Tables[2].Rows.Remove(StartUpTrans.DsTrans.Tables[2].DefaultView[focusRcd.Index].Row);
+                            // The row is taken from the record's own data item, whatever the
+                            // view's sort and filter.
+                            StartUpTrans.DsTrans.Tables[2].Rows.Remove((focusRcd.DataItem as DataRowView).Row);
                             // Rows.Remove drops the row outright and leaves no Deleted row behind.
                             // AcceptChanges then also commits every other pending change in
                             // Tables[2].

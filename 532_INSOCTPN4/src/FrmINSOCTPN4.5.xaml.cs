@@ -180,17 +180,16 @@ namespace INSOCTPN4
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (iFieldIndex < 0)
                             return;
-                        // drr.Index is used as a position in DefaultView, which relies on the grid
-                        // and view sharing one order.
+                        // Each row is taken from its record's own data item, whatever the view's
+                        // order.
                         if (arrRecordsF8.Length == 0)
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[drr.Index].Row);
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((drr.DataItem as System.Data.DataRowView).Row);
                         else
                         {
-                            // All rows are collected before any is removed, because each removal
-                            // shifts the view indexes.
+                            // All rows are collected before any is removed.
                             List<System.Data.DataRow> rowsToRemove = new List<System.Data.DataRow>();
                             foreach (DataRecord dRow in arrRecordsF8)
-                                rowsToRemove.Add(StartUpTrans.DsTrans.Tables[1].DefaultView[dRow.Index].Row);
+                                rowsToRemove.Add((dRow.DataItem as System.Data.DataRowView).Row);
                             foreach (System.Data.DataRow row in rowsToRemove)
                                 StartUpTrans.DsTrans.Tables[1].Rows.Remove(row);
                         }

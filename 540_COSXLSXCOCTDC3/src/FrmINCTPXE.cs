@@ -1572,9 +1572,9 @@ namespace COSXLSX.COCTDC3
 
                         if (currentColumn >= 0)
                         {
-                            // Indexes the view with the grid record's index, so grid order must
-                            // match the view's order.
-                            StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[record.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            StartUpTrans.DsTrans.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                             if (GrdCt.Records.Count > 0)

@@ -163,11 +163,11 @@ namespace Insoctpxd
                         if (col >= 0)
                         {
                             if (selectedRecords.Length == 0)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[row].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((rc.DataItem as DataRowView).Row);
                             else
                             {
                                 foreach (DataRecord drc in selectedRecords)
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[drc.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((drc.DataItem as DataRowView).Row);
                             }
                             // Totals are recalculated from the remaining lines of this voucher
                             // only.

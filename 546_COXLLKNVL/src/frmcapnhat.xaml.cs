@@ -395,9 +395,9 @@ namespace COXLLKNVL
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (cellInex >= 0)
                         {
-                            // The record index is used as the index into DefaultView, which relies
-                            // on the grid showing rows in view order.
-                            tbSource.Rows.Remove(tbSource.DefaultView[rd.Index].Row);
+                            // The row is taken from the record's own data item, whatever the view's
+                            // order.
+                            tbSource.Rows.Remove((rd.DataItem as DataRowView).Row);
                             tbSource.AcceptChanges();
                             if (GrdCt.Records.Count > 0)
                             {

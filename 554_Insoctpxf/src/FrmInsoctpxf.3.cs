@@ -159,12 +159,12 @@ namespace Insoctpxf
                         if (focusIndex >= 0)
                         {
                             if (r8.Length == 0)
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[dr8.Index].Row);
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((dr8.DataItem as DataRowView).Row);
                             else
                             {
                                 foreach (DataRecord rd in r8)
                                 {
-                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[rd.Index].Row);
+                                    StartUpTrans.DsTrans.Tables[1].Rows.Remove((rd.DataItem as DataRowView).Row);
                                 }
                             }
                             StartUpTrans.DsTrans.Tables[1].AcceptChanges();

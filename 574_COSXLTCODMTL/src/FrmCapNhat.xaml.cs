@@ -403,9 +403,9 @@ namespace COSXLT.CODMTL
                         // Discard the open edit before the row underneath it is removed.
                         GrdCt.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if(curCell < 0) return;
-                        // The grid is bound to this filtered view, so the record index finds the
-                        // same row in the view.
-                        dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[dr.Index].Row);
+                        // The row is taken from the record's own data item, whatever the view's
+                        // order.
+                        dsTmp.Tables[1].Rows.Remove((dr.DataItem as System.Data.DataRowView).Row);
                         // This commits every pending change in the table, not just the removal.
                         dsTmp.Tables[1].AcceptChanges();
                         if (GrdCt.Records.Count > 0) { GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1]; }

@@ -178,9 +178,8 @@ namespace SOCTPN4
 
                         if (activeCellIndex >= 0)
                         {
-                            // Removes by view index, so grid record order must match the
-                            // DefaultView.
-                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove(SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView[recorddel.Index].Row);
+                            // Removes the record's own row, whatever the view's order.
+                            SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Rows.Remove((recorddel.DataItem as DataRowView).Row);
                             // Commits pending changes on every row of the table, not only this
                             // removal.
                             SmVoucherLib.StartUpTrans.DsTrans.Tables[1].AcceptChanges();

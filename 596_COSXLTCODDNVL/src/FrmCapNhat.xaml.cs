@@ -361,9 +361,9 @@ namespace COSXLT.CODDNVL
                         GrdCt.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
                         if (fieldIndex >= 0)
                         {
-                            // record.Index indexes the filtered DefaultView, which is the same
-                            // view the grid is bound to, so it points at the same row.
-                            dsTmp.Tables[1].Rows.Remove(dsTmp.Tables[1].DefaultView[record.Index].Row);
+                            // The grid is bound to the filtered DefaultView, so the record's data
+                            // item is the row to remove, whatever the view's order.
+                            dsTmp.Tables[1].Rows.Remove((record.DataItem as DataRowView).Row);
                             // AcceptChanges drops the removed row for good, so it does not stay in
                             // the table as a Deleted row.
                             dsTmp.Tables[1].AcceptChanges();

@@ -1941,9 +1941,9 @@ namespace INCTPXE
 
                             if (_index >= 0)
                             {
-                                // The grid record index is used as the index into the filtered
-                                // detail view, so both must keep the same order.
-                                StartUpTrans.DsTrans.Tables[1].Rows.Remove(StartUpTrans.DsTrans.Tables[1].DefaultView[_drDelete.Index].Row);
+                                // The row is taken from the record's own data item, whatever the
+                                // order of the filtered detail view.
+                                StartUpTrans.DsTrans.Tables[1].Rows.Remove((_drDelete.DataItem as DataRowView).Row);
                                 StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 
                                 if (GrdCt.Records.Count > 0)
