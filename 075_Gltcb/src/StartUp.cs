@@ -916,8 +916,9 @@ namespace Gltcb
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcb, "Table");
             dtGltcb.DefaultView.Sort = "stt,ma_so";            
             // Only rows with in_ck = 1 are printed, in stt, ma_so order, whatever the view filter
-            // is. CopyToDataTable throws when no row qualifies.
-            dsPrint.Tables.Add(dtGltcb.DefaultView.ToTable().Select("in_ck = 1").CopyToDataTable());
+            // is. With none, an empty table of the same columns is printed.
+            DataRow[] printRows = dtGltcb.DefaultView.ToTable().Select("in_ck = 1");
+            dsPrint.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcb.Clone());
             dsPrint.Tables[1].TableName = "Table";
             f.DsPrint = dsPrint;
             f.ShowDialog();

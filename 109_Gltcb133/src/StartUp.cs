@@ -1227,8 +1227,9 @@ namespace Gltcb133
             LorlaNor.SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsGltcb, "Table");
             dtGltcb.DefaultView.Sort = "stt,ma_so";
             // Printing always uses the rows with in_ck = 1, sorted by stt and ma_so, whatever the
-            // view filter is. CopyToDataTable throws when no row matches.
-            temp.Tables.Add(dtGltcb.DefaultView.ToTable().Select("in_ck = 1").CopyToDataTable());
+            // view filter is. With none, an empty table of the same columns is printed.
+            DataRow[] printRows = dtGltcb.DefaultView.ToTable().Select("in_ck = 1");
+            temp.Tables.Add(printRows.Length > 0 ? printRows.CopyToDataTable() : dtGltcb.Clone());
             // The print form expects the report rows in a table named "Table" at index 1, after
             // the info table.
             temp.Tables[1].TableName = "Table";

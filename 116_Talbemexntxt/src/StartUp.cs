@@ -286,7 +286,7 @@ namespace Talbemex_ntxt
             this.drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, id);
             // The tool runs only for a command that exists and belongs to subsystem "IN".
             if (drCommandInfo == null) Application.Current.Shutdown();
-            if (!drCommandInfo["ma_phan_he"].ToString().Trim().Equals("IN")) Application.Current.Shutdown();
+            if (!drCommandInfo["ma_phan_he"].ToString().Trim().Equals("IN")) { Application.Current.Shutdown(); return; }
             if (drCommandInfo != null && drCommandInfo.ItemArray.Length > 0)
             {
                 int _nam;

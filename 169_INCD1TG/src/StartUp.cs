@@ -123,10 +123,12 @@ namespace INCD1TG
                     cmd.CommandText = "Exec " + CommandInfo["store_proc"].ToString().Split('|')[0] + " @Kieu_bc,@Ky_bc,@Ngay_ct00,@Condition";
                     cmd.Parameters.Add("@Kieu_bc", SqlDbType.VarChar).Value = kieubc;
                     cmd.Parameters.Add("@Ky_bc", SqlDbType.VarChar).Value = kybc;
+                    // The start date comes from this call and is stored for later reruns and the
+                    // F5 drill-down.
+                    ngay_ct00 = string.IsNullOrEmpty(ngayct00.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)ngayct00);
                     cmd.Parameters.Add("@Ngay_ct00", SqlDbType.VarChar).Value = ngay_ct00;
-                    // A refresh reuses the ngay_ct00 saved at first load. The condition is read
-                    // again from the search form, while the static Condition keeps its first-load
-                    // value.
+                    // The condition is read again from the search form, while the static Condition
+                    // keeps its first-load value.
                     cmd.Parameters.Add("@Condition", SqlDbType.VarChar).Value = _frmSearch.GetStringCondition();
                     DataSourceReport = SysObj.ExcuteReader(cmd);
                     tt = DataSourceReport.Tables[0].Copy();

@@ -135,6 +135,7 @@ namespace Glcd1133
 
             #endregion
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("luy_ke", typeof(int)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("mau_bc", typeof(int)) });

@@ -123,6 +123,7 @@ namespace Gltcd133
             dtInfo.Columns.Add("ten_gd");
             dtInfo.Columns.Add("ten_ktt");
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct3", typeof(DateTime)), new DataColumn("ngay_ct4", typeof(DateTime)), new DataColumn("ngay_ct5", typeof(DateTime)) });
             dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("luy_ke", typeof(Int32)) });

@@ -86,6 +86,7 @@ namespace Gltcd200
 			dtInfo.Columns.Add("ten_ktt");
 
 			
+			dtFilter = new DataTable("Filter");
 			dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
 			dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct3", typeof(DateTime)), new DataColumn("ngay_ct4", typeof(DateTime)), new DataColumn("ngay_ct5", typeof(DateTime)) });
 			dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("luy_ke", typeof(int)) });
@@ -93,8 +94,7 @@ namespace Gltcd200
 			dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("chon_mau", typeof(string)) });
 
 			// Values follow the column order above: ngay_ct1, ngay_ct2, ngay_ct3, ngay_ct4,
-			// ngay_ct5, luy_ke, mau_bc, chon_mau. dtFilter is static, so adding the same columns
-			// again would throw. Show must therefore run only once per process.
+			// ngay_ct5, luy_ke, mau_bc, chon_mau.
 			dtFilter.Rows.Add(new object[] { _ngay_ct1, _ngay_ct2, null, null, Sys.Var.M_NGAY_KY1, _Luy_ke, 1, Namespace });
 
 

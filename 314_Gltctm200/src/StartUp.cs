@@ -159,6 +159,7 @@ namespace Gltctm200
         dtInfo.Columns.Add("noi_dung18");
         dtInfo.Columns.Add("noi_dung19");
 
+        dtFilter = new DataTable("Filter");
         dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct1", typeof(DateTime)), new DataColumn("ngay_ct2", typeof(DateTime)) });
         dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("ngay_ct3", typeof(DateTime)), new DataColumn("ngay_ct4", typeof(DateTime)) });
         dtFilter.Columns.AddRange(new DataColumn[] { new DataColumn("bu_tru", typeof(bool)) });

@@ -108,6 +108,7 @@ namespace Gltca133
             dtInfo.Columns.Add("ten_gd");
             dtInfo.Columns.Add("ten_ktt");
 
+            dtFilter = new DataTable("Filter");
             dtFilter.Columns.AddRange(new DataColumn[] 
             {  
                 new DataColumn("ngay_ct1", typeof(DateTime)),   

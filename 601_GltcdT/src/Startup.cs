@@ -114,6 +114,7 @@ namespace GltcdT
             }
 
             dtGltcdT = dsGltcdT.Tables[0];
+            dtFilter = new DataTable("Filter");
             // dtFilter is static and now belongs to dsGltcdT. A reload moves it into the new
             // DataSet instead of adding it again.
             dsGltcdT.Tables.Add(dtFilter);

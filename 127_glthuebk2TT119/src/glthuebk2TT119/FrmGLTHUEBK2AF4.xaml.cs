@@ -257,7 +257,7 @@ namespace glthuebk2TT119
                 // Percent signs are doubled because the batch interpreter would otherwise expand
                 // them as variables.
                 writer.WriteLine("copy \"" + source.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                writer.WriteLine("Exit");
+                writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
                 var process = new Process
                 {
@@ -273,9 +273,9 @@ namespace glthuebk2TT119
                 }
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
-                // Waits for the copy to finish so the existence check below sees its result.
+                // Waits for the copy to finish so the checks below see its exit code and result.
                 process.WaitForExit();
-                if (!File.Exists(fileName))
+                if (!File.Exists(fileName) || process.ExitCode != 0)
                 {
                     ExMessageBox.Show(2625, "Đường dẫn file không tồn tại!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

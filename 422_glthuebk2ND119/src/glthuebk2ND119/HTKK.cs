@@ -157,7 +157,7 @@ namespace glthuebk2ND119
                 var sw = new StreamWriter(pathFileBat);
                 // % is doubled so cmd does not treat parts of the paths as variables.
                 sw.WriteLine("copy \"" + fileCopy.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
-                sw.WriteLine("Exit");
+                sw.WriteLine("Exit %errorlevel%");
                 sw.Close();
 
                 var myprocess = new Process
@@ -175,8 +175,8 @@ namespace glthuebk2ND119
                 myprocess.Start();
                 // The method waits for the batch file to finish before checking the target.
                 myprocess.WaitForExit();
-                // Success is judged only by the target file existing afterwards.
-                if (!File.Exists(fileName))
+                // Success is judged by the batch exit code and the target file existing afterwards.
+                if (!File.Exists(fileName) || myprocess.ExitCode != 0)
                 {
                     ExMessageBox.Show(2625, StartupBase.SysObj,"Đường dẫn file không tồn tại!", "", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     return false;
