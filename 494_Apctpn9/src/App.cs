@@ -21,10 +21,13 @@ namespace Apctpn9
             }
             RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
 
-            System.Threading.Thread.CurrentThread.CurrentCulture = StartupBase.SysObj.SysCultureInfo;
+            if (StartupBase.SysObj != null)
+                System.Threading.Thread.CurrentThread.CurrentCulture = StartupBase.SysObj.SysCultureInfo;
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             StartUp _start = new StartUp();

@@ -71,6 +71,12 @@ namespace Apctpn9
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
            
             DmctInfo = LordeVik.DataLoader.GetSqlFieldValue(StartupBase.SysObj, "dmct", "ma_ct", Ma_ct);
+            if (DmctInfo == null)
+            {
+                ExMessageBox.Show(925, StartupBase.SysObj, "Chưa khai báo chứng từ hoặc chứng từ ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) { Application.Current.Shutdown(); }
+                return;
+            }
             M_ngay_lct = SmVoucherLib.StartUpTrans.DmctInfo["m_ngay_lct"].ToString();
             // M_sl_ct0 becomes 0 when the field does not parse.
             int.TryParse(DmctInfo["m_sl_ct0"].ToString(), out M_sl_ct0);
@@ -80,18 +86,12 @@ namespace Apctpn9
             filterView = string.Format("{0};{1};{2}", DmctInfo["v_phdbf"].ToString().Trim(), DmctInfo["v_ctdbf"].ToString().Trim(), DmctInfo["v_ctgtdbf"].ToString().Trim());
 
             #endregion
-            #region "Exit run if CommandInfo == null or DmctInfo == null"
+            #region "Exit run if CommandInfo == null"
 
             if (CommandInfo == null)
             {
                 ExMessageBox.Show(920, StartupBase.SysObj, "Chưa khai báo command hoặc command ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 // Inside the ZalnoVel host only this module returns, so the host keeps running.
-                if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) { Application.Current.Shutdown(); }
-                return;
-            }
-            if (DmctInfo == null)
-            {
-                ExMessageBox.Show(925, StartupBase.SysObj, "Chưa khai báo chứng từ hoặc chứng từ ngầm định sai!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) { Application.Current.Shutdown(); }
                 return;
             }

@@ -36,6 +36,7 @@ namespace INSOCTPN4
             if (rtPh204["sd_hddt_yn"].ToString().Trim() != "1")
             {
                 txtemail_hddt.Visibility = txtnhan_hddt.Visibility = tblemail_hddt.Visibility = Visibility.Collapsed;
+                txtemail_hddt.IsEnabled = false;
                 var parentGrid = (Grid)txtemail_hddt.Parent;
 
                     parentGrid.RowDefinitions[Grid.GetRow(txtemail_hddt)].Height = new System.Windows.GridLength(0);

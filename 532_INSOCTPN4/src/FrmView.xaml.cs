@@ -234,13 +234,13 @@ namespace INSOCTPN4
             if(!String.IsNullOrEmpty(stt_rec_hdb)) StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec_hdb"] = stt_rec_hdb.Substring(1, stt_rec_hdb.Length-1);
 
             //T蘯｡o stt_rec0 cho m盻訴 record
-            int i = 1;
+            int i = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Select(x => { int n; return int.TryParse(x["stt_rec0"].ToString().Trim(), out n) ? n + 1 : 1; }).DefaultIfEmpty(1).Max();
             foreach (DataRowView rec in tbCT.DefaultView)
             {
                 DataRow newRec = StartUpTrans.DsTrans.Tables[1].NewRow();
            
                 newRec["stt_rec"] = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
-                // Provisional number only; lines are renumbered after sorting.
+                // Provisional number past the kept lines' highest; lines are renumbered after sorting.
                 newRec["stt_rec0"] = String.Format(StartupBase.SysObj.GetSysVar("M_FORMAT_stt_rec0").ToString(), i++);
                 // Keeps the link to the source line, used by the pre-tick in the constructor and
                 // by the duplicate check below.
@@ -432,6 +432,7 @@ namespace INSOCTPN4
                 DataRecord row = GrdBrowseCt.Records[i] as DataRecord;
 
                 row.Cells["tag"].Value = tag;
+                SelectCtFromCT(tag, row);
             }
         }
 
@@ -483,6 +484,7 @@ namespace INSOCTPN4
                     if (row == null) return;
 
                     row.Cells["tag"].Value = !(bool) row.Cells["tag"].Value;
+                    SelectCtFromCT((bool)row.Cells["tag"].Value, row);
 
                     // Focus is returned to the line grid after the toggle, deferred to Background
                     // priority.

@@ -18,13 +18,15 @@ namespace SOCTPN4
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            // SysObj is filled by reference. When it stays null, a message is shown and startup
-            // still continues.
+            // SysObj is filled by reference. When it stays null, a message is shown and the app
+            // ends.
             RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                Shutdown();
+                return;
             }
 
             var Su = new StartUp();

@@ -252,12 +252,13 @@ namespace SOCTPN4
                 // ";A;B" becomes "A;B".
                 SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec_hdb"] = line_stt_rec.Substring(1, line_stt_rec.Length - 1);
             }
-            int ct = 1;
+            int ct = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Select(x => { int n; return int.TryParse(x["stt_rec0"].ToString().Trim(), out n) ? n + 1 : 1; }).DefaultIfEmpty(1).Max();
             foreach (DataRowView dr in newCt.DefaultView)
             {
                 DataRow dt = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].NewRow();
                 dt["stt_rec"] = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
-                // This number is temporary. Lines are renumbered below once all copies are in.
+                // This number is temporary and follows the kept lines' highest. Lines are
+                // renumbered below once all copies are in.
                 dt["stt_rec0"] = string.Format(StartupBase.SysObj.GetSysVar("M_FORMAT_stt_rec0").ToString(), ct++);
                 dt["stt_rec0_hdb"] = dr["stt_rec0"];
                 dt["ma_ct"] = SmVoucherLib.StartUpTrans.Ma_ct;
@@ -468,6 +469,7 @@ namespace SOCTPN4
             {
                 DataRecord tmpRec = GrdBrowseCt.Records[i] as DataRecord;
                 tmpRec.Cells["tag"].Value = tag;
+                SelectCtFromCT(tag, tmpRec);
             }
         }
 
@@ -526,6 +528,7 @@ namespace SOCTPN4
                     if (Rec == null) return;
                     // Focus goes back to the lower grid after the toggle has been handled.
                     Rec.Cells["tag"].Value = !(bool)Rec.Cells["tag"].Value;
+                    SelectCtFromCT((bool)Rec.Cells["tag"].Value, Rec);
                     GrdBrowse.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             GrdBrowseCt.Focus();

@@ -40,6 +40,7 @@ namespace SOCTPN4
             if (drowv["sd_hddt_yn"].ToString().Trim() != "1")
             {
                 txtemail_hddt.Visibility = txtnhan_hddt.Visibility = tblemail_hddt.Visibility = System.Windows.Visibility.Collapsed;
+                txtemail_hddt.IsEnabled = false;
                 var parent = (System.Windows.Controls.Grid)txtemail_hddt.Parent;
                 parent.RowDefinitions[System.Windows.Controls.Grid.GetRow(txtemail_hddt)].Height = new System.Windows.GridLength(0);
                 Height -= 25;
