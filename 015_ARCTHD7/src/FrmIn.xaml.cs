@@ -1536,7 +1536,7 @@ namespace ARCTHD7
         {
             if (!txtctu0.IsFocusWithin)
             {
-                if (txtctu0.Value.ToString() == "")
+                if (Convert.ToString(txtctu0.Value) == "")
                     txtctu0.Value = 0;
                 dsSource.Tables[0].DefaultView[0]["so_ct_goc"] = txtctu0.Value;
             }
@@ -1549,7 +1549,7 @@ namespace ARCTHD7
         {
             if (!txtlien.IsFocusWithin)
             {
-                if (txtlien.Value.ToString() == "")
+                if (Convert.ToString(txtlien.Value) == "")
                     txtlien.Value = 0;
             }
         }

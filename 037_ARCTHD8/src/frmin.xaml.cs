@@ -641,7 +641,7 @@ namespace ARCTHD8
             // reset only when focus has left the whole control. A blank value becomes 0.
             if (!txtctu0.IsFocusWithin)
             {
-                if (txtctu0.Value.ToString() == "")
+                if (Convert.ToString(txtctu0.Value) == "")
                     txtctu0.Value = 0;
 
             }
@@ -651,7 +651,7 @@ namespace ARCTHD8
         {
             if (!txtlien.IsFocusWithin)
             {
-                if (txtlien.Value.ToString() == "")
+                if (Convert.ToString(txtlien.Value) == "")
                     txtlien.Value = 0;
 
             }

@@ -594,6 +594,7 @@ namespace SOLVILOR
                         catch (Exception exx)
                         {
                             ErrorLog.CatchMessage(exx);
+                            returnValue = false;
                         }
                     }
                 }

@@ -636,7 +636,7 @@ namespace ARCTHD5_HDDT
             // replaced once focus has really left it. Empty becomes 0.
             if (!txtctu0.IsFocusWithin)
             {
-                if (txtctu0.Value.ToString() == "") txtctu0.Value = 0;
+                if (Convert.ToString(txtctu0.Value) == "") txtctu0.Value = 0;
                 return;
             }
         }
@@ -647,7 +647,7 @@ namespace ARCTHD5_HDDT
             // Same rule as txtctu0: empty becomes 0 once focus has left the box.
             if (!txtlien.IsFocusWithin)
             {
-                if (txtlien.Value.ToString() == "") txtlien.Value = 0;
+                if (Convert.ToString(txtlien.Value) == "") txtlien.Value = 0;
                 return;
             }
         }

@@ -269,6 +269,7 @@ namespace COSXLSX.WELMEBEX
                 catch (Exception ex)
                 {
                     SmErrorLib.ErrorLog.CatchMessage(ex);
+                    return false;
                 }
             }
 

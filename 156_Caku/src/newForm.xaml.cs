@@ -344,6 +344,7 @@ namespace Caku
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            returnBool = false;
                         }
                     }
                 }

@@ -362,8 +362,9 @@ namespace FABPTS
                     }
                     catch (Exception exx)
                     {
-                        // A failed lookup is logged and leaves result unchanged.
+                        // A failed lookup is logged and fails the check.
                         ErrorLog.CatchMessage(exx);
+                        result = false;
                     }
                     #endregion
                 }

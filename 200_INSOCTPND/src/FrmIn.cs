@@ -468,7 +468,7 @@ namespace INSOCTPND
             if (!txtctu0.IsFocusWithin)
             {
                 // A blank entry becomes 0 to fit the Int32 so_ct_goc column.
-                if (txtctu0.Value.ToString() == "")
+                if (Convert.ToString(txtctu0.Value) == "")
                     txtctu0.Value = 0;
                 dsSource.Tables[0].DefaultView[0]["so_ct_goc"] = txtctu0.Value;
             }
@@ -479,7 +479,7 @@ namespace INSOCTPND
             if (!txtlien.IsFocusWithin)
             {
                 // A blank copy count becomes 0, which later gives 0 print runs.
-                if (txtlien.Value.ToString() == "")
+                if (Convert.ToString(txtlien.Value) == "")
                     txtlien.Value = 0;
             }
         }

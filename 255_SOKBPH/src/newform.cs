@@ -437,6 +437,7 @@ namespace SOKBPH
                     catch (Exception x)
                     {
                         ErrorLog.CatchMessage(x);
+                        flat = false;
                     }
 
 

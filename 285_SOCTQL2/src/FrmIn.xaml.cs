@@ -146,7 +146,7 @@ namespace SOCTQL2
             // the text.
             if (!this.txtlien.IsFocusWithin)
             {
-                if (this.txtlien.Value.ToString() == "")
+                if (Convert.ToString(this.txtlien.Value) == "")
                     this.txtlien.Value = 0;
             }
         }

@@ -593,13 +593,13 @@ namespace ARCTHD4
         private void txtctu0_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtctu0.IsFocusWithin)
-                if (txtctu0.Value.ToString() == "") txtctu0.Value = 0;
+                if (Convert.ToString(txtctu0.Value) == "") txtctu0.Value = 0;
         }
 
         private void txtlien_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtlien.IsFocusWithin)
-                if (txtlien.Value.ToString() == "") txtlien.Value = 0;
+                if (Convert.ToString(txtlien.Value) == "") txtlien.Value = 0;
         }
 
         private void btnExport_Click(object sender, RoutedEventArgs e)

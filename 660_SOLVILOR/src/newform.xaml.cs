@@ -522,6 +522,7 @@ namespace SOLVILOR
                 catch (Exception ex)
                 {
                     SmErrorLib.ErrorLog.CatchMessage(ex);
+                    result = false;
                 }
             }
             #endregion
