@@ -100,13 +100,13 @@ namespace INSOCTPNF
             DataRowView currentRow = StartUpTrans.DsTrans.Tables[(int)Tables.sl80].DefaultView[0];
             bool semits = true;
             // Mode "0" skips the check, "1" only warns and still saves, and any other value blocks
-            // the save. An empty tax code is never checked. The value read is the one in the row,
-            // not the text box.
+            // the save. An empty tax code is never checked. The value read is the one in the text
+            // box, not the row.
             if (!StartUpTrans.M_MST_CHECK.Equals("0"))
             {
-                if (!string.IsNullOrEmpty(currentRow["ma_so_thue"].ToString().Trim()))
+                if (!string.IsNullOrEmpty(txtMa_so_thue.Text.Trim()))
                 {
-                    if (!SysFunc.CheckSumMaSoThue(currentRow["ma_so_thue"].ToString().Trim()))
+                    if (!SysFunc.CheckSumMaSoThue(txtMa_so_thue.Text.Trim()))
                     {
                         if (StartUpTrans.M_MST_CHECK.Equals("1"))
                         {
