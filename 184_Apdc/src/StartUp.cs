@@ -221,6 +221,7 @@ namespace Apdc
             if (fieldName == "so_ct")
             {
                 e.Handled = true;
+                oBrowse.frmBrw.oBrowse.ActiveRecord = c.Record;
                 oBrowse_F2(null, null);
             }
         }
