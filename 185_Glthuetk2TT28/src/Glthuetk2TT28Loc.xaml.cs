@@ -381,7 +381,7 @@ namespace Glthuetk2TT28
                     }
                 }
             }
-            catch (Exception ex){ SmErrorLog.ErrorLog.CatchMessage(ex); }
+            catch (Exception ex){ SmErrorLog.ErrorLog.CatchMessage(ex); strChanged = ""; }
             // If nothing changed, no statement runs. Substring(1) drops the leading comma, and
             // Substring(5) drops the leading " AND ", giving for example "UPDATE dmmaubcct SET
             // stt=@new2 WHERE mau_bc=@old0 AND ...".
