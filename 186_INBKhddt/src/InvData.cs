@@ -482,7 +482,7 @@ namespace INBK_hddt
                     // Unlike the master, every listed detail column is copied, overwriting built
                     // values. Rows are matched by position, so detail row i must come from source
                     // line i.
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < num && i < dsFilter.Tables[1].Rows.Count; i++)
                     {
 
                         foreach (string colum1 in mlistc)
