@@ -421,7 +421,7 @@ namespace INBK_hddt
                         else
                             x = CommandInfo["EBrowse2"].ToString().Trim();
 
-                    if (!string.IsNullOrEmpty(ma_kh)) x = CustBrowse(x, ma_kh);
+                    if (ma_kh == "PXD" || ma_kh == "PXE" || ma_kh == "PXV") x = CustBrowse(x, ma_kh);
 
                     // Currency and exchange rate columns are hidden only for report kind 0.
                     if (KindReport == 0)
@@ -1411,7 +1411,7 @@ namespace INBK_hddt
                                     ShowWaiting(true);
 
                                     kqData = EInvoice.EIImportInv(EInfo.Partner, EInfo.proxyServer, EInfo.urlService, Account, Acpass,
-                                            InvData.data, sl_in, M_SD_TOKEN.Equals(1) ? true : false);
+                                            InvData.data, sl_in, M_SD_TOKEN.Equals("1") ? true : false);
                                 }
                                 catch (Exception ex)
                                 {
@@ -1627,6 +1627,8 @@ namespace INBK_hddt
                         DataTable dtMaCT_STT_REC = SysObj.ExcuteReader(cmd).Tables[0];
                         string ngay_ct_new = string.Empty;
                         string m_ctdbf = "", ma_ctpxx="",so_ct_pxx="";
+                        sttThayThe = string.Empty;
+                        phThayThe = string.Empty;
                         if (dtMaCT_STT_REC.Rows.Count > 0)
                         {
                             sttThayThe = dtMaCT_STT_REC.Rows[0]["stt_rec0"].ToString().Trim();
@@ -1816,6 +1818,9 @@ namespace INBK_hddt
                                     else
                                     {
                                         chekacc = false;
+                                        updateCho(InvData.TablePH.Rows[0]["stt_rec"].ToString().Trim(),
+                                                InvData.TablePH.Rows[0]["m_phdbf"].ToString().Trim(),
+                                                _status, _tt_dc);
                                         return;
                                     }
                                     string ngay_ct = string.Empty;
@@ -1845,6 +1850,9 @@ namespace INBK_hddt
                                         ShowWaiting(false);
                                         ExMessageBox.Show(4193, SysObj, "[" + kqData.Tables[0].Rows[0][1].ToString() + "]", "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                         chekacc = false;
+                                        updateCho(InvData.TablePH.Rows[0]["stt_rec"].ToString().Trim(),
+                                                InvData.TablePH.Rows[0]["m_phdbf"].ToString().Trim(),
+                                                _status, _tt_dc);
                                         return;
                                     }
                                     else
