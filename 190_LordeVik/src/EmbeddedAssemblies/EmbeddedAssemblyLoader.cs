@@ -25,7 +25,7 @@ namespace EmbeddedAssemblies {
                 // is loaded; with no match _assembly stays null.
                 foreach (string assemblyResourceName in dataLibAssembly.GetManifestResourceNames()) {
                     if (dataLibAssemblyName.Contains(assemblyResourceName)) {
-                        Stream referedAssemblyStream = dataLibAssembly.GetManifestResourceStream(dataLibAssemblyName);
+                        Stream referedAssemblyStream = dataLibAssembly.GetManifestResourceStream(assemblyResourceName);
                         byte[] referedAssemblySet;
                         using (var memory = new MemoryStream()) {
                             // Assembly.Load needs the raw image as a byte array, so the resource
