@@ -102,9 +102,9 @@ namespace LordeVik
 
                 default:
                   {
-                    // The value is sent as text for the server to convert. DBNull.ToString() gives
-                    // an empty string, so a null cell here is sent as "" rather than NULL.
-                    cmd.Parameters.Add("@" + strUpdateCaption, ListFunc.GetSqlDBType(selectedByName["type"].ToString())).Value = newRow[strUpdateCaption].ToString();
+                    // The value is sent as text for the server to convert. A null cell is sent as
+                    // NULL.
+                    cmd.Parameters.Add("@" + strUpdateCaption, ListFunc.GetSqlDBType(selectedByName["type"].ToString())).Value = newRow[strUpdateCaption] == System.DBNull.Value ? (object)System.DBNull.Value : newRow[strUpdateCaption].ToString();
                     break;
                   }
               }
@@ -194,7 +194,7 @@ namespace LordeVik
               {
                 case "smalldatetime":
                   {
-                    cmd.Parameters.Add("@" + strUpdateCaption, SqlDbType.VarChar, 8).Value = EditRow[strUpdateCaption] != System.DBNull.Value ? string.Format("{0}", EditRow[strUpdateCaption]) : (object)DBNull.Value;
+                    cmd.Parameters.Add("@" + strUpdateCaption, SqlDbType.SmallDateTime).Value = EditRow[strUpdateCaption];
                     break;
                   }
 
@@ -216,7 +216,7 @@ namespace LordeVik
                 // Типизированные поля
                 default:
                   {
-                    cmd.Parameters.Add("@" + strUpdateCaption, ListFunc.GetSqlDBType(selectedByName[0]["type"].ToString())).Value = EditRow[strUpdateCaption].ToString();
+                    cmd.Parameters.Add("@" + strUpdateCaption, ListFunc.GetSqlDBType(selectedByName[0]["type"].ToString())).Value = EditRow[strUpdateCaption] == System.DBNull.Value ? (object)System.DBNull.Value : EditRow[strUpdateCaption].ToString();
                     break;
                   }
               }
@@ -252,7 +252,7 @@ namespace LordeVik
             {
               case "smalldatetime":
                 {
-                  cmd.Parameters.Add("@" + SqlKey[i] + "_OLD", SqlDbType.VarChar, 8).Value = OldRow[SqlKey[i]] != System.DBNull.Value ? string.Format("{0}", OldRow[SqlKey[i]]) : (object)DBNull.Value;
+                  cmd.Parameters.Add("@" + SqlKey[i] + "_OLD", SqlDbType.SmallDateTime).Value = OldRow[SqlKey[i]];
                   break;
                 }
               // Даты
@@ -335,7 +335,13 @@ namespace LordeVik
             {
               case "smalldatetime":
                 {
-                  cmd.Parameters.Add("@" + SqlKey[i], SqlDbType.Char, 8).Value = OldRow[SqlKey[i]] == System.DBNull.Value ? OldRow[SqlKey[i]] : (object)string.Format("{0}", OldRow[SqlKey[i]]);
+                  cmd.Parameters.Add("@" + SqlKey[i], SqlDbType.SmallDateTime).Value = OldRow[SqlKey[i]];
+                  break;
+                }
+
+              case "datetime":
+                {
+                  cmd.Parameters.Add("@" + SqlKey[i], SqlDbType.DateTime).Value = OldRow[SqlKey[i]];
                   break;
                 }
 
@@ -349,8 +355,8 @@ namespace LordeVik
               // Типизированные поля
               default:
                 {
-                  // Delete has no datetime case, so datetime keys land here. GetSqlDBType types
-                  // them SmallDateTime, and the value is sent as text.
+                  // Datetime keys have their own case above. Other types are typed by
+                  // GetSqlDBType, and the value is sent as text.
                   cmd.Parameters.Add("@" + SqlKey[i], ListFunc.GetSqlDBType(selectedByName[0]["type"].ToString())).Value = OldRow[SqlKey[i]].ToString();
                   break;
                 }
