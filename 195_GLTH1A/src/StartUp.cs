@@ -196,7 +196,7 @@ namespace GLTH1A
                     sCreditStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_co"));
                     // Values must follow the column order above. Dates are shown as dd-MM-yyyy
                     // here, unlike the yyyyMMdd sent to SQL.
-                    dtInfo.Rows.Add(string.Format("{0:dd-MM-yyyy}", (DateTime)StartDate), string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate), tk_cn, ten_tk, ten_tk2, sDebitStart, sCreditStart, sADebitStart, sACreditStart);
+                    dtInfo.Rows.Add(string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)StartDate), string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate), tk_cn, ten_tk, ten_tk2, sDebitStart, sCreditStart, sADebitStart, sACreditStart);
 
                     // The view must be set before InitFormBrowse, which builds the grid from it.
                     oBrowse.ObrowseView = tbDetail.DefaultView;
@@ -266,7 +266,7 @@ namespace GLTH1A
                     sACreditStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_co_nt"));
                     sDebitStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_no"));
                     sCreditStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_co"));
-                    DataSourceReport.Tables["tbInfo"].Rows.Add(string.Format("{0:dd-MM-yyyy}", (DateTime)StartDate), string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate), tk_cn, ten_tk, ten_tk2, sDebitStart, sCreditStart, sADebitStart, sACreditStart);
+                    DataSourceReport.Tables["tbInfo"].Rows.Add(string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)StartDate), string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate), tk_cn, ten_tk, ten_tk2, sDebitStart, sCreditStart, sADebitStart, sACreditStart);
 
                     //Add table total balance to dataset and show info.
                     DataSourceReport.Tables.Add(tbDetail);
@@ -441,11 +441,13 @@ namespace GLTH1A
             DataTable tbTotalBalance = DataForTotalBalance.Tables[0];
 
             #region Info
+            object[] info = DataSourceReport.Tables["tbInfo"].Rows[0].ItemArray;
             DataSourceReport.Tables["tbInfo"].Rows.Clear();
             decimal sADebitStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_no_nt"));
             decimal sACreditStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_co_nt"));
             decimal sDebitStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_no"));
             decimal sCreditStart = tbDetail.Select("bac_tk = 1").AsEnumerable().Sum(x => x.Field<decimal>("ps_co"));
+            DataSourceReport.Tables["tbInfo"].Rows.Add(info[0], info[1], info[2], info[3], info[4], sDebitStart, sCreditStart, sADebitStart, sACreditStart);
             #endregion
             // Summary rows are cleared first because the same set is rebuilt below.
             oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
