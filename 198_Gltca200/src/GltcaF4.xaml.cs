@@ -101,12 +101,12 @@ namespace Gltca200
     internal static class HTKK
     {
         /// <summary>
-        /// 48 and 138 are matched as suffixes, 200 and 133 as substrings, in that order. Any other
+        /// 48 and 138, then 200, then 133 are matched as substrings, in that order. Any other
         /// key uses the 200 layout.
         /// </summary>
         public static bool Save(string fileName, DataTable data)
         {
-            if (GltcaF4.Mau.EndsWith("48") || GltcaF4.Mau.EndsWith("138")) return Save48(fileName, data);
+            if (GltcaF4.Mau.Contains("48") || GltcaF4.Mau.Contains("138")) return Save48(fileName, data);
             if (GltcaF4.Mau.Contains("200")) return Save200(fileName, data);
             if (GltcaF4.Mau.Contains("133")) return Save133(fileName, data);
             return Save200(fileName, data);
@@ -375,7 +375,7 @@ namespace Gltca200
                     continue;
                 }
                 System.Diagnostics.Debug.WriteLine($"{row["ma_so"]}:{colx}={row["chi_tieu"]}");
-                s = string.Format(sTemp, "P", colx, "P", coly, row["th_minh"].ToString().Trim());
+                s = string.Format(sTemp, "P", colx, "P", coly, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 xmlSave.Add(s);
                 s = string.Format(sTemp, "R", colx, "R", coly, NToS(row["ky_nay"]));
                 xmlSave.Add(s);
@@ -463,7 +463,7 @@ namespace Gltca200
                     continue;
                 }
                 System.Diagnostics.Debug.WriteLine($"{row["ma_so"]}:{colx}={row["chi_tieu"]}");
-                s = string.Format(sTemp, "P", colx, "P", coly, row["th_minh"].ToString().Trim());
+                s = string.Format(sTemp, "P", colx, "P", coly, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 xmlSave.Add(s);
                 s = string.Format(sTemp, "R", colx, "R", coly, NToS(row["ky_nay"]));
                 xmlSave.Add(s);
