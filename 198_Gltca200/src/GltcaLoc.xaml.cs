@@ -142,6 +142,7 @@ namespace Gltca200
         /// </summary>
         public bool ShowDialog()
         {
+            this.bResult = false;
             base.ShowDialog();
             return this.bResult;
         }
@@ -525,8 +526,10 @@ namespace Gltca200
         {
             if (chk_AllowEdit_date.IsChecked == false)
             {
-                txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
-                txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
+                if (txtNgay_ct1.Value != null && !(txtNgay_ct1.Value is DBNull) && txtNgay_ct1.IsValueValid)
+                    txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
+                if (txtNgay_ct2.Value != null && !(txtNgay_ct2.Value is DBNull) && txtNgay_ct2.IsValueValid)
+                    txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
             }
         }
     }
