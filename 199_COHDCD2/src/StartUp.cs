@@ -117,6 +117,7 @@ namespace COHDCD2
                 StartUp.tk = tk;
                 ma_qs = _ma_qs;
                 KindStyleReport = mau_bc;
+                StartUp.mau_bc = mau_bc;
 
                 if (isFirstLoad)
                 {
@@ -144,6 +145,7 @@ namespace COHDCD2
                     dtDetail.TableName = "tableDetail";
 
                     // tham số in
+                    dsglso1.Tables.Clear();
                     dsglso1.Tables.Add(CreateTableInfo(ctTuNg, ctDenNg, tk, ten_tk).Copy());
                     // The tables are copied because each one still belongs to the DataSet returned
                     // by the query, and a DataTable can belong to only one DataSet. The grid binds
@@ -185,8 +187,8 @@ namespace COHDCD2
                                 if (tblDetail.Rows.Count == 0)
                                     tblDetail.Clear();
 
-                                // The detail layout uses StartUp.mau_bc. Only CTRL_R assigns it;
-                                // the mau_bc argument of CallReport does not.
+                                // The detail layout uses StartUp.mau_bc, which CallReport sets
+                                // from its mau_bc argument.
                                 FormBrowse _form = new FormBrowse(SysObj, tblDetail.DefaultView, GetTableShow(StartUp.mau_bc, true));
                                 (_form.frmBrw as JalroTra.Form).EscToClose = true;
                                 SysFunc.LoadIcon(_form.frmBrw);
