@@ -53,6 +53,8 @@ namespace INSOCTPND
         
         private DataSet dsCheckData;
         private DataSet DsVitual;
+        [ThreadStatic]
+        private static string postStt_rec;
         #endregion
 
         #region Khoi tao
@@ -946,6 +948,7 @@ namespace INSOCTPND
                             // bound grid data must be changed on the UI thread.
                             ThreadStart job = new ThreadStart(delegate
                             {
+                                postStt_rec = stt_rec;
                                 Post();
                                 if (!IsSequenceSave)
                                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
@@ -1014,9 +1017,8 @@ namespace INSOCTPND
                 sqlQuery = string.Format(sqlQuery, "[INCTPND-Post]");
 
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(sqlQuery);
-            // Reads the current header through the view. The filter must still point at the saved
-            // voucher when this worker thread gets here.
-            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            // Uses the voucher key captured on the UI thread when the save started.
+            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = postStt_rec;
             Sql.ExcuteNonQuery(cmd);
             VoucherAction.Posted();
         }
@@ -1325,6 +1327,7 @@ namespace INSOCTPND
                                         // gia 10, tien 100.
                                         so_luong = row["so_luong"] == DBNull.Value ? 0 : Convert.ToDecimal(r.Cells["so_luong"].Value);
                                         gia_nt = row["gia_nt"] == DBNull.Value ? 0 : Convert.ToDecimal(row["gia_nt"]);
+                                        gia_nt2 = Convert.ToDecimal(row["tien_nt"]);
                                         if (so_luong * gia_nt != 0)
                                         {
                                             gia_nt2 = LorlaNor.SysFunc.Round(so_luong * gia_nt, StartUpTrans.M_ROUND_NT);
@@ -1468,7 +1471,7 @@ namespace INSOCTPND
                             {
                                 decimal soLuong = (e.Editor as NumericTextBox).nValue;
                                 // gia_ton 3 with zero quantity warns and skips recalculation.
-                                if(int.Parse(e.Cell.Record.Cells["gia_ton"].Value.ToString()) == 3)
+                                if(ParseInt(e.Cell.Record.Cells["gia_ton"].Value, 0) == 3)
                                     if (soLuong == 0)
                                     {
                                         ExMessageBox.Show(530, "Vật tư tính tồn kho theo phương pháp NTXT không được nhập số lượng = 0!", MessageBoxButton.OK, MessageBoxImage.Information);
