@@ -489,6 +489,14 @@ namespace Gltcb99T
             dsGltcb99T = data;
             dtGltcb99T = dsGltcb99T.Tables[0];
             Ngay_ct0 = (DateTime)dsGltcb99T.Tables[2].Rows[0][0];
+            // Print info follows the latest run.
+            DataRow drInfo = dtInfo.Rows[0];
+            drInfo["ngay_ct"] = _ngay_ct;
+            drInfo["ngay_ct0"] = Ngay_ct0;
+            drInfo["kieu_bc"] = Kieu_bc;
+            drInfo["ky_bc"] = dtFilter.Rows[0]["ky_bc"];
+            drInfo["thang"] = Month;
+            drInfo["nam"] = Year;
             // Set Template
             if (M_LAN == "V")
                 if (mau_bc_nt == 0) sFieldArrays = drCommandInfo["Vbrowse1"].ToString().Split("|".ToCharArray());
@@ -716,7 +724,7 @@ namespace Gltcb99T
                                        .GroupBy(ck => new
                                        {
                                            key1 = (dorsarel_no == "1") ? ck["key1"] : ck["key2"],
-                                           key2 = ck["key2"]
+                                           key2 = (dorsarel_no == "1") ? "" : ck["key2"]
                                        })
                                        .Select(g => new
                                        {
@@ -832,7 +840,7 @@ namespace Gltcb99T
                       .GroupBy(ck => new
                       {
                           key1 = (dorsarel_no == "1") ? ck["key1"] : ck["key2"],
-                          key2 = ck["key2"]
+                          key2 = (dorsarel_no == "1") ? "" : ck["key2"]
                       })
                       .Select(g => new
                       {
