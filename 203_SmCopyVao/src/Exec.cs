@@ -274,6 +274,9 @@ namespace SmCopyVao
                     bulkCopy.WriteToServer(data);
                 }
                 finally { if (bulkCopy != null) ((IDisposable)bulkCopy).Dispose(); }
+
+                using (SqlCommand tran = new SqlCommand("BEGIN TRAN", connection))
+                    tran.ExecuteNonQuery();
                 
 
                 // For non-DM types, target rows whose key columns match the existing-key file are
@@ -293,6 +296,8 @@ namespace SmCopyVao
 
                 if (data != null && data.Rows.Count > 0)
                     UploadTable(connection, info.Name, data);
+                using (SqlCommand tran = new SqlCommand("IF @@TRANCOUNT > 0 COMMIT TRAN", connection))
+                    tran.ExecuteNonQuery();
 
                 data = null;
                 exist = null;
@@ -381,6 +386,8 @@ namespace SmCopyVao
                 SmErrorLib.ErrorLog.CatchMessage(ex);
                 File.AppendAllText(StartUp.logFile, string.Format("Error on Upload Table {0}: {1}", tableName, ex.Message));
                 File.AppendAllText(StartUp.logFile, string.Format("Error on Upload Table {0}: {1}", tableName, command));
+                using (SqlCommand rollback = new SqlCommand("IF @@TRANCOUNT > 0 ROLLBACK TRAN", connection))
+                    rollback.ExecuteNonQuery();
             }
         }
 
@@ -690,9 +697,9 @@ namespace SmCopyVao
 
                         try
                         {
-                            tmp.ReadXml(path);
                             header = r.ReadNext();
                             start++;
+                            tmp.ReadXml(path);
                             if (header == null)
                             {
                                 waitChecking.Set(currentCheckingValue + 100);
