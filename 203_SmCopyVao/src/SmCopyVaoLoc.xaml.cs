@@ -120,9 +120,8 @@ namespace SmCopyVao
                     try
                     {
                         // The first batch uses the Info loaded when the archive was opened.
-                        Exec.Copy(Info);
-
                         Exec.TempPath = System.IO.Path.Combine(tempPath, Info.Path);
+                        Exec.Copy(Info);
                         // Batches form a chain: each Info.xml names the folder of the next one.
                         // The loop ends when NextPath is empty or that folder does not exist.
                         while (!string.IsNullOrEmpty(nextPath) && Directory.Exists(nextPath))
@@ -147,6 +146,10 @@ namespace SmCopyVao
                     {
                         File.AppendAllText(StartUp.logFile, string.Format("\r\nError when Update data{0}", Exec.TempPath));
                         File.AppendAllText(StartUp.logFile, ex.Message);
+                        Exec.waitChecking.Close();
+                        SmErrorLib.ErrorLog.CatchMessage(ex);
+                        Close();
+                        return;
                     }
 
                     // This order is kept: row ids first, then search data, then opening balances.
