@@ -25,7 +25,7 @@ namespace POBKTK1
             txtMaKhach.SearchInit();
             txtMa_qs.SearchInit();
             lblTenKhach.Text = txtMaKhach.RowResult == null ? "" : StartupBase.SysObj.GetOption("M_LAN").ToString() == "V" ? txtMaKhach.RowResult["ten_kh"].ToString() : txtMaKhach.RowResult["ten_kh2"].ToString();
-            lblTen_qs.Text = txtMa_qs.RowResult == null ? "" : StartupBase.SysObj.GetOption("M_LAN").ToString() == "V" ? txtMa_qs.RowResult["ten_kho"].ToString() : txtMa_qs.RowResult["ten_kho2"].ToString();
+            lblTen_qs.Text = txtMa_qs.RowResult == null ? "" : StartupBase.SysObj.GetOption("M_LAN").ToString() == "V" ? txtMa_qs.RowResult["ten_qs"].ToString() : txtMa_qs.RowResult["ten_qs2"].ToString();
             }
 
         private void btnHuy_Click(object sender, RoutedEventArgs e)
