@@ -458,6 +458,8 @@ namespace Zcglthuetk1TT80
             // rebuilds from text with decimal.Parse use "." as the decimal separator. The caller's
             // culture is put back at the end of the method.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
 
             var stt = dataRow["stt"];
             object tax_nt, ds = dataRow["ds"];
@@ -498,15 +500,25 @@ namespace Zcglthuetk1TT80
             cmdUpdate.Parameters.AddWithValue("@ky", Ky2);
             cmdUpdate.Parameters.AddWithValue("@stt", stt ?? DBNull.Value);
             Sql.ExcuteNonQuery(cmdUpdate);
+            }
+            finally
+            {
             Thread.CurrentThread.CurrentCulture = ci;
+            }
         }
 
         /// <summary>
         /// Tax is the sales amount times the rate as a percent. For example, ds 1,500,000 at
-        /// thue_suat 10 gives 150,000. Both values must have readable text. A DBNull rate turns
-        /// into an empty string, and decimal.Parse throws on it.
+        /// thue_suat 10 gives 150,000. A value that does not read as a number, such as an empty
+        /// DBNull, counts as 0.
         /// </summary>
-        private decimal GetThue(object ds, object thue_suat) => decimal.Parse(ds.ToString()) * decimal.Parse(thue_suat.ToString()) / 100m;
+        private decimal GetThue(object ds, object thue_suat)
+        {
+            decimal nDs, nSuat;
+            decimal.TryParse(ds.ToString(), out nDs);
+            decimal.TryParse(thue_suat.ToString(), out nSuat);
+            return nDs * nSuat / 100m;
+        }
 
         private void oBrowse_F7(object sender, EventArgs e)
         {
