@@ -541,6 +541,8 @@ namespace ZCGLTHUETK1TT80
             // en-US makes them agree on "." as the decimal separator. The previous culture is put
             // back at the end of the method.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
 
             object stt = dataRow["stt"];
             var ds = dataRow["ds"];
@@ -579,15 +581,22 @@ namespace ZCGLTHUETK1TT80
             cmdUpdate.Parameters.AddWithValue("@stt", stt ?? DBNull.Value);
             Debug.WriteLine(cmdUpdate.CommandText);
             SysObj.ExcuteNonQuery(cmdUpdate);
+            }
+            finally
+            {
 
             Thread.CurrentThread.CurrentCulture = ci;
+            }
         }
 
         decimal GetThue(object ds, object thue_suat)
         {
             // thue_suat is a percentage. For example, ds 1500000 at thue_suat 10 gives 1500000 *
-            // 10 / 100 = 150000. Both values must print as numbers, or decimal.Parse throws.
-            return decimal.Parse(ds.ToString()) * decimal.Parse(thue_suat.ToString()) / 100;
+            // 10 / 100 = 150000. A value that does not print as a number counts as 0.
+            decimal nDs, nSuat;
+            decimal.TryParse(ds.ToString(), out nDs);
+            decimal.TryParse(thue_suat.ToString(), out nSuat);
+            return nDs * nSuat / 100;
         }
 
         private void frmBrw_PreviewKeyDown(object sender, KeyEventArgs e)
