@@ -188,7 +188,7 @@ namespace Zcglthuetk1TT80
                 DataTable dt = this.DataContext as DataTable;
                 // The period boxes bind to the row with UpdateSourceTrigger=PropertyChanged, so
                 // the row already holds the typed values when focus leaves.
-                int nam1 = (int)dt.Rows[0]["nam1"];
+                int nam1 = (int)dt.Rows[0]["nam2"];
                 int ky1 = (int)dt.Rows[0]["ky1"];
 
 
