@@ -92,8 +92,9 @@ namespace ZCCP_N2
                 {
                     txtMa_Phi.SearchInit();
                     txtma_vv.SearchInit();
-                    // The name fields are static and are not cleared, so when a lookup finds no
-                    // row they keep the names from the previous run.
+                    // The name fields are static, so they are cleared before each lookup and stay
+                    // empty when no row is found.
+                    ten_phi = ten_phi2 = ten_vv = ten_vv2 = "";
                     if (txtMa_Phi.RowResult != null)
                     {
                         ten_phi = txtMa_Phi.RowResult["ten_phi"].ToString();
