@@ -44,12 +44,12 @@ namespace COSXLSX.COBCDMNVL
 
         private void btnNhan_Click(object sender, RoutedEventArgs e)
         {
-            if (Convert.ToDecimal(this.txtNam.Text) < 1900 || Convert.ToDecimal(this.txtNam.Text) > 2078)
+            if (string.IsNullOrWhiteSpace(this.txtNam.Text) || Convert.ToDecimal(this.txtNam.Text) < 1900 || Convert.ToDecimal(this.txtNam.Text) > 2078)
             {
                 ExMessageBox.Show(1595, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtNam.Focus();
             }
-            else if (Convert.ToDecimal(this.txtKy.Text) < 1 || Convert.ToDecimal(this.txtKy.Text) > 12)
+            else if (string.IsNullOrWhiteSpace(this.txtKy.Text) || Convert.ToDecimal(this.txtKy.Text) < 1 || Convert.ToDecimal(this.txtKy.Text) > 12)
             {
                 ExMessageBox.Show(1600, StartupBase.SysObj, "Kỳ không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtKy.Focus();
