@@ -57,7 +57,8 @@ namespace FA11Einvoice
         private bool StartTemporaryWebServer(string base64String, string fileName)
 		{
 			// Khởi động HttpListener
-			listener = new HttpListener();
+			HttpListener serverListener = new HttpListener();
+			listener = serverListener;
 			// Tìm cổng khả dụng đầu tiên, bắt đầu từ 8080
 			int port = 8080;
 			// Scans upward from 8080 and throws once the port passes 65535.
@@ -75,8 +76,8 @@ namespace FA11Einvoice
 			string url = $"http://localhost:{port}/";
 			// HttpListener prefixes must end with "/". The same url is opened in the browser and
 			// used by the page's "/pdf-loaded" callback.
-			listener.Prefixes.Add(url);
-			listener.Start();
+			serverListener.Prefixes.Add(url);
+			serverListener.Start();
 			string title = fileName;
 			// The title goes into a quoted HTML attribute and becomes the download name before
 			// ".pdf". Quotes are replaced for the attribute; dots are replaced so "a.pdf" ends up
@@ -99,9 +100,9 @@ namespace FA11Einvoice
 				{
                     // GetContext blocks until a request arrives. Stopping the listener makes it
                     // throw HttpListenerException, which is caught below.
-                    while (listener.IsListening)
+                    while (serverListener.IsListening)
                     {
-                        var context = listener.GetContext();
+                        var context = serverListener.GetContext();
                         var response = context.Response;
                         // The iframe's onload handler fetches this path. Breaking out of the loop
                         // lets finally stop the server.
@@ -191,7 +192,11 @@ namespace FA11Einvoice
 				{
 					// Runs on every exit path, so the listener is shut after "/pdf-loaded" or
 					// after any error.
-					StopServer();
+					if (serverListener.IsListening)
+					{
+						serverListener.Stop();
+						serverListener.Close();
+					}
 				}
 			})
 			{ IsBackground = true }.Start();
