@@ -212,6 +212,10 @@ namespace EvleRia
             }
             catch (Exception ex)
             {
+                DataRow row = res.Tables[0].NewRow();
+                row["error_code"] = "-200";
+                row["mess_text"] = ex.Message;
+                res.Tables[0].Rows.Add(row);
             }
             return res;
         }
@@ -527,7 +531,7 @@ namespace EvleRia
                 string token = GetToken(url, username, password);
                 if (string.IsNullOrEmpty(token))
                 {
-                    // This method always returns "", whether the PDF was saved or not.
+                    // No token returns "", as a saved or a cancelled PDF does.
                     return result;
                 }
                 else
@@ -546,6 +550,7 @@ namespace EvleRia
             }
             catch (Exception ex)
             {
+                result = ex.Message;
             }
             return result;
         }
@@ -613,6 +618,7 @@ namespace EvleRia
             }
             catch (Exception ex)
             {
+                result = ex.Message;
             }
             return result;
         }
