@@ -97,10 +97,13 @@ namespace FA11Einvoice
 			data.invoices = invoices.ToArray();
 
 			var result = new Dictionary<string, object>();
-			// This overload requires an option table.
-			foreach (DataRow row in options.Rows)
+			// The option table is optional, as in the single-master format.
+			if (options != null)
 			{
-				result.Add(row["name"].ToString(), row["value"]);
+				foreach (DataRow row in options.Rows)
+				{
+					result.Add(row["name"].ToString(), row["value"]);
+				}
 			}
 			result.Add("data", data);
 			string jsonData = JsonConvert.SerializeObject(result, Formatting.None);
