@@ -57,12 +57,10 @@ namespace FA11Einvoice
                 }
                 DataSet dt = DataMapping(ds);
                 string data = ConvertIntoJson(dt);
-                // Longest patterns go first, because order matters here. Newtonsoft writes a
-                // decimal 100.00 as "100.00", and this turns it into "100". Run ".00" first and
-                // "12.000000000000" would become "120000000000" instead of "12".
-                data = data.Replace(".000000000000", "").Replace(",000000000000", "")
-                          .Replace(".0000", "").Replace(",0000", "").Replace(".000", "").Replace(",000", "")
-                          .Replace(".00", "").Replace(",00", "");
+                // Newtonsoft writes a decimal 100.00 as "100.00", and this turns it into "100".
+                // A separator and its zeros are removed only when no digit follows them, so
+                // "12.005" stays as it is.
+                data = Regex.Replace(data, @"[.,]0{2,}(?!\d)", "");
                 // The exact JSON sent is kept as invoices.log in the temp folder. Each create or
                 // preview overwrites it.
                 File.WriteAllText(Path.Combine(Path.GetTempPath(), "invoices.log"), data);
@@ -582,9 +580,7 @@ namespace FA11Einvoice
                 }
                 DataSet dt = DataMapping(ds);
                 string data = ConvertIntoJson(dt);
-                data = data.Replace(".000000000000", "").Replace(",000000000000", "")
-                          .Replace(".0000", "").Replace(",0000", "").Replace(".000", "").Replace(",000", "")
-                          .Replace(".00", "").Replace(",00", "");
+                data = Regex.Replace(data, @"[.,]0{2,}(?!\d)", "");
                 File.WriteAllText(Path.Combine(Path.GetTempPath(), "invoices.log"), data);
                 string result = CreateRequest.webRequest(apiLink, data, Base64Api, method, contentType);
                 DataTable dt_inv = JsonStringToDataTable(result);
@@ -923,13 +919,13 @@ namespace FA11Einvoice
             DataTable dt = new DataTable();
 
             // Brackets are removed and objects are split on "},{". Each piece is then split on
-            // commas into name:value pairs.
+            // commas outside quoted text into name:value pairs.
             string[] jsonStringArray = Regex.Split(jsonString.Replace("[", "").Replace("]", ""), "},{");
 
             List<string> ColumnsName = new List<string>();
             foreach (string jSA in jsonStringArray)
             {
-                string[] jsonStringData = Regex.Split(jSA.Replace("{", "").Replace("}", ""), ",");
+                string[] jsonStringData = Regex.Split(jSA.Replace("{", "").Replace("}", ""), @",(?=(?:[^""]*""[^""]*"")*[^""]*$)");
 
                 foreach (string ColumnsNameData in jsonStringData)
                 {
@@ -962,7 +958,7 @@ namespace FA11Einvoice
 
             foreach (string jSA in jsonStringArray)
             {
-                string[] RowData = Regex.Split(jSA.Replace("{", "").Replace("}", ""), ",");
+                string[] RowData = Regex.Split(jSA.Replace("{", "").Replace("}", ""), @",(?=(?:[^""]*""[^""]*"")*[^""]*$)");
                 DataRow nr = dt.NewRow();
                 foreach (string rowData in RowData)
                 {
