@@ -550,7 +550,7 @@ namespace FA11Einvoice
                     else
                     {
                         byte[] bytes = Convert.FromBase64String(strRes.ToString());
-                        ShowPdf(bytes,fkey);
+                        ShowXml(bytes, fkey);
                     }
                 }
                 else
@@ -1189,6 +1189,25 @@ namespace FA11Einvoice
                 dr["mess_text"] = "Dữ liệu đầu vào không hợp lệ!";
             }
             dsRes.Tables[0].Rows.Add(dr);
+        }
+
+        // Hàm lưu XML
+        private static void ShowXml(byte[] bytes, string file_name)
+        {
+            SaveFileDialog save_file = new SaveFileDialog();
+            var fxl = file_name.Replace('"', '_').Replace(".", "_");
+            fxl = fxl + " (" + DateTime.Now.Date.ToString(Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern).Replace("/", "-") + ")";
+            save_file.FileName = fxl;
+            save_file.Filter = "XML|*.xml";
+            save_file.Title = "Save a file";
+            if (save_file.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(save_file.FileName))
+            {
+                System.IO.File.WriteAllBytes(save_file.FileName, bytes);
+                if (System.IO.File.Exists(save_file.FileName))
+                {
+                    System.Diagnostics.Process.Start(save_file.FileName);
+                }
+            }
         }
 
         // Hàm mở PDF
