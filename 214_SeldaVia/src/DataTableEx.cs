@@ -42,7 +42,7 @@ namespace SeldaVia
             foreach (var tempRow in rowsHash)
             {
                 var newRow = tbl.NewRow();
-                foreach (var colName in selectedColumns) newRow[colName] = tempRow[colName];
+                foreach (var colName in selectedColumns) if (tbl.Columns.Contains(colName)) newRow[colName] = tempRow[colName];
                 tbl.Rows.Add(newRow);
             }
 
