@@ -177,8 +177,6 @@ namespace SeldaVia
                     // The line's warehouse takes the item's default warehouse, ma_kho_def.
                     dataRowView["ma_kho_i"] = dataRow["ma_kho_def"];
                     dataRowView["sua_tk_vt"] = editor.RowResult["sua_tk_vt"];
-                    dataRowView["dmvt_dvt"] = editor.RowResult["dvt"];
-                    dataRowView["dmvt_dvt_hai"] = editor.RowResult["dvt_hai"];
                     if (dataTable.Columns.Contains("dmvt_dvt")) dataRowView["dmvt_dvt"] = editor.RowResult["dvt"];
                     if (dataTable.Columns.Contains("dmvt_dvt_hai")) dataRowView["dmvt_dvt_hai"] = editor.RowResult["dvt_hai"];
                     if (dataTable.Columns.Contains("tk_nvl")) dataRowView["tk_nvl"] = editor.RowResult["tk_nvl"];
