@@ -67,6 +67,8 @@ namespace SeldaVia
 			{
 				if (this.GrdCt.ActiveRecord == null) return new DataRow[0];
 				var record = this.GrdCt.ActiveRecord as DataRecord;
+				if (record == null || record.DataItem == null || record is FilterRecord)
+					return new DataRow[0];
 				var dataView = record.DataItem as DataRowView;
 				return new[] { dataView.Row };
 			}
