@@ -76,7 +76,7 @@ public class ImexHD5
                 cmd.Parameters.Add("@Id_hd", SqlDbType.VarChar).Value = file;
                 cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
                 var ds_inv = Sql.ExcuteReader(cmd);
-                if (ds_inv == null || ds_inv.Tables.Count < 2)
+                if (ds_inv == null || ds_inv.Tables.Count < 2 || ds_inv.Tables[0].Rows.Count == 0)
                     return null;
 
                 // Keys are added here so they survive the merge into inv. The plain Merge below
@@ -277,7 +277,7 @@ public class ImexHD5
         // Deleted rows cannot be read, so their values are copied out first; they are added back
         // below only when M_IMEX_HDDV_TCHAT4 is "1".
         var dr4ref = dr4.Select(r => r.ItemArray.ToArray()).ToList(); // STORE OBJECT
-        foreach (var r in dr4) r.Delete();
+        foreach (var r in dr4) dtd.Rows.Remove(r);
 
         // xử lý hàng chiết khấu trùng mã hàng với 1 hàng nào đó
         var existsCk = dtd.Rows.Cast<DataRow>().Any(x => x["tchat"].ToString().Trim() != "3" && x["tchat"].ToString().Trim() != "4");
