@@ -87,7 +87,7 @@ namespace SeldaVia
                     SQLCommand.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
                     Ds dd = Db.ExcuteReader(SQLCommand);
 
-                    if (dd == null || dd.Tables.Count < 2)
+                    if (dd == null || dd.Tables.Count < 2 || dd.Tables[0].Rows.Count == 0)
                         return null;
                     dd.Tables[0].Columns.Add("stt_rec");
                     dd.Tables[0].Columns.Add("ma_ct");
@@ -402,7 +402,7 @@ namespace SeldaVia
             // M_IMEX_HDDV_TCHAT4 is "1".
             var dt1_tchat4 = dt1.Rows.Cast<DataRow>().Where(x => x["tchat"].ToString().Trim() == "4" && M.ToDec(x["tien0"]) == 0).ToArray();
             var arrTchat4 = dt1_tchat4.Select(x => x.ItemArray.ToArray()).ToList();
-            foreach (DataRow r1 in dt1_tchat4) r1.Delete();
+            foreach (DataRow r1 in dt1_tchat4) dt1.Rows.Remove(r1);
 
             // True when goods lines remain, i.e. lines other than tchat 3 and 4, to take the
             // discount share.
