@@ -378,7 +378,7 @@ namespace SeldaVia
                 foreach (DataRow row in ds.Tables[0].Rows)
                 {
                     string colt_tien = cols[0],
-                           coltien = cols[0];
+                           coltien = cols[1];
                     row[colt_tien] = row[colt_tien].ToDec() + row["t_ck"].ToDec();
                     row[coltien] = row[coltien].ToDec() + row["t_ck_nt"].ToDec();
                 }
@@ -629,7 +629,7 @@ namespace SeldaVia
 
                         dr["ck"] = dr["ck"].ToDec() + _ck;
                         // tt includes whatever thue the line holds at this point.
-                        dr["tt"] = tien_nt - _ck + dr["thue"].ToDec();
+                        dr["tt"] = tien_nt - dr["ck"].ToDec() + dr["thue"].ToDec();
                         t_tien_x += _ck;
                     }
 
