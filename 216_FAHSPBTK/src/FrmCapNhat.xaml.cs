@@ -92,7 +92,7 @@ namespace FAHSPBTK
                 deleteCmd.CommandText = "Delete hspbtstk Where nam = @nam and ky = @ky and so_the_ts = @so_the_ts ";
                 deleteCmd.Parameters.Add("@nam", SqlDbType.Int).Value = StartUp.g_nam;
                 deleteCmd.Parameters.Add("@ky", SqlDbType.Int).Value = StartUp.g_ky;
-                deleteCmd.Parameters.Add("@so_the_ts", SqlDbType.Char, 8).Value = txtso_the_ts.Text.Trim().ToString();
+                deleteCmd.Parameters.Add("@so_the_ts", SqlDbType.Char, 8).Value = g_so_the_ts.Trim();
                 StartupBase.SysObj.ExcuteNonQuery(deleteCmd);
             }
 
@@ -140,7 +140,7 @@ namespace FAHSPBTK
 
             // Only a new entry is checked for existing rows. Edit mode deletes and reinserts its
             // own rows, so finding them is expected.
-            if (StartUp.isNew)
+            if (StartUp.isNew || !txtso_the_ts.Text.Trim().Equals(g_so_the_ts.Trim()))
             {
                 SqlCommand selectCmd = new SqlCommand();
                 selectCmd.CommandText = "Select so_the_ts From hspbtstk Where nam = @nam and ky = @ky and so_the_ts = @so_the_ts";
