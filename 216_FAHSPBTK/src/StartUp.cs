@@ -87,8 +87,9 @@ namespace FAHSPBTK
                     // Copy() detaches each table from the DataSet the reader returned. A DataTable
                     // can belong to only one DataSet, so adding the original to DataSourceReport
                     // would throw.
-                    DataTable dt = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
-                    DataTable dt_ct = StartupBase.SysObj.ExcuteReader(cmd).Tables[1].Copy();
+                    var dsFirst = StartupBase.SysObj.ExcuteReader(cmd);
+                    DataTable dt = dsFirst.Tables[0].Copy();
+                    DataTable dt_ct = dsFirst.Tables[1].Copy();
                     // These names are how V_Moi finds the main table and how a reload removes both
                     // tables.
                     dt.TableName = "tbMain";
