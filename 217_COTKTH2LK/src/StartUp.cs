@@ -175,6 +175,7 @@ namespace COTKTH2_LK
                 strTableShow = string.Join(";", arrStrTableShow).Replace(";aaa", "");
 
                 oBrowse = new FormBrowse(SysObj, dtAmounts.DefaultView, strTableShow);
+                oBrowse.F5 += oBrowse_F5;
                 oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                 oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
@@ -343,6 +344,7 @@ namespace COTKTH2_LK
                 if (isFirstLoad)
                 {
                     oBrowse = new FormBrowse(SysObj, dtAmounts.DefaultView, strTableShow);
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
