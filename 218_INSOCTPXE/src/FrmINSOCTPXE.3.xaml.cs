@@ -243,7 +243,7 @@ namespace INSOCTPXE
                 for (int i = 0; i < GrdCt.Records.Count; i++)
                 {
                     DataRecord dr = GrdCt.Records[i] as DataRecord;
-                    if (dr.Cells["ma_nx_i"].Value == System.DBNull.Value && string.IsNullOrEmpty(dr.Cells["ma_nx_i"].Value.ToString().Trim()))
+                    if (dr.Cells["ma_vt"].Value == System.DBNull.Value && string.IsNullOrEmpty(dr.Cells["ma_vt"].Value.ToString().Trim()))
                     {
                         continue;
                     }
@@ -306,7 +306,7 @@ namespace INSOCTPXE
             // Nothing happens on focus loss until Voucher_Ma_nt0 exists.
             if (Voucher_Ma_nt0 == null) return;
 
-            if (this.txtma_nt.IsDataChanged)
+            if (this.txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 IsVisibilityFieldsXamDataGrid(txtma_nt.Text.Trim());
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtma_nt.RowResult["loai_tg"];
