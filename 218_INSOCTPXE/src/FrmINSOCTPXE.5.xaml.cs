@@ -421,8 +421,9 @@ namespace INSOCTPXE
             DataView dataview = grd.DataSource as DataView;
             DataTable datatable = dataview.Table;
 
-            foreach (Infragistics.Windows.DataPresenter.DataRecord rec in reccords)
-                datatable.Rows.Remove(dataview[rec.Index].Row);
+            List<DataRow> rowsToRemove = reccords.Select(r => ((DataRowView)r.DataItem).Row).ToList();
+            foreach (DataRow row in rowsToRemove)
+                datatable.Rows.Remove(row);
 
             datatable.AcceptChanges();
 
