@@ -196,10 +196,12 @@ namespace INSOCTPXE
             try
             {
                 currActionTask = SmDefine.ActionTask.View;
-                // With exactly one row, iRow is not reset here, so it keeps whatever the static
-                // field already holds.
+                // With one row or none, iRow is reset to 0 so that no value held over from an
+                // earlier opening is used.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else
+                    iRow = 0;
                 IsInEditMode = FormMain.FindResource("IsInEditMode") as CodeValueBindingObject;
                 IsInEInvoice = FormMain.FindResource("IsInEInvoice") as CodeValueBindingObject;
                 Voucher_Ma_nt0 = FormMain.FindResource("Voucher_Ma_nt0") as CodeValueBindingObject;
