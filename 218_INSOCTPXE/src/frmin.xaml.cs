@@ -546,12 +546,6 @@ namespace INSOCTPXE
                             {
                                 if (p_nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1")) { 
                                     string stt_rec2 = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-                                    if (mau_tu_in == "2" && GridSearch.PrintSuccess)
-                                    {
-
-                                        StartUpTrans.UpdateSl_in(stt_rec2, drvRow["id"].ToString(), txtlien.Text);
-                                        StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_rec2);
-                                    }
                                 }
                             }
 
@@ -617,8 +611,9 @@ namespace INSOCTPXE
                                         GridSearch.V_In(1, (so_lien_xML >= ii && string.IsNullOrEmpty(dsSource.Tables[0].DefaultView[0]["ban_sao"].ToString())));
                                         
                                         // The print count is recorded after the first pass of each
-                                        // self-printed voucher only.
-                                        if (mau_tu_in == "1" && ii == 1 && GridSearch.PrintSuccess)
+                                        // self-printed voucher, or each e-invoice voucher on a type 2
+                                        // ND51 template, only.
+                                        if ((mau_tu_in == "1" || (mau_tu_in == "2" && p_nd51 == "1" && dsSource.Tables[0].Rows[i2]["sd_hddt_yn"].ToString().Trim().Equals("1"))) && ii == 1 && GridSearch.PrintSuccess)
                                         {
                                             StartUpTrans.UpdateSl_in(stt_rec, drvRow["id"].ToString(), txtlien.Text);
                                             StartUpTrans.DsTrans.Tables[0].Rows[i2]["sl_in"] = StartUpTrans.GetSl_in(stt_rec);
@@ -905,17 +900,18 @@ namespace INSOCTPXE
                                         }
                                         InsertRowCT(nd51);
 
+                                        // The shown source is reset to dsSource, because
+                                        // LoadDsSourceLT may have replaced it.
+                                        GridSearch.DSource = dsSource;
+                                        UpdateEmptyVonToDataPrint();
+                                        GridSearch.V_XuatPdf_LT(strFilePath, strFileName, hwnd);
+
                                         //Update sl_in
                                         if (mau_tu_in == "1" && ii == 1 && GridSearch.PrintSuccess)
                                         {
                                             StartUpTrans.UpdateSl_in(stt_rec, drvRow["id"].ToString(), txtlien.Text);
                                             StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(stt_rec);
                                         }
-                                        // The shown source is reset to dsSource, because
-                                        // LoadDsSourceLT may have replaced it.
-                                        GridSearch.DSource = dsSource;
-                                        UpdateEmptyVonToDataPrint();
-                                        GridSearch.V_XuatPdf_LT(strFilePath, strFileName, hwnd);
                                     }
 
                                 }
