@@ -156,7 +156,7 @@ namespace ARCD2TG
                 TxtStartDateTime.Focus();
                 return false;
             }
-            else if ("".Equals((TxtStartDateTime.Value).ToString()))
+            else if ("".Equals(Convert.ToString(TxtStartDateTime.Value)))
             {
                 TxtStartDateTime.Value = LorlaNor.NgayTC.GetStartDate(StartUp.M_NGAY_KY1);
                 return true;
@@ -215,16 +215,19 @@ namespace ARCD2TG
 
             #region Check ky sai
 
-            if (txtKieuBc.Text.Equals("1") && int.Parse(txtSokyBc.Text.Trim()) > 31)
-                txtSokyBc.Value = 31;
-            if (txtKieuBc.Text.Equals("2") && int.Parse(txtSokyBc.Text.Trim()) > 4)
-                txtSokyBc.Value = 4;
-            if (txtKieuBc.Text.Equals("3") && int.Parse(txtSokyBc.Text.Trim()) > 12)
-                txtSokyBc.Value = 12;
-            if (txtKieuBc.Text.Equals("4") && int.Parse(txtSokyBc.Text.Trim()) > 4)
-                txtSokyBc.Value = 4;
-            if (txtKieuBc.Text.Equals("5") && int.Parse(txtSokyBc.Text.Trim()) > 2)
-                txtSokyBc.Value = 2;
+            if (!string.IsNullOrEmpty(txtSokyBc.Text.Trim()))
+            {
+                if (txtKieuBc.Text.Equals("1") && int.Parse(txtSokyBc.Text.Trim()) > 31)
+                    txtSokyBc.Value = 31;
+                if (txtKieuBc.Text.Equals("2") && int.Parse(txtSokyBc.Text.Trim()) > 4)
+                    txtSokyBc.Value = 4;
+                if (txtKieuBc.Text.Equals("3") && int.Parse(txtSokyBc.Text.Trim()) > 12)
+                    txtSokyBc.Value = 12;
+                if (txtKieuBc.Text.Equals("4") && int.Parse(txtSokyBc.Text.Trim()) > 4)
+                    txtSokyBc.Value = 4;
+                if (txtKieuBc.Text.Equals("5") && int.Parse(txtSokyBc.Text.Trim()) > 2)
+                    txtSokyBc.Value = 2;
+            }
 
             #endregion
 
