@@ -414,6 +414,8 @@ namespace ARCD2TG
 
         private static void oBrowse_F7(object sender, EventArgs e)
         {
+            try
+            {
             var printForm = new frmPrint();
 
             // tbInfo and tbListnhom must exist, so F7 works only after a successful load.
@@ -453,6 +455,11 @@ namespace ARCD2TG
             SysFunc.ResetFilter(ref printForm.DsPrint, "tbDetail");
 
             printForm.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.CatchMessage(ex);
+            }
         }
         #endregion
         #endregion
