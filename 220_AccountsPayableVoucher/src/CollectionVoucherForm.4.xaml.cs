@@ -534,11 +534,11 @@ namespace AccountsPayableVoucher
                                                 e.Cell.Record.Cells["tien"].Value
                                                     .ToString(), out _tien);
 
-                                            // The local tax is rounded with M_ROUND_NT here,
-                                            // unlike the tien_nt branch, which uses M_ROUND.
+                                            // The local tax is rounded with M_ROUND here,
+                                            // like the tien_nt branch.
                                             // Changing either one changes the stored thue.
                                             _thue = SysFunc.Round(_tien*_thue_suat/100,
-                                                Convert.ToInt32(StartUpTrans.M_ROUND_NT));
+                                                Convert.ToInt32(StartUpTrans.M_ROUND));
                                             e.Cell.Record.Cells["thue"].Value = _thue;
                                             e.Cell.Record.Cells["tt"].Value = _tien + _thue;
                                         }
