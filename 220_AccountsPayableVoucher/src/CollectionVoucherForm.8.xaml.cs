@@ -430,7 +430,7 @@ namespace AccountsPayableVoucher
             int rowIndex = dataRecord.Index;
             var dv = grd.DataSource as DataView;
             DataTable tb = dv.Table;
-            foreach (DataRecord item in reccords) tb.Rows.Remove(dv[item.Index].Row);
+            foreach (DataRow row in reccords.Select(x => (x.DataItem as DataRowView).Row).ToList()) tb.Rows.Remove(row);
             // Rows.Remove already detaches the rows; this commits the remaining rows so they no
             // longer show as changed.
             tb.AcceptChanges();
