@@ -142,13 +142,17 @@ namespace AccountsPayableVoucher
                 }
                 GoodsGrid.ViewableRecords.CollectionChanged += NotifyCollectionChanged;
 
-                // This sits outside the row-count check above. With an empty header table,
-                // DefaultView[0] throws and the catch below only logs it.
-                Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
-                Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
+                // This sits outside the row-count check above, so the view is checked here before
+                // DefaultView[0] is read.
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                {
+                    Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
+                    Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0);
+                }
                 Voucher_Lan0.Value = base.M_LAN.Equals("V");
                 SetStatusVisibleField();
-                LoadDataDu13();
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                    LoadDataDu13();
 
 
                 SetFocusToolbar();
@@ -265,7 +269,8 @@ namespace AccountsPayableVoucher
                 SetVisibleDvtSlGia();
                 // The customer name stays editable when M_ong_ba is "1" or when the header's
                 // doi_tac_dmkh is blank.
-                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+                    CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
                 // Queued at background priority, so the import starts only after loading finishes.
                 // V_Moi runs before LoadImportFromXML, and nothing happens unless the import set
                 // has a first table with rows.
