@@ -129,6 +129,7 @@ namespace Tncnkdk
                 // Passes = requested copies ÷ copies per pass of the selected template, rounded
                 // up. For example, 3 copies with a 2-copy template gives 2 passes, and 0 copies
                 // gives 0 passes.
+                if (GridSearch.XGReport.ActiveRecord == null) return;
                 int so_lien = Convert.ToInt16(Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble((GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value)));
                 dsSource.Tables[0].DefaultView[0]["so_lien"] = so_lien;
                 for (int lien = 1; lien <= so_lien; lien++)
@@ -160,6 +161,7 @@ namespace Tncnkdk
             }
             if (txtlien.Value != null)
             {
+                if (GridSearch.XGReport.ActiveRecord == null) return;
                 // When M_IN_HOI_CK is 1, the user must confirm. No is the default answer.
                 if (StartUp.M_IN_HOI_CK == 1)
                 {
