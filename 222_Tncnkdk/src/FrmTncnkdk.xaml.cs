@@ -233,7 +233,7 @@ namespace Tncnkdk
                         drM["ma_nt"] = StartUpTrans.DsTrans.Tables[0].Rows[iRow]["ma_nt"];
                         drM["ma_qs"] = GetDMQS(BindingSysObj, StartUpTrans.Ma_ct, Convert.ToDateTime(drM["ngay_ct"]), StartUpTrans.M_User_Id, StartUpTrans.DsTrans.Tables[0].Rows[iRow]["ma_qs"].ToString().Trim());
                     }
-                    // Only the base currency gets ty_gia set here. Other currencies get only
+                    // The base currency gets a rate of 1. Other currencies take ty_gia and
                     // ty_giaf from the rate lookup for the voucher date.
                     if (drM["ma_nt"].ToString().Trim().Equals(StartUpTrans.M_ma_nt0.Trim()))
                     {
@@ -244,6 +244,7 @@ namespace Tncnkdk
                     {
                         //Lay ty gia ban ca: Ngoai te quy doi ra Tien VND (Mac dinh lay ty gia tu ngay chung tu)
                         drM["ty_giaf"] = StartUp.GetRates(drM["ma_nt"].ToString().Trim(), Convert.ToDateTime(drM["ngay_ct"]).Date);
+                        drM["ty_gia"] = drM["ty_giaf"];
                     }
                     drM["t_tien"] = 0;
                     drM["t_tien_nt"] = 0;
@@ -683,10 +684,9 @@ namespace Tncnkdk
                         {
                             if (!IsError)
                             {
-                                // The check results are fetched once and cached. Each processed
-                                // result row is removed, so the cache only refetches once it is
-                                // empty.
-                                if (dsCheckData == null || dsCheckData.Tables[0].Rows.Count == 0) dsCheckData = StartUp.CheckData();
+                                // The check results are fetched afresh on every save. Each
+                                // processed result row is removed.
+                                dsCheckData = StartUp.CheckData();
                                 dsCheckData.Tables[0].AcceptChanges();
                                 if (dsCheckData.Tables.Count > 0)
                                 {
@@ -1566,10 +1566,10 @@ namespace Tncnkdk
             decimal.TryParse(rec.Cells["nguong_chiu_thue"].Value.ToString(), out nguong_thue);
             // Tax is (taxable income − threshold) × rate / 100, rounded separately in each
             // currency. Example: tien_tt 15,000,000, nguong_chiu_thue 11,000,000 and thue_suat 10
-            // give 4,000,000 × 10 / 100 = 400,000. Only a non-positive taxable income forces the
-            // tax to 0.
-            rec.Cells["thue_nt"].Value = tien_tt_nt <= 0 ? 0 : SysFunc.Round(((tien_tt_nt - nguong_thue_nt) * thue_suat / 100), StartUpTrans.M_ROUND_NT);
-            rec.Cells["thue"].Value = tien_tt <= 0 ? 0 : SysFunc.Round(((tien_tt - nguong_thue) * thue_suat / 100), StartUpTrans.M_ROUND);
+            // give 4,000,000 × 10 / 100 = 400,000. A non-positive taxable income, or one not above
+            // the threshold, forces the tax to 0.
+            rec.Cells["thue_nt"].Value = (tien_tt_nt <= 0 || tien_tt_nt - nguong_thue_nt <= 0) ? 0 : SysFunc.Round(((tien_tt_nt - nguong_thue_nt) * thue_suat / 100), StartUpTrans.M_ROUND_NT);
+            rec.Cells["thue"].Value = (tien_tt <= 0 || tien_tt - nguong_thue <= 0) ? 0 : SysFunc.Round(((tien_tt - nguong_thue) * thue_suat / 100), StartUpTrans.M_ROUND);
         }
         private void Tinh_Thu_nhap_chiu_thue(DataRecord rec)
         {
@@ -1777,6 +1777,7 @@ namespace Tncnkdk
                 any = true;
             }
             if (any || e.Values.Any(x => x.Field.Name == "ma_thuetp")) Tinh_tien_thue(rec);
+            Sum_ALL();
         }
         #endregion
 
