@@ -333,10 +333,11 @@ namespace ARCTHDR
                             break;
 
                         case "tk_ck":
+                            double dTkCk = 0;
                             if (values[0] != null)
                             {
                                 if (values[0] != DependencyProperty.UnsetValue)
-                                    return (double.Parse(values[0].ToString()) == 0 ? true : false);
+                                    return (!double.TryParse(values[0].ToString(), out dTkCk) || dTkCk == 0 ? true : false);
                                 else
                                     return true;
                             }
