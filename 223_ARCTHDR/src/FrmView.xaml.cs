@@ -84,7 +84,7 @@ namespace ARCTHDR
             if (checkbox == null) checkbox = e.Source as CheckBox;
             if (checkbox == null) return;
             DataRecord dr = checkbox.DataContext as DataRecord;
-            DataRowView a = (DataRowView)dr.DataItem;
+            DataRowView a = dr == null ? null : (DataRowView)dr.DataItem;
             if (a == null) return;
             SelectPH((bool)a["tag"], a);
         }
@@ -102,6 +102,7 @@ namespace ARCTHDR
             if (checkbox == null) checkbox = e.Source as CheckBox;
             if (checkbox == null) return;
             DataRecord rec = checkbox.DataContext as DataRecord;
+            if (rec == null) return;
             object dataitem = rec.DataItem;
             DataRowView a = (DataRowView)dataitem;
             SelectCtFromCT((bool)a["tag"], a);
