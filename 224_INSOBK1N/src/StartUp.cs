@@ -88,8 +88,8 @@ namespace INSOBK1N
                 cmd.Parameters.Add("@Hash", SqlDbType.NVarChar).Value = hash;
                 // An empty value sends an empty string; any other value must be a DateTime and is
                 // sent as eight digits, year first.
-                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)StartDate));
-                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)EndDate));
+                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)StartDate));
+                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)EndDate));
 
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = filter;
 
@@ -277,8 +277,8 @@ namespace INSOBK1N
                 cmd.CommandText = "Exec " + Arr[0] + " @Hash,  @StartDate, @EndDate, @Condition";
                                                                                 
                 cmd.Parameters.Add("@Hash", SqlDbType.NVarChar).Value = hash;
-                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)StartDate));
-                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)EndDate));
+                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)StartDate));
+                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", ((DateTime)EndDate));
 
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = filter;
 
