@@ -236,7 +236,7 @@ namespace Catknh
             // deleted when no row matches.
             DataTable curTable = GetRow(tableName);
 
-            if (curTable.Rows.Count > 0)
+            if (curTable != null && curTable.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, curTable.Rows[0], StartupBase.SysObj);
         
         }
