@@ -91,8 +91,8 @@ namespace Glso32
             string store_name = CommandInfo["store_proc"].ToString();
             string tableBrw = GetTableShow(mau_bc).Split('|')[0];
 
-            string ngay_ct1 = string.IsNullOrEmpty(tu_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
-            string ngay_ct2 = string.IsNullOrEmpty(den_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
+            string ngay_ct1 = string.IsNullOrEmpty(Convert.ToString(tu_ngay)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
+            string ngay_ct2 = string.IsNullOrEmpty(Convert.ToString(den_ngay)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
 
             KindStyleReport = mau_bc;
             try
@@ -100,6 +100,7 @@ namespace Glso32
                 if (isFirstLoad)
                 {
                     //-----------------------------------STORE - THEO THAM SỐ - GIÁ TRỊ - KIỂU DỮ LIỆU-------------------------------//
+                    cmd.Parameters.Clear();
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @condition, @condition2, @amount_debit";
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store_name;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = ngay_ct1;
@@ -109,6 +110,7 @@ namespace Glso32
                     cmd.Parameters.Add("@amount_debit", SqlDbType.VarChar).Value = (object)"ps_co";
 
                     string SQL_for_PrintReport = JalroTra.StartupBase.SysObj.SqlString(cmd);
+                    dsGlso32.Tables.Clear();
                     dstmp = JalroTra.StartupBase.SysObj.ExcuteReader(cmd);
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
