@@ -99,8 +99,8 @@ namespace INBK1X
                 cmd.CommandText = "Exec " + OleDbArray[0] + " @StartDate, @EndDate, @Condition, @LoaiPhieuNhap";
                 // An empty value sends "" and anything else must be a DateTime, sent as eight
                 // digits in yyyyMMdd order.
-                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
-                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
+                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = filter;
                 cmd.Parameters.Add("@LoaiPhieuNhap", SqlDbType.NVarChar).Value = loai_pn;
 
@@ -228,8 +228,8 @@ namespace INBK1X
                     string[] OleDbArray = CommandInfo["store_proc"].ToString().Split('|');
                     cmd = new SqlCommand();
                     cmd.CommandText = "Exec " + OleDbArray[0] + " @StartDate, @EndDate, @Condition, @LoaiPhieuNhap";
-                    cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
-                    cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
+                    cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                    cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                     cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = filter;
                     cmd.Parameters.Add("@LoaiPhieuNhap", SqlDbType.NVarChar).Value = loai_pn;
                     DataSet dataSet = SysObj.ExcuteReader(cmd);
@@ -258,8 +258,8 @@ namespace INBK1X
                     DataSourceReport.Tables.Add(dtTab);
                     DataSourceReport.Tables.Add(dtInfo.Copy());
 
-                    DataColumn _DataColumnMA = dataTable.Columns["stt_rec"];
-                    DataColumn _DataColumnCTMA = dtTab.Columns["stt_rec"];
+                    DataColumn[] _DataColumnMA = new DataColumn[] { dataTable.Columns["stt_rec"], dataTable.Columns["ma_kh"] };
+                    DataColumn[] _DataColumnCTMA = new DataColumn[] { dtTab.Columns["stt_rec"], dtTab.Columns["ma_kh"] };
                     string relationName = "Stt_rec_Relation";
 
                     DataRelation relation = new DataRelation(relationName, _DataColumnMA, _DataColumnCTMA,
