@@ -183,7 +183,8 @@ namespace FXBCKHBP
             if (String.IsNullOrEmpty(this.txtTuKy.Text.Trim().ToString()))
                 this.txtTuKy.Text =  DateTime.Now.Month.ToString();
 
-            if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy, nam;
+            if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
             {
                 DateTime tu_ngay = NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtTuKy.Text.Trim()));
                 DateTime den_ngay = NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtTuKy.Text.Trim()));
@@ -204,7 +205,8 @@ namespace FXBCKHBP
             if (String.IsNullOrEmpty(this.txtDenKy.Text.Trim().ToString()))
                 this.txtDenKy.Text = DateTime.Now.Month.ToString(); 
 
-            if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy, nam;
+            if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
             {
                 DateTime tu_ngay = NgayTC.StartOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtDenKy.Text.Trim()));
                 DateTime den_ngay = NgayTC.EndOfPeriod(Convert.ToInt32(txtNam.Text.Trim()), Convert.ToInt32(txtDenKy.Text.Trim()));
