@@ -91,6 +91,7 @@ namespace FXBCKHBP
             if (isFirstLoad)
             {
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @nam, @tuky, @denky, @loai_cc, @ma_bpcc, @condition";
+                cmd.Parameters.Clear();
 
                 cmd.Parameters.Add("@nam", SqlDbType.VarChar, 4).Value = nam.ToString().Trim();
                 cmd.Parameters.Add("@tuky", SqlDbType.VarChar, 2).Value = tuky.ToString().Trim();
@@ -115,6 +116,7 @@ namespace FXBCKHBP
                 DataTable dt_dt = dsReport.Tables[1].Copy();
                 dsReport.Tables[1].TableName = "tbDetail"; dt_dt.TableName = "tbDetail";
 
+                tbInfo = new DataTable();
                 tbInfo.Columns.Add("Nam"); tbInfo.Columns.Add("TuKy"); tbInfo.Columns.Add("DenKy");
                 // Periods are zero-padded to two digits, so 3 becomes "03" and 11 stays "11".
                 tbInfo.Rows.Add(nam, (tuky > 9 ? tuky.ToString() : "0" + tuky.ToString()), (denky > 9 ? denky.ToString() : "0" + denky.ToString()));
