@@ -54,14 +54,16 @@ namespace COSXLSX.COTHE_GTCACSP_CPNVL
         {
             // Year must lie in 1900..2078 and period in 1..12. On failure the form stays open with
             // focus on the rejected field.
-            if (!(Convert.ToDecimal(this.txtNam.Text) >= 1900 && Convert.ToDecimal(this.txtNam.Text) <= 2078))
+            decimal namValue;
+            if (!(decimal.TryParse(this.txtNam.Text, out namValue) && namValue >= 1900 && namValue <= 2078))
             {
                 ExMessageBox.Show(1655, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtNam.Focus();
                 return;
             }
 
-            if (!(Convert.ToDecimal(this.txtKy.Text) >= 1 && Convert.ToDecimal(this.txtKy.Text) <= 12))
+            decimal kyValue;
+            if (!(decimal.TryParse(this.txtKy.Text, out kyValue) && kyValue >= 1 && kyValue <= 12))
             {
                 ExMessageBox.Show(1660, StartupBase.SysObj, "Kỳ không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 this.txtKy.Focus();
