@@ -148,6 +148,7 @@ namespace COSXLSX.COTHE_GTCACSP_CPNVL
                 {
                     oBrowse.frmBrw.LanguageID = "COSXLSX.COTHE_GTCACSP_CPNVL_1";
                     oBrowse.ShowDialog();
+                    _frmLoc.Closing -= a;
                     _frmLoc.Close();
                 }
             }
@@ -169,6 +170,7 @@ namespace COSXLSX.COTHE_GTCACSP_CPNVL
             _frmLoc.txtNam.Focus();
             // While the browse window is open, closing the filter form is cancelled and the form
             // is hidden instead, so the same instance can be shown again.
+            _frmLoc.Closing -= a;
             a = (ss, ee) =>
             {
                 ee.Cancel = true;
