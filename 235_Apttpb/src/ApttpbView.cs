@@ -471,6 +471,7 @@ namespace Apttpb
             // record objects no longer belong to it.
             var selectedIndexes = selectedRecords.Select(record => Array.IndexOf(grdPh.Records.Cast<DataRecord>().ToArray(), record)).ToArray();
             Refresh2();
+            selectedRecords = selectedIndexes.Select(i => grdPh.Records[i] as DataRecord).ToArray();
             this.grdPh.ExecuteCommand(DataPresenterCommands.EndEditModeAndDiscardChanges);
             // A hidden chon column means the window was opened for a single voucher (see
             // Form_Loaded). Only then does the active record drive the allocation; otherwise the
