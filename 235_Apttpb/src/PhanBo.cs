@@ -311,7 +311,7 @@ namespace Apttpb
             cmd.Parameters.Add("@stt_rec_tt" + index, SqlDbType.VarChar).Value = stt_rec_tt;
             cmd.Parameters.Add("@tk" + index, SqlDbType.VarChar).Value = tk;
             cmd.Parameters.Add("@tk_tt" + index, SqlDbType.NVarChar).Value = tk_tt;
-            cmd.Parameters.Add("@dien_giai" + index, SqlDbType.VarChar).Value = dien_giai;
+            cmd.Parameters.Add("@dien_giai" + index, SqlDbType.NVarChar).Value = dien_giai;
             cmd.Parameters.Add("@ma_ct" + index, SqlDbType.VarChar).Value = ma_ct;
             cmd.Parameters.Add("@tien_dt" + index, SqlDbType.Decimal).Value = tien_dt;
             cmd.Parameters.Add("@user_id" + index, SqlDbType.Int).Value = user_id;
