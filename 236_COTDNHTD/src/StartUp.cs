@@ -71,14 +71,17 @@ namespace COTDNHTD
                 // dmnhtd3/dmtd3/dmnhtd3.
                 if (!Tudo.Equals("1"))
                 {
-                    SqlTableName += Tudo;
-                    sqlTableView += Tudo;
-                    TableName += Tudo;
-                    ma_danh_muc += Tudo;
+                    SqlTableName = "dmnhtd" + Tudo;
+                    sqlTableView = "dmnhtd" + Tudo;
+                    TableName = "dmtd" + Tudo;
+                    ma_danh_muc = "dmnhtd" + Tudo;
                 }
                 else
                 {
-                    ma_danh_muc += Tudo;
+                    SqlTableName = "dmnhtd";
+                    sqlTableView = "dmnhtd";
+                    TableName = "dmtd";
+                    ma_danh_muc = "dmnhtd" + Tudo;
                 }
                 // These names are pasted into SQL text later (GetRow, In, CheckExisTDMaNHTD), so
                 // the browse opens only when all three exist as a user table or view; otherwise it
@@ -356,7 +359,7 @@ namespace COTDNHTD
         {
             //Load lại bản ghi
             DataTable dtCurr = GetRow(tableName);
-            if (dtCurr.Rows.Count > 0) // Có bản git nằm dưới cơ sở dữ liệu
+            if (dtCurr != null && dtCurr.Rows.Count > 0) // Có bản git nằm dưới cơ sở dữ liệu
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtCurr.Rows[0], SysObj);
             }
