@@ -87,6 +87,7 @@ namespace ZCCOVVCD2
 						string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate), tk_cn.Trim(),
 						ten_tk.Trim(),ten_tk2.Trim());
 					// tbInfo is added once and is not replaced on reload.
+					DataSourceReport.Tables.Clear();
 					DataSourceReport.Tables.Add(dataTable1);
 
 					// yyyyMMdd text is what both procedures receive as VarChar.
