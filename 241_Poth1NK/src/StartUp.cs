@@ -74,7 +74,7 @@ namespace Poth1_NK
             {
                 // An empty date is passed to the procedure as an empty string. Any other value
                 // must be a DateTime and is sent as yyyyMMdd text.
-                StartDate = string.IsNullOrEmpty(SDate.ToString()) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)SDate);
+                StartDate = (SDate == null || string.IsNullOrEmpty(SDate.ToString())) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)SDate);
                 Condition = filter;
                 loai_bc = loaibc;
                 if (isFirstLoad)
