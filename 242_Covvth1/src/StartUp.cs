@@ -145,6 +145,7 @@ namespace Covvth1 {
                     // T-SQL EXEC with a variable runs the procedure whose name the variable holds,
                     // so the store_proc name travels as a parameter.
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @advance, @nhom_theo_tk_du, @nhom_theo_ma_kh, @is_all_ma_dvcs";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = ngay_ct1;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.Char).Value = ngay_ct2;
@@ -168,6 +169,7 @@ namespace Covvth1 {
                     if (dstmp != null && dstmp.Tables.Count > 0) {
                         tableCT.TableName = "TableCT";
                         // TableInfo is a one-row table whose values come from column defaults.
+                        dsCovvth1.Tables.Clear();
                         dsCovvth1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay).Copy());
                         dsCovvth1.Tables.Add(tableCT);
 
