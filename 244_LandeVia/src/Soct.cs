@@ -127,6 +127,7 @@ namespace LandeVia
             // A blank entry is treated as a request for the next number.
             if (curso_ct == null || curso_ct.Trim() == "") 
                 return GetNext(nam, thang, r);
+            if (r == null) return "";
 
             string ma_qs = r["ma_qs"].ToString().Trim();
             string loai_qs = r["loai_qs"].ToString().Trim();
@@ -478,7 +479,7 @@ namespace LandeVia
         /// <param name="so_ct">Số chứng từ</param>
         public static void Insert(string stt_rec, string ma_ct, DateTime ngay, string ma_qs, string so_ct)
         {
-            Save(stt_rec, ma_ct, ngay.Year, ngay.Month, Func.GetInfo(ma_qs), so_ct);
+            Insert(stt_rec, ma_ct, ngay.Year, ngay.Month, Func.GetInfo(ma_qs), so_ct);
         }
         
         /// <summary>
