@@ -330,17 +330,26 @@ namespace GLCTCLTG
                         // A non-numeric middle part throws here; the catch returns false.
                         So_ct_num = Convert.ToDouble(so_ct);
 
-                        // Every row is renumbered from the start number whatever its giu_so_ct,
-                        // and the end box gets the last number.
+                        // Rows are renumbered from the start number, except rows with giu_so_ct "1"
+                        // in old-number mode, which keep their numbers; the end box gets the last number.
                         if (Rows != null && Rows.Length > 0)
                         {
                             string number = so_ct;
                             int stt_num = 0;
                             for (int i = 0; i < Rows.Length; i++)
                             {
+                                DataRowView xx2 = Rows[i];
+                                if (chk_sdsoct_old.IsChecked == true && xx2["giu_so_ct"].ToString().Trim() == "1")
+                                {
+                                    if (hashSoct_old != null && hashSoct_old[xx2] is object[] old)
+                                    {
+                                        xx2["ma_qs"] = old[0];
+                                        xx2[fieldso_ct] = old[1];
+                                    }
+                                    continue;
+                                }
                                 number = string.Format(So_ct_format, (So_ct_num + stt_num));
                                 number = number.Trim().PadLeft(So_ct_length);
-                                DataRowView xx2 = Rows[i];
                                 xx2["ma_qs"] = txtMa_qs.Text.Trim();
                                 xx2[fieldso_ct] = number;
                                 stt_num++;
@@ -507,6 +516,9 @@ namespace GLCTCLTG
             {
                 // On unchecking, the start number is reset to the book's next number before the
                 // rows are renumbered.
+                hashSoct_old = new Hashtable();
+                foreach (DataRowView r in Rows.Where(a => a["giu_so_ct"].ToString().Trim() == "1"))
+                    hashSoct_old[r] = new object[] { r["ma_qs"], r[fieldso_ct] };
                 txtso_ct1.Text = GetNewSoct(txtMa_qs.Text);
                 txtMa_qs.IsReadOnly = false;
                 txtso_ct1.IsReadOnly = false;
