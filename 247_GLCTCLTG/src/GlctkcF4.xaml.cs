@@ -130,7 +130,7 @@ namespace GLCTCLTG
         private void Form_Loaded(object sender, RoutedEventArgs e)
         {
             // The rate's display format comes from the M_IP_TY_GIA option.
-            string format = StartupBase.SysObj.GetOption("M_IP_TY_GIA").ToString() ?? "";
+            string format = StartupBase.SysObj.GetOption("M_IP_TY_GIA")?.ToString() ?? "";
             txtty_gia.Format = format;
             txtKy_LostFocus(null, null);
             txtKy.Focus();
