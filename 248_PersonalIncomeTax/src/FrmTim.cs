@@ -306,7 +306,7 @@ namespace PersonalIncomeTax
 
                         if (f.DataGrid.ActiveRecord != null)
                         {
-                            int iInd = ((f.DataGrid.ActiveRecord as DataRecord).Index);
+                            int iInd = ((f.DataGrid.ActiveRecord as DataRecord).DataItemIndex);
                             if (iInd == -1) iInd = 0;
                             string tmpidrec = (f.DataGrid.DataSource as DataView)[iInd]["stt_rec"].ToString();
                             FrmTNCNCDK.iRow = iInd + 1;
