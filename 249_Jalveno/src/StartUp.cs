@@ -689,7 +689,7 @@ namespace Jalveno
         {
             string mystring = string.Empty;
             string[] stringseparators = new string[] { "*|" };
-            if (string.IsNullOrEmpty(lstString.Trim()))
+            if (!string.IsNullOrEmpty(lstString.Trim()))
                 if (M_LAN.ToUpper().Trim().Equals("V"))
                 {
                     mystring = lstString.Split(stringseparators, StringSplitOptions.None)[0];
@@ -989,7 +989,7 @@ namespace Jalveno
                     {
                         DataTable tblDvcs = tbinsert.Copy();
                         tblDvcs.DefaultView.RowFilter = "ma_dvcs='" + ds.Tables[0].Rows[i]["n_ma_dvcs"].ToString() + "'";
-                        tblDvcs.DefaultView.RowFilter = "tag=1";
+                        tblDvcs.DefaultView.RowFilter += " AND tag=1";
                         tblDvcs = tblDvcs.DefaultView.ToTable();
                         DataRow dtr = ds.Tables[0].Rows[i];
                         if (tblDvcs.Rows.Count > 0)
