@@ -65,9 +65,9 @@ namespace SOCTQL3
         {
             try
             {
-                // With more than one header row the form opens on the last one; otherwise iRow
+                // With any header row the form opens on the last one; otherwise iRow
                 // keeps its current value.
-                if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
+                if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 0)
                 {
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
                 }
@@ -377,7 +377,7 @@ namespace SOCTQL3
                     if (!DataProvider.UpdateCtTable(StartupBase.SysObj, (StartUpTrans.DmctInfo["m_ctdbf"].ToString()).Split(';')[0], dt1, StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()))
                     {
                         ExMessageBox.Show(1915, StartupBase.SysObj, "Lưu không thành công, kiểm tra lại dữ liệu!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                        
+                        return;
                     }
                     StartUp.Post();
                     // Compared with iRow to see whether the saved header row now belongs at
