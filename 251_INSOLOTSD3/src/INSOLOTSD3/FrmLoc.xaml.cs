@@ -126,6 +126,14 @@ namespace INSOLOTSD3
                 return false;
             }
 
+            int kieuXem;
+            if (!int.TryParse(txtkieu_xem.Text, out kieuXem))
+            {
+                MessageBox.Show("Kiểu xem không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                txtkieu_xem.Focus();
+                return false;
+            }
+
             return true;
 
         }
