@@ -340,9 +340,9 @@ namespace ZCGLDMKCVV {
         private void NewRowCt() { 
             try {
                 DataRow drNew = dsTmp.Tables[1].NewRow();
-                // In edit mode a new line gets the header key, so it still matches the detail
+                // In edit and copy mode a new line gets the header key, so it still matches the detail
                 // view's RowFilter and stays visible.
-                if (StartUp.currentAction == ActionTask.Edit) drNew["stt_rec"] = oldRow["stt_rec"];
+                if (StartUp.currentAction == ActionTask.Edit || StartUp.currentAction == ActionTask.Copy) drNew["stt_rec"] = oldRow["stt_rec"];
                 dsTmp.Tables[1].Rows.Add(drNew);
             } catch (Exception ex) { SmErrorLib.ErrorLog.CatchMessage(ex); }
 
