@@ -88,7 +88,7 @@ namespace COVVPBCPK
                         }
                         else
                         {
-                        if (string.IsNullOrEmpty(txtma_qs.Text.Trim()))
+                        if (string.IsNullOrEmpty(txtma_qs.Text.Trim()) || !txtma_qs.CheckLostFocus())
                         {
                             ExMessageBox.Show(2343, StartupBase.SysObj, "Chưa vào quyển chứng từ!");
                             txtma_qs.IsFocus = true;
@@ -177,6 +177,7 @@ namespace COVVPBCPK
         int CheckSoct_Trung(string so_ct)
         {
             txtma_qs.SearchInit();
+            if (txtma_qs.RowResult == null) return 0;
             string chkso_ct = txtma_qs.RowResult["chkso_ct"].ToString();
             string strsql = "select so_ct from covvpbph where so_ct=@so_ct";
             var sql = new SqlCommand(strsql);
