@@ -57,11 +57,13 @@ namespace ZCCOVV
                 if (CommandInfo == null)
                 {
                     Application.Current.Shutdown();
+                    return;
                 }
                 // The module runs only for a command of subsystem CO2.
                 if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2"))
                 {
                     Application.Current.Shutdown();
+                    return;
                 }
 
                 oBrowse = new FrameBrowse.FrameBrowse(SysObj, "dmvv0");
