@@ -78,7 +78,7 @@ namespace Arso5
 
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as CustomTextBox).ValidChars = e.NewValue.ToString().Trim().Replace(",", "").ToUpper().ToCharArray();
+            (sender as CustomTextBox).ValidChars = e.NewValue.ToString().Trim().Replace(",", "").Replace(" ", "").ToUpper().ToCharArray();
         }
 
        
