@@ -116,7 +116,7 @@ namespace Arso5
             oColumn.DefaultValue = ten_kh2;
             oTable.Columns.Add(oColumn);
             oColumn = new DataColumn("ma_nt", System.Type.GetType("System.String"));
-            oColumn.DefaultValue = M_MA_NT0;
+            oColumn.DefaultValue = ma_nt;
             oTable.Columns.Add(oColumn);
 
             oColumn = new DataColumn("ngay_ms", System.Type.GetType("System.DateTime"));
@@ -146,6 +146,8 @@ namespace Arso5
             {
                 if (isFirstLoad)//Load lần đầu
                 {
+                    cmd = new SqlCommand();
+                    dsARSO5 = new DataSet();
                     // EXEC @store runs the procedure whose name is the value of @store, so the
                     // procedure name comes from the command info as a parameter.
                     cmd.CommandText = "EXEC @store @tk, " +
@@ -223,6 +225,8 @@ namespace Arso5
 
                         dsARSO5.Tables["tableDetail"].Merge(dstmp.Tables["tableDetail"]);
                         dsARSO5.Tables["tabledk_tk_ck"].Merge(dstmp.Tables["tabledk_tk_ck"]);
+                        dsARSO5.Tables.Remove("tableInfo");
+                        dsARSO5.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2, ma_kh, ten_kh, ten_kh2, ma_nt, ngay_ms).Copy());
 
                         oBrowse.frmBrw.oBrowse.DataSource = dstmp.Tables["tableDetail"].DefaultView;
                         // The old summaries are dropped before UpdateSumaryFields so that totals
