@@ -206,6 +206,8 @@ namespace SmDelMultiVc
             // session temp table, and both SmDelMultiVc_Check and SmDelMultiVc_Del read it, so on
             // a new connection they would not see the uploaded rows.
             var cnn = GetConnection();
+            try
+            {
             Upload(tbl, cnn);
 
             var cmd = new SqlCommand("EXEC SmDelMultiVc_Check", cnn);
@@ -262,6 +264,11 @@ namespace SmDelMultiVc
                 // Commits the remaining tag edits, so the table holds no pending changes after the
                 // delete.
                 dv.Table.AcceptChanges();
+            }
+            }
+            finally
+            {
+                cnn.Dispose();
             }
         }
 
