@@ -100,13 +100,16 @@ namespace LordeVik
 		{
 			DataTable dt;
 			SqlCommand CurCmd = new SqlCommand();
+			string f1 = Convert.ToString(SqlCmd.Parameters["@Filter"].Value).Trim();
 			if (SqlCmd.Parameters.Count == 6)
 			{
-				CurCmd.CommandText = "select count(*)from " + SqlCmd.Parameters["@Table"].Value + " where " + SqlCmd.Parameters["@Filter"].Value;
+				CurCmd.CommandText = "select count(*)from " + SqlCmd.Parameters["@Table"].Value + (f1 != "" ? " where " + f1 : "");
 			}
 			else
 			{
-				CurCmd.CommandText = "select count(*)from " + SqlCmd.Parameters["@Table"].Value + " where " + SqlCmd.Parameters["@Filter"].Value + " and " + SqlCmd.Parameters["@Table"].Value + " where " + SqlCmd.Parameters["@Filter2"].Value + "";
+				string f2 = Convert.ToString(SqlCmd.Parameters["@Filter2"].Value).Trim();
+				string where = (f1 != "" && f2 != "") ? "(" + f1 + ") and (" + f2 + ")" : f1 + f2;
+				CurCmd.CommandText = "select count(*)from " + SqlCmd.Parameters["@Table"].Value + (where != "" ? " where " + where : "");
 			}
 
 			double RowCount = 0;
