@@ -119,6 +119,7 @@ namespace UpdateFK
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(path + ": " + ex.Message);
             }
 
         }
@@ -175,7 +176,7 @@ namespace UpdateFK
             }
             catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(file_name + ": " + ex.Message);
             }
         }
         private void UpdateReport(string justName, string file_name)
@@ -220,7 +221,7 @@ namespace UpdateFK
             }
             catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(file_name + ": " + ex.Message);
             }
 
         }
