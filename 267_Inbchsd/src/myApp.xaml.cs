@@ -121,6 +121,7 @@ namespace Inbchsd
         /// </summary>
         private static SqlCommand cmd = new SqlCommand();
         public static DataTable tbDetail = null;
+        private static DataTable tbInfo = null;
         public static void CallGridInbchsd(bool isFirstLoad,object EndDate, string strCondition)
         {
             // Column headers depend on the day span, so they are rebuilt on every load.
@@ -133,6 +134,7 @@ namespace Inbchsd
                 cmd.Parameters.Add("@EndDate", SqlDbType.SmallDateTime).Value = EndDate;
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = strCondition;
                 cmd.Parameters.Add("@So_ngay", SqlDbType.Int).Value = _FrmLoc.TxtSo_ngay.Value;
+                TakeInfo();
                 dsReport = Sql.ExcuteReader(cmd);
                 tbDetail = dsReport.Tables[0];
                 tbDetail.TableName = "tbDetail";
@@ -162,6 +164,7 @@ namespace Inbchsd
                 cmd.Parameters.Add("@EndDate", SqlDbType.SmallDateTime).Value = EndDate;
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = strCondition;
                 cmd.Parameters.Add("@So_ngay", SqlDbType.Int).Value = _FrmLoc.TxtSo_ngay.Value;
+                TakeInfo();
                 dsReport = Sql.ExcuteReader(cmd);
                 tbDetail = dsReport.Tables[0];
                 tbDetail.TableName = "tbDetail";
@@ -233,7 +236,28 @@ namespace Inbchsd
         {
             // The preview uses the menu's report file with the tables currently held in dsReport.
             ReportManager reportManager = new ReportManager(commandInfo["rep_file"].ToString());
-            reportManager.Preview(dsReport);
+            bool added = tbInfo != null && !dsReport.Tables.Contains("tbInfo");
+            if (added)
+                dsReport.Tables.Add(tbInfo);
+            try
+            {
+                reportManager.Preview(dsReport);
+            }
+            finally
+            {
+                if (added)
+                    dsReport.Tables.Remove(tbInfo);
+            }
+        }
+
+        private static void TakeInfo()
+        {
+            DataTable info = dsReport.Tables["tbInfo"];
+            if (info != null)
+            {
+                dsReport.Tables.Remove(info);
+                tbInfo = info;
+            }
         }
 
         /// <summary>
