@@ -639,7 +639,7 @@ namespace Gltctm15
                 lan = lan.Equals("Việt") ? "V" : "E";
 
                 SaveFileDialog dialog = new SaveFileDialog();
-                dialog.DefaultExt = ".txt";
+                dialog.DefaultExt = ".xls";
                 dialog.Filter = "Excel files (*.xls)|*.xls";
                 dialog.Title = "Export Excel File To";
                 dialog.FileName = string.Format("Ban thuyet minh bao cao tai chinh(QD15)({0})", DateTime.Now.ToShortDateString());
