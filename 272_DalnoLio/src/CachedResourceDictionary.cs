@@ -18,7 +18,7 @@ namespace DalnoLio
 
         public CachedResourceDictionary()
         {
-            _cache = new Dictionary<Uri, WeakReference>();
+            _cache = _cache ?? new Dictionary<Uri, WeakReference>();
         }
 
         // Determines whether resource is already laded or not.
