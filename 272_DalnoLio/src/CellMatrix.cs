@@ -295,10 +295,10 @@ namespace DalnoLio
 				}
 
                 string strClipboard = Clipboard.GetText(TextDataFormat.UnicodeText);
-                // Line endings are normalised and outer newlines and tabs trimmed, so a trailing
+                // Line endings are normalised, outer newlines and trailing tabs trimmed, so a trailing
                 // newline does not add an empty row.
                 strClipboard = strClipboard.Replace("\r\n", "\n");
-                strClipboard = strClipboard.Trim('\n').Trim('\t');
+                strClipboard = strClipboard.Trim('\n').TrimEnd('\t');
                 string[] lines = strClipboard.Split('\n');
                 string[][] matrix = (from x in lines select x.Split('\t')).ToArray();
                 if (matrix.Length == 0) return null;
