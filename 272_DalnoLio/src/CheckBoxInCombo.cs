@@ -96,6 +96,7 @@ namespace DalnoLio
                 // With Or, a row passes when it equals any checked value.
                 recordFilter.Conditions.LogicalOperator = LogicalOperator.Or;
                 cellValuePresenter = CellValuePresenter.FromCell(cell1) as FilterCellValuePresenter;
+                recordFilter.Conditions.Clear();
                 var description_Add_Select = "";
                 foreach (ComboBoxDataItem obj in ParentCombo.ItemsSource)
                 {
