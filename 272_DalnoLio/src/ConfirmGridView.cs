@@ -87,7 +87,7 @@ namespace DalnoLio
         /// <returns></returns>
         public Delegate[] ListEventOnOk()
         {
-            return OnOk.GetInvocationList();
+            return OnOk == null ? new Delegate[0] : OnOk.GetInvocationList();
         }
 
         #endregion
