@@ -20,7 +20,7 @@ namespace DalnoLio
     public partial class DateTextBox : XamDateTimeEditor
     {
         public static readonly DependencyProperty AllowEmptyProperty = DependencyProperty.Register("AllowEmpty", typeof(System.Boolean), typeof(DateTextBox), new UIPropertyMetadata(true));
-        public static readonly DependencyProperty dValueProperty = DependencyProperty.Register("dValue", typeof(DateTime), typeof(DateTextBox), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty dValueProperty = DependencyProperty.Register("dValue", typeof(DateTime), typeof(DateTextBox), new UIPropertyMetadata(new DateTime()));
 
         static DateTextBox()
         {
