@@ -28,10 +28,10 @@ namespace DalnoLio
         {
             get
             {
-                // The text of ParentControl before its first '.', so "Sales.Forms.Order" gives
-                // "Sales". The text must contain a '.'. The value stays empty, and is retried,
+                // The text of ParentControl before its first '.', upper-cased, so "Sales.Forms.Order" gives
+                // "SALES". The text must contain a '.'. The value stays empty, and is retried,
                 // while there is no ParentControl.
-                if (_namespace == "" && txt.ParentControl != null) _namespace = txt.ParentControl.ToString().Substring(0, txt.ParentControl.ToString().IndexOf('.'));
+                if (_namespace == "" && txt.ParentControl != null) _namespace = txt.ParentControl.ToString().Substring(0, txt.ParentControl.ToString().IndexOf('.')).ToUpper();
                 return _namespace;
             }
         }
