@@ -292,7 +292,7 @@ namespace DalnoLio
                     {
                         _adorner.Content = new Button()
                         {
-                            Content = (_draggedControl as Button).Content
+                            Content = (_draggedControl as Button).Content is DependencyObject ? (object)(_draggedControl as Button).Name : (_draggedControl as Button).Content
                         };
                     }
                     else if (_draggedControl is CheckBox)
