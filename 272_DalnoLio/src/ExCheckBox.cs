@@ -10,6 +10,7 @@ namespace DalnoLio
         BasicGridView _gridMain = null;
         public ExCheckBox()
         {
+            this.Loaded += ExCheckBox_Loaded;
             this.Unloaded += ExCheckBox_Unloaded;
             this.Checked += ExCheckBox_Checked;
             this.Unchecked += ExCheckBox_Unchecked;
@@ -39,9 +40,19 @@ namespace DalnoLio
                 _gridMain.Records.ExpandAll(true);
         }
 
+        private void ExCheckBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.Unloaded -= ExCheckBox_Unloaded;
+            this.Checked -= ExCheckBox_Checked;
+            this.Unchecked -= ExCheckBox_Unchecked;
+            this.Unloaded += ExCheckBox_Unloaded;
+            this.Checked += ExCheckBox_Checked;
+            this.Unchecked += ExCheckBox_Unchecked;
+        }
+
         /// <summary>
         /// Detaches all three handlers, so the box no longer expands or collapses the grid after it
-        /// is unloaded.
+        /// is unloaded, until it is loaded again.
         /// </summary>
         private void ExCheckBox_Unloaded(object sender, RoutedEventArgs e)
         {
