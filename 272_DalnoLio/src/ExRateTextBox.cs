@@ -126,7 +126,7 @@ namespace DalnoLio
             if (DesignerProperties.GetIsInDesignMode(this) == true )
                 return;
 
-            FormatProvider = Thread.CurrentThread.CurrentCulture;            
+            FormatProvider = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             Mask = "{double:-18.2}";
             PromptChar = ' ';
 
