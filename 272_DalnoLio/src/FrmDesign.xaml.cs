@@ -406,13 +406,12 @@ namespace DalnoLio
 									// for the same control. Removing a new delegate instance works
 									// because delegates compare equal by target and method.
 									_dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-									DataView dataView = GrdProperty.DataContext as DataView;
-									// dataView[0] is the row the property panel currently shows,
-									// filtered by Name. The new cell and parent are written into
-									// that row.
-									dataView[0]["GridRow"] = _position.iRow;
-									dataView[0]["GridColumn"] = _position.iColumn;
-									dataView[0]["ParentName"] = (_newParent as GridLayout).Name;
+									DataRow _dragRow = _dsCurrent.Tables[0].Select("Name LIKE '" + control.Name + "'")[0];
+									// _dragRow is the row of the dragged control, found by Name.
+									// The new cell and parent are written into that row.
+									_dragRow["GridRow"] = _position.iRow;
+									_dragRow["GridColumn"] = _position.iColumn;
+									_dragRow["ParentName"] = (_newParent as GridLayout).Name;
 									_dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
 								}
 							}
@@ -436,8 +435,8 @@ namespace DalnoLio
 						if (GrdProperty.DataContext != null)
 						{
 							_dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-							DataView dataView = GrdProperty.DataContext as DataView;
-							dataView[0]["ParentName"] = (_newParent as StackPanel).Name;
+							DataRow _dragRow = _dsCurrent.Tables[0].Select("Name LIKE '" + control.Name + "'")[0];
+							_dragRow["ParentName"] = (_newParent as StackPanel).Name;
 							_dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
 						}
 						(_newParent as StackPanel).Children.Add(control);
@@ -455,10 +454,10 @@ namespace DalnoLio
 								if (GrdProperty.DataContext != null)
 								{
 									_dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-									DataView dataView = GrdProperty.DataContext as DataView;
-									dataView[0]["GridRow"] = _position.iRow;
-									dataView[0]["GridColumn"] = _position.iColumn;
-									dataView[0]["ParentName"] = (_newParent as Grid).Name;
+									DataRow _dragRow = _dsCurrent.Tables[0].Select("Name LIKE '" + control.Name + "'")[0];
+									_dragRow["GridRow"] = _position.iRow;
+									_dragRow["GridColumn"] = _position.iColumn;
+									_dragRow["ParentName"] = (_newParent as Grid).Name;
 									_dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
 								}
 							}
@@ -490,10 +489,10 @@ namespace DalnoLio
 								if (GrdProperty.DataContext != null)
 								{
 									_dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-									DataView dataView = GrdProperty.DataContext as DataView;
-									dataView[0]["GridRow"] = _position.iRow;
-									dataView[0]["GridColumn"] = _position.iColumn;
-									dataView[0]["ParentName"] = (_newParent as DragDropBasicGridView).Name;
+									DataRow _dragRow = _dsCurrent.Tables[0].Select("Name LIKE '" + control.Name + "'")[0];
+									_dragRow["GridRow"] = _position.iRow;
+									_dragRow["GridColumn"] = _position.iColumn;
+									_dragRow["ParentName"] = (_newParent as DragDropBasicGridView).Name;
 									_dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
 								}
 							}
@@ -1776,6 +1775,7 @@ namespace DalnoLio
         private void Save(bool isClosing)
         {
 			bool r = false;
+			Dictionary<string, string> _fullBrowse = new Dictionary<string, string>();
 			foreach(XamDataGrid _dataGrid in this.lstDataGridView) {
 				// One slot per field, filled by on-screen column position, so the string is
 				// rebuilt in the order the user sees after moving columns. Each entry is the name
@@ -1786,9 +1786,11 @@ namespace DalnoLio
 					_strField = _strField + _field.Name + ":" + _field.Width.ToString();
 					if (_field.FixedLocation == FixedFieldLocation.FixedToNearEdge)
 						_strField = _strField + ":FL";
-					_strField = _strField + ":"	+ _field.Tag?.ToString();
+					if (_field.Tag != null)
+						_strField = _strField + ":" + _field.Tag.ToString();
 					_strCollection[_field.ActualPosition.Column] = _strField;
 				}
+				_fullBrowse[_dataGrid.Name] = string.Join(";", _strCollection);
 
 				// The original entries are indexed by the same positions. The counts match because
 				// the fields were built from this same StringBrowse.
@@ -1897,6 +1899,8 @@ namespace DalnoLio
 						// Only a confirmed dialog moves the baseline forward. After a cancel, the
 						// same changes are offered again on the next save.
 						_dsSource = _dsCurrent.Copy();
+						foreach (KeyValuePair<string, string> _kv in _fullBrowse)
+							_dsSource.Tables[0].Select("Name LIKE '" + _kv.Key + "'")[0]["StringBrowse"] = _kv.Value;
 					}
                 }
             }
