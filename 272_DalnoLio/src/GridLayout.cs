@@ -135,6 +135,7 @@ namespace DalnoLio
 
             // Only columns that already exist receive widths, so ColumnCount must be set before
             // ColumnWidths. Columns beyond the list get Auto.
+            if (string.IsNullOrEmpty((string)e.NewValue)) return;
             string[] widths = ((string)e.NewValue).Split(",".ToCharArray());
             for (int i = 0; i < gridForm.ColumnDefinitions.Count; i++)
             {
