@@ -32,7 +32,7 @@ namespace DalnoLio
         public int excelWorksheetCounter = 0;
         List<Field> lstFieldVisible;
         /// <summary>
-        /// Deepest summary outline level seen so far. Neither Export overload resets it.
+        /// Deepest summary outline level seen so far. Each Export overload resets it.
         /// </summary>
         int levelGroup = -1;
 
@@ -48,6 +48,7 @@ namespace DalnoLio
                 // only.
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 // Only a lowercase ".xlsx" ending selects the Excel2007 format. Any other name
                 // gets the default workbook format.
                 if (FileName.EndsWith(".xlsx"))
@@ -86,6 +87,7 @@ namespace DalnoLio
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 excelWorkbook = new Workbook();
                 excelWorksheet = excelWorkbook.Worksheets.Add("GridViewExporter");
                 ExportXamDataGridRecords(xamDataGrid.Records, false);
@@ -147,14 +149,13 @@ namespace DalnoLio
         }
 
         /// <summary>
-        /// Checks only the first lstFieldVisible.Count cells. Values shifted right by level past
-        /// that range are not seen.
+        /// Checks every cell of the row, including values shifted right by level.
         /// </summary>
         bool CheckEmptyRow(WorksheetRow excelWorkSheetRow)
         {
-            for (int i = 0; i < lstFieldVisible.Count; i++)
+            foreach (WorksheetCell cell in excelWorkSheetRow.Cells)
             {
-                if (excelWorkSheetRow.Cells[i].Value != null)
+                if (cell.Value != null)
                 {
                     return false;
                 }
@@ -180,11 +181,11 @@ namespace DalnoLio
             if (records.SummaryResults.Records.ParentRecord != null)
                 excelWorkSheetRow.Hidden = !records.SummaryResults.Records.ParentRecord.IsExpanded;
             excelWorkSheetRow.OutlineLevel = level;
-            // Cells shift to the deepest level seen so far, while OutlineLevel keeps the
-            // collection's own level. For example, with a deepest level of 2, a level-1 total is
-            // written at iVisible + 2.
+            // Group-by totals shift to the deepest level seen so far, while OutlineLevel keeps the
+            // collection's own level. For example, with a deepest level of 2, a level-1 group total
+            // is written at iVisible + 2.
             if (levelGroup < level) levelGroup = level;
-            else if (levelGroup > level) level = levelGroup;
+            else if (levelGroup > level && records.GetType() == typeof(GroupByRecordCollection)) level = levelGroup;
             for (int index = 0; index < records.SummaryResults.Count; index++)
             {
                 if (records.SummaryResults[index].SourceField != null)
@@ -303,7 +304,7 @@ namespace DalnoLio
                 excelWorksheetCounter++;
                 excelWorkSheetRow = excelWorksheet.Rows[excelWorksheetCounter];
             }
-            // Top-level rows keep their default visibility and outline level.
+            // Top-level rows are reset to the default visibility and outline level.
             if (record != null && level > 0)
             {
                 if (record.ParentRecord.GetType() == typeof(GroupByRecord))
@@ -312,6 +313,11 @@ namespace DalnoLio
                     excelWorkSheetRow.Hidden = record.ParentDataRecord.IsExpanded ? false : true;
                 excelWorkSheetRow.OutlineLevel = level;
 
+            }
+            else
+            {
+                excelWorkSheetRow.Hidden = false;
+                excelWorkSheetRow.OutlineLevel = 0;
             }
             // This is an exact type match, so any other record type goes down the group branch.
             if (record.GetType() == typeof(DataRecord) && dtRecord != null)
