@@ -70,7 +70,8 @@ namespace DalnoLio
         /// </summary>
         private static void InputMaskSpliterChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as MaskedTextBox)._validChars = ((sender as MaskedTextBox).InputMask.Replace(e.NewValue.ToString(), "")).ToUpper();
+            string spliter = e.NewValue.ToString();
+            (sender as MaskedTextBox)._validChars = (spliter.Length == 0 ? (sender as MaskedTextBox).InputMask : (sender as MaskedTextBox).InputMask.Replace(spliter, "")).ToUpper();
         }
 
         public string InputMask
@@ -81,7 +82,8 @@ namespace DalnoLio
 
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as MaskedTextBox)._validChars = (e.NewValue.ToString().Replace((sender as MaskedTextBox).InputMaskSpliter, "")).ToUpper();
+            string spliter = (sender as MaskedTextBox).InputMaskSpliter;
+            (sender as MaskedTextBox)._validChars = (spliter.Length == 0 ? e.NewValue.ToString() : e.NewValue.ToString().Replace(spliter, "")).ToUpper();
         }
 
         /// <summary>
@@ -93,6 +95,7 @@ namespace DalnoLio
         {
             if (this._validChars == null)
             {
+                base.OnTextChanged(previousValue, currentValue);
                 if (this.Format.Contains("!")) this.Text = this.Text.ToUpper();
                 return;
             }
