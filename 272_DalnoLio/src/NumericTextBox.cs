@@ -55,7 +55,7 @@ namespace DalnoLio
             Validation.SetErrorTemplate(this, null);
             // NumberGroupSeparator and NumberDecimalSeparator read and write the NumberFormat of
             // this object.
-            this.FormatProvider = Thread.CurrentThread.CurrentCulture;
+            this.FormatProvider = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             ConverterFormat f = new ConverterFormat();
             Binding binding = new Binding("Format");
             binding.Source = this;
