@@ -37,8 +37,12 @@ namespace DalnoLio
             set
             {
                 _pass = value;
+                isInternalChanged = true;
                 if (pb != null)
                     pb.Password = _pass;
+                if (tb != null)
+                    tb.Text = _pass;
+                isInternalChanged = false;
             }
         }
 
