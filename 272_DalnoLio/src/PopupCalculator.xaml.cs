@@ -431,16 +431,12 @@ namespace DalnoLio
                         if (objStack.Count > 0)
                         {
                             // ' 若遇到 * / ^ 則取出，否則將 * / 放入堆疊
-                            if (!("*/^".IndexOf((string)objStack.Peek()) < 0))
+                            while (objStack.Count > 0 && !("*/^".IndexOf((string)objStack.Peek()) < 0))
                             {
                                 sStackCh = (string)objStack.Pop();
                                 objBalanExpr.Add(sStackCh);
-                                objStack.Push(sThisCh);
                             }
-                            else
-                            {
-                                objStack.Push(sThisCh);
-                            }
+                            objStack.Push(sThisCh);
                         }
                         else
                         {
