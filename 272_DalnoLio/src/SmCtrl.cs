@@ -86,7 +86,7 @@ namespace DalnoLio
 
                 if (r == i1)
                 {
-                    if (c > j1) { col = j1; check = true; }
+                    if (c > j1) { row = i1; col = j1; check = true; }
                 }
                 else if (r > i1) {row = i1; col = j1; check = true; }
             }
@@ -239,7 +239,7 @@ namespace DalnoLio
                 // The template counts as existing when a dmtemplate row and a dmfile row in the
                 // Template folder share its file name. Top 1 means only that row's language is
                 // compared.
-                sql.CommandText = "Select Top 1 a.stt_mau ,b.*, a.languageid FROM dmtemplate a INNER JOIN dmfile b ON a.path = b.path AND a.file_name = b.file_name WHERE b.path LIKE '.\\Template' AND b.file_name LIKE @file_name";
+                sql.CommandText = "Select Top 1 a.stt_mau ,b.*, a.languageid FROM dmtemplate a INNER JOIN dmfile b ON a.path = b.path AND a.file_name = b.file_name WHERE b.path LIKE '.\\Template' AND b.file_name = @file_name";
                 sql.Parameters.Add(new SqlParameter("@file_name", SqlDbType.NVarChar)).Value = file_name;
                 SqlDataAdapter adap = new SqlDataAdapter(sql);
                 DataTable dtCheck = new DataTable();
@@ -294,7 +294,7 @@ namespace DalnoLio
                         stt = Convert.ToInt16(dtCheck.Rows[0]["stt_mau"].ToString());
                         // One batch replaces the stored file contents and hash, and updates the
                         // descriptions only for rows of the current language.
-                        sqlF.CommandText = "UPDATE dmfile SET [hash_code] = @hash_code, [file_contain] = @file_contain where path LIKE '.\\Template' AND file_name like @file_name;UPDATE dmtemplate SET [dien_giai] = @dien_giai, [dien_giai2] = @dien_giai2 where languageid LIKE @languageid AND path LIKE '.\\Template' AND file_name like @file_name2";
+                        sqlF.CommandText = "UPDATE dmfile SET [hash_code] = @hash_code, [file_contain] = @file_contain where path LIKE '.\\Template' AND file_name = @file_name;UPDATE dmtemplate SET [dien_giai] = @dien_giai, [dien_giai2] = @dien_giai2 where languageid LIKE @languageid AND path LIKE '.\\Template' AND file_name = @file_name2";
                         sqlF.Parameters.Add(new SqlParameter("@file_name", SqlDbType.NVarChar)).Value = file_name;
                         sqlF.Parameters.Add(new SqlParameter("@hash_code", SqlDbType.NVarChar)).Value = hash_code;
                         sqlF.Parameters.Add(new SqlParameter("@file_contain", SqlDbType.Image)).Value = file_contain;
@@ -321,6 +321,10 @@ namespace DalnoLio
             {
                 SmErrorLib.ErrorLog.CatchMessage(ex);
                 tran.Rollback();
+            }
+            finally
+            {
+                cnn.Close();
             }
         }
 
