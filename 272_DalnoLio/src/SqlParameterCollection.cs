@@ -62,7 +62,7 @@ namespace DalnoLio {
 
         public SqlParameterCollection Copy() {
             SqlParameterCollection ret = new SqlParameterCollection();
-            for (int i = 0; i < _para.Count; i++) ret.Add(_para[i]);
+            for (int i = 0; i < _para.Count; i++) ret.Add(_para[i].Name, _para[i].ParameterName, _para[i].Value, _para[i].ValueType, _para[i].SqlType);
             return ret;
 
         }
