@@ -42,6 +42,8 @@ namespace DalnoLio
                 {
 
                 }
+                if (FormParent == null)
+                    return SystemColors.WindowBrush;
                 // This fallback lookup sits outside the try, so a failure here reaches the caller.
                 return (LinearGradientBrush)FormParent.FindResource("FormBackground");
             }
