@@ -355,6 +355,7 @@ namespace DalnoLio {
                 _is_admin = null;
                 _user_name = "#NONAME";
                 _user_dvcs = "#UNSET";
+                _rights = null;
             }
             public int Is_admin
             {
@@ -506,6 +507,15 @@ namespace DalnoLio {
                 _export_sign = "NONE";
                 _copy_num_type = "NONE";
                 _check_voucher_with_mode = "";
+                _ten_cty = "";
+                _dia_chi = "";
+                _search = "NONE";
+                _helproot = "NONE";
+                _m_confirm_cancel = "NONE";
+                _m_fast_ver = "";
+                _format_stt_rec0 = "";
+                _check_voucher = "";
+                _round_ty_giaf = null;
             }
             public object GetSysVar2(string name)
             {
@@ -866,7 +876,7 @@ namespace DalnoLio {
                 get { return GetSysVar2(name); }
                 set { SetSysVar2(name, value); }
             }
-            internal void Reset() { }
+            internal void Reset() { _export_sign = ""; }
             /// <summary>
             /// Đọc giá trị tham số của SmErp2 với biến 'name'.
             /// </summary>
@@ -944,6 +954,18 @@ namespace DalnoLio {
                 _rfontname = "";
                 _rsfont = null;
                 _rtfont = null;
+                _m_form_bg = -1;
+                _m_op_da_form = -1;
+                _mytheme = -1;
+                _cuc_thue = null;
+                _cdkh13 = "";
+                _ip_tien_nt = "";
+                _dd_link_ck = "";
+                _brw_maximize = "";
+                _chk_date_yn = "";
+                _read_num = "";
+                _visible_group = "";
+                _chk_ton_min = "";
             }
 
             public  object GetValue(string name)
@@ -1448,7 +1470,7 @@ namespace DalnoLio {
                         _ngay_gia_px = DateTime.Parse(this["M_NGAY_GIA_PX"].ToString());
                     }
                     catch (Exception) { }
-                    return _ngay_gia_px.Value;
+                    return _ngay_gia_px.GetValueOrDefault();
                 }
             }
             DateTime? _ngay_gia_px = null;
@@ -1529,8 +1551,8 @@ namespace DalnoLio {
 				string[] format= formatString.Split(';') ;
 				string[] formatPrice= format[0].Split(',') ;
 				int decsl =0 ;
-				if ( formatPrice.Length >= 2 ) {
-					string[] formatPrice2 = formatPrice[1].Split('.') ;
+				if ( formatPrice.Length >= 1 ) {
+					string[] formatPrice2 = formatPrice[formatPrice.Length - 1].Split('.') ;
 					if ( formatPrice2.Length >= 2 ) {
 						decsl = formatPrice2[1].Length ;
 					}
