@@ -46,6 +46,8 @@ namespace DalnoLio
             if (txt2.Text == "0")
             {
                 txt3.Text = "0";
+                Option2 = txt2.Text;
+                Option3 = txt3.Text;
                 return;
             }
 
@@ -61,7 +63,10 @@ namespace DalnoLio
         void txt3_LostFocus(object sender, RoutedEventArgs e)
         {
             if (txt3.Text == "0")
+            {
+                Option3 = txt3.Text;
                 return;
+            }
             // Level three must differ from both earlier levels. The message does not stop the
             // value from being stored.
             if (txt1.Text == txt3.Text || txt2.Text == txt3.Text)
