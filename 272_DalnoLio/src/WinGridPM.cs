@@ -47,6 +47,8 @@ namespace DalnoLio
                         else
                             _xamGrid.FieldLayouts[0].RecordFilters.Add(rfclone);
 
+                        if (ReferenceEquals(rfclone, rf))
+                            continue;
                         // Clear first so conditions already on a matching filter in the new layout
                         // are replaced, not added to.
                         rfclone.Conditions.Clear();
