@@ -159,7 +159,7 @@ namespace INSO1T
                             , TxtEndDateTime.Text
                             , txtKho.Text.Trim()
                             , lblTenKho.Text.Trim()
-                            , (string.IsNullOrEmpty(txtKho.Text.Trim()) ? "" : txtKho.RowResult["ten_kho2"].ToString().Trim())
+                            , ((string.IsNullOrEmpty(txtKho.Text.Trim()) || txtKho.RowResult == null) ? "" : txtKho.RowResult["ten_kho2"].ToString().Trim())
                             , ""
                             , ""
                             , ""
