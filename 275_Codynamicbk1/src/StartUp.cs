@@ -161,6 +161,8 @@ namespace Codynamicbk1
                     {
                         // TableInfo is added only on first load, so a refresh with new dates
                         // leaves the printed header values unchanged.
+                        if (dsCophibk1.Tables["TableInfo"] != null)
+                            dsCophibk1.Tables.Remove("TableInfo");
                         dsCophibk1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay).Copy());
                         oBrowse = new FormBrowse(SysObj, dstmp.Tables[0].DefaultView, label);
                         oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
@@ -320,25 +322,25 @@ namespace Codynamicbk1
                 switch (ma)
                 {
                     case "0":
-                        if (!arrColumn[i].StartsWith("nh_td_21") && !arrColumn[i].StartsWith("nh_td_22")
-                            && !arrColumn[i].StartsWith("nh_td_23") && !arrColumn[i].StartsWith("nh_td_31")
-                            && !arrColumn[i].StartsWith("nh_td_32") && !arrColumn[i].StartsWith("nh_td_33"))
+                        if (arrColumn[i].StartsWith("nh_td_21") || arrColumn[i].StartsWith("nh_td_22")
+                            || arrColumn[i].StartsWith("nh_td_23") || arrColumn[i].StartsWith("nh_td_31")
+                            || arrColumn[i].StartsWith("nh_td_32") || arrColumn[i].StartsWith("nh_td_33"))
                         {
                             arrColumn[i] = "aaa";
                         }
                         break;
                     case "1":
-                        if (!arrColumn[i].StartsWith("nh_td1") && !arrColumn[i].StartsWith("nh_td2")
-                            && !arrColumn[i].StartsWith("nh_td3") && !arrColumn[i].StartsWith("nh_td_31")
-                            && !arrColumn[i].StartsWith("nh_td_32") && !arrColumn[i].StartsWith("nh_td_33"))
+                        if (arrColumn[i].StartsWith("nh_td1") || arrColumn[i].StartsWith("nh_td2")
+                            || arrColumn[i].StartsWith("nh_td3") || arrColumn[i].StartsWith("nh_td_31")
+                            || arrColumn[i].StartsWith("nh_td_32") || arrColumn[i].StartsWith("nh_td_33"))
                         {
                             arrColumn[i] = "aaa";
                         }
                         break;
                     case "2":
-                        if (!arrColumn[i].StartsWith("nh_td_21") && !arrColumn[i].StartsWith("nh_td_22")
-                            && !arrColumn[i].StartsWith("nh_td_23") && !arrColumn[i].StartsWith("nh_td1")
-                            && !arrColumn[i].StartsWith("nh_td2") && !arrColumn[i].StartsWith("nh_td3"))
+                        if (arrColumn[i].StartsWith("nh_td_21") || arrColumn[i].StartsWith("nh_td_22")
+                            || arrColumn[i].StartsWith("nh_td_23") || arrColumn[i].StartsWith("nh_td1")
+                            || arrColumn[i].StartsWith("nh_td2") || arrColumn[i].StartsWith("nh_td3"))
                         {
                             arrColumn[i] = "aaa";
                         }
