@@ -201,6 +201,7 @@ namespace Glso1DC
                     // SmallDateTime only holds dates from 1900-01-01 to 2079-06-06, so the date
                     // range must fall inside it.
                     cmd.CommandText = "EXEC @store @tk, @ngay_ct1, @ngay_ct2, @gop_tk, @Ma_dvcs";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store_proc;
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = tu_ngay;
@@ -217,6 +218,7 @@ namespace Glso1DC
                         // Copies are added because a DataTable can belong to only one DataSet, and
                         // the originals stay in dstmp. Order here is balances, then detail, then
                         // info.
+                        dsGlso1DC.Tables.Clear();
                         dsGlso1DC.Tables.Add(dstmp.Tables["tabledk_tk_ck"].Copy());
                         dsGlso1DC.Tables.Add(dstmp.Tables["tableDetail"].Copy());
                         dsGlso1DC.Tables.Add(CreateTableInfo(nam, tu_ngay, den_ngay, ngay_ms, tk, ten_tk, ten_tk2).Copy());
