@@ -216,6 +216,7 @@ namespace ZCINCTPXV
                         if (check && !CheckSo_ct(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[iRow]["transform"].ToString(), ParseDecimal(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[iRow]["so_ct1"], 0), ParseDecimal(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[iRow]["so_ct2"], 0), txtSo_ct.Text.Trim()))
                         {
                             ExMessageBox.Show(1280, StartupBase.SysObj, "Hóa đơn không thuộc quyển chứng từ hiện hành!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            check = false;
                         }
                     }
                     else
