@@ -106,7 +106,7 @@ namespace ZCINCTPXV
                                 // when the item, ma_vv_i and txtMa_kho_x are all filled in.
                                 // Otherwise it is cleared for other items and left as it was when
                                 // a key is blank.
-                                if (ParseInt(auCol.RowResult["vt_ton_kho"]) == 1)
+                                if (auCol.RowResult != null && ParseInt(auCol.RowResult["vt_ton_kho"]) == 1)
                                 {
                                     if (!string.IsNullOrEmpty(e.Cell.Record.Cells["ma_vt"].Value.ToString().Trim()) && !string.IsNullOrEmpty(e.Cell.Record.Cells["ma_vv_i"].Value.ToString().Trim()) && !string.IsNullOrEmpty(txtMa_kho_x.Text))
                                     {
