@@ -342,6 +342,7 @@ namespace ZCINCTPXV
         public void LoadButtonPhatHanh()
         {
             btnHuyHDDT3.IsEnabled = false;
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0) return;
             DataRowView v = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             if (!IsInEditMode.Value)
             {
