@@ -30,7 +30,7 @@ namespace ZCINCTPXV
 
         private void txtdia_chi_kho_nhapTT68_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (IsEInvoice == false && IsEditMode == true && string.IsNullOrEmpty(txtdia_chi_kho_nhapTT68.Text.Trim()) == true)
+            if (IsEInvoice == false && IsEditMode == true && string.IsNullOrEmpty(txtdia_chi_kho_nhapTT68.Text.Trim()) == true && txtMa_kho_n.RowResult != null)
                 txtdia_chi_kho_nhapTT68.Text = txtMa_kho_n.RowResult["dia_chi"].ToString().Trim();
         }
 
