@@ -25,7 +25,7 @@ namespace ZCINCTPXV
             // The invoice template, series and number are copied from the selected series only
             // when its is_hddt flag is 1. Otherwise they are cleared, so the header never keeps
             // invoice data from an earlier series.
-            if ((int)GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]) == 1)
+            if ((int)GetSd_hddt_yn(StartUp.qsResult["is_hddt"]) == 1)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hddt"] = (StartUp.qsResult["mau_hd"].ToString());
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_seri_hddt"] = (StartUp.qsResult["so_seri"].ToString());
