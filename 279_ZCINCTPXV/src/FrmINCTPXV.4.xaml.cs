@@ -46,8 +46,9 @@ namespace ZCINCTPXV
                 int iSelectedRow = (frm.DataGrid.ActiveRecord as DataRecord).Index;
                 if (iSelectedRow >= 0)
                 {
-                    iRow = iSelectedRow + 1;
-                    string stt_rec = (frm.DataGrid.DataSource as DataView)[iSelectedRow]["stt_rec"].ToString();
+                    DataRowView drvSelected = (frm.DataGrid.ActiveRecord as DataRecord).DataItem as DataRowView;
+                    iRow = dtM.Rows.IndexOf(drvSelected.Row) + 1;
+                    string stt_rec = drvSelected["stt_rec"].ToString();
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";
                     // This assumes the filter matched at least one master row.
@@ -461,8 +462,9 @@ namespace ZCINCTPXV
                     // Example: so_luong 2 and gia_nt 1.5 give tien_nt 3, and gia_nt 1.5 at rate
                     // 23000 gives gia 34500 before rounding.
                     if (so_luong * gia_nt > decimal.Zero) (this.GrdCt.Records[i] as DataRecord).Cells["tien_nt"].Value = LorlaNor.SysFunc.Round(so_luong * gia_nt, StartUpTrans.M_ROUND_NT);
-                    // ck_nt holds tien_nt as read before the line above recomputed it. So tien is
-                    // based on the earlier tien_nt value.
+                    decimal.TryParse((this.GrdCt.Records[i] as DataRecord).Cells["tien_nt"].Value.ToString(), out ck_nt);
+                    // ck_nt is reread after the line above recomputed tien_nt. So tien is
+                    // based on the current tien_nt value.
                     if (ck_nt * ty_gia > decimal.Zero) (this.GrdCt.Records[i] as DataRecord).Cells["tien"].Value = LorlaNor.SysFunc.Round(ck_nt * ty_gia, StartUpTrans.M_ROUND);
                     if (gia_nt * ty_gia > decimal.Zero) (this.GrdCt.Records[i] as DataRecord).Cells["gia"].Value = LorlaNor.SysFunc.Round(gia_nt * ty_gia, StartUpTrans.M_ROUND_GIA);
                     if (ck_nt2 * ty_gia > decimal.Zero) (this.GrdCt.Records[i] as DataRecord).Cells["tien2"].Value = LorlaNor.SysFunc.Round(ck_nt2 * ty_gia, StartUpTrans.M_ROUND);
