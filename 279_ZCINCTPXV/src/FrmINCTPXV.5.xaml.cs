@@ -27,6 +27,8 @@ namespace ZCINCTPXV
             DataRow dr1 = txtMa_qs.RowResult;
             if (!IsInEditMode.Value)
                 return;
+            if (dr1 == null)
+                return;
 
             // Series data is only refreshed while the e-invoice status is "0".
             if (dr0["tinh_trang_hddt"].ToString().Trim() != "0")
@@ -74,6 +76,9 @@ namespace ZCINCTPXV
                       }
                   }
               }
+
+            if (txtMa_qs.RowResult == null)
+                return;
 
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sd_hddt_yn"] = GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]);
