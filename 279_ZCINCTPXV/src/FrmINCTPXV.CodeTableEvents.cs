@@ -242,7 +242,7 @@ namespace ZCINCTPXV
             #region CtrlN
             // Reads the live key state, so Ctrl+N fires while both keys are held, whichever
             // arrived first.
-            if ((System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.N))
+            if (!IsEInvoice && (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.N))
                     && (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl)
                      || System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl)))
             {
