@@ -62,6 +62,8 @@ namespace ZCINCTPXV
 				// ghi nhan ban ghi final
 				if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
 					iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+				else
+					iRow = 0;
 
 				IsInEditMode = (CodeValueBindingObject)FormMain.FindResource("IsInEditMode");
 				IsInEInvoice = (CodeValueBindingObject)FormMain.FindResource("IsInEInvoice");
