@@ -552,19 +552,6 @@ namespace ZCINCTPXV
 							// update sl_in
                             SmVoucherLib.StartUpTrans.UpdateFromPhIn(SmVoucherLib.StartUpTrans.PhinInfo, dsSource.Tables[0], "nguoi_nhan_hang=gc02;ho_ten_thukho_xuat=gc03;ho_ten_thukho_nhap=gc04");
 
-							for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
-							{
-								if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-								{
-									string _stt_rec = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-									// update sl_in
-									if (mau_tu_in == "2" && GridSearch.PrintSuccess)
-									{
-										SmVoucherLib.StartUpTrans.UpdateSl_in(_stt_rec, currentRow["id"].ToString(), txtlien.Text);
-										SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = SmVoucherLib.StartUpTrans.GetSl_in(_stt_rec);
-									}
-								}
-							}
                         	while (lien <= so_lien_can_in)
                             { // vong for print nhieu lan
                                 for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
@@ -630,6 +617,19 @@ namespace ZCINCTPXV
                                 }
                                 lien++;
                             }
+							for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
+							{
+								if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
+								{
+									string _stt_rec = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
+									// update sl_in
+									if (mau_tu_in == "2" && GridSearch.PrintSuccess)
+									{
+										SmVoucherLib.StartUpTrans.UpdateSl_in(_stt_rec, currentRow["id"].ToString(), txtlien.Text);
+										SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = SmVoucherLib.StartUpTrans.GetSl_in(_stt_rec);
+									}
+								}
+							}
                             dsSource.Tables[0].DefaultView.RowFilter = "stt_rec= '" + dsSource.Tables[0].Rows[currentRow_ext]["stt_rec"].ToString() + "'";
                             dsSource.Tables[1].DefaultView.RowFilter = "stt_rec= '" + dsSource.Tables[0].Rows[currentRow_ext]["stt_rec"].ToString() + "'";
                             dsSource.Tables[1].DefaultView.Sort = "stt_rec0";
@@ -974,7 +974,7 @@ namespace ZCINCTPXV
         {
             for (int i = 0; i < ds.Tables["table1"].Rows.Count; i++)
             {
-                DataRow dr = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Select("stt_rec = '" + ds.Tables["table1"].Rows[i]["stt_rec"].ToString().Trim() + "' and stt_rec0 = '" + ds.Tables["table1"].Rows[i]["stt_rec0"].ToString().Trim() + "'")[0];
+                DataRow dr = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].Select("stt_rec = '" + ds.Tables["table1"].Rows[i]["stt_rec"].ToString().Trim() + "' and stt_rec0 = '" + ds.Tables["table1"].Rows[i]["stt_rec0"].ToString().Trim() + "'").FirstOrDefault();
                 if (dr != null)
                 {
                     ds.Tables["table1"].Rows[i]["ton13"] = dr["ton13"];
