@@ -85,6 +85,7 @@ namespace Smkbnv1lan {
 					// A reload only swaps the grid's data source and keeps the existing browse
 					// window.
 					oBrowse.DataGrid.DataSource = dt.DefaultView;
+					UpdateToolbar();
 				}
 			}
 			catch (Exception ex) { MessageBox.Show(ex.Message); }
@@ -169,7 +170,7 @@ namespace Smkbnv1lan {
 					case "btnCopy":
 					case "btnView":
 					case "btnXoa":
-						button.IsEnabled = oBrowse.ObrowseView.Count > 0;
+						button.IsEnabled = (oBrowse.DataGrid.DataSource as DataView).Count > 0;
 						break;
 				}
 			}
