@@ -161,6 +161,8 @@ namespace Covvnhvv
             // Changing a view filter can leave nothing selected, which raises this event with
             // index -1.
             if (lstNhomVV.SelectedIndex < 0) return;
+            // Ticks from the previous group are dropped so hidden projects are not moved.
+            clearCheckBox();
             g_ma_nh = lstNhomVV.SelectedValue.ToString();
             
             if (g_loai_nh == 1)
@@ -247,9 +249,9 @@ namespace Covvnhvv
 
                     for (int i = 0; i < dtListVV.Rows.Count; i++)
                     {
-                        // This scans the whole table, not the filtered view. Ticks left on
-                        // projects of another group of the same level are moved too, because
-                        // choosing a different group does not clear them.
+                        // This scans the whole table, not the filtered view. No ticks remain on
+                        // projects of another group, because choosing a different group clears
+                        // them.
                         if ((bool)dtListVV.Rows[i]["is_check"])
                         {
                             updateVVIntoGroup(g_loai_nh, ma_nh, dtListVV.Rows[i]["ma_vv"].ToString(), i);
