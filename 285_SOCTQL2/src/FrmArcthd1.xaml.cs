@@ -426,10 +426,11 @@ namespace SOCTQL2
 
                 if (i >= 0)
                 {
-                    string valueStr = (frm.DataGrid.DataSource as DataView)[i]["stt_rec"].ToString();
+                    DataRowView drvSelected = (frm.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItem as DataRowView;
+                    string valueStr = drvSelected["stt_rec"].ToString();
                     // Undoes the row 0 removal made for the browse list. For example, picking
                     // browse record 2 selects header row 3.
-                    iRow = i + 1;
+                    iRow = dtTp.Rows.IndexOf(drvSelected.Row) + 1;
                     SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + valueStr + "'";
                     SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + valueStr + "'";
 
@@ -679,6 +680,7 @@ namespace SOCTQL2
                 if (!SmVoucherLib.DataProvider.UpdateCtTable(StartupBase.SysObj, SmVoucherLib.StartUpTrans.DmctInfo["m_ctdbf"].ToString().Split(';')[0], _row1, SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()))
                 {
                     ExMessageBox.Show(1785, StartupBase.SysObj, "Lưu không thành công, kiểm tra lại dữ liệu!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
                 }
 
 
