@@ -765,14 +765,14 @@ namespace GeneralLedgerDetail
                 "SUM(c.ps_no) ps_no, SUM(c.ps_no_nt) ps_no_nt,  " +
                 "SUM(c.ps_co) ps_co, SUM(c.ps_co_nt) ps_co_nt " +
                 "FROM ct00 c LEFT JOIN dmdvcs d on c.ma_dvcs = d.ma_dvcs " +
-                "WHERE c.ngay_ct BETWEEN @ngay_ct1 AND @ngay_ct2 AND c.tk LIKE @tk + '%' AND c.ma_dvcs LIKE @ma_dvcs + '%' " +
+                "WHERE c.ngay_ct BETWEEN @ngay_ct1 AND @ngay_ct2 AND c.tk LIKE @tk + '%' AND (c.ma_dvcs LIKE @ma_dvcs + '%' OR dbo.InList(c.ma_dvcs, @ma_dvcs, ',') = 1) " +
                 "  GROUP BY c.ma_dvcs";
 
             var cmd = new SqlCommand(sql);
             cmd.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = _ngay_ct1.Date;
             cmd.Parameters.Add("@ngay_ct2", SqlDbType.SmallDateTime).Value = _ngay_ct2.Date;
             cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
-            // Here UnitCode is used as a LIKE prefix rather than as an InList list, so the default
+            // Here UnitCode is matched both as a LIKE prefix and as an InList list, so the default
             // "%" matches every unit.
             cmd.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = StartUp.UnitCode;
 
