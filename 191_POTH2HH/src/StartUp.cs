@@ -84,8 +84,8 @@ namespace POTH2HH
                 string proc = CommandInfo["store_proc"].ToString();
                 // Dates are sent to the procedure as yyyyMMdd text. An empty value is sent as an
                 // empty string.
-                string t_ngay_ct = string.IsNullOrEmpty(tu_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", tu_ngay);
-                string d_ngay_ct = string.IsNullOrEmpty(den_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", den_ngay);
+                string t_ngay_ct = string.IsNullOrEmpty(Convert.ToString(tu_ngay)) ? "" : string.Format("{0:yyyyMMdd}", tu_ngay);
+                string d_ngay_ct = string.IsNullOrEmpty(Convert.ToString(den_ngay)) ? "" : string.Format("{0:yyyyMMdd}", den_ngay);
                 _maubc = _Form.cbmau_bc.SelectedIndex;
                 // EXEC @store runs the procedure named in @store. Arguments are positional, so
                 // this order must match the procedure's parameter list.
@@ -104,6 +104,7 @@ namespace POTH2HH
                 // F7 refills it by this name.
                 b.TableName = "tbDetail";
                 //Tạo 1 bảng các biến lọc
+                dsglso1 = new System.Data.DataSet();
                 dsglso1.Tables.Add((CreateTableInfo(tu_ngay, _Form.txtCustomer.Text, _Form.lblNameCustomer.Text, _Form.lblNameCustomer.Text, _Form.txttk_du.Text,_Form.txtMaDVCS.Text)).Copy());
                 dsglso1.Tables.Add(b.Copy());
                 // The grid is bound to b itself, while dsglso1 holds separate copies.
@@ -123,8 +124,8 @@ namespace POTH2HH
                 dsglso1.Tables.Remove("tableInfo");
                 dsglso1.Tables.Remove("tbDetail");
                 string proc = CommandInfo["store_proc"].ToString();
-                string t_ngay_ct = string.IsNullOrEmpty(tu_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", tu_ngay);
-                string d_ngay_ct = string.IsNullOrEmpty(den_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", den_ngay);
+                string t_ngay_ct = string.IsNullOrEmpty(Convert.ToString(tu_ngay)) ? "" : string.Format("{0:yyyyMMdd}", tu_ngay);
+                string d_ngay_ct = string.IsNullOrEmpty(Convert.ToString(den_ngay)) ? "" : string.Format("{0:yyyyMMdd}", den_ngay);
                 cmd = new SqlCommand("EXEC @store @ngay_ct1, @ngay_ct2, @tk, @condition, @ma_kh, @tk_du,@filter");
                 cmd.Parameters.Add("@store", System.Data.SqlDbType.VarChar).Value = proc;
                 cmd.Parameters.Add("@ngay_ct1", System.Data.SqlDbType.Char).Value = t_ngay_ct;
@@ -227,7 +228,7 @@ namespace POTH2HH
             object ngay_ct1 = string.Empty;
 
             // Dates are formatted as dd-MM-yyyy for display. An empty value gives an empty string.
-            string t_ngay_ct = string.IsNullOrEmpty(ngay_ct.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", ngay_ct);
+            string t_ngay_ct = string.IsNullOrEmpty(Convert.ToString(ngay_ct)) ? "" : string.Format("{0:dd-MM-yyyy}", ngay_ct);
             string t_ngay_lct = string.IsNullOrEmpty(ngay_ct1.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", ngay_ct1);
             string t_ngay_hds = string.IsNullOrEmpty(ngay_hds.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", ngay_hds);
             dtable.Rows.Add(

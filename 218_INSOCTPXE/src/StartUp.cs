@@ -66,9 +66,14 @@ namespace INSOCTPXE
                 return;
 			}
 
-            // Shutdown is requested unless the command belongs to the INSO module.
+            // Unless the command belongs to the INSO module, the screen returns, requesting
+            // shutdown only when it runs as its own process.
             if (!StartUp.CommandInfo["ma_phan_he"].ToString().Trim().Equals("INSO"))
-                Application.Current.Shutdown();
+            {
+                if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
+                    Application.Current.Shutdown();
+                return;
+            }
 
             if (StartUp.DmctInfo == null)
             {

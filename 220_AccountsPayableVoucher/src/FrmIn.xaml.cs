@@ -407,7 +407,7 @@ namespace AccountsPayableVoucher
                                 }
 
 
-                                else
+                                else if (txtlien.Value != null)
                                 {
                                     int irec = 1;
                                     // The run count uses the active record's so_lien for every

@@ -626,7 +626,7 @@ namespace Glcd1133
         private void detail_F5(object sender, EventArgs e)
         {
             string formatField = sFieldArrays[1];
-            if (detailCtrlF5.DataGrid.ActiveRecord==null) return;
+            if (!(detailCtrlF5.DataGrid.ActiveRecord is DataRecord)) return;
             string doiUngTK = (detailCtrlF5.DataGrid.ActiveRecord as DataRecord).Cells["tk_du"].Value.ToString();
             
             string selectString = "SELECT identity(int,1,1) stt, ct.stt_rec, ct.stt_rec0,ct.ma_ct, ct.ngay_ct, ct.so_ct," +

@@ -180,7 +180,7 @@ namespace PersonalIncomeTax
         public static decimal ParseDecimal(object obj, decimal defaultvalue)
         {
             decimal iReturn = defaultvalue;
-            decimal.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out iReturn);
+            if (!decimal.TryParse(obj != null ? obj.ToString() : defaultvalue.ToString(), out iReturn)) iReturn = defaultvalue;
             return iReturn;
         }
         /// <summary>

@@ -411,12 +411,16 @@ namespace ZCGLDMKCVV
         // Copy data from F4
         public static void V_Copy()
         {
+            if (oBrowse.ActiveRecord == null || oBrowse.ActiveRecord.RecordType != RecordType.DataRecord)
+                return;
             currentAction = ActionTask.Copy;
             ShowWindow();
         }
 
         public static void V_Xem()
         {
+            if (oBrowse.ActiveRecord == null || oBrowse.ActiveRecord.RecordType != RecordType.DataRecord)
+                return;
             currentAction = ActionTask.View;
             ShowWindow();
         }
@@ -538,7 +542,7 @@ namespace ZCGLDMKCVV
         }
         public static void InsertCt(string stt_rec, DataTable dCt, int offset, string kieu_pb, string tk, string ten_tk, string ten_tk2, DataTable dataF6)
         {
-            string sql = "UPDATE dmpb SET kieu_pb = @Kieu_pb, tk_tao_ds = @Tk_tao_ds WHERE stt_rec = @Stt_rec";
+            string sql = "UPDATE dmpbvv SET kieu_pb = @Kieu_pb, tk_tao_ds = @Tk_tao_ds WHERE stt_rec = @Stt_rec";
             SqlCommand cmd1 = new SqlCommand(sql);
             cmd1.Parameters.Add("@Tk_tao_ds", SqlDbType.NVarChar).Value = tk;
             cmd1.Parameters.Add("@Stt_rec", SqlDbType.Char).Value = stt_rec;

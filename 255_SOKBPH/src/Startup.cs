@@ -102,6 +102,8 @@ namespace SOKBPH
             if (currActionTask != ActionTask.None ||
                 oBrowse.ActiveRecord == null) return;
 
+            if (oBrowse.ActiveRecord.RecordType != RecordType.DataRecord) return;
+
             currActionTask = ActionTask.Copy;
 
             currSqlTableKey = oBrowse.ActiveRecord.Cells[SqlTableKey].Value.ToString().Trim();
@@ -176,14 +178,13 @@ namespace SOKBPH
             showWindow();
         }
         /// <summary>
-        /// Moves entries in dmuserqs from oldQs to newQs. Both values are trimmed. Because oldQs is
-        /// matched with LIKE, any '%' or '_' in it acts as a wildcard.
+        /// Moves entries in dmuserqs from oldQs to newQs. Both values are trimmed.
         /// </summary>
         public static void UpdateDmuserqs(string newQs,string oldQs)
         {
             try
             {
-                SqlCommand sql = new SqlCommand("Update dmuserqs set ma_qs = @newQs where ma_qs like @oldQs");
+                SqlCommand sql = new SqlCommand("Update dmuserqs set ma_qs = @newQs where ma_qs = @oldQs");
                 sql.Parameters.Add("@newQs", SqlDbType.VarChar).Value = newQs.Trim();
                 sql.Parameters.Add("@oldQs", SqlDbType.VarChar).Value = oldQs.Trim();
                 SysObj.ExcuteNonQuery(sql);

@@ -696,7 +696,7 @@ namespace Gltcd133
             if (tkdu.Length == 0)
                 return "";
             else
-                return tk60 + tk + tkdu;
+                return (tk60.Length > 0 ? tk60 + "," : "") + tk + tkdu;
         }
 
         void _browser_F7(object sender, EventArgs e)

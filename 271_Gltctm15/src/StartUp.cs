@@ -297,7 +297,7 @@ namespace Gltctm15
             int oldIndex = 0;
             if (oldRecord != null) oldIndex = oldRecord.Index;
 
-            for (int i = dsNew.Tables.Count; i < dsGltctm15.Tables.Count; i++)
+            for (int i = dsNew.Tables.Count; i < dsGltctm15.Tables.Count; )
             {
                 dt1 = dsGltctm15.Tables[i];
                 dsGltctm15.Tables.RemoveAt(i);

@@ -413,11 +413,11 @@ namespace ARCD3TG
             tbColumn.Columns.Add("Column5", Type.GetType("System.Decimal"));
             frmPrint.DsPrint.Tables.Add(tbColumn);
             DataTable tbSum = new DataTable("tbSum");
-            tbHeader.Columns.Add("sum1");
-            tbHeader.Columns.Add("sum2");
-            tbHeader.Columns.Add("sum3");
-            tbHeader.Columns.Add("sum4");
-            tbHeader.Columns.Add("sum5");
+            tbSum.Columns.Add("sum1");
+            tbSum.Columns.Add("sum2");
+            tbSum.Columns.Add("sum3");
+            tbSum.Columns.Add("sum4");
+            tbSum.Columns.Add("sum5");
             frmPrint.DsPrint.Tables.Add(tbSum);
 
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref frmPrint.DsPrint, "tbDetail");

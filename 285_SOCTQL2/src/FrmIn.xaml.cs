@@ -168,13 +168,13 @@ namespace SOCTQL2
         {
 
             SysLib.RemotingClient.InitClientRemoteObject(ref StartupBase.SysObj);
-            System.Threading.Thread.CurrentThread.CurrentCulture = StartupBase.SysObj.SysCultureInfo;
 
             if (StartupBase.SysObj == null)
             {
                 MessageBox.Show("Can not connect to server. Please login again", "Connection Error", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
+            System.Threading.Thread.CurrentThread.CurrentCulture = StartupBase.SysObj.SysCultureInfo;
             StartUp su = new StartUp();
             // First argument is the menu id, with "40.06.00" when absent. The second is the
             // stt_rec being edited, or empty.
