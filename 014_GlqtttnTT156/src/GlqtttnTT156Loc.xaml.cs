@@ -683,6 +683,7 @@ namespace GlqtttnTT156
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show(e.Message);
+                sql = "";
             }
             if (sql != "")
             {

@@ -511,6 +511,7 @@ namespace GlqtttnTT156
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                values.Clear();
             }
 
             if (values.ToString() != "")

@@ -585,6 +585,7 @@ namespace GlqtttnTT156
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message);
+                chg = "";
             }
             if (chg != "")
             {

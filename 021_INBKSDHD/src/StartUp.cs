@@ -254,7 +254,7 @@ namespace INBKSDHD
                     // already exists.
                     DataSourceReport.Tables.Add(dt);
                     string _strBrowse = GetTableShow(KindReport);
-                    if(!string.IsNullOrEmpty(temp_ma_ct))
+                    if(temp_ma_ct == "PXD" || temp_ma_ct == "PXE" || temp_ma_ct == "PXV")
                     {
                         _strBrowse = CustBrowse(_strBrowse, temp_ma_ct);
                     }
@@ -387,7 +387,7 @@ namespace INBKSDHD
                     dt = dt.DefaultView.ToTable();
                     dt.TableName = "tbDetail";
                     string _strBrowse = GetTableShow(KindReport);
-                    if (!string.IsNullOrEmpty(temp_ma_ct))
+                    if (temp_ma_ct == "PXD" || temp_ma_ct == "PXE" || temp_ma_ct == "PXV")
                     {
                         _strBrowse = CustBrowse(_strBrowse, temp_ma_ct);
                     }

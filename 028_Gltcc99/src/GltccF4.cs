@@ -393,7 +393,7 @@ namespace Gltcc99
                 Debug.WriteLine(String.Format("{0}:{1}={2}", dr["ma_so"], nR1, dr["chi_tieu"]));
                 // This layout also writes the th_minh text of each row, which Save200 and Save133
                 // leave empty.
-                pRow = String.Format(fmtXlPage1, "H", nR1, "P", nR2, dr["th_minh"].ToString().Trim());
+                pRow = String.Format(fmtXlPage1, "H", nR1, "P", nR2, System.Security.SecurityElement.Escape(dr["th_minh"].ToString().Trim()));
                 lines.Add(pRow);
                 pRow = String.Format(fmtXlPage1, "I", nR1, "Z", nR2, NToS(dr["ky_nay"]));
                 lines.Add(pRow);
@@ -473,7 +473,7 @@ namespace Gltcc99
             {
                 if (dr["in_ck"].ToString() != "1") continue;
                 Debug.WriteLine(String.Format("{0}:{1}={2}", dr["ma_so"], nR1, dr["chi_tieu"]));
-                pRow = String.Format(fmtXlPage1, "H", nR1, "P", nR2, dr["th_minh"].ToString().Trim());
+                pRow = String.Format(fmtXlPage1, "H", nR1, "P", nR2, System.Security.SecurityElement.Escape(dr["th_minh"].ToString().Trim()));
                 lines.Add(pRow);
                 pRow = String.Format(fmtXlPage1, "I", nR1, "Z", nR2, NToS(dr["ky_nay"]));
                 lines.Add(pRow);

@@ -142,7 +142,7 @@ namespace Zcgtspdv
                 }
                 Debug.WriteLine(string.Format("{0}:{1}={2}", row["ma_so"], i, row["chi_tieu"]));
                 // Column P holds th_minh, R holds ky_nay and W holds ky_truoc.
-                s = string.Format(cell, "P", i, "P", j, row["th_minh"].ToString().Trim());
+                s = string.Format(cell, "P", i, "P", j, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 text.Add(s);
                 s = string.Format(cell, "R", i, "R", j, NToS(row["ky_nay"]));
                 text.Add(s);
@@ -230,7 +230,7 @@ namespace Zcgtspdv
                     continue;
                 }
                 Debug.WriteLine(string.Format("{0}:{1}={2}", row["ma_so"], i, row["chi_tieu"]));
-                s = string.Format(cell, "P", i, "P", j, row["th_minh"].ToString().Trim());
+                s = string.Format(cell, "P", i, "P", j, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 text.Add(s);
                 s = string.Format(cell, "R", i, "R", j, NToS(row["ky_nay"]));
                 text.Add(s);

@@ -1904,7 +1904,7 @@ namespace ELDELOR_hddt
                                 try
                                 {
                                     ShowWaiting(true);
-                                    dsOut = FA11Einvoice.EInvoice.EIImportInv(dich_vu_hddt, proxy_server, url_base1, taikhoan, matkhau, dsEnd, flag, M_SD_TOKEN.Equals(1), Type_HD);
+                                    dsOut = FA11Einvoice.EInvoice.EIImportInv(dich_vu_hddt, proxy_server, url_base1, taikhoan, matkhau, dsEnd, flag, M_SD_TOKEN.Equals("1"), Type_HD);
                                 }
                                 catch (Exception SynEx)
                                 {
@@ -3106,7 +3106,7 @@ namespace ELDELOR_hddt
                             data0.Tables["detail"].Columns.Add(Fl1, tpe);
                         }
                     }
-                    for (int i = 0; i < detailCount; i++)
+                    for (int i = 0; i < detailCount && i < dsFilter.Tables[1].Rows.Count; i++)
                     {
                         foreach (string Fl1 in F1)
                         {

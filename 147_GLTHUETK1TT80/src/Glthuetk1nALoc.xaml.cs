@@ -399,6 +399,7 @@ namespace GLTHUETK1TT80
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                strSql = "";
             }
 
             // When no column changed, no statement is sent.

@@ -1330,6 +1330,7 @@ namespace Glctkc
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                sSql = "";
             }
 
             if (sSql != "")

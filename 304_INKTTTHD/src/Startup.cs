@@ -155,7 +155,7 @@ namespace INKTTTHD
                         string table_show = GetTableShow(KindReport);
                         // Columns are removed only when a single document type was chosen. With
                         // cusCode empty, all types in DS_MA_CT_SDHD are queried.
-                        if (!string.IsNullOrEmpty(cusCode)) table_show = CustBrowse(table_show, cusCode);
+                        if (cusCode == "PXD" || cusCode == "PXE" || cusCode == "PXV") table_show = CustBrowse(table_show, cusCode);
 
                         oBrowse = new FormBrowse(SysObj, tbDetail.DefaultView, table_show);
 
@@ -249,7 +249,7 @@ namespace INKTTTHD
                         oBrowse.DataGrid.FieldLayouts.Clear();
 
                         string table_show = GetTableShow(KindReport);
-                        if (!string.IsNullOrEmpty(cusCode)) table_show = CustBrowse(table_show, cusCode);
+                        if (cusCode == "PXD" || cusCode == "PXE" || cusCode == "PXV") table_show = CustBrowse(table_show, cusCode);
 
                         FieldLayout lty = SysFunc.CreateFieldLayout(SysObj, oBrowse.DataGrid as BasicGridView, table_show, tbDetail);
                         oBrowse.DataGrid.FieldLayouts.Add(lty);

@@ -364,6 +364,7 @@ namespace TNCNTK1_TT92
             catch (System.Exception exc)
             {
                 ErrorLog.CatchMessage(exc);
+                condMod = "";
             }
 
             if (condMod != "")

@@ -351,6 +351,7 @@ namespace Glthuetk2TT80
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                query = "";
             }
 
             if (query != "")

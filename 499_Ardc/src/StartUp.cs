@@ -152,6 +152,7 @@ namespace Ardc
             if (fieldName == "so_ct")
             {
                 e.Handled = true;
+                oBrowse.frmBrw.oBrowse.ActiveRecord = c.Record;
                 oBrowse_F2(null, null);
             }
         }

@@ -313,7 +313,7 @@ namespace Gltca133
                 {
                     Debug.WriteLine(string.Format("{0}:{1}={2}", row["ma_so"], a, row["chi_tieu"]));
                     {
-                        str = string.Format(cellFormat, "P", a, "P", b, row["th_minh"].ToString().Trim());
+                        str = string.Format(cellFormat, "P", a, "P", b, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                         lines.Add(str);
 
                         str = string.Format(cellFormat, "R", a, "R", b, NToS(row["ky_nay"]));
@@ -421,7 +421,7 @@ namespace Gltca133
                 {
                     Debug.WriteLine(string.Format("{0}:{1}={2}", row["ma_so"], a, row["chi_tieu"]));
 
-                    str = string.Format(cellFormat, "P", a, "P", b, row["th_minh"].ToString().Trim());
+                    str = string.Format(cellFormat, "P", a, "P", b, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                     lines.Add(str);
 
                     str = string.Format(cellFormat, "R", a, "R", b, NToS(row["ky_nay"]));

@@ -386,7 +386,7 @@ namespace Gltcb200
                 System.Diagnostics.Debug.WriteLine(string.Format("{0}:{1}={2}", dr["ma_so"], clm_cell, dr["chi_tieu"]));
                 // The P column here carries the row's th_minh text, where the newer layouts write
                 // ma_so into a path or leave it empty.
-                str = string.Format(slHeader, "P", clm_cell, clm_row, dr["th_minh"].ToString().Trim());
+                str = string.Format(slHeader, "P", clm_cell, clm_row, System.Security.SecurityElement.Escape(dr["th_minh"].ToString().Trim()));
                 s.Add(str);
                 str = string.Format(slHeader, "R", clm_cell, clm_row, NToS(dr["tien"]));
                 s.Add(str);
@@ -496,7 +496,7 @@ namespace Gltcb200
                 // from then on.
                 clm_row++;
 
-                str = string.Format(slHeader, "P", clm_cell, clm_row, dr["th_minh"].ToString().Trim());
+                str = string.Format(slHeader, "P", clm_cell, clm_row, System.Security.SecurityElement.Escape(dr["th_minh"].ToString().Trim()));
                 s.Add(str);
                 str = string.Format(slHeader, "R", clm_cell, clm_row, NToS(dr["tien"]));
                 s.Add(str);

@@ -473,8 +473,10 @@ namespace Gltcc200
             {
                 // For example, a current range of 2/1 to 2/28 gives a comparison range of the same
                 // days one year earlier. AddMonths clamps to the month end, so 2/29 maps to 2/28.
-                txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
-                txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
+                if (txtNgay_ct1.Value != null && !(txtNgay_ct1.Value is DBNull) && txtNgay_ct1.IsValueValid)
+                    txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
+                if (txtNgay_ct2.Value != null && !(txtNgay_ct2.Value is DBNull) && txtNgay_ct2.IsValueValid)
+                    txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
             }
         }
     }
