@@ -132,6 +132,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ServiceReplyKeepsACommaInsideAQuotedValue()
+        {
+            DataTable reply = SInvoice.JsonStringToDataTable("{\"errorCode\":\"E01\",\"description\":\"Sai mau, sai ky hieu\"}");
+
+            Assert.Equal("E01", reply.Rows[0]["errorCode"]);
+            Assert.Equal("Sai mau, sai ky hieu", reply.Rows[0]["description"]);
+        }
+
+        [Fact]
         public void ResultSetReadsAbsentFieldsAsEmpty()
         {
             ResultSet result = JSon.ToResultSet("{\"Success\":\"1\",\"Message\":\"[{\\\"a\\\":1}]\"}");

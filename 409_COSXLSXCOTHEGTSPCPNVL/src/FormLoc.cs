@@ -69,12 +69,12 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
 		{
 			// Checks stop at the first failure and return focus to that field. The year must be
 			// 1900–2078 and the period 1–12.
-			if (Convert.ToDecimal(this.txtNam.Text) < 1900m || Convert.ToDecimal(this.txtNam.Text) > 2078m)
+			if (string.IsNullOrWhiteSpace(this.txtNam.Text) || Convert.ToDecimal(this.txtNam.Text) < 1900m || Convert.ToDecimal(this.txtNam.Text) > 2078m)
 			{
 				ExMessageBox.Show(1655, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu",  MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				this.txtNam.Focus();
 			}
-			else if (Convert.ToDecimal(this.txtKy.Text) < 1m || Convert.ToDecimal(this.txtKy.Text) > 12m)
+			else if (string.IsNullOrWhiteSpace(this.txtKy.Text) || Convert.ToDecimal(this.txtKy.Text) < 1m || Convert.ToDecimal(this.txtKy.Text) > 12m)
 			{
 				ExMessageBox.Show(1660, StartupBase.SysObj, "Kỳ không hợp lệ!", "Xac nhan nhap lieu",  MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				this.txtKy.Focus();

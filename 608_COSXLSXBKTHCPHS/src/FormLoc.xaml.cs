@@ -59,14 +59,14 @@ namespace COSXLSX.BKTHCPHS
         private void btnNhan_Click(object sender, RoutedEventArgs e)
         {
 
-            if (Convert.ToDecimal(this.txtNam.Text) < 1900 || Convert.ToDecimal(this.txtNam.Text) > 2078)
+            if (string.IsNullOrWhiteSpace(this.txtNam.Text) || Convert.ToDecimal(this.txtNam.Text) < 1900 || Convert.ToDecimal(this.txtNam.Text) > 2078)
             {
                 ExMessageBox.Show(1655, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu",
                             MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
                 txtNam.Focus();
             }
-            else if (Convert.ToDecimal(this.txtKy.Text) < 1 || Convert.ToDecimal(this.txtKy.Text) > 12)
+            else if (string.IsNullOrWhiteSpace(this.txtKy.Text) || Convert.ToDecimal(this.txtKy.Text) < 1 || Convert.ToDecimal(this.txtKy.Text) > 12)
             {
                 ExMessageBox.Show(1660, StartupBase.SysObj, "Kỳ không hợp lệ!", "Xac nhan nhap lieu",
                             MessageBoxButton.OK, MessageBoxImage.Asterisk);

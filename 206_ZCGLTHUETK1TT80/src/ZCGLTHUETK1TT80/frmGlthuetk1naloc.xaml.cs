@@ -224,7 +224,7 @@ namespace ZCGLTHUETK1TT80
                 // DataContext must be a DataTable with at least one row. The (int) unboxing needs
                 // nam1 and ky1 to hold Int32 values, otherwise it throws.
                 DataTable drct = DataContext as DataTable;
-                int nam1 = (int)drct.Rows[0]["nam1"];
+                int nam1 = (int)drct.Rows[0]["nam2"];
                 int thang1 = (int)drct.Rows[0]["ky1"];
                 txtNgay_ct11.Value = LorlaNor.NgayTC.StartOfPeriod(nam1, thang1);
                 txtNgay_ct12.Value = LorlaNor.NgayTC.EndOfPeriod(nam1, thang1);
