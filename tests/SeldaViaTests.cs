@@ -41,5 +41,22 @@ namespace Tests
             Assert.Equal("first", target.Rows[0]["ten_vt"]);
             Assert.True(target.Rows[1].IsNull("ten_vt"));
         }
+
+        [Fact]
+        public void SubtotalAddsEachDiscountToItsOwnColumn()
+        {
+            var ds = new DataSet();
+            var head = ds.Tables.Add();
+            head.Columns.Add("t_tien0", typeof(decimal));
+            head.Columns.Add("t_tien_nt0", typeof(decimal));
+            head.Columns.Add("t_ck", typeof(decimal));
+            head.Columns.Add("t_ck_nt", typeof(decimal));
+            head.Rows.Add(1000m, 40m, 100m, 4m);
+
+            Ult.CalculateSubtotal(ds, true, "t_tien0", "t_tien_nt0");
+
+            Assert.Equal(1100m, head.Rows[0]["t_tien0"]);
+            Assert.Equal(44m, head.Rows[0]["t_tien_nt0"]);
+        }
     }
 }

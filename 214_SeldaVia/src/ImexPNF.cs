@@ -73,7 +73,7 @@ namespace SeldaVia
 					com.Parameters.Add("@Id_hd", SqlDbType.VarChar).Value = f;
 					com.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
 					DataSet dt = Sql.ExcuteReader(com);
-					if (dt == null || dt.Tables.Count < 2)
+					if (dt == null || dt.Tables.Count < 2 || dt.Tables[0].Rows.Count == 0)
 						return null;
 
 					dt.Tables[0].Columns.Add("stt_rec");
@@ -388,7 +388,7 @@ namespace SeldaVia
 			DataRow[] invoiceConcessions = (from x in t.Rows.Cast<DataRow>() where x["tchat"].ToString().Trim() == "4" && ToDec(x["tien2"]) == 0 select x).ToArray();
 			List<object[]> invoiceConcessionsData = (from r in invoiceConcessions select r.ItemArray.ToArray()).ToList();
 
-			foreach (DataRow dr in invoiceConcessions) dr.Delete();
+			foreach (DataRow dr in invoiceConcessions) t.Rows.Remove(dr);
 			// Checks for any ordinary line, meaning one whose tchat is neither 3 nor 4.
 			var yesSub = t.Rows.Cast<DataRow>().Any(x => { string tc = x["tchat"].ToString().Trim(); return tc != "3" && tc != "4"; });
 			Ult.CalculateSubtotal(ds, yesSub, new[] { "t_tien2", "t_tien_nt2" });

@@ -48,7 +48,8 @@ namespace COVVKBBTPB
                 // application down.
                 if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2"))    
                 {
-                    System.Windows.Application.Current.Shutdown();
+                    if (Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel") == false) System.Windows.Application.Current.Shutdown();
+                    return;
                 }
                 // The default " 1=1 " passes this check, so the first query is used unless
                 // preFilter is cut to one character or less.

@@ -66,7 +66,7 @@ namespace TordaZo
                 var newRow = result.NewRow();
                 foreach (var col in selectedColumns)
                 {
-                    newRow[col] = row[col];
+                    if (result.Columns.Contains(col)) newRow[col] = row[col];
                 }
                 result.Rows.Add(newRow);
             }

@@ -84,6 +84,7 @@ namespace TordaZo
                 // With no active record, the selection is empty.
                 if (this.GrdCt.ActiveRecord == null) return new DataRow[0];
                 DataRecord record = this.GrdCt.ActiveRecord as DataRecord;
+                if (record == null || record.DataItem == null || record is FilterRecord) return new DataRow[0];
                 DataRowView row = record.DataItem as DataRowView;
                 return new DataRow[] { row.Row };
             }

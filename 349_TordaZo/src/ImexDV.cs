@@ -98,7 +98,7 @@ namespace TordaZo
                     command.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
                     var dsres = JalroTra.Sql.ExcuteReader(command);
 
-                    if (dsres == null || dsres.Tables.Count < 2)
+                    if (dsres == null || dsres.Tables.Count < 2 || dsres.Tables[0].Rows.Count == 0)
                         return null;
 
                     // The procedure's tables lack the voucher keys, so these columns are added and

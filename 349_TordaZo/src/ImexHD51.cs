@@ -83,7 +83,7 @@ namespace TordaZo
                     cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct; // ma_ct
 
                     var dt = Sql.ExcuteReader(cmd);
-                    if (dt == null || dt.Tables.Count < 2)
+                    if (dt == null || dt.Tables.Count < 2 || dt.Tables[0].Rows.Count == 0)
                         return null;
 
                     dt.Tables[0].Columns.Add("stt_rec");

@@ -103,7 +103,7 @@ namespace TordaZo
 
                     var dsI = JalroTra.Sql.ExcuteReader(sqlCommand);
 
-                    if (dsI == null || dsI.Tables.Count < 2)
+                    if (dsI == null || dsI.Tables.Count < 2 || dsI.Tables[0].Rows.Count == 0)
                     {
                         return null;
                     }

@@ -89,7 +89,7 @@ namespace TordaZo {
                     comm.Parameters.Add("@Id_hd", SqlDbType.VarChar).Value = file;
                     comm.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
                     DataSet inv = JalroTra.Sql.ExcuteReader(comm);
-                    if (inv == null || inv.Tables.Count < 2) {
+                    if (inv == null || inv.Tables.Count < 2 || inv.Tables[0].Rows.Count == 0) {
                         return null;
                     }
 

@@ -100,7 +100,7 @@ namespace TordaZo
                     cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Imex.Ma_ct;
                     DataSet web = Sql.ExcuteReader(cmd);
 
-                    if (web == null || web.Tables.Count < 2) return null;
+                    if (web == null || web.Tables.Count < 2 || web.Tables[0].Rows.Count == 0) return null;
 
                     web.Tables[0].Columns.Add("stt_rec");
                     web.Tables[0].Columns.Add("ma_ct");

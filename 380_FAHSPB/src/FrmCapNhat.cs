@@ -114,13 +114,13 @@ namespace FAHSPB
             }
             else
             {
-                if (checkValidEdit())
+                if (txtso_the_ts.Text.Trim().Equals(g_so_the_ts.Trim()) ? checkValidEdit() : checkValidAddNew())
                 {
                     SqlCommand cmd = new SqlCommand();
                     cmd.CommandText = "Delete hspbts Where nam = @nam and ky = @ky and so_the_ts = @so_the_ts ";
                     cmd.Parameters.Add("@nam", SqlDbType.Int).Value = StartUp.g_nam;
                     cmd.Parameters.Add("@ky", SqlDbType.Int).Value = StartUp.g_ky;
-                    cmd.Parameters.Add("@so_the_ts", SqlDbType.Char, 8).Value = txtso_the_ts.Text.Trim().ToString();
+                    cmd.Parameters.Add("@so_the_ts", SqlDbType.Char, 8).Value = g_so_the_ts.Trim();
                     StartupBase.SysObj.ExcuteNonQuery(cmd);
                     StartUp.so_the_ts_new = txtso_the_ts.Text.Trim().ToString();
                     AddNew();

@@ -102,8 +102,9 @@ namespace FAHSPB
 					// The procedure returns the main list first and the detail list second. Copy
 					// detaches each table from its result set so it can be added to
 					// DataSourceReport.
-					System.Data.DataTable dtbtbMain = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
-					System.Data.DataTable dtbtbDetail = StartupBase.SysObj.ExcuteReader(cmd).Tables[1].Copy();
+					var dsFirst = StartupBase.SysObj.ExcuteReader(cmd);
+					System.Data.DataTable dtbtbMain = dsFirst.Tables[0].Copy();
+					System.Data.DataTable dtbtbDetail = dsFirst.Tables[1].Copy();
 
 					dtbtbMain.TableName = "tbMain";
 					dtbtbDetail.TableName = "tbDetail";

@@ -108,6 +108,7 @@ namespace FXBCCC
                     DataSourceReport.Tables.Add(originalData);
 
                     oBrowse = new FormBrowse(SysObj, originalData.DefaultView, tableShow);
+                    oBrowse.F5 += oBrowse_F5;
                     oBrowse.F7 += oBrowse_F7;
                     oBrowse.CTRL_R += oBrowse_CTRL_R;
                     oBrowse.CTRL_L += oBrowse_CTRL_L;

@@ -133,6 +133,7 @@ namespace FABCKHTH2
                     DataSourceReport.Tables.Add(tbDetail);
 
                     oBrowse = new FormBrowse(SysObj, tbDetail.DefaultView, TableShow);
+                    oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);

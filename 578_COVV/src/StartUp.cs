@@ -72,7 +72,11 @@ namespace COVV
                 
                 // Kiểm tra ma_phan_he
                 if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2"))
-                    Application.Current.Shutdown();
+                {
+                    if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
+                        Application.Current.Shutdown();
+                    return;
+                }
 
                 oBrowse = new FrameBrowse(SysObj, "dmvv0");
 

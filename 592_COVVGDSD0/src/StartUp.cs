@@ -88,7 +88,7 @@ namespace COVVGDSD0
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 if (CommandInfo == null) Application.Current.Shutdown();
                 //Kiểm tra option ma_phan_he trong menu phải = CO2
-                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) Application.Current.Shutdown();
+                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) { if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown(); return; }
 
                 //Get Filter form
                 StartFrm frmStart = new StartFrm();

@@ -136,6 +136,7 @@ namespace FABCKHBP2
                     // KindReport is only read on the first load.
                     KindStyleReport = KindReport ? 1 : 2;
                     oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, dt.DefaultView, GetTableShow(KindStyleReport));
+                    oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                     oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);

@@ -145,6 +145,7 @@ namespace Fathtg3
                 oBrowse = new FormBrowse(SysObj, tbData.DefaultView, fieldHidden);
 
                 oBrowse.Esc += new FormBrowse.GridKeyUp_Esc(oBrowse_Esc);
+                oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                 oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                 oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
                 oBrowse.CTRL_L += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_L);
