@@ -329,7 +329,7 @@ namespace Arttpb
                 cmd.Parameters.Add("@Stt_rec", SqlDbType.VarChar).Value = stt_rec;
                 cmd.Parameters.Add("@Tk", SqlDbType.VarChar).Value = tk;
                 cmd.Parameters.Add("@Tk_tt", SqlDbType.NVarChar).Value = tk_tt;
-                cmd.Parameters.Add("@Dien_giai", SqlDbType.VarChar).Value = dien_giai;
+                cmd.Parameters.Add("@Dien_giai", SqlDbType.NVarChar).Value = dien_giai;
                 cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = ma_ct;
                 cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = user_id;
             }

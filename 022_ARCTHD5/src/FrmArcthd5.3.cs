@@ -52,7 +52,7 @@ namespace ARCTHD5
             DataTable dtable = dv.Table;
 
             foreach (DataRecord rec in reccords)
-                dtable.Rows.Remove(dv[rec.Index].Row);
+                dtable.Rows.Remove((rec.DataItem as DataRowView).Row);
             dtable.AcceptChanges();
 
             UpdateTotalHT();

@@ -37,7 +37,7 @@ namespace POCTPNB
             var table = data.Table;
 
             foreach (var rec in reccords)
-                table.Rows.Remove(data[rec.Index].Row);
+                table.Rows.Remove((rec.DataItem as DataRowView).Row);
 
             table.AcceptChanges();
 

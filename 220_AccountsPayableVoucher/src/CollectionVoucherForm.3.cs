@@ -139,6 +139,7 @@ namespace AccountsPayableVoucher
         private void SetStatusVisibleField()
         {
             ChangeLanguage();
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0) return;
             if (StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Trim().Equals(StartupBase.M_MA_NT0.Trim()))
             {
                 GoodsGrid.FieldLayouts[0].Fields["tien"].Visibility = Visibility.Hidden;

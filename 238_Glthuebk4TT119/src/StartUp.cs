@@ -89,8 +89,8 @@ namespace Glthuebk4TT119
                 cmd.CommandText = "Exec " + (commandInfo["store_proc"]?.ToString() + " @StartDate, @EndDate, @Nhom_ct, @Ma_tc, @Condition,@order, @Loai_kk");
                 // Dates are sent as yyyyMMdd text. The value is an empty string when the date's
                 // text form is empty.
-                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
-                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value =  string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
+                cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value =  string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                 cmd.Parameters.Add("@Nhom_ct", SqlDbType.Int).Value = Nhom_ct;
                 cmd.Parameters.Add("@Ma_tc", SqlDbType.VarChar, 100).Value = Ma_tc;
                 cmd.Parameters.Add("@Condition", SqlDbType.NVarChar).Value = strCondition;
@@ -155,8 +155,8 @@ namespace Glthuebk4TT119
             {
                 // Parameters are added only on the first load. Later calls reuse the same command
                 // and set the values by name.
-                cmd.Parameters["@StartDate"].Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
-                cmd.Parameters["@EndDate"].Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
+                cmd.Parameters["@StartDate"].Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                cmd.Parameters["@EndDate"].Value = string.IsNullOrEmpty(Convert.ToString(EndDate)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                 cmd.Parameters["@Nhom_ct"].Value = Nhom_ct;
                 cmd.Parameters["@Ma_tc"].Value = Ma_tc;
                 cmd.Parameters["@Condition"].Value = strCondition;

@@ -74,7 +74,7 @@ namespace Insoctpng
             DataTable table = view.Table;
             
             foreach (var one in reccords)
-                table.Rows.Remove(view[one.Index].Row);
+                table.Rows.Remove((one.DataItem as DataRowView).Row);
             
             // This commits every pending change in the table, not just the removals.
             table.AcceptChanges();

@@ -677,7 +677,7 @@ namespace INSocthda
             DataView dv = grd.DataSource as DataView;
             DataTable tbl = dv.Table;
             foreach (DataRecord r in reccords)
-                tbl.Rows.Remove(dv[r.Index].Row);
+                tbl.Rows.Remove((r.DataItem as DataRowView).Row);
             tbl.AcceptChanges();
 
             DataRowView drv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];

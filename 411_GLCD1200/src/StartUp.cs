@@ -755,7 +755,7 @@ namespace Glcd1200
             // Update ds for grid
             String sFields = sFieldArrays[3];
 
-            if (detailCtrlF5.DataGrid.ActiveRecord == null)
+            if (!(detailCtrlF5.DataGrid.ActiveRecord is DataRecord))
                 return;
             // tk_du must be non-null on the active record, because ToString on a null value
             // throws.

@@ -715,7 +715,7 @@ namespace Inctpng
                                     LoadDsSource(stt_rec);
                                     this.GridSearch.V_XuatPdf_LT(folderPath, fileName, hInstance);
                                 }
-                                else
+                                else if (this.txtlien.Value != null)
                                 {
                                     int oldrow = FrmInctpng.iRow;
                                     int so_lien = 1, in_lien = Convert.ToInt32(Math.Ceiling((Convert.ToDouble(this.txtlien.Text) / Convert.ToDouble((this.GridSearch.XGReport.ActiveRecord as DataRecord).Cells["so_lien"].Value))));

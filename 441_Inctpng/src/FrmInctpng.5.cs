@@ -112,7 +112,7 @@ namespace Inctpng
             var tab = dv.Table;
             foreach (var reccord in reccords)
             {
-                tab.Rows.Remove(dv[reccord.Index].Row);
+                tab.Rows.Remove((reccord.DataItem as DataRowView).Row);
             }
             tab.AcceptChanges();
 

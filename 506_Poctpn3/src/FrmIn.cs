@@ -609,7 +609,7 @@ namespace Poctpn3
                                         LoadDsSourceLT(sttRec);
                                         GridSearch.V_XuatPdf_LT(folderPath, fileName, handle);
                                     }
-                                    else
+                                    else if (txtlien.Value != null)
                                     {
                                         int initialRow = FrmPoctpn3.iRow;
                                         int I = 1;

@@ -251,7 +251,7 @@ namespace Insoctpxd
             DataView dv = grd.DataSource as DataView;
             DataTable tbl = dv.Table;
             foreach (DataRecord rec in reccords)
-                tbl.Rows.Remove(dv[rec.Index].Row);
+                tbl.Rows.Remove((rec.DataItem as DataRowView).Row);
             tbl.AcceptChanges();
             Sum_ALL();
             if (grd.Records.Count == 0) return;

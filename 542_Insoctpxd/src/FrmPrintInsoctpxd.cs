@@ -1128,7 +1128,7 @@ namespace Insoctpxd
 
 									GridSearch.V_XuatPdf_LT(sFilePath, filename, h);
 								}
-								else
+								else if (txtlien.Value != null)
 								{
 									int irow = FrmInsoctpxd.iRow; //Add 06/6/2014
 									int i1 = 1;

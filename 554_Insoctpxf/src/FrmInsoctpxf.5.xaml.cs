@@ -238,7 +238,7 @@ namespace Insoctpxf
             DataView view = grd.DataSource as DataView;
             DataTable table = view.Table;
             foreach (DataRecord rec in reccords)            
-            table.Rows.Remove(view[rec.Index].Row);
+            table.Rows.Remove((rec.DataItem as DataRowView).Row);
             // AcceptChanges commits every pending change in the table, not only the removals.
             table.AcceptChanges();
             UpdateTotal();
