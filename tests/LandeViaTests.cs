@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using LandeVia;
 using Xunit;
 
@@ -29,6 +30,12 @@ namespace Tests
             Assert.Equal("1", Func.Trim(" 1 "));
             Assert.Equal("", Func.Trim(DBNull.Value));
             Assert.Equal("", Func.Trim(null));
+        }
+
+        [Fact]
+        public void GetUpdateWithAMissingBookAndAnEnteredNumberGivesEmpty()
+        {
+            Assert.Equal("", Soct.GetUpdate(2024, 3, (DataRow)null, "PC0012/03/24"));
         }
     }
 }

@@ -105,6 +105,7 @@ namespace ZCCOVVCD3
                     // DataSourceReport is static and only gains tables here. Adding a table whose
                     // name is already in the set throws, so this branch relies on running once per
                     // process.
+                    DataSourceReport.Tables.Clear();
                     DataSourceReport.Tables.Add(Info);
 
                     // The procedure receives dates as yyyyMMdd text, while tbInfo keeps the

@@ -99,9 +99,9 @@ namespace INBK3X
             StartUp.dtInfo.Rows[0]["StartDate"] = string.Format("{0:dd-MM-yyyy}", Convert.ToDateTime(TxtStartDateTime.Value));
             StartUp.dtInfo.Rows[0]["EndDate"] = string.Format("{0:dd-MM-yyyy}", Convert.ToDateTime(TxtEndDateTime.Value));
             StartUp.dtInfo.Rows[0]["ma_vt"] = txtMaVT.Text.Trim();
-            StartUp.dtInfo.Rows[0]["ten_vt"] = txtMaVT.RowResult["ten_vt"].ToString();
-            StartUp.dtInfo.Rows[0]["ten_vt2"] = txtMaVT.RowResult["ten_vt2"].ToString();
-            StartUp.dtInfo.Rows[0]["dvt"] = txtMaVT.RowResult["dvt"].ToString();
+            StartUp.dtInfo.Rows[0]["ten_vt"] = txtMaVT.RowResult == null ? "" : txtMaVT.RowResult["ten_vt"].ToString();
+            StartUp.dtInfo.Rows[0]["ten_vt2"] = txtMaVT.RowResult == null ? "" : txtMaVT.RowResult["ten_vt2"].ToString();
+            StartUp.dtInfo.Rows[0]["dvt"] = txtMaVT.RowResult == null ? "" : txtMaVT.RowResult["dvt"].ToString();
             // The form is hidden, not closed, because Closed shuts the application down. On first
             // load CallGridVouchers blocks on the browse window.
             Hide();
