@@ -308,7 +308,7 @@ namespace Arcd1
             if (record != null)
                 old_pos = record.Index;
 
-            for (int i = dsReLoad.Tables.Count; i < _dsArcd1.Tables.Count; i++)
+            for (int i = dsReLoad.Tables.Count; i < _dsArcd1.Tables.Count; )
             {
                 tb = _dsArcd1.Tables[i];
                 _dsArcd1.Tables.RemoveAt(i);

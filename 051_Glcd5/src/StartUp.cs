@@ -610,7 +610,7 @@ namespace Glcd5
             // Tables after the procedure's own results (the filter table added in Show) move to
             // the new set. Each is removed before it is added because a DataTable can belong to
             // only one DataSet at a time.
-            for (int i = dsGlcd5_new.Tables.Count; i < dsGlcd5.Tables.Count; i++)
+            for (int i = dsGlcd5_new.Tables.Count; i < dsGlcd5.Tables.Count; )
             {
                 DataTable tbl = dsGlcd5.Tables[i];
                 dsGlcd5.Tables.RemoveAt(i);

@@ -333,7 +333,7 @@ namespace Gltcb
             // Tables beyond those the procedure returns, such as dtFilter, are moved into the new
             // result. Each table is removed before it is added, because a DataTable can belong to
             // only one DataSet and Add throws otherwise.
-            for (int i = result.Tables.Count; i < dsGltcb.Tables.Count; i++)
+            for (int i = result.Tables.Count; i < dsGltcb.Tables.Count; )
             {
                 var table = dsGltcb.Tables[i];
                 dsGltcb.Tables.RemoveAt(i);

@@ -468,7 +468,7 @@ namespace Gltcd200
 				row_idx = dtr.Index;
 
 			// Đưa các report templates vào table chính
-			for (int i = ds.Tables.Count; i < dsGltcd.Tables.Count; i++)
+			for (int i = ds.Tables.Count; i < dsGltcd.Tables.Count; )
 			{
 				dt = dsGltcd.Tables[i];
 				dsGltcd.Tables.RemoveAt(i);
@@ -713,7 +713,7 @@ namespace Gltcd200
 			if (sbTk_no.Length == 0)
 				return "";
 
-			return tk60 + tk + sbTk_no;
+			return (tk60.Length > 0 ? tk60 + "," : "") + tk + sbTk_no;
 		}
 
 		// Report F7

@@ -562,7 +562,7 @@ namespace Gltctm200
                 if (record != null) lan = record.Cells["lan"].Value.ToString().Trim();
                 lan = (lan.Equals("Việt") ? "V" : "E");
                 SaveFileDialog saveFileDialog = new SaveFileDialog();
-                saveFileDialog.DefaultExt = ".txt";
+                saveFileDialog.DefaultExt = ".xls";
                 saveFileDialog.Filter = "Excel files (*.xls)|*.xls";
                 saveFileDialog.Title = "Export Excel File To";
                 // A date like 3/5/2024 would put slashes in the file name, so they are replaced

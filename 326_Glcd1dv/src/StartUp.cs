@@ -1222,7 +1222,7 @@ namespace Glcd1dv
             // procedure's own results are moved into the new set; in practice that is dtFilter. A
             // DataTable can belong to one DataSet at a time, so it is removed from the old set
             // before Add, which would otherwise throw.
-            for (int i = ds.Tables.Count; i < dsGlcd1dv.Tables.Count; i++)
+            for (int i = ds.Tables.Count; i < dsGlcd1dv.Tables.Count; )
             {
                 otable = dsGlcd1dv.Tables[i];
                 dsGlcd1dv.Tables.RemoveAt(i);

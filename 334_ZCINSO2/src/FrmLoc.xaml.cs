@@ -147,7 +147,7 @@ namespace ZCINSO2
                 dtInfo.Rows.Add(new object[] {
                     this.TxtStartDateTime.Text, 
                     this.TxtEndDateTime.Text,
-                    this.txtKho.Text.Trim(),  this.lblTenKho.Text.Trim(), string.IsNullOrEmpty(txtKho.Text.Trim()) ? "" : txtKho.RowResult["ten_kho2"].ToString().Trim(),
+                    this.txtKho.Text.Trim(),  this.lblTenKho.Text.Trim(), (string.IsNullOrEmpty(txtKho.Text.Trim()) || txtKho.RowResult == null) ? "" : txtKho.RowResult["ten_kho2"].ToString().Trim(),
                     this.txtMavv.Text.Trim(), this.lblTenVV.Text.Trim(), string.IsNullOrEmpty(txtMavv.Text.Trim()) ? "" : txtMavv.RowResult["ten_vv2"].ToString().Trim()
                 });
                 StartUp.DataSourceReport.Tables.Add(dtInfo);

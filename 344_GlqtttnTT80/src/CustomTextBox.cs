@@ -49,7 +49,7 @@ namespace GlqtttnTT80 {
 
         // Hàm cập nhật lại Mask cho TextBox
         static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-            (sender as CustomTextBox).ValidChars = e.NewValue.ToString().Trim().Replace(",", "").ToUpper().ToCharArray();
+            (sender as CustomTextBox).ValidChars = e.NewValue.ToString().Trim().Replace(",", "").Replace(" ", "").ToUpper().ToCharArray();
         }
 
         protected override void OnPreviewKeyDown(KeyEventArgs e) {

@@ -303,7 +303,7 @@ namespace Zcbcctlsvv
 
             // Carries over tables the query does not return. Example: the query returns 2 tables
             // and the old set has 3, so table 2 (dtFilter) moves to the new set.
-            for (int i = tmpDS.Tables.Count; i < dsZcbcctlsvv.Tables.Count; i++)
+            for (int i = tmpDS.Tables.Count; i < dsZcbcctlsvv.Tables.Count; )
             {
                 DataTable tmpDT = dsZcbcctlsvv.Tables[i];
                 dsZcbcctlsvv.Tables.RemoveAt(i);

@@ -342,7 +342,7 @@ namespace Gltctm99
                     lan = record.Cells["lan"].Value.ToString().Trim();
                 lan = lan.Equals("Việt") ? "V" : "E";
                 Microsoft.Win32.SaveFileDialog _filediaglg = new Microsoft.Win32.SaveFileDialog();
-                _filediaglg.DefaultExt = ".txt";
+                _filediaglg.DefaultExt = ".xls";
                 _filediaglg.Filter = "Excel files (*.xls)|*.xls";
                 _filediaglg.Title = "Export Excel File To";
                 _filediaglg.FileName = String.Format("Ban thuyet minh bao cao tai chinh(TT99)({0})", DateTime.Now.ToShortDateString());

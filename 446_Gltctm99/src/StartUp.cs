@@ -426,7 +426,7 @@ namespace Gltctm99
             DataTable table;      
             // Tables at positions the new result set lacks are moved over from the old set before
             // it is replaced.
-            for (int i = newDs.Tables.Count; i < dsGltctm15.Tables.Count; i++)
+            for (int i = newDs.Tables.Count; i < dsGltctm15.Tables.Count; )
             {
                 table = dsGltctm15.Tables[i];
                 dsGltctm15.Tables.RemoveAt(i);

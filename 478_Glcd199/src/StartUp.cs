@@ -574,7 +574,7 @@ namespace Glcd199
             // Tables past the count the refreshed query returns are carried over from the old set,
             // so later lookups by table index still find them. A DataTable can belong to only one
             // DataSet, so each one is removed from the old set before it is added to the new one.
-            for (int i = dsRecord.Tables.Count; i < dsGlcd1.Tables.Count; i++)
+            for (int i = dsRecord.Tables.Count; i < dsGlcd1.Tables.Count; )
             {
                 dataTable = dsGlcd1.Tables[i];
                 dsGlcd1.Tables.RemoveAt(i);

@@ -598,7 +598,7 @@ namespace GltccT
             // A DataTable can belong to only one DataSet, so the tables appended after the query
             // result, such as dtFilter, must be removed from the old set before being added to the
             // fresh one.
-            for (int i = temp.Tables.Count; i < dsGltccT.Tables.Count; i++)
+            for (int i = temp.Tables.Count; i < dsGltccT.Tables.Count; )
             {
                 table = dsGltccT.Tables[i];
                 dsGltccT.Tables.Remove(table);

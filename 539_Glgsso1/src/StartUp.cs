@@ -238,7 +238,7 @@ namespace Glgsso1
                 nIndex = ActiveRow.Index;
             }
 
-            for (int i = dsTemp.Tables.Count; i < dsGlgsso1.Tables.Count; i++)
+            for (int i = dsTemp.Tables.Count; i < dsGlgsso1.Tables.Count; )
             {
                 //di chuyển những bảng mà oBrowse đang chọn lên đầu bảng
                 _dtTemp = dsGlgsso1.Tables[i];

@@ -265,9 +265,9 @@ namespace Cotdsd1dk
                 switch(Kieu_bc)
                 {
                     case "0":
-                        // Case "0" keeps only the nh_td_21..23 and nh_td_31..33 entries; every
-                        // other entry is replaced by "aaa".
-                        if (!aString[i].StartsWith("nh_td_21") && !aString[i].StartsWith("nh_td_22") && !aString[i].StartsWith("nh_td_23") && !aString[i].StartsWith("nh_td_31") && !aString[i].StartsWith("nh_td_32") && !aString[i].StartsWith("nh_td_33"))
+                        // Case "0" replaces the nh_td_21..23 and nh_td_31..33 entries by "aaa";
+                        // every other entry is kept.
+                        if (aString[i].StartsWith("nh_td_21") || aString[i].StartsWith("nh_td_22") || aString[i].StartsWith("nh_td_23") || aString[i].StartsWith("nh_td_31") || aString[i].StartsWith("nh_td_32") || aString[i].StartsWith("nh_td_33"))
                         {
                             aString[i] = "aaa";
                         }

@@ -103,6 +103,7 @@ namespace Cophibk1
                 if (isFirstLoad)
                 {
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @no_co, @advance";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = _store;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = _tu_ngay;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.Char).Value = _den_ngay;
@@ -112,6 +113,8 @@ namespace Cophibk1
 
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
+                        if (dsCophibk1.Tables["TableInfo"] != null)
+                            dsCophibk1.Tables.Remove("TableInfo");
                         dsCophibk1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay).Copy());
                         oBrowse = new FormBrowse(StartupBase.SysObj, dstmp.Tables[0].DefaultView, _showtable);
                         oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);

@@ -118,6 +118,8 @@ namespace INTH4N
                 // duplicate name.
                 if (isFirstLoad)
                 {
+                    dsSoth4 = new DataSet();
+                    cmd = new SqlCommand();
                     // Added Table Info
                     dsSoth4.Tables.Add(CreateTableInfo(tu_ngay, den_ngay).Copy());
                     // Creat and fill table Data                 

@@ -497,9 +497,9 @@ namespace COdynamicTH1_COL
                 switch (ma)
                 {
                     case "0":
-                        if (!arrays1[i].StartsWith("nh_td_21") && !arrays1[i].StartsWith("nh_td_22") &&
-                            !arrays1[i].StartsWith("nh_td_23") && !arrays1[i].StartsWith("nh_td_31") &&
-                            !arrays1[i].StartsWith("nh_td_32") && !arrays1[i].StartsWith("nh_td_33"))
+                        if (arrays1[i].StartsWith("nh_td_21") || arrays1[i].StartsWith("nh_td_22") ||
+                            arrays1[i].StartsWith("nh_td_23") || arrays1[i].StartsWith("nh_td_31") ||
+                            arrays1[i].StartsWith("nh_td_32") || arrays1[i].StartsWith("nh_td_33"))
                         {
                             arrays1[i] = "aaa";
                         }

@@ -375,6 +375,7 @@ namespace Glso1D
                     // at least two tables: the detail rows first, then the opening/period/closing
                     // row.
                     cmd.CommandText = "EXEC @store @tk, @ngay_ct1, @ngay_ct2, @gop_tk, @Ma_dvcs";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store_pro;
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.SmallDateTime).Value = tu_ngay;
@@ -400,6 +401,7 @@ namespace Glso1D
                         // Print and the report find the tables by these names.
                         dtct.TableName = "tableDetail";
                         dtdk_ck.TableName = "tabledk_tk_ck";
+                        dsGlso1D.Tables.Clear();
                         dsGlso1D.Tables.Add(dtdk_ck);
                         dsGlso1D.Tables.Add(dtct);
                         dsGlso1D.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, ngay_ms, tk, ten_tk, ten_tk2).Copy());
