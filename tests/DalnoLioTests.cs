@@ -53,5 +53,11 @@ namespace Tests
             Assert.Equal(12.5m, ((object)12.5m).ToDec());
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Sys.Data.GetMd5Hash("abc"));
         }
+
+        [Fact]
+        public void GetFormatDecimalCountsDecimalsWithoutAThousandsSeparator()
+        {
+            Assert.Equal(2, Sys.Func.GetFormatDecimal("0.00"));
+        }
     }
 }

@@ -107,14 +107,13 @@ namespace SysLib
           s = s.Trim();
           int result = 0;
           // Only the part before the first ';' is used. The result comes from the text after the
-          // '.' that follows a ','. With no ',' (for example "0.00") the result is 0. A null s
-          // throws.
+          // '.' in its last ','-separated group, so "0.00" gives 2. A null s throws.
           string[] o1 =s.Split(';');
 
           string[] o2 = o1[0].Split(',');
-          if (o2.Length >= 2)
+          if (o2.Length >= 1)
           {
-              string[] o3 = o2[1].Split('.');
+              string[] o3 = o2[o2.Length - 1].Split('.');
               if (o3.Length >= 2)
                   result = o3[1].Length;
           }

@@ -39,8 +39,10 @@ namespace DalnoLio
 
                 }
 
-                // This lookup is outside the try. A missing "FormBackground" resource or a null
-                // FormParent propagates from here.
+                if (FormParent == null)
+                    return System.Windows.SystemColors.WindowBrush;
+                // This lookup is outside the try. A missing "FormBackground" resource
+                // propagates from here.
                 return (LinearGradientBrush)FormParent.FindResource("FormBackground");
             }
         }

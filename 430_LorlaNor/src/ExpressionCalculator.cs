@@ -233,9 +233,9 @@ namespace LorlaNor
                     case "*":
                     case "/":         //'乘除運算符號比較精簡的表示法
                         if (OprStack.Count > 0) {
-                            // Only one operator is popped; a "+" or "-" below it stays on the
-                            // stack because it binds more loosely.
-                            if ("*/^".IndexOf((string)OprStack.Peek()) >= 0) {
+                            // Every *, / or ^ on top is popped; a "+" or "-" below them stays on
+                            // the stack because it binds more loosely.
+                            while (OprStack.Count > 0 && "*/^".IndexOf((string)OprStack.Peek()) >= 0) {
                                 sTemp = (string)OprStack.Pop();
                                 objBalanExpr.Add(sTemp);
                             }

@@ -3482,8 +3482,8 @@ namespace JalroTra
 
         /// <summary>
         /// Counts decimals in a number format. It takes the text before ';', then the part after
-        /// the first ',', then the part after '.'. "#,##0.00" gives 2, "#,##0" gives 0, and "0.00"
-        /// gives 0 because it has no ','.
+        /// the last ',', then the part after '.'. "#,##0.00" gives 2, "#,##0" gives 0, and "0.00"
+        /// gives 2.
         /// </summary>
         public static int GetFormatDecimal(string s)
         {
@@ -3491,9 +3491,9 @@ namespace JalroTra
             int result = 0;
             string[] parts = s.Split(';');
             string[] groups = parts[0].Split(',');
-            if (groups.Length >= 2)
+            if (groups.Length >= 1)
             {
-                string[] decimals = groups[1].Split('.');
+                string[] decimals = groups[groups.Length - 1].Split('.');
                 if (decimals.Length >= 2)
                     result = decimals[1].Length;
             }

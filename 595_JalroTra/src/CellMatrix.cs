@@ -219,7 +219,7 @@ namespace JalroTra
                 if (dataview == null) return null;
 
                 string strClipboard = Clipboard.GetText(TextDataFormat.UnicodeText);
-                strClipboard = strClipboard.Replace("\r\n", "\n").Trim('\n').Trim('\t');
+                strClipboard = strClipboard.Replace("\r\n", "\n").Trim('\n').TrimEnd('\t');
                 string[][] matrix = strClipboard.Split('\n').Select(x => x.Split('\t')).ToArray();
                 if (matrix.Length == 0) return null;
                 if (matrix.Length == 1 && matrix[0].Length <= 1) return null;

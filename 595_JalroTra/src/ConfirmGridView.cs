@@ -85,11 +85,11 @@ namespace JalroTra
         }
 
         /// <summary>
-        /// Call only after an OK handler is attached, because _OnOk is null until then.
+        /// Empty while no OK handler is attached.
         /// </summary>
         public Delegate[] ListEventOnOk()
         {
-            return _OnOk.GetInvocationList();
+            return _OnOk == null ? new Delegate[0] : _OnOk.GetInvocationList();
         }
 
         private void pnlButton_OnOk(object sender, RoutedEventArgs e)

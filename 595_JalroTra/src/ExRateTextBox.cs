@@ -133,7 +133,7 @@ namespace JalroTra
         {
             // The designer gets a plain editor with no mask binding or handlers.
             if (DesignerProperties.GetIsInDesignMode(this)) return;
-            FormatProvider = Thread.CurrentThread.CurrentCulture;
+            FormatProvider = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             Mask = "{double:-18.2}";
             PromptChar = ' ';
 

@@ -229,17 +229,13 @@ namespace JalroTra
                     case "/":
                         if (OprStack.Count > 0)
                         {
-                            // * and / pop at most one operator, and only if it is *, / or ^.
-                            if ("*/^".IndexOf((string)OprStack.Peek()) >= 0)
+                            // * and / pop every *, / or ^ above the nearest lower operator.
+                            while (OprStack.Count > 0 && "*/^".IndexOf((string)OprStack.Peek()) >= 0)
                             {
                                 aObj2 = (string)OprStack.Pop();
                                 objBalanExpr.Add(aObj2);
-                                OprStack.Push(aObj);
                             }
-                            else
-                            {
-                                OprStack.Push(aObj);
-                            }
+                            OprStack.Push(aObj);
                         }
                         else
                         {

@@ -169,8 +169,8 @@ namespace JalroTra
                                                 DependencyPropertyChangedEventArgs e)
         {
             GridLayout gridLayout = (GridLayout)dependencyObject;
-            // Same mapping as RowHeights: missing entries become Auto, and an empty string makes
-            // the first column 1 pixel wide.
+            // Same mapping as RowHeights: missing entries become Auto. An empty string is skipped.
+            if (string.IsNullOrEmpty((string)e.NewValue)) return;
             string[] newValue = ((string)e.NewValue).Split(",".ToCharArray());
             for (int i = 0; i < gridLayout.ColumnDefinitions.Count; i++)
             {

@@ -31,6 +31,7 @@ namespace JalroTra
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
 
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 if (FileName.EndsWith(".xlsx"))
                     excelWorkbook = new Workbook(WorkbookFormat.Excel2007);
                 else
@@ -70,6 +71,7 @@ namespace JalroTra
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
 
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
 
                 excelWorkbook = new Workbook();
                 excelWorksheet = excelWorkbook.Worksheets.Add("GridViewExporter");
@@ -131,9 +133,9 @@ namespace JalroTra
 
         bool CheckEmptyRow(WorksheetRow excelWorkSheetRow)
         {
-            for (int i = 0; i < lstFieldVisible.Count; i++)
+            foreach (WorksheetCell cell in excelWorkSheetRow.Cells)
             {
-                if (excelWorkSheetRow.Cells[i].Value != null)
+                if (cell.Value != null)
                 {
                     return false;
                 }
@@ -164,7 +166,7 @@ namespace JalroTra
             {
                 levelGroup = level;
             }
-            else if (levelGroup > level)
+            else if (levelGroup > level && records.GetType() == typeof(GroupByRecordCollection))
             {
                 level = levelGroup;
             }
@@ -305,6 +307,11 @@ namespace JalroTra
                     excelWorkSheetRow.Hidden = !record.ParentDataRecord.IsExpanded;
                 }
                 excelWorkSheetRow.OutlineLevel = level;
+            }
+            else
+            {
+                excelWorkSheetRow.Hidden = false;
+                excelWorkSheetRow.OutlineLevel = 0;
             }
 
 

@@ -31,7 +31,8 @@ namespace JalroTra
 
         private static void InputMaskSpliterChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as MaskedTextBox)._validChars = (sender as MaskedTextBox).InputMask.Replace(e.NewValue.ToString(), "").ToUpper();
+            string spliter = e.NewValue.ToString();
+            (sender as MaskedTextBox)._validChars = (spliter.Length == 0 ? (sender as MaskedTextBox).InputMask : (sender as MaskedTextBox).InputMask.Replace(spliter, "")).ToUpper();
         }
 
         public static readonly DependencyProperty InputMaskProperty = DependencyProperty.Register("InputMask", 
@@ -53,7 +54,8 @@ namespace JalroTra
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as MaskedTextBox)._validChars = e.NewValue.ToString().Replace((sender as MaskedTextBox).InputMaskSpliter, "").ToUpper();
+            string spliter = (sender as MaskedTextBox).InputMaskSpliter;
+            (sender as MaskedTextBox)._validChars = (spliter.Length == 0 ? e.NewValue.ToString() : e.NewValue.ToString().Replace(spliter, "")).ToUpper();
         }
 
         public MaskedTextBox()
@@ -66,6 +68,7 @@ namespace JalroTra
             // With no mask, only the "!" upper-casing applies.
             if (_validChars == null)
             {
+                base.OnTextChanged(previousValue, currentValue);
                 if (Format.Contains("!"))
                     Text = Text.ToUpper();
                 return;

@@ -40,7 +40,7 @@ namespace JalroTra
             // In design mode the culture, mask binding, handlers and popup setup are all skipped.
             if (DesignerProperties.GetIsInDesignMode(this))
                 return;
-            FormatProvider = Thread.CurrentThread.CurrentCulture;
+            FormatProvider = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             PromptChar = ' ';
             Mask = "{double:-18.2}";
             ConverterFormat conv = new ConverterFormat();

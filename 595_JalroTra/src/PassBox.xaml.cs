@@ -34,10 +34,12 @@ namespace JalroTra
             {
                 _pass = value;
 
-                // Before the template is applied only _pass is kept. Setting the password box
-                // raises PasswordChanged, which copies the value into the text box while that box
-                // is hidden.
+                // Before the template is applied only _pass is kept. Both boxes are set, so the
+                // visible one shows the new value.
+                isInternalChanged = true;
                 if (pb != null) pb.Password = _pass;
+                if (tb != null) tb.Text = _pass;
+                isInternalChanged = false;
             }
         }
 

@@ -83,6 +83,8 @@ namespace JalroTra
             {
                 _user_id = null;
                 _user_name = "#NONAME";
+                _is_admin = null;
+                _user_dvcs = "#UNSET";
             }
 
             /// <summary>
@@ -584,6 +586,15 @@ namespace JalroTra
                 _round_nt = null;
                 _round_sl = null;
                 _sqlcmd_timeout = -1;
+                _ten_cty = "";
+                _dia_chi = "";
+                _search = "NONE";
+                _helproot = "NONE";
+                _m_confirm_cancel = "NONE";
+                _m_fast_ver = "";
+                _format_stt_rec0 = "";
+                _check_voucher = "";
+                _enable_userlog = "NONE";
             }
             
         }
@@ -649,6 +660,20 @@ namespace JalroTra
                 _ip_sl = "";
                 _tk_tk_vt = "";
                 _ngay_gia_px = null;
+                _m_form_bg = -1;
+                _m_op_da_form = -1;
+                _mytheme = -1;
+                _cuc_thue = null;
+                _cdkh13 = "";
+                _ip_tien_nt = "";
+                _dd_link_ck = "";
+                _brw_maximize = "";
+                _chk_date_yn = "";
+                _read_num = "";
+                _visible_group = "";
+                _chk_ton_min = "";
+                _phone = "";
+                _tk_nh = "";
             }
 
             /// <summary>
@@ -1238,7 +1263,7 @@ namespace JalroTra
                     catch (Exception ex)
                     {
                     }
-                    return (DateTime)_ngay_gia_px;
+                    return _ngay_gia_px.GetValueOrDefault();
                 }
             }
         }

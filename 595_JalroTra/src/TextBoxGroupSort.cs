@@ -47,6 +47,8 @@ namespace JalroTra
             if (txt2.Text == "0")
             {
                 txt3.Text = "0";
+                Option2 = txt2.Text;
+                Option3 = txt3.Text;
                 return;
             }
             // A duplicate only raises a message. The text is still copied to Option2 and Option3
@@ -60,7 +62,11 @@ namespace JalroTra
         void txt3_LostFocus(object sender, RoutedEventArgs e)
         {
             // "0" is exempt from the duplicate check, so several boxes may hold "0".
-            if (txt3.Text == "0") return;
+            if (txt3.Text == "0")
+            {
+                Option3 = txt3.Text;
+                return;
+            }
             if (txt1.Text == txt3.Text || txt2.Text == txt3.Text) System.Windows.MessageBox.Show("Value is invalid.");
 
             Option3 = txt3.Text;

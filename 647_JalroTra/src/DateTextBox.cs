@@ -26,7 +26,7 @@ namespace JalroTra
             set { SetValue(AllowEmptyProperty, value); }
         }
 
-        public static readonly DependencyProperty dValueProperty = DependencyProperty.Register("dValue", typeof(DateTime), typeof(DateTextBox), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty dValueProperty = DependencyProperty.Register("dValue", typeof(DateTime), typeof(DateTextBox), new UIPropertyMetadata(new DateTime()));
 
         /// <summary>
         /// This reads the base DateValue. It returns default(DateTime) when no date is set, and the

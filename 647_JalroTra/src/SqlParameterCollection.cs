@@ -89,9 +89,9 @@ namespace JalroTra
 			SqlParameterCollection newCol = new SqlParameterCollection();
 			for (int i = 0; i < _para.Count; i++)
 			{
-				// The same SqlParameterInfo objects are shared, so a value set through the copy
-				// also changes this collection.
-				newCol.Add(_para[i]);
+				// Each SqlParameterInfo is copied, so a value set through the copy leaves this
+				// collection unchanged.
+				newCol.Add(_para[i].Name, _para[i].ParameterName, _para[i].Value, _para[i].ValueType, _para[i].SqlType);
 			}
 			return newCol;
 		}
