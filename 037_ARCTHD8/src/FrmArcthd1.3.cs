@@ -87,10 +87,11 @@ namespace ARCTHD8
                 int _index = ((DataRecord)frm.DataGrid.ActiveRecord).Index;
                 if (_index >= 0)
                 {
-                    string value = ((frm.DataGrid.DataSource as DataView))[_index]["stt_rec"].ToString();
+                    DataRowView drvSelected = ((DataRecord)frm.DataGrid.ActiveRecord).DataItem as DataRowView;
+                    string value = drvSelected["stt_rec"].ToString();
                     // The list lacks the header table's first row, so the picked index is shifted
                     // by one. For example, the third listed record (index 2) gives iRow 3.
-                    iRow = _index + 1;
+                    iRow = dt.Rows.IndexOf(drvSelected.Row) + 1;
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + value + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + value + "'";
                 }

@@ -225,9 +225,9 @@ namespace ZCINCTPXV
         private void GrdCt_KeyDown(object sender, KeyEventArgs e)
         {
             if (!IsInEditMode.Value) return;
-            // Ctrl+N has no IsEInvoice check, unlike F4. The line cap inside NewRowCt is its only
+            // Ctrl+N is off in e-invoice mode, like F4. The line cap inside NewRowCt is its other
             // limit. Focus goes to the last record even when no line was added.
-            if (Keyboard.IsKeyDown(Key.N) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
+            if (!IsEInvoice && Keyboard.IsKeyDown(Key.N) && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
             {
                 NewRowCt();
                 GrdCt.ActiveRecord = GrdCt.Records[GrdCt.Records.Count - 1];
@@ -411,6 +411,8 @@ namespace ZCINCTPXV
             // A book code typed without picking from the list is looked up here.
             if (txtMa_qs.RowResult == null) txtMa_qs.RowResult = StartUp.GetDmqsInfo(txtMa_qs.Text.Trim());
             DataRow row = txtMa_qs.RowResult;
+            if (row == null)
+                return;
 
             // Reset first, so text in is_hddt that is not numeric leaves 0.
             qs_hddt = 0;

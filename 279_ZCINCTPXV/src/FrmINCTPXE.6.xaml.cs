@@ -68,10 +68,12 @@ namespace ZCINCTPXV
             {
                 currActionTask = ActionTask.Edit;
 
-                // iRow is static, so every instance of this form shares it. With exactly one
-                // header row it is not reset here.
+                // iRow is static, so every instance of this form shares it. With one header row
+                // or none it is reset to 0 here.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else
+                    iRow = 0;
 
                 IsInEditMode = (CodeValueBindingObject)(FormMain).FindResource("IsInEditMode");
                 IsInEInvoice = (CodeValueBindingObject)(FormMain).FindResource("IsInEInvoice");

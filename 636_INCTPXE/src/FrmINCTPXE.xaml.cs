@@ -58,12 +58,14 @@ namespace INCTPXE
             try
             {
                 currActionTask = ActionTask.View;
-                // When row 0 is the only header row there is no saved voucher, so iRow stays at
-                // its current value.
+                // When row 0 is the only header row there is no saved voucher, so iRow is reset
+                // to 0.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)  //không phải chứng từ mới
                 {
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
                 }
+                else
+                    iRow = 0;
 
                 //footer
                 IsInEditMode = (CodeValueBindingObject)(FormMain.FindResource("IsInEditMode"));
@@ -1510,7 +1512,7 @@ namespace INCTPXE
                                     JalroTra.ControlLib.ControlFunction.RefreshSingleBinding(control_tk_vt, JalroTra.AutoCompleteTextBox.IsReadOnlyProperty);
                                 }
 
-                                if (ParseInt(txt.RowResult["vt_ton_kho"], 0) == 1 && !string.IsNullOrEmpty(e.Cell.Record.Cells["ma_vt"].Value.ToString()) && !string.IsNullOrEmpty(txtMa_kho_x.Text))
+                                if (txt.RowResult != null && ParseInt(txt.RowResult["vt_ton_kho"], 0) == 1 && !string.IsNullOrEmpty(e.Cell.Record.Cells["ma_vt"].Value.ToString()) && !string.IsNullOrEmpty(txtMa_kho_x.Text))
                                 {
                                     e.Cell.Record.Cells["ton13"].Value = InvtLib.InFuncLib.GetTon13(StartupBase.SysObj, txtMa_kho_x.Text, e.Cell.Record.Cells["ma_vt"].Value.ToString(), (e.Cell.Record.DataItem as DataRowView)["ma_vv_i"].ToString());
                                 }
@@ -2034,6 +2036,8 @@ namespace INCTPXE
 
                     }
                 }
+
+                if (txtMa_qs.RowResult == null) return;
 
                 // Series attributes are copied onto the header only when non-empty, so blank
                 // lookup values never erase stored ones.
