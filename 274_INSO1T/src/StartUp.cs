@@ -493,9 +493,9 @@ namespace INSO1T
                 dt.Columns.Add("dvt"); dt.Columns.Add("tk_vt");
 
                 // Values follow the column order above. Item fields are left empty, and ten_kho2
-                // is read only when a warehouse code was entered.
+                // is read only when a warehouse code was entered and found.
                 dt.Rows.Add(new object[]{_frmSearch.TxtStartDateTime.Text,_frmSearch.TxtEndDateTime.Text,
-                    _frmSearch.txtKho.Text.Trim(),_frmSearch.lblTenKho.Text.Trim(),(string.IsNullOrEmpty(_frmSearch.txtKho.Text.Trim())?"":
+                    _frmSearch.txtKho.Text.Trim(),_frmSearch.lblTenKho.Text.Trim(),((string.IsNullOrEmpty(_frmSearch.txtKho.Text.Trim()) || _frmSearch.txtKho.RowResult == null)?"":
                     _frmSearch.txtKho.RowResult["ten_kho2"].ToString().Trim()),"","","",
                     _frmSearch.TxtNgayLapThe.Text,_frmSearch.TxtToSo.Text,
                     _frmSearch.TxtNgayMS.Text,"","",
