@@ -252,7 +252,7 @@ namespace FAPLTS
         private void deleteRowByKey(string tableName)
         {
             var tb = GetRow(tableName);
-            if (tb.Rows.Count > 0)
+            if (tb != null && tb.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tb.Rows[0], SysObj);
         }
 

@@ -280,7 +280,7 @@ namespace CATGNTCL
             // is gone, nothing happens.
             DataTable oTable = GetRow(tableName);
 
-            if (oTable.Rows.Count > 0)
+            if (oTable != null && oTable.Rows.Count > 0)
             {
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, oTable.Rows[0], StartupBase.SysObj);
             }

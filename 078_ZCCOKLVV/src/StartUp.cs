@@ -222,7 +222,7 @@ namespace ZCCOKLVV
         private void deleteRowByKey(string tableName)
         {
             DataTable oDtbEditSource = GetRow(tableName);
-            if (oDtbEditSource.Rows.Count > 0)
+            if (oDtbEditSource != null && oDtbEditSource.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, oDtbEditSource.Rows[0], (SysObj));
         }
 

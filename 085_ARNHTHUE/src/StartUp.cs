@@ -228,7 +228,7 @@ namespace ARNHTHUE
         {
 
             DataTable oldRow = GetRow(tableName);
-            if (oldRow.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, oldRow.Rows[0], StartupBase.SysObj);
+            if (oldRow != null && oldRow.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, oldRow.Rows[0], StartupBase.SysObj);
 
         }
         #region RemoteProc

@@ -407,7 +407,7 @@ namespace FXNHCC
         {
             DataTable dtTable = GetRow(tableName);
             // Does nothing when the row is no longer found.
-            if (dtTable.Rows.Count > 0)
+            if (dtTable != null && dtTable.Rows.Count > 0)
             {
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtTable.Rows[0], SysObj);
             }

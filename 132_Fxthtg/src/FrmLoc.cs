@@ -166,7 +166,8 @@ namespace Fxthtg
 			if (string.IsNullOrEmpty(txtTuKy.Text.Trim().ToString())) txtTuKy.Text = DateTime.Now.Month.ToString();
 			DateTime mngay;
 			// The date label changes only for periods 1 to 12. Otherwise it keeps its old text.
-			if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+			int tuKy, nam;
+			if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
 			{
 				mngay = LorlaNor.NgayTC.StartOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtTuKy.Text.Trim()));
 				lblTuKyDes.Text = mngay.ToShortDateString();
@@ -182,7 +183,8 @@ namespace Fxthtg
 		{
 			if (string.IsNullOrEmpty(txtDenKy.Text.Trim().ToString())) txtDenKy.Text = DateTime.Now.Month.ToString();
 			DateTime mngay;
-			if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+			int denKy, nam;
+			if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
 			{
 				mngay = LorlaNor.NgayTC.EndOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtDenKy.Text.Trim()));
 				lblDenKyDes.Text = mngay.ToShortDateString();

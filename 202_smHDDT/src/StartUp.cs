@@ -352,7 +352,7 @@ namespace smHDDT
         {
             DataTable lst = GetRow(tableName);
 
-            if (lst.Rows.Count > 0)
+            if (lst != null && lst.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, lst.Rows[0],StartupBase.SysObj);
         }
 

@@ -368,7 +368,7 @@ namespace FANHTS
             // deleted.
             DataTable rowDeleteFields = GetRow(tableName);
 
-            if (rowDeleteFields.Rows.Count > 0)
+            if (rowDeleteFields != null && rowDeleteFields.Rows.Count > 0)
             {
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, rowDeleteFields.Rows[0], SysObj);
             }

@@ -389,7 +389,7 @@ namespace Conhphi
         public void deleteRowByKey(string tableName)
         {
             DataTable dtDeleteRow = GetRow(tableName);
-            if (dtDeleteRow.Rows.Count > 0)
+            if (dtDeleteRow != null && dtDeleteRow.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtDeleteRow.Rows[0], SysObj);
             }

@@ -378,7 +378,7 @@ namespace Jalveno
             // currActionTask is Delete here, so GetRow filters by key instead of returning the
             // empty Add schema.
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
                 try

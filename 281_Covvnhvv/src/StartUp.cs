@@ -383,7 +383,7 @@ namespace Covvnhvv
         {
             DataTable dt = GetRow(tableName);
             // Nothing is deleted when no row matches the key.
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
             }

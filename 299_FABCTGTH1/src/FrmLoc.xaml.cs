@@ -204,7 +204,8 @@ namespace FABCTGTH1
             {
                 txtTuKy.Text = DateTime.Now.Month.ToString();
             }
-            if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy, nam;
+            if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
             {
                 DateTime StartPeriod = LorlaNor.NgayTC.StartOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtTuKy.Text.Trim()));
                 lblTuKyDes.Text = StartPeriod.ToShortDateString();
@@ -224,7 +225,8 @@ namespace FABCTGTH1
             {
                 txtDenKy.Text = DateTime.Now.Month.ToString();
             }
-            if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy, nam;
+            if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
             {
                 DateTime EndPeriod = LorlaNor.NgayTC.EndOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtDenKy.Text.Trim()));
                 lblDenKyDes.Text = EndPeriod.ToShortDateString();

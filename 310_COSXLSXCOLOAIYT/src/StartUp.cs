@@ -287,7 +287,7 @@ namespace COSXLSX.COLOAIYT
             DataTable tempDt = GetRow(tableName);
 
             // Deletes only when the key still matches a row. Zero rows means nothing is removed.
-            if (tempDt.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tempDt.Rows[0], SysObj);
+            if (tempDt != null && tempDt.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tempDt.Rows[0], SysObj);
         }
 
         /// <summary>

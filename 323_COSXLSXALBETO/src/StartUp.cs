@@ -303,7 +303,7 @@ namespace COSXLSX.ALBETO
             DataTable dtTemp = GetRow(tableName);
 
             // Nothing is deleted when no row matches the key.
-            if (dtTemp.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtTemp.Rows[0], SysObj);
+            if (dtTemp != null && dtTemp.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtTemp.Rows[0], SysObj);
         }
 
 

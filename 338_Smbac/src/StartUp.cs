@@ -336,7 +336,7 @@ namespace Smbac
         {
             DataTable dt = GetRow(tableName);
             // A key with no matching row deletes nothing.
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
         }
         #endregion

@@ -352,7 +352,7 @@ namespace Innhlot
         public void deleteRowByKey(string tableName)
         {
             DataTable row = GetRow(tableName);
-            if (row.Rows.Count > 0)
+            if (row != null && row.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, row.Rows[0], SysObj);
         }
 

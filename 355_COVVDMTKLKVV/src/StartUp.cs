@@ -276,7 +276,7 @@ namespace COVVDMTKLKVV
         {
             // The row is read again by key, and if it is already gone nothing is deleted.
             DataTable row = GetRow(tableName);
-            if (row.Rows.Count > 0)
+            if (row != null && row.Rows.Count > 0)
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, row.Rows[0], SysObj);
         }
 

@@ -413,7 +413,7 @@ namespace Gltk_hddt
         {
             DataTable tbData = GetRow(tableName);
             // Only the first matching row is passed for deletion.
-            if (tbData.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tbData.Rows[0], SysObj);
+            if (tbData != null && tbData.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tbData.Rows[0], SysObj);
         }
 
         #region //Xử lý event cbKey

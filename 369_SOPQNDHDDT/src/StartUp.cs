@@ -270,7 +270,7 @@ namespace SOPQND_HDDT
         void deleteRowByKey(string tableName)
         {
             DataTable dtn = GetRow(tableName);
-            if (dtn.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtn.Rows[0], SysObj);
+            if (dtn != null && dtn.Rows.Count > 0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtn.Rows[0], SysObj);
         }
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {

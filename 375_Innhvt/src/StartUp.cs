@@ -437,7 +437,7 @@ namespace Innhvt
             // The row is read first and passed on, so the delete matches on the stored key
             // columns; if no row is found, nothing is deleted.
             DataTable dtTemp = GetRow(tableName);
-            if (dtTemp.Rows.Count > 0)
+            if (dtTemp != null && dtTemp.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dtTemp.Rows[0]);
             }

@@ -183,7 +183,8 @@ namespace FXBCGIAM
             }
             DateTime TuNgay;
             // Periods outside 1 to 12 leave the date label as it was.
-            if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy, nam;
+            if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
             {
                 TuNgay = LorlaNor.NgayTC.StartOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtTuKy.Text.Trim()));
                 lblTuKyDes.Text = string.Format("{0}", TuNgay.ToShortDateString());
@@ -203,7 +204,8 @@ namespace FXBCGIAM
             }
 
             DateTime DenNgay;
-            if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy, nam;
+            if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
             {
                 DenNgay = LorlaNor.NgayTC.EndOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtDenKy.Text.Trim()));
                 lblDenKyDes.Text = string.Format("{0}", DenNgay.ToShortDateString());

@@ -369,7 +369,7 @@ namespace Arnhkh
         public void deleteRowByKey(string tableName)
         {
             DataTable rowTable = GetRow(tableName);
-            if (rowTable.Rows.Count > 0)
+            if (rowTable != null && rowTable.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, rowTable.Rows[0], SysObj);
             }

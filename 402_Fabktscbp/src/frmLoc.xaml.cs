@@ -102,7 +102,8 @@ namespace Fabktscbp
             }
             // Only periods 1–12 update the date label. Other values leave the previous label
             // unchanged.
-            if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy, nam;
+            if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
             {
                 DateTime tuNgay = LorlaNor.NgayTC.StartOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtTuKy.Text.Trim()));
                 lblTuKyDes.Text = tuNgay.ToShortDateString();
@@ -120,7 +121,8 @@ namespace Fabktscbp
             {
                 txtDenKy.Text = System.DateTime.Now.Month.ToString();
             }
-            if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy, nam;
+            if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
             {
                 DateTime denNgay = LorlaNor.NgayTC.EndOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtDenKy.Text.Trim()));
                 lblDenKyDes.Text = denNgay.ToShortDateString();

@@ -221,7 +221,7 @@ namespace Inlot
             // GetRow reads the static currSqlTableKey and currActionTask, so both must be set
             // before this call. Under Add it would return no row.
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, "ma_vt;ma_lot", dt.Rows[0], SysObj);
         }
         /// <summary>

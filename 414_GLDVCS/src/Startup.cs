@@ -301,7 +301,7 @@ namespace GLDVCS
         private void deleteRowByKey(string tableName)
         {
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
         }
 

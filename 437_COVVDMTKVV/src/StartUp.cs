@@ -270,7 +270,7 @@ namespace COVVDMTKVV
             // Reads the row again by the current key so the delete works from the stored values.
             // Nothing is deleted when the row is gone.
             DataTable ret = GetRow(tableName);
-            if (ret.Rows.Count > 0)
+            if (ret != null && ret.Rows.Count > 0)
 				LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, ret.Rows[0], SysObj);
         }
 

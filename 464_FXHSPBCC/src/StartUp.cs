@@ -349,7 +349,7 @@ namespace FXHSPBCC
             DataTable delDataSource = GetRow(tableName);
             // When no row matches, nothing is deleted and no message is shown. Only the first
             // matching row is passed on.
-            if (delDataSource.Rows.Count > 0)
+            if (delDataSource != null && delDataSource.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey("hspbcc", "ma_cc_me;ma_bpcc", delDataSource.Rows[0], SysObj);
             }

@@ -417,7 +417,7 @@ namespace FAHSPBTS
         {
             DataTable dataTable = GetRow(tableName);
             // No matching row means nothing is deleted, but the grid is still reloaded.
-            if (dataTable.Rows.Count > 0)
+            if (dataTable != null && dataTable.Rows.Count > 0)
             {
                 // Deletes using the first row that matches both key columns.
                 ListFunc.deleteRowInDatabaseByKey("hspbts", "so_the_ts;ma_bpts", dataTable.Rows[0], StartUp.SysObj);

@@ -304,7 +304,7 @@ namespace ZCCOLS
         {
             DataTable LookupTable = GetRow(tableName);
 
-            if(LookupTable.Rows.Count>0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, LookupTable.Rows[0], SysObj);
+            if(LookupTable != null && LookupTable.Rows.Count>0) ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, LookupTable.Rows[0], SysObj);
         }
 
 

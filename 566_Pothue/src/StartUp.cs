@@ -227,7 +227,7 @@ namespace Pothue
             var rows = GetRow(tableName);
 
             // A row already gone from the table is skipped without error.
-            if (rows.Rows.Count > 0)
+            if (rows != null && rows.Rows.Count > 0)
                 LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, rows.Rows[0], JalroTra.StartupBase.SysObj);
         }
 

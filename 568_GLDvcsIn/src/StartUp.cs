@@ -217,7 +217,7 @@ namespace GLDvcsIn
         {
             // Re-reads the row by key. It is deleted only if it still exists.
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], StartupBase.SysObj);
         }
 

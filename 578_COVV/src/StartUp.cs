@@ -338,7 +338,7 @@ namespace COVV
         private void deleteRowByKey(string tableName)
         {
             DataTable dataTable = GetRow(tableName);
-            if (dataTable.Rows.Count > 0)
+            if (dataTable != null && dataTable.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dataTable.Rows[0], StartupBase.SysObj);
         }
 

@@ -465,7 +465,7 @@ namespace ZalriNix
             System.Data.DataTable dt = GetRow(tableName);
             // Deletes by both key columns listed in SqlTableKey3. When no row is found, nothing is
             // deleted.
-            if (dt.Rows.Count > 0) LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey3, dt.Rows[0], StartupBase.SysObj);
+            if (dt != null && dt.Rows.Count > 0) LordeVik.ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey3, dt.Rows[0], StartupBase.SysObj);
         }
 
         //***************************************************************

@@ -260,7 +260,7 @@ namespace SMBPHT
         private void deleteRowByKey(string tableName)
         {
             DataTable tbInRow = GetRow(tableName);
-            if (tbInRow.Rows.Count > 0)
+            if (tbInRow != null && tbInRow.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, tbInRow.Rows[0], SysObj);
                 // Deletes the linked dmbppx rows whose ma_bpht matches the deleted entry, after

@@ -251,7 +251,7 @@ namespace FXTGCC
             // GetRow runs while currActionTask is Delete, so it looks up by key. If no row is
             // found, nothing is deleted.
             DataTable table = GetRow(tableName);
-            if (table.Rows.Count > 0)
+            if (table != null && table.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, table.Rows[0], SysObj);
         }
 

@@ -238,7 +238,7 @@ namespace CaNT
             // GetRow builds its where clause from currSqlTableKey, because currActionTask is
             // Delete here and not Addnew.
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 // The currency row goes first, then the rows in dmtgnt that share its ma_nt key,
                 // so its exchange-rate entries go with it.

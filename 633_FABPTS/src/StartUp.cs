@@ -251,7 +251,7 @@ namespace FABPTS
             // Loads the full row by currSqlTableKey so the delete helper gets the stored key
             // values. If the key no longer exists, the delete does nothing.
             DataTable cTable = GetRow(tableName);
-            if (cTable.Rows.Count > 0)
+            if (cTable != null && cTable.Rows.Count > 0)
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, cTable.Rows[0], SysObj);
 
         }

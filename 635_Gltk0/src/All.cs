@@ -399,7 +399,7 @@ namespace Gltk0
             // GetRow uses currSqlTableKey and currActionTask, so both must already be set to the
             // row being deleted and to a mode other than Add.
             DataTable dt = GetRow(tableName);
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 ListFunc.deleteRowInDatabaseByKey(tableName, SqlTableKey, dt.Rows[0], SysObj);
 

@@ -213,7 +213,7 @@ namespace TNCNTK1_TT80_2
         /// </summary>
         private void txtNam_LostFocus(object sender, RoutedEventArgs e)
         {
-            if ((txtNam.Value == System.DBNull.Value || txtNam.Value.ToString() == "0") || Convert.ToInt32(txtNam.Value) < 1900 || Convert.ToInt32(txtNam.Value) > 2078) txtNam.Text = DateTime.Now.Year.ToString();
+            if ((txtNam.Value == null || txtNam.Value == System.DBNull.Value || txtNam.Value.ToString() == "0") || Convert.ToInt32(txtNam.Value) < 1900 || Convert.ToInt32(txtNam.Value) > 2078) txtNam.Text = DateTime.Now.Year.ToString();
             txtTuKy_LostFocus(null, null);
             txtDenKy_LostFocus(null, null);
         }

@@ -194,7 +194,8 @@ namespace Fathtg3
             {
                 txtTuKy.Text = DateTime.Now.Month.ToString();
             }
-            if (int.Parse(txtTuKy.Text.Trim()) > 0 && int.Parse(txtTuKy.Text.Trim()) < 13)
+            int tuKy, nam;
+            if (int.TryParse(txtTuKy.Text.Trim(), out tuKy) && int.TryParse(txtNam.Text.Trim(), out nam) && tuKy > 0 && tuKy < 13)
             {
                 var dtMon = LorlaNor.NgayTC.StartOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtTuKy.Text.Trim()));
                 lblTuKyDes.Text = dtMon.ToShortDateString();
@@ -212,7 +213,8 @@ namespace Fathtg3
             {
                 txtDenKy.Text = DateTime.Now.Month.ToString();
             }
-            if (int.Parse(txtDenKy.Text.Trim()) > 0 && int.Parse(txtDenKy.Text.Trim()) < 13)
+            int denKy, nam;
+            if (int.TryParse(txtDenKy.Text.Trim(), out denKy) && int.TryParse(txtNam.Text.Trim(), out nam) && denKy > 0 && denKy < 13)
             {
                 var dtMon = LorlaNor.NgayTC.EndOfPeriod(int.Parse(txtNam.Text.ToString()), int.Parse(txtDenKy.Text.Trim()));
                 lblDenKyDes.Text = dtMon.ToShortDateString();
