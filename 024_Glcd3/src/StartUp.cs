@@ -265,7 +265,7 @@ namespace Glcd3
 
             // Each refresh replaces the whole DataSet. The grid's data source must be rebound
             // after this, or the grid keeps showing the old tables.
-            for (int i = tmpDs.Tables.Count; i < dsGlcd3.Tables.Count; i++)
+            for (int i = tmpDs.Tables.Count; i < dsGlcd3.Tables.Count; )
             {
                 oDtTemp = dsGlcd3.Tables[i];
                 dsGlcd3.Tables.RemoveAt(i);

@@ -682,7 +682,7 @@ namespace Gltcc99
             // in the old DataSet, such as the Filter table added after the first query, are moved
             // into the new DataSet so the detail and print handlers can still reach them.
             int i = ds_inside.Tables.Count;
-            for (; i < dsGltcc.Tables.Count; i++)
+            for (; i < dsGltcc.Tables.Count; )
             {
                 dt = dsGltcc.Tables[i];
                 dsGltcc.Tables.RemoveAt(i);

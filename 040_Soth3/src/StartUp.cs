@@ -522,7 +522,7 @@ namespace Soth3
                 index = active_dataRecord.Index;
 
             //giu cac table tu dong 2 den n-1 de add lai vao data refesh
-            for (int i = ds.Tables.Count; i < dsSoth3.Tables.Count; i++)
+            for (int i = ds.Tables.Count; i < dsSoth3.Tables.Count; )
             {
                 System.Data.DataTable temp = dsSoth3.Tables[i];
                 dsSoth3.Tables.RemoveAt(i);

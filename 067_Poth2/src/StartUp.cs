@@ -401,7 +401,7 @@ namespace Poth2
             if (record != null)
                 index = record.Index;
 
-            for (int i = dsData.Tables.Count; i < dsPoth2.Tables.Count; i++)
+            for (int i = dsData.Tables.Count; i < dsPoth2.Tables.Count; )
             {
                 tblData = dsPoth2.Tables[i];
                 dsPoth2.Tables.RemoveAt(i);

@@ -253,7 +253,7 @@ namespace Zcgtspdv
 
             // Moves tables the new result lacks, such as Filter, into the new set. A DataTable can
             // belong to only one DataSet, so it is removed before being added.
-            for (var i = numTables; i < dsZcgtspdv.Tables.Count; i++)
+            for (var i = numTables; i < dsZcgtspdv.Tables.Count; )
 			{
 				var dt = dsZcgtspdv.Tables[i];
 				dsZcgtspdv.Tables.RemoveAt(i);

@@ -440,7 +440,7 @@ namespace Gltcb133
             if (null != dr)
                 index = dr.Index;
 
-            for (int i = temp.Tables.Count; i < dsGltcb.Tables.Count; i++)
+            for (int i = temp.Tables.Count; i < dsGltcb.Tables.Count; )
             {
                 DataTable dtFilter = dsGltcb.Tables[i];
                 dsGltcb.Tables.RemoveAt(i);

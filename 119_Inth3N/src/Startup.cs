@@ -225,7 +225,7 @@ namespace Inth3N
             int activerow = 0;
             if (curdatarecord != null)
                 activerow = curdatarecord.Index;
-            for (int i = dsInthmfp.Tables.Count; i < dsInth3N.Tables.Count; ++i)
+            for (int i = dsInthmfp.Tables.Count; i < dsInth3N.Tables.Count; )
             {
                 DataTable dtRemovedFrom = dsInth3N.Tables[i];
                 dsInth3N.Tables.RemoveAt(i);

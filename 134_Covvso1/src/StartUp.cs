@@ -422,7 +422,7 @@ namespace Covvso1
 
             if (record!=null) aindex = record.Index;
 
-            for (int i = dsCovvso11.Tables.Count; i < dsCovvso1.Tables.Count; i++)
+            for (int i = dsCovvso11.Tables.Count; i < dsCovvso1.Tables.Count; )
             {
                 DataTable table = dsCovvso1.Tables[i];
                 dsCovvso1.Tables.RemoveAt(i);                

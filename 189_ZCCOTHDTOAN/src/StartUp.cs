@@ -115,6 +115,7 @@ namespace ZCCOTHDTOAN
                     oBrowse = new FormBrowse(SysObj, tbDetail.DefaultView, GetTableShow(KindStyleReport, false)); // hien du lieu len grid
                     // Only the first load wires hotkeys. Reloads reuse these handlers, so they are
                     // not added twice.
+                    oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                     oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
 
                     oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);

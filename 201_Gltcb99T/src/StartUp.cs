@@ -479,7 +479,7 @@ namespace Gltcb99T
 
             // Tables added after the procedure results, such as dtFilter, are moved into the new
             // DataSet so printing and filtering still find them.
-            for (int i = data.Tables.Count; i < dsGltcb99T.Tables.Count; i++)
+            for (int i = data.Tables.Count; i < dsGltcb99T.Tables.Count; )
             {
                 dt = dsGltcb99T.Tables[i];
                 dsGltcb99T.Tables.RemoveAt(i);

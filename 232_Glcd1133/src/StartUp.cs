@@ -720,7 +720,7 @@ namespace Glcd1133
             // (such as dtFilter, added at the end in Show) is removed from the old set before
             // being added to the new one. The loop starts at the new set's table count, so only
             // tables beyond the procedure's own results are carried over.
-            for (int i = newData.Tables.Count; i < dsGlcd1.Tables.Count; i++)
+            for (int i = newData.Tables.Count; i < dsGlcd1.Tables.Count; )
             {
                 DataTable table = dsGlcd1.Tables[i];
                 dsGlcd1.Tables.RemoveAt(i);

@@ -260,7 +260,7 @@ namespace Gltctm48
 
 
                 Microsoft.Win32.SaveFileDialog oDialog = new Microsoft.Win32.SaveFileDialog();
-                oDialog.DefaultExt = ".txt";
+                oDialog.DefaultExt = ".xls";
                 oDialog.Filter = "Excel files (*.xls)|*.xls";
                 oDialog.Title = "Export Excel File To";
                 oDialog.FileName = string.Format("Ban thuyet minh bao cao tai chinh(QD48)({0})", DateTime.Now.ToShortDateString());

@@ -30,7 +30,9 @@ namespace COVVSD0
                 if (CommandInfo == null) System.Windows.Application.Current.Shutdown();
                 if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2"))
                 {
-                    System.Windows.Application.Current.Shutdown();
+                    if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
+                        System.Windows.Application.Current.Shutdown();
+                    return;
                 }
                 StartFrm frm = new StartFrm() ;
                 if (M_LAN != "V") frm.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString()) ;

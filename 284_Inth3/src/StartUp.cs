@@ -249,7 +249,7 @@ namespace Inth3
                 index = activeRecord.Index;   
             }
 
-            for (int i = newDsInth3.Tables.Count; i < dsInth3.Tables.Count; i++)
+            for (int i = newDsInth3.Tables.Count; i < dsInth3.Tables.Count; )
             {
                 DataTable dt = dsInth3.Tables[i];
                 dsInth3.Tables.RemoveAt(i);

@@ -861,7 +861,7 @@ namespace GeneralLedgerDetail
         {
             string detail_cols = sFieldArrays[1];
 
-            if (detailCtrlF5.DataGrid.ActiveRecord == null)
+            if (!(detailCtrlF5.DataGrid.ActiveRecord is DataRecord))
                 return;
 
             string tk_du = ((detailCtrlF5.DataGrid.ActiveRecord as DataRecord).Cells["tk_du"].Value).ToString();
@@ -963,7 +963,7 @@ namespace GeneralLedgerDetail
             // Tables beyond those the query returns, such as the filter table added in Show, are
             // moved into the new result set. A DataTable can belong to only one DataSet, so it is
             // removed from the old one before being added.
-            for (int i = dt1.Tables.Count; i < dsGlcd199dv.Tables.Count; i++)
+            for (int i = dt1.Tables.Count; i < dsGlcd199dv.Tables.Count; )
             {
                 t = dsGlcd199dv.Tables[i];
                 dsGlcd199dv.Tables.RemoveAt(i);

@@ -472,8 +472,10 @@ namespace Gltcd200
             if (chk_AllowEdit_date.IsChecked == false)
             {
                 // Unchecking restores the year-earlier comparison dates.
-                txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
-                txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
+                if (txtNgay_ct1.Value != null && !(txtNgay_ct1.Value is DBNull) && txtNgay_ct1.IsValueValid)
+                    txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
+                if (txtNgay_ct2.Value != null && !(txtNgay_ct2.Value is DBNull) && txtNgay_ct2.IsValueValid)
+                    txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
             }
         }
     }

@@ -278,7 +278,7 @@ namespace Gltcd200
                     continue;
                 }
                 Debug.WriteLine(row["ma_so"] + ":" + x1 + "=" + row["chi_tieu"]);
-                s = string.Format(patternValue, "P", x1, "P", y1, row["th_minh"].ToString().Trim());
+                s = string.Format(patternValue, "P", x1, "P", y1, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 lines.Add(s);
                 s = string.Format(patternValue, "R", x1, "R", y1, NToS(row["ky_nay"]));
                 lines.Add(s);
@@ -365,7 +365,7 @@ namespace Gltcd200
                 Debug.WriteLine(row["ma_so"] + ":" + x1 + "=" + row["chi_tieu"]);
                 // The explanation is written as trimmed text and does not go through NToS, so a
                 // missing value gives an empty cell instead of "0".
-                s = string.Format(patternValue, "P", x1, "P", y1, row["th_minh"].ToString().Trim());
+                s = string.Format(patternValue, "P", x1, "P", y1, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                 lines.Add(s);
                 s = string.Format(patternValue, "R", x1, "R", y1, NToS(row["ky_nay"]));
                 lines.Add(s);

@@ -1087,7 +1087,7 @@ namespace Glcd1dv
         {
             var strFileName = sFieldArrays[1];
 
-            if (detailCtrlF5.DataGrid.ActiveRecord == null)
+            if (!(detailCtrlF5.DataGrid.ActiveRecord is DataRecord))
                 return;
 
             var tk_du = (((detailCtrlF5.DataGrid.ActiveRecord as DataRecord)).Cells["tk_du"].Value).ToString();

@@ -1049,7 +1049,7 @@ namespace Glcd1200
             int index = 0;
             if (activeRow != null)
                 index = activeRow.Index;
-            for (int i = ds.Tables.Count; i < dsGlcd1.Tables.Count; i++)
+            for (int i = ds.Tables.Count; i < dsGlcd1.Tables.Count; )
             {
                 DataTable dt = dsGlcd1.Tables[i];
                 dsGlcd1.Tables.RemoveAt(i);

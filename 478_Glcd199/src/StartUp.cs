@@ -461,7 +461,7 @@ namespace Glcd199
         void detail_F5(object sender, EventArgs e)
         {
             string key = sFieldArrays[1];
-            if (detailCtrlF5.DataGrid.ActiveRecord == null) return;
+            if (!(detailCtrlF5.DataGrid.ActiveRecord is DataRecord)) return;
             string tk_du = ((detailCtrlF5.DataGrid.ActiveRecord as DataRecord).Cells["tk_du"].Value).ToString();
             string sql = @"SELECT identity(int,1,1) stt, 
                     ct.stt_rec, 

@@ -319,7 +319,7 @@ namespace ZcCogtxl1
             // A DataTable can belong to only one DataSet, so each table past the new result's
             // count (such as the filter table added after the first load) is removed from the old
             // set before it joins the new one.
-            for (int i = dsTemp.Tables.Count; i < dsZcCogtxl1.Tables.Count; i++)
+            for (int i = dsTemp.Tables.Count; i < dsZcCogtxl1.Tables.Count; )
             {
                 dt = dsZcCogtxl1.Tables[i];
                 dsZcCogtxl1.Tables.RemoveAt(i);

@@ -512,7 +512,7 @@ namespace TrialBalance
             // A DataTable can belong to only one DataSet. Tables past the fresh result's count,
             // such as the filter table appended in Show, are removed from the old set before being
             // added to the new one. Otherwise Add throws ArgumentException.
-            for (int i = ds.Tables.Count; i < dsGltcbdv.Tables.Count; i++)
+            for (int i = ds.Tables.Count; i < dsGltcbdv.Tables.Count; )
             {
                 var dt0 = dsGltcbdv.Tables[i];
                 dsGltcbdv.Tables.RemoveAt(i);

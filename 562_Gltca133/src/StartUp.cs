@@ -316,7 +316,7 @@ namespace Gltca133
             int position = 0;
             if (activeRecord != null)
                 position = activeRecord.Index;
-            for (int i = dsLoad.Tables.Count; i < dsGltca.Tables.Count; i++)
+            for (int i = dsLoad.Tables.Count; i < dsGltca.Tables.Count; )
             {
                 table = dsGltca.Tables[i];
                 dsGltca.Tables.RemoveAt(i);

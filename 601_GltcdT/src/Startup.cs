@@ -504,7 +504,7 @@ namespace GltcdT
             // cmdQuery keeps the parameters from the last GenSql, so a reload uses the same filter
             // values.
             if (dsGltcdT == null || ds1 == null) return;
-            for (int i = ds1.Tables.Count; i < dsGltcdT.Tables.Count; i++)
+            for (int i = ds1.Tables.Count; i < dsGltcdT.Tables.Count; )
             {
                 DataTable _dt = dsGltcdT.Tables[i];
                 dsGltcdT.Tables.RemoveAt(i);

@@ -334,9 +334,8 @@ namespace Gltc4
 
             DataTable dtTmp;
             // Tables past the count of the new result are moved across so the filter table stays
-            // with the data set; removing at i shifts later tables down, so with more than one
-            // extra table only every other one is carried over.
-            for (int i = ds.Tables.Count; i < dsGltc4.Tables.Count; i++)
+            // with the data set; removing at i shifts later tables down, so i is not advanced.
+            for (int i = ds.Tables.Count; i < dsGltc4.Tables.Count; )
             {
                 dtTmp = dsGltc4.Tables[i];
                 dsGltc4.Tables.RemoveAt(i);
