@@ -580,6 +580,7 @@ namespace ARCTHD5
 							string _stt_rec1 = StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString();
 							ThreadStart ts = delegate()
 							{
+								postStt_rec = _stt_rec1;
 								Post();
 								if (!IsSequenceSave)
 								{

@@ -22,6 +22,8 @@ namespace ARCTHD5
 	/// </summary>
 	public partial class FrmArcthd5 : FormTrans
 	{
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -33,7 +35,7 @@ namespace ARCTHD5
             else
                 sQuery = string.Format(sQuery, "[ARCTHD5-Post]");
             SqlCommand cmdExec = new SqlCommand(sQuery);
-            cmdExec.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            cmdExec.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = postStt_rec;
             Sql.ExcuteNonQuery(cmdExec);
             // Reached only if the procedure runs without throwing.
             VoucherAction.Posted();

@@ -580,7 +580,8 @@ namespace ARCTHD5
 
                     // Post runs on a new thread only after both writes succeed, and the log entry
                     // is written without waiting for it.
-                    new Thread(() => { Post(); }).Start();
+                    string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+                    new Thread(() => { postStt_rec = _stt_rec1; Post(); }).Start();
                     WritePhLog(SmDefine.ActionTask.Edit, "V_HuyHD");
                 }
             }

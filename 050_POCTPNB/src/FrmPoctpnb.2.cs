@@ -15,6 +15,8 @@ namespace POCTPNB
     {
         //-------------------------------------------------------------------------------------
 
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             // Posting and Posted bracket the stored procedure call. The procedure name comes from
@@ -31,7 +33,7 @@ namespace POCTPNB
                 strSqlCommand = string.Format(strSqlCommand, "[POCTPNB-Post]");
             }
             var sqlcomm = new System.Data.SqlClient.SqlCommand(strSqlCommand);
-            sqlcomm.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            sqlcomm.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = postStt_rec;
             DalnoLio.Sql.ExcuteNonQuery(sqlcomm);
             // Linked purchase contracts are recalculated only after the voucher has been posted.
             UpdateStatusHdm();

@@ -850,6 +850,7 @@ namespace POCTPNB
                         ThreadStart threat = () =>
                         {
 
+                            postStt_rec = _stt_rec1;
                             Post();
                             if (!IsSequenceSave)
                             {

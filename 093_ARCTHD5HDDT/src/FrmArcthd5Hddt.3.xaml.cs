@@ -91,8 +91,10 @@ namespace ARCTHD5_HDDT
                     
                     // Posting starts only after both saves succeed. It runs on its own thread, so
                     // the catch below does not see its errors.
+                    string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                     ThreadStart tstart = delegate()
                     {
+                        postStt_rec = _stt_rec1;
                         Post();
                     };
                     new Thread(tstart).Start();

@@ -15,6 +15,8 @@ namespace ARCTHD5_HDDT
 {
     public partial class FrmArcthd5Hddt : FormTrans
     {
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             // Posting() runs before the procedure and Posted() after it, so the pair brackets the
@@ -28,9 +30,9 @@ namespace ARCTHD5_HDDT
             else
                 sql = string.Format(sql, "[ARCTHD5-Post]");
             SqlCommand command = new SqlCommand(sql);
-            // The voucher key is read from the first row of the header view, which is the current
-            // voucher, and is sent as a parameter rather than spliced into the SQL.
-            command.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            // The voucher key captured when the posting thread started, else the header view's first
+            // row, is sent as a parameter rather than spliced into the SQL.
+            command.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
             JalroTra.Sql.ExcuteNonQuery(command);
             VoucherAction.Posted();
         }

@@ -282,9 +282,9 @@ namespace INSOCTPNF
                                         }
                                     }
                                 }
-                                // gia_ton and so_luong must hold parsable number text. Otherwise
-                                // Parse throws and the outer catch ends the save after logging.
-                                if (drct["gia_ton"] != DBNull.Value && int.Parse(drct["gia_ton"].ToString()) == 3)
+                                // so_luong must hold parsable number text. Otherwise Parse
+                                // throws and the outer catch ends the save after logging.
+                                if (drct["gia_ton"] != DBNull.Value && ParseInt(drct["gia_ton"], 0) == 3)
                                 {
                                     if (decimal.Parse(drct["so_luong"].ToString()) == 0)
                                     {
@@ -703,6 +703,7 @@ namespace INSOCTPNF
                 ThreadStart thread = delegate ()
                 {
                     //4/2021; thread posting v4
+                    postStt_rec = _stt_rec;
                     Post();
 
                     if (!IsSequenceSave)

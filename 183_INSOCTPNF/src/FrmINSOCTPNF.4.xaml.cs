@@ -328,6 +328,8 @@ namespace INSOCTPNF
             }
         }
 
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -339,7 +341,7 @@ namespace INSOCTPNF
             else
                 strCommand = string.Format(strCommand, "[SOCTPNF-Post]");
             SqlCommand cmd = new SqlCommand(strCommand);
-            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = postStt_rec;
             Sql.ExcuteNonQuery(cmd);
             VoucherAction.Posted();
         }

@@ -41,8 +41,8 @@ namespace INSOCTPNF
             int activeindex = rec.Index;
             DataView view = grd.DataSource as DataView;
             DataTable table = view.Table;
-            foreach (DataRecord r in reccords)
-                table.Rows.Remove(view[r.Index].Row);
+            foreach (DataRow row in reccords.Select(r => ((DataRowView)r.DataItem).Row).ToList())
+                table.Rows.Remove(row);
             // This commits every pending change in the detail table, not only the removals.
             table.AcceptChanges();
             // Totals are recomputed before reselecting, so they also reflect a grid that is now

@@ -62,10 +62,12 @@ namespace INSOCTPNF
                 StartUp.M_AR_CK = Convert.ToInt16(StartupBase.SysObj.GetOption(stt_mau_temlate.ToString(), "M_AR_CK"));
                 StartUp.M_MUTI_TAX_HDDT = GetTemplateOption("M_MUTI_TAX_HDDT");
                 currActionTask = SmDefine.ActionTask.View;
-                // With more than one header row, start on the last one. Otherwise iRow keeps
-                // whatever value it already has.
+                // With more than one header row, start on the last one. Otherwise iRow is reset
+                // to 0, so no value held over from an earlier opening is used.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else
+                    iRow = 0;
 
                 if (Sys.Option.M_CDKH13 == "0")
                 {

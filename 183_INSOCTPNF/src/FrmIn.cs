@@ -797,6 +797,7 @@ namespace INSOCTPNF
                                     continue;
                                 }
 
+                                if (txtlien.Value == null) continue;
                                 int iR = FrmINSOCTPNF.iRow;
                                 int so_lien_in = 1;
 

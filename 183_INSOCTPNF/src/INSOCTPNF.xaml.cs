@@ -145,12 +145,9 @@ namespace INSOCTPNF
 
                             try
                             {
-                                // gia_ton must parse as an integer. An empty or non-numeric value
-                                // throws, is logged by the catch below, and skips the
-                                // recalculation and Sum_ALL for this edit.
                                 var soluong = ((object)e.Editor as NumericTextBox).nValue;
                                 //Kiểm tra phương pháp NTXT thì không được phép nhập số lượng = 0
-                                if (int.Parse(e.Cell.Record.Cells["gia_ton"].Value.ToString()) == 3)
+                                if (ParseInt(e.Cell.Record.Cells["gia_ton"].Value, 0) == 3)
                                     if (soluong == decimal.Zero)
                                     {
                                         ExMessageBox.Show(1530, "Vật tư tính tồn kho theo phương pháp NTXT không được nhập số lượng = 0!", MessageBoxButton.OK, MessageBoxImage.Asterisk);

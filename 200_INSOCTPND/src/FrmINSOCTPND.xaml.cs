@@ -84,6 +84,7 @@ namespace INSOCTPND
 
                 // Opens on the last row when there is more than one.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else iRow = 0;
 
                 IsInEditMode = (JalroTra.CodeValueBindingObject)FormMain.FindResource("IsInEditMode");
                 Voucher_Ma_nt0 = (JalroTra.CodeValueBindingObject)FormMain.FindResource("Voucher_Ma_nt0");
@@ -1981,7 +1982,7 @@ namespace INSOCTPND
             
             DataView dv = ((DataPresenterBase)grd).DataSource as DataView;
             DataTable dt = dv.Table;
-            foreach (DataRecord record in reccords) dt.Rows.Remove(dv[((Record)record).Index].Row);
+            foreach (DataRow row in reccords.Select(record => ((DataRowView)record.DataItem).Row).ToList()) dt.Rows.Remove(row);
             dt.AcceptChanges();
             Sum_ALL();
             // With no lines left there is nothing to activate. Otherwise the active index is

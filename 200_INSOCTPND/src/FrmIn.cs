@@ -582,7 +582,7 @@ namespace INSOCTPND
                                     UpdateEmptyVonToDataPrint();
                                     GridSearch.V_XuatPdf_LT(path, fileName, m_Winhelper);
                                 }
-                                else
+                                else if (txtlien.Value != null)
                                 {
                                     int row = FrmINSOCTPND.iRow;
 

@@ -128,7 +128,7 @@ namespace INSOCTPND
 
                 int idform = 0;
                 if (frmGl.DataGrid.ActiveRecord != null)
-                    idform = Math.Max(0, (frmGl.DataGrid.ActiveRecord as DataRecord).Index);
+                    idform = Math.Max(0, (frmGl.DataGrid.ActiveRecord as DataRecord).DataItemIndex);
                 string stt_rec = (frmGl.DataGrid.DataSource as DataView)[idform]["stt_rec"].ToString();
                 FrmINSOCTPND.iRow = idform + 1;
                 StartUp.DataFilter(stt_rec);

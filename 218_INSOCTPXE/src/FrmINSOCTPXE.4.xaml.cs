@@ -295,6 +295,7 @@ namespace INSOCTPXE
 			DataRow drow = txtMa_qs.RowResult;
             
 			if (!IsInEditMode.Value) return;
+			if (drow == null) return;
 			// Book data is applied only while tinh_trang_hddt is "0". For any other status, the
 			// e-invoice fields are left untouched.
 			if (row["tinh_trang_hddt"].ToString().Trim()!="0")
@@ -341,6 +342,7 @@ namespace INSOCTPXE
                         }
                     }
                 
+				if (txtMa_qs.RowResult == null) return;
 				row["sd_hddt_yn"] = GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]);
 
 				if ((int)GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"])==1)

@@ -849,7 +849,7 @@ namespace INSOCTPXE
                                     UpdateEmptyVonToDataPrint();
                                     GridSearch.V_XuatPdf_LT(strFilePath, strFileName, hwnd);
                                 }
-                                else
+                                else if (txtlien.Value != null)
                                 {
                                     //So chung tu lap
                                     int iRow = FrmINSOCTPXE.iRow;
@@ -991,9 +991,7 @@ namespace INSOCTPXE
         {
             for (int i = 0; i < ds.Tables["table1"].Rows.Count; i++)
             {
-                // Every table1 row needs a matching detail row in DsTrans by stt_rec and stt_rec0,
-                // or indexing [0] throws.
-                DataRow dr = StartUpTrans.DsTrans.Tables[1].Select("stt_rec = '" + ds.Tables["table1"].Rows[i]["stt_rec"].ToString().Trim() + "' and stt_rec0 = '" + ds.Tables["table1"].Rows[i]["stt_rec0"].ToString().Trim() + "'")[0];
+                DataRow dr = StartUpTrans.DsTrans.Tables[1].Select("stt_rec = '" + ds.Tables["table1"].Rows[i]["stt_rec"].ToString().Trim() + "' and stt_rec0 = '" + ds.Tables["table1"].Rows[i]["stt_rec0"].ToString().Trim() + "'").FirstOrDefault();
                 if (dr != null)
                 {
                     ds.Tables["table1"].Rows[i]["ton13"] = dr["ton13"];

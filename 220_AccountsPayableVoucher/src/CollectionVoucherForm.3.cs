@@ -371,8 +371,8 @@ namespace AccountsPayableVoucher
                                 ((DataTable)StartUpTrans.DsTrans.Tables[1]).Rows.Remove(((DataTable)StartUpTrans.DsTrans.Tables[1]).DefaultView[recordAnother.Index].Row);
                             else
                             {
-                                foreach (DataRecord record in recordsNeedRemove)
-                                    ((DataTable)StartUpTrans.DsTrans.Tables[1]).Rows.Remove(((DataTable)StartUpTrans.DsTrans.Tables[1]).DefaultView[record.Index].Row);
+                                foreach (DataRow row in recordsNeedRemove.Cast<DataRecord>().Select(record => ((DataRowView)record.DataItem).Row).ToList())
+                                    ((DataTable)StartUpTrans.DsTrans.Tables[1]).Rows.Remove(row);
                             }
 
                             ((DataTable)StartUpTrans.DsTrans.Tables[1]).AcceptChanges();

@@ -307,7 +307,7 @@ namespace Tncnkdk
 
                         if (f.DataGrid.ActiveRecord != null)
                         {
-                            int iInd = ((f.DataGrid.ActiveRecord as DataRecord).Index);
+                            int iInd = ((f.DataGrid.ActiveRecord as DataRecord).DataItemIndex);
                             if (iInd == -1) iInd = 0;
                             string tmpidrec = (f.DataGrid.DataSource as DataView)[iInd]["stt_rec"].ToString();
                             FrmTncnkdk.iRow = iInd + 1;

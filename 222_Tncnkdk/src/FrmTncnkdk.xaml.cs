@@ -66,6 +66,8 @@ namespace Tncnkdk
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     if (!(string.IsNullOrEmpty(StartUpTrans.Editing_Stt_Rec) && StartUpTrans.DsTrans.Tables[0].Rows.Count != 2) || Sys.Option["M_VIEW_CK"].ToString().Trim() != "1")
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                if (StartUpTrans.DsTrans.Tables[0].Rows.Count < 2)
+                    iRow = 0;
 
                 // The resources are fetched after InitializeComponent. Bindings, checks and
                 // currency logic all read these objects, so they must be set before any data is

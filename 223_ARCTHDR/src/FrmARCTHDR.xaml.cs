@@ -57,6 +57,8 @@ namespace ARCTHDR
                 // The window opens on the last voucher loaded.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else
+                    iRow = 0;
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 0)
                 {
                     StartUp.DataFilter(StartUpTrans.DsTrans.Tables[0].Rows[iRow]["stt_rec"].ToString());

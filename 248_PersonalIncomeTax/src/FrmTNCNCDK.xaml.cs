@@ -68,6 +68,8 @@ namespace PersonalIncomeTax
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                     if (!(string.IsNullOrEmpty(StartUpTrans.Editing_Stt_Rec) && StartUpTrans.DsTrans.Tables[0].Rows.Count != 2) || (Sys.Option[MConst.M_VIEW_CK]).ToString().Trim() != "1")
                         iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                if (StartUpTrans.DsTrans.Tables[0].Rows.Count < 2)
+                    iRow = 0;
                 //Set binding
                 IsInEditMode = (CodeValueBindingObject)this.FormMain.FindResource("IsInEditMode");
                 Voucher_Ma_nt0 = (CodeValueBindingObject)this.FormMain.FindResource("Voucher_Ma_nt0");
@@ -737,7 +739,7 @@ namespace PersonalIncomeTax
 
             if (frm.DataGrid.ActiveRecord != null)
             {
-                int index = (frm.DataGrid.ActiveRecord as DataRecord).Index;
+                int index = (frm.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (index >= 0)
                 {
                     iRow = index + 1;
@@ -879,7 +881,7 @@ namespace PersonalIncomeTax
             if (Voucher_Ma_nt0 == null)
                 return;
             
-            if (txtma_nt.IsDataChanged)
+            if (txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtma_nt.RowResult["loai_tg"];
 

@@ -351,11 +351,13 @@ namespace ZCINCTPXV
             catch (Exception ex) { ErrorLog.CatchMessage(ex); }
         }
 
+        [ThreadStatic]
+        private static string postStt_rec;
         void Post()
         {
             SqlCommand cmd = new SqlCommand("exec [dbo].[ZCINCTPXV-Post] @stt_rec");
             // A Char parameter of size 11 sends stt_rec at that fixed width.
-            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
             Sql.ExcuteNonQuery(cmd);
         }        
     }

@@ -132,7 +132,7 @@ namespace ZCINCTPXV
         {
             // Nothing runs until Voucher_Ma_nt0 has been set.
             if (Voucher_Ma_nt0 == null) return;
-            if (this.txtma_nt.IsDataChanged)
+            if (this.txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = this.txtma_nt.RowResult["loai_tg"];
                 // True only when the chosen currency is the base currency M_ma_nt0.

@@ -507,7 +507,8 @@ namespace ZCINCTPXV
 
                         // Post runs on a separate thread. The buttons are reloaded without waiting
                         // for it to finish.
-                        new Thread(delegate() { Post(); }).Start();
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+                        new Thread(delegate() { postStt_rec = _stt_rec1; Post(); }).Start();
 
 
                     }

@@ -115,9 +115,9 @@ namespace ZCINCTPXV
             var view = grd.DataSource as DataView;
             var table = view.Table;
 
-            foreach (var rec in reccords)
+            foreach (var row in reccords.Select(rec => ((DataRowView)rec.DataItem).Row).ToList())
             {
-                table.Rows.Remove(view[rec.Index].Row);
+                table.Rows.Remove(row);
             }
             // This also marks every remaining row in the table as unchanged.
             table.AcceptChanges();

@@ -561,6 +561,7 @@ namespace ZCINCTPXV
                         System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(obj =>
                         {
                             ActionTask action = (ActionTask)obj;
+                            postStt_rec = _stt_rec1;
                             Post(action);
                             if (!IsSequenceSave)
                             {

@@ -26,6 +26,8 @@ namespace ZCINCTPXV
     {
         #region Event
 
+        [ThreadStatic]
+        private static string postStt_rec;
         /// <summary>
         /// Posts the current voucher through a stored procedure. When M_CT_PN_DC is "1" and both
         /// ma_qs_pn and so_ct_pn are non-blank, it also calls SetSoct, but only for Add and
@@ -40,8 +42,9 @@ namespace ZCINCTPXV
             if (StartUpTrans.Post_store != null && StartUpTrans.Post_store.Length > 2) sql = string.Format(sql, StartUpTrans.Post_store[2]);
             else sql = string.Format(sql, "[ZCINCTPXV-Post]");
             SqlCommand cmd = new SqlCommand(sql);
-            // stt_rec is taken from the first row of the master view and sent as char(11).
-            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            // stt_rec is the key captured before a posting thread started, else the first
+            // row of the master view, and is sent as char(11).
+            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
 
             Sql.ExcuteNonQuery(cmd);
 

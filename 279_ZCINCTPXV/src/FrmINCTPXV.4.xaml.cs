@@ -183,7 +183,8 @@ namespace ZCINCTPXV
                         }
                         // Posting starts only after both tables saved. It runs on a separate
                         // thread, so this method returns without waiting for it.
-                        System.Threading.Thread tsk = new System.Threading.Thread(() => { Post(SmDefine.ActionTask.Delete); });
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+                        System.Threading.Thread tsk = new System.Threading.Thread(() => { postStt_rec = _stt_rec1; Post(SmDefine.ActionTask.Delete); });
                         tsk.Start();
                     }
                 }
@@ -395,7 +396,7 @@ namespace ZCINCTPXV
         {
             // The handler does nothing until Voucher_Ma_nt0 exists.
             if (Voucher_Ma_nt0 == null) return;
-            if (txtma_nt.IsDataChanged)
+            if (txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 IsVisibilityFieldsXamDataGrid(txtma_nt.Text.Trim());
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtma_nt.RowResult["loai_tg"];

@@ -431,16 +431,15 @@ namespace ZCINCTPXV
 
                             if (iFieldRemoveNextIndex >= 0)
                             {
-                                // Grid record indexes are used as DefaultView positions, so grid
-                                // order must match the view order.
+                                // A single line's grid record index is used as its DefaultView
+                                // position, so grid order must match the view order.
                                 if (records.Length == 0)
                                     StartUpTrans.DsTrans.Tables[1].Rows.Remove(
                                         StartUpTrans.DsTrans.Tables[1].DefaultView[currRecord.Index].Row);
                                 else
                                 {
-                                    foreach (DataRecord dr in records)
-                                        StartUpTrans.DsTrans.Tables[1].Rows.Remove(
-                                        StartUpTrans.DsTrans.Tables[1].DefaultView[dr.Index].Row);
+                                    foreach (DataRow row in records.Cast<DataRecord>().Select(x => (x.DataItem as DataRowView).Row).ToList())
+                                        StartUpTrans.DsTrans.Tables[1].Rows.Remove(row);
                                 }
                                 StartUpTrans.DsTrans.Tables[1].AcceptChanges();
 

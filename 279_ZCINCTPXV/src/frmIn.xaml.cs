@@ -836,7 +836,7 @@ namespace ZCINCTPXV
 									this.LoadDsSourceLT(_stt_rec);
 									GridSearch.V_XuatPdf_LT(folder_path, pdfFileName, hWnd);
 								}
-								else
+								else if (txtlien.Value != null)
 								{
 									// lien starts at 1 and is never raised in this method, so each
 									// voucher is exported once; so_lien_can_in only sets the

@@ -854,6 +854,7 @@ namespace Insoctpng
                                 // _stt_rec1.
                                 ThreadStart th1 = delegate ()
                                 {
+                                    postStt_rec = _stt_rec1;
                                     Post();
                                     if (!IsSequenceSave)
                                     {

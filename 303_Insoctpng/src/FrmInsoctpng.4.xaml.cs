@@ -145,6 +145,8 @@ namespace Insoctpng
         }
         #endregion
 
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -154,7 +156,7 @@ namespace Insoctpng
             if (StartUpTrans.Post_store != null && StartUpTrans.Post_store.Length > 2) sql = string.Format(sql, StartUpTrans.Post_store[2]);
             else sql = string.Format(sql, "[Inctpng-Post]");
             SqlCommand com = new SqlCommand(sql);
-            com.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            com.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = postStt_rec;
             JalroTra.Sql.ExcuteNonQuery(com);
             // Contracts are refreshed after the ledger procedure has run and before the voucher is
             // marked posted.

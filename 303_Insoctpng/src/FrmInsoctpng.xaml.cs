@@ -37,6 +37,7 @@ namespace Insoctpng
                 // Navigation never goes back below index 1, so row 0 is reachable only when it is
                 // the only row.
                 if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1);
+                else iRow = 0;
 
                 //Lấy tùy chọn M_AP_CK
                 StartUp.M_AP_CK = Sys.Data.TryToInt(GetTemplateOption("M_AP_CK"));

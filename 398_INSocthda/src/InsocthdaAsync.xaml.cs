@@ -138,6 +138,7 @@ namespace INSocthda
                 // With more than one row, navigation uses rows 1 to Count-1 and starts at the
                 // last. Row 0 is used only when it is the only row.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else iRow = 0;
                 FreeCodeFieldLib.InitFreeCodeField(JalroTra.StartupBase.SysObj, this.GrdCt, StartUpTrans.Ma_ct, 1); // Nội dung mở rộng user
 
                 DataRowView rv = null;

@@ -15,6 +15,8 @@ namespace ARCTHD4
     public partial class FrmArcthd1
     {
         #region Nhóm các hàm dùng chung
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -26,7 +28,7 @@ namespace ARCTHD4
             else
                 sPostSql = string.Format(sPostSql, "[ARCTHD4-Post]");
             SqlCommand objCmd = new SqlCommand(sPostSql);
-            objCmd.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            objCmd.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
             Sql.ExcuteNonQuery(objCmd);
             VoucherAction.Posted();
         }

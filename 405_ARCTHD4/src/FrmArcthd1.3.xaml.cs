@@ -418,7 +418,8 @@ namespace ARCTHD4
                         }
                         // Post runs on its own thread and is not awaited, so LoadButtonPhatHanh
                         // below can run before posting finishes.
-                        new Thread(() => { Post(); }).Start();
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+                        new Thread(() => { postStt_rec = _stt_rec1; Post(); }).Start();
                     }
                 }
             }

@@ -148,6 +148,8 @@ namespace Inctpng
         #endregion
 
         #region Post voucher
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -160,7 +162,7 @@ namespace Inctpng
                 sqlPosting = string.Format(sqlPosting, StartUpTrans.Post_store[2]);
             else sqlPosting = string.Format(sqlPosting, "[Inctpng-Post]");
             var sqlCommand = new SqlCommand(sqlPosting);
-            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            sqlCommand.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = postStt_rec;
             Sql.ExcuteNonQuery(sqlCommand);
             // Contract recalculation runs only after the posting procedure returns, and Posted is
             // signalled last.

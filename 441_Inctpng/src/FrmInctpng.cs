@@ -793,6 +793,7 @@ namespace Inctpng
                                 // entirely during a sequence save.
                                 ThreadStart Threads = new ThreadStart(delegate()
                                 {
+                                    postStt_rec = _stt_rec1;
                                     Post();
                                     if (!IsSequenceSave)
                                     {

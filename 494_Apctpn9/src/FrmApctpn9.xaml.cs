@@ -72,10 +72,14 @@ namespace Apctpn9
         {
             try
             {
-                // Starts on the last header row. With a single row, iRow stays 0.
+                // Starts on the last header row. With a single row, iRow is set to 0.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                 {
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                }
+                else
+                {
+                    iRow = 0;
                 }
 
                 // These objects come from FormMain's resources, where the XAML bindings use them.

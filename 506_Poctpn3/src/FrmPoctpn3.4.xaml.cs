@@ -680,6 +680,7 @@ namespace Poctpn3
                         // _stt_rec1, is still shown.
                         ThreadStart thrUpd = () =>
                         {
+                            postStt_rec = _stt_rec1;
                             Post();
                             if (IsSequenceSave == false)
                             {

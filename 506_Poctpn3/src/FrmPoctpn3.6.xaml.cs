@@ -275,6 +275,8 @@ namespace Poctpn3
 
         }
 
+        [ThreadStatic]
+        private static string postStt_rec;
         /// <summary>
         /// Posting runs before the stored procedure, and Posted only after it returns. The
         /// procedure name is taken from the third Post_store entry when there is one, else the
@@ -289,7 +291,7 @@ namespace Poctpn3
             else
                 storeName = string.Format(storeName, "[Poctpn3-Post]");
             SqlCommand cmd = new SqlCommand(storeName);
-            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            cmd.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = postStt_rec;
            JalroTra.Sql.ExcuteNonQuery(cmd);
            SmVoucherLib.VoucherAction.Posted();
         }

@@ -32,6 +32,7 @@ namespace Poctpn3
 								// and navigation never goes back to row 0. Row 0 is only shown
 								// when it is the only row.
 								if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+								else iRow = 0;
                 // FindResource throws when a key is missing. The catch below then skips every
                 // later step of the load.
                 IsInEditMode = (JalroTra.CodeValueBindingObject)this.FormMain.FindResource("IsInEditMode");

@@ -986,6 +986,7 @@ namespace INSOCTPN4
                   // block below does.
                   ThreadStart runPost = delegate()
                   {
+                      postStt_rec = _stt_rec;
                       Post();
                       #region New Datarow Master for Grid
                       if (!IsSequenceSave)

@@ -108,6 +108,8 @@ namespace INSOCTPN4
                 }
             }
         }
+        [ThreadStatic]
+        private static string postStt_rec;
         /// <summary>
         /// The procedure name comes from the third configured entry when there are at least three,
         /// otherwise the default is used. Only stt_rec is passed as a parameter.
@@ -123,7 +125,7 @@ namespace INSOCTPN4
                 _Command = string.Format(_Command, "[SOCTPNF-Post]");
             SqlCommand cm = new SqlCommand(_Command);
 
-            cm.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = StartUp.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            cm.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = postStt_rec ?? StartUp.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
             Sql.ExcuteNonQuery(cm);
 
             VoucherAction.Posted();

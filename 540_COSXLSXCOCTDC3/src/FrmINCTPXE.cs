@@ -64,10 +64,14 @@ namespace COSXLSX.COCTDC3
             try
             {
                 currActionTask = SmDefine.ActionTask.View;
-                // Opens on the last voucher when any exists beyond row 0.
+                // Opens on the last voucher when any exists beyond row 0, else on row 0.
                 if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 1)
                 {
                     iRow = StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                }
+                else
+                {
+                    iRow = 0;
                 }
 
                 // Binding
@@ -1070,7 +1074,7 @@ namespace COSXLSX.COCTDC3
             // The currency box can lose focus before Loaded has resolved the binding objects.
             if (Voucher_Ma_nt0 == null) return;
 
-            if (txtma_nt.IsDataChanged)
+            if (txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtma_nt.RowResult["loai_tg"];
                 Voucher_Ma_nt0.Value = txtma_nt.Text.Trim() == StartUpTrans.M_ma_nt0;

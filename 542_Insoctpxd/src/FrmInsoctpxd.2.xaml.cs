@@ -392,8 +392,10 @@ namespace Insoctpxd
                         }
                         // Posting runs on its own thread, so the log entry below is written
                         // without waiting for the post to finish.
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                         new Thread(() =>
                         {
+                            postStt_rec = _stt_rec1;
                             Post();
                         }).Start();
                         WritePhLog(ActionTask.Delete, "V_HuyHD");

@@ -509,8 +509,10 @@ namespace Insoctpxd
 						// Post runs on its own thread, so the catch below never sees its
 						// exceptions. The stock refresh is queued back on the UI dispatcher after
 						// Post returns. WritePhLog and the UI reset below do not wait for either.
+						string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
 						ThreadStart ts = () =>
 						{
+							postStt_rec = _stt_rec1;
 							Post();
 							if (!IsSequenceSave)
 								this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>

@@ -22,6 +22,8 @@ namespace Insoctpxd
     /// </summary>
     public partial class FrmInsoctpxd : FormTrans
     {
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             // Posting() runs before the procedure and Posted() after it.
@@ -35,9 +37,9 @@ namespace Insoctpxd
             else
                 sql = string.Format(sql, "[INCTPXD-Post]");
             var cmd = new SqlCommand(sql);
-            // The stored procedure receives only the internal record key of the voucher currently
-            // shown, taken from the first row of the filtered master view.
-            cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            // The stored procedure receives only the internal record key of the saved voucher,
+            // captured on the UI thread before the posting thread started.
+            cmd.Parameters.Add("@stt_rec", SqlDbType.VarChar, 50).Value = postStt_rec;
             Sql.ExcuteNonQuery(cmd);
             VoucherAction.Posted();
         }

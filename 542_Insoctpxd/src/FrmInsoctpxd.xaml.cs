@@ -81,8 +81,9 @@ namespace Insoctpxd
             {
                 // With two or more header rows, browsing treats index 1 as the first voucher, so
                 // loading starts on the last index and never on row 0; with a single row, iRow
-                // stays 0.
+                // is set to 0.
                 if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else iRow = 0;
                 IsInEditMode = (CodeValueBindingObject)FormMain.FindResource("IsInEditMode");
                 IsInEInvoice = (CodeValueBindingObject)FormMain.FindResource("IsInEInvoice");
                 Voucher_Ma_nt0 = (CodeValueBindingObject)FormMain.FindResource("Voucher_Ma_nt0");

@@ -687,18 +687,6 @@ namespace Insoctpxd
 						int.TryParse(StartUpTrans.DmctInfo["so_lien_xac_minh"].ToString(), out banSao);
 						//
 
-						for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
-						{
-							if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
-							{
-								string sttrec1 = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
-								if (mau_tu_in == "2" && GridSearch.PrintSuccess)
-								{
-									StartUpTrans.UpdateSl_in(sttrec1, drv["id"].ToString(), txtlien.Text);
-									StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(sttrec1);
-								}
-							}
-						}
 						StartUpTrans.UpdateFromPhIn(StartUpTrans.PhinInfo, dsSource.Tables[0], "nguoi_nhan_hang=gc02;ho_ten_thukho=gc03");
 						while (i1 <= so_lien_ct)
 						{
@@ -779,6 +767,18 @@ namespace Insoctpxd
 								j++;
 							}
 							i1++;
+						}
+						for (int i = 1; i < dsSource.Tables[0].Rows.Count; i++)
+						{
+							if (nd51 == "1" && dsSource.Tables[0].Rows[i]["sd_hddt_yn"].ToString().Trim().Equals("1"))
+							{
+								string sttrec1 = dsSource.Tables[0].Rows[i]["stt_rec"].ToString();
+								if (mau_tu_in == "2" && GridSearch.PrintSuccess)
+								{
+									StartUpTrans.UpdateSl_in(sttrec1, drv["id"].ToString(), txtlien.Text);
+									StartUpTrans.DsTrans.Tables[0].Rows[i]["sl_in"] = StartUpTrans.GetSl_in(sttrec1);
+								}
+							}
 						}
 
 						//Phuc hoi phieu hien thoi

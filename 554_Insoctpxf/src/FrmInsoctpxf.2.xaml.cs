@@ -793,6 +793,7 @@ namespace Insoctpxf
 
                     ThreadStart threadStart = delegate
                     { 
+                        postStt_rec = stt_rec1;
                         Post();
 
                         if (!IsSequenceSave)

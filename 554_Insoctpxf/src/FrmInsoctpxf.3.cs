@@ -459,7 +459,8 @@ namespace Insoctpxf
 
                         // Post runs on its own thread. The log entry is written without waiting
                         // for it.
-                        System.Threading.ThreadStart newPos = delegate { Post(); };
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+                        System.Threading.ThreadStart newPos = delegate { postStt_rec = _stt_rec1; Post(); };
                         new System.Threading.Thread(newPos).Start();
                         WritePhLog(ActionTask.Edit, "V_HuyHD");
                     }

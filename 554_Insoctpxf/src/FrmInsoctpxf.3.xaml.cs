@@ -22,6 +22,8 @@ namespace Insoctpxf
     public partial class FrmInsoctpxf : FormTrans
     {
         #region Command Function
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             VoucherAction.Posting();
@@ -33,8 +35,9 @@ namespace Insoctpxf
             else
                 str_Post = string.Format(str_Post, "[Poctpxf-Post]");
             SqlCommand scommand = new SqlCommand(str_Post);
-            // stt_rec is sent as char(11) from the first row of the master view.
-            scommand.Parameters.Add("@stt_rec", System.Data.SqlDbType.Char, 11).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            // stt_rec is sent as char(11): the key captured before a posting thread started, else
+            // the first row of the master view.
+            scommand.Parameters.Add("@stt_rec", System.Data.SqlDbType.Char, 11).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
             Sql.ExcuteNonQuery(scommand);
             VoucherAction.Posted();
         }
@@ -401,7 +404,7 @@ namespace Insoctpxf
         {
             if (Voucher_Ma_nt0 == null)
                 return;            
-            if (this.txtma_nt.IsDataChanged)
+            if (this.txtma_nt.IsDataChanged && this.txtma_nt.RowResult != null)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = this.txtma_nt.RowResult["loai_tg"];                
                 Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(Option.M_MA_NT0);

@@ -68,8 +68,9 @@ namespace Insoctpxf
                 StartUp.M_MUTI_TAX_HDDT = GetTemplateOption("M_MUTI_TAX_HDDT");
                 SmVoucherLib.FormTrans.currActionTask = SmDefine.ActionTask.Load;
                 // With more than one header row the form opens on the last one; otherwise iRow
-                // keeps the value it already had.
+                // is reset to 0, so no value held over from an earlier opening is used.
                 if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count > 1) iRow = SmVoucherLib.StartUpTrans.DsTrans.Tables[0].Rows.Count - 1;
+                else iRow = 0;
                 IsInEditMode = (JalroTra.CodeValueBindingObject)FormMain.FindResource("IsInEditMode");
                 IsInEInvoice = (JalroTra.CodeValueBindingObject)FormMain.FindResource("IsInEInvoice");
                 Voucher_Ma_nt0 = (JalroTra.CodeValueBindingObject)FormMain.FindResource("Voucher_Ma_nt0");

@@ -1083,6 +1083,7 @@ namespace SOCTPN4
 							// shows the voucher that was saved.
 							ThreadStart startDelegate = delegate
 							{
+								postStt_rec = stt_rec;
 								Post();
 								if (!IsSequenceSave)
 								{

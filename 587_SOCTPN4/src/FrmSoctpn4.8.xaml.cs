@@ -523,6 +523,8 @@ namespace SOCTPN4
             }
         }
 
+        [ThreadStatic]
+        private static string postStt_rec;
         /// <summary>
         /// Posting runs between VoucherAction.Posting and Posted. The procedure name is the third
         /// Post_store entry when there is one, and it is put into the SQL text because a parameter
@@ -538,7 +540,7 @@ namespace SOCTPN4
             else
                 strSQL = String.Format(strSQL, "[SOCTPNF-Post]");
             SqlCommand sql1 = new SqlCommand(strSQL);
-            sql1.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
+            sql1.Parameters.Add("@stt_rec", System.Data.SqlDbType.VarChar).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
             Sql.ExcuteNonQuery(sql1);
             VoucherAction.Posted();
         }

@@ -665,6 +665,7 @@ namespace INCTPXE
                         // here.
                         ThreadStart ts = new ThreadStart(delegate()
                         {
+                            postStt_rec = _stt_rec1;
                             Post();
                             if (!IsSequenceSave)
                             {
@@ -726,11 +727,13 @@ namespace INCTPXE
                 ErrorLog.CatchMessage(ex);
             }
         }
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post()
         {
             // The id is sent as char(11), so a longer stt_rec would be cut to 11 characters.
             System.Data.SqlClient.SqlCommand cmdPost = new System.Data.SqlClient.SqlCommand("exec [dbo].[INCTPXE-Post] @stt_rec");
-            cmdPost.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            cmdPost.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = postStt_rec;
             StartupBase.SysObj.ExcuteNonQuery(cmdPost);
         }
         private bool CheckValue()
@@ -1135,8 +1138,10 @@ namespace INCTPXE
                             return;
                         }
 
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                         ThreadStart ts = new ThreadStart(delegate()
                         {
+                            postStt_rec = _stt_rec1;
                             Post();
                         });
                         new Thread(ts).Start();
@@ -1326,7 +1331,7 @@ namespace INCTPXE
             // Voucher_Ma_nt0 is set.
             if (Voucher_Ma_nt0 == null) return;
 
-            if (txtma_nt.IsDataChanged)
+            if (txtma_nt.IsDataChanged && txtma_nt.RowResult != null)
             {
                 StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_tg"] = txtma_nt.RowResult["loai_tg"];
                 Voucher_Ma_nt0.Value = txtma_nt.Text.Trim() == StartUpTrans.M_ma_nt0;

@@ -67,10 +67,14 @@ namespace INCTPXE
             }
             else
             {
-                // A command from another module closes the app, but execution still goes on past
-                // this check.
+                // A command from another module returns, closing the app only when it runs as
+                // its own process.
                 if (!SmVoucherLib.StartUpTrans.CommandInfo["ma_phan_he"].ToString().Trim().Equals("IN"))
-                    Application.Current.Shutdown();
+                {
+                    if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
+                        Application.Current.Shutdown();
+                    return;
+                }
             }
             if (SmVoucherLib.StartUpTrans.DmctInfo == null)
             {
