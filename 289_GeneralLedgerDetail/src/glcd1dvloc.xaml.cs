@@ -161,6 +161,8 @@ namespace GeneralLedgerDetail
             DataTable dvcs = ListDvcs;
             // The field holds comma-separated codes. Matching rows are ticked before the pick list
             // opens so current choices show. Single quotes are doubled for the Select filter.
+            foreach (DataRow row in dvcs.Rows)
+                row["tag"] = false;
             string[] strDvcs = txtMaDVCS.Text.Split(',');
             foreach (string key in strDvcs)
             {
