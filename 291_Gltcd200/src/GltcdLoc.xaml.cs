@@ -197,7 +197,9 @@ namespace Gltcd200
             manager.CommandExit += new Manager.Command2(manager_CommandExit);
             manager.CommandImport += new Manager.Command(manager_CommandImport);
             manager.Show();
+            manager.CommandView -= new Manager.Command(manager_CommandView);
             manager.CommandInsert -= new Manager.Command(manager_CommandInsert);
+            manager.CommandCopy -= new Manager.Command(manager_CommandCopy);
             manager.CommandModify -= new Manager.Command(manager_CommandModify);
             manager.CommandExit -= new Manager.Command2(manager_CommandExit);
             manager.CommandImport -= new Manager.Command(manager_CommandImport);
@@ -435,7 +437,7 @@ namespace Gltcd200
         private void txtNgay_ct1_LostFocus(object sender, RoutedEventArgs e)
         {
 
-            if (!txtNgay_ct1.IsFocusWithin && chk_AllowEdit_date.IsChecked == false)
+            if (!txtNgay_ct1.IsFocusWithin && chk_AllowEdit_date.IsChecked == false && this.txtNgay_ct1.Value is DateTime)
             {
                 // While the comparison dates are not edited by hand, they follow the current dates
                 // one year earlier. AddMonths clamps, so 29 February becomes 28 February.
@@ -446,7 +448,7 @@ namespace Gltcd200
 
         private void txtNgay_ct2_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (!txtNgay_ct2.IsFocusWithin && chk_AllowEdit_date.IsChecked == false)
+            if (!txtNgay_ct2.IsFocusWithin && chk_AllowEdit_date.IsChecked == false && this.txtNgay_ct2.Value is DateTime)
             {
                 txtNgay_ct4.Value = ((DateTime)this.txtNgay_ct2.Value).AddMonths(-12);
             }
