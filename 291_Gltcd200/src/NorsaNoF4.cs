@@ -277,7 +277,7 @@ namespace Gltcd200
             SqlConnection cnn = new SqlConnection(GetConnectionString(10000));
             cnn.Open();
             SqlCommand cmd = new SqlCommand();
-            cmd.CommandText = string.Format("Delete from {0} WHERE mau_bc LIKE @mau_bc", tableName);
+            cmd.CommandText = string.Format("Delete from {0} WHERE mau_bc = @mau_bc", tableName);
             cmd.Parameters.AddWithValue("@mau_bc", _rowInfo["file_maubc"] ?? DBNull.Value);
             cmd.Connection = cnn;
 
