@@ -223,6 +223,8 @@ namespace Glctkc
             oBrowse.DataGrid.PreviewKeyDown += DataGrid_PreviewKeyDown;
             oBrowse.DataGrid.FieldLayoutInitialized += DataGrid_FieldLayoutInitialized;
             oBrowse.DataGrid.EditModeEnded += DataGrid_EditModeEnded;
+            oBrowse.DataGrid.RecordActivated += DataGrid_RecordActivated;
+            oBrowse.DataGrid.RecordDeactivating += DataGrid_RecordDeactivating;
             oBrowse.F4 += oBrowse_F4;
             oBrowse.F7 += oBrowse_F7;
             oBrowse.F8 += oBrowse_F8;
@@ -671,8 +673,8 @@ namespace Glctkc
             CellValuePresenter presenter = CellValuePresenter.FromCell(rec.Cells["tag"]);
 
             if (presenter == null || presenter.Editor == null)
-                return (bool)rec.Cells["tag"].Value;
-            else return (bool)presenter.Editor.Value;
+                return rec.Cells["tag"].Value is bool && (bool)rec.Cells["tag"].Value;
+            else return presenter.Editor.Value is bool && (bool)presenter.Editor.Value;
         }
 
 
@@ -873,7 +875,7 @@ namespace Glctkc
 
             // Selected rows ordered by stt. The array keeps these row views even after
             // SelectAll(false) clears the ticks, so the loops below still see every selected row.
-            DataRowView[] arrRowViews = Dmkc.DefaultView.Cast<DataRowView>().Where(x => (bool)x["tag"]).OrderBy(x => x["stt"]).ToArray();
+            DataRowView[] arrRowViews = Dmkc.DefaultView.Cast<DataRowView>().Where(x => x["tag"] is bool && (bool)x["tag"]).OrderBy(x => x["stt"]).ToArray();
             // Only the last period's columns carry the posted entry. For periods 3 to 5 these are
             // so_ct05, ma_qs05 and stt_rec05.
             string fieldSo_ct = "so_ct" + period2.ToString().Trim().PadLeft(2, '0'),
@@ -998,9 +1000,9 @@ namespace Glctkc
                     if (!string.IsNullOrEmpty(ma_qs_f4))
                     {
                         // The highest so_ct of the last period over the whole grid view, not just
-                        // the selected rows. Values are compared as objects, so string numbers
+                        // the selected rows. Values are compared as strings, so string numbers
                         // only order correctly when they share the same width.
-                        string maxValueInGrid = arrRowViews[0].DataView.ToTable().Select().Max(x => x[fieldSo_ct]).ToString().Trim();
+                        string maxValueInGrid = arrRowViews[0].DataView.ToTable().Select().Max(x => x[fieldSo_ct].ToString()).ToString().Trim();
                         if (!string.IsNullOrEmpty(maxValueInGrid))
                         {
                             // SetSoct is called with the ma_qs_f4 series and that highest number.
