@@ -180,7 +180,8 @@ namespace Glctkc
             txtso_ct1.Text = txtso_ct1.Text.Trim().PadLeft(So_ct_length);
             // Neu quyen so do cho sua so ctu cu->ko phai tinh tiep theo
             int flag = 0;
-            int.TryParse(txtMa_qs.RowResult["chkso_ct"].ToString().Trim(), out flag);
+            if (txtMa_qs.RowResult != null)
+                int.TryParse(txtMa_qs.RowResult["chkso_ct"].ToString().Trim(), out flag);
 
             int tt_transform = Convert.ToInt16(BindingSysObj.GetOption("M_AUTO_SOCT").ToString());
             String sql;
@@ -234,7 +235,7 @@ namespace Glctkc
                                 // before.
                                 if (chk_sdsoct_old.IsChecked == true && flag == 2  && r2 != null)                               
                                 {
-                                    if (Rows[j][field_ma_qs].ToString().Trim() ==  txtMa_qs.Text.Trim())
+                                    if (r2[field_ma_qs].ToString().Trim() ==  txtMa_qs.Text.Trim())
                                     {
                                         Rows[j][field_ma_qs] = r2[field_ma_qs];
                                         Rows[j][field_so_ct] = r2[field_so_ct];
