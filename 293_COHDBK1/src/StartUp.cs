@@ -96,6 +96,7 @@ namespace COHDBK1
                 // The command is static and reused: parameters are added only on first load, and
                 // the refresh branch sets them again by name, so they must already exist.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + "  @ctTuNg, @ctDenNg, @condition";
+                cmd.Parameters.Clear();
                 // Dates go to the procedure as yyyyMMdd text. DBNull.ToString() is empty, so a
                 // missing date is sent as DBNull instead of being cast.
                 cmd.Parameters.Add("@ctTuNg", SqlDbType.VarChar).Value = !string.IsNullOrEmpty(ctTuNg.ToString()) ? string.Format("{0:yyyyMMdd}", (DateTime)ctTuNg) : (object)DBNull.Value;
