@@ -205,8 +205,10 @@ namespace COSXLT.CODMNVL
                 txtMaSp.IsFocus = true;
                 return false;
             }
-            // A new pair must not already exist in the header table.
-            if (StartUp.isNew)
+            // A new or changed pair must not already exist in the header table.
+            if (StartUp.isNew
+                || !string.Equals(txtMaPx.Text.Trim(), sMapxOld.Trim(), StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(txtMaSp.Text.Trim(), sMaspOld.Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 SqlCommand sqlCmdInsertdm = new SqlCommand();
                 sqlCmdInsertdm.CommandText = "Select ma_px,ma_sp From [cosxlt-Dmdmvt] Where ma_px = @Mapx and ma_sp = @Masp";
