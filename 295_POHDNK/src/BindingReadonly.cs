@@ -288,7 +288,7 @@ namespace POHDNK
 
                                         if (!values[0].Equals(DependencyProperty.UnsetValue) && !values[1].Equals(DependencyProperty.UnsetValue))
                                         {
-                                            double tien_nt = System.Convert.ToDouble(values[0]);
+                                            double tien_nt = values[0].Equals(DBNull.Value) ? 0 : System.Convert.ToDouble(values[0]);
                                             double tyGia = 1.0;
                                             // A DBNull header rate is treated as 1.0, so only a
                                             // zero amount unlocks the field through this test.
