@@ -40,6 +40,7 @@ namespace INTH7N
         {
             if (CheckValid())
             {
+                GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                 string filter = GetStringAdvance();
                 string fromDate = "";
                 string toDate = "";
