@@ -71,8 +71,8 @@ namespace Ingiacl
         {
             if (CheckValid())
             {
-                GridSearch._GenerateSQLString();
                 GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+                GridSearch._GenerateSQLString();
                 this.Hide();
                 // The chosen period is saved under M_THANG1 before the report runs.
                 StartupBase.SysObj.SetSysvar("M_THANG1", txtPeriod.Value);
@@ -125,6 +125,11 @@ namespace Ingiacl
             // Int16 is enough, since the year mask stops at 9999.
             int iNam = Convert.ToInt16(txtYear.Value);
             int iKy = Convert.ToInt16(txtPeriod.Value);
+            if (iNam == 0)
+            {
+                isValid = false;
+                txtYear.Focus();
+            }
             // The mask limits the period to 0-12, so 0 is the only out-of-range value to reject.
             if (iKy == 0 && isValid)
             {
