@@ -237,6 +237,8 @@ namespace Ingiacl
                     {
                         dsIngiacl.Tables[0].TableName = "TableCT";
 
+                        dsIngiacl.Tables.Add(CreateTableInfo(period, site, site2).Copy());
+
                         oBrowse.BrowseFields = fieldShow;
 
                         // The layouts are rebuilt because the field list can change with the
