@@ -396,14 +396,13 @@ namespace COSXLT.COTLHT
         }
 
         /// <summary>
-        /// ma_px and ma_sp are matched as prefixes, so "PX1" also matches "PX10", and an empty
-        /// value matches every code. Null arguments become empty strings. Any error is rethrown
+        /// ma_px and ma_sp must match exactly. Null arguments become empty strings. Any error is rethrown
         /// with the "SQLERROR: " prefix and the full exception text.
         /// </summary>
         public static bool CheckExist(string nam, string thang, string maPX, string maSP, string loaiYT)
         {
             String _sql = "SELECT COUNT(*) FROM [cosxlt-cdspdd] WHERE nam = @nam AND thang = @thang"
-                + " AND ma_px LIKE @ma_px + '%' AND ma_sp LIKE @ma_sp + '%' AND loai_yt = @loai_yt";
+                + " AND ma_px = @ma_px AND ma_sp = @ma_sp AND loai_yt = @loai_yt";
             Debug.WriteLine(_sql, "Check");
             SqlCommand cmd = new SqlCommand(_sql);
             cmd.CommandType = CommandType.Text;
