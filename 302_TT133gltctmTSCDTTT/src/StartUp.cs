@@ -242,7 +242,7 @@ namespace TT133gltctmTSCDTTT
             {
                 decimal result;
                 if (colType == typeof(int)) result = (int)value;
-                else result = (decimal)value;
+                else result = Convert.ToDecimal(value);
 
                 string val = result.ToString(StartUp.enusCulture).Trim();
                 if (val == "") val = "0";
