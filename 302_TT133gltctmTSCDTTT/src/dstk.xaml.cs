@@ -63,8 +63,9 @@ namespace TT133gltctmTSCDTTT
             }
             catch (Exception ex)
             {
-                // If loading fails the error is logged and Accounts stays unset.
+                // If loading fails the error is logged and Accounts is left empty.
                 ErrorLog.CatchMessage(ex);
+                Accounts = new List<AccountViewModel>();
             }
         }
         private void GrdDsTk_PreviewKeyDown(object sender, KeyEventArgs e)
