@@ -428,7 +428,7 @@ namespace Insoctpng
                        // In local currency the foreign and local fields hold the same amounts.
                        if(this.gbRcpt.cbMa_nt.Text == StartUpTrans.M_ma_nt0)
                        {
-                           data0["t_thue_nt"] = t_thue_nt = SysFunc.Round(t_tien*thue_suat/100, StartUpTrans.M_ROUND_NT);
+                           data0["t_thue_nt"] = t_thue_nt = SysFunc.Round(t_tien*thue_suat/100, StartUpTrans.M_ROUND);
                            data0["t_thue"] = t_thue_nt;
                            data0["t_tien"] = t_tien;
                            data0["t_tt_nt"] = data0["t_tt"] = t_tien + t_thue_nt;
