@@ -78,13 +78,13 @@ namespace Insoctpng
                 //Phần chi phí
                 DataRow dr2 = dt.NewRow(), dr3 = dt.NewRow();
                 if (!(dt0.Rows[0]["tk_i"].ToString().Trim().Equals("") || dt0.Rows[0]["tk_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_nx"].ToString().Trim()))
-                    || (!dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_kh"].ToString().Trim())))
+                    || !(dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_kh"].ToString().Trim())))
                     dr2["tk"] = string.IsNullOrEmpty(dt0.Rows[0]["tk_i"].ToString().Replace(" ", "")) ? dt0.Rows[0]["ma_nx"].ToString() : dt0.Rows[0]["tk_i"].ToString();
                 else
                     dr2["tk"] = "";
                 dr2["tk_du"] = dt1.Rows[i]["tk_vt"].ToString();
                 if (!(dt0.Rows[0]["tk_i"].ToString().Trim().Equals("") || dt0.Rows[0]["tk_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_nx"].ToString().Trim()))
-                    || (!dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_kh"].ToString().Trim())))
+                    || !(dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || dt0.Rows[0]["ma_kh_i"].ToString().Trim().Equals(dt0.Rows[0]["ma_kh"].ToString().Trim())))
                     dr2["t_co"] = decimal.Parse(dt1.Rows[i]["cp_nt"].ToString());
                 else
                     dr2["t_co"] = 0;
