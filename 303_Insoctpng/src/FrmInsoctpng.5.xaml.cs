@@ -130,10 +130,8 @@ namespace Insoctpng
                 DataRowView[] newRows = _frmDhm2.SelectedRows.Where(a=> !StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().Any(
                     b=>b["stt_rec"].ToString().Trim() == stt_rec && b["stt_rec_hdm"].ToString().Trim() == a["stt_rec"].ToString().Trim() && b["stt_rec0_hdm"].ToString().Trim() == a["stt_rec0"].ToString().Trim())
                     ).ToArray();
-                // When every chosen line is already on the voucher, this returns before the tax
-                // rows and the tax fields are rebuilt, so they keep their earlier values.
-                if (newRows.Length == 0)
-                    return;
+                // When every chosen line is already on the voucher, no rows are added, but the tax
+                // rows and the tax fields are still rebuilt from the chosen lines.
                 foreach (DataRowView row in newRows)
                 {
                     nError = nError + 1;
