@@ -280,7 +280,7 @@ namespace Insoctpng
                     // Sum of t_tien_nt and t_tien over every tax row of this voucher (same
                     // stt_rec). Subtracting the current row's own amounts below leaves the total
                     // of the other tax rows, so this row gets the remainder.
-                    var sumx = (from x in StartUpTrans.DsTrans.Tables[2].AsEnumerable().Where(b => b.Field<string>("stt_rec") == stt_rec)
+                    var sumx = (from x in StartUpTrans.DsTrans.Tables[2].AsEnumerable().Where(b => b.RowState != DataRowState.Deleted && b.Field<string>("stt_rec") == stt_rec)
                                 group x by x["stt_rec"].ToString().Trim() into g
                                 select new
                                 {
