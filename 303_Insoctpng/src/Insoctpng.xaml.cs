@@ -147,6 +147,12 @@ namespace Insoctpng
                 // 33.34.
                 DsTrans.Tables[1].DefaultView[0]["cp"] = decimal.Parse(DsTrans.Tables[1].DefaultView[0]["cp"].ToString()) + (tt_cp_total - sum_cp);
                 DsTrans.Tables[1].DefaultView[0]["cp_nt"] = decimal.Parse(DsTrans.Tables[1].DefaultView[0]["cp_nt"].ToString()) + (tt_cp_nt_total - sum_cp_nt);
+                DataRowView first = DsTrans.Tables[1].DefaultView[0];
+                so_luong = first["so_luong"].ToDec();
+                first["gia"] = (so_luong == 0 ? 0 : LorlaNor.SysFunc.Round((first["cp"].ToDec() / so_luong), M_ROUND_GIA)) + first["gia_sau_ck"].ToDec();
+                first["gia_nt"] = (so_luong == 0 ? 0 : LorlaNor.SysFunc.Round((first["cp_nt"].ToDec() / so_luong), M_ROUND_GIA_NT)) + first["gia_sau_ck_nt"].ToDec();
+                first["tien"] = first["cp"].ToDec() + first["tien_sau_ck"].ToDec();
+                first["tien_nt"] = first["cp_nt"].ToDec() + first["tien_sau_ck_nt"].ToDec();
             }
         }
 
@@ -473,7 +479,7 @@ namespace Insoctpng
             }
             // TK Ton
             var cellItemHost_Kho = CellValuePresenter.FromCell(e.Cell.Record.Cells["ma_kho_i"]);
-            var txt_Kho = ControlLib.ControlFunction.GetAutoCompleteControl(cellItemHost_Kho.Editor as ControlHostEditor);
+            var txt_Kho = cellItemHost_Kho == null ? null : ControlLib.ControlFunction.GetAutoCompleteControl(cellItemHost_Kho.Editor as ControlHostEditor);
             if (txt_Kho != null)
             {
 
