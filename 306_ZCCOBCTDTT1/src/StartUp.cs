@@ -81,7 +81,7 @@ namespace ZCCOBCTDTT1
                     cmd.CommandText = "Exec " + CommandInfo["store_proc"] + " @DenNgay, @Filter";
                     // Empty date sends "19000101"; otherwise the value must be a DateTime and is
                     // sent as an eight-digit yyyyMMdd string.
-                    cmd.Parameters.Add("@DenNgay", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "19000101" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                    cmd.Parameters.Add("@DenNgay", SqlDbType.VarChar).Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "19000101" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
                     cmd.Parameters.Add("@Filter", SqlDbType.NVarChar).Value = filter;
 
                     dsReport = SysObj.ExcuteReader(cmd);
@@ -112,8 +112,9 @@ namespace ZCCOBCTDTT1
                 }
                 else
                 {
-                    cmd.Parameters["@DenNgay"].Value = string.IsNullOrEmpty(StartDate.ToString()) ? "19000101" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                    cmd.Parameters["@DenNgay"].Value = string.IsNullOrEmpty(Convert.ToString(StartDate)) ? "19000101" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
                     cmd.Parameters["@Filter"].Value = filter;
+                    KindStyleReport = KindReport ? 1 : 2;
 
                     dsReport = SysObj.ExcuteReader(cmd);
                     DataTable tbDetail = dsReport.Tables[0].Copy();
