@@ -223,8 +223,8 @@ namespace COPHITH1_SS
 
                     cmd.Parameters["@StartDate"].Value = StartUp.StartDate;
                     cmd.Parameters["@EndDate"].Value = StartUp.EndDate;
-                    cmd.Parameters["@BeginPeriod"].Value = (string.IsNullOrEmpty(BeginPeriod.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)BeginPeriod));
-                    cmd.Parameters["@EndPeriod"].Value = (string.IsNullOrEmpty(EndPeriod.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndPeriod));
+                    cmd.Parameters["@BeginPeriod"].Value = ((BeginPeriod == null || string.IsNullOrEmpty(BeginPeriod.ToString())) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)BeginPeriod));
+                    cmd.Parameters["@EndPeriod"].Value = ((EndPeriod == null || string.IsNullOrEmpty(EndPeriod.ToString())) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndPeriod));
                     cmd.Parameters["@Tk"].Value = Tk;
                     cmd.Parameters["@tinhgt"].Value = tinhgt;
                     cmd.Parameters["@TkKoGT"].Value = tkKoGT;
@@ -233,6 +233,11 @@ namespace COPHITH1_SS
                     cmd.Parameters["@Ma_bpht"].Value = ma_bpht;
                     cmd.Parameters["@Group"].Value = Group;
                     DataTable tbInfoTemp = DataSourceReport.Tables["tbInfo"].Copy();
+                    tbInfoTemp.Rows[0]["ngay_ct1"] = (StartDate == null || string.IsNullOrEmpty(StartDate.ToString())) ? (object)DBNull.Value : StartDate;
+                    tbInfoTemp.Rows[0]["ngay_ct2"] = (EndDate == null || string.IsNullOrEmpty(EndDate.ToString())) ? (object)DBNull.Value : EndDate;
+                    tbInfoTemp.Rows[0]["tk"] = tk;
+                    tbInfoTemp.Rows[0]["NOCO"] = noCo;
+                    tbInfoTemp.Rows[0]["ma_bpht"] = ma_bpht;
                     DataSet tableResource = StartupBase.SysObj.ExcuteReader(cmd);
                     DataTable tbResource = tableResource.Tables[0];
                     DataTable tbInfoSource = tbResource.Copy();
