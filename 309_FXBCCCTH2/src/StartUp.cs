@@ -272,8 +272,9 @@ namespace FXBCCCTH2
                 }
             }
             // Each marker is removed together with the ';' before it, e.g. "a;aaa;ngia1" becomes
-            // "a;ngia1".
-            return string.Join(";", arr1).Replace(";aaa", "");
+            // "a;ngia1". A leading ';' gives the first entry one too and is then dropped.
+            string list = (";" + string.Join(";", arr1)).Replace(";aaa", "");
+            return list.StartsWith(";") ? list.Substring(1) : list;
         }
     }
 }
