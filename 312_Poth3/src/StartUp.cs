@@ -408,7 +408,7 @@ namespace Poth3
                     break;
             }
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref pre);
-            var query = dsPoth3.Tables[0].Select("stt<>0");
+            var query = pre.Tables[0].Select("stt<>0");
             if (query.Any())
             {
                 dtb = query.CopyToDataTable();
