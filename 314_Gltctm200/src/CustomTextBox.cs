@@ -15,7 +15,7 @@ namespace Gltctm200
             "InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata("", OnInputMaskChanged));
 
         #region PROPERTIES
-        private char[] _validChars;
+        private char[] _validChars = new char[0];
         private char[] ValidChars
         {
             get { return _validChars; }
@@ -31,7 +31,7 @@ namespace Gltctm200
         }
         /// <summary>
         /// Commas are dropped and letters upper-cased, so "a,b,c" gives A, B, C. This only runs
-        /// when InputMask is set, so ValidChars stays null until then.
+        /// when InputMask is set, so ValidChars stays empty until then.
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
@@ -137,7 +137,7 @@ namespace Gltctm200
         private string GetNextChar(string currentChar)
         {
             if (currentChar.Trim() == "")
-                return ValidChars[0].ToString();
+                return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             else
             {
                 char c = currentChar.Trim().ToUpper().ToCharArray()[0];
