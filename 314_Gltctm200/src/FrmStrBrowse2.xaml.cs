@@ -106,8 +106,8 @@ namespace Gltctm200
             try
             {
                 // The LIKE filter has quotes doubled, but % and _ in the name still act as
-                // wildcards in DataTable.Select. Only the table loaded in the constructor is
-                // searched, so formats uploaded with F4 in this window are not found here.
+                // wildcards in DataTable.Select. Only the in-memory table is searched, which holds
+                // the rows loaded in the constructor and the rows inserted with F4 in this window.
                 DataRow[] drs = Dmbrowse.Select("id like '" + name.Replace("'", "''") + "'");
                 if (drs.Length > 0)
                 {
@@ -631,10 +631,11 @@ namespace Gltctm200
                                     {
                                         case "H":
                                             string caption = titleElement[1].Trim();
-                                            // When M_LAN is not "V", the stored caption is looked
-                                            // up by caption and replaced by its ecaption. With no
+                                            // When M_LAN is not "V" and the dictionary is loaded, the
+                                            // stored caption is looked up by caption and replaced
+                                            // by its ecaption. With no
                                             // match, the caption is cleared.
-                                            if (!M_LAN.Equals("V"))
+                                            if (!M_LAN.Equals("V") && LanguageDictionary != null)
                                             {
                                                 DataRow[] foundRows = LanguageDictionary.Select("caption LIKE '" + caption.Replace("'", "''") + "'");
                                                 if (foundRows.Length > 0)
@@ -800,6 +801,7 @@ namespace Gltctm200
 
                                 copy.WriteToServer(clone);
                                 Tlk.Commit();
+                                Dmbrowse.Merge(clone);
                                 cn.Close();
                             }
                             catch (Exception ex)
