@@ -456,8 +456,8 @@ namespace Gltctm200
                             GetDataTableVONCSH("VONCSH");
                         }
 
-                        if (isPreview) GridSearch.V_Xem(!(i + 1 == dentrang), report, page, "ReportFooterBand");
-                        else GridSearch.V_In(1, !(i + 1 == dentrang), report, page, "ReportFooterBand");
+                        if (isPreview) GridSearch.V_Xem(!(i == dentrang), report, page, "ReportFooterBand");
+                        else GridSearch.V_In(1, !(i == dentrang), report, page, "ReportFooterBand");
                     }
                 }
             }
