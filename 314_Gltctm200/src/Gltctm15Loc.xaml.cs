@@ -99,7 +99,7 @@ namespace Gltctm200
             }
 
             // The comparison range is ordered only when both ends are filled.
-            if (txtNgay_ct3.Value != null && txtNgay_ct4.Value != null)
+            if (txtNgay_ct3.Value != null && !(txtNgay_ct3.Value is DBNull) && txtNgay_ct4.Value != null && !(txtNgay_ct4.Value is DBNull))
             {
                 if ((DateTime)txtNgay_ct3.Value > (DateTime)txtNgay_ct4.Value)
                 {
