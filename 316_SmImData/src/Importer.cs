@@ -33,6 +33,8 @@ namespace SmImData
             // message box.
             if (StartUp.Info.IsCopyDL)
                 CheckCtHddt();
+            else if (Sys.Option["M_SD_HDDT"].ToString().Trim() == "1")
+                IsReset_hddt = 0;
 
             Thread thread = new Thread(p =>
               {
@@ -131,6 +133,7 @@ namespace SmImData
                   MainWin.SetValue(++counter);
                   MainWin.Completed(ErrorCount);
               });
+            t = thread;
             thread.Start();
         }
 
@@ -211,11 +214,12 @@ namespace SmImData
             string type = "";
             string path = "";
             string res = "OK";
+            SqlConnection conn = null;
             try
             {
                 // Each file gets its own connection, so its #temp tables and #issuedInvoiceKeys
                 // start fresh and cannot collide with those of an earlier file.
-                var conn = GetConnection();
+                conn = GetConnection();
                 file_name = r["file_name"].ToString().Trim();
                 type = r["type"].ToString().Trim();
                 path = Path.Combine(TempPath, string.Format(@"{0}\{1}.xml", type, file_name));
@@ -279,6 +283,11 @@ namespace SmImData
                 string msg = ex.Message;
                 MainWin.AddAction(new[] { file_name, "ERROR", "", msg });
                 return;
+            }
+            finally
+            {
+                if (conn != null)
+                    conn.Dispose();
             }
             MainWin.AddAction(new[] { file_name, "OK", res, "" });
         }
