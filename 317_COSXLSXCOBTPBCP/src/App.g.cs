@@ -74,6 +74,7 @@ namespace COSXLSX.COBTPBCP {
             }
             catch (Exception ex) {
                 MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
     }
