@@ -88,7 +88,7 @@ namespace COSXLSX.COBTPBCP
                 }
             }
 
-            if (Check.Tables[1].Rows.Count > 1)
+            if (Check.Tables[1].Rows.Count > 0)
             {
                 var read = string.Empty;
                 foreach (DataRow item in Check.Tables[1].Rows)
