@@ -22,6 +22,7 @@ namespace COLSXBCPBNVL{
         public static LorlaNor.SM.FormBrowse2.FormBrowse2 oBrowse;
         public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse_ct;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
 
         public static System.DateTime M_NGAY_KY1 = new DateTime();
@@ -209,8 +210,24 @@ namespace COLSXBCPBNVL{
                 dtbMain.TableName = "tbMain";
                 dtbDetail.TableName = "tbDetail";
                
+                dsReport.Tables.Add(dtbMain);
+                dsReport.Tables.Add(dtbDetail);
+
                 // Create table thong tin bao cao
                 dsReport.Tables.Add(CreateTableInfo().Copy());
+
+                string[] columns = { "ma_ytcp", "ma_bpht", "so_lsx", "ma_vt" };
+                DataColumn[] parentColumns = dtbMain.Columns
+                                                .Cast<DataColumn>()
+                                                .Where(x => columns.Any(x1 => x1 == x.ColumnName)) // lay mac du lieu can lay.
+                                                .ToArray();
+
+                DataColumn[] childColumns = dtbDetail.Columns
+                                                .Cast<DataColumn>()
+                                                .Where(x => columns.Any(x1 => x1 == x.ColumnName)) // lay mac du lieu can lay.
+                                                .ToArray();
+
+                dsReport.Relations.Add(new DataRelation("ma_vt_relation", parentColumns, childColumns, true));
 
                 string glBrowse = "", lcBrowse = "";
                 string[] splitEbrowse;
@@ -268,6 +285,7 @@ namespace COLSXBCPBNVL{
                 oBrowse.frmBrw.LanguageID = "COLSXBCPBNVL_1";
                 oBrowse.ShowDialog();
 
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -277,9 +295,10 @@ namespace COLSXBCPBNVL{
             _frmLoc.Visibility = System.Windows.Visibility.Visible;
             _frmLoc.txtYear.Focus();
 
-            // From here on, closing the filter window only hides it, so it can be shown again.
+            // From here on, while the browse is open, closing the filter window only hides it, so it can be shown again.
             _frmLoc.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             });
