@@ -112,8 +112,8 @@ namespace Glthuebk3TT80
                 var dataRecorde = GrdMaTCThue.ActiveRecord as DataRecord;
                 if (dataRecorde != null)
                 {
-                    // The record's index is used as the row position in dtDMTCTHUE.Rows.
-                    int indexRow = dataRecorde.Index;
+                    // The record's underlying row gives the row position in dtDMTCTHUE.Rows.
+                    int indexRow = dtDMTCTHUE.Rows.IndexOf(((DataRowView)dataRecorde.DataItem).Row);
                     if (dtDMTCTHUE.Rows[indexRow]["is_check"].ToString().Trim().Equals("True"))
                     {
                         dtDMTCTHUE.Rows[indexRow]["is_check"] = "False";
