@@ -89,7 +89,7 @@ namespace Pelmetrodd
                 _ngay_ct1 = LorlaNor.NgayTC.StartOfPeriod(nam, ky);
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 M_NGAY_DONG_SO = (DateTime)SysObj.GetSysVar("M_NGAY_DONG_SO");
-                if (!string.IsNullOrEmpty(value.ToString()))
+                if (value != null && !string.IsNullOrEmpty(value.ToString()))
                 {
                     object _Ngay_gia_px;
                     if (DateTime.TryParse(value.ToString(), out DateTime Ngay_gia_px))
@@ -341,14 +341,16 @@ namespace Pelmetrodd
                 ma_vv = ma_vv.Trim() + "%";
                 ma_lot = ma_lot.Trim() + "%";
 
+                DataTable dtChenhLech, dtXuatDieuChinh;
                 FrmWaiting frWating = new FrmWaiting(100);
                 frWating.Show();
                 DataSet ds = new DataSet();
+                try
+                {
                 ds = GetDs(drCommandInfo["store_proc"].ToString(), year1, period1
                     , ma_kho, ma_vt, tk_vt, tk_cl_vt,
                    nh_vt1, nh_vt2, nh_vt3, ma_dvcs, ma_vv, ma_lot,
                    nh_sc, dk_cl, tinh_giatb);
-                DataTable dtChenhLech, dtXuatDieuChinh;
 
                 PostStore postStore = new PostStore();
 
@@ -363,6 +365,7 @@ namespace Pelmetrodd
                     frWating.Set(PostList.Rows.Count / 4);
 
                     ManualResetEvent[] doneEvents = new ManualResetEvent[PostList.Rows.Count];
+                    Exception postError = null;
 
                     for (int indexPost = 0; indexPost < ds.Tables[ds.Tables.Count - 1].Rows.Count; indexPost++)
                     {
@@ -409,6 +412,8 @@ namespace Pelmetrodd
 
                         ThreadPool.QueueUserWorkItem((s) =>
                         {
+                            try
+                            {
                             Console.WriteLine($"Begin thread with stt_rec = {PostList.Rows[iVt]["stt_rec"]}");
       
                             // Each work item opens and closes its own connection, because the
@@ -425,8 +430,15 @@ namespace Pelmetrodd
                             cmd.CommandTimeout = 900000;
                             cmd.ExecuteNonQuery();
                             con.Close();
-
-                            doneEvents[iVt].Set();
+                            }
+                            catch (Exception ex)
+                            {
+                                Interlocked.CompareExchange(ref postError, ex, null);
+                            }
+                            finally
+                            {
+                                doneEvents[iVt].Set();
+                            }
 
                         });
 
@@ -444,6 +456,12 @@ namespace Pelmetrodd
                         int iVt = i;
                         doneEvents[iVt].WaitOne();
                     }
+                    if (postError != null)
+                        throw postError;
+                }
+                }
+                finally
+                {
                     frWating.Close();
                 }
                 // The difference lists are shown only when dk_cl is non-zero, and each list only
