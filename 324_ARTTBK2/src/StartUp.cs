@@ -21,6 +21,7 @@ namespace ARTTBK2
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static DataRow CommandInfo;
         private static SqlCommand cmd;
@@ -134,21 +135,23 @@ namespace ARTTBK2
                     oBrowse.SetActiveRecord();
                 }
                 if (StartupBase.M_LAN.Equals("V"))
-                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString() + ", ngày báo cáo: " + (string.IsNullOrEmpty(EndDatePtt.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt)));
                 else
-                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString() + ", report date: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString() + ", report date: " + (string.IsNullOrEmpty(EndDatePtt.ToString()) ? "" : string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt)));
                 if (isFirstLoad)
                 {
                     oBrowse.frmBrw.LanguageID = "ARTTBK2_1";
                     // ShowDialog blocks until the browse window closes; only then is the search
                     // form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                if (isFirstLoad) { browseClosed = true; _frmSearch.Close(); }
             }
         }
 
@@ -164,10 +167,11 @@ namespace ARTTBK2
             {
                 _frmSearch.txtKieuXem.Focus();
             }), DispatcherPriority.Background);
-            // Closing is cancelled and the form is hidden instead, so it can be shown again with
+            // While the browse is open, closing is cancelled and the form is hidden instead, so it can be shown again with
             // its values kept.
             _frmSearch.Closing +=  (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };
