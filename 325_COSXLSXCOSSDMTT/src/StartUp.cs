@@ -63,6 +63,7 @@ namespace COSXLSX.COSSDMTT
         public static string M_ma_nt0;
 
         private static FormLoc _frmLoc;
+        private static bool gridClosed;
         private static FormBrowse oBrowse;
         /// <summary>
         /// One command is reused for the whole session: a first load adds the parameters, and a
@@ -215,18 +216,20 @@ namespace COSXLSX.COSSDMTT
                     // ShowDialog return.
                     oBrowse.ShowDialog();
 
+                    gridClosed = true;
                     _frmLoc.Close();
                 }
             }
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                if (isFirstLoad) { gridClosed = true; _frmLoc.Close(); }
             }
         }
 
         /// <summary>
         /// Sets isFirstLoad to false so the next OK refreshes this grid instead of building another
-        /// one. Closing is cancelled and the window hidden, so the same dialog can be shown again.
+        /// one. While the grid is open, closing is cancelled and the window hidden, so the same dialog can be shown again.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -235,6 +238,7 @@ namespace COSXLSX.COSSDMTT
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (gridClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };
