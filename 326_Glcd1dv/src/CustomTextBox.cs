@@ -23,6 +23,7 @@ namespace Glcd1dv
             valueBinding.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
             valueBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
             this.SetBinding(CustomTextBox.ValueProperty, valueBinding);
+            ValidChars = new char[0];
         }
 
         #region Properties
@@ -44,7 +45,7 @@ namespace Glcd1dv
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             // A mask such as "a,b,c" becomes ['A','B','C']: commas are dropped and letters
-            // upper-cased. Only a change of InputMask sets ValidChars, so it stays null until the
+            // upper-cased. Only a change of InputMask sets ValidChars, so it stays empty until the
             // mask is given a value other than the default.
             Char[] validChars = (e.NewValue.ToString().Trim().Replace(",", "").ToUpper().ToCharArray());
 
@@ -163,7 +164,7 @@ namespace Glcd1dv
             // gives "C" and "C" wraps to "A". Only the first character of the trimmed, upper-cased
             // text is compared, and text not found in the mask is returned unchanged.
             if (currentChar.Trim() == "")
-                return ValidChars[0].ToString();
+                return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
 
             char charAtBack = currentChar.Trim().ToUpper().ToCharArray()[0];
             for (int i = 0; i < ValidChars.Length; i++)
