@@ -178,6 +178,10 @@ namespace Glcd1dv
             var dvcs = ListDvcs;
             // Codes already typed are tagged so the dialog opens with them checked.
             var selected = txtMaDVCS.Text.Split(',');
+            foreach (DataRow row in dvcs.Rows)
+            {
+                row["tag"] = false;
+            }
             foreach (string s in selected)
             {
                 DataRow[] rows = dvcs.Select(string.Format("ma_dvcs = '{0}'", s.Replace("'", "''")));
@@ -235,7 +239,7 @@ namespace Glcd1dv
 
         #region Danh sach don vi hach toan
         /// <summary>
-        /// Loaded once per window and cached; tags set in the dialog persist between openings.
+        /// Loaded once per window and cached; tags are reset from the text box before each opening.
         /// </summary>
         private DataTable ListDvcs
         {
