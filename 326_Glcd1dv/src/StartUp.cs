@@ -44,6 +44,7 @@ namespace Glcd1dv
         static private DataTable dtInfo = null;
         static public string LoaiSc = "0";
         static private string tk = "";
+        static private string madvcsCtrlF5 = "";
         /// <summary>
         /// "%" stays only until GenSql replaces it with the unit text from the filter window.
         /// </summary>
@@ -660,6 +661,7 @@ namespace Glcd1dv
             // A total row (either language's label) stands for every chosen unit, so the whole
             // unit list is sent.
             if (madvcs == "TỔNG" || madvcs == "TOTAL") madvcs = Ma_dvcs;
+            madvcsCtrlF5 = madvcs;
 
             // The dates go in as yyyyMMdd literals, which SQL Server reads the same under any date
             // format setting. LIKE @tk + '%' includes all sub-accounts of the chosen account.
@@ -1110,7 +1112,7 @@ namespace Glcd1dv
             var cmdDetail = new SqlCommand(strSql);
             cmdDetail.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk.Trim();
             cmdDetail.Parameters.Add("@tk_du", SqlDbType.VarChar).Value = tk_du.Trim();
-            cmdDetail.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = Ma_dvcs.Trim();
+            cmdDetail.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = madvcsCtrlF5.Trim();
 
             DataTable dataTable = JalroTra.StartupBase.SysObj.ExcuteReader(cmdDetail).Tables[0];
             Checker.Verify(dataTable, strFileName);
