@@ -53,6 +53,7 @@ namespace SOTH7
         {
             if (CheckValid())
             {
+                GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                 string strAdvance = GetStringAdvance();
                 DateTime dHDTuNgay = new DateTime();
                 DateTime dHDDenNgay = new DateTime();
