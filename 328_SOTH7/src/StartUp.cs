@@ -63,9 +63,9 @@ namespace SOTH7
         public static DataTable DtGroupInfo = null;
         public static DataTable GroupSelected = null;
         /// <summary>
-        /// Detail rows as they stood after the first grouping pass. F11 filters from this copy, so
-        /// each new amount range starts from the first-load data rather than the last filtered
-        /// result.
+        /// Detail rows as they stood after the grouping pass of the last load or refresh. F11
+        /// filters from this copy, so each new amount range starts from that data rather than the
+        /// last filtered result.
         /// </summary>
         static DataTable tbDetailOriginal = null;
         /// <summary>
@@ -257,11 +257,13 @@ namespace SOTH7
 
                 dsReport = SysObj.ExcuteReader(cmd);
 
-                // Unlike the first load, the grid is rebound to a copy of the new detail table.
-                tb = dsReport.Tables[1].Copy();
+                // As on the first load, the grid is rebound to the new detail table itself.
+                tb = dsReport.Tables[1];
                 dsReport.Tables[1].TableName = "tbDetail";
                 dsReport.Tables[0].TableName = "tbtong";
                 tb.TableName = "tbDetail";
+                SysFunc.InsertListGroup(dsReport.Tables[1], DtGroupInfo, "nh_vt", "", "ten_vt;ten_vt2", "ma_vt", SumFields);
+                tbDetailOriginal = dsReport.Tables[1].Copy();
                 oBrowse.frmBrw.oBrowse.DataSource = tb.DefaultView;
                 // Summaries are cleared first, so UpdateSumaryFields starts from an empty list.
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
@@ -510,22 +512,22 @@ namespace SOTH7
         private static void Print()
         {
             DataSet dsPrint = new DataSet();
-            // Snapshot taken before the changes below, so the dataset can be restored after
-            // preview.
+            // Copy taken so the changes below for the printout leave dsReport, which the grid
+            // shows, untouched.
             dsPrint = dsReport.Copy();
             // tbtong must have at least two rows. The second one is left out of the printout.
-            dsReport.Tables["tbtong"].Rows.RemoveAt(1);
+            dsPrint.Tables["tbtong"].Rows.RemoveAt(1);
 
             SmReport.ReportManager rpm = new SmReport.ReportManager(SysObj, StartUp.CommandInfo["rep_file"].ToString(), kindStyleReport);
-            SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsReport, "tbDetail");
+            SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsPrint, "tbDetail");
 
-            rpm.Preview(dsReport);
+            rpm.Preview(dsPrint);
 
-            // Restores the pre-print data, undoing the row removal and what DSCopyWithFilter
+            // Releases the print copy, which holds the row removal and what DSCopyWithFilter
             // changed.
-            dsReport.Clear();
-            dsReport = dsPrint.Copy();
-            SysFunc.ResetFilter(ref dsReport, "tbDetail");
+            SysFunc.ResetFilter(ref dsPrint, "tbDetail");
+            dsPrint.Clear();
+            dsPrint.Dispose();
         }
 
         /// <param name="kindReport">int</param>
