@@ -376,7 +376,7 @@ namespace SmcbnvLib
                                                      .Select(b => b.Dstk).ToArray());
 
                 bool tonvt = items.Where(a => a.Name == "INMIN" || a.Name == "INMAX").Any();
-                bool tonhsd = items.Where(a => a.Name == "INMIN" || a.Name == "INMAX").Any();
+                bool tonhsd = items.Where(a => a.Name == "INHSD").Any();
                 SqlCommand cmd = new SqlCommand(strSQL);
                 cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar).Value = Ma_dvcs;
                 cmd.Parameters.Add("@Dstk", SqlDbType.VarChar).Value = dstk;
