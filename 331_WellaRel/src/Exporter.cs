@@ -293,7 +293,7 @@ namespace WellaRel
                         if (file_name.Equals("PXE"))
                             sql += "; INSERT INTO dmcopytmp(stt_rec) SELECT REPLACE(stt_rec, 'PXE', 'PNE') FROM #phtmp";
                         if (file_name.Equals("PXV"))
-                            sql += "; INSERT INTO dmcopytmp(stt_rec) SELECT REPLACE(stt_rec, 'PXE', 'PNV') FROM #phtmp";
+                            sql += "; INSERT INTO dmcopytmp(stt_rec) SELECT REPLACE(stt_rec, 'PXV', 'PNV') FROM #phtmp";
                         if (file_name.Equals("PNG"))
                             sql += "; INSERT INTO dmcopytmp(stt_rec) SELECT REPLACE(stt_rec, 'PNG', 'PXG') FROM #phtmp";
                     }
