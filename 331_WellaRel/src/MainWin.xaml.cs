@@ -41,6 +41,7 @@ namespace WellaRel
         {
             // The export starts as soon as the window has loaded.
             convert.Start();
+            State = 1;
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
