@@ -206,15 +206,14 @@ namespace GLGSSO2B
                                 dtNhom.Rows.Add(new object[] { nhom, tenNhom.ToUpper() });
                             }
                             // With no columns left, the report is sent once as it stands. The
-                            // break then leaves the voucher loop, so later selected vouchers are
-                            // not processed.
+                            // continue then moves on to the next selected voucher.
                             if (dtNhom.Rows.Count == 0)
                             {
                                 if (isPreview)
                                     GridSearch.V_Xem(false);
                                 else
                                     GridSearch.V_In(1);
-                                break;
+                                continue;
                             }
                             // The page count is the ceiling of count / 6. For 14 columns, xet = 2
                             // and du = 2, giving 3 pages; the third page fills slots 1-2 and
