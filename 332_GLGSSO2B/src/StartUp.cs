@@ -237,6 +237,7 @@ namespace GLGSSO2B
                 else
                 {
                     string StoreName = CommandInfo["store_proc"].ToString();
+                    loaiBC = _LoaiBC;
                     string AdvanceFilter = "";
                     DataTable tb = LordeVik.ListFunc.GetSqlTableFieldList(SysObj, "ct00");
                     int LengthFieldSoLo = LordeVik.ListFunc.GetLengthColumn(tb, "so_lo");
@@ -273,6 +274,8 @@ namespace GLGSSO2B
                         dsGlgsso2.Tables[3].TableName = "tbListnhom";
                     }
 
+                    TbInfo.Rows[0]["ngay_ct1"] = tu_ngay;
+                    TbInfo.Rows[0]["ngay_ct2"] = den_ngay;
                     dsGlgsso2.Tables.Add(TbInfo);
 
                     foreach (DataRowView data in dsGlgsso2.Tables["tbBrowse"].DefaultView)
@@ -530,6 +533,7 @@ namespace GLGSSO2B
             {
                 // ToTable below copies rows in the view's current sort order and row filter.
                 dsGlgsso2.Tables[2].DefaultView.Sort = "stt_ctgs,ngay_ct,so_ct";
+                dsGlgsso2.Tables[2].DefaultView.RowFilter = "";
                 FrmPrint oReport = new FrmPrint();
                 // DataSet table lookup falls back to a case-insensitive match, so "tbInfo" finds
                 // "TbInfo".
