@@ -82,7 +82,7 @@ namespace ZCINSO2
                     dts["ten_vt"] = dr1["ten_vt"].ToString().Trim();
                     dts["ten_vt2"] = dr1["ten_vt2"].ToString().Trim();
                     dts["dvt"] = dr1["dvt"].ToString().Trim();
-                    dts["ma_vt"] = dr1["tk_vt"].ToString().Trim();
+                    dts["tk_vt"] = dr1["tk_vt"].ToString().Trim();
 
                     DsPrint.Tables[1].DefaultView.RowFilter = " ma_vt LIKE '" + dr1["ma_vt"].ToString() + "'";
                     DsPrint.Tables[2].DefaultView.RowFilter = " ma_vt LIKE '" + dr1["ma_vt"].ToString() + "'";
@@ -111,7 +111,7 @@ namespace ZCINSO2
                     dts["ten_vt"] = dr1["ten_vt"].ToString().Trim();
                     dts["ten_vt2"] = dr1["ten_vt2"].ToString().Trim();
                     dts["dvt"] = dr1["dvt"].ToString().Trim();
-                    dts["ma_vt"] = dr1["tk_vt"].ToString().Trim();
+                    dts["tk_vt"] = dr1["tk_vt"].ToString().Trim();
 
                     DsPrint.Tables[1].DefaultView.RowFilter = " ma_vt LIKE '" + dr1["ma_vt"].ToString() + "'";
                     DsPrint.Tables[2].DefaultView.RowFilter = " ma_vt LIKE '" + dr1["ma_vt"].ToString() + "'";
