@@ -96,7 +96,7 @@ namespace ELDELOR1TK_TG
                 DataRowView dm = dv.Cast<DataRowView>().FirstOrDefault(x => x["column_id"].ToString().Trim() == "tk_thue_tl");
                 if (dm != null)
                 {
-                    dm["giatri1"] = StartUp.Tk_thue_gg;
+                    dm["giatri1"] = StartUp.Tk_thue_tl;
                 }
                 DataRowView dt = dv.Cast<DataRowView>().FirstOrDefault(x => x["column_id"].ToString().Trim() == "tk_gg");
                 if (dt != null)
