@@ -180,7 +180,7 @@ namespace ELDELOR1TK_TG
                         " @StartDate , @Condition, @no_co, @kieu_bc, @so_ky_bc, @tk, @tk_du, @Tk_ck, @tk_du_lt, @tk_thue, @tk_thue_du"
                         + ", @tk_gv, @tk_tl, @tk_gg"
                         + ", @tk_du_hbtl, @tk_cktl, @tk_du_cktl, @tk_thue_tl, @tk_du_thue_tl"
-                        + ", @tk_du_gg, @tk_thue_gg, @tk_du_thue_gg";
+                        + ", @tk_du_gg, @tk_thue_gg, @tk_du_thue_gg, @Select, @Join";
 
                     cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value =
                         (string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", StartDate));
