@@ -56,6 +56,7 @@ namespace COSXLSX.COBTKCGT {
             // The procedure name comes from the menu's command row, and the arguments are
             // positional, so their order must match the procedure.
             cmd.CommandText = "Exec " + CommandInfo["store_proc"] + " @Nam, @ky, @Ma_dvcs, @Ma_bpht, @so_lsx, @user_id";
+            cmd.Parameters.Clear();
             cmd.Parameters.Add("@Nam", SqlDbType.Decimal).Value = nam;
             cmd.Parameters.Add("@ky", SqlDbType.Decimal).Value = ky;
             cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar).Value = Ma_dvcs;
