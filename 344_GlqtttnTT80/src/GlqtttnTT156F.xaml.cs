@@ -61,9 +61,9 @@ namespace GlqtttnTT80
                     if (txtTk_no.Text.Length == 0 && txtTk_co.Text.Length == 0)
                         txtKind.Text = "2";
                     else
-                        txtKind.Text = "1";
+                        txtKind.Text = "2";
                 else
-                    txtKind.Text = "0";
+                    txtKind.Text = "1";
             }
 
             // Sets which fields are enabled for the loaded kind. The handler ignores its
