@@ -99,9 +99,8 @@ namespace GlqtttnTT80
 
         public static DataTable GetTemplate()
         {
+            // StartUp.Mau_bc already carries the "FA_" prefix when M_SETUP_VER55 is 1.
             string mau_bc = StartUp.Mau_bc.Trim();
-            if (StartUp.M_SETUP_VER55 == 1)
-                mau_bc = "FA_" + mau_bc;
 
             string sql = "SELECT id, mau_bc, nam, thu_tu, stt, ma_so1, ma_so, chi_tieu, chi_tieu2, tu_nhap, tu_nhap2, tien, tien_nt, in_ck, bold, tk_no, tk_co, cach_tinh, kind, script1, script2, cell01, cell02, type01, type02, date, time, [user_id], user_name, date0, time0,[user_id0], user_name0  from v_GlqtttnTT80 WHERE mau_bc = @mau_bc order by stt, ma_so";
             SqlCommand cmd = new SqlCommand(sql);
@@ -421,6 +420,8 @@ namespace GlqtttnTT80
                     Type dataType = newData.Table.Columns[i].DataType;
                     if (notTo.Any(x => x == colName))
                         continue;
+                    if (colName == "id" && (oldCell == null || oldCell is DBNull))
+                        continue;
                     #region set local update string
                     if (!oldCell.Equals(newCell))
                     {
@@ -477,7 +478,7 @@ namespace GlqtttnTT80
             if (localTo != "")
             {
                 #region Update local
-                int dmld_id = (int)newData["id"];
+                int dmld_id = newData["id"] is DBNull ? 0 : (int)newData["id"];
                 localTo = "UPDATE dmmaubcct SET "
                     + localTo.Substring(1);
                 localWhere = localWhere.Substring(5);
