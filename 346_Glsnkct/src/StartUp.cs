@@ -175,8 +175,9 @@ namespace Glsnkct
                 if (isFirstLoad)
                 {
                     // T-SQL EXEC with a variable runs the procedure whose name the variable holds.
-                    // The parameters are added to the shared command here without clearing it
-                    // first, while the refresh branch clears them before adding them again.
+                    // The shared command's parameters are cleared before being added, as in the
+                    // refresh branch.
+                    cmd.Parameters.Clear();
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @condition, @ma_dvcs, @amount_debit";
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store_proc;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = tu_ngay_string;
@@ -189,6 +190,7 @@ namespace Glsnkct
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
                         dstmp.Tables[0].TableName = "tableDetail";
+                        dsGlsnkct.Tables.Clear();
 
                         // Rows without ngay get no sequence number. Numbering follows the
                         // DefaultView order and restarts at 1 on every call.
@@ -358,13 +360,12 @@ namespace Glsnkct
                 }
                 else
                 {
-                    // An empty ghi_no_co leaves _ad1 holding the value carried from the earlier
-                    // row.
-                    if (!string.IsNullOrEmpty(dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"].ToString()))
-                        _ad1 = (decimal)dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"];
+                    // An empty ghi_no_co or ghi_no_co_nt counts as zero.
+                    _ad1 = string.IsNullOrEmpty(dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"].ToString())
+                        ? 0 : (decimal)dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co"];
 
-                    if (!string.IsNullOrEmpty(dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"].ToString()))
-                        _ad2 = (decimal)dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"];
+                    _ad2 = string.IsNullOrEmpty(dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"].ToString())
+                        ? 0 : (decimal)dsGlsnkct.Tables["tableDetail"].Rows[i - 1]["ghi_no_co_nt"];
                 }
 
                 dsGlsnkct.Tables["tableDetail"].Rows[i]["i_ghi_no_co"] = tong_ghi_no + _ad1;
