@@ -150,7 +150,7 @@ namespace CAKU41
 
                 DsReport = new DataSet();
 
-                if (!IsFirst) DsReport.Tables.Add(dtInfo);
+                DsReport.Tables.Add(dtInfo);
 
                 cmdQuery = new System.Data.SqlClient.SqlCommand(drCommandInfo["store_proc"].ToString());
                 cmdQuery.CommandType = System.Data.CommandType.StoredProcedure;
@@ -268,12 +268,16 @@ namespace CAKU41
                 cmdQuery.Parameters.Add("@ma_ku", SqlDbType.VarChar).Value = loc.txtMaKu.Text.ToString().Trim() + "%";
                 cmdQuery.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = loc.txtMaDVCS.Text.ToString().Trim() + "%";
 
+                dsArso1t2 = StartupBase.SysObj.ExcuteReader(cmdQuery);
+
+                // Fewer than two tables leave the current report data and browse as they are.
+                if (dsArso1t2 == null || dsArso1t2.Tables.Count < 2)
+                    return;
+
                 // Table names must be unique in a DataSet, so the old tables are removed before
                 // the new ones with the same names are added.
                 DsReport.Tables.Remove("tbDetail");
                 DsReport.Tables.Remove("tbDu");
-
-                dsArso1t2 = StartupBase.SysObj.ExcuteReader(cmdQuery);
 
 
 
