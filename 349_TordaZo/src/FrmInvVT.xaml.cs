@@ -147,7 +147,6 @@ namespace TordaZo
                         // The line's warehouse comes from the item's default warehouse.
                         drv["ma_kho_i"] = drTemp["ma_kho_def"];
                         drv["sua_tk_vt"] = txt.RowResult["sua_tk_vt"];
-                        drv["dmvt_dvt"] = txt.RowResult["dvt"];
                         if (dt.Columns.Contains("dmvt_dvt")) drv["dmvt_dvt"] = txt.RowResult["dvt"];
                         // tk_nvl is copied only when the detail table has that column.
                         if (dt.Columns.Contains("tk_nvl")) drv["tk_nvl"] = txt.RowResult["tk_nvl"];
