@@ -70,13 +70,14 @@ namespace TordaZo
 
             
             DataView dv = new DataView(tbl);
-            // FindRows searches by the sort key, so the view must be sorted on id_hd first.
+            // The view is sorted on id_hd. Matching compares the trimmed id_hd values.
             dv.Sort = "id_hd";
             DataTable ret = ds.Tables[0];
             DataRowView[] r;
             foreach (DataRow row in ret.Rows)
             {
-                r = dv.FindRows(row["id_hd"]);
+                string key = row["id_hd"].ToString().Trim();
+                r = dv.Cast<DataRowView>().Where(x => x["id_hd"].ToString().Trim() == key).ToArray();
                 // Takes stt from the first matching source row. Rows with no match keep the stt
                 // the procedure returned.
                 if (r.Length > 0) row["stt"] = r[0]["stt"];
