@@ -125,7 +125,7 @@ namespace TordaZo
                     }
                     continue;
                 }
-                if (dtInv == null) continue;
+                if (dtInv == null || dtInv.Rows.Count == 0) continue;
                 //Lay thong tin
                 string colDest = ss[0];
                 string columnName = ss[1];
