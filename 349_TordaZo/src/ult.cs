@@ -68,8 +68,8 @@ namespace TordaZo
         }
 
         /// <summary>
-        /// The pruned copy is written to the temp folder under the same file name, so the source
-        /// file is not touched. Two sources with the same name share one temp path.
+        /// The pruned copy is written to a new file in the temp folder, so the source
+        /// file is not touched. Each call gets its own temp path.
         /// </summary>
         internal static string DeleteNodesAndGetNewPath(string filename)
         {
@@ -92,7 +92,7 @@ namespace TordaZo
                 DelUnusedNode(node);
             }
 
-            var newFilePath = Path.GetTempPath() + Path.GetFileName(filename);
+            var newFilePath = Path.GetTempFileName();
             xDoc.Save(newFilePath);
             return newFilePath;
         }
@@ -391,14 +391,14 @@ namespace TordaZo
                         heso = tien / sumTien2;
                         if (ma_nt == JalroTra.StartupBase.M_MA_NT0)
                         {
-                            // Each line's ck is replaced by its share of the header discount not
-                            // yet on the lines (t_ck - sumck), weighted by its amount over the
+                            // Each line's ck gets its share of the header discount not
+                            // yet on the lines (t_ck - sumck) added, weighted by its amount over the
                             // line total.
-                            dr2["ck"] = ck = SysFunc.Round((t_ck - sumck) * heso, JalroTra.Sys.Var.M_ROUND);
+                            dr2["ck"] = ck = ck + SysFunc.Round((t_ck - sumck) * heso, JalroTra.Sys.Var.M_ROUND);
                         }
                         else
                         {
-                            dr2["ck"] = ck = SysFunc.Round((t_ck - sumck) * heso, JalroTra.Sys.Var.M_ROUND_NT);
+                            dr2["ck"] = ck = ck + SysFunc.Round((t_ck - sumck) * heso, JalroTra.Sys.Var.M_ROUND_NT);
                         }
                         // tt is recomputed from the new discount, so the tax must already be in
                         // place on the line.
@@ -409,7 +409,7 @@ namespace TordaZo
                     // The rounding remainder goes to the line with the largest discount, whose tt
                     // is then recomputed. Example: t_ck 10 over three lines of 100 at 2 places
                     // gives 3.33 each, and one line becomes 3.34.
-                    ckmax["ck"] = JalroTra.Sys.Data.ToDec(ckmax["ck"]) + (t_ck - sumck - totalck);
+                    ckmax["ck"] = JalroTra.Sys.Data.ToDec(ckmax["ck"]) + (t_ck - totalck);
                     ckmax["tt"] = JalroTra.Sys.Data.ToDec(ckmax[coltien]) - JalroTra.Sys.Data.ToDec(ckmax["ck"]) + JalroTra.Sys.Data.ToDec(ckmax["thue"]);
                 }
             }
