@@ -473,12 +473,13 @@ namespace AttachDatabase
             try
             {
                 string customInstanceConnectionString = GetConnectionString(InstanceName);
-                string sCheckConnect = FrmLogin.CheckConnection(customInstanceConnectionString);
-                SqlConnection customInstanceConnection = new SqlConnection(customInstanceConnectionString);
+                bool useSupplied = connection != null && connection.State == ConnectionState.Open;
+                string sCheckConnect = useSupplied ? "OK" : FrmLogin.CheckConnection(customInstanceConnectionString);
+                SqlConnection customInstanceConnection = useSupplied ? connection : new SqlConnection(customInstanceConnectionString);
 
                 try
                 {
-                    if (sCheckConnect == "OK")
+                    if (sCheckConnect == "OK" && !useSupplied)
                     {
                         customInstanceConnection.ConnectionString = customInstanceConnectionString;
                         customInstanceConnection.Open();
@@ -491,7 +492,7 @@ namespace AttachDatabase
 
                 if (sCheckConnect != "OK")
                 {
-                    return;
+                    throw new InvalidOperationException("Cannot connect to " + InstanceName);
                 }
 
                 SqlCommand sqlCmd = new SqlCommand();
@@ -552,6 +553,7 @@ namespace AttachDatabase
             }
             catch (Exception exErrorConnect)
             {
+                throw;
             }
         }
 
