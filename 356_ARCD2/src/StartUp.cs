@@ -124,6 +124,10 @@ namespace ARCD2
                     #region > Tháng 11 năm 2012 sửa lại Tổng phát sinh trong kỳ bằng tổng - tổng
 
                     //Danh dau clear trong table tbTong 
+                    cmd.Parameters["@StartDate"].Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                    cmd.Parameters["@EndDate"].Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
+                    cmd.Parameters["@Detail"].Value = Condition;
+                    KindStyleReport = KindReport ? 1 : 2;
                     DataSourceReport.Tables["tbDetail"].Rows.Clear();
                     DataSourceReport.Tables[0].Rows.Clear();
                     DataSet dsTmp = SysObj.ExcuteReader(cmd);
