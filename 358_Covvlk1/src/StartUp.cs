@@ -55,6 +55,7 @@ namespace Covvlk1
             M_IP_GIA_NT = JalroTra.StartupBase.SysObj.GetOption("M_IP_GIA_NT").ToString();
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(JalroTra.StartupBase.SysObj, JalroTra.StartupBase.Menu_Id);
+            if (CommandInfo == null) return;
             Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
             if(JalroTra.StartupBase.M_LAN != "V") Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
             
@@ -127,6 +128,7 @@ namespace Covvlk1
                 if (isFirstLoad)
                 {
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @advance";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.VarChar).Value = tu_ngay1;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.VarChar).Value = den_ngay1;
