@@ -420,14 +420,25 @@ namespace Eldelor1_2dvt
             if (IsPool)
             {
                 Wait.Show();
-                var poolCmd = new SqlCommand("EXEC [dbo].[Eldelor1_2dvt];2 @Hash, ''");
-                poolCmd.Parameters.Add("@Hash", SqlDbType.NVarChar).Value = hash;
-                var ds2 = Sql.ExcuteReader(poolCmd);
-                // In pool mode the grid holds only one invoice's lines, so the report's tbCt is
-                // replaced with all lines for the hash.
-                ds.Tables["tbCt"].Clear();
-                ds.Tables["tbCt"].Merge(ds2.Tables[0], true, MissingSchemaAction.Ignore);
-                Wait.Close();
+                try
+                {
+                    var poolCmd = new SqlCommand("EXEC [dbo].[Eldelor1_2dvt];2 @Hash, ''");
+                    poolCmd.Parameters.Add("@Hash", SqlDbType.NVarChar).Value = hash;
+                    var ds2 = Sql.ExcuteReader(poolCmd);
+                    // In pool mode the grid holds only one invoice's lines, so the report's tbCt is
+                    // replaced with all lines for the hash.
+                    ds.Tables["tbCt"].Clear();
+                    ds.Tables["tbCt"].Merge(ds2.Tables[0], true, MissingSchemaAction.Ignore);
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.CatchMessage(ex);
+                    return;
+                }
+                finally
+                {
+                    Wait.Close();
+                }
             }
             ReportManager rep = new ReportManager(CommandInfo["rep_file"].ToString());
             rep.Preview(ds);
