@@ -97,6 +97,8 @@ namespace COHDTH43
             if (isFirstLoad)
             {
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @hdTuNg, @dhDenNg, @ctTuNg, @ctDenNg, @condition, @filter, @ps_ck, @InGroup, @OutGroup";
+                // A second run in the same session finds the first run's parameters still here.
+                cmd.Parameters.Clear();
                 // An empty value becomes "", and anything else must be a DateTime formatted as
                 // eight yyyyMMdd digits. A null argument throws on ToString.
                 cmd.Parameters.Add("@hdTuNg", SqlDbType.VarChar).Value = (string.IsNullOrEmpty(hdTuNg.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)hdTuNg));
@@ -227,10 +229,10 @@ namespace COHDTH43
                 {
                     DataRowView dataItem = activeRecord.DataItem as DataRowView;
                     // With no order number on the row, the keys come from the stored detail table
-                    // at the record's index rather than from the grid cells.
+                    // at the row's position in the bound table rather than from the grid cells.
                     if (string.IsNullOrEmpty(dataItem["so_ct"].ToString().Trim()))
                     {
-                        int index = activeRecord.Index;
+                        int index = dataItem.Row.Table.Rows.IndexOf(dataItem.Row);
                         strValue = dsReport.Tables["tbDetail"].Rows[index]["ma_hd"].ToString().Trim();
                         maVt = dsReport.Tables["tbDetail"].Rows[index]["ma_vt"].ToString().Trim();
                         maKho = dsReport.Tables["tbDetail"].Rows[index]["ma_kho"].ToString().Trim();
