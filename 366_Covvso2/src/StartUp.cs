@@ -25,7 +25,7 @@ namespace Covvso2
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static SmReport.ReportManager oReport = null;
         /// <summary>
-        /// Used as is on the first load. Each refresh replaces it so the parameter list holds only
+        /// Replaced on every load so the parameter list holds only
         /// these four entries.
         /// </summary>
         private static System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
@@ -51,6 +51,8 @@ namespace Covvso2
                     M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                     _frmLoc = new FrmCovvso2();
                     browseClosed = false;
+                    // A second run in the same session would find the first run's tables.
+                    dsReport = new DataSet();
 
                     if (M_LAN == "V")
                         _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar"].ToString());
@@ -78,6 +80,7 @@ namespace Covvso2
             {
                 // Only the procedure name comes from command info; the values travel as
                 // parameters. Dates go as yyyyMMdd text, and an empty date goes as "".
+                cmd = new SqlCommand();
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @StartDate, @EndDate, @LoaiBC, @ma_dvcs";
                 cmd.Parameters.Add("@StartDate", System.Data.SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
                 cmd.Parameters.Add("@EndDate", System.Data.SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
