@@ -290,7 +290,7 @@ namespace GLSO4
                 for (int i = 0; i < slan; i++)
                 {
                     CreateStructure(pos, StartUp._countColumn, lstNhomCot);
-                    this.GridSearch.V_Xem(true);
+                    this.GridSearch.V_In(1);
                     pos += StartUp._countColumn;
                 }
                 if (le > 0)
