@@ -110,8 +110,8 @@ namespace GLSO4
             String storeName = CommandInfo["store_proc"].ToString();
             // A blank date is sent as an empty string. Otherwise it is sent as eight digits in
             // yyyyMMdd order with no separators.
-            String sTu_Ngay = String.IsNullOrEmpty(tu_ngay.ToString()) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
-            String sDen_Ngay = String.IsNullOrEmpty(den_ngay.ToString()) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
+            String sTu_Ngay = String.IsNullOrEmpty(Convert.ToString(tu_ngay)) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
+            String sDen_Ngay = String.IsNullOrEmpty(Convert.ToString(den_ngay)) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
             KindStyleReport = mau_bc;
             try
             {
