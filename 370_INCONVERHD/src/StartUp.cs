@@ -203,9 +203,6 @@ namespace INCONVERHD
                     foreach (string str in vMa_ct)
                     {
                         string _ma_ct = str;
-                        if (_ma_ct.Equals("PXD") || _ma_ct.Equals("PXV") || _ma_ct.Equals("PXE"))
-                        { }
-                        else
                         {
                             cmd.Parameters["@ma_ct"].Value = _ma_ct;
                             DataTable dt = SysObj.ExcuteReader(cmd).Tables[0];
@@ -237,6 +234,7 @@ namespace INCONVERHD
                     oBrowse.DataGrid.FieldLayouts.Add(fl);
 
                     SysFunc.CreateSumFieldList(SysObj, oBrowse.DataGrid as BasicGridView, GetTableShow(KindReport));
+                    daConvert = tbdata;
                     oBrowse.frmBrw.oBrowse.DataSource = tbdata.DefaultView;
                     DataSourceReport.Tables.Add(tbdata);
 
@@ -319,10 +317,11 @@ namespace INCONVERHD
             command.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = M_DVCS;
 
             dsInforConnect = SysObj.ExcuteReader(command);
-            // With no connection row, the message is shown and EInfo keeps whatever an earlier
-            // call loaded.
+            // With no connection row, the message is shown, the unit is cleared and the rest of
+            // EInfo keeps whatever an earlier call loaded.
             if (dsInforConnect.Tables[0].Rows.Count == 0)
             {
+                EInfo.Unit = string.Empty;
                 ExMessageBox.Show(3011, SysObj, "Đơn vị [" + M_DVCS + "] chưa khai báo tài khoản hóa đơn điện tử!", "Thong bao", MessageBoxButton.OK,
                    MessageBoxImage.Asterisk);
                 return;
@@ -382,6 +381,7 @@ namespace INCONVERHD
             // Provider settings are reloaded for M_DVCS, the unit of the last activated record,
             // whichever rows are ticked.
             LoadEinvInfo();
+            if (EInfo.Unit != M_DVCS) return;
 
             FrmConv frmConv = new FrmConv();
             if (frmConv.ShowDialog() != true) return;
