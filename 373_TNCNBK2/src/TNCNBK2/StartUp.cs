@@ -108,6 +108,9 @@ namespace TNCNBK2
                 if (isFirstLoad)
                 {
                     cmd.CommandText = "EXEC @store @nam, @tu, @den, @condition";
+                    // A second run in the same session finds the first run's parameters and
+                    // tableInfo still here.
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store;
                     cmd.Parameters.Add("@nam", SqlDbType.Int).Value = nam;
                     cmd.Parameters.Add("@tu", SqlDbType.Int).Value = tu_thang;
@@ -117,6 +120,8 @@ namespace TNCNBK2
                  
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
+                        if (dsTNCNBK2.Tables["tableInfo"] != null)
+                            dsTNCNBK2.Tables.Remove("tableInfo");
                         dsTNCNBK2.Tables.Add(CreateTableInfo(nam, tu_thang, den_thang).Copy());
 
                         //Hien thi goi browse
@@ -152,6 +157,10 @@ namespace TNCNBK2
                         oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                         oBrowse.UpdateSumaryFields();
                         oBrowse.SetActiveRecord();
+
+                        if (dsTNCNBK2.Tables["tableInfo"] != null)
+                            dsTNCNBK2.Tables.Remove("tableInfo");
+                        dsTNCNBK2.Tables.Add(CreateTableInfo(nam, tu_thang, den_thang).Copy());
                     }
                 }
 
