@@ -594,12 +594,13 @@ namespace Innhvt
                 frm.ShowDialog();
 
                 // Viewing changes nothing, so the browse is not reloaded.
-                if (currActionTask == ActionTask.View) return;
+                if (currActionTask == ActionTask.View) { currActionTask = ActionTask.None; return; }
 
                 // The reload needs a confirmed dialog, a row in LastEditRow and a browse. oBrowse
                 // stays null when the form is opened through Extend_oBrowse_Command.
                 if (!frm.IsCancel && LastEditRow != null && oBrowse != null)
                     oBrowse.frmBrw.ReloadData(LastEditRow);
+                currActionTask = ActionTask.None;
 
             }
             else
