@@ -183,7 +183,7 @@ namespace Innhvt {
             }
             // Every comparison uses trimmed text, so the bound code starts without trailing
             // blanks.
-            first_row["ma_nh"] = first_row["ma_nh"].ToString().Trim();
+            if(first_row != null) first_row["ma_nh"] = first_row["ma_nh"].ToString().Trim();
             #endregion
 
             gridMain.DataContext = newDataTable;
