@@ -142,9 +142,11 @@ namespace FAHSPB
                 cmd.Parameters.Add("@ky", SqlDbType.Int).Value = StartUp.g_ky;
                 cmd.Parameters.Add("@so_the_ts", SqlDbType.Char, 8).Value = txtso_the_ts.Text.Trim().ToString();
                 cmd.Parameters.Add("@ma_vv", SqlDbType.Char, 16).Value = dsTmp.Tables[1].DefaultView[i]["ma_vv"].ToString();
-                // A DBNull coefficient becomes an empty string, which decimal.Parse rejects with a
-                // FormatException. NewRowCt seeds 0 so blank rows still parse.
-                cmd.Parameters.Add("@he_so", SqlDbType.Decimal).Value = decimal.Parse(dsTmp.Tables[1].DefaultView[i]["he_so"].ToString());
+                // A DBNull coefficient becomes an empty string, which fails to parse and is saved
+                // as zero, matching how validation treats it. NewRowCt also seeds 0.
+                decimal he_so = 0;
+                decimal.TryParse(dsTmp.Tables[1].DefaultView[i]["he_so"].ToString(), out he_so);
+                cmd.Parameters.Add("@he_so", SqlDbType.Decimal).Value = he_so;
                 StartupBase.SysObj.ExcuteNonQuery(cmd);
             }
 
