@@ -32,7 +32,7 @@ namespace FenveDor
 
         void InitPanel(int count)
         {
-            if (count < 1)  return;
+            if (count < 2)  return;
 
             grid.RowDefinitions.Add(new RowDefinition());
             grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(12) });
