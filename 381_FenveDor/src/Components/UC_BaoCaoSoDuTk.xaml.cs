@@ -59,8 +59,8 @@ namespace FenveDor.Components
             // Sent as yyyyMMdd text, e.g. 15 March 2024 becomes "20240315".
             cmd.Parameters.Add("@Ngay", SqlDbType.VarChar).Value = string.Format("{0:yyyyMMdd}", DkLoc.Ngay_bc); ;
             cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar, 4000).Value = ma_dvcs;
-            // Size 2 means only the first two characters of the list are sent.
-            cmd.Parameters.Add("@Tk", SqlDbType.VarChar, 2).Value = drInfo["danh_sach_tk_no"].ToString().Trim();
+            // No size is given, so the whole list is sent.
+            cmd.Parameters.Add("@Tk", SqlDbType.VarChar).Value = drInfo["danh_sach_tk_no"].ToString().Trim();
             cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = Sys.User.M_User_Id;
             cmd.Parameters.Add("@Id", SqlDbType.Int).Value = Id;
 
