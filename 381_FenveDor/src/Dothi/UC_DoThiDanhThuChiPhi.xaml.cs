@@ -103,10 +103,11 @@ namespace FenveDor.Dothi
             // (cbbChart shares this handler) therefore only redraws.
             if (Hash2 != Hash)
             {
-                Hash = Hash2;
+                Hash = "";
                 tblChartNam = null;
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = Hash2;
             }
             ShowBieuDo(tungay, denngay, nhom);
             tblDonViTinh.Text = Func.Load_DonViTinh_2(drInfo);
