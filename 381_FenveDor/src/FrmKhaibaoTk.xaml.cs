@@ -40,7 +40,7 @@ namespace FenveDor
             var ma_bao_cao = dt.Rows[0]["ma_bao_cao"].ToString().Trim();
             // The two lines must be on opposite sides. Equal sides show message 880 for debit and
             // 881 otherwise.
-            if (loai_tk != "0" && txtNoCo1.Text == txtNoCo2.Text)
+            if (loai_tk == "3" && txtNoCo1.Text == txtNoCo2.Text)
             {
                 if (txtNoCo2.Text == "1")
                     ExMessageBox.Show(880, "Không thể khai báo 2 tk nợ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
