@@ -129,6 +129,7 @@ namespace FenveDor
             var ctrl = Func.GetReportContent(_ma_bao_cao, Id);
             var c = ctrl as IBusinessCenter;
             if (c == null) return;
+            c.Ma_dvcs = Ma_dvcs;
             // Assumes the report control is the last child, which means Form_Loaded must have
             // added one.
             grdFormBrowse.Children.RemoveAt(grdFormBrowse.Children.Count - 1);
