@@ -88,6 +88,7 @@ namespace ManageFile
                     if (tbFileGetVersion.Rows.Count > 0)
                     {
                         ManualResetEvent[] doneEvents = new ManualResetEvent[tbFileGetVersion.Rows.Count];
+                        bool anyFailed = false;
                         // Ensures a trailing separator, e.g. "C:\Rpt" becomes "C:\Rpt\".
                         string rootPath = txtPath.Text.EndsWith("\\")?txtPath.Text: txtPath.Text + "\\";
                         string destFileLanguage = rootPath + "LanguageReport.xls";
@@ -146,6 +147,7 @@ namespace ManageFile
                                     }
                                     catch (Exception ex)
                                     {
+                                        anyFailed = true;
                                         MessageBox.Show(ex.Message);
                                     }
                                     // Set runs after the catch, so a failing row still signals its
@@ -161,7 +163,7 @@ namespace ManageFile
 
                         App.ExportToExcel(dsExport.Tables[0], "caption:caption:200;vcaption:vcaption:200;ecaption:ecaption:200", "Language Report", destFileLanguage);
 
-                        if (ckUpload.IsChecked == true)
+                        if (ckUpload.IsChecked == true && !anyFailed)
                         {
                             SqlTransaction myTrans;
 
@@ -240,20 +242,11 @@ namespace ManageFile
                         string expression = cField.Expression;
                         if ((expression.Contains("'")))
                         {
-                            // Splitting on apostrophes puts quoted literals at odd indexes when
-                            // the expression does not start with one. Example: "[a]+'xyz'" splits
+                            // Splitting on apostrophes puts quoted literals at odd indexes, also
+                            // when the expression starts with one. Example: "[a]+'xyz'" splits
                             // into "[a]+", "xyz", "", so stepping by 2 from 1 visits only "xyz".
                             string[] arrExpressTrans = expression.Split('\'');
-                            int i;
-                            if (expression.IndexOf("'") == 0)
-                            {
-                                i = 0;
-                            }
-                            else
-                            {
-                                i = 1;
-                            }
-                            for (; i < arrExpressTrans.Length; i += 2)
+                            for (int i = 1; i < arrExpressTrans.Length; i += 2)
                             {
                                 string sTxtTrans = string.Empty;
                                 string sENTrans = string.Empty;
@@ -333,6 +326,8 @@ namespace ManageFile
                                         }
                                         else
                                         {
+                                            if (!string.IsNullOrEmpty(sENTrans)) sENTrans += "\r\n";
+                                            sENTrans += text;
                                             dsExport.Tables[0].Rows.Add(new string[] {
                                             text.Trim(),
                                             text.Trim(),
