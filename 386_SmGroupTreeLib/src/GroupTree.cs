@@ -75,7 +75,7 @@ namespace SmGroupTreeLib
                     {
                         for (int j = 0;j<fields.Length;j++)
                         {
-                            dr["fsort"] += dr[fields[j]].ToString(); 
+                            dr["fsort"] += dr[fields[j]].ToString().PadRight(maxLength[fields[j]]); 
                         }
                         // listTable is still empty here, so a detail key is all field values plus
                         // "9", e.g. "A1" + "B" + "9" gives "A1B9".
@@ -94,7 +94,7 @@ namespace SmGroupTreeLib
                         GetGroupName(dtGroupInfo, dr, space[i], i, drField, DescriptionFields);
                         for (int j = 0; j < fields.Length; j++)
                         {
-                            dr["fsort"] += dr[fields[j]].ToString();
+                            dr["fsort"] += dr[fields[j]].ToString().PadRight(maxLength[fields[j]]);
                         }
                         // Count is now 1, so the deepest subtotal ends in "8" and sorts just
                         // before its own details ending in "9".
@@ -129,7 +129,7 @@ namespace SmGroupTreeLib
                                 if (i2 < j)
                                     dr["fsort"] += new string(' ', maxLength[fields[j]]);
                                 else
-                                    dr["fsort"] += dr[fields[j]].ToString();
+                                    dr["fsort"] += dr[fields[j]].ToString().PadRight(maxLength[fields[j]]);
                             }
 
                             dr["fsort"] += (9 - listTable.Count).ToString();
@@ -270,8 +270,10 @@ namespace SmGroupTreeLib
             DataTable dtParent = data.Clone();
             dtParent.DefaultView.Sort = TreeField;
             var dataGroup = new DataView(dtGroup);
-            // Codes are looked up by ma_nh alone, across all loai_nh values.
+            // Codes are looked up by ma_nh within the loai_nh named by TreeField's last digit.
             dataGroup.Sort = "ma_nh";
+            int GroupOrder = Sys.Data.TryToInt(TreeField.Substring(TreeField.Length - 1));
+            dataGroup.RowFilter = string.Format("loai_nh = '{0}'", GroupOrder);
             var arrCode = data.Rows.Cast<DataRow>().Select(x => x[TreeField].ToString().Trim()).Distinct().ToArray();
             var arrParent = dataGroup.Cast<DataRowView>()
                 .Where(a => arrCode.Any(b => b.Equals(a["ma_nh"].ToString().Trim(),StringComparison.OrdinalIgnoreCase)))
