@@ -274,7 +274,7 @@ namespace Arnhkh
 
         private void Copy()
         {
-            if (currActionTask != ActionTask.None) return;
+            if (currActionTask != ActionTask.None || oBrowse.ActiveRecord == null) return;
             currActionTask = ActionTask.Copy;
             // The source row's key is kept, so GetRow (not in AddNew mode) loads that row for
             // copying.
