@@ -42,8 +42,13 @@ namespace App.Data {
         public static void ExecuteBatches(string scriptPath) {
             string all = System.IO.File.ReadAllText(scriptPath);
             // Separators match only when a line holds nothing but the marker and is wrapped in
-            // CRLF, so LF-only files stay one batch; empty pieces are dropped.
-            string[] commands = all.Split(new string[] { "\r\nGO\r\n", "\r\nGO-\r\n", ResourceStringLookup.GetString(1087), ResourceStringLookup.GetString(1096), ResourceStringLookup.GetString(1105), ResourceStringLookup.GetString(1116) }, StringSplitOptions.RemoveEmptyEntries);
+            // CRLF (a marker on the last line needs only the leading CRLF), so LF-only files stay
+            // one batch; empty pieces are dropped.
+            string[] separators = new string[] { "\r\nGO\r\n", "\r\nGO-\r\n", ResourceStringLookup.GetString(1087), ResourceStringLookup.GetString(1096), ResourceStringLookup.GetString(1105), ResourceStringLookup.GetString(1116) };
+            if (separators.Any(s => s.Length > 2 && s.EndsWith("\r\n") && all.EndsWith(s.Substring(0, s.Length - 2)))) {
+                all += "\r\n";
+            }
+            string[] commands = all.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             // The whole script is rejected before any batch runs, so a script mentioning ".ldf"
             // anywhere leaves the database untouched rather than half applied.
             if (commands.Any(x => x.Contains(".ldf"))) {
