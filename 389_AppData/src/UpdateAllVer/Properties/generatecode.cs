@@ -59,7 +59,11 @@ namespace App.Data
         {
             switch (e.Key)
             {
-                case global::System.Windows.Input.Key.F2: SaveConfig(); break;
+                case global::System.Windows.Input.Key.F2:
+                    try { SaveConfig(); }
+                    catch (global::System.IO.IOException) { }
+                    catch (global::System.UnauthorizedAccessException) { }
+                    break;
                 case global::System.Windows.Input.Key.F3: LoadConfig(); break;
             }
             base.OnPreviewKeyDown(e);
