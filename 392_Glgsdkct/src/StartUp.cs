@@ -609,7 +609,7 @@ namespace Glgsdkct
 
             if (rowCheck.Length == 0)
             {
-                string copiedEntries = GetSelectedEntries(Action.None);
+                string copiedEntries = GetSelectedEntries(Action.Delete);
                 if (copiedEntries == null)
                     return;
                 Execute(Action.Delete, copiedEntries);
@@ -1120,15 +1120,19 @@ namespace Glgsdkct
             if (selectedEntries == null) return;
             if (ExMessageBox.Show(1070, SysObj, "Có chắc chắn xóa không?", "", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No) return;
 
-            // The tagged selection only gates this action. The UPDATE releases every ct00 line
-            // that carries _stt_ctgs.
+            // The UPDATE releases only the tagged ct00 lines and their counterparts that carry
+            // _stt_ctgs.
             string sqlCommand = "UPDATE ct00 SET ngay_lo = NULL, so_lo = '', stt_ctgs = ''";
 
-            sqlCommand += " WHERE stt_ctgs = @stt_ctgs";
+            // Each id gets its own parameter, so "5,9" gives id IN (@id0,@id1).
+            string[] ids = selectedEntries.Split(',');
+            sqlCommand += string.Format(" WHERE stt_ctgs = @stt_ctgs AND id IN ({0})", string.Join(",", ids.Select((id, n) => "@id" + n).ToArray()));
             Debug.WriteLine(sqlCommand);
             SqlCommand acmd = new SqlCommand(sqlCommand);
             acmd.CommandType = CommandType.Text;
             acmd.Parameters.Add("@stt_ctgs", SqlDbType.VarChar).Value = _stt_ctgs;
+            for (int i = 0; i < ids.Length; i++)
+                acmd.Parameters.Add("@id" + i, SqlDbType.VarChar).Value = ids[i];
             SysObj.ExcuteNonQuery(acmd);
             // Only the grid cells are changed here. The ledger table is not re-read.
             EmptyLot();
