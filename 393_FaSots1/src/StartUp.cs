@@ -189,8 +189,11 @@ namespace FaSots1
             }
             else
             {
-                dsFaSots1 = new DataSet();
-                dsFaSots1 = JalroTra.StartupBase.SysObj.ExcuteReader(cmdQuery);
+                // A failed query leaves the shown rows and dsFaSots1 as they were, so F7 still
+                // prints them.
+                DataSet ds = JalroTra.StartupBase.SysObj.ExcuteReader(cmdQuery);
+                if (ds == null || ds.Tables.Count == 0) return;
+                dsFaSots1 = ds;
                 oBrowse.DataGrid.DataSource = dsFaSots1.Tables[0].DefaultView;
                 // Summaries are cleared and rebuilt so the totals match the new rows.
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
