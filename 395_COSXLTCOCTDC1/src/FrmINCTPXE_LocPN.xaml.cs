@@ -114,9 +114,9 @@ namespace COSXLT.COCTDC1
                         frmSuaCtPh.ShowDialog();
                         if (frmSuaCtPh.DataGrid.ActiveRecord != null)
                         {
-                            // Index is a position in the table's DefaultView, so the row is read
+                            // DataItemIndex is a position in the table's DefaultView, so the row is read
                             // through that view, not through ds.Tables[0].Rows.
-                            int iRow = (frmSuaCtPh.DataGrid.ActiveRecord as DataRecord).Index;
+                            int iRow = (frmSuaCtPh.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                             if (iRow >= 0)
                             {
                                 // The view row comes from this table, so this Select finds at
