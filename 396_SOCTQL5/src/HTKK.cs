@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Windows;
 using System.Data.SqlClient;
@@ -26,6 +27,11 @@ namespace SOCTQL5
             if (value == null || value is DBNull || value.ToString() == "")
                 return 0;
             return Convert.ToInt32(value);
+        }
+
+        private static string XmlEscape(string s)
+        {
+            return SecurityElement.Escape(s);
         }
 
         /// <summary>
@@ -142,13 +148,13 @@ namespace SOCTQL5
                         {
                             reC = reC + " FirstCell=\"1\"";
                         }
-                        reC = reC + " Encode=\"0\" Receive=\"1\" Value=\"" + rows_in[j].ma_loai.ToString().Trim() + "\" StatusID=\"0001\"/>";
+                        reC = reC + " Encode=\"0\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].ma_loai.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
-                        reC = "<Cell CellID=\"D_" + reNo + "\" CellID2=\"D_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + (rows_in[j].ten_loai.ToString().Trim()) + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"D_" + reNo + "\" CellID2=\"D_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].ten_loai.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
-                        reC = "<Cell CellID=\"E_" + reNo + "\" CellID2=\"E_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + (rows_in[j].mau_hd.ToString().Trim()) + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"E_" + reNo + "\" CellID2=\"E_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].mau_hd.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
-                        reC = "<Cell CellID=\"F_" + reNo + "\" CellID2=\"F_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + (rows_in[j].kh_hd.ToString().Trim()) + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"F_" + reNo + "\" CellID2=\"F_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].kh_hd.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         // This cell is parsed as a double with the current culture. It sits
                         // outside the try below, so a parse failure propagates out of Save before
@@ -176,15 +182,15 @@ namespace SOCTQL5
                         reC = "<Cell CellID=\"Q_" + reNo + "\" CellID2=\"Q_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].xoa.ToString().Trim() + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         // Commas in the list of deleted numbers become semicolons.
-                        reC = "<Cell CellID=\"R_" + reNo + "\" CellID2=\"R_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].ct_xoa.ToString().Trim().Replace(",", ";") + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"R_" + reNo + "\" CellID2=\"R_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].ct_xoa.ToString().Trim().Replace(",", ";")) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         reC = "<Cell CellID=\"S_" + reNo + "\" CellID2=\"S_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].mat.ToString().Trim() + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
-                        reC = "<Cell CellID=\"T_" + reNo + "\" CellID2=\"T_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].ct_mat.ToString().Trim() + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"T_" + reNo + "\" CellID2=\"T_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].ct_mat.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         reC = "<Cell CellID=\"U_" + reNo + "\" CellID2=\"U_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].huy.ToString().Trim() + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
-                        reC = "<Cell CellID=\"V_" + reNo + "\" CellID2=\"V_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + rows_in[j].ct_huy.ToString().Trim() + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"V_" + reNo + "\" CellID2=\"V_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + XmlEscape(rows_in[j].ct_huy.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         reC = "<Cell CellID=\"X_" + reNo + "\" CellID2=\"X_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"" + (rows_in[j].ton_cuoi1.ToString().Trim().Equals("0") ? string.Empty : rows_in[j].ton_cuoi1.ToString().Trim()) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
@@ -195,7 +201,7 @@ namespace SOCTQL5
 
                         // This is a fixed-width string. The leading "0" and the runs of spaces are
                         // part of the value and must be kept as they are.
-                        reC = "<Cell CellID=\"AA_" + reNo + "\" CellID2=\"AA_" + reNo + "\" Encode=\"0\" Receive=\"1\" Value=\"" + string.Format("0         {0}    {1}                                                                                                                                                                                ", rows_in[j].ma_loai.ToString().Trim(), rows_in[j].ten_loai.ToString().Trim()) + "\" StatusID=\"0001\"/>";
+                        reC = "<Cell CellID=\"AA_" + reNo + "\" CellID2=\"AA_" + reNo + "\" Encode=\"0\" Receive=\"1\" Value=\"" + string.Format("0         {0}    {1}                                                                                                                                                                                ", XmlEscape(rows_in[j].ma_loai.ToString().Trim()), XmlEscape(rows_in[j].ten_loai.ToString().Trim())) + "\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
                         reC = "<Cell CellID=\"AB_" + reNo + "\" CellID2=\"AB_" + reNo + "\" Encode=\"1\" Receive=\"1\" Value=\"0\" StatusID=\"0001\"/>";
                         xmlOut.Add(reC);
@@ -264,9 +270,9 @@ namespace SOCTQL5
                     // leaves one. Only the opening stock and the from/to numbers are blanked when
                     // they are "0".
                     xmlOut.Add(string.Format("<RowData RowDisplay=\"1\">{0}###{1}###{20}###{2}###{3}###{4}###{5}###{6}###{7}###{18}###{19}#########{8}###{9}###{10}###{16}###{11}###{17}###{12}######{13}###{14}###{15}###</RowData>",
-                        data.Rows[i]["ma_loai"].ToString().Trim(),
-                        data.Rows[i]["ten_loai"].ToString().Trim(),
-                        data.Rows[i]["kh_hd"].ToString().Trim(),
+                        XmlEscape(data.Rows[i]["ma_loai"].ToString().Trim()),
+                        XmlEscape(data.Rows[i]["ten_loai"].ToString().Trim()),
+                        XmlEscape(data.Rows[i]["kh_hd"].ToString().Trim()),
                         HTKK.ConvertToString0(data.Rows[i]["t_ton_dau"].ToString().Trim()),
                         HTKK.ConvertToString0(data.Rows[i]["ton_dau1"].ToString().Trim()),
                         HTKK.ConvertToString0(data.Rows[i]["ton_dau2"].ToString().Trim()),
@@ -274,9 +280,9 @@ namespace SOCTQL5
                         HTKK.ConvertToString0(data.Rows[i]["den_so"].ToString().Trim()),
                         data.Rows[i]["su_dung"].ToString().Trim(),
                         data.Rows[i]["xoa"].ToString().Trim(),
-                        data.Rows[i]["ct_xoa"].ToString().Trim().Replace(",",";"),
-                        data.Rows[i]["ct_mat"].ToString().Trim().Replace(",", ";"),
-                        data.Rows[i]["ct_huy"].ToString().Trim().Replace(",", ";"),
+                        XmlEscape(data.Rows[i]["ct_xoa"].ToString().Trim().Replace(",",";")),
+                        XmlEscape(data.Rows[i]["ct_mat"].ToString().Trim().Replace(",", ";")),
+                        XmlEscape(data.Rows[i]["ct_huy"].ToString().Trim().Replace(",", ";")),
                         data.Rows[i]["ton_cuoi1"].ToString().Trim(),
                         data.Rows[i]["ton_cuoi2"].ToString().Trim(),
                         data.Rows[i]["t_ton_cuoi"].ToString().Trim(),
@@ -284,7 +290,7 @@ namespace SOCTQL5
                         data.Rows[i]["huy"].ToString().Trim(),
                         data.Rows[i]["sd1"].ToString().Trim(),
                         data.Rows[i]["sd2"].ToString().Trim(),
-                        data.Rows[i]["mau_hd"].ToString().Trim()
+                        XmlEscape(data.Rows[i]["mau_hd"].ToString().Trim())
 
                         ));
                 }
