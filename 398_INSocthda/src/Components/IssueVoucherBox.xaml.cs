@@ -61,7 +61,7 @@ namespace INSocthda.Components
             if (!this.IsInEditMode.Value) return;
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() =>
             {
-                if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                 {
                     if (!string.IsNullOrEmpty(dassdt["ma_qs_px"].ToString()))
                         if (string.IsNullOrEmpty(dassdt["so_ct_px"].ToString().Trim()) ||
