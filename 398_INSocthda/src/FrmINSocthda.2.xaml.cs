@@ -859,7 +859,7 @@ namespace INSocthda
                                    this.Dispatcher.BeginInvoke
                                    (System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                                    {
-                                       if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                                       if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                                        {
                                            LoadDataDu13();
                                            UpdateTonKho("2");
