@@ -393,7 +393,7 @@ public partial class FrmINSocthda : FormTrans
                         // and number fields are filled in. The save is still refused so the user
                         // can review the number.
                         gbInv.txtSo_ct.Text = GetNewSoct(JalroTra.StartupBase.SysObj, gbInv.txtMa_qs.Text);
-                        if (GetSd_hddt_yn(gbInv.txtMa_qs.RowResult["is_hddt"]) == 1)
+                        if (gbInv.txtMa_qs.RowResult != null && GetSd_hddt_yn(gbInv.txtMa_qs.RowResult["is_hddt"]) == 1)
                         {
                             dataRowView["mau_hddt"] = gbInv.txtMa_qs.RowResult["mau_hd"].ToString();
                             dataRowView["so_seri_hddt"] = gbInv.txtMa_qs.RowResult["so_seri"].ToString();
@@ -415,7 +415,7 @@ public partial class FrmINSocthda : FormTrans
                         // A number outside the book's range is replaced with the next number from
                         // the book, and the save is refused.
                         gbInv.txtSo_ct.Text = GetNewSoct(JalroTra.StartupBase.SysObj, gbInv.txtMa_qs.Text);
-                        if (GetSd_hddt_yn(gbInv.txtMa_qs.RowResult["is_hddt"]) == 1)
+                        if (gbInv.txtMa_qs.RowResult != null && GetSd_hddt_yn(gbInv.txtMa_qs.RowResult["is_hddt"]) == 1)
                         {
                             dataRowView["mau_hddt"] = gbInv.txtMa_qs.RowResult["mau_hd"].ToString();
                             dataRowView["so_seri_hddt"] = gbInv.txtMa_qs.RowResult["so_seri"].ToString();
