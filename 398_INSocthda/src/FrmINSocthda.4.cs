@@ -463,9 +463,8 @@ namespace INSocthda
                                 rec.Cells["tl_ck"].Value = 0;
 
                             var tl_ck1 = JalroTra.Sys.Data.ToDec(rec.Cells["tl_ck"].Value);
-                            // A zero rate clears the line discount and its account. It also sets
-                            // the invoice discount totals to 0 outright rather than re-summing the
-                            // other lines.
+                            // A zero rate clears the line discount and its account. The invoice
+                            // discount totals are then re-summed from the lines.
                             if (tl_ck1 != 0)
                             {
                                 var t_tien_nt2_1 = JalroTra.Sys.Data.ToDec(rec.Cells["tien_nt2"].Value);
@@ -489,8 +488,10 @@ namespace INSocthda
                             {
                                 rec.Cells["ck_nt"].Value = 0;
                                 rec.Cells["ck"].Value = 0;
-                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck_nt"] = 0;
-                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck"] = 0;
+                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck_nt"] =
+                                    SumFunction(StartUpTrans.DsTrans.Tables[1], "ck_nt");
+                                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck"] =
+                                    SumFunction(StartUpTrans.DsTrans.Tables[1], "ck");
                                 rec.Cells["tk_ck"].Value = "";
                             }
 
