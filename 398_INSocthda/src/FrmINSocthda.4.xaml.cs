@@ -331,7 +331,7 @@ namespace INSocthda
 
 
             decimal thue_suat = Data.ToDec(drView["thue_suat"]);
-            decimal t_thue_km_nt = SysFunc.Round(t_tien_nt2 * thue_suat / 100, StartUpTrans.M_ROUND);
+            decimal t_thue_km_nt = SysFunc.Round(t_tien_nt2 * thue_suat / 100, StartUpTrans.M_ROUND_NT);
             decimal t_thue_km = SysFunc.Round(t_tien2 * thue_suat / 100, StartUpTrans.M_ROUND);
 
             decimal t_tt_nt = Data.ToDec(drView["t_tt_nt"]);
@@ -535,7 +535,7 @@ namespace INSocthda
                             StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien2"] = t_tien2;
                             is_update = true;
                         }
-                        else if (!is_update_km)
+                        else if (ParseInt(r["km_ck"], 0) != 0 && !is_update_km)
                         {
                             tien2 = tien2 + (t_tien_km_lamtron - sumv_tien2);
                             sumv_tien2 = t_tien_km_lamtron;
