@@ -334,7 +334,7 @@ namespace INSocthda
                             f.ShowDialog();
                             int activeIndex = GrdCt.ActiveRecord.Index;
                             // The index is checked again after the modal dialog, before values are
-                            // written by position into the grid's view.
+                            // written into the active line.
                             if (activeIndex < 0 || activeIndex >= GrdCt.Records.Count) return;
                             DataRowView drFrmSOCTPNF_PN;
                             DataRowView drLatest = ((GrdCt.ActiveRecord as DataRecord).DataItem as DataRowView);
@@ -367,7 +367,7 @@ namespace INSocthda
 
                             if (tien_nt != 0)
                             {
-                                (GrdCt.DataSource as DataView)[activeIndex]["tien_nt"] = tien_nt;
+                                drLatest["tien_nt"] = tien_nt;
                                 // Total over every line of the voucher, type "90" included and not
                                 // subtracted.
                                 row["t_tien_nt"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien_nt", -1);
