@@ -424,11 +424,12 @@ namespace INSocthda
                 command.CommandText = "EXEC inforConnectService @ma_dvcs";
                 command.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim();
                 DataSet dsInfo = Sql.ExcuteReader(command);
-                // The missing-account message does not end the method. Processing continues to the
+                // The missing-account message ends the method. Processing does not continue to the
                 // status check below.
                 if (dsInfo.Tables[0].Rows.Count == 0)
                 {
                     ExMessageBox.Show(3011, $"Đơn vị [{StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim()}] chưa khai báo tài khoản hóa đơn điện tử!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
                 }
                 else
                 {
