@@ -296,6 +296,7 @@ namespace INSocthda {
                     }).ToArray();
                 foreach (var t in tb1) t.Delete();
                 StartUpTrans.DsTrans.Tables[1].AcceptChanges();
+                Sum_all();
 
                 // When the user confirms with nothing ticked, the delete step above has already
                 // removed every contract-sourced line. Only then does this return.
@@ -361,7 +362,7 @@ namespace INSocthda {
                         continue;
                     }
                     row["ma_hd_i"] = row["ma_hd_i"].ToString().Trim();
-                    row["key_hdb"] = row["stt_rec"].ToString().Trim();
+                    row["key_hdb"] = row["key_hdb"].ToString().Trim();
                     row["ma_hdm_i"] = row["ma_hdm_i"].ToString().Trim();
                     try {
                         // Unlike the issue-slip path, this takes the numeric maximum. A value that
@@ -498,6 +499,7 @@ namespace INSocthda {
                     }
                     StartUpTrans.DsTrans.Tables[1].Rows.Add(newRow);
                 }
+                Sum_all();
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
                     UpdateTonKho();
