@@ -575,33 +575,33 @@ namespace INSocthda
                 ck = JalroTra.Sys.Data.ToDec(rct["ck"]);
 
                 t_thanh_toanfree = t_tien_hangfree + t_thuefree;
-                t_thanh_toanfree = t_thanh_toanfree != 0 ? t_thanh_toanfree - ck : 0;
+                t_thanh_toanfree = t_thanh_toanfree != 0 ? t_thanh_toanfree - t_tien_hangfree_ck : 0;
                 t_thanh_toanfree_nt = t_tien_hangfree_nt + t_thuefree_nt;
-                t_thanh_toanfree_nt = t_thanh_toanfree_nt != 0 ? t_thanh_toanfree_nt - ck_nt : 0;
+                t_thanh_toanfree_nt = t_thanh_toanfree_nt != 0 ? t_thanh_toanfree_nt - t_tien_hangfree_nt_ck : 0;
 
 
                 t_thanh_toan0 = t_tien_hang0 + t_thue0;
-                t_thanh_toan0 = t_thanh_toan0 != 0 ? t_thanh_toan0 - ck : 0;
+                t_thanh_toan0 = t_thanh_toan0 != 0 ? t_thanh_toan0 - t_tien_hang0_ck : 0;
                 t_thanh_toan0_nt = t_tien_hang0_nt + t_thue0_nt;
-                t_thanh_toan0_nt = t_thanh_toan0_nt != 0 ? t_thanh_toan0_nt - ck_nt : 0;
+                t_thanh_toan0_nt = t_thanh_toan0_nt != 0 ? t_thanh_toan0_nt - t_tien_hang0_nt_ck : 0;
 
 
 
 
                 t_thanh_toan5 = t_tien_hang5 + t_thue5;
-                t_thanh_toan5 = t_thanh_toan5 != 0 ? t_thanh_toan5 - ck : 0;
+                t_thanh_toan5 = t_thanh_toan5 != 0 ? t_thanh_toan5 - t_tien_hang5_ck : 0;
                 t_thanh_toan5_nt = t_tien_hang5_nt + t_thue5_nt;
-                t_thanh_toan5_nt = t_thanh_toan5_nt != 0 ? t_thanh_toan5_nt - ck_nt : 0;
+                t_thanh_toan5_nt = t_thanh_toan5_nt != 0 ? t_thanh_toan5_nt - t_tien_hang5_nt_ck : 0;
 
                 t_thanh_toan8 = t_tien_hang8 + t_thue8;
-                t_thanh_toan8 = t_thanh_toan8 != 0 ? t_thanh_toan8 - ck : 0;
+                t_thanh_toan8 = t_thanh_toan8 != 0 ? t_thanh_toan8 - t_tien_hang8_ck : 0;
                 t_thanh_toan8_nt = t_tien_hang8_nt + t_thue8_nt;
-                t_thanh_toan8_nt = t_thanh_toan8_nt != 0 ? t_thanh_toan8_nt - ck_nt : 0;
+                t_thanh_toan8_nt = t_thanh_toan8_nt != 0 ? t_thanh_toan8_nt - t_tien_hang8_nt_ck : 0;
 
                 t_thanh_toan10 = t_tien_hang10 + t_thue10;
-                t_thanh_toan10 = t_thanh_toan10 != 0 ? t_thanh_toan10 - ck : 0;
+                t_thanh_toan10 = t_thanh_toan10 != 0 ? t_thanh_toan10 - t_tien_hang10_ck : 0;
                 t_thanh_toan10_nt = t_tien_hang10_nt + t_thue10_nt;
-                t_thanh_toan10_nt = t_thanh_toan10_nt != 0 ? t_thanh_toan10_nt - ck_nt : 0;
+                t_thanh_toan10_nt = t_thanh_toan10_nt != 0 ? t_thanh_toan10_nt - t_tien_hang10_nt_ck : 0;
 
 
             }
