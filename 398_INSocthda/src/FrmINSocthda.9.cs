@@ -76,8 +76,8 @@ namespace INSocthda
                         if (oldMaThue_ != cellCol["ma_thue_i"].Value.ToString().Trim())
                         {
                             CellValuePresenter presenter = CellValuePresenter.FromCell(cellCol["ma_thue_i"]);
-                            var _editor = ((ValuePresenter)presenter).Editor as ControlHostEditor;
-                            AutoCompleteTextBox thue = ControlFunction.GetAutoCompleteControl(_editor) as AutoCompleteTextBox;
+                            var _editor = presenter == null ? null : ((ValuePresenter)presenter).Editor as ControlHostEditor;
+                            AutoCompleteTextBox thue = presenter == null ? null : ControlFunction.GetAutoCompleteControl(_editor) as AutoCompleteTextBox;
                             if (thue != null)
                             {
                                 thue.SearchInit();
