@@ -755,8 +755,8 @@ namespace INSocthda
                 {
                     // The Count() check above means Compute runs only when at least one line of
                     // this rate exists for the voucher.
-                    decimal ck_thue0 = Convert.ToDecimal(DsPrint.Tables[1].Compute("Sum(ck)", "thue_suati = 0 and ma_thue_i <> 'KT' and stt_rec = '" + stt_rec + "'"));
-                    decimal ck_thue0_nt = Convert.ToDecimal(DsPrint.Tables[1].Compute("Sum(ck_nt)", "thue_suati = 0 and ma_thue_i <> 'KT' and stt_rec = '" + stt_rec + "'"));
+                    decimal ck_thue0 = Convert.ToDecimal(DsPrint.Tables[1].Compute("Sum(ck)", "thue_suati = 0 and ma_thue_i <> 'KT' and ma_thue_i <> 'TH' and stt_rec = '" + stt_rec + "'"));
+                    decimal ck_thue0_nt = Convert.ToDecimal(DsPrint.Tables[1].Compute("Sum(ck_nt)", "thue_suati = 0 and ma_thue_i <> 'KT' and ma_thue_i <> 'TH' and stt_rec = '" + stt_rec + "'"));
                     if (ck_thue0 != 0 || ck_thue0_nt != 0)
                     {
 
@@ -955,7 +955,8 @@ namespace INSocthda
 
         /// <summary>
         /// Under QD635, adds xu_ly once per table and classifies every existing line: "1" by
-        /// default and "4" for loai_vt "81". Once the column exists, later calls change nothing.
+        /// default, "4" for loai_vt "81" and "2" for km_ck "1" to "4". Once the column exists,
+        /// later calls change nothing.
         /// </summary>
         private void UpdatePrintSource(DataSet ds)
         {
@@ -973,7 +974,7 @@ namespace INSocthda
                             if (dtDetail.Rows[i]["loai_vt"].ToString().Trim().Equals("81"))
                                 dtDetail.Rows[i]["xu_ly"] = "4";
                         if (dtDetail.Columns.Contains("km_ck"))
-                            if (string.IsNullOrEmpty(dtDetail.Rows[i]["km_ck"].ToString().Trim()))
+                            if (!string.IsNullOrEmpty(dtDetail.Rows[i]["km_ck"].ToString().Trim()))
                             {
                                 string[] arr = { "1", "2", "3", "4" };
                                 if (arr.Any(x => x == dtDetail.Rows[i]["km_ck"].ToString().Trim()))
@@ -1803,7 +1804,7 @@ namespace INSocthda
                                         int.TryParse(DsPrint.Tables["TablePH"].DefaultView[0]["so_lien_hd"].ToString(),
                                             out Case3);
                                         int int_sl_in =
-                                            Convert.ToInt32(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["sl_in"]);
+                                            Convert.ToInt32(DsPrint.Tables["TablePH"].DefaultView[0]["sl_in"]);
                                         if (int_sl_in >= 1)
                                             DsPrint.Tables["TablePH"].DefaultView[0]["ban_sao"] = "BẢN SAO";
                                         if (Case1 > Case3)
