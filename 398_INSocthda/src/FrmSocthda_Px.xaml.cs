@@ -106,7 +106,7 @@ namespace INSocthda
             }
             // Unlike the other dialog, this always sorts, grouping each item's lines by the shared
             // stt.
-            SelectedRows = SelectedRows.OrderBy(x => string.Format("{0} - {1} - {2}", x["stt"], x["ma_vt"], x["so_ct"])).ToArray();
+            SelectedRows = SelectedRows.OrderBy(x => Convert.ToInt32(x["stt"])).ThenBy(x => x["ma_vt"].ToString()).ThenBy(x => x["so_ct"].ToString()).ToArray();
 
 
             // Over-quantity is a hard block. Only the first offending item is named, and the
