@@ -102,7 +102,7 @@ namespace INSocthda
             // Sorting happens only when the lines come from more than one voucher number, compared
             // trimmed and case-insensitively. Otherwise the view order is kept.
             if (SelectedRows.Select(x => x["so_ct"].ToString().ToUpper().Trim()).Distinct().Count() > 1)
-                SelectedRows = SelectedRows.OrderBy(x => string.Format("{0} - {1} - {2}", x["stt"], x["ma_vt"], x["so_ct"])).ToArray();
+                SelectedRows = SelectedRows.OrderBy(x => Convert.ToInt32(x["stt"])).ThenBy(x => x["ma_vt"].ToString()).ThenBy(x => x["so_ct"].ToString()).ToArray();
 
             // Over-quantity only asks for confirmation. Answering No keeps the dialog open, but
             // SelectedRows is already assigned.
