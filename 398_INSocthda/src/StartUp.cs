@@ -504,7 +504,7 @@ namespace INSocthda
             selectCommand.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = stt_rec;
             selectCommand.Parameters.Add("@ma_ct", SqlDbType.Char, 3).Value = Ma_ct;
             selectCommand.Parameters.Add("@user_id", SqlDbType.Decimal).Value = User.M_User_Id;
-            selectCommand.Parameters.Add("@date", SqlDbType.SmallDateTime).Value = DateTime.Now.Date.ToString("dd-MM-yyyy");
+            selectCommand.Parameters.Add("@date", SqlDbType.SmallDateTime).Value = DateTime.Now.Date;
             selectCommand.Parameters.Add("@time", SqlDbType.Char, 8).Value = DateTime.Now.ToString("HH:mm:ss");
             selectCommand.Parameters.Add("@hostname", SqlDbType.NChar, 100).Value = Environment.MachineName;
             selectCommand.ExcuteNonQuery();
