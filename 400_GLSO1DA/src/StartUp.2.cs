@@ -69,6 +69,7 @@ namespace GLSO1DA
                 // A menu entry can borrow the browse layouts of another entry. When menu_copy is
                 // set, its four browse settings overwrite this entry's settings.
                 string cmenu_copy = commandInfo["menu_copy"].ToString().Trim();
+                cmdcopy = null;
                 if (cmenu_copy != "")
                 {
                     cmdcopy = SysFunc.GetCommandInfo(SysObj, cmenu_copy);
@@ -112,6 +113,7 @@ namespace GLSO1DA
                 // Parameters are bound in this order. Dates go as eight-digit year-month-day text,
                 // and the unit list may be up to 4000 characters.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @ctTuNg, @ctDenNg, @tk, @ma_dvcs";
+                cmd.Parameters.Clear();
                 cmd.Parameters.Add("@ctTuNg", SqlDbType.VarChar).Value = (string.IsNullOrEmpty(ctTuNg.ToString())) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)ctTuNg);
                 cmd.Parameters.Add("@ctDenNg", SqlDbType.VarChar).Value = (string.IsNullOrEmpty(ctDenNg.ToString())) ? "" : String.Format("{0:yyyyMMdd}", (DateTime)ctDenNg);
                 cmd.Parameters.Add("@tk", SqlDbType.Char).Value = tk;
