@@ -250,8 +250,8 @@ namespace GLSO1FC
 
         private void txtngay_ms_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Leaving the opening date field resets it to the from-date.
-            txtngay_ms.dValue = txtngay_ct1.dValue;
+            // Leaving the opening date field pulls a date later than the from-date back to it.
+            if (txtngay_ms.dValue > txtngay_ct1.dValue) txtngay_ms.dValue = txtngay_ct1.dValue;
         }
 
         private void txtngay_ct1_LostFocus(object sender, RoutedEventArgs e)
