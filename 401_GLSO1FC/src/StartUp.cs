@@ -149,7 +149,7 @@ namespace GLSO1FC
                         // while the original stays in dstmp.
                         dsGlso1.Tables.Add(dstmp.Tables["tableDetail"].Copy());
                         dsReport.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Copy());
-                        oBrowse = new FormBrowse(SysObj, dsGlso1.Tables[dstmp.Tables.Count - 1].DefaultView, tempTableShow);
+                        oBrowse = new FormBrowse(SysObj, dsGlso1.Tables["tableDetail"].DefaultView, tempTableShow);
                         oBrowse.F7 += new FormBrowse.GridKeyUp_F7(oBrowse_F7);
                         oBrowse.F5 += new FormBrowse.GridKeyUp_F5(oBrowse_F5);
                         oBrowse.F11 += new FormBrowse.GridKeyUp_F11(oBrowse_F11);
