@@ -136,6 +136,8 @@ namespace Fabktscbp
                     ds.Tables.Remove(dt1);
                     dt1.TableName = "tbDetail";
 
+                    KindStyleReport = (KindReport) ? 1 : 2;
+
                     // Gan source
                     oBrowse.frmBrw.oBrowse.DataSource = dt1.DefaultView;
                     DataSourceReport.Tables.Add(dt1);
