@@ -95,53 +95,53 @@ namespace Glthuetk1TT119TT
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""K_43"" CellID2=""I_43"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_5pc));
+                    GetValue(ds_5pc, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Q_43"" CellID2=""N_43"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_10pc));
+                    GetValue(ds_10pc, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Z_43"" CellID2=""U_43"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    thue_5pc));
+                    GetValue(thue_5pc, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Q_44"" CellID2=""N_44"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_vb));
+                    GetValue(ds_vb, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Z_44"" CellID2=""U_44"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    thue_10pc));
+                    GetValue(thue_10pc, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Q_45"" CellID2=""N_45"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_ko));
+                    GetValue(ds_ko, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Z_45"" CellID2=""U_45"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    thue_ko));
+                    GetValue(thue_ko, "1")));
             sb.Add(
                 String.Format(
-                    @"<Cell CellID=""Q_46"" CellID2=""N_46"" Encode=""1"" Receive=""1"" Value=""{0}""/>", ds_khac));
+                    @"<Cell CellID=""Q_46"" CellID2=""N_46"" Encode=""1"" Receive=""1"" Value=""{0}""/>", GetValue(ds_khac, "1")));
             sb.Add(
                 String.Format(
-                    @"<Cell CellID=""Z_46"" CellID2=""U_46"" Encode=""1"" Receive=""1"" Value=""{0}""/>", thue_khac));
+                    @"<Cell CellID=""Z_46"" CellID2=""U_46"" Encode=""1"" Receive=""1"" Value=""{0}""/>", GetValue(thue_khac, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Q_47"" CellID2=""N_47"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_10pc + ds_vb + ds_ko + ds_khac));
+                    GetValue(ds_10pc + ds_vb + ds_ko + ds_khac, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""Z_47"" CellID2=""U_47"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    thue_5pc + thue_10pc + thue_ko + thue_khac));
+                    GetValue(thue_5pc + thue_10pc + thue_ko + thue_khac, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""S_50"" CellID2=""Q_56"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    ds_5pc + ds_10pc + ds_vb + ds_ko + ds_khac));
+                    GetValue(ds_5pc + ds_10pc + ds_vb + ds_ko + ds_khac, "1")));
             sb.Add(
                 String.Format(
                     @"<Cell CellID=""O_52"" CellID2=""N_57"" Encode=""1"" Receive=""1"" Value=""{0}""/>",
-                    thue_5pc + thue_10pc + thue_ko + thue_khac));
+                    GetValue(thue_5pc + thue_10pc + thue_ko + thue_khac, "1")));
             sb.Add(@"</Cells>");
             sb.Add(@"</Section>");
             sb.Add(@"<Section Dynamic=""0"" MaxRows=""0"">");
@@ -171,6 +171,8 @@ namespace Glthuetk1TT119TT
                 var batfileName = tempDir + "\\copy.bat";
 
                 var writer = new StreamWriter(batfileName);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 // In a batch file "%" would start a variable expansion, so it is doubled in both
                 // paths to survive as a literal. The quotes keep paths with spaces intact.
                 writer.WriteLine("copy \"" + fullName.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
