@@ -193,7 +193,7 @@ namespace Glthuetk1TT119TT
                 }
 
                 Ky1 = (int)dtFilter.Rows[0]["ky1"];
-                Nam1 = (int)dtFilter.Rows[0]["nam2"];
+                Nam1 = (int)dtFilter.Rows[0]["nam1"];
                 Ky2 = (int)dtFilter.Rows[0]["ky2"];
                 Nam2 = (int)dtFilter.Rows[0]["nam2"];
 
@@ -325,7 +325,7 @@ namespace Glthuetk1TT119TT
             if (oBrowse.DataGrid.ActiveRecord != null)
                 (oBrowse.DataGrid.ActiveRecord as DataRecord).Update();
 
-            int index = oBrowse.DataGrid.ActiveRecord.Index;
+            int index = oBrowse.DataGrid.ActiveRecord != null ? oBrowse.DataGrid.ActiveRecord.Index : 0;
             var recalls = dtGlthuetk1tt119.Select("tag = true");
             if (!recalls.Any())
             {
@@ -451,8 +451,8 @@ namespace Glthuetk1TT119TT
             if (M_LAN != "V")
             {
                 frm.Title = "Edit";
-                // In the English view, the copy's chi_tieu holds the chi_tieu2 text. That copy is
-                // what gets saved and written back.
+                // In the English view, the copy's chi_tieu holds the chi_tieu2 text. The original
+                // chi_tieu is put back before the copy is saved and written back.
                 dataTable.Rows[0]["chi_tieu"] = dataTable.Rows[0]["chi_tieu2"];                
             }
 
@@ -460,6 +460,9 @@ namespace Glthuetk1TT119TT
 
             if (!frm.ShowDialog())
                 return;
+
+            if (M_LAN != "V")
+                dataTable.Rows[0]["chi_tieu"] = (dr.DataItem as DataRowView).Row["chi_tieu"];
 
             // The row is saved to the database before the grid row is overwritten. If the update
             // throws, the grid keeps its old values.
