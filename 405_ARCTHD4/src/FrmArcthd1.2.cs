@@ -101,6 +101,7 @@ namespace ARCTHD4
                 if (dt.Rows.Count == 0) return false;
                 if (dt.Rows[0]["dich_vu_hddt"].ToString().Equals("4"))
                 {
+                    if (txtMa_qs.RowResult == null) return false;
                     if ((int)GetSd_hddt_yn(txtMa_qs.RowResult["is_hddt"]) == 1)
                         return true;
                     else return false;
