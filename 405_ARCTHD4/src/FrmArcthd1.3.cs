@@ -204,17 +204,18 @@ namespace ARCTHD4
                                     // as a percentage.
                                     thue_nt = ParseDecimal((e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["thue_suati"].Value, 0);
                                     tien = SysFunc.Round(tyGia * tien_nt, Convert.ToInt16(StartUpTrans.M_ROUND));
-                                    // tien2 and thue are only written when the result is positive.
+                                    // tien2 and thue are only written when the result is positive,
+                                    // and both are kept when Chksua_tien is checked.
                                     // A zero rate or a zero amount leaves the previous values in
                                     // place.
-                                    if (tien > 0)
+                                    if (tien > 0 && !Chksua_tien.IsChecked.Value)
                                     {
                                         (e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["tien2"].Value = tien;
                                     }
                                     // Example: tien_nt 100 at rate 23000 with thue_suati 10 gives
                                     // tien 2,300,000, thue 230,000 and thue_nt 10.
                                     decimal thue2 = SysFunc.Round(tien * thue_nt / 100, Convert.ToInt16(StartUpTrans.M_ROUND));
-                                    if (thue2 > 0)
+                                    if (thue2 > 0 && !Chksua_tien.IsChecked.Value)
                                     {
                                         (e as Infragistics.Windows.DataPresenter.Events.EditModeEventArgs).Cell.Record.Cells["thue"].Value = thue2;
                                     }
