@@ -188,7 +188,7 @@ namespace ARCTHD4
 
                         // Each line amount is rebuilt from quantity times price, e.g. 3 × 12.5 =
                         // 37.5. A value that fails to parse counts as 0.
-                        tien_hang_nt = SysFunc.Round(so_luong * gia_ban_nt, StartUpTrans.M_ROUND);
+                        tien_hang_nt = SysFunc.Round(so_luong * gia_ban_nt, txtMa_nt.Text.Equals(StartupBase.M_MA_NT0) ? StartUpTrans.M_ROUND : StartUpTrans.M_ROUND_NT);
                         dr.Row["tien_nt2"] = tien_hang_nt;
                     }
                 }
