@@ -55,8 +55,9 @@ try{//Tạo mã chứng từ
 
                 else
                 {
-                    // Only ty_giaf is filled here. ty_gia is left to the column default.
+                    // ty_giaf is looked up here and ty_gia takes the same rate.
                     newRow["ty_giaf"]=StartUp.GetRates(newRow["ma_nt"].ToString().Trim(), Convert.ToDateTime(newRow["ngay_ct"]).Date);
+                    newRow["ty_gia"]=newRow["ty_giaf"];
                 }
                 newRow["sl_in"]=0;
                 newRow["xu_ly_hddt"] = 0;
@@ -259,7 +260,7 @@ private void _formcopy_Closed(object sender, EventArgs e)
         newRow["ngay_bk"] = DBNull.Value;
         txtMa_qs.SearchInit();
         DataRow rowResult = txtMa_qs.RowResult;
-        if (GetSd_hddt_yn(rowResult["is_hddt"]) == 1)
+        if (rowResult != null && GetSd_hddt_yn(rowResult["is_hddt"]) == 1)
         {
             newRow["mau_hddt"] = rowResult["mau_hd"].ToString();
             newRow["so_seri_hddt"] = rowResult["so_seri"].ToString();
