@@ -187,8 +187,8 @@ namespace ARCTHD4
                 handleFreeFieldVisibility();
 
                 // The customer name is editable when M_ong_ba is "1" or the current voucher has no
-                // doi_tac_dmkh value. This reads DefaultView[0] outside the row-count guard above.
-                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
+                // doi_tac_dmkh value. This reads DefaultView[0] only when the view has rows.
+                CustomerNameFieldEditable.Value = StartUpTrans.M_ong_ba == "1" || StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0 || string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["doi_tac_dmkh"].ToString().Trim());
 
                 // The same handler is added to all four Cm_ events, so SetKHThueValue runs for
                 // each of them.
