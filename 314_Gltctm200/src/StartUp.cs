@@ -313,11 +313,14 @@ namespace Gltctm200
 
             // Rows are cleared and merged into the existing table rather than replacing it, so the
             // table instance the views already hold stays the same.
-            dsGltctm15.Tables[0].Rows.Clear();
-            DataTable _dmtk = new DataTable();
-            _dmtk = ds.Tables[0];
-            ds.Tables.Remove(_dmtk);
-            dsGltctm15.Tables[0].Merge(_dmtk);
+            view.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            {
+              dsGltctm15.Tables[0].Rows.Clear();
+              DataTable _dmtk = new DataTable();
+              _dmtk = ds.Tables[0];
+              ds.Tables.Remove(_dmtk);
+              dsGltctm15.Tables[0].Merge(_dmtk);
+            }));
 
             var cnn = new SqlConnection(SysObj.DEFAULT_CONNECTION_STRING);
             SqlCommand cmd = new SqlCommand(string.Format(_drs[0]["procedure"].ToString()), cnn);
@@ -343,8 +346,11 @@ namespace Gltctm200
             // The page's table must already exist in dsGltctm15 under the trimmed page name.
             // Otherwise the indexer returns null, and the resulting exception is logged by the
             // catch below.
-            dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
-            dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Merge(dt);
+            view.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            {
+              dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
+              dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Merge(dt);
+            }));
 
             view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {

@@ -249,6 +249,8 @@ namespace GlqtttnTT80
                 // All three exporters use the same copy.bat, and each call overwrites it.
                 var filebat = temp + "\\copy.bat";
                 var writer = new StreamWriter(filebat);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 // In a batch file a single "%" starts variable expansion, so it is doubled to keep
                 // literal percent signs in the paths. The quotes keep paths with spaces together
                 // as one argument.
@@ -345,6 +347,8 @@ namespace GlqtttnTT80
 
                 var filebat = temp + "\\copy.bat";
                 var writer = new StreamWriter(filebat);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 writer.WriteLine("copy \"" + file.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
                 writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
@@ -461,6 +465,8 @@ namespace GlqtttnTT80
 
                 var filebat = temp + "\\copy.bat";
                 var writer = new StreamWriter(filebat);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 writer.WriteLine("copy \"" + file.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
                 writer.WriteLine("Exit %errorlevel%");
                 writer.Close();

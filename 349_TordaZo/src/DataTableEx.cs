@@ -52,6 +52,7 @@ namespace TordaZo
                     // ("A", 5).
                     foreach (var colName in selectedColumns)
                     {
+                        if (!result.Columns.Contains(colName)) continue;
                         if (colName == "hash_inv")
                             newRow[colName] = x.Key;
                         else

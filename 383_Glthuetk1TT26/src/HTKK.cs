@@ -302,6 +302,9 @@ namespace Glthuetk1TT26
                 // the target folder can fail for lack of rights. Each call overwrites copy.bat.
                 var sw = new StreamWriter(tempCmdFile);
 
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                sw.WriteLine("@chcp 65001 > nul");
+
                 // Doubling % stops cmd from reading it as a variable reference when the path
                 // contains a percent sign.
                 sw.WriteLine("copy \"" + tempFile.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");

@@ -256,6 +256,8 @@ namespace Glthuetk2TT119
                 // quotes keep paths with spaces together.
                 var bat = tempDir + "\\copy.bat";
                 var sw = new StreamWriter(bat);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                sw.WriteLine("@chcp 65001 > nul");
                 sw.WriteLine("copy \"" + path.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
                 sw.WriteLine("Exit %errorlevel%");
                 sw.Close();

@@ -111,6 +111,7 @@ namespace GLBK2_KH
 
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @tk, @condition, @loai_bc";
 
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", System.Data.SqlDbType.VarChar).Value = spn;
                     cmd.Parameters.Add("@ngay_ct1", System.Data.SqlDbType.Char).Value = dateFrom;
                     cmd.Parameters.Add("@ngay_ct2", System.Data.SqlDbType.Char).Value = dateTo;
@@ -122,6 +123,8 @@ namespace GLBK2_KH
 
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
+                        if (dsGlbk2.Tables["tableInfo"] != null)
+                            dsGlbk2.Tables.Remove("tableInfo");
                         dsGlbk2.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Copy());
                        
 

@@ -265,7 +265,7 @@ namespace Glso1D
         private static void setSoctThuChi(DataSet ds, int mau_bc)
         {
             string[] ct1 = dicCT1.Split(';');
-            string[] ct2 = dicCT2.Split(';');
+            string[] ct2 = (dicCT2 ?? string.Empty).Split(';');
 
             for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
             {
