@@ -408,7 +408,7 @@ namespace GLCTCLTG
             string result = "";
             DataTable tsql = (oBrowse.frmBrw.oBrowse.DataSource as DataView).ToTable();
             DataTable copy = tsql.Clone();
-            tsql.AsEnumerable().Where(x => x.Field<bool>("tag") == true).CopyToDataTable<DataRow>(copy, LoadOption.PreserveChanges);
+            tsql.AsEnumerable().Where(x => x.Field<bool?>("tag") == true).CopyToDataTable<DataRow>(copy, LoadOption.PreserveChanges);
 
             foreach (DataRow row in copy.Rows)
             {
@@ -466,7 +466,7 @@ namespace GLCTCLTG
             sSo_ct = GetSo_ct(nMonth);
             // Tagged rows of the header table, ordered by stt. Post and Delete both work from this
             // array, not from the id list.
-            DataRowView[] rows = ((DataView)oBrowse.DataGrid.DataSource).Table.DefaultView.Cast<DataRowView>().Where(x => (bool)x["tag"] == true).OrderBy(x => x["stt"]).ToArray();
+            DataRowView[] rows = ((DataView)oBrowse.DataGrid.DataSource).Table.DefaultView.Cast<DataRowView>().Where(x => x["tag"] is bool && (bool)x["tag"]).OrderBy(x => x["stt"]).ToArray();
 
             string period = nMonth.ToString().Trim().PadLeft(2, '0');
             string fieldSo_ct = "so_ct" + period;
@@ -573,7 +573,7 @@ namespace GLCTCLTG
                     {
                         // The maximum is taken over every row in the view, not only the tagged
                         // ones. It is skipped when that maximum is empty.
-                        string so_ct_max = rows[0].DataView.ToTable().Select().Max(x => x[fieldSo_ct]).ToString().Trim();
+                        string so_ct_max = rows[0].DataView.ToTable().Select().Max(x => x[fieldSo_ct].ToString()).ToString().Trim();
 
                         if (!String.IsNullOrEmpty(so_ct_max))
                         {

@@ -91,9 +91,9 @@ namespace Gltcd133
                 if (StartUp.M_VERSION_HTKK.Trim().Equals("1"))
                 {
                     // Under version 1 this layout writes the P, O and W columns alongside R. The
-                    // explanation goes through NToS, so it follows the same decimal rule as the
-                    // amounts.
-                    s = string.Format(patternValue, "P", x1, "O", y1, NToS(row["th_minh"]));
+                    // explanation is written as trimmed text and does not go through NToS, so a
+                    // missing value gives an empty cell.
+                    s = string.Format(patternValue, "P", x1, "O", y1, System.Security.SecurityElement.Escape(row["th_minh"].ToString().Trim()));
                     lines.Add(s);
                     s = string.Format(patternValue, "R", x1, "R", y1, NToS(row["ky_nay"]));
                     lines.Add(s);

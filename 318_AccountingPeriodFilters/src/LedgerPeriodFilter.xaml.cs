@@ -212,11 +212,13 @@ namespace AccountingPeriodFilters
                 }
         }
         /// <summary>
-        /// Ticks the assets already listed, shows the picker limited to the unit, then writes the
-        /// ticked codes back.
+        /// Clears old ticks, ticks the assets already listed, shows the picker limited to the
+        /// unit, then writes the ticked codes back.
         /// </summary>
         void OnF11()
         {
+            foreach (DataRow row in dtMa_ts.Rows)
+                row["tag"] = false;
             var Arr = txtMaTs.Text.Split(',');
             foreach (var item in Arr)
             {

@@ -79,8 +79,10 @@ namespace TrialBalance
 
             DataTable dtDvcs = ListDvcs;
 
-            // Ticks each typed code in the cached list before the picker opens. Unknown codes tick
-            // nothing.
+            // Ticks each typed code in the cached list before the picker opens, after clearing old
+            // ticks. Unknown codes tick nothing.
+            foreach (DataRow r in dtDvcs.Rows)
+                r["tag"] = false;
             foreach (string strDvcs in txtMaDVCS.Text.Split(','))
             {
                 DataRow[] roww = dtDvcs.Select(string.Format(cFormat, strDvcs));

@@ -103,6 +103,7 @@ namespace GLSNKBH
             catch (Exception ex)
             {
                 SmErrorLib.ErrorLog.CatchMessage(ex);
+                Accounts = new List<AccountViewModel>();
             }
         }
         #endregion

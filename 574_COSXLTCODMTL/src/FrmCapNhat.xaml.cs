@@ -203,9 +203,10 @@ namespace COSXLT.CODMTL
                 return false;
             }
             
-            // The duplicate-header lookup runs only for a new entry. An edit relies on the delete
-            // of the old key in ConfirmGridView_OnOk.
-            if (StartUp.isNew)
+            // The duplicate-header lookup runs for a new entry and for an edit that changes the key.
+            if (StartUp.isNew
+                || !string.Equals(txtMaPx.Text.Trim(), (sMapxOld ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(txtMaYt.Text.Trim(), (sMaytOld ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = "Select ma_px,ma_ytcp from [cosxlt-Dmpbph] where ma_px = @Mapx and ma_ytcp = @Mayt";

@@ -233,9 +233,10 @@ namespace COSXLT.CODDNVL
                 return false;
             }
 
-            // The duplicate-key check applies only to new records. When editing, the old record is
-            // deleted just before the insert.
-            if (StartUp.isNew)
+            // The duplicate-key check applies to new records and to edits that change the key.
+            if (StartUp.isNew
+                || !string.Equals(txtMaPx.Text.Trim(), sMapxOld.Trim(), StringComparison.OrdinalIgnoreCase)
+                || !string.Equals(txtMaSp.Text.Trim(), sMaspOld.Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = "Select ma_px,ma_sp from [cosxlt-cdvtsxph] where ma_px = @mapx and ma_sp = @masp";

@@ -290,7 +290,7 @@ namespace Gltcb200
             conn.Open();
             SqlCommand com = new SqlCommand()
             {
-                CommandText = string.Format("Delete from {0} WHERE mau_bc LIKE @mau_bc", tableName),
+                CommandText = string.Format("Delete from {0} WHERE mau_bc = @mau_bc", tableName),
                 Connection = conn
             };
             com.Parameters.AddWithValue("@mau_bc", _rowInfo["file_maubc"]);

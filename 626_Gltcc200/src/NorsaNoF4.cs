@@ -290,7 +290,7 @@ namespace Gltcc200
 			connection.Open();
 			SqlCommand cmd1 = new SqlCommand();
 			cmd1.CommandText = string.Format("Delete from {0} " +
-			" WHERE mau_bc LIKE @mau_bc", tableName);
+			" WHERE mau_bc = @mau_bc", tableName);
 			cmd1.Parameters.AddWithValue("@mau_bc", _rowInfo["file_maubc"]);
 			cmd1.Connection = connection;
 			cmd1.ExecuteNonQuery();

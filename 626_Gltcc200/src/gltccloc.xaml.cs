@@ -443,9 +443,7 @@ namespace Gltcc200
             // middle of an edit.
             if (txtNgay_ct1.IsFocusWithin) return;
 
-            // The handler casts Value to DateTime with no check, so txtNgay_ct1 must hold a date
-            // at this point, including when it is called from Loaded.
-            if (chk_AllowEdit_date.IsChecked == false)
+            if (chk_AllowEdit_date.IsChecked == false && txtNgay_ct1.Value is DateTime)
                 txtNgay_ct3.Value = ((DateTime)txtNgay_ct1.Value).AddMonths(-12);
         }
 
@@ -453,7 +451,7 @@ namespace Gltcc200
         {
             if (txtNgay_ct2.IsFocusWithin) return;
 
-            if (chk_AllowEdit_date.IsChecked == false)
+            if (chk_AllowEdit_date.IsChecked == false && txtNgay_ct2.Value is DateTime)
                 txtNgay_ct4.Value = ((DateTime)txtNgay_ct2.Value).AddMonths(-12);
         }
 

@@ -519,15 +519,14 @@ namespace COSXLT.COYTCPSD0
         }
 
         /// <summary>
-        /// Codes are matched by prefix with LIKE, so a stored ma_px "PX01A" counts as a duplicate
-        /// of "PX01".
+        /// ma_px, ma_sp and ma_ytcp must match exactly.
         /// </summary>
         public static bool CheckDuplicateRows(
             string nam, string thang, string maPX, string maSP, string maYTCP)
         {
             string query = "SELECT COUNT(*) ";
             query += "FROM [cosxlt-cdspytcp] ";
-            query += "WHERE nam = @nam AND thang = @thang AND ma_px LIKE @ma_px + '%' AND ma_sp LIKE @ma_sp + '%' AND ma_ytcp LIKE @ma_ytcp + '%'";
+            query += "WHERE nam = @nam AND thang = @thang AND ma_px = @ma_px AND ma_sp = @ma_sp AND ma_ytcp = @ma_ytcp";
 
             SqlCommand command = new SqlCommand(query);
             command.CommandType = CommandType.Text;
