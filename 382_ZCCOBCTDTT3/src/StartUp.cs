@@ -76,6 +76,7 @@ namespace ZCCOBCTDTT3
                     cmd.Parameters["@DenNgay"].Value = denNgay;
                     cmd.Parameters["@Ma_du_an"].Value = ma_du_an;
                     cmd.Parameters["@Filter"].Value = filter;
+                    KindStyleReport = KindReport ? 1 : 2;
                 }
                 SetInfo(StartDate, ma_du_an);
 

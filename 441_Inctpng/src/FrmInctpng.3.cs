@@ -113,7 +113,7 @@ namespace Inctpng
                         e.Cell.Record.Cells["tk_vt"].Value = txtControl.RowResult["tk_vt"].ToString();
             }
             var valuePresent1 = CellValuePresenter.FromCell(e.Cell.Record.Cells["ma_kho_i"]);
-            var autoCompleteTextBox1 = ((ValuePresenter)valuePresent1).Editor as ControlHostEditor;
+            var autoCompleteTextBox1 = valuePresent1 == null ? null : ((ValuePresenter)valuePresent1).Editor as ControlHostEditor;
             var txtControl1 = ControlFunction.GetAutoCompleteControl(autoCompleteTextBox1);
             if (txtControl1 != null)
             {

@@ -240,6 +240,12 @@ namespace Inctpng
             {
                 StartUpTrans.DsTrans.Tables[1].DefaultView[0]["cp"] = decimal.Parse(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["cp"].ToString()) + (t_cp - t_tien0);
                 StartUpTrans.DsTrans.Tables[1].DefaultView[0]["cp_nt"] = decimal.Parse(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["cp_nt"].ToString()) + (t_cp_nt - t_tien_nt0);
+                DataRowView first = StartUpTrans.DsTrans.Tables[1].DefaultView[0];
+                so_luong = first["so_luong"].ToDec();
+                first["gia"] = (so_luong == 0 ? 0 : SysFunc.Round(first["cp"].ToDec() / so_luong, StartUpTrans.M_ROUND_GIA)) + first["gia_sau_ck"].ToDec();
+                first["gia_nt"] = (so_luong == 0 ? 0 : SysFunc.Round(first["cp_nt"].ToDec() / so_luong, StartUpTrans.M_ROUND_GIA_NT)) + first["gia_sau_ck_nt"].ToDec();
+                first["tien"] = first["cp"].ToDec() + first["tien_sau_ck"].ToDec();
+                first["tien_nt"] = first["cp_nt"].ToDec() + first["tien_sau_ck_nt"].ToDec();
             }
         }
         #endregion

@@ -300,14 +300,17 @@ namespace Gltctm99
                         // cmdQuery still holds the parameter values from the last LoadReport, so
                         // the account list is rebuilt for that same filter.
                         DataSet temp = JalroTra.Sql.ExcuteReader(cmdQuery);
-                        dsGltctm15.Tables[0].Rows.Clear();
-                        DataTable new_dmtk = new DataTable();
-                        new_dmtk = temp.Tables[0];
-                        // Removing the table detaches it from temp before its rows are merged into
-                        // the shared set.
-                        temp.Tables.Remove(new_dmtk);
-                        // lấy danh mục tài khoản bỏ vào dsGltctm15
-                        dsGltctm15.Tables[0].Merge(new_dmtk);
+                        view.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                        {
+                            dsGltctm15.Tables[0].Rows.Clear();
+                            DataTable new_dmtk = new DataTable();
+                            new_dmtk = temp.Tables[0];
+                            // Removing the table detaches it from temp before its rows are merged into
+                            // the shared set.
+                            temp.Tables.Remove(new_dmtk);
+                            // lấy danh mục tài khoản bỏ vào dsGltctm15
+                            dsGltctm15.Tables[0].Merge(new_dmtk);
+                        }));
 
                         SqlConnection cnn = new SqlConnection(SysObj.DEFAULT_CONNECTION_STRING);
                         SqlCommand CMD = new SqlCommand(string.Format(_drs[0]["procedure"].ToString()), cnn);
@@ -328,8 +331,11 @@ namespace Gltctm99
                         // The page's table is looked up by its trimmed page name, while @Page
                         // above receives the untrimmed value. If no table has that name, the
                         // indexer gives null and the exception is logged.
-                        dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
-                        dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Merge(ds);
+                        view.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                        {
+                            dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
+                            dsGltctm15.Tables[_drs[0]["page"].ToString().Trim()].Merge(ds);
+                        }));
 
                         view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {

@@ -382,8 +382,11 @@ namespace Gltctm133
                         // The main query is re-run first, so the Dmtk rows are rebuilt before the
                         // page's own procedure is filled.
                         DataSet ds = SysObj.ExcuteReader(CmdQuery);
-                        dsGltctm133.Tables[0].Rows.Clear();
-                        dsGltctm133.Tables[0].Merge(ds.Tables[0].Copy());
+                        view.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+                        {
+                            dsGltctm133.Tables[0].Rows.Clear();
+                            dsGltctm133.Tables[0].Merge(ds.Tables[0].Copy());
+                        }));
 
                         var cmd = new SqlCommand(string.Format(_drs[0]["procedure"].ToString()), new SqlConnection(SysObj.DEFAULT_CONNECTION_STRING));
                         cmd.CommandType = CommandType.StoredProcedure;
@@ -407,8 +410,11 @@ namespace Gltctm133
                         // The page table must already exist in dsGltctm133 under the trimmed page
                         // name. Otherwise the indexer returns null and the exception ends up in
                         // the catch below.
-                        dsGltctm133.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
-                        dsGltctm133.Tables[_drs[0]["page"].ToString().Trim()].Merge(dataTableSubReport);
+                        view.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+                        {
+                            dsGltctm133.Tables[_drs[0]["page"].ToString().Trim()].Rows.Clear();
+                            dsGltctm133.Tables[_drs[0]["page"].ToString().Trim()].Merge(dataTableSubReport);
+                        }));
 
                         // AcceptChanges and the grid reload run on the view's dispatcher, since
                         // the bound grids belong to the UI thread. Only the grid whose parent

@@ -210,6 +210,8 @@ namespace Poctpn3
                 {
                     row["cp"] = decimal.Parse(row["cp"].ToString()) + (cp - sum_cp);
                     row["cp_nt"] = decimal.Parse(row["cp_nt"].ToString()) + (cp_nt - sum_cp_nt);
+                    row["tien"] = ParseDecimal(row["cp"], 0) + ParseDecimal(row["tien0"], 0);
+                    row["tien_nt"] = ParseDecimal(row["cp_nt"], 0) + ParseDecimal(row["tien_nt0"], 0);
                 }
 
                 foreach (DataRowView rowView in StartUpTrans.DsTrans.Tables[1].DefaultView)

@@ -152,7 +152,7 @@ namespace Poctpn3
                 // The cost pair is added either way. When this test fails it has a blank tk and
                 // zero amounts, so it adds nothing to the total unless ma_nx is blank.
                 if (!(master.Rows[0]["tk_i"].ToString().Trim().Equals("") || master.Rows[0]["tk_i"].ToString().Trim().Equals(master.Rows[0]["ma_nx"].ToString().Trim()))
-                    || (!master.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || master.Rows[0]["ma_kh_i"].ToString().Trim().Equals(master.Rows[0]["ma_kh"].ToString().Trim())))
+                    || !(master.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || master.Rows[0]["ma_kh_i"].ToString().Trim().Equals(master.Rows[0]["ma_kh"].ToString().Trim())))
                 {
                     // A tk_i that is blank after removing spaces falls back to ma_nx, so this cost
                     // is counted in the total.
@@ -164,7 +164,7 @@ namespace Poctpn3
                 }
                 dr3["tk_du"] = detail.Rows[i]["tk_vt"].ToString();
                 if (!(master.Rows[0]["tk_i"].ToString().Trim().Equals("") || master.Rows[0]["tk_i"].ToString().Trim().Equals(master.Rows[0]["ma_nx"].ToString().Trim()))
-                    || (!master.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || master.Rows[0]["ma_kh_i"].ToString().Trim().Equals(master.Rows[0]["ma_kh"].ToString().Trim())))
+                    || !(master.Rows[0]["ma_kh_i"].ToString().Trim().Equals("") || master.Rows[0]["ma_kh_i"].ToString().Trim().Equals(master.Rows[0]["ma_kh"].ToString().Trim())))
                 {
                     dr3["t_co"] = decimal.Parse(detail.Rows[i]["cp_nt"].ToString());
                 }

@@ -93,8 +93,7 @@ namespace ZCCOBCTDTT2
                     temp = dsReport.Tables["tbDetail"].Copy();
                     dsReport.Tables.Add(tbinfo.Copy());
 
-                    // The value is set only on the first load and is passed to ReportManager on
-                    // F7; until then it is -1.
+                    // The value is passed to ReportManager on F7; until the first load it is -1.
                     KindStyleReport = KindReport ? 1 : 2;
 
                     oBrowse = new LorlaNor.SM.FormBrowse.FormBrowse(SysObj, temp.DefaultView, GetTableShow());
@@ -111,8 +110,9 @@ namespace ZCCOBCTDTT2
                 {
                     // The refresh reuses the command built on the first load, so it needs that
                     // load to have run.
-                    cmd.Parameters["@DenNgay"].Value = string.IsNullOrEmpty(StartDate.ToString())? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
+                    cmd.Parameters["@DenNgay"].Value = string.IsNullOrEmpty(Convert.ToString(StartDate))? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
                     cmd.Parameters["@Filter"].Value = filter;
+                    KindStyleReport = KindReport ? 1 : 2;
                     cmd.Parameters["@Kieu_xem"].Value = Kieu_xem;
                     cmd.Parameters["@Trang_thai"].Value = Trang_thai;
                     string tableShow = GetTableShow();
