@@ -55,7 +55,7 @@ namespace COSXLT.COTHE_GTSP3
                 return;
             }
             // The year must be 1900–2078, the same range the LostFocus handler uses.
-            if (Convert.ToInt16(txtNam.Value) < 1900 || (Convert.ToInt16(txtNam.Value) > 2078))
+            if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value) < 1900 || (Convert.ToInt16(txtNam.Value) > 2078))
             {
                 ExMessageBox.Show(1075, StartupBase.SysObj, "Năm báo cáo không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Text = DateTime.Now.Year.ToString();

@@ -72,7 +72,7 @@ namespace COSXLSX.COTHE_GTSP
                 txtNam.Focus();
                 return;
             }
-            else if (Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
+            else if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
             {
                 // Valid years are 1900 to 2078, the same bounds txtNam_LostFocus enforces. Int16
                 // holds these values without overflow.

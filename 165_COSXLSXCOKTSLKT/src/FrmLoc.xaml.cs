@@ -69,7 +69,7 @@ namespace COSXLSX.COKTSLKT
                 return;
             }
             // The year is parsed as Int16, and every value in 1900..2078 fits.
-            if (Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
+            if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
             {
                 ExMessageBox.Show(1075, StartupBase.SysObj, "Năm báo cáo không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Text = DateTime.Now.Year.ToString();

@@ -226,9 +226,10 @@ namespace COSXLSX.COLOAIYT
             }
             #endregion
 
-            // Assumes at least one row was loaded. Strips surrounding spaces from the code before
+            // Runs only when a row was loaded. Strips surrounding spaces from the code before
             // binding, so the text box shows "A01" rather than "A01   ".
-            newDataTable.Rows[0][StartUp.SqlTableKey.Trim()] = newDataTable.Rows[0][StartUp.SqlTableKey.Trim()].ToString().Trim();            
+            if (newDataTable != null && newDataTable.Rows.Count > 0)
+                newDataTable.Rows[0][StartUp.SqlTableKey.Trim()] = newDataTable.Rows[0][StartUp.SqlTableKey.Trim()].ToString().Trim();            
             gridMain.DataContext = newDataTable;
         }
 

@@ -120,6 +120,7 @@ namespace COLSXBCPBNVL
             catch (Exception loi)
             {
                 ErrorLog.CatchMessage(loi);   
+                if (isFirstLoad && !IsVisible) Close();
             }
         }
 

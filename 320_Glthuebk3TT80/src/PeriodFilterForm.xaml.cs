@@ -131,6 +131,7 @@ namespace Glthuebk3TT80
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                if (isFirstLoad && !IsVisible) Close();
             }
         }
 

@@ -37,6 +37,7 @@ namespace Glthuebk3TT80
         public static DataTable dtInfo;
         public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static PeriodFilterForm _frmGlthuebk3TT80;
+        private static bool browseClosed;
         public static string tableList = "v_Glthuebk3TT80";
         public static DataRow commandInfo;
         public static DateTime ngay_ct1, ngay_ct2;
@@ -237,6 +238,7 @@ namespace Glthuebk3TT80
             {
                 oBrowse.frmBrw.LanguageID = "Glthuebk3TT80Browse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmGlthuebk3TT80.Close();
             }
         }
@@ -249,10 +251,11 @@ namespace Glthuebk3TT80
             {
                 _frmGlthuebk3TT80.txtPeriod1.Focus();
             }), DispatcherPriority.Background);
-            // Closing is cancelled and the form only hidden, so the same filter form and its
+            // While the browse is open, closing is cancelled and the form only hidden, so the same filter form and its
             // values are reused for the next refresh.
             _frmGlthuebk3TT80.Closing += new CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmGlthuebk3TT80.Visibility = Visibility.Hidden;
             });

@@ -203,6 +203,7 @@ namespace FxTheCc
             catch (Exception ex)
             {
                ErrorLog.CatchMessage(ex);
+               if (isFirstLoad) { browseClosed = true; _Form.Close(); }
             }
         }
         static void oBrowse_CTRL_L(object sender, EventArgs e)

@@ -70,7 +70,7 @@ namespace COSXLSX.COTHE_GTSP_T
                 ExMessageBox.Show(1070, StartupBase.SysObj, "Chưa vào năm báo cáo!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Focus();
             }
-            else if (Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
+            else if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2078)
             {
                 ExMessageBox.Show(1075, StartupBase.SysObj, "Năm báo cáo không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Text = DateTime.Now.Year.ToString();

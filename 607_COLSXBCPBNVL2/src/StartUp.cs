@@ -214,8 +214,24 @@ namespace COLSXBCPBNVL2{
                 dtbMain.TableName = "tbMain";
                 dtbDetail.TableName = "tbDetail";
                
+                dsReport.Tables.Add(dtbMain);
+                dsReport.Tables.Add(dtbDetail);
+
                 // Create table thong tin bao cao
                 dsReport.Tables.Add(CreateTableInfo().Copy());
+
+                string[] columns = { "ma_ytcp", "ma_bpht", "so_lsx", "ma_vt" };
+                DataColumn[] parentColumns = dtbMain.Columns
+                                                .Cast<DataColumn>()
+                                                .Where(x => columns.Any(x1 => x1 == x.ColumnName)) // lay mac du lieu can lay.
+                                                .ToArray();
+
+                DataColumn[] childColumns = dtbDetail.Columns
+                                                .Cast<DataColumn>()
+                                                .Where(x => columns.Any(x1 => x1 == x.ColumnName)) // lay mac du lieu can lay.
+                                                .ToArray();
+
+                dsReport.Relations.Add(new DataRelation("ma_vt_relation", parentColumns, childColumns, true));
 
                 string glBrowse = "", lcBrowse = "";
                 string[] splitEbrowse;

@@ -110,7 +110,7 @@ namespace FaTheTs
                 isOk = false;
                 txtNam.Focus();
             }
-            if (Convert.ToInt16(txtNam.Value)<1900 || Convert.ToInt16(txtNam.Value)>2078)
+            if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value)<1900 || Convert.ToInt16(txtNam.Value)>2078)
             {
                 ExMessageBox.Show(1075, StartupBase.SysObj, "Năm báo cáo không hợp lệ!", "", System.Windows.MessageBoxButton.OK, MessageBoxImage.Information);
                 txtNam.Text = DateTime.Now.Year.ToString();
