@@ -118,6 +118,7 @@ namespace Glbk2
                     // set param
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @tk, @condition, @loai_bc";
 
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = sngay_ct1;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.Char).Value = sngay_ct2;
@@ -130,6 +131,8 @@ namespace Glbk2
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
                         // them thong tin hien thị phiếu tổng hợp
+                        if (dsGlbk2.Tables["tableInfo"] != null)
+                            dsGlbk2.Tables.Remove("tableInfo");
                         dsGlbk2.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, GetTenTk(tk, 0), GetTenTk(tk, 1)).Copy());
                         if (M_LAN != "V")
                         {

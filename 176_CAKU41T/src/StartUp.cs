@@ -208,14 +208,19 @@ namespace CAKU41T
             }
             else
             {
+                // Refresh reruns the command built on the first call, so it keeps that call's
+                // dates, account and condition.
+                dsArso1t2 = SysObj.ExcuteReader(cmdQuery);
+
+                // Fewer than two tables leave the current report data and browse as they are.
+                if (dsArso1t2 == null || dsArso1t2.Tables.Count < 2)
+                    return;
+
                 // The old tables are removed first so the refreshed copies can reuse the names
                 // tbDu and tbDetail; adding a second table with the same name throws.
                 DsReport.Tables.Remove("tbDetail");
                 DsReport.Tables.Remove("tbDu");
 
-                // Refresh reruns the command built on the first call, so it keeps that call's
-                // dates, account and condition.
-                dsArso1t2 = SysObj.ExcuteReader(cmdQuery);
                 dtDu = dsArso1t2.Tables[0].Copy();
                 dtDu.TableName = "tbDu";
                 DsReport.Tables.Add(dtDu);

@@ -518,7 +518,7 @@ namespace Inctkk
 									// select current record of browse forms when user edit record successfully
                                     Action action2 = (() =>
                                     {
-                                        StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dtrow;
+                                        if (StartUp.oBrowse != null) StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dtrow;
                                     });
 
 									// show current record in main form

@@ -393,7 +393,7 @@ namespace INSD0NTXT
                                 StartUp.dt.DefaultView.Sort = "ngay_ct, so_ct";
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(delegate
                                 {
-                                    StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dtRow;
+                                    if (StartUp.oBrowse != null) StartUp.oBrowse.frmBrw.oBrowse.ActiveDataItem = dtRow;
                                 }));
                             }
                             Close();

@@ -469,7 +469,7 @@ namespace INSD0NTXT
                 currActionTask = ActionTask.None;
             }
             // Focus goes back to the browse window whether or not the form was shown.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null) oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)
