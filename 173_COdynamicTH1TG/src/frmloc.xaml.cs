@@ -107,10 +107,11 @@ namespace COdynamicTH1_TG
                 if (validateInput())
                 {
                     string valData = this.getKey();
-                    this.Hide();
-                    // Non-numeric text in the side, period-count or template fields throws here or
-                    // below and ends up in the catch.
+                    // Non-numeric text in the side or period-count fields throws here, before the
+                    // form is hidden, and ends up in the catch.
+                    int soKyBaoCao = int.Parse(txtSoKyBaoCao.Text);
                     StartUp.NoCo = int.Parse(txtPS.Text); 
+                    this.Hide();
                     string strList = txtNhom.GetListIndex();
                     string[] sl = strList.Split(',');
                     string valKind = "";
@@ -124,7 +125,7 @@ namespace COdynamicTH1_TG
                     }
                     if (!string.IsNullOrEmpty(valKind))
                         valKind = valKind.Substring(0, valKind.Length - 1);
-                    StartUp.CallGridReport(isFirstLoad, txtNgay.Value, txtKieuBc.Value.ToString(), int.Parse(txtSoKyBaoCao.Text), txtAccount.Text, cbTinhGT.Value, txtTkKoGiamTru.Text, valData, StrKey_gt, valKind, txtKieu_Bc.Value.ToString(),  bool.Parse(cbMau_bc.Value.ToString()));
+                    StartUp.CallGridReport(isFirstLoad, txtNgay.Value, txtKieuBc.Value.ToString(), soKyBaoCao, txtAccount.Text, cbTinhGT.Value, txtTkKoGiamTru.Text, valData, StrKey_gt, valKind, txtKieu_Bc.Value.ToString(),  bool.Parse(cbMau_bc.Value.ToString()));
                 }
             }
             catch (Exception ex)

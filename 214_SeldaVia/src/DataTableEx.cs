@@ -29,11 +29,12 @@ namespace SeldaVia
             // 150.
             var rowsHash = sourceRows.GroupBy(x => x["hash_inv"].ToString().Trim()).Select(x =>
             {
-                // Grouped rows use the source table's schema, so each selected column must exist
-                // there as well as on target.
+                // Grouped rows use the source table's schema. Selected columns that target lacks
+                // are skipped.
                 var row = sourceTable.NewRow();
                 foreach (var colName in selectedColumns)
                 {
+                    if (!tbl.Columns.Contains(colName)) continue;
                     if (colName == "hash_inv") row[colName] = x.Key;
                     else row[colName] = x.Sum(y => Sys.Data.ToDec(y[colName]));
                 }

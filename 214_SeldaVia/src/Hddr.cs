@@ -60,12 +60,13 @@ namespace SeldaVia
 			var ds = Sql.ExcuteReader(cmd);
 			if (ds.Tables[0].Rows.Count == 0) return null;
 
-			// FindRows only works on the column the view is sorted by.
+			// Matching compares the trimmed id_hd values.
 			var dv = new DataView(tbl) { Sort = "id_hd" };
 			var tblFiles = ds.Tables[0];
 			foreach (DataRow drFile in tblFiles.Rows)
 			{
-				var drvs = dv.FindRows(drFile["id_hd"]);
+				string key = drFile["id_hd"].ToString().Trim();
+				var drvs = dv.Cast<DataRowView>().Where(x => x["id_hd"].ToString().Trim() == key).ToArray();
 				// stt is copied from the first tbl row with the same id_hd.
 				if (drvs.Length > 0) drFile["stt"] = drvs[0]["stt"];
 				int id = (int) drFile["id"];

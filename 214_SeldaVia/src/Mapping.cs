@@ -120,7 +120,7 @@ namespace  SeldaVia
                         x.TableName.Equals(tablename, StringComparison.OrdinalIgnoreCase));
                     continue;
                 }
-                if (srctbl == null)
+                if (srctbl == null || srctbl.Rows.Count == 0)
                 {
                     continue;
                 }

@@ -107,7 +107,7 @@ namespace SeldaVia
             }
 
             // Update node, need to reload.
-            string newFilename = Path.GetTempPath() + Path.GetFileName(filename);
+            string newFilename = Path.GetTempFileName();
             document.Save(newFilename);
             return newFilename;
         }

@@ -117,8 +117,9 @@ namespace COPHITH1_TG
                 if (validateInput())
                 {
                     string key = getKey();
-                    Hide();
+                    int soKyBaoCao = int.Parse(txtSoKyBaoCao.Text);
                     StartUp.NoCo = int.Parse(txtPS.Text);
+                    Hide();
                     string strIndex = txtNhom.GetListIndex();
                     // With nothing ticked, splitting an empty string gives one empty entry. No
                     // index matches it, so strValue stays empty.
@@ -135,10 +136,10 @@ namespace COPHITH1_TG
                         }
                     }
                     if (!string.IsNullOrEmpty(strValue)) strValue = strValue.Substring(0, strValue.Length - 1);
-                    // If the period count is empty or not numeric, int.Parse throws and the catch
-                    // below handles it. The template value is the "True" or "False" text set in
-                    // the XAML items.
-                    StartUp.CallGridReport(isFirstLoad, txtNgay.Value, (txtKieuBc.Value).ToString(), int.Parse(txtSoKyBaoCao.Text), txtAccount.Text, cbTinhGT.Value, txtTkKoGiamTru.Text, key, StrKey_gt, strValue, Boolean.Parse((cbMau_bc.Value).ToString()) );
+                    // If the period count is empty or not numeric, int.Parse above throws before
+                    // the dialog is hidden and the catch below handles it. The template value is
+                    // the "True" or "False" text set in the XAML items.
+                    StartUp.CallGridReport(isFirstLoad, txtNgay.Value, (txtKieuBc.Value).ToString(), soKyBaoCao, txtAccount.Text, cbTinhGT.Value, txtTkKoGiamTru.Text, key, StrKey_gt, strValue, Boolean.Parse((cbMau_bc.Value).ToString()) );
                 }
             }
             catch (Exception ex)
