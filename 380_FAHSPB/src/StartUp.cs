@@ -90,9 +90,11 @@ namespace FAHSPB
 					string strRightsExpression = "";
 
 					// store_proc may hold several '|'-separated names, and only the first is run.
-					// Parameters are added without clearing because the first load starts from an
-					// empty collection.
+					// A second run in the same session (hosted in ZalnoVel) finds the first run's
+					// parameters and tables still here, so both start empty.
 					cmd.CommandText = "Exec " + CommandInfo["store_proc"].ToString().Split('|')[0] + " @nam , @ky, @isCopy, @namCopy , @kyCopy";
+					cmd.Parameters.Clear();
+					DataSourceReport = new DataSet();
 					cmd.Parameters.Add("@nam", System.Data.SqlDbType.Int).Value = nam;
 					cmd.Parameters.Add("@ky", System.Data.SqlDbType.Int).Value = ky;
 					cmd.Parameters.Add("@isCopy", System.Data.SqlDbType.Int).Value = isCopy;

@@ -90,9 +90,10 @@ namespace FenveDor.Dothi
 
             if (userHash != Hash)
             {
-                Hash = userHash;
+                Hash = "";
                 dsReport.Tables.Clear();
                 dsReport = DalnoLio.Sql.ExcuteReader(cmd);
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = userHash;
             }
             ShowBieuDo(tungay, denngay, nhom);
 

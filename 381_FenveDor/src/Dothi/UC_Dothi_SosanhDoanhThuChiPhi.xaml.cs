@@ -91,10 +91,11 @@ namespace FenveDor.Dothi
             // result without going back to the database.
             if (userHash != Hash)
             {
-                Hash = userHash;
+                Hash = "";
                 tblChartTron = null;
                 dsReport.Tables.Clear();
                 dsReport = DalnoLio.Sql.ExcuteReader(cmd);
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = userHash;
             }
             ShowBieuDo(tungay, denngay, nhom);
 
