@@ -220,6 +220,8 @@ namespace GlqtttnTT156
 
                 var copyfile = temp + "\\copy.bat";
                 var writer = new StreamWriter(copyfile);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 // The target folder may need administrator rights. So the file is written to the
                 // temp folder and copied by a batch file that can be started elevated.
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
@@ -289,6 +291,8 @@ namespace GlqtttnTT156
 
                 var copyfile = temp + "\\copy.bat";
                 var writer = new StreamWriter(copyfile);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
                 writer.WriteLine("Exit %errorlevel%");
                 writer.Close();
@@ -383,6 +387,8 @@ namespace GlqtttnTT156
 
                 var copyfile = temp + "\\copy.bat";
                 var writer = new StreamWriter(copyfile);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 writer.WriteLine("copy \"" + EscapeBatch(tempFile) + "\" \"" + EscapeBatch(fileName) + "\"");
                 writer.WriteLine("Exit %errorlevel%");
                 writer.Close();

@@ -174,6 +174,8 @@ namespace Glthuebk4
                 string cmd_file = temp + "\\copy.bat";
 
                 StreamWriter swcd = new StreamWriter(cmd_file);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                swcd.WriteLine("@chcp 65001 > nul");
 
                 // % is doubled because cmd expands %...% inside batch files. Run from a batch
                 // file, copy replaces an existing target without asking.

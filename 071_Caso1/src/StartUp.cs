@@ -66,8 +66,8 @@ namespace Caso1
                 }
             }
 
-            // M_SOQUY_CTTG holds "receipt codes|payment codes", each list ';'-separated.
-            // setSoctThuChi splits both parts, so both must be present.
+            // M_SOQUY_CTTG holds "receipt codes|payment codes", each list ';'-separated. A
+            // missing payment part counts as an empty list.
             if (cttg.Length>0) dicCT1 = cttg[0].ToString().Trim();
             if (cttg.Length > 1) dicCT2 = cttg[1].ToString().Trim();
 
@@ -234,7 +234,7 @@ namespace Caso1
         {
 
             string[] ct_thu = dicCT1.Split(';');
-            string[] ct_chi = dicCT2.Split(';');
+            string[] ct_chi = (dicCT2 ?? string.Empty).Split(';');
 
             for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
             {

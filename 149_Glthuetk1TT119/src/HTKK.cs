@@ -97,6 +97,8 @@ namespace Glthuetk1TT119
 
                 string batch = tempFolder + @"\copy.bat";
                 StreamWriter sw = new StreamWriter(batch);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                sw.WriteLine("@chcp 65001 > nul");
                 // Percent signs are doubled so the batch does not expand them as variables, and
                 // quotes keep paths with spaces intact.
                 sw.WriteLine("copy \"" + EscapeBatch(fName) + "\" \"" + EscapeBatch(fileName) + "\"");

@@ -134,6 +134,8 @@ namespace Glthuebk3TT119
                 string strTempScriptFile = strTempFolder + @"\copy.bat";
                 using (StreamWriter sw = new StreamWriter(strTempScriptFile))
                 {
+                    // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                    sw.WriteLine("@chcp 65001 > nul");
                     // % is doubled so cmd does not read parts of the paths as variables inside the
                     // batch file.
                     sw.WriteLine("copy \"" + strTempFile.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");

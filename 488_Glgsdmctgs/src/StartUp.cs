@@ -1074,13 +1074,17 @@ namespace Glgsdmctgs
             string entries = GetSelectedEntries1();
             if (entries == null) return;
             if (ExMessageBox.Show(1070, SysObj, "Có chắc chắn xóa không?", "", MessageBoxButton.YesNo, MessageBoxImage.Question,MessageBoxResult.No) == MessageBoxResult.No) return;
-            // Clears the link on every ct00 row carrying _stt_ctgs, whatever is tagged in the
-            // grid.
+            // Clears the link only on the tagged ct00 lines and their counterparts that carry
+            // _stt_ctgs. Each id gets its own parameter, so "5,9" gives id IN (@id0,@id1).
+            string[] ids = entries.Split(',');
             string cmd = "UPDATE ct00 SET ngay_lo = NULL, so_lo = '', stt_ctgs = ''";
             cmd += " WHERE stt_ctgs = '" + SqlQuote(_stt_ctgs) + "'";
+            cmd += string.Format(" AND id IN ({0})", string.Join(",", ids.Select((id, n) => "@id" + n).ToArray()));
             Debug.WriteLine(cmd);
             SqlCommand sPar = new SqlCommand(cmd);
             sPar.CommandType = System.Data.CommandType.Text;
+            for (int i = 0; i < ids.Length; i++)
+                sPar.Parameters.Add("@id" + i, SqlDbType.VarChar).Value = ids[i];
             SysObj.ExcuteNonQuery(sPar);
             EmptyLot();
             ExMessageBox.Show(1075, SysObj, "Chương trình đã thực hiện xong!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);

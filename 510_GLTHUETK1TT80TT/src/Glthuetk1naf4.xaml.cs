@@ -308,6 +308,8 @@ namespace GLTHUETK1TT80TT
                 string batFile = tempPath + @"\copy.bat";
                 // copy.bat in %Temp% is rewritten on every export.
                 var sw = new StreamWriter(batFile);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                sw.WriteLine("@chcp 65001 > nul");
                 // Percent signs are doubled because cmd expands %name% inside batch files. The
                 // quotes keep paths containing spaces as single arguments.
                 sw.WriteLine("copy \"" + tmpFile.Replace("%", "%%") + @""" """ + fileName.Replace("%", "%%") + "\"");

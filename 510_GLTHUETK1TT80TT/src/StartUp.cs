@@ -507,12 +507,14 @@ namespace GLTHUETK1TT80TT
             {
                 frm.Title = "Edit";
                 // For any language other than Vietnamese, the copy shows chi_tieu2 in chi_tieu. On
-                // OK, the whole copied row, including this value, replaces the grid row and is
-                // saved.
+                // OK, the original chi_tieu is put back before the copy replaces the grid row and
+                // is saved.
                 dt.Rows[0]["chi_tieu"] = dt.Rows[0]["chi_tieu2"];
             }
             frm.DataContext = dt;
             if (!frm.ShowDialog()) return;
+            if (JalroTra.StartupBase.M_LAN != "V")
+                dt.Rows[0]["chi_tieu"] = _row["chi_tieu"];
             (_dr.DataItem as DataRowView).Row.ItemArray = dt.Rows[0].ItemArray;
 
             var dtv = oBrowse.DataGrid.DataSource as DataView;

@@ -74,7 +74,7 @@ namespace GLSO1B
                     }
                 }
                 // The part before '|' lists receipt voucher codes and the part after lists payment
-                // codes. setSoctThuChi splits both, so the setting needs both parts.
+                // codes. A missing payment part counts as an empty list.
                 if (ctThu.Length > 0) dicCT1 = ctThu[0].ToString().Trim();
                 if (ctThu.Length > 1) dicCT2 = ctThu[1].ToString().Trim();
 
@@ -205,7 +205,7 @@ namespace GLSO1B
             // Copies so_ct into so_ct_thu (receipt) or so_ct_chi (payment) and blanks the other.
             // Amounts that fail to parse count as 0.
             var ctThu = dicCT1.Split(';');
-           var ctChi = dicCT2.Split(';');
+           var ctChi = (dicCT2 ?? string.Empty).Split(';');
            for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
            {
                decimal psno = 0;

@@ -237,6 +237,8 @@ namespace GLTHUEBK6NQ142
                 // Copy to pc user
                 string destFile = temppath + "\\" + "copy.bat";
                 System.IO.StreamWriter file = new System.IO.StreamWriter(destFile);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                file.WriteLine("@chcp 65001 > nul");
                 // Percent signs are doubled because cmd expands %...% inside batch files, and a
                 // literal % in a path would otherwise be lost.
                 file.WriteLine("copy \"" + name.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");

@@ -254,6 +254,8 @@ namespace glthuebk2TT119
                 File.WriteAllLines(source, text.ToArray(), Encoding.UTF8);
                 string line1 = temp + "\\copy.bat";
                 StreamWriter writer = new StreamWriter(line1);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                writer.WriteLine("@chcp 65001 > nul");
                 // Percent signs are doubled because the batch interpreter would otherwise expand
                 // them as variables.
                 writer.WriteLine("copy \"" + source.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");

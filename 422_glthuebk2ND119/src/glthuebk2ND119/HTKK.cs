@@ -155,6 +155,8 @@ namespace glthuebk2ND119
                 File.WriteAllLines(fileCopy, text.ToArray(), Encoding.UTF8);
                 var pathFileBat = temDir + @"\copy.bat";
                 var sw = new StreamWriter(pathFileBat);
+                // The batch file is UTF-8, so cmd is switched to the UTF-8 code page first.
+                sw.WriteLine("@chcp 65001 > nul");
                 // % is doubled so cmd does not treat parts of the paths as variables.
                 sw.WriteLine("copy \"" + fileCopy.Replace("%", "%%") + "\" \"" + fileName.Replace("%", "%%") + "\"");
                 sw.WriteLine("Exit %errorlevel%");

@@ -125,10 +125,11 @@ namespace Glso1x {
         }
 
         /// <summary>
-        /// Leaving this field replaces any typed value with the start date.
+        /// Leaving this field pulls a date later than the start date back to it.
         /// </summary>
         private void txtngay_ms_LostFocus(object sender, RoutedEventArgs e) {
-            txtngay_ms.dValue = txtngay_ct1.dValue;
+            if (txtngay_ms.dValue > txtngay_ct1.dValue)
+                txtngay_ms.dValue = txtngay_ct1.dValue;
         }
 
         private void txtngay_ct1_LostFocus(object sender, RoutedEventArgs e) {

@@ -1163,9 +1163,9 @@ namespace SmReport
                     {
                         string[] arrExpressTrans = strExpress.Split('\'');
                         // Splitting on the quote character alternates segments outside and inside
-                        // quotes. The loop steps by two so that only one of the two kinds is
-                        // looked up in the caption table.
-                        for (int i = strExpress.IndexOf("'") != 0 ? 1 : 0; i < arrExpressTrans.Length; i += 2)
+                        // quotes. The quoted literals sit at the odd indexes, also when the
+                        // expression starts with a quote, so only they are looked up.
+                        for (int i = 1; i < arrExpressTrans.Length; i += 2)
                         {
                             string strImportKey = string.Empty;
                             string exportKey = string.Empty;
