@@ -588,7 +588,7 @@ namespace ARCTHD5
 											System.Windows.Threading.DispatcherPriority.Normal, new Action(
 											delegate()
 											{
-												if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+												if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
 												{
 													LoadDataDu13();
 												}

@@ -858,7 +858,7 @@ namespace POCTPNB
                                 {
                                     // Balances and stock are refreshed only if the same voucher is
                                     // still on screen when posting finishes.
-                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                                     {
                                         loaddataDu13();
                                         UpdateTonKho("2");

@@ -73,7 +73,7 @@ namespace POCTPNB
             }
             // Có nhiều phiếu khác nhau => sắp xếp theo số hóa đơn
             if (SelectedRows.Select(x => x["so_ct"].ToString().ToUpper().Trim()).Distinct().Count() > 1)
-                SelectedRows = SelectedRows.OrderBy(x => string.Format("{0} - {1} - {2}", x["stt"], x["ma_vt"], x["so_ct"])).ToArray();
+                SelectedRows = SelectedRows.OrderBy(x => Convert.ToInt32(x["stt"])).ThenBy(x => x["ma_vt"].ToString()).ThenBy(x => x["so_ct"].ToString()).ToArray();
             // Only one prompt is shown, however many rows exceed the remainder. Yes accepts them
             // all; No leaves the dialog open.
             var xx = SelectedRows.FirstOrDefault(x => x["sl_pn"].ToDec() > x["sl_con_lai"].ToDec());

@@ -11,7 +11,7 @@ namespace ARCTHD5_HDDT
             System.Data.DataRow qs = txtMa_qs.RowResult;
             // Focus moving to a toolbar button is ignored, so clicking a toolbar command does not
             // renumber or restamp the voucher.
-            if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(JalroTra.ToolBarButton)))
+            if (IsInEditMode.Value && (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(JalroTra.ToolBarButton))))
             {
                 if (ph["ma_qs"].ToString() != "")
                 {

@@ -954,7 +954,7 @@ namespace INSOCTPND
                                 if (!IsSequenceSave)
                                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
                                     {
-                                        if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(stt_rec))
+                                        if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(stt_rec))
                                             UpdateTonKho("2");
                                     }));
                             });

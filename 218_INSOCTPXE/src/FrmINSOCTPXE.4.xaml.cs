@@ -319,7 +319,7 @@ namespace INSOCTPXE
 				// The header row is read again because the deferred action runs later than the
 				// code above.
 				row= StartUpTrans.DsTrans.Tables[0].DefaultView[0];
-                if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                if (IsInEditMode.Value && (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton))))
                     if (!String.IsNullOrEmpty(row["ma_qs"].ToString()))
                     {
                         // Renumbering happens only when the voucher has no number yet, or when
@@ -433,7 +433,7 @@ namespace INSOCTPXE
                 return;
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
             {
-                if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                 {
                 DataRowView drv = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
 

@@ -478,7 +478,7 @@ namespace INSOCTPXE
                                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                                 {
                                     //check xem có lưu xong rồi hay chưa
-                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                                         UpdateTonKho("2");
                                 }));
                             }

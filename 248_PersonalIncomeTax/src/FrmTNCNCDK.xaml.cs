@@ -1518,7 +1518,7 @@ namespace PersonalIncomeTax
             // No number is generated when focus moves to a toolbar button, or when the book is
             // empty or a number is already present.
             if (IsInEditMode.Value)
-                if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                     if (!string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString()))
                     {
                         if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct"].ToString().Trim()))

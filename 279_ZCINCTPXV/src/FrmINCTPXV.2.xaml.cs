@@ -567,7 +567,7 @@ namespace ZCINCTPXV
                             {
                                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Action)(() =>
                                     {
-                                        if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                                        if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                                         {
                                             if (!StartUp.IsUsingDefault2DVT) UpdateTonKho();
                                             else UpdateTonKho_Old();

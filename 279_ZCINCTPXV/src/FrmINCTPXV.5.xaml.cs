@@ -50,7 +50,7 @@ namespace ZCINCTPXV
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(
           delegate()
           {
-            if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+            if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
               if (!string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString()))
               {
                   // A number is drawn only when none is set, or under IsNd51 when the series was
@@ -162,7 +162,7 @@ namespace ZCINCTPXV
             delegate()
             {
 
-                if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                 {
                     if (!string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs_pn"].ToString()))
                     {

@@ -1626,7 +1626,7 @@ namespace COSXLSX.COCTDC3
             // Does nothing when focus moves to a toolbar button, so clicking Save or Cancel does
             // not draw a number. It acts only when the series is set and the number is empty.
             if (IsInEditMode.Value
-                && (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+                && (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                 && !string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString())
                 && string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct"].ToString().Trim())
                 )

@@ -800,7 +800,7 @@ namespace Insoctpxf
                         {
                             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                             {
-                                if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(stt_rec1))
+                                if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(stt_rec1))
                                 {
                                     UpdateTonKho("2");
                                     LoadDataDu13();

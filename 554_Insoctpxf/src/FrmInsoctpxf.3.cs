@@ -270,7 +270,7 @@ namespace Insoctpxf
 
             // Skipped when focus moves to a toolbar button, so pressing Save or Cancel does not
             // refill the book fields or renumber the voucher.
-            if (!e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
+            if (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton)))
                 if (!string.IsNullOrEmpty((rowT1["ma_qs"].ToString())))
                 {
                     rowT1["mau_hddt"] = txtMa_qs.RowResult["mau_hd"].ToString();

@@ -52,7 +52,7 @@ namespace SOCTPN4
 			// focus went to a toolbar button, so a toolbar click doesn't draw a new number.
 			Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(()=>
 			{
-				if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(ToolBarButton)) && !string.IsNullOrEmpty(drs["ma_qs"].ToString()))
+				if (IsInEditMode.Value && (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton))) && !string.IsNullOrEmpty(drs["ma_qs"].ToString()))
 				{                    
 					// A number is assigned only when so_ct is empty, or under IsNd51 when the
 					// series was changed.

@@ -672,7 +672,7 @@ namespace INCTPXE
                                 Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(()
                                     =>
                                 {
-                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                                    if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                                     {
                                         UpdateTonKho();
                                     }
@@ -2019,7 +2019,7 @@ namespace INCTPXE
             //cập nhật giá trị cho bảng ds chứng từ nếu != ""
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
             {
-                if (IsInEditMode.Value && !e.NewFocus.GetType().Equals(typeof(ToolBarButton)) && !string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString()))
+                if (IsInEditMode.Value && (e.NewFocus == null || !e.NewFocus.GetType().Equals(typeof(ToolBarButton))) && !string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_qs"].ToString()))
                 {
                     if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct"].ToString().Trim()) || (IsNd51 && txtMa_qs.IsDataChanged))
                     {
