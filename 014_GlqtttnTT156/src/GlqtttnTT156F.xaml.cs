@@ -53,13 +53,13 @@ namespace GlqtttnTT156
             DataRow dr = (DataContext as DataTable).Rows[0];
             OldCode = dr["ma_so"].ToString();
 
-            // A blank kind is inferred: a formula gives 0, accounts give 1, nothing gives 2.
+            // A blank kind is inferred: a formula gives 1, accounts or nothing give 2.
             if (txtKind.Text.Trim() == "")
             {
                 if (txtCach_tinh.Text.Trim().Length == 0)
-                    txtKind.Text = (txtTk_no.Text.Length == 0 && txtTk_co.Text.Length == 0) ? "2" : "1";
+                    txtKind.Text = "2";
                 else
-                    txtKind.Text = "0";
+                    txtKind.Text = "1";
             }
             txtKind_TextChanged(null, null);
             txtStt.Focus();

@@ -141,7 +141,7 @@ namespace INSOCTPXE
                     {
                         // The index is a position in the header DefaultView, so the row is found
                         // again through its stt_rec.
-                        int index = frmView.GrdBrowse.ActiveRecord.Index;
+                        int index = (frmView.GrdBrowse.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
                         if (index >= 0)
                         {
                             // Clone copies only the schema, and rows are added from ItemArray, so

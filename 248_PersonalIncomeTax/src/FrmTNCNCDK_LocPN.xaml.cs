@@ -104,7 +104,7 @@ namespace PersonalIncomeTax
 					formView.ShowDialog();
 					if (formView.DataGrid.ActiveRecord != null)
 					{
-						int index = (formView.DataGrid.ActiveRecord as DataRecord).Index;
+						int index = (formView.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
 						if (index >= 0)
 						{
 							// Clone copies only the schema; the chosen rows are added next.

@@ -151,7 +151,7 @@ namespace FXBCCCTH2
                 isValid = false;
                 txtNam.Focus();
             }
-            else if (Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2079)
+            else if (string.IsNullOrWhiteSpace(Convert.ToString(txtNam.Value)) || Convert.ToInt16(txtNam.Value) < 1900 || Convert.ToInt16(txtNam.Value) > 2079)
             {
                 ExMessageBox.Show(250, StartupBase.SysObj, "Năm báo cáo không hợp lệ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtNam.Text = DateTime.Now.Year.ToString();

@@ -82,7 +82,7 @@ namespace Glso1Dcol
             }
 
             // Text before the first '|' is the voucher-code list for dicCT1 and text after it is
-            // for dicCT2. setSoctThuChi splits both, so the value is expected to contain '|'.
+            // for dicCT2. A missing part after '|' counts as an empty list.
             if (dicCt2.Length > 0)
                 dicCT1 = dicCt2[0].ToString().Trim();
             if (dicCt2.Length > 1)
@@ -363,7 +363,7 @@ namespace Glso1Dcol
         {
             string[] dicCt1 = dicCT1.Split(';');
 
-            string[] dicCt2 = dicCT2.Split(';');
+            string[] dicCt2 = (dicCT2 ?? string.Empty).Split(';');
 
             for (int i = 0; i < tbl.Rows.Count; i++)
             {

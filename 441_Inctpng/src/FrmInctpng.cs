@@ -802,7 +802,7 @@ namespace Inctpng
               new Action(
                   () =>
                   {
-                      if (StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
+                      if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString().Equals(_stt_rec1))
                       {
                           GrdRcpt.loaddataDu13();
                           UpdateTonKho("2");

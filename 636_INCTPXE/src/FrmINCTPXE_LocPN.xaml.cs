@@ -133,9 +133,8 @@ namespace INCTPXE
                         v.ShowDialog();
                         if (v.DataGrid.ActiveRecord != null)
                         {
-                            // The record index is used as a position in DefaultView. This assumes
-                            // the browse grid keeps the same row order as the default view.
-                            int i = (v.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index;
+                            // DataItemIndex is the record's position in DefaultView, also when the grid is sorted.
+                            int i = (v.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
                             if (i >= 0)
                             {
                                 tbPH = result.Tables[0].Clone();

@@ -57,7 +57,7 @@ namespace Inctpng.Components
 					return;
 
 				// No number is assigned when focus is leaving for a toolbar button.
-				if (e.NewFocus.GetType() != typeof(SmVcLib4.ToolBarButton))
+				if (e.NewFocus == null || e.NewFocus.GetType() != typeof(SmVcLib4.ToolBarButton))
 					if (!string.IsNullOrEmpty(masterDR["ma_qs_px"].ToString()))
 					{
 						// A new number is fetched only when the voucher has none or the book code
