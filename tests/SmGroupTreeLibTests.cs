@@ -79,5 +79,47 @@ namespace Tests
             Assert.Empty(view.Table.Select("ftag = '1'"));
             Assert.Equal(new[] { 1, 2, 3 }, view.Cast<DataRowView>().Select(r => (int)r["stt"]).ToArray());
         }
+
+        [Fact]
+        public void AnOuterCodeThatBeginsLikeAnotherKeepsItsItemsUnderItsOwnSubtotal()
+        {
+            DataTable items = Items();
+            items.Columns.Add("nh_vt2");
+            items.Rows.Clear();
+            items.Rows.Add("V1", "Vit", "Screw", "A1", 2m, 0, "X");
+            items.Rows.Add("V2", "Dinh", "Nail", "A12", 5m, 0, "X");
+            items.Rows.Add("V3", "Bu long", "Bolt", "A1", 3m, 0, "Y");
+            DataTable groups = Groups();
+            groups.Rows.Clear();
+            groups.Rows.Add(1, "A1", "Nhom A1", "Group A1", "", 0, "01");
+            groups.Rows.Add(1, "A12", "Nhom A12", "Group A12", "", 0, "02");
+            groups.Rows.Add(2, "X", "Loai X", "Kind X", "", 0, "01");
+            groups.Rows.Add(2, "Y", "Loai Y", "Kind Y", "", 0, "02");
+            DataView view = items.DefaultView;
+
+            GroupTree.CreateGroup(view, groups, "ma_vt", "nh_vt1;nh_vt2", "ten_vt;ten_vt2", "ma_vt", "so_luong", "stt");
+
+            Assert.Equal(new[] { "A1", "X", "V1", "Y", "V3", "A12", "X", "V2" }, view.Cast<DataRowView>().Select(r => r["ma_vt"].ToString()).ToArray());
+        }
+
+        [Fact]
+        public void TreeSumsRollUpToTheParentOfTheirOwnGroupKind()
+        {
+            DataTable items = Items();
+            items.Rows.Clear();
+            items.Rows.Add("V1", "Vit", "Screw", "A", 10m, 0);
+            DataTable groups = Groups();
+            groups.Rows.Clear();
+            groups.Rows.Add(2, "A", "Nhom A kieu 2", "Group A kind 2", "P2", 1, "02");
+            groups.Rows.Add(2, "P2", "Cha 2", "Parent 2", "", 0, "02");
+            groups.Rows.Add(1, "A", "Nhom A", "Group A", "P1", 1, "01");
+            groups.Rows.Add(1, "P1", "Cha 1", "Parent 1", "", 0, "01");
+            DataView view = items.DefaultView;
+
+            GroupTree.CreateTree(view, groups, "ma_vt", "nh_vt1", "ten_vt;ten_vt2", "ma_vt", "so_luong", "stt");
+
+            Assert.Equal(10m, (decimal)view.Table.Select("ma_vt = 'P1'").Single()["so_luong"]);
+            Assert.Empty(view.Table.Select("ma_vt = 'P2'"));
+        }
     }
 }
