@@ -22,7 +22,7 @@ namespace Cacntg
                set { SetValue(InputMaskProperty, value); } 
         } 
         
-        private char[] ValidChars { get; set; }
+        private char[] ValidChars { get; set; } = new char[0];
                        
         /// <summary>
         /// The mask is trimmed and upper-cased, so " abc" allows 'A', 'B' and 'C'. The callback
@@ -133,7 +133,7 @@ namespace Cacntg
         private String GetNextChar(String currentChar)
         {
             if (currentChar.Trim() == "")
-                return ValidChars[0].ToString();
+                return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             else
             {
                 Char cChar = currentChar.Trim().ToUpper().ToCharArray()[0];    //Kí tự hiện có trong textbox. Biến thành kí tự viết in hoa

@@ -29,7 +29,7 @@ namespace FABtpbts
             );
         }
 
-		char[] validChars;
+		char[] validChars = new char[0];
         private char[] ValidChars
         {
             get { return validChars; }

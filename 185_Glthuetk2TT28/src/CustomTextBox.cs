@@ -23,7 +23,7 @@ namespace Glthuetk2TT28
 
         #region Fields
 
-        private char[] ValidChars { get; set; }
+        private char[] ValidChars { get; set; } = new char[0];
 
         public static readonly DependencyProperty InputMaskProperty =
             DependencyProperty.Register("InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata(""
@@ -43,7 +43,7 @@ namespace Glthuetk2TT28
 
         /// <summary>
         /// The mask is trimmed and upper-cased. The default "" never triggers this callback, so
-        /// InputMask must be assigned before typing.
+        /// ValidChars stays empty until InputMask is assigned.
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {

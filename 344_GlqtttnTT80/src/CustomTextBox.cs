@@ -158,7 +158,7 @@ namespace GlqtttnTT80 {
         private string GetNextChar(string currentChar) {
             // Blank text starts the cycle at the first mask character.
             if (currentChar.Trim() == "")
-                return ValidChars[0].ToString();
+                return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
 
             // Only the first character of the trimmed, upper-cased text is compared. With mask
             // "0123", "2" gives "3", and "3" wraps to "0".

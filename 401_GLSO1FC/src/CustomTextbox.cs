@@ -40,9 +40,9 @@ namespace GLSO1FC
 
         #region Private Members
 
-        private Char[] _ValidChars;
+        private Char[] _ValidChars = new Char[0];
         /// <summary>
-        /// Stays unset until InputMask changes from its default, because only OnInputMaskChanged
+        /// Stays empty until InputMask changes from its default, because only OnInputMaskChanged
         /// fills it.
         /// </summary>
         private Char[] ValidChars
@@ -198,7 +198,7 @@ namespace GLSO1FC
         {
 
             // Empty text starts the cycle at the first mask character.
-            if (currentChar.Trim() == "") return ValidChars[0].ToString();
+            if (currentChar.Trim() == "") return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             char ch;
 
             ch = currentChar.Trim().ToUpper().ToCharArray()[0];

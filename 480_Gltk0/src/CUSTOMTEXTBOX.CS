@@ -27,7 +27,7 @@ namespace Gltk0
 
         #region Helpers
 
-        char[] ValidChars { get; set; }
+        char[] ValidChars { get; set; } = new char[0];
 
         #endregion
 

@@ -12,9 +12,8 @@ namespace FXBtpbcc
     public class CustomTextBox : TextBox
     {
         /// <summary>
-        /// ValidChars is set only in the change callback. InputMask must be assigned before any
-        /// typing, because while the default stays in place ValidChars is null and the Contains
-        /// checks throw.
+        /// ValidChars is set only in the change callback, so while the default stays in place it is
+        /// empty and the Contains checks refuse every character.
         /// </summary>
         public static readonly DependencyProperty InputMaskProperty =
             DependencyProperty.Register("InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata("", OnInputMaskChanged));
@@ -22,7 +21,7 @@ namespace FXBtpbcc
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(object), typeof(CustomTextBox), new UIPropertyMetadata(null));
 
-        char[] validChars;
+        char[] validChars = new char[0];
         private char[] ValidChars
         {
             get { return validChars; }

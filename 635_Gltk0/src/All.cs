@@ -658,10 +658,10 @@ namespace Gltk0
         }
 
         /// <summary>
-        /// ValidChars stays null until InputMask changes. A mask set equal to the default "" fires
-        /// no callback, so the key handlers below would then fail on it.
+        /// ValidChars stays empty until InputMask changes. A mask set equal to the default "" fires
+        /// no callback, so it then stays empty.
         /// </summary>
-        private char[] ValidChars { get; set; }
+        private char[] ValidChars { get; set; } = new char[0];
 
         public string InputMask
         {

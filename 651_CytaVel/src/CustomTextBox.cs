@@ -9,7 +9,7 @@ namespace CytaVel
     public class CustomTextBox : TextBox
     {
         public static readonly DependencyProperty InputMaskProperty = DependencyProperty.Register("InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata("", OnInputMaskChanged));
-        private char[] _validChars = null;
+        private char[] _validChars = new char[0];
         private char[] ValidChars
         {
             get { return _validChars; }

@@ -54,7 +54,7 @@ namespace SmOptions
 
         }
 
-        char[] _validChars;
+        char[] _validChars = new char[0];
         private char[] ValidChars
         {
             get
@@ -285,7 +285,7 @@ namespace SmOptions
         /// </summary>
         private string GetNextChar(string currentChar)
         {
-            if (currentChar.Trim() == "") return ValidChars[0].ToString();
+            if (currentChar.Trim() == "") return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             char tmpChar = currentChar.Trim().ToUpper().ToCharArray()[0];
             for (int i = 0; i < ValidChars.Length; i++)
             {
