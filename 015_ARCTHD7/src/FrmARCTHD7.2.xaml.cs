@@ -105,13 +105,13 @@ namespace ARCTHD7
             if (frmBrw.DataGrid.ActiveRecord != null)
             {
                 var pRec = (frmBrw.DataGrid.ActiveRecord as DataRecord);
-                var pIndex = pRec.Index;
+                var pIndex = pRec.DataItemIndex;
                 if (pIndex >= 0)
                 {
                     stt_rec = (frmBrw.DataGrid.DataSource as DataView)[pIndex]["stt_rec"].ToString();
 
-                    // The grid lists the copy, which has one row fewer at the front, so grid index
-                    // + 1 is the row's position in Tables[0]. For example, grid index 0 gives iRow
+                    // The grid lists the copy, which has one row fewer at the front, so DataItemIndex
+                    // + 1 is the row's position in Tables[0]. For example, DataItemIndex 0 gives iRow
                     // 1.
                     iRow = pIndex + 1;
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";

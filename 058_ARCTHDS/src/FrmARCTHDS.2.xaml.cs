@@ -98,11 +98,11 @@ namespace ARCTHDS
             frmView.ShowDialog();
             if (frmView.DataGrid.ActiveRecord != null)
             {
-                int position = ((Infragistics.Windows.DataPresenter.DataRecord)frmView.DataGrid.ActiveRecord).Index;
+                int position = ((Infragistics.Windows.DataPresenter.DataRecord)frmView.DataGrid.ActiveRecord).DataItemIndex;
                 if (position >= 0)
                 {
                     string stt_rec = (frmView.DataGrid.DataSource as DataView)[position]["stt_rec"].ToString();
-                    // The grid index counts from the copy, which lacks the unsaved row at index 0,
+                    // DataItemIndex counts from the copy, which lacks the unsaved row at index 0,
                     // so position 0 maps to iRow 1 in the original table.
                     iRow = position + 1;
                     // The header and detail views are filtered to the same stt_rec so that the

@@ -82,7 +82,7 @@ namespace ARCTHD5_HDDT
             if (f.DataGrid.ActiveRecord != null)
             {
                 // Lay record dang nam tren Grid
-                int activeRecord = (f.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index;
+                int activeRecord = (f.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
                 if (activeRecord >= 0)
                 {
                     string stt_rec_local = (f.DataGrid.DataSource as DataView)[activeRecord]["stt_rec"].ToString();

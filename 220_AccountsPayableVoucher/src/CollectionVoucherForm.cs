@@ -92,10 +92,10 @@ namespace AccountsPayableVoucher {
             // unchanged.
             if (frmX.DataGrid.ActiveRecord != null)
             {
-                int i = (frmX.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index;
+                int i = (frmX.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
                 if (i >= 0)
                 {
-                    // The index refers to the sorted grid view, so the key is read from that view
+                    // DataItemIndex refers to the sorted DataView, so the key is read from that view
                     // and not from the table.
                     string id = (frmX.DataGrid.DataSource as System.Data.DataView)[i]["stt_rec"].ToString();
                     // iRow is 1-based, so the first record in the sorted list gives 1.

@@ -235,7 +235,7 @@ namespace AccountsPayableVoucher
                             StartUpTrans.DsTrans.Tables[2].Rows.Add(dsTimKiem.Tables[2].Rows[i].ItemArray);
                         if (bxlRef.DataGrid.ActiveRecord != null)
                         {
-                            int iDr = (bxlRef.DataGrid.ActiveRecord as DataRecord).Index;
+                            int iDr = (bxlRef.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                             if (iDr == -1) iDr = 0;
                             string stt_rec = (bxlRef.DataGrid.DataSource as DataView)[iDr]["stt_rec"].ToString();
                             CollectionVoucherForm.iRow = iDr + 1;

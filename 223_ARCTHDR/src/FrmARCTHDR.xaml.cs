@@ -150,7 +150,7 @@ namespace ARCTHDR
             view.ShowDialog();
             if (view.DataGrid.ActiveRecord is DataRecord)
             {
-                int record = ((DataRecord)view.DataGrid.ActiveRecord).Index;
+                int record = ((DataRecord)view.DataGrid.ActiveRecord).DataItemIndex;
                 if (record > -1)
                 {
                     string mRec = (view.DataGrid.DataSource as DataView)[record]["stt_rec"].ToString();

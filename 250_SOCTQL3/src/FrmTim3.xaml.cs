@@ -257,7 +257,7 @@ namespace SOCTQL3
                             //thiết lập lại vị trí con trỏ sau khi dung formView
                             if (frmView.DataGrid.ActiveRecord != null)
                             {
-                                    int iRowView = (frmView.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index;
+                                    int iRowView = (frmView.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
                                     if (iRowView == -1)
                                         iRowView = 0;
 

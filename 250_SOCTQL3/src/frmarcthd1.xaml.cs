@@ -709,7 +709,7 @@ namespace SOCTQL3
 
             if (frmView.DataGrid.ActiveRecord != null)
             {
-                var index = frmView.DataGrid.ActiveRecord.Index;
+                var index = (frmView.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (index >= 0)
                 {
                     String stt_rec = ((frmView.DataGrid.DataSource as DataView)[index]["stt_rec"]).ToString();

@@ -508,7 +508,7 @@ namespace Insoctpng
             // If the browse closes with no active record, the current record stays.
             if (frmV.DataGrid.ActiveRecord != null)
             {
-                int rcdIndex = (frmV.DataGrid.ActiveRecord as DataRecord).Index;
+                int rcdIndex = (frmV.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (rcdIndex >= 0)
                 {
                     string stt_rec = ((frmV.DataGrid.DataSource as DataView)[rcdIndex]["stt_rec"].ToString());

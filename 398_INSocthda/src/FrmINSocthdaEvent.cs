@@ -351,7 +351,7 @@ namespace INSocthda
             
             if (frmView.DataGrid.ActiveRecord != null)
             {
-                int iIndex = (frmView.DataGrid.ActiveRecord as DataRecord).Index;
+                int iIndex = (frmView.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
 
                 if (iIndex >= 0)
                 {

@@ -48,7 +48,7 @@ namespace ARCTHD4
             view.ShowDialog();
             if (view.DataGrid.ActiveRecord != null)
             {
-                int record = ((DataRecord)(view.DataGrid.ActiveRecord as DataRecord)).Index;
+                int record = ((DataRecord)(view.DataGrid.ActiveRecord as DataRecord)).DataItemIndex;
                 if (record > -1)
                 {
                     string mRec = (view.DataGrid.DataSource as DataView)[record]["stt_rec"].ToString();

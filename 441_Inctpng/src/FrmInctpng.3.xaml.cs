@@ -54,7 +54,7 @@ namespace Inctpng
                 return;
             }
 
-            int i_ActiveRow_1 = (m_FormView.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index;
+            int i_ActiveRow_1 = (m_FormView.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex;
 
             if (i_ActiveRow_1 < 0)
             {

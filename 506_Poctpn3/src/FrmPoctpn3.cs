@@ -539,7 +539,7 @@ namespace Poctpn3
             var irow = iRow;
             if (frmBrw.DataGrid.ActiveRecord != null)
             {
-                var rowindex = ((DataRecord)frmBrw.DataGrid.ActiveRecord as DataRecord).Index;
+                var rowindex = ((DataRecord)frmBrw.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 // A negative index returns early, before the label below is cleared.
                 if (rowindex < 0) return;
                 var stt_rec = (frmBrw.DataGrid.DataSource as DataView)[rowindex]["stt_rec"].ToString();

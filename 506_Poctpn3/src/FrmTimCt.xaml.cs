@@ -86,7 +86,7 @@ namespace Poctpn3
                 list.frmBrw.LanguageID = filterId + "_8";
                 if (!list.ShowDialog2()) return;
 
-                string stt_rec = ((list.DataGrid.DataSource as DataView)[(list.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Index]["stt_rec"]).ToString();
+                string stt_rec = ((list.DataGrid.DataSource as DataView)[(list.DataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItemIndex]["stt_rec"]).ToString();
                 DataSet dsTrans = StartUpTrans.DsTrans;
                 for (int i = dsTrans.Tables[0].Rows.Count - 1; i >= 1; i--)
                     dsTrans.Tables[0].Rows.RemoveAt(i);

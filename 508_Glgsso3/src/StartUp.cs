@@ -366,9 +366,9 @@ namespace Glgsso3
         private static void oBrowseDetail_F5(object sender, EventArgs e)
         {
             if (oBrowseDetail.ActiveRecord == null) return;
-            // Index is taken within the filtered view set up in Detail, so the row is read through
+            // DataItemIndex is taken within the filtered view set up in Detail, so the row is read through
             // DefaultView and not through Rows.
-            int index = oBrowseDetail.ActiveRecord.Index;
+            int index = oBrowseDetail.ActiveRecord.DataItemIndex;
             string _tk_no = dsGlgsso3.Tables[1].DefaultView[index]["tk_no"].ToString().Trim();
             string _tk_co = dsGlgsso3.Tables[1].DefaultView[index]["tk_co"].ToString().Trim();
             string _format = GetTableShow(2, Loai_bc);

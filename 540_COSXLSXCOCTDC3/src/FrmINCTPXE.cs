@@ -931,7 +931,7 @@ namespace COSXLSX.COCTDC3
             // Read after the modal browse closes. With no active record the current voucher stays.
             if (frmtraCuu.DataGrid.ActiveRecord != null)
             {
-                int i = frmtraCuu.DataGrid.ActiveRecord.Index;
+                int i = (frmtraCuu.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (i >= 0)
                 {
                     iRow = i + 1;

@@ -264,7 +264,7 @@ namespace SOCTPN4
 
                     if (frmGl.DataGrid.ActiveRecord != null)
                     {
-                        int idform = ((Record)(frmGl.DataGrid.ActiveRecord as DataRecord)).Index;
+                        int idform = (frmGl.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                         if (idform == -1) idform = 0;
                         String strstt_rec = (frmGl.DataGrid.DataSource as DataView)[idform]["stt_rec"].ToString();
                         FrmSOCTPN4.iRow = idform + 1;

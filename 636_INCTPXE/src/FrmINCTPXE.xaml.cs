@@ -1022,7 +1022,7 @@ namespace INCTPXE
 
             if (_formView.DataGrid.ActiveRecord != null)
             {
-                int _rIndex = ((Record)_formView.DataGrid.ActiveRecord as DataRecord).Index;
+                int _rIndex = ((Record)_formView.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                 if (_rIndex >= 0)
                 {
                     iRow = _rIndex + 1;      //lấy ra vị trí con trỏ

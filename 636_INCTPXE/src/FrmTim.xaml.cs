@@ -263,7 +263,7 @@ namespace INCTPXE
 
                     if (frmGl.DataGrid.ActiveRecord != null)
                     {
-                        int idform = ((Record)(frmGl.DataGrid.ActiveRecord as DataRecord)).Index;
+                        int idform = (frmGl.DataGrid.ActiveRecord as DataRecord).DataItemIndex;
                         if (idform == -1) idform = 0;
                         String strstt_rec = (frmGl.DataGrid.DataSource as DataView)[idform]["stt_rec"].ToString();
                         FrmINCTPXE.iRow = idform + 1;
