@@ -470,7 +470,7 @@ namespace ARCTHD4
             // M_TOOLTIP_CHECK_MST holds the Vietnamese text before the ';' and the other language
             // after it. A value without ';' has no second part.
             var toolTipValue = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            _ttBlock.ToolTip = StartUpTrans.M_LAN.Equals("V") ? toolTipValue[0] : toolTipValue[1];
+            _ttBlock.ToolTip = StartUpTrans.M_LAN.Equals("V") || toolTipValue.Length < 2 ? toolTipValue[0] : toolTipValue[1];
 
         }
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
