@@ -96,9 +96,9 @@ namespace APTTBK1
                     oBrowse.frmBrw.oBrowse.FieldSettings.AllowEdit = false;
                    
                     if (M_LAN.Equals("V"))
-                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
                     else
-                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
                     oBrowse.SetRowColorByTag("tag", "0");
                 }
                 else
@@ -114,18 +114,12 @@ namespace APTTBK1
 
                     cmd.Parameters.Add("@cKey", SqlDbType.NVarChar).Value = filter;
 
-                    // The old table is removed first because a DataSet cannot hold two tables with
-                    // the same name, and F7 looks the table up as "tbDetail".
-                    if (DataSourceReport.Tables.Contains("tbDetail"))
-                    {
-                        DataSourceReport.Tables.Remove("tbDetail");
-                    }
                     dt = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dt.TableName = "tbDetail";
                     if (M_LAN.Equals("V"))
-                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
                     else
-                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                        oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
 
                     // The layout is rebuilt because the report kind may differ from the last load,
                     // which changes the column set.
@@ -137,6 +131,12 @@ namespace APTTBK1
                     SysFunc.CreateSumFieldList(SysObj, oBrowse.DataGrid as BasicGridView, tableName);
                     oBrowse.DataGrid.DataSource = dt.DefaultView;
 
+                    // The old table is removed first because a DataSet cannot hold two tables with
+                    // the same name, and F7 looks the table up as "tbDetail".
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                    {
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    }
                     DataSourceReport.Tables.Add(dt);
                     // Drops the summaries tied to the previous layout before they are rebuilt.
                     oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
