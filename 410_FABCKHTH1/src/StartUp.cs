@@ -79,8 +79,8 @@ namespace FABCKHTH1
         #region Static Methods
 
         /// <summary>
-        /// When isFirstLoad is false, this builds the command and opens a new browse window. When
-        /// it is true, it re-runs the kept command and rebinds the open grid. kindReport true gives
+        /// When isFirstLoad is true, this builds the command and opens a new browse window. When
+        /// it is false, it re-runs the kept command and rebinds the open grid. kindReport true gives
         /// style 1 and false gives style 2.
         /// </summary>
         public static void CallGridReport(bool isFirstLoad, int nam, int tuky, int denky, string ma_bpts, string strCondition, bool kindReport)
@@ -91,12 +91,13 @@ namespace FABCKHTH1
             g_strCondition = strCondition;
             g_ma_bpts = ma_bpts;
             string vBrowse = string.Empty;
-            #region if (!isFirstLoad)
-            if (!isFirstLoad)
+            #region if (isFirstLoad)
+            if (isFirstLoad)
             {
                 // All filter values go in as VarChar. A year fits 4 characters and a period fits
                 // 2.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @nam, @tuky, @denky, @ma_bpts, @condition";
+                cmd.Parameters.Clear();
                 cmd.Parameters.Add("@nam", SqlDbType.VarChar, 4).Value = nam.ToString().Trim();
                 cmd.Parameters.Add("@tuky", SqlDbType.VarChar, 2).Value = tuky.ToString().Trim();
                 cmd.Parameters.Add("@denky", SqlDbType.VarChar, 2).Value = denky.ToString().Trim();
@@ -120,6 +121,7 @@ namespace FABCKHTH1
                 {
                     vBrowse = M_LAN.Equals("V") ? tbStringBrowse.Rows[0]["VBrowse"].ToString() : tbStringBrowse.Rows[0]["EBrowse"].ToString();
                 }
+                tbInfo = new DataTable();
                 tbInfo.Columns.Add("Nam");
                 tbInfo.Columns.Add("TuKy");
                 tbInfo.Columns.Add("DenKy");
@@ -173,8 +175,8 @@ namespace FABCKHTH1
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                 oBrowse.UpdateSumaryFields();
             }
-            #region  if (!isFirstLoad)
-            if (!isFirstLoad)
+            #region  if (isFirstLoad)
+            if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "FABCKHTH1_1";
 
