@@ -153,6 +153,7 @@ namespace FABCKHBP2
                     daSum = ds.Tables[1].Copy();
                     ds.Tables.Remove(dt);
                     dt.TableName = "tbDetail";
+                    DataSourceReport.Tables.Add(dt);
                     string cols = GetTableShow(KindStyleReport);
                     oBrowse.BrowseFields = cols;
                     // The layout is rebuilt because the column spec can change between loads when
