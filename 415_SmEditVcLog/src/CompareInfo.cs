@@ -100,7 +100,7 @@ namespace SmEditVcLog
                 table.Columns.Add("dien_giai");
                 table.Columns.Add("truong");
                 table.Columns.Add("ten_truong");
-                table.Columns.Add("dong");
+                table.Columns.Add("dong", typeof(int));
                 table.Columns.Add("loai");
                 table.Columns.Add("gia_tri");
                 table.Columns.Add("gia_tri0");
@@ -143,6 +143,7 @@ namespace SmEditVcLog
             var tblxoaph = ds.Tables[2];
             var tblxoact = ds.Tables[3];
             var info = CompareInfo.GetItem(Ma_ct);
+            if (info.Data == null) return Tbl;
 
             Stt = 1;
             ComparePH(info, tblph, tblxoaph);
