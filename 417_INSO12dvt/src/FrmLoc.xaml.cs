@@ -210,10 +210,10 @@ namespace INSO1_2dvt
                     dtaInfo.Columns.Add("dvt");
                     dtaInfo.Columns.Add("tk_vt");
 
-                    // Only the "*" choice keeps the item's main unit; any other display text,
-                    // empty included, replaces it.
+                    // The "*" choice or empty text keeps the item's main unit; any other display
+                    // text replaces it.
                     string dvt = (txtVatTu.RowResult["dvt"]).ToString().Trim();
-                    if(cboDvt.DisplayText != "*")
+                    if(cboDvt.DisplayText != "*" && !string.IsNullOrEmpty(cboDvt.DisplayText))
                         dvt = cboDvt.DisplayText;
                     dtaInfo.Rows.Clear();
                     dtaInfo.Rows.Add(this.TxtStartDateTime.Text,
