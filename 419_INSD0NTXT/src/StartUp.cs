@@ -223,7 +223,13 @@ namespace INSD0NTXT
                         // The copy keeps the view's row order, so the active record's
                         // DataItemIndex still points at the same row in the new table.
                         dt = dt.DefaultView.ToTable(); // hàm để bỏ filter krì đóng form
+                        int rowCountBefore = dt.Rows.Count;
                         deleteRowByKey(sqlTableName, SqlTableKey, currSqlTableKeyValue, dt, SysObj);
+                        if (dt.Rows.Count == rowCountBefore)
+                        {
+                            currActionTask = ActionTask.None;
+                            return;
+                        }
                         SqlCommand cmd = new SqlCommand();
                         // The first statement subtracts the deleted balance from the matching cdvt
                         // row. The DELETE has no key filter, so it removes every cdvt row whose
