@@ -130,6 +130,7 @@ namespace ZalnoVel86
                 case RF_PROCESSMESSAGE:
                    
                     var ReceivedChar = Char.ConvertFromUtf32(lParam.ToInt32());
+                    var WasStarted = Started;
                     if (ReceivedChar.Equals(StartString[0].ToString()) && !PreStart)
                     {
                         PreStart = true;
@@ -140,8 +141,9 @@ namespace ZalnoVel86
                         Started = true;
 
                     }
-                    if (ReceivedChar.Equals(EndString[0].ToString()) && !PreEnd && Started)
+                    if (ReceivedChar.Equals(EndString[0].ToString()) && Started)
                     {
+                        if (PreEnd) ReceivedMess += ReceivedChar;
                         PreEnd = true;
                     }
                     if (ReceivedChar.Equals(EndString[1].ToString()) && PreEnd && Started)
@@ -165,8 +167,13 @@ namespace ZalnoVel86
                         PreStart = false;
                         PreEnd = false;
                     }
-                    if (!ReceivedChar.Equals(StartString[0].ToString()) && !ReceivedChar.Equals(EndString[0].ToString()) && Started)
+                    if (!ReceivedChar.Equals(EndString[0].ToString()) && Started && WasStarted)
                     {
+                        if (PreEnd)
+                        {
+                            ReceivedMess += EndString[0].ToString();
+                            PreEnd = false;
+                        }
                         ReceivedMess += ReceivedChar;
                     }
                     break;
