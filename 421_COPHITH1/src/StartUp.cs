@@ -248,7 +248,7 @@ namespace COPHITH1
         {
             try
             {
-                if (!isFirstLoad)
+                if (isFirstLoad)
                 {
                     CallGridVouchers(tk, tkDu, tkKoGT, noCo, ten_tk, ma_dvcs, StartDate, EndDate, AdvFilter, KindReport);
                 }
