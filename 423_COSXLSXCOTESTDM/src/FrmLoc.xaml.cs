@@ -46,11 +46,11 @@ namespace COSXLSX.COTESTDM
             {
                 StartUp.nYear = Convert.ToInt32(txtYear.Text.Trim());
                 StartUp.nMonth = Convert.ToInt32(txtKy.Text.Trim());
-                // The date text is built day/month/year and parsed with the current culture, which
-                // must read the day first. Example: period 2 of 2024 gives 01/2/2024, and
-                // M_ngay_ct2 below gives 29/2/2024.
-                BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtKy.Text.Trim() + "/" + txtYear.Text.Trim()));
-                BindingSysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime(DateTime.DaysInMonth(Convert.ToInt32(txtYear.Text), Convert.ToInt32(txtKy.Text.Trim())) + "/" + txtKy.Text.Trim() + "/" + txtYear.Text.Trim()));
+                // The dates are built from year, period and day directly, whatever the current
+                // culture. Example: period 2 of 2024 gives 1 Feb 2024, and
+                // M_ngay_ct2 below gives 29 Feb 2024.
+                BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtYear.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim()), 1));
+                BindingSysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(txtYear.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim()), DateTime.DaysInMonth(Convert.ToInt32(txtYear.Text), Convert.ToInt32(txtKy.Text.Trim()))));
 
                 // The first OK has no tbInfo yet. Later OKs remove the old one first, because
                 // DataSet.Tables.Add throws on a duplicate table name.
