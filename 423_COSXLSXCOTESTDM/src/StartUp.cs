@@ -77,6 +77,7 @@ namespace COSXLSX.COTESTDM
             try
             {
                 DataTable tbDetail;
+                sMa_dvcs = Ma_dvcs;
                 if (isFirstLoad)
                 {
 
