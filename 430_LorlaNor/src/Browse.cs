@@ -35,7 +35,7 @@ namespace LorlaNor
                         frm.Topmost = false;                                               
                         frm.ShowAndRun();
                         
-                        Register(id, frm);
+                        list[id] = frm;
                         break;
                     case 2:
                         var oldfrm = list.FirstOrDefault(x => x.Key == id);
