@@ -468,9 +468,9 @@ namespace LorlaNor
             if (modules[0].key.Equals("type_link"))
             {
                 var rowid = prensenter.Record.DataItemIndex;
-                // The record is fetched by DataItemIndex, so this assumes grid record order
-                // matches the data source order.
-                var link = ((browse.Records[rowid] as DataRecord).Cells["link_tra_cuu"].Value).ToString().Trim();
+                // The link is read from the clicked cell's own record, so sorting or grouping
+                // does not change which row is used.
+                var link = (record.Cells["link_tra_cuu"].Value).ToString().Trim();
                 Uri uri;
                 if (!Uri.TryCreate(link, UriKind.Absolute, out uri)) return;
                 // Only absolute http and https addresses are started; any other scheme or relative
@@ -722,8 +722,8 @@ namespace LorlaNor
             var dkloc = QuickReport.Properties["Dkloc"].ToString().Trim();
             var dkloc2 = QuickReport.Properties["Dkloc2"].ToString().Trim();
 
-            if (title == "") title = r["bar"].ToString().Trim();
-            if (title2 == "") title2 = r["bar2"].ToString().Trim();
+            if (title == "" && r != null) title = r["bar"].ToString().Trim();
+            if (title2 == "" && r != null) title2 = r["bar2"].ToString().Trim();
             if (dkloc == "") dkloc = DKL_VIE.Trim();
             if (dkloc2 == "") dkloc2 = DKL_ENG.Trim();
 
