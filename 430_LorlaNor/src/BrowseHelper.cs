@@ -582,11 +582,11 @@ namespace LorlaNor
                 //// thêm chỗ mở link tra cứu
                 if (modules[0].key.Equals("type_link"))
                 {
-                    // The address comes from the link_tra_cuu cell of the record at this data item
-                    // index. It is started only when it is an absolute http or https URI. The
+                    // The address comes from the link_tra_cuu cell of the clicked record. It is
+                    // started only when it is an absolute http or https URI. The
                     // return means the module itself is never called for type_link.
                     int index = prensenter.Record.DataItemIndex;
-                    string link = ((browse.Records[index] as DataRecord).Cells["link_tra_cuu"].Value).ToString();
+                    string link = (prensenter.Record.Cells["link_tra_cuu"].Value).ToString();
                     Uri uri;
                     if (Uri.TryCreate(link, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                         Process.Start(link);
@@ -864,8 +864,8 @@ namespace LorlaNor
             string dkloc = QuickReport.Properties["Dkloc"].ToString().Trim();
             string dkloc2 = QuickReport.Properties["Dkloc2"].ToString().Trim();
 
-            if (bar == "") bar = r["bar"].ToString().Trim();
-            if (bar2 == "") bar2 = r["bar2"].ToString().Trim();
+            if (bar == "" && r != null) bar = r["bar"].ToString().Trim();
+            if (bar2 == "" && r != null) bar2 = r["bar2"].ToString().Trim();
             if (dkloc == "") dkloc = DKL_VIE.Trim();
             if (dkloc2 == "") dkloc2 = DKL_ENG.Trim();
 
