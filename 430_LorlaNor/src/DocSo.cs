@@ -180,8 +180,10 @@ namespace LorlaNor
                     break;
             }
 
-            // An unknown language or an unmatched currency leaves m_return empty, and Substring
-            // then throws.
+            // An unknown language or an unmatched currency leaves m_return empty, and it is
+            // returned as it is.
+            if (string.IsNullOrEmpty(m_return))
+                return m_return;
             string m_begin0 = m_return.Substring(0, 1);
             m_return = m_begin0.Trim().ToUpper() + m_return.Trim().Substring(1);
             SysObject obj0 = null;
@@ -199,7 +201,7 @@ namespace LorlaNor
             string m_toienglish;
 
             // Fixed reading for dollars and cents.
-            EnglishNumberReader enr = new EnglishNumberReader("", " Dollar ", "Cent", "", 1, true, " Only");
+            EnglishNumberReader enr = new EnglishNumberReader("", "", " Dollar ", "Cent", 1, true, " Only");
             m_toienglish = enr.Read(number);
             return m_toienglish;
         }
