@@ -98,9 +98,8 @@ namespace LorlaNor
                 if (nDecimal > 0)
                 {
                     cDec = Setting.PointText + " " + cDec + Setting.EndPointText;
-                    // With a decimal part present, the "only" suffix is dropped; this also changes
-                    // Setting.Only for later calls.
-                    Setting.Only = "";
+                    // With a decimal part present, the "only" suffix is dropped.
+                    return (Setting.BeginText + cNum + cDec + Setting.EndText).Trim();
                 }
                 return (Setting.BeginText + cNum + cDec + Setting.EndText + Setting.Only).Trim();
             }
