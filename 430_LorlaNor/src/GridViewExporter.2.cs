@@ -32,9 +32,8 @@ namespace LorlaNor
         private int M_HEIGHT_ROW_EX = -1;
         private int M_HEIGHT_HEAD_EX = -1;
         /// <summary>
-        /// Deepest outline level any summary row has used so far; it is set only in
-        /// MakeWorkSheetSummaryRow and is not reset by any Export overload, so it carries over
-        /// between exports on the same instance.
+        /// Deepest outline level any summary row has used so far in the current export; it is
+        /// raised only in MakeWorkSheetSummaryRow and reset at the start of each Export overload.
         /// </summary>
         private int levelGroup = -1;
 
@@ -49,6 +48,8 @@ namespace LorlaNor
 		/// </param>
         public void Export(XamDataGrid xamDataGrid, string FileName, bool isShowAll, SysObject sysObject)
         {
+            DataView dataView = null;
+            FieldSortDescription[] arrSort = null;
             try
             {
                 // Both options must convert to integers; a missing or non-numeric option throws
@@ -59,6 +60,7 @@ namespace LorlaNor
                 // only the first field layout is used.
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 this.excelWorksheetCounter = 0;
+                levelGroup = -1;
                 // Only a ".xlsx" ending (case-sensitive) selects the 2007 format; every other name
                 // gets the workbook's default format.
                 if (FileName.EndsWith(".xlsx"))
@@ -77,7 +79,7 @@ namespace LorlaNor
                 // Works on a copy of the bound view so the hyperlink formulas written below never
                 // touch the caller's data; the original view is kept to rebind at the end.
                 DataTable dtTemplateOutPut = (xamDataGrid.DataSource as System.Data.DataView).ToTable();
-                DataView dataView = xamDataGrid.DataSource as System.Data.DataView;
+                dataView = xamDataGrid.DataSource as System.Data.DataView;
                 // Both columns must exist; rows with a blank link keep their plain "type_link"
                 // text, and MakeWorkSheetRow later applies any non-blank "type_link" text as a
                 // formula.
@@ -100,7 +102,7 @@ namespace LorlaNor
                 // the formula text instead of the original values.
                 xamDataGrid.DataSource = dtTemplateOutPut.DefaultView;
                 dtTemplateOutPut.AcceptChanges();
-                FieldSortDescription[] arrSort = null;
+                arrSort = null;
                 // In show-all mode the sort is removed so rows come out in data order; the saved
                 // descriptions are added back after the records are written.
                 if (isShowAll)
@@ -137,6 +139,7 @@ namespace LorlaNor
                     {
                         xamDataGrid.FieldLayouts[0].SortedFields.Add(itemSort);
                     }
+                    arrSort = null;
                 }
                 // The workbook is saved before the sort and data source are restored; the saved
                 // file opens with the program the system associates with its extension.
@@ -152,8 +155,19 @@ namespace LorlaNor
             }
             catch (Exception)
             {
-                // Any failure in the steps above ends here, so later steps such as rebinding the
-                // original view do not run for that call.
+                // Any failure in the steps above ends here; a removed sort is added back and the
+                // original view is rebound before the message is shown.
+                if (arrSort != null)
+                {
+                    foreach (FieldSortDescription itemSort in arrSort)
+                    {
+                        xamDataGrid.FieldLayouts[0].SortedFields.Add(itemSort);
+                    }
+                }
+                if (dataView != null)
+                {
+                    xamDataGrid.DataSource = dataView;
+                }
                 ExMessageBox.Show(-6001, sysObject, "Không thể lưu tập tin!", "", System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
@@ -173,6 +187,7 @@ namespace LorlaNor
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 this.excelWorksheetCounter = 0;
+                levelGroup = -1;
                 this.excelWorkbook = new Workbook();
                 this.excelWorksheet = excelWorkbook.Worksheets.Add("GridViewExporter");
                 ExportXamDataGridRecords(xamDataGrid.Records, false);
@@ -203,6 +218,7 @@ namespace LorlaNor
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 this.excelWorksheetCounter = 0;
+                levelGroup = -1;
                 if (FileName.EndsWith(".xlsx"))
                 {
                     this.excelWorkbook = new Workbook(WorkbookFormat.Excel2007);
@@ -281,6 +297,7 @@ namespace LorlaNor
 
 
             workbook.Save(filename);
+            image.Dispose();
             if (File.Exists(filename))
             {
                 Process.Start(filename);
