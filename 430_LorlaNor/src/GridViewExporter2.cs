@@ -44,6 +44,7 @@ using System.Windows;
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility== Visibility.Visible).ToList();
                 lstFieldVisible2 = xamDataGrid2.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 // A name ending in ".xlsx" gets the Excel 2007 format. Any other name gets the
                 // library's default workbook format.
                 if (FileName.EndsWith(".xlsx"))
