@@ -355,7 +355,7 @@ namespace LorlaNor
                             strDefaultFilter = frame.frmBrw.defaultfilter + " AND " + strDefaultFilter;
 
                             SqlCommand sqlCmd = new SqlCommand(string.Format(@"UPDATE [{0}] SET [{1}] = @Value WHERE {2} ", table.Replace("]", "]]"), field.Replace("]", "]]"), strDefaultFilter));
-                            sqlCmd.Parameters.Add("@Value", System.Data.SqlDbType.VarChar).Value = _FrmSetValue.txtNewValue.Text;
+                            sqlCmd.Parameters.Add("@Value", System.Data.SqlDbType.NVarChar).Value = _FrmSetValue.txtNewValue.Text;
                             JalroTra.StartupBase.SysObj.SqlString(sqlCmd);
                             JalroTra.Sql.ExcuteNonQuery(sqlCmd);
 
@@ -368,8 +368,9 @@ namespace LorlaNor
                             }
                             frame.frmBrw.timer_Tick(null, null);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            SmErrorLib.ErrorLog.CatchMessage(ex);
                         }
                         break;
 
