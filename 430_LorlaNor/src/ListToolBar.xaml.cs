@@ -242,7 +242,7 @@ namespace LorlaNor
                                 string filter = frame.frmBrw.GetCurrentFilter();
                                 filter = frame.frmBrw.defaultfilter + " AND " + filter;
                                 var cmd = new SqlCommand(string.Format("UPDATE [{0}] SET [{1}] = @Value WHERE {2} ", tablename.Replace("]", "]]"), fieldname.Replace("]", "]]"), filter));
-                                cmd.Parameters.Add("@Value", SqlDbType.VarChar).Value = frmSetValue.txtNewValue.Text;
+                                cmd.Parameters.Add("@Value", SqlDbType.NVarChar).Value = frmSetValue.txtNewValue.Text;
                                 string sqlstring = StartupBase.SysObj.SqlString(cmd);
                                 Sql.ExcuteNonQuery(cmd);
                                 var recordfilter = frame.frmBrw.oBrowse.FieldLayouts[0].RecordFilters[fieldname];
@@ -254,8 +254,9 @@ namespace LorlaNor
                                 }
                                 frame.frmBrw.timer_Tick(null, null);
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                SmErrorLib.ErrorLog.CatchMessage(ex);
                             }
                         }
                         break;
