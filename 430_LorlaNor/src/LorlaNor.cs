@@ -71,6 +71,7 @@ namespace LorlaNor
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == System.Windows.Visibility.Visible).ToList();
                 lstFieldVisible2 = xamDataGrid2.FieldLayouts[0].Fields.Where(b => b.Visibility == System.Windows.Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 
                 if (FileName.EndsWith(".xlsx"))
                     excelWorkbook = new Workbook(WorkbookFormat.Excel2007);
@@ -432,7 +433,7 @@ namespace LorlaNor
                 }
 
                 DataRow[] rows = (records2.DataPresenter.DataSource as DataView).Table.Select(query);
-                for (int i = 0; i < rows.Length; i++)
+                for (int i = 0; i < Math.Max(rows.Length, 1); i++)
                 {
                     if (isShowAll == false)
                     {
@@ -469,7 +470,7 @@ namespace LorlaNor
                                 }
                             }
                         }
-                        for (int j = lstFieldVisible.Count, k = 0; k < lstFieldVisible2.Count; j++, k++)
+                        for (int j = lstFieldVisible.Count, k = 0; i < rows.Length && k < lstFieldVisible2.Count; j++, k++)
                         {
                             if (!records2.DataPresenter.FieldLayouts[0].Fields[lstFieldVisible2[k].Name].IsExpandableResolved)
                             {
@@ -510,7 +511,7 @@ namespace LorlaNor
                         {
                             excelWorkSheetRow.Cells[j + level].Value = dataRowView[dataRowView.DataView.Table.Columns[j].ColumnName];
                         }
-                        for (int j = dataRowView.DataView.Table.Columns.Count, k = 0; k < (records2.DataPresenter.DataSource as DataView).Table.Columns.Count; j++, k++)
+                        for (int j = dataRowView.DataView.Table.Columns.Count, k = 0; i < rows.Length && k < (records2.DataPresenter.DataSource as DataView).Table.Columns.Count; j++, k++)
                         {
                             excelWorkSheetRow.Cells[j + level].Value = rows[i][k];
                         }
