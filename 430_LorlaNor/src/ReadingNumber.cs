@@ -204,7 +204,7 @@ namespace LorlaNor
         public static string ReadEng(double number)
         {
             EnglishNumberReader Reader;
-            Reader = new EnglishNumberReader("", " Dollar ", "Cent", "", 1, true, " Only");
+            Reader = new EnglishNumberReader("", "", " Dollar ", "Cent", 1, true, " Only");
             return Reader.Read(number);
         }
 
@@ -218,7 +218,7 @@ namespace LorlaNor
             if ((number * 100) % 100 != 0)
                 Reader = new EnglishNumberReader(sBegin, sPoint, sEnd, sEndPoint, sRead, bDiv100, sOnly);
             else
-                Reader = new EnglishNumberReader(sBegin, "", sPoint, sEndPoint, sRead, bDiv100, sOnly);
+                Reader = new EnglishNumberReader(sBegin, "", sEnd, sEndPoint, sRead, bDiv100, sOnly);
 
             return Reader.Read(number);
         }
@@ -462,7 +462,7 @@ namespace LorlaNor
                 if (nDecimal > 0)
                 {
                     decimalStr = Setting.PointText + " " + decimalStr + Setting.EndPointText;
-                    Setting.Only = "";
+                    return (Setting.BeginText + integerStr + decimalStr + Setting.EndText).Trim();
                 }
                 return (Setting.BeginText + integerStr + decimalStr + Setting.EndText + Setting.Only).Trim();
             }
@@ -676,7 +676,7 @@ namespace LorlaNor
                 if (nDecimal > 0)
                 {
                     decimalText = Setting.PointText + " " + decimalText + Setting.EndPointText;
-                    Setting.Only = "";
+                    return (Setting.BeginText + readText + decimalText + Setting.EndText).Trim();
                 }
 
                 return (Setting.BeginText + readText + decimalText + Setting.EndText + Setting.Only).Trim();
