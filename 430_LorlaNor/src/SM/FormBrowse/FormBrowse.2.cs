@@ -219,7 +219,7 @@ namespace LorlaNor.SM.FormBrowse
             DataView dv = this.frmBrw.GrdBrowse.DataSource as DataView;
             // When the table supports voucher drill-down and editing is allowed, F3 gets a default
             // handler. The button states below take this handler into account.
-            if (BrowseHelper.CanDrillDown(dv.Table) && AllowModifyVoucher)
+            if (dv != null && BrowseHelper.CanDrillDown(dv.Table) && AllowModifyVoucher)
                 F3 += (s, a) =>
                 {
                     BrowseHelper.DrillDownVoucher(frmBrw.oBrowse);
@@ -385,7 +385,8 @@ namespace LorlaNor.SM.FormBrowse
         private bool IsCtrlKey = false;
         void frmBrw_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            IsCtrlKey = false;
+            if (this.KeyUp_All != null)
+                IsCtrlKey = false;
         }
         public void SetActiveRecord()
         {
@@ -995,6 +996,8 @@ namespace LorlaNor.SM.FormBrowse
                 }
                 IsCtrlKey = false;
             }
+            else
+                this.KeyUp_All(this, e);
 
             // Cleared on every key-up so the next F3 needs a fresh key-down in this window.
             KeyDownMe = false;
