@@ -319,8 +319,7 @@ namespace LorlaNor.SM.FormBrowse
 		}
 
 		/// <summary>
-		/// Needs ObrowseView to be set beforehand, because DataSource is taken from it and its
-		/// Table is read right after.
+		/// DataSource is taken from ObrowseView; without a view no F3 drill-down is attached.
 		/// </summary>
 		private void frmBrw_Loaded(object sender, RoutedEventArgs e)
 		{
@@ -335,7 +334,7 @@ namespace LorlaNor.SM.FormBrowse
 			if (!this.VisibleMaNt0) BrowseHelper.UpdateVisibleMaNt0(this.frmBrw.GrdBrowse.DataSource as DataView);
 
 			#region An hien phim tat den so cg
-			if (BrowseHelper.CanDrillDown((this.frmBrw.GrdBrowse.DataSource as DataView).Table))
+			if (this.frmBrw.GrdBrowse.DataSource is DataView && BrowseHelper.CanDrillDown((this.frmBrw.GrdBrowse.DataSource as DataView).Table))
 			{
 				// The voucher drill-down on F3 is attached here and not at construction. It has to
 				// come before the button-state lines below, which check whether F3 has a
@@ -500,7 +499,8 @@ namespace LorlaNor.SM.FormBrowse
 
 		private void frmBrw_PreviewKeyUp(object sender, KeyEventArgs e)
 		{
-			this.IsCtrlKey = false;
+			if (e.Key != Key.F5 && e.Key != Key.F6 && e.Key != Key.F10 && e.Key != Key.F12)
+				this.IsCtrlKey = false;
 		}
 
 		/// <summary>
@@ -876,6 +876,7 @@ namespace LorlaNor.SM.FormBrowse
 			// raised and IsCtrlKey is left as it is.
 			if (this.KeyUp_All != null)
 			{
+				this.KeyUp_All(this, e);
 				this.KeyDownMe = false;
 				return;
 			}
