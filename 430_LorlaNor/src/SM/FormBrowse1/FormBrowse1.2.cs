@@ -290,9 +290,9 @@ namespace LorlaNor.SM.FormBrowse1
 
         void GrdBrowse_KeyUp(object sender, KeyEventArgs e)
         {
-            // Once any KeyUp_All handler is attached, the grid's own key-up dispatch is
-            // suppressed. The form-level PreviewKeyDown still raises the F-key events.
-            if (KeyUp_All != null) return;
+            // Once any KeyUp_All handler is attached, it gets the key and the grid's own key-up
+            // dispatch is suppressed. The form-level PreviewKeyDown still raises the F-key events.
+            if (KeyUp_All != null) { KeyUp_All(this, e); return; }
 
             switch (e.Key)
             {
@@ -409,11 +409,11 @@ namespace LorlaNor.SM.FormBrowse1
                         switch (kindSum.Name)
                         {
                             case "Sum":
-                                double dSum = Convert.ToDouble(dt.Compute("Sum(" + columnName + ")", columnFilter));
+                                double dSum = ToDoubleOrZero(dt.Compute("Sum(" + columnName + ")", columnFilter));
                                 kq = dSum.ToString(stringFormat);
                                 break;
                             case "Average":
-                                double dAvg = Convert.ToDouble(dt.Compute("Avg(" + columnName + ")", columnFilter));
+                                double dAvg = ToDoubleOrZero(dt.Compute("Avg(" + columnName + ")", columnFilter));
                                 kq = dAvg.ToString(stringFormat);
                                 break;
                             case "Count":
@@ -421,11 +421,11 @@ namespace LorlaNor.SM.FormBrowse1
                                 kq = dCount.ToString(stringFormat);
                                 break;
                             case "Maximum":
-                                double dMax = Convert.ToDouble(dt.Compute("Max(" + columnName + ")", columnFilter));
+                                double dMax = ToDoubleOrZero(dt.Compute("Max(" + columnName + ")", columnFilter));
                                 kq = dMax.ToString(stringFormat);
                                 break;
                             case "Minimum":
-                                double dMin = Convert.ToDouble(dt.Compute("Min(" + columnName + ")", columnFilter));
+                                double dMin = ToDoubleOrZero(dt.Compute("Min(" + columnName + ")", columnFilter));
                                 kq = dMin.ToString(stringFormat);
                                 break;
                         }
@@ -438,6 +438,11 @@ namespace LorlaNor.SM.FormBrowse1
                 }
             }
 
+        }
+
+        private static double ToDoubleOrZero(object value)
+        {
+            return value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value);
         }
 
         public void AddValueSummary(string[] fieldNames, string[] value)
