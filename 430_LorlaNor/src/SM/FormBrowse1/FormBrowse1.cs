@@ -409,10 +409,10 @@ namespace LorlaNor.SM.FormBrowse1
         /// </summary>
         void GrdBrowse_KeyUp(object sender, KeyEventArgs e)
         {
-            // When any handler is attached to KeyUp_All, this whole method does nothing, so grid
-            // KeyUp never raises the F1–F12 events.
+            // When any handler is attached to KeyUp_All, it gets the key and grid KeyUp never
+            // raises the F1–F12 events.
             if (this.KeyUp_All != null)
-                return;
+            { this.KeyUp_All(this, e); return; }
 
             EventArgs ex = new EventArgs();
             switch (e.Key)
@@ -567,19 +567,19 @@ namespace LorlaNor.SM.FormBrowse1
                     switch (kindSum.Name)
                     {
                         case "Sum":
-                            sumString = Convert.ToDouble(tb.Compute("Sum(" + fieldName + ")", filtrt)).ToString(stringFormat);
+                            sumString = FormatComputed(tb.Compute("Sum(" + fieldName + ")", filtrt), stringFormat);
                             break;
                         case "Average":
-                            sumString = Convert.ToDouble(tb.Compute("Avg(" + fieldName + ")", filtrt)).ToString(stringFormat);
+                            sumString = FormatComputed(tb.Compute("Avg(" + fieldName + ")", filtrt), stringFormat);
                             break;
                         case "Count":
                             sumString = Convert.ToDouble(tb.Compute("Count(" + fieldName + ")", filtrt)).ToString(stringFormat);
                             break;
                         case "Maximum":
-                            sumString = Convert.ToDouble(tb.Compute("Max(" + fieldName + ")", filtrt)).ToString(stringFormat);
+                            sumString = FormatComputed(tb.Compute("Max(" + fieldName + ")", filtrt), stringFormat);
                             break;
                         case "Minimum":
-                            sumString = Convert.ToDouble(tb.Compute("Min(" + fieldName + ")", filtrt)).ToString(stringFormat);
+                            sumString = FormatComputed(tb.Compute("Min(" + fieldName + ")", filtrt), stringFormat);
                             break;
                         // An unrecognized calculator name leaves the summary text empty.
                         default:
@@ -595,6 +595,11 @@ namespace LorlaNor.SM.FormBrowse1
                     });
                 }
             }
+        }
+
+        private static string FormatComputed(object value, string format)
+        {
+            return (value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value)).ToString(format);
         }
 
         public void AddValueSummary(string[] fieldNames, string[] value)
