@@ -283,8 +283,8 @@ namespace LorlaNor.SM.FormBrowse2
         /// </summary>
         public event GridKeyUp_CTRL_R CTRL_L;
         /// <summary>
-        /// When KeyUp_All has any subscriber, GrdBrowse_KeyUp returns at once and no F1–F12 event
-        /// is raised. This class never invokes KeyUp_All itself.
+        /// When KeyUp_All has any subscriber, GrdBrowse_KeyUp raises it and no F1–F12 event is
+        /// raised.
         /// </summary>
         public delegate void GridKeyUp_All(object sender, EventArgs e);
         public event GridKeyUp_All KeyUp_All;
@@ -682,7 +682,7 @@ namespace LorlaNor.SM.FormBrowse2
         {
             EventArgs ev;
             if (KeyUp_All != null)
-                return;
+            { KeyUp_All(this, e); return; }
             switch (e.Key)
             {
                 case (Key.F1):
@@ -864,14 +864,16 @@ namespace LorlaNor.SM.FormBrowse2
                         switch (kindSum.Name)
                         {
                             case "Sum":
-                                double sum = Convert.ToDouble(dv.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFindName));
+                                object sumObj = dv.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFindName);
+                                double sum = sumObj == DBNull.Value ? 0 : Convert.ToDouble(sumObj);
                                 // The computed number is formatted here with stringFormat. That
                                 // text is then passed as the summary's StringFormat, so it should
                                 // contain no '{' or '}'.
                                 resultStr = sum.ToString(stringFormat);
                                 break;
                             case "Average":
-                                double avg = Convert.ToDouble(dv.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFindName));
+                                object avgObj = dv.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFindName);
+                                double avg = avgObj == DBNull.Value ? 0 : Convert.ToDouble(avgObj);
                                 resultStr = avg.ToString(stringFormat);
                                 break;
                             case "Count":
@@ -879,11 +881,13 @@ namespace LorlaNor.SM.FormBrowse2
                                 resultStr = count.ToString(stringFormat);
                                 break;
                             case "Maximum":
-                                double max = Convert.ToDouble(dv.ToTable().Compute("Max(" + fieldNames[i] + ")", strFindName));
+                                object maxObj = dv.ToTable().Compute("Max(" + fieldNames[i] + ")", strFindName);
+                                double max = maxObj == DBNull.Value ? 0 : Convert.ToDouble(maxObj);
                                 resultStr = max.ToString(stringFormat);
                                 break;
                             case "Minimum":
-                                double min = Convert.ToDouble(dv.ToTable().Compute("Min(" + fieldNames[i] + ")", strFindName));
+                                object minObj = dv.ToTable().Compute("Min(" + fieldNames[i] + ")", strFindName);
+                                double min = minObj == DBNull.Value ? 0 : Convert.ToDouble(minObj);
                                 resultStr = min.ToString(stringFormat);
                                 break;
                         }
