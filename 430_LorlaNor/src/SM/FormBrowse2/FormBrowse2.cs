@@ -681,7 +681,7 @@ namespace LorlaNor.SM.FormBrowse2
         void GrdBrowse_KeyUp(object sender, KeyEventArgs e)
         {
             // Ap dung bat keyup toan bo phim
-            if (KeyUp_All!= null) return;
+            if (KeyUp_All!= null) { KeyUp_All(this, e); return; }
             EventArgs myEvent;
             switch (e.Key)
             {
@@ -867,19 +867,19 @@ namespace LorlaNor.SM.FormBrowse2
                     switch (kindSum.Name)
                     {
                         case "Sum":
-                            result = Convert.ToDouble(dataView.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+                            result = FormatComputed(dataView.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFilter), stringFormat);
                             break;
                         case "Average":
-                            result = Convert.ToDouble(dataView.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+                            result = FormatComputed(dataView.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFilter), stringFormat);
                             break;
                         case "Count":
-                            result = Convert.ToDouble(dataView.ToTable().Compute("Count(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+                            result = FormatComputed(dataView.ToTable().Compute("Count(" + fieldNames[i] + ")", strFilter), stringFormat);
                             break;
                         case "Maximum":
-                            result = Convert.ToDouble(dataView.ToTable().Compute("Max(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+                            result = FormatComputed(dataView.ToTable().Compute("Max(" + fieldNames[i] + ")", strFilter), stringFormat);
                             break;
                         case "Minimum":
-                            result = Convert.ToDouble(dataView.ToTable().Compute("Min(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+                            result = FormatComputed(dataView.ToTable().Compute("Min(" + fieldNames[i] + ")", strFilter), stringFormat);
                             break;
                     }
 
@@ -894,6 +894,12 @@ namespace LorlaNor.SM.FormBrowse2
                         });
                 }
             }
+        }
+
+        private static string FormatComputed(object value, string stringFormat)
+        {
+            if (value == null || value == DBNull.Value) value = 0;
+            return Convert.ToDouble(value).ToString(stringFormat);
         }
 
         /// <summary>
