@@ -686,6 +686,8 @@ namespace LorlaNor.SM.FormBrowse3
             // left as it is.
             if (grdKeyUp_All != null)
             {
+                EventArgs es = new EventArgs();
+                grdKeyUp_All(this, es);
             }
             else
             {
