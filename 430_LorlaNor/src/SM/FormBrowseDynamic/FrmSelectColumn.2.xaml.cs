@@ -58,9 +58,8 @@ namespace LorlaNor.SM.FormBrowseDynamic
             tbLstCol.Columns.Add("key_join", typeof(string));
             tbLstCol.Columns.Add("hasdetail", typeof(int));
             // Each ';'-separated entry is "field:part:part…", where h= sets the caption and j=
-            // marks a joined column; an empty lstColumnUsed still yields one row with an empty
-            // field.
-            var arr = lstColumnUsed.Split(';');
+            // marks a joined column; empty entries are skipped.
+            var arr = lstColumnUsed.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < arr.Length; i++)
             {
                 var item = arr[i];
@@ -560,7 +559,8 @@ namespace LorlaNor.SM.FormBrowseDynamic
                     _dr["ten_bang"] = frm.table_name;
                     // The new row is only added to the table on screen; the dialog is expected to
                     // save it itself.
-                    _dr["browse"] = frm.vbrowse;
+                    _dr["vbrowse"] = frm.vbrowse;
+                    _dr["ebrowse"] = frm.ebrowse;
                     _dr["key_join"] = frm.key_join;
                     _tbdynamicreportDetail.Rows.Add(_dr);
                 }
