@@ -61,7 +61,7 @@ namespace LorlaNor.SM.FormBrowseDynamic
             tbLstCol.Columns.Add("hasdetail", typeof(int));
             tbLstCol.Columns.Add("col_pair", typeof(string));
 
-            String[] strsl = this.lstColumnUsed.Split(';');
+            String[] strsl = this.lstColumnUsed.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < strsl.Length; i++)
             {
                 string s = strsl[i];
@@ -607,7 +607,8 @@ namespace LorlaNor.SM.FormBrowseDynamic
                 {
                     DataRow dr = _tbdynamicreportDetail.NewRow();
                     dr["ten_bang"] = _frm.table_name;
-                    dr["browse"] = _frm.vbrowse;
+                    dr["vbrowse"] = _frm.vbrowse;
+                    dr["ebrowse"] = _frm.ebrowse;
                     dr["key_join"] = _frm.key_join;
                     _tbdynamicreportDetail.Rows.Add(dr);
                 }
