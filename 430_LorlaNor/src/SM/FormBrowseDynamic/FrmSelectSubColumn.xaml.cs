@@ -139,6 +139,11 @@ namespace LorlaNor.SM.FormBrowseDynamic
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             var tbRecordUsed = GrdListSubCol.DataSource as DataView;
+            if (tbRecordUsed == null)
+            {
+                Close();
+                return;
+            }
             // When the parent row belongs to tbUsed, new columns are placed right after the parent
             // and later columns are moved back. Otherwise they are appended after the highest
             // position.
