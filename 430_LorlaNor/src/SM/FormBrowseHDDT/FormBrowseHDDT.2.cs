@@ -598,11 +598,13 @@ namespace LorlaNor.SM.FormBrowseHDDT
                         // The value is computed once from a copy of the current view, filtered by
                         // strCondition. For example, Sum of 1500 with format "N0" shows "1,500" in
                         // an en-US culture. It does not update when the grid data changes later.
-                        double sum = Convert.ToDouble(dataView.ToTable().Compute("Sum(" + fieldNames[i] + ")", strCondition));
+                        object sumValue = dataView.ToTable().Compute("Sum(" + fieldNames[i] + ")", strCondition);
+                        double sum = sumValue == DBNull.Value ? 0 : Convert.ToDouble(sumValue);
                         strResult = sum.ToString(stringFormat);
                         break;
                     case "Average":
-                        double average = Convert.ToDouble(dataView.ToTable().Compute("Avg(" + fieldNames[i] + ")", strCondition));
+                        object avgValue = dataView.ToTable().Compute("Avg(" + fieldNames[i] + ")", strCondition);
+                        double average = avgValue == DBNull.Value ? 0 : Convert.ToDouble(avgValue);
                         strResult = average.ToString(stringFormat);
                         break;
                     case "Count":
@@ -610,11 +612,13 @@ namespace LorlaNor.SM.FormBrowseHDDT
                         strResult = count.ToString(stringFormat);
                         break;
                     case "Maximum":
-                        double max = Convert.ToDouble(dataView.ToTable().Compute("Max(" + fieldNames[i] + ")", strCondition));
+                        object maxValue = dataView.ToTable().Compute("Max(" + fieldNames[i] + ")", strCondition);
+                        double max = maxValue == DBNull.Value ? 0 : Convert.ToDouble(maxValue);
                         strResult = max.ToString(stringFormat);
                         break;
                     case "Minimum":
-                        double min = Convert.ToDouble(dataView.ToTable().Compute("Min(" + fieldNames[i] + ")", strCondition));
+                        object minValue = dataView.ToTable().Compute("Min(" + fieldNames[i] + ")", strCondition);
+                        double min = minValue == DBNull.Value ? 0 : Convert.ToDouble(minValue);
                         strResult = min.ToString(stringFormat);
                         break;
                 }
