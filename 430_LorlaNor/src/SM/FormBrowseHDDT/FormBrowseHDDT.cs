@@ -622,19 +622,19 @@ namespace LorlaNor.SM.FormBrowseHDDT
 					switch(kindSum.Name)
 					{
 						case "Sum":
-								stringSum = Convert.ToDouble(dt.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+								stringSum = FormatComputed(dt.ToTable().Compute("Sum(" + fieldNames[i] + ")", strFilter), stringFormat);
 								break; 
 						case "Average":
-								stringSum = Convert.ToDouble(dt.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+								stringSum = FormatComputed(dt.ToTable().Compute("Avg(" + fieldNames[i] + ")", strFilter), stringFormat);
 								break;
 						case "Count":
 								stringSum = Convert.ToDouble(dt.ToTable().Compute("Count(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
 								break;
 						case "Maximum":
-								stringSum = Convert.ToDouble(dt.ToTable().Compute("Max(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+								stringSum = FormatComputed(dt.ToTable().Compute("Max(" + fieldNames[i] + ")", strFilter), stringFormat);
 								break;
 						case "Minimum":
-								 stringSum = Convert.ToDouble(dt.ToTable().Compute("Min(" + fieldNames[i] + ")", strFilter)).ToString(stringFormat);
+								 stringSum = FormatComputed(dt.ToTable().Compute("Min(" + fieldNames[i] + ")", strFilter), stringFormat);
 								break;
 					}
 
@@ -643,6 +643,11 @@ namespace LorlaNor.SM.FormBrowseHDDT
 					frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Add(new SummaryDefinition{SourceFieldName = fieldNames[i], StringFormat = stringSum, Calculator = new ValueSummaryCalculator() });
 				}	
 			}
+		}
+
+		private static string FormatComputed(object value, string stringFormat)
+		{
+			return (value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value)).ToString(stringFormat);
 		}
 
 		/// <summary>
