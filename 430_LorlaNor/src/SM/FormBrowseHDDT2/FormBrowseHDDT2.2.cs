@@ -818,11 +818,13 @@ namespace LorlaNor.SM.FormBrowseHDDT2
                         switch (kindSum.Name)
                         {
                             case "Sum":
-                                double sumValue = Convert.ToDouble(dv.ToTable().Compute(@"Sum(" + fieldNames[i] + ")", strfilter));
+                                object sumResult = dv.ToTable().Compute(@"Sum(" + fieldNames[i] + ")", strfilter);
+                                double sumValue = sumResult == DBNull.Value ? 0 : Convert.ToDouble(sumResult);
                                 value = sumValue.ToString(stringFormat);
                                 break;
                             case "Average":
-                                double avg = Convert.ToDouble(dv.ToTable().Compute(@"Avg(" + fieldNames[i] + ")", strfilter));
+                                object avgResult = dv.ToTable().Compute(@"Avg(" + fieldNames[i] + ")", strfilter);
+                                double avg = avgResult == DBNull.Value ? 0 : Convert.ToDouble(avgResult);
                                 value = avg.ToString(stringFormat);
                                 break;
                             case "Count":
@@ -830,11 +832,13 @@ namespace LorlaNor.SM.FormBrowseHDDT2
                                 value = count.ToString(stringFormat);
                                 break;
                             case "Maximum":
-                                double max = Convert.ToDouble(dv.ToTable().Compute(@"Max(" + fieldNames[i] + ")", strfilter));
+                                object maxResult = dv.ToTable().Compute(@"Max(" + fieldNames[i] + ")", strfilter);
+                                double max = maxResult == DBNull.Value ? 0 : Convert.ToDouble(maxResult);
                                 value = max.ToString(stringFormat);
                                 break;
                             case "Minimum":
-                                double min = Convert.ToDouble(dv.ToTable().Compute(@"Min(" + fieldNames[i] + ")", strfilter));
+                                object minResult = dv.ToTable().Compute(@"Min(" + fieldNames[i] + ")", strfilter);
+                                double min = minResult == DBNull.Value ? 0 : Convert.ToDouble(minResult);
                                 value = min.ToString(stringFormat);
                                 break;
                         }
