@@ -844,15 +844,15 @@ namespace LorlaNor.SM.FormBrowseHDDT2
                     // format.
                     switch (kindSum.Name)
                     {
-                        case "Sum": getSum = Convert.ToDouble(dv.ToTable().Compute("Sum(" + fieldNames[i] + ")", f)).ToString(stringFormat);
+                        case "Sum": getSum = FormatComputed(dv.ToTable().Compute("Sum(" + fieldNames[i] + ")", f), stringFormat);
                             break;
-                        case "Average": getSum = Convert.ToDouble(dv.ToTable().Compute("Avg(" + fieldNames[i] + ")", f)).ToString(stringFormat);
+                        case "Average": getSum = FormatComputed(dv.ToTable().Compute("Avg(" + fieldNames[i] + ")", f), stringFormat);
                             break;
-                        case "Count": getSum = Convert.ToDouble(dv.ToTable().Compute("Count(" + fieldNames[i] + ")", f)).ToString(stringFormat);
+                        case "Count": getSum = FormatComputed(dv.ToTable().Compute("Count(" + fieldNames[i] + ")", f), stringFormat);
                             break;
-                        case "Maximum": getSum = Convert.ToDouble(dv.ToTable().Compute("Max(" + fieldNames[i] + ")", f)).ToString(stringFormat);
+                        case "Maximum": getSum = FormatComputed(dv.ToTable().Compute("Max(" + fieldNames[i] + ")", f), stringFormat);
                             break;
-                        case "Minimum": getSum = Convert.ToDouble(dv.ToTable().Compute("Min(" + fieldNames[i] + ")", f)).ToString(stringFormat);
+                        case "Minimum": getSum = FormatComputed(dv.ToTable().Compute("Min(" + fieldNames[i] + ")", f), stringFormat);
                             break;
                         default:
                             break;
@@ -870,6 +870,12 @@ namespace LorlaNor.SM.FormBrowseHDDT2
             }
         }
 
+
+        private static string FormatComputed(object value, string stringFormat)
+        {
+            // Compute gives DBNull when no row matches the filter; that is shown as 0.
+            return (value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value)).ToString(stringFormat);
+        }
 
         /// <summary>
         /// Tạo 1 summary dáng như footer trong report và có thiết lập 1 điều kiện filter thể hiện giá trị bằng.
