@@ -391,8 +391,12 @@ namespace LorlaNor.SM.FrameBrowse
                                                                                                                   "''");
 
                                                                                             string s1 =
-                                                                                                dr2.Cells[s.Trim()].
-                                                                                                    Value.ToString();
+                                                                                                dr2.Cells[s.Trim()].Value is DateTime
+                                                                                                    ? string.Format(
+                                                                                                        "{0:yyyyMMdd}",
+                                                                                                        dr2.Cells[s.Trim()].Value)
+                                                                                                    : dr2.Cells[s.Trim()].
+                                                                                                          Value.ToString();
                                                                                             if (s1.Equals(s2)) iCountKey++;
                                                                                             else
                                                                                             {
