@@ -71,8 +71,8 @@ namespace LorlaNor.SM.SMFormBrowse
 
                 if (GrdBrowse.ActiveCell != null)
                 {
-                    // Throws if the active cell's Value is null.
-                    oFind._txtFind.Text = GrdBrowse.ActiveCell.Value.ToString();
+                    // An active cell whose Value is null seeds an empty string.
+                    oFind._txtFind.Text = Convert.ToString(GrdBrowse.ActiveCell.Value);
                     oFind._txtFind.SelectAll();
                 }
 
