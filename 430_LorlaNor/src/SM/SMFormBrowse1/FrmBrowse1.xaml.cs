@@ -64,7 +64,7 @@ namespace LorlaNor.SM.SMFormBrowse1
                 if (GrdBrowse.ActiveCell != null)
                 {
 
-                    oFind._txtFind.Text = GrdBrowse.ActiveCell.Value.ToString();
+                    oFind._txtFind.Text = System.Convert.ToString(GrdBrowse.ActiveCell.Value);
                     oFind._txtFind.SelectAll();
                 }
             }
