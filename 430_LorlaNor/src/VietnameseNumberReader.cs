@@ -147,7 +147,7 @@ namespace LorlaNor
                 {
                     sReadPhanLe = Setting.PointText + " " + sReadPhanLe + Setting.EndPointText;
                     // The "only" suffix is dropped whenever a decimal part is read.
-                    Setting.Only = "";
+                    return (Setting.BeginText + sRead + sReadPhanLe + Setting.EndText).Trim();
                 }
                 return (Setting.BeginText + sRead + sReadPhanLe + Setting.EndText + Setting.Only).Trim();
             }
