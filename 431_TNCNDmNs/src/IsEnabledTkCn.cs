@@ -22,7 +22,7 @@ namespace TNCNDmNs
                 switch (param)
                 {
                     case "tk_cn":
-                        if (values[0] != DependencyProperty.UnsetValue)
+                        if (values[0] != null && values[0] != DependencyProperty.UnsetValue)
                         {
                             if (values[0].ToString() == "1")
                                 retVal = false;
