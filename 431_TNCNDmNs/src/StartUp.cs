@@ -411,6 +411,8 @@ namespace TNCNDmNs
                         }
                         break;
                 }
+                IsLoadFromLookUp = false;
+                currActionTask = SmDefine.ActionTask.None;
             }
             else
             {
