@@ -22,6 +22,7 @@ namespace TNCNTK1_TT80_2
             // Value is bound two-way to this control's own Text and updates on every change, so
             // Value reads back the text string and setting Value rewrites Text.
             SetBinding(CustomTextBox.ValueProperty, new Binding("Text") { Source = this, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged, Mode = BindingMode.TwoWay });
+            ValidChars = new char[0];
         }
 
         private char[] ValidChars { get; set; }
