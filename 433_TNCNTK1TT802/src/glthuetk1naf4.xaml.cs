@@ -123,7 +123,7 @@ namespace TNCNTK1_TT80_2
             {
                 // A qui of 0 selects "A" with Ky1 as the period. Otherwise it selects "B" with the
                 // quarter.
-                fileName = (StartUp.nLanbosung.ToString() == "0" ? "" : string.Format("bs{0}_", StartUp.nLanbosung)) + string.Format("{0}{1}_TNCN10_{2:00}{3:0000}.xml", StartUp.sParam.Substring(5, 2), StartUp.qui.Equals(0) ? "A" : "B", StartUp.qui.Equals(0) ? StartUp.Ky1 : StartUp.qui, StartUp.Nam1);
+                fileName = string.Format("{0}{1}_TNCN10_{2:00}{3:0000}.xml", StartUp.sParam.Substring(5, 2), StartUp.qui.Equals(0) ? "A" : "B", StartUp.qui.Equals(0) ? StartUp.Ky1 : StartUp.qui, StartUp.Nam1);
             }
             // An amended declaration (nLanbosung above zero) gets the "bs{n}_" prefix. Zero or a
             // negative count adds none.
