@@ -357,7 +357,7 @@ namespace BraviLor
                 }
             }
 
-            float tablewidth = list[0].Sum(x => x.WidthF);
+            float tablewidth = no_col > 0 ? list[0].Sum(x => x.WidthF) : 0f;
             table.WidthF = stablesize;
 
             for (int i = 0; i < no_col; i++)
