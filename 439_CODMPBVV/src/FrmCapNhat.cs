@@ -124,13 +124,13 @@ namespace CODMPBVV
                                 sql = sql + " WHERE ma_vv_gt = @ma_vv_gt";
                                 sql = sql + " AND ma_vv = @ma_vv";
                                 if (this.txtNgay_hl2.Value == null)
-                                    sql = sql + " AND (ngay_hl1>='" + String.Format("{0:yyyyMMdd}", (DateTime)this.txtNgay_hl1.Value) + "' OR ngay_hl2 IS NULL)";
+                                    sql = sql + " AND (ngay_hl2>='" + String.Format("{0:yyyyMMdd}", (DateTime)this.txtNgay_hl1.Value) + "' OR ngay_hl2 IS NULL)";
                                 else {
                                     // With an end date, an existing assignment counts as a
                                     // duplicate when it starts on or before that end date and ends
-                                    // on or after it, or is open-ended.
+                                    // on or after the start date, or is open-ended.
                                     sql = sql + " AND (ngay_hl1 <= '" + String.Format("{0:yyyyMMdd}", (DateTime)this.txtNgay_hl2.Value) + "')";
-                                    sql = sql + " AND (ngay_hl2 >= '" + String.Format("{0:yyyyMMdd}", (DateTime)this.txtNgay_hl2.Value) + "' OR ngay_hl2 IS NULL)";
+                                    sql = sql + " AND (ngay_hl2 >= '" + String.Format("{0:yyyyMMdd}", (DateTime)this.txtNgay_hl1.Value) + "' OR ngay_hl2 IS NULL)";
                                 }
                                 SqlCommand sqlCommand = new SqlCommand();
                                 sqlCommand.CommandText = sql;
