@@ -12,7 +12,10 @@ namespace Inctpng
             // -1 means no selection for a null or blank code.
             int index = -1;
             if (value != null && !string.IsNullOrEmpty(value.ToString().Trim()))
-           index  = SmVoucherLib.StartUpTrans.tbStatus.Rows.IndexOf(SmVoucherLib.StartUpTrans.tbStatus.Select("Ma_post =" + (value != null ? value.ToString() : null))[0]);
+            {
+                var rows = SmVoucherLib.StartUpTrans.tbStatus.Select("Ma_post =" + (value != null ? value.ToString() : null));
+                if (rows.Length > 0) index = SmVoucherLib.StartUpTrans.tbStatus.Rows.IndexOf(rows[0]);
+            }
             return index;
         }
 
