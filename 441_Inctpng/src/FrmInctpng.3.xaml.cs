@@ -97,7 +97,10 @@ namespace Inctpng
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
             //Để validation ở cuối form vì user có thể thay đổi mã nt nhưng ở ngoài form (như Bảng giá)
-            IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+            {
+                IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
+            }
             
             if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
             {
