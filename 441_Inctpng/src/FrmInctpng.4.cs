@@ -93,6 +93,18 @@ namespace Inctpng
                             return true;
 
                         x["so_luong"] = dhValue[0]["sl_pn"];
+                        decimal tien0_x = SysFunc.Round(Sys.Data.ToDec(x["so_luong"]) * Sys.Data.ToDec(x["gia0"]), StartUpTrans.M_ROUND);
+                        decimal tien_nt0_x = SysFunc.Round(Sys.Data.ToDec(x["so_luong"]) * Sys.Data.ToDec(x["gia_nt0"]), StartUpTrans.M_ROUND_NT);
+                        if (drvParent["ma_nt"].ToString().Equals(Sys.Option.M_MA_NT0))
+                            tien_nt0_x = tien0_x;
+                        decimal ck_x = tien0_x * Sys.Data.ToDec(x["tl_ck"]) / 100;
+                        decimal ck_nt_x = tien_nt0_x * Sys.Data.ToDec(x["tl_ck"]) / 100;
+                        x["tien0"] = tien0_x;
+                        x["tien_nt0"] = tien_nt0_x;
+                        x["ck"] = ck_x;
+                        x["ck_nt"] = ck_nt_x;
+                        x["tien_sau_ck"] = tien0_x - ck_x;
+                        x["tien_sau_ck_nt"] = tien_nt0_x - ck_nt_x;
                         return false;
                     }).ToArray();
 
@@ -169,10 +181,8 @@ namespace Inctpng
                     }
                 ).ToArray();
 
-                if (rows.Length == 0)
-                    return;
-
                 bool ck = false;
+                if (rows.Length != 0)
                 foreach (System.Data.DataRowView rowPn in rows)
                 {
                     i += 1;
