@@ -37,7 +37,7 @@ namespace Inctpng
                 // 10 and 5 give t_ck_nt 15.
                 var s = (from DataRow c in StartUpTrans.DsTrans.Tables[1].AsEnumerable().Where(b => b.Field<string>("stt_rec") == stt_rec) group c by c["stt_rec"].ToString().Trim() into x select new { ck_nt = x.Sum(d => d["ck_nt"].ToDec()), tien_sau_ck_nt = x.Sum(d => (d["tien_sau_ck_nt"]).ToDec()), ck = x.Sum(d => d["ck"].ToDec()), tien_sau_ck = x.Sum(d => (d["tien_sau_ck"]).ToDec()) }).ToArray();
                 
-                // With no detail lines, the master totals keep their previous values.
+                // With no detail lines, the master totals are set to zero.
                 if (s.Any())
                 {
                     drMaster["t_ck_nt"] = s[0].ck_nt;
@@ -45,6 +45,14 @@ namespace Inctpng
                     drMaster["t_ck"] = s[0].ck;
                     drMaster["t_tien_sau_ck"] = s[0].tien_sau_ck;
                     // Runs only after the totals above are written.
+                    Tinh1hdthue();
+                }
+                else
+                {
+                    drMaster["t_ck_nt"] = 0m;
+                    drMaster["t_tien_sau_ck_nt"] = 0m;
+                    drMaster["t_ck"] = 0m;
+                    drMaster["t_tien_sau_ck"] = 0m;
                     Tinh1hdthue();
                 }
             }
