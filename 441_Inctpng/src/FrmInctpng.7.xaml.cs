@@ -512,8 +512,8 @@ namespace Inctpng
             {
                 var tb = sender as TextBox;
                 tb.SelectedText = Environment.NewLine;
-                tb.SelectionStart = tb.SelectionStart + 1;
-                tb.SelectionLength = 1;
+                tb.SelectionStart = tb.SelectionStart + Environment.NewLine.Length;
+                tb.SelectionLength = 0;
                 e.Handled = true;
             }
             else if (Keyboard.IsKeyDown(Key.Return))
