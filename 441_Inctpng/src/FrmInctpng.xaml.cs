@@ -141,9 +141,9 @@ namespace Inctpng
                     // Subtracting this line's own amounts from the voucher-wide sums leaves what
                     // the other tax lines hold. For example, lines summing to 1000 with this line
                     // at 600 leave 400 for the others.
-                    ptien_nt = (ptien_nt - decimal.Parse(rd.Cells["t_tien_nt"].Value.ToString()))
+                    ptien_nt = (ptien_nt - frm.ParseDecimal(rd.Cells["t_tien_nt"].Value, 0))
                         .Round(StartUpTrans.M_ROUND_NT);
-                    ptien = (ptien - decimal.Parse(rd.Cells["t_tien"].Value.ToString()))
+                    ptien = (ptien - frm.ParseDecimal(rd.Cells["t_tien"].Value, 0))
                         .Round(StartUpTrans.M_ROUND);
 
                     // The voucher value is the amount after discount plus costs, kept separately
