@@ -165,6 +165,8 @@ namespace Fathtg3
                 tbData.TableName = "tbDetail";
                 // A copy is added because the same DataTable cannot belong to two DataSets, and
                 // tbInfo still belongs to the earlier dsReport.
+                tbInfo.Rows.Clear();
+                tbInfo.Rows.Add(nam, tuky, denky, g_kieu_bc);
                 dsReport.Tables.Add(tbInfo.Copy());
 
                 // The layout is rebuilt because the report style, and with it the column list, may
