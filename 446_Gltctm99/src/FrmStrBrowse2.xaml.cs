@@ -28,8 +28,8 @@ namespace Gltctm99
         int icbChuoi = -1;
         public bool isOk = false;
         /// <summary>
-        /// Cached dmbrowse rows with columns id, id0 and stringbrowse, loaded only in the
-        /// constructor.
+        /// Cached dmbrowse rows with columns id, id0 and stringbrowse, loaded in the constructor
+        /// and kept in step with formats saved by F4.
         /// </summary>
         DataTable Dmbrowse = new DataTable();
         string M_LAN = string.Empty;
@@ -534,8 +534,9 @@ namespace Gltctm99
                 SelectedRecordCollection Target = this.GrdListStrBrowse.SelectedItems.Records;
                 if (Target.Count > 0)
                 {
-                    // The dictionary is read at most once per form, and only for languages other
-                    // than "V". The "H=" handling below reads it under the same condition.
+                    // The dictionary is loaded at most once per form, and only for languages other
+                    // than "V". A failed load is tried again on the next F9. The "H=" handling
+                    // below reads it only when it was loaded.
                     if (this.LanguageDictionary == null && !this.M_LAN.Equals("V"))
                     {
                         SqlConnection SqlCon = new SqlConnection(M_Connect_String);
@@ -553,6 +554,7 @@ namespace Gltctm99
                         }
                         catch (Exception ex)
                         {
+                            this.LanguageDictionary = null;
                             MessageBox.Show(ex.Message);
                         }
                     }
@@ -646,15 +648,16 @@ namespace Gltctm99
                                         case "H":
                                             {
                                                 string ss = d[1].Trim();
-                                                // For any language other than "V", the label is
+                                                // For any language other than "V", when the
+                                                // dictionary was loaded, the label is
                                                 // swapped for the "ecaption" of the first dictionary
                                                 // row whose "caption" matches. If no row matches,
                                                 // the label is cleared.
-                                                if (!this.M_LAN.Equals("V"))
+                                                if (!this.M_LAN.Equals("V") && this.LanguageDictionary != null)
                                                 {
                                                     // The caption is matched with LIKE, so wildcard
                                                     // characters in the label act as a pattern.
-                                                    DataRow[] Arr = this.LanguageDictionary.Select("caption LIKE '" + ss + "'");
+                                                    DataRow[] Arr = this.LanguageDictionary.Select("caption LIKE '" + ss.Replace("'", "''") + "'");
                                                     if (Arr.Length > 0)
                                                     {
                                                         ss = Arr[0]["ecaption"].ToString();
@@ -776,6 +779,7 @@ namespace Gltctm99
                                         Sqlcm.Connection = Sqlconn;
                                         Sqlcm.ExecuteNonQuery();
                                         Sqlconn.Close();
+                                        foreach (DataRow r in dr2) r["stringbrowse"] = Str;
                                     }
                                     catch (Exception ex)
                                     {
@@ -817,6 +821,7 @@ namespace Gltctm99
                                 }
                                 sqlBulkCopy.WriteToServer(Dt_temp);
                                 trans.Commit();
+                                this.Dmbrowse.Merge(Dt_temp);
                                 SqlCon.Close();
 
                             }
