@@ -417,9 +417,9 @@ namespace Gltctm99
                 return "'" + ((DateTime)value).ToString("MMM dd yyyy", StartUp.enusCulture) + "'";
             else if (colType == typeof(int) || colType == typeof(decimal) || colType == typeof(double))
             {
-                // A boxed int must be unboxed as int before widening to decimal, because unboxing
-                // it straight to decimal throws.
-                var a = colType == typeof(int) ? (decimal)(int)value : (decimal)value;
+                // A boxed int or double must be unboxed as its own type before converting to
+                // decimal, because unboxing it straight to decimal throws.
+                var a = colType == typeof(int) ? (decimal)(int)value : colType == typeof(double) ? (decimal)(double)value : (decimal)value;
                 // enusCulture gives '.' as the decimal separator, e.g. 1234.5 stays "1234.5" under
                 // a culture that writes "1234,5".
                 var b = a.ToString(StartUp.enusCulture).Trim();
