@@ -300,17 +300,14 @@ namespace Glctpb
             }
 
             string result = "";
-            CellValuePresenter presenter;
+            object tagValue;
             foreach (DataRecord row in oBrowse.DataGrid.Records)
             {
-                // The tag is read through the cell's presenter and editor. Rows with no presenter,
-                // or a null or DBNull value, count as untagged.
-                presenter = CellValuePresenter.FromCell(row.Cells["tag"]);
-                if (presenter != null && presenter.Value != null && presenter.Value != DBNull.Value && presenter.Editor != null)
-                {
-                    if ((bool)presenter.Editor.Value)
-                        result = result + "," + row.Cells["stt_rec"].Value;
-                }
+                // The tag is read from the cell value, so rows scrolled out of view are included.
+                // A null, DBNull or non-bool value counts as untagged.
+                tagValue = row.Cells["tag"].Value;
+                if (tagValue is bool && (bool)tagValue)
+                    result = result + "," + row.Cells["stt_rec"].Value;
             }
 
             if (result == "")
@@ -638,8 +635,8 @@ namespace Glctpb
             XamDataGrid grid = sender as XamDataGrid;
 
             Field field = grid.FieldLayouts[0].Fields["tag"];
-            // The tag column is edited as a bool checkbox, which is what GetSelectedEntries casts
-            // when it reads the editor value.
+            // The tag column is edited as a bool checkbox, which is the value GetSelectedEntries
+            // reads from each cell.
             field.Settings.EditAsType = typeof(bool);
             field.Settings.EditorType = typeof(XamCheckEditor);
             field.Settings.AllowEdit = true;
