@@ -19,8 +19,11 @@ namespace ZCBCKQKD
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // int.Parse throws if the box is empty or not numeric.
-            StartUp.sapxep = int.Parse(txtSapXep.Value.ToString());
+            // An empty or non-numeric box leaves the dialog open.
+            int value;
+            if (txtSapXep.Value == null || !int.TryParse(txtSapXep.Value.ToString(), out value))
+                return;
+            StartUp.sapxep = value;
             this.Close();
         }
 
