@@ -510,7 +510,7 @@ namespace ARSO1B
             _dtMaster.Columns.Add(_new);
 
             _new = new DataColumn("ndu_cuoi_ky_no_nt", typeof(decimal));
-            _new.DefaultValue = Math.Abs(DecimalTryParse(dsReport.Tables[0].Rows[2]["ps_no_nt"]) + DecimalTryParse(dsReport.Tables[0].Rows[2]["ps_co_nt"]));
+            _new.DefaultValue = Math.Abs(DecimalTryParse(dsReport.Tables[0].Rows[2]["ps_no_nt"]));
             _dtMaster.Columns.Add(_new);
 
             _new = new DataColumn("ndu_cuoi_ky_co_nt", typeof(decimal));
