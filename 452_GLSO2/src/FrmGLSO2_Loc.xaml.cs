@@ -38,7 +38,10 @@ namespace GLSO2
                 bo_nkcd = 1;
             }
             
-            this.txtLoaibc.Value = "1";
+            if (string.IsNullOrEmpty(this.txtLoaibc.Text))
+            {
+                this.txtLoaibc.Value = "1";
+            }
             this.txtNgayMoSo.dValue = this.txtStartDateTime.dValue;
             this.txtStartDateTime.Focus();
         }
