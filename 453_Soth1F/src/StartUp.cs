@@ -141,10 +141,11 @@ namespace Soth1F
         }
         void oBrowse_CTRL_L(object sender, EventArgs e)
         {
-            loc = new Soth1FLoc();
-            loc.DataContext = dtFilter;
-            loc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
-            if (!loc.ShowDialog()) return;
+            Soth1FLoc newLoc = new Soth1FLoc();
+            newLoc.DataContext = dtFilter;
+            newLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? drCommandInfo["bar"].ToString() : drCommandInfo["bar2"].ToString());
+            if (!newLoc.ShowDialog()) return;
+            loc = newLoc;
             cmdQuery.Parameters["@Ngay_ct1"].Value = loc.txtNgay_ct1.Value;
             cmdQuery.Parameters["@Ngay_ct2"].Value = loc.txtNgay_ct2.Value;
             cmdQuery.Parameters["@Advance"].Value = GetAdvance();
