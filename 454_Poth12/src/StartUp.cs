@@ -312,6 +312,8 @@ from dynamicreport a
                     DataSet ods = SysObj.ExcuteReader(cmd);
                     DataTable dtData = ods.Tables[0];
                     ods.Tables.Remove(dtData);
+                    DataSourceReport = ods;
+                    tbInfo = CreateTableInfo(StartDate, EndDate);
 
                     var ctrl = oBrowse.frmBrw.ToolBar.FindName("btnEdit");
                     (ctrl as System.Windows.Controls.Button).IsEnabled = false;
