@@ -35,7 +35,7 @@ namespace SmVoucherLib
                 dsdm = new DataSet();
             if (values == null || values.Length == 0)
                 return;
-            string query = string.Format("SELECT * FROM {0} WHERE dbo.InList({1}, @Codes,',') = 1 AND {2}", tablename, colname, filter.Replace("'", ""));
+            string query = string.Format("SELECT * FROM {0} WHERE dbo.InList({1}, @Codes,',') = 1 AND {2}", tablename, colname, filter);
             SqlCommand cm = new SqlCommand(query);
             cm.Parameters.Add("@Codes", SqlDbType.VarChar).Value = string.Join(",", values);
             DataSet ds = Sql.ExcuteReader(cm);
