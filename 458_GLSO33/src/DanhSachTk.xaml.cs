@@ -27,15 +27,16 @@ namespace GLSO33
         {
             // Checked codes are joined with ", " in list order, matching the Split(',') and Trim
             // in FrmFilter. No checks gives an empty string.
-            strAccounts = string.Join(", ",CommunityViewModel.Accounts.Where(x=> x.IsChecked ==true).Select(tk => tk.tk).ToArray());
+            string accounts = string.Join(", ",CommunityViewModel.Accounts.Where(x=> x.IsChecked ==true).Select(tk => tk.tk).ToArray());
 
             // When StartUp.CheckTrung returns false, the window stays open and strAccounts keeps
-            // the joined value.
-            if (StartUp.CheckTrung(strAccounts) == false)
+            // its previous value.
+            if (StartUp.CheckTrung(accounts) == false)
             {
                 JalroTra.ExMessageBox.Show(0, JalroTra.StartupBase.SysObj, "Tài khoản bị trùng nhau!", "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            strAccounts = accounts;
             this.Close();
         }
        
