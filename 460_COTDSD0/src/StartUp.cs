@@ -140,10 +140,10 @@ namespace COTDSD0
                 oBrowse.ShowDialog();
 
                 // The recalculation runs once per session, with @loai_td equal to the menu
-                // parameter (1, 2 or 3).
+                // parameter (2 or 3), or 1 for the default cdtd table set.
                 SqlCommand updateCmd = new SqlCommand();
                 updateCmd.CommandText = "exec COTDSD0 @loai_td";
-                if (CommandParameter == 1)
+                if (CommandParameter != 2 && CommandParameter != 3)
                     updateCmd.Parameters.Add("@loai_td", SqlDbType.Int).Value = 1;
                 if (CommandParameter == 2)
                     updateCmd.Parameters.Add("@loai_td", SqlDbType.Int).Value = 2;
@@ -297,7 +297,7 @@ namespace COTDSD0
                         // at once.
                         SqlCommand cmd = new SqlCommand();
                         cmd.CommandText = "exec COTDSD0 @loai_td";
-                        if (CommandParameter == 1)
+                        if (CommandParameter != 2 && CommandParameter != 3)
                             cmd.Parameters.Add("@loai_td", SqlDbType.Int).Value = 1;
                         if (CommandParameter == 2)
                             cmd.Parameters.Add("@loai_td", SqlDbType.Int).Value = 2;
