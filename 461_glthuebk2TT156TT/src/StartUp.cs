@@ -423,7 +423,7 @@ namespace glthuebk2TT156TT
                         {
                             ws.Rows[dong0].Cells[i].Value = r[i - 1];
                         }
-                        tongtien += decimal.Parse(r["t_tien2"].ToString().Trim());
+                        tongtien += r["t_tien2"] == DBNull.Value ? 0 : Convert.ToDecimal(r["t_tien2"]);
                        
                     }
                     if (r["ma_nh"].ToString().Trim() == "7")
@@ -446,7 +446,7 @@ namespace glthuebk2TT156TT
                         {
                             ws.Rows[dong0].Cells[i].Value = r[i - 1];
                         }
-                        tongtien += decimal.Parse(r["t_tien2"].ToString().Trim());
+                        tongtien += r["t_tien2"] == DBNull.Value ? 0 : Convert.ToDecimal(r["t_tien2"]);
                        
                     }
                     if (r["ma_nh"].ToString().Trim() == "8")
@@ -466,7 +466,7 @@ namespace glthuebk2TT156TT
                         {
                             ws.Rows[dong0].Cells[i].Value = r[i - 1];
                         }
-                        tongtien += decimal.Parse(r["t_tien2"].ToString().Trim());
+                        tongtien += r["t_tien2"] == DBNull.Value ? 0 : Convert.ToDecimal(r["t_tien2"]);
                         
                     }
                     if (r["ma_nh"].ToString().Trim() == "9")
@@ -486,7 +486,7 @@ namespace glthuebk2TT156TT
                         {
                             ws.Rows[dong0].Cells[i].Value = r[i - 1];
                         }
-                        tongtien += decimal.Parse(r["t_tien2"].ToString().Trim());
+                        tongtien += r["t_tien2"] == DBNull.Value ? 0 : Convert.ToDecimal(r["t_tien2"]);
                        
                     }
                     if (r["ma_nh"].ToString().Trim() == "10")
@@ -506,7 +506,7 @@ namespace glthuebk2TT156TT
                         {
                             ws.Rows[dong0].Cells[i].Value = r[i - 1];
                         }
-                        tongtien += decimal.Parse(r["t_tien2"].ToString().Trim());
+                        tongtien += r["t_tien2"] == DBNull.Value ? 0 : Convert.ToDecimal(r["t_tien2"]);
                        
                     }
                     //bat dau 1->5
