@@ -28,7 +28,7 @@ namespace FXHSPBCC
                                 string _ma_px = "";
                                 // These cases read a second value, so the binding must supply at
                                 // least two.
-                                if (values[1] != DBNull.Value && values[1] != System.Windows.DependencyProperty.UnsetValue)
+                                if (values[1] != null && values[1] != DBNull.Value && values[1] != System.Windows.DependencyProperty.UnsetValue)
                                     _ma_px = values[1].ToString();
                                 if (manline && string.IsNullOrEmpty(_ma_px.Trim()))
                                     return false;
@@ -39,7 +39,7 @@ namespace FXHSPBCC
                             {
                                 bool manline = (bool)values[0];
                                 string _so_lsx = "";
-                                if (values[1] != DBNull.Value && values[1] != System.Windows.DependencyProperty.UnsetValue)
+                                if (values[1] != null && values[1] != DBNull.Value && values[1] != System.Windows.DependencyProperty.UnsetValue)
                                     _so_lsx = values[1].ToString();
                                 if (manline && string.IsNullOrEmpty(_so_lsx.Trim()))
                                     return false;
