@@ -272,7 +272,7 @@ namespace FABCKHTH2
                 tong_trich_kh = Convert.ToDecimal(DataSourceReport.Tables["tbDetail"].Compute("Sum(gt_kh_ky)", ""));
             }
 
-            tbInfo.Rows.Clear();
+            DataSourceReport.Tables["tbInfo"].Rows.Clear();
             // Values must follow tbInfo's column order: Nam, Ky1, Ky2, t_nguyen_gia, t_gt_kh_ky,
             // t_gt_da_kh, t_gt_da_kh1, t_gt_cl. Single-digit periods are zero-padded, so "3"
             // prints as "03".
