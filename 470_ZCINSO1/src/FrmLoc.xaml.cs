@@ -209,13 +209,13 @@ namespace ZCINSO1
                     TxtEndDateTime.Text,
                     txtKho.Text.Trim(),     //3.ma_kho
                     lblTenKho.Text.Trim(),  //ten_kho
-                    string.IsNullOrEmpty(txtKho.Text.Trim()) ? "" : (object)txtKho.RowResult["ten_kho2"].ToString().Trim(),//5.ten_kho2
+                    string.IsNullOrEmpty(txtKho.Text.Trim()) || txtKho.RowResult == null ? "" : (object)txtKho.RowResult["ten_kho2"].ToString().Trim(),//5.ten_kho2
                     txtVatTu.Text.Trim(),   //6.ma_vt
                     lblTenVT.Text.Trim(),   //ten_vt
                     txtVatTu.RowResult["ten_vt2"].ToString().Trim(),  //8.ten_vt2
                     txtMavv.Text.Trim(),    //9.ma_vv
                     lblTenVV.Text.Trim(),   //ten_vv
-                    string.IsNullOrEmpty(txtMavv.Text.Trim()) ? "" : (object)txtMavv.RowResult["ten_vv2"].ToString().Trim(),  //11.ten_vv2
+                    string.IsNullOrEmpty(txtMavv.Text.Trim()) || txtMavv.RowResult == null ? "" : (object)txtMavv.RowResult["ten_vv2"].ToString().Trim(),  //11.ten_vv2
                     TxtNgayLapThe.Text,
                     TxtToSo.Text,
                     TxtNgayMS.Text,
