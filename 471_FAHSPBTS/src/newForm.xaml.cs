@@ -198,7 +198,7 @@ namespace FAHSPBTS
                 // In Edit the creation stamp is read from the first grid row and copied to every
                 // row, so the original creator and time are kept. At least one row must be in the
                 // view.
-                if (StartUp.currActionTask == ActionTask.Edit)
+                if (StartUp.currActionTask == ActionTask.Edit && ((DataView)GrdCt.DataSource)[0]["date0"] != DBNull.Value)
                 {
                     DateTime date0 = Convert.ToDateTime(((DataView)GrdCt.DataSource)[0]["date0"]);
                     string time0 = ((DataView)GrdCt.DataSource)[0]["time0"].ToString();
@@ -381,9 +381,8 @@ namespace FAHSPBTS
 
             }
             // The loop stops one row before the end, so the last row's pair is added here whatever
-            // its ma_td4 is. With a single row nothing is collected, and the code-pair check below
-            // is skipped.
-            if (drw.Count > 1)
+            // its ma_td4 is. With a single row only that row's pair is collected.
+            if (drw.Count > 0)
             {
                 lstVv.Add(drw[drw.Count - 1]["ma_vv"].ToString().Trim());
                 lstTd4.Add(drw[drw.Count - 1]["ma_td4"].ToString().Trim());
