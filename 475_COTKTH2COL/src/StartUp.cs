@@ -185,6 +185,12 @@ namespace COTKTH2_COL
                     cmd.Parameters["@inGroup"].Value = group;
 
                     DataTable tbInfo = DataSourceReport.Tables["tbInfo"].Copy();
+                    tbInfo.Rows[0]["StartDateTime"] = string.Format("{0:dd-MM-yyyy}", (DateTime)StartDate);
+                    tbInfo.Rows[0]["EndDateTime"] = string.Format("{0:dd-MM-yyyy}", (DateTime)EndDate);
+                    tbInfo.Rows[0]["tk"] = tk;
+                    tbInfo.Rows[0]["ten_tk"] = ten_tk;
+                    tbInfo.Rows[0]["ten_tk2"] = ten_tk2;
+                    tbInfo.Rows[0]["NOCO"] = noCo;
                     DataSet sourceM = SysObj.ExcuteReader(cmd);
                     DataTable sourceD = sourceM.Tables[0];
                     DataTable sourceD1 = sourceD.Copy();
@@ -225,6 +231,7 @@ namespace COTKTH2_COL
             int MauBaoCao;
             if (!int.TryParse(_frmSearch.cbMauBaoCao2.Value.ToString(), out MauBaoCao))
                 MauBaoCao = 1;
+            _isD5 = MauBaoCao != 1;
             
             string AdvFilter = _frmSearch.GetAdvFilter();
             QueryData(
