@@ -153,6 +153,7 @@ namespace Poth1
 
                     // The report copy is taken after grouping, so printing sees the same rows as
                     // the grid.
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
                     DataSourceReport.Tables.Add(tbDetail.Copy());
 
                 }
