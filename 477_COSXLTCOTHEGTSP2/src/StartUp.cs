@@ -159,6 +159,8 @@ namespace COSXLT.COTHE_GTSP2
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                if (isFirstLoad && _frmSearch != null)
+                    _frmSearch.Close();
             }
         }
 
