@@ -9,7 +9,7 @@ namespace WelroTorCt
         {
             List<int> indexesOfTablesContainsData = new List<int>();
 
-            for (int i = 0; i < ds.Tables.Count - 1; i++)
+            for (int i = 0; i < ds.Tables.Count; i++)
             {
                 var table = ds.Tables[i];
 
