@@ -329,7 +329,7 @@ namespace SMPBBPHT
 
             // When the form was opened for a specific code, the entered code must equal it
             // exactly.
-            if (!string.IsNullOrEmpty(StartUp.ma_bpht.Trim()) && txtma_bpht.Text.Trim() != StartUp.ma_bpht)
+            if (!string.IsNullOrEmpty((StartUp.ma_bpht ?? "").Trim()) && txtma_bpht.Text.Trim() != StartUp.ma_bpht)
             {
                 TabInfor.SelectedIndex = 0;
                 ExMessageBox.Show(51, "Mã bpht gián tiếp không hợp lệ!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -413,8 +413,7 @@ namespace SMPBBPHT
                 if (RowCheck["ngay_hl1"] != System.DBNull.Value)
                     _ngay_hl11 = System.Convert.ToDateTime(RowCheck["ngay_hl1"]);
 
-                if (RowNext["ngay_hl1"] != System.DBNull.Value)
-                    _ngay_hl12 = System.Convert.ToDateTime(RowNext["ngay_hl1"]);
+                _ngay_hl12 = (RowNext["ngay_hl1"] != System.DBNull.Value) ? System.Convert.ToDateTime(RowNext["ngay_hl1"]) : DateTime.MinValue;
 
                 if (_ngay_hl11 == DateTime.MinValue)
                 {
@@ -432,8 +431,7 @@ namespace SMPBBPHT
                     return false;
                 }
 
-                if (RowCheck["ngay_hl2"] != System.DBNull.Value)
-                    _ngay_hl21 = System.Convert.ToDateTime(RowCheck["ngay_hl2"]);
+                _ngay_hl21 = (RowCheck["ngay_hl2"] != System.DBNull.Value) ? System.Convert.ToDateTime(RowCheck["ngay_hl2"]) : DateTime.MinValue;
 
 
                 if (RowNext["ngay_hl2"] != System.DBNull.Value)
