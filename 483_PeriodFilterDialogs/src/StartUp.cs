@@ -444,14 +444,16 @@ namespace PeriodFilterDialogs
             UpdateInfo(entryRows, entryRows1);
 
             // Save changes
-            SqlConnection connection = GetConnection();
-            Upload(Phanbo, connection);
+            using (SqlConnection connection = GetConnection())
+            {
+                Upload(Phanbo, connection);
 
-            // This must run on the same connection as Upload. #ctpbdk is a local temporary table,
-            // so only the session that created it can see it.
-            SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-New] @Ma_ct", connection);
-            cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
-            cmd.ExecuteNonQuery();
+                // This must run on the same connection as Upload. #ctpbdk is a local temporary table,
+                // so only the session that created it can see it.
+                SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-New] @Ma_ct", connection);
+                cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
+                cmd.ExecuteNonQuery();
+            }
 
             // Cap nhat so lieu phan bổ
             UpdateAmount(entryRows1);
@@ -642,17 +644,20 @@ namespace PeriodFilterDialogs
                     SELECT a.name FROM sys.identity_columns a JOIN sys.objects b ON a.object_id = b.object_id WHERE b.name = @name";
             }
 
-            SqlCommand cmd = new SqlCommand(sql, GetConnection());
-            cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = (object)name ?? DBNull.Value;
-
-            //Creates SQLDataAdapter
-            SqlDataAdapter adapter = new SqlDataAdapter(cmd);
-
             //Creates DataSet
             DataSet ds = new DataSet();
 
-            //Fill the Dataset
-            adapter.Fill(ds);
+            using (SqlConnection connection = GetConnection())
+            {
+                SqlCommand cmd = new SqlCommand(sql, connection);
+                cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = (object)name ?? DBNull.Value;
+
+                //Creates SQLDataAdapter
+                SqlDataAdapter adapter = new SqlDataAdapter(cmd);
+
+                //Fill the Dataset
+                adapter.Fill(ds);
+            }
 
             // If no names come back, every column is removed in GetMergeFields and the field list
             // is empty.
@@ -770,14 +775,16 @@ namespace PeriodFilterDialogs
 
             
             // Save changes
-            SqlConnection connection = GetConnection();
-            Upload(Phanbo, connection);
+            using (SqlConnection connection = GetConnection())
+            {
+                Upload(Phanbo, connection);
 
-            // This runs on the connection that Upload used, because the #ctpbdk temporary table
-            // exists only in that session.
-            SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-Del] @Ma_ct", connection);
-            cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
-            cmd.ExecuteNonQuery();
+                // This runs on the connection that Upload used, because the #ctpbdk temporary table
+                // exists only in that session.
+                SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-Del] @Ma_ct", connection);
+                cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
+                cmd.ExecuteNonQuery();
+            }
 
 
             // Cap nhat so lieu phan bổ
