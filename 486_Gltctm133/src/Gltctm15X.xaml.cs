@@ -818,7 +818,9 @@ namespace Gltctm133
             StartUp.dtInfo.Rows[0]["noi_dung14"] = noi_dung;
 
             StartUp.AddHtmlField(StartUp.dsGltctm133);
-            // tblInfo is added to the page dataset only when it is not there yet.
+            // tblInfo is replaced in the page dataset with a fresh copy of the info table.
+            if (source.Contains("tblInfo"))
+                source.Remove("tblInfo");
             if (!source.Contains("tblInfo"))
             {
                 var tblInfo = StartUp.dtInfo.Copy();
