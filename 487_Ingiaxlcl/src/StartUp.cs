@@ -89,9 +89,9 @@ namespace Ingiaxlcl
         /// <returns></returns>
         public string Extend_oBrowse_Command(Dictionary<string, object> dic)
         {
-            // This static flag stays set for the rest of the process. Every later LoadData, XoaCL,
-            // ApCL, TaoCL and CanApCL call then takes its values from the Extent_ fields instead
-            // of the filter form, and TaoCL skips its dialog.
+            // This static flag stays set until Run opens the filter form. Until then every
+            // LoadData, XoaCL, ApCL, TaoCL and CanApCL call takes its values from the Extent_
+            // fields instead of the filter form, and TaoCL skips its dialog.
             IsExtendCmd = true;
 
             try
@@ -154,10 +154,10 @@ namespace Ingiaxlcl
             // An empty period does nothing.
             if (dv.Count != 0)
             {
-                // The earlier difference is deleted only when every master row already carries
+                // The earlier difference is deleted when any master row already carries
                 // stt_rec_ht. After that, apply always runs, and a voucher is created only when
                 // CanApCL returns false.
-                if (dv.Cast<DataRowView>().All(x => x["stt_rec_ht"].ToString().Trim() != ""))
+                if (dv.Cast<DataRowView>().Any(x => x["stt_rec_ht"].ToString().Trim() != ""))
                     XoaCL();
                 ApCL();
                 if (!CanApCL())
@@ -173,6 +173,7 @@ namespace Ingiaxlcl
         public override void Run()
         {
             Namespace = "Ingiaxlcl";
+            IsExtendCmd = false;
             try
             {
                 M_MA_NT0 = (SysObj.GetOption("M_MA_NT0")).ToString();
