@@ -464,17 +464,18 @@ namespace Glgsdmctgs
                 // Copies start with zero amounts. AddNewRow writes 0 for tien and tien_nt in any
                 // case.
                 dr["tien"] = dr["tien_nt"] = 0;
-                dr["sl_ct_ht"] = 0;
+                if (selectedData.Columns.Contains("sl_ct_ht")) dr["sl_ct_ht"] = 0;
                 // Only rows with so_tu_dong "1" get a generated so_lo, built from stt and the new
                 // ngay_ct1. Other rows keep the source so_lo.
                 if (dr["so_tu_dong"].ToString() == "1")
                 {
                     dr["so_lo"] = GetSo_lo(dr["stt"].ToString(), (DateTime)dr["ngay_ct1"]);
                 }
-                dtGlgsdmctgs.Rows.Add(dr.ItemArray);
             }
 
             AddNewRow(selectedData);
+            foreach (DataRow dr in selectedData.Rows)
+                dtGlgsdmctgs.Rows.Add(dr.ItemArray);
             dtGlgsdmctgs.AcceptChanges();
             ExMessageBox.Show(1050, SysObj, "Chương trình đã thực hiện xong!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
