@@ -65,7 +65,7 @@ namespace COSXLSX.BKLSX
         }
         /// <summary>
         /// Builds the first result window and blocks in ShowDialog until it closes, then shuts the
-        /// application down. Throws nothing: any failure is shown as a message.
+        /// application down unless it runs inside ZalnoVel. Throws nothing: any failure is shown as a message.
         /// </summary>
         public static void CallGridVouchers(object StartDate, object EndDate, string solsx_tu, string solsx_den, string filter1, string filter2)
         {
@@ -152,7 +152,8 @@ namespace COSXLSX.BKLSX
                 oBrowse.frmBrw.LanguageID = "COSXLSX.BKLSX_1";
                 oBrowse.ShowDialog();
 
-                System.Windows.Application.Current.Shutdown();
+                if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel"))
+                    System.Windows.Application.Current.Shutdown();
             }
             catch (Exception ex)
             {
