@@ -214,10 +214,9 @@ namespace Apctpn9
                 // A pending imported invoice supplies its own stt_rec; otherwise a new one is
                 // requested. An empty stt_rec adds nothing.
                 string stt_rec = StartUp.DsImpInv.Tables.Count > 0 && StartUp.DsImpInv.Tables[0].Rows.Count > 0? StartUp.DsImpInv.Tables[0].Rows[0]["stt_rec"].ToString().Trim() : DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.Add;
-
                 if (!string.IsNullOrEmpty(stt_rec))
                 {
+                    currActionTask = ActionTask.Add;
                     // Snapshot of all tables, taken before the new rows are added.
                     DsVitual = StartUpTrans.DsTrans.Copy();
 
@@ -357,7 +356,6 @@ namespace Apctpn9
                 return;
             }
 
-            currActionTask = ActionTask.Copy;
             _formcopy = new FrmCopy();
             LorlaNor.SysFunc.LoadIcon(_formcopy);
             _formcopy.Closed += new EventHandler(_formcopy_Closed);
@@ -374,6 +372,7 @@ namespace Apctpn9
 
                 if (!string.IsNullOrEmpty(stt_rec))
                 {
+                    currActionTask = ActionTask.Copy;
                     #region -------- Data rows --------
 
                     DataRow newrow = StartUpTrans.DsTrans.Tables[0].NewRow();
@@ -2790,6 +2789,10 @@ namespace Apctpn9
             {
                 case "mnuHddv":
                     V_Moi();
+                    if (currActionTask != ActionTask.Add)
+                    {
+                        return;
+                    }
                     DataRowView dr_0 = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                     string stt_rec = dr_0["stt_rec"].ToString();
                     DataSet d = Imex.ImportHddv(stt_rec, StartUpTrans.Ma_ct, StartUpTrans.DsTrans);
@@ -2819,6 +2822,10 @@ namespace Apctpn9
         private void btnChonInv_Click(object sender, RoutedEventArgs e)
         {
             V_Moi();
+            if (currActionTask != ActionTask.Add)
+            {
+                return;
+            }
             DataRowView dr_0 = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             string stt_rec = dr_0["stt_rec"].ToString();
 
