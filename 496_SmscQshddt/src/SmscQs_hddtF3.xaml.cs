@@ -217,8 +217,15 @@ namespace SmscQs_hddt
                 // "25", which must equal the "yy" of the start date (2025 gives "25"). A symbol
                 // shorter than 3 characters gives an empty string, which never matches.
                 string strnamky = strkyhieu.Length >= 3 ? strkyhieu.Substring(1, 2) : string.Empty;
-                // This runs before the start-date validity check below, so Value must already hold
-                // a DateTime here.
+                // This runs before the start-date validity check below, so a start date that is not
+                // a DateTime is reported here.
+                if (!(txtngay_qs1.Value is DateTime))
+                {
+                    ExMessageBox.Show(725, "Ngày mở sổ không hợp lệ!",
+                        MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    txtngay_qs1.Focus();
+                    return false;
+                }
                 DateTime dtnamsd = (DateTime)txtngay_qs1.Value;
                 if (!strnamky.Equals(dtnamsd.ToString("yy")))
                 {
