@@ -158,6 +158,7 @@ namespace INTH2X {
                     // EXEC takes the procedure name from @store. A fifth positional argument of 1
                     // is added only when txtma_kh is not blank.
                     cmd.CommandText = "EXEC @store @loai_bc, @ngay_ct1, @ngay_ct2, @advance" + (string.IsNullOrEmpty(_Form.txtma_kh.Text.Trim()) ? "" : ",1");
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@loai_bc", SqlDbType.Int).Value = loai_bc;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.VarChar).Value = ngay_ct1;
