@@ -290,7 +290,10 @@ namespace COSXLSX.CODDNVL
             if (Keyboard.IsKeyDown(Key.F4))
             {
                 if ((Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)))
+                {
+                    e.Handled = true;
                     V_Copy();
+                }
             }
         }
 
