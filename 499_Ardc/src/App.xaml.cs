@@ -27,6 +27,7 @@ namespace Ardc
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
     }
