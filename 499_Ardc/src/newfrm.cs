@@ -140,9 +140,9 @@ namespace Ardc
 
         private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
         {
-            isOk = true;
             if (StartUp.currActionTask == SmDefine.ActionTask.View)
             {
+                isOk = true;
                 this.Close();
                 return;
             }
@@ -178,6 +178,7 @@ namespace Ardc
                 return;
             }
 
+            isOk = true;
             // In the base currency the entered amount is the local total, and the foreign total is
             // forced to 0. Otherwise the entered amount is the foreign total and t_tien keeps its
             // bound value. The line amounts tien_nt and tien then mirror these totals.
