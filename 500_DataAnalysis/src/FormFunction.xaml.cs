@@ -104,7 +104,7 @@ namespace DataAnalysis
                     var txtb = item as TextBox;
                     if ((bool)txtb.Tag && txtb.Text == "")
                     {
-                        listParams += isFunc ? "default," : "";
+                        listParams += "default,";
                         continue;
                     }
                     listParams += "'" + txtb.Text.Replace("'", "''") + "',";
