@@ -231,6 +231,7 @@ namespace DataAnalysis
                 sdate = string.Format("{0:yyyyMMdd}", txtngay_ct1.Value);
                 edate = string.Format("{0:yyyyMMdd}", txtngay_ct2.Value);
             }
+            else return;
 
             #region Số dư
             try
@@ -283,6 +284,7 @@ namespace DataAnalysis
                 sdate = string.Format("{0:yyyyMMdd}", txtngay_ct1.Value);
                 edate = string.Format("{0:yyyyMMdd}", txtngay_ct2.Value);
             }
+            else return;
 
             #region Số dư
             try
@@ -704,7 +706,7 @@ namespace DataAnalysis
 
             Grid gridOfGrid = (Grid)(tabResultFree.Content as ScrollViewer).Content;
             
-            foreach (UIElement tmp in gridOfGrid.Children)
+            foreach (UIElement tmp in gridOfGrid.Children.OfType<Grid>().SelectMany(g => g.Children.Cast<UIElement>()))
             {
                 if (tmp is XamDataGrid)
                 {
@@ -2190,6 +2192,7 @@ namespace DataAnalysis
             string sql = "select dmqs.* from dmqs inner join dmmauhd on dmqs.mau_hd =dmmauhd.mau_hd where is_hddt = 1";
             cmd = new SqlCommand(sql);
             dtqshddt = SysObj.ExcuteReader(cmd).Tables[0];
+            txtma_qs.ItemsProvider.Items.Clear();
             foreach (DataRow dr in dtqshddt.Rows)
             {
                 ExComboBoxDataItem item = new ExComboBoxDataItem();
@@ -2222,6 +2225,7 @@ namespace DataAnalysis
         }
         private void txtma_qs_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+            if (txtma_qs.SelectedIndex < 0 || txtma_qs.SelectedIndex >= dtqshddt.Rows.Count) return;
             txtmau_hd.Text = dtqshddt.Rows[txtma_qs.SelectedIndex]["mau_hd"].ToString().Trim();
             txtso_seri.Text = dtqshddt.Rows[txtma_qs.SelectedIndex]["so_seri"].ToString().Trim();
         }
