@@ -21,6 +21,7 @@ namespace DataAnalysis
                 mode = AddText(paragraph, sentences[i], SqlKeyWord.KeywordSpliter.ToArray(), mode);
 
 
+            rich.Document.Blocks.Clear();
             rich.Document.Blocks.Add(paragraph);
             rich.Document.PageWidth = 1000;
         }
@@ -60,9 +61,9 @@ namespace DataAnalysis
                 }
                 else
                 {
-                    if (pos < text.Length && text.Substring(pos < 0 ? 0 : pos).StartsWith("--"))
+                    if (pos + 1 < text.Length && text.Substring(pos + 1).StartsWith("--"))
                     {
-                        paragraph.Inlines.Add(GetFormatText(text.Substring(pos < 0 ? 0 : pos), COMMON_COLOR));
+                        paragraph.Inlines.Add(GetFormatText(text.Substring(pos + 1), COMMON_COLOR));
                         return NORMAL_MODE;
                     }
 
