@@ -200,33 +200,37 @@ namespace DataAnalysis
                          + " and COLUMNPROPERTY(object_id(TABLE_NAME), COLUMN_NAME, 'IsIdentity') = 0 order by ordinal_position");
                     cmdColumns.Parameters.AddWithValue("@table_name", dr.Cells["table_name"].Value.ToString().Trim());
                     DataTable dt = ExcuteReaderDataSet(cmdColumns, out mess).Tables[0];
-                    SqlConnection conn = new SqlConnection(M_Connect_String);
-                    try
+                    using (SqlConnection conn = new SqlConnection(M_Connect_String))
                     {
-                        conn.Open();
-                    }
-                    catch (Exception er)
-                    {
-                        MessageBox.Show(er.Message);
-                    }
-                    SqlTransaction sqlTransaction = conn.BeginTransaction();
-                    SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, sqlTransaction);
-                    sqlbulkcopy.BatchSize = 500;
-                    sqlbulkcopy.DestinationTableName = "[" + dr.Cells["table_name"].Value.ToString().Trim().Replace("]", "]]") + "]";
-                    foreach (DataColumn col in ds.Tables[0].Columns)
-                    {
-                        foreach (DataRow drf in dt.Rows)
+                        try
                         {
-                            if (col.ColumnName.Trim().Equals(drf["column_name"].ToString().Trim()))
-                            {
-                                sqlbulkcopy.ColumnMappings.Add(col.ColumnName, col.ColumnName);
-                                break;
-                            }
+                            conn.Open();
                         }
+                        catch (Exception er)
+                        {
+                            MessageBox.Show(er.Message);
+                        }
+                        using (SqlTransaction sqlTransaction = conn.BeginTransaction())
+                        using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(conn, SqlBulkCopyOptions.Default, sqlTransaction))
+                        {
+                            sqlbulkcopy.BatchSize = 500;
+                            sqlbulkcopy.DestinationTableName = "[" + dr.Cells["table_name"].Value.ToString().Trim().Replace("]", "]]") + "]";
+                            foreach (DataColumn col in ds.Tables[0].Columns)
+                            {
+                                foreach (DataRow drf in dt.Rows)
+                                {
+                                    if (col.ColumnName.Trim().Equals(drf["column_name"].ToString().Trim()))
+                                    {
+                                        sqlbulkcopy.ColumnMappings.Add(col.ColumnName, col.ColumnName);
+                                        break;
+                                    }
+                                }
+                            }
+                            sqlbulkcopy.WriteToServer(ds.Tables[0]);
+                            sqlTransaction.Commit();
+                        }
+                        conn.Close();
                     }
-                    sqlbulkcopy.WriteToServer(ds.Tables[0]);
-                    sqlTransaction.Commit();
-                    conn.Close();
                 }
             }
             catch (Exception ex)
