@@ -95,9 +95,8 @@ namespace ARSO3VND
             // before the query.
             StartUp.g_ctTuNg = (DateTime)ctTuNg;
             StartUp.g_ctDenNg = (DateTime)ctDenNg;
-            // A non-DateTime NgayMS keeps the value from the previous call.
-            if (NgayMS is DateTime)
-                StartUp.g_NgayMS = (DateTime)NgayMS;
+            // A non-DateTime NgayMS is stored as default(DateTime), which a refresh passes on as null.
+            StartUp.g_NgayMS = NgayMS is DateTime ? (DateTime)NgayMS : default(DateTime);
             StartUp.g_ma_dvcs = ma_dvcs;
             StartUp.g_strFilter = filter;
             if (isFirstLoad)
@@ -273,7 +272,7 @@ namespace ARSO3VND
             // The refresh reruns the query with the filter values stored by the last call.
             CallGridReport(false, StartUp.g_ma_tk,
                 StartUp.g_ma_kh, StartUp.g_ten_kh, StartUp.g_ctTuNg,
-                StartUp.g_ctDenNg, StartUp.g_NgayMS, StartUp.g_ma_dvcs, StartUp.g_strFilter, kindReport);
+                StartUp.g_ctDenNg, StartUp.g_NgayMS == default(DateTime) ? null : (object)StartUp.g_NgayMS, StartUp.g_ma_dvcs, StartUp.g_strFilter, kindReport);
 
         }
         /// <summary>
