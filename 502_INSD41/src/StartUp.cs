@@ -113,6 +113,7 @@ namespace INSD41
             _frmINSD4.Dispatcher.BeginInvoke(new Action(() => { _frmINSD4.txtdau_cuoi.Focus(); }), System.Windows.Threading.DispatcherPriority.Background);
             _frmINSD4.Closing += new System.ComponentModel.CancelEventHandler(delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (!oBrowse.frmBrw.IsVisible) return;
                 ee.Cancel = true;
                 LorlaNor.SysFunc.SetControl(_frmINSD4);
                 _frmINSD4.Visibility = Visibility.Hidden;
