@@ -240,15 +240,15 @@ namespace Poctpn3
             DataSet dsTempHT = StartUp.GetDsSourceLT(SmVoucherLib.StartUpTrans.DsTrans.Clone(), "NONE");
 
             // Builds the continuous schema from a clone of DsTrans, which has no rows. It makes
-            // sure dsSource has every table1 column, adding only missing names with their types.
+            // sure the grid source has every table1 column, adding only missing names with their types.
             if (!GridSearch.DSource.Tables.Contains("table1"))
-                dsSource.Tables.Add(dsTempHT.Tables["table1"].Clone());
+                GridSearch.DSource.Tables.Add(dsTempHT.Tables["table1"].Clone());
             else
             {
                 foreach (DataColumn dc in dsTempHT.Tables["table1"].Columns)
                 {
-                    if (!dsSource.Tables["table1"].Columns.Contains(dc.ColumnName))
-                        dsSource.Tables["table1"].Columns.Add(dc.ColumnName, dc.DataType);
+                    if (!GridSearch.DSource.Tables["table1"].Columns.Contains(dc.ColumnName))
+                        GridSearch.DSource.Tables["table1"].Columns.Add(dc.ColumnName, dc.DataType);
                 }
             }
 
@@ -343,6 +343,8 @@ namespace Poctpn3
 
         private void BtnInLT_Click(object sender, RoutedEventArgs e)
         {
+            if (GridSearch.XGReport.ActiveRecord == null) return;
+
             if (!CheckValid()) return;
 
             // Asks only when M_IN_HOI_CK is 1, and the default answer is No.
@@ -573,6 +575,8 @@ namespace Poctpn3
 
         public void ExportPDT_LT()
         {
+            if (GridSearch.XGReport.ActiveRecord == null) return;
+
             if (!CheckValid()) return;
 
             so_dong_in = (int)txtso_dong.nValue;
