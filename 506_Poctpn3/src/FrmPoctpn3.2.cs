@@ -24,9 +24,9 @@ namespace Poctpn3
         {
                 void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
                 {
-                        IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
                         if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
                         {
+                                IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
                                 this.Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
                                 // Value holds whether the voucher currency is the base currency.
                                 this.Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartUpTrans.M_ma_nt0);
@@ -195,7 +195,7 @@ namespace Poctpn3
                                         DataRowView drvMaster = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                                         txtMa_thue.Text = (string.IsNullOrEmpty(txtMa_thue.Text.Trim()) ? string.Empty : txtMa_thue.Text.Trim());
                                         ((DataRecord)GrdCtgt.Records[0]).Cells["ma_thue"].Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_thue"];
-                                        txtThue_suat.Text = (string.IsNullOrEmpty(txtMa_thue.Text.Trim()) ? "" : txtMa_thue.RowResult["thue_suat"].ToString().Trim());
+                                        txtThue_suat.Text = (string.IsNullOrEmpty(txtMa_thue.Text.Trim()) || txtMa_thue.RowResult == null ? "" : txtMa_thue.RowResult["thue_suat"].ToString().Trim());
                                         ((DataRecord)GrdCtgt.Records[0]).Cells["thue_suat"].Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["thue_suat"];
                                         ((DataRecord)GrdCtgt.Records[0]).Cells["so_ct0"].Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct0"].ToString().Trim();
                                         ((DataRecord)GrdCtgt.Records[0]).Cells["kh_mau_hd"].Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["mau_hd"];
