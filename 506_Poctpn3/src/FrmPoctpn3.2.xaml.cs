@@ -373,6 +373,9 @@ namespace Poctpn3
                                 decimal.TryParse((e.Cell.Record.DataItem as DataRowView)["tien0"].ToString(), out TIEN0);
                                 decimal.TryParse((e.Cell.Record.DataItem as DataRowView)["cp"].ToString(), out CP0);
                                 cells["tien"].Value = TIEN0 + CP0;
+                                decimal CP = 0;
+                                decimal.TryParse((e.Cell.Record.DataItem as DataRowView)["cp_nt"].ToString(), out CP);
+                                cells["tien_nt"].Value = tien + CP;
                                 var so_luong = ParseDecimal(cells["so_luong"].Value);
                                 var gia_nt0 = ParseDecimal(cells["gia_nt0"].Value);
                                 // The price is derived from the amount only while gia_nt0 is zero,
