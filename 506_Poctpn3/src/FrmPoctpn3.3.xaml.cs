@@ -69,7 +69,7 @@ namespace Poctpn3
                 if (rec.Index == 0) StartUpTrans.DsTrans.Tables[0].DefaultView[0]["tk_thue_no"] = ((DataRecord)rec).Cells["tk_thue_no"].Value.ToString();
                 AutoCompleteTextBox tkno = new AutoCompleteTextBox();
                 tkno.ListID = "dmtk1";
-                tkno.Text = ((DataRecord)rec).Cells["tk_thue_no"].ToString().Trim();
+                tkno.Text = ((DataRecord)rec).Cells["tk_thue_no"].Value.ToString().Trim();
                 tkno.SearchInit();
                 if (tkno.RowResult == null) tkno.SearchInit();
                 if (tkno.RowResult != null)
