@@ -347,13 +347,14 @@ namespace Poctpn3
                             }
                             else
                             {
-                                // A zero amount or rate keeps the previous cp. Otherwise cp is
-                                // rounded to M_ROUND.
+                                // A zero amount or rate keeps the previous cp, which then feeds the price.
+                                // Otherwise cp is rounded to M_ROUND.
                                 if (_cp_nt * _ty_gia != 0)
                                 {
                                     _cp = SysFunc.Round(_cp_nt * _ty_gia, StartUpTrans.M_ROUND);
                                     e.Cell.Record.Cells["cp"].Value = _cp;
                                 }
+                                else _cp = ParseDecimal(e.Cell.Record.Cells["cp"].Value, 0);
                             }
 
                             decimal _gia0 = 0;
