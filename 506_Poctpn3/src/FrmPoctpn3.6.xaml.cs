@@ -212,10 +212,10 @@ namespace Poctpn3
                             {
                                 if (ma_nt_nhap.Equals(SmVoucherLib.StartUpTrans.M_ma_nt0))
                                 {
-                                    rowNhapkho["gia_nt0"] = rowHdm["gia_nt0"];
-                                    rowNhapkho["gia0"] = rowHdm["gia_nt0"];
-                                    rowNhapkho["tien_nt0"] = rowHdm["tien_nt0"];
-                                    rowNhapkho["tien0"] = rowHdm["tien_nt0"];
+                                    rowNhapkho["gia_nt0"] = rowHdm["gia0"];
+                                    rowNhapkho["gia0"] = rowHdm["gia0"];
+                                    rowNhapkho["tien_nt0"] = rowHdm["tien0"];
+                                    rowNhapkho["tien0"] = rowHdm["tien0"];
                                 }
                                 else
                                 {
