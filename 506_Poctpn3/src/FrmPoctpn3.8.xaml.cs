@@ -51,7 +51,7 @@ namespace Poctpn3
 
         private void txtTk_thue_no_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (IsInEditMode.Value)
+            if (IsInEditMode.Value && GrdCtgt.Records.Count > 0)
             { 
             DataRecord selectedRecord = GrdCtgt.Records[0] as DataRecord;
             selectedRecord.Cells["tk_thue_no"].Value = txtTk_thue_no.Text.Trim();
@@ -80,7 +80,7 @@ namespace Poctpn3
 
         private void txtTk_thue_co_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (IsInEditMode.Value)
+            if (IsInEditMode.Value && GrdCtgt.Records.Count > 0)
             {
                 DataRecord selectedRecord = GrdCtgt.Records[0] as DataRecord;
                 selectedRecord.Cells["tk_du"].Value = txtTk_thue_co.Text.ToString();
@@ -200,7 +200,7 @@ namespace Poctpn3
 
         private void txtky_hieu_PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (IsInEditMode.Value && GrdCtgt.Records.Count == 0) 
+            if (!IsInEditMode.Value || GrdCtgt.Records.Count == 0) 
                 return;
             // The serial column may not be in the layout, so the copy is skipped when the field is
             // absent.
@@ -212,7 +212,7 @@ namespace Poctpn3
 
         private void txtmau_hd_PreviewLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            if (IsInEditMode.Value && GrdCtgt.Records.Count == 0) return;
+            if (!IsInEditMode.Value || GrdCtgt.Records.Count == 0) return;
             // The same guard applies to mau_hd.
             if (!GrdCtgt.FieldLayouts[0].Fields.Any(x => x.Name == ("mau_hd"))) return;
             DataRecord selectedRecord = GrdCtgt.Records[0] as DataRecord;
@@ -498,9 +498,9 @@ namespace Poctpn3
                         var flPn = string.Join(", ", rowsQv.ToArray());
                         StartUpTrans.DsTrans.Tables[0].DefaultView[0]["nhieu_pn"] = rowsQv.Count();
                         StartUpTrans.DsTrans.Tables[0].DefaultView[0]["pn_info"] = flPn;
-                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ngay_pn"] = dr[0]["ngay_ct"];
-                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_pn"] = dr[0]["so_ct"].ToString();
-                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec_pn"] = dr[0]["stt_rec"].ToString();
+                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ngay_pn"] = dr[0]["ngay_pn"];
+                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_pn"] = dr[0]["so_pn"].ToString();
+                        StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec_pn"] = dr[0]["stt_rec_pn"].ToString();
                         StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_kh_pn"] = dr[0]["ma_kh_pn"].ToString();
                     }
                     // The loop ends only as GrdCtgt.Records shrinks with Tables[2], so it depends
