@@ -254,7 +254,7 @@ namespace Poctpn3
 
             // All rows are collected before any is removed, because each removal shifts the view
             // indices that the remaining records point at.
-            DataRow[] rowsToRemove = reccords.Select(item => dView[item.Index].Row).ToArray();
+            DataRow[] rowsToRemove = reccords.Select(item => (item.DataItem as DataRowView).Row).ToArray();
             foreach (DataRow row in rowsToRemove)
                 table.Rows.Remove(row);
 
