@@ -113,9 +113,9 @@ namespace Poctpn3
 
         private void GrdBrowse_FieldLayoutInitialized(object sender, FieldLayoutInitializedEventArgs e)
         {
-            // The disabling style goes on Fields[0] whatever that field is, and only outside tick
+            // The disabling style goes on Fields[0], which is the tag column, and only in tick
             // mode.
-            if (ButtonValue == 1)
+            if (ButtonValue != 1)
                 return;
             if (StartUp.M_CP_NHIEU_PN_CK != "1")
                 return;
@@ -216,15 +216,15 @@ namespace Poctpn3
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             string sFilter = "";
-            if (StartUp.M_CP_NHIEU_PN_CK == "1")
+            if (StartUp.M_CP_NHIEU_PN_CK == "1" && ButtonValue == 1)
             {
-                // Outside tick mode dataRowViews stays null, so the filter ends up as "1 = 0".
+                // With no receipt ticked dataRowViews is empty, so the filter ends up as "1 = 0".
                 // With receipts A and B ticked the filter is "stt_rec = 'A' OR stt_rec = 'B'".
                 var dv = GrdBrowse.DataSource as DataView;
                 DataRowView[] dataRowViews = null;
 
                 if (ButtonValue == 1)
-                    dataRowViews = dv.Cast<DataRowView>().Where(x => (bool)x["tag"]).ToArray();
+                    dataRowViews = dv.Cast<DataRowView>().Where(x => x["tag"] is bool && (bool)x["tag"]).ToArray();
                 if (dataRowViews != null && dataRowViews.Length > 0)
                     sFilter = string.Join(" OR ", dataRowViews.Select(x => string.Format("stt_rec = '{0}'", x["stt_rec"])).ToArray());
             }
@@ -333,6 +333,8 @@ namespace Poctpn3
         {
             // The test needs an exact Control match, so Ctrl+Shift+A does nothing. The event is
             // not marked handled, so the key still reaches the grid.
+            if (ButtonValue != 1 || StartUp.M_CP_NHIEU_PN_CK != "1")
+                return;
             if (Keyboard.Modifiers == ModifierKeys.Control)
             {
                 if (Keyboard.IsKeyDown(Key.A))
