@@ -188,11 +188,23 @@ namespace Gldmpb
             // AcceptChanges marks the copied row Unchanged, since it is already stored.
             Ph.AcceptChanges();
 
-            cmdtext = "INSERT INTO dmpb1(stt_rec, stt_rec0, tk, ma_vv, ma_bpht, ma_px, ma_phi, tk_hs_no1, tk_hs_co1, tk_hs_no2, tk_hs_co2, tk_hs_no3, tk_hs_co3 )";
-            cmdtext += " VALUES(@Stt_rec, @Stt_rec0, @Tk, @Ma_vv, @Ma_bpht, @Ma_px, @Ma_phi, @Tk_hs_no1, @Tk_hs_co1, @Tk_hs_no2, @Tk_hs_co2, @Tk_hs_no3, @Tk_hs_co3 )";
+            cmdtext = "INSERT INTO dmpb1(stt_rec, stt_rec0, tk, ma_vv, ma_bpht, ma_px, ma_phi, tk_hs_no1, tk_hs_co1, tk_hs_no2, tk_hs_co2, tk_hs_no3, tk_hs_co3,  heso01, heso02, heso03, heso04, heso05, heso06, heso07, heso08, heso09, heso10, heso11, heso12)";
+            cmdtext += " VALUES(@Stt_rec, @Stt_rec0, @Tk, @Ma_vv, @Ma_bpht, @Ma_px, @Ma_phi, @Tk_hs_no1, @Tk_hs_co1, @Tk_hs_no2, @Tk_hs_co2, @Tk_hs_no3, @Tk_hs_co3,  @heso01, @heso02, @heso03, @heso04, @heso05, @heso06, @heso07, @heso08, @heso09, @heso10, @heso11, @heso12)";
             // One command is reused for every line. Parameters are declared once with placeholder
             // values, and only their values change per row.
             cmd = new SqlCommand(cmdtext);
+            cmd.Parameters.Add("@heso01", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso02", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso03", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso04", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso05", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso06", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso07", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso08", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso09", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso10", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso11", SqlDbType.Decimal).Value = 0;
+            cmd.Parameters.Add("@heso12", SqlDbType.Decimal).Value = 0;
             cmd.Parameters.Add("@Stt_rec", SqlDbType.Char).Value = "";
             cmd.Parameters.Add("@Stt_rec0", SqlDbType.Char).Value = "";
             cmd.Parameters.Add("@Tk", SqlDbType.Char).Value = "";
@@ -226,6 +238,18 @@ namespace Gldmpb
                 cmd.Parameters["@Tk_hs_no3"].Value = rct["tk_hs_no3"];
                 cmd.Parameters["@Tk_hs_co3"].Value = rct["tk_hs_co3"];
                 
+                cmd.Parameters["@heso01"].Value = ParseDecimal(rct["heso01"], 0);
+                cmd.Parameters["@heso02"].Value = ParseDecimal(rct["heso02"], 0);
+                cmd.Parameters["@heso03"].Value = ParseDecimal(rct["heso03"], 0);
+                cmd.Parameters["@heso04"].Value = ParseDecimal(rct["heso04"], 0);
+                cmd.Parameters["@heso05"].Value = ParseDecimal(rct["heso05"], 0);
+                cmd.Parameters["@heso06"].Value = ParseDecimal(rct["heso06"], 0);
+                cmd.Parameters["@heso07"].Value = ParseDecimal(rct["heso07"], 0);
+                cmd.Parameters["@heso08"].Value = ParseDecimal(rct["heso08"], 0);
+                cmd.Parameters["@heso09"].Value = ParseDecimal(rct["heso09"], 0);
+                cmd.Parameters["@heso10"].Value = ParseDecimal(rct["heso10"], 0);
+                cmd.Parameters["@heso11"].Value = ParseDecimal(rct["heso11"], 0);
+                cmd.Parameters["@heso12"].Value = ParseDecimal(rct["heso12"], 0);
                 StartupBase.SysObj.ExcuteNonQuery(cmd);
 
                 // The caller's dCt row is stamped with the new stt_rec too. Ct receives a copy of
