@@ -258,7 +258,7 @@ namespace Gldmpb
 
         private void OnView()
         {
-            if (!dp.IsValid || dp.Ph.Rows.Count == 0)
+            if (!dp.IsValid || dp.Ph.Rows.Count == 0 || PhRow == null)
                 return;
             currentTask = ActionTask.View;
 
@@ -286,7 +286,7 @@ namespace Gldmpb
 
         private void OnEdit()
         {
-            if (!dp.IsValid || dp.Ph.Rows.Count == 0)
+            if (!dp.IsValid || dp.Ph.Rows.Count == 0 || PhRow == null)
                 return;
             currentTask = ActionTask.Edit;
 
@@ -337,7 +337,7 @@ namespace Gldmpb
 
         private void OnCopy()
         {
-            if (!dp.IsValid || dp.Ph.Rows.Count == 0)
+            if (!dp.IsValid || dp.Ph.Rows.Count == 0 || PhRow == null)
                 return;
             currentTask = ActionTask.Copy;
 
@@ -406,7 +406,7 @@ namespace Gldmpb
 
         private void OnF6()
         {
-            if (!dp.IsValid || dp.Ph.Rows.Count == 0)
+            if (!dp.IsValid || dp.Ph.Rows.Count == 0 || PhRow == null)
                 return;
             currentTask = ActionTask.Other;
 
