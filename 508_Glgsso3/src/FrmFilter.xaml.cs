@@ -100,7 +100,7 @@ namespace Glgsso3
             // LostFocus bubbles up from inner elements, so this only refreshes the preview once
             // focus has left the whole box.
             if (!txtPeriod1.IsFocusWithin)
-                if (txtPeriod1.Value.ToString() == "0" || txtYear1.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod1.Value) == "0" || Convert.ToString(txtYear1.Value) == "0")
 
                     txtPeriod11.Text = ""; else
                     txtPeriod11.Text = strText(txtYear1.Value, txtPeriod1.Value);
@@ -115,7 +115,7 @@ namespace Glgsso3
         {
             String tempStr = "";
             // With empty input, a placeholder is shown instead of converting, which would throw.
-            if ((month.ToString( ) == "") || (year.ToString( ) == "")) { tempStr = " - -  ->  - - "; }
+            if ((Convert.ToString(month) == "") || (Convert.ToString(year) == "")) { tempStr = " - -  ->  - - "; }
             else
             {
                 DateTime tu_ngay = LorlaNor.NgayTC.StartOfPeriod(Convert.ToInt32(year), Convert.ToInt32(month));
@@ -134,7 +134,7 @@ namespace Glgsso3
         private void txtPeriod2_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtPeriod2.IsFocusWithin)
-                if (txtPeriod2.Value.ToString()=="0"||txtYear2.Value.ToString()=="0")
+                if (Convert.ToString(txtPeriod2.Value)=="0"||Convert.ToString(txtYear2.Value)=="0")
                 txtPeriod21.Text = "";else
                 txtPeriod21.Text = strText(txtYear2.Value, txtPeriod2.Value);
         }
@@ -183,7 +183,7 @@ namespace Glgsso3
         private void txtYear1_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtYear1.IsFocusWithin)
-                if (txtPeriod1.Value.ToString() == "0" || txtYear1.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod1.Value) == "0" || Convert.ToString(txtYear1.Value) == "0")
                     txtPeriod11.Text = ""; else
                     txtPeriod11.Text = strText(txtYear1.Value, txtPeriod1.Value);
         }
@@ -191,7 +191,7 @@ namespace Glgsso3
         private void txtYear2_LostFocus(object sender, RoutedEventArgs e)
         {
             if (!txtYear2.IsFocusWithin)
-                if (txtPeriod2.Value.ToString() == "0" || txtYear2.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod2.Value) == "0" || Convert.ToString(txtYear2.Value) == "0")
                     txtPeriod21.Text = ""; else
                     txtPeriod21.Text = strText(txtYear2.Value, txtPeriod2.Value);
         }
