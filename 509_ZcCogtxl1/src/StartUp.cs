@@ -378,7 +378,8 @@ namespace ZcCogtxl1
                     if (sTk_du.Length > 0)
                     {
                         string s = OtherAccounts(sTk, "CO");
-                        sAdvance += " AND NOT (tk_du LIKE '" + SqlText(s).Replace(",", "%' OR tk_du LIKE '") + "%')";
+                        if (s.Length > 0)
+                            sAdvance += " AND NOT (tk_du LIKE '" + SqlText(s).Replace(",", "%' OR tk_du LIKE '") + "%')";
                     }
                 }
             }
@@ -390,7 +391,8 @@ namespace ZcCogtxl1
                 if (sTk == "#") // Đầu kỳ
                 {
                     string s = OtherAccounts(sTk_du, "NO");
-                    sAdvance += " AND NOT (tk_du LIKE '" + SqlText(s).Replace(",", "%' OR tk_du LIKE '") + "%')";
+                    if (s.Length > 0)
+                        sAdvance += " AND NOT (tk_du LIKE '" + SqlText(s).Replace(",", "%' OR tk_du LIKE '") + "%')";
                 }
             }            
 
@@ -454,9 +456,9 @@ namespace ZcCogtxl1
         {
             DataRow[] allRows;
             if (type == "CO")
-                allRows = ReportTable.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+                allRows = ReportTable.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
             else
-                allRows = ReportTable.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+                allRows = ReportTable.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
 
             object tk_no, tk_co;
             string tk_du, tk_doi_ung;
@@ -509,9 +511,9 @@ namespace ZcCogtxl1
             ds.Tables.Add(dtInfo.Copy());
             SysFunc.DSCopyWithFilter(oBrowse.frmBrw.oBrowse, ref dsZcCogtxl1, "Table");
             var rows = dsZcCogtxl1.Tables[0].Select("in_ck = 1");
-            // CopyToDataTable throws on an empty sequence, so at least one row must have in_ck = 1
-            // for the preview to open.
-            ds.Tables.Add(rows.CopyToDataTable()); 
+            // CopyToDataTable throws on an empty sequence, so an empty selection is replaced by an
+            // empty copy of the table's schema.
+            ds.Tables.Add(rows.Length > 0 ? rows.CopyToDataTable() : dsZcCogtxl1.Tables[0].Clone()); 
             // The template reads the report lines from a table named "Table", placed after the
             // copied info table.
             ds.Tables[1].TableName = "Table";
