@@ -18,6 +18,7 @@ namespace ARCTHD4
     {
         private DataSet dsSource = new DataSet();
         bool IsND51;
+        bool daDoiDau;
         public FrmIn(bool isND51)
         {
             InitializeComponent();
@@ -534,11 +535,13 @@ namespace ARCTHD4
                         }
                     }
                     StartUpTrans.SetPhIn(DataContext as DataTable);
-                    // Puts the main form's views back on its own voucher. dsSource stays filtered
-                    // to the last row printed.
+                    // Puts the main form's views back on its own voucher. dsSource is put back
+                    // the same way.
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[r]["stt_rec"] + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[r]["stt_rec"] + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+                    dsSource.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[r]["stt_rec"] + "'";
+                    dsSource.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[r]["stt_rec"] + "'";
                 }
 
             }
@@ -641,8 +644,8 @@ namespace ARCTHD4
         /// <summary>
         /// For a voucher that uses e-invoices, copies in the e-invoice serial, number and form
         /// wherever those are not blank. On an adjustment invoice with M_TT_AD_HDDT = 2 it also
-        /// flips the sign of the totals and line amounts. The flip is not idempotent: a second call
-        /// on the same rows turns the signs back.
+        /// flips the sign of the totals and line amounts. The flip is made only once for the form,
+        /// so later calls leave the signs as they are.
         /// </summary>
         void hddt()
         {
@@ -672,8 +675,9 @@ namespace ARCTHD4
                 if (stt_rec_bu != String.Empty)
                 {
                     {
-                        if (StartUp.M_TT_AD_HDDT.Equals(2))
+                        if (StartUp.M_TT_AD_HDDT.Equals(2) && !daDoiDau)
                         {
+                            daDoiDau = true;
                             string[] cols = { "t_tien2", "t_tien_nt2", "t_thue", "t_thue_nt", "t_tt", "t_tt_nt", "t_thuefree", "t_thue0", "t_thue5", "t_thue10", "t_tien_sau_ck_nt", "t_tien_sau_ck", "t_tien_hangfree", "t_tien_hang0", "t_tien_hang5", "t_tien_hang10", "t_thanh_toanfree", "t_thanh_toan0", "t_thanh_toan5", "t_thanh_toan10", "t_thuefree_nt", "t_thue0_nt", "t_thue5_nt", "t_thue10_nt", "t_tien_hangfree_nt", "t_tien_hang0_nt", "t_tien_hang5_nt", "t_tien_hang10_nt", "t_thanh_toanfree_nt", "t_thanh_toan0_nt", "t_thanh_toan5_nt", "t_thanh_toan10_nt" };
                             // Each total becomes its negative, e.g. 1,500,000 becomes -1,500,000.
                             // Blank, DBNull or non-numeric cells become 0.

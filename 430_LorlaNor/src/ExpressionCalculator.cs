@@ -109,6 +109,7 @@ namespace LorlaNor
             string tmpOpr = "";
             int lp = 0;
             int rp = 0;
+            double dNum = 0;
 
 
             for (short j = 0; j <= (objExpr.Count - 1); j++) {
@@ -118,12 +119,18 @@ namespace LorlaNor
                 if (("*/^".IndexOf(i.Substring(0, 1)) >= 0) & i.Length > 1) {   //'數位長度超過兩位首碼為 * / ^ 以上之符號
                     CheckExpr = false;
                 }
+                if ((sOperator + "()").IndexOf(i) < 0 && !double.TryParse(i, out dNum)) {
+                    CheckExpr = false;
+                }
 
                 if (i == "(") {
                     lp = lp + 1;
                 }
                 if (i == ")") {
                     rp = rp + 1;
+                    if (rp > lp) {
+                        CheckExpr = false;
+                    }
                 }
 
                 // Skipping the first token matters: tmpOpr starts as "", and IndexOf("") returns
@@ -171,7 +178,7 @@ namespace LorlaNor
                 tmpOpr = i;
             }
 
-            // Parentheses are only counted, so ")(" passes this test; the list must be non-empty
+            // The counts must match, and a ")" before its "(" was already rejected; the list must be non-empty
             // for the last-token check.
             if (lp != rp) {
                 CheckExpr = false;

@@ -382,7 +382,8 @@ namespace TNCNDmNs
                             luong_nt = (e.Editor as DalnoLio.NumericTextBox).nValue;
                             for (int i = 0; i < arrGt.Length; i++)
                             {
-                                if (arrGt[i].Trim().StartsWith("b_"))
+                                if (arrGt[i].Trim().StartsWith("b_")
+                                    && GrdCt.FieldLayouts[0].Fields.Any(f => f.Name == arrGt[i].Trim()))
                                 {
                                     decimal tl_gt = 0;
                                     if (decimal.TryParse(GrdCt.FieldLayouts[0].Fields[arrGt[i].Trim()].Tag.ToString(), out tl_gt))
@@ -402,7 +403,8 @@ namespace TNCNDmNs
                             luong = (e.Editor as DalnoLio.NumericTextBox).nValue;
                             for (int i = 0; i < arrGt.Length; i++)
                             {
-                                if (arrGt[i].Trim().StartsWith("a_"))
+                                if (arrGt[i].Trim().StartsWith("a_")
+                                    && GrdCt.FieldLayouts[0].Fields.Any(f => f.Name == arrGt[i].Trim()))
                                 {
                                     decimal tl_gt = 0;
                                     if (decimal.TryParse(GrdCt.FieldLayouts[0].Fields[arrGt[i].Trim()].Tag.ToString(), out tl_gt))

@@ -286,6 +286,7 @@ namespace COVVDMTKVV
             // or null when the form was cancelled or only viewed.
             if (Mode == SmDefine.ActionTask.Add) Mode = SmDefine.ActionTask.AddNew;
             currActionTask = Mode;
+            LastEditTable = null;
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;

@@ -554,9 +554,10 @@ namespace Inctpng
                             }
                             PhanBoThueInCT();
                             // These totals are set after CanBangTien and PhanBoThueInCT. The
-                            // converted total is not rounded, e.g. 1,030 × rate 2 = 2,060.
+                            // converted total is base amount plus cost minus discount, e.g.
+                            // 2,000 + 100 − 40 = 2,060.
                             StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt0"], 0) + ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_cp_nt"], 0) - ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck_nt"], 0);
-                            StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"], 0) * ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ty_gia"], 0); 
+                            StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien0"], 0) + ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_cp"], 0) - ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck"], 0); 
 
                             StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_ct"] = StartUpTrans.DmctInfo["ct_nxt"];
                             // so_ct_pc is padded to the length of so_ct, while so_ct_px uses its

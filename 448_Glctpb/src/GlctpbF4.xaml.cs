@@ -85,7 +85,7 @@ namespace Glctpb
                             System.Windows.MessageBoxImage.Asterisk);
 
             }
-            else if ((DateTime)(txtNgay_ct1.Value ?? LorlaNor.NgayTC.StartOfPeriod(Year, Ky1)) <Options.M_ngay_ky1)
+            else if (LorlaNor.NgayTC.StartOfPeriod(Year, Ky1) <Options.M_ngay_ky1)
             {
                 ExMessageBox.Show(370,
                             JalroTra.StartupBase.SysObj,

@@ -398,7 +398,7 @@ namespace Glthuetk2TT80
             PeriodChanged();
 
             #region HTKK || Mã hồ sơ && lần bổ sung
-            bool IsVersionNew = StartUp.listVersion.Any(x => x == StartUp.M_VER_HTKK_NEW);
+            bool IsVersionNew = StartUp.listVersion.Any(x => StartUp.M_VER_HTKK_NEW.Trim().Equals(x));
             // The dossier code can be edited only for 2021 or later and when M_VER_HTKK_NEW is in
             // listVersion. Otherwise it is cleared and locked.
             if ((decimal)txtYear2.Value < 2021 || !IsVersionNew)

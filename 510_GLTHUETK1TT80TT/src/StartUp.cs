@@ -55,6 +55,7 @@ namespace GLTHUETK1TT80TT
         public static String M_VER_HTKK_NEW = "";
         public static string Ip_gia, Ip_gia_nt, Ip_tien, Ip_tien_nt, Ip_sl;
         public static Glthuetk1nALoc _glthuetk1nALoc;
+        private static bool browseClosed;
 
         public override void Run()
         {
@@ -146,6 +147,7 @@ namespace GLTHUETK1TT80TT
             // exist. mau_bc starts at 1.
             dtFilter.Rows.Add(nKy1, DateTime.Now.Year, nKy2, DateTime.Now.Year, 1);
             _glthuetk1nALoc = new Glthuetk1nALoc();
+            browseClosed = false;
             _glthuetk1nALoc.DisplayLanguage = JalroTra.StartupBase.M_LAN;
             _glthuetk1nALoc.DataContext = dtFilter;
             _glthuetk1nALoc.BindingSysObj = JalroTra.StartupBase.SysObj;
@@ -323,13 +325,15 @@ namespace GLTHUETK1TT80TT
                 oBrowse.ShowDialog();
                 // This runs only after the browse form closes, and it then closes the hidden
                 // filter dialog.
+                browseClosed = true;
                 _glthuetk1nALoc.Close();
             }
         }
 
         /// <summary>
-        /// Shows the filter dialog again for a reload. The Closing handler cancels the close and
-        /// hides the dialog instead, so the same instance and its bound filter row stay usable.
+        /// Shows the filter dialog again for a reload. While the browse is open, the Closing handler
+        /// cancels the close and hides the dialog instead, so the same instance and its bound filter
+        /// row stay usable.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -344,6 +348,7 @@ namespace GLTHUETK1TT80TT
             }), DispatcherPriority.Background);
             _glthuetk1nALoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _glthuetk1nALoc.Visibility = Visibility.Hidden;
             };

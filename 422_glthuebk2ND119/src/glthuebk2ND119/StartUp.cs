@@ -220,7 +220,7 @@ namespace glthuebk2ND119
 
          /// <summary>
          /// Caches the selected row's unit and invoice keys for the online lookup. Search is
-         /// enabled only when tinh_trang_hddt is not "0" and EInfo.Partner is 0 or 4.
+         /// enabled only when tinh_trang_hddt is not "0" and the row unit's EInfo.Partner is 0 or 4.
          /// </summary>
          static void DataGrid_RecordActivated(object sender, Infragistics.Windows.DataPresenter.Events.RecordActivatedEventArgs e)
         {
@@ -244,7 +244,9 @@ namespace glthuebk2ND119
                 {
                     if (tinhTrangHD != "0")
                     {
-                        if(EInfo.Partner==0 || EInfo.Partner ==4)
+                        if (EInfo.Unit != cur_MA_DVCS)
+                            LoadEinvInfo(false);
+                        if (EInfo.Unit == cur_MA_DVCS && (EInfo.Partner==0 || EInfo.Partner ==4))
                         btnSearch.IsEnabled = true;
                         else
                         btnSearch.IsEnabled = false;
@@ -412,9 +414,9 @@ namespace glthuebk2ND119
         }
         /// <summary>
         /// Loads e-invoice account settings for the unit of the selected row into EInfo. The
-        /// message is shown when the unit has no account row.
+        /// message is shown, if asked, when the unit has no account row.
         /// </summary>
-        static void LoadEinvInfo()
+        static void LoadEinvInfo(bool showMessage = true)
         {
             DataSet dsEInfo = new DataSet();
             SqlCommand cm = new SqlCommand();
@@ -424,7 +426,7 @@ namespace glthuebk2ND119
 
                 if (dsEInfo.Tables[0].Rows.Count == 0)
                 {
-                    ExMessageBox.Show(3011, SysObj, "Đơn vị [" + cur_MA_DVCS + "] " + "chưa khai báo tài khoản hóa đơn điện tử!", "Thong bao", MessageBoxButton.OK, MessageBoxImage.Information);
+                    if (showMessage) ExMessageBox.Show(3011, SysObj, "Đơn vị [" + cur_MA_DVCS + "] " + "chưa khai báo tài khoản hóa đơn điện tử!", "Thong bao", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
 

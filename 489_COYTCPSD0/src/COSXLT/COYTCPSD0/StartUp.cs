@@ -553,9 +553,8 @@ namespace COSXLT.COYTCPSD0
         //field này save giá trị 0/1, 1 la` dở dang cuối kỳ
         public static bool KiemTraMaYTCP(string maYTCP)
         {
-            // A prefix match can hit several cost factors. A scalar read takes only the first row,
-            // and with no ORDER BY, which row comes first is not fixed.
-            string query = "SELECT ddck_ck FROM [cosxlt-dmytcp] WHERE ma_ytcp LIKE @ma_ytcp + '%'";
+            // The code is matched exactly, so the scalar read returns the flag of that cost factor.
+            string query = "SELECT ddck_ck FROM [cosxlt-dmytcp] WHERE ma_ytcp = @ma_ytcp";
             SqlCommand command = new SqlCommand(query);
             command.CommandType = CommandType.Text;
             command.Parameters.Add("@ma_ytcp", SqlDbType.VarChar).Value = maYTCP ?? string.Empty;
