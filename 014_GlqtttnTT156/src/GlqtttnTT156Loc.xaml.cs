@@ -91,10 +91,10 @@ namespace GlqtttnTT156
         {
           if (this.CheckValid())
            {
-                // Builds the first day of each chosen period as text, e.g. period 3 and year 2024
-                // give "01/3/2024".
-                BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtPeriod1.Text.Trim() + "/" + txtYear1.Text.Trim()));
-                BindingSysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime("01/" + txtPeriod2.Text.Trim() + "/" + txtYear2.Text.Trim()));
+                // Builds the first day of each chosen period, e.g. period 3 and year 2024 give
+                // 1 Mar 2024.
+                BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtYear1.Text.Trim()), Convert.ToInt32(txtPeriod1.Text.Trim()), 1));
+                BindingSysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(txtYear2.Text.Trim()), Convert.ToInt32(txtPeriod2.Text.Trim()), 1));
                 SetSysvar();
 
                 int tu_ngay1 = (int)txtPeriod1.nValue;

@@ -82,8 +82,8 @@ namespace GlqtttnTT156
         {
             if (CheckValid())
             {
-                BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtPeriod1.Text.Trim() + "/" + txtYear1.Text.Trim()));
-                BindingSysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime("01/" + txtPeriod2.Text.Trim() + "/" + txtYear2.Text.Trim()));
+                BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtYear1.Text.Trim()), Convert.ToInt32(txtPeriod1.Text.Trim()), 1));
+                BindingSysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(txtYear2.Text.Trim()), Convert.ToInt32(txtPeriod2.Text.Trim()), 1));
                 int m_thang1 = (int)txtPeriod1.nValue;
                 int m_thang2 = (int)txtPeriod2.nValue;
                 BindingSysObj.SetSysvar("M_THANG1", m_thang1);

@@ -69,10 +69,10 @@ namespace GlqtttnTT156
         {            
             if (CheckValid())
             {
-                // The text is built day-first as 01/month/year, so it is read as the first day of
-                // the chosen period only under a culture that parses the day first.
-                BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + this.txtPeriod1.Text.Trim() + "/" + this.txtYear1.Text.Trim()));
-                BindingSysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime("01/" + this.txtPeriod2.Text.Trim() + "/" + this.txtYear2.Text.Trim()));
+                // The first day of the chosen period, built from year and period whatever the
+                // current culture.
+                BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(this.txtYear1.Text.Trim()), Convert.ToInt32(this.txtPeriod1.Text.Trim()), 1));
+                BindingSysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(this.txtYear2.Text.Trim()), Convert.ToInt32(this.txtPeriod2.Text.Trim()), 1));
 
                 SetSysvar();
 

@@ -23,7 +23,7 @@ namespace ARCTHD7
         {
             var btn = sender as TextBlock;
             string[] toolmuti = StartUp.M_TOOLTIP_CHECK_MST.Split(new char[] { ';' });
-            btn.ToolTip = StartUpTrans.M_LAN.Equals("V") ? toolmuti[0] : toolmuti[1];
+            btn.ToolTip = StartUpTrans.M_LAN.Equals("V") || toolmuti.Length < 2 ? toolmuti[0] : toolmuti[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

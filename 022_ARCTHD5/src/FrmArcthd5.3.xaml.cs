@@ -644,7 +644,7 @@ namespace ARCTHD5
             string[] arrayTooltip = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
             // The setting holds the Vietnamese tooltip before the first ';' and the other language
             // after it.
-            tb.ToolTip = StartUp.M_LAN.Equals("V") ? arrayTooltip[0] : arrayTooltip[1];
+            tb.ToolTip = StartUp.M_LAN.Equals("V") || arrayTooltip.Length < 2 ? arrayTooltip[0] : arrayTooltip[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

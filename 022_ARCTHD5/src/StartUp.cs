@@ -99,7 +99,7 @@ namespace ARCTHD5
                 M_Tilte = LorlaNor.SysFunc.Cat_Dau(StartUpTrans.M_LAN.Equals("V") ? StartUpTrans.CommandInfo["bar"].ToString() : StartUpTrans.CommandInfo["bar2"].ToString());
 
                 string sqlText = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
-                if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0)
+                if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0 && StartUpTrans.Process_Store[0].Trim() != "")
                     sqlText = string.Format(sqlText, StartUpTrans.Process_Store[0]);
                 else sqlText = string.Format(sqlText, "[LoadVoucher]");
 

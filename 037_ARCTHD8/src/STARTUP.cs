@@ -203,7 +203,7 @@ namespace ARCTHD8
 
                 // 3. Lấy dữ liệu 
                 string message = @"exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
-                if (Process_Store != null && Process_Store.Length > 0)
+                if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                     message = string.Format(message, Process_Store[0]);
                 else
                     message = string.Format(message, "[LoadVoucher]");

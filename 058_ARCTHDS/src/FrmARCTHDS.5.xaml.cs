@@ -368,7 +368,7 @@ namespace ARCTHDS
             var tb = sender as TextBlock;
             // M_TOOLTIP_CHECK_MST holds the Vietnamese text, then ';', then the English text.
             string[] tmp = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            tb.ToolTip = StartUpTrans.M_LAN.Equals("V") ? tmp[0] : tmp[1];
+            tb.ToolTip = StartUpTrans.M_LAN.Equals("V") || tmp.Length < 2 ? tmp[0] : tmp[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

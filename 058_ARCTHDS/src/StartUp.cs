@@ -167,7 +167,7 @@ namespace ARCTHDS
                 NCC_DV_HDDT = dsNcc.Tables[0].Rows[0][0].ToString().Trim();
 
             string code = @"exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
-            if (Process_Store != null && Process_Store.Length > 0)
+            if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                 code = string.Format(code, Process_Store[0]);
             else
                 code = string.Format(code, "[LoadVoucher]");

@@ -149,7 +149,7 @@ namespace ARCTHD5_HDDT
             }
 
             string sqlStr = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct,@have_hddt;";
-            if (Process_Store != null && Process_Store.Length > 0) 
+            if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "") 
                 sqlStr = string.Format(sqlStr, Process_Store[0]);
             else sqlStr = string.Format(sqlStr, "[LoadVoucher]");
             TransFilterCmd = new SqlCommand(sqlStr);

@@ -122,12 +122,16 @@ namespace ZalnoVel
         {
             if (msg != RF_PROCESSMESSAGE) return IntPtr.Zero;
             string ch = char.ConvertFromUtf32((Int32)lParam);
+            bool wasStarted = Started;
             if (ch.Equals(StartString[0].ToString()) && !PreStart)
                 PreStart = true;
             if (ch.Equals(StartString[1].ToString()) && PreStart && !Started)
                 Started = true;
-            if (ch.Equals(EndString[0].ToString()) && !PreEnd && Started)
+            if (ch.Equals(EndString[0].ToString()) && Started)
+            {
+                if (PreEnd) ReceivedMess += ch;
                 PreEnd = true;
+            }
             if (ch.Equals(EndString[1].ToString()) && PreEnd && Started)
             {
                 string[] MessArr = ReceivedMess.Split('|');
@@ -147,8 +151,15 @@ namespace ZalnoVel
                 PreStart = false;
                 PreEnd = false;
             }
-            if (!ch.Equals(StartString[0].ToString()) && !ch.Equals(EndString[0].ToString()) && Started)
+            if (!ch.Equals(EndString[0].ToString()) && Started && wasStarted)
+            {
+                if (PreEnd)
+                {
+                    ReceivedMess += EndString[0].ToString();
+                    PreEnd = false;
+                }
                 ReceivedMess += ch;
+            }
             return IntPtr.Zero;
         }
 

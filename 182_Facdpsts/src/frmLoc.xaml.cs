@@ -108,11 +108,11 @@ namespace Facdpsts
                     // Only template value "1" turns isPostSql off. Every other value keeps it on.
                     if (cbMauBaoCao2.Value.ToString().Equals("1")) isPostSql = false;
 
-                    // The date text is built day first, so period 3 of 2024 gives "01/3/2024".
-                    BindingSysObj.SetSysvar("M_ngay_ct1", (System.Convert.ToDateTime("01/" + txtky1.Text.Trim() + "/" + txtnam.Text.Trim())));
+                    // The date is built from year and period, so period 3 of 2024 gives 1 Mar 2024.
+                    BindingSysObj.SetSysvar("M_ngay_ct1", new System.DateTime(System.Convert.ToInt32(txtnam.Text.Trim()), System.Convert.ToInt32(txtky1.Text.Trim()), 1));
                     // The last day of the end period comes from DaysInMonth. For example, period 2
-                    // of 2024 gives 29, so the text is "29/2/2024".
-                    BindingSysObj.SetSysvar("M_ngay_ct2", (System.Convert.ToDateTime((System.DateTime.DaysInMonth(System.Convert.ToInt32(txtnam.Text), System.Convert.ToInt32(txtky2.Text.Trim()))) + "/" + txtky2.Text.Trim() + "/" + txtnam.Text.Trim())));                    
+                    // of 2024 gives 29, so the date is 29 Feb 2024.
+                    BindingSysObj.SetSysvar("M_ngay_ct2", new System.DateTime(System.Convert.ToInt32(txtnam.Text.Trim()), System.Convert.ToInt32(txtky2.Text.Trim()), System.DateTime.DaysInMonth(System.Convert.ToInt32(txtnam.Text), System.Convert.ToInt32(txtky2.Text.Trim()))));                    
 
                     Report.Properties["M_NAM"] = txtnam.Value;
                     Report.Properties["M_KY1"] = txtky1.Value;

@@ -128,7 +128,7 @@ namespace INSOCTPNF
                 //Goi load du lieu
                 string cmd = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
                 // Process_Store item 0 names the load procedure.
-                if (Process_Store != null && Process_Store.Length > 0)
+                if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                     cmd = string.Format(cmd, Process_Store[0]);
                 else cmd = string.Format(cmd, "[LoadVoucher]");
                 TransFilterCmd = new SqlCommand(cmd);

@@ -139,8 +139,8 @@ namespace ARTTBK1
                     cmd.Parameters["@In_tt"].Value = intt;
                     cmd.Parameters["@cKey"].Value = filter;
 
-                    DataSourceReport.Tables.Remove("tbDetail");
                     var tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
+                    DataSourceReport.Tables.Remove("tbDetail");
                     tbDetail.TableName = "tbDetail";
 
                     oBrowse.DataGrid.FieldLayouts.Clear();
@@ -166,9 +166,9 @@ namespace ARTTBK1
                 }
                 
                 if (M_LAN.Equals("V")) 
-                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}",(DateTime)EndDatePtt));
+                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString().Trim() + ", ngày báo cáo: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
                 else 
-                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", (DateTime)EndDatePtt));
+                    oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString().Trim() + ", date: " + string.Format("{0:dd-MM-yyyy}", EndDatePtt));
                 if (isFirstLoad)
                 {
                     oBrowse.frmBrw.LanguageID = "ARTTBK1_1";

@@ -97,7 +97,7 @@ namespace PersonalIncomeTax
             string cmd = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
             // Entry 0 of Process_Store names the load procedure that receives the five arguments
             // below.
-            if (SmVoucherLib.StartUpTrans.Process_Store != null && SmVoucherLib.StartUpTrans.Process_Store.Length > 0)
+            if (SmVoucherLib.StartUpTrans.Process_Store != null && SmVoucherLib.StartUpTrans.Process_Store.Length > 0 && SmVoucherLib.StartUpTrans.Process_Store[0].Trim() != "")
                 cmd = string.Format(cmd, SmVoucherLib.StartUpTrans.Process_Store[0]);
             else
                 cmd = string.Format(cmd, "[LoadVoucher]");

@@ -121,9 +121,9 @@ namespace FABCKH2
                     if (cbMauBaoCao2.Value.ToString().Equals("1"))
                         KindReport = false;
 
-                    // The string is day/month/year and is parsed with the current culture. Period
-                    // 3 of 2024 gives "01/3/2024".
-                    BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtky1.Text.Trim() + "/" + txtnam.Text.Trim()));
+                    // The date is built from year and period, whatever the current culture. Period
+                    // 3 of 2024 gives 1 Mar 2024.
+                    BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtnam.Text.Trim()), Convert.ToInt32(txtky1.Text.Trim()), 1));
 
                     Report.Properties["M_NAM"] = txtnam.Value;
                     Report.Properties["M_KY"] = txtky1.Value;

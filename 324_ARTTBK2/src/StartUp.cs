@@ -107,11 +107,11 @@ namespace ARTTBK2
                     cmd.Parameters["@In_tt"].Value = intt;
                     cmd.Parameters["@Kieu_xem"].Value = kieu_xem;
                     cmd.Parameters["@cKey"].Value = filter;
+                    var ds = SysObj.ExcuteReader(cmd);
                     // Tables must be removed before the new ones are added, because DataSet table
                     // names must be unique and a second "tbDetail" would throw.
                     DataSourceReport.Tables.Remove("tbDetail");
                     DataSourceReport.Tables.Remove("tbTotal");
-                    var ds = SysObj.ExcuteReader(cmd);
                     var maintable = ds.Tables[ds.Tables.Count - 1].Copy();
                     maintable.TableName = "tbDetail";
                     var totalTalbe = TotalOnTable(maintable);

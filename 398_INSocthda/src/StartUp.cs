@@ -160,7 +160,7 @@ namespace INSocthda
                 int.TryParse(DmctInfo["m_bp_bh"].ToString(), out M_BP_BH);
 
                 string storeName = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
-                if (Process_Store != null && Process_Store.Length > 0)
+                if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                     storeName = string.Format(storeName, Process_Store[0]);
                 else
                     storeName = string.Format(storeName, "[LoadVoucher]");

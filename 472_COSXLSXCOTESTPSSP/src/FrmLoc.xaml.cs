@@ -68,11 +68,11 @@ namespace COSXLSX.COTESTPSSP
             StartUp.sMa_dvcs = txtMDVCS.Text.Trim();
             StartUp.sLoai_ps = txtloai_ps.Text.Trim();
             
-            // The string is built day/month/year and parsed with the current culture, so it relies
-            // on a day-first date format. Example: year 2024, period 2 gives "01/2/2024".
-            base.BindingSysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtKy.Text.Trim() + "/" + txtYear.Text.Trim()));
-            // DaysInMonth supplies the last day: 2024, period 2 gives "29/2/2024".
-            base.BindingSysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime(DateTime.DaysInMonth(Convert.ToInt32(txtYear.Text), Convert.ToInt32(txtKy.Text.Trim())) + "/" + txtKy.Text.Trim() + "/" + txtYear.Text.Trim()));
+            // The dates are built from year, period and day, whatever the current culture.
+            // Example: year 2024, period 2 gives 1 Feb 2024.
+            base.BindingSysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtYear.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim()), 1));
+            // DaysInMonth supplies the last day: 2024, period 2 gives 29 Feb 2024.
+            base.BindingSysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(txtYear.Text.Trim()), Convert.ToInt32(txtKy.Text.Trim()), DateTime.DaysInMonth(Convert.ToInt32(txtYear.Text), Convert.ToInt32(txtKy.Text.Trim()))));
             // Only a later OK has a tbInfo left from the previous run; on first load Remove would
             // throw because there is no such table.
             if (isFirstLoad == false)

@@ -121,7 +121,7 @@ namespace Insoctpxd
             
             string sp = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
             // The first '|' entry of Process_Store names the load procedure.
-            if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0)
+            if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0 && StartUpTrans.Process_Store[0].Trim() != "")
                 sp = string.Format(sp, StartUpTrans.Process_Store[0]);
             else
                 sp = string.Format(sp, "[LoadVoucher]");

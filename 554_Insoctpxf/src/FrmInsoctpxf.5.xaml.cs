@@ -126,7 +126,7 @@ namespace Insoctpxf
             // The resource must hold two parts separated by ';'. The first is used when M_LAN is
             // "V", the second otherwise.
             string[] resx = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            tb.ToolTip = StartUpTrans.M_LAN.Equals("V")? resx[0] : resx[1];
+            tb.ToolTip = StartUpTrans.M_LAN.Equals("V") || resx.Length < 2 ? resx[0] : resx[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -145,6 +145,7 @@ namespace SOCTPN4
 
         }
         DataSet dsSource = new DataSet();
+        bool amountsNegated;
 
         private void UpdateDataXemLT(DataSet ds)
         {
@@ -654,6 +655,8 @@ namespace SOCTPN4
                 StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[i_row]["stt_rec"].ToString() + "'";
 
                 StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+                dsSource.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[i_row]["stt_rec"].ToString() + "'";
+                dsSource.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[i_row]["stt_rec"].ToString() + "'";
 
             }
         }
@@ -810,8 +813,9 @@ namespace SOCTPN4
 
 
 
-                if (StartUp.M_TT_AD_HDDT.Equals(2))
+                if (StartUp.M_TT_AD_HDDT.Equals(2) && !amountsNegated)
                 {
+                    amountsNegated = true;
 
 
 
@@ -838,7 +842,7 @@ namespace SOCTPN4
             "t_thanh_toan10_nt"
                     };
                     // Under adjustment mode 2 every header total, in both currencies and for each
-                    // tax rate group, is printed with its sign flipped.
+                    // tax rate group, is printed with its sign flipped, once per window.
                     foreach (string s in lst)
                     {
                         dsSource.Tables[0].DefaultView[0][s] = -ParseDecimal(dsSource.Tables[0].DefaultView[0][s], 0);

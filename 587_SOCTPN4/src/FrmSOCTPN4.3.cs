@@ -308,10 +308,10 @@ namespace SOCTPN4
         private void btn_mst_update_ToolTipOpening(object sender, ToolTipEventArgs e)
         {
             TextBlock btn = sender as TextBlock;
-            // The setting holds the Vietnamese and English texts separated by ';'. The English
-            // branch needs at least one ';', or index 1 is out of range.
+            // The setting holds the Vietnamese and English texts separated by ';'. A text without
+            // ';' is shown for both languages.
             string[] listToolTip = StartUp.M_TOOLTIP_CHECK_MST.Split(new[] { ';' });
-            btn.ToolTip = SmVoucherLib.StartUpTrans.M_LAN.Equals("V") ? listToolTip[0] : listToolTip[1];
+            btn.ToolTip = SmVoucherLib.StartUpTrans.M_LAN.Equals("V") || listToolTip.Length < 2 ? listToolTip[0] : listToolTip[1];
         }
 
         void TextBlock_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -101,6 +101,7 @@ namespace glthuebk2TT119
         static string title = "";
         static string cur_MA_DVCS = "";
         static int Partner = 0;
+        static string PartnerUnit = null;
         public static void CallGridGLTHUEBK2A(bool isFirstLoad, object StartDate, object EndDate, int Nhom_ct, string strCondition, int kindReport, string loai_kk)
         {
             kindStyleReport = kindReport;
@@ -287,10 +288,12 @@ namespace glthuebk2TT119
                 if (btnSearch != null)
                 {
                     // The lookup is enabled only for rows whose tinh_trang_hddt is not "0" and
-                    // when Partner is 0 or 4. Partner keeps the value from the last LoadEinvInfo
-                    // call and starts at 0.
+                    // when the row unit's Partner is 0 or 4. Partner is loaded for each new unit.
                     if (tinh_trang_hddt != "0")
-                        btnSearch.IsEnabled = Partner == 0 || Partner == 4;
+                    {
+                        if (PartnerUnit != cur_MA_DVCS) LoadEinvInfo(false);
+                        btnSearch.IsEnabled = PartnerUnit == cur_MA_DVCS && (Partner == 0 || Partner == 4);
+                    }
                     else
                         btnSearch.IsEnabled = false;
                 }
@@ -421,7 +424,7 @@ namespace glthuebk2TT119
             }   
         }
 
-        private static void LoadEinvInfo()
+        private static void LoadEinvInfo(bool showMessage = true)
         {
             var ds = new DataSet();
             var cmd = new System.Data.SqlClient.SqlCommand();
@@ -431,12 +434,13 @@ namespace glthuebk2TT119
             if (ds.Tables[0].Rows.Count == 0)
             {
                 // With no e-invoice account for the unit, Partner keeps its previous value.
-                ExMessageBox.Show(3011, "Đơn vị [" + cur_MA_DVCS + "] chưa khai báo tài khoản hóa đơn điện tử!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                if (showMessage) ExMessageBox.Show(3011, "Đơn vị [" + cur_MA_DVCS + "] chưa khai báo tài khoản hóa đơn điện tử!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                 return;
             }
             else
             {
                 Partner = int.Parse(ds.Tables[0].Rows[0]["dich_vu_hddt"].ToString());
+                PartnerUnit = cur_MA_DVCS;
             }
         }
 

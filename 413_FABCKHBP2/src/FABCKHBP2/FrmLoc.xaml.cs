@@ -142,13 +142,11 @@ namespace FABCKHBP2
                     if (chkThoi_kh_ck.IsChecked == true) StartUp.thoi_kh_ck = "1";
                     if (chkHet_kh_ck.IsChecked == true) StartUp.het_kh_ck = "1";
 
-                    // The first day of the start period, e.g. period 3 of 2024 gives "01/3/2024".
-                    StartupBase.SysObj.SetSysvar("M_ngay_ct1", Convert.ToDateTime("01/" + txtky1.Text.Trim() + "/" + txtnam.Text.Trim()));
+                    // The first day of the start period, e.g. period 3 of 2024 gives 1 Mar 2024.
+                    StartupBase.SysObj.SetSysvar("M_ngay_ct1", new DateTime(Convert.ToInt32(txtnam.Text.Trim()), Convert.ToInt32(txtky1.Text.Trim()), 1));
                     // Builds the last day of the end period, e.g. year 2024, period 2 gives
-                    // DaysInMonth 29 and "29/2/2024". Like the start date, the string is
-                    // day/month/year, so it parses as intended only under a culture that reads
-                    // that order.
-                    StartupBase.SysObj.SetSysvar("M_ngay_ct2", Convert.ToDateTime(DateTime.DaysInMonth(Convert.ToInt32(txtnam.Text), Convert.ToInt32(txtky2.Text.Trim())) + "/" + txtky2.Text.Trim() + "/" + txtnam.Text.Trim()));
+                    // DaysInMonth 29 and 29 Feb 2024, whatever the current culture.
+                    StartupBase.SysObj.SetSysvar("M_ngay_ct2", new DateTime(Convert.ToInt32(txtnam.Text.Trim()), Convert.ToInt32(txtky2.Text.Trim()), DateTime.DaysInMonth(Convert.ToInt32(txtnam.Text), Convert.ToInt32(txtky2.Text.Trim()))));
                     Report.Properties["M_NAM"] = txtnam.Value;
                     Report.Properties["M_KY1"] = txtky1.Value;
                     Report.Properties["M_KY2"] = txtky2.Value;
