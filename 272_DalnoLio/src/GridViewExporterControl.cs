@@ -42,6 +42,7 @@ namespace DalnoLio
 
         public void Export(XamDataGrid xamDataGrid, string FileName, bool isShowAll)
         {
+            System.Data.DataView dw = null;
             try
             {
                 // Data and summary columns follow the visible fields of the first field layout
@@ -61,7 +62,7 @@ namespace DalnoLio
                 // DataSource must be a DataView. The grid is bound to a copied table with accepted
                 // changes during export, then rebound to the original view at the end.
                 DataTable dt = (xamDataGrid.DataSource as System.Data.DataView).ToTable();
-                System.Data.DataView dw = xamDataGrid.DataSource as System.Data.DataView;
+                dw = xamDataGrid.DataSource as System.Data.DataView;
                 xamDataGrid.DataSource = dt.DefaultView;
                 dt.AcceptChanges();
                 ExportXamDataGridRecords(xamDataGrid.Records, isShowAll);
@@ -74,6 +75,7 @@ namespace DalnoLio
             }
             catch (Exception ex)
             {
+                if (dw != null) xamDataGrid.DataSource = dw;
                 ErrorLog.CatchMessage(ex);
             }
         }

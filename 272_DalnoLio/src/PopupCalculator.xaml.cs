@@ -278,8 +278,8 @@ namespace DalnoLio
                     case ".":
                     default:
                         {
-                            // Any run of other characters becomes one token without a numeric
-                            // check; Cal parses it later.
+                            // Any run of other characters becomes one token; CheckExpr then
+                            // checks that it is a number.
                             sChar += sOldChar;
                             break;
                         }
@@ -298,14 +298,19 @@ namespace DalnoLio
             string sThisCh = null;
             int iPar = 0;
             int iPar2 = 0;
+            decimal dNum = 0;
             for (short sIdx = 0, loopTo = (short)(objExpr.Count - 1); sIdx <= loopTo; sIdx++)
             {
                 sThisCh = (string)objExpr[sIdx];
                 // Catches "*", "/" or "^" that were glued to a number after "(", e.g. "(*3)".
                 if ("*/^".IndexOf(sThisCh.Substring(0, 1)) >= 0 & sThisCh.Length > 1)
                     CheckExpr = false;
+                if ((sOperator + "()").IndexOf(sThisCh) < 0 && !decimal.TryParse(sThisCh, out dNum))
+                    CheckExpr = false;
                 iPar += sThisCh == "(" ? 1 : 0;
                 iPar2 += sThisCh == ")" ? 1 : 0;
+                if (iPar2 > iPar)
+                    CheckExpr = false;
                 if (sIdx > 0)
                 {
                     switch (sThisCh)
@@ -354,7 +359,7 @@ namespace DalnoLio
                 sOperatorBack = sThisCh;
             }
 
-            // Only the counts of "(" and ")" are compared, not their order.
+            // A ")" before its "(" was rejected above; here the counts must match.
             if (!(iPar == iPar2))
                 CheckExpr = false;
             // The last token may not be an operator.
@@ -530,8 +535,8 @@ namespace DalnoLio
 
         /// <summary>
         /// + - * / use decimal and ^ uses double Math.Pow; each result goes back to a string.
-        /// Convert.ToDecimal parses with the current culture and throws on malformed tokens such as
-        /// "1..2" or on overflow. Those exceptions reach the caller.
+        /// Convert.ToDecimal parses with the current culture; CheckExpr rejects malformed tokens such
+        /// as "1..2", and an overflow throws and reaches the caller.
         /// </summary>
         public object Cal(string sNum1, string sNum2, string cOpr)
         {

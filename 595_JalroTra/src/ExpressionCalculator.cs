@@ -107,6 +107,7 @@ namespace JalroTra
             string aObj = null;
             int nLeftB = 0;
             int nRightB = 0;
+            decimal dNum = 0;
             short i = 0;
             for (i = 0; i <= objExpr.Count - 1; i++)
             {
@@ -116,9 +117,17 @@ namespace JalroTra
                 {
                     bRet = false;
                 }
+                if ((sOperator + "()").IndexOf(aObj) < 0 && !decimal.TryParse(aObj, out dNum))
+                {
+                    bRet = false;
+                }
 
                 nLeftB = nLeftB + (aObj == "(" ? 1 : 0);
                 nRightB = nRightB + (aObj == ")" ? 1 : 0);
+                if (nRightB > nLeftB)
+                {
+                    bRet = false;
+                }
 
                 // Rules against the previous token: no operator after an operator, and no *, / or
                 // ^ right after '('. '(' may follow only an operator or '('. ')' may not follow an
@@ -170,7 +179,7 @@ namespace JalroTra
                 sPreStr = aObj;
             }
 
-            // Only the counts of '(' and ')' are compared here.
+            // A ')' before its '(' was rejected above; here the counts must match.
             if (nLeftB != nRightB)
             {
                 bRet = false;

@@ -26,6 +26,7 @@ namespace JalroTra
         }
         public void Export(XamDataGrid xamDataGrid, string FileName, bool isShowAll)
         {
+            DataView dv_save = null;
             try
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
@@ -42,7 +43,7 @@ namespace JalroTra
                 Infragistics.Windows.DataPresenter.DataRecord[] rc = records.ToArray();
 
                 DataTable dt = (xamDataGrid.DataSource as DataView).ToTable();
-                DataView dv_save = xamDataGrid.DataSource as DataView;
+                dv_save = xamDataGrid.DataSource as DataView;
 
                 xamDataGrid.DataSource = dt.DefaultView;
                 dt.AcceptChanges();
@@ -60,6 +61,7 @@ namespace JalroTra
             }
             catch (Exception err)
             {
+                if (dv_save != null) xamDataGrid.DataSource = dv_save;
                 ErrorLog.CatchMessage(err);
             }
         }

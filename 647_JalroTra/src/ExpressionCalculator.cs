@@ -98,6 +98,7 @@ namespace JalroTra
             // 左括號和是右括號個數
             int LBracketCount = 0;
             int RBracketCount = 0;
+            decimal dNum = 0;
             // 迴圈檢查陣列型態
             Int16 lngCountLoop = 0;
             // 陣列中的字元
@@ -111,10 +112,18 @@ namespace JalroTra
                 {
                     functionReturnValue = false;
                 }
+                if ((sOperator + "()").IndexOf(CurChr) < 0 && !decimal.TryParse(CurChr, out dNum))
+                {
+                    functionReturnValue = false;
+                }
 
                 // 計算左右括號個數
                 LBracketCount = LBracketCount + (CurChr == "(" ? 1 : 0);
                 RBracketCount = RBracketCount + (CurChr == ")" ? 1 : 0);
+                if (RBracketCount > LBracketCount)
+                {
+                    functionReturnValue = false;
+                }
 
                 // 驗證是否是以下的錯誤 :
                 // 5+)

@@ -34,6 +34,7 @@ namespace JalroTra
 
 		public void Export(XamDataGrid xamDataGrid, string FileName, Boolean isShowAll)
 		{
+			DataView originalDataSource = null;
 			try
 			{
 				// Only the first field layout is read. Sheet column i matches position i in this
@@ -42,6 +43,7 @@ namespace JalroTra
 
 				// Create initial worksheet where all data will be exported
 				excelWorksheetCounter = 0;
+				levelGroup = -1;
 
 				// The ".xlsx" check is case-sensitive. Any other name uses the default workbook
 				// format.
@@ -63,7 +65,7 @@ namespace JalroTra
 				// DataSource must be a DataView. The grid is rebound to a copy, and AcceptChanges
 				// then leaves every copied row in the Unchanged state.
 				var tempTable = (xamDataGrid.DataSource as DataView).ToTable();
-				var originalDataSource = xamDataGrid.DataSource as DataView;
+				originalDataSource = xamDataGrid.DataSource as DataView;
 				xamDataGrid.DataSource = tempTable.DefaultView;
 				tempTable.AcceptChanges();
 
@@ -85,7 +87,8 @@ namespace JalroTra
 			catch (Exception ex)
 			{
 				// Exceptions are logged and not rethrown, so the caller cannot tell that the
-				// export failed.
+				// export failed; the grid is rebound to its original view first.
+				if (originalDataSource != null) xamDataGrid.DataSource = originalDataSource;
 				ErrorLog.CatchMessage(ex);
 			}
 		}
@@ -102,6 +105,7 @@ namespace JalroTra
 
 				// Create initial worksheet where all data will be exported
 				excelWorksheetCounter = 0;
+				levelGroup = -1;
 				excelWorkbook = new Workbook();
 				excelWorksheet = excelWorkbook.Worksheets.Add("GridViewExporter");
 
