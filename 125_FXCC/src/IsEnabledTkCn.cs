@@ -20,8 +20,8 @@ namespace FXCC
                 switch (s)
                 {
                     case "tk_cn":
-                        // An unset value (binding not yet resolved) keeps the default of enabled.
-                        if (values[0] != DependencyProperty.UnsetValue)
+                        // A null or unset value (binding not yet resolved) keeps the default of enabled.
+                        if (values[0] != null && values[0] != DependencyProperty.UnsetValue)
                         {
                             if (values[0].ToString() == "1")
                                 _IsEnable = false;

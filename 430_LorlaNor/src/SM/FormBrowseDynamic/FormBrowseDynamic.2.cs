@@ -805,10 +805,11 @@ namespace LorlaNor.SM.FormBrowseDynamic
 
         private void GrdBrowse_KeyUp(object sender, KeyEventArgs e)
         {
-            // While a KeyUp_All handler is attached, no per-key event is raised here. KeyUp_All
-            // itself is not invoked, and IsCtrlKey is not reset.
+            // While a KeyUp_All handler is attached, only it is raised here, and IsCtrlKey is not
+            // reset.
             if (KeyUp_All != null)
             {
+                KeyUp_All(this, e);
                 this.KeyDownMe = false;
                 return;
             }
