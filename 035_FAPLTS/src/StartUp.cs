@@ -263,6 +263,7 @@ namespace FAPLTS
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
 
             // Permission is checked here and again in showWindow. A denial here resets the mode so
             // it is not left set.

@@ -145,8 +145,6 @@ namespace POCTPNB
                         string stt_rec0_hdm = b["stt_rec0_hdm"].ToString().Trim();
                         return stt_rec_dh == stt_rec_hdm && stt_rec0_dh == stt_rec0_hdm;
                     })).ToArray();
-                if (drs.Length == 0)
-                    return;
                 decimal yt, ytnt;
                 yt = txtTy_gia.nValue;
                 ytnt = txtTy_gia_hq.nValue;

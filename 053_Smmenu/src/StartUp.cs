@@ -370,13 +370,14 @@ namespace Smmenu
 
         /// <summary>
         /// Called from a lookup rather than from the grid. It returns LastEditTable as it is when
-        /// the dialog closes. The table is unchanged, and may be null, when permission is refused
+        /// the dialog closes. It is cleared on entry, so it is null when permission is refused
         /// or the mode is not one of the four handled.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj,ActionTask Mode ,string Current_Ma_kh )
         {
             Parameter = "1";
             currActionTask = Mode;
+            LastEditTable = null;
             #region "Kiem tra quyen"
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -290,12 +290,13 @@ namespace CATGNTCL
         /// <summary>
         /// Entry point for other screens. It replaces the shared SysObj with the caller's and takes
         /// the key string in "ma_nt;nam;ky" form, which GetRow ignores in Add mode. It returns
-        /// LastEditTable, which holds whatever the last form left there and may be null.
+        /// LastEditTable, cleared on entry, so it is null unless this call's form saved.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, ActionTask Mode, string curr_ma_nhkh)
         {
 
             currActionTask = Mode;
+            LastEditTable = null;
             // Permission is checked here for the requested mode and again inside showWindow.
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

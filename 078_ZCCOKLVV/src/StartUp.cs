@@ -229,6 +229,7 @@ namespace ZCCOKLVV
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string current_key)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;

@@ -461,6 +461,7 @@ namespace FXNHCC
         {
             // Set the mode first because CheckPermission and showWindow both read currActionTask.
             currActionTask = Mode;
+            LastEditTable = null;
             M_User_Id = int.Parse(SysObj.UserInfo.Rows[0]["user_id"].ToString());
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))

@@ -100,8 +100,8 @@ namespace SMFeedBack
 			{
 				TextBox textBox = sender as TextBox;
 				textBox.SelectedText = Environment.NewLine;
-				textBox.SelectionStart++;
-				textBox.SelectionLength = 1;
+				textBox.SelectionStart += Environment.NewLine.Length;
+				textBox.SelectionLength = 0;
 				e.Handled = true;
 			}
 		}

@@ -1028,6 +1028,7 @@ namespace INSOCTPND
         #region Thay doi layout cua XamDataGrid va TextBox
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0) return;
             this.IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
             this.Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
             this.Voucher_Ma_nt0.Value = (StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartupBase.M_MA_NT0));
@@ -1754,8 +1755,8 @@ namespace INSOCTPND
             {
                 TextBox textInput = sender as TextBox;
                 textInput.SelectedText = Environment.NewLine;
-                textInput.SelectionStart = textInput.SelectionStart + 1;
-                textInput.SelectionLength = 1;
+                textInput.SelectionStart = textInput.SelectionStart + Environment.NewLine.Length;
+                textInput.SelectionLength = 0;
                 e.Handled = true;
             }
             else if (Keyboard.IsKeyDown(Key.Return))

@@ -368,6 +368,7 @@ namespace smHDDT
             // If permission is refused, titleWindow still holds the previous title, because it is
             // assigned only inside the switch.
             currActionTask = Mode;
+            LastEditTable = null;
 
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, StartupBase.Menu_Id))
             {

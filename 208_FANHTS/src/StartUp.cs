@@ -422,6 +422,7 @@ namespace FANHTS
             // Entry point used by lookups in other forms. curr_ma_nhts must be in the
             // "loai_nh;ma_nh" form that GetRow expects.
             currActionTask = Mode;
+            LastEditTable = null;
             M_User_Id = int.Parse(SysObj.UserInfo.Rows[0]["user_id"].ToString());
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
@@ -483,8 +484,7 @@ namespace FANHTS
                 ExMessageBox.Show(705, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 currActionTask = SmDefine.ActionTask.None;
             }
-            // LastEditTable is static and is not cleared here, so it holds whatever the edit form
-            // last left in it.
+            // LastEditTable is cleared on entry, so it holds only what this call's edit form left.
             return LastEditTable;
         }
 

@@ -407,6 +407,7 @@ namespace Conhphi
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, SmDefine.ActionTask Mode, string curr_ma_nhphi)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 M_User_Id = int.Parse(SysObj.UserInfo.Rows[0]["user_id"].ToString());

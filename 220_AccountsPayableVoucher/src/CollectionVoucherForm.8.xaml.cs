@@ -198,8 +198,8 @@ namespace AccountsPayableVoucher
             {
                 TextBox txt = sender as TextBox;
                 txt.SelectedText = Environment.NewLine;
-                txt.SelectionStart = txt.SelectionStart + 1;
-                txt.SelectionLength = 1;
+                txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
+                txt.SelectionLength = 0;
                 e.Handled = true;
 
             }

@@ -811,6 +811,7 @@ namespace Tncnkdk
         /// </summary>
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count == 0) return;
             IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
             Voucher_Ma_nt0.Text = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString();
             Voucher_Ma_nt0.Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString().Equals(StartUpTrans.M_ma_nt0);
@@ -1415,8 +1416,8 @@ namespace Tncnkdk
             {
                 TextBox curTxt = sender as TextBox;
                 curTxt.SelectedText = Environment.NewLine;
-                curTxt.SelectionStart = curTxt.SelectionStart + 1;
-                curTxt.SelectionLength = 1;
+                curTxt.SelectionStart = curTxt.SelectionStart + Environment.NewLine.Length;
+                curTxt.SelectionLength = 0;
                 e.Handled = true;
             }
             else

@@ -249,6 +249,7 @@ namespace Catknh
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, SmDefine.ActionTask Mode, string Current_tk)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, StartupBase.Menu_Id))
             {
                 IsLoadFromLookUp = true;

@@ -456,13 +456,14 @@ namespace COTDNHTD
             }
         }
         /// <summary>
-        /// The permission is checked here and again in showWindow. LastEditTable is not cleared
-        /// here, so the caller gets whatever it holds after the form closes.
+        /// The permission is checked here and again in showWindow. LastEditTable is cleared on
+        /// entry, so the caller gets only what this call's form left in it.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode,
                                                     string curr_ma_NHTD, string _nhom_)
         {
             currActionTask = Mode;
+            LastEditTable = null;
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -361,6 +361,7 @@ namespace ZCCOVV
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 // Opening from a lookup marks that path and takes the caller's SysObj.

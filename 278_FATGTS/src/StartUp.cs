@@ -262,6 +262,7 @@ namespace FATGTS
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             // Permission is checked here and again inside showWindow.
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -402,6 +402,7 @@ namespace Covvnhvv
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, ActionTask Mode, string curr_ma_nhvv)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;

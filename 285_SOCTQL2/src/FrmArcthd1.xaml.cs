@@ -934,8 +934,8 @@ namespace SOCTQL2
             {
                 TextBox txt = (sender) as TextBox;
                 txt.SelectedText = Environment.NewLine;
-                txt.SelectionStart = txt.SelectionStart + 1;
-                txt.SelectionLength = 1;
+                txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
+                txt.SelectionLength = 0;
                 e.Handled = true;
             }
             else

@@ -613,7 +613,7 @@ namespace Insoctpng
                             PhanBoThueInCT();
                             //Update lai t_xxx ở ngoài
                             StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt0"], 0M) + ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_cp_nt"], 0M) - ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck_nt"], 0M);
-                            StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien_nt"], 0M) * ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ty_gia"], 0M);
+                            StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien"] = ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_tien0"], 0M) + ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_cp"], 0M) - ParseDecimal(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["t_ck"], 0M);
                             StartUpTrans.DsTrans.Tables[0].DefaultView[0]["loai_ct"] = StartUpTrans.DmctInfo["ct_nxt"];
 
                             // Both voucher numbers are padded on the left with spaces to their

@@ -533,9 +533,11 @@ namespace Insoctpng
 
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
-            // This reads DefaultView[0] without a count check, so a header row must be visible.
-            IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
-            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0) UpdateMa_nt0();
+            if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
+            {
+                IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
+                UpdateMa_nt0();
+            }
             // Old_ma_kho becomes the warehouse for a new line when the grid has none.
             if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0) Old_ma_kho = StartUpTrans.DsTrans.Tables[1].DefaultView[0]["ma_kho_i"].ToString();
         }

@@ -331,8 +331,8 @@ namespace Insoctpng
             {
                 TextBox textbox = sender as TextBox;
                 textbox.SelectedText = Environment.NewLine;
-                textbox.SelectionStart = textbox.SelectionStart + 1;
-                textbox.SelectionLength = 1;
+                textbox.SelectionStart = textbox.SelectionStart + Environment.NewLine.Length;
+                textbox.SelectionLength = 0;
                 e.Handled = true;
             }
             else if (Keyboard.IsKeyDown(Key.Return))

@@ -298,6 +298,7 @@ namespace COSXLSX.COLOAIYT
         {
             // Mode :  0-none , 1-View  , 2-Add  , 3-Edit  , 4-Copy  , 5-Delete , 6-Change ListID
             currActionTask = Mode;
+            LastEditTable = null;
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, StartupBase.Menu_Id))
             {
                 IsLoadFromLookUp = true;

@@ -323,13 +323,14 @@ namespace COSXLSX.ALBETO
         public static DataTable LastEditTable = null;
         /// <summary>
         /// Opens the editor for other screens in the given mode and key, without the browse list.
-        /// Returns LastEditTable as it stands afterwards; this method does not clear it.
+        /// Returns LastEditTable as it stands afterwards; it is cleared on entry.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             // The mode is set before the check because CheckPermission is passed it; showWindow
             // checks permission again for the same mode.
             currActionTask = Mode;
+            LastEditTable = null;
 
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

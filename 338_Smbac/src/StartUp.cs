@@ -344,13 +344,14 @@ namespace Smbac
         #region "Sự kiện thêm/xem/sửa/copy được gọi từ Form khác"
         /// <summary>
         /// This is the entry for other forms. It sets Parameter to "1" and marks the load as coming
-        /// from a lookup. It returns LastEditTable, which may be null or left over from an earlier
-        /// edit. Here oBrowse may be null, so showWindow checks it before reloading.
+        /// from a lookup. It returns LastEditTable, cleared on entry, so it is null unless this
+        /// call's form saved. Here oBrowse may be null, so showWindow checks it before reloading.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             Parameter = "1";
             currActionTask = Mode;
+            LastEditTable = null;
             // Permission is checked here and again inside showWindow.
             if (SysFunc.CheckPermission(SysObj, currActionTask, StartupBase.Menu_Id))
             {

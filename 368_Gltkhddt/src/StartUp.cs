@@ -426,6 +426,7 @@ namespace Gltk_hddt
         {
             if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;

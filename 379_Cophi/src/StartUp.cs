@@ -284,6 +284,7 @@ namespace Cophi
     public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
     {
         currActionTask = Mode;
+        LastEditTable = null;
         if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
         {
             // The language switch must come before the titles below are built from TableName.

@@ -408,6 +408,7 @@ namespace Arnhkh
         {
             if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 TableName = Menu_Id.Substring(0, 2) == "04" ? M_LAN.Equals("V") ? "nhom khach hang" : "customer group" : M_LAN.Equals("V") ? "nhom cac NCC" : "supplier group";

@@ -313,6 +313,7 @@ namespace GLDVCS
         {
             // Set before the check so that permission is tested for the requested mode.
             currActionTask = Mode;
+            LastEditTable = null;
 
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -452,9 +452,10 @@ namespace CODMPBVV
         public DataTable Extend_oBrowse_Command(SysLib.SysObject SysObj, ActionTask Mode, String Current_Ma_kh)
         {
             // Entry point used from a lookup. It returns whatever LastEditTable holds after the
-            // window closes, or returns it unchanged when permission is denied.
+            // window closes, or null when permission is denied.
             if (Mode == ActionTask.Add) Mode = ActionTask.AddNew;
             currActionTask = Mode;
+            LastEditTable = null;
             if (!SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 ExMessageBox.Show(90, SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -310,12 +310,13 @@ namespace ZCCOLS
 
         /// <summary>
         /// Opens the form for a caller from a lookup, with the caller's mode and key. It returns
-        /// whatever LastEditTable holds, which this method never clears.
+        /// what LastEditTable holds, which is cleared on entry.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, SmDefine.ActionTask Mode, string current_key)
         {
             SmDefine.ActionTask Mode_Ext = Mode;
             currActionTask = Mode_Ext;
+            LastEditTable = null;
 
             if (LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

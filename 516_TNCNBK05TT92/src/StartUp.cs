@@ -199,6 +199,8 @@ namespace TNCNBK05_TT92
                 tbDetail.TableName = "tbDetail";
                 // Copies are added because the original tbInfo and tbMaSoThue already belong to
                 // the first dataset, and a DataTable can belong to only one DataSet.
+                tbInfo.Rows.Clear();
+                tbInfo.Rows.Add(nam, tu_thang, den_thang);
                 dsReport.Tables.Add(tbInfo.Copy());
                 dsReport.Tables.Add(tbMaSoThue.Copy());
                 

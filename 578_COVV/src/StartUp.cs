@@ -349,9 +349,10 @@ namespace COVV
         //'Thủ tục dùng chung cho các màn mở từ browse khác, được gọi lại trên các màn lookup
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {            
-            // LastEditTable is static and not cleared here, so the caller receives whatever the
-            // last form left in it.
+            // LastEditTable is static and is cleared here, so the caller receives only what this
+            // call's form left in it.
             currActionTask = Mode;
+            LastEditTable = null;
             if ((LorlaNor.SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id)))
             {
                 // Set only when permission is granted; it stays true afterwards.

@@ -256,6 +256,7 @@ namespace GLMAUHD30
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             // Permission is checked here and again inside showWindow.
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {

@@ -278,6 +278,7 @@ namespace SMBPHT
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 IsLoadFromLookUp = true;

@@ -262,6 +262,7 @@ namespace FABPTS
             // Entry point for other screens. The mode is set before the permission check because
             // CheckPermission and showWindow both read it.
             currActionTask = Mode;
+            LastEditTable = null;
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
             {
                 // Plain spelling, without diacritics, for the title shown when opened from a
@@ -336,8 +337,7 @@ namespace FABPTS
                 currActionTask = SmDefine.ActionTask.None;
             }
 
-            // LastEditTable is not cleared at the start, so a denied or cancelled call can return
-            // the table from an earlier edit.
+            // LastEditTable is cleared at the start, so a denied or cancelled call returns null.
             return LastEditTable;
         }
 

@@ -123,6 +123,8 @@ namespace INSOLOTSD3
                 tbDetail.TableName = "tbDetail";
                 // tbInfo already belongs to the earlier DataSet, and a DataTable can sit in only
                 // one, so a copy is added.
+                tbInfo.Rows.Clear();
+                tbInfo.Rows.Add(new object[] { ngay });
                 dsReport.Tables.Add(tbInfo.Copy());
 
                 string strBrowse = GetStringBrowse(kieu_xem);
