@@ -33,8 +33,11 @@ namespace ZCCOTHDTOAN
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             // The mask allows only 0 or 1. The caller uses 0 to pick dsReport table 2 and 1 to
-            // pick table 3.
-            StartUp.sapxep = Int32.Parse(txtSapXep.Value.ToString());
+            // pick table 3. An empty box leaves the dialog open.
+            int value;
+            if (txtSapXep.Value == null || !Int32.TryParse(txtSapXep.Value.ToString(), out value))
+                return;
+            StartUp.sapxep = value;
             Close();           
         }
 

@@ -60,8 +60,8 @@ namespace Glctkc
             }
 
             // Since Ky1 <= Ky2, only the start date of the first period is compared with the
-            // books' closing date; that date comes from txtKy1_LostFocus or Form_Loaded.
-            if (txtNgay_ct1.Value == null) txtKy1_LostFocus(txtKy1, null);
+            // books' closing date; it is recomputed here so a year changed after Ky1 counts.
+            txtKy1_LostFocus(txtKy1, null);
             if ((DateTime)txtNgay_ct1.Value < StartUp.M_NGAY_DONG_SO)
             {
                 if(!isDelete)

@@ -541,6 +541,8 @@ namespace Gltctm200
                         }
                         catch (Exception ex)
                         {
+                            // A failed load is tried again on the next F9.
+                            LanguageDictionary = null;
                             MessageBox.Show(ex.Message);
                         }
                     }
@@ -756,6 +758,7 @@ namespace Gltctm200
                                         cm.ExecuteNonQuery();
 
                                         cn.Close();
+                                        foreach (DataRow r in drs) r["stringbrowse"] = StrBrowse;
 
                                     }
                                     catch (Exception ex)

@@ -30,7 +30,6 @@ namespace SmVcLib4
 
         /// <summary>
         /// Loads the rows of tablename whose colname is one of values and that pass filter.
-        /// As in SmVoucherLib, quotes are taken out of the filter.
         /// </summary>
         public void Load(string tablename, string colname, string[] values, string filter)
         {
@@ -38,7 +37,7 @@ namespace SmVcLib4
                 dsdm = new DataSet();
             if (values == null || values.Length == 0)
                 return;
-            var cmd = new SqlCommand(string.Format("SELECT * FROM {0} WHERE dbo.InList({1}, @Codes,',') = 1 AND {2}", tablename, colname, filter.Replace("'", "")));
+            var cmd = new SqlCommand(string.Format("SELECT * FROM {0} WHERE dbo.InList({1}, @Codes,',') = 1 AND {2}", tablename, colname, filter));
             cmd.Parameters.Add("@Codes", SqlDbType.VarChar).Value = string.Join(",", values);
             DataSet ds = Sql.ExcuteReader(cmd);
             DataTable dt = ds.Tables[0];
