@@ -609,12 +609,15 @@ namespace SOImexInv
             string sql = "SELECT column_name as name FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @name";
             if (!isid)
                 sql += "\nEXCEPT\nSELECT a.name FROM sys.identity_columns a JOIN sys.objects b ON a.object_id = b.object_id WHERE b.name = @name";
-            // This opens a connection of its own on each call.
-            SqlCommand cmd = new SqlCommand(sql, GetConnection());
-            cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = name ?? "";
-            SqlDataAdapter ada = new SqlDataAdapter(cmd);
+            // This opens a connection of its own on each call and closes it after the read.
             DataSet ds = new DataSet();
-            ada.Fill(ds);
+            using (SqlConnection conn = GetConnection())
+            {
+                SqlCommand cmd = new SqlCommand(sql, conn);
+                cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = name ?? "";
+                SqlDataAdapter ada = new SqlDataAdapter(cmd);
+                ada.Fill(ds);
+            }
             if (ds.Tables.Count == 0) return new string[0];
             return ds.Tables[0].Rows.Cast<DataRow>().Select(x => x["name"].ToString().Trim()).ToArray();
         }

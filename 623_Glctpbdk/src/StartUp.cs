@@ -320,11 +320,13 @@ namespace Glctpbdk
             UpdateInfo(selectedList, tblSelected);
             // Upload and Glctpbdk-New must share this connection so that the procedure can see the
             // temp table.
-            SqlConnection cnn = GetConnection();
-            Upload(tDetail, cnn);
-            SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-New] @Ma_ct", cnn);
-            cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
-            cmd.ExecuteNonQuery();
+            using (SqlConnection cnn = GetConnection())
+            {
+                Upload(tDetail, cnn);
+                SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-New] @Ma_ct", cnn);
+                cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
+                cmd.ExecuteNonQuery();
+            }
             // Reloads the period from the database so the allocated and remaining amounts on the
             // selected rows reflect the new postings.
             UpdateAmount(tblSelected);
@@ -478,11 +480,14 @@ namespace Glctpbdk
             string sqlstr = @"SELECT column_name as name FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @name";
             if (!isid)
                 sqlstr += "\nEXCEPT\nSELECT a.name FROM sys.identity_columns a JOIN sys.objects b ON a.object_id = b.object_id WHERE b.name = @name";
-            SqlCommand cmd = new SqlCommand(sqlstr, GetConnection());
-            cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = (object)name ?? DBNull.Value;
-            SqlDataAdapter apt = new SqlDataAdapter(cmd);
             DataSet ds = new DataSet();
-            apt.Fill(ds);
+            using (SqlConnection cnn = GetConnection())
+            {
+                SqlCommand cmd = new SqlCommand(sqlstr, cnn);
+                cmd.Parameters.Add("@name", SqlDbType.NVarChar).Value = (object)name ?? DBNull.Value;
+                SqlDataAdapter apt = new SqlDataAdapter(cmd);
+                apt.Fill(ds);
+            }
 
             return ds.Tables.Count == 0 ? new string[] { } : ds.Tables[0].Rows.Cast<DataRow>().Select(x => x["name"].ToString().Trim()).ToArray();
         }
@@ -545,11 +550,13 @@ namespace Glctpbdk
             SetEmptyCreateDate(tblSelected);
             DataTable tDetail = (from x in tblSelected select x.Row).CopyToDataTable();
             tDetail.TableName = "ctpbdk";
-            SqlConnection cnn = GetConnection();
-            Upload(tDetail, cnn);
-            SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-Del] @Ma_ct", cnn);
-            cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
-            cmd.ExecuteNonQuery();
+            using (SqlConnection cnn = GetConnection())
+            {
+                Upload(tDetail, cnn);
+                SqlCommand cmd = new SqlCommand("EXEC [dbo].[Glctpbdk-Del] @Ma_ct", cnn);
+                cmd.Parameters.Add("@Ma_ct", SqlDbType.VarChar).Value = Ma_ct;
+                cmd.ExecuteNonQuery();
+            }
             UpdateAmount(tblSelected);
             oBrowse_CTRL_R(null, null);
             SelectAll(false);
