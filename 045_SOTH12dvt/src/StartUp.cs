@@ -95,6 +95,7 @@ namespace SOTH1_2dvt
                     // other values are passed by position, so their order must match the
                     // procedure's parameter list.
                     cmd.CommandText = @"EXEC @store @ngay_ct1, @ngay_ct2, @giam_tru, @advance, @Select, @Join";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = ngay_ct1;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.Char).Value = ngay_ct2;

@@ -22,13 +22,14 @@ namespace Apdc
                 StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "05.01.88"; 
 
                 StartObj.Run();
-                // The app shuts down as soon as Run returns; a failure at any step is shown only
-                // as a message box.
+                // The app shuts down as soon as Run returns; a failure at any step is shown as a
+                // message box before the app shuts down.
                 this.Shutdown();
             }
             catch (Exception AppStartup)
             {
                 MessageBox.Show(AppStartup.Message);
+                this.Shutdown();
             }
         }
     }

@@ -127,10 +127,8 @@ namespace Apdc
 
 		private void _confirmGridview_OnOk(object sender, RoutedEventArgs e)
 		{
-			isOk = true;
-
 			// View closes straight away, with no checks and no save.
-			if (StartUp.currActionTask == ActionTask.View) { IsCancel = false; this.Close(); return; }
+			if (StartUp.currActionTask == ActionTask.View) { isOk = true; IsCancel = false; this.Close(); return; }
 			if (!txtMa_dvcs.CheckLostFocus())
 			{
 				JalroTra.ExMessageBox.Show(1671, JalroTra.StartupBase.SysObj, "Chưa vào mã đơn vị!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -165,6 +163,7 @@ namespace Apdc
 				txtngay_ct.Focus();
 				return;
 			}
+			isOk = true;
 			// In the base currency the entered amount is the local amount and the foreign total is
 			// forced to 0. Otherwise the entered amount is the foreign total and t_tien keeps what
 			// the user typed.

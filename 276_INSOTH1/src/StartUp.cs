@@ -118,6 +118,7 @@ namespace INSOTH1
                     // variable holding the procedure name. The remaining arguments are positional,
                     // so this order must match the procedure's parameter order.
                     cmd.CommandText = "EXEC @store @ngay_ct1, @ngay_ct2, @giam_tru, @advance, @Select, @Join";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", System.Data.SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@ngay_ct1", System.Data.SqlDbType.Char).Value = ngay_ct1;
                     cmd.Parameters.Add("@ngay_ct2", System.Data.SqlDbType.Char).Value = ngay_ct2;

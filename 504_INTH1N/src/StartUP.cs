@@ -118,6 +118,7 @@ namespace INTH1N
                     // static cmd keeps these parameters, and refresh reruns it unchanged, so later
                     // filter edits reach only TableInfo, not the query.
                     cmd.CommandText = string.Format("EXEC @store @ngay_ct1, @ngay_ct2, @advance{0}", string.IsNullOrEmpty(_Form.txtma_kh.Text.Trim()) ? "" : ",1");
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.Char).Value = ngay1;
                     cmd.Parameters.Add("@ngay_ct2", SqlDbType.Char).Value = ngay2;

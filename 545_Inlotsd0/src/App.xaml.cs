@@ -26,6 +26,7 @@ namespace Inlotsd0
             catch (Exception exp)
             {
                 MessageBox.Show(exp.Message);
+                Current.Shutdown();
             }
         }
     }

@@ -182,6 +182,7 @@ namespace INTH2N
                     // EXEC @store runs the procedure whose name is held in @store. When the
                     // customer box has text, a fifth positional argument of 1 is appended.
                     cmd.CommandText = "EXEC @store @loai_bc, @ngay_ct1, @ngay_ct2, @advance" + (String.IsNullOrEmpty(_Form.txtma_kh.Text.Trim()) ? "" : ",1");
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore;
                     cmd.Parameters.Add("@loai_bc", SqlDbType.Int).Value = loai_bc;
                     cmd.Parameters.Add("@ngay_ct1", SqlDbType.VarChar).Value = strTuNgay;

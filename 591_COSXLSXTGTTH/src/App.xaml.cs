@@ -21,13 +21,14 @@ namespace COSXLSX.TGTTH
                 // when none is given.
                 StartupBase.Menu_Id = e.Args.Count() > 0 ? e.Args[0].ToString() : "12.12.07";
                 startUp.Run();
-                // The app shuts down once Run returns; an exception skips this and only shows its
-                // message.
+                // The app shuts down once Run returns; an exception shows its message and then
+                // shuts down too.
                 Shutdown();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
     }

@@ -24,6 +24,7 @@ namespace Glbkpbdk
             catch (Exception exc)
             {
                 MessageBox.Show(exc.Message);
+                Shutdown();
             }
         }
     }

@@ -321,8 +321,6 @@ namespace INCTPXE
         {
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
 
-            currActionTask = ActionTask.Copy;
-
             FrmCopy _formcopy = new FrmCopy();
             _formcopy.Closed += new EventHandler(_formcopy_Closed);
             _formcopy.ShowDialog();
@@ -336,6 +334,7 @@ namespace INCTPXE
                 //tạo dòng mẫu tin mới cho bảng ds chứng từ
                 if (!string.IsNullOrEmpty(newId))
                 {
+                    currActionTask = ActionTask.Copy;
                     DsVitual = StartUpTrans.DsTrans.Copy();
 
                     //focus vào control bắt đầu
