@@ -16,6 +16,7 @@ namespace EldeLor09
         public static string TableList = "v_ctinhd";
         public static string Title = "";
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static SqlCommand cmd = new SqlCommand();
         private static DataSet dstmp = new DataSet();
@@ -27,6 +28,7 @@ namespace EldeLor09
             {
                 Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter ();
+                browseClosed = false;
                 _Form.Title = Title;
                 
                 _Form.ShowDialog();
@@ -152,6 +154,7 @@ namespace EldeLor09
                     // filter closed. A refresh never reaches this, because the browse is already
                     // open.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                     
                 }
@@ -183,6 +186,7 @@ namespace EldeLor09
             // reopened later.
             _Form.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = System.Windows.Visibility.Hidden;
             };

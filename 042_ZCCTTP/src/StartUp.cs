@@ -23,6 +23,7 @@ namespace ZCCT_TP
         public static DataTable dtInfo;
 
         private static FrmCOVVTH3 _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static SqlCommand cmd;
 
@@ -65,6 +66,7 @@ namespace ZCCT_TP
             if (CommandInfo != null)
             {
                 _Form = new FrmCOVVTH3();
+                browseClosed = false;
                 _Form.Title = Title;
                 _Form.ShowDialog();
                 // This is only reached once the filter dialog has closed, and it ends the process.
@@ -179,6 +181,7 @@ namespace ZCCT_TP
                     // This blocks until the browse window closes, and then the hidden filter form
                     // is closed too.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -213,6 +216,7 @@ namespace ZCCT_TP
             // values stay available for the next CTRL_L.
             _Form.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Hidden;

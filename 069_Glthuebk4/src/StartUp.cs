@@ -38,6 +38,7 @@ namespace Glthuebk4
         public static FormBrowse oBrowse;
         static SqlCommand cmd = new SqlCommand();
         public static FrmGLTHUEBK4 _FrmGLTHUEBK4;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static string K_XML = "";
         public static string M_ma_nt0;
@@ -82,6 +83,7 @@ namespace Glthuebk4
                     if (M_LAN != "V") title = SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
 
                     _FrmGLTHUEBK4 = new FrmGLTHUEBK4();
+                    browseClosed = false;
                     _FrmGLTHUEBK4.Title = title;
                     _FrmGLTHUEBK4.ShowDialog();
                 }
@@ -199,6 +201,7 @@ namespace Glthuebk4
                 // Run's ShowDialog return.
                 oBrowse.ShowDialog();
 
+                browseClosed = true;
                 _FrmGLTHUEBK4.Close();
             }
         }
@@ -224,6 +227,7 @@ namespace Glthuebk4
             // for the next query.
             _FrmGLTHUEBK4.Closing += delegate(object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _FrmGLTHUEBK4.Visibility = Visibility.Hidden;
             };

@@ -30,6 +30,7 @@ namespace Caso1
         public static string M_IP_TIEN, M_IP_TIEN_NT, M_ma_nt0;
 
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;        
         private static DataSet dstmp = new DataSet();
         private static SqlCommand cmd = new SqlCommand();
@@ -86,6 +87,7 @@ namespace Caso1
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();              
@@ -456,8 +458,9 @@ namespace Caso1
                 {
                     oBrowse.frmBrw.LanguageID = "Caso1_1";
                     oBrowse.ShowDialog();
-                    // If Ctrl+L has attached the Closing handler, this close is cancelled and the
-                    // filter form is only hidden.
+                    // With the browse closed, a Closing handler attached by Ctrl+L lets this close
+                    // through.
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -492,7 +495,7 @@ namespace Caso1
             // Closing is cancelled and the form is hidden, so the same filter form and its values
             // can be reused. Each Ctrl+L attaches one more handler, and every handler does the
             // same thing.
-            _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; });
+            _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; });
         }
 
         private static void oBrowse_F7(object sender, EventArgs e)

@@ -48,6 +48,7 @@ namespace COSXLSX.BKPBSLSX
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     LorlaNor.SysFunc.LoadIcon(_frmLoc);
                     Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmLoc.Title = Title;
@@ -66,6 +67,7 @@ namespace COSXLSX.BKPBSLSX
         /// than creating a new one.
         /// </summary>
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         
         #endregion
         #region CallReport
@@ -192,6 +194,7 @@ namespace COSXLSX.BKPBSLSX
                         oBrowse.frmBrw.LanguageID = "COSXLSX.BKPBSLSX_11";
                         oBrowse.ShowDialog();
                     }
+                        browseClosed = true;
                         _frmLoc.Close();
 
                 }
@@ -215,6 +218,7 @@ namespace COSXLSX.BKPBSLSX
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };
@@ -230,6 +234,7 @@ namespace COSXLSX.BKPBSLSX
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

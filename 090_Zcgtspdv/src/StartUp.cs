@@ -278,9 +278,9 @@ namespace Zcgtspdv
 		{ 
 			DataRow[] dr;
 			if (type == "CO")
-				dr = dtZcgtspdv.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+				dr = dtZcgtspdv.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
 			else
-				dr = dtZcgtspdv.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+				dr = dtZcgtspdv.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
 			object t1, t2;
 			string sTK_No, SOtherAccounts, min;
 			int count = 0;

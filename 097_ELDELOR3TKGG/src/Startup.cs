@@ -22,6 +22,7 @@ namespace ELDELOR3TK_GG
         public static string M_ma_nt0;
 
         static FormLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowseDynamic oBrowse;
         static System.Data.SqlClient.SqlCommand cmd;
 
@@ -74,6 +75,7 @@ namespace ELDELOR3TK_GG
                 strLan = StartupBase.SysObj.GetOption("M_LAN").ToString().ToUpper();
                 
                 _frmSearch = new FormLoc();
+                browseClosed = false;
                 _frmSearch.Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 // This call blocks until the search form closes. The browse form is opened from
                 // inside it through CallGridVouchers.
@@ -269,6 +271,7 @@ namespace ELDELOR3TK_GG
                     // This blocks until the browse form closes. Only then is the search form
                     // closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -337,10 +340,10 @@ namespace ELDELOR3TK_GG
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Visibility = Visibility.Visible;
 
-            // A handler is added on every press. They all do the same thing, so the form is hidden
-            // rather than closed and can be shown again. The Close call after the browse form
-            // returns is also turned into a hide.
+            // A handler is added on every press. They all do the same thing, so while the browse
+            // is open the form is hidden rather than closed and can be shown again.
             _frmSearch.Closing += (ss, ee) => {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

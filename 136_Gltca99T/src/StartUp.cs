@@ -697,12 +697,12 @@ namespace Gltca99T
             if (type == "CO")
             {
                 // Only rows with a real counter-account are considered, never other "#" rows or
-                // rows with a blank own account.
-                rows = dtGltca99T.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+                // rows with a blank counter-account.
+                rows = dtGltca99T.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
             }
             else
             {
-                rows = dtGltca99T.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+                rows = dtGltca99T.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
             }
             object obj1, obj2;
             string tk1, tk2, value;

@@ -21,6 +21,7 @@ namespace COSXLSX.COKTSLKT
         #region Class member
 
         public static FrmLoc _frmSearch;
+        private static bool browseClosed;
         public static FormBrowse oBrowse;
         public static DataSet DataSource = new DataSet();
 
@@ -78,6 +79,7 @@ namespace COSXLSX.COKTSLKT
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 M_NGAY_KY1 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 // This call is modal. The summary grid opens from the form's OK handler, so it
                 // returns only after that grid is closed too.
@@ -141,6 +143,7 @@ namespace COSXLSX.COKTSLKT
                 oBrowse.ShowDialog();
                 if (System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel") == false)
                     Application.Current.Shutdown();
+                browseClosed = true;
                 _frmSearch.Close();
             }
             catch (Exception ex)
@@ -170,6 +173,7 @@ namespace COSXLSX.COKTSLKT
             // entered values are reused on the next Ctrl+L.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_frmSearch);
                 _frmSearch.Visibility = Visibility.Hidden;

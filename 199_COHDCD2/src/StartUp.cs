@@ -45,6 +45,7 @@ namespace COHDCD2
         public static string M_MA_NT0;
         private static FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
         public static string condition;
 
@@ -71,6 +72,7 @@ namespace COHDCD2
 
             Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -327,6 +329,7 @@ namespace COHDCD2
                     // ShowDialog blocks until the browse is closed, and only then is the filter
                     // form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -351,6 +354,7 @@ namespace COHDCD2
             _Form.Closing += new System.ComponentModel.CancelEventHandler(
            (ss, ee) =>
            {
+               if (browseClosed) return;
                ee.Cancel = true;
                _Form.Visibility = Visibility.Hidden;
            });

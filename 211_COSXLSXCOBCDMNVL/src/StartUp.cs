@@ -24,6 +24,7 @@ namespace COSXLSX.COBCDMNVL
         private static DataRow CommandInfo;
         public static DateTime ngayKy1;
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         public static string M_ma_nt0;
         private static string strstore;
 
@@ -47,6 +48,7 @@ namespace COSXLSX.COBCDMNVL
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmLoc.Title = Title;
                     _frmLoc.ShowDialog();
@@ -127,6 +129,7 @@ namespace COSXLSX.COBCDMNVL
                 {
                     oBrowse.frmBrw.LanguageID = "COSXLSX.COBCDMNVL_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
             }
@@ -143,6 +146,7 @@ namespace COSXLSX.COBCDMNVL
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

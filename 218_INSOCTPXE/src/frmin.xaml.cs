@@ -130,13 +130,13 @@ namespace INSOCTPXE
             // are added, so existing ones and their data are left as they are.
             DataSet ds = StartUp.GetDsSourceLT(StartUpTrans.DsTrans.Clone(), "NONE");
             if (!GridSearch.DSource.Tables.Contains("table1"))
-                dsSource.Tables.Add(ds.Tables["table1"].Clone());
+                GridSearch.DSource.Tables.Add(ds.Tables["table1"].Clone());
             else
             {
                 foreach (DataColumn dtc in ds.Tables["table1"].Columns)
                 {
-                    if (!dsSource.Tables["table1"].Columns.Contains(dtc.ColumnName))
-                        dsSource.Tables["table1"].Columns.Add(dtc.ColumnName, dtc.DataType);
+                    if (!GridSearch.DSource.Tables["table1"].Columns.Contains(dtc.ColumnName))
+                        GridSearch.DSource.Tables["table1"].Columns.Add(dtc.ColumnName, dtc.DataType);
                 }
             }
         }

@@ -19,6 +19,7 @@ namespace Glso32
         public static string M_TK_NO;
         public static string M_TK_CO;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
 
     	public static DataSet dsGlso32 = new DataSet();
@@ -51,6 +52,7 @@ namespace Glso32
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
 
                 _Form.Title = Title;
@@ -188,6 +190,7 @@ namespace Glso32
                     oBrowse.frmBrw.LanguageID = "Glso32Browse"; //TÊN FORM
                     oBrowse.ShowDialog();
 
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -203,6 +206,7 @@ namespace Glso32
                                                             _Form.txtngay_ct1.Focus();
                                                         }), System.Windows.Threading.DispatcherPriority.Background);
             _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => {
+                                                                              if (browseClosed) return;
                                                                               ee.Cancel = true;
                                                                               _Form.Visibility = Visibility.Hidden;
                                                                           });

@@ -650,9 +650,9 @@ namespace Gltcd133
             DataRow[] drSelect;
 
             if (type == "CO")
-                drSelect = dtGltcd.Select("tk_co <> '#' AND TRIM(tk_no) <> '' AND kind = '2'");
+                drSelect = dtGltcd.Select("tk_co <> '#' AND TRIM(tk_co) <> '' AND kind = '2'");
             else
-                drSelect = dtGltcd.Select("tk_no <> '#' AND TRIM(tk_co) <> '' AND kind = '2'");
+                drSelect = dtGltcd.Select("tk_no <> '#' AND TRIM(tk_no) <> '' AND kind = '2'");
 
             object tk_no, tk_co;
             string tk_i, tk_du, tkdu;

@@ -27,6 +27,7 @@ namespace SOTH5_3
     class StartUp : JalroTra.StartupBase
     {
         static public FrmLoc _frmSearch;
+        private static bool browseClosed;
         static public FormBrowse oBrowse;
         static public DataSet DataSourceReport = new DataSet();
         static public string ngay_ct00 = string.Empty;
@@ -62,6 +63,7 @@ namespace SOTH5_3
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
                 if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
@@ -134,6 +136,7 @@ namespace SOTH5_3
                     oBrowse.ShowDialog();
 
                     if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -189,6 +192,7 @@ namespace SOTH5_3
             // values are reused on the next Ctrl+L.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

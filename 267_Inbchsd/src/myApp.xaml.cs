@@ -42,6 +42,7 @@ namespace Inbchsd
     {
         public static FormBrowse.FormBrowse oBrowse;
         public static FrmLoc _FrmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static string M_QL_LOT_CK = "0";
         public override void Run()
@@ -58,6 +59,7 @@ namespace Inbchsd
                 if (commandInfo == null)
                     return;
                 _FrmLoc = new FrmLoc();
+                browseClosed = false;
                 _FrmLoc.Title = StartupBase.M_LAN.Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                 // A second parameter names a saved preset in dmcbnv, and the report then runs
                 // straight away without showing the filter form.
@@ -189,10 +191,11 @@ namespace Inbchsd
             if (isFirstLoad)
             {
                 oBrowse.frmBrw.LanguageID = "InbchsdBrw";
-                // ShowDialog blocks until the browse window closes. If Ctrl+L was used, the
-                // Closing handler cancels the Close below and only hides the filter form.
+                // ShowDialog blocks until the browse window closes; the filter form is then
+                // closed even if Ctrl+L attached the Closing handler.
                 oBrowse.ShowDialog();
 
+                browseClosed = true;
                 _FrmLoc.Close();
             }
         }
@@ -212,6 +215,7 @@ namespace Inbchsd
             // the next Ctrl+L.
             _FrmLoc.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _FrmLoc.Visibility = Visibility.Hidden;
             };

@@ -419,10 +419,10 @@ namespace Gltctm15
         {
             System.Data.DataRow[] drs;
             if (type == "CO")
-                drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+                drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
 
             else
-                drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+                drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
 
             Object objNo, objCo;
             string strNo, strCo, ds = "";

@@ -46,6 +46,7 @@ namespace Codynamicbk1
 
         public static string M_ma_nt0;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
 
         public override void Run()
@@ -64,6 +65,7 @@ namespace Codynamicbk1
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -200,6 +202,7 @@ namespace Codynamicbk1
                     // ShowDialog blocks until the browse window closes, and only then is the
                     // filter form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -217,11 +220,11 @@ namespace Codynamicbk1
             SysFunc.GetControl(_Form);
             _Form.Visibility = Visibility.Visible;
             _Form.txtKieuBc.Focus();
-            // The handler cancels every later close of the filter form and only hides it. The form
-            // therefore keeps its values for the next CTRL_R, and the Close after the browse
-            // dialog also just hides it.
+            // While the browse is open, the handler cancels every close of the filter form and
+            // only hides it. The form therefore keeps its values for the next CTRL_R.
             _Form.Closing += new CancelEventHandler((s, ev) =>
             {
+                if (browseClosed) return;
                 ev.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Hidden;

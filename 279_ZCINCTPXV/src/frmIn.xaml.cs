@@ -164,13 +164,13 @@ namespace ZCINCTPXV
 			// Gives the designer a table1 holding every continuous-print column, adding only the
 			// missing ones when it already exists.
 			if (!GridSearch.DSource.Tables.Contains("table1"))
-				dsSource.Tables.Add(dsSourceLt.Tables["table1"].Clone());
+				GridSearch.DSource.Tables.Add(dsSourceLt.Tables["table1"].Clone());
 			else
 			{
 				foreach (DataColumn col in dsSourceLt.Tables["table1"].Columns)
 				{
-					if (!dsSource.Tables["table1"].Columns.Contains(col.ColumnName))
-						dsSource.Tables["table1"].Columns.Add(col.ColumnName, col.DataType);
+					if (!GridSearch.DSource.Tables["table1"].Columns.Contains(col.ColumnName))
+						GridSearch.DSource.Tables["table1"].Columns.Add(col.ColumnName, col.DataType);
 				}
 			}
 		}

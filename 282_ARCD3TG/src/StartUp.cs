@@ -29,6 +29,7 @@ namespace ARCD3TG
         ///     Form Giao diện tìm kiếm và chọn tham số
         /// </summary>
         public static FrmLoc _frmSearch;
+        private static bool browseClosed;
 
         /// <summary>
         ///     Form hiển thị chứng từ
@@ -134,6 +135,7 @@ namespace ARCD3TG
                 M_NGAY_KY1 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 // The search form is modal, so shutdown happens only after it closes. Inside
                 // ZalnoVel the process is left running.
@@ -261,6 +263,7 @@ namespace ARCD3TG
                     if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
 
                     // The search form is closed only after the grid is closed.
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -314,6 +317,7 @@ namespace ARCD3TG
             _frmSearch.Closing += (ss, ee) =>
             {
                 // Closing only hides the form, so the same instance can be shown again.
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

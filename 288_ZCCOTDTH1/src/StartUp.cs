@@ -33,6 +33,7 @@ namespace ZCCOTDTH1
         public static string M_ma_nt0;
 
         static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         static DataRow CommandInfo;
         /// <summary>
@@ -64,6 +65,7 @@ namespace ZCCOTDTH1
                 Loc_ps = strSpLit[0];
                 Loai_ps = strSpLit[1];
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 // Titles come from bar, or from bar2 when the language is not "V".
                 if (M_LAN != "V")
@@ -153,6 +155,7 @@ namespace ZCCOTDTH1
                 {
                     oBrowse.frmBrw.LanguageID = "ZCCOTDTH1_0";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                     
                 }
@@ -178,6 +181,7 @@ namespace ZCCOTDTH1
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler(
                 delegate(Object ss, System.ComponentModel.CancelEventArgs ee)
                 {
+                    if (browseClosed) return;
                     ee.Cancel = true;
                     _frmSearch.Visibility = System.Windows.Visibility.Hidden;
                 });

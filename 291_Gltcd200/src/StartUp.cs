@@ -663,9 +663,9 @@ namespace Gltcd200
 			DataRow[] dr;
 
 			if (type == "CO")
-				dr = dtGltcd.Select("tk_co <> '#' AND TRIM(tk_no) <> '' AND kind = '2'");
+				dr = dtGltcd.Select("tk_co <> '#' AND TRIM(tk_co) <> '' AND kind = '2'");
 			else
-				dr = dtGltcd.Select("tk_no <> '#' AND TRIM(tk_co) <> '' AND kind = '2'");
+				dr = dtGltcd.Select("tk_no <> '#' AND TRIM(tk_no) <> '' AND kind = '2'");
 
 			object tk_no, tk_co;
 			string sTk_no, sTk_co, sbTk_no;

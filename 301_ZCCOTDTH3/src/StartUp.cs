@@ -21,6 +21,7 @@ namespace ZCCOTDTH3
     public class StartUp : StartupBase
     {
         static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         static DataRow CommandInfo;
         static SqlCommand cmd;
@@ -40,6 +41,7 @@ namespace ZCCOTDTH3
                     return;
                 }
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN == "V" ? "bar" : "bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -90,6 +92,7 @@ namespace ZCCOTDTH3
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN == "V" ? "bar" : "bar2"].ToString());
                     oBrowse.frmBrw.LanguageID = "ZCCOTDTH3_0";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -117,6 +120,7 @@ namespace ZCCOTDTH3
             _frmSearch.txtNgay_ct1.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -35,6 +35,7 @@ namespace INBKDCTT
 
         static DataRow CommandInfo;
         static FormLoc _frmLoc;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         static SqlCommand cmd;
         static int KindStyleReport = 0;
@@ -59,6 +60,7 @@ namespace INBKDCTT
                 dtInfo.Rows.Add(DateTime.Now.Date, DateTime.Now.Date);
 
                 _frmLoc = new FormLoc();
+                browseClosed = false;
                 _frmLoc.BindingSysObj = SysObj;
                 SysFunc.LoadIcon(_frmLoc);
                 _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
@@ -124,6 +126,7 @@ namespace INBKDCTT
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     oBrowse.frmBrw.LanguageID = "INBKDCTT_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
                 else
@@ -165,7 +168,7 @@ namespace INBKDCTT
             _frmLoc.isFirstLoad = false;
             _frmLoc.Visibility = Visibility.Visible;
             _frmLoc.TxtStartDateTime.Focus();
-            _frmLoc.Closing += (ss, ee) => { ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
+            _frmLoc.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmLoc.Visibility = Visibility.Hidden; };
         }
 
         /// <summary>

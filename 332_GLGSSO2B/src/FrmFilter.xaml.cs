@@ -83,7 +83,7 @@ namespace GLGSSO2B
             if (!txtPeriod1.IsFocusWithin)
             {
                 // A zero year or period clears the label instead of computing a range.
-                if (txtPeriod1.Value.ToString() == "0" || txtYear1.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod1.Value) == "0" || Convert.ToString(txtYear1.Value) == "0")
                     txtPeriod11.Text = "";
                 else txtPeriod11.Text = strText(txtYear1.Value, txtPeriod1.Value);
             }
@@ -94,7 +94,7 @@ namespace GLGSSO2B
             string result = "";
             // An empty year or month gives a placeholder label. Otherwise the label shows the
             // period's start and end dates from NgayTC.
-            if (month.ToString() == "" || year.ToString() == "")
+            if (Convert.ToString(month) == "" || Convert.ToString(year) == "")
                 result = " - -  ->  - - ";
             else
             {
@@ -108,7 +108,7 @@ namespace GLGSSO2B
         {
             if (!txtPeriod2.IsFocusWithin)
             {
-                if (txtPeriod2.Value.ToString() == "0" || txtYear2.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod2.Value) == "0" || Convert.ToString(txtYear2.Value) == "0")
                     txtPeriod21.Text = "";
                 else txtPeriod21.Text = strText(txtYear2.Value, txtPeriod2.Value);
             }
@@ -147,7 +147,7 @@ namespace GLGSSO2B
         {
             if (!txtYear1.IsFocusWithin)
             {
-                if (txtPeriod1.Value.ToString() == "0" || txtYear1.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod1.Value) == "0" || Convert.ToString(txtYear1.Value) == "0")
                     txtPeriod11.Text = "";
                 else txtPeriod11.Text = strText(txtYear1.Value, txtPeriod1.Value);
             }
@@ -157,7 +157,7 @@ namespace GLGSSO2B
         {
             if (!txtYear2.IsFocusWithin)
             {
-                if (txtPeriod2.Value.ToString() == "0" || txtYear2.Value.ToString() == "0")
+                if (Convert.ToString(txtPeriod2.Value) == "0" || Convert.ToString(txtYear2.Value) == "0")
                     txtPeriod21.Text = "";
                 else txtPeriod21.Text = strText(txtYear2.Value, txtPeriod2.Value);
             }

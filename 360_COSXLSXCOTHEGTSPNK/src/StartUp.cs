@@ -19,6 +19,7 @@ namespace COSXLSX.COTHE_GTSP_NK
     class StartUp : StartupBase
     {
         public static FrmLoc _frmSearch;
+        private static bool browseClosed;
         public static DataSet DataSource = new DataSet();
         public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DataRow CommandInfo;
@@ -47,6 +48,7 @@ namespace COSXLSX.COTHE_GTSP_NK
                     return;
                 }
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 SysFunc.LoadIcon(_frmSearch);
                 _frmSearch.ShowDialog();
@@ -102,6 +104,7 @@ namespace COSXLSX.COTHE_GTSP_NK
                 oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 oBrowse.frmBrw.LanguageID = typeof(StartUp).Namespace + "_brw";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmSearch.Close();
             }
             catch (Exception ex)
@@ -123,7 +126,7 @@ namespace COSXLSX.COTHE_GTSP_NK
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.txtNam.Focus();
-            _frmSearch.Closing += (ss, ee) => { ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
+            _frmSearch.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_F7(object sender, EventArgs e)

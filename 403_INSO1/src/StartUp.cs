@@ -29,6 +29,7 @@ namespace INSO1
         public static DataSet DataSourceReport = new DataSet();
         static int KindStyleReport = -1;
         static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         static DataRow CommandInfo;
         public static string Ma_ct = "";
@@ -51,6 +52,7 @@ namespace INSO1
                 if (CommandInfo != null)
                 {
                     _frmSearch = new FrmLoc();
+                    browseClosed = false;
                     _frmSearch.Title = M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                     _frmSearch.ShowDialog();
@@ -295,6 +297,7 @@ namespace INSO1
                 {
                     oBrowse.frmBrw.LanguageID = "INSO1_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -320,7 +323,7 @@ namespace INSO1
             _frmSearch.Visibility = Visibility.Visible;
             // Focus is queued at Background priority so it runs after the form has become visible.
             _frmSearch.Dispatcher.BeginInvoke((Action)(() => { _frmSearch.TxtStartDateTime.Focus(); }), DispatcherPriority.Background);
-            _frmSearch.Closing += (ss, ee) => { ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
+            _frmSearch.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_F7(object sender, EventArgs e)

@@ -54,6 +54,7 @@ namespace ARSD1DKA
     {
         public static FormBrowse oBrowse = null;
         public static FrmARSD1DKA _frmARSD1DKA = null;
+        private static bool browseClosed;
         public static DataRow commandInfo = null;
 
         /// <summary>
@@ -214,6 +215,7 @@ namespace ARSD1DKA
             {
                 StartUp.oBrowse.frmBrw.LanguageID = "ARSD1DKA_1";
                 StartUp.oBrowse.ShowDialog();
+                browseClosed = true;
                 StartUp._frmARSD1DKA.Close();
             }
 
@@ -233,7 +235,7 @@ namespace ARSD1DKA
             StartUp._frmARSD1DKA.Dispatcher.BeginInvoke(new Action(() => { StartUp._frmARSD1DKA.txtTaiKhoan.IsFocus = true; }), System.Windows.Threading.DispatcherPriority.Background);
             // Closing is cancelled and the form is hidden instead, so the same instance and its
             // inputs remain for refresh and the next reopen.
-            StartUp._frmARSD1DKA.Closing += (ss, ee) => { ee.Cancel = true; StartUp._frmARSD1DKA.Visibility = Visibility.Hidden; };
+            StartUp._frmARSD1DKA.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; StartUp._frmARSD1DKA.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_CTRL_R(object sender, EventArgs e)

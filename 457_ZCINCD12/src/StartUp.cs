@@ -20,6 +20,7 @@ namespace ZCINCD12
     class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static SqlCommand cmd;
         private static int KindStyleReport = 1;
@@ -37,6 +38,7 @@ namespace ZCINCD12
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 if (CommandInfo == null) return;
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -74,6 +76,7 @@ namespace ZCINCD12
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                     oBrowse.frmBrw.LanguageID = "ZCINCD12_br";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
                 else
@@ -139,6 +142,7 @@ namespace ZCINCD12
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += delegate (object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -19,6 +19,7 @@ namespace COTDBK2
 
         public static DataSet DataSourceReport = new DataSet();
         static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
 
         static int KindStyleReport = -1;
@@ -45,6 +46,7 @@ namespace COTDBK2
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (M_LAN != "V")
                     _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
@@ -179,6 +181,7 @@ namespace COTDBK2
                 {
                     oBrowse.frmBrw.LanguageID = "COTDBK2_0";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -195,6 +198,7 @@ namespace COTDBK2
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.txtKieuBc.Focus();
             _frmSearch.Closing += (ss, ee) => {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden; 
             };

@@ -23,6 +23,7 @@ namespace ZCCOBCTDTT2
         public static string Kieu_xem = "";
         public static string Trang_thai = "";
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
 
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DataRow CommandInfo;
@@ -55,6 +56,7 @@ namespace ZCCOBCTDTT2
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");                
                 strLan = SysObj.GetOption("M_LAN").ToString().ToUpper();
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
                 if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
@@ -140,6 +142,7 @@ namespace ZCCOBCTDTT2
                     oBrowse.frmBrw.LanguageID = "ZCCOBCTDTT2_1" ;
                     oBrowse.ShowDialog();
                     // The browse window is modal, so the search form closes only after it closes.
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -158,6 +161,7 @@ namespace ZCCOBCTDTT2
             {
                 // Cancelling the close and hiding the form keeps it alive with its values for the
                 // next refresh.
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             };

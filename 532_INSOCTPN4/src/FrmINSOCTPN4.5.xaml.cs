@@ -24,9 +24,9 @@ namespace INSOCTPN4
     {
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
-            IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
             if (StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
             {
+                IsVisibilityFieldsXamDataGrid(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
                 if (!menuItemName.Equals("btnSave"))
                     loaddataDu13();
 

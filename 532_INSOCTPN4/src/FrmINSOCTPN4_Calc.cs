@@ -656,9 +656,8 @@ namespace INSOCTPN4
             var srcdataview = grd.DataSource as System.Data.DataView;
             var dt = srcdataview.Table;
             // All rows are collected before any removal. Removing first would shift the view
-            // indexes and hit the wrong rows. Record indexes are used as view indexes, so the grid
-            // order must match the DataView order.
-            var rows = reccords.Select(r => srcdataview[r.Index].Row).ToList();
+            // indexes and hit the wrong rows. Each record gives its own row, whatever the grid order.
+            var rows = reccords.Select(r => ((DataRowView)r.DataItem).Row).ToList();
             foreach (var row in rows)
                 dt.Rows.Remove(row);
             // Commits the remaining rows of the table as unchanged.

@@ -11,6 +11,7 @@ namespace ZCCOTDBK2
     class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DataTable tbInfo = new DataTable("tbInfo");
         public static DataRow CommandInfo;
@@ -36,6 +37,7 @@ namespace ZCCOTDBK2
                 }
                 Trang_thai = CommandInfo["parameter"].ToString().Trim();
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (M_LAN != "V") _frmSearch.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
@@ -102,6 +104,7 @@ namespace ZCCOTDBK2
                 if (isFirstLoad)
                 {
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -113,7 +116,7 @@ namespace ZCCOTDBK2
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.txtMa_vv.IsFocus = true;
-            _frmSearch.Closing += (ss, ee) => { ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
+            _frmSearch.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; };
         }
 
         static void oBrowse_CTRL_R(object sender, EventArgs e)

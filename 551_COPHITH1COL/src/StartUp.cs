@@ -20,6 +20,7 @@ namespace COPHITH1_COL
     internal class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         public static DataSet DataSourceReport = new DataSet();
         private static string Tk = string.Empty;
         private static string Tk_KoGT = string.Empty;
@@ -55,6 +56,7 @@ namespace COPHITH1_COL
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 M_ngay_ct0 = (System.DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 _frmSearch.ShowDialog();
@@ -179,6 +181,7 @@ namespace COPHITH1_COL
                 // after that.
                 oBrowse.ShowDialog();
                 if (!System.Diagnostics.Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
+                browseClosed = true;
                 _frmSearch.Close();
             }
             catch (Exception ex)
@@ -195,6 +198,7 @@ namespace COPHITH1_COL
             // entered values for later refreshes.
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;//hủy event closing của Window
                 _frmSearch.Visibility = Visibility.Hidden;
             };

@@ -47,6 +47,7 @@ namespace GLTHUEBK6NQ142
         public static string tableList = "v_GLTHUEBK6NQ142;ct70";
         public static LorlaNor.SM.FormBrowse2.FormBrowse2 oBrowse;
         public static FrmGLTHUEBK2A _frmGLTHUEBK2A;
+        private static bool browseClosed;
         private static SqlCommand cmd = new SqlCommand();
         public static DataRow commandInfo;
 
@@ -92,6 +93,7 @@ namespace GLTHUEBK6NQ142
                         title = SysFunc.Cat_Dau(commandInfo["bar"].ToString());
                     else title = SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                     _frmGLTHUEBK2A = new FrmGLTHUEBK2A();
+                    browseClosed = false;
                     _frmGLTHUEBK2A.Title = title;
                     _frmGLTHUEBK2A.ShowDialog();
 
@@ -361,6 +363,7 @@ namespace GLTHUEBK6NQ142
             {
                 oBrowse.frmBrw.LanguageID = "GLTHUEBK6NQ142Browse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmGLTHUEBK2A.Close();
             }
         }
@@ -525,7 +528,7 @@ namespace GLTHUEBK6NQ142
             }), System.Windows.Threading.DispatcherPriority.Background);
             // Closing is cancelled and the form is hidden instead, so the same instance can be
             // shown again for new parameters.
-            _frmGLTHUEBK2A.Closing += (ss, ee) => { ee.Cancel = true; _frmGLTHUEBK2A.Visibility = Visibility.Hidden; };
+            _frmGLTHUEBK2A.Closing += (ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmGLTHUEBK2A.Visibility = Visibility.Hidden; };
         }
 
         private static void btnXuatXML_Click(object sender, RoutedEventArgs e)

@@ -416,8 +416,8 @@ namespace Gltca133
         private string OtherAccounts(string tk, string type)
         {
             DataRow[] r;
-            if (type == "CO") r = dtGltca.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
-            else r = dtGltca.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+            if (type == "CO") r = dtGltca.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
+            else r = dtGltca.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
             object so_tk1, so_tk2;
             string stk1, stk2, stk;
             int iCount = 0;

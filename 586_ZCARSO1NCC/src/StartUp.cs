@@ -22,6 +22,7 @@ namespace ZCARSO1NCC
     class StartUp : JalroTra.StartupBase
     {
         static FrmLoc _frmSearch;
+        private static bool browseClosed;
         static FormBrowse oBrowse;
         /// <summary>
         /// Holds exactly four tables between loads: tbDuDau, tbDuCuoi, tbPhatSinh and tbDetail. A
@@ -67,6 +68,7 @@ namespace ZCARSO1NCC
                 if (CommandInfo != null)
                 {
                     _frmSearch = new FrmLoc();
+                    browseClosed = false;
 
                     _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmSearch.ShowDialog();
@@ -276,6 +278,7 @@ namespace ZCARSO1NCC
                     oBrowse.frmBrw.LanguageID = "ZCARSO1NCC_1";
                     oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(oBrowse.frmBrw.Title);
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -298,6 +301,7 @@ namespace ZCARSO1NCC
             _frmSearch.TxtStartDateTime.Focus();
             _frmSearch.Closing += (ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = System.Windows.Visibility.Hidden;
             };

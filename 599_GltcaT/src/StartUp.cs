@@ -702,12 +702,12 @@ namespace GltcaT
             if (type == "CO")
             {
                 // Only rows with a real counter-account are considered, never other "#" rows or
-                // rows with a blank own account.
-                rows = dtGltcaT.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+                // rows with a blank counter-account.
+                rows = dtGltcaT.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
             }
             else
             {
-                rows = dtGltcaT.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+                rows = dtGltcaT.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
             }
             object obj1, obj2;
             string tk1, tk2, value;

@@ -675,11 +675,11 @@ namespace GltcdT
             DataRow[] dr;
             if (type == "CO")
             {
-                dr = dtGltcdT.Select("tk_co <> '#' AND TRIM(tk_no) <> '' and kind = '2'");
+                dr = dtGltcdT.Select("tk_co <> '#' AND TRIM(tk_co) <> '' and kind = '2'");
             }
             else
             {
-                dr = dtGltcdT.Select("tk_no <> '#' AND TRIM(tk_co) <> '' and kind = '2'");
+                dr = dtGltcdT.Select("tk_no <> '#' AND TRIM(tk_no) <> '' and kind = '2'");
             }
             object tknoI, tkcoI;
             string account, other, tkFilter;

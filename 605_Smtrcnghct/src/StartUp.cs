@@ -81,6 +81,7 @@ namespace Smtrcnghct
                     loccontext.Rows.Add("", "", "", "", "","","","","", M_User_name, 1);
 
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     _frmLoc.Xuly = this;
                     _frmLoc.DataContext = loccontext;
 
@@ -328,6 +329,7 @@ namespace Smtrcnghct
                     // ShowDialog blocks until the browse window closes. Only then is the filter
                     // form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
             }
@@ -686,6 +688,7 @@ namespace Smtrcnghct
         }
 
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
 
 
         /// <summary>
@@ -748,6 +751,7 @@ namespace Smtrcnghct
             // be shown again with its last filter values.
             _frmLoc.Closing += ((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             });

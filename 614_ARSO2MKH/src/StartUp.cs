@@ -25,6 +25,7 @@ namespace ARSO2MKH
         #region Varibles
 
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static SqlCommand cmd;
 
@@ -59,6 +60,7 @@ namespace ARSO2MKH
                 Loai_bc = CommandInfo["parameter"].ToString().Trim();
                 if (Loai_bc == "") Loai_bc = "2";
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
                 #endregion Variable List
@@ -290,6 +292,7 @@ namespace ARSO2MKH
                 {
                     oBrowse.frmBrw.LanguageID = "ARSO2MKH_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -409,6 +412,7 @@ namespace ARSO2MKH
             // available for CTRL_R.
             _frmSearch.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
                                   {
+                                      if (browseClosed) return;
                                       ee.Cancel = true;
                                       _frmSearch.Visibility = Visibility.Hidden;
                                   };

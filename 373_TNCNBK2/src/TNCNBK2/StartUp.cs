@@ -14,6 +14,7 @@ namespace TNCNBK2
     {
         #region Khai báo biến
         private static FrmFilter _Form;
+        private static bool browseClosed;
 
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static DataSet dstmp;
@@ -53,6 +54,7 @@ namespace TNCNBK2
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();               
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);                
                 _Form.Title = sTitle;
                 _Form.ShowDialog();
@@ -168,6 +170,7 @@ namespace TNCNBK2
                 {
                     oBrowse.frmBrw.LanguageID = "TNCNBK2Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
 
@@ -183,7 +186,7 @@ namespace TNCNBK2
             _Form.Visibility = Visibility.Visible;
             _Form.Dispatcher.BeginInvoke(new Action(() => { _Form.txtYear1.Focus(); }),
            System.Windows.Threading.DispatcherPriority.Background);
-            _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => { ee.Cancel = true; _Form.Visibility = Visibility.Hidden; });
+            _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => { if (browseClosed) return; ee.Cancel = true; _Form.Visibility = Visibility.Hidden; });
         }
         static void oBrowse_CTRL_R(object sender, EventArgs e)
         {
