@@ -319,6 +319,7 @@ namespace Inkho
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Copy:
@@ -332,6 +333,7 @@ namespace Inkho
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -341,7 +343,7 @@ namespace Inkho
                              StartUp.currSqlTableKey = Current_Ma_kho;
                             DataTable lastEditedRow = StartUp.GetRow(sqlTableName);
                             // Rows[0] assumes the key exists in the table. An exception from a
-                            // missing row is caught below and only logged.
+                            // missing row is caught below, logged, and the task reset.
                             if (!lastEditedRow.Rows[0]["ma_dvcs"].ToString().Trim().Equals(SysObj.M_ma_dvcs.Trim()))
                             {
                                 ExMessageBox.Show(1615, SysObj, "Không thể sửa kho của đơn vị khác!", "Ledger Pro 11", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -354,6 +356,7 @@ namespace Inkho
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -367,6 +370,7 @@ namespace Inkho
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -285,6 +285,7 @@ namespace FAPLTS
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Copy:
@@ -298,6 +299,7 @@ namespace FAPLTS
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -311,6 +313,7 @@ namespace FAPLTS
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -325,6 +328,7 @@ namespace FAPLTS
                             catch (Exception ex)
                             {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;

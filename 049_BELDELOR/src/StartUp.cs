@@ -375,6 +375,7 @@ namespace BELDELOR
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -399,6 +400,7 @@ namespace BELDELOR
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -408,6 +408,7 @@ namespace Smmenu
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = ActionTask.None;
                     }
                     break;
                 case ActionTask.Copy:
@@ -423,6 +424,7 @@ namespace Smmenu
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = ActionTask.None;
                     }
 
                     break;
@@ -439,6 +441,7 @@ namespace Smmenu
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = ActionTask.None;
                     }
                     break;
 
@@ -453,6 +456,7 @@ namespace Smmenu
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = ActionTask.None;
                     }
                     break;
             }

@@ -319,6 +319,7 @@ namespace CATGNTCL
                             catch (Exception ex)
                             {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;
@@ -338,6 +339,7 @@ namespace CATGNTCL
                             catch (Exception ex)
                             {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;
@@ -357,6 +359,7 @@ namespace CATGNTCL
                             catch (Exception ex)
                             {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;

@@ -211,6 +211,7 @@ namespace Glnhtk0
                             catch (Exception ex)
                             {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;

@@ -180,7 +180,7 @@ namespace Sothue
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
                             showWindow();
                         }
-                        catch (Exception ex) { ErrorLog.CatchMessage(ex); }
+                        catch (Exception ex) { ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
                     case ActionTask.AddOrDelete:
                         try
@@ -189,7 +189,7 @@ namespace Sothue
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "Sửa thông tin " + TableName : "Edit " + TableName + " information";
                             showWindow();
                         }
-                        catch (Exception ex) { ErrorLog.CatchMessage(ex); }
+                        catch (Exception ex) { ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
                     case ActionTask.View:
                         try
@@ -198,7 +198,7 @@ namespace Sothue
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "Xem thông tin " + TableName : "View " + TableName + " information";
                             showWindow();
                         }
-                        catch (Exception ex) { ErrorLog.CatchMessage(ex); }
+                        catch (Exception ex) { ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
                     case ActionTask.Copy:
                         try
@@ -207,7 +207,7 @@ namespace Sothue
                             titleWindow = StartupBase.M_LAN.Equals("V") ? "Thêm " + TableName : "Add new " + TableName;
                             showWindow();
                         }
-                        catch (Exception ex) { ErrorLog.CatchMessage(ex); }
+                        catch (Exception ex) { ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
                     default:
                         currActionTask = ActionTask.None;

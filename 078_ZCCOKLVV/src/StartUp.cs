@@ -255,6 +255,7 @@ namespace ZCCOKLVV
                 catch (System.Exception exx)
                 {
                     ErrorLog.CatchMessage(exx);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

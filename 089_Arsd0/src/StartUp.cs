@@ -378,6 +378,7 @@ namespace Arsd0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;
@@ -402,6 +403,7 @@ namespace Arsd0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;

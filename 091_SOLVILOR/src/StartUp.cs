@@ -427,6 +427,7 @@ namespace SOLVILOR
                         catch (Exception xcp)
                         {
                             ErrorLog.CatchMessage(xcp);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Copy:
@@ -440,6 +441,7 @@ namespace SOLVILOR
                         catch (Exception xcp)
                         {
                             ErrorLog.CatchMessage(xcp);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -453,6 +455,7 @@ namespace SOLVILOR
                         catch (Exception xcp)
                         {
                             ErrorLog.CatchMessage(xcp);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -466,6 +469,7 @@ namespace SOLVILOR
                         catch (Exception xcp)
                         {
                             ErrorLog.CatchMessage(xcp);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

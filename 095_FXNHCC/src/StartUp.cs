@@ -487,6 +487,7 @@ namespace FXNHCC
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break; ;
                     case ActionTask.Copy:
@@ -502,6 +503,7 @@ namespace FXNHCC
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break; ;
                     case ActionTask.Edit:
@@ -516,6 +518,7 @@ namespace FXNHCC
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -530,6 +533,7 @@ namespace FXNHCC
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -342,6 +342,7 @@ namespace COSXLT.COHSQD
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;
@@ -365,6 +366,7 @@ namespace COSXLT.COHSQD
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;

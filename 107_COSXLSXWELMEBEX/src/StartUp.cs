@@ -365,6 +365,7 @@ namespace COSXLSX.WELMEBEX
                 catch (Exception ex)
                 {
                     SmErrorLib.ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

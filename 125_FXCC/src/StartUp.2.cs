@@ -2921,6 +2921,7 @@ namespace FXCC
                         catch (Exception exx1)
                         {
                             ErrorLog.CatchMessage(exx1);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -2936,6 +2937,7 @@ namespace FXCC
                         catch (Exception exx1)
                         {
                             ErrorLog.CatchMessage(exx1);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -2954,6 +2956,7 @@ namespace FXCC
                         catch (Exception exx1)
                         {
                             ErrorLog.CatchMessage(exx1);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -349,6 +349,7 @@ namespace COHDMSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -370,6 +371,7 @@ namespace COHDMSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            StartUp.currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -255,6 +255,7 @@ namespace FXNHOMCC
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

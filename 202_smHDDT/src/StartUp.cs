@@ -386,6 +386,7 @@ namespace smHDDT
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         break;
                     case SmDefine.ActionTask.Copy:
@@ -399,6 +400,7 @@ namespace smHDDT
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
 
                         break;
@@ -415,6 +417,7 @@ namespace smHDDT
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
 
                         break;
@@ -429,6 +432,7 @@ namespace smHDDT
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
 
                         break;

@@ -444,6 +444,7 @@ namespace FANHTS
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         break;
                     case SmDefine.ActionTask.Edit:
@@ -459,6 +460,7 @@ namespace FANHTS
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         break;
                     case SmDefine.ActionTask.View:
@@ -475,6 +477,7 @@ namespace FANHTS
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = SmDefine.ActionTask.None;
                         }
                         break;
                 }

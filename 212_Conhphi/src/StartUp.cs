@@ -437,6 +437,7 @@ namespace Conhphi
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
 
             }

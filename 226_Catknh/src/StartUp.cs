@@ -271,6 +271,7 @@ namespace Catknh
                             catch (Exception le)
                             {
                                 ErrorLog.CatchMessage(le);
+                                currActionTask = SmDefine.ActionTask.None;
                             }
                             break;
                         }
@@ -291,6 +292,7 @@ namespace Catknh
                             catch (Exception le)
                             {
                                 ErrorLog.CatchMessage(le);
+                                currActionTask = SmDefine.ActionTask.None;
                             }
                             break;
                         }
@@ -309,6 +311,7 @@ namespace Catknh
                             catch (Exception le)
                             {
                                 ErrorLog.CatchMessage(le);
+                                currActionTask = SmDefine.ActionTask.None;
                             }
                             break;
                         }

@@ -375,6 +375,7 @@ namespace SOKBPH
                         {
 
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                       
                         break;
@@ -393,6 +394,7 @@ namespace SOKBPH
                         {
 
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
 
@@ -410,6 +412,7 @@ namespace SOKBPH
                         {
 
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                        
                         break;
@@ -428,6 +431,7 @@ namespace SOKBPH
                         {
 
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;

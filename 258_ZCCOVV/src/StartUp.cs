@@ -393,6 +393,7 @@ namespace ZCCOVV
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
 
             }

@@ -289,6 +289,7 @@ namespace FATGTS
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

@@ -435,6 +435,7 @@ namespace Covvnhvv
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

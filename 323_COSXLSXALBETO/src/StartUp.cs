@@ -365,6 +365,7 @@ namespace COSXLSX.ALBETO
                 {
 
                     ErrorLog.CatchMessage(X);
+                    currActionTask = ActionTask.None;
                 }
             }
             else

@@ -138,6 +138,7 @@ namespace Inctkk
                 catch (Exception ex)
                 {
                     ErrorLog.CatchMessage(ex);
+                    currActionTask = ActionTask.None;
                 }
             }
             else
