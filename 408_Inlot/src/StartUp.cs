@@ -269,6 +269,7 @@ namespace Inlot
 
             // This sets the task without the None check the browse actions use.
             currActionTask = Mode;
+            LastEditTable = null;
             if (LorlaNor.SysFunc.CheckPermission(StartupBase.SysObj, currActionTask, StartupBase.Menu_Id))
             {
                 try
@@ -304,8 +305,7 @@ namespace Inlot
                 JalroTra.ExMessageBox.Show(3690, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]!", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 currActionTask = SmDefine.ActionTask.None;
             }
-            // Returns whatever LastEditTable holds after the dialog closes, which may be null or a
-            // row from an earlier edit.
+            // Returns the table the dialog saved, or null when nothing was saved.
             return LastEditTable;
         }
         private void showWindow()

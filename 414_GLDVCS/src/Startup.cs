@@ -382,8 +382,7 @@ namespace GLDVCS
                    "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Information);
                 currActionTask = ActionTask.None;
             }
-            // Returned as it stands after the form closes, or unchanged when permission is
-            // refused.
+            // Returned as it stands after the form closes, or null when permission is refused.
             return LastEditTable;
         }
 

@@ -354,6 +354,7 @@ namespace INSD0NTXT
                         catch (Exception exMsg)
                         {
                             ErrorLog.CatchMessage(exMsg);
+                            currActionTask = ActionTask.None;
                         }
                         break;
 
@@ -372,6 +373,7 @@ namespace INSD0NTXT
                         catch (Exception exMsg)
                         {
                             ErrorLog.CatchMessage(exMsg);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -308,7 +308,7 @@ namespace CAKULK0
                             showWindow();
                             currActionTask = ActionTask.None;
                         }
-                        catch (Exception exc) { SmErrorLib.ErrorLog.CatchMessage(exc); }
+                        catch (Exception exc) { SmErrorLib.ErrorLog.CatchMessage(exc); currActionTask = ActionTask.None; }
                         break;
                     case ActionTask.Edit:
                         try
@@ -322,7 +322,7 @@ namespace CAKULK0
                             showWindow();
                             currActionTask = ActionTask.None;
                         }
-                        catch (Exception exc) { SmErrorLib.ErrorLog.CatchMessage(exc); }
+                        catch (Exception exc) { SmErrorLib.ErrorLog.CatchMessage(exc); currActionTask = ActionTask.None; }
                         break;
                 }
             }

@@ -443,6 +443,7 @@ namespace SMPBBPHT
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {
             currActionTask = Mode; // gan mode de truong hop khong co quyen thi return
+            LastEditTable = null;
             // CheckPermission is given the mode that was just stored, so the assignment must come
             // first. On denial the mode is put back to Return so later actions are not blocked.
             if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))

@@ -360,7 +360,7 @@ namespace COSXLSX.COYTCPSD0
                             currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
-                        { SmErrorLib.ErrorLog.CatchMessage(ex); }
+                        { SmErrorLib.ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
 
                     case ActionTask.Edit:
@@ -378,7 +378,7 @@ namespace COSXLSX.COYTCPSD0
                             currActionTask = ActionTask.None;
                         }
                         catch (Exception ex)
-                        { SmErrorLib.ErrorLog.CatchMessage(ex); }
+                        { SmErrorLib.ErrorLog.CatchMessage(ex); currActionTask = ActionTask.None; }
                         break;
                 }
             }

@@ -388,6 +388,7 @@ namespace ZCINSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -405,6 +406,7 @@ namespace ZCINSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -369,6 +369,7 @@ namespace COVVGDSD1
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
 
@@ -388,6 +389,7 @@ namespace COVVGDSD1
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;

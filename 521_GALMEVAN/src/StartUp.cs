@@ -435,6 +435,7 @@ namespace GALMEVAN
                         catch (Exception e)
                         {
                             ErrorLog.CatchMessage(e);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -450,6 +451,7 @@ namespace GALMEVAN
                         catch (Exception e)
                         {
                             ErrorLog.CatchMessage(e);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:
@@ -467,6 +469,7 @@ namespace GALMEVAN
                         catch (Exception e)
                         {
                             ErrorLog.CatchMessage(e);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -400,6 +400,7 @@ namespace COHDSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.Edit:
@@ -420,6 +421,7 @@ namespace COHDSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                 }

@@ -326,6 +326,7 @@ namespace INSD0
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = SmDefine.ActionTask.None;
                        
                     }
                     break;
@@ -348,6 +349,7 @@ namespace INSD0
                     catch (Exception ex)
                     {
                         ErrorLog.CatchMessage(ex);
+                        currActionTask = SmDefine.ActionTask.None;
                         
                     }
                     break;

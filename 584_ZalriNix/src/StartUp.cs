@@ -515,6 +515,7 @@ namespace ZalriNix
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
                     case ActionTask.View:

@@ -372,6 +372,7 @@ namespace COVVGDSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
                         break;
 
@@ -391,6 +392,7 @@ namespace COVVGDSD0
                         catch (Exception ex)
                         {
                             ErrorLog.CatchMessage(ex);
+                            currActionTask = ActionTask.None;
                         }
 
                         break;

@@ -256,8 +256,8 @@ namespace FXTGCC
         }
 
         /// <summary>
-        /// Entry point for opening the dialog from a lookup. It returns LastEditTable as the dialog
-        /// left it and never sets that table itself.
+        /// Entry point for opening the dialog from a lookup. It clears LastEditTable on entry and
+        /// returns it as the dialog left it.
         /// </summary>
         public DataTable Extend_oBrowse_Command(SysObject SysObj, ActionTask Mode, string Current_Ma_kh)
         {

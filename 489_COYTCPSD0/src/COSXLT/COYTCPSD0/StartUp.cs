@@ -351,6 +351,7 @@ namespace COSXLT.COYTCPSD0
                                 currActionTask = ActionTask.None;
                             } catch (Exception ex) {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;
@@ -375,6 +376,7 @@ namespace COSXLT.COYTCPSD0
                                 currActionTask = ActionTask.None;
                             } catch (Exception ex) {
                                 ErrorLog.CatchMessage(ex);
+                                currActionTask = ActionTask.None;
                             }
                         }
                         break;
