@@ -58,12 +58,15 @@ namespace LorlaNor
 
         public void Export(XamDataGrid xamDataGrid, String FileName, bool isShowAll, SysLib.SysObject sysObject)
 		{
+            DataView dv = null;
+            FieldSortDescription[] arrFSD = null;
             try
             {                
                 M_HEIGHT_ROW_EX = Convert.ToInt32(sysObject.GetOption("M_HEIGHT_ROW_EX"));
                 M_HEIGHT_HEAD_EX = Convert.ToInt32(sysObject.GetOption("M_HEIGHT_HEAD_EX"));
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 // A name ending in ".xlsx" gets the Excel2007 format. Any other name gets the
                 // workbook's default format.
                 if (FileName.EndsWith(".xlsx"))
@@ -77,7 +80,7 @@ namespace LorlaNor
                 IEnumerable<DataRecord> lstFilter = xamDataGrid.RecordManager.GetFilteredInDataRecords();
                 DataRecord[] arrFilter = lstFilter.ToArray();                
                 DataTable dtData = (xamDataGrid.DataSource as DataView).ToTable();
-                DataView dv = xamDataGrid.DataSource as DataView;
+                dv = xamDataGrid.DataSource as DataView;
 
                 if (dtData.Columns.Contains("type_link") && dtData.Columns.Contains("link_tra_cuu"))
                 {
@@ -99,8 +102,6 @@ namespace LorlaNor
                 // The original view is put back once the file is saved.
                 xamDataGrid.DataSource = dtData.DefaultView;
                 dtData.AcceptChanges();
-
-                FieldSortDescription[] arrFSD = null;
 
                 //clear sort
                 if (isShowAll)
@@ -145,6 +146,7 @@ namespace LorlaNor
                     {
                         xamDataGrid.FieldLayouts[0].SortedFields.Add(fsd);
                     }
+                    arrFSD = null;
                 }
                 #endregion
 
@@ -159,6 +161,19 @@ namespace LorlaNor
             }
             catch (Exception)
             {
+                // A removed sort is added back and the original view is rebound before the
+                // message is shown.
+                if (arrFSD != null)
+                {
+                    foreach (FieldSortDescription fsd in arrFSD)
+                    {
+                        xamDataGrid.FieldLayouts[0].SortedFields.Add(fsd);
+                    }
+                }
+                if (dv != null)
+                {
+                    xamDataGrid.DataSource = dv;
+                }
                 JalroTra.ExMessageBox.Show(-6001, "Không thể lưu tập tin!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 		}
@@ -172,6 +187,7 @@ namespace LorlaNor
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 excelWorkbook = new Workbook();
                 excelWorksheet = excelWorkbook.Worksheets.Add("GridViewExporter");
                 ExportXamDataGridRecords(xamDataGrid.Records, false);
@@ -254,6 +270,7 @@ namespace LorlaNor
             {
                 lstFieldVisible = xamDataGrid.FieldLayouts[0].Fields.Where(b => b.Visibility == Visibility.Visible).ToList();
                 excelWorksheetCounter = 0;
+                levelGroup = -1;
                 if (FileName.EndsWith(".xlsx"))
                     excelWorkbook = new Workbook(WorkbookFormat.Excel2007);
                 else
@@ -429,7 +446,7 @@ namespace LorlaNor
             excelWorkSheetRow.OutlineLevel = level;
             // levelGroup holds the deepest level seen so far, and shallower summaries use it as
             // their column offset. OutlineLevel was already set from the real level. The field is
-            // never reset, so it carries over between Export calls on the same instance.
+            // reset at the start of each Export call.
             if (levelGroup < level) { levelGroup = level; }
             else if (levelGroup > level)
                 level = levelGroup;

@@ -121,7 +121,7 @@ namespace LorlaNor
                         frm = new FrmWaiting(6);
                         frm.Topmost = false;
                         frm.ShowAndRun();
-                        Register(id, frm);
+                        list[id] = frm;
                         break;
                     case 2://close
                         var item = list.FirstOrDefault(x => x.Key == id);

@@ -87,8 +87,8 @@ namespace LorlaNor.SM.FormBrowse3
 
         public delegate void GridKeyUp_All(object sender, EventArgs e);
         /// <summary>
-        /// When anything subscribes here, the whole Esc/F1–F12 switch in GrdBrowse_KeyUp is skipped
-        /// and IsCtrlKey is not reset. This event itself is never raised in this class.
+        /// When anything subscribes here, GrdBrowse_KeyUp raises it, the whole Esc/F1–F12 switch
+        /// is skipped and IsCtrlKey is not reset.
         /// </summary>
         public event GridKeyUp_All KeyUp_All;
 
@@ -777,6 +777,8 @@ namespace LorlaNor.SM.FormBrowse3
                 }
                 IsCtrlKey = false;
             }
+            else
+                KeyUp_All(this, e);
             KeyDownMe = false;
         }
 

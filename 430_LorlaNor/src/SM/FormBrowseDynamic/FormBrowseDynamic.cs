@@ -1288,10 +1288,11 @@ namespace LorlaNor.SM.FormBrowseDynamic
 
 		private void GrdBrowse_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
 		{
-			// Any KeyUp_All subscriber turns off all of the per-key dispatch below. Only KeyDownMe
-			// is reset on this path; IsCtrlKey is left as it is.
+			// Any KeyUp_All subscriber gets the key and turns off all of the per-key dispatch
+			// below. Only KeyDownMe is reset on this path; IsCtrlKey is left as it is.
 			if (this._keyUpAll != null)
 			{
+				this._keyUpAll(this, e);
 				this.KeyDownMe = false;
 				return;
 			}

@@ -128,6 +128,11 @@ namespace LorlaNor.SM.FormBrowseDynamic
         {
             
             DataView v = this.GrdListSubCol.DataSource as DataView;
+            if (v == null)
+            {
+                this.Close();
+                return;
+            }
             // When parentRow belongs to tbUsed, new columns are placed right after the parent
             // column; otherwise they are added at the end.
             if (ReferenceEquals(tbUsed, parentRow.Row.Table))

@@ -721,7 +721,7 @@ namespace LorlaNor.SM.FrameBrowse
                                             // example 5 March 2024 becomes "20240305". Every other
                                             // type is compared through ToString().
                                             string tem = nowR[col.Trim()].GetType().Name.Equals("DateTime") ? string.Format("{0:yyyyMMdd}", nowR[col.Trim()]) : nowR[col.Trim()].ToString();
-                                            string tem1 = record.Cells[col.Trim()].Value.ToString();
+                                            string tem1 = record.Cells[col.Trim()].Value is DateTime ? string.Format("{0:yyyyMMdd}", record.Cells[col.Trim()].Value) : record.Cells[col.Trim()].Value.ToString();
                                             if (tem1.Equals(tem) == false)
                                                 break;
                                             j++;

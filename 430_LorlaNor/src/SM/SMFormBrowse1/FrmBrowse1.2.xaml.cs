@@ -95,7 +95,7 @@ namespace LorlaNor.SM.SMFormBrowse1
                 // typing replaces it.
                 if (this.GrdBrowse.ActiveCell != null)
                 {
-                    this.oFind._txtFind.Text = this.GrdBrowse.ActiveCell.Value.ToString();
+                    this.oFind._txtFind.Text = System.Convert.ToString(this.GrdBrowse.ActiveCell.Value);
                     this.oFind._txtFind.SelectAll();
                 }
             }

@@ -125,7 +125,7 @@ namespace LorlaNor.SM.SMFormBrowse2
                 // Seeds the search box with the active cell of whichever grid last had focus.
                 if ((oFind.GridParent != null) && (oFind.GridParent.ActiveCell != null))
                 {
-                    oFind._txtFind.Text = oFind.GridParent.ActiveCell.Value.ToString();
+                    oFind._txtFind.Text = Convert.ToString(oFind.GridParent.ActiveCell.Value);
                     oFind._txtFind.SelectAll();
                 }
             }

@@ -72,7 +72,7 @@ namespace LorlaNor.SM.SMFormBrowseHDDT
                 // is active, so the check avoids a null dereference on ActiveCell.
                 if (this.oFind.GridParent != null && this.oFind.GridParent.ActiveCell != null)
                 {
-                    this.oFind._txtFind.Text = this.oFind.GridParent.ActiveCell.Value.ToString();
+                    this.oFind._txtFind.Text = System.Convert.ToString(this.oFind.GridParent.ActiveCell.Value);
                     this.oFind._txtFind.SelectAll();
                 }
             }
