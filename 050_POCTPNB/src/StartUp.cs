@@ -157,7 +157,7 @@ namespace POCTPNB
 
                 string strSql = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
                 // Entry 0 of Process_Store names the load procedure.
-                if (Process_Store != null && Process_Store.Length > 0)
+                if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                     strSql = string.Format(strSql, Process_Store[0]);
                 else
                     strSql = string.Format(strSql, "[LoadVoucher]");

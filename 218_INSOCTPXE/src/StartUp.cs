@@ -160,7 +160,7 @@ namespace INSOCTPXE
             Int32.TryParse(StartUp.DmctInfo["m_sl_ct0"].ToString(), out StartUp.M_sl_ct0);
 
             String loadStoredProcedure = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
-			if (StartUp.Process_Store != null && StartUp.Process_Store.Length > 0)
+			if (StartUp.Process_Store != null && StartUp.Process_Store.Length > 0 && StartUp.Process_Store[0].Trim() != "")
 				loadStoredProcedure = String.Format(loadStoredProcedure, StartUp.Process_Store[0]);
 			else
                 loadStoredProcedure = String.Format(loadStoredProcedure , "[LoadVoucher]");

@@ -127,7 +127,7 @@ namespace Insoctpng
                 #region Data Filter
                 string strFilter = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct;";
                 // The first '|' part of Process_Store names the load procedure.
-                if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0)
+                if (StartUpTrans.Process_Store != null && StartUpTrans.Process_Store.Length > 0 && StartUpTrans.Process_Store[0].Trim() != "")
                     strFilter = string.Format(strFilter, StartUpTrans.Process_Store[0]);
                 else
                     strFilter = string.Format(strFilter, "[LoadVoucher]");

@@ -370,10 +370,10 @@ namespace Poctpn3
         {
             var tb = sender as TextBlock;
 
-            // The setting must hold the Vietnamese and English tooltips separated by ';'. Without
-            // a second part, the English index throws.
+            // The setting holds the Vietnamese and English tooltips separated by ';'. Without
+            // a second part, the Vietnamese one is shown.
             var tooltips = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            tb.ToolTip = SmVoucherLib.StartUpTrans.M_LAN.Equals("V") ? tooltips[0] : tooltips[1];
+            tb.ToolTip = SmVoucherLib.StartUpTrans.M_LAN.Equals("V") || tooltips.Length < 2 ? tooltips[0] : tooltips[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -143,7 +143,7 @@ namespace INSOCTPN4
                 // Process_Store[0], with [LoadVoucher] used when none is set.
                 string generateTransFilterStr = "exec {0} @ma_ct, @PhFilter, @CtFilter, @GtFilter,@sl_ct,@have_hddt";
                 // Nếu store chưa có, okm định store đã có, khi có store mới cần tham khảo Process_Store[0] để sửa tên.
-                if (Process_Store != null && Process_Store.Length > 0)
+                if (Process_Store != null && Process_Store.Length > 0 && Process_Store[0].Trim() != "")
                     generateTransFilterStr = string.Format(generateTransFilterStr, Process_Store[0]);
                 else
                     generateTransFilterStr = string.Format(generateTransFilterStr, "[LoadVoucher]");

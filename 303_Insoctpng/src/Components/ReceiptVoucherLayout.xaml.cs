@@ -167,7 +167,7 @@ namespace Insoctpng.Components
             // The tooltip text holds two parts split by ';': index 0 for language "V", index 1
             // otherwise.
             string[] str = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            b.ToolTip = (SmVoucherLib.StartUpTrans.M_LAN.Equals("V")) ? str[0] : str[1];
+            b.ToolTip = (SmVoucherLib.StartUpTrans.M_LAN.Equals("V")) || str.Length < 2 ? str[0] : str[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

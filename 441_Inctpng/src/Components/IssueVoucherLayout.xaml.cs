@@ -38,9 +38,9 @@ namespace Inctpng.Components
         {
             TextBlock b_put_tr_loaiqs = sender as TextBlock;
             // The setting holds two texts separated by ';'. The first is shown for language "V"
-            // and the second for any other language, so a non-"V" language needs both parts.
+            // and the second for any other language; without a second part the first is shown.
             string[] words = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            b_put_tr_loaiqs.ToolTip = (StartupBase.M_LAN.Equals("V") ? words[0] : words[1]);
+            b_put_tr_loaiqs.ToolTip = (StartupBase.M_LAN.Equals("V") || words.Length < 2 ? words[0] : words[1]);
         }
         private void TextBlock_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {

@@ -113,7 +113,7 @@ namespace Inctpng.Components
         {
             TextBlock b = sender as TextBlock;
             string[] str = StartUp.M_TOOLTIP_CHECK_MST.Split(';');
-            b.ToolTip = StartupBase.M_LAN.Equals("V") ? str[0] : str[1];
+            b.ToolTip = StartupBase.M_LAN.Equals("V") || str.Length < 2 ? str[0] : str[1];
         }
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
