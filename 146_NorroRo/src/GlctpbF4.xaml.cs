@@ -66,7 +66,7 @@ namespace NorroRo
                 return;
             }
 
-            if (txtNgay_ct1.Value == null) txtKy1_LostFocus(txtKy1, null);
+            txtKy1_LostFocus(txtKy1, null);
             if ((DateTime)txtNgay_ct1.Value < Options.M_ngay_ky1)
             {
 

@@ -326,10 +326,10 @@ namespace NorroRo
             string items = "";
             foreach (DataRecord row in oBrowse.DataGrid.Records)
             {
-                // The tag is read through the cell's presenter and editor. A row whose tag cell
-                // has no presenter counts as not ticked.
-                var cell = CellValuePresenter.FromCell(row.Cells["tag"]);
-                if (cell != null && cell.Value != null && cell.Value != DBNull.Value && cell.Editor != null && (bool)cell.Editor.Value)
+                // The tag is read from the cell value, so rows scrolled out of view are included.
+                // A null, DBNull or non-bool value counts as not ticked.
+                var tag = row.Cells["tag"].Value;
+                if (tag is bool && (bool)tag)
                     items += "," + row.Cells["stt_rec"].Value.ToString();
             }
 

@@ -32,6 +32,7 @@ namespace ZCCOTHDTOAN
         public static DataTable tbInfo = new DataTable("tbInfo");
 
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         /// <summary>
         /// Stays -1 until the first CallGridVouchers, then is 1 or 2. GetTableShow only fills a
@@ -68,6 +69,7 @@ namespace ZCCOTHDTOAN
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 // Blocks until the filter form closes. Everything after this is driven from its OK
                 // button and the grid hotkeys.
@@ -158,6 +160,7 @@ namespace ZCCOTHDTOAN
                     oBrowse.frmBrw.LanguageID = "ZCCOTHDTOAN_1";
                     // Modal. The filter form is closed only after the browse window ends.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -176,9 +179,10 @@ namespace ZCCOTHDTOAN
             _frmSearch.Visibility = Visibility.Visible;// show form loc
             _frmSearch.txtNgay_ct2.Focus();
 
-            // From now on, closing the filter form only hides it, so Ctrl+L can show it again.
-            // This also applies to the Close after the browse window ends.
+            // While the browse window is open, closing the filter form only hides it, so Ctrl+L can
+            // show it again. The Close after the browse window ends does close it.
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => { 
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden; 
             });

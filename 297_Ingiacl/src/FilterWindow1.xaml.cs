@@ -173,9 +173,9 @@ namespace Ingiacl
             // refreshed only once focus has left the whole editor.
             if (!txtPeriod.IsFocusWithin)
             {
-                // A 0 year or period leaves the date-range label blank instead of building a range
-                // from it.
-                if (txtPeriod.Value.ToString() == "0" || txtYear.Value.ToString() == "0")
+                // A 0 or cleared year or period leaves the date-range label blank instead of
+                // building a range from it.
+                if (Convert.ToInt32(txtPeriod.Value) == 0 || Convert.ToInt32(txtYear.Value) == 0)
                     txtNamePeriod.Text = "";
                 else
                     txtNamePeriod.Text = strText(txtYear.Value, txtPeriod.Value);
@@ -205,7 +205,7 @@ namespace Ingiacl
         {
             if (!txtYear.IsFocusWithin)
             {
-                if (txtPeriod.Value.ToString() == "0" || txtYear.Value.ToString() == "0")
+                if (Convert.ToInt32(txtPeriod.Value) == 0 || Convert.ToInt32(txtYear.Value) == 0)
                     txtNamePeriod.Text = "";
                 else
                     txtNamePeriod.Text = strText(txtYear.Value, txtPeriod.Value);

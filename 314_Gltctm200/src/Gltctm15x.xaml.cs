@@ -767,6 +767,8 @@ namespace Gltctm200
 
             StartUp.AddHtmlField(StartUp.dsGltctm15);
 
+            if (StartUp.dsGltctm15.Tables.Contains("tblInfo"))
+                StartUp.dsGltctm15.Tables.Remove("tblInfo");
             if (!StartUp.dsGltctm15.Tables.Contains("tblInfo"))
             {
                 var tableInfo = StartUp.dtInfo.Copy();

@@ -563,9 +563,9 @@ namespace Gltctm200
       DataRow[] drs;
 
       if (type == "CO")
-        drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
+        drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
       else
-        drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+        drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
 
       object tkno, tkco;
       string tkBase, tkOtherAccounts, tkResult;

@@ -21,6 +21,7 @@ namespace INSO1_2dvt
     class StartUp : StartupBase
     {
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static DataRow CommandInfo;
         private static SqlCommand cmd;
@@ -45,6 +46,7 @@ namespace INSO1_2dvt
                 if (CommandInfo != null)
                 {
                     _frmSearch = new FrmLoc();
+                    browseClosed = false;
                     _frmSearch.Title = (M_LAN.Equals("V")) ? LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                     _frmSearch.ShowDialog();
                 }
@@ -168,6 +170,7 @@ namespace INSO1_2dvt
                 {
                     oBrowse.frmBrw.LanguageID = "INSO1_2dvt_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
 
@@ -206,10 +209,11 @@ namespace INSO1_2dvt
             {
                 _frmSearch.TxtStartDateTime.Focus();
             }), DispatcherPriority.Background);
-            // Cancelling the close and hiding the form keeps it alive, so CTRL_R can still read
-            // its fields. This handler is attached again on every CTRL_L.
+            // While the browse is open, cancelling the close and hiding the form keeps it alive, so
+            // CTRL_R can still read its fields. This handler is attached again on every CTRL_L.
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             });

@@ -606,6 +606,8 @@ namespace Gltctm99
 
             StartUp.AddHtmlField(StartUp.dsGltctm15);
             //cập nhật ds
+            if (StartUp.dsGltctm15.Tables.Contains("tblInfo"))
+                StartUp.dsGltctm15.Tables.Remove("tblInfo");
             if (!StartUp.dsGltctm15.Tables.Contains("tblInfo"))
             {
                 DataTable t = StartUp.dtInfo.Copy();

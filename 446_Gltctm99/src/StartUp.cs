@@ -484,7 +484,8 @@ namespace Gltctm99
                     if (tkco.Length > 0)
                     {
                         TK = OtherAccounts(tkno, "CO");
-                        swhere = swhere + " AND NOT " + LikeAny(cmdQuery, "ct00.tk_du", TK, "tk_du");
+                        if (TK.Length > 0)
+                            swhere = swhere + " AND NOT " + LikeAny(cmdQuery, "ct00.tk_du", TK, "tk_du");
                     }
                 }
             }
@@ -495,7 +496,8 @@ namespace Gltctm99
                 if (tkno == "#")
                 {
                     TK = OtherAccounts(tkco, "NO");
-                    swhere = swhere + " AND NOT " + LikeAny(cmdQuery, "ct00.tk_du", TK, "tk_du");
+                    if (TK.Length > 0)
+                        swhere = swhere + " AND NOT " + LikeAny(cmdQuery, "ct00.tk_du", TK, "tk_du");
                 }
             }
 
@@ -565,10 +567,10 @@ namespace Gltctm99
         {
             DataRow[] drs;
             
-            // For "CO", only rows whose credit side is not "#" and whose debit side is non-empty
-            // are considered. "NO" mirrors this.
-            if (type == "CO") drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_no) <> ''");
-            else drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_co) <> ''");
+            // For "CO", only rows whose credit side is neither "#" nor blank are considered. "NO"
+            // mirrors this.
+            if (type == "CO") drs = dtGltctm15.Select("tk_co <> '#' AND TRIM(tk_co) <> ''");
+            else drs = dtGltctm15.Select("tk_no <> '#' AND TRIM(tk_no) <> ''");
 
             object tk_no, tk_co;
             String TK, TK0, str;

@@ -18,6 +18,7 @@ namespace APCD2SS
     {
         public static FormBrowse oBrowse;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static DateTime M_NGAY_KY1;
         public static DataSet dsReport = new DataSet();
@@ -52,6 +53,7 @@ namespace APCD2SS
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                 
                     _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
@@ -175,6 +177,7 @@ namespace APCD2SS
             {
                 oBrowse.frmBrw.LanguageID = "APCD2SS_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -283,10 +286,11 @@ namespace APCD2SS
             }), System.Windows.Threading.DispatcherPriority.Background);
 
 
-            // Closing is cancelled and the form hidden, so the same instance keeps the user's
-            // entries for the next re-filter.
+            // While the grid is open, closing is cancelled and the form hidden, so the same instance
+            // keeps the user's entries for the next re-filter.
             _frmLoc.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -22,6 +22,7 @@ namespace GLSO33
         public static string M_TK_NO;
         public static string M_TK_CO;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
 
     	public static DataSet dsGlso33 = new DataSet();
@@ -54,6 +55,7 @@ namespace GLSO33
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
 
                 _Form.Title = Title;
@@ -189,6 +191,7 @@ namespace GLSO33
                     oBrowse.frmBrw.LanguageID = "GLSO33Browse"; //TÊN FORM
                     oBrowse.ShowDialog();
 
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -204,6 +207,7 @@ namespace GLSO33
                                                             _Form.txtngay_ct1.Focus();
                                                         }), System.Windows.Threading.DispatcherPriority.Background);
             _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) => {
+                                                                              if (browseClosed) return;
                                                                               ee.Cancel = true;
                                                                               _Form.Visibility = Visibility.Hidden;
                                                                           });

@@ -20,6 +20,7 @@ namespace FABCKHTH2
         static public DateTime M_ngay_ct0, M_NGAY_KY1;
         static public string M_ma_nt0;
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         static FormBrowse oBrowse;
         static public DataSet DataSourceReport = new DataSet();
         static int KindStyleReport = -1;
@@ -66,6 +67,7 @@ namespace FABCKHTH2
                 tbInfo.Columns.Add("t_gt_cl", typeof(decimal));
 
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -173,6 +175,7 @@ namespace FABCKHTH2
                     // ShowDialog blocks until the grid window closes, so the filter form is closed
                     // only after the user leaves the grid.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -187,9 +190,9 @@ namespace FABCKHTH2
             _frmSearch.isFirstLoad = false;
             _frmSearch.Visibility = Visibility.Visible;
             _frmSearch.Dispatcher.BeginInvoke(new Action(() => { _frmSearch.txtnam.Focus(); }), DispatcherPriority.Background);
-            // Closing the filter form is cancelled and the form is only hidden, so the same
-            // instance stays available to the grid's handlers.
-            _frmSearch.Closing += ((ss, ee) => { ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; });
+            // While the grid is open, closing the filter form is cancelled and the form is only
+            // hidden, so the same instance stays available to the grid's handlers.
+            _frmSearch.Closing += ((ss, ee) => { if (browseClosed) return; ee.Cancel = true; _frmSearch.Visibility = Visibility.Hidden; });
         }
 
         static void oBrowse_F5(object sender, EventArgs e)
