@@ -110,9 +110,9 @@ namespace ARCTHD5_HDDT
             try
             {
                 stt_rec = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.Add;
                 if (!string.IsNullOrEmpty(stt_rec))
                 {
+                    currActionTask = ActionTask.Add;
                     // This snapshot is taken before the new row is added.
                     DsVitual = StartUpTrans.DsTrans.Copy();
                     dr = StartUpTrans.DsTrans.Tables[0].NewRow();
@@ -300,7 +300,6 @@ namespace ARCTHD5_HDDT
         {
             // An empty stt_rec on the current header means there is nothing to copy.
             if (string.IsNullOrEmpty(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString().Trim())) return;
-            currActionTask = ActionTask.Copy;
             _formcopy = new FrmArcthd5HddtCopy();
             _formcopy.Closed += new EventHandler(_formcopy_Closed);
             // The dialog is modal. Closed is raised before ShowDialog returns, so any copied row
@@ -324,6 +323,7 @@ namespace ARCTHD5_HDDT
                 stt_rec = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
                 if (!string.IsNullOrEmpty(stt_rec))
                 {
+                    currActionTask = ActionTask.Copy;
                     DsVitual = StartUpTrans.DsTrans.Copy();
                     newRow = StartUpTrans.DsTrans.Tables[0].NewRow();
                     // The copy starts as a full clone of the voucher at iRow. The issuing fields

@@ -158,9 +158,9 @@ namespace INSOCTPN4
             try
             {
                 string output = DataProvider.NewTrans(StartupBase.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.Add;
                 if (!string.IsNullOrEmpty(output))
                 {
+                    currActionTask = ActionTask.Add;
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                         new System.Action(() => { txtMa_kh.IsFocus = true; }));
                     // Snapshot is taken before the new row is added, so it holds the data set as

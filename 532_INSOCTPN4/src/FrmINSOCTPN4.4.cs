@@ -372,6 +372,10 @@ namespace INSOCTPN4
                     // V_Moi creates the new voucher whose stt_rec the import uses. An empty result
                     // cancels that voucher with V_Huy.
                     V_Moi();
+                    if (currActionTask != SmDefine.ActionTask.Add)
+                    {
+                        return;
+                    }
                     var row = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
                     string stt_rec = row["stt_rec"].ToString();
 
@@ -396,6 +400,10 @@ namespace INSOCTPN4
         private void btnChonInv_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             V_Moi();
+            if (currActionTask != SmDefine.ActionTask.Add)
+            {
+                return;
+            }
             var row = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             string stt_rec = row["stt_rec"].ToString();
 

@@ -270,13 +270,13 @@ namespace SOCTPN4
         {
             try
             {
-                // When NewTrans returns an empty ID, no row is added. The task is still set to Add
-                // and the buttons are still reloaded.
+                // When NewTrans returns an empty ID, no row is added and the task is left as it
+                // was. The buttons are still reloaded.
                 var strID = DataProvider.NewTrans(StartupBase.SysObj, StartUpTrans.Ma_ct, StartUpTrans.Ws_Id);
-                currActionTask = ActionTask.Add;
 
                 if (!string.IsNullOrEmpty(strID))
                 {
+                    currActionTask = ActionTask.Add;
                     Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                     {
                         txtMa_kh.IsFocus = true;

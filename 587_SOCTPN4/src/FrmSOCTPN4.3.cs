@@ -387,6 +387,10 @@ namespace SOCTPN4
             // is the one passed to the import. If the import returns nothing or no header row,
             // V_Huy discards the new voucher.
             V_Moi();
+            if (currActionTask != SmDefine.ActionTask.Add)
+            {
+                return;
+            }
             DataRowView rowPH = StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             string stt_rec = rowPH["stt_rec"].ToString();
             DataSet dsImport = Imex.ImportInv(stt_rec, StartUpTrans.Ma_ct, StartUpTrans.DsTrans);
