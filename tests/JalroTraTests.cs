@@ -44,6 +44,8 @@ namespace Tests
             Assert.Equal("Missing operand", Calc("2*-3"));
             Assert.Equal("Missing operand", Calc("(2+3"));
             Assert.Equal("Missing operand", Calc("2+"));
+            Assert.Equal("Missing operand", Calc(")2+(3"));
+            Assert.Equal("Missing operand", Calc("1..2+1"));
             Assert.Equal("", Calc("   "));
         }
 

@@ -139,5 +139,16 @@ namespace Tests
             Assert.Equal("One Thousand Two Hundred Thirty Four dollars and Fifty cents", DocSo.ReadEng2(1234.5, "", " and ", " dollars", " cents", 1, true, ""));
             Assert.Equal("One Thousand Two Hundred Thirty Four dollars", DocSo.ReadEng2(1234, "", " and ", " dollars", " cents", 1, true, ""));
         }
+
+        [Fact]
+        public void AReaderStillEndsInOnlyAfterItReadADecimal()
+        {
+            var vietnamese = new VietnameseNumberReader("", " phẩy", " đồng", "", 0, true, " chẵn");
+            Assert.DoesNotContain("chẵn", vietnamese.Read(1.5));
+            Assert.EndsWith("chẵn", vietnamese.Read(2));
+            var english = new EnglishNumberReader("", " point", " dollars", "", 0, true, " only");
+            Assert.DoesNotContain("only", english.Read(1.5));
+            Assert.EndsWith("only", english.Read(2));
+        }
     }
 }
