@@ -15,7 +15,7 @@ namespace CAKUTVH
         public static readonly DependencyProperty ValueProperty =
            DependencyProperty.Register("Value", typeof(object), typeof(CustomTextBox), new UIPropertyMetadata(null));
 
-        char[] validChars;
+        char[] validChars = new char[0];
 
         public CustomTextBox()
             : base()
