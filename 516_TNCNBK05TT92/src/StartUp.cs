@@ -95,6 +95,7 @@ namespace TNCNBK05_TT92
                 // names.
                 cmd.CommandText = commandInfo["store_proc"].ToString();
                 cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Clear();
                 cmd.Parameters.Add("@ma_tn", SqlDbType.VarChar).Value = ListParameter[0];
                 cmd.Parameters.Add("@thue_suatTP", SqlDbType.VarChar).Value = ListParameter[1];
                 cmd.Parameters.Add("@hdld_ck", SqlDbType.Int).Value = int.Parse(ListParameter[2]);
@@ -122,8 +123,9 @@ namespace TNCNBK05_TT92
                     dsReport.Tables[2].TableName = "tbDetail";
                 }
                 tbDetail.TableName = "tbDetail";
-                // tbInfo is static, so these columns exist only after the first load. A second
-                // first-load call in one process would throw on duplicate column names.
+                // tbInfo is recreated on each first load, so these columns are added to an empty
+                // table.
+                tbInfo = new DataTable();
                 tbInfo.Columns.Add("Nam");
                 tbInfo.Columns.Add("TuKy");
                 tbInfo.Columns.Add("DenKy");
@@ -137,6 +139,7 @@ namespace TNCNBK05_TT92
                 string ma_thue = SysObj.GetOption("M_MA_THUE").ToString();
                 ma_thue = ma_thue.Replace("-", "");
                 ma_thue = ma_thue.Replace(" ", "");
+                tbMaSoThue = new DataTable();
                 tbMaSoThue.TableName = "masothue";
                 string[] row = new string[ma_thue.Length];
                 for (int c = 0; c < ma_thue.Length; c++)
