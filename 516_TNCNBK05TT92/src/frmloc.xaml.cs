@@ -174,9 +174,10 @@ namespace TNCNBK05_TT92
             int period = int.Parse(txtTuKy.Text.Trim());
             // The label is refreshed only for periods 1–12. Out-of-range input leaves the previous
             // date shown.
-            if (period > 0 && period < 13)
+            int year;
+            if (period > 0 && period < 13 && int.TryParse(txtNam.Text.Trim(), out year) && year > 0)
             {
-                DateTime fromDate = new DateTime(int.Parse(txtNam.Text.ToString()), period, 1);
+                DateTime fromDate = new DateTime(year, period, 1);
                 lblTuKyDes.Text = fromDate.ToShortDateString();
             }
         }
@@ -192,9 +193,9 @@ namespace TNCNBK05_TT92
                 txtDenKy.Text = DateTime.Now.Month.ToString();
 
             int period = int.Parse(txtDenKy.Text.Trim());
-            if (period > 0 && period < 13)
+            int year;
+            if (period > 0 && period < 13 && int.TryParse(txtNam.Text.Trim(), out year) && year > 0)
             {
-                int year = int.Parse(txtNam.Text.ToString());
                 DateTime toDate = new DateTime(year, period, DateTime.DaysInMonth(year, period));
                 lblDenKyDes.Text = toDate.ToShortDateString();
             }
