@@ -340,7 +340,7 @@ namespace ZCCOTD
 
                 // Deletion requires a count of zero. COUNT returns int, which the cast below
                 // relies on.
-                var cmd = new SqlCommand("SELECT COUNT(1) FROM ct00 WHERE ma_td4 LIKE @ma_td4 AND ma_vv LIKE @ma_vv");
+                var cmd = new SqlCommand("SELECT COUNT(1) FROM ct00 WHERE ma_td4 = @ma_td4 AND ma_vv = @ma_vv");
                 cmd.Parameters.Add("@ma_td4", SqlDbType.VarChar).Value = ma_td4;
                 cmd.Parameters.Add("@ma_vv", SqlDbType.VarChar).Value = ma_vv;
                 int countRecord = (int)SysObj.ExcuteScalar(cmd);
@@ -352,7 +352,7 @@ namespace ZCCOTD
                     {
                         // One batch removes the indicator from dmtd4 and its detail lines from
                         // zcdmdt. The second statement binds the same values under separate names.
-                        var cmdDel = new SqlCommand("DELETE FROM dmtd4 WHERE ma_td4 LIKE @ma_td4 AND ma_vv LIKE @ma_vv;DELETE FROM zcdmdt WHERE ma_td4 LIKE @ama_td4 AND ma_vv LIKE @ama_vv");
+                        var cmdDel = new SqlCommand("DELETE FROM dmtd4 WHERE ma_td4 = @ma_td4 AND ma_vv = @ma_vv;DELETE FROM zcdmdt WHERE ma_td4 = @ama_td4 AND ma_vv = @ama_vv");
                         cmdDel.Parameters.Add("@ma_td4", SqlDbType.VarChar).Value = ma_td4;
                         cmdDel.Parameters.Add("@ma_vv", SqlDbType.VarChar).Value = ma_vv;
                         cmdDel.Parameters.Add("@ama_td4", SqlDbType.VarChar).Value = ma_td4;
