@@ -96,10 +96,10 @@ namespace Downloads
                     }
                     finally
                     {
-                        strResponse.Close();
-                        strLocal.Close();
-                        webRequest.Abort();
-                        webResponse.Close();
+                        if (strResponse != null) strResponse.Close();
+                        if (strLocal != null) strLocal.Close();
+                        if (webRequest != null) webRequest.Abort();
+                        if (webResponse != null) webResponse.Close();
                         wcDownload.Dispose();
                         timer.Stop();
                     }
@@ -122,7 +122,7 @@ namespace Downloads
             double TotalMB = TotalBytes / (1024.0 * 1024.0);
             label2.Content = String.Format("{0:0.00} MB", BytesMB);
             label3.Content = String.Format("{0:0.00} MB", TotalMB);
-            PercentProgress = Convert.ToInt16((BytesRead * 100) / TotalBytes);
+            PercentProgress = TotalBytes > 0 ? Convert.ToInt16((BytesRead * 100) / TotalBytes) : 0;
             lbltile.Content = PercentProgress.ToString() + "%";
             pgbtrangthai.Value = PercentProgress;
             lbltrangthai.Content = "File thứ " + stt.ToString() + " trong tổng số " + App.dtUpdate.Rows.Count.ToString() + " file đang được tải về máy ...";
