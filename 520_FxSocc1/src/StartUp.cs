@@ -66,7 +66,7 @@ namespace FxSocc1
             drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, menu_Id);
             // Without command info there is nothing to show. Inside the ZalnoVel host this just
             // returns; otherwise the application shuts down.
-            if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0) { if (Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) return; else Application.Current.Shutdown(); }
+            if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0) { if (Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) return; else { Application.Current.Shutdown(); return; } }
 
             M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
             dtInfo = new DataTable("tblInfo");
