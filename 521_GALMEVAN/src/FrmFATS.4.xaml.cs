@@ -205,8 +205,8 @@ namespace GALMEVAN
                 cmd.Parameters.Add("@Ngay_kh", SqlDbType.SmallDateTime).Value = row["ngay_kh"];
                 cmd.Parameters.Add("@ngay_thoi_kh", SqlDbType.SmallDateTime).Value = row["ngay_thoi_kh"];
                 cmd.Parameters.Add("@Ma_nv", SqlDbType.VarChar).Value = row["ma_nv"];
-                cmd.Parameters.Add("@Date", SqlDbType.SmallDateTime).Value = row["date"];
-                cmd.Parameters.Add("@Time", SqlDbType.VarChar).Value = row["time"];
+                cmd.Parameters.Add("@Date", SqlDbType.SmallDateTime).Value = row[tang_giam == "TANG" ? "date_tang" : "date_giam"];
+                cmd.Parameters.Add("@Time", SqlDbType.VarChar).Value = row[tang_giam == "TANG" ? "time_tang" : "time_giam"];
                 cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = StartupBase.SysObj.UserInfo.Rows[0]["user_id"];
                 cmd.Parameters.Add("@Id", SqlDbType.Int).Value = row["id"];
                 
