@@ -145,7 +145,7 @@ namespace GALMEVAN
                     GrdCtGiamgtts.DataSource = StartUpTrans.DsTrans.Tables[8].DefaultView; // Giam gia trị
                     // When kieu_kh is "2", the value increase and value decrease tabs are hidden
                     // even though their grids are already bound.
-                    if (StartUpTrans.DsTrans.Tables[0].Rows[0]["kieu_kh"].ToString().Trim() == "2")
+                    if (StartUpTrans.DsTrans.Tables[0].Rows.Count > 0 && StartUpTrans.DsTrans.Tables[0].Rows[0]["kieu_kh"].ToString().Trim() == "2")
                     {
                         tabTanggtts.Visibility = Visibility.Collapsed;
                         tabGiamgtts.Visibility = Visibility.Collapsed;
