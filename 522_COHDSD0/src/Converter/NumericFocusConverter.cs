@@ -13,9 +13,10 @@ NumericFocusConverter : IMultiValueConverter
                 || values[1] == System.Windows.DependencyProperty.UnsetValue)
                 return true;
 
-            // Decimal.Parse uses the current culture.
-            Decimal d1 = Decimal.Parse(values[0].ToString());
-            Decimal d2 = Decimal.Parse(values[1].ToString());
+            // Decimal.TryParse uses the current culture; null or text that does not parse counts as 0.
+            Decimal d1, d2;
+            Decimal.TryParse(System.Convert.ToString(values[0]), out d1);
+            Decimal.TryParse(System.Convert.ToString(values[1]), out d2);
             
             // Returns false if either value is positive. For example, (0, 5) gives false, while
             // (0, 0) or (-3, 0) give true.
