@@ -48,6 +48,7 @@ namespace COHDSD0
         #region Process Event of confirmGridView
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
+            if (txtNgayKy1.Value is DateTime) StartUp.M_NGAY_KY1 = (DateTime)txtNgayKy1.Value;
             StartUp.M_MA_DVCS = txtMaDonVi.Text.Trim();
             // Hide rather than Close: Closed does not fire, isClose stays false, and ShowDialog
             // returns to the caller.
