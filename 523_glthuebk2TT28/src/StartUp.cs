@@ -90,6 +90,7 @@ namespace glthuebk2TT28
                 // re-executes it unchanged, so it reuses the first load's dates, group and
                 // condition.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @StartDate, @EndDate, @Nhom_ct, @Condition";
+                cmd.Parameters.Clear();
                 // Dates are sent as eight-digit yyyyMMdd text with the year first, whatever the
                 // culture. An empty value is sent as an empty string.
                 cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = (string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate));
@@ -101,6 +102,7 @@ namespace glthuebk2TT28
 
                 // Adding tables in this order gives tbInfo index 0 and tbDetail index 1, which
                 // oBrowse_F7 depends on.
+                dsReport.Tables.Clear();
                 dsReport.Tables.Add(dtInfo);
                 dsReport.Tables.Add(dt_hang);
 
