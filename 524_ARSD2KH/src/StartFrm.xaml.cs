@@ -131,7 +131,8 @@ namespace ARSD2KH
         #region Frm check LostFocus
         private bool KiemTraRangBuocFormLoc()
         {
-            if (txtMaKH.Text == string.Empty)
+            txtMaKH.SearchInit();
+            if (txtMaKH.Text == string.Empty || txtMaKH.RowResult == null)
             {
                 txtMaKH.IsFocus = true;
                 return false;
