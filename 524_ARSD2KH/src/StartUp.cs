@@ -56,6 +56,7 @@ namespace ARSD2KH
         #endregion
         private static DataRow CommandInfo;
         private static StartFrm _startFrm;
+        private static bool _startFrmClosing = false;
         #region Run
         public override void Run()
         {
@@ -152,7 +153,9 @@ namespace ARSD2KH
                     oBrowse.frmBrw.LanguageID = "ARSD2KH_1";
                     // Blocks until the grid window closes; only then is the filter form closed.
                     oBrowse.ShowDialog();
+                    _startFrmClosing = true;
                     _startFrm.Close();
+                    _startFrmClosing = false;
                 }
             }
             catch (Exception ex)
@@ -245,9 +248,10 @@ namespace ARSD2KH
             {
                 _startFrm.txtMaKH.IsFocus = true;
             }, DispatcherPriority.Background);
-            // Closing is cancelled and the form is hidden instead, so it can be shown again.
+            // While the grid is open, closing is cancelled and the form is hidden instead, so it can be shown again.
             _startFrm.Closing += new CancelEventHandler(delegate(object ss, CancelEventArgs ee)
             {
+                if (_startFrmClosing) return;
                 ee.Cancel = true;
 				LorlaNor.SysFunc.SetControl(_startFrm as System.Windows.Window);
 				_startFrm.Visibility = System.Windows.Visibility.Hidden;
