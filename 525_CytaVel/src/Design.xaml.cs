@@ -396,11 +396,14 @@ namespace CytaVel
             if (dtRowEdit == null) return;
 
             SqlCommand cmd = new SqlCommand();
-            // Builds mo_ta_bd in the "SL:x;M:c1:c2" form that Get_MauCot parses. Both colour
-            // pickers must have a selection here.
+            // Builds mo_ta_bd in the "SL:x;M:c1:c2" form that Get_MauCot parses. Only chart
+            // reports set the colour pickers; other reports keep their stored value.
             string mt_bd = "SL:" + (cbHienSoLieu.IsChecked.Equals(true) ? "1" : "0") + ";";
             string displayformattrend = "";
-            mt_bd += "M:" + cbcolor1.SelectedItem.ToString() + ":" + cbcolor2.SelectedItem.ToString();
+            if (dtRowEdit["loai_bao_cao"].ToString().Trim() == "1")
+                mt_bd += "M:" + cbcolor1.SelectedItem.ToString() + ":" + cbcolor2.SelectedItem.ToString();
+            else
+                mt_bd = dtRowEdit["mo_ta_bd"].ToString();
             string cmdQuery = "";
             cmd.Parameters.AddWithValue("@ten", txtTen.Text.Trim());
             cmd.Parameters.AddWithValue("@ten2", txtTen2.Text.Trim());
