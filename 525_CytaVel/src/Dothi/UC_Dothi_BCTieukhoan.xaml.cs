@@ -108,9 +108,10 @@ namespace CytaVel.Dothi
             string hash = Sys.Data.GetMd5Hash(so);
             if (hash != Hash)
             {
-                Hash = hash;
+                Hash = "";
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
+                Hash = hash;
             }
 
             // The chart is redrawn even on a cache hit, so switching chart type only rebuilds the
