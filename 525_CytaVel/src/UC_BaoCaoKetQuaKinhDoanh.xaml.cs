@@ -143,7 +143,7 @@ namespace CytaVel
                         }
                         else
                         {
-                            tuNgay = denNgay.AddDays(1 - (int)denNgay.DayOfWeek + 6 - 7);
+                            tuNgay = denNgay.AddDays(1 - (int)denNgay.DayOfWeek);
                         }
                         // Whatever start is chosen, the range always spans seven days ending six
                         // days after tuNgay.
