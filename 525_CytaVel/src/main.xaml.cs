@@ -686,30 +686,38 @@ namespace CytaVel
         }
 
         /// <summary>
-        /// Also called from ReLoadData with null arguments to rebuild the panel for a new date. The
-        /// combo must have a selection: a null Value throws at ToString.
+        /// Also called from ReLoadData with null arguments to rebuild the panel for a new date. A
+        /// combo with no selection leaves its panel empty.
         /// </summary>
         private void cbbTitle_1_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             grid1.Children.Clear();
+            if (cbbTitle_1.Value == null)
+                return;
             Show_Grid_1(cbbTitle_1.Value.ToString().Trim());
         }
 
         private void cbbTitle_2_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             grid2.Children.Clear();
+            if (cbbTitle_2.Value == null)
+                return;
             Show_Grid_2(cbbTitle_2.Value.ToString().Trim());
         }
 
         private void cbbTitle_3_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             grid3.Children.Clear();
+            if (cbbTitle_3.Value == null)
+                return;
             Show_Grid_3(cbbTitle_3.Value.ToString().Trim());
         }
 
         private void cbbTitle_4_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             grid4.Children.Clear();
+            if (cbbTitle_4.Value == null)
+                return;
             Show_Grid_4(cbbTitle_4.Value.ToString().Trim());
         }
         /// <summary>
@@ -803,14 +811,14 @@ namespace CytaVel
         }
 
         /// <summary>
-        /// The cast throws if the box holds no DateTime. The panels reload only when the date
+        /// An empty box triggers no reload; any other non-DateTime value makes the cast throw. The panels reload only when the date
         /// differs from the last applied one.
         /// </summary>
         private void txtNgayLoc_LostFocus(object sender, RoutedEventArgs e)
         {
             // Comparing with ngayBaoCao means refocusing the box without editing it triggers no
             // reload.
-            if (ngayBaoCao != (DateTime)txtNgayLoc.Value)
+            if (txtNgayLoc.Value != null && ngayBaoCao != (DateTime)txtNgayLoc.Value)
             {
                 // Each SendMessage runs on its own thread, so the blocking call does not hold the
                 // UI thread.
