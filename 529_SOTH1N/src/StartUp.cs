@@ -289,6 +289,8 @@ from dynamicreport a
         }
         static void oBrowse_LoadTemplate(string vbrowse, string select, string join)
         {
+            cmd.Parameters["@Select"].Value = select;
+            cmd.Parameters["@Join"].Value = join;
             DataSet dsTable = SysObj.ExcuteReader(cmd);
             DataTable dtTable = dsTable.Tables[1];
             dsTable.Tables.Remove(dtTable);
