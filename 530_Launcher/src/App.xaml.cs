@@ -26,7 +26,6 @@ namespace Launcher
                 string sHashPassword = dt.Rows[0][""].ToString().Trim();
                 if (sHashPassword == "") return;
                 string TempPass = ds.Tables[0].Rows[0][""].ToString().Trim();
-                Current.MainWindow.Hide();
                 if (TempPass == "" && Global.ReadIni().ChangePassLogin == 1)
                 {
                     MessageBox.Show(ResourceLib.LoadString("1203"), "200101", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -37,6 +36,7 @@ namespace Launcher
                         MessageBox.Show(ResourceLib.LoadString("1204"), string.Format("{0} TH√ÅNG", Global.ReadIni().ChangePassAfter), MessageBoxButton.OK, MessageBoxImage.Information);
                     else return;
                 }
+                Current.MainWindow.Hide();
                 JalroTra.StartupBase.SysObj.WriteLog("200101", sProgram);
                 Process Pro = new Process();
                 Pro.StartInfo.FileName = sProgram;
