@@ -85,10 +85,10 @@ namespace Launcher
             }
             // Step back from the cell that failed, so left is the last filled column.
             left++;
-            var right = x;
-            zwert = PixelOffset(ref x, ref y);
-            zwertmask = width * y + x;
-            while (true)
+            var right = x + 1;
+            zwert = PixelOffset(ref right, ref y);
+            zwertmask = width * y + right;
+            while (right < width && !flags[zwertmask] && IsMatchingColor(ref zwert))
             {
                 pixels[zwert] = contwertet[0];
                 pixels[zwert + 1] = contwertet[1];
