@@ -102,10 +102,10 @@ namespace Launcher
                 {
                     sExArgv = state.ExpectedValue;
                     int pos = arg.ToLower().IndexOf(JalroTra.StartupBase.t("com_ArgOpen") + sExArgv + JalroTra.StartupBase.t("com_ArgClose"));
-                    // Cutting at pos - 1 also drops the character just before the open marker;
+                    // Cutting at pos keeps all text before the open marker;
                     // when the marker starts at 0 or 1, parts[0] stays as the command name.
                     if (pos > 1)
-                        argFilter.expectedValue = arg.Substring(0, pos - 1).Trim().ToLower();
+                        argFilter.expectedValue = arg.Substring(0, pos).Trim().ToLower();
                 }
             }
 
