@@ -79,8 +79,8 @@ namespace Launcher
             // also pass the time and digit gates.
             if (kickIndex != 0 || IsWithinAllowedWindow())
             {
-                var grid = System.Windows.Media.VisualTreeHelper.GetParent(this) as Grid;
-                // The panel can only be attached when the window's parent is a Grid. Otherwise
+                var grid = this.Content as Grid;
+                // The panel can only be attached when the window's content is a Grid. Otherwise
                 // nothing is shown.
                 if (grid is null)
                 {
