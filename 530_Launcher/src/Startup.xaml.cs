@@ -58,7 +58,7 @@ namespace Launcher
                                     if (n > 1)
                                     {
                                         string strOption = dr["TitleGrade"].ToString().Split(';')[1];
-                                        if (!strOption.Trim().Replace(" ", "").Equals(";"))
+                                        if (strOption.Trim().Replace(" ", "").Contains("="))
                                         {
                                             strTimeOut = ";" + dr["TitleGrade"].ToString().Split(';')[1];
                                             JalroTra.StartupBase.SysObj.nTimeOutExecute = ExecuteTimeout = int.Parse(dr["TitleGrade"].ToString().Split(';')[1].Split('=')[1].Trim());
