@@ -76,6 +76,7 @@ namespace Launcher {
         private static string ServiceUrl = StringResources.Get(8100);
         private static string BuildTag = string.Empty;
         private bool IsShuttingDown;
+        private static Mutex InstanceMutex;
 
         static StartupApplication() {
             JalroTra.StartupBase.SysObj = SingletonHolder0592.Invoke();
@@ -186,6 +187,7 @@ namespace Launcher {
             // The mutex name is built from the install folder. That limits it to one instance per
             // folder, not one per machine.
             Mutex startupMutex = new Mutex(false, DataCipher.Encode(InstanceHolder0282.Call(InstanceHolder018.Invoke(), ApplicationFolder)));
+            InstanceMutex = startupMutex;
 
             // WaitOne(0) does not block. If another instance holds the mutex, this process exits
             // before configuration is loaded or a login is shown.
