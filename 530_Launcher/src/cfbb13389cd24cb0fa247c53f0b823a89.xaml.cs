@@ -79,9 +79,8 @@ namespace Launcher
 
         void DeleteUser()
         {
-            // The record index is used as a position in DefaultView, so the grid must keep the
-            // view's order.
-            model.Data.DefaultView[UserGrid.ActiveRecord.Index].Delete();
+            // The active record's own row is deleted, whatever order the grid shows.
+            ((UserGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItem as DataRowView).Delete();
             model.Save();
         }
 
