@@ -201,10 +201,10 @@ namespace INSOCTPN4
                                         rDataCt["tien_nt"] = mTien_nt;
                                     }
 
-                                    // Unlike the guarded amounts above, tien is always rewritten,
-                                    // even when the product is zero. Example: quantity 3 and gia
+                                    // Like the amounts above, tien is only rewritten when the
+                                    // product is non-zero. Example: quantity 3 and gia
                                     // 20000 give 60000.
-                                    rDataCt["tien"] = SysFunc.Round(mSoluong * mGia, StartUpTrans.M_ROUND);
+                                    if (mSoluong * mGia != 0) rDataCt["tien"] = SysFunc.Round(mSoluong * mGia, StartUpTrans.M_ROUND);
 
                                     // In the base currency the local amounts are copied straight
                                     // from the foreign ones rather than converted with the rate.
