@@ -491,10 +491,9 @@ namespace INSOCTPN4
 					string km_ck = dr["km_ck"].ToString().Trim();
 					if (km_ck == "")
 						km_ck = "0";
-					// Promotional rows (km_ck other than "0") and type "90" rows are left out of
-					// the discount and amount totals here, so the "90" branch below receives no
-					// rows.
-					if (km_ck != "0" || line == "90")
+					// Promotional rows (km_ck other than "0") that are not type "90" are left out
+					// of the discount and amount totals here. Type "90" rows are subtracted below.
+					if (km_ck != "0" && line != "90")
 						continue;
 					t_ck_nt += Sys.Data.ToDec(dr["ck_nt"]);
 					t_ck += Sys.Data.ToDec(dr["ck"]);
