@@ -220,7 +220,7 @@ namespace INSOCTPN4
                     if (i3 >= 0)
                     {
                         string stt_rec = (frm.DataGrid.DataSource as DataView)[i3]["stt_rec"].ToString();
-                        iRow = i3 + 1;
+                        iRow = SmVcLib4.StartUpTrans.DsTrans.Tables[0].Rows.IndexOf((frm.DataGrid.DataSource as DataView)[i3].Row);
                         SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";
                         SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + stt_rec + "'";
                         UpdateTonKho("2");
