@@ -29,7 +29,7 @@ namespace INSOCTPN4
         {
             DataRowView drv = SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0];
             DataRow row = txtMa_qs.RowResult;
-            if (!IsInEditMode.Value) return;
+            if (!IsInEditMode.Value || row == null) return;
             // E-invoice fields are only refilled while tinh_trang_hddt is "0".
             if (drv["tinh_trang_hddt"].ToString().Trim() != "0") return;
             // An empty serial on the book keeps the serial already on the voucher.
