@@ -27,6 +27,7 @@ namespace INSOCTPN4
     {
         DataSet dsSource = new DataSet();
         int so_dong_in = 1;
+        HashSet<string> daDaoDau = new HashSet<string>();
         public FrmIn()
         {
             InitializeComponent();
@@ -433,6 +434,8 @@ namespace INSOCTPN4
                     int i = FrmINSOCTPN4.iRow;
                     int iBan = 1;
                     List<int> lien = new List<int>();
+                    string locCt = dsSource.Tables[0].DefaultView.RowFilter;
+                    string locCt1 = dsSource.Tables[1].DefaultView.RowFilter;
                     int ban = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(txtlien.Text) / Convert.ToDouble((GridSearch.XGReport.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).Cells["so_lien"].Value)));
                     while (iBan <= ban)
                     {
@@ -460,6 +463,9 @@ namespace INSOCTPN4
                     StartUpTrans.DsTrans.Tables[0].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[i]["stt_rec"].ToString() + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.RowFilter = "stt_rec= '" + StartUpTrans.DsTrans.Tables[0].Rows[i]["stt_rec"].ToString() + "'";
                     StartUpTrans.DsTrans.Tables[1].DefaultView.Sort = "stt_rec0";
+                    dsSource.Tables[0].DefaultView.RowFilter = locCt;
+                    dsSource.Tables[1].DefaultView.RowFilter = locCt1;
+                    dsSource.Tables[1].DefaultView.Sort = "stt_rec0";
                 }
             }
         }
@@ -601,9 +607,9 @@ namespace INSOCTPN4
                 }
                 // A detail line linked to a sales invoice (stt_rec_hdb) makes the voucher a
                 // reduction of that invoice. Header totals and line quantities, amounts and taxes
-                // change sign, e.g. t_tien2 1500000 becomes -1500000. Each call flips the signs
-                // again, so the same rows must pass through here only once per load.
-                if (stt_rec0 != String.Empty)
+                // change sign, e.g. t_tien2 1500000 becomes -1500000. Each voucher is changed
+                // only once per load; later calls leave it as it is.
+                if (stt_rec0 != String.Empty && daDaoDau.Add(dsSource.Tables["Table"].DefaultView[0]["stt_rec"].ToString().Trim()))
                 {
                     string[] columns = new string[] { "t_tien2", "t_tien_nt2", "t_thue", "t_thue_nt", "t_tt", "t_tt_nt", "t_thuefree", "t_thue0", "t_thue5", "t_thue8",
                 "t_thue10","t_tien_sau_ck_nt", "t_tien_sau_ck", "t_tien_hangfree", "t_tien_hang0", "t_tien_hang5", "t_tien_hang8", "t_tien_hang10", "t_thanh_toanfree",
