@@ -103,10 +103,9 @@ namespace SOHDTT
               
 
                 // PreviewGotFocus runs before GotFocus, so this filter replaces the one just built
-                // there; here the code is wrapped in % so any customer code containing the typed
-                // text matches.
+                // there; here the code is trimmed and must match the customer code as entered.
                 txtSoTt.Filter = string.Format("ma_kh like {0} and (ngay_ct between {1} and {2}) and [status] = 2 and {3} and ma_dvcs = {4}",
-                    StartUp.ConvertDataToSql("%" + txtMaKhach.Text.Trim() + "%", typeof(string)),
+                    StartUp.ConvertDataToSql(txtMaKhach.Text.Trim(), typeof(string)),
                     StartUp.ConvertDataToSql(txtNgayCt1.Value, typeof(DateTime)),
                     StartUp.ConvertDataToSql(txtNgayCt2.Value, typeof(DateTime)), strFilter,
                     StartUp.ConvertDataToSql(StartupBase.SysObj.M_ma_dvcs, typeof(string)));
