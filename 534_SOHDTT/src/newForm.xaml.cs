@@ -225,11 +225,11 @@ namespace SOHDTT
                 // receives the pair saved before this edit next to the pair now chosen.
                 cmdCheck.Parameters.Add("@stt_rec_hd00", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec0"];
                 // With no new pick the stored stt_rec0 is used. On Insert OldRow stays null, so
-                // this needs drHd0 to be set; the empty-text check above relies on the number
-                // being filled only by a pick.
-                cmdCheck.Parameters.Add("@stt_rec_hd0", SqlDbType.Char).Value = drHd0 != null ? (string)drHd0["stt_rec"] : (string)OldRow.Rows[0]["stt_rec0"];
+                // the value from the last pick held in the row is used; the empty-text check above
+                // relies on the number being filled only by a pick.
+                cmdCheck.Parameters.Add("@stt_rec_hd0", SqlDbType.Char).Value = drHd0 != null ? (string)drHd0["stt_rec"] : OldRow != null ? (string)OldRow.Rows[0]["stt_rec0"] : newDataTable.Rows[0]["stt_rec0"].ToString();
                 cmdCheck.Parameters.Add("@stt_rec_hd01", SqlDbType.Char).Value = StartUp.currActionTask == ActionTask.Add ? string.Empty : (string)OldRow.Rows[0]["stt_rec1"];
-                cmdCheck.Parameters.Add("@stt_rec_hd1", SqlDbType.Char).Value = drHd1 != null ? (string)drHd1["stt_rec"] : (string)OldRow.Rows[0]["stt_rec1"];
+                cmdCheck.Parameters.Add("@stt_rec_hd1", SqlDbType.Char).Value = drHd1 != null ? (string)drHd1["stt_rec"] : OldRow != null ? (string)OldRow.Rows[0]["stt_rec1"] : newDataTable.Rows[0]["stt_rec1"].ToString();
                 // @add is 1 for Insert and 0 otherwise.
                 cmdCheck.Parameters.Add("@add", SqlDbType.TinyInt).Value = StartUp.currActionTask == ActionTask.Add ? 1 : 0;
                 cmdCheck.Parameters.Add("@ma_ct", SqlDbType.Char).Value = StartUp.MA_CT;
