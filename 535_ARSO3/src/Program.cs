@@ -117,7 +117,7 @@ namespace ARSO3
                 // The procedure's first result set must hold the totals row and the second the
                 // detail lines. Both are read by index and row 0 is written directly.
                 dsReport.Tables[0].Rows[0]["ma_nt"] = g_ma_nt;
-                // This is set only on the first load. fieldShow and the F7 report both read it,
+                // This is set on every load. fieldShow and the F7 report both read it,
                 // with 1 for the posting-date layout and 2 for the arising-date layout.
                 kindStyleReport = kindReport ? 1 : 2;
                 //gen ra tu dong cac cot tu database
@@ -166,6 +166,7 @@ namespace ARSO3
                 {
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(commandInfo["bar2"].ToString() + ": Account " + ma_tk + ", Customer " + ma_kh + " - " + g_ten_kh);
                 }
+                kindStyleReport = kindReport ? 1 : 2;
                 oBrowse.frmBrw.oBrowse.DataSource = dtTongPS.DefaultView;
                 // Summaries from the previous load are cleared before the balance rows below are
                 // added again. Without this, a refresh would stack a second set.
