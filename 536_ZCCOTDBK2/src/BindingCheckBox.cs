@@ -9,7 +9,7 @@ namespace ZCCOTDBK2
         public object Convert(object value, Type targetType, object parameter,
                               System.Globalization.CultureInfo culture)
         {
-            if (value != DependencyProperty.UnsetValue)
+            if (value != null && value != DependencyProperty.UnsetValue)
                 if (!string.IsNullOrEmpty(value.ToString().Trim()))
                     return true;
             return false;
