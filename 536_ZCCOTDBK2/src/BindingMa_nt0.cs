@@ -10,7 +10,7 @@ namespace ZCCOTDBK2
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {   
-            if (value != DependencyProperty.UnsetValue)
+            if (value != null && value != DependencyProperty.UnsetValue)
                 if (!string.IsNullOrEmpty(value.ToString().Trim()))
                     if (value.ToString().Equals(StartupBase.M_MA_NT0)) return "";
             return value;
