@@ -307,6 +307,7 @@ namespace GLSO1B
                     // In T-SQL, EXEC @store runs the procedure whose name is held in the variable.
                     // The name therefore travels as a parameter.
                     cmd.CommandText = "EXEC @store @tk, @ngay_ct1, @ngay_ct2, @ma_dvcs,@mlan";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", System.Data.SqlDbType.VarChar).Value = store_proc;
                     cmd.Parameters.Add("@tk", System.Data.SqlDbType.VarChar).Value = tk;
                     cmd.Parameters.Add("@ngay_ct1", System.Data.SqlDbType.SmallDateTime).Value = tu_ngay;
