@@ -266,8 +266,9 @@ namespace Glgsso1
             if (oBrowse.ActiveRecord == null) return;
             DataRecord drCur = oBrowse.ActiveRecord;
 
-            string stt_ctgs = dtGlgsso1.Rows[drCur.Index]["stt_ctgs"].ToString().Trim();
-            string hieu_ct = dtGlgsso1.Rows[drCur.Index]["so_lo"].ToString().Trim();
+            DataRowView drvCur = (DataRowView)drCur.DataItem;
+            string stt_ctgs = drvCur["stt_ctgs"].ToString().Trim();
+            string hieu_ct = drvCur["so_lo"].ToString().Trim();
             if (stt_ctgs.Length == 0) return;
             SqlCommand cmd = new SqlCommand();
             cmd.CommandText = @"SELECT ROW_NUMBER() OVER(PARTITION BY ct00.stt_rec ORDER BY ct00.ngay_ct, ct00.so_ct, ct00.nh_dk, ABS(ct00.ps_co)) as rn, b.ten_tk,b.ten_tk2, c.ten_tk as ten_tk_du,c.ten_tk2 as ten_tk_du2, ct00.* , dmct.ma_ct_in AS ma_ct0, dmkh.ten_kh, dmkh.ten_kh2 INTO #tmp FROM ct00 INNER JOIN dmct ON ct00.ma_ct = dmct.ma_ct LEFT JOIN dmtk b ON ct00.tk = b.tk LEFT JOIN dmtk c ON ct00.tk_du = c.tk LEFT JOIN dmkh ON ct00.ma_kh = dmkh.ma_kh WHERE ngay_ct BETWEEN @Ngay_ct1 AND @Ngay_ct2 AND ct00.stt_ctgs LIKE @Stt_ctgs ORDER BY ngay_ct, so_ct, nh_dk, ABS(ps_co);" +
