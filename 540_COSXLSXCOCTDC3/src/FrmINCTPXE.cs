@@ -1219,7 +1219,7 @@ namespace COSXLSX.COCTDC3
                                 if (!string.IsNullOrEmpty(e.Cell.Record.Cells["ma_vt"].Value.ToString()) && !string.IsNullOrEmpty(txtMa_gd.Text) && StartUp.M_TON_KHO13.Equals("1"))
                                 {
                                     e.Cell.Record.Cells["ton13"].Value = InvtLib.InFuncLib.GetTon13(
-                                    StartupBase.SysObj, txtMa_gd.Text, e.Cell.Record.Cells["ma_vt"].Value.ToString());
+                                    StartupBase.SysObj, (e.Cell.Record.DataItem as DataRowView)["ma_kho_i"].ToString(), e.Cell.Record.Cells["ma_vt"].Value.ToString());
                                 }
 
                             }
