@@ -45,6 +45,20 @@ namespace COLSXBCTHNVL
             bool f = txtMa_ytcp.CheckLostFocus();
             if (!f) return false;
 
+            // A period or year that DateChanged rejects leaves the previous dates in place.
+            if ((int)txtPeriod1.nValue <= 0 || (int)txtPeriod1.nValue > 12)
+            {
+                ExMessageBox.Show(940, StartupBase.SysObj, "Ngày lọc chứng từ không hợp lệ!", "", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                txtPeriod1.Focus();
+                return false;
+            }
+            if ((int)txtYear1.nValue < 1900)
+            {
+                ExMessageBox.Show(945, StartupBase.SysObj, "Năm không hợp lệ!", "Xac nhan nhap lieu", MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                txtYear1.Focus();
+                return false;
+            }
+
             // These dates are only ever set by DateChanged, because their grid is collapsed. A
             // start later than the end means the period did not resolve.
             f = (DateTime)txtNgay_ct1.Value > (DateTime)txtNgay_ct2.Value;
