@@ -307,7 +307,7 @@ namespace Insoctpxd
                                 if (so_luong22 != 0) gia_nt22 = LorlaNor.SysFunc.Round(tien_nt22 / so_luong22, StartUpTrans.M_ROUND_GIA);
                                 e.Cell.Record.Cells["gia_nt2"].Value = gia_nt22;
 
-                                e.Cell.Record.Cells["gia2"].Value = LorlaNor.SysFunc.Round(gia_nt22 * ty_gia, StartUpTrans.M_ROUND);
+                                e.Cell.Record.Cells["gia2"].Value = LorlaNor.SysFunc.Round(gia_nt22 * ty_gia, StartUpTrans.M_ROUND_GIA);
                             }
                             drMaster["t_tien_nt2"] = SumFunction(StartUpTrans.DsTrans.Tables["detail"], "tien_nt2", 0);
 
