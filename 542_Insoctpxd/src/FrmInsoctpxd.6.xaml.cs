@@ -177,7 +177,7 @@ namespace Insoctpxd
                             StartUpTrans.DsTrans.Tables[0].Rows[iRow]["t_tien"] = SumFunction(StartUpTrans.DsTrans.Tables[1], "tien", 0);
                             // When the last line is gone, the change flag is cleared and a blank
                             // line is added, so the grid always has a line to type into.
-                            if (row == 0 && GrdCt.Records.Count == 0)
+                            if (GrdCt.Records.Count == 0)
                             {
                                 StartUpTrans.DsTrans.Tables[0].Rows[iRow]["is_change"] = DBNull.Value;
                                 GrdCt_AddNewRecord(null, null);
@@ -469,7 +469,7 @@ namespace Insoctpxd
                     // Line quantity = round(sl_dm × product quantity, M_ROUND_SL). For example, a
                     // norm of 0.25 for 40 products gives 10.
                     StartUpTrans.DsTrans.Tables[1].DefaultView[j]["so_luong"] = LorlaNor.SysFunc.Round(slsp * txtso_luongSP.nValue, Var.M_ROUND_SL);
-                    Cell cell = (GrdCt.Records[0] as DataRecord).Cells["so_luong"];
+                    Cell cell = (GrdCt.Records[j] as DataRecord).Cells["so_luong"];
                     GrdCt_PreviewEditModeEnded(GrdCt, new Infragistics.Windows.DataPresenter.Events.EditModeEndedEventArgs(cell, CellValuePresenter.FromCell(cell).Editor, true));
                 }
                 // Restore the line that was active before the recalculation.
@@ -572,7 +572,7 @@ namespace Insoctpxd
             // Never overwrite an address the user has already entered.
             if (!string.IsNullOrEmpty(txthd_tenkhoxuat.Text.Trim())) return;
             string ma_kho = "";
-            if (StartUpTrans.DsTrans.Tables[1].Rows.Count == 0) return;
+            if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count == 0) return;
             // The issuing warehouse is taken from the first detail line.
             ma_kho = StartUpTrans.DsTrans.Tables[1].DefaultView[0].Row["ma_kho_i"].ToString();
             SqlCommand cmd = new SqlCommand("SELECT * FROM dmkho WHERE ma_kho = @ma_kho");
