@@ -228,6 +228,7 @@ namespace Insoctpxd
             // Once the e-invoice status is no longer "0", the series fields, the numbering and
             // SetReadOnlyByMa_gd are all left untouched.
             if (rowView["tinh_trang_hddt"].ToString().Trim() != "0") return;
+            if (infoRow == null) return;
             rowView["sd_hddt_yn"] = GetSd_hddt_yn(infoRow["is_hddt"]);
             // When the series is not an e-invoice series, the invoice rate is cleared, but only if
             // the table has that column.
@@ -411,7 +412,7 @@ namespace Insoctpxd
                     var currency = rowView[arrColumn[i + 1]].ToDec();
                     var tmp = LorlaNor.SysFunc.Round(
                         currency * tygia,
-                        ((i % 4) == 0 ? StartUpTrans.M_ROUND : StartUpTrans.M_ROUND_GIA));
+                        ((i % 4) == 0 ? StartUpTrans.M_ROUND_GIA : StartUpTrans.M_ROUND));
                     // A zero result leaves the local value as it was, so an empty foreign price or
                     // amount never clears a local figure. Example: gia_nt2 = 12.5 at rate 24000
                     // gives gia2 = 300000.
