@@ -578,12 +578,17 @@ namespace COXLLKNVL
             }
             else if (e.Key == Key.F8)
             {
-                V_Xoa();
+                oBrowse_F8(sender, e);
             }
         }
 
         static void oBrowse_F8(object sender, EventArgs e)
         {
+            if (ngay_FrmLoc <= M_ngay_ks)
+            {
+                JalroTra.ExMessageBox.Show(4348, SysObj, "Số liệu đã khóa sổ", "Fast Accounting 11 .NET", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             V_Xoa();
         }
         static void oBrowse_F3(object sender, EventArgs e)
