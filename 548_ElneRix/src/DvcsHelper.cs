@@ -87,8 +87,11 @@ namespace ElneRix
                         dr.Cells["tag"].Value = !(bool) dr.Cells["tag"].Value;
                         break;
 
-                    case Key.Enter:
                     case Key.Escape:
+                        browse.frmBrw.Close();
+                        break;
+
+                    case Key.Enter:
                         if (browse.ActiveRecord == null) return;
                         dr = browse.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord;
                         if (dr == null) return;
