@@ -207,7 +207,7 @@ namespace ElneRix
 
             SaveFileDialog fd = new SaveFileDialog();
             fd.FileName = txtFileName.Text;
-            fd.InitialDirectory = Path.GetDirectoryName(txtFileName.Text);
+            fd.InitialDirectory = txtFileName.Text.Trim() != "" ? Path.GetDirectoryName(txtFileName.Text) : "";
             fd.RestoreDirectory = true;
             fd.Filter = "Winrar (*.rar)|*.rar";
             if ((bool)fd.ShowDialog())
