@@ -343,6 +343,7 @@ namespace SmPreExData
                 if (Keyboard.IsKeyDown(Key.Space))
                 {
                     DataRecord row = oBrowse.frmBrw.oBrowse.ActiveRecord as DataRecord;
+                    if (row == null || row.RecordType != RecordType.DataRecord) return;
                     if ((bool)row.Cells["tag"].Value) SelectPH(false, row);
                     else SelectPH(true, row);
                 }
