@@ -101,9 +101,9 @@ namespace Cotdsd1dk
                 cmd.Parameters["@condition"].Value = strCondition;
                 cmd.Parameters["@loaiTD"].Value = Kieu_bc;
 
-                // The info table is copied before dsReport is replaced. This keeps the header
-                // built at first load as Tables[2].
-                DataTable tbInfo = dsReport.Tables[2].Copy();
+                // The info table is rebuilt from the current criteria before dsReport is replaced,
+                // and added as Tables[2].
+                DataTable tbInfo = CreateTableInfo(_frmCOTDSD1DK.txtTaiKhoan.Text.ToString(), _frmCOTDSD1DK.tblTen_tk.Text.ToString(), (Convert.ToDateTime(EndDate)).Date.ToShortDateString(), _frmCOTDSD1DK.txtDCK.Value.ToString());
                 dsReport = StartupBase.SysObj.ExcuteReader(cmd);
                 dsReport.Tables[0].TableName = "tbDetail";
                 dsReport.Tables[1].TableName = "tbTongDorsarel";
@@ -292,9 +292,9 @@ namespace Cotdsd1dk
                         break;
                 }
             }
-            // Only ";aaa" is removed, so each placeholder goes together with the separator in
-            // front of it.
-            iCommand_LAN_res =  string.Join(";", aString).Replace(";aaa", "");
+            // Every "aaa" placeholder is dropped before the entries are joined, including a
+            // leading one.
+            iCommand_LAN_res =  string.Join(";", Array.FindAll(aString, delegate(string s) { return s != "aaa"; }));
             return iCommand_LAN_res;
         }
     }
