@@ -239,8 +239,9 @@ namespace COPHITH1_COL
                     string s = _frmSearch.GridSearch.arrStrFilter[0] ?? " 1=1 ";
                     if (!string.IsNullOrEmpty(_frmSearch.txtmabpht.Text.Trim())) s = s+" AND ma_bpht like '" + EscapeSql(_frmSearch.txtmabpht.Text.Trim())+"%'";
                     s = s + " and ma_dvcs like '" + EscapeSql(ma_dvcs) + "%'";
-                    // The dates are the ones stored by the first load. This branch does not read
-                    // the StartDate and EndDate arguments.
+                    // The stored dates are replaced by the StartDate and EndDate arguments.
+                    StartUp.StartDate = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", Convert.ToDateTime(StartDate));
+                    StartUp.EndDate = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", Convert.ToDateTime(EndDate));
                     cmd.Parameters["@StartDate"].Value = StartUp.StartDate;
                     cmd.Parameters["@EndDate"].Value = StartUp.EndDate;
                     cmd.Parameters["@Tk"].Value = Tk;
@@ -253,6 +254,8 @@ namespace COPHITH1_COL
                     // Copied before DataSourceReport is replaced, because the original table still
                     // belongs to the old set.
                     DataTable dt = DataSourceReport.Tables["tbInfo"].Copy();
+                    dt.Rows[0]["StartDateTime"] = string.Format("{0:dd-MM-yyyy}", Convert.ToDateTime(StartDate));
+                    dt.Rows[0]["EndDateTime"] = string.Format("{0:dd-MM-yyyy}", Convert.ToDateTime(EndDate));
                     var ds= SysObj.ExcuteReader(cmd);
                     DataTable dt1=ds.Tables[0];
                     DataTable dt2 = dt1.Copy();
