@@ -455,6 +455,8 @@ namespace Smtrnghiem
                 dtupload.Rows.Add(aa);
                 ArrangeDate(dtupload);
             }
+            if (dtupload == null)
+                return true;
 
             // Deletes this user's earlier result for the same question before the bulk insert, so
             // a retake replaces the old row. dtupload is built only when ket_qua is not 3.
