@@ -71,7 +71,7 @@ namespace Smtrnghiem
             {
                 TextBox txt = sender as TextBox;
                 txt.SelectedText = Environment.NewLine;
-                txt.SelectionStart = txt.SelectionStart + 1;
+                txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                 txt.SelectionLength = 0;
             }
         }
