@@ -97,7 +97,7 @@ namespace Beldano
                 cauhoi.Add(ma_mh);
                 XElement ma_cd = new XElement("Thanhphan", new XAttribute("Name", "ma_chu_de"), new XAttribute("Value", dr["ma_chu_de"].ToString().Trim()), new XAttribute("Value1", dr["ten_chu_de"].ToString().Trim()), new XAttribute("Value2", dr["ten_chu_de2"].ToString().Trim()));
                 cauhoi.Add(ma_cd);
-                XElement ma_ch = new XElement("Thanhphan", new XAttribute("Name", "ma_cau_hoi"), new XAttribute("Value", dr["ma_cau_hoi"].ToString().Trim()), new XAttribute("Value1", dr["ten_cau_hoi"].ToString().Trim()), new XAttribute("Value2", dr["ten_cau_hoi"].ToString().Trim()));
+                XElement ma_ch = new XElement("Thanhphan", new XAttribute("Name", "ma_cau_hoi"), new XAttribute("Value", dr["ma_cau_hoi"].ToString().Trim()), new XAttribute("Value1", dr["ten_cau_hoi"].ToString().Trim()), new XAttribute("Value2", dr["ten_cau_hoi2"].ToString().Trim()));
                 cauhoi.Add(ma_ch);
 
                 XElement xda_chuoi1 = new XElement("Thanhphan", new XAttribute("Name", "da_chuoi1"), new XAttribute("Value", dr["da_chuoi1"].ToString().Trim()));
@@ -289,6 +289,7 @@ namespace Beldano
                 r.ItemArray = row.Row.ItemArray;
                 tbltemp.Rows.Add(r);
             }
+            if (tbltemp == null) return true;
 
             // The earlier result for this question and user is deleted first, so each question
             // keeps one stored result.
@@ -316,6 +317,7 @@ namespace Beldano
             catch (Exception ex)
             {
                 ErrorLog.CatchMessage(ex);
+                return false;
             }
             return true;
 
