@@ -9,7 +9,7 @@ namespace Beldano
     public partial class LocRport : Form
     {
         public int slcauhoilt = 0;
-        public bool isquayra = false;
+        public bool isquayra = true;
 
         public LocRport()
         {
