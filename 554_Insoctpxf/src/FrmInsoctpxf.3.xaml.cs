@@ -373,8 +373,11 @@ namespace Insoctpxf
             if (!string.IsNullOrEmpty(this.txtMa_nx.Text.Trim()))
             {
                 this.txtMa_nx.SearchInit();
-                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ten_nx"] = this.txtMa_nx.RowResult["ten_nx"].ToString();
-                StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ten_nx2"] = this.txtMa_nx.RowResult["ten_nx2"].ToString();
+                if (this.txtMa_nx.RowResult != null)
+                {
+                    StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ten_nx"] = this.txtMa_nx.RowResult["ten_nx"].ToString();
+                    StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ten_nx2"] = this.txtMa_nx.RowResult["ten_nx2"].ToString();
+                }
             }
             LoadDataDu13();
         }
