@@ -612,7 +612,7 @@ namespace Insoctpxf
                 if (f.isError)
                     return false;
                 string ma_so_thue = r["ma_so_thue"].ToString().Trim();
-                if (f.isError && ma_so_thue != "" && !SysFunc.CheckSumMaSoThue(ma_so_thue))
+                if (!f.isError && ma_so_thue != "" && !SysFunc.CheckSumMaSoThue(ma_so_thue))
                 {
                     if (!StartUpTrans.M_MST_CHECK.Equals("1"))
                     {
