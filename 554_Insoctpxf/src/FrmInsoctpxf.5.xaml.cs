@@ -316,7 +316,7 @@ namespace Insoctpxf
                     if (oldTaxItem != cells["ma_thue_i"].Value.ToString().Trim())
                     {
                         CellValuePresenter cell1 = CellValuePresenter.FromCell(cells["ma_thue_i"]);
-                        var txt = ControlFunction.GetAutoCompleteControl((cell1.Editor as ControlHostEditor));
+                        var txt = cell1 == null ? null : ControlFunction.GetAutoCompleteControl((cell1.Editor as ControlHostEditor));
                         if (txt != null)
                         {
                             // SearchInit refreshes RowResult for the new code before the tax
