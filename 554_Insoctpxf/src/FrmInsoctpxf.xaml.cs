@@ -239,7 +239,7 @@ phCopy["ma_qs"] = GetDMQS(JalroTra.StartupBase.SysObj, StartUpTrans.Ma_ct, Conve
       // When ma_qs issues e-invoices, form and serial come from ma_qs. so_ct_hddt is so_ct
       // right-aligned with spaces to the database length of so_ct: a length of 12 and "123" gives
       // nine spaces and then "123".
-      if ((int)GetSd_hddt_yn(dr["is_hddt"]) == 1)
+      if (dr != null && (int)GetSd_hddt_yn(dr["is_hddt"]) == 1)
       {
         phCopy["mau_hddt"] = dr["mau_hd"].ToString();
         phCopy["so_seri_hddt"] = dr["so_seri"].ToString();
