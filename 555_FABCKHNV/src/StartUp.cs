@@ -307,13 +307,12 @@ namespace FABCKHNV
                 { 
                     // dòng <netail >
                 for (int j = 0; j < totalColKyToBind; j++){
-                    // Fails on null cells, since DBNull gives an empty string that decimal.Parse
-                    // rejects.
-                    decimal? rowDetailValue = decimal.Parse( dsReport.Tables["tbDetail"].Rows[k][startcolID + j ].ToString());
+                    // Null cells are carried over as DBNull.
+                    decimal? rowDetailValue = dsReport.Tables["tbDetail"].Rows[k][startcolID + j] == DBNull.Value ? (decimal?)null : decimal.Parse( dsReport.Tables["tbDetail"].Rows[k][startcolID + j ].ToString());
 
                     decimal? rowSumValue = decimal.Parse( dsReport.Tables["tbTongDorsarel"].Rows[0][startcolIDSum + j ].ToString());
 
-                    dsReport.Tables["tbDetail"].Rows[k][rowcount - 4 + j] = startcolID < rowcount?   rowDetailValue : null;
+                    dsReport.Tables["tbDetail"].Rows[k][rowcount - 4 + j] = startcolID < rowcount && rowDetailValue.HasValue ? (object)rowDetailValue.Value : DBNull.Value;
                     // The totals row is rewritten with the same values for every detail row. With
                     // no detail rows it stays unset.
                     dsReport.Tables["tbTongDorsarel"].Rows[0][rowcountsum - 4 + j] = startcolID < rowcount? rowSumValue:  null;
