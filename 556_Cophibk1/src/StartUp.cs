@@ -55,10 +55,9 @@ namespace Cophibk1
             M_IP_GIA_NT = StartupBase.SysObj.GetOption("M_IP_GIA_NT").ToString();
 
             CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
-            Title = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
-
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);
@@ -139,6 +138,8 @@ namespace Cophibk1
 
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
+                        if (dsCophibk1.Tables["TableInfo"] != null) dsCophibk1.Tables.Remove("TableInfo");
+                        dsCophibk1.Tables.Add(CreateTableInfo(tu_ngay, den_ngay).Copy());
                         oBrowse.frmBrw.oBrowse.DataSource = dstmp.Tables[0].DefaultView;
                         oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                         oBrowse.UpdateSumaryFields();
