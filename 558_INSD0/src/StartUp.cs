@@ -438,7 +438,8 @@ namespace INSD0
                 ExMessageBox.Show(1775, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", StartupBase.SysObj.GetSysVar("M_FAST_VER").ToString());
                 currActionTask = SmDefine.ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)
