@@ -97,11 +97,11 @@ namespace INSD0
                     {
                         CountList = CountList.Where(c => ((object)c.Cells["tk_vt"].Value).ToString().Trim().StartsWith(txtTKVT.Text.Trim())).ToArray();
                     }
-                    // An empty or non-numeric cell makes Parse throw. The catch below then shows
-                    // the message and no totals appear.
-                    T = CountList.Sum(c => decimal.Parse(((object)c.Cells["ton00"].Value).ToString()));
-                    NT = CountList.Sum(c => decimal.Parse(((object)c.Cells["du00"].Value).ToString()));
-                    S = CountList.Sum(c => decimal.Parse(((object)c.Cells["du_nt00"].Value).ToString()));
+                    // An empty or null cell counts as zero. A non-numeric cell makes Parse throw;
+                    // the catch below then shows the message and no totals appear.
+                    T = CountList.Sum(c => ParseCell((object)c.Cells["ton00"].Value));
+                    NT = CountList.Sum(c => ParseCell((object)c.Cells["du00"].Value));
+                    S = CountList.Sum(c => ParseCell((object)c.Cells["du_nt00"].Value));
 
                 }
                 else
@@ -128,6 +128,12 @@ namespace INSD0
                 // After any failure the message is shown and this form stays open for another try.
                 MessageBox.Show(ex.Message);
             }
+        }
+
+        private static decimal ParseCell(object value)
+        {
+            string s = value == null ? "" : value.ToString().Trim();
+            return s.Length == 0 ? 0 : decimal.Parse(s);
         }
 
         private void sumFrm_KeyDown(object sender, KeyEventArgs e)
