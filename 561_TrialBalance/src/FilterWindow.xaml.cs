@@ -85,7 +85,7 @@ namespace TrialBalance
                 r["tag"] = false;
             foreach (string strDvcs in txtMaDVCS.Text.Split(','))
             {
-                DataRow[] roww = dtDvcs.Select(string.Format(cFormat, strDvcs));
+                DataRow[] roww = dtDvcs.Select(string.Format(cFormat, strDvcs.Replace("'", "''")));
                 foreach (DataRow r in roww)
                     r["tag"] = true;
             }
@@ -609,7 +609,7 @@ namespace TrialBalance
             DataTable dtDvcs1 = ListDvcs;
             foreach (string strdvcs in strDvcss)
             {
-                DataRow[] roww1 = dtDvcs1.Select(String.Format(CFormat, strdvcs));
+                DataRow[] roww1 = dtDvcs1.Select(String.Format(CFormat, strdvcs.Replace("'", "''")));
                 if (roww1.Length == 0)
                     return false;
             }
