@@ -36,6 +36,8 @@ namespace ARTTSD0
         /// </summary>
         private decimal t_tt_qd0_old = 0;
         private string ma_nt_old = "";
+        private string ma_nt_loaded = "";
+        private decimal? t_tt_qd0_applied = null;
 
         private EditModeBindingObject FormInEditMode;
         private string M_LAN = string.Empty;
@@ -114,6 +116,7 @@ namespace ARTTSD0
                             // Captured so a later currency change can be detected when txtMaNT
                             // loses focus.
                             ma_nt_old = txtMaNT.Text;
+                            ma_nt_loaded = txtMaNT.Text;
                             txtT_TT_NT.Value = currRecord.Cells["t_tt_nt"].Value.ToString();
 
                             // For the base currency the payable amount comes from t_tt0, because
@@ -303,7 +306,8 @@ namespace ARTTSD0
                 // Keeps a running paid total by swapping this entry's previous paid amount for the
                 // new one. For example, stored 500, previous 200 and new 300 give 500 - 200 + 300
                 // = 600. In Add both baselines are zero, so the result is just the amount entered.
-                t_tt_qd = t_tt_qd - t_tt_qd0_old + t_tt_qd0;
+                t_tt_qd = t_tt_qd - (t_tt_qd0_applied ?? t_tt_qd0_old) + t_tt_qd0;
+                t_tt_qd0_applied = t_tt_qd0;
 
                 // For the base currency, the amounts move into t_tt0 and t_tt1 and the
                 // foreign-currency fields are zeroed. Loading in Edit therefore reads the payable
@@ -482,8 +486,8 @@ namespace ARTTSD0
             cmd.Parameters.Add("@t_tt", SqlDbType.Decimal).Value = txtT_TT.nValue;
             cmd.Parameters.Add("@t_tt_nt0", SqlDbType.Decimal).Value = t_tt_nt0;
             cmd.Parameters.Add("@t_tt_nt_old", SqlDbType.Decimal).Value = t_tt_qd0_old;
-            // The procedure is told whether ma_nt differs from ma_nt_old at the time of saving.
-            if (ma_nt != ma_nt_old)
+            // The procedure is told whether ma_nt differs from the currency loaded with the record.
+            if (ma_nt != ma_nt_loaded)
                 cmd.Parameters.Add("@ma_nt_changed", SqlDbType.Int).Value = 1;
             else
                 cmd.Parameters.Add("@ma_nt_changed", SqlDbType.Int).Value = 0;
