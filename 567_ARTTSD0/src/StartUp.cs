@@ -86,10 +86,9 @@ namespace ARTTSD0
             M_User_Id = Convert.ToInt16(SysObj.UserInfo.Rows[0]["user_id"].ToString());
             M_ROUND = (int)SysObj.GetSysVar("M_ROUND");
 
-            // These append to the field rather than assign, so the result equals the option only
-            // while the field is still empty.
-            M_IP_TIEN += (SysObj.GetOption("M_IP_TIEN") as object).ToString();
-            M_IP_TIEN_NT += (SysObj.GetOption("M_IP_TIEN_NT") as object).ToString();
+            // These assign the field, so the result equals the option on every run.
+            M_IP_TIEN = (SysObj.GetOption("M_IP_TIEN") as object).ToString();
+            M_IP_TIEN_NT = (SysObj.GetOption("M_IP_TIEN_NT") as object).ToString();
             M_MA_NT0 = (SysObj.GetOption("M_MA_NT0") as object).ToString();
             StartFrm startFrm = new StartFrm();
             startFrm.Title = LorlaNor.SysFunc.Cat_Dau((M_LAN.Equals("V") ? _commandInfo["bar"].ToString() : _commandInfo["bar2"].ToString()));
@@ -444,7 +443,8 @@ namespace ARTTSD0
                 currActionTask = ActionTask.None;
             }
             // Focus goes back to the browse window whether the form opened or was refused.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
 
         }
         static void window_Closed(object sender, EventArgs e)
