@@ -111,6 +111,8 @@ namespace GLSD1B
             catch (Exception ex)
             {
                 SmErrorLib.ErrorLog.CatchMessage(ex);
+                if (!IsVisible && new System.Windows.Interop.WindowInteropHelper(this).Handle != IntPtr.Zero)
+                    Visibility = Visibility.Visible;
             }
         }
 
