@@ -141,6 +141,8 @@ namespace GLSD1B
             if (isFirstLoad)
             {
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @Ngay, @Tk,@Ma_dvcs, @Nt";
+                // A first load retried after a failure adds the parameters anew.
+                cmd.Parameters.Clear();
                 // An empty end date is sent as ""; otherwise the date is sent as eight digits,
                 // yyyyMMdd.
                 cmd.Parameters.Add("@Ngay", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
@@ -180,9 +182,9 @@ namespace GLSD1B
                 cmd.Parameters["@Ma_dvcs"].Value = ma_dvcs + "%";
                 cmd.Parameters["@Nt"].Value = kindReport;
 
-                // Copied before the reload replaces dsReport, which then holds only the two
-                // procedure tables.
-                dt1 = dsReport.Tables[2].Copy();
+                // Built from the current end date, because the reload replaces dsReport, which
+                // then holds only the two procedure tables.
+                dt1 = CreateTableInfo(_frmGLSD1B.txtDenNgay.Text.ToString().Trim());
 
                 dsReport = (DataSet)StartupBase.SysObj.ExcuteReader(cmd);
                 dsReport.Tables[0].TableName = "tbDetail";
@@ -226,6 +228,7 @@ namespace GLSD1B
             {
                 oBrowse.frmBrw.LanguageID = "GLSD1BBrowse";
                 oBrowse.ShowDialog();
+                _frmGLSD1B.Closing -= FrmGLSD1B_Closing;
                 _frmGLSD1B.Close();
             }
         }
@@ -244,11 +247,13 @@ namespace GLSD1B
 
             // Cancelling the close keeps the filter form alive so it can be shown again from the
             // browse.
-            _frmGLSD1B.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
-            {
-                ee.Cancel = true;
-                _frmGLSD1B.Visibility = System.Windows.Visibility.Hidden;
-            };
+            _frmGLSD1B.Closing -= FrmGLSD1B_Closing;
+            _frmGLSD1B.Closing += FrmGLSD1B_Closing;
+        }
+        private static void FrmGLSD1B_Closing(object ss, System.ComponentModel.CancelEventArgs ee)
+        {
+            ee.Cancel = true;
+            _frmGLSD1B.Visibility = System.Windows.Visibility.Hidden;
         }
         public static void oBrowse_Esc(object sender, EventArgs e)
         {
