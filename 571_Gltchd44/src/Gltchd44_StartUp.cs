@@ -541,8 +541,8 @@ namespace Gltchd44
         /// </summary>
         private void CalClosing()
         {
-            No_ck = No_dk + Ps_no - Ps_co;
-            No_ck_nt = No_dk_nt + Ps_no_nt - Ps_co_nt;
+            No_ck = No_dk - Co_dk + Ps_no - Ps_co;
+            No_ck_nt = No_dk_nt - Co_dk_nt + Ps_no_nt - Ps_co_nt;
             Co_ck = Co_ck_nt = 0;
             if (No_ck < decimal.Zero)
             {
