@@ -54,6 +54,7 @@ namespace Cosxlt.PBCPK
             if ( !drCommandInfo["ma_phan_he"].ToString().Trim().Equals("COSXLT") )
             {
                 Application.Current.Shutdown();   // kết thúc
+                return;
             }
 
             // These are direct casts, so a system variable that is not a DateTime throws here. The
