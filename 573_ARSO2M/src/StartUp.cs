@@ -147,8 +147,10 @@ namespace ARSO2M
                     // Table names in a DataSet must be unique, so the previous pair is removed
                     // before the new pair is added. If the query then throws, DataSourceReport has
                     // neither table until a later run succeeds.
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbTotalBalance");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbTotalBalance"))
+                        DataSourceReport.Tables.Remove("tbTotalBalance");
 
                     DataSet dataSet = SysObj.ExcuteReader(cmd);
                     tbTotalBalance = dataSet.Tables[0];
