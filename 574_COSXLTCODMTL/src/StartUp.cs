@@ -227,7 +227,7 @@ namespace COSXLT.CODMTL
 
         public static void V_Sua()
         {
-            if (!SysFunc.CheckPermission(SysObj, SmDefine.ActionTask.Add, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, SmDefine.ActionTask.Edit, Menu_Id))
             {
                 ExMessageBox.Show(6668, SysObj, "Không có quyền sửa hệ số phân bổ chi phí!", "", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
@@ -270,7 +270,7 @@ namespace COSXLT.CODMTL
 
         public static void V_Xoa()
         {
-            if (!SysFunc.CheckPermission(SysObj, SmDefine.ActionTask.Add, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, SmDefine.ActionTask.Delete, Menu_Id))
             {
                 ExMessageBox.Show(6669, SysObj, "Không có quyền xóa hệ số phân bổ chi phí!", "", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
