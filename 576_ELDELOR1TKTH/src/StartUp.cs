@@ -492,14 +492,14 @@ namespace ELDELOR1TK_TH
                      .Replace("a.tk_du_dt,", "").Replace("dmtk_tk_du_dt.ten_tk as tk_du_dt_ten_tk, ", "").Replace("dmtk_tk_du_dt.ten_tk2 as tk_du_dt_ten_tk2, ", "")
                      .Replace("a.", "")).Split(',');
             bool findvalue = false;
-            // Unlike the load path, this check looks at every column of tbDetail and runs for
-            // every breakdown. A row is removed when no column holds a non-zero value.
+            // Unlike the load path, this check runs for every breakdown. Like it, it looks at the
+            // value fields in arrStrField, and a row is removed when none holds a non-zero value.
             foreach (DataRow row in tbDetail.Rows)
             {
                 findvalue = false;
-                foreach (DataColumn col in tbDetail.Columns)
+                for (int i = 0; i < arrStrField.Length; i++)
                 {
-                    if (decimal.Parse(row[col.ColumnName].ToString()) != 0)
+                    if (decimal.Parse(row[arrStrField[i].Trim()].ToString()) != 0)
                     {
                         findvalue = true;
                         break;
