@@ -80,7 +80,7 @@ namespace SMDMGD
             if (StartUp.currActionTask == ActionTask.View) return;
             newDataTable.AcceptChanges();
             int user_id = int.Parse(StartupBase.SysObj.UserInfo.Rows[0]["user_id"].ToString());
-            if (StartUp.currActionTask == ActionTask.Edit)
+            if (StartUp.currActionTask == ActionTask.Edit && OldRow != null)
             {
                 // The date is stored without its time part, and the time as 24-hour text, e.g.
                 // 14:05:09.
