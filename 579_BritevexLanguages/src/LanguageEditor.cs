@@ -114,9 +114,9 @@ namespace Britevex.Languages {
         /// descend. Handled types do their own descent or none at all.
         /// </summary>
         bool UpdateChildrenData(Visual child, DataSet dsUpdate, string parentName) {
-            // String content is stored under parent.Name. Any other content must be a Visual and
-            // is scanned with the button's own name as the parent, so its ids start with that name
-            // rather than winId.
+            // String content is stored under parent.Name. Visual content is scanned with the
+            // button's own name as the parent, so its ids start with that name rather than winId.
+            // Other content is skipped.
             if (child is System.Windows.Controls.Button) {
                 System.Windows.Controls.Button obj = child as System.Windows.Controls.Button;
                 if (obj.Content == null) return false;
@@ -125,7 +125,8 @@ namespace Britevex.Languages {
                     return false;
                 }
                 else {
-                    ScanChildrenData((Visual)obj.Content, dsUpdate, obj.Name);
+                    if (obj.Content is Visual)
+                        ScanChildrenData((Visual)obj.Content, dsUpdate, obj.Name);
                     return false;
                 }
             }
@@ -178,15 +179,16 @@ namespace Britevex.Languages {
                 System.Windows.Controls.TabControl tbs = child as System.Windows.Controls.TabControl;
                 if (tbs.Name == "" || tbs.Items.Count == 0) return false;
                 for (int i = 0; i < tbs.Items.Count; i++) {
-                    // Every item must be a TabItem, because any other item gives null here.
+                    // Any item that is not a TabItem gives null here and is skipped.
                     System.Windows.Controls.TabItem tb = tbs.Items[i] as System.Windows.Controls.TabItem;
-                    if (tb.Name == "" || tb.Header == null) continue;
+                    if (tb == null || tb.Name == "" || tb.Header == null) continue;
                     string tbName = parentName + "." + tbs.Name + "." + tb.Name;
                     // A header is stored as tab path plus ".Header", for example
                     // "frmMain.tabMain.tabInfo.Header". Content is scanned with the tab path as
                     // parent.
                     if (tb.Header is string) UpdateData(dsUpdate, tbName + ".Header", (string)tb.Header);
-                    ScanChildrenData((Visual)tb.Content, dsUpdate, tbName);
+                    if (tb.Content is Visual)
+                        ScanChildrenData((Visual)tb.Content, dsUpdate, tbName);
                 }
                 return false;
             }
@@ -197,7 +199,8 @@ namespace Britevex.Languages {
                 // Any non-null header is recorded through ToString, not only a string header.
                 if (grp.Header is string || grp.Header != null)
                     UpdateData(dsUpdate, grpName + ".Header", grp.Header.ToString());
-                ScanChildrenData((Visual)grp.Content, dsUpdate, grpName);
+                if (grp.Content is Visual)
+                    ScanChildrenData((Visual)grp.Content, dsUpdate, grpName);
                 return false;
             }
             else if (child is System.Windows.Controls.ToolBar) {
