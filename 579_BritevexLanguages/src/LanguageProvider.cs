@@ -184,9 +184,10 @@ namespace Britevex.Languages
                     return false;
                 }
                 else {
-                    // Non-string content is scanned with the button name as parent, matching the
-                    // ids LanguageEditor writes.
-                    ScanChildren((Visual)btn.Content, language, btn.Name);
+                    // Non-string visual content is scanned with the button name as parent, matching
+                    // the ids LanguageEditor writes.
+                    if (btn.Content is Visual)
+                        ScanChildren((Visual)btn.Content, language, btn.Name);
                     return false;
                 }
             }
@@ -232,12 +233,13 @@ namespace Britevex.Languages
                 System.Windows.Controls.TabItem tb;
                 foreach (var item in tbs.Items) {
                     tb = item as System.Windows.Controls.TabItem;
-                    // Every item must be a TabItem, because any other item gives null here.
-                    if (tb.Name == "" || tb.Header == null || !(tb.Header is string)) continue;
+                    // Items that are not TabItem give null here and are skipped.
+                    if (tb == null || tb.Name == "" || tb.Header == null || !(tb.Header is string)) continue;
                     name = parentName + "." + tbs.Name + "." + tb.Name;
                     str = GetLanguageString(language, name + ".Header", tb.Header.ToString());
                     if (str != tb.Header.ToString()) tb.Header = str;
-                    ScanChildren((Visual)tb.Content, language, name);
+                    if (tb.Content is Visual)
+                        ScanChildren((Visual)tb.Content, language, name);
                 }
                 return false;
             }
@@ -250,7 +252,8 @@ namespace Britevex.Languages
                     if (str != grp.Header.ToString())
                         grp.Header = str;
                 }
-                ScanChildren((Visual)grp.Content, language, name);
+                if (grp.Content is Visual)
+                    ScanChildren((Visual)grp.Content, language, name);
                 return false;
             }
             else if(child is System.Windows.Controls.ToolBar) {
@@ -268,7 +271,8 @@ namespace Britevex.Languages
                 System.Windows.Controls.ContentControl cct = child as System.Windows.Controls.ContentControl;
                 if (string.IsNullOrEmpty(cct.Name)) return false;
                 name = parentName + "." + cct.Name;
-                ScanChildren((Visual)cct.Content, language, name);
+                if (cct.Content is Visual)
+                    ScanChildren((Visual)cct.Content, language, name);
                 return false;
             }
             return true;
