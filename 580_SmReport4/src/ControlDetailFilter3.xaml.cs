@@ -770,7 +770,7 @@ namespace SmReport4
             switch (datatype)
             {
                 case "text":
-                    result = string.Format("N'{0}'", (value as string).Replace("'", "''"));
+                    result = string.Format("N'{0}'", Convert.ToString(value).Replace("'", "''"));
                     break;
 
                 case "datetime":
