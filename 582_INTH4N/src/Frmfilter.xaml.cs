@@ -75,7 +75,7 @@ namespace INTH4N
 
             // Warehouses are also limited to those whose unit starts with the unit code; a blank
             // unit gives '%', which matches every unit.
-            res += string.IsNullOrEmpty(txtMaKho.Text.Trim()) ? "" : " AND ma_kho like'" + EscapeSql(txtMaKho.Text) + "' AND ma_kho in (select ma_kho from dmkh where ma_dvcs like '" + EscapeSql(txtma_dvcs.Text) + "%')";
+            res += string.IsNullOrEmpty(txtMaKho.Text.Trim()) ? "" : " AND ma_kho like'" + EscapeSql(txtMaKho.Text) + "' AND ma_kho in (select ma_kho from dmkho where ma_dvcs like '" + EscapeSql(txtma_dvcs.Text) + "%')";
             // The stock account is matched as a prefix, so 152 also picks 1521.
             res += string.IsNullOrEmpty(txtTkNo.Text.Trim()) ? "" : " and tk_vt like '" + EscapeSql(txtTkNo.Text.Trim()) + "%'";
             res += string.IsNullOrEmpty(txtma_dvcs.Text.Trim()) ? "" : " AND ma_dvcs like '" + EscapeSql(txtma_dvcs.Text) + "'";
