@@ -104,11 +104,11 @@ namespace INTH4N
             strstore = CommandInfo["store_proc"].ToString().Split('|')[0];
             string TableShow = GetTableShow(mau_bc, false);
 
-            // An empty value gives "". Otherwise a date of 5 Mar 2024 gives "20240305". A null
-            // argument or a value that is not a DateTime throws here.
-            sdate = string.IsNullOrEmpty(tu_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
-            edate = string.IsNullOrEmpty(den_ngay.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
-            fdate = string.IsNullOrEmpty(ngay_ky_truoc.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)ngay_ky_truoc);
+            // A null or empty value gives "". Otherwise a date of 5 Mar 2024 gives "20240305". A
+            // value that is not a DateTime throws here.
+            sdate = string.IsNullOrEmpty(Convert.ToString(tu_ngay)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)tu_ngay);
+            edate = string.IsNullOrEmpty(Convert.ToString(den_ngay)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)den_ngay);
+            fdate = string.IsNullOrEmpty(Convert.ToString(ngay_ky_truoc)) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)ngay_ky_truoc);
             
             KindStyleReport = mau_bc;//0 la du lieu nguyen te, 1 quy doi ra VND
             try
@@ -175,7 +175,10 @@ namespace INTH4N
                     cmd.Parameters.Add("@advance", SqlDbType.NVarChar).Value = advance;
 
                     // The old result is dropped first so the new table lands at index 1 again.
-                    // TableInfo is not rebuilt here, so it keeps the dates from the first load.
+                    // TableInfo is rebuilt here so it carries the current dates.
+                    DataTable dtInfo = CreateTableInfo(tu_ngay, den_ngay).Copy();
+                    dsSoth4.Tables.Remove("TableInfo");
+                    dsSoth4.Tables.Add(dtInfo);
                     dsSoth4.Tables.Remove("TableCT");
                     DataSet ds = Sql.ExcuteReader(cmd);
                     DataTable dtTempDetail = ds.Tables[0];
@@ -312,7 +315,7 @@ namespace INTH4N
             if (Keyboard.IsKeyDown(Key.A) && Keyboard.Modifiers == ModifierKeys.Control)
             {
                 // Ctrl+A sets tag to 1 on every total row, and Ctrl+U below sets it back to 0.
-                if (dsSoth4.Tables["TableTongDorsarel"].Rows.Count > 0)
+                if (dsSoth4.Tables.Contains("TableTongDorsarel") && dsSoth4.Tables["TableTongDorsarel"].Rows.Count > 0)
                 {
                     for (int irow = 0; irow < dsSoth4.Tables["TableTongDorsarel"].Rows.Count; irow++)
                     {
@@ -322,7 +325,7 @@ namespace INTH4N
             }
             if (Keyboard.IsKeyDown(Key.U) && Keyboard.Modifiers == ModifierKeys.Control)
             {
-                if (dsSoth4.Tables["TableTongDorsarel"].Rows.Count > 0)
+                if (dsSoth4.Tables.Contains("TableTongDorsarel") && dsSoth4.Tables["TableTongDorsarel"].Rows.Count > 0)
                 {
                     for (int irow = 0; irow < dsSoth4.Tables["TableTongDorsarel"].Rows.Count; irow++)
                     {
