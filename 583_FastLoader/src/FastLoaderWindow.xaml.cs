@@ -9,6 +9,7 @@ using System.Diagnostics;
 using Microsoft.VisualBasic.Devices;
 using System.Windows.Threading;
 using System.ComponentModel;
+using System.Collections.Generic;
 
 namespace FastLoader
 {
@@ -29,10 +30,12 @@ namespace FastLoader
 
         private string ReceivedMess = "";
         /// <summary>
-        /// These framing flags and the buffer are shared by all three message types. Characters
-        /// from interleaved messages of different types therefore end up in one payload. They reset
-        /// only after a closing "/&gt;".
+        /// These framing flags and the buffer hold the frame of the message type in FrameMsg. The
+        /// state of other message types is kept in FrameStates while their frames are interleaved.
+        /// They reset only after a closing "/&gt;".
         /// </summary>
+        private int FrameMsg = 0;
+        private readonly Dictionary<int, Tuple<string, bool, bool, bool>> FrameStates = new Dictionary<int, Tuple<string, bool, bool, bool>>();
         private bool PreStart = false;
         private bool PreEnd = false;
         private bool Started = false;
@@ -88,8 +91,22 @@ namespace FastLoader
             source.AddHook(WndProc);
         }
 
+        private void SwitchFrame(int msg)
+        {
+            if (msg == FrameMsg) return;
+            FrameStates[FrameMsg] = Tuple.Create(ReceivedMess, PreStart, PreEnd, Started);
+            Tuple<string, bool, bool, bool> s;
+            if (!FrameStates.TryGetValue(msg, out s)) s = Tuple.Create(string.Empty, false, false, false);
+            ReceivedMess = s.Item1; PreStart = s.Item2; PreEnd = s.Item3; Started = s.Item4;
+            FrameMsg = msg;
+        }
+
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
+            if (msg == RF_PROCESSMESSAGE || msg == RF_PROCESSEXIT || msg == RF_PROMESSAGELoad)
+            {
+                SwitchFrame(msg);
+            }
             switch (msg)
             {
                 case RF_PROCESSMESSAGE:
