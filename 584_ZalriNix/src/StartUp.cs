@@ -32,8 +32,8 @@ namespace ZalriNix
         public static string SqlTableKey = "mau_hd";
         public static string SqlTableKey2 = "ky_hieu_mau_hd";
         /// <summary>
-        /// Both key columns joined by ';', for library calls that take a key list. GetRow splits
-        /// only SqlTableKey.
+        /// Both key columns joined by ';', for library calls that take a key list. GetRow also
+        /// splits it to filter by both columns.
         /// </summary>
         public static string SqlTableKey3 = "mau_hd;ky_hieu_mau_hd";
 
@@ -507,6 +507,7 @@ namespace ZalriNix
                             if (CheckStatusMauHD())
                             {
                                 ExMessageBox.Show(585, StartupBase.SysObj, "Mẫu hóa đơn này đã phát hành, không được sửa!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                currActionTask = ActionTask.None;
                                 return;
                             }
                             titleWindow = M_LAN.Equals("V") ? "Sua thong tin mau hoa don" : "Modify information of invoice";
@@ -601,12 +602,13 @@ namespace ZalriNix
                 {
                     System.Data.DataTable dtField = LordeVik.ListFunc.GetSqlTableFieldList(StartupBase.SysObj, sqlTableName);
                     string[] arrCode = currSqlTableKey.Split(';');
-                    string[] arrKey = SqlTableKey.Split(';');
-                    // One condition per field named in SqlTableKey, paired by position with the
-                    // parts of currSqlTableKey. For example, key "M1;K1" with SqlTableKey "mau_hd"
-                    // gives "where mau_hd=@mau_hd" with value "M1". Each parameter takes its SQL
+                    string[] arrKey = SqlTableKey3.Split(';');
+                    // One condition per field named in SqlTableKey3, paired by position with the
+                    // parts of currSqlTableKey. For example, key "M1;K1" gives
+                    // "where mau_hd=@mau_hd and ky_hieu_mau_hd=@ky_hieu_mau_hd"; a key with only
+                    // "M1" filters by mau_hd alone. Each parameter takes its SQL
                     // type from the column's datatype.
-                    for (int i = 0; i < arrKey.Count(); i++)
+                    for (int i = 0; i < arrKey.Count() && i < arrCode.Length; i++)
                     {
                         if (i > 0) code += " and";
                         DataRow[] foundRows = dtField.Select("name='" + arrKey[i] + "'");
