@@ -186,9 +186,9 @@ namespace COPHITH1_TG
                         fieldShow[i] = "aaa";
                     }
                 }
-                // Each dropped field was marked "aaa", and it is removed here together with the
-                // ';' in front of it.
-                tempBrowsePattem = string.Join(";", fieldShow).Replace(";aaa", "");
+                // Each dropped field was marked "aaa", and it is left out here when the fields are
+                // joined.
+                tempBrowsePattem = string.Join(";", fieldShow.Where(f => f != "aaa"));
                 #endregion==== config Field Layout ====
 
                 //lay table chi tiet
@@ -269,7 +269,7 @@ namespace COPHITH1_TG
                         fieldShow[i] = "aaa";
                     }
                 }
-                tempBrowsePattem = string.Join(";", fieldShow).Replace(";aaa", "");
+                tempBrowsePattem = string.Join(";", fieldShow.Where(f => f != "aaa"));
                 #endregion==== ====
 
                 #region==== update fieldLayout ====
