@@ -260,6 +260,8 @@ namespace ZCARSO1NCC
                     }
 
 
+                    int kieuBc = int.Parse(txtKieu_bc.Text);
+
                     if (!isFirstLoad)
                         StartUp.DataSourceReport.Tables.Remove("tbInfo");
 
@@ -300,7 +302,7 @@ namespace ZCARSO1NCC
                         txtma_vv.Text.Trim(), lblNameCustomer.Text.Trim(),
                         lblten_vv.Text.Trim(),
                         TxtStartDateTime.Value, TxtEndDateTime.Value,
-                        int.Parse(txtKieu_bc.Text), MDThuc,
+                        kieuBc, MDThuc,
                        txtma_dvcs.Text.Trim(),
                         GetFilter());
                  
