@@ -649,7 +649,7 @@ namespace SOCTPN4
 							// stt_rec0 and renumbered from 1 with no gaps using the
 							// M_FORMAT_stt_rec0 pattern. With a pattern of "{0:000}", three rows
 							// become 001, 002 and 003.
-							DataRow[] arrDr = (StartUpTrans.DsTrans.Tables[1].Rows.Cast<DataRow>().Where(x => x["stt_rec"].ToString() == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).OrderBy(x => x["stt_rec0"])).ToArray();
+							DataRow[] arrDr = (StartUpTrans.DsTrans.Tables[1].Rows.Cast<DataRow>().Where(x => x.RowState != DataRowState.Deleted && x["stt_rec"].ToString() == StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString()).OrderBy(x => x["stt_rec0"])).ToArray();
 							for (i = 0; i < arrDr.Length; i++)
 							{
 								DataRow row12 = arrDr[i];
