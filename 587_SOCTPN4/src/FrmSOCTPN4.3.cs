@@ -44,6 +44,8 @@ namespace SOCTPN4
             decimal tFRee_nt = 0, t0_nt = 0, t5_nt = 0, t8_nt = 0, t10_nt = 0;
             decimal tFRee_hb_nt = 0, t0_hb_nt = 0, t5_hb_nt = 0, t8_hb_nt = 0, t10_hb_nt = 0;
             decimal tFRee_tt_nt = 0, t0_tt_nt = 0, t5_tt_nt = 0, t8_tt_nt = 0, t10_tt_nt = 0;
+            decimal tFRee_ck = 0, t0_ck = 0, t5_ck = 0, t8_ck = 0, t10_ck = 0;
+            decimal tFRee_ck_nt = 0, t0_ck_nt = 0, t5_ck_nt = 0, t8_ck_nt = 0, t10_ck_nt = 0;
             string maThue10 = "", maThue8 = "", maThue5 = "", maThue0 = "", maThueFree = "";
             // "@" is only a starting value that differs from the first stt_rec, so the first
             // detail row always opens a group.
@@ -120,6 +122,8 @@ namespace SOCTPN4
                     tFRee_nt = t0_nt = t5_nt = t8_nt = t10_nt = 0;
                     tFRee_hb_nt = t0_hb_nt = t5_hb_nt = t8_hb_nt = t10_hb_nt = 0;
                     tFRee_tt_nt = t0_tt_nt = t5_tt_nt = t8_tt_nt = t10_tt_nt = 0;
+                    tFRee_ck = t0_ck = t5_ck = t8_ck = t10_ck = 0;
+                    tFRee_ck_nt = t0_ck_nt = t5_ck_nt = t8_ck_nt = t10_ck_nt = 0;
                     maThueFree = maThue0 = maThue5 = maThue8 = maThue10 = "";
                     //tìm lại Row ở đơn hàng
                     maCT = rowCT["stt_rec"].ToString();
@@ -139,6 +143,8 @@ namespace SOCTPN4
                 }
                 //lấy loại thuế %
                 decimal thue_suati = ParseDecimal(rowCT["thue_suati"], 0);
+                decimal ck = ParseDecimal(rowCT["ck"],0);
+                decimal ck_nt = ParseDecimal(rowCT["ck_nt"],0);
                 // thue 10%
                 if (thue_suati == 10)
                 {
@@ -150,6 +156,8 @@ namespace SOCTPN4
                     // A bucket's code is set only when at least one line fell into it. An unused
                     // bucket leaves an empty code on the header, with all its amounts at 0.
                     maThue10 = "10";
+                    t10_ck += ck;
+                    t10_ck_nt += ck_nt;
                 }
                 /// thue 5%
                 else if (thue_suati == 5)
@@ -160,6 +168,8 @@ namespace SOCTPN4
                     t5_hb += ParseDecimal(rowCT["tien2"],0);
                     t5_hb_nt += ParseDecimal(rowCT["tien_nt2"],0);
                     maThue5 = "05";
+                    t5_ck += ck;
+                    t5_ck_nt += ck_nt;
                 }
                 /// thue 8%
                 else if (thue_suati == 8)
@@ -170,6 +180,8 @@ namespace SOCTPN4
                     t8_hb += ParseDecimal(rowCT["tien2"],0);
                     t8_hb_nt += ParseDecimal(rowCT["tien_nt2"],0);
                     maThue8 = "08";
+                    t8_ck += ck;
+                    t8_ck_nt += ck_nt;
                 }
                 //KCT (hàng hóa kê khai, tính thuế và không chiu thuế gtgt)
                 // HKCT (Hàng hóa chịu thuế GTGT)
@@ -181,6 +193,8 @@ namespace SOCTPN4
                     tFRee_hb += ParseDecimal(rowCT["tien2"],0);
                     tFRee_hb_nt += ParseDecimal(rowCT["tien_nt2"],0);
                     maThueFree = "FR";
+                    tFRee_ck += ck;
+                    tFRee_ck_nt += ck_nt;
                 }
                 else
                 {
@@ -190,24 +204,24 @@ namespace SOCTPN4
                     t0_hb += ParseDecimal(rowCT["tien2"],0);
                     t0_hb_nt += ParseDecimal(rowCT["tien_nt2"],0);
                     maThue0 = "00";
+                    t0_ck += ck;
+                    t0_ck_nt += ck_nt;
                 }
-                decimal ck = ParseDecimal(rowCT["ck"],0);
-                decimal ck_nt = ParseDecimal(rowCT["ck_nt"],0);
 
-                tFRee_tt = tFRee_hb + tFRee - ck;
-                tFRee_tt_nt = tFRee_hb_nt + tFRee_nt - ck_nt;
+                tFRee_tt = tFRee_hb + tFRee - tFRee_ck;
+                tFRee_tt_nt = tFRee_hb_nt + tFRee_nt - tFRee_ck_nt;
 
-                t0_tt = t0_hb + t0 - ck;
-                t0_tt_nt = t0_hb_nt + t0_nt - ck_nt;
+                t0_tt = t0_hb + t0 - t0_ck;
+                t0_tt_nt = t0_hb_nt + t0_nt - t0_ck_nt;
 
-                t5_tt = t5_hb + t5 - ck;
-                t5_tt_nt = t5_hb_nt + t5_nt - ck_nt;
+                t5_tt = t5_hb + t5 - t5_ck;
+                t5_tt_nt = t5_hb_nt + t5_nt - t5_ck_nt;
 
-                t8_tt = t8_hb + t8 - ck;
-                t8_tt_nt = t8_hb_nt + t8_nt - ck_nt;
+                t8_tt = t8_hb + t8 - t8_ck;
+                t8_tt_nt = t8_hb_nt + t8_nt - t8_ck_nt;
 
-                t10_tt = t10_hb + t10 - ck;
-                t10_tt_nt = t10_hb_nt + t10_nt - ck_nt;
+                t10_tt = t10_hb + t10 - t10_ck;
+                t10_tt_nt = t10_hb_nt + t10_nt - t10_ck_nt;
             }
             // update lần cuối cho row cuối cùng => row cuối cùng nằm ngoài vòng forech=> phải xử lý lần cuối(tuơng tự đoạn code bên trên)
             if (rowPH != null)
