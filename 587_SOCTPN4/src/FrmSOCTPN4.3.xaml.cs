@@ -119,15 +119,15 @@ namespace SOCTPN4
                             DataRow[] rw = StartUpTrans.DsTrans.Tables[1].Select("stt_rec='" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString() + "'");
                             foreach (DataRow rw1 in rw)
                             {
-                                // The looked-up account is written before ItemArray is copied, so
-                                // the new detail line carries it.
+                                // The looked-up account is written after ItemArray is copied, so
+                                // only the new detail line carries it.
+                                DataRow rPsitem = StartUpTrans.DsTrans.Tables[1].NewRow();
+                                rPsitem.ItemArray = rw1.ItemArray;
                                 string strAccount = check_tk(rw1["ma_kho_i"].ToString().Trim(), rw1["ma_vt"].ToString().Trim());
                                 if (strAccount.Trim() != String.Empty)
                                 {
-                                    rw1["tk_vt"] = strAccount;
+                                    rPsitem["tk_vt"] = strAccount;
                                 }
-                                DataRow rPsitem = StartUpTrans.DsTrans.Tables[1].NewRow();
-                                rPsitem.ItemArray = rw1.ItemArray;
 
                                 rPsitem["stt_rec"] = stt_rec;
                                 // The copied lines are not linked to any sales invoice.
