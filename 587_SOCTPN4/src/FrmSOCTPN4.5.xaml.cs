@@ -319,10 +319,9 @@ namespace SOCTPN4
 									((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(object)e).Cell.Record.Cells["so_luong"].Value = 0;
 								}
 								decimal so_luong = (((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(object)e).Editor as JalroTra.NumericTextBox).nValue;
-								// int.Parse throws when gia_ton is blank or not an integer. The
-								// catch below logs it, and the amounts and totals are then left
-								// unchanged.
-								if (int.Parse(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(object)e).Cell.Record.Cells["gia_ton"].Value.ToString()) == 3 && so_luong == 0m)
+								// A gia_ton that is blank or not an integer is treated as not 3,
+								// so the amounts and totals below are still recalculated.
+								if (int.TryParse(((Infragistics.Windows.DataPresenter.Events.EditModeEventArgs)(object)e).Cell.Record.Cells["gia_ton"].Value.ToString(), out var giaTon) && giaTon == 3 && so_luong == 0m)
 								{
 									JalroTra.ExMessageBox.Show(1530, JalroTra.StartupBase.SysObj, "Vật tư tính tồn kho theo phương pháp NTXT không được nhập số lượng = 0!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 									// Focus is moved back through the dispatcher so the cell is
