@@ -114,7 +114,7 @@ namespace SOCTPN4
             decimal thue_suat = ParseDecimal(master["thue_suat"], 0);
             // Promotional tax uses the master rate on the km 2 amounts. For example, 1,000,000 at
             // 10% gives 100,000.
-            decimal t_tax_km = SysFunc.Round((t_tien_tc_nt * thue_suat) / 100, StartUpTrans.M_ROUND);
+            decimal t_tax_km = SysFunc.Round((t_tien_tc_nt * thue_suat) / 100, StartUpTrans.M_ROUND_NT);
             decimal t_tax_km1 = SysFunc.Round((t_tien_tc * thue_suat) / 100, StartUpTrans.M_ROUND);
 
             decimal t_tt_nt = ParseDecimal(master["t_tt_nt"], 0);
@@ -202,12 +202,14 @@ namespace SOCTPN4
 
                 DataView v1 = StartUpTrans.DsTrans.Tables[1].DefaultView;
                 string ss2 = "tien_nt2;tien2";
-                // Flag 4 keeps lines with ma_loai "90" or km_ck "0" and adds the "90" lines, where
-                // Sum_ALL subtracts them. SumEx runs over the whole detail view with no stt_rec
-                // filter.
+                // Flag 4 keeps lines with ma_loai "90" or km_ck "0" and adds the "90" lines; flags
+                // 1 and 3 differ by twice the "90" amounts, so taking that off subtracts them as
+                // Sum_ALL does. SumEx runs over the whole detail view with no stt_rec filter.
                 DataRow smr1 = SumEx(v1, ss2.Split(';'), 4);
-                tTienNt = (decimal)smr1["tien_nt2"];
-                tTien = (decimal)smr1["tien2"];
+                DataRow smrAll = SumEx(v1, ss2.Split(';'), 1);
+                DataRow smrNet = SumEx(v1, ss2.Split(';'), 3);
+                tTienNt = (decimal)smr1["tien_nt2"] - (decimal)smrAll["tien_nt2"] + (decimal)smrNet["tien_nt2"];
+                tTien = (decimal)smr1["tien2"] - (decimal)smrAll["tien2"] + (decimal)smrNet["tien2"];
                 scknt = (decimal)smr["ck_nt"];
                 sck = (decimal)smr["ck"];
 
