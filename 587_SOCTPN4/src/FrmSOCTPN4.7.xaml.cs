@@ -146,12 +146,16 @@ namespace SOCTPN4
                     ChkTinhThueTruocCK.IsEnabled = false;
                 }
 
-                // ck was already hidden for the base currency, so it is shown again only for a
-                // foreign currency.
+                // ck, t_ck and t_tien_sau_ck were already hidden for the base currency, so they
+                // are shown again only for a foreign currency.
                 if (ma_nt != StartUpTrans.M_ma_nt0)
                 {
                     GrdCt.FieldLayouts[0].Fields["ck"].Visibility = System.Windows.Visibility.Visible;
                     GrdCt.FieldLayouts[0].Fields["ck"].Settings.CellMaxWidth = GrdCt.FieldLayouts[0].Fields["ck"].Width.Value.Value;
+                    GrdTT.FieldLayouts[0].Fields["t_ck"].Visibility = System.Windows.Visibility.Visible;
+                    GrdTT.FieldLayouts[0].Fields["t_ck"].Settings.CellMaxWidth = GrdTT.FieldLayouts[0].Fields["t_ck"].Width.Value.Value;
+                    GrdTT.FieldLayouts[0].Fields["t_tien_sau_ck"].Visibility = System.Windows.Visibility.Visible;
+                    GrdTT.FieldLayouts[0].Fields["t_tien_sau_ck"].Settings.CellMaxWidth = GrdTT.FieldLayouts[0].Fields["t_tien_sau_ck"].Width.Value.Value;
                 }
 
                 GrdCt.FieldLayouts[0].Fields["tl_ck"].Visibility = System.Windows.Visibility.Visible;
