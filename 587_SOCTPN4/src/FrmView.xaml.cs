@@ -338,7 +338,7 @@ namespace SOCTPN4
                 {
                     dt["so_khung"] = dr["so_khung"].ToString().Trim();
                 }
-                if (newCt.Columns.Contains("ma_loai"))
+                if (newCt.Columns.Contains("so_may"))
                 {
                     dt["so_may"] = dr["so_may"].ToString().Trim();
                 }
@@ -414,7 +414,7 @@ namespace SOCTPN4
                     // number is left-padded to 30, so shorter numbers sort first: "12" comes
                     // before "100". Lines with a blank so_hdb pad to all spaces and come first.
                     // OrderBy is stable, so ties keep their view order.
-                    DataRowView[] OderPhieu = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().OrderBy(x => x["so_hdb"].ToString().Trim().PadLeft(30) + ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") + x["stt_rec_hdb"].ToString()).ToArray();
+                    DataRowView[] OderPhieu = SmVoucherLib.StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().OrderBy(x => x["so_hdb"].ToString().Trim().PadLeft(30) + (x["ngay_hdb"] is DateTime ? ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") : "00000000") + x["stt_rec_hdb"].ToString()).ToArray();
                     foreach (DataRowView dr in OderPhieu)
                     {
                         // Renumbers every current voucher line, not just the copied ones, so
