@@ -207,6 +207,7 @@ namespace SOCTPN4
                 drowv["so_hc"] = txtso_hc.Text;
                 drowv["ma_dv_mua"] = txtma_dv_mua.Text;
                 drowv["e_mail_hddt"] = txtemail_hddt.Text;
+                drowv["isrecieve_mail"] = txtnhan_hddt.IsChecked == true ? 1 : 0;
                 // With ShowMode 0, the values are also copied into the voucher's name and _ph
                 // columns, unless sua_kh_thue is "1".
                 if (ShowMode == 0 && drowv["sua_kh_thue"].ToString().Trim() != "1")
