@@ -141,7 +141,7 @@ namespace TalraLix
                 }
                 // Content that is not a string is scanned with the button's Name alone as prefix,
                 // as LanguageProvider does.
-                ScanChildrenData((Visual)childButton.Content, dsUpdate, childButton.Name);
+                if (childButton.Content is Visual) ScanChildrenData((Visual)childButton.Content, dsUpdate, childButton.Name);
                 return false;
 
             }
@@ -208,10 +208,10 @@ namespace TalraLix
                     // Items are expected to be TabItem. The header id is parent.tab.item.Header,
                     // and the tab content uses parent.tab.item as prefix.
                     var firstTab = tabcontrol.Items[iTab] as System.Windows.Controls.TabItem;
-                    if (firstTab.Name == "" || firstTab.Header == null) continue;
+                    if (firstTab == null || firstTab.Name == "" || firstTab.Header == null) continue;
                     string sRootName = parentName + "." + tabcontrol.Name + "." + firstTab.Name;
                     if (firstTab.Header is string) UpdateData(dsUpdate, sRootName + ".Header", firstTab.Header as string);
-                    ScanChildrenData((Visual)firstTab.Content, dsUpdate, sRootName);
+                    if (firstTab.Content is Visual) ScanChildrenData((Visual)firstTab.Content, dsUpdate, sRootName);
                 }
 
                 return false;
@@ -225,7 +225,7 @@ namespace TalraLix
                 string sRootName = parentName + "." + groupBox.Name;
                 // Any non-null header is recorded through ToString, not only string headers.
                 if (groupBox.Header is string || groupBox.Header != null) UpdateData(dsUpdate, sRootName + ".Header", groupBox.Header.ToString());
-                ScanChildrenData((Visual)groupBox.Content, dsUpdate, sRootName);
+                if (groupBox.Content is Visual) ScanChildrenData((Visual)groupBox.Content, dsUpdate, sRootName);
 
                 return false;
             }
