@@ -144,7 +144,7 @@ namespace TalraLix
                 {
                     // Content that is not a string uses the button's name alone as prefix,
                     // matching the editor's ids.
-                    ScanChildren((Visual)childButton.Content, language, childButton.Name);
+                    if (childButton.Content is Visual) ScanChildren((Visual)childButton.Content, language, childButton.Name);
                     return false;
                 }
             }
@@ -206,13 +206,13 @@ namespace TalraLix
                     // Items are expected to be TabItem. The content is walked with parent.tab.item
                     // as prefix.
                     System.Windows.Controls.TabItem firstTab = tab as System.Windows.Controls.TabItem;
-                    if (firstTab.Name == "" || firstTab.Header == null || !(firstTab.Header is string)) continue;
+                    if (firstTab == null || firstTab.Name == "" || firstTab.Header == null || !(firstTab.Header is string)) continue;
 
                     string LangId = parentName + "." + tabcontrol.Name + "." + firstTab.Name;
                     string sNewStr = GetLanguageString(language, LangId + ".Header", firstTab.Header.ToString());
                     if (sNewStr != firstTab.Header.ToString()) firstTab.Header = sNewStr;
 
-                    ScanChildren((Visual)firstTab.Content, language, LangId);
+                    if (firstTab.Content is Visual) ScanChildren((Visual)firstTab.Content, language, LangId);
 
                 }
                 return false;
@@ -228,7 +228,7 @@ namespace TalraLix
                     string sNewStr = GetLanguageString(language, LangId + ".Header", groupBox.Header.ToString());
                     if (sNewStr != groupBox.Header.ToString()) groupBox.Header = sNewStr;
                 }
-                ScanChildren((Visual)groupBox.Content, language, LangId);
+                if (groupBox.Content is Visual) ScanChildren((Visual)groupBox.Content, language, LangId);
 
                 return false;
             }
