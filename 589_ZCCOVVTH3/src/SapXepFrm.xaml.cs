@@ -19,7 +19,8 @@ namespace ZCCOVVTH3
             // The mask allows one character and LostFocus fills an empty box with "0", so this
             // normally parses a single digit; any nonzero value selects the hierarchical sort in
             // StartUp.
-            StartUp.SortMode = int.Parse(txtSapXep.Value.ToString());
+            string text = txtSapXep.Value == null ? "" : txtSapXep.Value.ToString().Trim();
+            StartUp.SortMode = text.Length == 0 ? 0 : int.Parse(text);
             Close();
         }
 
