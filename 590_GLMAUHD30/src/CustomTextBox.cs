@@ -16,7 +16,7 @@ namespace GLMAUHD30
         #region Properties
         public static readonly DependencyProperty InputMaskProperty = DependencyProperty.Register("InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata(string.Empty, OnInputMaskChanged));
 
-        private char[] _validChars;
+        private char[] _validChars = new char[0];
         private char[] ValidChars
         {
             get { return this._validChars; }
@@ -45,7 +45,7 @@ namespace GLMAUHD30
         }
 
         /// <summary>
-        /// ValidChars is assigned only here. The mask is trimmed at its ends, commas are dropped
+        /// ValidChars starts empty and is reassigned only here. The mask is trimmed at its ends, commas are dropped
         /// and it is upper-cased, so "a,b,c" becomes {'A','B','C'}. Inner spaces are kept.
         /// </summary>
         private static void OnInputMaskChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -165,7 +165,7 @@ namespace GLMAUHD30
         /// </summary>
         private string GetNextChar(string currentChar)
         {
-            if (currentChar.Trim() == "") return ValidChars[0].ToString();
+            if (currentChar.Trim() == "") return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             char currChar = currentChar.Trim().ToUpper().ToCharArray()[0];
             for (int i = 0; i < ValidChars.Length; i++)
             {
