@@ -131,6 +131,7 @@ namespace COSXLSX.TGTTH
             foreach (var info in list)
             {
                 action++;
+                var stepFailed = false;
                 // action - 1 is passed so the counter shows steps already completed.
                 txtFunction.Dispatcher.BeginInvoke(new UpdateStatusDelegate(UpdateStatus), DispatcherPriority.Background, info, action - 1, end);
                 // Entry i of file_name pairs with entry i of class_name, method and parameter.
@@ -138,6 +139,8 @@ namespace COSXLSX.TGTTH
                 var asemblies = info.file_name.Split(';');
                 for (var i = 0; i < asemblies.Length; i++)
                 {
+                    try
+                    {
                     var asembly = GetStringValue(asemblies[i]);
                     if (string.IsNullOrEmpty(asembly)) continue;
                     var startUpPath = StartupBase.SysObj.M_StartUp_Path;
@@ -162,13 +165,28 @@ namespace COSXLSX.TGTTH
                     if (!string.IsNullOrEmpty(result.ToString()))
                     {
                         IsSuccess = false;
+                        stepFailed = true;
                         ExMessageBox.Show(260101, StartupBase.SysObj, result.ToString(), "", MessageBoxButton.OK,
                             MessageBoxImage.Error);
                         break;
                     }
+                    }
+                    catch (ThreadAbortException)
+                    {
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        IsSuccess = false;
+                        stepFailed = true;
+                        ExMessageBox.Show(260101, StartupBase.SysObj, ex.InnerException != null ? ex.InnerException.Message : ex.Message, "", MessageBoxButton.OK,
+                            MessageBoxImage.Error);
+                        break;
+                    }
                 }
-                // The step is marked done even when one of its entries reported an error.
-                txtStatus.Dispatcher.BeginInvoke(new UpdateFinalDelegate(UpdateFinal), DispatcherPriority.Background, info, action, end);
+                // The step is marked done only when none of its entries reported an error.
+                if (!stepFailed)
+                    txtStatus.Dispatcher.BeginInvoke(new UpdateFinalDelegate(UpdateFinal), DispatcherPriority.Background, info, action, end);
             }
 
             if (IsSuccess)
