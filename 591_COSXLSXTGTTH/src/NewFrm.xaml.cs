@@ -734,7 +734,7 @@ namespace COSXLSX.TGTTH
             {
                 string filter = string.Empty;
                 TextBox txt = sender as TextBox;
-                if (txt != null && !string.IsNullOrEmpty(txt.Tag.ToString().Trim()))
+                if (txt != null && txt.Tag != null && !string.IsNullOrEmpty(txt.Tag.ToString().Trim()))
                     filter = txt.Tag.ToString().Trim();
                 OnF11(filter);
             }
