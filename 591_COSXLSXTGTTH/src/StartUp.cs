@@ -322,7 +322,7 @@ namespace COSXLSX.TGTTH
                 lstDrv.Add(StartUp.oBrowse.ActiveRecord.DataItem as DataRowView);
             }
 
-            if (!SysFunc.CheckPermission(SysObj, StartUp.currActionTask, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Delete, Menu_Id))
             {
                 ExMessageBox.Show(1925, "Không có quyền xóa [" + TableName + "]", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
