@@ -54,7 +54,10 @@ namespace SmDialogs.Models
         {
             if (isinternalcheck) return;
             // On an empty list All returns true, so the all-checked flag reads ticked.
-            this.IsAllChecked = this.Items.All(x => x.IsChecked);
+            bool allChecked = this.Items.All(x => x.IsChecked);
+            if (allChecked == this._isChecked) return;
+            this._isChecked = allChecked;
+            this.Notify("IsAllChecked");
         }
 
         public string GetCheckedList(string propertyName)
