@@ -184,11 +184,12 @@ namespace JalroTra
                         }
                     }
 
-                    string stemp = "";
-                    foreach (ComparisonCondition comp in sCondition.Conditions)
+                    if (sCondition == null)
                     {
-                        stemp = stemp + comp.Value.ToString() + "|";
+                        IsInternalCheck = false;
+                        return;
                     }
+                    string stemp = "";
                     foreach (ComboBoxDataItem datasetup in ParentCombo.ItemsSource)
                     {
                         // Every item except the "all" entry is tagged true. The "all" entry's own
@@ -215,10 +216,14 @@ namespace JalroTra
                             if (!bFound)
                                 sCondition.Conditions.Add(new ComparisonCondition(filtercellvaluepresenter.Operator.Value, svalue));
 
-                            stemp = stemp.Trim().Equals("") ? stemp : stemp.Substring(0, stemp.Length - 1);
-
                         }
                     }
+
+                    foreach (ComparisonCondition comp in sCondition.Conditions)
+                    {
+                        stemp = stemp + comp.Value.ToString() + "|";
+                    }
+                    stemp = stemp.Trim().Equals("") ? stemp : stemp.Substring(0, stemp.Length - 1);
 
                     // The description and the combo text show the condition values joined by "|",
                     // for example "A|B".
@@ -325,6 +330,11 @@ namespace JalroTra
                                 sCondition.Conditions.LogicalOperator = LogicalOperator.Or;
                                 filtercellvaluepresenter = CellValuePresenter.FromCell(active) as FilterCellValuePresenter;
                             }
+                        }
+                        if (sCondition == null)
+                        {
+                            IsInternalCheck = false;
+                            return;
                         }
                         string stemp = "";
                         // Removes every condition on the column. The combo text and description
