@@ -118,11 +118,14 @@ namespace JalroTra
 
         protected override void OnEditModeStarted(EditModeStartedEventArgs args)
         {
-            // A null Value leaves OldValue as it was, so it can still hold the text from an
-            // earlier edit.
+            // A null Value sets OldValue to null.
             if (Value != null)
             {
                 OldValue = Value.ToString();
+            }
+            else
+            {
+                OldValue = null;
             }
             base.OnEditModeStarted(args);
         }
