@@ -414,12 +414,18 @@ namespace JalroTra.ControlLib
                 try
                 {
                     // The reply is a set of nested arrays. The text is taken from element
-                    // [0][0][0], and the surrounding quotes left by ToString are trimmed off.
+                    // [0][i][0] of every segment i and joined, and the surrounding quotes left by
+                    // ToString are trimmed off.
                     JArray j = JArray.Parse(result);
                     JArray j2 = JArray.Parse(j.First.ToString());
-                    JArray j3 = JArray.Parse(j2.First.ToString());
-                    var res = j3.ToArray().Select(x => x.ToString()).ToArray();
-                    translation = res[0].Trim('"');
+                    StringBuilder sb = new StringBuilder();
+                    foreach (JToken segment in j2)
+                    {
+                        JArray j3 = JArray.Parse(segment.ToString());
+                        var res = j3.ToArray().Select(x => x.ToString()).ToArray();
+                        sb.Append(res[0].Trim('"'));
+                    }
+                    translation = sb.ToString();
                 }
                 catch (Exception ex)
                 {
