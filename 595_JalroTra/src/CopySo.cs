@@ -245,11 +245,12 @@ namespace JalroTra
                         }
                 }
 
-                // If parsing fails, d is 0, and that 0 is still written to the editor.
+                // If parsing fails, the editor keeps its existing value.
                 txt = txt.Replace(seGr, "");
                 decimal d = 0;
                 
-                decimal.TryParse(txt, System.Globalization.NumberStyles.Number, f, out d);
+                if (!decimal.TryParse(txt, System.Globalization.NumberStyles.Number, f, out d))
+                    return true;
                 numui.StartEditMode();
                 // An ExRateTextBox receives the number through RateF instead of Value.
                 if (numui is ExRateTextBox)
