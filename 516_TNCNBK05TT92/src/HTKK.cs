@@ -175,7 +175,7 @@ namespace TNCNBK05_TT92
                                 tempData.Add(string.Format("<RowData RowDisplay=\"1\">False###{0}###{1}###{2}###{3}###{4}###0###0###{5}###{6}###{7}###{8}###{9}###{10}###{11}###0###False###{14}###{13}###{12}</RowData>",
                                     TEN_NS, row["ma_so_thue"].ToString().Trim(), row["cmnd"].ToString().Trim(), uq_qt, ((Decimal)row["tien"]).ToString("0").Trim(),//1,2,3,4,5
                                     row["npt"].ToString().Trim(), ((Decimal)row["gt_gc"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(),//6,7,8
-                                    ((Decimal)row["gt_bb"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(), ((Decimal)row["tien_tt"]).ToString("0").Trim(), ((Decimal)row["thue_kt"]).ToString("0").Trim(), 0, 0, 0));//9,10,11,12,13,14,15
+                                    ((Decimal)row["gt_bb"]).ToString("0").Trim(), ((Decimal)row["gt_khac"]).ToString("0").Trim(), ((Decimal)row["tien_tt"]).ToString("0").Trim(), ((Decimal)row["thue_kt"]).ToString("0").Trim(), ((Decimal)row["ctieu_24"]).ToString("0").Trim(), ((Decimal)row["ctieu_23"]).ToString("0").Trim(), ((Decimal)row["thue"]).ToString("0").Trim()));//9,10,11,12,13,14,15
                             }
                             else
                             {

@@ -453,6 +453,7 @@ namespace INSOCTPN4
                           {
                               ExMessageBox.Show(784, "ChÆ°a vÃ\u00A0o mÃ£ thuáº¿ suáº¥t!", MessageBoxButton.OK, MessageBoxImage.Information);
                               txtMa_thue.IsFocus = true;
+                              return;
                           }
                           #endregion
                       }
@@ -996,7 +997,7 @@ namespace INSOCTPN4
                                   // _stt_rec is captured before the thread starts. The refresh
                                   // runs only if the voucher on screen is still the one just
                                   // saved, because the user may have moved on while Post ran.
-                                  if (_stt_rec.Equals(StartUp.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
+                                  if (StartUp.DsTrans.Tables[1].DefaultView.Count > 0 && _stt_rec.Equals(StartUp.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
                                   {
                                       loaddataDu13();
                                       UpdateTonKho("2");

@@ -244,6 +244,7 @@ namespace INSOCTPN4
                 newRec["stt_rec0"] = String.Format(StartupBase.SysObj.GetSysVar("M_FORMAT_stt_rec0").ToString(), i++);
                 // Keeps the link to the source line, used by the pre-tick in the constructor and
                 // by the duplicate check below.
+                newRec["stt_rec_hdb"] = rec["stt_rec"];
                 newRec["stt_rec0_hdb"] = rec["stt_rec0"];
                 newRec["ma_ct"] = StartupBase.Ma_ct;
                 newRec["so_ct"] = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["so_ct"];
@@ -380,11 +381,10 @@ namespace INSOCTPN4
                 {
                     // Sort key is invoice number right-aligned to 30 characters, then invoice date
                     // as yyyyMMdd, then invoice id. Right-aligning makes "9" sort before "12".
-                    // OrderBy is stable, so lines of one invoice keep their view order. If any
-                    // line's ngay_hdb is not a DateTime, the cast throws and the catch leaves
-                    // every line with its current stt_rec0.
+                    // OrderBy is stable, so lines of one invoice keep their view order. A line
+                    // with no ngay_hdb sorts as date 00000000.
                     var recTrs2s = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().OrderBy(x => x["so_hdb"].ToString().Trim().PadLeft(30) +
-                                                                                                ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") +
+                                                                                                (x["ngay_hdb"] is DateTime ? ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") : "00000000") +
                                                                                                 x["stt_rec_hdb"].ToString()).ToArray();
 
                     foreach (var recTrs2 in recTrs2s)

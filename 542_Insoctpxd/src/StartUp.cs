@@ -64,10 +64,10 @@ namespace Insoctpxd
             // Users without browse rights see only the vouchers they created.
             if (!LorlaNor.SysFunc.CheckPermission(JalroTra.StartupBase.SysObj, SmDefine.ActionTask.View, JalroTra.StartupBase.Menu_Id))
                 sf = " AND user_id0 = " + Sys.User.M_User_Id.ToString();
-            // This assignment replaces sf instead of appending to it, so only the ma_gd condition
-            // applies here.
+            // This condition is appended to sf, so the ma_gd condition applies together with any
+            // earlier one.
             if (Para == "XB" && string.IsNullOrEmpty(StartUpTrans.Editing_Stt_Rec))
-                sf = " AND ma_gd = '1'";
+                sf += " AND ma_gd = '1'";
 
             if (StartUpTrans.Editing_Stt_Rec.Equals(string.Empty) && Sys.Option.M_CHK_DATE_YN == "1")
             {

@@ -120,6 +120,8 @@ namespace COSXLSX.CODMTL
                     dt.TableName = "tbMain";
                     ct.TableName = "tbDetail";
 
+                    DataSourceReport.Relations.Clear();
+                    DataSourceReport.Tables.Clear();
                     DataSourceReport.Tables.Add(dt);
                     DataSourceReport.Tables.Add(ct);
 

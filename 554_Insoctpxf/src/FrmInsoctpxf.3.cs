@@ -250,6 +250,8 @@ namespace Insoctpxf
                 return;
             if (rowT1["tinh_trang_hddt"].ToString().Trim() != "0")
                 return;
+            if (rowTxt == null)
+                return;
 
             #region Gán lại các giá trị của quyển số
 
@@ -347,7 +349,7 @@ namespace Insoctpxf
                 {
                     TextBox txt = sender as TextBox;
                     txt.SelectedText = Environment.NewLine;
-                    txt.SelectionStart = txt.SelectionStart + 1;
+                    txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                     txt.SelectionLength = 0;
                     e.Handled = true;
                 }

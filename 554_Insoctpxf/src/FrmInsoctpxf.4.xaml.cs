@@ -474,9 +474,12 @@ public partial class FrmInsoctpxf : FormTrans
             sql123.Parameters.Add("@ma_dvcs", System.Data.SqlDbType.Char).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim();
             var dsConnectEinvoiceInfo = JalroTra.Sql.ExcuteReader(sql123);
             if (dsConnectEinvoiceInfo.Tables[0].Rows.Count == 0)
+            {
                 JalroTra.ExMessageBox.Show(3011,
             "Đơn vị [" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_dvcs"].ToString().Trim() +
                 "] chưa khai báo tài khoản hóa đơn điện tử!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
             else
             {
                 const string M_LINK_HDDT = "M_LINK_HDDT";

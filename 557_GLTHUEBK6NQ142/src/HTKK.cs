@@ -178,7 +178,7 @@ namespace GLTHUEBK6NQ142
             fmt = "    <RowData RowDisplay=\"1\">{0}###{1}###{2}###{3}###{4}###{5}######Mục II</RowData> ";
             if(StartUp.Pp_tinh_thue != "1")
                 fmt = "    <RowData RowDisplay=\"1\">{0}###{1}###{2}###{3}###{4}###{5}###{3}</RowData> ";
-            if (rowCount2 == 0)
+            if (ds.Tables[1].DefaultView.Count == 0)
             {
                 xmlResult.Add(string.Format(fmt, 1, "", 0, 0, 0, 0));
                 rowCount2++;

@@ -218,7 +218,8 @@ namespace Glgsbkct
                 tblSum.Columns.Add("sum_ps_no", typeof(decimal));
                 // Adds up ps_no over the detail rows whose tag is 1; the result becomes the single
                 // row of tblSum.
-                decimal sumPsNo = Convert.ToDecimal(dsGlgsdkct_detail.Tables[0].Compute("Sum(ps_no)", "tag = 1"));
+                object sumObj = dsGlgsdkct_detail.Tables[0].Compute("Sum(ps_no)", "tag = 1");
+                decimal sumPsNo = sumObj is DBNull ? 0m : Convert.ToDecimal(sumObj);
                 DataRow dr = tblSum.NewRow();
                 dr["sum_ps_no"] = sumPsNo;
                 tblSum.Rows.Add(dr);
@@ -337,7 +338,8 @@ namespace Glgsbkct
                 cmdCtgs.Parameters.Add(new SqlParameter("@ma_dvcs", SqlDbType.VarChar)).Value = loc.txtMa_dvcs.Text.ToString().Trim();
                 cmdCtgs.CommandType = CommandType.Text;
                 dsGlgsdkct = JalroTra.StartupBase.SysObj.ExcuteReader(cmdCtgs);
-                oBrowse.frmBrw.oBrowse.DataSource = dsGlgsdkct.Tables[0].DefaultView;
+                dtGlgsdkct = dsGlgsdkct.Tables[0];
+                oBrowse.frmBrw.oBrowse.DataSource = dtGlgsdkct.DefaultView;
                 oBrowse.frmBrw.oBrowse.FieldLayouts[0].SummaryDefinitions.Clear();
                 oBrowse.UpdateSumaryFields();
                 oBrowse.SetActiveRecord();

@@ -3152,8 +3152,10 @@ namespace SmReport4
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             var rows = ReportManager.dt.Rows.OfType<DataRow>().ToArray();
-            // The (int) cast requires ReportManager.dt's id column to hold Int32 values.
-            var row = rows.FirstOrDefault(x => (int)x["id"] == this.curId);
+            // The (int) cast requires ReportManager.dt's id column to hold Int32 values. Several
+            // rows can carry id -999, so that id also matches the active row's lan, mau and nhom_bc.
+            var active = (this.XGReport.ActiveRecord as DataRecord).DataItem as DataRowView;
+            var row = rows.FirstOrDefault(x => (int)x["id"] == this.curId && (this.curId != -999 || (x["lan"].ToString() == active["lan"].ToString() && x["mau"].ToString() == active["mau"].ToString() && x["nhom_bc"].ToString() == active["nhom_bc"].ToString())));
 
             curTitle = this.txtReportTittle.Text;
 

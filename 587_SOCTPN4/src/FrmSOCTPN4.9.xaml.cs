@@ -26,6 +26,7 @@ namespace SOCTPN4
 			if(!FrmSOCTPN4.IsInEditMode.Value) return;
 			// Series and e-invoice fields are refilled only while tinh_trang_hddt is "0".
 			if (drs["tinh_trang_hddt"].ToString().Trim() != "0") return;
+			if (drqs == null) return;
 			// Only non-empty values from the book are copied, so blank book fields keep what the
 			// voucher already holds.
 			if (!string.IsNullOrEmpty(drqs["so_seri"].ToString()))

@@ -490,6 +490,7 @@ namespace GLTHUECT30
         {
             decimal t_tien_nt = 0, t_thue_nt = 0, t_tien = 0, t_thue = 0, thue_suat = 0;
             decimal gia_nt = Sys.Data.ToDec(data["gia_nt"]);
+            decimal so_luong = Sys.Data.ToDec(data["so_luong"]);
 
             t_tien_nt = Sys.Data.ToDec(data["t_tien_nt"]);
             t_thue_nt = Sys.Data.ToDec(data["t_thue_nt"]);
@@ -504,7 +505,7 @@ namespace GLTHUECT30
             // rate or amount change.
             if (txtMa_nt.Text.Trim() != StartupBase.M_MA_NT0)
             {
-                if (t_tien_nt == 0) t_tien_nt = SysFunc.Round(gia_nt * txtTy_gia.nRate, StartUp.M_ROUND_NT);
+                if (t_tien_nt == 0) t_tien_nt = SysFunc.Round(so_luong * gia_nt * 100 / (100 + thue_suat), StartUp.M_ROUND_NT);
                 if (t_tien == 0) t_tien = SysFunc.Round(t_tien_nt * txtTy_gia.nRate, StartUp.M_ROUND);
                 if (t_thue == 0) t_thue = SysFunc.Round(t_thue_nt * txtTy_gia.nRate, StartUp.M_ROUND);
             }
