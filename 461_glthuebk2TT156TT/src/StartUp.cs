@@ -101,6 +101,7 @@ namespace glthuebk2TT156TT
                 ngay_ct2 = Convert.ToDateTime(EndDate);
 
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @StartDate, @EndDate, @Nhom_ct, @Condition";
+                cmd.Parameters.Clear();
                 // Dates go to the procedure as yyyyMMdd text. An empty value is sent as an empty
                 // string.
                 cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
@@ -117,6 +118,7 @@ namespace glthuebk2TT156TT
 
                 // The order of adding matters: tbInfo becomes Tables[0] and tbDetail becomes
                 // Tables[1]. oBrowse_F7 relies on both indexes.
+                dsReport.Tables.Clear();
                 dsReport.Tables.Add(dtInfo);
                 dsReport.Tables.Add(tbBrowse);
 

@@ -54,7 +54,7 @@ namespace COVVGDSD0
             }
 
             //kiem tra khóa sổ
-            if (Convert.ToInt32(txtNam.Text.Trim()) <= StartUp.M_NGAY_KS.Year && StartUp.M_NGAY_KS.Month == 12)
+            if (Convert.ToInt32(txtNam.Text.Trim()) < StartUp.M_NGAY_KS.Year || (Convert.ToInt32(txtNam.Text.Trim()) == StartUp.M_NGAY_KS.Year && StartUp.M_NGAY_KS.Month == 12))
             {
                 ExMessageBox.Show(1, SysObj, "Số liệu đã khóa sổ!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }

@@ -192,14 +192,14 @@ namespace COVVGDSD0
         }
 
         /// <summary>
-        /// Closed-year rule: blocked when g_nam is at or before the year of M_NGAY_KS and that date
-        /// is in December. E.g. a close date of 31/12/2023 blocks 2023 and earlier; 30/11/2023
-        /// blocks nothing.
+        /// Closed-year rule: blocked when g_nam is before the year of M_NGAY_KS, or is that year and
+        /// that date is in December. E.g. a close date of 31/12/2023 blocks 2023 and earlier;
+        /// 30/11/2023 blocks 2022 and earlier.
         /// </summary>
         private void oBrowse_F3(object sender, EventArgs e)
         {
             //kiem tra khóa sổ
-            if (g_nam <= M_NGAY_KS.Year && M_NGAY_KS.Month == 12)
+            if (g_nam < M_NGAY_KS.Year || (g_nam == M_NGAY_KS.Year && M_NGAY_KS.Month == 12))
             {
                 ExMessageBox.Show(4035, SysObj, "Số liệu đã khóa sổ!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
@@ -224,7 +224,7 @@ namespace COVVGDSD0
         private void oBrowse_F4(object sender, EventArgs e)
         {
             // Same closed-year rule as F3.
-            if (g_nam <= M_NGAY_KS.Year && M_NGAY_KS.Month == 12)
+            if (g_nam < M_NGAY_KS.Year || (g_nam == M_NGAY_KS.Year && M_NGAY_KS.Month == 12))
             {
                 //kiem tra khóa sổ
                 ExMessageBox.Show(4040, SysObj, "Số liệu đã khóa sổ!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -248,7 +248,7 @@ namespace COVVGDSD0
         /// </summary>
         private void oBrowse_F8(object sender, EventArgs e)
         {
-            if (g_nam <= M_NGAY_KS.Year && M_NGAY_KS.Month == 12)
+            if (g_nam < M_NGAY_KS.Year || (g_nam == M_NGAY_KS.Year && M_NGAY_KS.Month == 12))
             {
                 //kiem tra khóa sổ
                 ExMessageBox.Show(4055, SysObj, "Số liệu đã khóa sổ!", "Fast Book 11 .NET", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -112,9 +112,10 @@ namespace glthuebk2TT119
             {
                 ngay_ct1 = Convert.ToDateTime(StartDate);
                 ngay_ct2 = Convert.ToDateTime(EndDate);
-                // The parameters are added to the shared static command only on first load. Later
-                // loads only reset their values, so a second first-load call would add them again.
+                // The parameters are added to the shared static command only on first load, after
+                // clearing those of an earlier first load. Later loads only reset their values.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @StartDate, @EndDate, @Nhom_ct, @Condition, @Loai_kk";
+                cmd.Parameters.Clear();
                 cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate);
                 cmd.Parameters.Add("@EndDate", SqlDbType.VarChar).Value = string.IsNullOrEmpty(EndDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)EndDate);
                 cmd.Parameters.Add("@Nhom_ct", SqlDbType.Int).Value = Nhom_ct;
@@ -129,6 +130,7 @@ namespace glthuebk2TT119
                 data.TableName = "tbDetail";
                 // dsReport order is tbInfo at index 0 and tbDetail at index 1. oBrowse_F7 reads
                 // Tables[0] and Tables[1] by position.
+                dsReport.Tables.Clear();
                 dsReport.Tables.Add(dtInfo);
                 dsReport.Tables.Add(data);
                 // The grid shows only rows whose thong_tu contains "119". The same filter is

@@ -101,6 +101,7 @@ namespace glthuebk2ND119
                 // Procedure name comes from the menu configuration; all values go in as
                 // parameters.
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + " @StartDate, @EndDate, @Nhom_ct, @Condition";
+                cmd.Parameters.Clear();
                 // An empty date is sent as an empty string, otherwise as an 8-digit yyyyMMdd
                 // string. A non-empty value must be a boxed DateTime for the cast.
                 cmd.Parameters.Add("@StartDate", SqlDbType.VarChar).Value = (string.IsNullOrEmpty(StartDate.ToString()) ? "" : string.Format("{0:yyyyMMdd}", (DateTime)StartDate));
@@ -115,6 +116,7 @@ namespace glthuebk2ND119
                 dt1.TableName = "tbDetail";
                 // The filter row must be table 0 and the detail table 1, because oBrowse_F7 reads
                 // dsReport.Tables[0] for the tax code and Tables[1] for the totals.
+                dsReport.Tables.Clear();
                 dsReport.Tables.Add(dtInfo);
                 dsReport.Tables.Add(dt1);
                 kindStyleReport = kindReport;
