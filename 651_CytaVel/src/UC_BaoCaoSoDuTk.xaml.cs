@@ -51,7 +51,7 @@ namespace CytaVel
             cmd.CommandText = "Exec " + drInfo["store_proc"] + " @Ngay, @Ma_dvcs, @Tk, @User_id";
             cmd.Parameters.Add("@Ngay", SqlDbType.VarChar).Value = string.Format("{0:yyyyMMdd}", FrmMain.ngayBaoCao);
             cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar, 4000).Value = ma_dvcs;
-            cmd.Parameters.Add("@Tk", SqlDbType.VarChar, 2).Value = drInfo["danh_sach_tk_no"].ToString().Trim();
+            cmd.Parameters.Add("@Tk", SqlDbType.VarChar).Value = drInfo["danh_sach_tk_no"].ToString().Trim();
             cmd.Parameters.Add("@User_id", SqlDbType.Int).Value = StartUp.M_User_Id;
             cmd.Parameters.Add("@Id", SqlDbType.Int).Value = Id;
 

@@ -503,9 +503,13 @@ namespace CytaVel
 
             string cmd;
             // Written in the format Get_MauCot parses. With values shown and colours 5 and 12,
-            // this gives "SL:1;M:5:12".
+            // this gives "SL:1;M:5:12". Only type "1" sets the colour pickers; other types keep
+            // their stored value.
             string temp = "SL:" + (cbHienSoLieu.IsChecked.Equals(true) ? "1" : "0") + ";";
-            temp += "M:" + cbcolor1.SelectedItem.ToString() + ":" + cbcolor2.SelectedItem.ToString();
+            if (dtRowEdit["loai_bao_cao"].ToString().Trim() == "1")
+                temp += "M:" + cbcolor1.SelectedItem.ToString() + ":" + cbcolor2.SelectedItem.ToString();
+            else
+                temp = dtRowEdit["mo_ta_bd"].ToString();
 
             string ma_maubc = "";
             string file_maubc = "";

@@ -448,9 +448,8 @@ namespace CytaVel
         private void txtNgayLoc_LostFocus(object sender, RoutedEventArgs e)
         {
             // Runs only when the date actually changed, so leaving the box without editing it does
-            // not reload all four panels. The cast assumes the box holds a date; an empty value
-            // would make it throw.
-            if (ngayBaoCao != (DateTime)txtNgayLoc.Value)
+            // not reload all four panels. An empty box triggers no reload.
+            if (txtNgayLoc.Value != null && ngayBaoCao != (DateTime)txtNgayLoc.Value)
             {
                 Thread th_sh = new Thread(ShowLoading);
                 th_sh.Start();

@@ -112,12 +112,13 @@ namespace CytaVel.Dothi
             string newHash = Sys.Data.GetMd5Hash(sqlText);
             if (newHash != Hash)
             {
-                Hash = newHash;
+                Hash = "";
                 // tblChartNam is built from the old dsReport, so it must be dropped whenever the
                 // data is re-fetched.
                 tblChartNam = null;
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
+                Hash = newHash;
             }
 
             ShowBieuDo(tungay, denngay, nhom);

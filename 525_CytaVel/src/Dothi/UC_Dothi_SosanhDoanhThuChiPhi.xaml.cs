@@ -103,11 +103,12 @@ namespace CytaVel.Dothi
             string hash = Sys.Data.GetMd5Hash(so);
             if (hash != Hash)
             {
-                Hash = hash;
+                Hash = "";
                 // Cleared whenever a new result set is loaded.
                 tblChartTron = null;
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
+                Hash = hash;
             }
             
             // The chart is redrawn even when the cached data is reused, so a chart-type change
