@@ -197,10 +197,13 @@ namespace WellaRel
             {
                 switch (e.Key)
                 {
-                    // Enter and Escape both flip the active row's tag and then close the browse.
-                    // Space only flips it.
-                    case Key.Return:
+                    // Enter flips the active row's tag and then closes the browse. Escape only
+                    // closes it, and Space only flips it.
                     case Key.Escape:
+                        browse.frmBrw.Close();
+                        break;
+
+                    case Key.Return:
                         if (browse.ActiveRecord == null)
                             return;
                         var row = browse.ActiveRecord;

@@ -103,6 +103,8 @@ namespace COSXLSX.CODDNVL
                         tbMain.TableName = "tbMain";
                         tbDetail.TableName = "tbDetail";
 
+                        DataSourceReport.Relations.Clear();
+                        DataSourceReport.Tables.Clear();
                         DataSourceReport.Tables.Add(tbMain);
                         DataSourceReport.Tables.Add(tbDetail);
 

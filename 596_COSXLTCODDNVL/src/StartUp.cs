@@ -143,6 +143,8 @@ namespace COSXLT.CODDNVL
                     #endregion
 
                     #region Create Relation and Add to Dataset
+                    DataSourceReport.Relations.Clear();
+                    DataSourceReport.Tables.Clear();
                     DataSourceReport.Tables.Add(dt);
                     DataSourceReport.Tables.Add(dt1);
 
