@@ -200,7 +200,7 @@ namespace INSocthda
             _frmKHInfo.ShowDialog();
             if (_frmKHInfo.isError) return false;
             string MST = r_ph["ma_so_thue"].ToString().Trim();
-            if (_frmKHInfo.isError && MST != "" && !SysFunc.CheckSumMaSoThue(MST))
+            if (!_frmKHInfo.isError && MST != "" && !SysFunc.CheckSumMaSoThue(MST))
             {
                 if (!Sys.Option.M_MST_CHECK.Equals("1"))
                 {

@@ -14,7 +14,7 @@ namespace Smtrnghiem
     {
 
         public int slcauhoi = 0;
-        public bool isquayra = false;
+        public bool isquayra = true;
         public LocRport()
         {
             InitializeComponent();

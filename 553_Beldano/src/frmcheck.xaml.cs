@@ -228,7 +228,7 @@ namespace Beldano
             {
                 TextBox t = sender as TextBox;
                 t.SelectedText = Environment.NewLine;
-                t.SelectionStart = t.SelectionStart + 1;
+                t.SelectionStart = t.SelectionStart + Environment.NewLine.Length;
                 t.SelectionLength = 0;
 
             }
