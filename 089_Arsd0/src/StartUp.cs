@@ -516,7 +516,8 @@ namespace Arsd0
                 currActionTask = ActionTask.None;
             }
 
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)

@@ -72,7 +72,10 @@ namespace COSXLSX.WELMEBEX
                 // The command must belong to the COSXLSX module, otherwise the application shuts
                 // down.
                 if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("COSXLSX"))
+                {
                     Application.Current.Shutdown();
+                    return;
+                }
 
                 SysObj.SynchroFile(@".\Images", "KTSL.png");
 

@@ -474,7 +474,8 @@ namespace COHDMSD0
 
                 StartUp.currActionTask = ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)

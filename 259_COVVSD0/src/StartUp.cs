@@ -522,7 +522,8 @@ namespace COVVSD0
                 currActionTask = ActionTask.None;
             }
             // Focus returns to the browse whether the form was shown or refused.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
         private void window_Closed(object sender, EventArgs e)
         {

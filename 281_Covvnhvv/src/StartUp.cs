@@ -82,7 +82,7 @@ namespace Covvnhvv
                 #region // Command methods
                 if (CommandInfo == null) Application.Current.Shutdown();
                 // The screen runs only under module code CO2.
-                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) { Application.Current.Shutdown(); } 
+                if (!CommandInfo["ma_phan_he"].ToString().Trim().Equals("CO2")) { Application.Current.Shutdown(); return; } 
                 oBrowse.frmBrw.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()).ToString();
 
                 oBrowse.F2 += new FrameBrowse.GridKeyUp_F2(oBrowse_F2);

@@ -327,7 +327,7 @@ namespace COSXLT.CODMNVL
 
         public static void V_Sua()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Edit, Menu_Id))
             {
                 ExMessageBox.Show(6678, SysObj, "Không có quyền sửa định mức nguyên vật liệu!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -401,7 +401,7 @@ namespace COSXLT.CODMNVL
 
         public static void V_Xoa()
         {
-            if (!SysFunc.CheckPermission(SysObj, ActionTask.Add, Menu_Id))
+            if (!SysFunc.CheckPermission(SysObj, ActionTask.Delete, Menu_Id))
             {
                 ExMessageBox.Show(6699, SysObj, "Không có quyền xóa định mức nguyên vật liệu!", "",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);

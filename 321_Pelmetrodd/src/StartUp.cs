@@ -263,7 +263,10 @@ namespace Pelmetrodd
             }
             // Kiem tra phan he su dung
             if (!drCommandInfo["ma_phan_he"].ToString().Trim().Equals("IN"))
+            {
                 Application.Current.Shutdown();
+                return;
+            }
 
             if (drCommandInfo == null || drCommandInfo.ItemArray.Length == 0)
                 return;

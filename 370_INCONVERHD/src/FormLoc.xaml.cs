@@ -326,7 +326,7 @@ namespace INCONVERHD
             // exactly.
             string[] arr = txtMaDVCS.Text.Split(',');
             foreach(string val in arr) {
-                DataRow[] rows = ds0.Tables[0].Select(string.Format("ma_dvcs = '{0}'", val));
+                DataRow[] rows = ds0.Tables[0].Select(string.Format("ma_dvcs = '{0}'", val.Replace("'", "''")));
                 foreach(DataRow row in rows) row["tag"] = true;
             }
 

@@ -411,7 +411,8 @@ namespace CAKULK0
                 ExMessageBox.Show(3900, StartupBase.SysObj, "Không có quyền [" + titleWindow.ToLower() + "]", StartupBase.SysObj.GetSysVar("M_FAST_VER").ToString());
                 currActionTask = ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)

@@ -517,7 +517,8 @@ namespace COTDSD0
                 currActionTask = ActionTask.None;
             }
             // Focus goes back to the grid whether or not the form opened.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)

@@ -274,7 +274,7 @@ namespace SOHDCDK
             string[] master_select = txtMaDVCS.Text.Split(',');
             foreach (string value in master_select)
             {
-                DataRow[] drs = ds.Tables[0].Select(string.Format("ma_dvcs = '{0}'",value));
+                DataRow[] drs = ds.Tables[0].Select(string.Format("ma_dvcs = '{0}'",value.Replace("'", "''")));
                 foreach (DataRow dr in drs)
                 {
                     dr["tag"] = true;

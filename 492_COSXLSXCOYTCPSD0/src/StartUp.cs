@@ -521,7 +521,8 @@ namespace COSXLSX.COYTCPSD0
                 currActionTask = ActionTask.None;
             }
             // Returns focus to the browse window after the dialog or the message.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)

@@ -510,7 +510,8 @@ namespace ZCINSD0
                 // The flag must be reset here, since no window was opened to clear it.
                 currActionTask = ActionTask.None;
             }
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)

@@ -501,7 +501,8 @@ namespace COSXLT.COYTCPSD0
                 currActionTask = ActionTask.None;
             }
             // Focus returns to the list whether or not the form was shown.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         private void window_Closed(object sender, EventArgs e)
