@@ -122,6 +122,8 @@ namespace DalnoLio
             // already see OldValue.
             if (Value != null)
                 OldValue = Value.ToString();
+            else
+                OldValue = null;
 
             base.OnEditModeStarted(args);
         }

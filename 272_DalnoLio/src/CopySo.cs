@@ -173,8 +173,9 @@ namespace DalnoLio
                 }
                 str = str.Replace(StrGroup, "");
                 decimal d = 0;
-                // Text that fails to parse leaves d at 0, so the editor gets 0.
-                decimal.TryParse(str, NumberStyles.Number, format, out d);
+                // Text that fails to parse leaves the editor's value as it is.
+                if (!decimal.TryParse(str, NumberStyles.Number, format, out d))
+                    return true;
                 txt.StartEditMode();
                 // ExRateTextBox takes the pasted number through RateF instead of Value.
                 if (txt is ExRateTextBox) (txt as ExRateTextBox).RateF = d;

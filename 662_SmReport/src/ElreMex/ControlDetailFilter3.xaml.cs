@@ -886,7 +886,7 @@ namespace SmReport
             switch (datatype)
             {
                 case "text":
-                    sql = string.Format("N'{0}'", (value as string).Replace("'","''"));
+                    sql = string.Format("N'{0}'", Convert.ToString(value).Replace("'","''"));
                     break;
                 case "datetime":
                     Presenter = CellValuePresenter.FromCell(cell);
