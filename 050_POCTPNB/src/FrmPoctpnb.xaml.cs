@@ -221,11 +221,11 @@ namespace POCTPNB
                 {
                     //nh syvario doi khac hthong  nn kiem tra tkvt
                     string sTK = check_tk(ct["ma_kho_i"].ToString().Trim(), ct["ma_vt"].ToString().Trim());
-                    // A blank result keeps the copied account.
-                    if (sTK.Trim() != string.Empty)
-                        ct["tk_vt"] = sTK;
                     DataRow newRowCt = StartUpTrans.DsTrans.Tables[1].NewRow();
                     newRowCt.ItemArray = ct.ItemArray;
+                    // A blank result keeps the copied account.
+                    if (sTK.Trim() != string.Empty)
+                        newRowCt["tk_vt"] = sTK;
                     newRowCt["stt_rec"] = newSttRec; // stt_rec moi
                     // The copy keeps no hdm links to the source line.
                     newRowCt["stt_rec_hdm"] = "";

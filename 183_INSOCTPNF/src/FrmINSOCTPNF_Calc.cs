@@ -233,6 +233,8 @@ namespace INSOCTPNF
                         }
                         dr_cur = rows[0];
                     }
+                    ck = ParseDecimal(dr["ck"], Decimal.Zero);
+                    ck_nt = ParseDecimal(dr["ck_nt"], Decimal.Zero);
                     Decimal thue_suati = ParseDecimal(dr["thue_suati"], Decimal.Zero);
                     // The rate decides the bucket: 10, 5 and 8 map to codes "10", "05" and "08".
                     // Any other rate goes to "FR" when ma_thue_i is KT or TH, and to "00"
@@ -243,6 +245,8 @@ namespace INSOCTPNF
                         total_thue10_nt += ParseDecimal(dr["thue_nt"], Decimal.Zero);
                         total_tien_hang10 += ParseDecimal(dr["tien2"], Decimal.Zero);
                         total_tien_hang10_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan10 += ParseDecimal(dr["tien2"], Decimal.Zero) + ParseDecimal(dr["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan10_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero) + ParseDecimal(dr["thue_nt"], Decimal.Zero) - ck_nt;
                         // A bucket code is set only when at least one line falls in that bucket.
                         // Empty buckets keep "" and zero totals.
                         ma_thue10 = "10";
@@ -253,6 +257,8 @@ namespace INSOCTPNF
                         total_thue5_nt += ParseDecimal(dr["thue_nt"], Decimal.Zero);
                         total_tien_hang5 += ParseDecimal(dr["tien2"], Decimal.Zero);
                         total_tien_hang5_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan5 += ParseDecimal(dr["tien2"], Decimal.Zero) + ParseDecimal(dr["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan5_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero) + ParseDecimal(dr["thue_nt"], Decimal.Zero) - ck_nt;
                         ma_thue5 = "05";
                     }
                     else if (thue_suati == 8)
@@ -261,6 +267,8 @@ namespace INSOCTPNF
                         total_thue8_nt += ParseDecimal(dr["thue_nt"], Decimal.Zero);
                         total_tien_hang8 += ParseDecimal(dr["tien2"], Decimal.Zero);
                         total_tien_hang8_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan8 += ParseDecimal(dr["tien2"], Decimal.Zero) + ParseDecimal(dr["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan8_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero) + ParseDecimal(dr["thue_nt"], Decimal.Zero) - ck_nt;
                         ma_thue8 = "08";
                     }
                     else
@@ -271,6 +279,8 @@ namespace INSOCTPNF
                             total_thuefree_nt += ParseDecimal(dr["thue_nt"], Decimal.Zero);
                             total_tien_hangfree += ParseDecimal(dr["tien2"], Decimal.Zero);
                             total_tien_hangfree_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero);
+                            total_thanh_toanfree += ParseDecimal(dr["tien2"], Decimal.Zero) + ParseDecimal(dr["thue"], Decimal.Zero) - ck;
+                            total_thanh_toanfree_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero) + ParseDecimal(dr["thue_nt"], Decimal.Zero) - ck_nt;
                             ma_thuefree = "FR";
                         }
                         else
@@ -279,21 +289,11 @@ namespace INSOCTPNF
                             total_thue0_nt += ParseDecimal(dr["thue_nt"], Decimal.Zero);
                             total_tien_hang0 += ParseDecimal(dr["tien2"], Decimal.Zero);
                             total_tien_hang0_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero);
+                            total_thanh_toan0 += ParseDecimal(dr["tien2"], Decimal.Zero) + ParseDecimal(dr["thue"], Decimal.Zero) - ck;
+                            total_thanh_toan0_nt += ParseDecimal(dr["tien_nt2"], Decimal.Zero) + ParseDecimal(dr["thue_nt"], Decimal.Zero) - ck_nt;
                             ma_thue0 = "00";
                         }
                     }
-                    ck = ParseDecimal(dr["ck"], Decimal.Zero);
-                    ck_nt = ParseDecimal(dr["ck_nt"], Decimal.Zero);
-                    total_thanh_toanfree = total_tien_hangfree + total_thuefree - ck;
-                    total_thanh_toanfree_nt = total_tien_hangfree_nt + total_thuefree_nt - ck_nt;
-                    total_thanh_toan0 = total_tien_hang0 + total_thue0 - ck;
-                    total_thanh_toan0_nt = total_tien_hang0_nt + total_thue0_nt - ck_nt;
-                    total_thanh_toan5 = total_tien_hang5 + total_thue5 - ck;
-                    total_thanh_toan5_nt = total_tien_hang5_nt + total_thue5_nt - ck_nt;
-                    total_thanh_toan8 = total_tien_hang8 + total_thue8 - ck;
-                    total_thanh_toan8_nt = total_tien_hang8_nt + total_thue8_nt - ck_nt;
-                    total_thanh_toan10 = total_tien_hang10 + total_thue10 - ck;
-                    total_thanh_toan10_nt = total_tien_hang10_nt + total_thue10_nt - ck_nt;
 
 
                 }
@@ -487,6 +487,8 @@ namespace INSOCTPNF
                 ma_thuefree = ma_thue0 = ma_thue5 = ma_thue8 = ma_thue10 = "";
                 foreach (var item in fitlerRow)
                 {
+                    ck = ParseDecimal(item["ck"], Decimal.Zero);
+                    ck_nt = ParseDecimal(item["ck_nt"], Decimal.Zero);
                     decimal thue_suati = ParseDecimal(item["thue_suati"], Decimal.Zero);
                     if (thue_suati == 10)
                     {
@@ -494,6 +496,8 @@ namespace INSOCTPNF
                         total_thue10_nt += ParseDecimal(item["thue_nt"], Decimal.Zero);
                         total_tien_hang10 += ParseDecimal(item["tien2"], Decimal.Zero);
                         total_tien_hang10_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan10 += ParseDecimal(item["tien2"], Decimal.Zero) + ParseDecimal(item["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan10_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero) + ParseDecimal(item["thue_nt"], Decimal.Zero) - ck_nt;
                         ma_thue10 = "10";
                     }
                     else if (thue_suati == 5)
@@ -502,6 +506,8 @@ namespace INSOCTPNF
                         total_thue5_nt += ParseDecimal(item["thue_nt"], Decimal.Zero);
                         total_tien_hang5 += ParseDecimal(item["tien2"], Decimal.Zero);
                         total_tien_hang5_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan5 += ParseDecimal(item["tien2"], Decimal.Zero) + ParseDecimal(item["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan5_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero) + ParseDecimal(item["thue_nt"], Decimal.Zero) - ck_nt;
                         ma_thue5 = "05";
                     }
                     else if (thue_suati == 8)
@@ -510,6 +516,8 @@ namespace INSOCTPNF
                         total_thue8_nt += ParseDecimal(item["thue_nt"], Decimal.Zero);
                         total_tien_hang8 += ParseDecimal(item["tien2"], Decimal.Zero);
                         total_tien_hang8_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero);
+                        total_thanh_toan8 += ParseDecimal(item["tien2"], Decimal.Zero) + ParseDecimal(item["thue"], Decimal.Zero) - ck;
+                        total_thanh_toan8_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero) + ParseDecimal(item["thue_nt"], Decimal.Zero) - ck_nt;
                         ma_thue8 = "08";
                     }
                     else
@@ -520,6 +528,8 @@ namespace INSOCTPNF
                             total_thuefree_nt += ParseDecimal(item["thue_nt"], Decimal.Zero);
                             total_tien_hangfree += ParseDecimal(item["tien2"], Decimal.Zero);
                             total_tien_hangfree_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero);
+                            total_thanh_toanfree += ParseDecimal(item["tien2"], Decimal.Zero) + ParseDecimal(item["thue"], Decimal.Zero) - ck;
+                            total_thanh_toanfree_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero) + ParseDecimal(item["thue_nt"], Decimal.Zero) - ck_nt;
                             ma_thuefree = "FR";
                         }
                         else
@@ -528,21 +538,11 @@ namespace INSOCTPNF
                             total_thue0_nt += ParseDecimal(item["thue_nt"], Decimal.Zero);
                             total_tien_hang0 += ParseDecimal(item["tien2"], Decimal.Zero);
                             total_tien_hang0_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero);
+                            total_thanh_toan0 += ParseDecimal(item["tien2"], Decimal.Zero) + ParseDecimal(item["thue"], Decimal.Zero) - ck;
+                            total_thanh_toan0_nt += ParseDecimal(item["tien_nt2"], Decimal.Zero) + ParseDecimal(item["thue_nt"], Decimal.Zero) - ck_nt;
                             ma_thue0 = "00";
                         }
                     }
-                    ck = ParseDecimal(item["ck"], Decimal.Zero);
-                    ck_nt = ParseDecimal(item["ck_nt"], Decimal.Zero);
-                    total_thanh_toanfree = total_tien_hangfree + total_thuefree - ck;
-                    total_thanh_toanfree_nt = total_tien_hangfree_nt + total_thuefree_nt - ck_nt;
-                    total_thanh_toan0 = total_tien_hang0 + total_thue0 - ck;
-                    total_thanh_toan0_nt = total_tien_hang0_nt + total_thue0_nt - ck_nt;
-                    total_thanh_toan5 = total_tien_hang5 + total_thue5 - ck;
-                    total_thanh_toan5_nt = total_tien_hang5_nt + total_thue5_nt - ck_nt;
-                    total_thanh_toan8 = total_tien_hang8 + total_thue8 - ck;
-                    total_thanh_toan8_nt = total_tien_hang8_nt + total_thue8_nt - ck_nt;
-                    total_thanh_toan10 = total_tien_hang10 + total_thue10 - ck;
-                    total_thanh_toan10_nt = total_tien_hang10_nt + total_thue10_nt - ck_nt;
                 }
                 foreach (var cur_dr in fitlerRow)
                 {

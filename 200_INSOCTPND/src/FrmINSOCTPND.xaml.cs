@@ -419,11 +419,11 @@ namespace INSOCTPND
                 foreach (DataRow d in rows)
                 {
                     // The account from check_tk is applied only when non-empty. It is written
-                    // before the ItemArray copy so the new line carries it.
+                    // after the ItemArray copy, to the new line only.
                     String tk_vt = check_tk(d["ma_kho_i"].ToString().Trim(), d["ma_vt"].ToString().Trim());
-                    if (tk_vt.Trim() != string.Empty) d["tk_vt"] = tk_vt;
                     DataRow r1 = StartUpTrans.DsTrans.Tables[1].NewRow();
                     r1.ItemArray = d.ItemArray;
+                    if (tk_vt.Trim() != string.Empty) r1["tk_vt"] = tk_vt;
                     r1["stt_rec"] = stt_rec;
                     // Quantities are kept, while prices and amounts start at zero.
                     r1["gia"] = 0;

@@ -330,12 +330,12 @@ namespace INSOCTPXE
                 DataRow rDsNew;
                 foreach (DataRow row in rDs)
                 {
-                    // The looked-up tk_vt is written onto the source detail row before its values
-                    // are copied, so the source and the copy both get it.
+                    // The looked-up tk_vt is written onto the copy only, after the source
+                    // row's values are copied, so the source keeps its own.
                     string tk_vt = base.check_tk(ma_kho, row["ma_vt"].ToString().Trim());
-                    if (tk_vt.Trim() != string.Empty) row["tk_vt"] = tk_vt;
                     rDsNew = StartUpTrans.DsTrans.Tables[1].NewRow();
                     rDsNew.ItemArray = row.ItemArray;
+                    if (tk_vt.Trim() != string.Empty) rDsNew["tk_vt"] = tk_vt;
                     rDsNew["stt_rec"] = stt_rec;
                     // Only gia, gia_nt, tien and tien_nt are zeroed; gia2, tien2 and the other
                     // columns keep the source values.

@@ -122,13 +122,13 @@ namespace Insoctpng
                     DataRow[] dr1B = StartUpTrans.DsTrans.Tables[1].Select("stt_rec='" + StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString() + "'");
                     foreach (DataRow dr in dr1B)
                     {
-                        // The account is written to the source line before its values are copied,
-                        // so the source and the copy both carry it.
+                        // The account is written to the copy only, after the values are copied,
+                        // so the source line keeps its own.
                         string check_data = check_tk(dr["ma_kho_i"].ToString().Trim(), dr["ma_vt"].ToString().Trim());
-                        if (check_data.Trim() != string.Empty) dr["tk_vt"] = check_data;
 
                         DataRow dr1 = StartUpTrans.DsTrans.Tables[1].NewRow();
                         dr1.ItemArray = dr.ItemArray;
+                        if (check_data.Trim() != string.Empty) dr1["tk_vt"] = check_data;
 
                         dr1["stt_rec"] = newStt_rec;
 

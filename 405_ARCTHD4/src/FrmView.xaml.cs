@@ -252,9 +252,8 @@ namespace ARCTHD4
                 {
                     // Lines sort by invoice number, then invoice date, then invoice key.
                     // Left-padding to 30 makes shorter numbers sort first, so "9" comes before
-                    // "12". If any line has no ngay_hdb, the DateTime cast throws before anything
-                    // is renumbered, and every line keeps the number it already had.
-                    var d = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().OrderBy(x => x["so_hdb"].ToString().Trim().PadLeft(30) + ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") + x["stt_rec_hdb"].ToString()).ToArray();
+                    // "12". A line with no ngay_hdb sorts as date 00000000.
+                    var d = StartUpTrans.DsTrans.Tables[1].DefaultView.Cast<DataRowView>().OrderBy(x => x["so_hdb"].ToString().Trim().PadLeft(30) + (x["ngay_hdb"] is DateTime ? ((DateTime)x["ngay_hdb"]).ToString("yyyyMMdd") : "00000000") + x["stt_rec_hdb"].ToString()).ToArray();
                     foreach (var item in d)
                     {
                         var item0 = item;

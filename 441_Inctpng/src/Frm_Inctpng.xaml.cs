@@ -225,14 +225,14 @@ namespace Inctpng
                         "stt_rec='" + SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString() + "'");
                     foreach (DataRow dr in dra)
                     {
-                        // The stock account is written into the source line before its values are
-                        // copied, so the source line and its copy both get the new account. An
-                        // empty result leaves the account unchanged.
+                        // The stock account is written into the copied line only, after its values
+                        // are copied, so the source line keeps its own. An empty result leaves the
+                        // account unchanged.
                         string tk_vt = check_tk(dr["ma_kho_i"].ToString().Trim(), dr["ma_vt"].ToString().Trim());
-                        if (tk_vt.Trim() != string.Empty)
-                            dr["tk_vt"] = tk_vt;
                         DataRow r = SmVcLib4.StartUpTrans.DsTrans.Tables[1].NewRow();
                         r.ItemArray = dr.ItemArray; r["stt_rec"] = id;
+                        if (tk_vt.Trim() != string.Empty)
+                            r["tk_vt"] = tk_vt;
                         // Purchase-order links are cleared on each copied line.
                         r["stt_rec_hdm"] = "";
                         r["stt_rec0_hdm"] = "";
