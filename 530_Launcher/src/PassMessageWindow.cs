@@ -11,7 +11,7 @@ namespace Launcher {
             InitializeComponent();
             LocaleApplier.Invoke(this);
             ThemeApplier.Invoke(this, InstanceHolder122.Invoke(DefaultHolder013.Invoke()));
-            // When this call returns false, the fallback message replaces the primary one and the
+            // When this call returns true, the fallback message replaces the primary one and the
             // close button takes resource 1271's text.
             bool c = !InstanceHolder109.Invoke(JalroTra.StartupBase.M_LAN, "fn_Startup_Message");
             if (!c) {
