@@ -14,7 +14,7 @@ namespace GltccT
         public static readonly DependencyProperty InputMaskProperty = DependencyProperty.Register(
             "InputMask", typeof(string), typeof(CustomTextBox), new UIPropertyMetadata("", OnInputMaskChanged));
 
-        private char[] validChars;
+        private char[] validChars = new char[0];
 
         public string InputMask
         {
@@ -135,7 +135,7 @@ namespace GltccT
         /// </summary>
         private string GetNextChar(string currentChar)
         {
-            if (currentChar.Trim() == "") return ValidChars[0].ToString();
+            if (currentChar.Trim() == "") return ValidChars.Length > 0 ? ValidChars[0].ToString() : currentChar;
             var cC = currentChar.Trim().ToUpper().ToCharArray()[0];
             for (int i = 0; i < ValidChars.Length; i++)
             {
