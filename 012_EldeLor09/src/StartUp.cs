@@ -124,7 +124,8 @@ namespace EldeLor09
                         cmd.Parameters["@store"].Value = store;
 
                         cmd.Parameters["@advance"].Value = advance;
-                        dstmp.Tables.Remove("tableDetail");
+                        if (dstmp.Tables.Contains("tableDetail"))
+                            dstmp.Tables.Remove("tableDetail");
 
                         dstmp = SysObj.ExcuteReader(cmd);
                         if (dstmp != null && dstmp.Tables.Count > 0)

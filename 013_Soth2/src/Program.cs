@@ -28,7 +28,6 @@ namespace Soth2
         private void Show(string id)
         {
             drCommandInfo = SysFunc.GetCommandInfo(SysObj, id);
-            ReportID = drCommandInfo["rep_file"].ToString();
 
             Ma_nt0 = (string)SysObj.GetOption("M_MA_NT0");
             // Nếu tìm không thấy dòng lệnh thoát ra
@@ -44,6 +43,7 @@ namespace Soth2
                     return;
                 }
             }
+            ReportID = drCommandInfo["rep_file"].ToString();
 
             //Tạo thông tin tiêu đề báo cáo
             dtInfo = new DataTable("tblInfo");

@@ -526,7 +526,7 @@ namespace ARCTHD7
                 {
                     TextBox textbox = sender as TextBox;
                     textbox.SelectedText = Environment.NewLine;
-                    textbox.SelectionStart = textbox.SelectionStart + 1;
+                    textbox.SelectionStart = textbox.SelectionStart + Environment.NewLine.Length;
                     textbox.SelectionLength = 0;
                     e.Handled = true;
                 }

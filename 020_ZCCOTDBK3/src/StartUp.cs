@@ -116,7 +116,8 @@ namespace ZCCOTDBK3
                     string TableShow = GetTableShow();
                     // The previous result is dropped first so the new table named tbDetail doesn't
                     // clash in DataSourceReport.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     
                     data = SysObj.ExcuteReader(cmd);
                     dt = data.Tables[0];

@@ -170,7 +170,8 @@ namespace ZCCOTH2VV
 
                 // Removing first is required, because adding a second table named tbDetail throws
                 // DuplicateNameException.
-                dsZCCOTH2VV.Tables.Remove("tbDetail");
+                if (dsZCCOTH2VV.Tables.Contains("tbDetail"))
+                    dsZCCOTH2VV.Tables.Remove("tbDetail");
                 dsZCCOTH2VV.Tables["tableInfo"].Rows[0].ItemArray = CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ten_tk2).Rows[0].ItemArray;
                 DataSet ds = SysObj.ExcuteReader(cmd);
 

@@ -62,12 +62,12 @@ namespace Glsnktt
             DtTk_du = GetTks_du();
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, StartupBase.Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            // Any language other than "V" takes its title from title2.
-            if (StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                // Any language other than "V" takes its title from title2.
+                if (StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

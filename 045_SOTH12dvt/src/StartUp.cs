@@ -41,8 +41,8 @@ namespace SOTH1_2dvt
         {
             Namespace = "SOTH1_2dvt";
             CommandInfo = SysFunc.GetCommandInfo(Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo[IsVie ? "bar" : "bar2"].ToString());
             if (CommandInfo == null) return;
+            Title = SysFunc.Cat_Dau(CommandInfo[IsVie ? "bar" : "bar2"].ToString());
             _Form = new FrmFilter();
             _Form.Title = Title;
             _Form.ShowDialog();

@@ -48,12 +48,12 @@ namespace GLGSSO2A
             M_THANG2 = (JalroTra.StartupBase.SysObj.GetSysVar("M_THANG2")).ToString() == "" ? DateTime.Now.Month : Convert.ToInt16(JalroTra.StartupBase.SysObj.GetSysVar("M_THANG2"));
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(JalroTra.StartupBase.SysObj, JalroTra.StartupBase.Menu_Id);
-            Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            // Languages other than "V" use title2.
-            if (JalroTra.StartupBase.M_LAN != "V")
-                Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
             if (CommandInfo != null)
             {
+                Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                // Languages other than "V" use title2.
+                if (JalroTra.StartupBase.M_LAN != "V")
+                    Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

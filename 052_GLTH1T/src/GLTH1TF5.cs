@@ -177,9 +177,12 @@ namespace GLTH1T
                     cmd.Parameters["@Ma_dvcs"].Value = ma_dvcs;
 
                     // The old tables go first so the new ones can be added under the same names.
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbSum");
-                    DataSourceReport.Tables.Remove("tbTotalBalance");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbSum"))
+                        DataSourceReport.Tables.Remove("tbSum");
+                    if (DataSourceReport.Tables.Contains("tbTotalBalance"))
+                        DataSourceReport.Tables.Remove("tbTotalBalance");
 
                     DataSet ds = Sql.ExcuteReader(cmd);
                     tbDetail = ds.Tables[0];

@@ -182,8 +182,10 @@ namespace COTDCD2
                 {
                     // Refresh runs the command built on the first load, so its dates, grouping and
                     // filters apply, whatever values the caller passes. tbInfo is kept as it is.
-                    DataSourceReport.Tables.Remove("tbTotal");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbTotal"))
+                        DataSourceReport.Tables.Remove("tbTotal");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     if (StartUp.KindStyleReport == 1)

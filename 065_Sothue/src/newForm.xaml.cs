@@ -231,7 +231,7 @@ namespace Sothue
         private bool CheckMa_thue(string ma_thue)
         {
             int id = -1;
-            if (StartUp.currActionTask == ActionTask.AddOrDelete) { id = (int)newDataTable.Rows[0]["id"]; }
+            if (StartUp.currActionTask == ActionTask.AddOrDelete && newDataTable.Rows.Count > 0) { id = (int)newDataTable.Rows[0]["id"]; }
             SqlCommand sqlCommand = new SqlCommand("SELECT 1 FROM dmthue93 WHERE id != @Id AND ma_thue = @Ma_thue");
             sqlCommand.Parameters.Add("@Ma_thue", SqlDbType.VarChar).Value = ma_thue;
             sqlCommand.Parameters.Add("@Id", SqlDbType.Int).Value = id;
@@ -246,7 +246,7 @@ namespace Sothue
         private bool CheckNhom_thue(string nhom_thue)
         {
             int id = -1;
-            if (StartUp.currActionTask == ActionTask.AddOrDelete) { id = (int)newDataTable.Rows[0]["id"]; }
+            if (StartUp.currActionTask == ActionTask.AddOrDelete && newDataTable.Rows.Count > 0) { id = (int)newDataTable.Rows[0]["id"]; }
             SqlCommand sqlCommand = new SqlCommand("SELECT 1 FROM dmthue93 WHERE id != @Id AND nhom_thue = @Nhom_thue");
             sqlCommand.Parameters.Add("@Nhom_thue", SqlDbType.VarChar).Value = nhom_thue;
             sqlCommand.Parameters.Add("@Id", SqlDbType.Int).Value = id;

@@ -62,7 +62,6 @@ namespace Poth2
         private void Show(string id)
         {
             drCommandInfo = SysFunc.GetCommandInfo(SysObj, id);
-            ReportID = drCommandInfo["rep_file"].ToString();
             Ma_nt0 = (string)SysObj.GetOption("M_MA_NT0");
             M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString();
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
@@ -73,6 +72,7 @@ namespace Poth2
                 if (!Process.GetCurrentProcess().ProcessName.Equals("ZalnoVel")) Application.Current.Shutdown();
                 return;
             }
+            ReportID = drCommandInfo["rep_file"].ToString();
 
             dtInfo = new DataTable("tblInfo");
             dtInfo.Columns.Add(new DataColumn("ma", typeof(string)));

@@ -81,11 +81,11 @@ namespace Caso1
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
             
-            Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
-            _parameter = CommandInfo["parameter"].ToString();
             
             if (CommandInfo != null)
             {
+                Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
+                _parameter = CommandInfo["parameter"].ToString();
                 _Form = new FrmFilter();
                 browseClosed = false;
                 LorlaNor.SysFunc.LoadIcon(_Form);

@@ -50,12 +50,12 @@ namespace GLGSSO4T
 
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
 
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);

@@ -172,10 +172,14 @@ namespace INBK1X2
                 {                                        
                     // The relation must go first, because a table that takes part in a relation
                     // cannot be removed from the DataSet.
-                    DataSourceReport.Relations.Remove("Stt_rec_Relation");
-                    DataSourceReport.Tables.Remove("tbPh");
-                    DataSourceReport.Tables.Remove("tbCt");
-                    DataSourceReport.Tables.Remove("TbInfo");                    
+                    if (DataSourceReport.Relations.Contains("Stt_rec_Relation"))
+                        DataSourceReport.Relations.Remove("Stt_rec_Relation");
+                    if (DataSourceReport.Tables.Contains("tbPh"))
+                        DataSourceReport.Tables.Remove("tbPh");
+                    if (DataSourceReport.Tables.Contains("tbCt"))
+                        DataSourceReport.Tables.Remove("tbCt");
+                    if (DataSourceReport.Tables.Contains("TbInfo"))
+                        DataSourceReport.Tables.Remove("TbInfo");                    
                     DataSet dsBrowse = SysObj.ExcuteReader(cmd);
                     DataTable dtBrowseCT = dsBrowse.Tables[1].Copy();
                     dtBrowseCT.TableName = "tbDetail";

@@ -71,9 +71,9 @@ namespace FABCTSTH2
                     arr1[j] = "aaa";
                 }
             }
-            // Each marker is removed together with the ';' before it, e.g. "a;aaa;ngia1" becomes
-            // "a;ngia1".
-            return string.Join(";", arr1).Replace(";aaa", "");
+            // Each marker is left out when the entries are joined, e.g. "a;aaa;ngia1" becomes
+            // "a;ngia1", and "aaa;b" becomes "b".
+            return string.Join(";", System.Array.FindAll(arr1, delegate(string s) { return s != "aaa"; }));
         }
     }
 }

@@ -22,6 +22,7 @@ namespace FABCTSTH2
     public partial class StartUp : StartupBase
     {        
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static string _inGroup;
 
@@ -73,6 +74,7 @@ namespace FABCTSTH2
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 _Form.LoadIcon();
 
                 _Form.DataContext = dt;
@@ -191,7 +193,9 @@ namespace FABCTSTH2
                     oBrowse.frmBrw.LanguageID = "FABCTSTH2_1";
                     oBrowse.ShowDialog();
 
-                    // If Ctrl+L has run, the Closing handler cancels this and only hides the form.
+                    // With the browse closed, a Closing handler attached by Ctrl+L lets this close
+                    // through.
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -216,6 +220,7 @@ namespace FABCTSTH2
             // kept.
             _Form.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -201,10 +201,14 @@ namespace POBK1F
 
                     // The relation must go before its tables, because a table that a relation
                     // still references cannot be removed from the DataSet.
-                    DataSourceReport.Relations.Remove("Stt_rec_Relation");
-                    DataSourceReport.Tables.Remove("tbPh");
-                    DataSourceReport.Tables.Remove("tbCt");
-                    DataSourceReport.Tables.Remove("TbInfo");
+                    if (DataSourceReport.Relations.Contains("Stt_rec_Relation"))
+                        DataSourceReport.Relations.Remove("Stt_rec_Relation");
+                    if (DataSourceReport.Tables.Contains("tbPh"))
+                        DataSourceReport.Tables.Remove("tbPh");
+                    if (DataSourceReport.Tables.Contains("tbCt"))
+                        DataSourceReport.Tables.Remove("tbCt");
+                    if (DataSourceReport.Tables.Contains("TbInfo"))
+                        DataSourceReport.Tables.Remove("TbInfo");
 
                     var ds1 = SysObj.ExcuteReader(cmd1);
                     var dtct = ds1.Tables[0];

@@ -22,6 +22,7 @@ namespace Covvsd1ck
         public static FormBrowse oBrowse;
         public static int kindStyleReport = -1;
         public static FrmCOVVSD1CK _frmCOVVSD1CK;
+        private static bool browseClosed;
         public static string tableList = "v_dmvv";
         public static DataRow commandInfo;
         public static string M_IP_TIEN;
@@ -40,6 +41,7 @@ namespace Covvsd1ck
                 if (commandInfo != null)
                 {
                     _frmCOVVSD1CK = new FrmCOVVSD1CK();
+                    browseClosed = false;
                     _frmCOVVSD1CK.Title = SysFunc.Cat_Dau(commandInfo[M_LAN == "V" ? "bar" : "bar2"].ToString());
                     _frmCOVVSD1CK.ShowDialog();
                 }
@@ -80,6 +82,7 @@ namespace Covvsd1ck
                 oBrowse.frmBrw.Title = SysFunc.Cat_Dau(commandInfo[M_LAN == "V" ? "bar" : "bar2"].ToString());
                 oBrowse.frmBrw.LanguageID = "Covvsd1ck_0";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmCOVVSD1CK.Close();
             }
             else
@@ -112,6 +115,7 @@ namespace Covvsd1ck
             _frmCOVVSD1CK.txtTaiKhoan.IsFocus = true;
             _frmCOVVSD1CK.Closing += delegate(object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmCOVVSD1CK.Visibility = Visibility.Hidden;
             };

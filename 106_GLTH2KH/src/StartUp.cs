@@ -19,6 +19,7 @@ namespace GLTH2KH
         public static DataSet dsglso1 = new DataSet();
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
         private static int KindStyleReport = -1;
         public static string _TK_DU = "";
@@ -52,6 +53,7 @@ namespace GLTH2KH
             Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
             if(M_LAN !="V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             _Form.ShowDialog();
@@ -170,9 +172,12 @@ namespace GLTH2KH
             {
                 // The old tables are removed before re-adding, because a DataSet rejects a second
                 // table with the same name.
-                dsglso1.Tables.Remove("tableInfo");
-                dsglso1.Tables.Remove("tbDetail");
-                dsglso1.Tables.Remove("tableDetail");
+                if (dsglso1.Tables.Contains("tableInfo"))
+                    dsglso1.Tables.Remove("tableInfo");
+                if (dsglso1.Tables.Contains("tbDetail"))
+                    dsglso1.Tables.Remove("tbDetail");
+                if (dsglso1.Tables.Contains("tableDetail"))
+                    dsglso1.Tables.Remove("tableDetail");
                 cmd.Parameters["@loai_bc"].Value = loai_bc;
                 cmd.Parameters["@ngay_ct1"].Value = _tu_ngay;
                 cmd.Parameters["@ngay_ct2"].Value = _den_ngay;
@@ -209,6 +214,7 @@ namespace GLTH2KH
             {
                 oBrowse.frmBrw.LanguageID = "GLTH2KHBrowse";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _Form.Close();
             }
         }
@@ -279,6 +285,7 @@ namespace GLTH2KH
             // again. isFirstLoad false makes its next search refresh the open browse.
             _Form.Closing += new System.ComponentModel.CancelEventHandler(delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             });

@@ -372,7 +372,7 @@ namespace COSXLSX.WELMEBEX
             {
                 TextBox txtBox = sender as TextBox;
                 txtBox.SelectedText = Environment.NewLine;
-                txtBox.SelectionStart += 1;
+                txtBox.SelectionStart += Environment.NewLine.Length;
                 txtBox.SelectionLength = 0;
             }
         }

@@ -174,8 +174,10 @@ namespace ZCCOVVCD3
                     // Refresh drops the report copies by name and reruns the command built on
                     // first load, with the parameter values captured then; tbInfo is left as it
                     // was.
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbTotal");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbTotal"))
+                        DataSourceReport.Tables.Remove("tbTotal");
 
                     ds = SysObj.ExcuteReader(cmd);
                     dt = ds.Tables[1];

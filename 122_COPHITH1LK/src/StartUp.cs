@@ -195,7 +195,7 @@ namespace COPHITH1_LK
                     && !group.Contains(field))
                     tableDraw[i] = "aaa";
             }
-            return string.Join(";", tableDraw).Replace(";aaa", "");
+            return string.Join(";", Array.FindAll(tableDraw, delegate(string s) { return s != "aaa"; }));
         }
     }
 }

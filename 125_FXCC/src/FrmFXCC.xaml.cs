@@ -1359,7 +1359,7 @@ namespace FXCC
                     TextBox txtboxCalss = sender as TextBox;
 
                     txtboxCalss.SelectedText = Environment.NewLine;
-                    txtboxCalss.SelectionStart = txtboxCalss.SelectionStart + 1;
+                    txtboxCalss.SelectionStart = txtboxCalss.SelectionStart + Environment.NewLine.Length;
                     txtboxCalss.SelectionLength = 0;
                     e.Handled = true;
                 }

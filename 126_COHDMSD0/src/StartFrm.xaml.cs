@@ -59,6 +59,7 @@ namespace COHDMSD0
         /// </summary>
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
+            if (txtNgayKy1.Value is DateTime) StartUp.M_NGAY_KY1 = (DateTime)txtNgayKy1.Value;
             StartUp.M_MA_DVCS = txtMaDonVi.Text.Trim();
             this.Hide();
         }

@@ -45,10 +45,10 @@ namespace Fxthtg
             {
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 commandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-                // The parameter field is split on ';', so an empty value gives one empty element.
-                Parameters = commandInfo["parameter"].ToString().Trim().Split(';');
                 if (commandInfo != null)
                 {
+                    // The parameter field is split on ';', so an empty value gives one empty element.
+                    Parameters = commandInfo["parameter"].ToString().Trim().Split(';');
                     _frmLoc = new FrmLoc();
                     browseClosed = false;
                     // Language "V" takes the title from "bar"; any other language takes it from

@@ -148,7 +148,8 @@ namespace ELDELOR4
                 {
                     // The old tbDetail must be removed before the new one is added under the same
                     // name. tbInfo from the last OK stays.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     var DS = StartupBase.SysObj.ExcuteReader(cmd);
                     gridTable = DS.Tables[1].Copy();
                     gridTable.TableName = "tbDetail";

@@ -39,12 +39,12 @@ namespace Glbk2
             //---------------------------------------------------------------------
             Namespace = "Glbk2";
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            sTitle = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-			if (M_LAN != "V")  
-				sTitle = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());          
             
             if (CommandInfo != null)
             {
+                sTitle = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+				if (M_LAN != "V")  
+					sTitle = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());          
                 _Form = new FrmFilter();
                 _Form.Title = sTitle;
                 _Form.ShowDialog();

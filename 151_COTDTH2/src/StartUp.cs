@@ -242,11 +242,11 @@ namespace COTDTH2
 
                             }
                         }
-                        // Filtered fields are first set to "aaa" and then removed by stripping
-                        // ";aaa". Example: with kieu "0", "ma:..;nh_td_21:..;ten:.." becomes
-                        // "ma:..;aaa;ten:.." and then "ma:..;ten:..". The first field has no ";"
-                        // before it, so it is never removed this way.
-                        s = string.Join(";", sa).Replace(";aaa", "");
+                        // Filtered fields are first set to "aaa" and then left out when the fields
+                        // are joined. Example: with kieu "0", "ma:..;nh_td_21:..;ten:.." becomes
+                        // "ma:..;aaa;ten:.." and then "ma:..;ten:..". The first field is removed
+                        // the same way.
+                        s = string.Join(";", Array.FindAll(sa, delegate(string f) { return f != "aaa"; }));
 
                         #endregion
 
@@ -580,7 +580,7 @@ namespace COTDTH2
 
                 }
             }
-            s = string.Join(";", sa).Replace(";aaa", "");
+            s = string.Join(";", Array.FindAll(sa, delegate(string f) { return f != "aaa"; }));
 
             //End
 

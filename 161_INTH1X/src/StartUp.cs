@@ -44,9 +44,9 @@ namespace INTH1X
         {
             Namespace = "INTH1X";
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
             if (CommandInfo != null)
             {
+                Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 _Form.Title = Title;
                 _Form.ShowDialog();

@@ -106,7 +106,7 @@ namespace Incd11
                 {
                     // DataSet rejects a second table with the same name, so the old tbDetail must
                     // go before the new one is added.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
                     // The refresh reruns the static command built on first load.
                     dt = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dt.TableName = "tbDetail";

@@ -194,7 +194,8 @@ namespace FABCTSTH5
 
                     // Table names must be unique within DataSourceReport, so the old tbDetail is
                     // removed before the new result is added under the same name.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     dsDetail = SysObj.ExcuteReader(cmd);
                     dtTable = dsDetail.Tables[0];

@@ -144,11 +144,11 @@ namespace ARSO1NCC
                 {
                     // Both tables are removed before their replacements are added, because adding
                     // a second table named "tbDetail" or "tbTotalBalance" throws.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
                     dtDetail = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dtDetail.TableName = "tbDetail";
 
-                    DataSourceReport.Tables.Remove("tbTotalBalance");
+                    if (DataSourceReport.Tables.Contains("tbTotalBalance")) DataSourceReport.Tables.Remove("tbTotalBalance");
                     dtDuDC = StartupBase.SysObj.ExcuteReader(cmdDuDC).Tables[0].Copy();
                     dtDuDC.TableName = "tbTotalBalance";
 

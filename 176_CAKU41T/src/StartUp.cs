@@ -57,7 +57,6 @@ namespace CAKU41T
         private void Show(string id)
         {
             drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, id);
-            ReportID = drCommandInfo["rep_file"].ToString();
             M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString();
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
             Ma_nt0 = (string)SysObj.GetOption("M_MA_NT0");
@@ -71,6 +70,7 @@ namespace CAKU41T
                     Application.Current.Shutdown();
                 return;
             }
+            ReportID = drCommandInfo["rep_file"].ToString();
 
             dtInfo = new DataTable("tbInfo");
             dtInfo.Columns.Add(new DataColumn("ngay_ct1", typeof(string)));

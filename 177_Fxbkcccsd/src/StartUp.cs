@@ -21,6 +21,7 @@ namespace Fxbkcccsd
         public static DateTime M_ngay_ct0;
         public static string M_ma_nt0;
         static FrmLoc _frmSearch;
+        static bool browseClosed;
         static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DataSet DataSourceReport = new DataSet();
         public static DateTime M_NGAY_KY1;
@@ -51,6 +52,7 @@ namespace Fxbkcccsd
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                
                 _frmSearch = new FrmLoc();                
+                browseClosed = false;
                 _frmSearch.Title = SysFunc.Cat_Dau(CommandInfo[M_LAN.Equals("V") ? "bar" : "bar2"].ToString());
                 _frmSearch.ShowDialog();
             }
@@ -142,6 +144,7 @@ namespace Fxbkcccsd
                 {
                     oBrowse.frmBrw.LanguageID = "Fxbkcccsd_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -167,6 +170,7 @@ namespace Fxbkcccsd
             // later Ctrl+L and Ctrl+R.
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden;
             });

@@ -21,6 +21,7 @@ namespace GLSD2
         public static DataSet DataSourceReport = new DataSet();
 
         private static FrmLoc _frmSearch;
+        private static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
 
         private static DataRow CommandInfo;
@@ -67,6 +68,7 @@ namespace GLSD2
                 Tk = CommandInfo["parameter"].ToString().Trim();
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
                 _frmSearch = new FrmLoc();
+                browseClosed = false;
                 _frmSearch.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
                 if (JalroTra.StartupBase.M_LAN != "V") _frmSearch.Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 // Blocks until the filter closes; on the first OK the whole browse session runs
@@ -253,6 +255,7 @@ namespace GLSD2
                 {
                     oBrowse.frmBrw.LanguageID = "GLSD2Browse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmSearch.Close();
                 }
             }
@@ -290,6 +293,7 @@ namespace GLSD2
             // refresh reads from it, stay available.
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
                 {
+                    if (browseClosed) return;
                     ee.Cancel = true;
                     _frmSearch.Visibility = Visibility.Hidden;
                 });

@@ -25,6 +25,7 @@ namespace Facdpsts
 
 
 		static FrmLoc _frmSearch ;
+		static bool browseClosed;
 		static FormBrowse oBrowse;
 
 		private static int KindStyleReport = -1;
@@ -68,6 +69,7 @@ namespace Facdpsts
 				Parameter = CommandInfo["parameter"].ToString().Trim().Split(';');
 
 				_frmSearch = new FrmLoc();
+				browseClosed = false;
 				_frmSearch.Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 				_frmSearch.ShowDialog();
 
@@ -155,6 +157,7 @@ namespace Facdpsts
 					// ShowDialog blocks until the grid window closes, and only then is the filter
 					// form closed.
 					oBrowse.ShowDialog();
+					browseClosed = true;
 					_frmSearch.Close();
 				}
 			}
@@ -189,6 +192,7 @@ namespace Facdpsts
 			// again.
 			_frmSearch.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
 						   {
+							   if (browseClosed) return;
 							   ee.Cancel = true;
 							   _frmSearch.Visibility = Visibility.Hidden;
 						   };

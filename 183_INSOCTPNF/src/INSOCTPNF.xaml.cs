@@ -201,9 +201,12 @@ namespace INSOCTPNF
                                         oldtien_nt = SysFunc.Round(soluong * oldgia_nt, StartUpTrans.M_ROUND_NT);
                                         data["tien_nt"] = oldtien_nt;
                                     }
-                                    // Unlike tien_nt, tien is always rewritten, so a zero quantity
-                                    // or gia sets it to 0.
-                                    data["tien"] = SysFunc.Round(soluong * oldgia, StartUpTrans.M_ROUND);
+                                    // Like tien_nt, tien is rewritten only when the product is
+                                    // nonzero.
+                                    if (soluong * oldgia != decimal.Zero)
+                                    {
+                                        data["tien"] = SysFunc.Round(soluong * oldgia, StartUpTrans.M_ROUND);
+                                    }
                                     // In local currency, local amounts are made equal to foreign
                                     // ones on both the cell and row sides.
                                     if (cbMa_nt.Text == StartupBase.M_MA_NT0)

@@ -40,6 +40,7 @@ namespace POTH2HH
         public static int _maubc;
 
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static SqlCommand cmd;
         public override void Run()
         {
@@ -64,6 +65,7 @@ namespace POTH2HH
             if (StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
             _Form = new FrmFilter();
+            browseClosed = false;
             SysFunc.LoadIcon(_Form);
             _Form.Title = Title;
             // Blocks until the dialog closes. The report itself is opened from the dialog's OK
@@ -171,6 +173,7 @@ namespace POTH2HH
                 oBrowse.frmBrw.WindowState = System.Windows.WindowState.Maximized;
                 // Blocks until the browse window closes, and only then is the filter form closed.
                 oBrowse.frmBrw.ShowDialog();
+                browseClosed = true;
                 _Form.Close();
             }
 
@@ -253,10 +256,11 @@ namespace POTH2HH
                 _Form.txtngay_ct1.Focus();
             }, DispatcherPriority.Background);
 
-            // Once attached, this handler cancels every close of the form, including the one after
-            // the browse window closes, and hides the form instead.
+            // Once attached, this handler cancels every close of the form while the browse window
+            // is open, and hides the form instead.
             _Form.Closing += delegate (object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             }; //Ngăn bắt sự kiện đóng Form

@@ -237,11 +237,13 @@ namespace GLTH1A
                     cmd.Parameters["@EndDate"].Value = StartUp.EndDate;
                     cmd.Parameters["@Ma_dvcs"].Value = ma_dvcs;
 
-                    // Remove by name throws if the table is absent, so this path requires a
-                    // completed first load.
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbSum");
-                    DataSourceReport.Tables.Remove("tbTotalBalance");
+                    // A table already missing (after an earlier failed load) is skipped.
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbSum"))
+                        DataSourceReport.Tables.Remove("tbSum");
+                    if (DataSourceReport.Tables.Contains("tbTotalBalance"))
+                        DataSourceReport.Tables.Remove("tbTotalBalance");
 
                     DataSet DataForReport = Sql.ExcuteReader(cmd);
                     tbDetail = DataForReport.Tables[0];

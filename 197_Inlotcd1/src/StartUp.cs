@@ -180,10 +180,11 @@ namespace Inlotcd1
  
                     // Table names must be unique within DataSourceReport, so the previous tbDetail
                     // and tbSum are removed before the fresh copies are added under the same
-                    // names. Remove by name throws if the table is absent, which relies on the
-                    // first load having added both.
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbSum");
+                    // names. A table already missing (after an earlier failed refresh) is skipped.
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbSum"))
+                        DataSourceReport.Tables.Remove("tbSum");
 
                     DataSet ds = SysObj.ExcuteReader(cmd);
                     tbDetail = ds.Tables[0].Copy();

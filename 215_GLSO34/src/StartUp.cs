@@ -73,13 +73,13 @@ namespace GLSO34
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
 
-            // For any language other than V, title2 replaces the title.
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            if (M_LAN != "V")
-                Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                // For any language other than V, title2 replaces the title.
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                if (M_LAN != "V")
+                    Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

@@ -207,9 +207,12 @@ namespace FAHSPBTK
                     
                     // The relation must go before the tables, because a DataSet refuses to remove
                     // a table that takes part in a relation.
-                    DataSourceReport.Relations.Remove("so_the_ts_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("so_the_ts_Relation"))
+                        DataSourceReport.Relations.Remove("so_the_ts_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
 
                     DataTable dt = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();

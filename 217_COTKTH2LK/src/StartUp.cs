@@ -169,10 +169,10 @@ namespace COTKTH2_LK
                         arrStrTableShow[i] = "aaa";
                     }
                 }
-                // Dropped entries become "aaa" and are then cut out together with their leading
-                // separator. For example, "a;ma_dvcs:x;b" with no ma_dvcs in the group becomes
+                // Dropped entries become "aaa" and are then left out when the entries are
+                // joined. For example, "a;ma_dvcs:x;b" with no ma_dvcs in the group becomes
                 // "a;aaa;b" and then "a;b".
-                strTableShow = string.Join(";", arrStrTableShow).Replace(";aaa", "");
+                strTableShow = string.Join(";", Array.FindAll(arrStrTableShow, delegate(string s) { return s != "aaa"; }));
 
                 oBrowse = new FormBrowse(SysObj, dtAmounts.DefaultView, strTableShow);
                 oBrowse.F5 += oBrowse_F5;
@@ -337,7 +337,7 @@ namespace COTKTH2_LK
                         arrStrTableShow[i] = "aaa";
                     }
                 }
-                strTableShow = string.Join(";", arrStrTableShow).Replace(";aaa", "");
+                strTableShow = string.Join(";", Array.FindAll(arrStrTableShow, delegate(string s) { return s != "aaa"; }));
 
                 // The window and its key handlers are created only once. Later refreshes reach the
                 // existing grid through the else branch below.

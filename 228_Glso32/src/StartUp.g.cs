@@ -45,12 +45,12 @@ namespace Glso32
             M_TK_CO = dr["tk_co"].ToString();
 
             CommandInfo = SysFunc.GetCommandInfo(JalroTra.StartupBase.SysObj, JalroTra.StartupBase.Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            ma_nkc = CommandInfo["parameter"].ToString().Split(',')[0];
-            if (ma_nkc == "") ma_nkc = "NKC";
-            if (JalroTra.StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                ma_nkc = CommandInfo["parameter"].ToString().Split(',')[0];
+                if (ma_nkc == "") ma_nkc = "NKC";
+                if (JalroTra.StartupBase.M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);

@@ -58,9 +58,9 @@ namespace Glthuebk4TT119
                     new DateTime(), "", ""});
                 K_XML = StartupBase.SysObj.GetOption("K_XML").ToString();
                 commandInfo = LorlaNor.SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
-                M_MA_TC = commandInfo["parameter"].ToString();
                 if (commandInfo != null)
                 {
+                    M_MA_TC = commandInfo["parameter"].ToString();
                     title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar"].ToString());
                     if (StartupBase.M_LAN != "V")
                         title = LorlaNor.SysFunc.Cat_Dau(commandInfo["bar2"].ToString());

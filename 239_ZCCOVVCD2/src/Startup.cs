@@ -149,8 +149,10 @@ namespace ZCCOVVCD2
 				{
 					// The old tables must go first. A DataSet cannot hold two tables with the same
 					// name, so adding before removing would throw.
-					DataSourceReport.Tables.Remove("tbDetail");
-					DataSourceReport.Tables.Remove("tbTotal");
+					if (DataSourceReport.Tables.Contains("tbDetail"))
+						DataSourceReport.Tables.Remove("tbDetail");
+					if (DataSourceReport.Tables.Contains("tbTotal"))
+						DataSourceReport.Tables.Remove("tbTotal");
 					// On reload only @kieu_xem is refreshed. Dates, filter and du_kh_yn keep their
 					// first-load values, so the account, dates, filter and report kind passed in
 					// by a reload do not reach the query.

@@ -116,7 +116,8 @@ namespace COHDTH1
                 cmd.Parameters["@condition"].Value = condition;
                 // The old table goes first because adding a second "tbDetail" to dsReport would
                 // throw a duplicate-name exception.
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
                 DataSet ds = DalnoLio.Sql.ExcuteReader(cmd);
                 oTable = ds.Tables[0];
                 ds.Tables.Remove(oTable);

@@ -57,11 +57,11 @@ namespace Covvth1 {
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
             // Lay thong tin menu: Dua vao MenuID duoc khai bao ben StartupBase Khi chay StartUp.Run(MenuId)
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
-            if (M_LAN != "V")
-                Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
             // Hien thi form
             if (CommandInfo != null) {
+                Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                if (M_LAN != "V")
+                    Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);

@@ -1449,7 +1449,7 @@ namespace PersonalIncomeTax
                 {
                     System.Windows.Controls.TextBox sd = sender as System.Windows.Controls.TextBox;
                     sd.SelectedText = Environment.NewLine;
-                    sd.SelectionStart += 1;
+                    sd.SelectionStart += Environment.NewLine.Length;
                     sd.SelectionLength = 0;
                     e.Handled = true;
                 }

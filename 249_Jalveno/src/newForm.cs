@@ -380,7 +380,7 @@ namespace Jalveno
 
                 TextBox txtBox = sender as TextBox;
                 txtBox.SelectedText = Environment.NewLine;
-                txtBox.SelectionStart = txtBox.SelectionStart + 1;
+                txtBox.SelectionStart = txtBox.SelectionStart + Environment.NewLine.Length;
                 txtBox.SelectionLength = 0;
             }
         }

@@ -187,8 +187,10 @@ namespace Glgsso4
                 else
                 {
                     if ((dsGlgsso4 == null) || (dstmp == null)) return;
-                    dstmp.Tables.Remove("tableDetail");
-                    dstmp.Tables.Remove("tabledk_tk_ck");
+                    if (dstmp.Tables.Contains("tableDetail"))
+                        dstmp.Tables.Remove("tableDetail");
+                    if (dstmp.Tables.Contains("tabledk_tk_ck"))
+                        dstmp.Tables.Remove("tabledk_tk_ck");
                     cmd.Parameters["@ngay_ct1"].Value = tu_ngay;
                     cmd.Parameters["@ngay_ct2"].Value = den_ngay;
                     cmd.Parameters["@ma_dvcs"].Value = ma_dvcs;

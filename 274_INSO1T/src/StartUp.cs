@@ -52,12 +52,12 @@ namespace INSO1T
                 CommandInfo = SysFunc.GetCommandInfo(StartupBase.SysObj, StartupBase.Menu_Id);
                 M_ma_nt0 = StartupBase.SysObj.GetOption("M_MA_NT0").ToString();
                 M_ngay_ct0 = (DateTime)StartupBase.SysObj.GetSysVar("M_NGAY_KY1");
-                // The command's parameter column sets the print type: "1" browses and prints only
-                // the tagged items, any other value uses the second result set of the browse
-                // procedure.
-                Kieu_in = CommandInfo["parameter"].ToString();
                 if (CommandInfo != null)
                 {
+                    // The command's parameter column sets the print type: "1" browses and prints only
+                    // the tagged items, any other value uses the second result set of the browse
+                    // procedure.
+                    Kieu_in = CommandInfo["parameter"].ToString();
                     _frmSearch = new FrmLoc();
                     browseClosed = false;
                     _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString());

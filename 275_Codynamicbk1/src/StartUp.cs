@@ -61,9 +61,9 @@ namespace Codynamicbk1
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
             
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);
@@ -317,8 +317,8 @@ namespace Codynamicbk1
                     result = result.Replace("ma:100:h", "ma:dm=dmbpht:100:h");                    
                     break;
             }
-            // Columns to drop are overwritten with the marker "aaa" and then stripped by the final
-            // Replace. Only a marker preceded by a separator is removed along with its ";".
+            // Columns to drop are overwritten with the marker "aaa" and then left out when the
+            // columns are joined again, the first column included.
             string[] arrColumn = result.Split(';');
             for (int i = 0; i < arrColumn.Length; i++)
             {
@@ -361,9 +361,8 @@ namespace Codynamicbk1
                         break;
                 }
             }
-            // Removes each ";aaa" together with its separator. For example, "a;aaa;b" becomes
-            // "a;b".
-            return string.Join(";", arrColumn).Replace(";aaa", "");
+            // Drops each "aaa" marker. For example, "a;aaa;b" becomes "a;b".
+            return string.Join(";", Array.FindAll(arrColumn, delegate(string s) { return s != "aaa"; }));
         }
 
         /// <summary>

@@ -47,9 +47,9 @@ namespace INSOTH1
         {
             StartupBase.Namespace = "INSOTH1";
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
             if (CommandInfo != null)
             {
+                Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 _Form.Title = Title;
                 _Form.ShowDialog();

@@ -445,7 +445,7 @@ namespace ZCINCTPXV
                 {
                     System.Windows.Controls.TextBox txtBox = (sender as System.Windows.Controls.TextBox);
                     txtBox.SelectedText = Environment.NewLine;
-                    txtBox.SelectionStart = txtBox.SelectionStart + 1;
+                    txtBox.SelectionStart = txtBox.SelectionStart + Environment.NewLine.Length;
                     txtBox.SelectionLength = 0;
                     e.Handled = true;
                 }

@@ -126,7 +126,8 @@ namespace ZCCOTDTH1
                     cmd.Parameters["@Condition"].Value = filter;
                     // The old "tbDetail" must be removed first, because adding a second table with
                     // the same name throws DuplicateNameException.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     DataSet tbDetail1 = SysObj.ExcuteReader(cmd);
                     
                     tbDetail = tbDetail1.Tables[0];

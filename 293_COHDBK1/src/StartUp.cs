@@ -17,6 +17,7 @@ namespace COHDBK1
         public static FormBrowse oBrowse;
 
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
 
         public static DataRow commandInfo;
 
@@ -56,6 +57,7 @@ namespace COHDBK1
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -229,6 +231,7 @@ namespace COHDBK1
             {
                 oBrowse.frmBrw.LanguageID = "COHDBK1_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -247,6 +250,7 @@ namespace COHDBK1
             // for later refreshes.
             _frmLoc.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_frmLoc);
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;

@@ -75,6 +75,8 @@ namespace COSXLT.CODMNVL
                     dtMain1.TableName = "tbMain";
                     dtDetail1.TableName = "tbDetail";
 
+                    DataSourceReport.Relations.Clear();
+                    DataSourceReport.Tables.Clear();
                     DataSourceReport.Tables.Add(dtMain1);
                     DataSourceReport.Tables.Add(dtDetail1);
 
@@ -148,9 +150,12 @@ namespace COSXLT.CODMNVL
                 #endregion
                 else
                 {
-                    DataSourceReport.Relations.Remove("tag_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("tag_Relation"))
+                        DataSourceReport.Relations.Remove("tag_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     DataTable dtMain2 = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     dtMain2.TableName = "tbMain";

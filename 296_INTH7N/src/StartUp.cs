@@ -59,10 +59,10 @@ namespace INTH7N
             #endregion
             #region ---- Lấy thông tin MenuID ----
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
             #endregion ---- Lấy thông tin MenuID ----
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title=Title;

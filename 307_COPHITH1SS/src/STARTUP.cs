@@ -158,7 +158,7 @@ namespace COPHITH1_SS
                         }
                     }
                 }
-                table = String.Join(";", tableDraw).Replace(";aaa", "");
+                table = String.Join(";", Array.FindAll(tableDraw, delegate(string s) { return s != "aaa"; }));
 
                 oBrowse = new FormBrowse(StartupBase.SysObj, tbResource.DefaultView, table);
                 //Xem báo cáo
@@ -278,7 +278,7 @@ namespace COPHITH1_SS
                             }
                         }
                     }
-                    table = String.Join(";", tableDraw).Replace(";aaa", "");
+                    table = String.Join(";", Array.FindAll(tableDraw, delegate(string s) { return s != "aaa"; }));
 
                     oBrowse.DataGrid.FieldLayouts.Clear();
                     FieldLayout fieldLayout = SysFunc.CreateFieldLayout(StartupBase.SysObj, oBrowse.DataGrid as BasicGridView, table, tbResource);

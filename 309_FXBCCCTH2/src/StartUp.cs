@@ -23,6 +23,7 @@ namespace FXBCCCTH2
         private static int nYear = DateTime.Now.Year;
         private static int nKy = DateTime.Now.Month;
         private static FrmFilter _Form = null;
+        private static bool browseClosed;
 
         public static String Title = "";
         public static String TableList = "v_dmcc0";
@@ -56,6 +57,7 @@ namespace FXBCCCTH2
                 if (CommandInfo != null)
                 {
                     _Form = new FrmFilter();
+                    browseClosed = false;
                     _Form.DataContext = dt;
                     _Form.Title = SysFunc.Cat_Dau((M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString()));
                     _Form.ShowDialog();
@@ -154,6 +156,7 @@ namespace FXBCCCTH2
                     // ShowDialog blocks until the browse window closes, and only then is the
                     // filter form closed.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -178,6 +181,7 @@ namespace FXBCCCTH2
             // again.
             _Form.Closing += (object ss, CancelEventArgs ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -453,7 +453,7 @@ namespace COSXLSX.COLOAIYT
                 TextBox txtBox = sender as TextBox;
                 
                 txtBox.SelectedText = Environment.NewLine;
-                txtBox.SelectionStart = txtBox.SelectionStart + 1;
+                txtBox.SelectionStart = txtBox.SelectionStart + Environment.NewLine.Length;
                 txtBox.SelectionLength = 0;
             }
         }

@@ -105,10 +105,10 @@ namespace SOTH7
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

@@ -54,12 +54,12 @@ namespace GLGSSO2B
             M_THANG1 = SysObj.GetSysVar("M_THANG1").ToString() == "" ? DateTime.Now.Month : Convert.ToInt16(SysObj.GetSysVar("M_THANG1"));
             M_THANG2 = SysObj.GetSysVar("M_THANG2").ToString() == "" ? DateTime.Now.Month : Convert.ToInt16(SysObj.GetSysVar("M_THANG2"));
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Parameter = CommandInfo["parameter"].ToString().Trim();
-            Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            if (M_LAN != "V") Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
             
             if (CommandInfo != null)
             {
+                Parameter = CommandInfo["parameter"].ToString().Trim();
+                Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                if (M_LAN != "V") Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

@@ -61,6 +61,7 @@ namespace CAKUTV
 				if (CommandInfo != null)
 				{
 					_frmLoc = new FormLoc();
+					browseClosed = false;
 					_frmLoc.Xuly = this;
 					LorlaNor.SysFunc.LoadIcon(_frmLoc);
 					Title = StartupBase.M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
@@ -85,6 +86,7 @@ namespace CAKUTV
 		}
 
 		private static FormLoc _frmLoc;
+		private static bool browseClosed;
 		public static DataTable CreateTableInfo(string tk, string tentk, object ngay_ct1, object ngay_ct2)
 		{
 			DataTable Tbl = new DataTable("tbInfo")
@@ -179,6 +181,7 @@ namespace CAKUTV
 				{
 					oBrowse.frmBrw.LanguageID = "CAKUTV_1";
 					oBrowse.ShowDialog();
+					browseClosed = true;
 					_frmLoc.Close();
 				}
 				
@@ -417,6 +420,7 @@ namespace CAKUTV
 			
 			_frmLoc.Closing += (ss, ee) =>
 			{
+				if (browseClosed) return;
 				ee.Cancel = true;
 				_frmLoc.Visibility = Visibility.Hidden;
 			};

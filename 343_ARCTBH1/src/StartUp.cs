@@ -16,6 +16,7 @@ namespace ARCTBH1
     {
         public static FormBrowse oBrowse;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataSet dsReport = new DataSet();
         public static DataSet dsPrint = new DataSet();
         public static DataSet dsReport_Ct = new DataSet();
@@ -77,6 +78,7 @@ namespace ARCTBH1
                         Parameters = "521";
 
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -178,6 +180,7 @@ namespace ARCTBH1
             {
                 oBrowse.frmBrw.LanguageID = "ARCTBH1_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -205,6 +208,7 @@ namespace ARCTBH1
             _frmLoc.txtVatTu.IsFocus = true;
             _frmLoc.Closing += delegate (object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             };

@@ -27,6 +27,7 @@ namespace Glsnkct
         public static string M_RFONTNAME;
         private static int KindStyleReport = -1;
         private static FrmFilter _Form;
+        private static bool browseClosed;
 
         public static string Title = "";
         public static string TableList = "v_GLSNKTT";
@@ -72,11 +73,12 @@ namespace Glsnkct
             DtTk_du = GetTks_du();
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.Closed += new System.EventHandler(_Form_Closed);
@@ -284,9 +286,9 @@ namespace Glsnkct
 
                     oBrowse.frmBrw.LanguageID = "GlsnkctBrowse";
                     oBrowse.ShowDialog();
-                    // Once the modal browse closes, the filter form closes as well. If Ctrl+L has
-                    // already hooked the cancelling Closing handler, the form is hidden rather
-                    // than closed.
+                    browseClosed = true;
+                    // Once the modal browse closes, the filter form closes as well, even after
+                    // Ctrl+L has hooked the cancelling Closing handler.
                     _Form.Close();
                 }
             }
@@ -310,10 +312,11 @@ namespace Glsnkct
                           _Form.txtngay_ct1.Focus();
                       }),
                 System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled, so the filter form stays alive to be shown again. Each Ctrl+L
-            // attaches one more of these handlers.
+            // While the browse is open, closing is cancelled, so the filter form stays alive to be
+            // shown again. Each Ctrl+L attaches one more of these handlers.
             _Form.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -141,7 +141,7 @@ namespace COTKTH2_TG
 
                 }
 
-                c = string.Join(";", browseInfo).Replace(";aaa", "");
+                c = string.Join(";", Array.FindAll(browseInfo, delegate(string s) { return s != "aaa"; }));
                 // dsReport is passed whole to the printed report in F7, so these names are what
                 // the report sees.
                 dsReport.Tables[1].TableName = "tbDetail";
@@ -189,7 +189,7 @@ namespace COTKTH2_TG
                     }
 
                 }
-                c = string.Join(";", browseInfo).Replace(";aaa", "");
+                c = string.Join(";", Array.FindAll(browseInfo, delegate(string s) { return s != "aaa"; }));
 
                 var tbDetail = dsReport.Tables[1].Copy();
 

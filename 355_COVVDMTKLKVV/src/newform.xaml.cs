@@ -269,7 +269,7 @@ namespace COVVDMTKLKVV
             {
                 TextBox txt = (sender as TextBox);
                 txt.SelectedText = Environment.NewLine;
-                txt.SelectionStart = txt.SelectionStart + 1;
+                txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                 txt.SelectionLength = 0;
             }
         }

@@ -140,7 +140,7 @@ namespace COTKTH2_SS
                     if ((arrTableShow[i].StartsWith("ma_dvcs") || arrTableShow[i].StartsWith("ten_bpht") || arrTableShow[i].StartsWith("ma_bpht")) && !group.Contains(item[0]))
                         arrTableShow[i] = "aaa";
                 }
-                string strTableShow = string.Join(";", arrTableShow).Replace(";aaa", "");
+                string strTableShow = string.Join(";", Array.FindAll(arrTableShow, delegate(string s) { return s != "aaa"; }));
 
                 if (isFirstLoad)
                 {

@@ -119,7 +119,8 @@ namespace Covvso2
                 string strFieldShow = fieldShow(kindStyleReport);
 
                 // tbMain is dropped before the query so the new result can take the same name.
-                dsReport.Tables.Remove("tbMain");
+                if (dsReport.Tables.Contains("tbMain"))
+                    dsReport.Tables.Remove("tbMain");
 				
                 DataSet outSet = SysObj.ExcuteReader(cmd);
                 DataTable outTable = outSet.Tables[0];

@@ -43,10 +43,10 @@ namespace GLSO4
             M_IP_TIEN = JalroTra.StartupBase.SysObj.GetOption("M_IP_TIEN").ToString();
             M_IP_TIEN_NT = JalroTra.StartupBase.SysObj.GetOption("M_IP_TIEN_NT").ToString();
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString()); 
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString()); 
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

@@ -150,8 +150,10 @@ namespace SOTH5_2
                     cmd.Parameters.Add("@Join", SqlDbType.NVarChar).Value = oBrowse.JoinClause;
                     // These tables are detached from the old DataSet before the variable is
                     // pointed at the new result.
-                    DataSourceReport.Tables.Remove("TableTongDorsarel");
-                    DataSourceReport.Tables.Remove("TableCT");
+                    if (DataSourceReport.Tables.Contains("TableTongDorsarel"))
+                        DataSourceReport.Tables.Remove("TableTongDorsarel");
+                    if (DataSourceReport.Tables.Contains("TableCT"))
+                        DataSourceReport.Tables.Remove("TableCT");
 
                     DataSourceReport = SysObj.ExcuteReader(cmd);
 

@@ -34,6 +34,7 @@ namespace Smdelvcs
         public static FormBrowse oBrowse;
 
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
 
         public static string tableList = "v_ARCD1LK";
 
@@ -75,6 +76,7 @@ namespace Smdelvcs
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     // Blocks until the filter form is closed. The browse window opened from OK
                     // runs modally inside this call.
@@ -208,6 +210,7 @@ namespace Smdelvcs
 
                 // Blocks until the browse window closes. Only then is the filter form closed.
                 oBrowse.ShowDialog();
+                browseClosed = true;
 
                 _frmLoc.Close();
             }
@@ -435,10 +438,11 @@ namespace Smdelvcs
                 _frmLoc.txtCTTuNgay.Focus();
             }), DispatcherPriority.Background);
 
-            // Every CTRL+L adds another handler. From then on, closing the filter form only hides
-            // it.
+            // Every CTRL+L adds another handler. From then on, while the browse is open, closing
+            // the filter form only hides it.
             _frmLoc.Closing += delegate (object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -42,13 +42,13 @@ namespace Inlotso1
                 // Menu_Id must match a command row; its parameter, store_proc, bar, title, browse
                 // and rep_file columns are read later.
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-                Ma_ct = CommandInfo["parameter"].ToString();
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 // The system variable must hold a boxed DateTime, or the cast throws.
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 if (CommandInfo != null)
                 {
+                    Ma_ct = CommandInfo["parameter"].ToString();
                     _frmSearch = new FrmLoc();
                     // Language "V" takes the bar column; any other language takes bar2.
                     _frmSearch.Title = M_LAN.Equals("V")

@@ -202,9 +202,12 @@ namespace FAHSPB
 
 					// The relation must be removed first, because DataSet refuses to remove a
 					// table that still takes part in a relation.
-					DataSourceReport.Relations.Remove("so_the_ts_Relation");
-					DataSourceReport.Tables.Remove("tbMain");
-					DataSourceReport.Tables.Remove("tbDetail");
+					if (DataSourceReport.Relations.Contains("so_the_ts_Relation"))
+						DataSourceReport.Relations.Remove("so_the_ts_Relation");
+					if (DataSourceReport.Tables.Contains("tbMain"))
+						DataSourceReport.Tables.Remove("tbMain");
+					if (DataSourceReport.Tables.Contains("tbDetail"))
+						DataSourceReport.Tables.Remove("tbDetail");
 					DataTable dtbtbMain = StartupBase.SysObj.ExcuteReader(cmd).Tables[0].Copy();
 					dtbtbMain.TableName = "tbMain";
 					oBrowse.frmBrw.oBrowse.DataSource = dtbtbMain.DefaultView;

@@ -31,6 +31,7 @@ namespace FXBCGIAM
         static SqlCommand cmd = new SqlCommand();
         public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse, oBrowse_ct;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataTable tbInfo = new DataTable();
         public static int kindStyleReport = -1;
         public static string[] Parameters = null;
@@ -73,6 +74,7 @@ namespace FXBCGIAM
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -159,6 +161,7 @@ namespace FXBCGIAM
             {
                 oBrowse.frmBrw.LanguageID = "FXBCGIAM_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 // Runs only after the browse window has closed.
                 _frmLoc.Close();
             }
@@ -176,10 +179,11 @@ namespace FXBCGIAM
 
                    _frmLoc.txtNam.Focus();
                }), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the form hidden, so the instance can be reopened by the
-            // next Ctrl+L.
+            // While the browse is open, closing is cancelled and the form hidden, so the instance
+            // can be reopened by the next Ctrl+L.
             _frmLoc.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -46,12 +46,12 @@ namespace GLSO1FC
             M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString();
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
 			CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
-            if (M_LAN != "V")
-                Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
 			if(CommandInfo != null)
 			{
+                Title = SysFunc.Cat_Dau(CommandInfo["bar"].ToString());
+                if (M_LAN != "V")
+                    Title = SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 				_Form = new FrmFilter();
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -171,9 +171,10 @@ namespace GLSO1FC
                     cmd.Parameters["@Tk_sc"].Value = tk_sc;
                     cmd.Parameters["@Bac_tk"].Value = bac_tk;
                     cmd.Parameters["@condition"].Value = condition;
-                    // The previous result must still hold "tableDetail", because Remove by name
-                    // throws when the table is absent.
-                    dstmp.Tables.Remove("tableDetail");
+                    // The previous result may lack "tableDetail" after an earlier failed reload,
+                    // so it is removed only when present.
+                    if (dstmp.Tables.Contains("tableDetail"))
+                        dstmp.Tables.Remove("tableDetail");
                     
                     dstmp = SysObj.ExcuteReader(cmd);
                     if (dstmp != null && dstmp.Tables.Count > 0)

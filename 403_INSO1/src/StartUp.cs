@@ -45,12 +45,12 @@ namespace INSO1
                 // CommandInfo holds the menu row, which supplies the stored procedure, the titles,
                 // the column layouts and the report file.
                 CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-                Ma_ct = CommandInfo["parameter"].ToString();
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
 
 
                 if (CommandInfo != null)
                 {
+                    Ma_ct = CommandInfo["parameter"].ToString();
                     _frmSearch = new FrmLoc();
                     browseClosed = false;
                     _frmSearch.Title = M_LAN.Equals("V") ? LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : LorlaNor.SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());

@@ -400,7 +400,7 @@ namespace Inlot
             {
                 TextBox _sender = sender as TextBox;
                 _sender.SelectedText = Environment.NewLine;
-                _sender.SelectionStart = _sender.SelectionStart + 1;
+                _sender.SelectionStart = _sender.SelectionStart + Environment.NewLine.Length;
                 _sender.SelectionLength = 0;
             }
         }

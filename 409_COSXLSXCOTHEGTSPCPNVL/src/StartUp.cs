@@ -42,6 +42,7 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
         private static int KindStyleReport = -1;
 
         private static FormLoc _frmLoc;
+        private static bool browseClosed;
         private static string strstore;
 
         private static bool g_kindReport;
@@ -68,6 +69,7 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
                 if (CommandInfo != null)
                 {
                     _frmLoc = new FormLoc();
+                    browseClosed = false;
                     LorlaNor.SysFunc.LoadIcon(_frmLoc);
                     Title = LorlaNor.SysFunc.Cat_Dau(StartupBase.M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmLoc.Title = Title;
@@ -174,6 +176,7 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
                 {
                     oBrowse.frmBrw.LanguageID = "COSXLSX.COTHE_GTSP_CPNVL_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _frmLoc.Close();
                 }
     
@@ -186,7 +189,7 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
 
         /// <summary>
         /// isFirstLoad becomes false, so OK refreshes the open grid instead of building a new one.
-        /// Closing the filter form now only hides it, so it can be reused.
+        /// While the grid is open, closing the filter form only hides it, so it can be reused.
         /// </summary>
         private static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
@@ -195,6 +198,7 @@ namespace COSXLSX.COTHE_GTSP_CPNVL
             _frmLoc.txtNam.Focus();
             _frmLoc.Closing += (object ss, CancelEventArgs ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             };

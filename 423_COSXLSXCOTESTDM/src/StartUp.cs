@@ -123,7 +123,8 @@ namespace COSXLSX.COTESTDM
                     cmd.Parameters["@Ky"].Value = ky;
                     cmd.Parameters["@ma_dvcs"].Value = Ma_dvcs;
 
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     tbDetail.TableName = "tbDetail";
                     DataSourceReport.Tables.Add(tbDetail);
@@ -211,7 +212,8 @@ namespace COSXLSX.COTESTDM
                 }
                 else
                 {
-                    DataSourceReport.Tables.Remove("tbDetail1");
+                    if (DataSourceReport.Tables.Contains("tbDetail1"))
+                        DataSourceReport.Tables.Remove("tbDetail1");
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[1].Copy();
                     tbDetail.TableName = "tbDetail1";
                     DataSourceReport.Tables.Add(tbDetail);

@@ -21,6 +21,7 @@ namespace Cotkbk2
         private static SqlCommand cmd = new SqlCommand();
         private static DataSet dstmp = new DataSet();
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         public static DateTime M_ngay_ct0;
         public static string M_IP_TIEN;
@@ -45,11 +46,12 @@ namespace Cotkbk2
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["title"].ToString() : CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
+                browseClosed = false;
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -153,6 +155,7 @@ namespace Cotkbk2
                 {
                     oBrowse.frmBrw.LanguageID = "Cotkbk2_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -169,6 +172,7 @@ namespace Cotkbk2
             _Form.txtngay_ct1.Focus();
             _Form.Closing += new CancelEventHandler(delegate(object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = System.Windows.Visibility.Hidden;
             });

@@ -212,7 +212,7 @@ namespace GLPPTGGS
             {
                 TextBox tb = sender as TextBox;
                 tb.SelectedText = Environment.NewLine;
-                tb.SelectionStart += 1;
+                tb.SelectionStart += Environment.NewLine.Length;
                 tb.SelectionLength = 0;
             }
         }

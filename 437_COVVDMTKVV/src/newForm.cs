@@ -324,7 +324,7 @@ namespace COVVDMTKVV
             {
                 TextBox txtNote = sender as TextBox;
                 txtNote.SelectedText = Environment.NewLine;
-                txtNote.SelectionStart = txtNote.SelectionStart + 1;
+                txtNote.SelectionStart = txtNote.SelectionStart + Environment.NewLine.Length;
                 txtNote.SelectionLength = 0;
             }
         }

@@ -152,9 +152,12 @@ namespace POTH2KH
                 cmd.Parameters.Add("@condition", SqlDbType.VarChar).Value = condition;
 
                 
-                dsPoth2kh.Tables.Remove("tbDetail");
-                dsPoth2kh.Tables.Remove("tableDetail");
-                dsPoth2kh.Tables.Remove("tableInfo");
+                if (dsPoth2kh.Tables.Contains("tbDetail"))
+                    dsPoth2kh.Tables.Remove("tbDetail");
+                if (dsPoth2kh.Tables.Contains("tableDetail"))
+                    dsPoth2kh.Tables.Remove("tableDetail");
+                if (dsPoth2kh.Tables.Contains("tableInfo"))
+                    dsPoth2kh.Tables.Remove("tableInfo");
 
                 DataSet dsTemp = StartupBase.SysObj.ExcuteReader(cmd);
 

@@ -131,8 +131,10 @@ namespace GLSO11
 
                 // DataSet table names must be unique, so the old tables are removed before the
                 // refreshed ones are added under the same names.
-                dsglso1.Tables.Remove("tbMain");
-                dsglso1.Tables.Remove("tabledk_tk_ck");
+                if (dsglso1.Tables.Contains("tbMain"))
+                    dsglso1.Tables.Remove("tbMain");
+                if (dsglso1.Tables.Contains("tabledk_tk_ck"))
+                    dsglso1.Tables.Remove("tabledk_tk_ck");
 
                 DataTable dt = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                 DataTable dtSum = SysObj.ExcuteReader(cmd).Tables[1].Copy();

@@ -22,6 +22,7 @@ namespace ARSO1B
         public static FormBrowse oBrowse_ct;
 
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
 
         public static System.DateTime M_NGAY_KY1;
@@ -69,6 +70,7 @@ namespace ARSO1B
                     M_LAN = SysObj.GetOption("M_LAN").ToString();
                     
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     // The "V" language uses the bar caption; any other language uses bar2.
                     _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
@@ -251,6 +253,7 @@ namespace ARSO1B
             {
                 oBrowse.frmBrw.LanguageID = "ARSO1B_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -290,8 +293,8 @@ namespace ARSO1B
             LorlaNor.SysFunc.ResetFilter(ref dsReport, "tbDetail");
         }
         /// <summary>
-        /// This reopens the same filter dialog as a re-filter rather than a first load. Closing is
-        /// cancelled and the window is hidden instead. This keeps _frmLoc alive for later Ctrl+L
+        /// This reopens the same filter dialog as a re-filter rather than a first load. While the
+        /// grid is open, closing is cancelled and the window is hidden instead. This keeps _frmLoc alive for later Ctrl+L
         /// presses and for Ctrl+R reading cbMau_bc.
         /// </summary>
         static void oBrowse_CTRL_L(object sender, EventArgs e) {
@@ -308,6 +311,7 @@ namespace ARSO1B
 
             _frmLoc.Closing += new CancelEventHandler((ss, ee) =>
                 {
+                    if (browseClosed) return;
                     ee.Cancel = true;
                     _frmLoc.Visibility = Visibility.Hidden;
                 });

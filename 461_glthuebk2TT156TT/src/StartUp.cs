@@ -176,7 +176,8 @@ namespace glthuebk2TT156TT
 
                 // tbDetail is replaced rather than refilled. Both the grid source and dsReport
                 // must point at the new table.
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
 
 
                 DataTable tbBrowse = SysObj.ExcuteReader(cmd).Tables[0].Copy();

@@ -23,6 +23,7 @@ namespace Arth1
     class StartUp : StartupBase
     {
        private static FrmLoc _frmSearch;           
+       private static bool browseClosed;
        private static FormBrowse oBrowse;
        private static DataRow CommandInfo;
        public static DateTime M_ngay_ct0;
@@ -60,6 +61,7 @@ namespace Arth1
                 if (CommandInfo != null)
                 {
                     _frmSearch = new FrmLoc();
+                    browseClosed = false;
                     _frmSearch.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                     _frmSearch.ShowDialog();
                 }
@@ -435,6 +437,7 @@ namespace Arth1
                     {
                         oBrowse.frmBrw.LanguageID = "Arth1_2";
                         oBrowse.ShowDialog();
+                        browseClosed = true;
 
                       
                         _frmSearch.Close();
@@ -549,9 +552,11 @@ namespace Arth1
             // Focus is set at Background priority so it runs after the form has become visible.
             _frmSearch.Dispatcher.BeginInvoke(new System.Action(() => { _frmSearch.txtAccount.IsFocus = true; }), System.Windows.Threading.DispatcherPriority.Background);
             // Every press adds one more Closing handler. From the first press on, closing the
-            // search form only hides it, and that includes the Close at the end of the first load.
+            // search form only hides it while the grid is open; the Close at the end of the first
+            // load closes it.
             _frmSearch.Closing += new System.ComponentModel.CancelEventHandler(delegate (object ss, System.ComponentModel.CancelEventArgs ee) 
             { 
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmSearch.Visibility = Visibility.Hidden; 
             });

@@ -44,7 +44,6 @@ namespace ZCINSO1
             try
             {
                 CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-                Ma_ct = CommandInfo["parameter"].ToString();
 
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 // The stored value must be a DateTime, or the cast throws and the error is logged.
@@ -52,6 +51,7 @@ namespace ZCINSO1
 
                 if (CommandInfo != null)
                 {
+                    Ma_ct = CommandInfo["parameter"].ToString();
                     _frmSearch = new FrmLoc();
                     // The search form's title uses the Vietnamese menu caption when the language
                     // is "V" and the English one otherwise.
@@ -145,8 +145,10 @@ namespace ZCINSO1
                     cmd.Parameters["@Condition"].Value = filter;
                     cmd.Parameters["@Ma_ct"].Value = Ma_ct;
                     //Get Data Source from Stored Procedure
-                    DataSourceReport.Tables.Remove("Table");
-                    DataSourceReport.Tables.Remove("Table1");
+                    if (DataSourceReport.Tables.Contains("Table"))
+                        DataSourceReport.Tables.Remove("Table");
+                    if (DataSourceReport.Tables.Contains("Table1"))
+                        DataSourceReport.Tables.Remove("Table1");
 
                     DataSet ds = SysObj.ExcuteReader(cmd);
 

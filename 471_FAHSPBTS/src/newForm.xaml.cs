@@ -437,7 +437,7 @@ namespace FAHSPBTS
             {
                 TextBox tb = sender as TextBox;
                 tb.SelectedText = Environment.NewLine;
-                tb.SelectionStart = tb.SelectionStart + 1;
+                tb.SelectionStart = tb.SelectionStart + Environment.NewLine.Length;
                 tb.SelectionLength = 0;
             }
         }

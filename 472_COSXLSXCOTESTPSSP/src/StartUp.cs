@@ -123,8 +123,9 @@ namespace COSXLSX.COTESTPSSP
                     cmd.Parameters["@Loai_ps"].Value = Loai_ps;
 
                     // The old table must go first because table names in a DataSet must be unique.
-                    // Tables.Remove throws if no table has this name.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    // A table already missing (after an earlier failed refresh) is skipped.
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     DataTable DetailTable = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     DetailTable.TableName = "tbDetail";
                     DataSourceReport.Tables.Add(DetailTable);

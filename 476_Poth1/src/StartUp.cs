@@ -160,7 +160,7 @@ namespace Poth1
                 else
                 {
                     // Must come before the Add below, or Add throws on the duplicate table name.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail")) DataSourceReport.Tables.Remove("tbDetail");
 
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     tbDetail.TableName = "tbDetail";

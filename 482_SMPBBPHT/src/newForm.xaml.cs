@@ -560,7 +560,7 @@ namespace SMPBBPHT
             {
                 TextBox textBox = sender as TextBox;
                 textBox.SelectedText = Environment.NewLine;
-                textBox.SelectionStart = textBox.SelectionStart + 1;
+                textBox.SelectionStart = textBox.SelectionStart + Environment.NewLine.Length;
                 textBox.SelectionLength = 0;
             }
         }

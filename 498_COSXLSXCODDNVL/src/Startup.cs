@@ -214,9 +214,12 @@ namespace COSXLSX.CODDNVL
                     // table that still takes part in a relation. Adding tbMain back before
                     // tbDetail keeps Tables[0] as the master table, which the add, copy and edit
                     // handlers read by index.
-                    DataSourceReport.Relations.Remove("tag_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("tag_Relation"))
+                        DataSourceReport.Relations.Remove("tag_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
                     using (DataSet dsReport = SysObj.ExcuteReader(cmd))
                     {
                         DataTable tblMain = dsReport.Tables[0].Copy();

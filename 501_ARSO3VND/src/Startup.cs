@@ -72,9 +72,9 @@ namespace ARSO3VND
 
                 commandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
                 title_loc = M_LAN.Equals("V") ? "Sổ chi tiết t.toán với người mua (người bán)" : "Settlement detail book";
-                title_loc = M_LAN.Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                 if (commandInfo != null)
                 {
+                    title_loc = M_LAN.Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString());
                     _frmLoc = new FrmLoc();
                     browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(title_loc);

@@ -64,11 +64,11 @@ namespace INTH1N
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
 
-            // "V" picks the "bar" caption, any other language picks "bar2"; diacritics are
-            // stripped for the window title.
-            Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
             if (CommandInfo != null)
             {
+                // "V" picks the "bar" caption, any other language picks "bar2"; diacritics are
+                // stripped for the window title.
+                Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
 
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);

@@ -493,8 +493,8 @@ namespace Poctpn3
             {
                 System.Windows.Controls.TextBox tb = sender as System.Windows.Controls.TextBox;
                 tb.SelectedText = Environment.NewLine;
-                tb.SelectionStart = tb.SelectionStart + 1;
-                tb.SelectionLength = 1;
+                tb.SelectionStart = tb.SelectionStart + Environment.NewLine.Length;
+                tb.SelectionLength = 0;
                 e.Handled = true;
             }
             else if (Keyboard.IsKeyDown(Key.Return))

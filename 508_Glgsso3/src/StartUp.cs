@@ -59,13 +59,13 @@ namespace Glgsso3
 
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
 
-            // For any language other than V, the title comes from title2.
-            if (M_LAN != "V") Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                // For any language other than V, the title comes from title2.
+                if (M_LAN != "V") Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
                 _Form = new FrmFilter();
                 LorlaNor.SysFunc.LoadIcon(_Form);

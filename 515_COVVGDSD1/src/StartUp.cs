@@ -507,7 +507,8 @@ namespace COVVGDSD1
             }
 
             // Focus returns to the browse window whether or not a detail window was shown.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)

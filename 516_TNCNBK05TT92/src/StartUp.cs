@@ -56,12 +56,12 @@ namespace TNCNBK05_TT92
 
                 commandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
 
-                // The bar column holds the title when the language is V; any other language uses
-                // bar2.
-                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
 
                 if (commandInfo != null)
                 {
+                    // The bar column holds the title when the language is V; any other language uses
+                    // bar2.
+                    Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     parameter = commandInfo["parameter"].ToString().Trim();
                     rep_file = commandInfo["rep_file"].ToString().Trim();
 

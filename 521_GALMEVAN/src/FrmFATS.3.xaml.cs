@@ -147,7 +147,7 @@ namespace GALMEVAN
                 {
                     System.Windows.Controls.TextBox ctl = sender as System.Windows.Controls.TextBox;
                     ctl.SelectedText = Environment.NewLine;
-                    ctl.SelectionStart += 1;
+                    ctl.SelectionStart += Environment.NewLine.Length;
                     ctl.SelectionLength = 0;
                     e.Handled = true;
                 }

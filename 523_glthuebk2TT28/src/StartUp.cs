@@ -157,7 +157,8 @@ namespace glthuebk2TT28
                     dsReport.Tables.Remove("masothue");
                 }
 
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
                 DataTable dt_hang = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                 dt_hang.TableName = "tbDetail";
                 oBrowse.frmBrw.oBrowse.DataSource = dt_hang.DefaultView;

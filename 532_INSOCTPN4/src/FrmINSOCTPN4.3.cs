@@ -609,7 +609,7 @@ namespace INSOCTPN4
 			decimal t_thue_suat = Sys.Data.ToDec(drv["thue_suat"]); //Tổng thuế suất
 			// Promotional tax is the rounded km-2 total times the voucher tax rate, e.g. 2,000 *
 			// 10 / 100 = 200.
-			decimal thue_km_nt = SysFunc.Round(t_tien_nt2 * t_thue_suat / 100, StartUpTrans.M_ROUND);
+			decimal thue_km_nt = SysFunc.Round(t_tien_nt2 * t_thue_suat / 100, StartUpTrans.M_ROUND_NT);
 			decimal thue_km = SysFunc.Round(t_tien2 * t_thue_suat / 100, StartUpTrans.M_ROUND);
 
 			decimal t_tt_nt = Sys.Data.ToDec(drv["t_tt_nt"]);

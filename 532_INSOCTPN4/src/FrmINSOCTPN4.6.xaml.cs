@@ -31,11 +31,14 @@ namespace INSOCTPN4
                 int.TryParse(SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["thue_ck0"].ToString(), out thue_ck0);
                 decimal.TryParse(SmVcLib4.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["thue_suat"].ToString(), out thue_suat);
                 // Discount and amount totals are taken over every detail line in the current view,
-                // including promotional lines.
+                // including promotional lines. Flag 4 adds the type "90" lines; flags 1 and 3 differ by
+                // twice their amounts, so taking that off subtracts them as Sum_ALL does.
                 var rowHHSum = SumEx(SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView, new[] { "ck_nt", "ck" }, 2);
                 var rowSum = SumEx(SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView, new[] { "tien_nt2", "tien2" }, 4);
-                tongtien_nt = (decimal)rowSum["tien_nt2"];
-                tongtien = (decimal)rowSum["tien2"];
+                var rowAll = SumEx(SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView, new[] { "tien_nt2", "tien2" }, 1);
+                var rowNet = SumEx(SmVcLib4.StartUpTrans.DsTrans.Tables[1].DefaultView, new[] { "tien_nt2", "tien2" }, 3);
+                tongtien_nt = (decimal)rowSum["tien_nt2"] - (decimal)rowAll["tien_nt2"] + (decimal)rowNet["tien_nt2"];
+                tongtien = (decimal)rowSum["tien2"] - (decimal)rowAll["tien2"] + (decimal)rowNet["tien2"];
                 tongck_nt = (decimal)rowHHSum["ck_nt"];
                 tongck = (decimal)rowHHSum["ck"];
 

@@ -1664,7 +1664,7 @@ namespace COSXLSX.COCTDC3
                     {
                         TextBox txt = sender as TextBox;
                         txt.SelectedText = Environment.NewLine;
-                        txt.SelectionStart = txt.SelectionStart + 1;
+                        txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                         txt.SelectionLength = 0;
                         e.Handled = true;
                         return;

@@ -205,9 +205,12 @@ namespace COXLLKNVL
                 {
                     // The relation has to be removed before its tables, because a DataSet will not
                     // remove a table that still takes part in a relation.
-                    DataSourceReport.Relations.Remove("tag_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("tag_Relation"))
+                        DataSourceReport.Relations.Remove("tag_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     // Reruns the command kept from the first load, so the year and unit chosen on
                     // the filter form still apply. Each table comes from its own run and is

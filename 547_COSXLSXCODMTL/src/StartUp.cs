@@ -226,9 +226,12 @@ namespace COSXLSX.CODMTL
                 {
                     // Remove the relation before its tables: a table still referenced by a
                     // relation cannot be removed from the DataSet and throws ArgumentException.
-                    DataSourceReport.Relations.Remove("tag_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("tag_Relation"))
+                        DataSourceReport.Relations.Remove("tag_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     //refresh data
                     DataSet DS1 = Sql.ExcuteReader(cmd);

@@ -19,6 +19,7 @@ namespace Cotdsd1dk
         public static FormBrowse oBrowse;
         public static int kindStyleReport = -1;
         public static FrmCOTDSD1DK _frmCOTDSD1DK;
+        private static bool browseClosed;
         public static string tableList = "v_dmtd";
         public static DataRow commandInfo;
         public override void Run()
@@ -35,6 +36,7 @@ namespace Cotdsd1dk
                 if (commandInfo != null)
                 {
                     _frmCOTDSD1DK = new FrmCOTDSD1DK();
+                    browseClosed = false;
 
                     // Languages other than V use the bar2 title.
                     if (M_LAN != "V")
@@ -129,18 +131,21 @@ namespace Cotdsd1dk
                 // This blocks until the grid closes. The criteria form is then closed, which ends
                 // the run.
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmCOTDSD1DK.Close();
             }
         }
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
             // The form is reused to edit the criteria, so a later run goes through the refresh
-            // path. Closing is cancelled and the form is only hidden, so its fields stay readable.
+            // path. While the grid is open, closing is cancelled and the form is only hidden, so its
+            // fields stay readable.
             _frmCOTDSD1DK.isFirstLoad = false;
             _frmCOTDSD1DK.Visibility = Visibility.Visible;
             _frmCOTDSD1DK.txtKieuBc.Focus();
             _frmCOTDSD1DK.Closing += delegate(object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmCOTDSD1DK.Visibility = Visibility.Hidden;
             };

@@ -33,9 +33,9 @@ namespace Smctntxt
         private void Show(String id)
         {
             drCommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, id);
-            ReportID = drCommandInfo["rep_file"].ToString();
             if (drCommandInfo != null && drCommandInfo.ItemArray.Length != 0)
             {
+                ReportID = drCommandInfo["rep_file"].ToString();
                 cmdQuery = new System.Data.SqlClient.SqlCommand(drCommandInfo["store_proc"].ToString());
                 cmdQuery.CommandType = System.Data.CommandType.StoredProcedure;
 

@@ -157,7 +157,8 @@ namespace Covvbk1
                     cmd.Parameters["@Condition"].Value = filter;
                     // The old tbDetail is dropped so the new result can be added under the same
                     // name.
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     ds = SysObj.ExcuteReader(cmd);
                     dtSum = ds.Tables[1];

@@ -65,7 +65,6 @@ namespace Gltchd44
         private void Show(string id)
         {
             drCommandInfo = SysFunc.GetCommandInfo(id);
-            ReportID = drCommandInfo["rep_file"].ToString();
             #region Kiểm tra có thể thi hành
             M_MA_NT0 = (string)SysObj.GetOption("M_MA_NT0");
             // When hosted inside ZalnoVel the host keeps running; as a standalone process the
@@ -76,6 +75,7 @@ namespace Gltchd44
                     Application.Current.Shutdown();
                 return;
             }            
+            ReportID = drCommandInfo["rep_file"].ToString();
             #endregion
             #region Khởi tạo giá trị
             // Failures reading these options are swallowed, and the fields keep their earlier

@@ -79,6 +79,8 @@ namespace COSXLT.CODMTL
                     tbDetail = SysObj.ExcuteReader(cmd).Tables[1].Copy();
                     tbMain.TableName = "tbMain";
                     tbDetail.TableName = "tbDetail";
+                    DataSourceReport.Relations.Clear();
+                    DataSourceReport.Tables.Clear();
                     DataSourceReport.Tables.Add(tbMain);
                     DataSourceReport.Tables.Add(tbDetail);
                     DataSourceReport.Relations.Add(new DataRelation("tag_Relation", tbMain.Columns["tag"], tbDetail.Columns["tag"], false));
@@ -138,9 +140,12 @@ namespace COSXLT.CODMTL
                 }
                 else
                 {
-                    DataSourceReport.Relations.Remove("tag_Relation");
-                    DataSourceReport.Tables.Remove("tbMain");
-                    DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Relations.Contains("tag_Relation"))
+                        DataSourceReport.Relations.Remove("tag_Relation");
+                    if (DataSourceReport.Tables.Contains("tbMain"))
+                        DataSourceReport.Tables.Remove("tbMain");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
 
                     tbMain = SysObj.ExcuteReader(cmd).Tables[0].Copy();
                     tbMain.TableName = "tbMain";

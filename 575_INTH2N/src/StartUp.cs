@@ -57,9 +57,9 @@ namespace INTH2N
             M_IP_GIA = SysObj.GetOption("M_IP_GIA").ToString();
             M_IP_GIA_NT = SysObj.GetOption("M_IP_GIA_NT").ToString();
             CommandInfo = SysFunc.GetCommandInfo(JalroTra.StartupBase.SysObj, JalroTra.StartupBase.Menu_Id);
-            Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
             if (CommandInfo != null)
             {
+                Title = M_LAN.Equals("V") ? SysFunc.Cat_Dau(CommandInfo["bar"].ToString()) : SysFunc.Cat_Dau(CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

@@ -517,7 +517,7 @@ namespace COVV
             {
                 var textbox = sender as TextBox;
                 textbox.SelectedText = Environment.NewLine;
-                textbox.SelectionStart = textbox.SelectionStart + 1;
+                textbox.SelectionStart = textbox.SelectionStart + Environment.NewLine.Length;
                 textbox.SelectionLength = 0;
             }
         }

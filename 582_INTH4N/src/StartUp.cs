@@ -49,11 +49,11 @@ namespace INTH4N
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
 
-            // Vietnamese ("V") uses the bar caption, and any other language uses bar2.
-            Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
 
             if (CommandInfo != null)
             {
+                // Vietnamese ("V") uses the bar caption, and any other language uses bar2.
+                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? CommandInfo["bar"].ToString() : CommandInfo["bar2"].ToString());
                 _Form = new FrmFilter();
                 browseClosed = false;
                 SysFunc.LoadIcon(_Form);
@@ -179,7 +179,8 @@ namespace INTH4N
                     DataTable dtInfo = CreateTableInfo(tu_ngay, den_ngay).Copy();
                     dsSoth4.Tables.Remove("TableInfo");
                     dsSoth4.Tables.Add(dtInfo);
-                    dsSoth4.Tables.Remove("TableCT");
+                    if (dsSoth4.Tables.Contains("TableCT"))
+                        dsSoth4.Tables.Remove("TableCT");
                     DataSet ds = Sql.ExcuteReader(cmd);
                     DataTable dtTempDetail = ds.Tables[0];
                     ds.Tables.Remove(dtTempDetail);

@@ -30,6 +30,7 @@ namespace COPHITH1_TG
         public static int kindStyleReport = -1;
         // là những giá trị sử dụng chung khi tạo báo cáo
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
         public static string Ten_tk = "";
         public static int NoCo = 0;//check tk có or nợ
@@ -84,6 +85,7 @@ namespace COPHITH1_TG
                 {
                     //load form cho người sù dụng chọn
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
 
@@ -304,8 +306,9 @@ namespace COPHITH1_TG
             {
                 oBrowse.frmBrw.LanguageID = "COPHITH1_TG_1";
                 oBrowse.ShowDialog();
-                // Runs only after the grid dialog is closed. Once Ctrl+L has been used, the
-                // Closing handler cancels this and hides the form instead.
+                browseClosed = true;
+                // Runs only after the grid dialog is closed, and closes the form even once Ctrl+L
+                // has added its Closing handler.
                 _frmLoc.Close();
             }
             #endregion ==== showReport ====
@@ -321,10 +324,12 @@ namespace COPHITH1_TG
             _frmLoc.isFirstLoad = false;
             _frmLoc.Visibility = System.Windows.Visibility.Visible;
             _frmLoc.txtKieuBc.Focus();
-            // Closing the filter form is cancelled and the form is only hidden, so it can be shown
-            // again. Each Ctrl+L adds one more such handler, and they all do the same thing.
+            // While the grid is open, closing the filter form is cancelled and the form is only
+            // hidden, so it can be shown again. Each Ctrl+L adds one more such handler, and they
+            // all do the same thing.
             _frmLoc.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             };

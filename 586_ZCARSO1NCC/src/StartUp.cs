@@ -173,10 +173,14 @@ namespace ZCARSO1NCC
                     cmd.Parameters["@Condition"].Value = condition;
 
                     //remove table
-                    DataSourceReport.Tables.Remove("tbDetail");
-                    DataSourceReport.Tables.Remove("tbDuDau");
-                    DataSourceReport.Tables.Remove("tbDuCuoi");
-                    DataSourceReport.Tables.Remove("tbPhatSinh");
+                    if (DataSourceReport.Tables.Contains("tbDetail"))
+                        DataSourceReport.Tables.Remove("tbDetail");
+                    if (DataSourceReport.Tables.Contains("tbDuDau"))
+                        DataSourceReport.Tables.Remove("tbDuDau");
+                    if (DataSourceReport.Tables.Contains("tbDuCuoi"))
+                        DataSourceReport.Tables.Remove("tbDuCuoi");
+                    if (DataSourceReport.Tables.Contains("tbPhatSinh"))
+                        DataSourceReport.Tables.Remove("tbPhatSinh");
 
                     //Cac bao cao
                     ds = SysObj.ExcuteReader(cmd);

@@ -447,6 +447,7 @@ namespace SOCTPN4
 								{
 									ExMessageBox.Show(784, "Chưa vào mã thuế suất!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 									txtMa_thue.IsFocus = true;
+									return;
 								}
 							}
 						}
@@ -1090,7 +1091,7 @@ namespace SOCTPN4
 									Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
 																		   new Action(() =>
 																		   {
-																			   if (stt_rec.Equals(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
+																			   if (StartUpTrans.DsTrans.Tables[1].DefaultView.Count > 0 && stt_rec.Equals(StartUpTrans.DsTrans.Tables[1].DefaultView[0]["stt_rec"].ToString()))
 																			   {
 																				   loaddataDu13();
 																				   UpdateTonKho();

@@ -34,6 +34,7 @@ namespace ZCCOVVTH3
         public static string[] arrayFields = null;
         public static DataTable dtInfo;
         private static FrmCOVVTH3 _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static SqlCommand cmd;
         /// <summary>
@@ -75,6 +76,7 @@ namespace ZCCOVVTH3
             if (CommandInfo != null)
             {
                 _Form = new FrmCOVVTH3();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -170,6 +172,7 @@ namespace ZCCOVVTH3
                     // Blocks until the browse window closes; the parameter form is then closed,
                     // ending the program.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -180,8 +183,8 @@ namespace ZCCOVVTH3
 
         static void oBrowse_CTRL_L(object sender, EventArgs e)
         {
-            // Reopens the parameter form for a new run; Closing is then cancelled so the form only
-            // hides and stays reusable.
+            // Reopens the parameter form for a new run; while the browse is open, Closing is then
+            // cancelled so the form only hides and stays reusable.
             _Form.isFirstLoad = false;
             _Form.Visibility = Visibility.Visible;
             _Form.txtngay_ct1.Focus();
@@ -189,6 +192,7 @@ namespace ZCCOVVTH3
             // only pile up.
             _Form.Closing += delegate (Object ss, CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -510,7 +510,8 @@ namespace COVVGDSD0
             }
 
             // Focus returns to the browse window whether or not a detail window was shown.
-            oBrowse.frmBrw.Focus();
+            if (oBrowse != null)
+                oBrowse.frmBrw.Focus();
         }
 
         void window_Closed(object sender, EventArgs e)

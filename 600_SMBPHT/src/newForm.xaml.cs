@@ -441,7 +441,7 @@ namespace SMBPHT
             {
                 var txt = (sender as TextBox);
                 txt.SelectedText = Environment.NewLine;
-                txt.SelectionStart = txt.SelectionStart + 1;
+                txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                 txt.SelectionLength = 0;
             }
         }

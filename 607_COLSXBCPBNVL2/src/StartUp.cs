@@ -25,6 +25,7 @@ namespace COLSXBCPBNVL2{
         public static LorlaNor.SM.FormBrowse2.FormBrowse2 oBrowse;
         public static LorlaNor.SM.FormBrowse.FormBrowse oBrowse_ct;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static DataRow commandInfo;
 
         public static System.DateTime M_NGAY_KY1 = new DateTime();
@@ -65,6 +66,7 @@ namespace COLSXBCPBNVL2{
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = LorlaNor.SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
 
@@ -288,6 +290,7 @@ namespace COLSXBCPBNVL2{
                 // closed.
                 oBrowse.frmBrw.LanguageID = "COLSXBCPBNVL2_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
 
                 _frmLoc.Close();
             }
@@ -298,9 +301,11 @@ namespace COLSXBCPBNVL2{
             _frmLoc.Visibility = System.Windows.Visibility.Visible;
             _frmLoc.txtYear.Focus();
 
-            // From here on, closing the filter window only hides it, so it can be shown again.
+            // From here on, while the report window is open, closing the filter window only hides
+            // it, so it can be shown again.
             _frmLoc.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             });

@@ -28,6 +28,7 @@ namespace APCD1LK
         public static int kindStyleReport=-1;
         public static String g_noCo=String.Empty;
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static String g_strCondition=String.Empty;
         public static DataRow commandInfo;
         public static DateTime M_NGAY_KY1;
@@ -64,6 +65,7 @@ namespace APCD1LK
                 if (commandInfo != null)
                 {
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     _frmLoc.Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     _frmLoc.ShowDialog();
                 }
@@ -204,6 +206,7 @@ namespace APCD1LK
             {
                 ((JalroTra.Form)oBrowse.frmBrw).LanguageID = "APCD1LK_1";
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -242,10 +245,11 @@ namespace APCD1LK
                 _frmLoc.txtCTTuNgay.Focus();
             }
             ), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the dialog hidden, so it survives for the next CTRL_L. Each
-            // press adds one more handler.
+            // While the browse window is open, closing is cancelled and the dialog hidden, so it
+            // survives for the next CTRL_L. Each press adds one more handler.
             _frmLoc.Closing += delegate(Object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = Visibility.Hidden;
             };

@@ -50,6 +50,7 @@ namespace FaTheTs
         /// kind, and reopen it, after the first load.
         /// </summary>
         private static FrmFilter _Form;
+        private static bool browseClosed;
         public bool isFirstLoad = true;
         #endregion
 
@@ -88,6 +89,7 @@ namespace FaTheTs
                 if (CommandInfo != null)
                 {
                     _Form = new FrmFilter();
+                    browseClosed = false;
                     _Form.Xuly = this;
                     SysFunc.LoadIcon(_Form);
                     _Form.BindingSysObj = SysObj;
@@ -279,6 +281,7 @@ namespace FaTheTs
                     // ShowDialog blocks until the browse form closes. Only then is the filter form
                     // closed, which ends the filter form's own ShowDialog in Show.
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -303,10 +306,11 @@ namespace FaTheTs
             _Form.Visibility = Visibility.Visible;
             // Focus is queued at Background priority so it runs after the form has become visible.
             _Form.Dispatcher.BeginInvoke(new Action(() => _Form.txtNam.Focus()), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the form is hidden instead, so _Form stays usable for later
-            // refreshes.
+            // While the browse is open, closing is cancelled and the form is hidden instead, so
+            // _Form stays usable for later refreshes.
             _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             });

@@ -2081,7 +2081,7 @@ namespace INCTPXE
                     {
                         TextBox txt = sender as TextBox;
                         txt.SelectedText = Environment.NewLine;
-                        txt.SelectionStart = txt.SelectionStart + 1;
+                        txt.SelectionStart = txt.SelectionStart + Environment.NewLine.Length;
                         txt.SelectionLength = 0;
                         e.Handled = true;
                     }

@@ -66,9 +66,9 @@ class StartUp : StartupBase
             tbInfo.Columns.Add("bosunglan");
 
             commandInfo = GetCommandInfo(SysObj, Menu_Id);
-            Title = Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
             if (commandInfo != null)
             {
+                Title = Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                 parameter = commandInfo["parameter"].ToString().Trim();
                 rep_file = commandInfo["rep_file"].ToString().Trim();
 

@@ -63,9 +63,9 @@ namespace TNCNTK1_TT80_2
                 tbInfo.Columns.Add("bosunglan");
 
                 commandInfo = SysFunc.GetCommandInfo(Menu_Id);
-                Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                 if (commandInfo != null)
                 {
+                    Title = SysFunc.Cat_Dau(M_LAN.Equals("V") ? commandInfo["bar"].ToString() : commandInfo["bar2"].ToString());
                     parameter = commandInfo["parameter"].ToString().Trim();
                     rep_file = commandInfo["rep_file"].ToString().Trim();
                     ListParameter = parameter.Split(';');

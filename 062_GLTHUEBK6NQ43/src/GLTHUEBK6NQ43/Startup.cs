@@ -174,7 +174,8 @@ namespace GLTHUEBK6NQ43
                 cmd.Parameters["@Ma_dvcs"].Value = Ma_dvcs;
 
                 // The old detail table is removed first so the new one can take the same name.
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
 
                 ds = Sql.ExcuteReader(cmd);
                 DataTable dt = ds.Tables[0];

@@ -226,7 +226,8 @@ namespace glthuebk2TT119
                     dsReport.Tables.Remove("tbTong");
                     dsReport.Tables.Remove("masothue");
                 }
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
 
                 var ds = Sql.ExcuteReader(cmd);
                 var data = ds.Tables[0];

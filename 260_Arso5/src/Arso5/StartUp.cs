@@ -40,6 +40,7 @@ namespace Arso5
         static SqlCommand cmd = new SqlCommand();
         static DataSet dstmp = new DataSet();
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static LorlaNor.SM.FormBrowse.FormBrowse oBrowse;
         #endregion
         #region Run
@@ -57,11 +58,12 @@ namespace Arso5
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
             
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            // "bar" holds the Vietnamese title and "bar2" the title for any other language.
-            Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo[((M_LAN.Equals("V")) ? "bar" : "bar2")].ToString());
             if (CommandInfo != null)
             {
+                // "bar" holds the Vietnamese title and "bar2" the title for any other language.
+                Title = LorlaNor.SysFunc.Cat_Dau(CommandInfo[((M_LAN.Equals("V")) ? "bar" : "bar2")].ToString());
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -337,6 +339,7 @@ namespace Arso5
                     //add LanguageID 
                     ((JalroTra.Form)oBrowse.frmBrw).LanguageID = "Arso5_1";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -391,6 +394,7 @@ namespace Arso5
             // Ctrl+R and Ctrl+L.
             _Form.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _Form.Visibility = Visibility.Hidden;
             };

@@ -32,6 +32,7 @@ namespace GLBK2_KH
         public static string sTitle = "";
         public static string No_co = "*";
         static FrmFilter _Form = null;
+        static bool browseClosed;
         static FormBrowse oBrowse;
         static DataSet dstmp;
 
@@ -46,11 +47,12 @@ namespace GLBK2_KH
 
 
             CommandInfo = LorlaNor.SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            sTitle = SysFunc.Cat_Dau(CommandInfo["title"].ToString()); if (M_LAN != "V") sTitle = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                sTitle = SysFunc.Cat_Dau(CommandInfo["title"].ToString()); if (M_LAN != "V") sTitle = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
+                browseClosed = false;
 
                 LorlaNor.SysFunc.LoadIcon(_Form);
                 _Form.Title = sTitle;
@@ -210,6 +212,7 @@ namespace GLBK2_KH
                 {
                     ((Form)oBrowse.frmBrw).LanguageID = "Glbk2_KHBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     // Tat Form Filter 
                     _Form.Close();
 
@@ -238,6 +241,7 @@ namespace GLBK2_KH
          
             _Form.Closing += new CancelEventHandler((_ss, _ee) =>
             {
+                if (browseClosed) return;
                 _ee.Cancel = true;
                 LorlaNor.SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Hidden;

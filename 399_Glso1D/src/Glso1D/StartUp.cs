@@ -33,6 +33,7 @@ namespace Glso1D
         public static string Tk_loc = "333";
         public static string Parameter = "";
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static string _strSum = string.Empty;
 
@@ -68,15 +69,16 @@ namespace Glso1D
             M_IP_TIEN_NT = SysObj.GetOption("M_IP_TIEN_NT").ToString();
 
             CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
-            Parameter = CommandInfo["parameter"].ToString().Trim();
-            // Any language other than "V" uses the second title.
-            if (M_LAN != "V")
-                Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
 
             if (CommandInfo != null)
             {
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString());
+                Parameter = CommandInfo["parameter"].ToString().Trim();
+                // Any language other than "V" uses the second title.
+                if (M_LAN != "V")
+                    Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString());
                 _Form = new FrmFilter();
+                browseClosed = false;
                 SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;
                 _Form.ShowDialog();
@@ -519,6 +521,7 @@ namespace Glso1D
                 {
                     oBrowse.frmBrw.LanguageID = "GLSO1DBrowse";
                     oBrowse.ShowDialog();
+                    browseClosed = true;
                     _Form.Close();
 
                 }
@@ -548,10 +551,11 @@ namespace Glso1D
             // Focus is set at Background priority so it runs after the form has been made visible
             // and laid out.
             _Form.Dispatcher.BeginInvoke(new Action(() => { _Form.txttk.IsFocus = true; }), System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the form only collapses. The same instance is then reused
-            // on the next press.
+            // While the browse is open, closing is cancelled and the form only collapses. The same
+            // instance is then reused on the next press.
             _Form.Closing += new System.ComponentModel.CancelEventHandler((ss, ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Collapsed;

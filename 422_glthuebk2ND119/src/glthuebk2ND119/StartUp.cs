@@ -196,7 +196,8 @@ namespace glthuebk2ND119
                 }
                 // The old detail table is removed before the new one is added, since two tables
                 // with the same name cannot share the set.
-                dsReport.Tables.Remove("tbDetail");
+                if (dsReport.Tables.Contains("tbDetail"))
+                    dsReport.Tables.Remove("tbDetail");
                 ds = JalroTra.Sql.ExcuteReader(cmd);
                 DataTable dt1 = ds.Tables[0];
                 ds.Tables.Remove(dt1);

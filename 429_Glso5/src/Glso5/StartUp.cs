@@ -47,12 +47,12 @@ namespace Glso5
 			// This row supplies the title, procedure name, account parameter and report file used
 			// below.
 			CommandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-            Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString()); 
-            // title2 is used whenever the language is not "V".
-            if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString()); ;     
-            TKhoan = CommandInfo["parameter"].ToString().Split(',')[0];
             if (CommandInfo != null)
 			{
+                Title = SysFunc.Cat_Dau(CommandInfo["title"].ToString()); 
+                // title2 is used whenever the language is not "V".
+                if (M_LAN != "V") Title = SysFunc.Cat_Dau(CommandInfo["title2"].ToString()); ;     
+                TKhoan = CommandInfo["parameter"].ToString().Split(',')[0];
 				_Form = new FrmFilter();
 				SysFunc.LoadIcon(_Form);
                 _Form.Title = Title;

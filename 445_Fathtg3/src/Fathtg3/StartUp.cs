@@ -34,6 +34,7 @@ namespace Fathtg3
         public static string[] Parameters = null;
 
         public static FrmLoc _frmLoc;
+        private static bool browseClosed;
         public static int g_nam = 0;
         public static int g_tuky = 0;
         public static int g_denky = 0;
@@ -72,11 +73,12 @@ namespace Fathtg3
                 M_NGAY_KY1 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
 
                 commandInfo = SysFunc.GetCommandInfo(SysObj, Menu_Id);
-                Parameters = commandInfo["parameter"].ToString().Trim().Split(';');
 
                 if (commandInfo != null)
                 {
+                    Parameters = commandInfo["parameter"].ToString().Trim().Split(';');
                     _frmLoc = new FrmLoc();
+                    browseClosed = false;
                     // Language "V" takes the title from "bar". Any other language takes it from
                     // "bar2".
                     _frmLoc.Title = (M_LAN.ToString().Equals("V") ? SysFunc.Cat_Dau(commandInfo["bar"].ToString()) : SysFunc.Cat_Dau(commandInfo["bar2"].ToString()));
@@ -190,6 +192,7 @@ namespace Fathtg3
                 oBrowse.frmBrw.LanguageID = "Fathtg3_1";
                 // This blocks until the grid closes, and only then is the filter form closed.
                 oBrowse.ShowDialog();
+                browseClosed = true;
                 _frmLoc.Close();
             }
         }
@@ -205,10 +208,11 @@ namespace Fathtg3
                 _frmLoc.txtNam.Focus();
             }), DispatcherPriority.Background);
 
-            // Closing is cancelled and the form hidden, so the same filter form and its inputs are
-            // kept for the next reload.
+            // While the grid is open, closing is cancelled and the form hidden, so the same filter
+            // form and its inputs are kept for the next reload.
             _frmLoc.Closing += new CancelEventHandler((object ss, CancelEventArgs ee) =>
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 _frmLoc.Visibility = System.Windows.Visibility.Hidden;
             });

@@ -416,7 +416,7 @@ namespace TNCNTN
                 TextBox textBox = sender as TextBox;
 
                 textBox.SelectedText = Environment.NewLine;
-                textBox.SelectionStart = textBox.SelectionStart + 1;
+                textBox.SelectionStart = textBox.SelectionStart + Environment.NewLine.Length;
                 textBox.SelectionLength = 0;
             }
         }

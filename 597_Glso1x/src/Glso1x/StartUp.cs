@@ -33,6 +33,7 @@ namespace Glso1x
 
         #region private Attribute
         private static FrmFilter _Form;
+        private static bool browseClosed;
         private static FormBrowse oBrowse;
         private static string _parameter;
         public static string Title = "";
@@ -82,6 +83,7 @@ namespace Glso1x
             if (CommandInfo != null)
             {
                 _Form = new FrmFilter();
+                browseClosed = false;
                 _Form.Title = Title;
                 _Form.ShowDialog();
             }
@@ -190,8 +192,10 @@ namespace Glso1x
                     cmd.Parameters.Add("@gop_tk", SqlDbType.Int).Value = gop_tk;
                     cmd.Parameters.Add("@Ma_dvcs", SqlDbType.VarChar).Value = ma_dvcs;
                     cmd.Parameters.Add("@add_sohd_ngay_hd", SqlDbType.Int).Value = isAddColNgay_sohd;
-                    dstmp.Tables.Remove("tableDetail");
-                    dstmp.Tables.Remove("tabledk_tk_ck");
+                    if (dstmp.Tables.Contains("tableDetail"))
+                        dstmp.Tables.Remove("tableDetail");
+                    if (dstmp.Tables.Contains("tabledk_tk_ck"))
+                        dstmp.Tables.Remove("tabledk_tk_ck");
                     dstmp = Sql.ExcuteReader(cmd);
                     if (dstmp != null && dstmp.Tables.Count > 0)
                     {
@@ -311,6 +315,7 @@ namespace Glso1x
                     oBrowse.frmBrw.LanguageID = "Glso1xBrowse";
                    
                     oBrowse.ShowDialog();                    
+                    browseClosed = true;
                     _Form.Close();
                 }
             }
@@ -350,10 +355,11 @@ namespace Glso1x
                 _Form.txttk.IsFocus = true;
             })
             , System.Windows.Threading.DispatcherPriority.Background);
-            // Closing is cancelled and the form is only hidden, so the same filter instance and
-            // its values survive for the next reopen.
+            // While the browse is open, closing is cancelled and the form is only hidden, so the
+            // same filter instance and its values survive for the next reopen.
             _Form.Closing += delegate(object ss, System.ComponentModel.CancelEventArgs ee)
             {
+                if (browseClosed) return;
                 ee.Cancel = true;
                 SysFunc.SetControl(_Form);
                 _Form.Visibility = Visibility.Hidden;
