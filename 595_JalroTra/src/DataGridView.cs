@@ -1139,7 +1139,7 @@ namespace JalroTra
             try
             {
                 CellValuePresenter p = CellValuePresenter.FromCell(e.Cell);
-                AutoCompleteTextBox txt = (p.Editor as ControlHostEditor).GetAutoCompleteControl();
+                AutoCompleteTextBox txt = (p != null && p.Editor is ControlHostEditor) ? (p.Editor as ControlHostEditor).GetAutoCompleteControl() : null;
                 if (p != null && p.Editor.GetType().Name.Equals("ControlHostEditor"))
                 {
                     if (txt != null)
@@ -1519,7 +1519,7 @@ namespace JalroTra
                         {
                             bool IsNext = true;
                             CellValuePresenter p = CellValuePresenter.FromCell(curCell);
-                            if (Tag != null && Tag is bool && (bool)Tag == true)
+                            if (Tag != null && Tag is bool && (bool)Tag == true && p != null)
                             {
                                 if (!p.IsInEditMode)
                                 {
@@ -1692,7 +1692,7 @@ namespace JalroTra
             {
                 if (ActiveCell == null)
                     return false;
-                else if (ActiveCell.Value == null && !string.IsNullOrEmpty(OldValueOfCell)) return true;
+                else if (ActiveCell.Value == null) return !string.IsNullOrEmpty(OldValueOfCell);
                 else return ActiveCell.Value.ToString() != OldValueOfCell;
             }
         }
