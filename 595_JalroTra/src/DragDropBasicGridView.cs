@@ -211,6 +211,7 @@ namespace JalroTra
             }
             int oldDtRecIndex = -1;
             int newDtRecIndex = -1;
+            bool hasNewDtRecIndex = false;
             // Sequence numbers are changed only when the bound table has both stt_rec and
             // stt_rec0.
             if (dtSource.Columns.Contains("stt_rec0") && dtSource.Columns.Contains("stt_rec"))
@@ -219,6 +220,7 @@ namespace JalroTra
                 string valNew = ((moved.Record as DataRecord).DataItem as DataRowView)["stt_rec0"].ToString();
                 if (Int32.TryParse(valOld, out oldDtRecIndex) && Int32.TryParse(valNew, out newDtRecIndex))
                 {
+                    hasNewDtRecIndex = true;
 
                     DataSet ds = (grid.DataSource as DataView).Table.DataSet;
                     bool isDragWithGrid0 = false;
@@ -325,7 +327,7 @@ namespace JalroTra
             // the new place, and the original is removed.
             DataRow dr = dtSource.NewRow();
             dr.ItemArray = ((moving.Record as DataRecord).DataItem as DataRowView).Row.ItemArray;
-            if (dtSource.Columns.Contains("stt_rec0")) dr["stt_rec0"] = String.Format(Sys.Var["M_FORMAT_stt_rec0"].ToString(), newDtRecIndex);
+            if (dtSource.Columns.Contains("stt_rec0") && hasNewDtRecIndex) dr["stt_rec0"] = String.Format(Sys.Var["M_FORMAT_stt_rec0"].ToString(), newDtRecIndex);
             // Moving up: inserting at the target pushes the original down by one, so it is removed
             // at old plus one. With rows 0 to 4, dragging 3 onto 1 inserts at 1 and removes at 4.
             if ((moving.Record as DataRecord).Index > (moved.Record as DataRecord).Index)
