@@ -44,6 +44,7 @@ namespace JalroTra
                 //MsgBox.show như chưa từng tồn tại xảy ra. 
                 do
                 {
+                    System.Windows.Forms.Application.DoEvents();
                 } while (Keyboard.IsKeyDown(Key.Return));
 
                 // Set focus lại vào control trước
@@ -172,6 +173,7 @@ namespace JalroTra
                 //MsgBox.show như chưa từng tồn tại xảy ra. 
                 do
                 {
+                    System.Windows.Forms.Application.DoEvents();
                 } while (Keyboard.IsKeyDown(Key.Return));
 
                 // Set focus lại vào control trước
