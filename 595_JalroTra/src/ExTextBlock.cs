@@ -70,6 +70,7 @@ namespace JalroTra
                 DockPanel _panel = _smain as DockPanel;
                 HeaderPrefixArea prefix = null;
                 HeaderLabelArea headerlabel = null;
+                int _labelIndex = -1;
                 for (int i = 0; i < _panel.Children.Count; i++)
                 {
                     var _item = _panel.Children[i];
@@ -80,6 +81,7 @@ namespace JalroTra
                     else if (_item.GetType().Name.Equals("HeaderLabelArea"))
                     {
                         headerlabel = _item as HeaderLabelArea;
+                        _labelIndex = i;
                         _panel.Children.Remove(headerlabel);
                         // Removing a child shifts the later children down by one, so the index
                         // steps back to avoid skipping one.
@@ -142,6 +144,10 @@ namespace JalroTra
                     _header.Children.Add(_splitter);
                     _panel.Children.Add(_header);
 
+                }
+                else if (headerlabel != null)
+                {
+                    _panel.Children.Insert(_labelIndex, headerlabel);
                 }
             }
         }
