@@ -237,7 +237,7 @@ namespace JalroTra
         {
 
         }
-        return (System.Windows.Media.LinearGradientBrush)FormParent.FindResource("FormBackground");
+        return (System.Windows.Media.LinearGradientBrush)(FormParent != null ? FormParent.FindResource("FormBackground") : Application.Current?.TryFindResource("FormBackground"));
       }
     }
   }
@@ -286,7 +286,7 @@ namespace JalroTra
         {
 
         }
-        return (System.Windows.Media.LinearGradientBrush)FormParent.FindResource("FormBackground");
+        return (System.Windows.Media.LinearGradientBrush)(FormParent != null ? FormParent.FindResource("FormBackground") : Application.Current?.TryFindResource("FormBackground"));
       }
     }
   }
