@@ -393,9 +393,9 @@ namespace JalroTra
                                     // the ParentName write would fire FrmDesigner_ColumnChanged,
                                     // which would call ChangeParent again for the same move.
                                     _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-                                    DataView dv = GrdProperty.DataContext as DataView;
-                                    // dv is the filtered DefaultView, so dv[0] is whichever row
-                                    // the property panel currently shows.
+                                    DataView dv = new DataView(_dsCurrent.Tables[0], "Name = '" + control.Name + "'", "", DataViewRowState.CurrentRows);
+                                    // dv is filtered to the moved control's name, so dv[0] is
+                                    // that control's row.
                                     dv[0]["GridRow"] = pos.iRow;
                                     dv[0]["GridColumn"] = pos.iColumn;
                                     dv[0]["ParentName"] = (_newParent as GridLayout).Name;
@@ -422,7 +422,7 @@ namespace JalroTra
                         if (GrdProperty.DataContext != null)
                         {
                             _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-                            DataView dv = GrdProperty.DataContext as DataView;
+                            DataView dv = new DataView(_dsCurrent.Tables[0], "Name = '" + control.Name + "'", "", DataViewRowState.CurrentRows);
                             dv[0]["ParentName"] = (_newParent as StackPanel).Name;
                             _dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                         }
@@ -441,7 +441,7 @@ namespace JalroTra
                                 if (GrdProperty.DataContext != null)
                                 {
                                     _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-                                    DataView dv = GrdProperty.DataContext as DataView;
+                                    DataView dv = new DataView(_dsCurrent.Tables[0], "Name = '" + control.Name + "'", "", DataViewRowState.CurrentRows);
                                     dv[0]["GridRow"] = pos.iRow;
                                     dv[0]["GridColumn"] = pos.iColumn;
                                     dv[0]["ParentName"] = (_newParent as Grid).Name;
@@ -474,10 +474,10 @@ namespace JalroTra
                                 if (GrdProperty.DataContext != null)
                                 {
                                     _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
-                                    DataView dv = GrdProperty.DataContext as DataView;
+                                    DataView dv = new DataView(_dsCurrent.Tables[0], "Name = '" + control.Name + "'", "", DataViewRowState.CurrentRows);
                                     dv[0]["GridRow"] = pos.iRow;
                                     dv[0]["GridColumn"] = pos.iColumn;
-                                    dv[0]["ParentName"] = (_newParent as GridLayout).Name;
+                                    dv[0]["ParentName"] = (_newParent as DragDropBasicGridView).Name;
                                     _dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                                 }
                             }
@@ -488,11 +488,11 @@ namespace JalroTra
                             {
                                 _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                                 DataView dv = GrdProperty.DataContext as DataView;
-                                dv[0]["ParentName"] = (_newParent as GridLayout).Name;
+                                dv[0]["ParentName"] = (_newParent as DragDropBasicGridView).Name;
                                 _dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                             }
                         }
-                        (_newParent as GridLayout).Children.Add(control);
+                        (_newParent as DragDropBasicGridView).Children.Add(control);
                         control.UpdateLayout();
                         break;
                 }
