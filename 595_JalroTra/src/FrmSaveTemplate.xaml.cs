@@ -122,7 +122,7 @@ namespace JalroTra
                     myCommandUpdate.Parameters.Add(new SqlParameter("@host", SqlDbType.NVarChar)).Value = System.Environment.MachineName;
                     myCommandUpdate.ExecuteNonQuery();
                     // Then insert template 
-                    SqlCommand cmdNewSttMau = new SqlCommand("SELECT MAX(stt_mau) FROM dmtemplate");
+                    SqlCommand cmdNewSttMau = new SqlCommand("SELECT ISNULL(MAX(stt_mau), 0) FROM dmtemplate");
                     // The next stt_mau is MAX + 1; for example, a highest value of 41 gives 42.
                     newSttMau = (int)Sql.ExcuteScalar(cmdNewSttMau);
                     newSttMau++;
