@@ -178,7 +178,7 @@ namespace JalroTra
                         // Number -2 is the client-side timeout code; the message text check also
                         // catches timeouts reported without it.
                         if (ex.Number == -2 || ex.Message.IndexOf("Timeout expired", StringComparison.OrdinalIgnoreCase) >= 0) {
-                            int curTimeout = cmdCopy.CommandTimeout;
+                            int curTimeout = cmdCopy != null ? cmdCopy.CommandTimeout : cmd.CommandTimeout;
                             FrmTimeout frm = new FrmTimeout(curTimeout);
                             if (frm.ShowDialog() == true) {
                                 int nminute = frm.Minute;
@@ -208,6 +208,8 @@ namespace JalroTra
                         } else {
                             MessageBox.Show(SysLib.SqlErrMsg.GetMessage(ex), Var.M_FAST_VER, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         }
+                    } else {
+                        MessageBox.Show(SysLib.SqlErrMsg.GetMessage(ex), Var.M_FAST_VER, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
                 }
 
@@ -352,7 +354,8 @@ namespace JalroTra
         public static int ExcuteBulkCopy(DataTable tbCopy)
         {
             int lret = 0;
-            SqlBulkCopy v = new SqlBulkCopy(Sql.ConnHelper.GetConnection());
+            SqlConnection conn = Sql.ConnHelper.GetConnection();
+            SqlBulkCopy v = new SqlBulkCopy(conn);
             try {
 
                 v.BatchSize = 500;
@@ -367,6 +370,12 @@ namespace JalroTra
                 lret = -1;
                 MessageBox.Show(string.Format("Ex catch: {0}", ex.Message), Var.M_FAST_VER, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
+            try {
+                v.Close();
+                Sql.ConnHelper.FreeConnection(conn);
+            } catch (Exception exa) {
+                var st = exa;
+            }
             return lret;
         }
         /// <summary>
@@ -375,7 +384,9 @@ namespace JalroTra
         public static int ExcuteBulkCopy2(string sqlTable, DataTable tbCopy, string strFieldMapping)
         {
             int lret = 0;
-            SqlBulkCopy bulkCopy = new SqlBulkCopy(Sql.ConnHelper.GetConnection());
+            SqlConnection conn = Sql.ConnHelper.GetConnection();
+            SqlBulkCopy bulkCopy = new SqlBulkCopy(conn);
+            try {
 
             bulkCopy.BatchSize = 500; // put some batch size. Useful for large datasets
             // BulkCopyTimeout is in seconds.
@@ -387,6 +398,10 @@ namespace JalroTra
                 bulkCopy.ColumnMappings.Add(pairCol[1], pairCol[0]); //this mapps column1 from your dataset with column1 in db, col2 with col2 etc.
             }
             bulkCopy.WriteToServer(tbCopy); // this writes all the data to the server
+            } finally {
+                bulkCopy.Close();
+                Sql.ConnHelper.FreeConnection(conn);
+            }
             return lret;
         }
 
@@ -477,6 +492,8 @@ namespace JalroTra
                     SqlCommand cmd = new SqlCommand(sql);
                     cmd.Parameters.Add("@Tblname", SqlDbType.NVarChar).Value = tablename;
                     DataSet dst = Sql.ExcuteReader(cmd);
+                    if (dst.Tables.Count == 0)
+                        return new string[0];
 
                     var arrStr = dst.Tables[0].Rows.Cast<DataRow>().Select(x => x[0].ToString())
                             .OrderBy(a => a).ToArray();
@@ -494,7 +511,10 @@ namespace JalroTra
                     // than once. Cached after the first call.
                     string cmdID2 = ("select column_name from information_schema.columns where domain_name = 'udt_tien_nt' OR domain_name = 'udt_gia_nt'");
                     SqlCommand cmd2 = new SqlCommand(cmdID2);
-                    var dt2 = Sql.ExcuteReader(cmd2).Tables[0];
+                    DataSet dst2 = Sql.ExcuteReader(cmd2);
+                    if (dst2.Tables.Count == 0)
+                        return new string[0];
+                    var dt2 = dst2.Tables[0];
 
                     dicFCfields = dt2.Rows.Cast<DataRow>().Select(x => x[0].ToString())
                             .OrderBy(a => a).ToArray();
