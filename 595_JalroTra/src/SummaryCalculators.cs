@@ -58,7 +58,7 @@ namespace JalroTra
             
             decimal value;
             // A non-numeric Value is returned unchanged whatever the option.
-            if (!decimal.TryParse(Value.ToString(), out value)) return this.Value;
+            if (Value == null || !decimal.TryParse(Value.ToString(), out value)) return this.Value;
             
             try
             {
