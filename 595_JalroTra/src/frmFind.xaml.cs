@@ -84,6 +84,7 @@ namespace JalroTra
                 {
                     if (valCell > jCue)
                     {
+                        iNext = iCue;
                         jNext = jCue;
                         isHave = true;
                     }
@@ -181,14 +182,14 @@ namespace JalroTra
                         // matches.
                         if (!chkCase.IsChecked.Value)
                         {
-                            if (dr.Cells[jj].Value.ToString().ToLower().Contains( txtFind.Text.ToLower()))
+                            if (Convert.ToString(dr.Cells[jj].Value).ToLower().Contains( txtFind.Text.ToLower()))
                             {
                                 index.Add(i.ToString() + ',' + jj.ToString());
                             }
                         }
                         else
                         {
-                            if (dr.Cells[jj].Value.ToString().Contains(txtFind.Text))
+                            if (Convert.ToString(dr.Cells[jj].Value).Contains(txtFind.Text))
                             {
                                 index.Add(i.ToString() + ',' + jj.ToString());
                             }
