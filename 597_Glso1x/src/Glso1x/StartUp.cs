@@ -144,6 +144,7 @@ namespace Glso1x
                     // so EXEC runs whichever procedure that row names.
                     cmd.CommandText =
                         @"EXEC @store @tk, @ngay_ct1, @ngay_ct2, @gop_tk, @Ma_dvcs, @add_sohd_ngay_hd";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = store;
                     cmd.Parameters.Add("@tk", SqlDbType.VarChar).Value = tk;
                     // An empty date is sent as an empty string. Any other date is sent as eight
@@ -165,6 +166,7 @@ namespace Glso1x
                         // The print data set gets copies. The grid binds to dstmp's own detail
                         // table, so edits or filters in the grid do not reach these copies until
                         // Print copies them over.
+                        dsGlso1x.Tables.Clear();
                         dsGlso1x.Tables.Add(CreateTableInfo(tu_ngay, den_ngay, tk, ten_tk, ngay_ms).Copy());
                         dsGlso1x.Tables.Add(dstmp.Tables["tabledk_tk_ck"].Copy());
                         dsGlso1x.Tables.Add(dstmp.Tables["tableDetail"].Copy());
