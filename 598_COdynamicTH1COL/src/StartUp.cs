@@ -238,6 +238,7 @@ namespace COdynamicTH1_COL
                 {
                     DateTime sartdatetime = (DateTime)_frmSearch.TxtStartDateTime.Value;
                     DateTime endatetime = (DateTime)_frmSearch.TxtEndDateTime.Value;
+                    KindStyleReport = KindReport ? 1 : 2;
 
                     cmd.Parameters["@StartDate"].Value = sartdatetime.ToString("yyyyMMdd");
                     cmd.Parameters["@EndDate"].Value = endatetime.ToString("yyyyMMdd");
@@ -356,6 +357,7 @@ namespace COdynamicTH1_COL
 
             int ret;
             if (!int.TryParse(_frmSearch.cbMauBaoCao2.Value.ToString(), out ret)) ret = 1;
+            KindReport = ret != 1;
 
             string advFilter = _frmSearch.GetAdvFilter();
 
