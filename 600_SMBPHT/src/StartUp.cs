@@ -216,7 +216,7 @@ namespace SMBPHT
                     {
                         // CheckDeleteListId returns a usage count, and the entry is only deletable
                         // when it is zero or less.
-                        SqlCmd = new SqlCommand("exec dbo.CheckDeleteListId @ma_dm, @" + SqlTableKey);
+                        SqlCmd = new SqlCommand("exec dbo.CheckDeleteListId @ma_dm, @" + SqlTableKey + ", @notvalue");
                         SqlCmd.Parameters.Add("@ma_dm", System.Data.SqlDbType.VarChar).Value = sqlTableName;
                         SqlCmd.Parameters.Add("@" + SqlTableKey, System.Data.SqlDbType.VarChar).Value = currSqlTableKey;
                         SqlCmd.Parameters.Add("@notvalue", System.Data.SqlDbType.VarChar).Value = "dmbppx";
