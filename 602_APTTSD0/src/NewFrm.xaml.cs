@@ -45,8 +45,7 @@ namespace APTTSD0
         /// </summary>
         private decimal t_tt_qd0_old = 0;
         /// <summary>
-        /// The currency as last loaded or selected. A change against it resets amounts and sets the
-        /// save flag.
+        /// The currency as last loaded or selected. A change against it resets amounts.
         /// </summary>
         private string ma_nt_old = "";
 
@@ -403,7 +402,7 @@ namespace APTTSD0
         {
             // An empty date is reset to now before the cast below, which would fail on it. The
             // chosen date is shared through StartUp.m_ngay_ct.
-            if (txtNgayCT.Value.ToString() == "") txtNgayCT.Value = DateTime.Now;
+            if (txtNgayCT.Value == null || txtNgayCT.Value.ToString() == "") txtNgayCT.Value = DateTime.Now;
                 
             StartUp.m_ngay_ct = (DateTime)txtNgayCT.Value;
         }
@@ -545,8 +544,8 @@ namespace APTTSD0
             cmd.Parameters.Add("@t_tt", SqlDbType.Decimal).Value = txtT_TT.Value;
             cmd.Parameters.Add("@t_tt_nt0", SqlDbType.Decimal).Value = t_tt_nt0;
             cmd.Parameters.Add("@t_tt_nt_old", SqlDbType.Decimal).Value = t_tt_qd0_old;
-            // The flag is 1 only when the currency being saved differs from ma_nt_old.
-            if(ma_nt != ma_nt_old)
+            // The flag is 1 only when the currency being saved differs from the one in the grid record.
+            if(ma_nt != currRecord.Cells["ma_nt"].Value.ToString())
                 cmd.Parameters.Add("@ma_nt_changed", SqlDbType.Int).Value = 1;
             else
                 cmd.Parameters.Add("@ma_nt_changed", SqlDbType.Int).Value = 0;
