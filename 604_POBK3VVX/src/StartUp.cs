@@ -324,7 +324,7 @@ namespace POBK3VVX
                             switch (LoaiBc)
                             {
                                 case 1:
-                                    sumFields = new string[] { "so_luong", "tien" };
+                                    sumFields = new string[] { "so_luong", "tien_nt", "tien" };
                                     filter = CommandInfo["Ebrowse2"].ToString().Split('|')[0];                                    
                                     break;
                                 case 2:
