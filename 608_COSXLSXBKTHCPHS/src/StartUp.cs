@@ -90,6 +90,7 @@ namespace COSXLSX.BKTHCPHS
                     // The procedure name is passed as a variable. T-SQL EXEC accepts a variable
                     // holding a procedure name.
                     cmd.CommandText = "EXEC @store @ma_ytcp, @nam, @thang, @ma_dvcs";
+                    cmd.Parameters.Clear();
                     cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = strstore[0];
                     cmd.Parameters.Add("@ma_ytcp", SqlDbType.VarChar).Value = ma_ytcp;
                     cmd.Parameters.Add("@nam", SqlDbType.Int).Value = nam;
