@@ -203,7 +203,7 @@ namespace SOQS_HDDT
             DataRecord r = oBrowse.ActiveRecord;
             if (r != null && r.RecordType == RecordType.DataRecord)
             {
-                if (SysFunc.CheckPermission(SysObj, currActionTask, Menu_Id))
+                if (SysFunc.CheckPermission(SysObj, ActionTask.Delete, Menu_Id))
                 {
                     var ten_qs = GetCurrKeyValueToString(r, "ten_qs");
                     var ma_ncc = GetCurrKeyValueToString(r, "ma_ncc");
