@@ -213,7 +213,7 @@ namespace BraviLor
                 if (!Directory.Exists(reportFolder))
                     Directory.CreateDirectory(reportFolder);
 
-                File.Copy(templateFile, strOutput, true);
+                File.Copy(templateFile, reportFile, true);
 
                 var xtra = XtraReport.FromFile(reportFile, true);
                 FillReport(browse, xtra);
