@@ -115,6 +115,7 @@ namespace APCD1LK
 
                 // Only the procedure name is concatenated into the text; the filter values are
                 // sent as parameters.
+                cmd.Parameters.Clear();
                 cmd.CommandText = "Exec " + commandInfo["store_proc"] + "  @ctTuNg, @ctDenNg, @ctKyTruoc, @condition,@tk_du,@groupcol,@no_co";
                 // Dates are sent as yyyyMMdd text, a form SQL Server reads the same way under any
                 // language setting.
@@ -131,6 +132,7 @@ namespace APCD1LK
                 // Table order is fixed: 0 is tbInfo, 1 is tbChiTiet (the entries searched by F5),
                 // and 2 is tbDetail (the totals shown in the grid). The renames below depend on
                 // these positions.
+                dsReport.Tables.Clear();
                 dsReport.Tables.Add(GetTableInfo(ctTuNg, ctDenNg, tk, ten_tk,ten_tk2));
                 dsReport.Tables.Add(ds.Tables[0].Copy());
                 dsReport.Tables.Add(ds.Tables[1].Copy());
