@@ -99,11 +99,11 @@ namespace ARSO2MKH
                 _dsIN.Tables["tbTotalBalance"].DefaultView.RowFilter = "ma_kh = '" + ma_kh + "'";
                 _dsIN.Tables["tbDetail"].DefaultView.RowFilter = "ma_kh = '" + ma_kh + "'";
 
-                // Names are read from StartUp's view by the same index i, so Records must list
-                // customers in that view's order.
-                rInfo["ma_kh"]  = StartUp.DataSourceReport.Tables["tbTotalBalance"].DefaultView[i]["ma_kh"].ToString().Trim();
-                rInfo["ten_kh"] = StartUp.DataSourceReport.Tables["tbTotalBalance"].DefaultView[i]["ten_kh"].ToString().Trim();
-                rInfo["ten_kh2"] = StartUp.DataSourceReport.Tables["tbTotalBalance"].DefaultView[i]["ten_kh2"].ToString().Trim();
+                // Names are read from the working view, which the filter above limits to this
+                // customer.
+                rInfo["ma_kh"]  = _dsIN.Tables["tbTotalBalance"].DefaultView[0]["ma_kh"].ToString().Trim();
+                rInfo["ten_kh"] = _dsIN.Tables["tbTotalBalance"].DefaultView[0]["ten_kh"].ToString().Trim();
+                rInfo["ten_kh2"] = _dsIN.Tables["tbTotalBalance"].DefaultView[0]["ten_kh2"].ToString().Trim();
 
                 // An unknown or empty code yields a Dmkh whose three fields are null.
                 Dmkh dmKh = Dmkh.List[ma_kh];
@@ -142,6 +142,11 @@ namespace ARSO2MKH
                 if (!(this.Records[i] is DataRecord row) || row.Cells["tag"].Value.ToString() == "False") continue;
                 if (macus != "") macus += ",";
                 macus += "'" + row.Cells["ma_kh"].Value.ToString().Trim() + "'";
+            }
+            if (macus == "")
+            {
+                Close();
+                return;
             }
             _dsIN.Tables["tbTotalBalance"].DefaultView.RowFilter = "ma_kh IN (" + macus + ")";
             _dsIN.Tables["tbDetail"].DefaultView.RowFilter = "ma_kh IN (" + macus + ")";
