@@ -157,14 +157,14 @@ namespace FAbtpbts_Tao
                 }
                 else
                 {
-                    if (CheckSoct_Trung(txtso_ct2.Text) == 1 && k == 1)
+                    if (CheckSoct_Trung(txtso_ct2.Text) == 1 && k == 0)
                     {                        
                         if (ExMessageBox.Show(699, StartupBase.SysObj, "Số chứng từ đã tồn tại. Có lưu chứng từ này không?", "Xac nhan nhap lieu", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                         {
                             txtso_ct2.Focus(); return;
                         }
                     }
-                    if (CheckSoct_Trung(txtso_ct2.Text) == 2 && k == 1)
+                    if (CheckSoct_Trung(txtso_ct2.Text) == 2 && k == 0)
                     {
                         ExMessageBox.Show(694, StartupBase.SysObj, "Số chứng từ đã tồn tại.", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         txtso_ct2.Focus();
