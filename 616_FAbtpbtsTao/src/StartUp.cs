@@ -73,6 +73,7 @@ namespace FAbtpbts_Tao
                 // Parameters are passed by position, so their order must match the procedure
                 // signature named in the command info.
                 cmd.CommandText = "Exec " + CommandInfo["store_proc"] + " @Nam, @ky,@ky2, @Ma_dvcs";
+                cmd.Parameters.Clear();
                 cmd.Parameters.Add("@Nam", SqlDbType.Decimal).Value = nam;
                 cmd.Parameters.Add("@ky", SqlDbType.Decimal).Value = ky;
                 cmd.Parameters.Add("@ky2", SqlDbType.Decimal).Value = ky2;
@@ -210,7 +211,7 @@ namespace FAbtpbts_Tao
         }
 
         /// <summary>
-        /// F8 deletes, per marked row: the period's PK5 detail rows in ct00 first, then the master
+        /// F8 deletes, per marked row: the row's PK5 detail rows in ct00 first, then the master
         /// through FAbtpbts_Tao_F8.
         /// </summary>
         private void delButton_Click(object sender, RoutedEventArgs e)
@@ -255,15 +256,16 @@ namespace FAbtpbts_Tao
                 var sqlCmd = new SqlCommand();
 
                 DateTime dtendOfPeriod, dtstartOfPeriod;
-                dtstartOfPeriod = NgayTC.StartOfPeriod((int)nam, (int)ky);
-                dtendOfPeriod = NgayTC.EndOfPeriod((int)nam, (int)ky);
+                dtstartOfPeriod = NgayTC.StartOfPeriod(Convert.ToInt16(r["nam"]), Convert.ToInt16(r["ky"]));
+                dtendOfPeriod = NgayTC.EndOfPeriod(Convert.ToInt16(r["nam"]), Convert.ToInt16(r["ky"]));
 
                 // LTRIM/RTRIM let padded char codes match "PK5". BETWEEN includes both period
                 // ends.
-                sqlCmd.CommandText = "delete from ct00 where(ngay_ct between @ngay_ct1 and @ngay_ct2) and (LTRIM(RTRIM(ma_ct)) = @ma_ct)";
+                sqlCmd.CommandText = "delete from ct00 where(ngay_ct between @ngay_ct1 and @ngay_ct2) and (LTRIM(RTRIM(ma_ct)) = @ma_ct) and (LTRIM(RTRIM(stt_rec)) = @stt_rec)";
                 sqlCmd.Parameters.Add("@ngay_ct1", SqlDbType.DateTime).Value = dtstartOfPeriod;
                 sqlCmd.Parameters.Add("@ngay_ct2", SqlDbType.DateTime).Value = dtendOfPeriod;
                 sqlCmd.Parameters.Add("@ma_ct", SqlDbType.Char).Value = "PK5";
+                sqlCmd.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = r["stt_rec"].ToString().Trim();
                 SysObj.ExcuteNonQuery(sqlCmd); //for detail
 
                 SysObj.ExcuteNonQuery(commandDel); //for master
