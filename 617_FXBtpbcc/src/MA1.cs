@@ -268,8 +268,8 @@ namespace FXBtpbcc
         }
 
         /// <summary>
-        /// Runs F4 before F7, so the report data is read after the allocation has run. This path
-        /// skips the closed-period, empty-list and duplicate checks done in ToolBar_Cm_Moi.
+        /// Runs F4 before F7 when the period is not closed, so the report data is read after the
+        /// allocation has run. This path skips the empty-list and duplicate checks done in ToolBar_Cm_Moi.
         /// </summary>
         private void ToolBar_Cm_In()
         {
@@ -282,8 +282,12 @@ namespace FXBtpbcc
 
             tblInfo.Rows.Add(new object[] { ngay_ct1, ngay_ct2, ngay_loc }); 
 
-            cmdQuery.Parameters["@Action"].Value = "F4";//Phân bổ
-            JalroTra.StartupBase.SysObj.ExcuteReader(cmdQuery);
+            var ngay = LorlaNor.NgayTC.StartOfPeriod(nYear, nMonth);
+            if (ngay.Year*12 + ngay.Month > M_Ngay_ks.Year*12 + M_Ngay_ks.Month)
+            {
+                cmdQuery.Parameters["@Action"].Value = "F4";//Phân bổ
+                JalroTra.StartupBase.SysObj.ExcuteReader(cmdQuery);
+            }
 
             cmdQuery.Parameters["@Action"].Value = "F7";
             var data = JalroTra.StartupBase.SysObj.ExcuteReader(cmdQuery);
