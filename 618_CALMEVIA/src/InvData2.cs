@@ -283,6 +283,8 @@ namespace CALMEVIA
             //----
             string tmp_ma_nt0 = string.Empty;
             Dictionary<string, string> d_ctThue = new Dictionary<string, string>();
+            Dictionary<string, string> d_ctThueRec = new Dictionary<string, string>();
+            Dictionary<string, decimal[]> d_thueRec = new Dictionary<string, decimal[]>();
 
             //---
             decimal thue_suati = 0;
@@ -291,9 +293,9 @@ namespace CALMEVIA
             decimal thuekt = -1;
             //
             decimal thue0 = 0;
-            // thuekt and the thue* totals are declared once per call, not once per voucher. Every
-            // master row therefore receives the totals of all selected vouchers, and thuekt holds
-            // the last special code seen (-1 if none).
+            // thuekt and the thue* totals are reset for each voucher and kept by stt_rec, so each
+            // master row receives its own voucher's totals, and thuekt holds the last special
+            // code seen in that voucher (-1 if none).
             decimal thue35 = 0;
             decimal thue07 = 0;
             decimal thue5 = 0;
@@ -372,10 +374,10 @@ namespace CALMEVIA
                 {
                     string tmp_ma_ct = drPH["ma_ct"].ToString().Trim();
                     string cur_STT_REC = drPH["stt_rec"].ToString().Trim();
-                    // d_ctThue is keyed by voucher code, not by voucher, and is cleared only the
-                    // first time a code is seen. A later voucher of the same code starts from
-                    // whatever code the previous one left.
-                    if (!d_ctThue.ContainsKey(tmp_ma_ct)) { d_ctThue[tmp_ma_ct] = ""; }
+                    // d_ctThue is keyed by voucher code and is cleared for each voucher; the
+                    // result of each voucher is kept by stt_rec in d_ctThueRec.
+                    d_ctThue[tmp_ma_ct] = "";
+                    thuekt = -1; thue0 = 0; thue35 = 0; thue07 = 0; thue5 = 0; thue8 = 0;
                     //tinh toan % thue gtgt
                     thue_suati = TableCT.Rows
                         .OfType<DataRow>()
@@ -846,7 +848,7 @@ namespace CALMEVIA
                             decimal.TryParse(temp_2["thue"].ToString(), out thue);
                             decimal.TryParse(temp_2["ck"].ToString(), out ck);
 
-                            thanhtoan = tien - ck + thue;
+                            thanhtoan = tien + thue;
 
                             temp_2["t_tt"] = thanhtoan;
                         }
@@ -860,14 +862,15 @@ namespace CALMEVIA
                             temp_2["dc_nguoi_gui_hang"] = TableCT.Rows[i]["dc_nguoi_gui_hang"];
                             temp_2["mst_nguoi_gui_hang"] = TableCT.Rows[i]["mst_nguoi_gui_hang"];
                             temp_2["sodd_nguoi_gui_hang"] = TableCT.Rows[i]["sodd_nguoi_gui_hang"];
-                            // For partner 4, any filled transport or consignor field marks the
-                            // line xu_ly 5. A type 05 line is then set to 3 regardless.
-                            if (!string.IsNullOrEmpty(TableCT.Rows[i]["so_khung"].ToString().Trim()) || !string.IsNullOrEmpty(TableCT.Rows[i]["so_may"].ToString().Trim())
+                            // For partner 4, when the detail table has an xu_ly column, any filled
+                            // transport or consignor field marks the line xu_ly 5. A type 05 line
+                            // is then set to 3 regardless.
+                            if (dtDetail.Columns.Contains("xu_ly") && (!string.IsNullOrEmpty(TableCT.Rows[i]["so_khung"].ToString().Trim()) || !string.IsNullOrEmpty(TableCT.Rows[i]["so_may"].ToString().Trim())
                                 || !string.IsNullOrEmpty(TableCT.Rows[i]["bien_kiem_soat_ptvc"].ToString().Trim()) || !string.IsNullOrEmpty(TableCT.Rows[i]["ten_nguoi_gui_hang"].ToString().Trim())
                                 || !string.IsNullOrEmpty(TableCT.Rows[i]["dc_nguoi_gui_hang"].ToString().Trim()) || !string.IsNullOrEmpty(TableCT.Rows[i]["mst_nguoi_gui_hang"].ToString().Trim())
-                                || !string.IsNullOrEmpty(TableCT.Rows[i]["sodd_nguoi_gui_hang"].ToString().Trim()))
+                                || !string.IsNullOrEmpty(TableCT.Rows[i]["sodd_nguoi_gui_hang"].ToString().Trim())))
                                 temp_2["xu_ly"] = "5";
-                            if (TableCT.Rows[i]["ma_loai"].ToString().Trim() == "05") temp_2["xu_ly"] = "3";
+                            if (dtDetail.Columns.Contains("xu_ly") && TableCT.Rows[i]["ma_loai"].ToString().Trim() == "05") temp_2["xu_ly"] = "3";
                         }
                         // stt counts the voucher's own lines from 1. The discount and note rows
                         // added after the loop get no stt.
@@ -875,6 +878,8 @@ namespace CALMEVIA
                         dtDetail.Rows.Add(temp_2);
                         vat0++;
                     }
+                    d_ctThueRec[cur_STT_REC] = d_ctThue[tmp_ma_ct];
+                    d_thueRec[cur_STT_REC] = new decimal[] { thuekt, thue0, thue5, thue35, thue07, thue8 };
                     if (!(EInfo.Partner == 2))
                         if (TablePH.Columns.Contains("t_ck"))
                             if (!string.IsNullOrEmpty(drPH["t_ck"].ToString().Trim()))
@@ -953,8 +958,8 @@ namespace CALMEVIA
                                                     // && binds tighter than ||, so is_dc_giam is tested
                                                     // only for HD7; HD3, PNF, HD4 and HD5 always negate.
                                                     // The codes come from VoucherCode and the flag from
-                                                    // the first selected header, not from drPH.
-                                                    if (InvoiceIssuer.VoucherCode == "HD3" || InvoiceIssuer.VoucherCode == "PNF" || InvoiceIssuer.VoucherCode == "HD4" || InvoiceIssuer.VoucherCode == "HD5" || InvoiceIssuer.VoucherCode == "HD7" && TablePH.Rows[0]["is_dc_giam"].ToString().Trim() == "1")
+                                                    // drPH.
+                                                    if (InvoiceIssuer.VoucherCode == "HD3" || InvoiceIssuer.VoucherCode == "PNF" || InvoiceIssuer.VoucherCode == "HD4" || InvoiceIssuer.VoucherCode == "HD5" || InvoiceIssuer.VoucherCode == "HD7" && drPH["is_dc_giam"].ToString().Trim() == "1")
                                                     {
                                                         decimal tien = 0;
                                                         decimal.TryParse(temp_3["tien"].ToString().Trim(), out tien);
@@ -1299,7 +1304,7 @@ namespace CALMEVIA
                     // code is reported.
                     if (TablePH.Columns.Contains("ma_nt")) temp["ma_nt"] = (InvoiceIssuer.BaseCurrencyCode != TablePH.Rows[i]["ma_nt"].ToString().Trim() && InvoiceIssuer.M_RELEASED_FC != "1") ? InvoiceIssuer.BaseCurrencyCode : TablePH.Rows[i]["ma_nt"].ToString().Trim();
                     decimal tproHD = 0;
-                    if (TablePH.Columns.Contains("ty_gia_hd")) decimal.TryParse(TablePH.Rows[0]["ty_gia_hd"].ToString().Trim(), out tproHD);                    
+                    if (TablePH.Columns.Contains("ty_gia_hd")) decimal.TryParse(TablePH.Rows[i]["ty_gia_hd"].ToString().Trim(), out tproHD);
                     
                     // Exchange rate rules. When ty_gia_hd is 0, partners 4, 1 and 5 releasing in
                     // foreign currency use ty_giaf. Others use ty_gia, which is forced to 1 for a
@@ -1310,7 +1315,7 @@ namespace CALMEVIA
                     {
                         if (TablePH.Columns.Contains("ty_gia")) 
                         {
-                            if ((EInfo.Partner == 4 || EInfo.Partner == 1 || EInfo.Partner == 5) && (InvoiceIssuer.BaseCurrencyCode != TablePH.Rows[0]["ma_nt"].ToString().Trim() && InvoiceIssuer.M_RELEASED_FC == "1"))
+                            if ((EInfo.Partner == 4 || EInfo.Partner == 1 || EInfo.Partner == 5) && (InvoiceIssuer.BaseCurrencyCode != TablePH.Rows[i]["ma_nt"].ToString().Trim() && InvoiceIssuer.M_RELEASED_FC == "1"))
                                 temp["ty_gia"] = SysData.TryToDec(TablePH.Rows[i]["ty_giaf"].ToString().Trim());
                             else
                             {
@@ -1385,8 +1390,8 @@ namespace CALMEVIA
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
-                                if (TablePH.Columns.Contains("t_tien2"))
+                            if (TablePH.Columns.Contains("t_tien2"))
+                                if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
                                 {
                                     if ((InvoiceIssuer.BaseCurrencyCode != TablePH.Rows[i]["ma_nt"].ToString().Trim() && InvoiceIssuer.M_RELEASED_FC == "1"))
                                     {
@@ -1525,6 +1530,12 @@ namespace CALMEVIA
                         }
                     if (InvoiceIssuer.M_NHIEU_TS == 1)
                     {
+                        decimal[] x_thueRec;
+                        if (d_thueRec.TryGetValue(stt_rec_tmp, out x_thueRec))
+                        {
+                            thuekt = x_thueRec[0]; thue0 = x_thueRec[1]; thue5 = x_thueRec[2];
+                            thue35 = x_thueRec[3]; thue07 = x_thueRec[4]; thue8 = x_thueRec[5];
+                        }
                         temp["t_thuefree"] = thuekt;
                         temp["t_thue0"] = thue0;
                         temp["t_thue5"] = thue5;
@@ -1628,6 +1639,7 @@ namespace CALMEVIA
                     // codes, and a blank one means KT except for partner 4 HD7. The d_ctThue
                     // lookups below throw KeyNotFoundException when the code was set neither here
                     // nor in the line loop.
+                    if (d_ctThueRec.ContainsKey(stt_rec_tmp)) d_ctThue[ma_ct_tmp] = d_ctThueRec[stt_rec_tmp];
                     if (TablePH.Columns.Contains("ma_thue") && !InvoiceIssuer.IsNhieuts(ma_ct_tmp))
                     {
                         d_ctThue[ma_ct_tmp] = TablePH.Rows[i]["ma_thue"].ToString().Trim();
@@ -1665,7 +1677,7 @@ namespace CALMEVIA
                     // case. so_bk and ngay_bk exist here because the same partner, M_TT_AD_HDDT
                     // and st tests added them.
                     if (EInfo.Partner == 4 && InvoiceIssuer.M_TT_AD_HDDT.Equals("2")
-                        && (((ma_ct_tmp == "HD3" || ma_ct_tmp == "HD4" || (ma_ct_tmp.Equals("HD7") || ma_ct_tmp.Equals("PX7")) && TablePH.Rows[0]["is_dc_giam"].ToString().Trim() == "1")
+                        && (((ma_ct_tmp == "HD3" || ma_ct_tmp == "HD4" || ma_ct_tmp == "PNF" || ma_ct_tmp == "HD5" || (ma_ct_tmp.Equals("HD7") || ma_ct_tmp.Equals("PX7")) && TablePH.Rows[i]["is_dc_giam"].ToString().Trim() == "1")
                                 && (st == 2 || st == 4) && dtMaster.Columns.Contains("loai_vc_dc") && dtMaster.Columns.Contains("t_ck") && SysData.ToInt(temp["loai_vc_dc"]) == 9)
                             || (st == 3 && isKmDgia)))
                     {
