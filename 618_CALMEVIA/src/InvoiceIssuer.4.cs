@@ -55,9 +55,9 @@ namespace CALMEVIA
                 cmd.Parameters.Add("@isNotSuccess", SqlDbType.Bit).Value = true;
                 if (InvData2.TablePH.Columns.Contains("drd_hddt"))
                 {
-                    // The flag comes from the first row of the default view, so every voucher gets
-                    // the same value; it is true only when the trimmed text is exactly "1".
-                    cmd.Parameters.Add("@drd_hddt", SqlDbType.Bit).Value = InvData2.TablePH.DefaultView[0]["drd_hddt"].ToString().Trim() == "1";
+                    // The flag comes from the voucher's own row; it is true only when the trimmed
+                    // text is exactly "1".
+                    cmd.Parameters.Add("@drd_hddt", SqlDbType.Bit).Value = InvData2.TablePH.Rows[i]["drd_hddt"].ToString().Trim() == "1";
                 }
                 Sql.ExcuteNonQuery(cmd);
             }
