@@ -495,7 +495,7 @@ namespace CALMEVIA
                 // trường hợp phiếu điều chỉnh tiền mặc định là âm, check nếu có dòng tiền dương thì lệ phí là âm 
                 if (ds_ma_ct_dc_giam.Any(x => x.Equals(VoucherCode, StringComparison.OrdinalIgnoreCase)) && M_TT_AD_HDDT.Equals("2"))
                 {
-                    if (data.Tables[1].Rows.Cast<DataRow>().Where(o => o["thueSuat"].ToString() == "90").Where(b => ParseDecimal(b["tien"], 0) < 0).Any()) tong = -tong; //dong phieu có dối dấu cùng âm hoặc cùng dương
+                    if (data.Tables[1].Rows.Cast<DataRow>().Where(o => o["thue_suat"].ToString() == "90").Where(b => ParseDecimal(b["tien"], 0) < 0).Any()) tong = -tong; //dong phieu có dối dấu cùng âm hoặc cùng dương
                 }
                 newRow["ten_vt"] = GetMaLoai90(tong, tong, invHeader["ma_nt"].ToString().Trim());
                 // Some detail tables have no xu_ly column, so it is set only when present.
@@ -516,7 +516,7 @@ namespace CALMEVIA
 
             // This picks rows whose xu_ly equals tính chất 4, apart from the merged fee row, which
             // is marked -1.
-            DataRow[] rows = data.Tables[1].Rows.Cast<DataRow>().Where(r => r.Field<string>("xu_ly") == GetTinhChat("4") && r.Field<decimal?>("thue_suati")!=-1).ToArray();
+            DataRow[] rows = data.Tables[1].Rows.Cast<DataRow>().Where(r => data.Tables[1].Columns.Contains("xu_ly") && r.Field<string>("xu_ly") == GetTinhChat("4") && (!data.Tables[1].Columns.Contains("thue_suati") || r.Field<decimal?>("thue_suati")!=-1)).ToArray();
             if (!rows.Any()) return; //ko tinh chat 4
 
             for (int i = 0; i < rows.Length; i++)
