@@ -268,8 +268,9 @@ namespace Glgsctctgs
 
         private void txtStt_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // txtNgay_ct1.Value must already hold a DateTime here, since the cast throws on null.
+            // The number is rebuilt only while txtNgay_ct1.Value holds a DateTime.
             // This also fires when binding sets the prefix text.
+            if (!(txtNgay_ct1.Value is DateTime)) return;
             txtSo_lo.Text = StartUp.GetSo_lo(txtStt.Text, (DateTime)txtNgay_ct1.Value);
         }
 
