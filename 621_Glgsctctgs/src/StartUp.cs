@@ -437,6 +437,14 @@ ORDER BY ct.uu_tien, ct.ngay_lo, ct.so_lo";
                 ExMessageBox.Show(1125, SysObj, "Phải xóa các chứng từ đã đăng ký trước khi đăng ký!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
+            foreach (DataRowView rv in rows)
+            {
+                if (!LorlaNor.SysFunc.CheckValidNgayKs(SysObj, Convert.ToDateTime(rv["ngay_lo"])))
+                {
+                    ExMessageBox.Show(2001, SysObj, "Đã khóa sổ, không sửa CTGS được!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
+                }
+            }
             SqlCommand cmd = new SqlCommand("dbo.Glgsctctgs_Reg");
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.Add("@Entries", SqlDbType.VarChar).Value = entries;
@@ -528,10 +536,10 @@ ORDER BY ct.uu_tien, ct.ngay_lo, ct.so_lo";
         /// </summary>
         void DataGrid_EditModeEnded(object sender, EditModeEndedEventArgs e)
         {
-            if (!(e.Editor is CustomTextBox) || !e.Cell.IsDataChanged)
-                return;
             // Gives Space back to tag toggling once the description edit is done.
             if (e.Cell.Field.Name == "dien_giai") isDienGialCellActive = false;
+            if (!(e.Editor is CustomTextBox) || !e.Cell.IsDataChanged)
+                return;
             DataRowView dv = e.Cell.Record.DataItem as DataRowView;
             string stt_ctgs = dv["stt_ctgs"].ToString().Trim();
 
@@ -545,8 +553,7 @@ ORDER BY ct.uu_tien, ct.ngay_lo, ct.so_lo";
         }
         void DataGrid_CellActivating(object sender, CellActivatingEventArgs e)
         {
-            if (e.Cell.Field.Name == "dien_giai")
-                isDienGialCellActive = true;
+            isDienGialCellActive = e.Cell.Field.Name == "dien_giai";
         }
 
         /// <summary>
