@@ -80,11 +80,11 @@ namespace Glgsctctgs
                 var r0 = r;
                 selectedId +=
                     "," +
-                    r0["ma_ct"].ToString();
+                    r0["ma_ct"].ToString().Trim();
             }
 
             // Drops the leading comma. r1 is non-empty here, so at least one code follows. Codes
-            // are appended as stored, without trimming.
+            // are appended trimmed.
             return selectedId.Substring(1);
         }
 
