@@ -86,6 +86,7 @@ namespace Glcd1200
         /// </summary>
         public new bool ShowDialog()
         {
+            bResult = false;
             base.ShowDialog();
             return bResult;
         }
