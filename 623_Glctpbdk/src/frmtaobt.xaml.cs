@@ -105,8 +105,6 @@ namespace Glctpbdk
                 return;
             }
 
-            // Set only on the paths that return, so it is always still 0 when the checks on the
-            // last number are reached.
             int oAskDuplicate_so_ct1 = 0;
             int oDuplicate_so_ct1 = CheckSoct_Trung(txtso_ct1.Text);
             if (oDuplicate_so_ct1 == 1)
@@ -135,7 +133,7 @@ namespace Glctpbdk
             // Keeping old numbers turns a rejected duplicate into an accepted one, so the last
             // number is never blocked outright.
             if(chk_sdsoct_old.IsChecked==true&& oDuplicate_so_ct2==2) oDuplicate_so_ct2=1;
-            if (oDuplicate_so_ct2 == 1 && oAskDuplicate_so_ct1 == 1)
+            if (oDuplicate_so_ct2 == 1)
             {
                 if (ExMessageBox.Show(699, StartupBase.SysObj, "Số chứng từ đã tồn tại. Có lưu chứng từ này không?", "Xac nhan nhap lieu",
                     MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
@@ -145,7 +143,7 @@ namespace Glctpbdk
                 }
             }
 
-            if (oDuplicate_so_ct2 == 2 && oAskDuplicate_so_ct1 == 1)
+            if (oDuplicate_so_ct2 == 2)
             {
                 ExMessageBox.Show(695, StartupBase.SysObj, "Số chứng từ đã tồn tại.", "Xac nhan nhap lieu",
                 MessageBoxButton.OK, MessageBoxImage.Asterisk);
