@@ -110,7 +110,7 @@ namespace Gltcb200
             //code cu and code moi phai khac de biet la doi code se check
             //code bang null de biet doi delegate
 
-            if ((Mode == SmDefine.ActionTask.Add || (Mode == SmDefine.ActionTask.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
+            if ((Mode == SmDefine.ActionTask.Add || Mode == SmDefine.ActionTask.Copy || (Mode == SmDefine.ActionTask.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
             {
                 if (CodeIsExisted(txtMa_so.Text))
                 {
