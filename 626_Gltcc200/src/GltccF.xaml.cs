@@ -102,9 +102,9 @@ namespace Gltcc200
 
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
-            // The code is checked only when adding or when an edit changes it. A true result from
+            // The code is checked only when adding, copying or when an edit changes it. A true result from
             // CodeIsExisted keeps the dialog open.
-            if ((Mode == ActionTask.Add || (Mode == ActionTask.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
+            if ((Mode == ActionTask.Add || Mode == ActionTask.Copy || (Mode == ActionTask.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
             {
                 if (CodeIsExisted(txtMa_so.Text)) return;
             }
