@@ -81,6 +81,8 @@ namespace Infragistics.Windows.Chart
             }
 
 
+            base.OnCollectionChanged(e);
+
             XamChart chart = XamChart.GetControl(this);
             // With no owning chart found, or with refreshing switched off, the change is not
             // pushed to the chart.
