@@ -222,6 +222,7 @@ namespace Pelmetro
                             doneEvents[index] = new ManualResetEvent(false);
                             ThreadPool.QueueUserWorkItem(new WaitCallback((s) =>
                             {
+                                bool started = false;
                                 try
                                 {
 
@@ -237,10 +238,8 @@ namespace Pelmetro
                                     // used to build _oma_vts.
                                     var drs = tbPN.Select("ma_kho <> '' AND ma_vt IN " + conditionVT);
 
-                                    // If no rows match, no solver is started and this batch's
-                                    // event is never set. Any batch that waits on it, and the
-                                    // final step in _process_Exited, depend on every batch
-                                    // starting a process.
+                                    // If no rows match, no solver is started and the finally
+                                    // block below marks this batch as done.
                                     if (drs.Length > 0)
                                     {
 
@@ -293,6 +292,7 @@ namespace Pelmetro
                                         // reach n.
                                         _process.EnableRaisingEvents = true;
                                         _process.Start();
+                                        started = true;
 
                                     }
 
@@ -304,6 +304,13 @@ namespace Pelmetro
                                     // no process is started for the batch.
                                     MessageBox.Show(string.Format("{0}, {1}", "loi thread", ex.Message));
 
+                                }
+                                finally
+                                {
+                                    if (!started)
+                                    {
+                                        SkipBatch(index);
+                                    }
                                 }
                             }));
                             _j++;
@@ -338,6 +345,7 @@ namespace Pelmetro
                         doneEvents[index] = new ManualResetEvent(false);
                         ThreadPool.QueueUserWorkItem(new WaitCallback((s) =>
                         {
+                            bool started = false;
                             try
                             {
                                 // A leftover batch waits until every batch from the full rounds
@@ -399,6 +407,7 @@ namespace Pelmetro
                                     _process.StartInfo.FileName = StartupBase.SysObj.M_StartUp_Path + "Pelmetro_GiaiHePT.exe";
                                     _process.EnableRaisingEvents = true;
                                     _process.Start();
+                                    started = true;
 
                                 }
                             }
@@ -407,6 +416,13 @@ namespace Pelmetro
 
                                 MessageBox.Show(string.Format("{0}, {1}", "loi thread", ex.Message));
 
+                            }
+                            finally
+                            {
+                                if (!started)
+                                {
+                                    SkipBatch(index);
+                                }
                             }
 
                         }));
@@ -452,6 +468,7 @@ namespace Pelmetro
                     SqlDataAdapter da = new SqlDataAdapter(cmd);
 
                     isSuccess = false;
+                    bool isFailed = false;
                     // The fill runs on a pool thread while the UI thread spins below, so the bar
                     // keeps moving. isSuccess is set only after the fill succeeds.
                     ThreadPool.QueueUserWorkItem(new WaitCallback((s) =>
@@ -465,10 +482,12 @@ namespace Pelmetro
                         catch (Exception ex)
                         {
                             SmErrorLib.ErrorLog.CatchMessage(ex);
+                            conn.Close();
+                            isFailed = true;
                         }
                     }));
-                    // If the fill throws, isSuccess stays false and this loop does not end.
-                    while (!isSuccess)
+                    // If the fill throws, isFailed ends this loop.
+                    while (!isSuccess && !isFailed)
                     {
                         if (PBarTinhgia.Value <= 60000)
                         {
@@ -485,6 +504,11 @@ namespace Pelmetro
                                 }
                             }));
                         }
+                    }
+
+                    if (isFailed)
+                    {
+                        return;
                     }
 
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -702,6 +726,7 @@ namespace Pelmetro
                         DataSet ds = new DataSet();
                         DataSet _ds = new DataSet();
                         isSuccess = false;
+                        bool isFailed = false;
                         PBarUpdatePX.Maximum = 60000;
                         // The fill runs on a pool thread. The loop below keeps the UI thread busy
                         // animating the bar until isSuccess turns true.
@@ -716,16 +741,16 @@ namespace Pelmetro
                             catch (Exception ex)
                             {
                                 SmErrorLib.ErrorLog.CatchMessage(ex);
-                                // If the fill fails, isSuccess stays false and the loop below
-                                // keeps running.
+                                // If the fill fails, isFailed ends the loop below.
                                 isSuccess = false;
+                                isFailed = true;
                             }
                         }));
 
                         // Each pass pumps the dispatcher at Background priority and adds one tick,
                         // so the percentage rises with time and does not measure real work. Ticks
                         // stop once the value passes 60000.
-                        while (!isSuccess)
+                        while (!isSuccess && !isFailed)
                         {
                             Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
                             {
@@ -742,6 +767,11 @@ namespace Pelmetro
                                     SmErrorLib.ErrorLog.CatchMessage(ex);
                                 }
                             }));
+                        }
+
+                        if (isFailed)
+                        {
+                            return;
                         }
 
                         // When M_CHCK_KHO_LV is "1", the configured store_proc also runs. Its
@@ -790,10 +820,11 @@ namespace Pelmetro
                                 catch (Exception ex)
                                 {
                                     SmErrorLib.ErrorLog.CatchMessage(ex);
+                                    isFailed = true;
                                 }
                             }));
 
-                            while (!isSuccess2)
+                            while (!isSuccess2 && !isFailed)
                             {
                                 Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
                                 {
@@ -811,6 +842,11 @@ namespace Pelmetro
                                     }
                                 }));
                             }
+                        }
+
+                        if (isFailed)
+                        {
+                            return;
                         }
 
                         Dispatcher.BeginInvoke(new Action(() =>
@@ -836,11 +872,11 @@ namespace Pelmetro
                                     {
                                         try
                                         {
-                                            // With option "2", only the Pelmetro_LV result is
-                                            // used. In every other case its difference rows are
+                                            // With any option other than "1", only the Pelmetro_LV
+                                            // result is used. With "1" its difference rows are
                                             // appended to ds, table by table, counting from the
                                             // end.
-                                            if (M_CHCK_KHO_LV.Equals("2"))
+                                            if (!M_CHCK_KHO_LV.Equals("1"))
                                                 ds = _ds;
                                             else
                                             {
@@ -911,6 +947,16 @@ namespace Pelmetro
             }));
         }
 
+
+        /// <summary>
+        /// Counts a batch as done when no solver process was started for it.
+        /// </summary>
+        private void SkipBatch(int index)
+        {
+            Process _process = new Process();
+            _process.StartInfo.Arguments = "\"\" \"\" \"\" \"\" \"\" \"" + index.ToString() + "\"";
+            _process_Exited(_process, EventArgs.Empty);
+        }
 
         /// <summary>
         /// Reads a solver result file into a DataTable. The JSON must be an array of objects with
