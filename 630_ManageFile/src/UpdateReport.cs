@@ -191,8 +191,11 @@ namespace ManageFile
 
                             // The row is changed in place, so the table passed in is also the
                             // table returned.
-                            tbSource.Rows[index]["hash_code"] = App.GetMD5HashFromFile(outPath);
-                            tbSource.Rows[index]["rpt_data"] = App.ReadBinFileToBytes(outPath);
+                            lock (tbSource)
+                            {
+                                tbSource.Rows[index]["hash_code"] = App.GetMD5HashFromFile(outPath);
+                                tbSource.Rows[index]["rpt_data"] = App.ReadBinFileToBytes(outPath);
+                            }
 
                         }
                         catch (Exception ex)
