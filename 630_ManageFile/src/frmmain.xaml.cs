@@ -274,7 +274,7 @@ namespace ManageFile
                     foreach (DataRow r in tbDelete.Rows)
                     {
                         command.Parameters.Clear();
-                        command.CommandText = "DELETE FROM [dmfile] WHERE path LIKE @path AND file_name LIKE @file_name;";
+                        command.CommandText = "DELETE FROM [dmfile] WHERE path = @path AND file_name = @file_name;";
                         command.Parameters.Add("@path", SqlDbType.NVarChar).Value = r["path"].ToString().Trim();
                         command.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = r["file_name"].ToString().Trim();
                         command.ExecuteNonQuery();
@@ -345,9 +345,9 @@ namespace ManageFile
                 if (MessageBox.Show("Do want remove this folder ?", "Delete Folder", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
                 {
                     TreeViewItem item = treeViewFolder.SelectedItem as TreeViewItem;
-                    // The trailing % makes this a prefix match on the path, so the folder and
-                    // every row below it are selected.
-                    DataRow[] rows = App.tbFile.Select("path LIKE '" + item.Tag.ToString().Replace("'", "''") + "%'");
+                    // The folder's own path and every path below it (followed by a backslash)
+                    // are selected.
+                    DataRow[] rows = App.tbFile.Select("path = '" + item.Tag.ToString().Replace("'", "''") + "' OR path LIKE '" + item.Tag.ToString().Replace("'", "''") + "\\%'");
                     SqlConnection oConnection = new SqlConnection(App.M_Connect_String);
                     oConnection.Open();
                     SqlTransaction sqlTran = oConnection.BeginTransaction();
@@ -359,7 +359,7 @@ namespace ManageFile
                         foreach (DataRow r in rows)
                         {
                             command.Parameters.Clear();
-                            command.CommandText = "DELETE FROM [dmfile] WHERE path LIKE @path AND file_name LIKE @file_name;";
+                            command.CommandText = "DELETE FROM [dmfile] WHERE path = @path AND file_name = @file_name;";
                             command.Parameters.Add("@path", SqlDbType.NVarChar).Value = r["path"].ToString().Trim();
                             command.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = r["file_name"].ToString().Trim();
                             command.ExecuteNonQuery();
