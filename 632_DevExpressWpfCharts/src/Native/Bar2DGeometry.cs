@@ -18,7 +18,7 @@ namespace DevExpress.Wpf.Charts.Native {
 		Rect clippingBounds;
 		public static Bar2DGeometry/*!*/ CreateInstance(List<Shape>/*!*/ shapes, double topOffset, double bottomOffset, double paddingsStretchingWidth, double minWidth, bool negativeBar, bool invertedModel, SolidColorBrush targetBrush) {
 			List<Rectangle2DElementGeometry> elementGeometryList = new List<Rectangle2DElementGeometry>();
-			Rect initialBounds = new Rect();
+			Rect initialBounds = Rect.Empty;
 			foreach (Shape shape in shapes) {
 				Rectangle2DElementGeometry elementGeometry = Rectangle2DElementGeometry.CreateInstance(shape, targetBrush);
 				if (elementGeometry != null) {
@@ -217,7 +217,7 @@ namespace DevExpress.Wpf.Charts.Native {
 			double left = MathUtils.StrongRound(actualArgumentLeft.X + 0.5),
 				right = MathUtils.StrongRound(actualArgumentRight.X + 0.5);
 			Point location = new Point(left + fixedOffset, CalcYOffset(domain, argument, lowValue));
-			Rect result = new Rect(location, new Size(right - left, CalcHeight(domain, argument, highValue)));
+			Rect result = new Rect(location, new Size(right - left, Math.Max(0, CalcHeight(domain, argument, highValue) - (int)location.Y)));
 			return result;
 		}
 	}
