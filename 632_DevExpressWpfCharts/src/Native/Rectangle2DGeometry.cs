@@ -23,12 +23,11 @@ namespace DevExpress.Wpf.Charts.Native {
 		Rect initialBounds;
 		/// <summary>
 		/// Returns null when no shape gives an element geometry, so callers must check the result.
-		/// The union starts from a zero-size rect at the origin, so the initial bounds always
-		/// include (0,0).
+		/// The union starts from an empty rect, so the initial bounds cover only the shapes.
 		/// </summary>
 		public static Rectangle2DGeometry/*!*/ CreateInstance(List<Shape>/*!*/ shapes, SolidColorBrush targetBrush) {
 			List<Rectangle2DElementGeometry> elementGeometryList = new List<Rectangle2DElementGeometry>();
-			Rect initialBounds = new Rect();
+			Rect initialBounds = Rect.Empty;
 			foreach (Shape shape in shapes) {
 				Rectangle2DElementGeometry elementGeometry = Rectangle2DElementGeometry.CreateInstance(shape, targetBrush);
 				if (elementGeometry != null) {
@@ -201,7 +200,7 @@ namespace DevExpress.Wpf.Charts.Native {
 					bottomCoefficient = (bottomBounds.Height - (delta / 2.0) / offsetsRatio) / bottomBounds.Height;
 				}
 				else if (topBounds.Height == 0)
-					bottomCoefficient = bottomBounds.Height / (bottomBounds.Height - delta);
+					bottomCoefficient = bottomBounds.Height != 0 ? (bottomBounds.Height - delta) / bottomBounds.Height : 0;
 				else topCoefficient = (topBounds.Height - delta) / topBounds.Height;
 				transform = new ScaleTransform(1, topCoefficient);
 				topLeft.AddTransform(transform);
