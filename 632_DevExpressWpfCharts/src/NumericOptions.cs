@@ -34,7 +34,7 @@ namespace DevExpress.Wpf.Charts {
 		/// <summary>
 		/// The interface member returns the same value as Format.
 		/// </summary>
-		DevExpress.Charts.Native.NumericOptionsFormat DevExpress.Charts.Native.INumericOptions.Format { get { return Format; } }
+		DevExpress.Charts.Native.NumericOptionsFormat DevExpress.Charts.Native.INumericOptions.Format { get { return (DevExpress.Charts.Native.NumericOptionsFormat)Format; } }
 
 		[Description("Gets or sets a value that specifies the formatting applied to numeric values.")]
 		public NumericFormat Format {
