@@ -376,10 +376,11 @@ namespace FABPTS
 
         private void ConfirmGridView_OnOk(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Delete confirmation only closes the window; LastEditTable was already set from the
-            // loaded row when it loaded.
+            // Delete confirmation passes the loaded row back through save(), which sets
+            // LastEditTable, and then closes the window.
             if (StartUp.currActionTask == ActionTask.Delete)
             {
+                save();
                 this.Close();
                 return;
             }
