@@ -177,7 +177,7 @@ namespace Gltc4
             DataView dv = this.manager.FormDetail.DataGrid.DataSource as DataView;
             DataTable tb = dv.ToTable(false, new string[] { "ma_so" }).Copy();
             var q = (from d in tb.AsEnumerable()
-                     where d.Field<string>("ma_so").Trim().Length > 0
+                     where d.Field<string>("ma_so") != null && d.Field<string>("ma_so").Trim().Length > 0
                      group d by d.Field<string>("ma_so") into g
                      select new { ma_so = g.Key, count = g.Sum(x => 1) });
 
