@@ -245,6 +245,7 @@ namespace Gltc4
             oBrowse = new FormBrowse(StartupBase.SysObj, dtGltc4.DefaultView, filterString);
             oBrowse.DataGrid.Loaded += new RoutedEventHandler(DataGrid_Loaded);
 
+            oBrowse.F5 += new FormBrowse.GridKeyUp_F5(_browser_F5);
             oBrowse.F7 += new FormBrowse.GridKeyUp_F7(_browser_F7);
             oBrowse.CTRL_R += new FormBrowse.GridKeyUp_CTRL_R(oBrowse_CTRL_R);
 
