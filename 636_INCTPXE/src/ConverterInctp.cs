@@ -205,7 +205,7 @@ namespace INCTPXE
                                     isReadOnly = false;
                             }
                             else if (values[0] == DependencyProperty.UnsetValue)//khi thay doi record, ShowReadOnly chua thay doi, nen readonly lai
-                                isReadOnly = false;
+                                isReadOnly = true;
 
                             break;
                         case "tk_co":
