@@ -143,8 +143,12 @@ namespace ZalnoVel
                         Started = true;
                     };
 
-                    if(StrChar.Equals(EndString[0].ToString()) && !PreEnd && Started)
+                    if(StrChar.Equals(EndString[0].ToString()) && Started)
                     {
+                        if(PreEnd)
+                        {
+                            ReceivedMess += StrChar;
+                        }
                         PreEnd = true;
                     };
                     
@@ -168,6 +172,12 @@ namespace ZalnoVel
                         ReceivedMess = string.Empty;   
                         Started = false;
                         PreStart = false;
+                        PreEnd = false;
+                    };
+
+                    if(!StrChar.Equals(EndString[0].ToString()) && PreEnd && Started)
+                    {
+                        ReceivedMess += EndString[0].ToString();
                         PreEnd = false;
                     };
 
