@@ -15,6 +15,8 @@ namespace Britevex.SmVoucherCommons
 		public static string ReadEng( double number )
 		{    
 			EnglishNumberReader t = new EnglishNumberReader("", " Dollar ", "Cent", true );
+			if ( t.GetDecimal( number ) == 0 )
+				t = new EnglishNumberReader("", "", " Dollar ", true );
 			return t.Read( number );
 		}
 
