@@ -193,8 +193,11 @@ namespace xStartup
                 enc.Frames.Add(BitmapFrame.Create(bitmapSource));
                 enc.Save(outStream);
 
-                System.Drawing.Bitmap newImage = new System.Drawing.Bitmap(outStream);
-                return newImage;
+                using (System.Drawing.Bitmap streamImage = new System.Drawing.Bitmap(outStream))
+                {
+                    System.Drawing.Bitmap newImage = new System.Drawing.Bitmap(streamImage);
+                    return newImage;
+                }
             }
         }
 
