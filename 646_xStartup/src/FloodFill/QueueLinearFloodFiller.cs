@@ -149,7 +149,7 @@ namespace xStartup.FloodFill
                 byteOffset -= tmpBitmapPixelFormatSize;
 
                 //Check ending conditions
-                if (!(xLeft > 0 &&
+                if (!(xLeft >= 0 &&
                         !tmpPixelsChecked[pxIdx] && CheckPixel(ref byteOffset)))
                 {
                     break;
