@@ -119,6 +119,10 @@ namespace xStartup
             // A read-only dialog still reports DialogResult true without saving.
             if(!this.ReadOnly)
             {
+                if (!validateInput())
+                {
+                    return;
+                }
                 // Matches on the old row's Menu_id, so an edited ID still updates the original
                 // record.
                 LordeVik.ListFunc.updateRowInDatabaseByKey("Select * from FCSYS_Menu", "Menu_id", menu_id_old, dtCommandInfo.Rows[0], Startup.loader);
