@@ -74,7 +74,14 @@ namespace xStartup
             // must confirm, and No is the default answer.
             foreach (int Pid in Startup.loader.SysClient)
             {
-                Process callProcess = Process.GetProcessById(Pid);
+                Process callProcess = null;
+                try
+                {
+                    callProcess = Process.GetProcessById(Pid);
+                }
+                catch (ArgumentException)
+                {
+                }
                 if (callProcess != null)
                 {
                     Startupexiting = true;
@@ -136,7 +143,7 @@ namespace xStartup
                     };
                     worker.RunWorkerCompleted += (object s2, System.ComponentModel.RunWorkerCompletedEventArgs e2) =>
                     {
-                        if (RefreshResult > 0)
+                        if (e2.Error == null && RefreshResult > 0)
                         {
                             // The offset advances by the same 30 passed as pi_NumRecord, so
                             // batches cover 0-29, 30-59, 60-89 and so on until the procedure
@@ -310,7 +317,7 @@ namespace xStartup
                     // menu is left open.
                     if (IsInItem)
                     {
-
+                        myMap.Dispose();
                         return;
                     }
 
@@ -770,8 +777,8 @@ namespace xStartup
                     decimal iUsecount;
                     // A usecount that does not parse restarts at 0 and becomes 1 after the
                     // increment.
-                    decimal.TryParse(Startup.loader.Userlogs.Rows[selRow]["usecount"].ToString(), out iUsecount);                    
-                    Startup.loader.Userlogs.Rows[selRow]["usecount"] = ++iUsecount;
+                    decimal.TryParse(Startup.loader.Userlogs.DefaultView[selRow].Row["usecount"].ToString(), out iUsecount);
+                    Startup.loader.Userlogs.DefaultView[selRow].Row["usecount"] = ++iUsecount;
                 }
                 if (Startup.loader.GetSysVar(SmDefine.EliminateLog).ToString() == SmDefine.TrueStr)
                     Startup.loader.AddUserLog(Startup.loader.UserInfo.Rows[0]["ma_nsd"].ToString(), sMenu_id, "");
@@ -1023,7 +1030,7 @@ namespace xStartup
                 // trimmed menu_id, so typing "ID;Caption" as filled in by CallModule still finds
                 // the command.
                 string sCommand = txtcommand.Text.Length > 8 ? txtcommand.Text.Substring(0, 8) : txtcommand.Text;
-                DataRow[] drs = Startup.loader.CommandInfo.Select(string.Format("left(ltrim(convert(nvarchar(4000),menu_id)),8) = '{0}'", sCommand.Replace("'", "''")));
+                DataRow[] drs = Startup.loader.CommandInfo.Select(string.Format("substring(trim(isnull(menu_id,'')),1,8) = '{0}'", sCommand.Replace("'", "''")));
                 if (drs.Length > 0)
                 {
                     if ((!string.IsNullOrEmpty(drs[0]["procedure"].ToString()) ) && (drs[0]["menu_id"] != null))
@@ -1043,10 +1050,17 @@ namespace xStartup
         {
             bool Startupexiting = false;
             // The unit cannot be changed while any launched client process is still registered;
-            // GetProcessById throws instead of returning null when the process has ended.
+            // an ended process, for which GetProcessById throws, is skipped.
             foreach (int Pid in Startup.loader.SysClient)
             {
-                Process callProcess = Process.GetProcessById(Pid);
+                Process callProcess = null;
+                try
+                {
+                    callProcess = Process.GetProcessById(Pid);
+                }
+                catch (ArgumentException)
+                {
+                }
                 if (callProcess != null)
                 {
                     Startupexiting = true;
