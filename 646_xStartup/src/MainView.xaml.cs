@@ -66,7 +66,9 @@ namespace xStartup
             // the main window.
             foreach (int id in Startup.loader.SysClient)
             {
-                Process pr = Process.GetProcessById(id);
+                Process pr = null;
+                try { pr = Process.GetProcessById(id); }
+                catch (ArgumentException) { }
                 if (pr != null)
                 {
                     tonTai = true;
@@ -206,6 +208,8 @@ namespace xStartup
                     }
                     if (checkIn)
                     {
+                        t1 = DateTime.Now;
+                        m_bmp1.Dispose();
                         return;
                     }
                     // The colour is read only strictly inside the bitmap. Outside it the menu
