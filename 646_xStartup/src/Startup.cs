@@ -239,7 +239,7 @@ namespace xStartup
         {
             try
             {
-                SqlCommand myCommand = new SqlCommand("SELECT has_perms_by_name(null, null, 'ALTER ANY DATABASE')");
+                SqlCommand myCommand = new SqlCommand("SELECT 1 WHERE has_perms_by_name(null, null, 'ALTER ANY DATABASE') = 1");
                 if(loader.ExcuteReader(myCommand).Tables[0].Rows.Count == 0)
                 {
                     MessageBoxResult permissionResult = JalroTra.ExMessageBox.Show(602, loader, "User login don't have Database ALTER ANY DATABASE permition. This permition required to active CPU limit and Max server memory.", "", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -452,13 +452,13 @@ namespace xStartup
                                         m_connect_login = s1["login_string"].ToString().Split(';')[1];
                                     }
                                 }
-                                M_Connect_String = string.Format("Data Source={0};Initial Catalog=DB_FINANCE_MELNOVIA;Application Name={1};"+ s1["login_string"], s1["svr_name"],SQLAppName);
+                                M_Connect_String = string.Format("Data Source={0};Initial Catalog=DB_FINANCE_MELNOVIA;Application Name={1};{2}", s1["svr_name"],SQLAppName, s1["login_string"]);
 
 
 
                                 if (s1.Table.Columns.Contains("login_string_2") && !string.IsNullOrEmpty(s1["login_string_2"].ToString()))
                                 {
-                                    M_Connect_String2 = string.Format("Data Source={0};Initial Catalog=DB_FINANCE_MELNOVIA;Application Name={1};" + s1["login_string_2"], s1["svr_name"], SQLAppName);
+                                    M_Connect_String2 = string.Format("Data Source={0};Initial Catalog=DB_FINANCE_MELNOVIA;Application Name={1};{2}", s1["svr_name"], SQLAppName, s1["login_string_2"]);
                                 }
                                 else
                                     M_Connect_String2 ="";
