@@ -46,8 +46,9 @@ namespace xStartup
 
             if (values != null)
             {
-                Page p = (Page)values[1];
-                nActive = (bool)values[0];
+                Page p = values[1] as Page;
+                if (values[0] is bool)
+                    nActive = (bool)values[0];
             }
             return nActive;
         }
