@@ -77,9 +77,9 @@ namespace xStartup
 
         private void AXoa()
         {
-            // Relies on the active record's index matching the row's position in
+            // Deletes the DataRowView behind the active record, whatever its position in
             // mg.dt.DefaultView.
-            mg.dt.DefaultView[GrdDataSource.ActiveRecord.Index].Delete();
+            ((GrdDataSource.ActiveRecord as DataRecord).DataItem as DataRowView).Delete();
             mg.SaveFast();
         }
 
