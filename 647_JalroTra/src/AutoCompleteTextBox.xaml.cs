@@ -1739,6 +1739,7 @@ namespace JalroTra
                 ParentControl.LocationChanged += new EventHandler(ParentControl_LocationChanged);
             }
 
+            scrolltimer.Tick -= new EventHandler(dispatcherTimerScroll_Tick);
             scrolltimer.Tick += new EventHandler(dispatcherTimerScroll_Tick);
             scrolltimer.IsEnabled = false;
 
@@ -1892,6 +1893,9 @@ namespace JalroTra
 
             Scr.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(Scr_ValueChanged);
             Scr.ValueChanged += new RoutedPropertyChangedEventHandler<double>(Scr_ValueChanged);
+
+            scrolltimer.Tick -= new EventHandler(dispatcherTimerScroll_Tick);
+            scrolltimer.Tick += new EventHandler(dispatcherTimerScroll_Tick);
 
             schGrid.PreviewKeyUp -= new KeyEventHandler(Control_PreviewKeyUp);
             schGrid.PreviewKeyDown -= new KeyEventHandler(Control_PreviewKeyDown);
