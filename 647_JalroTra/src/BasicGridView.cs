@@ -355,7 +355,7 @@ namespace  JalroTra
                 {
                     if (this.DataSource is System.Data.DataView)
                     {
-                        if (this.FieldLayouts[0].Fields.Count > 0)
+                        if (this.FieldLayouts.Count > 0 && this.FieldLayouts[0].Fields.Count > 0)
                         {
                             // Bound columns are checked against the table only when fields are
                             // declared by hand. Missing names are joined with ';', so missing A
@@ -383,6 +383,9 @@ namespace  JalroTra
                 //Task 06/05/2015 - Lọc excel style    
                 if (IsFilterExcelStyle)
                 {
+                    this.RecordFilterDropDownOpening -= BasicGridView_RecordFilterDropDownOpening;
+                    this.RecordFilterDropDownPopulating -= BasicGridView_RecordFilterDropDownPopulating;
+                    this.RecordFilterChanged -= BasicGridView_RecordFilterChanged;
                     this.RecordFilterDropDownOpening += new EventHandler<Infragistics.Windows.DataPresenter.Events.RecordFilterDropDownOpeningEventArgs>(BasicGridView_RecordFilterDropDownOpening);
                     this.RecordFilterDropDownPopulating += new EventHandler<Infragistics.Windows.DataPresenter.Events.RecordFilterDropDownPopulatingEventArgs>(BasicGridView_RecordFilterDropDownPopulating);
                     this.RecordFilterChanged += new EventHandler<Infragistics.Windows.DataPresenter.Events.RecordFilterChangedEventArgs>(BasicGridView_RecordFilterChanged);
