@@ -16,7 +16,7 @@ namespace JalroTra
                               object parameter, System.Globalization.CultureInfo culture)
         {
             int status = 0;
-            int.TryParse(value.ToString(), out status);
+            int.TryParse(value == null ? null : value.ToString(), out status);
 
             return (status == 1 ? true : false);
         }
