@@ -12,7 +12,8 @@ namespace JalroTra
 
         public CachedResourceDictionary()
         {
-            _cache = new Dictionary<Uri, WeakReference>();
+            if (_cache == null)
+                _cache = new Dictionary<Uri, WeakReference>();
         }
 
         new public Uri Source
