@@ -194,11 +194,12 @@ namespace JalroTra
                             fCellValuePresenter = CellValuePresenter.FromCell(c) as FilterCellValuePresenter;
                         }
                     }
-                    string Conditions = "";
-                    foreach (ComparisonCondition condition in rF.Conditions)
+                    if (rF == null)
                     {
-                        Conditions += condition.Value.ToString() + "|";
+                        IsInternalCheck = false;
+                        return;
                     }
+                    string Conditions = "";
                     foreach (ComboBoxDataItem cbItem in this.ParentCombo.ItemsSource)
                     {
                         // The All entry keeps its own state; every other item is marked checked.
@@ -230,6 +231,10 @@ namespace JalroTra
                                     rF.Conditions.Add(new ComparisonCondition(fCellValuePresenter.Operator.Value, filterText));
                             }
                         }
+                    }
+                    foreach (ComparisonCondition condition in rF.Conditions)
+                    {
+                        Conditions += condition.Value.ToString() + "|";
                     }
                     // Drops the trailing separator, so "A|B|" becomes "A|B". An empty string stays
                     // empty.
@@ -334,6 +339,11 @@ namespace JalroTra
                                 rF.Conditions.LogicalOperator = LogicalOperator.Or;
                                 FilterCellValuePresenter fCellValuePresenter = CellValuePresenter.FromCell(c) as FilterCellValuePresenter;
                             }
+                        }
+                        if (rF == null)
+                        {
+                            IsInternalCheck = false;
+                            return;
                         }
                         string Conditions = "";
                         // Clearing all conditions leaves the column unfiltered, and the combo text
