@@ -25,31 +25,40 @@ namespace JalroTra
             set
             {
                 SetValue(ButtonTypeProperty, value);
-                if (ButtonType == 1)
-                {
-                    // A null M_LAN counts as Vietnamese. The underscore in a caption marks its
-                    // access key letter.
-                    if (StartupBase.M_LAN == null || StartupBase.M_LAN.Equals("V"))
-                        pnlButton.btnOk.Content = "Đó_ng";
-                    else
-                        pnlButton.btnOk.Content = "_Close";
+            }
+        }
 
-                    // OK-only mode hides Cancel and moves focus to OK.
-                    pnlButton.btnCancel.Visibility = Visibility.Collapsed;
-                    pnlButton.btnOk.Focus();
-                }
+        private static void OnButtonTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ConfirmGridView)d).ApplyButtonType();
+        }
+
+        private void ApplyButtonType()
+        {
+            if (ButtonType == 1)
+            {
+                // A null M_LAN counts as Vietnamese. The underscore in a caption marks its
+                // access key letter.
+                if (StartupBase.M_LAN == null || StartupBase.M_LAN.Equals("V"))
+                    pnlButton.btnOk.Content = "Đó_ng";
+                else
+                    pnlButton.btnOk.Content = "_Close";
+
+                // OK-only mode hides Cancel and moves focus to OK.
+                pnlButton.btnCancel.Visibility = Visibility.Collapsed;
+                pnlButton.btnOk.Focus();
             }
         }
 
         public OkCancelButton pnlButton = new OkCancelButton();
         public static readonly DependencyProperty ButtonTypeProperty =
-            DependencyProperty.Register("ButtonType", typeof(int), typeof(ConfirmGridView), new UIPropertyMetadata(0));
+            DependencyProperty.Register("ButtonType", typeof(int), typeof(ConfirmGridView), new UIPropertyMetadata(0, OnButtonTypeChanged));
         /// <summary>
         /// Exposes the handlers currently subscribed to OnOk.
         /// </summary>
         public Delegate[] ListEventOnOk()
         {
-            return OnOk.GetInvocationList();
+            return OnOk == null ? new Delegate[0] : OnOk.GetInvocationList();
         }
 
         public ConfirmGridView()
