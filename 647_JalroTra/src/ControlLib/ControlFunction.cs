@@ -438,14 +438,12 @@ namespace JalroTra.ControlLib
                 webClient.Encoding = Encoding.UTF8;
                 var translation = webClient.DownloadString(url);
 
-                // The response is a nested array. The first element of the first element holds the
-                // translated text at index 0, with surrounding quotes trimmed.
+                // The response is a nested array. Each element of the first element is a sentence
+                // segment holding its translated text at index 0, with surrounding quotes trimmed.
                 JArray responseFromServer = JArray.Parse(translation);
                 JArray res = JArray.Parse(responseFromServer.First.ToString());
-                JArray res2 = JArray.Parse(res.First.ToString());
-
-                string[] words = res2.ToArray().Select(x => x.ToString()).ToArray();
-                result = words[0].Trim('"');
+                string[] words = res.Select(x => x.First == null ? string.Empty : x.First.ToString().Trim('"')).ToArray();
+                result = string.Concat(words);
             }
             catch (Exception ex)
             {
