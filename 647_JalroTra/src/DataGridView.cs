@@ -1252,6 +1252,7 @@ namespace JalroTra
                                         AutoCompleteTextBox txt = ControlFunction.GetAutoCompleteControl(cellTypeCur.Editor as ControlHostEditor);
                                         if (txt != null) txt.IsShowGrid = true;
                                     }
+                                    return;
                                 }
                             }
                         }
