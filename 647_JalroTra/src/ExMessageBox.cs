@@ -25,10 +25,12 @@ namespace JalroTra
             MessageBoxResult messageBoxResult = MessageBoxResult.None;
             IInputElement keyBoard = Keyboard.FocusedElement;
             messageBoxResult = (MessageBoxResult)CMessageBox.Show(m_lan, text);
-            // Blocks the UI thread while Return is reported down, so focus goes back only after
-            // the key is released. Only the two-argument overloads wait like this.
+            // Waits while Return is reported down, pumping messages so the key state updates,
+            // so focus goes back only after the key is released. Only the two-argument overloads
+            // wait like this.
             do
             {
+                System.Windows.Forms.Application.DoEvents();
             } while (Keyboard.IsKeyDown(Key.Return));
             Keyboard.Focus(keyBoard);
             return messageBoxResult;
@@ -99,6 +101,7 @@ namespace JalroTra
             messageBoxResult = (MessageBoxResult)CMessageBox.Show(StartupBase.M_LAN, text, Sys.Var.M_FAST_VER);
             do
             {
+                System.Windows.Forms.Application.DoEvents();
             } while (Keyboard.IsKeyDown(Key.Return));
             Keyboard.Focus(keyBoard);
             return messageBoxResult;
@@ -510,7 +513,7 @@ namespace JalroTra
                         result_start = start >= 0 ? start : 0;
                     }
 
-                    if ((start > 0 && start < fin))
+                    if ((start > 0 && start <= fin))
                     {
                         try
                         {
@@ -523,7 +526,7 @@ namespace JalroTra
 
                         nstart++;
                     }
-                    else if ((fin > 0 && fin < start) || (fin > 0 && start <= 0))
+                    else if ((fin >= 0 && fin < start) || (fin >= 0 && start <= 0))
                     {
                         try
                         {
@@ -535,6 +538,10 @@ namespace JalroTra
 
                         fintotal = fintotal + fin + 1;
                         nfins++;
+                    }
+                    else
+                    {
+                        break;
                     }
 
                     if (nstart == nfins)
