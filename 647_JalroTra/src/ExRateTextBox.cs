@@ -71,7 +71,7 @@ namespace JalroTra
         {
             if (DesignerProperties.GetIsInDesignMode(this)) return;
 
-            FormatProvider = Thread.CurrentThread.CurrentCulture;
+            FormatProvider = (System.Globalization.CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             Mask = "{double:-14.2}";
             PromptChar = ' ';
 
