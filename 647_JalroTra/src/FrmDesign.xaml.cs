@@ -415,6 +415,14 @@ public partial class FrmDesign : Form
                 case "DragDropBasicGridView":
                     (_oldParent as DragDropBasicGridView).Children.Remove(control);
                     break;
+
+                case "GroupBox":
+                    (_oldParent as GroupBox).Content = null;
+                    break;
+
+                case "TabItemEx":
+                    (_oldParent as TabItemEx).Content = null;
+                    break;
             }
 
             switch (_newParent.GetType().Name)
@@ -537,7 +545,7 @@ public partial class FrmDesign : Form
                                     DataView tSource = this.GrdProperty.DataContext as DataView;
                                     tSource[0]["GridRow"] = position.iRow;
                                     tSource[0]["GridColumn"] = position.iColumn;
-                                    tSource[0]["ParentName"] = (_newParent as GridLayout).Name;
+                                    tSource[0]["ParentName"] = (_newParent as DragDropBasicGridView).Name;
 
                                     _dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                                 }
@@ -548,12 +556,12 @@ public partial class FrmDesign : Form
                             _dsCurrent.Tables[0].ColumnChanged -= new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
 
                             DataView tSource = this.GrdProperty.DataContext as DataView;
-                            tSource[0]["ParentName"] = (_newParent as GridLayout).Name;
+                            tSource[0]["ParentName"] = (_newParent as DragDropBasicGridView).Name;
 
                             _dsCurrent.Tables[0].ColumnChanged += new DataColumnChangeEventHandler(FrmDesigner_ColumnChanged);
                         }
 
-                        (_newParent as GridLayout).Children.Add(control);
+                        (_newParent as DragDropBasicGridView).Children.Add(control);
                         control.UpdateLayout();
                         break;
                     }
@@ -2117,6 +2125,7 @@ public partial class FrmDesign : Form
     private void Save(bool isClosing)
     {
         bool choice = false;
+        Dictionary<string, string> changedBrowse = new Dictionary<string, string>();
         foreach (XamDataGrid _xGrid in lstDataGridView)
         {
 
@@ -2154,8 +2163,10 @@ public partial class FrmDesign : Form
             }
 
             // This write fires FrmDesigner_ColumnChanged, which has no case for "DataGridView" and
-            // so leaves the grid control alone.
-            this._dsCurrent.Tables[0].Select("Name LIKE '" + _xGrid.Name + "'")[0]["StringBrowse"] = string.Join(";", sBrowse2);
+            // so leaves the grid control alone. The working row keeps the full string; only the
+            // saved file gets the reduced one.
+            this._dsCurrent.Tables[0].Select("Name LIKE '" + _xGrid.Name + "'")[0]["StringBrowse"] = string.Join(";", sBrowse);
+            changedBrowse[_xGrid.Name] = string.Join(";", sBrowse2);
         }
 
         // Pairs baseline and working rows by Name. A row counts as changed when the text of any
@@ -2216,7 +2227,9 @@ public partial class FrmDesign : Form
                 DataSet clone = this._dsSource.Clone();
                 foreach (DataRow dr in nowDT)
                 {
-                    clone.Tables[0].Rows.Add(dr.ItemArray);
+                    DataRow row = clone.Tables[0].Rows.Add(dr.ItemArray);
+                    if (changedBrowse.ContainsKey(row["Name"].ToString()))
+                        row["StringBrowse"] = changedBrowse[row["Name"].ToString()];
                 }
                 string pathTemp = System.IO.Path.GetTempPath();
                 // WriteXml names each row element after the table, and these rows are read back
