@@ -129,7 +129,8 @@ namespace JalroTra
                     SqlCommand cmFind = new SqlCommand("SELECT MAX(stt_mau) FROM dmtemplate ");
                     // The new template number is one above the current highest: if the highest
                     // stt_mau is 41, this template gets 42.
-                    stt_mau = (int)LordeVik.Sql.ExcuteScalar(cmFind);
+                    object maxStt = LordeVik.Sql.ExcuteScalar(cmFind);
+                    stt_mau = (maxStt == null || maxStt == DBNull.Value) ? 0 : (int)maxStt;
                     stt_mau++;
                     SqlCommand cmTemplate = new SqlCommand();
                     cmTemplate.Transaction = transaction;
@@ -202,6 +203,10 @@ namespace JalroTra
                 // The dialog still closes afterwards.
                 ErrorLog.CatchMessage(ex);
                 transaction.Rollback();
+            }
+            finally
+            {
+                cnn.Close();
             }
         }
 
