@@ -281,6 +281,9 @@ DependencyProperty.Register(
             {
                 double num;
 
+                if (string.Equals(str, "Auto", StringComparison.OrdinalIgnoreCase))
+                    return GridLength.Auto;
+
                 if (!double.TryParse(str, out num))
                     num = 1;
 
