@@ -393,7 +393,7 @@ namespace JalroTra
 
 			if (record != null)
 			{
-				// Level 0 rows keep the worksheet defaults and are not outlined.
+				// Level 0 rows are shown and not outlined, also when they reuse an empty summary row.
 				if (level > 0)
 				{ 
 					if (record.ParentRecord.GetType() == typeof(GroupByRecord))
@@ -406,6 +406,11 @@ namespace JalroTra
 					}
 
 					excelWorkSheetRow.OutlineLevel = level;
+				}
+				else
+				{
+					excelWorkSheetRow.Hidden = false;
+					excelWorkSheetRow.OutlineLevel = 0;
 				}
 
 				if (record.GetType() == typeof(DataRecord) && dataRecord != null)
