@@ -66,6 +66,7 @@ namespace JalroTra
         {
             if (_validChars == null)
             {
+                base.OnTextChanged(previousValue, currentValue);
                 if (Format.Contains("!"))
                 {
                     Text = Text.ToUpper();
