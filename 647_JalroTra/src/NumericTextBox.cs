@@ -165,7 +165,7 @@ namespace JalroTra
                     Object BindingObject = XamlReader.Load(xmlReader);
                     if (BindingObject != null)
                     {
-                        BindingEx binding = (BindingEx)XamlReader.Load(xmlReader);
+                        BindingEx binding = (BindingEx)BindingObject;
                         if (binding != null)
                         {
                             binding.Converter = converterValue;
@@ -339,7 +339,7 @@ namespace JalroTra
         #endregion
 
         #region Public Readonly
-        public static readonly DependencyProperty IsFocusProperty = DependencyProperty.Register("IsFocus", typeof(bool), typeof(MaskedTextBox), new UIPropertyMetadata(false));
+        public static readonly DependencyProperty IsFocusProperty = DependencyProperty.Register("IsFocus", typeof(bool), typeof(NumericTextBox), new UIPropertyMetadata(false));
         #endregion
 
         #region Public Properties
