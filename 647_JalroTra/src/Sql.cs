@@ -32,8 +32,10 @@ namespace JalroTra
             DataSet ds = new DataSet();
             try
             {
-                SqlDataAdapter da = new SqlDataAdapter(Sql.ConnHelper.CopyCommand(cmd));
-                da.Fill(ds);
+                SqlCommand c1 = Sql.ConnHelper.CopyCommand(cmd);
+                using (c1.Connection)
+                using (SqlDataAdapter da = new SqlDataAdapter(c1))
+                    da.Fill(ds);
             }
             catch (Exception ex)
             {
@@ -61,7 +63,8 @@ namespace JalroTra
             try
             {
                 SqlCommand c1 = Sql.ConnHelper.CopyCommand(cmd);
-                return c1.ExecuteScalar();
+                using (c1.Connection)
+                    return c1.ExecuteScalar();
             }
             catch (Exception ex)
             {
@@ -89,7 +92,8 @@ namespace JalroTra
             try
             {
                 SqlCommand c1 = Sql.ConnHelper.CopyCommand(cmd);
-                return c1.ExecuteNonQuery();
+                using (c1.Connection)
+                    return c1.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -104,7 +108,8 @@ namespace JalroTra
         public static int ExcuteBulkCopy(string sqlTable, DataTable tbCopy, string strFieldMapping)
         {
             int result = 0;
-            SqlBulkCopy bulkCopy = new SqlBulkCopy(ConnHelper.GetConnection());
+            SqlConnection conn = ConnHelper.GetConnection();
+            SqlBulkCopy bulkCopy = new SqlBulkCopy(conn);
             try
             {
                 // Rows are sent to the server 500 at a time.
@@ -127,6 +132,11 @@ namespace JalroTra
             {
                 result = -1;
                 MessageBox.Show(String.Format("Ex catch: {0}", ex.Message));
+            }
+            finally
+            {
+                bulkCopy.Close();
+                conn.Close();
             }
 
             return result;
