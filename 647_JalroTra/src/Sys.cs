@@ -57,10 +57,11 @@ namespace JalroTra
             #region ======== FUNCTIONS =============
 
             /// <summary>
-            /// Only the id and name caches are cleared here.
+            /// The admin, id and name caches are cleared here.
             /// </summary>
             internal void Reset()
             {
+                _is_admin = null;
                 _user_id = null;
                 _user_name = "#NONAME";
             }
@@ -1145,7 +1146,7 @@ namespace JalroTra
                         catch (Exception ex)
                         {
                         }
-                        return _ngay_gia_px.Value;
+                        return _ngay_gia_px.GetValueOrDefault();
                     }
                 }
             }
