@@ -52,8 +52,9 @@ namespace JalroTra
             if (txt2.Text == "0")
             {
                 txt3.Text = "0";
-                // Returns without updating Option2 or Option3. They keep their earlier values
-                // until txt1 loses focus.
+                // Publishes the cleared second and third slots, then returns.
+                Option2 = txt2.Text;
+                Option3 = txt3.Text;
                 return;
             }
             if (txt1.Text == txt2.Text)
@@ -70,6 +71,7 @@ namespace JalroTra
         {
             if (txt3.Text == "0")
             {
+                Option3 = txt3.Text;
                 return;
             }
             // The third slot is checked against both earlier slots.
