@@ -87,7 +87,7 @@ namespace JalroTra
             {
                 if (XmlData.Source == null) return;
                 var file = XmlData.Source.LocalPath;
-                if (!File.Exists(file)) return;
+                if (!File.Exists(file) || XmlData.Document == null) return;
                 
                 // Saved first so that the bytes and the hash below reflect the edits made in the
                 // grid.
@@ -219,7 +219,7 @@ namespace JalroTra
         {
             if (this.XmlData.Source == null) return;
             var file = XmlData.Source.LocalPath;
-            if (!File.Exists(file)) return;
+            if (!File.Exists(file) || XmlData.Document == null) return;
             XmlData.Document.Save(file);
         }
 
@@ -241,7 +241,11 @@ namespace JalroTra
             _xmlGrid.XmlData.Source = new Uri((string)e.NewValue);
         }
 
-        public static readonly DependencyProperty XPathProperty = DependencyProperty.Register("XPath", typeof(string), typeof(XmlEditor), new PropertyMetadata(""));
+        public static readonly DependencyProperty XPathProperty = DependencyProperty.Register("XPath", typeof(string), typeof(XmlEditor), new PropertyMetadata("", OnXPathChanged));
+        static void OnXPathChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            ((XmlEditor)sender).XmlData.XPath = (string)e.NewValue;
+        }
         public string XPath
         {
             get { return (string)GetValue(XPathProperty); }
