@@ -78,7 +78,7 @@ namespace JalroTra
 
                 // Only empty captions are filled, and existing translations are never overwritten.
                 caption = rec.Cells[_trans.VietnamseFieldName].Value as string;
-                if (caption.Trim() != "")
+                if (caption != null && caption.Trim() != "")
                     return;
 
                 captionDefault = rec.Cells[_trans.DefaultCaptionFieldName].Value as string;
@@ -90,7 +90,7 @@ namespace JalroTra
                 {
                     rec = _editor.DataView.Records[i] as Infragistics.Windows.DataPresenter.DataRecord;
                     caption = rec.Cells[_trans.VietnamseFieldName].Value as string;
-                    if (caption.Trim() != "")
+                    if (caption != null && caption.Trim() != "")
                         continue;
 
                     captionDefault = rec.Cells[_trans.DefaultCaptionFieldName].Value as string;
@@ -113,7 +113,7 @@ namespace JalroTra
                     return;
 
                 caption = rec.Cells[_trans.EnglishFieldName].Value as string;
-                if (caption.Trim() != "")
+                if (caption != null && caption.Trim() != "")
                     return;
 
                 captionDefault = rec.Cells[_trans.DefaultCaptionFieldName].Value as string;
