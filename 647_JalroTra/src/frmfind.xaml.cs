@@ -94,12 +94,13 @@ namespace JalroTra
                 }
                 int resultrow = rowindex;
                 int resultcell = cellindex;
-                // Every entry is scanned, and each qualifying one overwrites the target, so the
-                // last one in list order wins. A hit in the current record changes only the
-                // column.
-                for (int ap = 0; ap < index.Count; ap++)
+                // Every entry is scanned in record-then-field order, and each qualifying one
+                // overwrites the target, so the last one, nearest before the current position,
+                // wins.
+                List<string> sorted = index.Cast<string>().OrderBy(s => int.Parse(s.Split(',')[0])).ThenBy(s => int.Parse(s.Split(',')[1])).ToList();
+                for (int ap = 0; ap < sorted.Count; ap++)
                 {
-                    string[] _result = (index[ap].ToString()).Split(',');
+                    string[] _result = (sorted[ap].ToString()).Split(',');
                     int row = 0;
                     int cell = 0;
                     int.TryParse(_result[0], out row);
@@ -108,6 +109,7 @@ namespace JalroTra
                     {
                         if (cellindex > cell)
                         {
+                            resultrow = row;
                             resultcell = cell;
                             check = true;
                         }
@@ -155,10 +157,11 @@ namespace JalroTra
                 }
                 // Takes the first entry in list order that lies after the current position. For
                 // example, at (2,1) with "0,0","2,1","2,3","5,0", the first two are passed over
-                // and record 2, field 3 is activated.
-                for (int ap = 0; ap < index.Count; ap++)
+                // and record 2, field 3 is activated. Entries are taken in record-then-field order.
+                List<string> sorted = index.Cast<string>().OrderBy(s => int.Parse(s.Split(',')[0])).ThenBy(s => int.Parse(s.Split(',')[1])).ToList();
+                for (int ap = 0; ap < sorted.Count; ap++)
                 {
-                    string[] _result = (index[ap].ToString()).Split(',');
+                    string[] _result = (sorted[ap].ToString()).Split(',');
                     int row = 0;
                     int cell = 0;
                     int.TryParse(_result[0], out row);
