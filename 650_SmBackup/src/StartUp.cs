@@ -95,8 +95,6 @@ namespace SmBackup
                 sqlbackup = string.Format("INSERT INTO dmbak(ma_file, ngay_bk, time_bk) VALUES('{0}', '{1}', '{2}')",
                     ma_file, DateTime.Now.ToString("yyyyMMdd"), DateTime.Now.ToString("HH:mm:ss"));
                 Debug.WriteLine(sqlbackup, "DbNull");
-                sql = new SqlCommand(sqlbackup);
-                SysObj.ExcuteNonQuery(sql);
             }
             else
             {
