@@ -247,13 +247,18 @@ namespace CytaVel
         }
 
         /// <summary>
-        /// Changing the template always reloads the whole year of the report date, whatever period
-        /// is chosen. It also clears isFirstLoad, so later period changes fetch data.
+        /// Changing the template reloads the chosen period once loading has finished; before that it
+        /// reloads the whole year of the report date and clears isFirstLoad, so later period changes fetch data.
         /// </summary>
         private void cboChon_mau_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             string mau = "";
             if (cboChon_mau.SelectedItem != null) mau = ((DataRowView)cboChon_mau.SelectedItem).Row["file_maubc"].ToString();
+            if (!isFirstLoad)
+            {
+                cbbNgayLoc_SelectedItemChanged(null, null);
+                return;
+            }
             Reload_Data(new DateTime(FrmMain.ngayBaoCao.Year, 1, 1), new DateTime(FrmMain.ngayBaoCao.Year, 12, 31), txtMDVCS.Text, mau);
             isFirstLoad = false;
         }
