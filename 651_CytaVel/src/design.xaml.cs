@@ -200,10 +200,18 @@ namespace CytaVel
             {
                 if (item.IsSelected == true)
                 {
-                    // The item must leave lbxInput before it is added to lbxOutput. A ListBoxItem
-                    // cannot have two logical parents.
-                    lbxInput.Items.Remove(item);
-                    lbxOutput.Items.Add(item);
+                    // A new item is added to lbxOutput, because a ListBoxItem cannot have two
+                    // logical parents. A chart that is already shown is not added again.
+                    if (!lbxOutput.Items.Cast<ListBoxItem>().Any(x => x.DataContext == item.DataContext))
+                    {
+                        DataRow row = item.DataContext as DataRow;
+                        ListBoxItem tmp = new ListBoxItem();
+                        tmp.DataContext = row;
+                        tmp.Selected += temp_Selected;
+                        tmp.Name = "id" + row["id"].ToString().Trim();
+                        tmp.Content = StartupBase.M_LAN.Equals("V") ? (string)row["ten"].ToString().Trim() : (string)row["ten2"].ToString().Trim();
+                        lbxOutput.Items.Add(tmp);
+                    }
                     break;
                 }
             }
@@ -491,12 +499,13 @@ namespace CytaVel
             if (dtRowEdit == null) return;
 
             string loai_tk = dtRowEdit["loai_tk"].ToString().Trim();
-            if (loai_tk != "0" && txtNoCo1.Text == txtNoCo2.Text)
+            if (loai_tk == "3" && txtNoCo1.Text == txtNoCo2.Text)
             {
                 if (txtNoCo2.Text == "1")
                     ExMessageBox.Show(880, StartupBase.SysObj, "Không thể khai báo 2 tk nợ!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 else
                     ExMessageBox.Show(881, StartupBase.SysObj, "Không thể khai báo 2 tk có!", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
             }
 
             SqlCommand sql = new SqlCommand();
@@ -520,8 +529,7 @@ namespace CytaVel
             }
 
             // The hidden boxes collect the debit and credit account lists. no_co "1" is debit and
-            // anything else is credit. Account 2 is applied after account 1, so if both sit on the
-            // same side, account 2 is the one stored.
+            // anything else is credit.
             txtTkno.Text = txtTkco.Text = "";
             if (txtNoCo1.IsEnabled)
             {
