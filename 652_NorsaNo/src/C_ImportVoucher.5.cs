@@ -496,8 +496,9 @@ namespace NorsaNo
                 StartUp.waiting.Topmost = false;
                 frmShow f = new frmShow(ds.Tables[8], ff, hh);
                 f.ShowDialog();
-                // The return value then follows only the user's answer in this dialog.
-                if (f.isContinute)
+                // The overwrite runs only when no earlier table blocked the import and the user
+                // agrees in this dialog.
+                if (isContinute && f.isContinute)
                 {
                     // The connection is built with its own timeout argument, and the long command
                     // timeout below is in seconds. This lets a large overwrite run without the
