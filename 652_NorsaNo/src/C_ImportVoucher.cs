@@ -52,6 +52,10 @@ namespace NorsaNo
                 catch (Exception def)
                 {
                     ErrorLog.CatchMessage(def);
+                    DataRow dr = errorTable.NewRow();
+                    dr.ItemArray = row.ItemArray;
+                    dr["ly_do"] = def.Message;
+                    errorTable.Rows.Add(dr);
                 }
                 finally
                 {
@@ -112,7 +116,7 @@ namespace NorsaNo
                 }
                 // Values are always sent as parameters @p0..@pN, matched to columns by index. A
                 // DBNull cell is passed as DBNull.
-                cmd.Parameters.Add(new SqlParameter(paramName, row[tmp]));
+                cmd.Parameters.Add(new SqlParameter(paramName, row[i]));
                 // The text is rebuilt on every pass, so only the final, complete INSERT is kept.
                 // For two columns a,b the result is "INSERT INTO t ([a],[b]) VALUES (@p0,@p1)".
                 cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", tableName, strColumns, strParam);
