@@ -114,6 +114,7 @@ namespace NorsaNo
         private void ToolBarButton_Click(object sender, RoutedEventArgs e)
         {
             Button obj = e.OriginalSource as Button;
+            if (obj == null) return;
 
             // Export failures go to ErrorLog.CatchMessage instead of leaving the click handler.
             try
