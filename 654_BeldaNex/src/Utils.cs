@@ -327,8 +327,8 @@ namespace BeldaNex
                 object res = EvreDex.EInvoice.Util.Invoke(proxyServer, url, serviceName, methodName, parameters);
                 // Success is detected only by this exact reply text, so any change in the
                 // service's wording counts every row as failed.
-                if (res.ToString().Equals("Cập nhật thành công")) cnt++;
-                else rs = res.ToString();
+                if (res != null && res.ToString().Equals("Cập nhật thành công")) cnt++;
+                else rs = res == null ? "Dữ liệu đầu vào không hợp lệ!" : res.ToString();
             }
             if (cnt > 0) rs = "OK:" + cnt.ToString();
             return rs;
@@ -699,8 +699,16 @@ namespace BeldaNex
             string username, string pass, string serialCert, string pattern, string serial)
         {
             bool rs = true;
-            DataSet dtInfo = CheckInfoInvoices(proxyServer, url, Account, ACpass, 
-                Key, username, pass, serialCert, pattern, serial);
+            DataSet dtInfo;
+            try
+            {
+                dtInfo = CheckInfoInvoices(proxyServer, url, Account, ACpass, 
+                    Key, username, pass, serialCert, pattern, serial);
+            }
+            catch (XmlException)
+            {
+                return rs;
+            }
             // Only a tbRes table with rows counts as a match; the tbErr table built for a null
             // reply does not.
             if (dtInfo != null && dtInfo.Tables.Count > 0 && dtInfo.Tables[0].Rows.Count > 0 && dtInfo.Tables[0].TableName.Equals(tbNameRes))
