@@ -30,15 +30,26 @@ namespace SmOptions
         /// <summary>
         /// Defaults to -1, meaning no record selected.
         /// </summary>
-        public static readonly DependencyProperty RecordNoProperty = DependencyProperty.Register("RecordNo", typeof(int), typeof(DataGridViewEx), new PropertyMetadata(-1));
+        public static readonly DependencyProperty RecordNoProperty = DependencyProperty.Register("RecordNo", typeof(int), typeof(DataGridViewEx), new PropertyMetadata(-1, OnRecordNoChanged));
+
+        private static void OnRecordNoChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DataGridViewEx grid = (DataGridViewEx)d;
+            int value = (int)e.NewValue;
+            if (value >= 0 && value < grid.Records.Count)
+            {
+                if (grid.ActiveRecord != null && grid.ActiveRecord.Index == value) return;
+                grid.ActiveRecord = grid.Records[value];
+            }
+        }
 
         public int RecordNo
         {
             get { return (int)GetValue(RecordNoProperty); }
             set
             {
-                // Code that calls SetValue directly skips this setter, so the active record does
-                // not follow in that case.
+                // Code that calls SetValue directly skips this setter; the change callback still
+                // moves the active record in that case.
                 if (value == this.RecordNo) return;
                 SetValue(RecordNoProperty, value);
                 // Out-of-range numbers, including the default -1, are stored but leave
