@@ -57,8 +57,8 @@ namespace CALMEVIA
                 System.Data.DataRow dr = Result.NewRow();
                 Result.Rows.Add(dr);
             }
-            // One failed assignment aborts the rest of this input's copy, leaving later cells
-            // empty.
+            // One failed assignment aborts the rest of the first input's copy, leaving later cells
+            // empty. In the second input's copy a failed cell alone is left empty.
             try {
                 for (int i = 0; i < da1.Rows.Count; i++)
                 {
@@ -82,7 +82,7 @@ namespace CALMEVIA
                             foreach (System.Data.DataColumn cx in Result.Columns)
                             {
                                 if (cxx.ColumnName.Equals(cx.ColumnName))
-                                    Result.Rows[i + da1.Rows.Count][cxx.ColumnName] = da2.Rows[i][cxx.ColumnName];
+                                    try { Result.Rows[i + da1.Rows.Count][cxx.ColumnName] = da2.Rows[i][cxx.ColumnName]; } catch (Exception) { }
                             }
                         }
                  
