@@ -774,7 +774,7 @@ namespace CALMEVIA
                         bool checkQS_nd51 = false;
 
                         // The flag is raised before the checks below, even if the cancel is then
-                        // refused by the book checks.
+                        // refused by the book checks; ProcessEI lowers it at the start of each run.
                         isHuyHDDT = true;
 
                         // Only books covered by CheckND51 are checked against the voucher date and
