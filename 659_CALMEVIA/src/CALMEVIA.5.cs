@@ -175,8 +175,11 @@ namespace CALMEVIA
                                             // The hash is always taken from row 0's xml_inv, so
                                             // every voucher in a batch gets the same hash in the
                                             // data log.
-                                            string hashValue = GetHashFromString(daResult.Rows[0]["xml_inv"].ToString());
-                                            UpdateDmDataLogs(InvData2.TablePH.Rows[i]["stt_rec"].ToString().Trim(), hashValue);
+                                            if (daResult.Columns.Contains("xml_inv"))
+                                            {
+                                                string hashValue = GetHashFromString(daResult.Rows[0]["xml_inv"].ToString());
+                                                UpdateDmDataLogs(InvData2.TablePH.Rows[i]["stt_rec"].ToString().Trim(), hashValue);
+                                            }
                                         }
                                         chekacc = true;
                                     }
@@ -648,14 +651,14 @@ namespace CALMEVIA
                                     return;
                                 }
 
-                                if (data.Tables[0].Rows.Count > 0)
+                                if (data.Tables.Count > 0 && data.Tables[0].Rows.Count > 0)
                                 {
                                     ExMessageBox.Show(4193, SysObj, "[" + data.Tables[0].Rows[0][1].ToString() + "]", "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     chekacc = false;
                                     return;
                                 }
 
-                                if (data.Tables[1].Columns.Contains("xml_inv")) UpdateXML("", data.Tables[1].Rows[0]["xml_inv"].ToString(), GetHashFromString(data.Tables[1].Rows[0]["xml_inv"].ToString()), InvData2.TablePH.Rows[0]["ma_ct"].ToString().Trim(), InvData2.TablePH.Rows[0]["ma_qs"].ToString().Trim(), data.Tables[1].Rows[0]["so_ct_hddt"].ToString().Trim().PadLeft(SysObj.GetDatabaseFieldLength("so_ct"), ' '), InvData2.TablePH.Rows[0]["ngay_ct"].ToString().Trim(), so_ct_hddt);
+                                if (data.Tables.Count > 1 && data.Tables[1].Columns.Contains("xml_inv")) UpdateXML("", data.Tables[1].Rows[0]["xml_inv"].ToString(), GetHashFromString(data.Tables[1].Rows[0]["xml_inv"].ToString()), InvData2.TablePH.Rows[0]["ma_ct"].ToString().Trim(), InvData2.TablePH.Rows[0]["ma_qs"].ToString().Trim(), data.Tables[1].Rows[0]["so_ct_hddt"].ToString().Trim().PadLeft(SysObj.GetDatabaseFieldLength("so_ct"), ' '), InvData2.TablePH.Rows[0]["ngay_ct"].ToString().Trim(), so_ct_hddt);
 
                                 chekacc = true;
                                 status = st;
