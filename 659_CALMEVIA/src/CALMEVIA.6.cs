@@ -164,7 +164,7 @@ namespace CALMEVIA
                         DataTable dt_tmp = ds.Tables[1].Clone();
 
                         ds.Tables[1].AsEnumerable()
-                        .Where(p => stt_rec.Equals(p.Field<string>("key")))
+                        .Where(p => stt_rec.Equals(p["key"].ToString().Trim()))
                         .CopyToDataTable(dt_tmp, LoadOption.PreserveChanges);
 
                         decimal tong_thue = decimal.Parse(ds.Tables[0].Rows[i]["t_thue"].ToString().Trim());
@@ -209,7 +209,7 @@ namespace CALMEVIA
                     DataTable dt_cthd = ds.Tables[1].Clone();
 
                     ds.Tables[1].AsEnumerable()
-                    .Where(p => stt_rec.Equals(p.Field<string>("key")))
+                    .Where(p => stt_rec.Equals(p["key"].ToString().Trim()))
                     .CopyToDataTable(dt_cthd, LoadOption.PreserveChanges);
 
                     // This stays true only if the lines have no thue_suati of their own or every
@@ -238,7 +238,7 @@ namespace CALMEVIA
                         // When all lines share the header rate, the header t_thue is replaced by
                         // the sum of the line taxes. Value throws if no line matched.
                         decimal tong_thue = ds.Tables[1].AsEnumerable()
-                            .Where(p => stt_rec.Equals(p.Field<string>("key")))
+                            .Where(p => stt_rec.Equals(p["key"].ToString().Trim()))
                             .Select(p => p.Field<Nullable<decimal>>("thue")).Sum().Value;
 
                         ds.Tables[0].Rows[i]["t_thue"] = tong_thue;
@@ -734,7 +734,8 @@ namespace CALMEVIA
         /// </summary>
         public static void Post2(string so_ct_hddt, string ma_ct, string _stt_rec)
         {
-            DataTable dtfilter = daDmPostHDDT.AsEnumerable().Where(p => ma_ct.Trim().Equals(p.Field<string>("ma_ct").Trim())).CopyToDataTable();
+            DataTable dtfilter = daDmPostHDDT.Clone();
+            daDmPostHDDT.AsEnumerable().Where(p => ma_ct.Trim().Equals(p.Field<string>("ma_ct").Trim())).CopyToDataTable(dtfilter, LoadOption.PreserveChanges);
 
             foreach (DataRow r in dtfilter.Rows)
             {
