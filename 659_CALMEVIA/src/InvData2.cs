@@ -194,9 +194,9 @@ namespace CALMEVIA
         {
             string ma_nt = "";
             string ma_thuetong = string.Empty;
-            // These running values are declared once, outside the voucher loop. The highest rate,
-            // the tax code and the 0/5/10 tax sums therefore accumulate over all selected
-            // vouchers, and the same totals are written to every master row.
+            // These running values are declared once, outside the voucher loop, and are reset for
+            // each voucher. The tax code and the 0/5/10 tax sums are kept per voucher, so each
+            // master row gets its own totals.
             decimal thue_suati_tong = new decimal(0);
             decimal ma_thue_tong = new decimal(0);
             // -1 is also the value written to t_thuefree when no line carries one of the three
@@ -205,6 +205,8 @@ namespace CALMEVIA
             decimal t_thue02 = new decimal(0);
             decimal t_thue52 = new decimal(0);
             decimal t_thue102 = new decimal(0);
+            Dictionary<string, decimal[]> thue_theo_ct = new Dictionary<string, decimal[]>();
+            Dictionary<string, string> ma_thue_theo_ct = new Dictionary<string, string>();
             DataSet dsFilter = new DataSet();
             // Only tagged headers are kept. CopyToDataTable throws when nothing is tagged, so at
             // least one voucher must be selected.
@@ -278,6 +280,12 @@ namespace CALMEVIA
                 {
                     string ma_ct = drPH["ma_ct"].ToString().Trim();
                     string stt_rec_hd = drPH["stt_rec"].ToString().Trim();
+                    thue_suati_tong = new decimal(0);
+                    ma_thuetong = string.Empty;
+                    toi_thieu = new decimal(-1);
+                    t_thue02 = new decimal(0);
+                    t_thue52 = new decimal(0);
+                    t_thue102 = new decimal(0);
                     for (int j = 0; j < I; ++j)
                     {
                         if (!TableCT.Rows[j]["stt_rec"].ToString().Trim().Equals(stt_rec_hd)) continue;
@@ -540,6 +548,8 @@ namespace CALMEVIA
                         }
                         dtDetail.Rows.Add(dr);
                     }
+                    thue_theo_ct[stt_rec_hd] = new decimal[] { toi_thieu, t_thue02, t_thue52, t_thue102 };
+                    ma_thue_theo_ct[stt_rec_hd] = ma_thuetong;
                     // A separate "Chiết khấu" line carrying the header discount is added only when
                     // M_THEM_CK_HDDT is "1", the partner is not 2, and the base or foreign
                     // discount is non-zero. Its tien and ck both hold the discount in the chosen
@@ -697,6 +707,9 @@ namespace CALMEVIA
                     ma_nt = TablePH.Rows[i]["ma_nt"].ToString().Trim();
                     string ma_ct = TablePH.Rows[i]["ma_ct"].ToString().Trim();
                     string stt_rec = TablePH.Rows[i]["stt_rec"].ToString().Trim();
+                    decimal[] tong;
+                    if (thue_theo_ct.TryGetValue(stt_rec, out tong)) { toi_thieu = tong[0]; t_thue02 = tong[1]; t_thue52 = tong[2]; t_thue102 = tong[3]; }
+                    ma_thuetong = ma_thue_theo_ct.ContainsKey(stt_rec) ? ma_thue_theo_ct[stt_rec] : string.Empty;
                     dr["key"] = stt_rec;
                     dr["stt_rec"] = stt_rec;
 
