@@ -183,8 +183,8 @@ namespace BraviLor
             try
             {
                 // The old output is deleted and the template copied fresh every time, so edits
-                // never pile up on a previous run. Any IO or layout error is swallowed and leaves
-                // no report.
+                // never pile up on a previous run. Any IO or layout error removes the partial copy
+                // and is passed on to the caller.
                 if (File.Exists(n)) File.Delete(n);
                 if (!Directory.Exists(m)) Directory.CreateDirectory(m);
 
@@ -196,6 +196,8 @@ namespace BraviLor
             }
             catch (Exception)
             {
+                if (File.Exists(n)) File.Delete(n);
+                throw;
             }
         }
         void UpdateReportData(XamDataGrid grd, XtraReport report)
