@@ -649,6 +649,7 @@ namespace SmReport
                             NumericTextBox obj = sender as NumericTextBox;
                             obj.Value = DBNull.Value;
                         }));
+                isNull = false;
             }
 
 
