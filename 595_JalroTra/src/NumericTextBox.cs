@@ -171,7 +171,7 @@ namespace JalroTra
                     object o = XamlReader.Load(xmlReader);
                     if (o != null)
                     {
-                        BindingEx binding = (BindingEx)XamlReader.Load(xmlReader);
+                        BindingEx binding = (BindingEx)o;
                         if (binding != null)
                         {
                             binding.Converter = conv;

@@ -580,6 +580,7 @@ namespace JalroTra
                 _custommsgbox = "NONE";
                 _copy_num_type = "NONE";
                 _round_ty_gia = null;
+                _round_ty_giaf = null;
                 _round_gia = null;
                 _round_gia_nt = null;
                 _round = null;

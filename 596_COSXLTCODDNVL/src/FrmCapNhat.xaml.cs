@@ -182,6 +182,8 @@ namespace COSXLT.CODDNVL
             DataView detailView = dsTmp.Tables[1].DefaultView;
             for (int i = 0; i < detailView.Count; i++)
             {
+                if (detailView[i]["ma_vt"].ToString().Trim() == "")
+                    continue;
                 SqlCommand insertDetail = new SqlCommand();
                 insertDetail.CommandText = "insert into [cosxlt-cdvtsx](thang,nam,ma_px,ma_sp,ma_vt,ma_ytcp,tien_dd,tien_dd_nt,sl_dd,sl,tien_ps,tien_ps_nt,tien,tien_nt) values(@thang,@nam,@mapx,@masp,@mavt,@mayt,@tiendd,@tienddnt,0,0,0,0,0,0)";
                 insertDetail.Parameters.Add("@thang", SqlDbType.Int).Value = StartUp.nKy;
@@ -192,8 +194,8 @@ namespace COSXLT.CODDNVL
                 insertDetail.Parameters.Add("@mayt", SqlDbType.Char, 16).Value = detailView[i]["ma_ytcp"].ToString();
                 // NewRowCt seeds both opening amounts with 0, so a line left untouched is saved
                 // with zero amounts.
-                insertDetail.Parameters.Add("@tiendd", SqlDbType.Decimal).Value = decimal.Parse(detailView[i]["tien_dd"].ToString());
-                insertDetail.Parameters.Add("@tienddnt", SqlDbType.Decimal).Value = decimal.Parse(detailView[i]["tien_dd_nt"].ToString());
+                insertDetail.Parameters.Add("@tiendd", SqlDbType.Decimal).Value = ToDecimal(detailView[i]["tien_dd"]);
+                insertDetail.Parameters.Add("@tienddnt", SqlDbType.Decimal).Value = ToDecimal(detailView[i]["tien_dd_nt"]);
                 StartupBase.SysObj.ExcuteNonQuery(insertDetail);
             }
 
@@ -201,6 +203,12 @@ namespace COSXLT.CODDNVL
             // there.
             StartUp.CallGridVouchers(false, StartUp.nYear, StartUp.nKy, StartUp.sMapx);
             Close();
+        }
+
+        private static decimal ToDecimal(object value)
+        {
+            string text = Convert.ToString(value).Trim();
+            return text == "" ? 0 : decimal.Parse(text);
         }
 
         /// <summary>
@@ -254,11 +262,11 @@ namespace COSXLT.CODDNVL
             // The check sorts a copy of the lines, so the grid order and the row indexes used by
             // F8 stay the same.
             DataTable details = dsTmp.Tables[1].Copy();
-            details.DefaultView.RowFilter = dsTmp.Tables[1].DefaultView.RowFilter;
-            details.DefaultView.Sort = "ma_vt";
+            details.DefaultView.RowFilter = "(" + dsTmp.Tables[1].DefaultView.RowFilter + ") AND TRIM(ISNULL(ma_vt, '')) <> ''";
+            details.DefaultView.Sort = "ma_vt, ma_ytcp";
             if (details.DefaultView.Count > 0)
             {
-                // After sorting by material, repeated material and cost-factor pairs sit next to
+                // After sorting by material and cost factor, repeated pairs sit next to
                 // each other. Each line is compared with the next one. The bound Count - 1 keeps i
                 // + 1 in range, and a single line always passes.
                 for (int i = 0; i < details.DefaultView.Count - 1; i++)

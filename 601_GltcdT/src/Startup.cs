@@ -52,7 +52,7 @@ namespace GltcdT
 
         DateTime _ngay_ct1, _ngay_ct2, _ngay_ct3, _ngay_ct4;
         public static DateTime Ngay_ct0;
-        public static string[] pivotFields;
+        public static string[] pivotFields = new string[0];
         public static int Month, Year;
         public static FormBrowse oBrowse;
 

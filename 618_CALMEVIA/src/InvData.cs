@@ -1870,7 +1870,7 @@ namespace CALMEVIA
                     }
                     else
                     {
-                        if (!string.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
+                        if (TablePH.Columns.Contains("t_tien2") && !string.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
                         {
                             if (TablePH.Columns.Contains("t_tien2"))
                             {

@@ -286,16 +286,6 @@ namespace CALMEVIA
                             // to the outer catch.
                             ngay_ct_xdinh = DateTime.Parse(dthddt.Rows[0]["ngay_ct"].ToString().Trim()).ToString("yyyy-MM-dd");
                         }
-                        // Partners 2 and 6 expect the original invoice's reference in the *00
-                        // columns of the Master row.
-                        if (EInfo.Partner.Equals(2) || EInfo.Partner.Equals(6))
-                        {
-                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
-                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
-                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = so_ct_hddt0;
-                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = ngay_ct_xdinh;
-                        }
-
                         // Kiem tra hóa đơn điều chỉnh tổng thể
 
                         if (VoucherCode.Equals("HD7") || VoucherCode.Equals("PX7"))
@@ -311,6 +301,16 @@ namespace CALMEVIA
                                 stt_rec = sttDieuChinh;
                                 phDieuChinh = VoucherTable.Rows[0]["ph"].ToString();
                             }
+                        }
+
+                        // Partners 2 and 6 expect the original invoice's reference in the *00
+                        // columns of the Master row.
+                        if (EInfo.Partner.Equals(2) || EInfo.Partner.Equals(6))
+                        {
+                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
+                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
+                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = so_ct_hddt0;
+                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = ngay_ct_xdinh;
                         }
 
                         if (EInfo.Partner == 4)

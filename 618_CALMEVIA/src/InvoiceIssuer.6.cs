@@ -340,7 +340,7 @@ namespace CALMEVIA
                             decimal.TryParse(dtTaxCt.Rows[j]["thue"].ToString(), out temp2);
                             temp1 += temp2;
                         }
-                        if (temp0 != temp1)
+                        if (temp0 != temp1 && dtTaxCt.Rows.Count > 0)
                         {
                             decimal temp00 = 0;
                             decimal.TryParse(dtTaxCt.Rows[dtTaxCt.Rows.Count - 1]["thue"].ToString(), out temp00);

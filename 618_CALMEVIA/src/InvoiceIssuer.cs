@@ -1288,7 +1288,7 @@ namespace CALMEVIA
                                 }
                                 SqlCommand cmdhd3 = new SqlCommand("SELECT 1 FROM " + vttt + " WHERE tinh_trang_hddt !=0 AND stt_rec = @stt_rec");
                                 cmdhd3.Parameters.Add("@stt_rec", SqlDbType.VarChar).Value = dtTag.DefaultView[0]["stt_rec_tt0"].ToString().Trim();
-                                System.Data.DataTable tb4d4 = Sql.ExcuteReader(cmdhd3).Tables[0];
+                                System.Data.DataTable tb4d4 = vttt == string.Empty ? new System.Data.DataTable() : Sql.ExcuteReader(cmdhd3).Tables[0];
                                 if (tb4d4.Rows.Count > 0)
                                 {
                                     SqlCommand cmdhd3a = new SqlCommand("SELECT * FROM " +  (Type_HD == "ISSUE" ? "dmpxtt" : "dmhdtt") + " WHERE stt_rec0 = @stt_rec1");

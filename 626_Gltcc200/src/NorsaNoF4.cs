@@ -58,9 +58,9 @@ namespace Gltcc200
             // earlier copy, and the read-only flag is cleared so Jet can open the copy even while
             // the source file is locked or read-only.
             Directory.CreateDirectory(Environment.GetEnvironmentVariable("Temp") + "\\" + "ExcelImport" + "\\");
-            // Ten_file is set only when a file is picked with the browse button. A path typed by
-            // hand leaves it empty, and the copy target then becomes the folder path.
-            string TempPath = Environment.GetEnvironmentVariable("Temp") + "\\" + "ExcelImport" + "\\" + Ten_file.Trim();
+            // The copy takes its file name from the path in the text box, whether that path was
+            // picked with the browse button or typed by hand.
+            string TempPath = Environment.GetEnvironmentVariable("Temp") + "\\" + "ExcelImport" + "\\" + Path.GetFileName(txtFileName.Text).Trim();
             string strPatch = txtFileName.Text;
             File.Copy(strPatch, TempPath, true);
             if (File.Exists(TempPath))
@@ -101,25 +101,25 @@ namespace Gltcc200
             {
                 // tk dinh khoan
 
-                if (dr["in_ck"] == DBNull.Value || Convert.ToInt16(dr["in_ck"]) != 0 && Convert.ToInt16(dr["in_ck"]) != 1)
+                if (!IsCode(dr["in_ck"], 0, 1))
                 {
                     ExMessageBox.Show(624, SysObj, string.Format("Khai báo sai 'In báo cáo' cho chỉ tiêu: [{0}]!", dr["ma_so"]),
                         "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
-                if (dr["bold"] == DBNull.Value || Convert.ToInt16(dr["bold"]) != 0 && Convert.ToInt16(dr["bold"]) != 1)
+                if (!IsCode(dr["bold"], 0, 1))
                 {
                     ExMessageBox.Show(626, SysObj, string.Format("Khai báo sai 'Kiểu chữ đậm' cho chỉ tiêu: [{0}]!", dr["ma_so"]),
                         "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
-                if (dr["kind"] == DBNull.Value || Convert.ToInt16(dr["kind"]) != 1 && Convert.ToInt16(dr["kind"]) != 2 && Convert.ToInt16(dr["kind"]) != 3)
+                if (!IsCode(dr["kind"], 1, 2, 3))
                 {
                     ExMessageBox.Show(629, SysObj, string.Format("Khai báo sai 'Cách tính' cho chỉ tiêu: [{0}]!", dr["ma_so"]),
                         "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
-                if (dr["giam_tru"] == DBNull.Value || Convert.ToInt16(dr["giam_tru"]) != 0 && Convert.ToInt16(dr["giam_tru"]) != 1)
+                if (!IsCode(dr["giam_tru"], 0, 1))
                 {
                     ExMessageBox.Show(671, SysObj, string.Format("Khai báo sai 'Trừ đi giảm trừ' cho chỉ tiêu: [{0}]!", dr["ma_so"]),
                         "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -165,6 +165,12 @@ namespace Gltcc200
              }
             return true;
         }
+
+		private static bool IsCode(object value, params short[] codes)
+		{
+			short code;
+			return value != DBNull.Value && short.TryParse(value.ToString(), out code) && codes.Contains(code);
+		}
 
 		public bool UploadTable(string tableName, DataSet db, string strbrowse)
 		{

@@ -82,7 +82,7 @@ namespace Gltcc200
                             {
                                 // The comparison range is checked for order only when both ends
                                 // are filled in.
-                                if (txtNgay_ct3.Value != null && txtNgay_ct4.Value != null)
+                                if (txtNgay_ct3.Value != null && !(txtNgay_ct3.Value is DBNull) && txtNgay_ct4.Value != null && !(txtNgay_ct4.Value is DBNull))
                                 {
                                     if ((DateTime)txtNgay_ct3.Value > (DateTime)txtNgay_ct4.Value)
                                     {
@@ -234,7 +234,7 @@ namespace Gltcc200
             DataTable data = dataView.ToTable(false, new string[] { "ma_so" }).Copy();
 
             var cfg = from d in data.AsEnumerable()
-                      where d.Field<string>("ma_so").Trim().Length > 0
+                      where d.Field<string>("ma_so") != null && d.Field<string>("ma_so").Trim().Length > 0
                       group d by d.Field<string>("ma_so") into g
                       select new
                       {

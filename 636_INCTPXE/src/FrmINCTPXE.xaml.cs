@@ -1389,6 +1389,7 @@ namespace INCTPXE
                         (this.GrdCt.Records[i] as DataRecord).Cells["tien_nt"].Value = SysFunc.Round(_tien_nt, StartUpTrans.M_ROUND_NT);
                     }
 
+                    _gia = SysFunc.Round(_gia_nt * _ty_gia, StartUpTrans.M_ROUND_GIA);
                     _tien = _so_luong * _gia;
                     if (_tien > 0)
                     {

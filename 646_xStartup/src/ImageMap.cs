@@ -147,9 +147,10 @@ namespace xStartup
             m_tooltip = new System.Windows.Controls.ToolTip();
             m_tooltipTitle = "";
             tmDbClick = new DispatcherTimer();
-            // A 200 ms window is set for telling a double click, but the timer is never started or
-            // given a Tick handler.
+            // A 200 ms window is set for telling a double click. The timer starts on a hotspot
+            // click and its Tick ends the window.
             tmDbClick.Interval = new TimeSpan(0, 0, 0, 0, 200);
+            tmDbClick.Tick += (s, ev) => { isDoubleClick = false; tmDbClick.Stop(); };
 
             m_tooltip.Opacity = 0.8;
             m_tooltip.HasDropShadow = true;
@@ -474,9 +475,8 @@ namespace xStartup
                     floodFiller.Filled_Bitmap.Dispose();
 
                 }
-                // isDoubleClick is only ever set back to false here, and tmDbClick is only stopped
-                // here. So every hotspot click raises HotSpotClicked while isDoubleClick stays
-                // false.
+                // A click raises HotSpotClicked and opens the double-click window; a second click
+                // within it raises HotSpotDoubleClicked.
                 if (isDoubleClick)
                 {
                     isDoubleClick = false;
@@ -486,9 +486,14 @@ namespace xStartup
                     }
                     this.tmDbClick.Stop();
                 }
-                else if (this.HotSpotClicked != null)
+                else
                 {
-                    this.HotSpotClicked(this, args);
+                    isDoubleClick = true;
+                    this.tmDbClick.Start();
+                    if (this.HotSpotClicked != null)
+                    {
+                        this.HotSpotClicked(this, args);
+                    }
                 }
             }
         }
@@ -648,9 +653,9 @@ namespace xStartup
                 // region covers the anti-aliased edge of the map region.
                 int VungLan = this.resizeRate * 2;
                 int _X1 = X1 - VungLan > 0 ? X1 - VungLan : 0;
-                int _X2 = X2 + VungLan < btm.Height ? X2 + VungLan : btm.Height;
+                int _X2 = X2 + VungLan < btm.Width ? X2 + VungLan : btm.Width;
                 int _Y1 = Y1 - VungLan > 0 ? Y1 - VungLan : 0;
-                int _Y2 = Y2 + VungLan < btm.Width ? Y2 + VungLan : btm.Width;
+                int _Y2 = Y2 + VungLan < btm.Height ? Y2 + VungLan : btm.Height;
                 for (int i = _X1; i < _X2; i++)
                 {
                     for (int j = _Y1; j < _Y2; j++)
@@ -732,9 +737,9 @@ namespace xStartup
                     {
                         System.Drawing.Color cl = bitmap2.GetPixel(i, j);
                         // The patch is written back shifted by 1 px up and left, matching the 1 px
-                        // glow and bevel. A region touching the top or left edge gives -1 and
-                        // SetPixel throws.
-                        bmm.SetPixel(i + X1 - 1, j + Y1 - 1, cl);
+                        // glow and bevel. Pixels shifted past the top or left edge are skipped.
+                        if (i + X1 - 1 >= 0 && j + Y1 - 1 >= 0)
+                            bmm.SetPixel(i + X1 - 1, j + Y1 - 1, cl);
                     }
                 }
             }
@@ -797,9 +802,10 @@ namespace xStartup
                 for (int j = 0; j < bitmap2.Height; j++)
                 {
                     System.Drawing.Color cl = bitmap2.GetPixel(i, j);
-                    // The 2 px shift matches the 1.5 px glow and bevel. A region within 2 px of
-                    // the top or left edge makes SetPixel throw.
-                    bmm.SetPixel(i + X1 - 2, j + Y1 - 2, cl);
+                    // The 2 px shift matches the 1.5 px glow and bevel. Pixels shifted past the top
+                    // or left edge are skipped.
+                    if (i + X1 - 2 >= 0 && j + Y1 - 2 >= 0)
+                        bmm.SetPixel(i + X1 - 2, j + Y1 - 2, cl);
                 }
             }
             return bmm;
@@ -991,7 +997,7 @@ namespace xStartup
             int digitx = (int)(x * x_rate);
             int digity = (int)(y * y_rate);
             // The non-short-circuit | is harmless here, as both sides are plain comparisons.
-            if (digitx >= width | digity >= height)
+            if (digitx >= height | digity >= width)
                 return null;
             var cl = m_bmp.GetPixel(digity, digitx);
             // Hotspots are matched by exact ARGB colour of the map pixel, so anti-aliased edge

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
+using System.Globalization;
 
 namespace JalroTra
 {
@@ -153,7 +154,7 @@ namespace JalroTra
                             }
                             break;
                         case "(":
-                            if (sOperator.IndexOf(PreChr) >= 0 | PreChr == "(")
+                            if (sOperator.IndexOf(PreChr) < 0 & PreChr != "(")
                             {
                                 functionReturnValue = false;
                             }
@@ -240,7 +241,7 @@ namespace JalroTra
                     case "/":
                         if (objStack.Count > 0)
                         {
-                            if ("*/^".IndexOf((string)objStack.Peek()) >= 0)
+                            while (objStack.Count > 0 && "*/^".IndexOf((string)objStack.Peek()) >= 0)
                             {
                                 PulChr = (string)objStack.Pop();
                                 objBalanExpr.Add(PulChr);
@@ -319,29 +320,35 @@ namespace JalroTra
             switch (cOpr)
             {
                 case "+":
-                    calResult = Convert.ToString(Convert.ToDecimal(sNum1) + Convert.ToDecimal(sNum2));
+                    calResult = Convert.ToString(ToDec(sNum1) + ToDec(sNum2));
                     break;
                 case "-":
-                    calResult = Convert.ToString(Convert.ToDecimal(sNum1) - Convert.ToDecimal(sNum2));
+                    calResult = Convert.ToString(ToDec(sNum1) - ToDec(sNum2));
                     break;
                 case "*":
-                    calResult = Convert.ToString(Convert.ToDecimal(sNum1) * Convert.ToDecimal(sNum2));
+                    calResult = Convert.ToString(ToDec(sNum1) * ToDec(sNum2));
                     break;
                 case "^":
                     calResult = Convert.ToString(Math.Pow(Convert.ToDouble(sNum1), Convert.ToDouble(sNum2)));
                     break;
                 case "/":
-                    if (string.IsNullOrEmpty(sNum2.Trim()) | Convert.ToDecimal(sNum2) == 0)
+                    if (string.IsNullOrEmpty(sNum2.Trim()) | ToDec(sNum2) == 0)
                     {
                         calResult = "#UNDEFINE";
                     }
                     else
                     {
-                        calResult = Convert.ToString(Convert.ToDecimal(sNum1) / Convert.ToDecimal(sNum2));
+                        calResult = Convert.ToString(ToDec(sNum1) / ToDec(sNum2));
                     }
                     break;
             }
             return calResult;
+        }
+
+        // Results of ^ may print in exponent form, such as "1E+20".
+        private static decimal ToDec(string s)
+        {
+            return decimal.Parse(s, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.CurrentCulture);
         }
 
         public string CalculateExpression(string sExpr)

@@ -80,8 +80,8 @@ namespace SmNamKy
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             // A value of "0" is skipped because there is no period 0 to show a start date for, and
-            // so is a year or period that is not a number.
-            if(!((XamMaskedEditor)(sender)).Value.ToString().Equals("0") && int.TryParse(TxtYear.Text, out _) && int.TryParse(txtMonth.Text, out _))
+            // so is an empty box or a year or period that is not a number.
+            if(((XamMaskedEditor)(sender)).Value != null && !((XamMaskedEditor)(sender)).Value.ToString().Equals("0") && int.TryParse(TxtYear.Text, out _) && int.TryParse(txtMonth.Text, out _))
             {
                 ShowDay();
             }

@@ -27,6 +27,7 @@ namespace CALMEVIA
             // Every check flag is fixed at 1, so all constraint checks below always run.
             int chkReleased = 1, chkPost = 1, chkInUse = 1, chkEdit = 1, chkAdjust = 1, reloadMode = 1;
             _getst = st;
+            isHuyHDDT = false;
 
             Run();
 
@@ -1252,8 +1253,13 @@ namespace CALMEVIA
                                         return;
                                     }
                                 }
+                                // Reached only when the detail rows or the checkIsAdjust lookup
+                                // came back empty.
+                                Unlock_Released(getTagHDDT);
+                                ExMessageBox.Show(3291, SysObj, "Qui trình điều chỉnh của hóa đơn số [" + dtdt.DefaultView[0]["so_ct"].ToString().Trim() + "] không hợp lệ!",
+                                    "Thong bao", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                return;
                                 #endregion
-                                break;
                             default:
                                 break;
                         }
@@ -1276,15 +1282,15 @@ namespace CALMEVIA
                         if (FA11Einvoice.EInfo.IsPreview == 0)
                         {
                             // isdelete_voucher tells whether the replaced invoice was cancelled
-                            // with or without replacement. Declining only clears the mark of the
-                            // first row.
+                            // with or without replacement. Declining clears the marks of all
+                            // selected rows.
                             if (dtdt.Columns.Contains("isdelete_voucher"))
                                 if ((bool)dtdt.DefaultView[0]["isdelete_voucher"])
                                 {
                                     if (ExMessageBox.Show(3654, SysObj, "Hóa đơn này hủy, có thay thế. Có chắc chắn thay thế hóa đơn?",
                                                      "LedgerPro", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                                     {
-                                        UpdateInvReleased(dtdt.Rows[0]["ma_ct"].ToString().Trim(), dtdt.Rows[0]["stt_rec"].ToString().Trim(), 0);
+                                        Unlock_Released(getTagHDDT);
                                         return;
                                     }
                                 }
@@ -1293,7 +1299,7 @@ namespace CALMEVIA
                                     if (ExMessageBox.Show(3655, SysObj, "Hóa đơn này hủy, không thay thế. Có chắc chắn thay thế hóa đơn?",
                                                     "LedgerPro", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                                     {
-                                        UpdateInvReleased(dtdt.Rows[0]["ma_ct"].ToString().Trim(), dtdt.Rows[0]["stt_rec"].ToString().Trim(), 0);
+                                        Unlock_Released(getTagHDDT);
                                         return;
                                     }
                                 }

@@ -376,13 +376,13 @@ namespace CALMEVIA
                                 t_thuefree = -3;
                             }
                             else if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("00"))
-                                t_thue0 += decimal.Parse(TableCT.Rows[i]["thue"].ToString().Trim());
+                                t_thue0 += CALMEVIA.ParseDecimal(TableCT.Rows[i]["thue"], 0);
 
                             else if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("05"))
-                                t_thue5 += decimal.Parse(TableCT.Rows[i]["thue"].ToString().Trim());
+                                t_thue5 += CALMEVIA.ParseDecimal(TableCT.Rows[i]["thue"], 0);
 
                             else if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("10"))
-                                t_thue10 += decimal.Parse(TableCT.Rows[i]["thue"].ToString().Trim());
+                                t_thue10 += CALMEVIA.ParseDecimal(TableCT.Rows[i]["thue"], 0);
                         }
                     }
                     // For HDR and HD4 the item name shown is the line description, not the
@@ -1012,10 +1012,9 @@ namespace CALMEVIA
                     }
                     else
                     {
-                        // The value is read before the column check, so a header without t_tien2
-                        // throws here.
-                        if (!string.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
-                            if (TablePH.Columns.Contains("t_tien2"))
+                        // The column is checked before its value is read.
+                        if (TablePH.Columns.Contains("t_tien2"))
+                            if (!string.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
                             {
                                 if ((FA11Einvoice.EInfo.Partner == 4 || FA11Einvoice.EInfo.Partner == 1 || FA11Einvoice.EInfo.Partner == 5) && CALMEVIA.M_ma_nt0 != TablePH.Rows[0]["ma_nt"].ToString().Trim() && CALMEVIA.M_RELEASED_FC == "1")
                                 {

@@ -111,7 +111,7 @@ namespace SOLVILOR
             var rowIndex = -1;
             // The active record index is used directly as an index into Vouchers, which assumes
             // the grid shows rows in the same order as the list.
-            if (Keyboard.IsKeyDown(Key.Space))
+            if (Keyboard.IsKeyDown(Key.Space) && this.GrdDsCT.ActiveRecord != null)
             {
                 rowIndex = this.GrdDsCT.ActiveRecord.Index;                
                 Vouchers[rowIndex].IsChecked=!Vouchers[rowIndex].IsChecked;
