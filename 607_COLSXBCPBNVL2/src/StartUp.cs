@@ -103,6 +103,7 @@ namespace COLSXBCPBNVL2{
                 // reassigns their values by name.
                 cmd.CommandText = commandInfo["store_proc"].ToString();
                 cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Clear();
                 // Each filter gets a trailing "%" so it matches by prefix. An empty filter becomes
                 // "%" and matches everything.
                 cmd.Parameters.Add("@Ma_ytcp", SqlDbType.VarChar).Value = ma_ytcp + "%";

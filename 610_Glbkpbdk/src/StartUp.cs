@@ -94,6 +94,7 @@ namespace Glbkpbdk
                         // value, so the procedure comes from the command info row.
                         cmd.CommandText = "EXEC @store @ma_dvcs, @nam, @ky_bat_dau, @ky_ket_thuc, @condition";
 				
+                        cmd.Parameters.Clear();
                         cmd.Parameters.Add("@store", SqlDbType.VarChar).Value = storeProc;
                         cmd.Parameters.Add("@ma_dvcs", SqlDbType.Char).Value = _dvcs;
                         cmd.Parameters.Add("@nam", SqlDbType.Char).Value = _Namkykt;
