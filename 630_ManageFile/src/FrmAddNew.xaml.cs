@@ -148,7 +148,7 @@ namespace ManageFile
             cmd.Parameters.Add("@file_contain", SqlDbType.Image).Value = file_contain;
             cmd.Parameters.Add("@date_time", SqlDbType.SmallDateTime).Value = date_time;
             cmd.Parameters.Add("@host", SqlDbType.NVarChar).Value = Environment.MachineName;
-            cmd.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path LIKE @path AND file_name LIKE @file_name;";
+            cmd.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path = @path AND file_name = @file_name;";
             inserted = cmd.ExecuteNonQuery() == 0;
             object id = DBNull.Value;
             if (inserted)

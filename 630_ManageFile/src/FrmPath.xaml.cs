@@ -68,7 +68,7 @@ namespace ManageFile
                 using (SqlConnection conn = new SqlConnection(App.M_Connect_String))
                 {
                     conn.Open();
-                    SqlCommand sc = new SqlCommand("SELECT file_name, hash_code FROM [dmfile] WHERE path LIKE @path", conn);
+                    SqlCommand sc = new SqlCommand("SELECT file_name, hash_code FROM [dmfile] WHERE path = @path", conn);
                     sc.Parameters.Add("@path", SqlDbType.NVarChar).Value = path;
                     new SqlDataAdapter(sc).Fill(tb);
                 }
