@@ -36,7 +36,7 @@ namespace JalroTra
             // The designer gets a bare editor, without culture, mask binding, styles or popup
             // wiring.
             if (DesignerProperties.GetIsInDesignMode(this)) return;
-            FormatProvider = Thread.CurrentThread.CurrentCulture;  //cho gridview lúc loaded ko lấy culture hiện tại ==> có lúc dấu "." có lúc ":"
+            FormatProvider = (System.Globalization.CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();  //cho gridview lúc loaded ko lấy culture hiện tại ==> có lúc dấu "." có lúc ":"
             PromptChar = ' ';
             Mask = "{double:-14.2}";
             var converterFormat = new ConverterFormat();

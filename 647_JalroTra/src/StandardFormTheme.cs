@@ -49,6 +49,8 @@ namespace JalroTra
                 {
                 }
 
+                if (this.FormParent == null)
+                    return System.Windows.Application.Current != null ? System.Windows.Application.Current.TryFindResource("FormBackground") as Brush : null;
                 return (LinearGradientBrush)this.FormParent.FindResource("FormBackground");
             }
         }
