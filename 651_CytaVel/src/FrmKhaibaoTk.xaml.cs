@@ -43,7 +43,7 @@ namespace CytaVel
         {
             var dt = this.DataContext as DataTable;
             var loai = dt.Rows[0]["loai_tk"].ToString().Trim();
-            if (loai != "0")
+            if (loai == "3")
             {
                 // Both sides the same blocks saving: message 880 for two debits ("1"), 881
                 // otherwise. Returning leaves the dialog open.

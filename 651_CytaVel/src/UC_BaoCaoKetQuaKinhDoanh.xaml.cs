@@ -247,8 +247,12 @@ namespace CytaVel
             string mau = "";
             if (cboChon_mau.SelectedItem != null)
                 mau = ((DataRowView)cboChon_mau.SelectedItem).Row["file_maubc"].ToString();
-            // Changing the template resets the range to the whole year of the report date and does
-            // not keep the chosen period.
+            // Once loading has finished, changing the template reloads the chosen period.
+            if (!isFirstLoad)
+            {
+                cbbNgayLoc_SelectedItemChanged(null, null);
+                return;
+            }
             Reload_Data(new DateTime(FrmMain.ngayBaoCao.Year, 1, 1), new DateTime(FrmMain.ngayBaoCao.Year, 12, 31), txtMDVCS.Text, mau);
             isFirstLoad = false;
         }

@@ -249,13 +249,19 @@ namespace CytaVel
         }
 
         /// <summary>
-        /// Changing the template reloads the whole calendar year and ignores the date filter combo.
+        /// Changing the template reloads the chosen period once loading has finished; before that it
+        /// reloads the whole calendar year.
         /// </summary>
         private void cboChon_mau_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             string mau = "";
             if (cboChon_mau.SelectedItem != null)
                 mau = ((DataRowView)cboChon_mau.SelectedItem).Row["file_maubc"].ToString();
+            if (!isFirstLoad)
+            {
+                cbbNgayLoc_SelectedItemChanged(null, null);
+                return;
+            }
 
             Reload_Data(new DateTime(FrmMain.ngayBaoCao.Year, 1, 1),
                                         new DateTime(FrmMain.ngayBaoCao.Year, 12, 31),

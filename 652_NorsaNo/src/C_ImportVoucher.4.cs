@@ -535,7 +535,7 @@ namespace NorsaNo
 
             // ShowTrung reports tables 0 and 1 itself. Its result is the starting value here, so
             // the initial true is overwritten at once. The later tables can only turn the result
-            // false, except for table 9.
+            // false.
             e = ShowTrung(ds, GetImexMessage(StartupBase.M_LAN, "AP01", "001", 0),
                 GetImexMessage(StartupBase.M_LAN, "AP01", "001", 1));
             // Tables 2 to 8 follow one pattern: any rows mean failure, with the text looked up by
@@ -620,10 +620,9 @@ namespace NorsaNo
                 frmShow
                     frm = new frmShow(ds.Tables[9], st, ss);
                 (frm as Window).ShowDialog();
-                // Only the user's choice in the dialog decides the result here. Choosing to
-                // continue sets the result to true even if an earlier table already set it to
-                // false, so existing customers never block the import on their own.
-                if (frm.isContinute)
+                // The existing customers are kept, and the result becomes true, only when no
+                // earlier table blocked the import and the user chooses to continue.
+                if (e && frm.isContinute)
                 {
                     //thực hiện giữ nguyên khách cũ
                     SqlConnection
