@@ -52,9 +52,7 @@ namespace UpdateNew
             SqlCommand select = new SqlCommand();
             select.CommandTimeout = 6000;
             select.Connection = Connection;
-            // With LIKE, any % or _ in the path or name matches as a pattern, not as a literal
-            // character.
-            select.CommandText = "SELECT hash_code FROM dmfile WHERE path LIKE @path AND file_name LIKE @file_name;";
+            select.CommandText = "SELECT hash_code FROM dmfile WHERE path = @path AND file_name = @file_name;";
             select.Parameters.Add("@path", SqlDbType.NVarChar).Value = path;
             // Only the name part of file_name is stored; the directory comes from the path
             // argument.
@@ -86,7 +84,7 @@ namespace UpdateNew
                 up.Connection = Connection;
                 up.CommandTimeout = 6000;
                 // Rewrites every row that matches the path and name.
-                up.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path LIKE @path AND file_name LIKE @file_name;";
+                up.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path = @path AND file_name = @file_name;";
                 up.Parameters.Add("@path", SqlDbType.NVarChar).Value = path;
                 up.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = Path.GetFileName(file_name);
                 up.Parameters.Add("@hash_code", SqlDbType.NVarChar).Value = hash_code;

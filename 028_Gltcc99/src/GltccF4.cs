@@ -52,7 +52,9 @@ namespace Gltcc99
             // The dialog only picks a file name; writing and the overwrite question happen later
             // in HTKK.Save.
             var saveFileDialog1 = new SaveFileDialog();
-            string path = Path.GetDirectoryName(txtPath.Text);
+            string path = null;
+            try { path = Path.GetDirectoryName(txtPath.Text); }
+            catch (ArgumentException) { }
             // Setting the working directory is what makes the dialog open in the folder of the
             // current path. It changes the working directory of the whole process, not only this
             // dialog. An empty path gives no directory, so the dialog then opens wherever it
@@ -68,7 +70,8 @@ namespace Gltcc99
             saveFileDialog1.Filter = "File HTKK (*.Xml)|*.xml";
             // Prefills only the name part of the suggested path, so the generated name is kept
             // when the user changes only the folder.
-            saveFileDialog1.FileName = Path.GetFileName(txtPath.Text);
+            try { saveFileDialog1.FileName = Path.GetFileName(txtPath.Text); }
+            catch (ArgumentException) { }
             if (saveFileDialog1.ShowDialog() == true)
                 txtPath.Text = saveFileDialog1.FileName;
         }

@@ -32,7 +32,7 @@ namespace EVROTRO
             int RELOAD_VC = int.Parse(SysObj.GetOption("M_RELOAD_VOUCHER").ToString().Trim());
             M_LIMIT_HDDT = int.Parse(SysObj.GetSysVar("M_LIMIT_HDDT").ToString().Trim());
             M_LIMIT_HDDT_CT = int.Parse(SysObj.GetOption("M_LIMIT_HDDT_CT").ToString().Trim());            
-            _getst = st; Run(); getTagHDDT = new DataTable(); daDmPostHDDT = GetDmPostHDDT(); 
+            _getst = st; isHuyHDDT = false; Run(); getTagHDDT = new DataTable(); daDmPostHDDT = GetDmPostHDDT(); 
             // Only rows with tag true are copied. A DBNull tag throws here, before any lock is
             // taken.
             getTagHDDT = dsSource.Tables[0].Clone(); dsSource.Tables[0].AsEnumerable().Where(x => x.Field<bool>("tag")).CopyToDataTable(getTagHDDT, LoadOption.PreserveChanges);

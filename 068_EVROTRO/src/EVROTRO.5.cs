@@ -298,16 +298,6 @@ namespace EVROTRO
                             // must parse under it. Otherwise the outer catch ends the call.
                             _ngayInvoice_Adjust = DateTime.Parse(dtsql.Rows[0]["ngay_ct"].ToString().Trim()).ToString("yyyy-MM-dd");
                         }
-                        // Partners 2 and 6 receive the original invoice's identity inside Master
-                        // row 0, not as call arguments.
-                        if (FA11Einvoice.EInfo.Partner.Equals(2) || FA11Einvoice.EInfo.Partner.Equals(6))
-                        {
-                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
-                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
-                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = _sttInvoice_Adjust;
-                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = _ngayInvoice_Adjust;
-                        }
-
                         // HD7/PX7 adjust against the record in tbdctt. These values replace those
                         // read above, and phDieuChinh names the table updated after success.
                         if (M_MA_CT.Equals("HD7") || M_MA_CT.Equals("PX7"))
@@ -322,6 +312,16 @@ namespace EVROTRO
                                 _sttRecAdjust = sttDieuChinh;
                                 phDieuChinh = tbdctt.Rows[0]["ph"].ToString();
                             }
+                        }
+
+                        // Partners 2 and 6 receive the original invoice's identity inside Master
+                        // row 0, not as call arguments.
+                        if (FA11Einvoice.EInfo.Partner.Equals(2) || FA11Einvoice.EInfo.Partner.Equals(6))
+                        {
+                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
+                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
+                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = _sttInvoice_Adjust;
+                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = _ngayInvoice_Adjust;
                         }
 
                         // Partner 4 receives the original invoice and the adjustment kind as

@@ -423,9 +423,8 @@ namespace EVROTRO
 
         public static void Post2(string so_ct_hddt, string ma_ct, string _stt_rec)
         {
-            // CopyToDataTable throws InvalidOperationException when dmPostHDDT has no row for
-            // ma_ct, so every ma_ct posted here needs at least one row.
-            DataTable table = daDmPostHDDT.AsEnumerable().Where(p => p.Field<string>("ma_ct") == ma_ct).CopyToDataTable();
+            DataTable table = daDmPostHDDT.Clone();
+            daDmPostHDDT.AsEnumerable().Where(p => p.Field<string>("ma_ct") == ma_ct).CopyToDataTable(table, LoadOption.PreserveChanges);
             foreach (DataRow r in table.Rows)
             {
                 // column_name may list several columns separated by ';'. Each column gets its own

@@ -1740,8 +1740,8 @@ namespace EVROTRO
                     }
                     else
                     {
-                        if (!String.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
-                            if (TablePH.Columns.Contains("t_tien2"))
+                        if (TablePH.Columns.Contains("t_tien2"))
+                            if (!String.IsNullOrEmpty(TablePH.Rows[0]["t_tien2"].ToString().Trim()))
                             {
                                 #region 1.  nếu khác ngoại tệ mà là HĐGTGT thì đẩy gt-thuế là ngoại tệ dù release ra tiền việt
                                 if ((EInfo.Partner == 4 || EInfo.Partner == 1 || EInfo.Partner == 5 || EInfo.Partner == 3 || EInfo.Partner == 7) && EVROTRO.M_ma_nt0 != TablePH.Rows[0]["ma_nt"].ToString().Trim()

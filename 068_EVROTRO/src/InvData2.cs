@@ -1373,16 +1373,16 @@ namespace EVROTRO
 
                     // Ty_gia
                     decimal typeRateTmp = 0;
-                    // A non-zero ty_gia_hd on the first header row switches to the second branch.
+                    // A non-zero ty_gia_hd on the voucher's header row switches to the second branch.
                     // The first branch leaves ty_gia_hd unused.
                     if (TablePH.Columns.Contains("ty_gia_hd"))
-                        decimal.TryParse(TablePH.Rows[0]["ty_gia_hd"].ToString().Trim(), out typeRateTmp);
+                        decimal.TryParse(TablePH.Rows[i]["ty_gia_hd"].ToString().Trim(), out typeRateTmp);
 
                     if (typeRateTmp == 0)
                     {
                         if (TablePH.Columns.Contains("ty_gia"))
                         {
-                            if ((FA11Einvoice.EInfo.Partner == 4 || FA11Einvoice.EInfo.Partner == 1 || FA11Einvoice.EInfo.Partner == 5) && EVROTRO.M_ma_nt0 != TablePH.Rows[0]["ma_nt"].ToString().Trim() && EVROTRO.M_RELEASED_FC == "1")
+                            if ((FA11Einvoice.EInfo.Partner == 4 || FA11Einvoice.EInfo.Partner == 1 || FA11Einvoice.EInfo.Partner == 5) && EVROTRO.M_ma_nt0 != TablePH.Rows[i]["ma_nt"].ToString().Trim() && EVROTRO.M_RELEASED_FC == "1")
                                 drMaster["ty_gia"] = decimal.Parse(TablePH.Rows[i]["ty_giaf"].ToString().Trim());
                             else
                             {
@@ -1466,8 +1466,8 @@ namespace EVROTRO
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
-                                if (TablePH.Columns.Contains("t_tien2"))
+                            if (TablePH.Columns.Contains("t_tien2"))
+                                if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
                                     if (EVROTRO.M_ma_nt0 != TablePH.Rows[i]["ma_nt"].ToString().Trim() &&
                                         EVROTRO.M_RELEASED_FC == "1")
                                     {

@@ -117,7 +117,7 @@ namespace SOLVILOR
         private void GrdDsCT_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             int index = -1;
-            if (Keyboard.IsKeyDown(Key.Space))
+            if (Keyboard.IsKeyDown(Key.Space) && GrdDsCT.ActiveRecord != null)
             {
                 // This assumes the active record's index equals its position in Vouchers, so the
                 // grid must keep the load order.

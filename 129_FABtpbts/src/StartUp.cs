@@ -204,9 +204,14 @@ namespace FABtpbts
             dtInfo.Columns.Add(new DataColumn("ngay_ct2", typeof(DateTime)));
             // The report gets an extra table holding the period dates.
             dtInfo.Rows.Add(ngay_ct0, ngay_ct0);
-            // The F4 action runs on the same command before the F7 data is read for the report.
-            cmdQuery.Parameters["@Action"].Value = "F4";
-            SysObj.ExcuteReader(cmdQuery);
+            // The F4 action runs on the same command, when the period is not closed, before the F7
+            // data is read for the report.
+            DateTime checkDate = LorlaNor.NgayTC.StartOfPeriod(nYear, nMonth);
+            if (checkDate.Year * 12 + checkDate.Month > M_Ngay_ks.Year * 12 + M_Ngay_ks.Month)
+            {
+                cmdQuery.Parameters["@Action"].Value = "F4";
+                SysObj.ExcuteReader(cmdQuery);
+            }
             cmdQuery.Parameters["@Action"].Value = "F7";
             DataSet dsTemp = new DataSet();
             dsTemp = SysObj.ExcuteReader(cmdQuery);

@@ -134,7 +134,7 @@ namespace UpdateFK
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandTimeout = 6000;
                 cmd.Connection = conn;
-                cmd.CommandText = "SELECT Count(1) FROM dmfile WHERE path LIKE @path AND file_name LIKE @file_name;";
+                cmd.CommandText = "SELECT Count(1) FROM dmfile WHERE path = @path AND file_name = @file_name;";
                 cmd.Parameters.Add("@path", SqlDbType.NVarChar).Value = path;
                 cmd.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = System.IO.Path.GetFileName(file_name);
                 // Updates the existing row for this path and name, or inserts a new one.
@@ -145,7 +145,7 @@ namespace UpdateFK
                     cmd1.Connection = conn;
                     cmd1.CommandTimeout = 6000;
 
-                    cmd1.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path LIKE @path AND file_name LIKE @file_name;";
+                    cmd1.CommandText = "UPDATE [dmfile] SET [hash_code] = @hash_code,[file_contain] = @file_contain,[date_time] = @date_time,[host] = @host WHERE path = @path AND file_name = @file_name;";
                     cmd1.Parameters.Add("@path", SqlDbType.NVarChar).Value = path;
                     cmd1.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = System.IO.Path.GetFileName(file_name);
                     cmd1.Parameters.Add("@hash_code", SqlDbType.NVarChar).Value = hash_code;

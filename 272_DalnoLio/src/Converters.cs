@@ -30,7 +30,7 @@ namespace DalnoLio
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             int number = 0;
-            int.TryParse(value.ToString(), out number);
+            int.TryParse(value == null ? null : value.ToString(), out number);
             return number == 1;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
@@ -535,7 +536,7 @@ namespace DalnoLio
 
         /// <summary>
         /// + - * / use decimal and ^ uses double Math.Pow; each result goes back to a string.
-        /// Convert.ToDecimal parses with the current culture; CheckExpr rejects malformed tokens such
+        /// ToDec parses with the current culture; CheckExpr rejects malformed tokens such
         /// as "1..2", and an overflow throws and reaches the caller.
         /// </summary>
         public object Cal(string sNum1, string sNum2, string cOpr)
@@ -545,25 +546,25 @@ namespace DalnoLio
             {
                 case "+":
                     {
-                        sCal = Convert.ToString(Convert.ToDecimal(sNum1) + Convert.ToDecimal(sNum2));
+                        sCal = Convert.ToString(ToDec(sNum1) + ToDec(sNum2));
                         break;
                     }
 
                 case "-":
                     {
-                        sCal = Convert.ToString(Convert.ToDecimal(sNum1) - Convert.ToDecimal(sNum2));
+                        sCal = Convert.ToString(ToDec(sNum1) - ToDec(sNum2));
                         break;
                     }
 
                 case "*":
                     {
-                        sCal = Convert.ToString(Convert.ToDecimal(sNum1) * Convert.ToDecimal(sNum2));
+                        sCal = Convert.ToString(ToDec(sNum1) * ToDec(sNum2));
                         break;
                     }
 
                 case "/":
                     {
-                        if (string.IsNullOrEmpty(sNum2.Trim()) | Convert.ToDecimal(sNum2) == 0m)
+                        if (string.IsNullOrEmpty(sNum2.Trim()) | ToDec(sNum2) == 0m)
                         {
                             sCal = "#UNDEFINE";
                         }
@@ -571,7 +572,7 @@ namespace DalnoLio
                         {
                             // 1/3 gives 0.3333333333333333333333333333 (28 places); rounding
                             // happens only when the value is committed.
-                            sCal = Convert.ToString(Convert.ToDecimal(sNum1) / Convert.ToDecimal(sNum2));
+                            sCal = Convert.ToString(ToDec(sNum1) / ToDec(sNum2));
                         }
 
                         break;
@@ -585,6 +586,12 @@ namespace DalnoLio
                 }
 
             return sCal;
+        }
+
+        // Results of ^ may print in exponent form, such as "1E+20".
+        private static decimal ToDec(string s)
+        {
+            return decimal.Parse(s, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.CurrentCulture);
         }
 
         public string CalculateExpression(string sExpr)

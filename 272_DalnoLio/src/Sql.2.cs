@@ -198,6 +198,7 @@ namespace DalnoLio
                 var cmd = new SqlCommand(commandtext);
                 cmd.Parameters.Add("@Tblname", SqlDbType.NVarChar).Value = tablename;
                 var ds = Sql.ExcuteReader(cmd);
+                if (ds.Tables.Count == 0) return new string[0];
 
                 string[] data = ds.Tables[0].Rows.Cast<DataRow>().Select(x => x[0].ToString()).OrderBy(a => a).ToArray();
                 dicfields.Add(tablename, data);
@@ -212,7 +213,9 @@ namespace DalnoLio
 
                 const string commandtext = @"select column_name from information_schema.columns where domain_name like 'udt_tien_nt' OR domain_name like 'udt_gia_nt'";
                 var cmd = new SqlCommand(commandtext);
-                var tb = Sql.ExcuteReader(cmd).Tables[0];
+                var ds = Sql.ExcuteReader(cmd);
+                if (ds.Tables.Count == 0) return new string[0];
+                var tb = ds.Tables[0];
                 dicFCfields = tb.Rows.Cast<DataRow>().Select(x => x[0].ToString()).OrderBy(a => a).ToArray();
                 return dicFCfields;
             }

@@ -351,7 +351,8 @@ namespace DalnoLio
         {
             // 0 means success and -1 means an error that has already been shown to the user.
             int ret = 0;
-            var bulkCopy = new SqlBulkCopy(Sql.ConnHelper.GetConnection());
+            var conn = Sql.ConnHelper.GetConnection();
+            var bulkCopy = new SqlBulkCopy(conn);
             try
             {
                 bulkCopy.BatchSize = 500;
@@ -385,6 +386,11 @@ namespace DalnoLio
                 Debug.Post(ex.Message);
                 ret = -1;
                 MessageBox.Show(string.Format("Ex catch: {0}", ex.Message), Sys.Var.M_FAST_VER, MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            finally
+            {
+                bulkCopy.Close();
+                Sql.ConnHelper.FreeConnection(conn);
             }
             return ret;
         }

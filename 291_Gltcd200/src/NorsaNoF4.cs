@@ -105,13 +105,13 @@ namespace Gltcd200
             {
                 // in_ck and bold must be exactly 0 or 1. The first failing row stops the whole
                 // import.
-                if (row["in_ck"] == DBNull.Value || (Convert.ToInt16(row["in_ck"]) != 0 && Convert.ToInt16(row["in_ck"]) != 1))
+                if (!IsCode(row["in_ck"], 0, 1))
                 {
                     ExMessageBox.Show(624, string.Format("Khai báo sai 'In báo cáo' cho chỉ tiêu: [{0}]!", row["ma_so"]), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
 
-                if (row["bold"] == DBNull.Value || (Convert.ToInt16(row["bold"]) != 0 && Convert.ToInt16(row["bold"]) != 1))
+                if (!IsCode(row["bold"], 0, 1))
                 {
                     ExMessageBox.Show(626, string.Format("Khai báo sai 'Kiểu chữ đậm' cho chỉ tiêu: [{0}]!", row["ma_so"]), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -154,6 +154,12 @@ namespace Gltcd200
 
             }
             return true;
+        }
+
+        private static bool IsCode(object value, params short[] codes)
+        {
+            short code;
+            return value != DBNull.Value && short.TryParse(value.ToString(), out code) && codes.Contains(code);
         }
 
         #endregion

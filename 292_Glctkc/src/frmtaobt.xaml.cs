@@ -83,14 +83,14 @@ namespace Glctkc
             // While old numbers are kept, a blocking duplicate on the end number is turned into
             // one the user may confirm.
             if (chk_sdsoct_old.IsChecked == true && flagExistSoct == 2) flagExistSoct = 1;
-            if (flagExistSoct == 1 && isExistSoct == 1)
+            if (flagExistSoct == 1)
             {
                 if (ExMessageBox.Show(699, StartupBase.SysObj, "Số chứng từ đã tồn tại. Có lưu chứng từ này không?", "Xac nhan nhap lieu", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
                 {
                     txtso_ct2.Focus(); return;
                 }
             }
-            if (flagExistSoct == 2 && isExistSoct == 1)
+            if (flagExistSoct == 2)
             {
                 ExMessageBox.Show(695, StartupBase.SysObj, "Số chứng từ đã tồn tại.", "Xac nhan nhap lieu", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 txtso_ct2.Focus(); return;

@@ -180,7 +180,7 @@ namespace ManageFile
                             if (conn.State != ConnectionState.Open) conn.Open();    
                             SqlCommand sc = new SqlCommand();
                             sc.Connection = conn;
-                            sc.CommandText = "SELECT * FROM [dmfile] WHERE path LIKE @path AND file_name LIKE @file_name";
+                            sc.CommandText = "SELECT * FROM [dmfile] WHERE path = @path AND file_name = @file_name";
                             sc.Parameters.Add("@path", SqlDbType.NVarChar).Value = drv["path"].ToString();
                             sc.Parameters.Add("@file_name", SqlDbType.NVarChar).Value = drv["file_name"].ToString();
 

@@ -115,6 +115,8 @@ namespace BraviLor
             }
             catch (Exception ex)
             {
+                if (File.Exists(filerpath)) File.Delete(filerpath);
+                throw;
             }
           
 

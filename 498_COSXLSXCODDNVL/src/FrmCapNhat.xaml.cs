@@ -263,10 +263,12 @@ namespace COSXLSX.CODDNVL
                 StartupBase.SysObj.ExcuteNonQuery(sql);
                 // One detail row is written for each row in the filtered grid view. Only the
                 // opening quantity and amounts come from the grid; sl, tien_ps, tien_ps_nt, tien
-                // and tien_nt always start at 0. Convert.ToDecimal throws on DBNull, and NewRowCt
-                // seeds these columns with 0 so that rows added here convert.
+                // and tien_nt always start at 0. An emptied amount or quantity is saved as 0, and a
+                // line with no material code is not saved.
                 for (int i = 0; i < dsTmp.Tables[1].DefaultView.Count; i++)
                 {
+                    if (dsTmp.Tables[1].DefaultView[i]["ma_vt"].ToString().Trim() == "")
+                        continue;
                     sql = new SqlCommand();
                     sql.CommandText = "insert into [cosxlsx-cdvtsx](ma_dvcs,thang,nam,ma_bpht,so_lsx,ma_sp,ma_vt,ma_ytcp,tien_dd,tien_dd_nt,sl_dd,sl,tien_ps,tien_ps_nt,tien,tien_nt) values(@ma_dvcs,@thang,@nam,@ma_bpht,@malsx,@masp,@mavt,@mayt,@tiendd,@tienddnt,@sl_dd,0,0,0,0,0)";
                     sql.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = StartupBase.SysObj.M_ma_dvcs;
@@ -277,9 +279,9 @@ namespace COSXLSX.CODDNVL
                     sql.Parameters.Add("@masp", SqlDbType.VarChar).Value = txtMaSp.Text.Trim().ToString();
                     sql.Parameters.Add("@mavt", SqlDbType.VarChar).Value = dsTmp.Tables[1].DefaultView[i]["ma_vt"].ToString();
                     sql.Parameters.Add("@mayt", SqlDbType.VarChar).Value = txtMaYTCP.Text.Trim();
-                    sql.Parameters.Add("@sl_dd", SqlDbType.Decimal).Value = Convert.ToDecimal(dsTmp.Tables[1].DefaultView[i]["sl_dd"]);
-                    sql.Parameters.Add("@tiendd", SqlDbType.Decimal).Value = Convert.ToDecimal(dsTmp.Tables[1].DefaultView[i]["tien_dd"]);
-                    sql.Parameters.Add("@tienddnt", SqlDbType.Decimal).Value = Convert.ToDecimal(dsTmp.Tables[1].DefaultView[i]["tien_dd_nt"]);
+                    sql.Parameters.Add("@sl_dd", SqlDbType.Decimal).Value = ToDecimal(dsTmp.Tables[1].DefaultView[i]["sl_dd"]);
+                    sql.Parameters.Add("@tiendd", SqlDbType.Decimal).Value = ToDecimal(dsTmp.Tables[1].DefaultView[i]["tien_dd"]);
+                    sql.Parameters.Add("@tienddnt", SqlDbType.Decimal).Value = ToDecimal(dsTmp.Tables[1].DefaultView[i]["tien_dd_nt"]);
                     StartupBase.SysObj.ExcuteNonQuery(sql);
                 }
 
@@ -288,6 +290,11 @@ namespace COSXLSX.CODDNVL
                 StartUp.CallGridVouchers(false, StartUp.nYear, StartUp.nKy);
                 Close();
             }
+        }
+
+        private static decimal ToDecimal(object value)
+        {
+            return Convert.IsDBNull(value) ? 0 : Convert.ToDecimal(value);
         }
 
         public bool checkValid()
@@ -393,10 +400,10 @@ namespace COSXLSX.CODDNVL
             }
             // The detail table is copied with the same filter, so only this voucher's rows are
             // compared. Every pair is compared after trimming, so "A01" and "A01 " count as
-            // duplicates, and so do two rows with no code. The comparison is case-sensitive. An
-            // empty grid is rejected and its first cell gets focus.
+            // duplicates. Rows with no code are left out. The comparison is case-sensitive. A
+            // grid with no coded row is rejected and its first cell gets focus.
             DataTable dtTmp = dsTmp.Tables[1].Copy();
-            dtTmp.DefaultView.RowFilter = dsTmp.Tables[1].DefaultView.RowFilter;
+            dtTmp.DefaultView.RowFilter = "(" + dsTmp.Tables[1].DefaultView.RowFilter + ") AND TRIM(ISNULL(ma_vt, '')) <> ''";
             if (dtTmp.DefaultView.Count > 0)
             {
                 for (int i = 0; i < dtTmp.DefaultView.Count - 1; i++)

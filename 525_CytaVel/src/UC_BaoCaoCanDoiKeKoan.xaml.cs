@@ -266,14 +266,19 @@ namespace CytaVel
         }
 
         /// <summary>
-        /// A template change always reloads the full calendar year of the report date, not the
-        /// period chosen in cbbNgayLoc.
+        /// A template change reloads the period chosen in cbbNgayLoc once loading has finished;
+        /// before that it reloads the full calendar year of the report date.
         /// </summary>
         private void cboChon_mau_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             string mau = "";
             if (cboChon_mau.SelectedItem != null)
                 mau = (cboChon_mau.SelectedItem as DataRowView).Row["file_maubc"].ToString();
+            if (!isFirstLoad)
+            {
+                cbbNgayLoc_SelectedItemChanged(null, null);
+                return;
+            }
             Reload_Data(new DateTime(FrmMain.ngayBaoCao.Year, 1, 1), new DateTime(FrmMain.ngayBaoCao.Year, 12, 31), txtMDVCS.Text, mau);
             this.isFirstLoad = false;
         }

@@ -83,9 +83,9 @@ namespace GltccT
                 ExMessageBox.Show(9280, StartupBase.SysObj, "Chưa vào số thứ tự!", "",MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            // The duplicate check runs only when adding, or when an edit changes the code, and
-            // only if a checker is set.
-            if ((Mode == ActionTask.Add ||
+            // The duplicate check runs only when adding, copying, or when an edit changes the code,
+            // and only if a checker is set.
+            if ((Mode == ActionTask.Add || Mode == ActionTask.Copy ||
                  (Mode == ActionTask.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
             {
                 if (CodeIsExisted(txtMa_so.Text))

@@ -550,6 +550,7 @@ namespace SmReport4
                                    NumericTextBox numericBox = sender as NumericTextBox;
                                    numericBox.Value = DBNull.Value;
                                }));
+                isNull = false;
 
             }
         }

@@ -75,7 +75,7 @@ namespace JalroTra
             stimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
             stimer.Tick += new EventHandler(inputSearch_Tick);
 
-            // The 50 ms scroll debounce; its Tick is attached in ReLoadControl.
+            // The 50 ms scroll debounce; its Tick is attached in ReLoadControl and on Loaded.
             scrolltimer = new DispatcherTimer();
             scrolltimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
         }
@@ -3805,6 +3805,7 @@ namespace JalroTra
 			EditLanguage();
             showBeforeDeActive = false;
 
+			scrolltimer.Tick -= new EventHandler(dispatcherTimerScroll_Tick);
 			scrolltimer.Tick += new EventHandler(dispatcherTimerScroll_Tick);
 			scrolltimer.IsEnabled = false;
 			if (IsContainXamDataGrid())
@@ -3885,6 +3886,9 @@ namespace JalroTra
 
             Scr.ValueChanged -= Scr_ValueChanged;
             Scr.ValueChanged += Scr_ValueChanged;
+
+            scrolltimer.Tick -= new EventHandler(dispatcherTimerScroll_Tick);
+            scrolltimer.Tick += new EventHandler(dispatcherTimerScroll_Tick);
 
             schGrid.PreviewKeyUp -= Control_PreviewKeyUp;
             schGrid.PreviewKeyDown -= Control_PreviewKeyDown;

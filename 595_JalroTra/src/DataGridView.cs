@@ -1037,6 +1037,7 @@ namespace JalroTra
                                 if (txt != null)
                                     txt.IsShowGrid = true;
                             }
+                            return;
                         }
                     }
                 }

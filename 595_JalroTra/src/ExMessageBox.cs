@@ -498,7 +498,7 @@ namespace JalroTra
                         br = strClear.IndexOf(begin) + 1;
                         bl = strClear.IndexOf(end);
                         if (bs == 0) c = br >= 0 ? br : 0;
-                        if (br > 0 && br < bl)
+                        if (br > 0 && br <= bl)
                         {
                             try
                             {
@@ -509,7 +509,7 @@ namespace JalroTra
                             }
                             bs += 1;
                         }
-                        else if (bl > 0 && bl < br || bl > 0 && br <= 0)
+                        else if (bl >= 0 && bl < br || bl >= 0 && br <= 0)
                         {
                             try
                             {
@@ -522,6 +522,8 @@ namespace JalroTra
                             ByE += bl + 1;
                             check += 1;
                         }
+                        else
+                            break;
                         if (bs == check)
                         {
                             break;

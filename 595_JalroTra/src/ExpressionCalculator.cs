@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace JalroTra
 {
@@ -339,30 +340,36 @@ namespace JalroTra
             switch (cOpr)
             {
                 case "+":
-                    sResult = Convert.ToString(Convert.ToDecimal(sNum1) + Convert.ToDecimal(sNum2));
+                    sResult = Convert.ToString(ToDec(sNum1) + ToDec(sNum2));
                     break;
                 case "-":
-                    sResult = Convert.ToString(Convert.ToDecimal(sNum1) - Convert.ToDecimal(sNum2));
+                    sResult = Convert.ToString(ToDec(sNum1) - ToDec(sNum2));
                     break;
                 case "*":
-                    sResult = Convert.ToString(Convert.ToDecimal(sNum1) * Convert.ToDecimal(sNum2));
+                    sResult = Convert.ToString(ToDec(sNum1) * ToDec(sNum2));
                     break;
                 case "^":
                     sResult = Convert.ToString(Math.Pow(Convert.ToDouble(sNum1), Convert.ToDouble(sNum2)));
                     break;
                 case "/":
                     // A zero divisor yields "#UNDEFINE" instead of a DivideByZeroException.
-                    if (string.IsNullOrEmpty(sNum2.Trim()) | Convert.ToDecimal(sNum2) == 0)
+                    if (string.IsNullOrEmpty(sNum2.Trim()) | ToDec(sNum2) == 0)
                     {
                         sResult = "#UNDEFINE";
                     }
                     else
                     {
-                        sResult = Convert.ToString(Convert.ToDecimal(sNum1) / Convert.ToDecimal(sNum2));                        
+                        sResult = Convert.ToString(ToDec(sNum1) / ToDec(sNum2));                        
                     }
                     break;
             }
             return sResult;
+        }
+
+        // Results of ^ may print in exponent form, such as "1E+20".
+        private static decimal ToDec(string s)
+        {
+            return decimal.Parse(s, NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.CurrentCulture);
         }
 
         public string CalculateExpression(string sExpr)

@@ -32,7 +32,7 @@ namespace JalroTra
             int intValue = 0;
             // Anything that does not parse as an int counts as 0, so only exactly 1 gives true.
             // For example "2" or "abc" gives false.
-            int.TryParse(value.ToString(), out intValue);
+            int.TryParse(value == null ? null : value.ToString(), out intValue);
             return (intValue == 1) ? true : false;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -90,7 +90,7 @@ namespace JalroTra
                 // the bytes and hash below describe the edited file.
                 string path = XmlData.Source.LocalPath;
 
-                if (!File.Exists(path)) return;
+                if (!File.Exists(path) || XmlData.Document == null) return;
 
                 XmlData.Document.Save(path);
 
@@ -199,7 +199,7 @@ namespace JalroTra
             if (XmlData.Source == null) return;
             string path = XmlData.Source.LocalPath;
 
-            if (!File.Exists(path)) return;
+            if (!File.Exists(path) || XmlData.Document == null) return;
 
             XmlData.Document.Save(path);
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -70,11 +72,12 @@ namespace JalroTra
 
             int iNext = valRow;
             int jNext = valCell;
-            // Keeps the last entry, in list order, that lies before the active cell; if none does,
-            // the active cell stays where it is.
-            for (int i = 0; i < index.Count; i++)
+            // Keeps the last entry, in record-then-field order, that lies before the active cell;
+            // if none does, the active cell stays where it is.
+            List<string> sorted = index.Cast<string>().OrderBy(s => int.Parse(s.Split(',')[0])).ThenBy(s => int.Parse(s.Split(',')[1])).ToList();
+            for (int i = 0; i < sorted.Count; i++)
             {
-                string[] indexY = index[i].ToString().Split(',');
+                string[] indexY = sorted[i].Split(',');
                 int iCue = 0;
                 int jCue = 0;
                 Int32.TryParse(indexY[0], out iCue);
@@ -120,11 +123,12 @@ namespace JalroTra
                 Int32.TryParse(GridParent.ActiveRecord.Index.ToString(), out valRow);
             if (GridParent.ActiveCell != null)
                 Int32.TryParse(GridParent.ActiveCell.Field.Index.ToString(), out valCell);
-            // Takes the first entry, in list order, that lies after the active cell and stops;
-            // with no such entry nothing moves.
-            for (int i = 0; i < index.Count; i++)
+            // Takes the first entry, in record-then-field order, that lies after the active cell
+            // and stops; with no such entry nothing moves.
+            List<string> sorted = index.Cast<string>().OrderBy(s => int.Parse(s.Split(',')[0])).ThenBy(s => int.Parse(s.Split(',')[1])).ToList();
+            for (int i = 0; i < sorted.Count; i++)
             {
-                string[] indexX = index[i].ToString().Split(',');
+                string[] indexX = sorted[i].Split(',');
                 int iCue = 0;
                 int jCue = 0;
                 Int32.TryParse(indexX[0], out iCue);

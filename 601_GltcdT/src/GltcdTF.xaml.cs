@@ -105,8 +105,8 @@ namespace GltcdT
         private void ConfirmGridView_OnOk(object sender, RoutedEventArgs e)
         {
             DataRow rowView = (DataContext as DataTable).Rows[0];
-            // Only Add, or Edit with a changed code, is checked. Other modes skip it.
-            if ((Mode == Action.Add || (Mode == Action.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
+            // Only Add, Copy, or Edit with a changed code is checked. Other modes skip it.
+            if ((Mode == Action.Add || Mode == Action.Copy || (Mode == Action.Edit && OldCode != txtMa_so.Text)) && CodeIsExisted != null)
             {
                 if (CodeIsExisted(txtMa_so.Text)) return;
             }

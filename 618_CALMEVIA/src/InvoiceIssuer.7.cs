@@ -574,12 +574,11 @@ namespace CALMEVIA
 
         public static void Post2(string so_ct_hddt, string ma_ct, string _stt_rec)
         {
-            // CopyToDataTable throws InvalidOperationException when nothing matches, so ma_ct
-            // needs at least one row in daDmPostHDDT.
-            DataTable dadest = daDmPostHDDT
+            DataTable dadest = daDmPostHDDT.Clone();
+            daDmPostHDDT
                 .AsEnumerable()
                 .Where(r => r.Field<string>("ma_ct") == ma_ct)
-                .CopyToDataTable();
+                .CopyToDataTable(dadest, LoadOption.PreserveChanges);
             SqlCommand cmd;
             string[] column_names;
             foreach (DataRow row in dadest.Rows)

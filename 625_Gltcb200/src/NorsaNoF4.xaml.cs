@@ -57,9 +57,9 @@ namespace Gltcb200
                 }
                 // The import reads a temp copy, not the user's file. Ten_file is set in
                 // btnOpen_Click, so it is only filled once a file has been picked through the
-                // dialog.
+                // dialog; a typed path falls back to its own file name.
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "ExcelImport\\");
-                string sDes = System.IO.Path.GetTempPath() + "ExcelImport\\" + Ten_file.Trim();
+                string sDes = System.IO.Path.GetTempPath() + "ExcelImport\\" + (Ten_file.Trim() != "" ? Ten_file.Trim() : "A" + System.IO.Path.GetFileName(txtFileName.Text));
                 string sSrc = txtFileName.Text;
                 System.IO.File.Copy(sSrc, sDes, true);
                 FileInfo f = new FileInfo(sDes);

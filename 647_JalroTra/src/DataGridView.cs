@@ -1365,7 +1365,7 @@ namespace JalroTra
             try
             {
                 CellValuePresenter cellTypeCur = CellValuePresenter.FromCell(e.Cell);
-                AutoCompleteTextBox txt = ControlFunction.GetAutoCompleteControl(cellTypeCur.Editor as ControlHostEditor);
+                AutoCompleteTextBox txt = cellTypeCur != null ? ControlFunction.GetAutoCompleteControl(cellTypeCur.Editor as ControlHostEditor) : null;
                 if (cellTypeCur != null && cellTypeCur.Editor.GetType().Name.Equals("ControlHostEditor"))
                 {
                     if (txt != null)
@@ -1740,6 +1740,7 @@ namespace JalroTra
                     bool isValid = true;
                     CellValuePresenter cellType = CellValuePresenter.FromCell(curCell);
                     if (this.Tag != null && this.Tag is bool && (bool)this.Tag)
+                        if (cellType != null)
                         {
                             if (!cellType.IsInEditMode)
                                 isValid = false;

@@ -63,6 +63,7 @@ namespace JalroTra
                 DockPanel _dockPanel = MainDockPanel as DockPanel;
                 HeaderPrefixArea _prefix = null;
                 HeaderLabelArea _header=null;
+                int _labelIndex = -1;
                 for (int i = 0; i < _dockPanel.Children.Count; i++)
                 {
                     UIElement _element = _dockPanel.Children[i];
@@ -76,6 +77,7 @@ namespace JalroTra
                     else if (_element.GetType().Name.Equals("HeaderLabelArea") == true)
                     {
                         _header = _element as HeaderLabelArea;
+                        _labelIndex = i;
                         _dockPanel.Children.Remove(_header);
                         i--;                      
                     }
@@ -136,6 +138,10 @@ namespace JalroTra
                     _mainGrid.Children.Add(_gridSplitter);
 
                     _dockPanel.Children.Add(_mainGrid);
+                }
+                else if (_header != null)
+                {
+                    _dockPanel.Children.Insert(_labelIndex, _header);
                 }
             }
         }

@@ -46,7 +46,7 @@ namespace JalroTra
             decimal value;
             // A value that does not parse as a decimal is shown unchanged. For example, the string
             // "-3" with ABS gives 3, returned as a decimal.
-            if (!Decimal.TryParse(this.Value.ToString(), out value)) return this.Value;
+            if (this.Value == null || !Decimal.TryParse(this.Value.ToString(), out value)) return this.Value;
 
             try
             {

@@ -299,17 +299,6 @@ namespace CALMEVIA
                             ngay_hddt = DateTime.Parse(dt.Rows[0]["ngay_ct"].ToString().Trim()).ToString("yyyy-MM-dd");
                         }
 
-                        // Only the FAST partner and partner 6 receive the original invoice's
-                        // identifiers in the Master table. Other partners get them through the
-                        // call arguments or the option rows.
-                        if ((EInfo.Partner).Equals((int)EInfo.PARTNER.FAST) || EInfo.Partner.Equals(6))
-                        {
-                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
-                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
-                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = so_ct_hddt0;
-                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = ngay_hddt;
-                        }
-
                         //Dieu chinh bien ban dieu chinh
 
                         if (M_MA_CT.Equals("HD7"))
@@ -328,6 +317,17 @@ namespace CALMEVIA
                                 p = sttDieuChinh;
                                 phDieuChinh = tbdctt.Rows[0]["ph"].ToString();
                             }
+                        }
+
+                        // Only the FAST partner and partner 6 receive the original invoice's
+                        // identifiers in the Master table. Other partners get them through the
+                        // call arguments or the option rows.
+                        if ((EInfo.Partner).Equals((int)EInfo.PARTNER.FAST) || EInfo.Partner.Equals(6))
+                        {
+                            InvData2.data.Tables["Master"].Rows[0]["so_seri_hddt00"] = serial;
+                            InvData2.data.Tables["Master"].Rows[0]["mau_hddt00"] = pattern;
+                            InvData2.data.Tables["Master"].Rows[0]["so_ct_hddt00"] = so_ct_hddt0;
+                            InvData2.data.Tables["Master"].Rows[0]["ngay_hddt0"] = ngay_hddt;
                         }
 
                         if (EInfo.Partner == (int)EInfo.PARTNER.BKAV)

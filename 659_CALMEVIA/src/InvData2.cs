@@ -854,14 +854,14 @@ namespace CALMEVIA
                             dr["ma_nt"] = TablePH.Rows[i]["ma_nt"].ToString().Trim();
                     }
                     decimal ty_gia_hd = new decimal(0);
-                    // ty_gia_hd and the partner/currency test just below are read from the first
-                    // selected header, so that voucher decides the branch taken for every row.
-                    if (TablePH.Columns.Contains("ty_gia_hd")) decimal.TryParse(TablePH.Rows[0]["ty_gia_hd"].ToString().Trim(), out ty_gia_hd);
+                    // ty_gia_hd and the partner/currency test just below are read from this
+                    // voucher's header, so each voucher decides its own branch.
+                    if (TablePH.Columns.Contains("ty_gia_hd")) decimal.TryParse(TablePH.Rows[i]["ty_gia_hd"].ToString().Trim(), out ty_gia_hd);
                     if (ty_gia_hd == new decimal(0))
                     {
                         if (TablePH.Columns.Contains("ty_gia"))
                         {
-                            if ((FA11Einvoice.EInfo.Partner == 4 || FA11Einvoice.EInfo.Partner == 1 || FA11Einvoice.EInfo.Partner == 5) && CALMEVIA.M_ma_nt0 != TablePH.Rows[0]["ma_nt"].ToString().Trim() && CALMEVIA.M_RELEASED_FC == "1")
+                            if ((FA11Einvoice.EInfo.Partner == 4 || FA11Einvoice.EInfo.Partner == 1 || FA11Einvoice.EInfo.Partner == 5) && CALMEVIA.M_ma_nt0 != TablePH.Rows[i]["ma_nt"].ToString().Trim() && CALMEVIA.M_RELEASED_FC == "1")
                                 dr["ty_gia"] = decimal.Parse(TablePH.Rows[i]["ty_giaf"].ToString().Trim());
                             else
                             {
@@ -958,8 +958,8 @@ namespace CALMEVIA
                         else
                         {
                             // HD3 + HD4 + iso
-                            if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
-                                if (TablePH.Columns.Contains("t_tien2"))
+                            if (TablePH.Columns.Contains("t_tien2"))
+                                if (!string.IsNullOrEmpty(TablePH.Rows[i]["t_tien2"].ToString().Trim()))
                                 {
                                     if (CALMEVIA.M_ma_nt0 != TablePH.Rows[i]["ma_nt"].ToString().Trim() && CALMEVIA.M_RELEASED_FC == "1")
                                     {
