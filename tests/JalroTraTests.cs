@@ -31,6 +31,12 @@ namespace Tests
         }
 
         [Fact]
+        public void ExpressionCalculatorReadsAPowerPrintedInExponentForm()
+        {
+            Assert.Equal("100000000000000000001", Calc("10^20+1"));
+        }
+
+        [Fact]
         public void ExpressionCalculatorReadsASignAtTheStartOrAfterAParenthesis()
         {
             Assert.Equal("-3", Calc("-5+2"));
@@ -111,6 +117,7 @@ namespace Tests
         {
             ValueSummaryCalculator c = new ValueSummaryCalculator { Value = "n/a", ValueOption = NegativeSumType.ABS };
             Assert.Equal("n/a", c.EndCalculation(null));
+            Assert.Null(new ValueSummaryCalculator { ValueOption = NegativeSumType.ABS }.EndCalculation(null));
             c.Value = -7m;
             c.ValueOption = NegativeSumType.None;
             Assert.Equal(-7m, c.EndCalculation(null));
