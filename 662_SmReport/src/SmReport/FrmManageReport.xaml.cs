@@ -70,6 +70,7 @@ namespace SmReport
 
         protected override void OnClosed(EventArgs e)
         {
+            base.OnClosed(e);
         }
 
         #endregion
