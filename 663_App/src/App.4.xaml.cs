@@ -32,9 +32,9 @@ namespace App
                 DataRow source = Context.Rows[RowIndex];
                 // Images already present under the same three key values are skipped, so rerunning
                 // the export adds no duplicate rows.
-                if (!JalroTra.StartupBase.SysObj.IsImageCached(source[StringTable.ReadString(17682)].ToString(), source[StringTable.ReadString(17691)].ToString(), source[StringTable.ReadString(17710)].ToString()))
+                try
                 {
-                    try
+                    if (!JalroTra.StartupBase.SysObj.IsImageCached(source[StringTable.ReadString(17682)].ToString(), source[StringTable.ReadString(17691)].ToString(), source[StringTable.ReadString(17710)].ToString()))
                     {
                         // The key goes in as a parameter, so the stored value is never spliced
                         // into the SQL text.
@@ -48,12 +48,12 @@ namespace App
                         newRow[StringTable.ReadString(13821)] = image;
                         Context.Owner.dataTable.Rows.Add(newRow);
                     }
-                    catch (Exception ex)
-                    {
-                        // A failure is shown and the worker goes on, so one bad image does not
-                        // stop the other rows.
-                        System.Windows.MessageBox.Show(StringTable.ReadString(17848) + ex.Message);
-                    }
+                }
+                catch (Exception ex)
+                {
+                    // A failure is shown and the worker goes on, so one bad image does not
+                    // stop the other rows.
+                    System.Windows.MessageBox.Show(StringTable.ReadString(17848) + ex.Message);
                 }
                 // Set this row's event on every path, including a failed load or an image already
                 // cached, so code waiting on all ResetEvents is never left blocked.
