@@ -320,6 +320,8 @@ namespace App
             // null.
             if (Application.Current != null)
                 Application.Current.Shutdown();
+
+            GC.KeepAlive(oMutexBlockMultiProcess);
         }
 
         /// <summary>
