@@ -696,9 +696,9 @@ namespace App
             // 10..20 copy pixels 8..22, clamped at zero.
             int margin = m_Zoom * 2;
             int startX = left - margin > 0 ? left - margin : 0;
-            int endX = right + margin < source.Height ? right + margin : source.Height;
+            int endX = right + margin < source.Width ? right + margin : source.Width;
             int startY = top - margin > 0 ? top - margin : 0;
-            int endY = bottom + margin < source.Width ? bottom + margin : source.Width;
+            int endY = bottom + margin < source.Height ? bottom + margin : source.Height;
 
             for (int i = startX; i < endX; i++)
             {
@@ -755,7 +755,10 @@ namespace App
                     {
                         // The region is written back one pixel up and to the left, matching the
                         // 1-pixel glow and bevel added around it.
-                        result.SetPixel(i + left - 1, j + top - 1, region.GetPixel(i, j));
+                        if (i + left - 1 >= 0 && j + top - 1 >= 0)
+                        {
+                            result.SetPixel(i + left - 1, j + top - 1, region.GetPixel(i, j));
+                        }
                     }
                 }
             }
@@ -811,7 +814,10 @@ namespace App
                 {
                     // A 2-pixel offset is used here because the glow and bevel are 1.5 wide, not
                     // 1.
-                    result.SetPixel(i + left - 2, j + top - 2, region.GetPixel(i, j));
+                    if (i + left - 2 >= 0 && j + top - 2 >= 0)
+                    {
+                        result.SetPixel(i + left - 2, j + top - 2, region.GetPixel(i, j));
+                    }
                 }
             }
 
@@ -859,7 +865,7 @@ namespace App
             // scaleX = 2, so y = 50 reads map row 100.
             int row = (int)(y * scaleX);
             int column = (int)(x * scaleY);
-            if (row >= width | column >= height)
+            if (row >= height | column >= width)
             {
                 return null;
             }
