@@ -142,10 +142,10 @@ namespace App
                     // Each pixel takes j + j * nByte bytes from the row start. With nByte 3 that
                     // is a 4-byte step, so j = 2 starts at byte 8. B, G, R and A are read in that
                     // order, to match Bgra32.
-                    var B = pixels[Stride * i + j + j * nByte + 0];
-                    var G = pixels[Stride * i + j + j * nByte + 1];
-                    var R = pixels[Stride * i + j + j * nByte + 2];
-                    var A = pixels[Stride * i + j + j * nByte + 3];
+                    var B = pixels[Stride * (nByte + 1) * i + j + j * nByte + 0];
+                    var G = pixels[Stride * (nByte + 1) * i + j + j * nByte + 1];
+                    var R = pixels[Stride * (nByte + 1) * i + j + j * nByte + 2];
+                    var A = pixels[Stride * (nByte + 1) * i + j + j * nByte + 3];
 
                     result[i, j] = new ColorChannels(B, G, R, A);
                 }
@@ -163,8 +163,8 @@ namespace App
             try
             {
                 // 이미지 사이즈를 구한다.
-                int width = pixels.GetUpperBound(0);
-                int height = pixels.GetUpperBound(1);
+                int width = pixels.GetLength(0);
+                int height = pixels.GetLength(1);
 
                 // RGB 정보 추출하기
                 int nByte = 4;
@@ -178,10 +178,10 @@ namespace App
                 {
                     for (int j = 0; j < height; j++)
                     {
-                        result[height * i + j * nByte + 0] = pixels[i, j].Red;
-                        result[height * i + j * nByte + 1] = pixels[i, j].Green;
-                        result[height * i + j * nByte + 2] = pixels[i, j].Blue;
-                        result[height * i + j * nByte + 3] = pixels[i, j].Alpha;
+                        result[height * nByte * i + j * nByte + 0] = pixels[i, j].Red;
+                        result[height * nByte * i + j * nByte + 1] = pixels[i, j].Green;
+                        result[height * nByte * i + j * nByte + 2] = pixels[i, j].Blue;
+                        result[height * nByte * i + j * nByte + 3] = pixels[i, j].Alpha;
                     }
                 }
 
@@ -260,9 +260,12 @@ namespace App
                 encoder.Frames.Add(BitmapFrame.Create(source));
                 encoder.Save(stream);
 
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(stream);
+                using (System.Drawing.Bitmap temp = new System.Drawing.Bitmap(stream))
+                {
+                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(temp);
 
-                return bitmap;
+                    return bitmap;
+                }
             }
         }
 
@@ -487,6 +490,7 @@ namespace App
             int length = 0;
             byte[] pattern = new byte[256];
             byte colorCount = 0;
+            bool colorFound = false;
             long Offset = ms.Seek(0, SeekOrigin.Begin);
 
             length = ms.Read(pattern, 0, 13);
@@ -508,8 +512,11 @@ namespace App
             while (ColorSize-- != 0)
             {
                 ms.Read(pattern, 0, 3);
-                if ((pattern[0] == B) && (pattern[1] == G) && (pattern[2] == R))
+                if ((pattern[0] == R) && (pattern[1] == G) && (pattern[2] == B))
+                {
                     colorCount = (byte)(255 - ColorSize);
+                    colorFound = true;
+                }
                 o.Write(pattern, 0, 3);
             }
 
@@ -542,7 +549,7 @@ namespace App
                     if (ms.Read(pattern, 0, length) != length)
                         return null;
 
-                    if (flag)
+                    if (flag && colorFound)
                         if (length == 4)
                         {
                             // In the 4-byte Graphic Control block, bit 0 of the first byte turns
