@@ -39,7 +39,7 @@ namespace App
         }
         private void DeleteRecord()
         {
-            DataRowView selectedRow=this.model.Table.DefaultView[this.dataGrid.ActiveRecord.Index];
+            DataRowView selectedRow=(this.dataGrid.ActiveRecord as Infragistics.Windows.DataPresenter.DataRecord).DataItem as DataRowView;
             selectedRow.Delete();
             this.model.SaveTable();
         }
@@ -55,6 +55,7 @@ namespace App
                     this.AddRecord();
                     break;
                 case System.Windows.Input.Key.F8:
+                    if (this.model.Table.DefaultView.Count <= 1) { System.Windows.MessageBox.Show(Msg_DataSourceNotEmpty, Msg_AlertTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information); return; }
                     this.DeleteRecord();
                     break;
                 default:
