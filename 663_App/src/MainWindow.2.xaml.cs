@@ -88,6 +88,7 @@ namespace App
             {
                 // The popup menu is rebuilt here before items are added, so entries do not pile up
                 // across clicks.
+                this.graphicMenu.Items.Clear();
                 RefreshGraphicMenu();
 
                 IEnumerator<SmDefine.Command> iEnmr;
