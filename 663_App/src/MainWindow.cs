@@ -129,7 +129,7 @@ namespace App {
             // is found.
             currentMoveTime = lastMoveTime = DateTime.Now;
             var cl = e.Item.Color;
-            highlightColor = System.Drawing.Color.FromArgb(cl.R, cl.G, cl.B, cl.A);
+            highlightColor = System.Drawing.Color.FromArgb(cl.A, cl.R, cl.G, cl.B);
             selectedSelection = e.Selection;
             if (string.IsNullOrEmpty(e.Item.Command.CommandUserInfo) == false) {
                 // The menu is rebuilt from scratch, so items for an earlier hotspot do not build
