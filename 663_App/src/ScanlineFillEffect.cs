@@ -123,12 +123,12 @@ namespace App {
             // actually filled.
             left++;
 
-            // The right pass restarts at the seed, which is painted and recorded a second time.
-            int right = x;
-            curIndex = GetByteOffset(ref x, ref y);
-            pixelIndex = width * y + x;
+            // The right pass starts one pixel to the right of the seed, which the left pass already painted.
+            int right = x + 1;
+            curIndex = GetByteOffset(ref x, ref y) + step;
+            pixelIndex = width * y + x + 1;
 
-            do {
+            while (right < width && !visited[pixelIndex] && IsSimilarColor(ref curIndex)) {
                 target[curIndex] = fillColor[0];
                 target[curIndex + 1] = fillColor[1];
                 target[curIndex + 2] = fillColor[2];
@@ -143,7 +143,7 @@ namespace App {
                 right++;
                 pixelIndex++;
                 curIndex += step;
-            } while (right < width && !visited[pixelIndex] && IsSimilarColor(ref curIndex));
+            }
             right--;
 
             Triplet span = new Triplet(left, right, y);
