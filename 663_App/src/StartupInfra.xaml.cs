@@ -17,12 +17,13 @@ namespace App
                             orderby GetDisplayName(row), GetAmount(row), GetCategory(row)
                             select BuildCommand(row));
                 CommandGrouper Obj = new CommandGrouper();
-                // The list is bound to ItemsSource only on the first load; later loads clear and
-                // rebuild the collection.
+                // The list is bound to ItemsSource on every load; later loads clear the old
+                // collection and bind the rebuilt one.
                 if (commandItems != null)
                 {
                     commandItems.Clear();
                     commandItems = Obj.ArrangeCommands("", commands);
+                    CommandList.ItemsSource = commandItems;
                     previousMenu.UpdateLayout();
                 }
                 else
