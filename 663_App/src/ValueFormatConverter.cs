@@ -15,10 +15,10 @@ namespace App
             switch (System.Convert.ToString(parameter))
             {
                 case "date":
-                    resultValue = string.Format("{0:dd-MM-yyyy}", MainApplication.DataFolder, System.Convert.ToString(value).Equals("") ? "" : System.Convert.ToString(value));
+                    resultValue = string.Format("{0:dd-MM-yyyy}", value);
                     break;
                 case "money":
-                    resultValue = string.Format("{0:N00}", MainApplication.DataFolder, System.Convert.ToString(value).Equals("") ? "" : System.Convert.ToString(value));
+                    resultValue = string.Format("{0:N00}", value);
                     break;
             }
             return resultValue;
