@@ -759,7 +759,7 @@ namespace IxleRix
 
                     // Copy().Clone() gives an empty table with the same columns as the service
                     // result, ready to hold only the matching rows.
-                    DataTable dtd = _dsRes.Tables[0].Copy().Clone();
+                    DataTable dtd = _dsRes.Tables.Count > 0 ? _dsRes.Tables[0].Copy().Clone() : new DataTable();
 
                     if (_dsRes.Tables.Count > 0 && _dsRes.Tables[0].Rows.Count > 0)
                     {
@@ -768,7 +768,7 @@ namespace IxleRix
                         // twice. A segment left empty by ";;" only matches an empty SO_BIEN_LAI.
                         List<DataRow> dataRows = (from row in _dsRes.Tables[0].AsEnumerable()
                                                   from s in keys
-                                                  where row.Field<string>("SO_BIEN_LAI").Equals(s)
+                                                  where string.Equals(row.Field<string>("SO_BIEN_LAI"), s)
 
                                                   select row).ToList();
 
