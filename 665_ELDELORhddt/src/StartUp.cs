@@ -523,10 +523,10 @@ namespace ELDELOR_hddt
                 // detail table.
                 foreach (string s in ma_cts)
                     {
-                        // This is a substring test on a fixed string, so any code that appears
-                        // inside "PXD,PXV,PXE" is skipped, including an empty entry left by a
-                        // trailing comma.
-                        if ("PXD,PXV,PXE".Contains(s)) continue;
+                        // This is a substring test on a fixed string, so when several codes are
+                        // listed any code that appears inside "PXD,PXV,PXE" is skipped, including
+                        // an empty entry left by a trailing comma.
+                        if (ma_cts.Length > 1 && "PXD,PXV,PXE".Contains(s)) continue;
                         // For release, each code adds its own exclusion of records whose detail
                         // table (ct23, ct24, ct28 or ct30) already points to a sales invoice; the
                         // extra text applies to this code's query only.
