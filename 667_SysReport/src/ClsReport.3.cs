@@ -85,10 +85,9 @@ namespace SysReport
                         (printTool.PreviewForm as Form).VisibleChanged += (sender, e) =>
                         {
                             var form = sender as Form;
-                            // The preview is kept visible and maximized: if something hides it, it
-                            // is shown again.
-                            if (!form.Visible) form.Visible = true;
-                            form.WindowState = FormWindowState.Maximized;
+                            // The preview is maximized whenever it becomes visible; hiding or
+                            // closing it is left alone.
+                            if (form.Visible) form.WindowState = FormWindowState.Maximized;
                         };
                         printTool.PrintingSystem.StartPrint += (sender, e) =>
                         {
