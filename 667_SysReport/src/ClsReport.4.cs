@@ -293,7 +293,7 @@ namespace SysReport
                 //因為當使用 ExportCommandHandler 來輸出excel時,
                 //當查無任何報表時, 目前就會發生無法顯示空白報表的dialog. 因此
                 //加入此行來顯示結果
-                report.ShowPreviewDialog();
+                printTool.ShowPreviewDialog();
                 if (CultureName.ToLower().Equals(Resources.Str(93)) || CultureName.ToLower().Trim().Equals(Resources.Str(100)))
                   Thread.CurrentThread.CurrentCulture = SystemHost.SysCultureInfo;
               }
@@ -304,7 +304,7 @@ namespace SysReport
                 t.Interval = new TimeSpan(0, 0, 0, 0, 1000); //1 seconds.
                 t.Tick += delegate(object s, EventArgs a)
                 {
-                  report.ShowPreview();
+                  printTool.ShowPreview();
                   if (CultureName.ToLower().Equals(Resources.Str(93)) || CultureName.ToLower().Trim().Equals(Resources.Str(100)))
                     Thread.CurrentThread.CurrentCulture = SystemHost.SysCultureInfo;
                   printTool.PreviewForm.Activate();
