@@ -74,6 +74,7 @@ namespace SysReport
                 handlers.Report.DataAdapter = adapter;
 
                 ReportPrintTool printTool = new ReportPrintTool(handlers.Report);
+                handlers.PrintTool = printTool;
 
                 Act.Register("Preview Screen", printTool.PreviewForm);
                 Act.Activate();
@@ -112,6 +113,7 @@ namespace SysReport
             {
                 public ReportPreviewContext Context;
                 public XtraReport Report;
+                public ReportPrintTool PrintTool;
                 public System.Windows.Threading.DispatcherTimer RefreshTimer;
 
                 public void ApplyPrinterName(object sender, PrintDocumentEventArgs e)
@@ -135,8 +137,14 @@ namespace SysReport
 
                 public void OnTimerTick(object sender1, EventArgs e1)
                 {
-                    Report.ShowPreview();
                     RefreshTimer.Stop();
+                    PrintTool.PreviewForm.Disposed += new EventHandler(ReleasePrintTool);
+                    PrintTool.ShowPreview();
+                }
+
+                private void ReleasePrintTool(object sender1, EventArgs e1)
+                {
+                    PrintTool.Dispose();
                 }
 
                 private sealed class FontPickerHandler
