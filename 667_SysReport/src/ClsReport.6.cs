@@ -191,7 +191,7 @@ namespace SysReport
                             // This check runs in every mode above 0 except 2, and only when a
                             // second table exists. A second report is built only to count pages
                             // and is never printed.
-                            if (Mode > 0 && dsPrint2.Tables.Count > 1 && Mode != 2)
+                            if (Mode > 0 && Data.Tables.Count > 1 && Mode != 2)
                             {
                                 XtraReport report2 = new XtraReport();
                                 report2.LoadLayout(argArrReportName[ak]);
@@ -260,7 +260,7 @@ namespace SysReport
                                 {
                                     // Accessing this column throws if Tables[1] has no
                                     // olderThanAMonthFlag column.
-                                    if (dsPrint2.Tables[1].Rows.Count > 0 && dsPrint2.Tables[1].Rows[dsPrint2.Tables[1].Rows.Count - 1]["olderThanAMonthFlag"].ToString().Trim().Equals(""))
+                                    if (report2.PrintingSystem.Pages.Count > 1 && dsPrint2.Tables[1].Rows.Count > 0 && dsPrint2.Tables[1].Rows[dsPrint2.Tables[1].Rows.Count - 1]["olderThanAMonthFlag"].ToString().Trim().Equals(""))
                                     {
                                         dsPrint2.Tables[1].Rows.RemoveAt(dsPrint2.Tables[1].Rows.Count - 1);
                                         dsPrint2.Tables[1].AcceptChanges();
