@@ -196,6 +196,7 @@ namespace SysReport
                                                    + " Where r_id = @p_r_id " ;
 
                                 sqlCmd.Parameters.Add("@p_r_id", SqlDbType.Int).Value     = ExportPath;
+                                sqlCmd.Parameters.Add("@d_man", SqlDbType.NVarChar).Value = System.Environment.MachineName;
 
                                 int intReturn = SystemHost.ExcuteNonQuery(sqlCmd);
                             }
@@ -463,27 +464,27 @@ namespace SysReport
                 if (sPages.Equals("A"))
                 {
                     // PageIndex is zero-based, so on the third of 5 pages the numbers written are
-                    // 3 and 5.
+                    // 5 and 3.
                     st = "共"
-                       + (e.PageIndex + 1).ToString()
+                       + e.PageCount.ToString()
                        + "頁,第"
-                       + e.PageCount.ToString();
+                       + (e.PageIndex + 1).ToString();
                 }
                 else if (sPages.Equals("B"))
                 {
                     st = "共"
-                       + (e.PageIndex + 1).ToString()
-                       + "頁,第"
                        + e.PageCount.ToString()
+                       + "頁,第"
+                       + (e.PageIndex + 1).ToString()
                        + "頁\n本頁 "
                        + System.DateTime.Now.Date.ToString(" yyy年MM月dd日");
                 }
                 else if (sPages.Equals("C"))
                 {
                     st = "共"
-                       + (e.PageIndex + 1).ToString()
-                       + "頁,第"
                        + e.PageCount.ToString()
+                       + "頁,第"
+                       + (e.PageIndex + 1).ToString()
                        + "頁\n本頁 "
                        + System.DateTime.Now.Date.ToString(" yyy年MM月dd日")
                        + "頁\n本頁 "
