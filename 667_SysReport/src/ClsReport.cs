@@ -368,7 +368,7 @@ namespace SysReport
                                 {
                                     // CopyReport takes its arguments as (destination, source).
                                     // This call writes the id-suffixed path from filePath.
-                                    CopyReport(filePath, filePath + "." + form.IDReport);
+                                    CopyReport(filePath + "." + form.IDReport, filePath);
 
                                     if (form.SynType > 0)
                                     {
@@ -395,7 +395,7 @@ namespace SysReport
                                     {
                                         if (form.SaveAs2Button.Checked == true && form.IDReport.Trim() != form.RefReport.Trim())
                                         {
-                                            this.CopyReport(filePath, filePath + "." + form.IDReport);
+                                            this.CopyReport(filePath + "." + form.IDReport, filePath);
                                         }
 
 
