@@ -119,9 +119,11 @@ namespace ToolEditCommand
                     if (System.IO.File.Exists(String.Format(@"{0}\{1}", sPath, sFileName)))
                         System.IO.File.SetAttributes(String.Format(@"{0}\{1}", sPath, sFileName), FileAttributes.Normal);
 
-                    // ExecuteScalar returns null when no row matches, and Write then throws; the
-                    // catch reports it as a replace error.
+                    // ExecuteScalar returns null when no row matches; the local file is then left
+                    // untouched and the catch reports it as a replace error.
                     byte[] buffer = (byte[])cmd.ExecuteScalar();
+                    if (buffer == null)
+                        throw new InvalidOperationException(String.Format("No stored file for {0}\\{1}", sPath, sFileName));
                     System.IO.FileStream fStream = new System.IO.FileStream(String.Format(@"{0}\{1}", sPath, sFileName), System.IO.FileMode.Create, FileAccess.ReadWrite);
                     fStream.Write(buffer, 0, buffer.Length);
                     fStream.Close();
