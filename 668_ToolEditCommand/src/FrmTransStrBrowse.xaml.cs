@@ -546,6 +546,7 @@ namespace ToolEditCommand
                 // The result box holds the same '|' list. Only the part at the selected index is
                 // replaced, so earlier translations of other parts are kept.
                 string[] oBrowse = txtTranEbrowse.Text.Split('|');
+                if (index >= oBrowse.Length) oBrowse = oBrowse.Concat(txtEbrowse.Text.Split('|').Skip(oBrowse.Length)).ToArray();
                 oBrowse[index] = strTransBrowse;
                 txtTranEbrowse.Text = string.Join("|", oBrowse);
             }
