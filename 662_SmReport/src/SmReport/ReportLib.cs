@@ -409,9 +409,11 @@ namespace SmReport
                             if (control.GetType().Equals(typeof(XRRichText)))
                             {
                                 float result = -1f;
-                                float.TryParse(arrFontName[1], out result);
+                                if (arrFontName.Length > 1)
+                                    float.TryParse(arrFontName[1], out result);
                                 control.Text = "";
-                                control.Font = new System.Drawing.Font(arrFontName[0], result, control.Font.Style);
+                                if ((double)result > 0.0)
+                                    control.Font = new System.Drawing.Font(arrFontName[0], result, control.Font.Style);
                                 XRControl fr = control;
                                 if ((object)onPageNumber3 == null)
                                     onPageNumber3 = (PrintOnPageEventHandler)((sender, e) =>
@@ -978,25 +980,29 @@ namespace SmReport
                 }
                 else if (control.GetType().Equals(typeof(XRPivotGrid)))
                 {
-                    // Every pivot appearance uses the M_RFONTNAME face and size, and its cells get
-                    // 2,2,0,0 padding through a new cell style.
+                    // When M_RFONTNAME has a valid size, every pivot appearance uses its face and
+                    // size. The cells get 2,2,0,0 padding through a new cell style.
                     float result = -1f;
-                    float.TryParse(arrFontName[1], out result);
+                    if (arrFontName.Length > 1)
+                        float.TryParse(arrFontName[1], out result);
                     XRPivotGrid xrPivotGrid = control as XRPivotGrid;
                     XRControlStyle xrControlStyle = new XRControlStyle();
                     xrControlStyle.Padding = new PaddingInfo(2, 2, 0, 0);
                     xrPivotGrid.Styles.CellStyle = (XRControlStyle)xrControlStyle;
-                    xrPivotGrid.Appearance.Cell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.Cell.Font.Style);
-                    xrPivotGrid.Appearance.FieldHeader.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldHeader.Font.Style);
-                    xrPivotGrid.Appearance.CustomTotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.CustomTotalCell.Font.Style);
-                    xrPivotGrid.Appearance.FieldValue.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValue.Font.Style);
-                    xrPivotGrid.Appearance.FieldValueGrandTotal.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValueGrandTotal.Font.Style);
-                    xrPivotGrid.Appearance.FieldValueTotal.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValueTotal.Font.Style);
-                    xrPivotGrid.Appearance.FilterSeparator.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FilterSeparator.Font.Style);
-                    xrPivotGrid.Appearance.GrandTotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.GrandTotalCell.Font.Style);
-                    xrPivotGrid.Appearance.HeaderGroupLine.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.HeaderGroupLine.Font.Style);
-                    xrPivotGrid.Appearance.Lines.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.Lines.Font.Style);
-                    xrPivotGrid.Appearance.TotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.TotalCell.Font.Style);
+                    if ((double)result > 0.0)
+                    {
+                        xrPivotGrid.Appearance.Cell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.Cell.Font.Style);
+                        xrPivotGrid.Appearance.FieldHeader.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldHeader.Font.Style);
+                        xrPivotGrid.Appearance.CustomTotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.CustomTotalCell.Font.Style);
+                        xrPivotGrid.Appearance.FieldValue.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValue.Font.Style);
+                        xrPivotGrid.Appearance.FieldValueGrandTotal.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValueGrandTotal.Font.Style);
+                        xrPivotGrid.Appearance.FieldValueTotal.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FieldValueTotal.Font.Style);
+                        xrPivotGrid.Appearance.FilterSeparator.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.FilterSeparator.Font.Style);
+                        xrPivotGrid.Appearance.GrandTotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.GrandTotalCell.Font.Style);
+                        xrPivotGrid.Appearance.HeaderGroupLine.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.HeaderGroupLine.Font.Style);
+                        xrPivotGrid.Appearance.Lines.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.Lines.Font.Style);
+                        xrPivotGrid.Appearance.TotalCell.Font = new System.Drawing.Font(arrFontName[0], result, xrPivotGrid.Appearance.TotalCell.Font.Style);
+                    }
                 }
             }
             // Sub-reports are processed only on the top-level call. refReport holds report names
