@@ -159,7 +159,7 @@ namespace SysReport
                         // count to check. Later steps rebuild it again after the data changes.
                         report.CreateDocument(false);//生成文档
                         //判断是否出现签字行分页的情况，如果出现，要设置参数从第一页判断，保证签字行不分页
-                        if ((ReportType > 0 && dsPassIn.Tables.Count > 1) && ReportType != 2)//解决签字行和首行出现在同一页的问题
+                        if ((ReportType > 0 && _dsPassIn.Tables.Count > 1) && ReportType != 2)//解决签字行和首行出现在同一页的问题
                         {
                             bool blIsDone = true;
                             while (blIsDone)
@@ -170,7 +170,7 @@ namespace SysReport
                                 // last row has a value. With 40 rows where the last 12 are blank,
                                 // at most 12 rebuilds happen. If the report still needs two pages
                                 // after all blank rows are gone, it stays at two pages.
-                                if (dsPassIn.Tables[1].Rows.Count > 0 && dsPassIn.Tables[1].Rows[dsPassIn.Tables[1].Rows.Count - 1]["Row20"].ToString().Trim().Equals(""))
+                                if (report.PrintingSystem.Pages.Count > 1 && dsPassIn.Tables[1].Rows.Count > 0 && dsPassIn.Tables[1].Rows[dsPassIn.Tables[1].Rows.Count - 1]["Row20"].ToString().Trim().Equals(""))
                                 {
                                     dsPassIn.Tables[1].Rows.RemoveAt(dsPassIn.Tables[1].Rows.Count - 1);
                                     dsPassIn.Tables[1].AcceptChanges();
@@ -221,7 +221,7 @@ namespace SysReport
                         }
                         if (_haveProgressForm == false)
                         {
-                            report.ShowPreviewDialog();
+                            printTool.ShowPreviewDialog();
                             //在加载报表前进行了 Language = "English"的设置，会对viewform的设置进行重置，所以说在viewform显示之后，还是要进行简体中文的设置
                             if (_software.ToLower().Equals("en-us") || _software.ToLower().Trim().Equals("2"))
                             {
@@ -236,7 +236,7 @@ namespace SysReport
                             MyDispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 1000);
                             MyDispatcherTimer.Tick += (sender, e) =>
                             {
-                                report.ShowPreview();
+                                printTool.ShowPreview();
 
                                 //在加载报表前进行了 Language = "English"的设置，会对viewform的设置进行重置，所以说在viewform显示之后，还是要进行简体中文的设置
                                 if (_software.ToLower().Equals("en-us") || _software.ToLower().Trim().Equals("2"))

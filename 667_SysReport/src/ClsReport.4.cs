@@ -222,14 +222,15 @@ namespace SysReport
 
               // Trimming runs only when TableMode is positive but not 2 and a second table exists;
               // Tables[1] is the one trimmed.
-              if ((TableMode > 0) && (Ds.Tables.Count > 1) && (TableMode != 2))
+              if ((TableMode > 0) && (Data.Tables.Count > 1) && (TableMode != 2))
               {
                 bool boCreateCert = true;
                 // Each pass drops one trailing row whose key column is blank and re-renders; it
                 // stops at the first non-blank last row, an empty table, or a single page.
                 while (boCreateCert) //報表不再增加新的分頁時即停止 report.CreateDocument() 的動作
                 {
-                  if (Ds.Tables[1]
+                  if (report.PrintingSystem.Pages.Count > 1 &&
+                          Ds.Tables[1]
                             .Rows.Count > 0 &&
                           Ds.Tables[1]
                             .Rows[Ds.Tables[1].Rows.Count - 1][Resources.Str(6711)].ToString()
@@ -327,11 +328,8 @@ namespace SysReport
       private static void MaximizeOnVisible(object sender, EventArgs e)
       {
         System.Windows.Forms.Form evtr = sender as System.Windows.Forms.Form;
-        // Force the form visible before maximizing so the state change applies.
-        if (!evtr.Visible) evtr.Visible = true;
-
-
-        evtr.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+        // Maximize whenever the form becomes visible; hiding or closing it is left alone.
+        if (evtr.Visible) evtr.WindowState = System.Windows.Forms.FormWindowState.Maximized;
       }
 
       public void ApplyPrinterName(object sender, PrintDocumentEventArgs e)

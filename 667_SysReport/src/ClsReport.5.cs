@@ -290,7 +290,7 @@ namespace SysReport
                             // Only modes 1 and 2 with at least two tables take part in the
                             // one-page trimming. The "Mode > 0" test is already implied by the
                             // mode check.
-                            if (Mode > 0 && Ds1.Tables.Count > 1 && (Mode == 1 || Mode == 2))
+                            if (Mode > 0 && Data.Tables.Count > 1 && (Mode == 1 || Mode == 2))
                             {
 
                                 // A separate probe report measures the page count, so trimming
@@ -312,7 +312,7 @@ namespace SysReport
                                     // "Block" row is reached. If it still spans more than one
                                     // page, a message is shown and the whole batch stops, so later
                                     // layouts are not printed either.
-                                    if (Ds1.Tables[1].Rows.Count > 0 && Ds1.Tables[1].Rows[Ds1.Tables[1].Rows.Count - 1]["Block"].ToString().Trim().Equals(""))
+                                    if (report1.PrintingSystem.Pages.Count > 1 && Ds1.Tables[1].Rows.Count > 0 && Ds1.Tables[1].Rows[Ds1.Tables[1].Rows.Count - 1]["Block"].ToString().Trim().Equals(""))
                                     {
                                         Ds1.Tables[1].Rows.RemoveAt(Ds1.Tables[1].Rows.Count - 1);
                                         Ds1.Tables[1].AcceptChanges();

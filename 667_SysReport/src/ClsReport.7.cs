@@ -335,7 +335,7 @@ namespace SysReport
                             // Trimming runs for PreviewMode 1 and for 3 and above; 0, 2 and
                             // negative values export the rows as loaded. Removed rows stay removed
                             // for the later files in the list, since dsTmp is shared.
-                            if (PreviewMode > 0 && dsTmp.Tables.Count > 1 && PreviewMode != 2)
+                            if (PreviewMode > 0 && Data.Tables.Count > 1 && PreviewMode != 2)
                             {
                                 bool isTrue = true;
                                 while (isTrue)
@@ -346,7 +346,7 @@ namespace SysReport
                                     // on an empty table, or once the document fits on one page.
                                     // With 3 trailing blank rows on 2 pages, if one removal brings
                                     // it to 1 page, two blank rows stay.
-                                    if (dsTmp.Tables[1].Rows.Count > 0 &&
+                                    if (state.Report.PrintingSystem.Pages.Count > 1 && dsTmp.Tables[1].Rows.Count > 0 &&
                                         dsTmp.Tables[1].Rows[dsTmp.Tables[1].Rows.Count - 1]["Parent_ClsNameP"].ToString().Trim().Equals(""))
                                     {
                                         dsTmp.Tables[1].Rows.RemoveAt(dsTmp.Tables[1].Rows.Count - 1);
