@@ -160,9 +160,11 @@ namespace SmReport4
             // bound to, is not changed.
             var xam2table1 = grdSelectTable.Copy();
             for (int i = 0; i < xam2table1.Rows.Count; i++) xam2table1.Rows[i]["filter_id"] = filterID;
-            // Only rows with showable=1 are deleted, and the bulk copy then writes back exactly
-            // those rows, so rows that are not showable stay as they are.
-            String sqlDelete = "Delete from advFilter3 where filter_id = @filter_id and showable=1";
+            foreach (DataRow r in xam2table1.Select("data_type is null")) r.Delete();
+            xam2table1.AcceptChanges();
+            // Only rows with showable=1 and a data_type are deleted, and the bulk copy then writes back
+            // exactly those rows, so all other rows stay as they are.
+            String sqlDelete = "Delete from advFilter3 where filter_id = @filter_id and showable=1 and data_type is not null";
             {
                 SqlCommand cmd = new SqlCommand();
                 cmd.CommandText = sqlDelete;
@@ -417,11 +419,10 @@ namespace SmReport4
             {
                 for (int i = 0; i < grdSelectTable.Rows.Count; i++)
                     grdSelectTable.Rows[i]["available"] = true.ToString();
-                if (GrdSelectField.ActiveRecord != null)
+                if (GrdSelectField.ActiveRecord != null && GrdSelectField.ActiveRecord.Index > 0)
                 {
                     // Moving the active record back one and forward one again makes the grid show
-                    // the new values. On the first record, Index - 1 is -1, which is not a valid
-                    // record index.
+                    // the new values. This is skipped on the first record, which has no record before it.
                     GrdSelectField.ActiveRecord = GrdSelectField.Records[GrdSelectField.ActiveRecord.Index - 1];
                     GrdSelectField.ActiveRecord = GrdSelectField.Records[GrdSelectField.ActiveRecord.Index + 1];
                 }
@@ -430,7 +431,7 @@ namespace SmReport4
             {
                 for (int i = 0; i < grdSelectTable.Rows.Count; i++)
                     grdSelectTable.Rows[i]["available"] = false.ToString();
-                if (GrdSelectField.ActiveRecord != null)
+                if (GrdSelectField.ActiveRecord != null && GrdSelectField.ActiveRecord.Index > 0)
                 {
                     GrdSelectField.ActiveRecord = GrdSelectField.Records[GrdSelectField.ActiveRecord.Index - 1];
                     GrdSelectField.ActiveRecord = GrdSelectField.Records[GrdSelectField.ActiveRecord.Index + 1];

@@ -246,7 +246,7 @@ namespace SmReport4
         }
         protected override void OnClosed(EventArgs e)
         {
-
+            base.OnClosed(e);
         }
     }
 }

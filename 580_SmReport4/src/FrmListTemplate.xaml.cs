@@ -90,8 +90,16 @@ namespace SmReport4
                         // Overwrite is on, so a leftover tmp.repx from an earlier run is replaced
                         // rather than failing. Setting the attributes to Archive clears any
                         // read-only flag that came along with the copy.
-                        File.Copy(_NameOfFile, localfileName, true);
-                        File.SetAttributes(localfileName, FileAttributes.Archive);
+                        try
+                        {
+                            File.Copy(_NameOfFile, localfileName, true);
+                            File.SetAttributes(localfileName, FileAttributes.Archive);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            SmErrorLib.ErrorLog.CatchMessage(ex);
+                            return;
+                        }
 
                         // The outer finally always deletes the temp copy. This holds even when the
                         // inner catch has already logged a failure in loading, translating or
@@ -432,7 +440,14 @@ namespace SmReport4
 
                         if (!string.IsNullOrEmpty(_path))
                         { 
-                            System.IO.File.Copy(filename, _path.Split('|')[0], true);
+                            try
+                            {
+                                System.IO.File.Copy(filename, _path.Split('|')[0], true);
+                            }
+                            catch (System.Exception ex)
+                            {
+                                SmErrorLib.ErrorLog.CatchMessage(ex);
+                            }
 
                         }
                     }

@@ -467,6 +467,7 @@ namespace SmReport
         }
         protected override void OnClosed(EventArgs e)
         {
+            base.OnClosed(e);
         }
 
         #endregion
