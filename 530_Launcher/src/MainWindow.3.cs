@@ -56,6 +56,7 @@ namespace Launcher {
                 Open(e.Item.Command.procedure, e.Item.Command.menu_id);
             else {
                 ApplyHighlight();
+                activeSession.Items.Clear();
 
                 var lstCmd = commandSource.Where(obj => obj.menu_id0.Trim() == e.Item.Command.menu_id);
 

@@ -95,9 +95,9 @@ namespace Launcher
                 // rooted "\bin\a.dll" unchanged and ignore the folder.
                 string localPath = Path.Combine(folder, relativePath.TrimStart(new char[] { '\\' }));
 
-                if (!StartupBase.SysObj.IsLatestVersion(row[FilePathColumn].ToString(), row[FileNameColumn].ToString()))
+                try
                 {
-                    try
+                    if (!StartupBase.SysObj.IsLatestVersion(row[FilePathColumn].ToString(), row[FileNameColumn].ToString()))
                     {
                         SqlCommand command = new SqlCommand(FileDataQuery);
                         command.Parameters.AddWithValue("@FileId", row[FileIdColumn].ToString());
@@ -114,10 +114,10 @@ namespace Launcher
                         newRow[FileDataColumn] = content;
                         this.state.app.SessionTable.Rows.Add(newRow);
                     }
-                    catch (Exception ex)
-                    {
-                        MessageBox.Show(UpdateErrorMessage + ex.Message);
-                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(UpdateErrorMessage + ex.Message);
                 }
 
                 // Set runs whether the file was current, downloaded or failed, so a wait on all

@@ -97,7 +97,7 @@ namespace Launcher
                     AddUser();
                     break;
                 case Key.F8:
-                    DeleteUser();
+                    BtnXoa_Click(null, null);
                     break;
             }
         }

@@ -438,8 +438,9 @@ namespace ZalviVik
                     {
                         break;
                     }
-                    // Any code that occurs inside this string is not queried.
-                    if (!"PXD,PXV,PXE".Contains(item))
+                    // When several codes are listed, any code that occurs inside this string is
+                    // not queried.
+                    if (arrMaCT.Length == 1 || !"PXD,PXV,PXE".Contains(item))
                     {
                         if (xuLy[0].Equals("1"))
                         {
