@@ -221,6 +221,7 @@ namespace SmReport {
 
         protected override void OnClosed(EventArgs e)
         {
+            base.OnClosed(e);
         }
     }
 }
