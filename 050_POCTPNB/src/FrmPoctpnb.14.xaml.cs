@@ -1,6 +1,0 @@
-namespace POCTPNB
-{
-    public partial class FrmPoctpnb : SmVcLib4.FormTrans
-    {
-    }
-}
