@@ -7,7 +7,7 @@ namespace ARCTHDS
 {
     /// <summary>
     /// Follow-up of a saved invoice, run on its own thread after the number is recorded
-    /// (FrmARCTHDS.3.cs, as Post(0) in FrmARCTHDS.2.cs): posts the invoice through the command's
+    /// (FrmARCTHDS.SaveVoucher.cs, as Post(0) in FrmARCTHDS.DeleteCancelTotals.cs): posts the invoice through the command's
     /// posting procedure (Post_store[2]), telling it whether a receipt goes with it.
     /// </summary>
     internal static class ExAPI

@@ -9,7 +9,7 @@ using SmDefine;
 namespace FXCC
 {
     /// <summary>
-    /// The pause (tạm dừng phân bổ) of a tool, opened from StartUp.2.cs with Source (the tool's
+    /// The pause (tạm dừng phân bổ) of a tool, opened from StartUp.BrowseCommands.cs with Source (the tool's
     /// pause rows) and, for an edit, ActiveRow. The caller reads the dates and the reason from the
     /// boxes; OK first checks that both dates are given, in order, and do not overlap another pause.
     /// </summary>

@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace FXCC
 {
     /// <summary>
-    /// Binds a toolbar button's IsEnabled to the browse grid's Records.Count (StartUp.2.cs): enabled
+    /// Binds a toolbar button's IsEnabled to the browse grid's Records.Count (StartUp.BrowseCommands.cs): enabled
     /// while the grid holds at least one record.
     /// </summary>
     public class IsEnableConverter : IValueConverter

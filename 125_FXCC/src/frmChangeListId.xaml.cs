@@ -8,7 +8,7 @@ using LordeVik;
 namespace FXCC
 {
     /// <summary>
-    /// Change of a tool code (F6, StartUp.2.cs DoiMa): the caller fills the old code and name boxes
+    /// Change of a tool code (F6, StartUp.BrowseCommands.cs DoiMa): the caller fills the old code and name boxes
     /// and hands the browse. OK checks the new code, renames it through dbo.ChangeListId for the
     /// list ListId and puts the new code into the browse's card row and its detail rows.
     /// </summary>

@@ -592,7 +592,7 @@ namespace INSOCTPNF
         }
 
         /// <summary>
-        /// Chuyển đổi từ string sang decimal, giá trị default là 0 (after 532's frmINSOCTPN4.8):
+        /// Chuyển đổi từ string sang decimal, giá trị default là 0 (after 532's frmINSOCTPN4.EInvoiceChecks):
         /// unparsable text gives 0, defaultvalue comes back only for null.
         /// </summary>
         public static decimal ParseDecimal(object obj, decimal defaultvalue)

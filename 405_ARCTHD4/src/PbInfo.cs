@@ -1,7 +1,7 @@
 namespace ARCTHD4
 {
     /// <summary>
-    /// The allocation filter handed to Arttpb.StartUp.Pb_tt (FrmArcthd1.3.xaml.cs): the date
+    /// The allocation filter handed to Arttpb.StartUp.Pb_tt (FrmArcthd1.TotalsAndEvents.cs): the date
     /// range, account, customer and unit of the voucher being allocated, and the view title.
     /// </summary>
     public class PbInfo : Arttpb.IPhanbo

@@ -420,7 +420,7 @@ namespace Launcher
         /// <summary>
         /// The procedure that reads the system settings of a step: code 80 the settings (it takes the
         /// caller's parameters), 85 the parameters. The other copy of this program names the same two
-        /// for its step (663_App App.2.xaml.cs: LoadSystemData, "sys_version_select" and
+        /// for its step (663_App App.LoadSystemData.cs: LoadSystemData, "sys_version_select" and
         /// "sys_version_bno_select" followed by the step).
         /// </summary>
         private static string CmdOthSys(string sysComCode, string step)

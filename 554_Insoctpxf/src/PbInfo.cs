@@ -1,7 +1,7 @@
 namespace Insoctpxf
 {
     /// <summary>
-    /// The allocation filter handed to Apttpb.StartUp.Pb_tt (FrmInsoctpxf.3.cs btnSoHD_Click): the
+    /// The allocation filter handed to Apttpb.StartUp.Pb_tt (FrmInsoctpxf.KeyHandlers.cs btnSoHD_Click): the
     /// date range, account, customer and unit of the voucher being allocated, and the view title
     /// (after ARCTHD4's PbInfo).
     /// </summary>

@@ -35,7 +35,7 @@ namespace SmDefine
 			AddCancel,
 			// the voucher shown again after Cancel (398 FrmINSocthda V_Huy, Xoa_vc)
 			Carcel,
-			// an electronic-invoice step, written to the log (398 FrmINSocthda.7 btnHuyHDDT3)
+			// an electronic-invoice step, written to the log (398 FrmINSocthda.ReceiptAndTax btnHuyHDDT3)
 			EInvoice
 		}
 }

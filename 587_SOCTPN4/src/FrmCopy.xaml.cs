@@ -1,4 +1,4 @@
-// Written for 587_SOCTPN4 from the family twin 636_INCTPXE/src/FrmCopy.xaml.cs (isCopy made static: FrmSOCTPN4.3.xaml.cs reads FrmCopy.isCopy).
+// Written for 587_SOCTPN4 from the family twin 636_INCTPXE/src/FrmCopy.xaml.cs (isCopy made static: FrmSOCTPN4.EditDeletePrint.cs reads FrmCopy.isCopy).
 using System;
 using System.Windows;
 using JalroTra;

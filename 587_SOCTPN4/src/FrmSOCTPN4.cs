@@ -56,7 +56,7 @@ namespace SOCTPN4
         /// StrFilterQsPnPropertyChanged. The default is empty, so the callback does not run until
         /// the first non-empty value is set.
         /// </summary>
-#if PASTED_GENERATED_CODE // declared again in FrmSOCTPN4.10.xaml.cs, beside the InitializeComponent that builds the window
+#if PASTED_GENERATED_CODE // declared again in FrmSOCTPN4.InitializeComponent.cs, beside the InitializeComponent that builds the window
         public static readonly DependencyProperty StrFilterQsPnProperty = DependencyProperty.Register("StrFilterQsPn", typeof(string), typeof(FrmSOCTPN4),
             new FrameworkPropertyMetadata(string.Empty, new PropertyChangedCallback(StrFilterQsPnPropertyChanged)));
 #endif
@@ -104,7 +104,7 @@ namespace SOCTPN4
         #endregion
 
         #region Controls
-#if PASTED_GENERATED_CODE // the control fields are declared in FrmSOCTPN4.10.xaml.cs, whose InitializeComponent assigns them
+#if PASTED_GENERATED_CODE // the control fields are declared in FrmSOCTPN4.InitializeComponent.cs, whose InitializeComponent assigns them
         internal FrmSOCTPN4 FormMain;
         internal GridLayout GrdLayout00;
         internal GridLayout GrdLayout10;

@@ -1,6 +1,6 @@
 // Written for 587_SOCTPN4: the FrmSOCTPN4 members that its other partials and its hand-built InitializeComponent
-// (FrmSOCTPN4.10.xaml.cs) call but no piece of this part holds, taken from the same voucher's family twin
-// 532_INSOCTPN4 (FrmINSOCTPN4.7.xaml.cs / FrmINSOCTPN4_Calc.cs) on the v3 libraries (JalroTra / SmVoucherLib).
+// (FrmSOCTPN4.InitializeComponent.cs) call but no piece of this part holds, taken from the same voucher's family twin
+// 532_INSOCTPN4 (FrmINSOCTPN4.PromotionAndVat.cs / FrmINSOCTPN4_Calc.cs) on the v3 libraries (JalroTra / SmVoucherLib).
 using System;
 using System.Data;
 using System.Data.SqlClient;

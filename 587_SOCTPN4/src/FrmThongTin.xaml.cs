@@ -1,4 +1,4 @@
-// Written for 587_SOCTPN4 from its caller FrmSOCTPN4.2.cs:626 (the values it hands over, GridLayout12, ShowDialog).
+// Written for 587_SOCTPN4 from its caller FrmSOCTPN4.HeaderFieldEvents.cs:626 (the values it hands over, GridLayout12, ShowDialog).
 using System.Windows;
 using System.Windows.Input;
 using JalroTra;

@@ -1,4 +1,4 @@
-// Written for 587_SOCTPN4 (FrmSOCTPN4.3.xaml.cs:450 opens it) from the v3 family twin 636_INCTPXE/src/FrmTim.xaml.cs,
+// Written for 587_SOCTPN4 (FrmSOCTPN4.EditDeletePrint.cs:450 opens it) from the v3 family twin 636_INCTPXE/src/FrmTim.xaml.cs,
 // with the PNF voucher's totals, browse strings and title as its twin 532_INSOCTPN4/src/frmTim.xaml.cs has them.
 using Infragistics.Windows.DataPresenter.Events;
 using JalroTra;

@@ -5,7 +5,7 @@ using System;
 
 namespace SysReport
 {
-    /// <summary>Hidden strings read by number in ClsReport.4.cs (Resources.Str(132), ...).</summary>
+    /// <summary>Hidden strings read by number in ClsReport.ShowReport.cs (Resources.Str(132), ...).</summary>
     internal static class Resources
     {
         internal static string Str(int id)
@@ -14,7 +14,7 @@ namespace SysReport
         }
     }
 
-    /// <summary>Option keys read in ClsReport.7.cs (SysOKeys.SafePage); the key text is not in the source.</summary>
+    /// <summary>Option keys read in ClsReport.DesignExportJobs.cs (SysOKeys.SafePage); the key text is not in the source.</summary>
     internal static class SysOKeys
     {
         internal static string SafePage

@@ -1,7 +1,7 @@
 // Written for 015_ARCTHD7: window members its first-commit files call and no part holds, ported from the
 // built siblings: FieldCk, SetLabelTyGiaHD, binding_ma_nt1 and CalculateTyGia from 058_ARCTHDS
-// (FrmARCTHDS.6.cs, FrmARCTHDS.5.xaml.cs, FrmARCTHDS.cs, FrmARCTHDS.xaml.cs), UpdateTotalHT from 022_ARCTHD5
-// (FrmArcthd5.3.xaml.cs).
+// (FrmARCTHDS.TaxAndPromotion.cs, FrmARCTHDS.EInvoiceAndMoney.cs, FrmARCTHDS.cs, FrmARCTHDS.xaml.cs), UpdateTotalHT from 022_ARCTHD5
+// (FrmArcthd5.TotalsAndTaxInfo.cs).
 using System;
 using System.Data;
 using System.Linq;

@@ -468,7 +468,7 @@ namespace Insoctpxd
         #endregion
 
         #region ---PP Dinh Kem File---
-#if OTHER_VERSION // an earlier btnDinhkem_Click; the window's is in FrmInsoctpxd.7.xaml.cs
+#if OTHER_VERSION // an earlier btnDinhkem_Click; the window's is in FrmInsoctpxd.GridOverrides.cs
         private void btnDinhkem_Click(object sender, RoutedEventArgs e)
         {
             // Nothing happens until the voucher has a key; Voucher_Key1 must not be null, since
