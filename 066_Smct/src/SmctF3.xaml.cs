@@ -33,7 +33,7 @@ namespace Smct {
             set{this.SetValue(IsEditModeProperty,value);}
         }
         public static readonly DependencyProperty IsEditModeProperty =
-            DependencyProperty.Register("IsEditMode", typeof(bool), typeof(SmctF3), new UIPropertyMetadata((bool)false));
+            DependencyProperty.Register("IsEditMode", typeof(bool), typeof(SmctF3), new UIPropertyMetadata(false));
 
         DataTable dtStatus = new DataTable();
         public SmctF3() {

@@ -326,7 +326,7 @@ namespace GLTHUECT20
                 dr["date"] = dr["date0"] = (DateTime.Now.Date as object);
                 dr["time"] = dr["time0"] = DateTime.Now.ToString("HH:mm:ss");
                 dr["user_id"] = dr["user_id0"] = M_User_Id as object;
-                dr["status"] = (int)1;
+                dr["status"] = 1;
                 dr["ma_thue"] = "";
                 dr["ma_gd"] = "";
                 dr["ma_hd"] = "";

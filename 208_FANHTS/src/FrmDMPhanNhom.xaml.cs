@@ -40,7 +40,7 @@ namespace FANHTS
             // Checking this fires rdoNhom1_Checked, which reads both tables and the list records,
             // so both loads must run first.
             rdoNhom1.IsChecked = true;
-            this.FormDMPhanNhom.Title = StartupBase.M_LAN.Equals("V") ? (string)"Danh muc phan nhom tai san" : "List";
+            this.FormDMPhanNhom.Title = StartupBase.M_LAN.Equals("V") ? "Danh muc phan nhom tai san" : "List";
             Voucher_Lan0 = (CodeValueBindingObject)this.FormDMPhanNhom.FindResource("Voucher_Lan0");
             Voucher_Lan0.Value = StartupBase.M_LAN.Equals("V");
         }

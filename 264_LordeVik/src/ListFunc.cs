@@ -440,7 +440,7 @@ AND syscolumns.name <> 'XLAB'
             // The name is placed inside a DataTable filter expression. A name containing a quote
             // would break the filter.
             DataRow[] rows = TableFields.Select("name = '" + ColumnName + "'");
-            int Length = (int)0;
+            int Length = 0;
             // An unknown column yields 0, not an exception.
             if (rows.Length == 0) { return Length; }
             else

@@ -157,8 +157,8 @@ namespace App.Data {
                 using (XmlReader reader = XmlReader.Create(fileListPath, readerSettings)) {
                     fileList.ReadXml(reader);
                 }
-                string localMasterPath = fileList.Tables[0].Rows[0]["MasterPath"].ToString().ToString();
-                string masterFileVersion = fileList.Tables[0].Rows[0]["MasterDir"].ToString().ToString();
+                string localMasterPath = fileList.Tables[0].Rows[0]["MasterPath"].ToString();
+                string masterFileVersion = fileList.Tables[0].Rows[0]["MasterDir"].ToString();
                 if (string.Equals(localMasterPath, RegistryWriter.PatchMasterPath)
                             && string.Equals(masterFileVersion.Substring(0, 5), localMaster.Substring(0, 5))) {
                     string masterNumberText = masterFileVersion.Substring(6);

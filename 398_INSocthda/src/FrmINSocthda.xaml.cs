@@ -99,8 +99,8 @@ namespace INSocthda
                     else
                         row["ty_giaf"] = StartUp.GetRates(row["ma_nt"].ToString().Trim(), System.Convert.ToDateTime(row["ngay_ct"]).Date);
                     #endregion 
-                    row["sd_hddt_yn"] = (int)0;
-                    row["tinh_trang_hddt"] = (int)0;
+                    row["sd_hddt_yn"] = 0;
+                    row["tinh_trang_hddt"] = 0;
                     row["mau_hddt"] = DBNull.Value;
                     row["so_seri_hddt"] = DBNull.Value;
                     row["so_ct_hddt"] = DBNull.Value;
@@ -124,8 +124,8 @@ namespace INSocthda
                     row["han_tt"] = 0;
                     row["sl_in"] = 0;
                     row["isrecieve_mail"] = 0;
-                    row["is_show_vat"] = (int)0;
-                    row["is_qlinso"] = (int)1;
+                    row["is_show_vat"] = 0;
+                    row["is_qlinso"] = 1;
                     DataRow row1 = StartUpTrans.DsTrans.Tables[1].NewRow();
                     row1["stt_rec"] = newID;
                     // The first detail line gets sequence 1, formatted by M_FORMAT_STT_REC0.

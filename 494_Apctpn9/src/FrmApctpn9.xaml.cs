@@ -1008,7 +1008,7 @@ namespace Apctpn9
                                      ps_no = (table["ps_no"] == null ? 0 : table["ps_no"]),
                                      ps_co = (table["ps_co"] == null ? 0 : table["ps_co"]),
                                      n_c = (((table["ps_no_nt"] == null ? 0 : System.Convert.ToDecimal(table["ps_no_nt"])) != 0 ||
-                                             (table["ps_no"] == null ? 0 : System.Convert.ToDecimal(table["ps_no"])) != 0) ? (string)"n" : (string)"c")
+                                             (table["ps_no"] == null ? 0 : System.Convert.ToDecimal(table["ps_no"])) != 0) ? "n" : "c")
                                  };
 
                         // Produces one entry per nh_dk and side, with its line count sbg and its

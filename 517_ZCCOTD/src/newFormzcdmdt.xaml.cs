@@ -98,11 +98,11 @@ namespace ZCCOTD
                         NewRow["ghi_chu"] = OldRow["ghi_chu"];
                         newDataTable.Rows.Add(NewRow);
                         OldRow = null;
-                        IsInEditMode.Value = (bool)true;
+                        IsInEditMode.Value = true;
                         break;
                     case ActionTask.Edit:
                         OldRow = newDataTable.Copy().Rows[0];
-                        IsInEditMode.Value = (bool)true;
+                        IsInEditMode.Value = true;
                         break;
                     default:
                         break;

@@ -15,9 +15,9 @@ namespace ElneRix
 {
     class Exec
     {
-        private const int RF_PROCESSMESSAGE = (int)41250 + 1;
-        private const int RF_PROCESSWAITINGSHOW = (int)41250 + 4;
-        private const int RF_PROCESSWAITING = (int)41250 + 3;
+        private const int RF_PROCESSMESSAGE = 41250 + 1;
+        private const int RF_PROCESSWAITINGSHOW = 41250 + 4;
+        private const int RF_PROCESSWAITING = 41250 + 3;
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern int SendMessage(IntPtr hwnd, [MarshalAs(UnmanagedType.U4)] int Msg, IntPtr wParam, IntPtr lParam);
         public static string AppPath

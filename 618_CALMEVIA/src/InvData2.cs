@@ -538,7 +538,7 @@ namespace CALMEVIA
                                             thuekt = -3;
                                         }
                                         else
-                                        if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals((string)"00"))
+                                        if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("00"))
                                             thue0 += SysData.TryToDec(TableCT.Rows[i]["thue"].ToString().Trim());
                                         else
                                             if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("05") || TableCT.Rows[i]["thue_suati"].ToString().Trim().Equals("3.5"))
@@ -572,7 +572,7 @@ namespace CALMEVIA
                                             thuekt = -3;
                                         }
                                         else
-                                        if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals((string)"00"))
+                                        if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals("00"))
                                             thue0 += SysData.TryToDec(TableCT.Rows[i]["thue"].ToString().Trim());
                                         else
                                             if (TableCT.Rows[i]["ma_thue_i"].ToString().Trim().Equals((string)InvoiceIssuer.M_THUE_TS_35))

@@ -85,7 +85,7 @@ namespace FaTheTs
             {
                 M_ma_nt0 = SysObj.GetOption("M_MA_NT0").ToString();
                 M_ngay_ct0 = (DateTime)SysObj.GetSysVar("M_NGAY_KY1");
-                M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString().ToString();
+                M_IP_TIEN = SysObj.GetOption("M_IP_TIEN").ToString();
                 if (CommandInfo != null)
                 {
                     _Form = new FrmFilter();
