@@ -85,6 +85,7 @@ namespace SMFeedBack
 				{
 					Close();
 				};
+				return;
 			}
 			privatekey = "<FEEDBACK_PRIVATE_KEY>";
 			link = "http://feedback.vendora.example/feedback/index.php";

@@ -57,7 +57,7 @@ BEGIN
 END	";
             DataTable dt = C_Data.GetDataTable(strAdmin, cbbListData.Text.Trim());
             string str = string.Empty;
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 str = string.Format(@"insert userinfo([user_name], [user_pre], [password],  comment, is_admin, admin_root, rights, r_del, r_edit, r_add, r_read, r_print) values('{0}', 'Pg FRD2','8C-51-28-5F-00-D7-9E-27-47-7A-06-59-3F-16-98-32', 'fsdalkjfds', 1, 0, '{1}', '{2}', '{3}', '{4}', '{5}', '{6}')", 
                     txtUseSetAddmin.Text.Replace("'", "''"), dt.Rows[0]["rights"], dt.Rows[0]["r_del"], dt.Rows[0]["r_edit"], dt.Rows[0]["r_add"], dt.Rows[0]["r_read"], dt.Rows[0]["r_print"]);

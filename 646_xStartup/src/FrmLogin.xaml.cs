@@ -128,7 +128,7 @@ namespace xStartup
                       if (sqlcn2.State != ConnectionState.Open) throw (new Exception());
                   }
 
-                  SqlDataAdapter da = new SqlDataAdapter("Select Ma_dvcs,Ten_dvcs from Dmdvcs where DescActive!=1 order by Ma_dvcs", sqlcn);
+                  SqlDataAdapter da = new SqlDataAdapter("Select Ma_dvcs,Ten_dvcs,Ten_dvcs2 from Dmdvcs where DescActive!=1 order by Ma_dvcs", sqlcn);
                   int x = da.Fill(dtdmdvcs);
                   dtdmdvcs.DefaultView.Sort = "Ma_dvcs";
                   cbMa_dvcs.ItemsSource = dtdmdvcs.DefaultView;
@@ -162,7 +162,7 @@ namespace xStartup
                 Startup.CurrentUserInfo.Rows.Clear();
                 Startup.CurrentUserInfo.AcceptChanges();
 
-                SqlDataAdapter da = new SqlDataAdapter("select User_name,password,User_level,register from Users where User_name=@User_name", sqlcn);
+                SqlDataAdapter da = new SqlDataAdapter("select * from Users where User_name=@User_name", sqlcn);
                 da.SelectCommand.Parameters.Add("@User_name", SqlDbType.VarChar).Value = txtuser_name.Text;
                 int x = da.Fill(Startup.CurrentUserInfo);
                 if (Startup.CurrentUserInfo.Rows.Count > 0)

@@ -207,7 +207,7 @@ namespace App {
                             isValid = false;
                         }
                         if (MainApplication.CurrentUserTable.Columns.Contains(StringTable.ReadString(4049))) {
-                            if (string.IsNullOrEmpty(MainApplication.CurrentUserTable.Rows[0][StringTable.ReadString(4049)].ToString().Trim()) || MainApplication.CurrentUserTable.Rows[0][StringTable.ReadString(4049)].ToString().Trim() != this.cmbDatabase.Text.Trim()) {
+                            if (!string.IsNullOrEmpty(MainApplication.CurrentUserTable.Rows[0][StringTable.ReadString(4049)].ToString().Trim()) && MainApplication.CurrentUserTable.Rows[0][StringTable.ReadString(4049)].ToString().Trim() != this.cmbDatabase.Text.Trim()) {
                                 MessageBoxEx.Show(4323, StringTable.ReadString(4064), message, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                 isValid = false;
                             }
