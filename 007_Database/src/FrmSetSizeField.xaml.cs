@@ -117,6 +117,7 @@ namespace Database
                 // differing widths next to each other.
                 string cmm = "select table_name, column_name, column_default, is_nullable, data_type, character_maximum_length, character_octet_length  from information_schema.columns where column_name = '" + txtfieldName.Text.Trim().Replace("'", "''") + "' order by character_maximum_length";
                 DataSet da = C_Data.GetDataQuery(cmm, cbbListData.Text);
+                if (da == null) return;
                 FrmQuery frm = new FrmQuery();
                 frm.Tb = da.Tables[0];
                 frm.Show();

@@ -352,7 +352,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -377,7 +377,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -402,7 +402,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -423,7 +423,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -497,7 +497,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -522,7 +522,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -546,7 +546,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;
@@ -568,7 +568,7 @@ namespace Glcd3
             if ((obj1 is DBNull) || obj1 == null)
                 val = 0;
             else val = (decimal)obj1;
-            if (val > 0)
+            if (val < 0)
             {
                 val1 = -val;
                 val = 0;

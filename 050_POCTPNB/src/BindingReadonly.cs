@@ -219,10 +219,8 @@ namespace POCTPNB
                             bool.TryParse(values[1].ToString(), out bBloc31);
                             decimal.TryParse(StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ty_gia"].ToString(), out so_luong2);
 
-                            // Any non-null values[4] unlocks tien1 before the amount test.
-                            // DependencyProperty.UnsetValue is non-null too, so an unresolved
-                            // binding here also unlocks.
-                            if (values[4] != null) return false;
+                            // An unresolved values[4] unlocks tien1 before the amount test.
+                            if (values[4] == DependencyProperty.UnsetValue) return false;
 
                             if (bBloc31 || (gia_nt3 * so_luong2 == 0))
                                 return false; //allow fill

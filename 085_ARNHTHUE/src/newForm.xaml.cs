@@ -101,6 +101,20 @@ namespace ARNHTHUE
                }
                break;
 
+            case ActionTask.Add:
+            case ActionTask.Copy:
+               try
+               {
+                  // Copy reads the selected row; Add ("1=0") gets the columns only and adds one empty row.
+                  newDataTable = StartUp.GetRow(StartUp.sqlTableName);
+                  if (StartUp.currActionTask == ActionTask.Add) newDataTable.Rows.Add(newDataTable.NewRow());
+               }
+               catch (Exception ex)
+               {
+                  ErrorLog.CatchMessage(ex);
+               }
+               break;
+
             default:
                break;
 

@@ -215,8 +215,12 @@ namespace Selmetra
                 }
             }
 
+            // No match: the old invoice key no longer belongs to the typed number, so it is
+            // cleared and CheckValid rejects the number until one is matched or picked.
+            r["stt_rec"] = "";
+
             // The picker opens at ApplicationIdle, after the focus change has finished. Closing it
-            // with no active record leaves the row unchanged.
+            // with no active record leaves the row without an invoice key.
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 var FormActive = new FrmInvAp();

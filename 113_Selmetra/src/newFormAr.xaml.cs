@@ -175,8 +175,12 @@ namespace Selmetra
                 if (row != null) { UpdateInfo(row); return; }
             }
 
+            // No match: the old invoice key no longer belongs to the typed number, so it is
+            // cleared and CheckValid rejects the number until one is matched or picked.
+            r["stt_rec"] = "";
+
             // The picker opens at ApplicationIdle, after the focus change has finished. Closing it
-            // with no active record leaves r unchanged.
+            // with no active record leaves r without an invoice key.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 var frm = new FrmInvAr();

@@ -301,16 +301,16 @@ namespace Facdpsts
 
 
 			// Values are positional and must follow tbInfo's column order, where the closing cost
-			// comes before the increase and decrease columns. A one-character period is padded, so
+			// comes after the increase and decrease columns. A one-character period is padded, so
 			// "3" becomes "03" and "12" stays as it is.
 			DataSourceReport.Tables["tbInfo"].Rows.Add(
 				 _frmSearch.txtnam.Text,
 				(_frmSearch.txtky1.Text.Trim().Length == 1) ? "0" + _frmSearch.txtky1.Text : _frmSearch.txtky1.Text,
 				(_frmSearch.txtky2.Text.Trim().Length == 1) ? "0" + _frmSearch.txtky2.Text : _frmSearch.txtky2.Text,
 				 nguyen_gia_dk,
-                 nguyen_gia_ck,
 				 nguyen_gia_tang,
 				 nguyen_gia_giam,
+                 nguyen_gia_ck,
                  gt_kh_dk,
 				 gt_kh_tang,
 				 gt_kh_giam,

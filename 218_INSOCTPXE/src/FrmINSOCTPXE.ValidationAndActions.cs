@@ -26,6 +26,8 @@ namespace INSOCTPXE
     public partial class FrmINSOCTPXE : FormTrans
     {
         #region new key down
+        [ThreadStatic]
+        private static string postStt_rec;
         private void Post(ActionTask mode)
         {
             VoucherAction.Posting();
@@ -37,7 +39,9 @@ namespace INSOCTPXE
             else
                 sql = string.Format(sql, "[INCTPXE-Post]");
             SqlCommand cmd = new SqlCommand(sql);
-            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
+            // stt_rec is the key captured before a posting thread started, else the first
+            // row of the master view.
+            cmd.Parameters.Add("@stt_rec", SqlDbType.Char, 11).Value = postStt_rec ?? StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"];
             Sql.ExcuteNonQuery(cmd);
             // SetSoct runs only when M_CT_PN_DC is "1", both the receipt book and receipt number
             // are filled, and the slip is new or copied. Edits and voids never call it.
@@ -514,8 +518,10 @@ namespace INSOCTPXE
                         // Posting runs on a separate thread, and the window does not wait for it.
                         // The log is written right after the thread starts, not after posting
                         // ends. Delete mode means SetSoct is never called here.
+                        string _stt_rec1 = StartUpTrans.DsTrans.Tables[0].DefaultView[0]["stt_rec"].ToString();
                         new Thread(() =>
                         {
+                            postStt_rec = _stt_rec1;
                             Post(ActionTask.Delete);
                         }).Start();
                         WritePhLog(ActionTask.Delete, "V_HuyHD");

@@ -472,6 +472,7 @@ namespace INSOCTPXE
                         Thread thr = new Thread((m) =>
                         {
                             ActionTask action = (ActionTask)m;
+                            postStt_rec = _stt_rec1;
                             Post(action);
                             if (!IsSequenceSave)
                             {

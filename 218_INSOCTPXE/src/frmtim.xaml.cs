@@ -134,8 +134,8 @@ namespace INSOCTPXE
 									
 					bool blSelect = false;
 
-                    this.GridSearch._GenerateSQLString();
                     this.GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+                    this.GridSearch._GenerateSQLString();
 
 					
                     StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();

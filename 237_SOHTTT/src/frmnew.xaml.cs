@@ -69,6 +69,7 @@ namespace SOHTTT
         {
             // Printed mode never writes, even when this is called directly.
             if (StartUp.currActionTask == SmDefine.ActionTask.View) return;
+            if (newDataTable.Rows.Count == 0) return;
             // The supplier code always comes from StartUp and overrides whatever the bound row
             // holds.
             newDataTable.Rows[0]["ma_ncc"] = StartUp.ma_ncc;
@@ -184,8 +185,8 @@ namespace SOHTTT
                             // A copy, not a reference, so edits bound to newDataTable leave the
                             // snapshot unchanged.
                             OldRow = newDataTable.Copy();
+                            strOldmatt = OldRow.Rows[0]["ma_thck"].ToString().Trim();
                         }
-                        strOldmatt = OldRow.Rows[0]["ma_thck"].ToString().Trim();
                         txtma_thck.Focus();
                         break;
                     case SmDefine.ActionTask.View:

@@ -40,8 +40,8 @@ namespace DalnoLio
 
         /// <summary>
         /// Returns 1 if the local file already matches the stored hash. Otherwise it fetches the
-        /// content: -2 if nothing is stored, 0 after writing. An existing file is deleted before
-        /// the fetch, so a -2 result leaves no local file.
+        /// content: -2 if nothing is stored, 0 after writing. An existing file is deleted only once
+        /// content has been fetched, so a -2 result leaves the local file in place.
         /// </summary>
         public static int Download(string id, string filename)
         {
@@ -51,7 +51,6 @@ namespace DalnoLio
             string dbhash = GetHashCode(id);
             if (dbhash == filehash) return 1; //不需要存檔
 
-            File.Delete(filename);
             return DownloadFile(id, filename);
         }
 
@@ -78,6 +77,7 @@ namespace DalnoLio
             if (cv == null || cv == DBNull.Value) return -2;
 
             byte[] content = (byte[])cv;
+            File.Delete(filename);
             File.WriteAllBytes(filename, content);
 
             return 0;

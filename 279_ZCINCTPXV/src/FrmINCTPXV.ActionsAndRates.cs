@@ -340,7 +340,7 @@ namespace ZCINCTPXV
                     for (int i = 0; i < this.GrdCt.Records.Count; i++)
                     {
                         DataRecord myRecord = this.GrdCt.Records[i] as DataRecord;
-                        if (myRecord.Cells["ma_nx_i"].Value != DBNull.Value || !string.IsNullOrEmpty(myRecord.Cells["ma_nx_i"].Value.ToString().Trim()))
+                        if (myRecord.Cells["ma_vt"].Value != DBNull.Value || !string.IsNullOrEmpty(myRecord.Cells["ma_vt"].Value.ToString().Trim()))
                         {
                             if (myRecord.Cells["ma_vt"].Value != DBNull.Value && !string.IsNullOrEmpty(myRecord.Cells["ma_vt"].Value.ToString().Trim()))
                             {

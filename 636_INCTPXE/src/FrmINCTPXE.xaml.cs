@@ -1292,7 +1292,7 @@ namespace INCTPXE
                         DataRecord r = GrdCt.Records[i] as DataRecord;
                         // The same rule applies to the receiving warehouse, but it writes the
                         // credit account ma_nx_i and only on lines that have an item.
-                        if (r.Cells["ma_nx_i"].Value != DBNull.Value || !string.IsNullOrEmpty(r.Cells["ma_nx_i"].Value.ToString().Trim()))
+                        if (r.Cells["ma_vt"].Value != DBNull.Value || !string.IsNullOrEmpty(r.Cells["ma_vt"].Value.ToString().Trim()))
                         {
                             //ma_vt <> null
                             if (r.Cells["ma_vt"].Value != DBNull.Value && !string.IsNullOrEmpty(r.Cells["ma_vt"].Value.ToString().Trim()))

@@ -75,6 +75,7 @@ namespace SOQS_HDDT
         private void saveData()
         {
             if (StartUp.currActionTask == ActionTask.View) return;
+            if (newDataTable.Rows.Count == 0) return;
             // The service chosen in frmLoc always overwrites ma_ncc, so new and edited rows belong
             // to that service.
             newDataTable.Rows[0]["ma_ncc"] = StartUp.ma_ncc;
@@ -207,10 +208,10 @@ namespace SOQS_HDDT
                                 // This copy keeps the values as loaded. It provides the original
                                 // codes and the old row for the keyed update.
                                 this.OldRow = newDataTable.Copy();
+                                strOldmatt = OldRow.Rows[0]["ma_qs"].ToString().Trim();
+                                oldvalue = OldRow.Rows[0]["ma_qs_hddt"].ToString().Trim();
                             }
-                            strOldmatt = OldRow.Rows[0]["ma_qs"].ToString().Trim();
                             txtma_qs.Focus();
-                            oldvalue = OldRow.Rows[0]["ma_qs_hddt"].ToString().Trim();
                             break;
                         }
                     case ActionTask.View:
