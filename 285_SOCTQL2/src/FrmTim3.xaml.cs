@@ -161,10 +161,10 @@ namespace SOCTQL2
 
                     #region Set_Parameters_Value
                     bool bExcute = false;
+                    GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges); 
                     // Must run before the Get*FilterExpr calls, which read the arrStrFilter it
                     // fills.
                     GridSearch._GenerateSQLString();
-                    GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges); 
 
                     StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();
                     StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = GetCtFilterExpr();

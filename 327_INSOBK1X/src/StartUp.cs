@@ -375,8 +375,8 @@ namespace INSOBK1X
             var rep = new ReportManager(SysObj, CommandInfo["rep_file"].ToString());
             DataSet dtReport = new DataSet();
             // With isPool set, the report is built from the two result sets of INBK1X;3 plus a
-            // copy of TbInfo. Otherwise DataSourceReport is reused with its tbCt replaced by
-            // INBK1X;4.
+            // copy of TbInfo. Otherwise a copy of DataSourceReport is used with its tbCt replaced
+            // by INBK1X;4.
             if (isPool)
             {
                 Wait.Show();
@@ -403,9 +403,9 @@ namespace INSOBK1X
             {
                 
                 
-                // dtReport is the same DataSet as DataSourceReport, so removing tbCt and resetting
-                // the amount columns below also changes the tbPh table the header grid is showing.
-                dtReport = DataSourceReport;
+                // dtReport is a copy of DataSourceReport, so removing tbCt and resetting the amount
+                // columns below leaves the tbPh table the header grid is showing unchanged.
+                dtReport = DataSourceReport.Copy();
                 var sqlCmd = new SqlCommand("EXEC [dbo].[INBK1X];4 @Hash");
                 sqlCmd.Parameters.Add("@Hash", SqlDbType.NVarChar).Value = hash;
                 DataSet ds = JalroTra.Sql.ExcuteReader(sqlCmd);

@@ -298,6 +298,13 @@ namespace GLSO1FC
             // Only the last result set is used as the detail table.
             dsDetail.Tables[dsDetail.Tables.Count - 1].TableName = "tableDetail";
 
+            // loop table duoc chon de loc
+            for (int i = 1; i < sTk.Split(';').Count(); i++)
+            {
+                cmdDetail.Parameters["@tk"].Value = sTk.Split(';')[i];
+                DataSet dsDetail2 = JalroTra.StartupBase.SysObj.ExcuteReader(cmdDetail);
+                dsDetail.Tables[dsDetail.Tables.Count - 1].Merge(dsDetail2.Tables[dsDetail2.Tables.Count - 1]);
+            }
             // The appended blank row has its running columns filled in by the loop below, so it
             // carries the closing running totals. Example: ps_no 100 then 50 gives idu_no 0, 100
             // and 150 on the blank row. With no returned rows, the blank row is row 0 and holds
@@ -322,13 +329,6 @@ namespace GLSO1FC
                     dsDetail.Tables["tableDetail"].Rows[i]["idu_no_nt"] = (decimal)dsDetail.Tables["tableDetail"].Rows[i - 1]["idu_no_nt"] + (decimal)dsDetail.Tables["tableDetail"].Rows[i - 1]["ps_no_nt"];
                     dsDetail.Tables["tableDetail"].Rows[i]["idu_co_nt"] = (decimal)dsDetail.Tables["tableDetail"].Rows[i - 1]["idu_co_nt"] + (decimal)dsDetail.Tables["tableDetail"].Rows[i - 1]["ps_co_nt"];
                 }
-            }
-            // loop table duoc chon de loc
-            for (int i = 1; i < sTk.Split(';').Count(); i++)
-            {
-                cmdDetail.Parameters["@tk"].Value = sTk.Split(';')[i];
-                DataSet dsDetail2 = JalroTra.StartupBase.SysObj.ExcuteReader(cmdDetail);
-                dsDetail.Tables[dsDetail.Tables.Count - 1].Merge(dsDetail2.Tables[dsDetail2.Tables.Count - 1]);
             }
             return dsDetail;
         }

@@ -82,8 +82,19 @@ namespace INBK1NX_2
             try
             {
                 oBrowse = new FormBrowseDynamic(SysObj, "INBK1NX_2.exe", sqlTableView);
-                // The field list is read before the language fallback below, so the first query
-                // uses whatever BrowseFields held at construction.
+                if (string.IsNullOrEmpty(oBrowse.BrowseFields))
+                {
+                    if (StartupBase.M_LAN.Equals("V"))
+                    {
+                        oBrowse.BrowseFields = CommandInfo["VBrowse1"].ToString().Trim();
+                    }
+                    else
+                    {
+                        oBrowse.BrowseFields = CommandInfo["EBrowse1"].ToString().Trim();
+                    }
+                }
+                // The field list is read after the language fallback above, so the first query
+                // returns the columns the grid layout shows.
                 string strRetFieldList = LorlaNor.SysFunc.GetFieldFromStrBrowse(oBrowse.BrowseFields);
 
                 // Only the first '|'-separated part of store_proc is used as the procedure name.
@@ -110,17 +121,6 @@ namespace INBK1NX_2
                 DataSourceReport = new DataSet();
                 DataSourceReport.Tables.Add(dt.Copy());
 
-                if (string.IsNullOrEmpty(oBrowse.BrowseFields))
-                {
-                    if (StartupBase.M_LAN.Equals("V"))
-                    {
-                        oBrowse.BrowseFields = CommandInfo["VBrowse1"].ToString().Trim();
-                    }
-                    else
-                    {
-                        oBrowse.BrowseFields = CommandInfo["EBrowse1"].ToString().Trim();
-                    }
-                }
                
                 oBrowse.ObrowseView = dt.DefaultView;
                 oBrowse.frmBrw.Loaded += (s, e) =>

@@ -472,7 +472,8 @@ namespace Inctpng
             }
             if (gbRcpt.cbMa_nt.Text == DalnoLio.StartupBase.M_MA_NT0)
             {
-                cells["ck"].Value = LorlaNor.SysFunc.Round(ck_nt,SmVcLib4.StartUpTrans.M_ROUND);
+                ck0 = LorlaNor.SysFunc.Round(ck_nt,SmVcLib4.StartUpTrans.M_ROUND);
+                cells["ck"].Value = ck0;
                 cells["tien_sau_ck"].Value = LorlaNor.SysFunc.Round(tienNt - ck_nt, SmVcLib4.StartUpTrans.M_ROUND);
                 drSvDetail["gia_sau_ck"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_sau_ck_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);
                 drSvDetail["gia"] = LorlaNor.SysFunc.Round(DalnoLio.Sys.Data.ToDec(drSvDetail["gia_nt"]), SmVcLib4.StartUpTrans.M_ROUND_GIA);

@@ -153,12 +153,12 @@ namespace ZCBCKQKD
                     cmd.Parameters["@Ma_vv"].Value = ma_vv;
                     cmd.Parameters["@ma_dvcs"].Value = ma_dvcs;
                     cmd.Parameters["@filter"].Value = filter;
-                    string fieldList = GetTableShow();
 
                     dsReport.Tables.Clear();
                     dsReport = Sql.ExcuteReader(cmd);
                     dsReport.Tables[0].TableName = "tbDetail";
                     tbDetail = dsReport.Tables[0].Copy();
+                    string fieldList = GetTableShow();
 
                     // The layout is rebuilt because the column list depends on the chosen report
                     // kind and on the rows of Tables[1].

@@ -466,6 +466,8 @@ namespace FXHSPBCC
 
 				if (table.DefaultView[i]["ngay_hl2"] != DBNull.Value)
 					ngay_hl2 = Convert.ToDateTime(table.DefaultView[i]["ngay_hl2"]);
+				else
+					ngay_hl2 = DateTime.MinValue;
 
 				if (table.DefaultView[i + 1]["ngay_hl2"] != DBNull.Value)
 					ngay_hl2_next = Convert.ToDateTime(table.DefaultView[i + 1]["ngay_hl2"]);

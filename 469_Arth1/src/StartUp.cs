@@ -113,6 +113,7 @@ namespace Arth1
                     // reader's set before being added to DataSourceReport.
                     ds.Tables.Remove(dtDetails);
                     dtDetails.TableName = "tbDetail";
+                    DataSourceReport = new DataSet();
                     DataSourceReport.Tables.Add(dtDetails);
 
                     // The grid binds to the same table that goes into DataSourceReport, so the

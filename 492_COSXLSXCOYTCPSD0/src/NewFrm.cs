@@ -203,16 +203,19 @@ namespace COSXLSX.COYTCPSD0 {
                             return;
                         }
                         s = StartUp.Them_SuaSoDuYTCP(txtMaPX.Text, txtLSX.Text, txtMaSP.Text, txtMaYTCP.Text, (decimal)txtTien.Value, (decimal)txtTienNT.Value, "M", "");                        
-                        // Add and Copy close here only when the save returns a positive count.
+                        // Add and Copy close here only when the save returns a positive count;
+                        // otherwise the dialog stays open and reports nothing as saved.
                         if(s > 0)
                         {
                             IsCancel = false;
                             this.Close();
                         }
+                        else return;
 
                         break;
                 }
-                // This is reached by every save path that did not return early, whatever s was.
+                // This is reached by Edit whatever s was, and by Add and Copy only after a
+                // positive count.
                 // isok and IsCancel tell the caller the dialog finished with OK.
                 isok = true;
                 IsCancel = false;

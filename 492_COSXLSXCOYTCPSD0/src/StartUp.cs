@@ -226,23 +226,27 @@ namespace COSXLSX.COYTCPSD0
                         String so_lsx = data.Cells["so_lsx"].Value.ToString().Trim();
                         String ma_sp = data.Cells["ma_sp"].Value.ToString().Trim();
                         String ma_ytcp = data.Cells["ma_ytcp"].Value.ToString().Trim();
-                        // The delete filter covers year, month, order, product and cost element
-                        // only. Every row sharing those five values goes, whatever its ma_bpht or
-                        // ma_dvcs.
+                        String ma_bpht = data.Cells["ma_bpht"].Value.ToString().Trim();
+                        // The delete filter covers year, month, department, order, product and
+                        // cost element of the current unit, the same key as CheckDuplicateRows.
                         String query = "nam = @nam ";
                         query += "AND thang = @thang ";
+                        query += "AND ma_bpht = @ma_bpht ";
                         query += "AND so_lsx = @so_lsx ";
                         query += "AND ma_sp = @ma_sp ";
                         query += "AND ma_ytcp = @ma_ytcp ";
+                        query += "AND ma_dvcs = @ma_dvcs ";
 
                         string strSQL = "DELETE FROM [cosxlsx-cdspytcp] WHERE "+query;
                         SqlCommand sqlCmd = new SqlCommand(strSQL);
                         sqlCmd.CommandType = CommandType.Text;
                         sqlCmd.Parameters.Add("@nam", SqlDbType.Int).Value = m_nam;
                         sqlCmd.Parameters.Add("@thang", SqlDbType.Int).Value = m_thang;
+                        sqlCmd.Parameters.Add("@ma_bpht", SqlDbType.VarChar).Value = ma_bpht;
                         sqlCmd.Parameters.Add("@so_lsx", SqlDbType.VarChar).Value = so_lsx;
                         sqlCmd.Parameters.Add("@ma_sp", SqlDbType.VarChar).Value = ma_sp;
                         sqlCmd.Parameters.Add("@ma_ytcp", SqlDbType.VarChar).Value = ma_ytcp;
+                        sqlCmd.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = SysObj.M_ma_dvcs;
                         // The local table changes only when the database reports at least one
                         // deleted row. The grid is not reloaded here.
                         if (Sql.ExcuteNonQuery(sqlCmd) > 0)
@@ -251,7 +255,8 @@ namespace COSXLSX.COYTCPSD0
 
                             for (int i = 0; i < dt.Rows.Count; i++)
                             {
-                                if (((dt.Rows[i]["so_lsx"]).ToString().Trim() == so_lsx) &&
+                                if (((dt.Rows[i]["ma_bpht"]).ToString().Trim() == ma_bpht) &&
+                                    ((dt.Rows[i]["so_lsx"]).ToString().Trim() == so_lsx) &&
                                     ((dt.Rows[i]["ma_sp"]).ToString().Trim() == ma_sp) &&
                                     ((dt.Rows[i]["ma_ytcp"]).ToString().Trim() == ma_ytcp))
                                 {

@@ -50,8 +50,8 @@ namespace INTH2X
         {
             if (CheckValid())
             {
-                GridSearch._GenerateSQLString();
                 GridSearch.GrdSearch.ExecuteCommand(Infragistics.Windows.DataPresenter.DataPresenterCommands.EndEditModeAndAcceptChanges);
+                GridSearch._GenerateSQLString();
                 Hide();
                 StartUp.CallReport(true, Convert.ToInt32(cbloai_bc.Value.ToString()), txtngay_ct1.Value, txtngay_ct2.Value, GetStringAdvance(), Convert.ToInt16(cbmau_bc.Value));
             }

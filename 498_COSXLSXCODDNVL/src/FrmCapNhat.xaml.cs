@@ -198,28 +198,32 @@ namespace COSXLSX.CODDNVL
             {
                 SqlCommand sql;
                 // Edit replaces the records rather than updating them. The detail rows and the
-                // header row under the old key are deleted first, then both are inserted again
-                // from the form.
+                // header row under the old key of the current year and period are deleted first,
+                // then both are inserted again from the form.
                 if (StartUp._currentTask == SmDefine.ActionTask.Edit)
                 {
                     sql = new SqlCommand();
-                    sql.CommandText = "Delete [cosxlsx-cdvtsx] Where ma_bpht = @ma_bpht AND so_lsx = @Malsx and ma_sp = @Masp and ma_ytcp = @Maytcp and ma_dvcs = @ma_dvcs";
+                    sql.CommandText = "Delete [cosxlsx-cdvtsx] Where ma_bpht = @ma_bpht AND so_lsx = @Malsx and ma_sp = @Masp and ma_ytcp = @Maytcp and ma_dvcs = @ma_dvcs and nam = @nam and thang = @thang";
 
                     sql.Parameters.Add("@ma_bpht", SqlDbType.VarChar).Value = sMapxOld;
                     sql.Parameters.Add("@Malsx", SqlDbType.VarChar).Value = sMalsxOld;
                     sql.Parameters.Add("@Masp", SqlDbType.VarChar).Value = sMaspOld;
                     sql.Parameters.Add("@Maytcp", SqlDbType.VarChar).Value = sMaytcpOld;
                     sql.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = StartupBase.SysObj.M_ma_dvcs;
+                    sql.Parameters.Add("@nam", SqlDbType.Int).Value = StartUp.nYear;
+                    sql.Parameters.Add("@thang", SqlDbType.Int).Value = StartUp.nKy;
                     StartupBase.SysObj.ExcuteNonQuery(sql);
 
                     sql = new SqlCommand();
-                    sql.CommandText = "Delete [cosxlsx-cdvtsxph] Where ma_bpht = @ma_bpht AND so_lsx = @Malsx and ma_sp = @Masp and ma_ytcp = @Maytcp and ma_dvcs = @ma_dvcs";
+                    sql.CommandText = "Delete [cosxlsx-cdvtsxph] Where ma_bpht = @ma_bpht AND so_lsx = @Malsx and ma_sp = @Masp and ma_ytcp = @Maytcp and ma_dvcs = @ma_dvcs and nam = @nam and thang = @thang";
 
                     sql.Parameters.Add("@ma_bpht", SqlDbType.Char, 16).Value = sMapxOld;
                     sql.Parameters.Add("@Malsx", SqlDbType.Char, 16).Value = sMalsxOld;
                     sql.Parameters.Add("@Masp", SqlDbType.Char, 16).Value = sMaspOld;
                     sql.Parameters.Add("@Maytcp", SqlDbType.VarChar).Value = sMaytcpOld;
                     sql.Parameters.Add("@ma_dvcs", SqlDbType.VarChar).Value = StartupBase.SysObj.M_ma_dvcs;
+                    sql.Parameters.Add("@nam", SqlDbType.Int).Value = StartUp.nYear;
+                    sql.Parameters.Add("@thang", SqlDbType.Int).Value = StartUp.nKy;
                     StartupBase.SysObj.ExcuteNonQuery(sql);
                 }
                 // The header row is written before the detail rows, one command each. Month and
