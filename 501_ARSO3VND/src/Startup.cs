@@ -177,6 +177,10 @@ namespace ARSO3VND
                 #endregion Loi giai thich
 
                 dsReport.Tables.Add(CreateTableInfo(ctTuNg, ctDenNg, NgayMS).Copy());
+                StartUp.kindStyleReport = kindReport ? 1 : 2;
+                oBrowse.BrowseFields = fieldShow(kindStyleReport);
+                oBrowse.frmBrw.oBrowse.FieldLayouts.Clear();
+                oBrowse.frmBrw.oBrowse.FieldLayouts.Add(SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowse, oBrowse.BrowseFields, dt_detail2));
                 oBrowse.frmBrw.oBrowse.DataSource = dt_detail2.DefaultView;
                 // Start from an empty summary set so the three balance summaries added below are
                 // not stacked on those of the previous load.

@@ -70,7 +70,6 @@ namespace ZCCOTD
             txtten_td2.MaxLength = ListFunc.GetLengthColumn(dt, "ten_td2");
             txtdvt.MaxLength = ListFunc.GetLengthColumn(dt, "ten_td2");
             txtsl_td1.Format = m_ip_sl;
-            txtsl_td1.Format = m_ip_tien_nt;
             txtthue_tt_nt.Format = txttien_nt.Format = txtthue_nt.Format = txtsl_td3_nt.Format = m_ip_tien_nt;
             txtsl_td2_nt.Format =
                 m_ip_gia_nt;

@@ -57,10 +57,10 @@ namespace INSOCTPN4
                     StartupBase.SysObj.SetSysvar("M_ngay_ct1", txtNgay_ct1.dValue);
                     StartupBase.SysObj.SetSysvar("M_ngay_ct2", txtNgay_ct2.dValue);
                     bool bIsOK = false;
+                    GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                     // This fills GridSearch.arrStrFilter, which GetPhFilterExpr and
                     // GetCtFilterExpr read. It must run before either of them.
                     GridSearch._GenerateSQLString();
-                    GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
                     StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();
                     StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = GetCtFilterExpr();
                     StartUp.TransFilterCmd.Parameters["@GtFilter"].Value = "";

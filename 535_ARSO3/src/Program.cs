@@ -167,6 +167,9 @@ namespace ARSO3
                     oBrowse.frmBrw.Title = SysFunc.Cat_Dau(commandInfo["bar2"].ToString() + ": Account " + ma_tk + ", Customer " + ma_kh + " - " + g_ten_kh);
                 }
                 kindStyleReport = kindReport ? 1 : 2;
+                oBrowse.BrowseFields = fieldShow(kindStyleReport);
+                oBrowse.frmBrw.oBrowse.FieldLayouts.Clear();
+                oBrowse.frmBrw.oBrowse.FieldLayouts.Add(SysFunc.CreateFieldLayout(SysObj, oBrowse.frmBrw.oBrowse, oBrowse.BrowseFields, dtTongPS));
                 oBrowse.frmBrw.oBrowse.DataSource = dtTongPS.DefaultView;
                 // Summaries from the previous load are cleared before the balance rows below are
                 // added again. Without this, a refresh would stack a second set.

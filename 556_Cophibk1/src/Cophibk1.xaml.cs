@@ -32,8 +32,8 @@ namespace Cophibk1
         {
             if (CheckValid())
             {
-                GridSearch._GenerateSQLString();
                 GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+                GridSearch._GenerateSQLString();
                 this.Hide();
                 StartUp.CallReport(isFirstLoad, txtngay_ct1.Value, txtngay_ct2.Value, GetStringAdvance(), txtGhi_no_co.Text, cbMau_bc.SelectedIndex);
             }

@@ -279,9 +279,9 @@ namespace Britevex.Languages
         }
         /// <summary>
         /// LangData must be loaded whenever Id is non-empty. The first row whose id matches
-        /// exactly, case-sensitively, is used. "[Default]" keeps the design-time text, "E" picks
-        /// ecaption, and any other code, "V" included, picks vcaption. That column must hold a
-        /// value, since Trim is called on it.
+        /// exactly, case-sensitively, is used. "[Default]" picks caption, the design-time text the
+        /// file keeps, "E" picks ecaption, and any other code, "V" included, picks vcaption. The
+        /// translation column must hold a value, since Trim is called on it.
         /// </summary>
         protected string GetLanguageString(string language, string Id, string DefValue) {
             if (string.IsNullOrEmpty(Id))
@@ -293,7 +293,7 @@ namespace Britevex.Languages
 
             string value;
             if (language == Languages.DEFAULT)
-                value = DefValue;
+                value = aObj.caption;
             else if (language == Languages.ENGLISH)
                 value = aObj.ecaption.Trim();
             else

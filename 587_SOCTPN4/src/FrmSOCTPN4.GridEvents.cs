@@ -80,9 +80,9 @@ namespace SOCTPN4
 
         private void FormMain_EditModeEnded(object sender, string menuItemName, RoutedEventArgs e)
         {
-            IsVisibilityFieldsXamDataGrid(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
             if (SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView.Count > 0)
             {
+                IsVisibilityFieldsXamDataGrid(SmVoucherLib.StartUpTrans.DsTrans.Tables[0].DefaultView[0]["ma_nt"].ToString());
                 // After a save the balances are not reloaded.
                 if (menuItemName.Equals("btnSave") == false)
                 {

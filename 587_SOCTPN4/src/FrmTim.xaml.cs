@@ -194,9 +194,9 @@ namespace SOCTPN4
                 SysObj.SetSysvar("M_ngay_ct2", txtNgay_ct2.dValue);
 
                 Boolean ok = false;
-                this.GridSearch._GenerateSQLString();
-
                 ((DataPresenterBase)this.GridSearch.GrdSearch).ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);
+
+                this.GridSearch._GenerateSQLString();
 
                 StartUp.TransFilterCmd.Parameters["@PhFilter"].Value = GetPhFilterExpr();
                 StartUp.TransFilterCmd.Parameters["@CtFilter"].Value = GetCtFilterExpr();

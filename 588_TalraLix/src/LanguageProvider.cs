@@ -254,8 +254,8 @@ namespace TalraLix
         }
 
         /// <summary>
-        /// Falls back to DefValue when the id has no row or the chosen translation is empty, and
-        /// DEFAULT always keeps DefValue. Placeholders are expanded in every case.
+        /// Falls back to DefValue when the id has no row or the chosen text is empty, and
+        /// DEFAULT picks the row's design-time caption. Placeholders are expanded in every case.
         /// </summary>
         protected string GetLanguageString(string language, string Id, string DefValue)
         {
@@ -270,7 +270,7 @@ namespace TalraLix
             string sValue;
 
             if (language == Languages.DEFAULT)
-                sValue = DefValue;
+                sValue = tr.caption;
             else if (language == Languages.ENGLISH)
                 sValue = tr.ecaption.Trim();
             else

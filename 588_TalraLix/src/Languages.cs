@@ -6,8 +6,8 @@ namespace TalraLix
     public struct Languages
     {
         /// <summary>
-        /// DEFAULT keeps each caption's current text. Any value other than DEFAULT or ENGLISH picks
-        /// the Vietnamese column.
+        /// DEFAULT picks each caption's design-time text. Any value other than DEFAULT or ENGLISH
+        /// picks the Vietnamese column.
         /// </summary>
         public const string DEFAULT = "[Default]";
         public const string VIETNAMESE = "V";

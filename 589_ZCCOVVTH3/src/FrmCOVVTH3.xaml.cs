@@ -64,10 +64,10 @@ namespace ZCCOVVTH3
                     }
                 }
 
-                GridSearch._GenerateSQLString();//From SmReport
                 // Commits any cell still being edited in the search grid, so the last typed
                 // condition is not left in edit mode.
                 this.GridSearch.GrdSearch.ExecuteCommand(DataPresenterCommands.EndEditModeAndAcceptChanges);                           
+                GridSearch._GenerateSQLString();//From SmReport
 
 
                 // The dates are stored as short-date strings in the current culture's format.

@@ -37,8 +37,8 @@ namespace ZCCOVVTH3
             if (Keyboard.Modifiers == ModifierKeys.None)
                 if (e.Key == Key.Escape)
                 {
-                    // Escape stores -1, which the caller treats like any nonzero value and so
-                    // re-sorts as the hierarchy.
+                    // Escape stores -1, which the caller takes as a cancel and leaves the grid's
+                    // order unchanged.
                     StartUp.SortMode = -1;
                     Close();
                 }

@@ -211,6 +211,7 @@ namespace ZCCOVVTH3
         {
             var frm = new SapXepFrm();
             frm.ShowDialog();
+            if (SortMode == -1) return;
             if (SortMode == 0)
             {
                 tbDetail = dsReport.Tables[1].Copy();
@@ -325,16 +326,15 @@ namespace ZCCOVVTH3
         }
 
         /// <summary>
-        /// Also overwrites the shared strBrowse, so it holds the detail layout once a detail view
-        /// has opened.
+        /// Gives the main (element 0) or detail (element 1) layout of arrayFields and leaves the
+        /// shared strBrowse of the main grid as it is.
         /// </summary>
         private static string GetTableShow(bool isDetail)
         {
             if (!isDetail)
-                strBrowse = StartUp.arrayFields[0];
+                return StartUp.arrayFields[0];
             else
-                strBrowse = StartUp.arrayFields[1];
-            return strBrowse;
+                return StartUp.arrayFields[1];
         }
 
         private static decimal DecimalTryParse(object value)

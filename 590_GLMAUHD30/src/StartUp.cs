@@ -210,10 +210,10 @@ namespace GLMAUHD30
                     SqlCommand cmd = new SqlCommand("exec dbo.CheckDeleteListId @ma_dm, @" + SqlTableKey);
                     cmd.Parameters.Add("@ma_dm", SqlDbType.Char).Value = sqlTableName;
                     cmd.Parameters.Add("@" + SqlTableKey, SqlDbType.Char).Value = currSqlTableKey;
-                    // A count above zero means the entry is already in use, and deletion is
-                    // refused. The cast requires the procedure to return an int.
+                    // A result above zero means the entry is not in use and may be deleted; zero
+                    // or less refuses it. The cast requires the procedure to return an int.
                     int count = (int)Sql.ExcuteScalar(cmd);
-                    if (count <= 0)
+                    if (count > 0)
                     {
                         if (ExMessageBox.Show(SysObj, "Có chắc chắn xóa không?", "Xac nhan nhap lieu", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                         {

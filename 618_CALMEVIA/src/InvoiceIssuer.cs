@@ -1393,6 +1393,11 @@ namespace CALMEVIA
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    Unlock_Released(getTagHDDT);
+                                    return;
+                                }
                                 // Several vouchers go through HDDT2 together; a single one goes
                                 // through SendElectronicInvoice.
                                 if (nr > 1)

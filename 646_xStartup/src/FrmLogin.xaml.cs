@@ -100,12 +100,12 @@ namespace xStartup
                       catch (Exception)
                       {
                       }
-                      sqlcn = sqlcn1;
                       doneEvents1.Set();
 
                   });
 
                   var flg1 = doneEvents1.WaitOne(Startup.nDmdvcsTimeOut * 1000);
+                  sqlcn = sqlcn1;
                   if (sqlcn1.State != ConnectionState.Open)
                   {
                       ManualResetEvent doneEvents2 = new ManualResetEvent(false);
@@ -120,11 +120,11 @@ namespace xStartup
                               catch (Exception)
                               {
                               }
-                                  sqlcn = sqlcn2;
                               doneEvents2.Set();
                           }
                       );
                       var flg2 = doneEvents2.WaitOne(Startup.nDmdvcsTimeOut * 1000);
+                      sqlcn = sqlcn2;
                       if (sqlcn2.State != ConnectionState.Open) throw (new Exception());
                   }
 

@@ -118,7 +118,7 @@ namespace CytaVel.Dothi
                 tblChartNam = null;
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
-                Hash = newHash;
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = newHash;
             }
 
             ShowBieuDo(tungay, denngay, nhom);

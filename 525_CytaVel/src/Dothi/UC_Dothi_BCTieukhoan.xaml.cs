@@ -63,7 +63,8 @@ namespace CytaVel.Dothi
         public string No_co = "1";
         public string Id = "0";
         /// <summary>
-        /// MD5 of the last executed SQL text. While it matches, the cached dsReport is reused.
+        /// MD5 of the last SQL text whose query returned tables. While it matches, the cached
+        /// dsReport is reused.
         /// </summary>
         string Hash = "";
         /// <summary>
@@ -111,7 +112,7 @@ namespace CytaVel.Dothi
                 Hash = "";
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
-                Hash = hash;
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = hash;
             }
 
             // The chart is redrawn even on a cache hit, so switching chart type only rebuilds the

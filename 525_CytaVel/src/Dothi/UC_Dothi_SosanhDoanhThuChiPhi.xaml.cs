@@ -63,8 +63,8 @@ namespace CytaVel.Dothi
         public int No_co = 0;
         public string Id = "0";
         /// <summary>
-        /// MD5 of the last executed SQL text plus no_co1/no_co2. While it matches, dsReport is not
-        /// re-queried.
+        /// MD5 of the last SQL text plus no_co1/no_co2 whose query returned tables. While it
+        /// matches, dsReport is not re-queried.
         /// </summary>
         string Hash = "";
         DataTable tblChartTron = null;
@@ -108,7 +108,7 @@ namespace CytaVel.Dothi
                 tblChartTron = null;
                 dsReport.Tables.Clear();
                 dsReport = Sql.ExcuteReader(cmd);
-                Hash = hash;
+                if (dsReport != null && dsReport.Tables.Count > 0) Hash = hash;
             }
             
             // The chart is redrawn even when the cached data is reused, so a chart-type change
